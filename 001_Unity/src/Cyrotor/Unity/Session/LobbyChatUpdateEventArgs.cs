@@ -1,0 +1,48 @@
+namespace Cyrotor.Unity.Session
+{
+    using System;
+    using Cyrotor.Interop.Steamworks;
+
+    public class LobbyChatUpdateEventArgs : EventArgs
+    {
+        /// <summary>
+        /// Member change in a lobby: the user whose state changed, the user who caused it, and the
+        /// kind of change.
+        /// </summary>
+        public LobbyChatUpdateEventArgs(SteamID steamIDLobby, SteamID steamIDUserChanged, SteamID steamIDMakingChanges, LobbyChatUpdateStateChange chatMemberStateChange)
+        {
+            this.SteamIDLobby = steamIDLobby;
+            this.SteamIDUserChanged = steamIDUserChanged;
+            this.SteamIDMakingChanges = steamIDMakingChanges;
+            this.ChatMemberStateChange = chatMemberStateChange;
+        }
+
+        #region Properties
+
+        public LobbyChatUpdateStateChange ChatMemberStateChange
+        {
+            get;
+            private set;
+        }
+
+        public SteamID SteamIDLobby
+        {
+            get;
+            private set;
+        }
+
+        public SteamID SteamIDMakingChanges
+        {
+            get;
+            private set;
+        }
+
+        public SteamID SteamIDUserChanged
+        {
+            get;
+            private set;
+        }
+
+        #endregion
+    }
+}

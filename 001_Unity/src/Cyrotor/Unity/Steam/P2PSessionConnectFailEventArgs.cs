@@ -1,0 +1,15 @@
+using System;
+using Cyrotor.Interop.Steamworks;
+
+namespace Cyrotor.Unity.Steam {
+    /// <summary>
+    /// Carries a peer-to-peer session connection failure notification to event handlers.
+    /// </summary>
+    public class P2PSessionConnectFailEventArgs : EventArgs {
+        public P2PSessionConnectFailEventArgs(P2PSessionConnectFail message) {
+            this.Message = message;
+        }
+
+        public P2PSessionConnectFail Message { get; private set; }
+    }
+}

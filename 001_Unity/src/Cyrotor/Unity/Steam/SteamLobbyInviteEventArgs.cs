@@ -1,0 +1,15 @@
+using System;
+using Cyrotor.Interop.Steamworks;
+
+namespace Cyrotor.Unity.Steam {
+    /// <summary>
+    /// Carries a lobby invitation notification to event handlers.
+    /// </summary>
+    public class SteamLobbyInviteEventArgs : EventArgs {
+        public SteamLobbyInviteEventArgs(LobbyInvite message) {
+            this.Message = message;
+        }
+
+        public LobbyInvite Message { get; private set; }
+    }
+}

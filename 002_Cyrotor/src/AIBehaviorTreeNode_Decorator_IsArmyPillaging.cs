@@ -1,0 +1,50 @@
+using System.Xml.Serialization;
+using Cyrotor.Unity.AI.BehaviourTree;
+/// <summary>
+/// Check whether the army currently has a valid pillage target
+/// </summary>
+public class AIBehaviorTreeNode_Decorator_IsArmyPillaging : AIBehaviorTreeNode_Decorator
+{
+    #region Constructors
+    public AIBehaviorTreeNode_Decorator_IsArmyPillaging()
+    {
+        Inverted = false;
+    }
+    #endregion
+
+    #region Xml serialization
+    [XmlAttribute]
+    public bool Inverted { get; set; }
+    [XmlAttribute]
+    public string TargetVarName { get; set; }
+    #endregion
+
+    /// <summary>
+    /// Running means the army has a valid pillage target, or has none when Inverted is set. A
+    /// missing or non-Army variable fails with SelfMissing whatever Inverted says.
+    /// </summary>
+    protected override State Execute(AIBehaviorTree aiBehaviorTree, params object[] parameters)
+    {
+        Army selfArmy = aiBehaviorTree.Variables[TargetVarName] as Army;
+        if (selfArmy == null)
+        {
+            aiBehaviorTree.ErrorCode = AIArmyMission.AIArmyMissionErrorCode.SelfMissing;
+            return State.Failure;
+        }
+        var val = selfArmy.PillageTarget.IsValid;
+        if (Inverted)
+        {
+            if (!val)
+            {
+                return State.Running;
+            }
+            return State.Failure;
+        }
+        if (val)
+        {
+            return State.Running;
+        }
+        return State.Failure;
+    }
+
+}

@@ -1,0 +1,371 @@
+using System;
+using System.Collections.Generic;
+using Cyrotor;
+using Cyrotor.Unity.AI;
+using Cyrotor.Unity.AI.Blackboard;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Xml;
+using Cyrotor.Xml.Serialization;
+
+[PersonalityRegistryPath(RegistryPath)]
+public class AILayer_UnitProduction : AILayer, IXmlSerializable
+{
+	private const string RegistryPath = "AI/MinorEmpire/";
+
+	public int TurnUntilNextArmy;
+
+	private IPersonalityAIHelper personalityAIHelper;
+
+	private AIEntity_MinorEmpire aiEntityMinorEmpire;
+
+	private BarbarianCouncil barbarianCouncil;
+
+	private DepartmentOfDefense departmentOfDefense;
+
+	private IWorldPositionningService positioningService;
+
+	private int numberArmiesToCreateThisTurn;
+
+	private List<Village> armyCreatingVillages = new List<Village>();
+
+	private List<Village> garrisonCreatingVillages = new List<Village>();
+
+	[InfluencedByPersonality]
+	private int maxArmySpawnedPerTurn = 1;
+
+	public MinorEmpire MinorEmpire
+	{
+		get
+		{
+			return base.AIEntity.Empire as MinorEmpire;
+		}
+	}
+
+	public Dictionary<Village, int> TurnUntilNextUnitInGarrison { get; set; }
+
+	/// <summary>
+	/// Reads the army cooldown and base state first, then one Village element per saved garrison
+	/// cooldown. Entries whose GUID no longer resolves to a Village are skipped but still consumed.
+	/// </summary>
+	public override void ReadXml(XmlReader reader)
+	{
+		IGameService service = Services.GetService<IGameService>();
+        IServiceProvider services = service.Game.Services;
+        IGameEntityRepositoryService gameEntityRepositoryService = services.GetService<IGameEntityRepositoryService>();
+        if (gameEntityRepositoryService == null)
+        {
+            Diagnostics.LogError("Failed to retrieve the game entity repository service.");
+        }
+
+        TurnUntilNextArmy = reader.GetAttribute<int>("TurnUntilNextArmy");
+		base.ReadXml(reader);
+		// Count is read from the Garrisons element; when it is zero or the repository is missing,
+		// the whole element is skipped.
+		int attribute = reader.GetAttribute<int>("Count");
+		if (gameEntityRepositoryService != null && attribute > 0)
+		{
+			reader.ReadStartElement("Garrisons");
+			for (int i = 0; i < attribute; i++)
+			{
+				GameEntityGUID attribute2 = (GameEntityGUID)reader.GetAttribute<ulong>("GUID");
+				int attribute3 = reader.GetAttribute<int>("Cooldown");
+				IGameEntity value;
+				if (gameEntityRepositoryService.TryGetValue(attribute2, out value) && value is Village)
+				{
+					// Overwrites the defaults seeded in Initialize, so villages absent from the
+					// save keep the full growth cooldown.
+					this.TurnUntilNextUnitInGarrison[value as Village] = attribute3;
+				}
+				reader.Skip("Village");
+			}
+			reader.ReadEndElement("Garrisons");
+		}
+		else
+		{
+			reader.Skip();
+		}
+	}
+
+	public override void WriteXml(XmlWriter writer)
+	{
+		writer.WriteAttributeString<int>("TurnUntilNextArmy", this.TurnUntilNextArmy);
+		base.WriteXml(writer);
+
+		writer.WriteStartElement("Garrisons");
+		// The written Count is the council's village count, while the loop writes one element per
+		// dictionary entry; the reader loops exactly Count times, so the two must match.
+		writer.WriteAttributeString<int>("Count", barbarianCouncil.Villages.Count);
+
+        using (var enumerator = TurnUntilNextUnitInGarrison.GetEnumerator())
+        {
+            while (enumerator.MoveNext())
+            {
+                var current = enumerator.Current;
+                writer.WriteStartElement("Village");
+                writer.WriteAttributeString("GUID", current.Key.GUID.ToString());
+                writer.WriteAttributeString<int>("Cooldown", current.Value);
+                writer.WriteEndElement();
+            }
+        }
+
+		writer.WriteEndElement();
+	}
+
+	/// <summary>
+	/// Seeds every known village's garrison cooldown at the current threat level's growth cooldown
+	/// and starts the army countdown at one turn.
+	/// </summary>
+	public override System.Collections.IEnumerator Initialize(AIEntity aiEntity)
+	{
+		yield return base.Initialize(aiEntity);
+		// With 1 the countdown hits zero on the first counted turn, so an army can be planned
+		// immediately.
+		this.TurnUntilNextArmy = 1;
+		this.aiEntityMinorEmpire = (aiEntity as AIEntity_MinorEmpire);
+		this.barbarianCouncil = this.AIEntity.Empire.GetAgency<BarbarianCouncil>();
+		this.departmentOfDefense = this.AIEntity.Empire.GetAgency<DepartmentOfDefense>();
+        this.AIEntity.RegisterPass(global::AIEntity.Passes.CreateLocalNeeds.ToString(), "AILayerUnitProduction_CreateLocalNeedsPass", new AIEntity.AIAction(this.CreateLocalNeeds), this, new StaticString[0]);
+        this.AIEntity.RegisterPass(global::AIEntity.Passes.ExecuteNeeds.ToString(), "AILayerUnitProduction_ExecuteNeedsPass", new AIEntity.AIAction(this.ExecuteNeeds), this, new StaticString[0]);
+        this.personalityAIHelper = AIScheduler.Services.GetService<IPersonalityAIHelper>();
+		Diagnostics.Assert(this.personalityAIHelper != null);
+		IGameService service = Services.GetService<IGameService>();
+		Diagnostics.Assert(service != null);
+		this.positioningService = service.Game.Services.GetService<IWorldPositionningService>();
+		Diagnostics.Assert(this.positioningService != null);
+		this.TurnUntilNextUnitInGarrison = new Dictionary<Village, int>();
+		AIMinorEmpireDefConDefinition threatLevel = this.aiEntityMinorEmpire.GetThreatLevel();
+		for (int i = 0; i < this.barbarianCouncil.Villages.Count; i++)
+		{
+			Village key = this.barbarianCouncil.Villages[i];
+			this.TurnUntilNextUnitInGarrison[key] = this.personalityAIHelper.GetValue<int>(this.MinorEmpire, "AIMinorEmpireDefConDefinition/GarrisonGrowthCooldown", threatLevel.GarrisonGrowthCooldown);
+		}
+		// Unsubscribed in Release; the handler filters out villages of other minor empires.
+		this.barbarianCouncil.OnVillageDissent += this.BarbarianCouncil_OnVillageDissent;
+		yield break;
+	}
+
+	public override bool IsActive()
+	{
+		return this.AIEntity.AIPlayer.AIState == AIPlayer.PlayerState.EmpireControlledByAI;
+	}
+
+	public override void Release()
+	{
+		base.Release();
+		if (this.barbarianCouncil != null)
+		{
+			this.barbarianCouncil.OnVillageDissent -= this.BarbarianCouncil_OnVillageDissent;
+			this.barbarianCouncil = null;
+		}
+		this.departmentOfDefense = null;
+		this.aiEntityMinorEmpire = null;
+		this.armyCreatingVillages.Clear();
+		this.garrisonCreatingVillages.Clear();
+		this.TurnUntilNextUnitInGarrison.Clear();
+	}
+
+	/// <summary>
+	/// Plans this turn's spawns: counts down the army cooldown and picks villages whose garrison
+	/// cooldown has expired. Spawning itself happens in ExecuteNeeds.
+	/// </summary>
+	protected override void CreateLocalNeeds(StaticString context, StaticString pass)
+	{
+		base.CreateLocalNeeds(context, pass);
+		if (this.departmentOfDefense.UnitDesignDatabase.UserDefinedUnitDesigns.Count == 0)
+		{
+			AILayer.LogWarning("[AI][Minor Empire] " + this.MinorEmpire.Name + " : Not unit design available");
+			return;
+		}
+		if (!this.barbarianCouncil.IsAnyVillageActive)
+		{
+			return;
+		}
+		AIMinorEmpireDefConDefinition threatLevel = this.aiEntityMinorEmpire.GetThreatLevel();
+		AIMinorEmpireDeploymentStep deploymentStep = this.aiEntityMinorEmpire.GetDeploymentStep();
+		bool value = this.personalityAIHelper.GetValue<bool>(this.MinorEmpire, "DeploymentStepDefinition/ArmySpawnAllowed", deploymentStep.ArmySpawnAllowed);
+		// A zero-gravity threat level or a deployment step that forbids spawning freezes the army
+		// countdown, since the early return happens before the decrement.
+		if (threatLevel.Gravity == 0 || !value)
+		{
+			return;
+		}
+		this.TurnUntilNextArmy--;
+		if (this.TurnUntilNextArmy == 0)
+		{
+			// Example: 5 villages, 1 destroyed, MaxArmyPerVillage 0.5, 1 existing army gives num =
+			// 2 and num2 = 1, so one more army is planned, still capped by maxArmySpawnedPerTurn.
+			int count = this.barbarianCouncil.Villages.Count - this.barbarianCouncil.NumberOfDestroyedVillages();
+			int num = (int)((float)count * deploymentStep.MaxArmyPerVillage);
+			int count2 = this.departmentOfDefense.Armies.Count;
+			int num2 = num - count2;
+			// num2 goes negative when armies already exceed the cap; the next line only caps from
+			// above, so the planned count can drop below zero and ExecuteNeeds then spawns
+			// nothing.
+			this.numberArmiesToCreateThisTurn += Math.Min(count, num2);
+			this.numberArmiesToCreateThisTurn = Math.Min(this.numberArmiesToCreateThisTurn, this.maxArmySpawnedPerTurn);
+			this.TurnUntilNextArmy = this.personalityAIHelper.GetValue<int>(this.MinorEmpire, "AIMinorEmpireDefConDefinition/ArmyProductionCooldown", threatLevel.ArmyProductionCooldown);
+		}
+		int num3 = this.personalityAIHelper.GetValue<int>(this.MinorEmpire, "AIMinorEmpireDefConDefinition/GarrisonGrowthCooldown", threatLevel.GarrisonGrowthCooldown);
+		foreach (Village village in this.barbarianCouncil.Villages)
+		{
+			if (!village.HasBeenPacified)
+			{
+				// Every village must have a dictionary entry, otherwise the indexer throws;
+				// entries come from Initialize or ReadXml.
+				if (this.TurnUntilNextUnitInGarrison[village] <= 0)
+				{
+					// A full garrison keeps its cooldown at zero, so a unit is queued on the first
+					// turn a slot opens.
+					if (village.StandardUnits.Count < village.MaximumNumberOfUnitsInGarrison)
+					{
+						this.garrisonCreatingVillages.Add(village);
+						this.TurnUntilNextUnitInGarrison[village] = num3;
+					}
+				}
+				else
+				{
+					// Clamps a cooldown left over from a slower threat level so a rise in threat
+					// takes effect at once.
+					if (this.TurnUntilNextUnitInGarrison[village] > num3)
+					{
+						this.TurnUntilNextUnitInGarrison[village] = num3;
+					}
+                    this.TurnUntilNextUnitInGarrison[village]--;
+				}
+			}
+		}
+	}
+
+	protected override void ExecuteNeeds(StaticString context, StaticString pass)
+	{
+		base.ExecuteNeeds(context, pass);
+		ISynchronousJobRepositoryAIHelper service = AIScheduler.Services.GetService<ISynchronousJobRepositoryAIHelper>();
+		if (!this.barbarianCouncil.IsAnyVillageActive)
+		{
+			return;
+		}
+		if (this.numberArmiesToCreateThisTurn > 0)
+		{
+			Diagnostics.Assert(this.armyCreatingVillages != null);
+			this.armyCreatingVillages.Clear();
+			for (int i = 0; i < this.barbarianCouncil.Villages.Count; i++)
+			{
+				Village village = this.barbarianCouncil.Villages[i];
+				if (village.HasBeenConverted || village.HasBeenPacified)
+				{
+					continue;
+				}
+				this.armyCreatingVillages.Add(village);
+			}
+			IRandomNumberGeneratorAIHelper service2 = AIScheduler.Services.GetService<IRandomNumberGeneratorAIHelper>();
+			Diagnostics.Assert(service2 != null);
+			// Drops random villages until one remains per planned army; if fewer eligible villages
+			// exist, all of them spawn.
+			while (this.armyCreatingVillages.Count > this.numberArmiesToCreateThisTurn)
+			{
+				this.armyCreatingVillages.RemoveAt(service2.Range(0, this.armyCreatingVillages.Count));
+			}
+			service.RegisterSynchronousJob(new SynchronousJob(this.SynchronousJob_CreateRoamingArmies));
+		}
+		if (this.garrisonCreatingVillages.Count > 0)
+		{
+			service.RegisterSynchronousJob(new SynchronousJob(this.SynchronousJob_QueueElementToGarrison));
+		}
+	}
+
+	/// <summary>
+	/// Posts one spawn order per chosen village. A village without a valid position spawns nothing,
+	/// and its unspent count carries over to later turns.
+	/// </summary>
+	private SynchronousJobState SynchronousJob_CreateRoamingArmies()
+	{
+		// Holds only when enough eligible villages were found in ExecuteNeeds.
+		Diagnostics.Assert(this.armyCreatingVillages.Count == this.numberArmiesToCreateThisTurn);
+		if (this.numberArmiesToCreateThisTurn <= 0)
+		{
+			AILayer.LogWarning("We should not call this synchronous job if there is no need to create roaming armies.");
+			return SynchronousJobState.Success;
+		}
+		if (this.departmentOfDefense.UnitDesignDatabase.UserDefinedUnitDesigns.Count == 0)
+		{
+			AILayer.LogError("No design.");
+			return SynchronousJobState.Failure;
+		}
+		// Each army has the smaller of the threat level's size and the deployment step's cap, all
+		// using the current design.
+		int num = Math.Min(this.aiEntityMinorEmpire.GetThreatLevel().RoamingArmySize, this.aiEntityMinorEmpire.GetDeploymentStep().MaxRoamingArmySize);
+		StaticString staticString = this.barbarianCouncil.GetUpToDateDesignName();
+		StaticString[] array = new StaticString[num];
+		for (int i = 0; i < num; i++)
+		{
+			array[i] = staticString;
+		}
+		int currentUnitLevel = this.barbarianCouncil.GetCurrentUnitLevel();
+		for (int j = 0; j < this.armyCreatingVillages.Count; j++)
+		{
+			WorldPosition randomValidArmyPosition = this.barbarianCouncil.GetRandomValidArmyPosition(this.armyCreatingVillages[j]);
+			if (randomValidArmyPosition.IsValid)
+			{
+				OrderSpawnArmy order = new OrderSpawnArmy(this.MinorEmpire.Index, randomValidArmyPosition, currentUnitLevel, false, true, true, false, array);
+				this.MinorEmpire.PlayerControllers.AI.PostOrder(order);
+				this.numberArmiesToCreateThisTurn--;
+			}
+		}
+		this.armyCreatingVillages.Clear();
+		return SynchronousJobState.Success;
+	}
+
+	private SynchronousJobState SynchronousJob_QueueElementToGarrison()
+	{
+		if (this.departmentOfDefense.UnitDesignDatabase.UserDefinedUnitDesigns.Count == 0)
+		{
+			AILayer.LogError("No design.");
+			return SynchronousJobState.Failure;
+		}
+		StaticString staticString = this.barbarianCouncil.GetUpToDateDesignName();
+		int currentUnitLevel = this.barbarianCouncil.GetCurrentUnitLevel();
+		foreach (Village garrison in this.garrisonCreatingVillages)
+		{
+			// Each queued village gets one unit per pass; garrisonCreatingVillages is cleared
+			// afterwards so none is queued twice.
+			Cyrotor.Unity.Game.Orders.Order order = new OrderSpawnUnit(this.MinorEmpire.Index, currentUnitLevel, false, staticString, garrison.GUID, false);
+			this.AIEntity.Empire.PlayerControllers.AI.PostOrder(order);
+		}
+		this.garrisonCreatingVillages.Clear();
+		return SynchronousJobState.Success;
+	}
+
+	/// <summary>
+	/// An army spawns right away when one of this empire's villages revolts, independent of the
+	/// army cooldown and turn cap.
+	/// </summary>
+	private void BarbarianCouncil_OnVillageDissent(object sender, VillageDissentEventArgs villageDissentEventArgs)
+	{
+		if (villageDissentEventArgs.Village == null || villageDissentEventArgs.Village.MinorEmpire != this.MinorEmpire)
+		{
+			return;
+		}
+		int num = Math.Min(this.aiEntityMinorEmpire.GetThreatLevel().RoamingArmySize, this.aiEntityMinorEmpire.GetDeploymentStep().MaxRoamingArmySize);
+		StaticString upToDateDesignName = this.barbarianCouncil.GetUpToDateDesignName();
+		// Without a current design no army can be built, so the revolt spawns nothing.
+		if (StaticString.IsNullOrEmpty(upToDateDesignName))
+		{
+			return;
+		}
+		StaticString[] array = new StaticString[num];
+		for (int i = 0; i < num; i++)
+		{
+			array[i] = upToDateDesignName;
+		}
+		int currentUnitLevel = this.barbarianCouncil.GetCurrentUnitLevel();
+		WorldPosition randomValidArmyPosition = this.barbarianCouncil.GetRandomValidArmyPosition(villageDissentEventArgs.Village);
+		if (!randomValidArmyPosition.IsValid)
+		{
+			return;
+		}
+		OrderSpawnArmy order = new OrderSpawnArmy(this.MinorEmpire.Index, randomValidArmyPosition, currentUnitLevel, false, true, true, false, array);
+		this.MinorEmpire.PlayerControllers.AI.PostOrder(order);
+	}
+}

@@ -1,0 +1,353 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Cyrotor;
+using Cyrotor.Extensions;
+using Cyrotor.Math;
+
+/// <summary>
+/// Launches visual projectiles from this unit or pawn toward a target unit and reports hits through
+/// alteration events.
+/// </summary>
+public class Alteration_Projectile : Alteration
+{
+    private readonly StaticString name = new StaticString("Alteration_Projectile");
+
+    private WorldBattleUnit sourceBattleUnit;
+
+    private WorldBattleUnit targetBattleUnit;
+
+    private BattleActionData_Projectile projectileData;
+
+    private WorldBattlePawn targetBattlePawn;
+
+    private WorldBattlePawn sourceBattlePawn;
+
+    /// <summary>
+    /// Projectiles still in flight. Each is removed on its hit or force-destroyed with this
+    /// alteration.
+    /// </summary>
+    private List<WorldBattleProjectile> runningProjectiles;
+
+    /// <summary>
+    /// True when the shot runs between unit barycenters rather than between individual pawn bones.
+    /// </summary>
+    private bool bindedOnUnits;
+    
+    public override StaticString Name
+    {
+        get
+        {
+            return this.name;
+        }
+    }
+
+    public WorldBattleUnit WorldBattleUnit { get; private set; }
+
+    public WorldBattlePawn WorldBattlePawn { get; private set; }
+    
+    public override void OnAlterationAdded()
+    {
+        base.OnAlterationAdded();
+        // On a pawn, the owning unit is the parent object's WorldBattleUnit. This assumes the pawn
+        // has a parent.
+        this.WorldBattlePawn = base.gameObject.GetComponent<WorldBattlePawn>();
+        if (this.WorldBattlePawn != null)
+        {
+            this.WorldBattleUnit = base.gameObject.transform.parent.GetComponent<WorldBattleUnit>();
+        }
+        else
+        {
+            this.WorldBattleUnit = base.gameObject.GetComponent<WorldBattleUnit>();
+        }
+        Diagnostics.Assert(this.WorldBattleUnit != null);
+        this.runningProjectiles = new List<WorldBattleProjectile>();
+    }
+
+    public override Alteration.Response HandleEvent(StaticString eventName, params object[] parameters)
+    {
+        if (eventName == Alteration.Events.LaunchProjectile)
+        {
+            this.sourceBattleUnit = null;
+            this.targetBattleUnit = null;
+            this.sourceBattlePawn = null;
+            this.targetBattlePawn = null;
+            // Expected parameters: source (WorldBattlePawn or WorldBattleUnit), target
+            // WorldBattleUnit, BattleActionData_Projectile. Fewer than three parameters launch
+            // nothing.
+            if (parameters.Length >= 3)
+            {
+                if (parameters[0] is WorldBattlePawn)
+                {
+                    this.bindedOnUnits = false;
+                    this.sourceBattlePawn = (parameters[0] as WorldBattlePawn);
+                }
+                else if (parameters[0] is WorldBattleUnit)
+                {
+                    this.sourceBattleUnit = (parameters[0] as WorldBattleUnit);
+                    this.bindedOnUnits = true;
+                }
+                if (parameters[1] is WorldBattleUnit)
+                {
+                    this.targetBattleUnit = (parameters[1] as WorldBattleUnit);
+                }
+                // The data is not reset above, so a third parameter of another type reuses the
+                // data from the previous launch.
+                if (parameters[2] is BattleActionData_Projectile)
+                {
+                    this.projectileData = (parameters[2] as BattleActionData_Projectile);
+                }
+                Diagnostics.Assert(this.targetBattleUnit != null);
+                Diagnostics.Assert(this.projectileData != null);
+                // Pawn-bound shots pick a random living target pawn before launching.
+                if (!this.bindedOnUnits)
+                {
+                    this.ComputeSourceAndTargetPawns();
+                }
+                this.LaunchProjectile();
+            }
+        }
+        return Alteration.Response.Pass;
+    }
+
+    /// <summary>
+    /// Unsubscribes before forcing destruction, so no hit callback reaches this destroyed
+    /// alteration.
+    /// </summary>
+    protected override void OnDestroy()
+    {
+        for (int i = 0; i < this.runningProjectiles.Count; i++)
+        {
+            this.runningProjectiles[i].ProjectileHit -= new EventHandler(this.WorldBattleProjectile_ProjectileHit);
+            this.runningProjectiles[i].ForceDestruction();
+        }
+        this.runningProjectiles.Clear();
+        base.OnDestroy();
+    }
+
+    private void LaunchProjectile()
+    {
+        WorldBattleUnit worldBattleUnit = this.sourceBattleUnit;
+        WorldBattleUnit worldBattleUnit2 = this.targetBattleUnit;
+        WorldBattlePawn worldBattlePawn = this.sourceBattlePawn;
+        WorldBattlePawn worldBattlePawn2 = this.targetBattlePawn;
+        BattleActionData_Projectile battleActionData_Projectile = this.projectileData;
+        if (battleActionData_Projectile == null || worldBattleUnit2 == null)
+        {
+            return;
+        }
+
+        Transform startingTransform;
+        if (!this.bindedOnUnits && worldBattlePawn != null)
+        {
+            // The origin bone is searched by name. If it is missing, the pawn's own transform is
+            // used.
+            startingTransform = worldBattlePawn.transform.Search(battleActionData_Projectile.OriginBoneName);
+            if (startingTransform == null)
+            {
+                startingTransform = worldBattlePawn.transform;
+            }
+        }
+        else
+        {
+            startingTransform = worldBattleUnit.PawnBarycenterDummy.transform;
+        }
+        // The offset is expressed in the start transform's local frame and is rotated with it.
+        Vector3 position = startingTransform.position + startingTransform.rotation * battleActionData_Projectile.LocalOriginOffset;
+
+        Transform targetTransform = worldBattleUnit2.PawnBarycenterDummy.transform;
+        if (!this.bindedOnUnits && worldBattlePawn2 != null)
+        {
+            targetTransform = worldBattlePawn2.transform.Search(battleActionData_Projectile.TargetBoneName);
+            if (targetTransform == null)
+            {
+                targetTransform = worldBattlePawn2.transform;
+            }
+        }
+        Vector3 vector = targetTransform.position + targetTransform.rotation * battleActionData_Projectile.LocalTargetOffset;
+        // Up to 0.2 units of random jitter so several shots at the same target do not land on one
+        // point.
+        vector += UnityEngine.Random.insideUnitSphere * 0.2f;
+        BezierPathDetailed bezierPathDetailed = this.BuildProjectileMotionSpline(position, vector, battleActionData_Projectile);
+        UnityEngine.Object original = Resources.Load(battleActionData_Projectile.AssetPath);
+        if (original != null)
+        {
+            GameObject gameObject = UnityEngine.Object.Instantiate(original) as GameObject;
+            if (gameObject != null)
+            {
+                gameObject.transform.position = position;
+                // The projectile points along the first arc of the path. It falls back to the
+                // source orientation when there is no path.
+                Quaternion rotation = startingTransform.rotation;
+                if (bezierPathDetailed != null)
+                {
+                    BezierPathDetailed.ArcData arcByIndex = bezierPathDetailed.GetArcByIndex(0);
+                    if (arcByIndex != null)
+                    {
+                        rotation = arcByIndex.Rotation;
+                    }
+                }
+                gameObject.transform.rotation = rotation;
+                WorldBattleProjectile worldBattleProjectile = gameObject.GetComponent<WorldBattleProjectile>();
+                if (worldBattleProjectile == null)
+                {
+                    worldBattleProjectile = gameObject.AddComponent<WorldBattleProjectile>();
+                }
+                if (worldBattleProjectile != null)
+                {
+                    // Flight speed follows the animation speed scale, so sped-up battles also
+                    // speed up projectiles.
+                    float animatorScale = 1f;
+                    if (this.WorldBattlePawn != null)
+                    {
+                        animatorScale = this.WorldBattlePawn.AnimatorSpeedScale;
+                    }
+                    else if (this.WorldBattleUnit != null)
+                    {
+                        animatorScale = this.WorldBattleUnit.SpeedScaleFactor;
+                    }
+                    // Speed is scaled here and the scale is also passed on. A speed of 10 at scale
+                    // 2 gives 20.
+                    worldBattleProjectile.Init(bezierPathDetailed, battleActionData_Projectile.Speed * animatorScale, this.projectileData.ProgressionRatioBeforeFadeOut, animatorScale);
+                    worldBattleProjectile.ProjectileHit += new EventHandler(this.WorldBattleProjectile_ProjectileHit);
+                    if (this.WorldBattlePawn != null)
+                    {
+                        // Lets the pawn react to its own shot.
+                        this.WorldBattlePawn.LaunchProjectile();
+                    }
+                    this.runningProjectiles.Add(worldBattleProjectile);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Picks a random living pawn on each side, with each living pawn equally likely. When a side
+    /// has none, that pawn stays null and the unit barycenter is used.
+    /// </summary>
+    private void ComputeSourceAndTargetPawns()
+    {
+        if (this.sourceBattlePawn == null && this.sourceBattleUnit != null)
+        {
+            List<WorldBattlePawn> list = new List<WorldBattlePawn>(this.sourceBattleUnit.WorldPawns.Length);
+            for (int i = 0; i < this.sourceBattleUnit.WorldPawns.Length; i++)
+            {
+                if (this.sourceBattleUnit.WorldPawns[i].IsAlive)
+                {
+                    list.Add(this.sourceBattleUnit.WorldPawns[i]);
+                }
+            }
+            if (list.Count > 0)
+            {
+                int index = UnityEngine.Random.Range(0, list.Count);
+                this.sourceBattlePawn = list[index];
+            }
+        }
+        List<WorldBattlePawn> list2 = new List<WorldBattlePawn>(this.targetBattleUnit.WorldPawns.Length);
+        for (int j = 0; j < this.targetBattleUnit.WorldPawns.Length; j++)
+        {
+            if (this.targetBattleUnit.WorldPawns[j].IsAlive)
+            {
+                list2.Add(this.targetBattleUnit.WorldPawns[j]);
+            }
+        }
+        if (list2.Count > 0)
+        {
+            int index2 = UnityEngine.Random.Range(0, list2.Count);
+            this.targetBattlePawn = list2[index2];
+        }
+    }
+
+    /// <summary>
+    /// A linear trajectory is a straight two-point path. Any other type gives a three-point arc
+    /// whose middle point sits above the midpoint.
+    /// </summary>
+    private BezierPathDetailed BuildProjectileMotionSpline(Vector3 startingPosition, Vector3 targetPosition, BattleActionData_Projectile projectileData)
+    {
+        Vector3[] array = null;
+        float angle = projectileData.Angle;
+        if (projectileData.Trajectory == TrajectoryType.Linear)
+        {
+            array = new Vector3[]
+            {
+                startingPosition,
+                targetPosition
+            };
+        }
+        else
+        {
+            array = new Vector3[3];
+            Vector3 vector = targetPosition - startingPosition;
+            float magnitude = vector.magnitude;
+            // Converts degrees to radians.
+            float num = angle * 0.0174532924f;
+            // Arc height is tan(angle) times half the distance. At 45 degrees over 10 units the
+            // control point is 5 units above the midpoint.
+            float num2 = Mathf.Tan(num) * magnitude * 0.5f;
+            Vector3 voverride = startingPosition + Vector3.up * num2 + vector * 0.5f;
+            array[0] = startingPosition;
+            array[1] = voverride;
+            array[2] = targetPosition;
+        }
+        Diagnostics.Assert(array != null);
+        // Path built with fixed 0.05 resolution, plus speed reduction and accel/brake distances
+        // from the data.
+        BezierPathDetailed bezierPathDetailed = new BezierPathDetailed(array, 0.05f, 0f, projectileData.SpeedReductionFactorMax, projectileData.AccelerationDistance, projectileData.BrakingDistance);
+        bezierPathDetailed.BuildCurve();
+        // Start and target points must differ, or the curve has zero length.
+        Diagnostics.Assert(bezierPathDetailed.CurveLength > 0.0001f);
+        return bezierPathDetailed;
+    }
+
+    private void WorldBattleProjectile_ProjectileHit(object sender, EventArgs e)
+    {
+        WorldBattleProjectile worldBattleProjectile = sender as WorldBattleProjectile;
+        if (worldBattleProjectile == null)
+        {
+            return;
+        }
+        if (this.WorldBattlePawn != null)
+        {
+            this.WorldBattlePawn.OnProjectileHit(worldBattleProjectile);
+            // The hit event goes to the shooter's controller first, the pawn's if there is one,
+            // otherwise the unit's.
+            this.WorldBattlePawn.AlterationController.NotifyEvent(Alteration.Events.ProjectileHit, new object[]
+            {
+                projectileData
+            });
+        }
+        else
+        {
+            this.WorldBattleUnit.AlterationController.NotifyEvent(Alteration.Events.ProjectileHit, new object[]
+            {
+                projectileData
+            });
+        }
+
+        // The impact effect plays at the projectile's position at the time of the hit, on the
+        // chosen target pawn or else the target unit.
+        if (!string.IsNullOrEmpty(projectileData.ImpactFxName))
+        {
+            if (targetBattlePawn != null)
+            {
+                targetBattlePawn.AlterationController.NotifyEvent(Alteration.Events.AlterationDefaultFxAbsolutePos, new object[]
+                {
+                    projectileData.ImpactFxName,
+                    worldBattleProjectile.transform.position
+                });
+            }
+            else
+            {
+                targetBattleUnit.AlterationController.NotifyEvent(Alteration.Events.AlterationDefaultFxAbsolutePos, new object[]
+                {
+                    projectileData.ImpactFxName,
+                    worldBattleProjectile.transform.position
+                });
+            }
+        }
+        // Each projectile reports only once: it is dropped from tracking and unsubscribed after
+        // its hit.
+        this.runningProjectiles.Remove(worldBattleProjectile);
+        worldBattleProjectile.ProjectileHit -= new EventHandler(this.WorldBattleProjectile_ProjectileHit);
+    }
+}

@@ -1,0 +1,347 @@
+using System.Collections.Generic;
+using System.Linq;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Localization;
+using Cyrotor.Unity.View;
+using UnityEngine;
+
+/// <summary>
+/// Cursor that draws an arrow from the army to the hovered tile and, on left click, teleports the
+/// army there if the action allows that tile.
+/// </summary>
+public class ArmyActionTeleportInRangeWorldCursor : ArmyActionWorldCursor, IWorldPlacementCursorWithCaption
+{
+	protected List<GameObject> gameObjects = new List<GameObject>();
+
+	/// <summary>
+	/// targets and failureFlags are never filled here, because CreateHighlights and
+	/// DestroyHighlights are empty.
+	/// </summary>
+	protected WorldArea targets = new WorldArea();
+
+	protected List<StaticString> failureFlags = new List<StaticString>();
+
+	public ArmyActionTeleportInRangeWorldCursor()
+	{
+		base.IsStatic = true;
+		base.IsAbleToBackOnLeftClick = false;
+		base.AllowSelection = false;
+		base.LayerMask = (1 << LayerMask.NameToLayer(TransferUnitWorldPlacementCursor.LayerName));
+	}
+
+	private static readonly string TeleportCursorOriginMapping = "TeleportInRangeCursor.Origin";
+
+	private static readonly string TeleportCursorDestinationMapping = "TeleportInRangeCursor.Destination";
+
+	string IWorldPlacementCursorWithCaption.CaptionText
+	{
+		get
+		{
+			return "%ArmyTeleportInRangeCursorCaption";
+		}
+	}
+
+	[Ancillary]
+	protected IGameEntityRepositoryService GameEntityRepositoryService { get; private set; }
+
+	[Ancillary]
+	protected IPathfindingService PathfindingService { get; private set; }
+
+	[Ancillary]
+	protected IPlayerControllerRepositoryService PlayerControllerRepositoryService { get; private set; }
+
+	[Ancillary]
+	protected IWorldEntityMappingService WorldEntityMappingService { get; private set; }
+
+	[Ancillary]
+	protected IWorldPositionningService WorldPositionningService { get; private set; }
+
+	private GameObject DestinationCursor { get; set; }
+
+	private PathfindingContext PathfindingContext { get; set; }
+
+	private GameObject SourceCursor { get; set; }
+
+	private WorldPosition SourcePosition { get; set; }
+
+	protected virtual void CreateHighlights()
+	{
+	}
+
+	protected virtual void DestroyHighlights()
+	{
+	}
+
+	protected override void GameChange(IGame game)
+	{
+		base.GameChange(game);
+		if (game != null)
+		{
+			this.WorldEntityMappingService = GameService.Game.Services.GetService<IWorldEntityMappingService>();
+			this.WorldPositionningService = GameService.Game.Services.GetService<IWorldPositionningService>();
+			this.PlayerControllerRepositoryService = GameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+			this.PathfindingService = GameService.Game.Services.GetService<IPathfindingService>();
+			this.GameEntityRepositoryService = GameService.Game.Services.GetService<IGameEntityRepositoryService>();
+		}
+		else
+		{
+			this.DestroyHighlights();
+			this.WorldEntityMappingService = null;
+			this.WorldPositionningService = null;
+			this.PathfindingService = null;
+			this.PlayerControllerRepositoryService = null;
+			this.GameEntityRepositoryService = null;
+			this.Army = null;
+			this.ArmyAction = null;
+		}
+	}
+
+	protected override void OnCursorActivate(params object[] parameters)
+	{
+		base.OnCursorActivate(parameters);
+		if (parameters != null)
+		{
+			// Only an ArmyAction_TeleportInRange is accepted, which the cast in CanTeleportTo
+			// depends on.
+			this.ArmyAction = ((from iterator in parameters
+				where iterator is ArmyAction_TeleportInRange
+				select iterator)).FirstOrDefault<object>() as ArmyAction;
+		}
+		// The pathfinding context is made before the null-action check and reads this.Army, so
+		// Army has to be set by the base activation. The context is released in
+		// OnCursorDeactivate.
+		this.PathfindingContext = this.Army.GenerateContext();
+		if (this.ArmyAction == null)
+		{
+			this.Back();
+			return;
+		}
+		this.SourcePosition = this.Army.WorldPosition;
+		this.CreateHighlights();
+		if (this.SourceCursor == null)
+		{
+			GameObject gameObject = this.WorldEntityMappingService.Instantiate(null, ArmyActionTeleportInRangeWorldCursor.TeleportCursorOriginMapping, null);
+			if (gameObject != null)
+			{
+				this.SourceCursor = gameObject;
+			}
+		}
+		if (this.SourceCursor != null)
+		{
+			WorldPatch worldPatch = this.GlobalPositionningService.GetWorldPatch(this.SourcePosition);
+			// The arrow is parented to the patch's parent instead of the patch itself, so it can
+			// stretch to tiles in other patches.
+			this.SourceCursor.transform.parent = worldPatch.RootedTransform.parent.transform;
+			this.SourceCursor.transform.localPosition = Vector3.zero;
+			this.SourceCursor.transform.localRotation = Quaternion.identity;
+			Vector3 vector = this.GlobalPositionningService.Get3DPosition(this.SourcePosition);
+			this.SourceCursor.transform.position = vector;
+			BattleArrowRenderer battleArrowRenderer = this.SourceCursor.GetComponent<BattleArrowRenderer>();
+			if (battleArrowRenderer != null)
+			{
+				battleArrowRenderer.StartPos = vector;
+				// The arrow takes the empire's RGB color but keeps the prefab's own alpha; the end
+				// color uses StartColor's alpha too.
+				battleArrowRenderer.StartColor = new Color(this.Army.Empire.Color.r, this.Army.Empire.Color.g, this.Army.Empire.Color.b, battleArrowRenderer.StartColor.a);
+				battleArrowRenderer.EndColor = new Color(this.Army.Empire.Color.r, this.Army.Empire.Color.g, this.Army.Empire.Color.b, battleArrowRenderer.StartColor.a);
+				// The arrow starts hidden and shows only once a reachable tile is hovered.
+				battleArrowRenderer.Hide = true;
+				battleArrowRenderer.AutoDeactivateGameObjectAtEndOfAnimation = true;
+			}
+			else
+			{
+				Diagnostics.LogError("In prefab {0} you should have a component of type {1}", new object[]
+				{
+					this.SourceCursor.name,
+					"BattleArrowRenderer"
+				});
+			}
+		}
+		else
+		{
+			Diagnostics.LogError("No prefab found for mapping {0}", new object[]
+			{
+				ArmyActionTeleportInRangeWorldCursor.TeleportCursorOriginMapping
+			});
+		}
+		if (this.DestinationCursor == null)
+		{
+			GameObject gameObject2 = this.WorldEntityMappingService.Instantiate(null, ArmyActionTeleportInRangeWorldCursor.TeleportCursorDestinationMapping, null);
+			if (gameObject2 != null)
+			{
+				this.DestinationCursor = gameObject2;
+				this.DestinationCursor.SetActive(false);
+			}
+		}
+		// Subscribed on every activation and removed in OnCursorDeactivate; activating twice
+		// without a deactivation in between would add a second handler.
+		this.WorldCursor.HighlightedWorldPositionChange += this.WorldCursor_HighlightedWorldPositionChange;
+	}
+
+	protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	{
+		base.OnCursorClick(mouseButton, cursorTargets);
+		switch (mouseButton)
+		{
+		case MouseButton.Left:
+			if (this.WorldCursor.HighlightedWorldPosition.IsValid)
+			{
+				// Range is checked again at click time, because the hovered tile may have changed
+				// after the last hover event. An out-of-range click still closes the cursor.
+				bool flag = this.CanTeleportTo(this.WorldCursor.HighlightedWorldPosition);
+				if (flag && this.PlayerControllerRepositoryService != null)
+				{
+					Ticket ticket;
+					this.ArmyAction.Execute(this.Army, this.PlayerControllerRepositoryService.ActivePlayerController, out ticket, null, new object[]
+					{
+						this.WorldCursor.HighlightedWorldPosition
+					});
+				}
+				this.Back();
+			}
+			else if (this.IsAbleToBackOnLeftClick)
+			{
+				this.Back();
+			}
+			break;
+		}
+	}
+
+	protected override void OnCursorDeactivate()
+	{
+		this.DestroyHighlights();
+		if (this.SourceCursor != null)
+		{
+			BattleArrowRenderer battleArrowRenderer = this.SourceCursor.GetComponent<BattleArrowRenderer>();
+			if (battleArrowRenderer != null)
+			{
+				battleArrowRenderer.Hide = true;
+			}
+		}
+		if (this.DestinationCursor != null)
+		{
+			// The destination marker is detached so it does not stay under a world patch while the
+			// cursor is inactive.
+			this.DestinationCursor.transform.parent = null;
+			this.DestinationCursor.SetActive(false);
+		}
+		this.PathfindingContext = null;
+		this.WorldCursor.HighlightedWorldPositionChange -= this.WorldCursor_HighlightedWorldPositionChange;
+		base.OnCursorDeactivate();
+	}
+
+	protected virtual void ResetHightlights()
+	{
+		this.DestroyHighlights();
+		this.CreateHighlights();
+	}
+
+	protected override void WorldViewTechniqueChange(WorldViewTechnique technique)
+	{
+		base.WorldViewTechniqueChange(technique);
+		if (technique != null)
+		{
+			this.WorldEntityMappingService = technique.GetService<IWorldEntityMappingService>();
+		}
+		else
+		{
+			this.WorldEntityMappingService = null;
+		}
+	}
+
+	/// <summary>
+	/// On every hover change: if the tile cannot be reached, hide the arrow and stop the
+	/// destination particles. Otherwise draw the arrow from the source to the tile and move the
+	/// destination marker there.
+	/// </summary>
+	private void WorldCursor_HighlightedWorldPositionChange(object sender, HighlightedWorldPositionChangeEventArgs e)
+	{
+		bool flag = this.CanTeleportTo(this.WorldCursor.HighlightedWorldPosition);
+		if (!flag)
+		{
+			// SourceCursor is used here without a null check, unlike the code further down.
+			BattleArrowRenderer battleArrowRenderer = this.SourceCursor.GetComponent<BattleArrowRenderer>();
+			if (battleArrowRenderer != null)
+			{
+				battleArrowRenderer.Hide = true;
+			}
+			if (this.DestinationCursor != null)
+			{
+				ParticleSystem[] componentsInChildren = this.DestinationCursor.GetComponentsInChildren<ParticleSystem>();
+				int i = 0;
+				int num = componentsInChildren.Length;
+				while (i < num)
+				{
+					ParticleSystem particleSystem = componentsInChildren[i];
+					ParticleSystem.EmissionModule emission = particleSystem.emission;
+					emission.enabled = false;
+					i++;
+				}
+			}
+			return;
+		}
+		if (this.SourceCursor != null)
+		{
+			// Both ends are taken from world positions, not from transforms, so the arrow matches
+			// the heights of the tiles.
+			Vector3 vector = this.GlobalPositionningService.Get3DPosition(this.SourcePosition);
+			Vector3 vector2 = this.GlobalPositionningService.Get3DPosition(this.WorldCursor.HighlightedWorldPosition);
+			BattleArrowRenderer battleArrowRenderer2 = this.SourceCursor.GetComponent<BattleArrowRenderer>();
+			if (battleArrowRenderer2 != null)
+			{
+				battleArrowRenderer2.StartPos = vector;
+				battleArrowRenderer2.EndPos = vector2;
+				if (battleArrowRenderer2.Hide)
+				{
+					battleArrowRenderer2.Hide = false;
+				}
+			}
+			this.SourceCursor.transform.position = vector;
+			this.SourceCursor.SetActive(true);
+			Vector3 normalized = (vector2 - vector).normalized;
+			this.SourceCursor.transform.forward = normalized;
+		}
+		if (this.DestinationCursor != null)
+		{
+			WorldPatch worldPatch = this.GlobalPositionningService.GetWorldPatch(this.WorldCursor.HighlightedWorldPosition);
+			if (worldPatch != null)
+			{
+				this.DestinationCursor.SetActive(true);
+				ParticleSystem[] componentsInChildren2 = this.DestinationCursor.GetComponentsInChildren<ParticleSystem>();
+				int j = 0;
+				int num2 = componentsInChildren2.Length;
+				while (j < num2)
+				{
+					ParticleSystem particleSystem2 = componentsInChildren2[j];
+					ParticleSystem.EmissionModule emission2 = particleSystem2.emission;
+					emission2.enabled = false;
+					j++;
+				}
+				this.DestinationCursor.transform.parent = worldPatch.RootedTransform;
+				this.DestinationCursor.transform.localPosition = Vector3.zero;
+				this.DestinationCursor.transform.localRotation = Quaternion.identity;
+				Vector3 position = this.GlobalPositionningService.Get3DPosition(this.WorldCursor.HighlightedWorldPosition);
+				this.DestinationCursor.transform.position = position;
+			}
+		}
+	}
+
+	/// <summary>
+	/// Returns false for an invalid tile or when no army or action is set; otherwise the teleport
+	/// action decides, using pathfinding and visibility.
+	/// </summary>
+	private bool CanTeleportTo(WorldPosition worldPosition)
+	{
+		if (!worldPosition.IsValid)
+		{
+			return false;
+		}
+		if (this.Army == null || this.ArmyAction == null)
+		{
+			return false;
+		}
+		return (this.ArmyAction as ArmyAction_TeleportInRange).CanTeleportTo(this.Army, worldPosition, this.PathfindingService, this.PathfindingContext, this.VisibilityService, this.WorldPositionningService);
+	}
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Horizontal alignment of GUI buttons.
+/// </summary>
+public enum ButtonAlignmentMode
+{
+	RIGHT,
+	CENTER
+}

@@ -1,0 +1,285 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Linq;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Simulation;
+using Cyrotor.Xml.Serialization;
+using Cyrotor;
+
+public partial class DepartmentOfDefense : Agency, IXmlSerializable, IUnitDesignDatabase
+{
+	public delegate void AvailableUnitBodyChangeEventHandler(object sender, ConstructibleElementEventArgs e);
+
+	public delegate void AvailableUnitDesignChangeEventHandler(object sender, ConstructibleElementEventArgs e);
+
+	[Flags]
+	public enum CheckRetrofitPrerequisitesResult
+	{
+		Ok,
+		GarrisonArmyIsLocked,
+		GarrisonArmyIsInEncounter,
+		GarrisonCityIsUnderSiege,
+		RegionDoesntBelongToUs,
+		WorldPositionIsNotValid
+	}
+
+	internal enum UnitDesignState
+	{
+		Available,
+		Outdated,
+		Hidden
+	}
+
+	/// <summary>
+	/// Handlers are attached on Add and detached on Remove with the same conditions, so an army
+	/// that leaves drops every subscription it gained on joining. If a condition changes between
+	/// the two, a handler can stay attached.
+	/// </summary>
+	private void OnArmiesCollectionChange(CollectionChangeAction action, Army element)
+	{
+		if (this.dvk != null)
+		{
+			this.dvk(this, new CollectionChangeEventArgs(action, element));
+		}
+		if (this.EnableDetection)
+		{
+			switch (action)
+			{
+				case CollectionChangeAction.Add:
+				{
+					element.WorldPositionChange += this.UpdateDetection_OnWorldPositionChange;
+					element.Refreshed += this.UpdateDetection_OnRefreshed;
+					break;
+				}
+				case CollectionChangeAction.Remove:
+				{
+					element.Refreshed -= this.UpdateDetection_OnRefreshed;
+					element.WorldPositionChange -= this.UpdateDetection_OnWorldPositionChange;
+					break;
+				}
+			}
+		}
+		// The harbinger check reads the first unit, so it relies on a solitary army holding at
+		// least one unit.
+		if (element.IsSolitary && element.Units.ElementAt(0).CheckUnitAbility(UnitAbility.ReadonlyHarbinger, -1))
+		{
+			switch (action)
+			{
+				case CollectionChangeAction.Add:
+				{
+					element.WorldPositionChange += this.UpdateAspirate_OnWorldPositionChange;
+					this.EventService.EventRaise += element.UpdateAspirateDescriptors_OnColonizationEventRaise;
+					break;
+				}
+				case CollectionChangeAction.Remove:
+				{
+					element.WorldPositionChange -= this.UpdateAspirate_OnWorldPositionChange;
+					this.EventService.EventRaise -= element.UpdateAspirateDescriptors_OnColonizationEventRaise;
+					break;
+				}
+			}
+		}
+		// Each content check runs on Add and on Remove, so a content's handlers come and go
+		// together with the army.
+		IDownloadableContentService downloadableContentService = Services.GetService<IDownloadableContentService>();
+		if (downloadableContentService.IsShared(DownloadableContent13.ReadOnlyName))
+		{
+			switch (action)
+			{
+				case CollectionChangeAction.Add:
+				{
+					element.WorldPositionChange += this.CollectOrbs_OnWorldPositionChange;
+					break;
+				}
+				case CollectionChangeAction.Remove:
+				{
+					element.WorldPositionChange -= this.CollectOrbs_OnWorldPositionChange;
+					break;
+				}
+			}
+		}
+		if (downloadableContentService.IsShared(DownloadableContent19.ReadOnlyName))
+		{
+			switch (action)
+			{
+				case CollectionChangeAction.Add:
+				{
+					element.WorldPositionChange += this.CheckDismantlingDevice_OnWorldPositionChange;
+					element.WorldPositionChange += this.CheckArmyOnMapBoost;
+					break;
+				}
+				case CollectionChangeAction.Remove:
+				{
+					element.WorldPositionChange -= this.CheckDismantlingDevice_OnWorldPositionChange;
+					element.WorldPositionChange -= this.CheckArmyOnMapBoost;
+					break;
+				}
+			}
+		}
+		// Subscriptions above are also made while loading, but the first-colossus announcement is
+		// skipped until loading is done.
+		if (!base.HasBeenLoaded)
+		{
+			return;
+		}
+		if (action == CollectionChangeAction.Add)
+		{
+			DepartmentOfIndustry agency = base.Empire.GetAgency<DepartmentOfIndustry>();
+			// The flag is cleared for every empire below, so only the first colossus army that is
+			// added sets off the announcement and the unlock.
+			if (agency != null && agency.NotifyFirstColossus && element.StandardUnits.Count == 1 && element.StandardUnits[0].UnitDesign.Tags.Contains(DownloadableContent9.TagColossus))
+			{
+				IGameService service = Services.GetService<IGameService>();
+				if (service != null && service.Game != null)
+				{
+					using (IEnumerator<Empire> enumerator = ((service.Game as Game).Empires as IEnumerable<Empire>).GetEnumerator())
+					{
+						while (enumerator.MoveNext())
+						{
+							Empire current = enumerator.Current;
+							DepartmentOfIndustry agency2 = current.GetAgency<DepartmentOfIndustry>();
+							if (agency2 != null)
+							{
+								agency2.NotifyFirstColossus = false;
+							}
+							// Only major empires get the prerequisite technology and the notice.
+							// Minor empires still have their flag cleared.
+							if (current is MajorEmpire)
+							{
+								DepartmentOfScience agency3 = current.GetAgency<DepartmentOfScience>();
+								if (agency3 != null)
+								{
+									agency3.UnlockTechnology("TechnologyDefinitionGuardianKillerPrerequisite", true);
+								}
+								this.EventService.Notify(new EventFirstColossusCreated(current, element.StandardUnits[0].UnitDesign.Name));
+							}
+						}
+					}
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// Lazy: nothing runs, and no cooldown is set, until the result is enumerated. The order is
+	/// armies, then cities, then spied garrisons for a major empire, or villages for a minor one.
+	/// </summary>
+	public IEnumerable<IGarrison> GetGarrisons()
+	{
+		int index;
+		for (index = 0; index < this.Armies.Count; index++)
+		{
+			if (this.Armies[index].Hero != null)
+			{
+				// Every hero met while enumerating gets its infiltration cooldown set to
+				// float.MaxValue as a side effect.
+				this.Armies[index].Hero.SetPropertyBaseValue(SimulationProperties.InfiltrationCooldown, float.MaxValue);
+			}
+			yield return this.Armies[index];
+		}
+		Empire v = base.Empire;
+		if (v is MajorEmpire)
+		{
+			DepartmentOfTheInterior interior = base.Empire.GetAgency<DepartmentOfTheInterior>();
+			if (interior != null)
+			{
+				for (index = 0; index < interior.Cities.Count; index++)
+				{
+					if (interior.Cities[index].Hero != null)
+					{
+						interior.Cities[index].Hero.SetPropertyBaseValue(SimulationProperties.InfiltrationCooldown, float.MaxValue);
+					}
+					yield return interior.Cities[index];
+				}
+			}
+			DepartmentOfIntelligence intelligenceDepartment = base.Empire.GetAgency<DepartmentOfIntelligence>();
+			if (intelligenceDepartment != null)
+			{
+				for (index = 0; index < intelligenceDepartment.SpiedGarrisons.Count; index++)
+				{
+					yield return intelligenceDepartment.SpiedGarrisons[index];
+				}
+			}
+		}
+		else if (v is MinorEmpire)
+		{
+			BarbarianCouncil barbarianCouncil = base.Empire.GetAgency<BarbarianCouncil>();
+			// Unlike the other agencies, the council is not null-checked, so a minor empire has to
+			// have one.
+			for (index = 0; index < barbarianCouncil.Villages.Count; index++)
+			{
+				yield return barbarianCouncil.Villages[index];
+			}
+		}
+	}
+
+	/// <summary>
+	/// Searches held garrisons first and returns the first match. Garrison heroes are checked
+	/// before standard units, and idle heroes only if nothing matched. Returns null if nothing
+	/// matches.
+	/// </summary>
+	public Unit GetUnitByGUID(GameEntityGUID guid)
+	{
+		// Materialising the list runs the full enumeration, including the hero cooldown side
+		// effect, even when a match comes early.
+		IGarrison[] array = this.GetGarrisons().ToArray<IGarrison>();
+		for (int index = 0; index < array.Length; index++)
+		{
+			// Empty garrisons are skipped whole, so their hero is not checked here either.
+			if (!array[index].IsEmpty)
+			{
+				if (array[index].Hero != null && array[index].Hero.GUID == guid)
+				{
+					return array[index].Hero;
+				}
+				ReadOnlyCollection<Unit> standardUnits = array[index].StandardUnits;
+				for (int index2 = 0; index2 < standardUnits.Count; index2++)
+				{
+					if (standardUnits[index2].GUID == guid)
+					{
+						return standardUnits[index2];
+					}
+				}
+			}
+		}
+		DepartmentOfEducation agency = base.Empire.GetAgency<DepartmentOfEducation>();
+		if (agency == null || agency.Heroes == null)
+		{
+			return null;
+		}
+		for (int index = 0; index < agency.Heroes.Count; index++)
+		{
+			if (agency.Heroes[index].GUID == guid)
+			{
+				return agency.Heroes[index];
+			}
+		}
+		return null;
+	}
+
+	public struct UnitDescriptor
+	{
+		public GameEntityGUID GameEntityGUID
+		{
+			get;
+			set;
+		}
+
+		public uint UnitDesignModel
+		{
+			get;
+			set;
+		}
+
+		public StaticString UnitDesignName
+		{
+			get;
+			set;
+		}
+	}
+}

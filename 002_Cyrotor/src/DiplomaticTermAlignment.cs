@@ -1,0 +1,9 @@
+/// <summary>
+/// How favourable a diplomatic term is.
+/// </summary>
+public enum DiplomaticTermAlignment
+{
+	Good,
+	Neutral,
+	Bad
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Which side shares downloadable content, if any.
+/// </summary>
+public enum DownloadableContentSharing
+{
+	None,
+	SharedByServer,
+	SharedByClient
+}

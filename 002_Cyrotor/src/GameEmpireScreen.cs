@@ -1,0 +1,824 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using Cyrotor;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Gui;
+using Cyrotor.Unity.Gui.Simulation;
+using Cyrotor.Unity.Gui.SimulationEffect;
+using Cyrotor.Unity.Localization;
+using Cyrotor.Unity.Runtime;
+using Cyrotor.Unity.Simulation;
+using UnityEngine;
+
+public class GameEmpireScreen : GuiPlayerControllerScreen
+{
+	private const float EmpireOverviewPanelBaseHeight = 212f;
+
+	private const float LavapoolStockDefaultYPos = 232f;
+
+	private const float CountersOffsetY = 22f;
+
+	private const float MinorFactionPanelBaseHeight = 360f;
+
+	private const float MinorFactionPanelModifiedHeight = 345f;
+
+	public AgeTransform EmpireOverviewPanel;
+
+	public FactionGuiDescription FactionGuiDescription;
+
+	public AgePrimitiveLabel EmpirePointsValue;
+
+	public AgePrimitiveLabel BankAccountValue;
+
+	public AgeTransform ApprovalValueGroup;
+
+	public AgeTransform ApprovalGaugeBackground;
+
+	public AgeTransform ApprovalGauge;
+
+	public AgePrimitiveLabel ApprovalGaugeValue;
+
+	public AgeTransform ApprovalStatusGroup;
+
+	public AgePrimitiveLabel ApprovalStatusValue;
+
+	public Transform MinorFactionSlotPrefab;
+
+	public AgeTransform MinorFactionsContainer;
+
+	public AgeTransform MinorFactionsTable;
+
+	public AgePrimitiveLabel NoMinorFactionLabel;
+
+	public ResourceEnumerator StrategicResourcesEnumerator;
+
+	public AgeTransform AffinityStrategicResourceGroup;
+
+	public AgePrimitiveLabel ChooseYourStratLabel;
+
+	public AgePrimitiveLabel ChoosenStratLabel;
+
+	public CadaversCounter AffinityCadaversCounter;
+
+	public ResourceEnumerator LuxuryResourcesEnumerator;
+
+	public BoosterEnumerator BoostersEnumerator;
+
+	public EmpirePlanPanel EmpirePlanPanel;
+
+	public AgeTransform NoPlanGroup;
+
+	public AgePrimitiveLabel NoPlanLabel;
+
+	public TradeRoutesIncomeEnumerator TradeRoutesIncomeEnumerator;
+
+	public AgePrimitiveLabel NoTradeRoutesLabel;
+
+	public GuiEffectMapper BonusEffectsMapper;
+
+	public SiegeDamageCounter SiegeDamageCounter;
+
+	public AgeTransform LavapoolStockContainer;
+
+	public LavapoolStockCounter LavapoolStockCounter;
+
+	private int maxAssimilableFactions;
+
+	private List<MinorFaction> availableMinorFactions;
+
+	private DepartmentOfTheInterior departmentOfTheInterior;
+
+	private DepartmentOfPlanificationAndDevelopment departmentOfPlanificationAndDevelopment;
+
+	private DepartmentOfTheTreasury departmentOfTheTreasury;
+
+	private int initialPlanTurn;
+
+	private IEndTurnService endTurnService;
+
+	private bool interactionsAllowed = true;
+
+	private AgeTransform.RefreshTableItem<Faction> setupFactionSlotDelegate;
+
+	private List<EffectDescription> effectDescriptions = new List<EffectDescription>();
+
+	private List<Faction> factionList = new List<Faction>();
+
+	private DepartmentOfTheInterior DepartmentOfTheInterior
+	{
+		get
+		{
+			return departmentOfTheInterior;
+		}
+		set
+		{
+			// Each department setter unsubscribes from the old instance before swapping, so
+			// rebinding or setting null never leaves a stale handler on a previous empire.
+			if (departmentOfTheInterior != null)
+			{
+				departmentOfTheInterior.AssimilatedFactionsCollectionChanged -= DepartmentOfTheInterior_AssimilatedFactionsCollectionChanged;
+			}
+			departmentOfTheInterior = value;
+			if (departmentOfTheInterior != null)
+			{
+				departmentOfTheInterior.AssimilatedFactionsCollectionChanged += DepartmentOfTheInterior_AssimilatedFactionsCollectionChanged;
+			}
+		}
+	}
+
+	private DepartmentOfPlanificationAndDevelopment DepartmentOfPlanificationAndDevelopment
+	{
+		get
+		{
+			return departmentOfPlanificationAndDevelopment;
+		}
+		set
+		{
+			if (departmentOfPlanificationAndDevelopment != null)
+			{
+				departmentOfPlanificationAndDevelopment.BoosterCollectionChange -= DepartmentOfPlanificationAndDevelopment_BoosterCollectionChange;
+			}
+			departmentOfPlanificationAndDevelopment = value;
+			if (departmentOfPlanificationAndDevelopment != null)
+			{
+				departmentOfPlanificationAndDevelopment.BoosterCollectionChange += DepartmentOfPlanificationAndDevelopment_BoosterCollectionChange;
+			}
+		}
+	}
+
+	private DepartmentOfTheTreasury DepartmentOfTheTreasury
+	{
+		get
+		{
+			return departmentOfTheTreasury;
+		}
+		set
+		{
+			if (departmentOfTheTreasury != null)
+			{
+				departmentOfTheTreasury.ResourcePropertyChange -= DepartmentOfTheTreasury_ResourcePropertyChange;
+			}
+			departmentOfTheTreasury = value;
+			if (departmentOfTheTreasury != null)
+			{
+				departmentOfTheTreasury.ResourcePropertyChange += DepartmentOfTheTreasury_ResourcePropertyChange;
+			}
+		}
+	}
+
+	private DepartmentOfScience DepartmentOfScience { get; set; }
+
+	private IEndTurnService EndTurnService
+	{
+		get
+		{
+			return endTurnService;
+		}
+		set
+		{
+			if (endTurnService != null)
+			{
+				endTurnService.GameClientStateChange -= EndTurnService_GameClientStateChange;
+			}
+			endTurnService = value;
+			if (endTurnService != null)
+			{
+				endTurnService.GameClientStateChange += EndTurnService_GameClientStateChange;
+			}
+		}
+	}
+
+	public GameEmpireScreen()
+	{
+		base.EnableCaptureBackgroundOnShow = true;
+		base.EnableMenuAudioLayer = true;
+		base.EnableNavigation = true;
+	}
+
+	public override void Bind(Empire empire)
+	{
+		if (empire == null)
+		{
+			throw new ArgumentNullException("empire");
+		}
+		base.Bind(empire);
+		FactionGuiDescription.Bind(base.Empire.Faction, false);
+		EmpirePlanPanel.Bind(base.Empire);
+		DepartmentOfTheInterior = base.Empire.GetAgency<DepartmentOfTheInterior>();
+		DepartmentOfPlanificationAndDevelopment = base.Empire.GetAgency<DepartmentOfPlanificationAndDevelopment>();
+		DepartmentOfTheTreasury = base.Empire.GetAgency<DepartmentOfTheTreasury>();
+		DepartmentOfScience = base.Empire.GetAgency<DepartmentOfScience>();
+		if (base.PlayerController != null)
+		{
+			base.PlayerController.GameInterface.StateChange += GameInterface_StateChange;
+		}
+		IEventService service = Services.GetService<IEventService>();
+		if (service != null)
+		{
+			service.EventRaise += EventService_EventRaise;
+		}
+		if (ApprovalStatusGroup.AgeTooltip != null)
+		{
+			ApprovalStatusGroup.AgeTooltip.ClientData = empire;
+		}
+		if (BankAccountValue.AgeTransform.AgeTooltip != null)
+		{
+			SimulationPropertyTooltipData simulationPropertyTooltipData = BankAccountValue.AgeTransform.AgeTooltip.ClientData as SimulationPropertyTooltipData;
+			if (simulationPropertyTooltipData != null)
+			{
+				simulationPropertyTooltipData.Context = empire;
+				simulationPropertyTooltipData.StockName = SimulationProperties.EmpireMoney;
+			}
+		}
+		if (EmpirePointsValue.AgeTransform.AgeTooltip != null)
+		{
+			SimulationPropertyTooltipData simulationPropertyTooltipData2 = EmpirePointsValue.AgeTransform.AgeTooltip.ClientData as SimulationPropertyTooltipData;
+			if (simulationPropertyTooltipData2 != null)
+			{
+				simulationPropertyTooltipData2.Context = empire;
+				simulationPropertyTooltipData2.StockName = SimulationProperties.EmpirePoint;
+			}
+		}
+		TradeRoutesIncomeEnumerator.Bind(empire);
+		ShowHideAffinityStrategicResource();
+		ShowHideAffinityCadaversCounter();
+		ShowHideSiegeDamageCounter();
+		ShowHideLavapoolStockCounter();
+		CalculatePanelHeight();
+		CalculateLavapoolStockPosition();
+		CalculateMinorFactionPanelHeight();
+		// Layout is computed on bind because each counter's visibility depends on what this
+		// faction can do; OnShow runs the layout again.
+		base.NeedRefresh = true;
+	}
+
+	public override void Unbind()
+	{
+		IEventService service = Services.GetService<IEventService>();
+		if (service != null)
+		{
+			service.EventRaise -= EventService_EventRaise;
+		}
+		if (base.PlayerController != null)
+		{
+			base.PlayerController.GameInterface.StateChange -= GameInterface_StateChange;
+		}
+		TradeRoutesIncomeEnumerator.Unbind();
+		EmpirePlanPanel.Unbind();
+		FactionGuiDescription.Unbind();
+		DepartmentOfTheTreasury = null;
+		DepartmentOfPlanificationAndDevelopment = null;
+		DepartmentOfTheInterior = null;
+		if (ApprovalStatusGroup.AgeTooltip != null)
+		{
+			ApprovalStatusGroup.AgeTooltip.ClientData = null;
+		}
+		if (BankAccountValue.AgeTransform.AgeTooltip != null)
+		{
+			SimulationPropertyTooltipData simulationPropertyTooltipData = BankAccountValue.AgeTransform.AgeTooltip.ClientData as SimulationPropertyTooltipData;
+			if (simulationPropertyTooltipData != null)
+			{
+				simulationPropertyTooltipData.Context = null;
+			}
+		}
+		if (EmpirePointsValue.AgeTransform.AgeTooltip != null)
+		{
+			SimulationPropertyTooltipData simulationPropertyTooltipData2 = EmpirePointsValue.AgeTransform.AgeTooltip.ClientData as SimulationPropertyTooltipData;
+			if (simulationPropertyTooltipData2 != null)
+			{
+				simulationPropertyTooltipData2.Context = null;
+			}
+		}
+		// The base unbind runs last so the empire and player controller are still reachable while
+		// handlers are removed above.
+		base.Unbind();
+	}
+
+	public override void RefreshContent()
+	{
+		if (base.Empire == null)
+		{
+			return;
+		}
+		FactionGuiDescription.RefreshContent();
+		RefreshBankAccount();
+		RefreshEmpirePoints();
+		float propertyValue = base.Empire.GetPropertyValue(SimulationProperties.NetEmpireApproval);
+		// Net approval is read as a 0..100 value: the gauge width is clamped to that range, while
+		// the label scales it by 0.01 into a fraction, so 73 shows as 73% and a value past 100
+		// still prints unclamped.
+		ApprovalGauge.PercentRight = Mathf.Clamp(propertyValue, 0f, 100f);
+		ApprovalGaugeValue.Text = GuiFormater.FormatGui(propertyValue * 0.01f, true, false, false, 1);
+		SimulationDescriptor descriptorFromType = base.Empire.GetDescriptorFromType("ApprovalStatus");
+		if (descriptorFromType != null && !StaticString.IsNullOrEmpty(descriptorFromType.Name) && base.GuiService.GuiPanelHelper.TryGetGuiElement(descriptorFromType.Name, out var guiElement))
+		{
+			ApprovalStatusValue.Text = guiElement.Title;
+			if (guiElement is ExtendedGuiElement extendedGuiElement)
+			{
+				ApprovalGauge.AgePrimitive.TintColor = extendedGuiElement.Color;
+				ApprovalStatusValue.TintColor = extendedGuiElement.Color;
+			}
+		}
+		else
+		{
+			ApprovalStatusValue.Text = "-";
+		}
+		if (ApprovalStatusGroup.AgeTooltip != null && descriptorFromType != null)
+		{
+			ApprovalStatusGroup.AgeTooltip.Content = descriptorFromType.Name.ToString();
+		}
+		else if (ApprovalStatusGroup.AgeTooltip != null)
+		{
+			ApprovalStatusGroup.AgeTooltip.Content = string.Empty;
+		}
+		// availableMinorFactions is created in OnLoadGame and set to null in OnUnloadGame, so this
+		// refresh must only run between those two calls.
+		availableMinorFactions.Clear();
+		DepartmentOfTheInterior.GetAssimilableMinorFactions(ref availableMinorFactions);
+		if (availableMinorFactions.Count > 0)
+		{
+			NoMinorFactionLabel.AgeTransform.Visible = false;
+			MinorFactionsTable.Visible = true;
+			// The slot count is a simulation float rounded to the nearest integer, so 2.5 becomes
+			// 2 under Unity's round-half-to-even; a value of 0 or less leaves the table with no
+			// slots.
+			maxAssimilableFactions = Mathf.RoundToInt(base.Empire.GetPropertyValue(SimulationProperties.MinorFactionSlotCount));
+			ReadOnlyCollection<Faction> assimilatedFactions = DepartmentOfTheInterior.AssimilatedFactions;
+			factionList.Clear();
+			// The slot list always has exactly maxAssimilableFactions entries; assimilated
+			// factions fill the first slots in order and the rest are null, which SetupFactionSlot
+			// renders as empty slots. With 3 slots and 1 assimilated faction the list is [faction,
+			// null, null].
+			for (int i = 0; i < maxAssimilableFactions; i++)
+			{
+				if (i < assimilatedFactions.Count)
+				{
+					factionList.Add(assimilatedFactions[i]);
+				}
+				else
+				{
+					factionList.Add(null);
+				}
+			}
+			// Children are reserved before the list refresh so every slot index in factionList has
+			// a table item to bind to.
+			MinorFactionsTable.ReserveChildren(maxAssimilableFactions, MinorFactionSlotPrefab, "Item");
+			MinorFactionsTable.RefreshChildrenIList(factionList, setupFactionSlotDelegate, true, false);
+		}
+		else
+		{
+			NoMinorFactionLabel.AgeTransform.Visible = true;
+			MinorFactionsTable.Visible = false;
+		}
+		StrategicResourcesEnumerator.RefreshContent();
+		LuxuryResourcesEnumerator.RefreshContent();
+		BoostersEnumerator.RefreshContent();
+		EmpirePlanPanel.RefreshContent();
+		DepartmentOfTheInterior agency = base.Empire.GetAgency<DepartmentOfTheInterior>();
+		bool flag = false;
+		foreach (City city in agency.Cities)
+		{
+			if (city.TradeRoutes.Count > 0)
+			{
+				flag = true;
+				break;
+			}
+		}
+		if (!flag)
+		{
+			TradeRoutesIncomeEnumerator.AgeTransform.Visible = false;
+			NoTradeRoutesLabel.AgeTransform.Visible = true;
+		}
+		else
+		{
+			TradeRoutesIncomeEnumerator.AgeTransform.Visible = true;
+			NoTradeRoutesLabel.AgeTransform.Visible = false;
+			TradeRoutesIncomeEnumerator.ShowAllTradeRoutesIncome();
+		}
+		IGuiService service = Services.GetService<IGuiService>();
+		effectDescriptions.Clear();
+		// Effects are gathered from several sources into one shared list: the empire itself,
+		// stock-targeted boosters, the empire plan descriptors, and quest world effect children.
+		// The list is cleared first so a refresh never shows effects from an earlier pass twice.
+		service.GuiSimulationParser.ParseSimulationDescriptor(base.Empire, effectDescriptions, base.Empire, true, false);
+		Booster[] activeBoosters = DepartmentOfPlanificationAndDevelopment.GetActiveBoosters();
+		for (int j = 0; j < activeBoosters.Length; j++)
+		{
+			// Only boosters aimed at the stock are listed here; boosters with other targets are
+			// left out of this panel.
+			if (activeBoosters[j].BoosterDefinition.Target == BoosterDefinition.BoosterTarget.Stock)
+			{
+				service.GuiSimulationParser.ParseSimulationDescriptor(activeBoosters[j], effectDescriptions, activeBoosters[j], true, false);
+			}
+		}
+		for (int k = 0; k < DepartmentOfPlanificationAndDevelopment.EmpirePlanSimulationWrapper.SimulationObject.DescriptorHolders.Count; k++)
+		{
+			IDescriptor descriptor = DepartmentOfPlanificationAndDevelopment.EmpirePlanSimulationWrapper.SimulationObject.DescriptorHolders[k].Descriptor;
+			service.GuiSimulationParser.ParseSimulationDescriptor(descriptor, effectDescriptions, "ClassEmpire", false, DepartmentOfPlanificationAndDevelopment.EmpirePlanSimulationWrapper.SimulationObject, true, true, false);
+		}
+		for (int l = 0; l < base.Empire.SimulationObject.Children.Count; l++)
+		{
+			SimulationObject simulationObject = base.Empire.SimulationObject.Children[l];
+			// Children are picked by name prefix, so only simulation objects whose name starts
+			// with "QuestWorldEffect" add to the bonus list.
+			if (simulationObject.Name.ToString().StartsWith("QuestWorldEffect"))
+			{
+				service.GuiSimulationParser.ParseSimulationDescriptor(simulationObject.Name, effectDescriptions, "ClassEmpire", simulationObject, true, true, false);
+			}
+		}
+		// With no effects the mapper is unloaded rather than loaded with an empty list.
+		if (effectDescriptions.Count > 0)
+		{
+			BonusEffectsMapper.LoadEffects(effectDescriptions, true);
+		}
+		else
+		{
+			BonusEffectsMapper.UnloadEffects();
+		}
+		if (global::DepartmentOfTheInterior.CanUseAffinityStrategicResource(base.Empire))
+		{
+			RefreshAffinityStrategicResource();
+		}
+		if (global::DepartmentOfTheInterior.CanRecycleCadavers(base.Empire))
+		{
+			AffinityCadaversCounter.RefreshContent(base.Empire);
+		}
+		if (global::DepartmentOfTheInterior.CanGetBoostsFromSiegeDamage(base.Empire))
+		{
+			SiegeDamageCounter.RefreshContent(base.Empire);
+		}
+		if (global::DepartmentOfTheInterior.CanPerformLavaformation(base.Empire))
+		{
+			LavapoolStockCounter.RefreshContent(base.Empire);
+		}
+		base.RefreshContent();
+	}
+
+	protected override IEnumerator OnShow(params object[] parameters)
+	{
+		yield return base.OnShow(parameters);
+		base.GuiService.GetGuiPanel<ControlBanner>().OnShowScreen(GameScreenType.Empire);
+		// The cached flag is set on show so EndTurnService_GameClientStateChange only reacts to
+		// real changes after that point.
+		interactionsAllowed = base.PlayerController.CanSendOrders();
+		StrategicResourcesEnumerator.Show();
+		LuxuryResourcesEnumerator.Show();
+		BoostersEnumerator.Show();
+		EmpirePlanPanel.Show();
+		base.GuiService.Show(typeof(EmpireBannerPanel), EmpireBannerPanel.Full);
+		CalculatePanelHeight();
+		CalculateLavapoolStockPosition();
+		CalculateMinorFactionPanelHeight();
+		ShowHideSiegeDamageCounter();
+		int turn = Services.GetService<IEndTurnService>().Turn;
+		// The "no plan" notice is hidden from one turn before initialPlanTurn onward. With a
+		// period of 10, it shows on turns 0 to 8 and is hidden from turn 9.
+		if (turn >= initialPlanTurn - 1)
+		{
+			NoPlanGroup.Visible = false;
+		}
+		else
+		{
+			NoPlanGroup.Visible = true;
+			// The notice text takes the plan period read from the registry in OnLoadGame, or 0
+			// when that value did not parse.
+			NoPlanLabel.Text = string.Format(AgeLocalizer.Instance.LocalizeString("%NoPlanFormat"), initialPlanTurn.ToString());
+		}
+		base.NeedRefresh = true;
+	}
+
+	protected override IEnumerator OnHide(bool instant)
+	{
+		base.NeedRefresh = false;
+		EmpirePlanPanel.Hide(instant);
+		StrategicResourcesEnumerator.Hide(instant);
+		LuxuryResourcesEnumerator.Hide(instant);
+		BoostersEnumerator.Hide(instant);
+		base.GuiService.GetGuiPanel<ControlBanner>().OnHideScreen(GameScreenType.Empire);
+		yield return base.OnHide(instant);
+	}
+
+	protected override IEnumerator OnLoadGame()
+	{
+		yield return base.OnLoadGame();
+		EndTurnService = Services.GetService<IEndTurnService>();
+		availableMinorFactions = new List<MinorFaction>();
+		initialPlanTurn = 0;
+		// initialPlanTurn is reset to 0 before parsing, so a missing or non-numeric registry value
+		// leaves it at 0 and the notice stays hidden from the first turn.
+		string empirePlanPeriodString = Runtime.Registry.GetValue("Gameplay/Agencies/DepartmentOfPlanificationAndDevelopment/EmpirePlanPeriod");
+		if (int.TryParse(empirePlanPeriodString, out var result))
+		{
+			initialPlanTurn = result;
+		}
+	}
+
+	protected override void OnUnloadGame(IGame game)
+	{
+		// Teardown runs in order: hide, unbind from the empire, release the faction list, destroy
+		// the slot items, then drop the end turn service, so no handler fires into a released
+		// list.
+		Hide(instant: true);
+		Unbind();
+		availableMinorFactions.Clear();
+		availableMinorFactions = null;
+		MinorFactionsTable.DestroyAllChildren();
+		EndTurnService = null;
+		base.OnUnloadGame(game);
+	}
+
+	protected override IEnumerator OnLoad()
+	{
+		yield return base.OnLoad();
+		base.UseRefreshLoop = true;
+		setupFactionSlotDelegate = SetupFactionSlot;
+		StrategicResourcesEnumerator.ResourceType = ResourceDefinition.Type.Strategic;
+		LuxuryResourcesEnumerator.ResourceType = ResourceDefinition.Type.Luxury;
+		EmpirePlanPanel.Load();
+		base.GuiService.GetGuiPanel<MinorFactionChoiceModalPanel>().Load();
+		BonusEffectsMapper.Initialize(base.GuiService, true);
+		if (ApprovalStatusGroup.AgeTooltip != null)
+		{
+			ApprovalStatusGroup.AgeTooltip.Class = "Descriptor";
+			// Base.Empire may still be unset at load time; Bind sets the approval tooltip data
+			// again with the bound empire.
+			ApprovalStatusGroup.AgeTooltip.ClientData = base.Empire;
+		}
+		if (BankAccountValue.AgeTransform.AgeTooltip != null)
+		{
+			BankAccountValue.AgeTransform.AgeTooltip.Class = "FIDS";
+			BankAccountValue.AgeTransform.AgeTooltip.Content = "none";
+			// The money tooltip lists city, fortress, stock and net money, plus upkeep marked with
+			// a leading '!'. Bind later replaces its context and stock name for the bound empire.
+			BankAccountValue.AgeTransform.AgeTooltip.ClientData = new SimulationPropertyTooltipData(SimulationProperties.NetEmpireMoney, $"{SimulationProperties.NetCityMoney},{SimulationProperties.NetFortressMoney},{SimulationProperties.EmpireMoney},{SimulationProperties.NetEmpireMoney},!{SimulationProperties.EmpireMoneyUpkeep}", base.Empire);
+		}
+		if (EmpirePointsValue.AgeTransform.AgeTooltip != null)
+		{
+			EmpirePointsValue.AgeTransform.AgeTooltip.Class = "FIDS";
+			EmpirePointsValue.AgeTransform.AgeTooltip.Content = "none";
+			EmpirePointsValue.AgeTransform.AgeTooltip.ClientData = new SimulationPropertyTooltipData(SimulationProperties.NetEmpirePoint, $"{SimulationProperties.NetCityEmpirePoint},{SimulationProperties.NetFortressEmpirePoint},{SimulationProperties.EmpirePoint},{SimulationProperties.NetEmpirePoint},!{SimulationProperties.EmpirePointUpkeep}", base.Empire);
+		}
+	}
+
+	protected override void OnUnload()
+	{
+		EmpirePlanPanel.Unload();
+		base.GuiService.GetGuiPanel<MinorFactionChoiceModalPanel>().Unload();
+		setupFactionSlotDelegate = null;
+		base.OnUnload();
+	}
+
+	private void DepartmentOfPlanificationAndDevelopment_BoosterCollectionChange(object sender, BoosterCollectionChangeEventArgs e)
+	{
+		base.NeedRefresh = true;
+	}
+
+	private void DepartmentOfTheInterior_AssimilatedFactionsCollectionChanged(object sender, CollectionChangeEventArgs e)
+	{
+		base.NeedRefresh = true;
+	}
+
+	private void DepartmentOfTheTreasury_ResourcePropertyChange(object sender, ResourcePropertyChangeEventArgs e)
+	{
+		base.NeedRefresh = true;
+	}
+
+	private void EventService_EventRaise(object sender, EventRaiseEventArgs e)
+	{
+		// Only affinity resource events for this screen's own empire, while the screen is visible,
+		// force a refresh; events for other empires are ignored.
+		if (base.IsVisible && e.RaisedEvent is EventAffinityStrategicResourceChanged && ((EventAffinityStrategicResourceChanged)e.RaisedEvent).Empire == base.Empire)
+		{
+			base.NeedRefresh = true;
+		}
+	}
+
+	private void EndTurnService_GameClientStateChange(object sender, GameClientStateChangeEventArgs e)
+	{
+		if (base.IsVisible && base.PlayerController != null)
+		{
+			bool flag = base.PlayerController.CanSendOrders();
+			// Controls are toggled only when the permission actually flips, so repeated state
+			// events with the same result do nothing.
+			if (interactionsAllowed != flag)
+			{
+				interactionsAllowed = flag;
+				StrategicResourcesEnumerator.AgeTransform.Enable = interactionsAllowed;
+				LuxuryResourcesEnumerator.AgeTransform.Enable = interactionsAllowed;
+				BoostersEnumerator.AgeTransform.Enable = interactionsAllowed;
+				// When orders can no longer be sent, any open message panel is closed so no choice
+				// is made in a state that cannot send it.
+				if (!interactionsAllowed && MessagePanel.Instance.IsVisible)
+				{
+					MessagePanel.Instance.Hide();
+				}
+			}
+		}
+	}
+
+	private void GameInterface_StateChange(object sender, FiniteStateChangeEventArgs e)
+	{
+		base.NeedRefresh = true;
+	}
+
+	private void OnShowTradeRoutesCB(GameObject obj)
+	{
+		base.GuiService.GetGuiPanel<TradeRoutesModalPanel>().Show();
+	}
+
+	private void OnCloseCB(GameObject obj)
+	{
+		if (base.IsVisible)
+		{
+			HandleCancelRequest();
+		}
+	}
+
+	private void OnStatusScreenCB(GameObject obj)
+	{
+		Hide(instant: true);
+		base.GuiService.GetGuiPanel<GameStatusScreen>().Show();
+	}
+
+	private void OnSelectMinorFactionSlotCB(GameObject obj)
+	{
+		// The slot index comes from the button's activate data set by MinorFactionSlot; a
+		// non-numeric value makes int.Parse throw.
+		int num = int.Parse(obj.GetComponent<AgeControlButton>().OnActivateData);
+		MinorFactionChoiceModalPanel minorFactionChoiceModalPanel = base.GuiService.GetGuiPanel<MinorFactionChoiceModalPanel>();
+		minorFactionChoiceModalPanel.OriginSlot = num;
+		minorFactionChoiceModalPanel.SelectedMinorFaction = null;
+		minorFactionChoiceModalPanel.CurrentlyAssimilatedInSlot = null;
+		List<MinorFactionSlot> children = MinorFactionsTable.GetChildren<MinorFactionSlot>(true);
+		// The index is checked against the table's child count before reading the slot, so an
+		// index past the shown slots opens the panel with no current faction.
+		if (num < children.Count && children[num].AssimilatedFaction != null)
+		{
+			minorFactionChoiceModalPanel.CurrentlyAssimilatedInSlot = children[num].AssimilatedFaction as MinorFaction;
+		}
+		minorFactionChoiceModalPanel.Show();
+	}
+
+	private void SetupFactionSlot(AgeTransform tableitem, Faction faction, int index)
+	{
+		MinorFactionSlot component = tableitem.GetComponent<MinorFactionSlot>();
+		if (faction != null)
+		{
+			component.SetupFactionSlot(faction, index, base.gameObject, base.Empire);
+		}
+		else
+		{
+			component.SetupEmptySlot(index, base.gameObject);
+		}
+	}
+
+	private string GetStrategicResourceIconAndTitle(ResourceDefinition strategicResourceDefinition, SimulationObject context)
+	{
+		if (base.GuiService.GuiPanelHelper.TryGetGuiElement(strategicResourceDefinition.GetName(context), out var guiElement))
+		{
+			string text = AgeLocalizer.Instance.LocalizeString(guiElement.Title);
+			if (guiElement is ExtendedGuiElement extendedGuiElement)
+			{
+				AgeUtils.ColorToHexaKey(extendedGuiElement.Color, out var hexaKeyColor);
+				// The coloured symbol is put in front of the localized title, and #REVERT# ends
+				// the colour so the title keeps the default tint.
+				text = hexaKeyColor + extendedGuiElement.SymbolString + "#REVERT# " + text;
+			}
+			return text;
+		}
+		return string.Empty;
+	}
+
+	private void RefreshBankAccount()
+	{
+		if (BankAccountValue != null)
+		{
+			// A failed stock read is logged but the label is still written with whatever the out
+			// value holds, so the display never stays stale silently.
+			if (!DepartmentOfTheTreasury.TryGetResourceStockValue(base.Empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out var resourceStockValue, false))
+			{
+				Diagnostics.LogError("Can't get resource stock value {0} on simulation object {1}.", DepartmentOfTheTreasury.Resources.EmpireMoney, base.Empire.SimulationObject);
+			}
+			DepartmentOfTheTreasury.TryGetNetResourceValue(base.Empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out var value, false);
+			BankAccountValue.Text = GuiFormater.FormatStockAndNet(resourceStockValue, value, SimulationProperties.EmpireMoney, false);
+		}
+	}
+
+	private void RefreshEmpirePoints()
+	{
+		if (EmpirePointsValue != null)
+		{
+			if (!DepartmentOfTheTreasury.TryGetResourceStockValue(base.Empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpirePoint, out var resourceStockValue, false))
+			{
+				Diagnostics.LogError("Can't get resource stock value {0} on simulation object {1}.", DepartmentOfTheTreasury.Resources.EmpirePoint, base.Empire.SimulationObject);
+			}
+			DepartmentOfTheTreasury.TryGetNetResourceValue(base.Empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpirePoint, out var value, false);
+			EmpirePointsValue.Text = GuiFormater.FormatStockAndNet(resourceStockValue, value, SimulationProperties.EmpirePoint, false);
+		}
+	}
+
+	private void RefreshAffinityStrategicResource()
+	{
+		ResourceDefinition affinityStrategicResource = DepartmentOfTheTreasury.GetAffinityStrategicResource();
+		if (affinityStrategicResource != null)
+		{
+			ChoosenStratLabel.Text = AgeLocalizer.Instance.LocalizeString("%EmpireChosenAffinityStrategicResourceTitle") + GetStrategicResourceIconAndTitle(affinityStrategicResource, base.Empire);
+			ChooseYourStratLabel.AgeTransform.Visible = false;
+			ChoosenStratLabel.AgeTransform.Visible = true;
+		}
+		else
+		{
+			ChooseYourStratLabel.AgeTransform.Visible = true;
+			ChoosenStratLabel.AgeTransform.Visible = false;
+		}
+	}
+
+	private void ShowHideAffinityStrategicResource()
+	{
+		bool visible = global::DepartmentOfTheInterior.CanUseAffinityStrategicResource(base.Empire);
+		AffinityStrategicResourceGroup.Visible = visible;
+	}
+
+	private void ShowHideAffinityCadaversCounter()
+	{
+		bool visible = global::DepartmentOfTheInterior.CanRecycleCadavers(base.Empire);
+		AffinityCadaversCounter.AgeTransform.Visible = visible;
+	}
+
+	private void ShowHideSiegeDamageCounter()
+	{
+		bool visible = global::DepartmentOfTheInterior.CanGetBoostsFromSiegeDamage(base.Empire);
+		SiegeDamageCounter.AgeTransform.Visible = visible;
+	}
+
+	private void ShowHideLavapoolStockCounter()
+	{
+		bool visible = global::DepartmentOfTheInterior.CanPerformLavaformation(base.Empire);
+		LavapoolStockCounter.AgeTransform.Visible = visible;
+	}
+
+	private void CalculatePanelHeight()
+	{
+		bool flag = global::DepartmentOfTheInterior.CanUseAffinityStrategicResource(base.Empire);
+		bool flag2 = global::DepartmentOfTheInterior.CanRecycleCadavers(base.Empire);
+		bool flag3 = global::DepartmentOfTheInterior.CanGetBoostsFromSiegeDamage(base.Empire);
+		bool flag4 = global::DepartmentOfTheInterior.CanPerformLavaformation(base.Empire);
+		float num = ((!AgeUtils.HighDefinition) ? 1f : AgeUtils.HighDefinitionFactor);
+		// The base height is the 212 pixel constant, scaled by the high definition factor; each
+		// enabled faction counter then adds its own height and bottom margin. With factor 1.5 and
+		// no counters the panel is 318 high.
+		float num2 = 212f * num;
+		if (flag)
+		{
+			num2 += AffinityStrategicResourceGroup.Height + AffinityStrategicResourceGroup.PixelMarginBottom;
+		}
+		if (flag2)
+		{
+			num2 += AffinityCadaversCounter.AgeTransform.Height + AffinityCadaversCounter.AgeTransform.PixelMarginBottom;
+		}
+		if (flag3)
+		{
+			num2 += SiegeDamageCounter.AgeTransform.Height + SiegeDamageCounter.AgeTransform.PixelMarginBottom;
+		}
+		if (flag4)
+		{
+			num2 += LavapoolStockCounter.AgeTransform.Height + LavapoolStockCounter.AgeTransform.PixelMarginBottom;
+		}
+		EmpireOverviewPanel.Height = num2;
+	}
+
+	private void CalculateLavapoolStockPosition()
+	{
+		float num = ((!AgeUtils.HighDefinition) ? 1f : AgeUtils.HighDefinitionFactor);
+		// The lava pool stock sits at 232 scaled pixels and moves up one 22 pixel row when none of
+		// the siege, affinity or cadaver counters sit above it. At factor 1 that gives Y 210.
+		LavapoolStockContainer.Y = 232f * num;
+		bool flag = global::DepartmentOfTheInterior.CanGetBoostsFromSiegeDamage(base.Empire);
+		bool flag2 = global::DepartmentOfTheInterior.CanUseAffinityStrategicResource(base.Empire);
+		bool flag3 = global::DepartmentOfTheInterior.CanRecycleCadavers(base.Empire);
+		if (!flag && !flag2 && !flag3)
+		{
+			LavapoolStockContainer.Y -= 22f * num;
+		}
+	}
+
+	private void CalculateMinorFactionPanelHeight()
+	{
+		float num = ((!AgeUtils.HighDefinition) ? 1f : AgeUtils.HighDefinitionFactor);
+		MinorFactionsContainer.Height = 360f * num;
+		bool flag = global::DepartmentOfTheInterior.CanGetBoostsFromSiegeDamage(base.Empire);
+		bool flag2 = global::DepartmentOfTheInterior.CanRecycleCadavers(base.Empire);
+		bool flag3 = global::DepartmentOfTheInterior.CanPerformLavaformation(base.Empire);
+		// The minor faction panel shrinks from 360 to 345 scaled pixels only when lavaformation is
+		// enabled together with siege boosts or cadaver recycling.
+		if ((flag && flag3) || (flag2 && flag3))
+		{
+			MinorFactionsContainer.Height = 345f * num;
+		}
+	}
+}

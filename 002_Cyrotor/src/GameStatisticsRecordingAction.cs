@@ -1,0 +1,8 @@
+/// <summary>
+/// Starts or stops recording of game statistics.
+/// </summary>
+public enum GameStatisticsRecordingAction
+{
+	Start,
+	Stop
+}

@@ -1,0 +1,21 @@
+using Cyrotor;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Gui;
+
+using Event = Cyrotor.Unity.Event.Event;
+
+/// <summary>
+/// Hero notification shown in NotificationPanelHeroUpdate; description formatting and hero lookup
+/// come from GuiNotificationHeroBase.
+/// </summary>
+public class GuiNotificationHeroUnassigned : GuiNotificationHeroBase
+{
+    public GuiNotificationHeroUnassigned()
+    {
+        base.GuiNotificationPanelType = typeof(NotificationPanelHeroUpdate);
+
+        this.autoshow = Services.GetService<IGuiNotificationSettingsService>().AutoPopupNotificationHeroUnassigned;
+    }
+}

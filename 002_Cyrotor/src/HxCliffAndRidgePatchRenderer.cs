@@ -1,0 +1,162 @@
+using System;
+using Hx.Geometry.WorldData;
+using UnityEngine;
+
+public class HxCliffAndRidgePatchRenderer : AbstractCliffAndRidgePatchRenderer
+{
+    /// <summary>
+    /// Layer mask value passed to the base renderer for this patch renderer.
+    /// </summary>
+    public HxCliffAndRidgePatchRenderer() : base(2097152UL)
+    {
+    }
+
+    protected override void RegenerateCliffs(DefaultWorldViewTechnique defaultWorldViewTechnique, ref InstanciedMeshBlock meshBlock, ref InstanciedMeshBlock meshBlock2D)
+    {
+        // Cliffs and water points of interest come from the surface data precomputed for this
+        // patch's row and column.
+        DefaultWorldViewTechnique.PatchData surfacePatchData = defaultWorldViewTechnique.GetSurfacePatchData(base.WorldPatch.RowIndex, base.WorldPatch.ColumnIndex);
+        Cyrotor.Diagnostics.Assert(surfacePatchData != null);
+        if (surfacePatchData.CliffDatas != null)
+        {
+            for (int i = 0; i < surfacePatchData.CliffDatas.Count; i++)
+            {
+                CliffData cliffData = surfacePatchData.CliffDatas[i];
+                // A cliff with CliffCount segments reads CliffCount + 1 consecutive vectors from
+                // CliffVectorIndex; each segment runs from vector j to vector j + 1.
+                for (int j = 0; j < cliffData.CliffCount; j++)
+                {
+                    Hx.Geometry.Vector3 vector = defaultWorldViewTechnique.WorldData.CliffVectors[cliffData.CliffVectorIndex + j + 1];
+                    Hx.Geometry.Vector3 vector2 = defaultWorldViewTechnique.WorldData.CliffVectors[cliffData.CliffVectorIndex + j];
+                    Vector3 vector3 = new Vector3(vector.X, vector.Y, vector.Z);
+                    Vector3 vector4 = new Vector3(vector2.X, vector2.Y, vector2.Z);
+                    this.SpawnCliff(defaultWorldViewTechnique, ref meshBlock, ref meshBlock2D, vector3, vector4, cliffData.Height, cliffData.TerrainTypeId);
+                }
+            }
+        }
+        if (surfacePatchData.WaterPOIDatas != null)
+        {
+            for (int k = 0; k < surfacePatchData.WaterPOIDatas.Count; k++)
+            {
+                WaterPOIData waterPOIData = surfacePatchData.WaterPOIDatas[k];
+                Vector3 vector5 = new Vector3(waterPOIData.Position.X, waterPOIData.Position.Y, waterPOIData.Position.Z);
+                Vector3 direction = new Vector3(waterPOIData.Direction.X, waterPOIData.Direction.Y, waterPOIData.Direction.Z);
+                // The x scale is the size divided by 0.1; y and z stay at 1.
+                Vector3 size = new Vector3(waterPOIData.Size.X / 0.1f, 1f, 1f);
+                this.SpawnWaterPOI(defaultWorldViewTechnique, waterPOIData.Row, waterPOIData.Column, vector5, direction, size, (int)waterPOIData.WaterPOIType);
+            }
+        }
+    }
+
+    private void SpawnWaterPOI(DefaultWorldViewTechnique defaultWorldViewTechnique, int row, int column, Vector3 position, Vector3 direction, Vector3 size, int waterPOIType)
+    {
+        Vector3 localPosition = default(Vector3);
+        // Positions are moved by the class-wide OffsetX and OffsetZ into patch-local space.
+        localPosition.x = position.x - (float)HxCliffAndRidgePatchRenderer.OffsetX;
+        localPosition.y = position.y;
+        localPosition.z = position.z - (float)HxCliffAndRidgePatchRenderer.OffsetZ;
+        string text = string.Empty;
+        // Types 6, 7 and 8 are lava effects compared as raw numbers. Type 5 matches no branch but,
+        // unlike other unknown values, is not rejected: it keeps the empty name and reaches the
+        // prefab lookup.
+        if (waterPOIType == WaterPOIData.WaterPOIWaterFallTop)
+        {
+            text = HxCliffAndRidgePatchRenderer.waterFallTopName;
+        }
+        else if (waterPOIType == WaterPOIData.WaterPOIWaterFallBottom)
+        {
+            text = HxCliffAndRidgePatchRenderer.waterFallBottomName;
+        }
+        else if (waterPOIType == WaterPOIData.WaterPOIWaterFallBottomInWaterTile)
+        {
+            text = HxCliffAndRidgePatchRenderer.waterFallBottomInWaterTileName;
+        }
+        else if (waterPOIType == WaterPOIData.WaterPOIWaterRiverEndInWaterTile)
+        {
+            text = HxCliffAndRidgePatchRenderer.waterRiverEndInWaterTileName;
+        }
+        else if (waterPOIType == 6)
+        {
+            text = HxCliffAndRidgePatchRenderer.lavaFallBottomInWaterTileName;
+        }
+        else if (waterPOIType == 7)
+        {
+            text = HxCliffAndRidgePatchRenderer.lavaFallTopName;
+        }
+        else if (waterPOIType == 8)
+        {
+            text = HxCliffAndRidgePatchRenderer.lavaRiverEndInWaterTileName;
+        }
+        else if (waterPOIType != 5)
+        {
+            Cyrotor.Diagnostics.LogWarning("Unknown WaterPOIType {0}", new object[]
+            {
+                waterPOIType
+            });
+            return;
+        }
+        GameObject prefabCopy = defaultWorldViewTechnique.HxTechniqueGraphicData.GetOrCreatePrefabCopy(text, false);
+        // When no prefab is found for the name, a warning is logged and nothing is spawned.
+        if (prefabCopy == null)
+        {
+            Cyrotor.Diagnostics.LogWarning("Unable to find {0} to spwawn WaterPOI", new object[]
+            {
+                text
+            });
+            return;
+        }
+        GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(prefabCopy);
+        gameObject.transform.parent = base.WorldPatch.RootedTransform;
+        gameObject.transform.position = Vector3.zero;
+        gameObject.transform.localPosition = localPosition;
+        gameObject.transform.localScale = size;
+        gameObject.transform.forward = direction;
+        gameObject.SetActive(true);
+        base.AddGameObject(row, column, gameObject, true, PrimitiveLayerMask.WaterPOIFx);
+    }
+
+    /// <summary>
+    /// Checks in debug that no segment of one cliff lies within 0.2 at both ends of a segment of a
+    /// later cliff in the same patch; it always returns true.
+    /// </summary>
+    private bool CheckCliffData(DefaultWorldViewTechnique.PatchData patchData, DefaultWorldViewTechnique defaultWorldViewTechnique)
+    {
+        if (patchData.CliffDatas != null)
+        {
+            for (int i = 0; i < patchData.CliffDatas.Count; i++)
+            {
+                CliffData cliffData = patchData.CliffDatas[i];
+                for (int j = 0; j < cliffData.CliffCount; j++)
+                {
+                    Hx.Geometry.Vector3 vector = defaultWorldViewTechnique.WorldData.CliffVectors[cliffData.CliffVectorIndex + j + 1];
+                    Hx.Geometry.Vector3 vector2 = defaultWorldViewTechnique.WorldData.CliffVectors[cliffData.CliffVectorIndex + j];
+                    for (int k = i + 1; k < patchData.CliffDatas.Count; k++)
+                    {
+                        CliffData cliffData2 = patchData.CliffDatas[k];
+                        for (int l = 0; l < cliffData2.CliffCount; l++)
+                        {
+                            Hx.Geometry.Vector3 vector3 = defaultWorldViewTechnique.WorldData.CliffVectors[cliffData2.CliffVectorIndex + l + 1];
+                            Hx.Geometry.Vector3 vector4 = defaultWorldViewTechnique.WorldData.CliffVectors[cliffData2.CliffVectorIndex + l];
+                            Cyrotor.Diagnostics.Assert(Math.Max((vector - vector3).Magnitude(), (vector2 - vector4).Magnitude()) > 0.2f);
+                        }
+                    }
+                }
+            }
+        }
+        return true;
+    }
+
+    private static string lavaFallTopName = "Prefabs/Effects/Terrain/Fx_LavaFall_01";
+
+    private static string lavaFallBottomInWaterTileName = "Prefabs/Effects/Terrain/Fx_LavaFall_02";
+
+    private static string lavaRiverEndInWaterTileName = "Prefabs/Effects/Terrain/Fx_LavaFall_03";
+
+    private static string waterFallTopName = "Prefabs/Effects/Terrain/Fx_WaterFall_01";
+
+    private static string waterFallBottomName = "Prefabs/Effects/Terrain/Fx_WaterFall_02";
+
+    private static string waterFallBottomInWaterTileName = "Prefabs/Effects/Terrain/Fx_WaterFall_03";
+
+    private static string waterRiverEndInWaterTileName = "Prefabs/Effects/Terrain/Fx_WaterRiverEnd_01";
+}

@@ -1,0 +1,9 @@
+using Cyrotor.Unity.Xml;
+
+/// <summary>
+/// Supplies a reference to a battle action by name.
+/// </summary>
+public interface IBattleActionProvider
+{
+	XmlNamedReference BattleActionName { get; }
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// A drop that carries a quantity.
+/// </summary>
+public interface IDroppableWithQuantity
+{
+	// Properties
+	int Quantity { get; }
+}

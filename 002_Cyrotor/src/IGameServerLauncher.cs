@@ -1,0 +1,9 @@
+/// <summary>
+/// Launches a game server and exposes it.
+/// </summary>
+public interface IGameServerLauncher
+{
+	IGameServer GameServer { get; }
+
+	void Launch();
+}

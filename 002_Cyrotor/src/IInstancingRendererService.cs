@@ -1,0 +1,6 @@
+using Cyrotor.Unity.Framework;
+
+public interface IInstancingRendererService : IService
+{
+	InstanciedMeshHolders GetInstanciedMeshHolders();
+}

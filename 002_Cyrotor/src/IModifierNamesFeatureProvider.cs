@@ -1,0 +1,7 @@
+using Cyrotor;
+using System.Collections.Generic;
+
+public interface IModifierNamesFeatureProvider
+{
+	List<StaticString> ModifierNames { get; }
+}

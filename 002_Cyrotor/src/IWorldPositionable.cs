@@ -1,0 +1,7 @@
+/// <summary>
+/// Anything that sits on a world position.
+/// </summary>
+public interface IWorldPositionable
+{
+	WorldPosition WorldPosition { get; }
+}

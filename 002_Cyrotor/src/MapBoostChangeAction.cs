@@ -1,0 +1,8 @@
+/// <summary>
+/// Change applied to a single map boost.
+/// </summary>
+public enum MapBoostChangeAction
+{
+	Add,
+	Remove
+}

@@ -1,0 +1,14 @@
+using System;
+
+/// <summary>
+/// Carries the answer chosen in the message panel to its handler.
+/// </summary>
+public class MessagePanelResultEventArgs : EventArgs
+{
+    public MessagePanelResultEventArgs (MessagePanelResult result)
+    {
+        this.Result = result;
+    }
+
+    public MessagePanelResult Result { get; private set; }
+}

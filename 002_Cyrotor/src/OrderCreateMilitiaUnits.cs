@@ -1,0 +1,72 @@
+using Cyrotor;
+using System.IO;
+using System.Runtime.CompilerServices;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
+
+
+/// <summary>
+/// Interior order that lists the militia unit guids created for one city.
+/// </summary>
+public class OrderCreateMilitiaUnits : Order
+{
+    public static StaticString AuthenticationPath = (StaticString)"DepartmentOfTheInterior/OrderCreateMilitiaUnits";
+
+    /// <summary>
+    /// The empire index goes to the base Order. The guids are set afterward through the properties.
+    /// </summary>
+    public OrderCreateMilitiaUnits(int empireIndex)
+        : base(empireIndex)
+    {
+    }
+
+    [Order.Flow(Order.Control.Server)]
+    public GameEntityGUID CityGameEntityGUID { get; set; }
+
+    [Order.Flow(Order.Control.Server)]
+    public GameEntityGUID[] GameEntityGUIDs { get; set; }
+
+    public override StaticString Path
+    {
+        get
+        {
+            return AuthenticationPath;
+        }
+    }
+
+    public override void Pack(BinaryWriter writer)
+    {
+        base.Pack(writer);
+        writer.Write((ulong)this.CityGameEntityGUID);
+        if (this.GameEntityGUIDs != null)
+        {
+            // The count is a single byte, so at most 255 guids survive packing. A null array is
+            // sent as 0.
+            writer.Write((byte)this.GameEntityGUIDs.Length);
+            for (int i = 0; i < this.GameEntityGUIDs.Length; i++)
+            {
+                writer.Write((ulong)this.GameEntityGUIDs[i]);
+            }
+        }
+        else
+        {
+            writer.Write((byte)0);
+        }
+    }
+
+    public override void Unpack(BinaryReader reader)
+    {
+        base.Unpack(reader);
+        this.CityGameEntityGUID = (GameEntityGUID)reader.ReadUInt64();
+        byte b = reader.ReadByte();
+        // On a count of 0 the array is not assigned, so it keeps whatever value it had before.
+        if (b > 0)
+        {
+            this.GameEntityGUIDs = new GameEntityGUID[(int)b];
+            for (int i = 0; i < this.GameEntityGUIDs.Length; i++)
+            {
+                this.GameEntityGUIDs[i] = (GameEntityGUID)reader.ReadUInt64();
+            }
+        }
+    }
+}

@@ -1,0 +1,174 @@
+using Cyrotor;
+using Cyrotor.Unity.Game.Orders;
+using System;
+using System.IO;
+
+public class OrderGetAIDiplomaticTermEvaluation : Cyrotor.Unity.Game.Orders.Order
+{
+	public static StaticString AuthenticationPath = (StaticString)"GameServer/OrderGetAIDiplomaticTermEvaluation";
+
+	[Flow(Control.Client)]
+	public int ReferenceEmpireIndex
+	{
+		get;
+		set;
+	}
+
+	[Flow(Control.Client)]
+	public int TargetedEmpireIndex
+	{
+		get;
+		set;
+	}
+
+	[Flow(Control.Client)]
+	public DiplomaticTerm[] DiplomaticTerms
+	{
+		get;
+		private set;
+	}
+
+	[Flow(Control.Server)]
+	public float[] DiplomaticTermEvaluations
+	{
+		get;
+		set;
+	}
+
+	public OrderGetAIDiplomaticTermEvaluation(MajorEmpire referenceEmpire, MajorEmpire targetedEmpire, DiplomaticTerm[] diplomaticTerms)
+	{
+		if (referenceEmpire == null)
+		{
+			throw new ArgumentNullException("referenceEmpire");
+		}
+		if (targetedEmpire == null)
+		{
+			throw new ArgumentNullException("targetedEmpire");
+		}
+		this.DiplomaticTerms = diplomaticTerms;
+		this.ReferenceEmpireIndex = referenceEmpire.Index;
+		this.TargetedEmpireIndex = targetedEmpire.Index;
+	}
+
+	public override StaticString Path => OrderGetAIDiplomaticTermEvaluation.AuthenticationPath;
+
+	public override void Pack(BinaryWriter writer)
+	{
+		base.Pack(writer);
+		if (writer == null)
+		{
+			throw new ArgumentNullException("writer");
+		}
+		writer.Write(this.ReferenceEmpireIndex);
+		writer.Write(this.TargetedEmpireIndex);
+		int num = (this.DiplomaticTerms != null) ? this.DiplomaticTerms.Length : 0;
+		writer.Write(num);
+		if (this.DiplomaticTerms != null)
+		{
+			for (int i = 0; i < this.DiplomaticTerms.Length; i++)
+			{
+				DiplomaticTerm diplomaticTerm = this.DiplomaticTerms[i];
+				string value = (diplomaticTerm != null) ? diplomaticTerm.GetType().FullName : string.Empty;
+				writer.Write(value);
+				if (diplomaticTerm != null)
+				{
+					diplomaticTerm.Pack(writer);
+				}
+			}
+		}
+		int num2 = (this.DiplomaticTermEvaluations != null) ? this.DiplomaticTermEvaluations.Length : 0;
+		writer.Write(num2);
+		if (this.DiplomaticTermEvaluations != null)
+		{
+			for (int j = 0; j < this.DiplomaticTermEvaluations.Length; j++)
+			{
+				writer.Write(this.DiplomaticTermEvaluations[j]);
+			}
+		}
+	}
+
+	public override string ToString()
+	{
+		string text = string.Empty;
+		if (this.DiplomaticTerms != null)
+		{
+			for (int i = 0; i < this.DiplomaticTerms.Length; i++)
+			{
+				DiplomaticTerm diplomaticTerm = this.DiplomaticTerms[i];
+				text = text + " -" + diplomaticTerm.ToString() + ": ";
+				if (this.DiplomaticTermEvaluations != null && i < this.DiplomaticTermEvaluations.Length)
+				{
+					text += this.DiplomaticTermEvaluations[i];
+				}
+				else
+				{
+					text += "NaN";
+				}
+				if (i < this.DiplomaticTerms.Length - 1)
+				{
+					text += "\n";
+				}
+			}
+		}
+		return $"{base.ToString()}, {((this.DiplomaticTerms != null) ? this.DiplomaticTerms.Length : 0)} terms, {((this.DiplomaticTermEvaluations != null) ? this.DiplomaticTermEvaluations.Length : 0)} evaluations\n{text}";
+	}
+
+	public override void Unpack(BinaryReader reader)
+	{
+		base.Unpack(reader);
+		if (reader == null)
+		{
+			throw new ArgumentNullException("reader");
+		}
+		this.ReferenceEmpireIndex = reader.ReadInt32();
+		this.TargetedEmpireIndex = reader.ReadInt32();
+		int num = OrderGetAIDiplomaticTermEvaluation.ReadCount(reader, 1);
+		this.DiplomaticTerms = new DiplomaticTerm[num];
+		int i;
+		for (i = 0; i < this.DiplomaticTerms.Length; i++)
+		{
+			DiplomaticTerm diplomaticTerm = null;
+			string text = reader.ReadString();
+			if (!string.IsNullOrEmpty(text))
+			{
+				Type type = Type.GetType(text);
+				if (type == null)
+				{
+					throw new Exception("Can't get diplomatic term type " + text);
+				}
+				if (type.IsAbstract || !typeof(DiplomaticTerm).IsAssignableFrom(type))
+				{
+					throw new Exception("Can't create instance of type " + text);
+				}
+				diplomaticTerm = (System.Runtime.Serialization.FormatterServices.GetUninitializedObject(type) as DiplomaticTerm);
+				if (diplomaticTerm == null)
+				{
+					throw new Exception("Can't create instance of type " + text);
+				}
+				diplomaticTerm.Unpack(reader);
+			}
+			this.DiplomaticTerms[i] = diplomaticTerm;
+		}
+		int num2 = OrderGetAIDiplomaticTermEvaluation.ReadCount(reader, 4);
+		this.DiplomaticTermEvaluations = new float[num2];
+		for (i = 0; i < this.DiplomaticTermEvaluations.Length; i++)
+		{
+			this.DiplomaticTermEvaluations[i] = reader.ReadSingle();
+		}
+	}
+
+	private static int ReadCount(BinaryReader reader, int minimumBytesPerItem)
+	{
+		int count = reader.ReadInt32();
+		if (count < 0)
+		{
+			throw new Exception("Invalid element count " + count);
+		}
+		Stream stream = reader.BaseStream;
+		if (stream.CanSeek && (long)count * minimumBytesPerItem > stream.Length - stream.Position)
+		{
+			throw new Exception("Invalid element count " + count);
+		}
+		return count;
+	}
+}

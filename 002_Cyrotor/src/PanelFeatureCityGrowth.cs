@@ -1,0 +1,46 @@
+using Cyrotor.Unity.Gui;
+using System.Collections;
+using System.Collections.Generic;
+
+public class PanelFeatureCityGrowth : PanelFeatureEffects
+{
+	public AgePrimitiveLabel Value;
+
+	/// <summary>
+	/// Lists the current growth stock with the upper and lower growth limits, then shows the
+	/// tooltip property's own value.
+	/// </summary>
+	protected override IEnumerator OnShow(params object[] parameters)
+	{
+		IPropertyEffectFeatureProvider propertyEffectFeatureProvider = base.context as IPropertyEffectFeatureProvider;
+		if (base.context is SimulationPropertyTooltipData)
+		{
+			propertyEffectFeatureProvider = (base.context as SimulationPropertyTooltipData).Context;
+			// Cleared first so a stale value is not left behind if no provider is found.
+			this.Value.Text = string.Empty;
+		}
+		if (propertyEffectFeatureProvider != null)
+		{
+			Cyrotor.Unity.Simulation.SimulationObject simulationObject = propertyEffectFeatureProvider.GetSimulationObject();
+			List<Cyrotor.Unity.Gui.SimulationEffect.EffectDescription> list = new List<Cyrotor.Unity.Gui.SimulationEffect.EffectDescription>();
+			this.Title.Text = "City growth limits";
+			float propertyValue = simulationObject.GetPropertyValue(SimulationProperties.CityGrowthStock);
+			float propertyValue2 = simulationObject.GetPropertyValue(SimulationProperties.Population);
+			// The upper limit is the growth limit for the next population point; the lower limit
+			// below is the one for the current population.
+			float value = DepartmentOfTheInterior.ComputeGrowthLimit(simulationObject, propertyValue2 + 1f);
+			float value2 = DepartmentOfTheInterior.ComputeGrowthLimit(simulationObject, propertyValue2);
+			list.Add(new Cyrotor.Unity.Gui.SimulationEffect.EffectDescription(string.Format(AgeLocalizer.Instance.LocalizeString("%PanelFeatureCityGrowthStockFormat"), GuiFormater.FormatGui(propertyValue, false, true, false, 1))));
+			list.Add(new Cyrotor.Unity.Gui.SimulationEffect.EffectDescription(string.Format(AgeLocalizer.Instance.LocalizeString("%PanelFeatureCityGrowthUpperLimitFormat"), GuiFormater.FormatGui(value, false, true, false, 1))));
+			list.Add(new Cyrotor.Unity.Gui.SimulationEffect.EffectDescription(string.Format(AgeLocalizer.Instance.LocalizeString("%PanelFeatureCityGrowthLowerLimitFormat"), GuiFormater.FormatGui(value2, false, true, false, 1))));
+			this.EffectMapper.LoadEffects(list, true);
+			// At most one decimal digit is shown, so 12.34 gives "12.3" and 5 gives "5".
+			string format = "#####0.#";
+			string lpString = "";
+			base.GuiService.TryFormatSymbol((base.context as SimulationPropertyTooltipData).Title, ref lpString, true);
+			this.Value.Text = simulationObject.GetPropertyValue((base.context as SimulationPropertyTooltipData).Title).ToString(format) + ' ' + lpString;
+		}
+		yield return base.OnShow(parameters);
+		yield break;
+	}
+}

@@ -1,0 +1,131 @@
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Gui;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Simulation;
+using Cyrotor.Unity.Runtime;
+using Cyrotor.Xml;
+using Cyrotor.Xml.Serialization;
+using System.Collections;
+using System.Collections.Generic;
+
+/// <summary>
+/// Effects tooltip for a simulation property, an empire's net resource, or the cost reduction
+/// behind a diplomatic term. The context type picks the branch.
+/// </summary>
+public class PanelFeatureEffects_SimulationProperties : PanelFeatureEffects
+{
+    public AgePrimitiveLabel Value;
+    private bool displayValue = true;
+    /// <summary>
+    /// Only a "DisplayValue" element with a parsable boolean "Value" attribute changes
+    /// displayValue. A missing or malformed attribute leaves it true.
+    /// </summary>
+    protected override void DeserializeFeatureDescription(System.Xml.XmlElement featureDescription)
+    {
+        base.DeserializeFeatureDescription(featureDescription);
+        if (featureDescription.Name == "DisplayValue")
+        {
+            string b = featureDescription.GetAttribute("Value");
+            bool value = false;
+            if (!string.IsNullOrEmpty(b) && bool.TryParse(b, out value))
+            {
+                displayValue = value;
+            }
+        }
+    }
+    protected override IEnumerator OnShow(params object[] parameters)
+    {
+        List<SimulationEffect.EffectDescription> effectDescriptions = new List<SimulationEffect.EffectDescription>();
+        if (context is SimulationPropertyTooltipData)
+        {
+            SimulationPropertyTooltipData data = context as SimulationPropertyTooltipData;
+            Title.Text = data.Title;
+            Value.Text = string.Empty;
+            if (data.Context != null)
+            {
+                SimulationObject simulationObject = data.Context.GetSimulationObject();
+                // Up to six integer digits and one optional decimal, e.g. 12.34 shows as "12.3"
+                // and 5 as "5".
+                string format = "#####0.#";
+                string unit = null;
+                GuiService.TryFormatSymbol(data.Title, ref unit, true);
+                if (StaticString.Exists(data.Title) && simulationObject.ContainsProperty((StaticString)data.Title))
+                {
+                    GuiElement guiElement = null;
+                    if (GuiService.GuiPanelHelper.TryGetGuiElement((StaticString)data.Title, out guiElement))
+                    {
+                        Title.Text = AgeLocalizer.Instance.LocalizeString(guiElement.Title);
+                        if (guiElement is ExtendedGuiElement)
+                        {
+                            ExtendedGuiElement element = guiElement as ExtendedGuiElement;
+                            if ((element.TooltipElement != null) && element.TooltipElement.Percent)
+                            {
+                                // The percent format multiplies by 100, so 0.25 shows as "25%".
+                                format = "#####0%";
+                            }
+                        }
+                    }
+                    else
+                    {
+                        // Without a GUI element the title falls back to the localization key
+                        // "%<name>Title".
+                        Title.Text = AgeLocalizer.Instance.LocalizeString("%" + data.Title + "Title");
+                    }
+                    if (displayValue)
+                    {
+                        Value.Text = simulationObject.GetPropertyValue((StaticString)data.Title).ToString(format) + ' ' + unit;
+                        float stockBonus = data.StockBonus;
+                        // A bonus of exactly zero adds nothing. Otherwise the bonus is wrapped in
+                        // color tags so only it renders green and the rest of the label keeps its
+                        // color.
+                        if (stockBonus != 0f)
+                        {
+                            AgePrimitiveLabel label = Value;
+                            string text = label.Text;
+                            label.Text = text + "#12CA00#(" + ((stockBonus <= 0f) ? "-" : "+") + stockBonus.ToString() + ")#REVERT#";
+                        }
+                    }
+                }
+                // Every listed property adds its modifiers to the same list, inverted where the
+                // data flags that index.
+                for (int i = 0; i < data.Properties.Length; i++)
+                {
+                    this.simulationEffectParser.ParseSimulationPropertyModifiers(simulationObject, data.Properties[i], effectDescriptions, data.IsPropertyInverted(i));
+                }
+            }
+        }
+        else if (context is ResourceTooltipData)
+        {
+            ResourceTooltipData data2 = context as ResourceTooltipData;
+            Title.Text = AgeLocalizer.Instance.LocalizeString((string)this.defaultEffects);
+            Value.Text = string.Empty;
+            StaticString name = StaticString.Empty;
+            DepartmentOfTheTreasury agency = data2.Empire.GetAgency<DepartmentOfTheTreasury>();
+            if (agency.TryGetNetResourceName(data2.Empire, data2.ResourceName, out name, false))
+            {
+                string propertyName = null;
+                GuiService.TryFormatSymbol(name, ref propertyName, true);
+                Value.Text = data2.Empire.GetPropertyValue(name).ToString("#####0.#") + ' ' + propertyName;
+                this.simulationEffectParser.ParseSimulationPropertyModifiers(data2.Empire, name, effectDescriptions, false);
+            }
+        }
+        else if (context is GuiDiplomaticTerm)
+        {
+            GuiDiplomaticTerm data3 = context as GuiDiplomaticTerm;
+            Title.Text = AgeLocalizer.Instance.LocalizeString((string)this.defaultEffects);
+            Value.Text = string.Empty;
+            Empire payingEmpire = data3.GetPayingEmpire();
+            Diagnostics.Assert(payingEmpire != null);
+            // The other side of the term is whichever empire is not paying. Its index selects the
+            // reduction property that is read from the paying empire.
+            Empire empire2 = (payingEmpire != data3.Term.EmpireWhichProvides) ? data3.Term.EmpireWhichProvides : data3.Term.EmpireWhichReceives;
+            Diagnostics.Assert(empire2 != null);
+            PropertyStaticString diplomaticCostReductionFromEmpirePropertyName = DepartmentOfForeignAffairs.DiplomaticCostReductionFromEmpirePropertyNames[empire2.Index];
+            this.simulationEffectParser.ParseSimulationPropertyModifiers(payingEmpire, diplomaticCostReductionFromEmpirePropertyName, effectDescriptions, false);
+        }
+        // Runs for every context, so a context matching no branch loads an empty list.
+        this.EffectMapper.LoadEffects(effectDescriptions, true);
+        yield return base.OnShow(parameters);
+    }
+}

@@ -1,0 +1,7 @@
+public enum PillarRepositoryChangeAction
+{
+	Add,
+	Remove,
+	Clear,
+	Undefined
+}

@@ -1,0 +1,6 @@
+public enum PlayerRepositoryChangeAction
+{
+	Add,
+	Remove,
+	Change
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// Ordered from lowest quality; comparing values orders quality levels.
+/// </summary>
+public enum PostProcessingQualityLevel
+{
+	Disabled,
+	Low,
+	Medium,
+	High
+}

@@ -1,0 +1,150 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Serialization;
+
+/// <summary>
+/// Succeeds when all villages, or at least one, have been pacified, depending on TargetOption.
+/// Villages are kept by GUID so the list can be stored in XML. VillagesGUIDs is filled from the
+/// quest variable only while it is null.
+/// </summary>
+public class QuestBehaviourTreeNode_ConditionCheck_VillagesPacified : QuestBehaviourTreeNode_ConditionCheck
+{
+	public QuestBehaviourTreeNode_ConditionCheck_VillagesPacified()
+	{
+		VillagesGUIDs = null;
+		this.villages = null;
+	}
+
+	[XmlAttribute("VillagesVarName")]
+	public string VillagesVarName { get; set; }
+
+	[XmlAttribute("TargetOption")]
+	public VillagesDestroyedTargetOption TargetOption { get; set; }
+
+	[XmlElement]
+	public ulong[] VillagesGUIDs { get; set; }
+
+	[XmlIgnore]
+	protected List<Village> villages;
+
+	public override Cyrotor.Unity.AI.BehaviourTree.State CheckCondition(QuestBehaviour questBehaviour, Cyrotor.Unity.Event.GameEvent gameEvent, params object[] parameters)
+	{
+		this.RetrieveVillages(questBehaviour);
+
+		if (this.villages != null)
+		{
+			// && binds tighter than ||, so each option is paired with its own test. With an empty
+			// resolved list, All succeeds and Any fails.
+			if (this.TargetOption == VillagesDestroyedTargetOption.All && this.HaveAllVillagesBeenPacified()
+				|| this.TargetOption == VillagesDestroyedTargetOption.Any && this.HasOneVillageBeenPacified())
+			{
+				return Cyrotor.Unity.AI.BehaviourTree.State.Success;
+			}
+		}
+
+		return Cyrotor.Unity.AI.BehaviourTree.State.Failure;
+	}
+
+	public override bool Initialize(QuestBehaviour questBehaviour)
+	{
+		// Clearing the cache forces the GUIDs to be resolved again against the current entity
+		// repository.
+		villages = null;
+		this.RetrieveVillages(questBehaviour);
+		return base.Initialize(questBehaviour);
+
+	}
+
+	protected bool HaveAllVillagesBeenPacified()
+	{
+		foreach (Village village in this.villages)
+		{
+			if (!village.HasBeenPacified)
+			{
+				return false;
+			}
+		}
+
+		return true;
+	}
+
+	protected bool HasOneVillageBeenPacified()
+	{
+		foreach (Village village in this.villages)
+		{
+			if (village.HasBeenPacified)
+			{
+				return true;
+			}
+		}
+
+		return false;
+	}
+
+	protected void RetrieveVillages(QuestBehaviour questBehaviour)
+	{
+		// Villages are resolved once, and later calls reuse the list until Initialize clears it.
+		if (this.villages != null)
+		{
+			return;
+		}
+
+		Cyrotor.Unity.Game.IGameService gameService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
+		if (gameService == null)
+		{
+			Cyrotor.Diagnostics.LogError("Failed to retrieve the game service.");
+		}
+
+		IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
+		if (gameEntityRepositoryService == null)
+		{
+			Cyrotor.Diagnostics.LogError("Failed to retrieve the game entity repository service.");
+		}
+
+		IEnumerable<Village> enu;
+		// GUIDs already present, for example loaded from XML, take precedence over the quest
+		// variable.
+		if (this.VillagesGUIDs == null && questBehaviour.TryGetQuestVariableValueByName(this.VillagesVarName, out enu))
+		{
+			int villagesCount = enu.Count();
+			VillagesGUIDs = new ulong[villagesCount];
+
+			int j = 0;
+			foreach (var region in enu)
+			{
+				VillagesGUIDs[j] = (ulong)region.GUID;
+				++j;
+			}
+		}
+
+		if (this.VillagesGUIDs != null)
+		{
+			villages = new List<Village>();
+			for (int i = 0; i < this.VillagesGUIDs.Length; ++i)
+			{
+				IGameEntity item;
+				// A GUID that is not found, or that does not name a Village, is skipped, so the
+				// list can be shorter than VillagesGUIDs.
+				if (gameEntityRepositoryService.TryGetValue((GameEntityGUID)this.VillagesGUIDs[i], out item))
+				{
+					Village village = item as Village;
+					if (village != null)
+					{
+						this.villages.Add(village);
+					}
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// Any is 0, so it can only be told apart by comparing with ==, which is what CheckCondition
+	/// does.
+	/// </summary>
+	[System.Flags]
+	public enum VillagesDestroyedTargetOption
+	{
+		Any = 0,
+		All = 1,
+	}
+}

@@ -1,0 +1,7 @@
+public enum QuestRepositoryChangeAction
+{
+	Add,
+	Remove,
+	Clear,
+	Undefined
+}

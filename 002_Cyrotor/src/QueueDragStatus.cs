@@ -1,0 +1,6 @@
+public enum QueueDragStatus
+{
+	NONE,
+	ARMED,
+	MOVED
+}

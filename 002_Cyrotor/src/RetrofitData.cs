@@ -1,0 +1,8 @@
+public class RetrofitData
+{
+	public bool MayRetrofit { get; set; }
+
+	public float MilitaryPowerDifference { get; set; }
+
+	public ConstructionCost[] RetrofitCosts { get; set; }
+}

@@ -1,0 +1,248 @@
+using System;
+using System.Collections;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Gui;
+using UnityEngine;
+using UnityEngine.Serialization;
+/// <summary>
+/// Shows one paid special action: dissent for a Village, catspaw for an Army. Any other context
+/// leaves the button hidden.
+/// </summary>
+public class SpecialActionsPanel : GuiPanel
+{
+    public object Context
+    {
+        get
+        {
+            return this.context;
+        }
+        private set
+        {
+            if (this.context != value)
+            {
+                this.context = value;
+            }
+        }
+    }
+    private Action<object> Action { get; set; }
+    private PlayerController ActivePlayerController { get; set; }
+    [FormerlySerializedAs("DissentVillageButton")]
+    public AgeTransform SpecialActionTransform;
+    public AgePrimitiveImage SpecialActionImage;
+    public AgeTooltip SpecialActionTooltip;
+    private object context;
+    /// <summary>
+    /// Every handler added here must be removed in Unbind, which picks the handlers to remove from
+    /// the same Context type.
+    /// </summary>
+    public void Bind(object context, Action<object> action)
+    {
+        this.Context = context;
+        this.Action = action;
+        this.SpecialActionTransform.Visible = false;
+        // Stored so that Unbind unsubscribes from the same empire's treasury that Bind subscribed
+        // to.
+        this.ActivePlayerController = (base.Game.Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController as PlayerController);
+        Diagnostics.Assert(this.ActivePlayerController != null);
+        Diagnostics.Assert(this.ActivePlayerController.Empire != null);
+        if (this.Context is Village)
+        {
+            this.SpecialActionTransform.Visible = true;
+            this.ChangeImage("SpecialActionDissent");
+            (this.Context as Village).Refreshed += this.SpecialActionsPanel_Refreshed;
+            this.ActivePlayerController.Empire.GetAgency<DepartmentOfTheTreasury>().ResourcePropertyChange += this.SpecialActionsPanel_ResourcePropertyChange;
+        }
+        if (this.Context is Army)
+        {
+            this.SpecialActionTransform.Visible = true;
+            this.ChangeImage("SpecialActionCatspaw");
+            this.ActivePlayerController.Empire.GetAgency<DepartmentOfTheTreasury>().ResourcePropertyChange += this.SpecialActionsPanel_ResourcePropertyChange;
+        }
+    }
+    public void Unbind()
+    {
+        this.Action = null;
+        // A null Context means nothing was subscribed, so there is nothing to remove.
+        if (this.Context != null)
+        {
+            if (this.Context is Village)
+            {
+                this.SpecialActionTransform.Visible = false;
+                (this.Context as Village).Refreshed -= this.SpecialActionsPanel_Refreshed;
+                this.ActivePlayerController.Empire.GetAgency<DepartmentOfTheTreasury>().ResourcePropertyChange -= this.SpecialActionsPanel_ResourcePropertyChange;
+            }
+            if (this.Context is Army)
+            {
+                this.SpecialActionTransform.Visible = false;
+                this.ActivePlayerController.Empire.GetAgency<DepartmentOfTheTreasury>().ResourcePropertyChange -= this.SpecialActionsPanel_ResourcePropertyChange;
+            }
+            this.Context = null;
+        }
+    }
+    public override void RefreshContent()
+    {
+        base.RefreshContent();
+        if (this.Context != null)
+        {
+            if (this.Context is Village)
+            {
+                bool flag = false;
+                IPlayerControllerRepositoryService service = base.Game.Services.GetService<IPlayerControllerRepositoryService>();
+                Diagnostics.Assert(service != null);
+                Diagnostics.Assert(service.ActivePlayerController != null);
+                Diagnostics.Assert(service.ActivePlayerController.Empire != null);
+                ConstructionCost[] array = null;
+                DepartmentOfTheTreasury agency = service.ActivePlayerController.Empire.GetAgency<DepartmentOfTheTreasury>();
+                if (agency != null)
+                {
+                    array = DepartmentOfTheInterior.GetDissentionCost(service.ActivePlayerController.Empire, this.Context as Village);
+                    flag = agency.CanAfford(array);
+                }
+                // With no treasury agency the cost stays null, the button is disabled, and the
+                // tooltip shows CannotAfford with no cost.
+                this.SpecialActionTransform.Enable = flag;
+                if (flag)
+                {
+                    this.ChangeTooltip("SpecialActionDissent", null);
+                }
+                else
+                {
+                    this.ChangeTooltip("SpecialActionDissent", "CannotAfford");
+                }
+                if (array != null)
+                {
+                    string text = GuiFormater.FormatCost(service.ActivePlayerController.Empire, array, false, 0, null);
+                    if (!string.IsNullOrEmpty(text))
+                    {
+                        // ChangeTooltip rebuilds the text on every refresh, so "$Value" is present
+                        // again each time. If the formatted cost is empty, the placeholder is left
+                        // as it is.
+                        this.SpecialActionTooltip.Content = this.SpecialActionTooltip.Content.Replace("$Value", text);
+                    }
+                }
+            }
+            if (this.Context is Army)
+            {
+                bool flag2 = false;
+                IPlayerControllerRepositoryService service2 = base.Game.Services.GetService<IPlayerControllerRepositoryService>();
+                Diagnostics.Assert(service2 != null);
+                Diagnostics.Assert(service2.ActivePlayerController != null);
+                Diagnostics.Assert(service2.ActivePlayerController.Empire != null);
+                ConstructionCost[] array2 = null;
+                DepartmentOfTheTreasury agency2 = service2.ActivePlayerController.Empire.GetAgency<DepartmentOfTheTreasury>();
+                if (agency2 != null)
+                {
+                    array2 = DepartmentOfDefense.GetCatspawCost(service2.ActivePlayerController.Empire, this.Context as Army);
+                    flag2 = agency2.CanAfford(array2);
+                }
+                bool isInEncounter = (this.Context as Army).IsInEncounter;
+                // An army in an encounter cannot act even when the cost is affordable. The battle
+                // message takes precedence over the cost message.
+                this.SpecialActionTransform.Enable = (flag2 && !isInEncounter);
+                if (flag2 && !isInEncounter)
+                {
+                    this.ChangeTooltip("SpecialActionCatspaw", null);
+                }
+                else
+                {
+                    if (isInEncounter)
+                    {
+                        this.ChangeTooltip("SpecialActionCatspaw", "ArmyLockedInBattle");
+                    }
+                    else
+                    {
+                        if (!flag2)
+                        {
+                            this.ChangeTooltip("SpecialActionCatspaw", "CannotAfford");
+                        }
+                    }
+                }
+                if (array2 != null)
+                {
+                    string text2 = GuiFormater.FormatCost(service2.ActivePlayerController.Empire, array2, false, 0, null);
+                    if (!string.IsNullOrEmpty(text2))
+                    {
+                        this.SpecialActionTooltip.Content = this.SpecialActionTooltip.Content.Replace("$Value", text2);
+                    }
+                }
+            }
+        }
+    }
+    protected override IEnumerator OnLoad()
+    {
+        yield return base.OnLoad();
+        // The handlers below only set NeedRefresh, and this loop then performs the refresh, so
+        // several events in a row cause one refresh.
+        this.UseRefreshLoop = true;
+        yield break;
+    }
+    protected override IEnumerator OnLoadGame()
+    {
+        yield return base.OnLoadGame();
+        Diagnostics.Assert(base.Game != null);
+        yield break;
+    }
+    protected override void OnUnloadGame(Cyrotor.Unity.Game.IGame game)
+    {
+        base.OnUnloadGame(game);
+    }
+    private void ChangeImage(string actionName)
+    {
+        GuiElement guiElement;
+        IGuiPanelHelper guiPanelHelper = Services.GetService<IGuiService>().GuiPanelHelper;
+        Texture2D image;
+        if (guiPanelHelper.TryGetGuiElement(actionName, out guiElement) && guiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Small, out image))
+        {
+            this.SpecialActionImage.GetComponentInChildren<AgePrimitiveImage>().Image = image;
+        }
+    }
+    /// <summary>
+    /// The title is green when no failure is given and red otherwise. The description key is "%" +
+    /// action + failure + "Description", for example
+    /// "%SpecialActionCatspawCannotAffordDescription". If the GUI element is missing, the text
+    /// starts with " : ".
+    /// </summary>
+    private void ChangeTooltip(string actionName, string failure)
+    {
+        this.SpecialActionTooltip.Content = string.Empty;
+        GuiElement guiElement;
+        IGuiPanelHelper guiPanelHelper = Services.GetService<IGuiService>().GuiPanelHelper;
+        if (guiPanelHelper.TryGetGuiElement(actionName, out guiElement))
+        {
+            if (string.IsNullOrEmpty(failure))
+            {
+                this.SpecialActionTooltip.Content = "#50FF50#" + AgeLocalizer.Instance.LocalizeString(guiElement.Title).ToUpper() + "#REVERT#";
+            }
+            else
+            {
+                this.SpecialActionTooltip.Content = "#FF5050#" + AgeLocalizer.Instance.LocalizeString(guiElement.Title).ToUpper() + "#REVERT#";
+            }
+        }
+        if (string.IsNullOrEmpty(failure))
+        {
+            this.SpecialActionTooltip.Content = this.SpecialActionTooltip.Content + " : " + AgeLocalizer.Instance.LocalizeString("%" + actionName + "Description");
+            return;
+        }
+        this.SpecialActionTooltip.Content = this.SpecialActionTooltip.Content + " : " + AgeLocalizer.Instance.LocalizeString("%" + actionName + failure + "Description");
+    }
+    private void OnSpecialActionButtonCB(GameObject obj)
+    {
+        if (this.Action != null)
+        {
+            // The handler receives this panel, not the context, and reads Context from it.
+            this.Action(this);
+        }
+        // Affordability and encounter state can change after the action, so the button is
+        // re-evaluated.
+        this.NeedRefresh = true;
+    }
+    private void SpecialActionsPanel_Refreshed(object sender)
+    {
+        this.NeedRefresh = true;
+    }
+    private void SpecialActionsPanel_ResourcePropertyChange(object sender, ResourcePropertyChangeEventArgs e)
+    {
+        this.NeedRefresh = true;
+    }
+}

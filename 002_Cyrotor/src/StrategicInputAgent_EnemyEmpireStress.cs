@@ -1,0 +1,31 @@
+using Cyrotor;
+using Cyrotor.Unity.AI.Amas;
+using Cyrotor.Unity.Framework;
+
+/// <summary>
+/// Always 0 as shown; only the empire is looked up.
+/// </summary>
+public class StrategicInputAgent_EnemyEmpireStress : StrategicInputAgent
+{
+    private Empire empire;
+
+    public StrategicInputAgent_EnemyEmpireStress()
+    {
+    }
+
+    public override void ComputeInitialValue()
+    {
+        base.ComputeInitialValue();
+        this.InitialValue = 0f;
+    }
+
+    public override void Initialize(StrategicNetwork network, StrategicAgentDefinition agentDefinition)
+    {
+        base.Initialize(network, agentDefinition);
+        this.empire = base.network.Entity.Empire;
+        if (this.empire == null)
+        {
+            Diagnostics.LogError("Can't retrieve the empire.");
+        }
+    }
+}

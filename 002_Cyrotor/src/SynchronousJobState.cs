@@ -1,0 +1,6 @@
+public enum SynchronousJobState
+{
+	Running,
+	Success,
+	Failure
+}

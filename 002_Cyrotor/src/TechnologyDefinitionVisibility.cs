@@ -1,0 +1,10 @@
+/// <summary>
+/// When a technology is shown.
+/// </summary>
+public enum TechnologyDefinitionVisibility
+{
+	Hidden,
+	Visible,
+	VisibleWhenUnlocked,
+	BasedOnPrerequisites
+}

@@ -1,0 +1,7 @@
+public enum TerraformDeviceRepositoryChangeAction
+{
+	Add,
+	Remove,
+	Clear,
+	Undefined
+}

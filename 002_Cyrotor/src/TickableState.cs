@@ -1,0 +1,9 @@
+/// <summary>
+/// Whether an object needs an update tick.
+/// </summary>
+public enum TickableState
+{
+	NeedTick,
+	Optional,
+	NoTick
+}

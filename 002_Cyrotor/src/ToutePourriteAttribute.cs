@@ -1,0 +1,7 @@
+/// <summary>
+/// Carries only an Author string, and no usage restrictions are declared.
+/// </summary>
+public class ToutePourriteAttribute : System.Attribute
+{
+    public string Author { get; set; }
+}

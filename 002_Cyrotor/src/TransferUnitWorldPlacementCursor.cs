@@ -1,0 +1,498 @@
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Server;
+using Cyrotor.Unity.View;
+using Cyrotor.Unity.Simulation;
+using Cyrotor.Unity.Simulation.Advanced;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Cyrotor.Unity.Session;
+
+/// <summary>
+/// Cursor for moving units or a hero one tile from a city or army; six highlight slots follow the
+/// six neighbours of the source tile.
+/// </summary>
+public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCursorWithCaption
+{
+  public static StaticString LayerName = (StaticString)nameof (TransferUnitWorldPlacementCursor);
+  /// <summary>
+  /// One slot per neighbour; the index is the WorldOrientation used in GenerateTargets and
+  /// UpdateGarrisonByWorldPosition.
+  /// </summary>
+  protected GameObject[] gameObjects = new GameObject[6];
+  protected Dictionary<WorldPosition, IGarrison> garrisonByWorldPosition = new Dictionary<WorldPosition, IGarrison>();
+  private bool isHeroTransfer = true;
+
+  public TransferUnitWorldPlacementCursor() {
+    this.IsStatic = true;
+    this.IsAbleToBackOnLeftClick = false;
+    this.AllowSelection = false;
+    // Picks only colliders on the layer named after this cursor, so clicks and highlights come
+    // from its own destination markers.
+    this.LayerMask = 1 << LayerMask.NameToLayer((string) TransferUnitWorldPlacementCursor.LayerName);
+  }
+
+  string IWorldPlacementCursorWithCaption.CaptionText {
+    get { return "%TransferUnitCursorCaption"; }
+  }
+
+  protected Army Army { get; set; }
+
+  [Ancillary]
+  protected IGameEntityRepositoryService GameEntityRepositoryService { get; private set; }
+
+  [Ancillary]
+  protected IPathfindingService PathfindingService { get; private set; }
+
+  [Ancillary]
+  protected IWorldEntityMappingService WorldEntityMappingService { get; private set; }
+
+  [Ancillary]
+  protected IWorldPositionningService WorldPositionningService { get; private set; }
+
+  private GameObject Cursor { get; set; }
+
+  private CursorTarget HighlightedCursorTarget { get; set; }
+
+  private PathfindingContext pathfindingContext;
+
+  private float movementRatio;
+
+  private bool allowCity;
+  private bool allowArmy;
+  private bool allowTerrain;
+
+  private float maximumMovement;
+
+  private float maximumMovementOnLand;
+
+  private float maximumMovementOnWater;
+
+  private int NewUnitSlotCount { get; set; }
+
+  private IGarrison Source { get; set; }
+
+  private WorldPosition SourcePosition { get; set; }
+
+  private GameEntityGUID[] TransferedUnitGuids { get; set; }
+
+  protected override void GameChange(IGame game)
+  {
+    base.GameChange(game);
+    if (game != null)
+    {
+      this.WorldPositionningService = GameService.Game.Services.GetService<IWorldPositionningService>();
+      this.GameEntityRepositoryService = GameService.Game.Services.GetService<IGameEntityRepositoryService>();
+      this.PathfindingService = GameService.Game.Services.GetService<IPathfindingService>();
+    }
+    else
+    {
+      // WorldEntityMappingService is assigned in WorldViewTechniqueChange; it is cleared here as
+      // well when the game goes away.
+      this.WorldEntityMappingService = (IWorldEntityMappingService) null;
+      this.GameEntityRepositoryService = (IGameEntityRepositoryService) null;
+    }
+  }
+
+  protected override void OnCursorActivate(bool activate, params object[] parameters)
+  {
+    base.OnCursorActivate(activate);
+    if (activate)
+      this.OnCursorActivate(parameters);
+    else
+      this.OnCursorDeactivate();
+  }
+
+  /// <summary>
+  /// Expects parameters[0] to be a positioned IGarrison and parameters[1] to be the action; a unit
+  /// transfer also reads a Unit[] from parameters[2]. Any other shape backs out.
+  /// </summary>
+  protected virtual void OnCursorActivate(params object[] parameters)
+  {
+    if (parameters.Length < 2)
+    {
+      this.Back();
+    }
+    else
+    {
+      if (parameters[0] is IGarrison)
+      {
+        this.Source = (IGarrison) parameters[0];
+      } else {
+        this.Back();
+        return;
+      }
+      if (this.Source is IWorldPositionable)
+      {
+        this.SourcePosition = ((IWorldPositionable) this.Source).WorldPosition;
+      } else
+      { 
+        this.Back(); 
+        return;
+      }
+      if (parameters[1] is ArmyAction_TransferUnits)
+      {
+        if (this.Source is Army)
+          this.Army = this.Source as Army;
+        ArmyAction_TransferUnits armyActionTransferUnits = parameters[1] as ArmyAction_TransferUnits;
+        this.allowCity = true;
+        this.allowArmy = true;
+        this.allowTerrain = true;
+        this.isHeroTransfer = false;
+
+        if (armyActionTransferUnits != null)
+        {
+          // City restricts targets to cities, Army forbids cities, and any other value allows
+          // city, army and bare tile.
+          this.allowArmy = armyActionTransferUnits.AllowedTransferTarget != ArmyAction_TransferUnits.AllowedTransferTargetType.City;
+          this.allowTerrain = armyActionTransferUnits.AllowedTransferTarget != ArmyAction_TransferUnits.AllowedTransferTargetType.City;
+          this.allowCity = armyActionTransferUnits.AllowedTransferTarget != ArmyAction_TransferUnits.AllowedTransferTargetType.Army;
+        }
+
+        if (!(parameters[2] is Unit[]))
+        {
+          this.Back();
+        }
+        else
+        {
+          Unit[] unitArray = parameters[2] as Unit[];
+
+          this.TransferedUnitGuids = new GameEntityGUID[unitArray.Length];
+          this.NewUnitSlotCount = 0;
+          // Seeded with MaxValue so the loop keeps the slowest unit's value: ratios 1.0 and 0.5
+          // give 0.5. An empty array leaves MaxValue and zero slots.
+          this.movementRatio = float.MaxValue;
+          this.maximumMovement = float.MaxValue;
+          this.maximumMovementOnLand = float.MaxValue;
+          this.maximumMovementOnWater = float.MaxValue;
+
+          PathfindingMovementCapacity movementCapacities = PathfindingMovementCapacity.All;
+
+          for (int index = 0; index < unitArray.Length; ++index)
+          {
+            this.TransferedUnitGuids[index] = unitArray[index].GUID;
+            // Slots add up: two 1-slot units and one 2-slot unit need 4 free slots at the target.
+            this.NewUnitSlotCount += (int)unitArray[index].GetPropertyValue(SimulationProperties.UnitSlotCount);
+
+            float propertyValue1 = unitArray[index].GetPropertyValue(SimulationProperties.MovementRatio);
+            if ( propertyValue1 < this.movementRatio )
+              this.movementRatio = propertyValue1;
+
+            float propertyValue2 = unitArray[index].GetPropertyValue(SimulationProperties.MaximumMovement);
+            if ( propertyValue2 < this.maximumMovement )
+              this.maximumMovement = propertyValue2;
+
+            float propertyValue3 = unitArray[index].GetPropertyValue(SimulationProperties.MaximumMovementOnLand);
+            if ( propertyValue3 < this.maximumMovementOnLand )
+              this.maximumMovementOnLand = propertyValue3;
+
+            float propertyValue4 = unitArray[index].GetPropertyValue(SimulationProperties.MaximumMovementOnWater);
+            if ( propertyValue4 < this.maximumMovementOnWater )
+              this.maximumMovementOnWater = propertyValue4;
+
+            // Starting from All, the AND keeps only capacities every unit has, so a tile counts as
+            // passable only if the whole group can enter it.
+            movementCapacities &= unitArray[index].GenerateContext().MovementCapacities;
+          }
+
+          this.pathfindingContext = new PathfindingContext(this.Source.GUID, this.Source.Empire, movementCapacities);
+        }
+      }
+      else if (parameters[1] is ArmyAction_DetachLeader)
+      {
+        this.Army = parameters[0] as Army;
+        if (this.Army == null || this.Army.Hero == null)
+        {
+          this.Back();
+        }
+        else
+        {
+          // A detached hero may join another army or stand alone, never a city.
+          this.allowCity = false;
+          this.allowArmy = true;
+          this.allowTerrain = true;
+          this.isHeroTransfer = true;
+
+          this.TransferedUnitGuids = new GameEntityGUID[1]
+          {
+            this.Army.Hero.GUID
+          };
+          this.NewUnitSlotCount = (int)this.Army.Hero.GetPropertyValue(SimulationProperties.UnitSlotCount);
+
+          this.movementRatio = this.Army.Hero.GetPropertyValue(SimulationProperties.MovementRatio);
+          this.maximumMovement = this.Army.Hero.GetPropertyValue(SimulationProperties.MaximumMovement);
+          this.maximumMovementOnLand = this.Army.Hero.GetPropertyValue(SimulationProperties.MaximumMovementOnLand);
+          this.maximumMovementOnWater = this.Army.Hero.GetPropertyValue(SimulationProperties.MaximumMovementOnWater);
+
+          PathfindingMovementCapacity movementCapacities = this.Army.Hero.GenerateContext().MovementCapacities;
+          this.pathfindingContext = new PathfindingContext(this.Source.GUID, this.Source.Empire, movementCapacities);
+        }
+      }
+      else
+      {
+        this.Back();
+        return;
+      }
+      // Unsubscribed in OnCursorDeactivate; an encounter involving this army cancels the cursor.
+      if (this.Army != null)
+        this.Army.EncounterChange += new EventHandler<EventArgs>(this.Army_EncounterChange);
+      // Must run before the two calls below, which query passability through this context.
+      this.pathfindingContext.RefreshProperties(this.movementRatio, this.maximumMovement, false, false, this.maximumMovementOnLand, this.maximumMovementOnWater);
+      // The garrison map has to be filled before GenerateTargets, because IsTransferable looks
+      // targets up in it.
+      this.UpdateGarrisonByWorldPosition();
+      this.GenerateTargets();
+
+      // Created once and reused on later activations.
+      if (this.Cursor == (UnityEngine.Object)null)
+      {
+        GameObject gameObject = this.WorldEntityMappingService.Instantiate((IGameEntity)null, "TransferUnitsPlacementCursor", (InterpreterContext)null);
+        if ((UnityEngine.Object) gameObject != (UnityEngine.Object) null)
+          this.Cursor = gameObject;
+      }
+
+      if ((UnityEngine.Object) this.Cursor != (UnityEngine.Object) null)
+      {
+        WorldPatch worldPatch = this.GlobalPositionningService.GetWorldPatch(this.SourcePosition);
+        this.Cursor.transform.parent = worldPatch.RootedTransform;
+        this.Cursor.transform.localPosition = Vector3.zero;
+        this.Cursor.transform.localRotation = Quaternion.identity;
+        Vector3 vector3 = this.GlobalPositionningService.Get3DPosition(this.SourcePosition);
+        this.Cursor.transform.position = vector3;
+        // Stays hidden until OnHighlightChanged finds a highlighted target.
+        this.Cursor.SetActive(false);
+      }
+    }
+  }
+
+  protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+  {
+    base.OnCursorClick(mouseButton, cursorTargets);
+    switch (mouseButton)
+    {
+      case MouseButton.Left:
+        if ((UnityEngine.Object) this.HighlightedCursorTarget != (UnityEngine.Object) null)
+        {
+          IPlayerControllerRepositoryService service = GameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+          if (service != null)
+          {
+            // A tile holding a listed garrison gets a join or hero assignment; any other
+            // highlighted tile gets a new army.
+            WorldPosition worldPosition = this.GlobalPositionningService.GetWorldPosition(this.HighlightedCursorTarget.transform.position);
+            if (this.garrisonByWorldPosition.ContainsKey(worldPosition))
+            {
+              IGarrison garrison = this.garrisonByWorldPosition[worldPosition];
+              if (this.isHeroTransfer)
+              {
+                // In hero mode the only GUID is the hero's.
+                OrderChangeHeroAssignment hero = new OrderChangeHeroAssignment(this.Source.Empire.Index, this.TransferedUnitGuids[0], garrison.GUID);
+                service.ActivePlayerController.PostOrder((Order) hero);
+              }
+              else
+              {
+                OrderTransferUnits units = new OrderTransferUnits(this.Source.Empire.Index, this.Source.GUID, garrison.GUID, this.TransferedUnitGuids, false);
+                service.ActivePlayerController.PostOrder((Order) units);
+              }
+            }
+            else
+            {
+              OrderTransferGarrisonToNewArmy army = new OrderTransferGarrisonToNewArmy(this.Source.Empire.Index, this.Source.GUID, this.TransferedUnitGuids, worldPosition, StaticString.Empty, false);
+              service.ActivePlayerController.PostOrder((Order) army);
+            }
+          }
+          // The cursor closes after one order, and a left click on nothing closes it too; other
+          // buttons do nothing here.
+          this.Back();
+          break;
+        }
+        this.Back();
+        break;
+      default:
+        break;
+    }
+  }
+
+  protected virtual void DestroyHighlights()
+  {
+    for (int index = 0; index < this.gameObjects.Length; ++index)
+      UnityEngine.Object.Destroy((UnityEngine.Object) this.gameObjects[index]);
+    // With the map empty, IsTransferable treats every neighbour as bare terrain until
+    // UpdateGarrisonByWorldPosition runs again.
+    this.garrisonByWorldPosition.Clear();
+  }
+
+  protected virtual void OnCursorDeactivate()
+  {
+    this.DestroyHighlights();
+    this.pathfindingContext = (PathfindingContext) null;
+    if (this.Cursor != (UnityEngine.Object)null)
+      this.Cursor.SetActive(false);
+    // A zero ratio makes IsTransferable reject every tile until the next activation.
+    this.movementRatio = 0.0f;
+
+    if (this.Army != null)
+      this.Army.EncounterChange -= new EventHandler<EventArgs>(this.Army_EncounterChange);
+    // Cleared only after unsubscribing, so the handler is removed from the army it was added to.
+    this.Army = (Army) null;
+  }
+
+  protected override void OnHighlightChanged(CursorTarget[] cursorTargets, List<CursorTarget> highlightedCursorTarget)
+  {
+    base.OnHighlightChanged(cursorTargets, highlightedCursorTarget);
+    if (this.Cursor != (UnityEngine.Object)null)
+      this.Cursor.SetActive(false);
+    // State is reset on every change; only the first highlighted target is kept.
+    this.RemoveMouseCursorKeyIFN((StaticString) "ArmyActionValid");
+    this.HighlightedCursorTarget = (CursorTarget) null;
+    for (int index = 0; index < cursorTargets.Length; ++index)
+    {
+      if (cursorTargets[index].Highlighted)
+      {
+        if (this.Cursor != (UnityEngine.Object)null)
+        {
+          this.Cursor.SetActive(true);
+          this.AddMouseCursorKey((StaticString) "ArmyActionValid");
+          // Points the arrow from the source tile toward the hovered destination.
+          Vector3 vector3 = cursorTargets[index].transform.position - this.Cursor.transform.position;
+          vector3.Normalize();
+          this.Cursor.transform.forward = vector3;
+        }
+        this.HighlightedCursorTarget = cursorTargets[index];
+        break;
+      }
+    }
+  }
+
+  protected override void WorldViewTechniqueChange(WorldViewTechnique technique)
+  {
+    base.WorldViewTechniqueChange(technique);
+    if ((UnityEngine.Object) technique != (UnityEngine.Object) null)
+      this.WorldEntityMappingService = technique.GetService<IWorldEntityMappingService>();
+    else
+      this.WorldEntityMappingService = (IWorldEntityMappingService) null;
+  }
+
+  protected virtual void ResetHightlights()
+  {
+    this.DestroyHighlights();
+    this.GenerateTargets();
+  }
+
+  /// <summary>
+  /// A target must be one step away, enterable, and reachable across the shared edge.
+  /// </summary>
+  protected bool IsTransferable(WorldPosition worldPosition)
+  {
+    // One unit with a zero ratio makes the whole group unable to move.
+    if ((double) this.movementRatio == 0.0)
+      return false;
+    bool flag = false;
+
+    if (this.WorldPositionningService.GetDistance(this.SourcePosition, worldPosition) == 1 && this.PathfindingService.IsTilePassable(worldPosition, (IPathfindingContextProvider) this.pathfindingContext, (PathfindingFlags) 0, (PathfindingWorldContext) null) && this.PathfindingService.IsTransitionPassable(this.SourcePosition, worldPosition, (IPathfindingContextProvider) this.pathfindingContext, (PathfindingFlags) 0, (PathfindingWorldContext) null))
+    {
+      if (this.garrisonByWorldPosition.ContainsKey(worldPosition))
+      {
+        IGarrison garrison = this.garrisonByWorldPosition[worldPosition];
+        // Combined slots must fit: 3 new plus 4 present with a maximum of 7 is accepted, with a
+        // maximum of 6 it is not.
+        flag = this.NewUnitSlotCount + garrison.CurrentUnitSlot <= garrison.MaximumUnitSlot;
+        if (!this.allowArmy && garrison is Army)
+          flag = false;
+        if (!this.allowCity && garrison is City)
+          flag = false;
+        // A garrison that already has a hero cannot take another.
+        if (this.isHeroTransfer && garrison.Hero != null)
+          flag = false;
+      }
+      else if (this.TransferedUnitGuids.Length < this.Source.StandardUnits.Count || this.isHeroTransfer)
+        flag = this.allowTerrain && this.PathfindingService.IsTileStopable(worldPosition, (IPathfindingContextProvider) this.pathfindingContext, (PathfindingFlags) 0, (PathfindingWorldContext) null);
+    }
+    return flag;
+  }
+
+  /// <summary>
+  /// Maps each reachable neighbour to the city or own army there; tiles missing from the map are
+  /// bare terrain.
+  /// </summary>
+  private void UpdateGarrisonByWorldPosition()
+  {
+    this.garrisonByWorldPosition.Clear();
+    for (int index = 0; index < 6; ++index)
+    {
+      WorldPosition neighbourTile = this.WorldPositionningService.GetNeighbourTile(this.SourcePosition, (WorldOrientation) index, 1);
+
+      if (this.allowCity)
+      {
+        District district = this.WorldPositionningService.GetDistrict(neighbourTile);
+        // Keyed by the district's own position, which must itself be one step away and reachable.
+        if (district != null && district.Type == DistrictType.City && (this.WorldPositionningService.GetDistance(this.SourcePosition, district.WorldPosition) == 1 && this.PathfindingService.IsTilePassable(district.WorldPosition, (IPathfindingContextProvider) this.pathfindingContext, (PathfindingFlags) 0, (PathfindingWorldContext) null)) && this.PathfindingService.IsTransitionPassable(this.SourcePosition, district.WorldPosition, (IPathfindingContextProvider) this.pathfindingContext, (PathfindingFlags) 0, (PathfindingWorldContext) null))
+          this.garrisonByWorldPosition.Add(district.WorldPosition, (IGarrison) district.City);
+      }
+
+      Army army = this.WorldPositionningService.GetArmyAtPosition(neighbourTile);
+      // Only own armies that are neither solitary nor catspaw can receive units.
+      if (army != null && army.Empire == this.Source.Empire && (!army.IsSolitary && !army.HasCatspaw))
+      {
+        if (this.garrisonByWorldPosition.ContainsKey(neighbourTile))
+        {
+          // If a city and an army share a tile, the city stays while cities are allowed.
+          if (!this.allowCity)
+            this.garrisonByWorldPosition[neighbourTile] = (IGarrison) army;
+        }
+        else
+          this.garrisonByWorldPosition.Add(neighbourTile, (IGarrison) army);
+      }
+    }
+  }
+
+  /// <summary>
+  /// Rejected slots are hidden, not destroyed, so later calls can reuse them.
+  /// </summary>
+  private void GenerateTargets()
+  {
+    for (int index = 0; index < 6; ++index)
+    {
+      WorldPosition neighbourTile = this.WorldPositionningService.GetNeighbourTile(this.SourcePosition, (WorldOrientation) index, 1);
+      if (this.IsTransferable(neighbourTile))
+        this.GenerateTransferTarget(index, neighbourTile);
+      else if ((UnityEngine.Object) this.gameObjects[index] != (UnityEngine.Object) null)
+        this.gameObjects[index].SetActive(false);
+    }
+  }
+
+  private void GenerateTransferTarget(int index, WorldPosition worldPosition)
+  {
+    if ((UnityEngine.Object) this.gameObjects[index] == (UnityEngine.Object) null)
+    {
+      GameObject gameObject = this.WorldEntityMappingService.Instantiate((IGameEntity) null, "TransferUnitsPlacementCursor.Destination", (InterpreterContext)null);
+      // If instantiation fails, that tile simply gets no highlight.
+      if ((UnityEngine.Object) gameObject == (UnityEngine.Object) null)
+        return;
+      this.gameObjects[index] = gameObject;
+    }
+
+    WorldPatch worldPatch = this.GlobalPositionningService.GetWorldPatch(worldPosition);
+    Vector3 vector3 = this.GlobalPositionningService.Get3DPosition(worldPosition);
+
+    // Parent first, then the world position, so the final placement is set in world space under
+    // the patch.
+    this.gameObjects[index].transform.parent = worldPatch.RootedTransform;
+    this.gameObjects[index].transform.localPosition = Vector3.zero;
+    this.gameObjects[index].transform.localRotation = Quaternion.identity;
+    this.gameObjects[index].transform.position = vector3;
+
+    this.gameObjects[index].SetActive(true);
+  }
+
+  private void Army_EncounterChange(object sender, EventArgs args)
+  {
+    // Only entering an encounter cancels; leaving one does nothing.
+    if (!this.Army.IsInEncounter)
+      return;
+    this.Back();
+  }
+}

@@ -1,0 +1,12 @@
+/// <summary>
+/// Where a tutorial instruction is placed on screen.
+/// </summary>
+public enum TutorialInstructionPlacement
+{
+	TOP,
+	LEFT,
+	BOTTOM,
+	RIGHT,
+	CENTER,
+	SAME
+}

@@ -1,0 +1,28 @@
+using System.IO;
+
+/// <summary>
+/// Deactivation record; it adds no fields, so its bytes are exactly those of the base instruction.
+/// </summary>
+public class UnitActionDeactivationInstruction : UnitActionInstruction
+{
+	public UnitActionDeactivationInstruction(GameEntityGUID unitGUID) : base(UnitActionInstruction.UnitActionType.Deactivation, unitGUID)
+	{
+	}
+
+	public override void Pack(BinaryWriter writer)
+	{
+		base.Pack(writer);
+	}
+
+	public override void Unpack(BinaryReader reader)
+	{
+		base.Unpack(reader);
+	}
+
+	public override string ToString()
+	{
+		string text = string.Format("                {0}", this.Type);
+		text += base.ToString();
+		return text;
+	}
+}

@@ -1,0 +1,28 @@
+using System.IO;
+
+/// <summary>
+/// Retreat record; it adds no fields beyond the base instruction.
+/// </summary>
+public class UnitActionRetreatInstruction : UnitActionInstruction
+{
+	public UnitActionRetreatInstruction(GameEntityGUID unitGUID) : base(UnitActionInstruction.UnitActionType.Retreat, unitGUID)
+	{
+	}
+
+	public override void Pack(BinaryWriter writer)
+	{
+		base.Pack(writer);
+	}
+
+	public override void Unpack(BinaryReader reader)
+	{
+		base.Unpack(reader);
+	}
+
+	public override string ToString()
+	{
+		string text = string.Format("                {0}", this.Type);
+		text += base.ToString();
+		return text;
+	}
+}

@@ -1,0 +1,107 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml;
+using System.Xml.Serialization;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+
+public class WorldGeneratorScenarioDefinition : DatatableElement, IDatatableElementWithRuntimeModuleOrigin
+{
+	[XmlAnyAttribute]
+	public XmlAttribute[] Attributes
+	{
+		get;
+		set;
+	}
+
+	[XmlIgnore]
+	public static WorldGeneratorScenarioDefinition Current
+	{
+		get;
+		private set;
+	}
+
+	[XmlAnyElement]
+	public XmlNode[] Subs
+	{
+		get;
+		set;
+	}
+
+	[XmlElement("WorldGeneratorOptionDefinition")]
+	public WorldGeneratorOptionDefinition[] WorldGeneratorOptionDefinitions
+	{
+		get;
+		set;
+	}
+
+	string IDatatableElementWithRuntimeModuleOrigin.RuntimeModuleDirectoryName
+	{
+		get;
+		set;
+	}
+
+	public static bool Select(bool force = false)
+	{
+		IDatabase<WorldGeneratorOptionDefinition> database = Databases.GetDatabase<WorldGeneratorOptionDefinition>(false);
+		if (database == null)
+		{
+			database = Databases.GetDatabase<WorldGeneratorOptionDefinition>(true);
+		}
+		else if (Current == null && !force)
+		{
+			return true;
+		}
+		database.Clear();
+		IDatabase<OptionDefinition> database2 = Databases.GetDatabase<OptionDefinition>(false);
+		if (database2 != null)
+		{
+			List<WorldGeneratorOptionDefinition> list = database2.Where((OptionDefinition option) => option is WorldGeneratorOptionDefinition).Cast<WorldGeneratorOptionDefinition>().ToList();
+			for (int i = 0; i < list.Count; i++)
+			{
+				WorldGeneratorOptionDefinition value = list[i];
+				database.Add(value);
+			}
+		}
+		Current = null;
+		return true;
+	}
+
+	public static bool Select(StaticString name)
+	{
+		if (!StaticString.IsNullOrEmpty(name))
+		{
+			IDatabase<WorldGeneratorScenarioDefinition> database = Databases.GetDatabase<WorldGeneratorScenarioDefinition>(false);
+			WorldGeneratorScenarioDefinition value;
+			if (database != null && database.TryGetValue(name, out value))
+			{
+				return Select(value);
+			}
+		}
+		return false;
+	}
+
+	public static bool Select(WorldGeneratorScenarioDefinition scenario)
+	{
+		if (scenario == null)
+		{
+			return false;
+		}
+		if ((object)scenario == (object)Current)
+		{
+			return true;
+		}
+		IDatabase<WorldGeneratorOptionDefinition> database = Databases.GetDatabase<WorldGeneratorOptionDefinition>(true);
+		database.Clear();
+		if (scenario.WorldGeneratorOptionDefinitions != null)
+		{
+			for (int i = 0; i < scenario.WorldGeneratorOptionDefinitions.Length; i++)
+			{
+				WorldGeneratorOptionDefinition value = scenario.WorldGeneratorOptionDefinitions[i];
+				database.Add(value);
+			}
+		}
+		Current = scenario;
+		return true;
+	}
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Adds no behaviour to WorldPatchDecal.
+/// </summary>
+public class WorldPatchDecalDistrict : WorldPatchDecal
+{
+}
