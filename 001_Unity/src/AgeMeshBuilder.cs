@@ -94,7 +94,7 @@ public class AgeMeshBuilder : MonoBehaviour
     }
 
     // Only meshes flagged dirty are rebuilt. Clean ones keep the geometry they already hold.
-    if (meshList[currentMeshNumber].DirtyFlags != (uint)AgeMesh.State.StateFlags.NONE)
+    if (meshList[currentMeshNumber].DirtyFlags != 0)
     {
       meshList[currentMeshNumber].BeginBuilding();
     }
@@ -157,7 +157,7 @@ public class AgeMeshBuilder : MonoBehaviour
       return;
     }
 
-    if (meshList[currentMeshNumber].DirtyFlags != (uint)AgeMesh.State.StateFlags.NONE)
+    if (meshList[currentMeshNumber].DirtyFlags != 0)
     {
       meshList[currentMeshNumber].EndBuilding();
     }
@@ -204,7 +204,7 @@ public class AgeMeshBuilder : MonoBehaviour
 
       for(int i = 0; i < meshList.Count; ++i)
       {
-        if ((meshList[i].DirtyFlags & (uint)AgeMesh.State.StateFlags.STRUCTURE) != (uint)AgeMesh.State.StateFlags.NONE)
+        if ((meshList[i].DirtyFlags & AgeMesh.DirtyStructure) != 0)
         {
           dataUnchanged = false;
           break;

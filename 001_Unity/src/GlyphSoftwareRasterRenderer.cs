@@ -8,7 +8,7 @@ using System.Collections.Generic;
 /// it.
 /// </summary>
 [Serializable]
-public class GlyphSoftwareRasterRenderer : IGlyphRenderer
+public partial class GlyphSoftwareRasterRenderer : IGlyphRenderer
 {
         /// <summary>
         /// Copy of the serialized material, so setting its texture and vectors never changes the

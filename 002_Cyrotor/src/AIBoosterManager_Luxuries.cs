@@ -7,6 +7,7 @@ using Cyrotor.Unity.AI.Decision;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
+using Cyrotor.Unity.Game;
 
 /// <summary>
 /// Handles luxury-resource boosters. CreateLocals scores them and posts trade needs for missing

@@ -28,7 +28,7 @@ public class AICommanderMission_MantaExploration : AICommanderMission
         // ALL : AI data
         this.AIDataArmyGUID = commander.ForceArmyGUID;
 
-        this.SeasonToSwitchTo = Cyrotor.Unity.Game.Season.ReadOnlyWinter;
+        this.SeasonToSwitchTo = Season.ReadOnlyWinter;
 
     }
 

@@ -1,5 +1,4 @@
 using Cyrotor;
-using Cyrotor.Unity.AI.Cyrotor;
 using Cyrotor.Unity.AI.Sandbox;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;

@@ -1,6 +1,5 @@
 using Cyrotor;
 using Cyrotor.Unity.AI;
-using Cyrotor.Unity.AI.Blackboard;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;

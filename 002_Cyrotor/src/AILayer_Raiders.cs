@@ -158,7 +158,7 @@ public class AILayer_Raiders : AILayer_BaseNavy
         }
     }
 
-    protected override BaseNavyRegionData InstanciateRegionData(Cyrotor.Unity.Game.Region waterRegion)
+    protected override BaseNavyRegionData InstanciateRegionData(Region waterRegion)
     {
         return new RaidersRegionData(waterRegion);
     }

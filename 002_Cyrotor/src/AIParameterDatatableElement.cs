@@ -4,7 +4,6 @@ using Cyrotor.Unity.AI.Tactical;
 using Cyrotor.Unity.AI.Tactical.Asset;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Diagnostics;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Session;

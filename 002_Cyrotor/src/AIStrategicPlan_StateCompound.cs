@@ -14,7 +14,7 @@ public abstract class AIStrategicPlan_StateCompound : AIStateMachine_StateCompou
 		base.Initialize(entity);
 
 		// Load of the score factor
-        Cyrotor.Unity.AI.InfluencedByPersonality.LoadFieldAndPropertyValues(this.empireEntity.Empire, this);
+        InfluencedByPersonalityAttribute.LoadFieldAndPropertyValues(this.empireEntity.Empire, this);
 	}
 
 	public override void Release()

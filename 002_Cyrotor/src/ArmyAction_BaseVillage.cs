@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.AI.Cyrotor;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;

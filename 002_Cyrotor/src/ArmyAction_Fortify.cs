@@ -80,7 +80,7 @@ public class ArmyAction_Fortify : ArmyActionWithCooldown, IArmyActionWithMovemen
         return false;
     }
 
-    public override void Execute(Army army, PlayerController playerController, out Cyrotor.Unity.Framework.Ticket ticket, EventHandler<TicketRaisedEventArgs> ticketRaisedEventHandler, params object[] parameters)
+    public override void Execute(Army army, PlayerController playerController, out Ticket ticket, EventHandler<TicketRaisedEventArgs> ticketRaisedEventHandler, params object[] parameters)
     {
         ticket = null;
         List<StaticString> failurFlags = new List<StaticString>();

@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 using Cyrotor.Unity;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Message;
+using Cyrotor.Unity.Messaging;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Game.Objects;
 using Cyrotor;
@@ -186,7 +186,7 @@ public class ArmyAction_Heal : ArmyActionWithCooldown, IArmyActionWithMovementEf
         return new ConstructionCost[] { new ConstructionCost(DepartmentOfTheTreasury.Resources.EmpireMoney, costs, true, false) };
     }
 
-    public override void Execute(Army army, PlayerController playerController, out Cyrotor.Unity.Framework.Ticket ticket, EventHandler<TicketRaisedEventArgs> ticketRaisedEventHandler, params object[] parameters)
+    public override void Execute(Army army, PlayerController playerController, out Ticket ticket, EventHandler<TicketRaisedEventArgs> ticketRaisedEventHandler, params object[] parameters)
     {
         ticket = null;
         Army target = null;

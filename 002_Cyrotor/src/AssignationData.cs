@@ -9,14 +9,14 @@ using Cyrotor.Unity.Framework;
 /// </summary>
 public class AssignationData
 {
-    protected Cyrotor.Unity.Game.IGameEntityRepositoryService gameEntityRepositoryService;
+    protected IGameEntityRepositoryService gameEntityRepositoryService;
 
     public AssignationData(IGarrison garrison)
     {
         this.Garrison = garrison;
 
         var gameService = Services.GetService<IGameService>();
-        this.gameEntityRepositoryService = gameService.Game.Services.GetService<Cyrotor.Unity.Game.IGameEntityRepositoryService>();
+        this.gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
 
         // Sized to the number of assignation type names, so subclasses index it with an
         // AIHeroAssignationType cast to int.

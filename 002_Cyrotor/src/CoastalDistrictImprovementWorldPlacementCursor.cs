@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Cyrotor;
-using Cyrotor.Diagnostics;
+using static Cyrotor.Diagnostics;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;

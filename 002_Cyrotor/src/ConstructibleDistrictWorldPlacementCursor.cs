@@ -1,5 +1,5 @@
 using Cyrotor;
-using Cyrotor.Diagnostics;
+using static Cyrotor.Diagnostics;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.View;

@@ -1,3 +1,5 @@
+global using ConstructibleElement = DepartmentOfIndustry.ConstructibleElement;
+
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,6 +12,8 @@ using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
 using Cyrotor.Unity.Xml;
 
+public partial class DepartmentOfIndustry
+{
 public abstract class ConstructibleElement : DatatableElement, IDatatableElementWithCategory, ICategoryProvider, IDescriptorEffectProvider
 {
     #region Xml properties
@@ -532,6 +536,7 @@ public abstract class ConstructibleElement : DatatableElement, IDatatableElement
         [XmlText]
         public string Value { get; set; }
     }
+}
 }
 
 #region ConstructibleElementEventArgs

@@ -1,7 +1,7 @@
 using Cyrotor;
 using Cyrotor.Collections;
 using Cyrotor.DebugTools;
-using Cyrotor.Diagnostics;
+using static Cyrotor.Diagnostics;
 using Cyrotor.Endless.AI.Path;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;

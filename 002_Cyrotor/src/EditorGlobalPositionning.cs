@@ -2,6 +2,7 @@ using Cyrotor.Unity.Framework;
 using Hx.Geometry;
 using System.Collections;
 using UnityEngine;
+using Vector3 = UnityEngine.Vector3;
 
 using Debug = Cyrotor.Diagnostics;
 

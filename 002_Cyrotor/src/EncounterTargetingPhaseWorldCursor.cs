@@ -80,7 +80,7 @@ public class EncounterTargetingPhaseWorldCursor : EncounterWorldCursor
 		this.keyMapperService = global::Cyrotor.Unity.Framework.Services.GetService<global::Cyrotor.Unity.Input.IKeyMappingService>();
 	}
 
-	protected override void ChangeCursor(global::System.Type cursorType, global::Cyrotor.Unity.View.CursorTarget cursorTarget, global::Cyrotor.Unity.Simulation.IGameEntity gameEntity)
+	protected override void ChangeCursor(global::System.Type cursorType, global::Cyrotor.Unity.View.CursorTarget cursorTarget, global::IGameEntity gameEntity)
 	{
 		// The cursor is already bound to this encounter, so a request to switch to it again is
 		// ignored to avoid rebuilding the cursor.

@@ -54,7 +54,7 @@ public class EncounterWorldCursor : global::WorldCursor
 		return string.Format("{0}:{1}", base.ToString(), (this.Encounter == null) ? global::GameEntityGUID.Zero : this.Encounter.GUID);
 	}
 
-	protected override void ChangeCursor(global::System.Type cursorType, global::Cyrotor.Unity.View.CursorTarget cursorTarget, global::Cyrotor.Unity.Simulation.IGameEntity gameEntity)
+	protected override void ChangeCursor(global::System.Type cursorType, global::Cyrotor.Unity.View.CursorTarget cursorTarget, global::IGameEntity gameEntity)
 	{
 		if (gameEntity is global::Encounter && this.Encounter == gameEntity)
 		{

@@ -1,5 +1,5 @@
 using Cyrotor;
-using Cyrotor.Diagnostics;
+using static Cyrotor.Diagnostics;
 
 /// <summary>
 /// Request for a colossus built from a given unit design by a wanted turn.

@@ -1,6 +1,6 @@
 using System;
 using Cyrotor;
-using Cyrotor.Diagnostics;
+using static Cyrotor.Diagnostics;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cyrotor;
-using Cyrotor.Diagnostics;
+using static Cyrotor.Diagnostics;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 

@@ -1,5 +1,5 @@
 using Cyrotor;
-using Cyrotor.Diagnostics;
+using static Cyrotor.Diagnostics;
 
 /// <summary>
 /// Request to produce a settler from a unit design.

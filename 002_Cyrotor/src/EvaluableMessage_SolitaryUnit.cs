@@ -1,5 +1,5 @@
 using Cyrotor;
-using Cyrotor.Diagnostics;
+using static Cyrotor.Diagnostics;
 
 /// <summary>
 /// Request for a lone unit of a given design by a wanted turn.

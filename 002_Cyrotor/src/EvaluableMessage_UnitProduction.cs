@@ -1,5 +1,5 @@
 using Cyrotor;
-using Cyrotor.Diagnostics;
+using static Cyrotor.Diagnostics;
 
 /// <summary>
 /// Request to produce a unit from a design by a wanted turn; all state lives in the base class.

@@ -4,7 +4,6 @@ using Cyrotor.Collections;
 using Cyrotor.Interop.Steamworks;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Diagnostics;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Messaging;

@@ -43,7 +43,7 @@ public class GameClientState_DealWithGameEndingConditions : GameClientState
 	{
 		base.Begin(parameters);
 
-		if (Cyrotor.Unity.Framework.Application.Version.Accessibility <= ApplicationVersion.VersionAccessibility.Beta)
+		if (Cyrotor.Unity.Framework.Application.Version.Accessibility <= Cyrotor.Unity.Framework.Accessibility.Beta)
 		{
 			Diagnostics.Log("GameClientState_DealWithGameEndingConditions.");
 		}

@@ -2,6 +2,7 @@ using System;
 using System.Runtime.Serialization;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Messaging;
+using Cyrotor.Unity.Game;
 
 
    public class GameServerPostOrderResponseMessage : GameServerMessage

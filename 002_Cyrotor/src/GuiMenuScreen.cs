@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 using Cyrotor;
-using Cyrotor.Unity.Message;
+using Cyrotor.Unity.Messaging;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Compatibility;

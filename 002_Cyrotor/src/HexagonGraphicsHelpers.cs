@@ -7,7 +7,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Utilities.Maps;
 using Cyrotor.WorldGenerator;
 using Hx.Geometry;
-using Hx.Geometry.WorldMeshes;
+using static Hx.Geometry.WorldMeshes;
 using UnityEngine;
 using Vector2 = Hx.Geometry.Vector2;
 using Vector3 = UnityEngine.Vector3;

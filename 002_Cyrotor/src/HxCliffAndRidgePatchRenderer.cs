@@ -1,5 +1,5 @@
 using System;
-using Hx.Geometry.WorldData;
+using static Hx.Geometry.WorldData;
 using UnityEngine;
 
 public class HxCliffAndRidgePatchRenderer : AbstractCliffAndRidgePatchRenderer

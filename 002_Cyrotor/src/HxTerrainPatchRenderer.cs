@@ -21,7 +21,7 @@ using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Framework.Modding;
 using Cyrotor.Unity.Audio.Emitter;
 using Hx.Geometry;
-using Hx.Geometry.WorldMeshes;
+using static Hx.Geometry.WorldMeshes;
 
 public class HxTerrainPatchRenderer : AbstractTerrainPatchRenderer
 {

@@ -1,7 +1,18 @@
 using System.Collections.Generic;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game.AI;
+using Cyrotor.Unity.Gui;
+using Cyrotor.Unity.Localization;
+using Cyrotor.Unity.Runtime;
+using Cyrotor.Unity.Simulation;
 
-public interface IEntityInfoAIHelper
+/// <summary>
+/// AI service answering questions about armies, cities, regions and empires.
+/// </summary>
+public interface IEntityInfoAIHelper : IService
 {
+    // Methods
     /// <summary>
     /// Check if any city of the empire has the approval status
     /// </summary>
@@ -14,6 +25,7 @@ public interface IEntityInfoAIHelper
 
     /// <summary>
     /// Return the ratio of built city improvements of the region's city, or the ratio of converted villages when the empire does not own it.
+    /// The development ratio queries cover cities, camps and regions.
     /// </summary>
     float GetDevelopmentRatioOfRegion(Empire empire, Region region);
 
@@ -35,6 +47,7 @@ public interface IEntityInfoAIHelper
 
     /// <summary>
     /// Fill a list of district with the district of the city (except exploitation) next to a position.
+    /// The bool return tells whether any districts were found.
     /// </summary>
     bool GetListOfDistrictToInteractWith(WorldPosition position, City city, out List<GameEntityGUID> list);
 
@@ -56,6 +69,7 @@ public interface IEntityInfoAIHelper
     bool IsNeigbourgCityBesieged(City city);
 
     /// <summary>
+    /// Checks an item's resource policy against the reference and remaining resource lists.
     /// Requires every cost resource of the item to appear in the reference list and to have a
     /// remaining value above zero.
     /// </summary>
@@ -63,6 +77,7 @@ public interface IEntityInfoAIHelper
 
     /// <summary>
     /// Try to extract the priority from an army that is managed by the Recruitment layer.
+    /// Takes priority by ref; the bool return tells whether it was set.
     /// </summary>
     /// <param name="army">Army that has a Commander Mission</param>
     /// <param name="priority">Priority of the Mission</param>
@@ -87,6 +102,7 @@ public interface IEntityInfoAIHelper
 
     /// <summary>
     /// Looks the region up by index in the world's region array.
+    /// Overload that takes a region index instead of a Region.
     /// </summary>
     bool IsMinorFactionAllowedToAttackArmy(int regionIndex);
 

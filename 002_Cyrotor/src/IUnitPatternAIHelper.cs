@@ -27,7 +27,7 @@ public interface IUnitPatternAIHelper : IService, ISimulationAIEvaluationHelper<
 
 	void EnsureUnitDesignAffinities(DepartmentOfDefense departmentOfDefense, UnitDesign unitDesign);
 
-	float GetUnitDesignAffinityToUnitPatternCategory(DepartmentOfDefense departmentOfDefense, UnitDesign unitDesign, StaticString unitPatternCategory, Path.PathTokens tokens);
+	float GetUnitDesignAffinityToUnitPatternCategory(DepartmentOfDefense departmentOfDefense, UnitDesign unitDesign, StaticString unitPatternCategory, Cyrotor.Path.PathTokens tokens);
 
 	List<StaticString> GetUnitPatternCategories();
 

@@ -1,5 +1,5 @@
 using Cyrotor;
-using Cyrotor.Diagnostics;
+using static Cyrotor.Diagnostics;
 using Cyrotor.Graphics.Profiling;
 using Cyrotor.IO;
 using Cyrotor.Unity.Framework;

@@ -9,7 +9,7 @@ using Cyrotor;
 using Cyrotor.Extensions;
 using Cyrotor.Graphics.Themes;
 using Cyrotor.Interop.Steamworks;
-using Cyrotor.Interop.Steamworks.SteamUGC;
+using static Cyrotor.Interop.Steamworks.SteamUGC;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Gui.Widget.Settings;

@@ -3,7 +3,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Graphics;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Message;
+using Cyrotor.Unity.Messaging;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;

@@ -3,6 +3,7 @@ using Cyrotor;
 using Cyrotor.Unity.AI.SimpleBehaviorTree;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Game;
 
 
 /// <summary>
@@ -57,7 +58,7 @@ public class OrderAction<T> : BehaviorNode<T> where T : ArmyWithTask
 
     public override void Reset()
     {
-        LastReturnCode = BehaviorNodeReturnCode.Unknown;
+        LastReturnCode = BehaviorNodeReturnCode.Unkown;
         messageAnswered = false;
     }
 

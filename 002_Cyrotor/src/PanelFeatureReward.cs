@@ -1,5 +1,5 @@
 using Cyrotor;
-using Cyrotor.String;
+using static Cyrotor.String;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;

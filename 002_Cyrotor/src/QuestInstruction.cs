@@ -7,7 +7,7 @@ using Cyrotor.IO;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Interop;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Message;
+using Cyrotor.Unity.Messaging;
 using Cyrotor.Unity.Quest;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;

@@ -6,7 +6,7 @@ using Cyrotor;
 using Cyrotor.Query.Xml;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
-using Cyrotor.Unity.Simulation.Advanced.InterpreterContext;
+using static Cyrotor.Unity.Simulation.Advanced.InterpreterContext;
 
 public class QuestInterpretedVariableDefinition : QuestVariableDefinition
 {

@@ -6,7 +6,7 @@ using Cyrotor;
 using Cyrotor.Query;
 using Cyrotor.Query.Xml;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Simulation.Advanced.InterpreterContext;
+using static Cyrotor.Unity.Simulation.Advanced.InterpreterContext;
 
 /// <summary>
 /// Base XML definition of a quest variable. Exactly one of the listed query elements binds to

@@ -168,7 +168,7 @@ public class StrategicInputAgent_MilitaryEmpireNeed : StrategicInputAgent
         }
         this.deparmentOfTheInterior = this.empire.GetAgency<DepartmentOfTheInterior>();
         this.endTurnService = Cyrotor.Unity.Framework.Services.GetService<IEndTurnService>();
-        this.empireDataAIHelper = Cyrotor.Unity.AI.Amas.AIScheduler.Services.GetService<IAIEmpireDataAIHelper>();
+        this.empireDataAIHelper = AIScheduler.Services.GetService<IAIEmpireDataAIHelper>();
         // If TryGet fails, empireData stays null and ComputeInitialValue will throw.
         this.empireDataAIHelper.TryGet(this.empire.Index, out this.empireData);
     }

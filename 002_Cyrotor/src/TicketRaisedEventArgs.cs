@@ -1,5 +1,6 @@
 using System;
 using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Game;
 
 /// <summary>
 /// Carries the order and response passed to Ticket.Raise.

@@ -1,5 +1,5 @@
 using Cyrotor;
-using Cyrotor.Diagnostics;
+using static Cyrotor.Diagnostics;
 using Cyrotor.Path;
 using Cyrotor.Test;
 using Cyrotor.Unity.AI;

@@ -12,6 +12,7 @@ using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Video;
 using Hx.Geometry;
 using UnityEngine;
+using Vector4 = UnityEngine.Vector4;
 
 public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibilityRendererService
 {

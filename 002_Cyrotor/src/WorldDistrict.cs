@@ -1,7 +1,6 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Orders.Empire;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
 using Cyrotor.Unity.View;

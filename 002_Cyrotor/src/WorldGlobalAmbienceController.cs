@@ -538,7 +538,7 @@ public class WorldGlobalAmbienceController : WorldViewTechniqueAncillary
 		}
 		// Numpad plus and minus change the preset only in PlayTest or earlier builds. inputDown
 		// makes a held key count once. The index stays within 0 to Materials.Length - 1.
-		if (Cyrotor.Unity.Framework.Application.Version.Accessibility <= Cyrotor.Unity.Framework.Application.ReleaseType.PlayTest && AllowDebugRunTimeModification)
+		if (Cyrotor.Unity.Framework.Application.Version.Accessibility <= Cyrotor.Unity.Framework.Accessibility.PlayTest && AllowDebugRunTimeModification)
 		{
 			bool key = Input.GetKey(KeyCode.KeypadPlus);
 			bool key2 = Input.GetKey(KeyCode.KeypadMinus);

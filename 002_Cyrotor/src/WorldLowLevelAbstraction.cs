@@ -1,4 +1,4 @@
-using Cyrotor.Diagnostics;
+using static Cyrotor.Diagnostics;
 using System;
 
 [Tag("Pathfinding")]

@@ -97,7 +97,7 @@ public class WorldPawn : AlterableBehavior
 
     private float currentLean;
 
-    private Coroutine tracking;
+    private UnityEngine.Coroutine tracking;
 
     private Transform myTransform;
 

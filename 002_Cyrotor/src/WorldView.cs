@@ -167,7 +167,7 @@ public class WorldView : View
         Cyrotor.Unity.View.Cursor currentCursor = this.cursorService.CurrentCursor;
         // The God cursor toggle is only available in alpha-or-earlier builds or with modding tools
         // enabled.
-        if (Cyrotor.Unity.Framework.Application.Version.Accessibility <= Cyrotor.Unity.Framework.Version.Mode.Alpha || Cyrotor.Unity.Framework.Application.Preferences.EnableModdingTools)
+        if (Cyrotor.Unity.Framework.Application.Version.Accessibility <= Cyrotor.Unity.Framework.Accessibility.Alpha || Cyrotor.Unity.Framework.Application.Preferences.EnableModdingTools)
         {
             if (UnityEngine.Input.GetKeyUp(KeyCode.G))
             {
@@ -207,7 +207,7 @@ public class WorldView : View
         }
 
         // Debug hotkeys exist only in beta-or-earlier builds; Alt+F1 toggles them.
-        if (Cyrotor.Unity.Framework.Application.Version.Accessibility <= Cyrotor.Unity.Framework.Version.Mode.Beta)
+        if (Cyrotor.Unity.Framework.Application.Version.Accessibility <= Cyrotor.Unity.Framework.Accessibility.Beta)
         {
             if (UnityEngine.Input.GetKeyUp(KeyCode.F1) && (UnityEngine.Input.GetKey(KeyCode.LeftAlt)))
             {

@@ -1,5 +1,4 @@
-namespace Cyrotor
-{
+	using Cyrotor;
 	using Cyrotor.Extensions;
 	using Cyrotor.IO;
 	using Cyrotor.Test;
@@ -717,4 +716,3 @@ namespace Cyrotor
 			return;
 		}
 	}
-}

@@ -398,6 +398,12 @@ namespace Cyrotor.Unity.AI
                 Boost,
                 Power,
                 None,
+                Maximum,
+                Constant,
+                Addition = Add,
+                Subtraction = Subtract,
+                Multiplication = Multiply,
+                Division = Divide,
             }
 
             public AIHeuristicAnalyser.Scope Parent;

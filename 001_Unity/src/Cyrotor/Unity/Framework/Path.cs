@@ -16,7 +16,7 @@ namespace Cyrotor.Unity.Framework
 		{
 			// Project root, one level above the data folder; relative paths are resolved against
 			// it.
-			Path.FullPath = Application.dataPath + "/..";
+			Path.FullPath = UnityEngine.Application.dataPath + "/..";
 		}
 
 		[UnitTestMethod("Framework", UnitTestMethodAttribute.Scope.Global)]

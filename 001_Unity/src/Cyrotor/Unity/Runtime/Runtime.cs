@@ -6,6 +6,7 @@ namespace Cyrotor.Unity.Runtime
     using System.Collections;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
+    using Cyrotor.Unity.Framework;
     using UnityEngine;
 
     /// <summary>

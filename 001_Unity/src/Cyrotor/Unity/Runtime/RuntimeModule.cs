@@ -40,7 +40,7 @@ namespace Cyrotor.Unity.Runtime
         public string Description
         {
             get;
-            private set;
+            set;
         }
 
         [XmlIgnore]
@@ -78,7 +78,7 @@ namespace Cyrotor.Unity.Runtime
         public RuntimePlugin[] Plugins
         {
             get;
-            private set;
+            set;
         }
 
         [XmlElement]
@@ -128,21 +128,21 @@ namespace Cyrotor.Unity.Runtime
         public string[] Thumbnails
         {
             get;
-            private set;
+            set;
         }
 
         [XmlElement]
         public string Title
         {
             get;
-            private set;
+            set;
         }
 
         [XmlAttribute]
         public RuntimeModuleType Type
         {
             get;
-            private set;
+            set;
         }
 
         [XmlElement]

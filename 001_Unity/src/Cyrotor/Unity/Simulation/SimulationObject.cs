@@ -1800,7 +1800,7 @@ namespace Cyrotor.Unity.Simulation
                 {
                     continue;
                 }
-                if (this.properties.Data[j].InternalPropertyDescriptor.InternalComposition != SimulationPropertyCompositionType.None && child.properties.BinarySearch(this.properties.Data[j].InternalPropertyName) >= 0)
+                if (this.properties.Data[j].InternalPropertyDescriptor.InternalComposition != SimulationPropertyComposition.None && child.properties.BinarySearch(this.properties.Data[j].InternalPropertyName) >= 0)
                 {
                     this.SetPropertyDirty(j);
                 }

@@ -5,7 +5,7 @@ namespace Cyrotor.Unity.Simulation
     using Cyrotor.Unity.Simulation.Advanced;
     using Cyrotor.Collections;
 
-    public class SimulationPath : Path<SimulationObject>
+    public partial class SimulationPath : Path<SimulationObject>
     {
         private const int ModuloMask = 0x00000007;
 

@@ -38,7 +38,7 @@ namespace Cyrotor.Unity.Simulation {
                 if (requestId == -1) {
                     if (firstEmpty >= propertyContextStackByRequest.Length) {
                         // Max with 1 keeps a zero-length array growing: 0 becomes 1, 8 becomes 16.
-                        int newsize = Math.Max(propertyContextStackByRequest.Length * 2, 1);
+                        int newsize = System.Math.Max(propertyContextStackByRequest.Length * 2, 1);
                         Array.Resize<Stack<SimulationPropertyRefreshContext>>(ref propertyContextStackByRequest, newsize);
                     }
                     requestId = firstEmpty++;
@@ -104,7 +104,7 @@ namespace Cyrotor.Unity.Simulation {
                         forEachModifierProvider(modifierProvider, value);
                     }
 
-                    if (modifierDescriptor.Operation == SimulationModifierDescriptor.OperationType.Force) {
+                    if (modifierDescriptor.Operation == SimulationModifierDescriptor.ModifierOperation.Force) {
                         // After a Force, raising the priority makes the remaining modifiers of the
                         // same group fall below it and be skipped.
                         currentPriority++;
@@ -168,10 +168,10 @@ namespace Cyrotor.Unity.Simulation {
                     }
                     else {
                         if (composition == SimulationPropertyComposition.Minimum) {
-                            InternalCurrentValue = Math.Min(InternalCurrentValue, childProperty.Value);
+                            InternalCurrentValue = System.Math.Min(InternalCurrentValue, childProperty.Value);
                         }
                         else if (composition == SimulationPropertyComposition.Maximum) {
-                            InternalCurrentValue = Math.Max(InternalCurrentValue, childProperty.Value);
+                            InternalCurrentValue = System.Math.Max(InternalCurrentValue, childProperty.Value);
                         }
                         else {
                             InternalCurrentValue += childProperty.Value;

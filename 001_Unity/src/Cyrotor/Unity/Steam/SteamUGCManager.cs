@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using Cyrotor.Interop.Steamworks;
-using Diagnostics = Cyrotor.Unity.Framework.Diagnostics;
+using Diagnostics = Cyrotor.Diagnostics;
 
 namespace Cyrotor.Unity.Steam
 {
@@ -211,7 +211,7 @@ namespace Cyrotor.Unity.Steam
 
                 // The per-call callback lives only while the handle is non-zero; the completion
                 // handler sets it to zero, which ends the wait and disposes the registration.
-                using (new Callback(SteamAPI_RegisterCreateItemDelegate(this.steamAPICall_CreateItem, SteamClientCallbacks.ItemCreated)))
+                using (new Callback(SteamAPI.SteamAPI_RegisterCreateItemDelegate(this.steamAPICall_CreateItem, SteamClientCallbacks.ItemCreated)))
                 {
                     // Waits one frame at a time; if the completion never arrives, the handle stays
                     // set and blocks every later call of this kind.
@@ -230,7 +230,7 @@ namespace Cyrotor.Unity.Steam
             {
                 Diagnostics.Log("RequestUGCDetailsAsync(handle: {0}) in progress...", this.steamAPICall_RequestUGCDetails);
 
-                using (new Callback(SteamAPI_RegisterSteamUGCQueryCompletedDelegate(this.steamAPICall_RequestUGCDetails, SteamClientCallbacks.SteamUGCQueryCompleted)))
+                using (new Callback(SteamAPI.SteamAPI_RegisterSteamUGCQueryCompletedDelegate(this.steamAPICall_RequestUGCDetails, SteamClientCallbacks.SteamUGCQueryCompleted)))
                 {
                     while (this.steamAPICall_RequestUGCDetails != 0)
                     {
@@ -261,13 +261,13 @@ namespace Cyrotor.Unity.Steam
             
             try
             {
-                this.SteamCallbacks.Bind(SteamAPI_RegisterDownloadItemResultDelegate(SteamClientCallbacks.ItemDownloaded, asGameServerCallback: false));
+                this.SteamCallbacks.Bind(SteamAPI.SteamAPI_RegisterDownloadItemResultDelegate(SteamClientCallbacks.ItemDownloaded, asGameServerCallback: false));
 
-                this.SteamCallbacks.Bind(SteamAPI_RegisterItemInstalledDelegate(SteamClientCallbacks.ItemInstalled, asGameServerCallback: false));
+                this.SteamCallbacks.Bind(SteamAPI.SteamAPI_RegisterItemInstalledDelegate(SteamClientCallbacks.ItemInstalled, asGameServerCallback: false));
 
-                this.SteamCallbacks.Bind(SteamAPI_RegisterRemoteStoragePublishedFileSubscribedDelegate(SteamClientCallbacks.RemoteStoragePublishedFileSubscribed, asGameServerCallback: false));
+                this.SteamCallbacks.Bind(SteamAPI.SteamAPI_RegisterRemoteStoragePublishedFileSubscribedDelegate(SteamClientCallbacks.RemoteStoragePublishedFileSubscribed, asGameServerCallback: false));
 
-                this.SteamCallbacks.Bind(SteamAPI_RegisterRemoteStoragePublishedFileUnsubscribedDelegate(SteamClientCallbacks.RemoteStoragePublishedFileUnsubscribed, asGameServerCallback: false));
+                this.SteamCallbacks.Bind(SteamAPI.SteamAPI_RegisterRemoteStoragePublishedFileUnsubscribedDelegate(SteamClientCallbacks.RemoteStoragePublishedFileUnsubscribed, asGameServerCallback: false));
             }
             catch (DllNotFoundException e)
             {
@@ -339,7 +339,7 @@ namespace Cyrotor.Unity.Steam
             {
                 Diagnostics.Log("SubmitItemUpdateAsync(handle: {0}) in progress...", this.steamAPICall_SubmitItemUpdate);
 
-                using (new Callback(SteamAPI_RegisterSubmitItemUpdateDelegate(this.steamAPICall_SubmitItemUpdate, SteamClientCallbacks.ItemUpdateSubmited)))
+                using (new Callback(SteamAPI.SteamAPI_RegisterSubmitItemUpdateDelegate(this.steamAPICall_SubmitItemUpdate, SteamClientCallbacks.ItemUpdateSubmited)))
                 {
                     while (this.steamAPICall_SubmitItemUpdate != 0)
                     {

@@ -273,10 +273,10 @@ namespace Cyrotor.Unity.AI.Evaluation.Diagnostics
 			var groupRect = GUILayoutUtility.GetRect(DetailsWidth + TableWidth, tableHeight);
 			// Converted into group space once, because cell rects are tested against the raw event
 			// position and not against GUI's transformed coordinates.
-			var relativeMousePosition = Event.current.mousePosition - groupRect.position;
+			var relativeMousePosition = UnityEngine.Event.current.mousePosition - groupRect.position;
 			// Only a left-button press changes the selection; hover and repaint events leave it as
 			// it is.
-			bool selectionInProgress = Event.current.type == EventType.MouseDown && Event.current.button == 0;
+			bool selectionInProgress = UnityEngine.Event.current.type == EventType.MouseDown && UnityEngine.Event.current.button == 0;
 			GUI.BeginGroup(new Rect(groupRect.x, groupRect.y, TableWidth, groupRect.height));
 			float rowY = 0f;
 			// The name is reused as the per-row height from here on, not the total height.

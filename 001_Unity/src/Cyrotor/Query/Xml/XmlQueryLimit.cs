@@ -1,0 +1,13 @@
+namespace Cyrotor.Query.Xml
+{
+	using System.Xml.Serialization;
+
+	/// <summary>
+	/// Keeps at most Count items of its source.
+	/// </summary>
+	public class XmlQueryLimit : XmlQuery
+	{
+		[XmlAttribute("Count")]
+		public int Count { get; set; }
+	}
+}

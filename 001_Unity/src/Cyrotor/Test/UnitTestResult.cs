@@ -1,0 +1,58 @@
+namespace Cyrotor.Test
+{
+	using System;
+	using System.Globalization;
+
+	/// <summary>
+	/// What a unit test method reports: its state (running, passed or failed) and a message.
+	/// </summary>
+	public class UnitTestResult
+	{
+		public UnitTestResult()
+		{
+			this.State = UnitTestState.NotStarted;
+		}
+
+		public enum UnitTestState
+		{
+			NotStarted,
+			Running,
+			Passed,
+			Failed,
+		}
+
+		public UnitTestState State { get; set; }
+
+		public string TestMessage { get; set; }
+
+		public DateTime StartTime { get; private set; }
+
+		public TimeSpan Duration { get; private set; }
+
+		public void Start()
+		{
+			this.State = UnitTestState.Running;
+			this.TestMessage = null;
+			this.StartTime = DateTime.UtcNow;
+			this.Duration = TimeSpan.Zero;
+		}
+
+		public void Success()
+		{
+			this.State = UnitTestState.Passed;
+			this.Duration = DateTime.UtcNow - this.StartTime;
+		}
+
+		public void Fail()
+		{
+			this.Fail(null);
+		}
+
+		public void Fail(string format, params object[] args)
+		{
+			this.State = UnitTestState.Failed;
+			this.Duration = DateTime.UtcNow - this.StartTime;
+			this.TestMessage = (format == null || args == null || args.Length == 0) ? format : string.Format(CultureInfo.InvariantCulture, format, args);
+		}
+	}
+}

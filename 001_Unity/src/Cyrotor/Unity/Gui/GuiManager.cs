@@ -1,0 +1,196 @@
+namespace Cyrotor.Unity.Gui
+{
+	using System;
+	using System.Collections;
+	using System.Collections.Generic;
+	using Cyrotor.Unity.Framework;
+	using UnityEngine;
+
+	/// <summary>
+	/// The GUI service: each panel asked for by type is found under the GUI's root element, or,
+	/// if the scene has none, created on a game object of its own (without a prefab, it has only
+	/// its root element), loaded once and kept; the service shows and hides them.
+	/// </summary>
+	public class GuiManager : Manager, IGuiService
+	{
+		private readonly Dictionary<Type, GuiPanel> panelsByType = new Dictionary<Type, GuiPanel>();
+		private readonly IGuiPanelHelper guiPanelHelper = new GuiPanelHelper();
+		private AgeTransform root;
+
+		public IGuiPanelHelper GuiPanelHelper
+		{
+			get { return this.guiPanelHelper; }
+		}
+
+		public override IEnumerator BindServices()
+		{
+			yield return base.BindServices();
+			Services.AddService<IGuiService>(this);
+		}
+
+		public T GetGuiPanel<T>() where T : GuiPanel
+		{
+			return this.GetOrCreateGuiPanel(typeof(T)) as T;
+		}
+
+		public bool TryGetGuiPanelByType(Type type, out GuiPanel guiPanel)
+		{
+			guiPanel = this.GetOrCreateGuiPanel(type);
+			return guiPanel != null;
+		}
+
+		public bool TryGetGuiPanelByName(string name, out GuiPanel guiPanel)
+		{
+			this.CollectSceneGuiPanels();
+			foreach (GuiPanel panel in this.panelsByType.Values)
+			{
+				if (panel != null && panel.name == name)
+				{
+					guiPanel = panel;
+					return true;
+				}
+			}
+
+			guiPanel = null;
+			return false;
+		}
+
+		public void Show(Type type, params object[] parameters)
+		{
+			GuiPanel guiPanel = this.GetOrCreateGuiPanel(type);
+			if (guiPanel != null)
+			{
+				guiPanel.Show(parameters);
+			}
+		}
+
+		public void Hide(Type type)
+		{
+			GuiPanel guiPanel;
+			if (type != null && this.panelsByType.TryGetValue(type, out guiPanel) && guiPanel != null)
+			{
+				guiPanel.Hide(false);
+			}
+		}
+
+		public string FormatSymbol(StaticString name)
+		{
+			string text = null;
+			if (this.TryFormatSymbol(name, ref text, true))
+			{
+				return text;
+			}
+
+			return (name != null) ? name.ToString() : string.Empty;
+		}
+
+		public bool TryFormatSymbol(StaticString name, ref string text, bool replace)
+		{
+			GuiElement guiElement;
+			ExtendedGuiElement extendedGuiElement;
+			if (!this.guiPanelHelper.TryGetGuiElement(name, out guiElement) || (extendedGuiElement = guiElement as ExtendedGuiElement) == null || string.IsNullOrEmpty(extendedGuiElement.SymbolString))
+			{
+				return false;
+			}
+
+			text = replace ? extendedGuiElement.SymbolString : (text + extendedGuiElement.SymbolString);
+			return true;
+		}
+
+		protected override void Releasing()
+		{
+			foreach (GuiPanel guiPanel in this.panelsByType.Values)
+			{
+				if (guiPanel != null)
+				{
+					guiPanel.Unload();
+				}
+			}
+
+			this.panelsByType.Clear();
+			base.Releasing();
+		}
+
+		/// <summary>
+		/// The panel of the type, loaded: the one known, else one of the scene, else a new one
+		/// (for a type that is a panel and can be created).
+		/// </summary>
+		private GuiPanel GetOrCreateGuiPanel(Type type)
+		{
+			if (type == null || !typeof(GuiPanel).IsAssignableFrom(type))
+			{
+				return null;
+			}
+
+			GuiPanel guiPanel;
+			if (this.panelsByType.TryGetValue(type, out guiPanel) && guiPanel != null)
+			{
+				return guiPanel;
+			}
+
+			this.CollectSceneGuiPanels();
+			if (this.panelsByType.TryGetValue(type, out guiPanel) && guiPanel != null)
+			{
+				return guiPanel;
+			}
+
+			if (type.IsAbstract || type.ContainsGenericParameters)
+			{
+				return null;
+			}
+
+			GameObject panelObject = new GameObject(type.Name);
+			panelObject.transform.SetParent(this.GetRoot().transform, false);
+			AgeTransform panelTransform = panelObject.AddComponent<AgeTransform>();
+			panelTransform.Visible = false;
+			panelTransform.AttachLeft = true;
+			panelTransform.AttachRight = true;
+			panelTransform.AttachTop = true;
+			panelTransform.AttachBottom = true;
+			guiPanel = (GuiPanel)panelObject.AddComponent(type);
+			this.Register(guiPanel);
+			return guiPanel;
+		}
+
+		/// <summary>
+		/// Takes in the panels that the scene holds under the GUI's root.
+		/// </summary>
+		private void CollectSceneGuiPanels()
+		{
+			GuiPanel[] panels = this.GetRoot().GetComponentsInChildren<GuiPanel>(true);
+			for (int index = 0; index < panels.Length; index++)
+			{
+				GuiPanel known;
+				if (!this.panelsByType.TryGetValue(panels[index].GetType(), out known) || known == null)
+				{
+					this.Register(panels[index]);
+				}
+			}
+		}
+
+		private void Register(GuiPanel guiPanel)
+		{
+			this.panelsByType[guiPanel.GetType()] = guiPanel;
+			this.StartCoroutine(guiPanel.Load(this));
+		}
+
+		/// <summary>
+		/// The element all panels are children of, as big as the screen.
+		/// </summary>
+		private AgeTransform GetRoot()
+		{
+			if (this.root == null)
+			{
+				this.root = this.GetComponent<AgeTransform>();
+				if (this.root == null)
+				{
+					this.root = this.gameObject.AddComponent<AgeTransform>();
+				}
+
+				this.root.Position = new Rect(0f, 0f, Screen.width, Screen.height);
+			}
+
+			return this.root;
+		}
+	}
+}

@@ -1,0 +1,35 @@
+namespace Cyrotor.Unity.Gui
+{
+	using System;
+	using Cyrotor.Unity.Framework;
+
+	/// <summary>
+	/// The GUI: its panels, created once each and found by type or name, shown and hidden; and
+	/// how named things are shown (GUI elements, icons, symbols).
+	/// </summary>
+	public interface IGuiService : IService
+	{
+		IGuiPanelHelper GuiPanelHelper { get; }
+
+		T GetGuiPanel<T>() where T : GuiPanel;
+
+		bool TryGetGuiPanelByType(Type type, out GuiPanel guiPanel);
+
+		bool TryGetGuiPanelByName(string name, out GuiPanel guiPanel);
+
+		void Show(Type type, params object[] parameters);
+
+		void Hide(Type type);
+
+		/// <summary>
+		/// The symbol (in the labels' escape format) of the named thing, or its name if it has none.
+		/// </summary>
+		string FormatSymbol(StaticString name);
+
+		/// <summary>
+		/// Puts the symbol of the named thing into text (replacing it, or appended to it if
+		/// replace is false); returns false if it has none.
+		/// </summary>
+		bool TryFormatSymbol(StaticString name, ref string text, bool replace);
+	}
+}

@@ -1,0 +1,9 @@
+namespace Cyrotor.Unity.Runtime
+{
+	/// <summary>
+	/// A task run on a runtime module (its publication, its download).
+	/// </summary>
+	public interface IRuntimeModuleTask
+	{
+	}
+}

@@ -1,0 +1,14 @@
+namespace Cyrotor.Unity.Session
+{
+	public enum SessionChangeAction
+	{
+		Create,
+		Opening,
+		Opened,
+		OpenFailed,
+		Closing,
+		Closed,
+		Terminating,
+		Destroy,
+	}
+}

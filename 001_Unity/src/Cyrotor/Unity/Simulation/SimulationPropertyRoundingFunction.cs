@@ -1,0 +1,10 @@
+namespace Cyrotor.Unity.Simulation
+{
+	public enum SimulationPropertyRoundingFunction
+	{
+		None,
+		Ceil,
+		Floor,
+		Round,
+	}
+}

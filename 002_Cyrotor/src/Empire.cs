@@ -1,0 +1,140 @@
+using System;
+using System.Collections.Generic;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Simulation;
+using Cyrotor.Xml;
+using Cyrotor.Xml.Serialization;
+using UnityEngine;
+
+/// <summary>
+/// An empire of the game (major, minor, naval, lesser...): the framework's empire with the game's
+/// faction, color and player controllers. The departments are the agencies each kind of empire
+/// creates in CreateAgencies.
+/// </summary>
+public class Empire : Cyrotor.Unity.Game.Empire, IXmlSerializable
+{
+	/// <summary>
+	/// Set on an empire's simulation object once it is eliminated.
+	/// </summary>
+	public static readonly StaticString TagEmpireEliminated = new StaticString("EmpireEliminated");
+
+	/// <summary>
+	/// The lobby data key under which a player says it is ready.
+	/// </summary>
+	public static readonly StaticString LobbyKey_Ready = new StaticString("Ready");
+
+	private Empire.PlayerControllersSet playerControllers = new Empire.PlayerControllersSet();
+
+	public Empire(StaticString name, Faction faction, int colorIndex) : base(name)
+	{
+		this.Faction = faction;
+		this.ColorIndex = colorIndex;
+	}
+
+	protected Empire() : base(StaticString.Empty)
+	{
+	}
+
+	public Faction Faction { get; protected set; }
+
+	/// <summary>
+	/// Index of the empire's color in the empire color palette.
+	/// </summary>
+	public int ColorIndex { get; set; }
+
+	public Color Color { get; set; }
+
+	public virtual bool IsControlledByAI { get; set; }
+
+	public override string LocalizedName
+	{
+		get
+		{
+			if (this.Faction == null)
+			{
+				return (string)base.Name;
+			}
+			return this.Faction.LocalizedName;
+		}
+	}
+
+	public Empire.PlayerControllersSet PlayerControllers
+	{
+		get
+		{
+			return this.playerControllers;
+		}
+	}
+
+	/// <summary>
+	/// Brings the color index back into the palette when a save holds one beyond it; the color
+	/// follows the index.
+	/// </summary>
+	public void CheckNavalColorIndex()
+	{
+		IDatabase<Palette> database = Databases.GetDatabase<Palette>(false);
+		if (database == null)
+		{
+			return;
+		}
+		foreach (Palette palette in database)
+		{
+			if (palette.Colors == null || palette.Colors.Length == 0)
+			{
+				continue;
+			}
+			if (this.ColorIndex < 0 || this.ColorIndex >= palette.Colors.Length)
+			{
+				this.ColorIndex = Math.Abs(this.ColorIndex) % palette.Colors.Length;
+			}
+			this.Color = palette.Colors[this.ColorIndex];
+			break;
+		}
+	}
+
+	public override void ReadXml(XmlReader reader)
+	{
+		string factionName = reader.GetAttribute("FactionName");
+		if (!string.IsNullOrEmpty(factionName))
+		{
+			IDatabase<Faction> database = Databases.GetDatabase<Faction>(false);
+			Faction faction;
+			if (database != null && database.TryGetValue(factionName, out faction))
+			{
+				this.Faction = faction;
+			}
+		}
+		this.ColorIndex = reader.GetAttribute<int>("ColorIndex");
+		this.IsControlledByAI = reader.GetAttribute<bool>("IsControlledByAI");
+		base.ReadXml(reader);
+	}
+
+	public override void WriteXml(XmlWriter writer)
+	{
+		if (this.Faction != null)
+		{
+			writer.WriteAttributeString("FactionName", (string)this.Faction.Name);
+		}
+		writer.WriteAttributeString<int>("ColorIndex", this.ColorIndex);
+		writer.WriteAttributeString<bool>("IsControlledByAI", this.IsControlledByAI);
+		base.WriteXml(writer);
+	}
+
+	public override string ToString()
+	{
+		return string.Format("{0} (index: {1})", base.Name, base.Index);
+	}
+
+	/// <summary>
+	/// The player controllers bound to the empire: the server's, the local client's and the AI's.
+	/// </summary>
+	public class PlayerControllersSet
+	{
+		public PlayerController AI { get; set; }
+
+		public PlayerController Client { get; set; }
+
+		public PlayerController Server { get; set; }
+	}
+}

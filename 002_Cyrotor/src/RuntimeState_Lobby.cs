@@ -1,0 +1,112 @@
+using System;
+using Cyrotor;
+using Cyrotor.Interop.Steamworks;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Runtime;
+using Cyrotor.Unity.Session;
+
+/// <summary>
+/// The lobby's state: it opens a session for what it is given — a save to load (a GameSaveDescriptor,
+/// played alone), a Steam lobby to join (its SteamID), or nothing (a new game, played alone) — and
+/// goes back to the main menu when the session fails to open or closes.
+/// </summary>
+public class RuntimeState_Lobby : RuntimeState
+{
+	private ISessionService sessionService;
+
+	public global::Cyrotor.Unity.Session.Session Session { get; private set; }
+
+	public override void Begin(params object[] parameters)
+	{
+		base.Begin(parameters);
+		object parameter = (parameters != null && parameters.Length > 0) ? parameters[0] : null;
+		this.sessionService = Services.GetService<ISessionService>();
+		if (this.sessionService == null)
+		{
+			Diagnostics.LogError("[Runtime] No session service; back to the main menu.");
+			this.BackToOutGame();
+			return;
+		}
+
+		if (this.sessionService.Session != null)
+		{
+			this.sessionService.ReleaseSession();
+		}
+
+		this.Session = this.sessionService.CreateSession();
+		if (this.Session == null)
+		{
+			Diagnostics.LogError("[Runtime] The session service made no session; back to the main menu.");
+			this.BackToOutGame();
+			return;
+		}
+
+		this.Session.SessionChange += this.Session_SessionChange;
+		try
+		{
+			if (parameter is GameSaveDescriptor)
+			{
+				GameSaveDescriptor gameSaveDescriptor = (GameSaveDescriptor)parameter;
+				IGameSerializationService gameSerializationService = Services.GetService<IGameSerializationService>();
+				if (gameSerializationService != null)
+				{
+					gameSerializationService.GameSaveDescriptor = gameSaveDescriptor;
+				}
+
+				Diagnostics.Log("[Runtime] Opening a session for the save '{0}'.", gameSaveDescriptor.Title);
+				this.Session.Open(SessionMode.Single, 1);
+			}
+			else if (parameter is SteamID)
+			{
+				Diagnostics.Log("[Runtime] Joining the lobby {0}.", parameter);
+				this.Session.Join(SessionMode.Private, (SteamID)parameter);
+			}
+			else
+			{
+				Diagnostics.Log("[Runtime] Opening a session for a new game.");
+				this.Session.Open(SessionMode.Single, 1);
+			}
+		}
+		catch (Exception exception)
+		{
+			Diagnostics.LogError("[Runtime] Failed to open the session: {0}", exception.Message);
+			this.BackToOutGame();
+		}
+	}
+
+	public override void End(bool abort)
+	{
+		if (this.Session != null)
+		{
+			this.Session.SessionChange -= this.Session_SessionChange;
+			this.Session = null;
+		}
+
+		this.sessionService = null;
+		base.End(abort);
+	}
+
+	private void BackToOutGame()
+	{
+		IRuntimeService runtimeService = Services.GetService<IRuntimeService>();
+		if (runtimeService != null && runtimeService.Runtime != null)
+		{
+			runtimeService.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame));
+		}
+	}
+
+	private void Session_SessionChange(object sender, SessionChangeEventArgs e)
+	{
+		switch (e.Action)
+		{
+		case SessionChangeAction.OpenFailed:
+			Diagnostics.LogWarning("[Runtime] The session failed to open; back to the main menu.");
+			this.BackToOutGame();
+			break;
+		case SessionChangeAction.Closed:
+		case SessionChangeAction.Destroy:
+			this.BackToOutGame();
+			break;
+		}
+	}
+}

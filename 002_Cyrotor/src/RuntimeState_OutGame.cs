@@ -1,0 +1,57 @@
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Gui;
+using Cyrotor.Unity.Session;
+using Cyrotor.Unity.Steam;
+
+/// <summary>
+/// The main menu's state: it releases what is left of a session, shows the main menu screen and waits
+/// for the player. An invitation to a Steam lobby takes the runtime to the lobby state.
+/// </summary>
+public class RuntimeState_OutGame : RuntimeState
+{
+	public const string MainMenuPanelName = "MenuMainScreen";
+
+	public override void Begin(params object[] parameters)
+	{
+		base.Begin(parameters);
+		ISessionService sessionService = Services.GetService<ISessionService>();
+		if (sessionService != null && sessionService.Session != null)
+		{
+			sessionService.ReleaseSession();
+		}
+
+		global::IGuiService guiService = Services.GetService<global::IGuiService>();
+		GuiPanel mainMenu;
+		if (guiService != null && guiService.TryGetGuiPanelByName(RuntimeState_OutGame.MainMenuPanelName, out mainMenu) && mainMenu != null)
+		{
+			mainMenu.Show();
+		}
+		else
+		{
+			Diagnostics.LogWarning("[Runtime] The main menu screen is not loaded; the out-game state waits without it.");
+		}
+	}
+
+	public override void End(bool abort)
+	{
+		global::IGuiService guiService = Services.GetService<global::IGuiService>();
+		GuiPanel mainMenu;
+		if (guiService != null && guiService.TryGetGuiPanelByName(RuntimeState_OutGame.MainMenuPanelName, out mainMenu) && mainMenu != null)
+		{
+			mainMenu.Hide();
+		}
+
+		base.End(abort);
+	}
+
+	protected override void OnGameLobbyJoinRequested(object sender, SteamGameLobbyJoinRequestedEventArgs e)
+	{
+		base.OnGameLobbyJoinRequested(sender, e);
+		Cyrotor.Unity.Runtime.IRuntimeService runtimeService = Services.GetService<Cyrotor.Unity.Runtime.IRuntimeService>();
+		if (runtimeService != null && runtimeService.Runtime != null)
+		{
+			runtimeService.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_Lobby), e.Message.m_steamIDLobby);
+		}
+	}
+}

@@ -1,0 +1,258 @@
+// Stand-in for the Steam client behind Cyrotor.Interop.Steamworks: the entry points of the Steam
+// API. No Steam client runs here and no user is logged on: Init fails, IsSteamRunning is false,
+// every interface (SteamUser, SteamFriends, ...) is null, and no callback is ever posted. Callback
+// delegates may still be registered and unregistered; they are kept, and never called.
+namespace Cyrotor.Interop.Steamworks
+{
+	using System;
+	using System.Collections.Generic;
+
+	/// <summary>
+	/// The Steam API: start and stop, the interfaces, and the registration of callbacks.
+	/// </summary>
+	public static class SteamAPI
+	{
+		private static readonly Dictionary<IntPtr, Delegate> Registrations = new Dictionary<IntPtr, Delegate>();
+		private static long lastRegistrationHandle;
+
+		/// <summary>
+		/// Whether a Steam client runs and the API is started.
+		/// </summary>
+		public static bool IsSteamRunning { get; private set; }
+
+		public static SteamApps SteamApps { get; private set; }
+
+		public static SteamFriends SteamFriends { get; private set; }
+
+		/// <summary>
+		/// The game server's interface, set while a Steam game server runs (see SteamGameServer.Init).
+		/// </summary>
+		public static SteamGameServer SteamGameServer { get; internal set; }
+
+		public static SteamNetworking SteamGameServerNetworking { get; internal set; }
+
+		public static SteamMatchMaking SteamMatchMaking { get; private set; }
+
+		public static SteamNetworking SteamNetworking { get; private set; }
+
+		public static SteamUGC SteamUGC { get; private set; }
+
+		public static SteamUser SteamUser { get; private set; }
+
+		public static SteamUserStats SteamUserStats { get; private set; }
+
+		/// <summary>
+		/// Connects to the running Steam client. There is none here, so it fails and the interfaces
+		/// stay null.
+		/// </summary>
+		public static bool Init()
+		{
+			SteamAPI.IsSteamRunning = false;
+			return false;
+		}
+
+		/// <summary>
+		/// Calls the registered delegates for the callbacks the Steam client has posted. Without a
+		/// client nothing is posted, so none is called.
+		/// </summary>
+		public static void RunCallbacks()
+		{
+			if (!SteamAPI.IsSteamRunning)
+			{
+				return;
+			}
+		}
+
+		/// <summary>
+		/// Disconnects from the Steam client and drops the interfaces.
+		/// </summary>
+		public static void Shutdown()
+		{
+			SteamAPI.IsSteamRunning = false;
+			SteamAPI.SteamApps = null;
+			SteamAPI.SteamFriends = null;
+			SteamAPI.SteamMatchMaking = null;
+			SteamAPI.SteamNetworking = null;
+			SteamAPI.SteamUGC = null;
+			SteamAPI.SteamUser = null;
+			SteamAPI.SteamUserStats = null;
+		}
+
+		#region Callbacks
+
+		public static IntPtr SteamAPI_RegisterDownloadItemResultDelegate(DownloadItemResultCallback callback, bool asGameServerCallback)
+		{
+			return SteamAPI.Register(callback);
+		}
+
+		public static IntPtr SteamAPI_RegisterGameLobbyJoinRequestedDelegate(GameLobbyJoinRequestedCallback callback, bool asGameServerCallback)
+		{
+			return SteamAPI.Register(callback);
+		}
+
+		public static IntPtr SteamAPI_RegisterGameOverlayActivatedDelegate(GameOverlayActivatedCallback callback, bool asGameServerCallback)
+		{
+			return SteamAPI.Register(callback);
+		}
+
+		public static IntPtr SteamAPI_RegisterGameRichPresenceJoinRequestedDelegate(GameRichPresenceJoinRequestedCallback callback, bool asGameServerCallback)
+		{
+			return SteamAPI.Register(callback);
+		}
+
+		public static IntPtr SteamAPI_RegisterItemInstalledDelegate(ItemInstalledCallback callback, bool asGameServerCallback)
+		{
+			return SteamAPI.Register(callback);
+		}
+
+		public static IntPtr SteamAPI_RegisterLobbyChatMsgDelegate(LobbyChatMsgCallback callback, bool asGameServerCallback)
+		{
+			return SteamAPI.Register(callback);
+		}
+
+		public static IntPtr SteamAPI_RegisterLobbyChatUpdateDelegate(LobbyChatUpdateCallback callback, bool asGameServerCallback)
+		{
+			return SteamAPI.Register(callback);
+		}
+
+		public static IntPtr SteamAPI_RegisterLobbyCreatedDelegate(LobbyCreatedCallback callback, bool asGameServerCallback)
+		{
+			return SteamAPI.Register(callback);
+		}
+
+		public static IntPtr SteamAPI_RegisterLobbyDataUpdateDelegate(LobbyDataUpdateCallback callback, bool asGameServerCallback)
+		{
+			return SteamAPI.Register(callback);
+		}
+
+		public static IntPtr SteamAPI_RegisterLobbyEnterDelegate(LobbyEnterCallback callback, bool asGameServerCallback)
+		{
+			return SteamAPI.Register(callback);
+		}
+
+		public static IntPtr SteamAPI_RegisterLobbyGameCreatedDelegate(LobbyGameCreatedCallback callback, bool asGameServerCallback)
+		{
+			return SteamAPI.Register(callback);
+		}
+
+		public static IntPtr SteamAPI_RegisterLobbyInviteDelegate(LobbyInviteCallback callback, bool asGameServerCallback)
+		{
+			return SteamAPI.Register(callback);
+		}
+
+		public static IntPtr SteamAPI_RegisterLobbyKickedDelegate(LobbyKickedCallback callback, bool asGameServerCallback)
+		{
+			return SteamAPI.Register(callback);
+		}
+
+		public static IntPtr SteamAPI_RegisterP2PSessionConnectFailDelegate(P2PSessionConnectFailCallback callback, bool asGameServerCallback)
+		{
+			return SteamAPI.Register(callback);
+		}
+
+		public static IntPtr SteamAPI_RegisterP2PSessionRequestDelegate(P2PSessionRequestCallback callback, bool asGameServerCallback)
+		{
+			return SteamAPI.Register(callback);
+		}
+
+		public static IntPtr SteamAPI_RegisterPersonaStateChangeDelegate(PersonaStateChangeCallback callback, bool asGameServerCallback)
+		{
+			return SteamAPI.Register(callback);
+		}
+
+		public static IntPtr SteamAPI_RegisterRemoteStoragePublishedFileSubscribedDelegate(RemoteStoragePublishedFileSubscribedCallback callback, bool asGameServerCallback)
+		{
+			return SteamAPI.Register(callback);
+		}
+
+		public static IntPtr SteamAPI_RegisterRemoteStoragePublishedFileUnsubscribedDelegate(RemoteStoragePublishedFileUnsubscribedCallback callback, bool asGameServerCallback)
+		{
+			return SteamAPI.Register(callback);
+		}
+
+		public static IntPtr SteamAPI_RegisterSteamServerConnectFailureDelegate(SteamServerConnectFailureCallback callback, bool asGameServerCallback)
+		{
+			return SteamAPI.Register(callback);
+		}
+
+		public static IntPtr SteamAPI_RegisterSteamServersConnectedDelegate(SteamServersConnectedCallback callback, bool asGameServerCallback)
+		{
+			return SteamAPI.Register(callback);
+		}
+
+		public static IntPtr SteamAPI_RegisterSteamServersDisconnectedDelegate(SteamServersDisconnectedCallback callback, bool asGameServerCallback)
+		{
+			return SteamAPI.Register(callback);
+		}
+
+		public static IntPtr SteamAPI_RegisterSteamShutdownDelegate(SteamShutdownCallback callback, bool asGameServerCallback)
+		{
+			return SteamAPI.Register(callback);
+		}
+
+		public static IntPtr SteamAPI_RegisterUserStatsReceivedDelegate(UserStatsReceivedCallback callback, bool asGameServerCallback)
+		{
+			return SteamAPI.Register(callback);
+		}
+
+		public static IntPtr SteamAPI_RegisterValidateAuthTicketResponseDelegate(ValidateAuthTicketResponseCallback callback, bool asGameServerCallback)
+		{
+			return SteamAPI.Register(callback);
+		}
+
+		#endregion
+
+		#region Call results
+
+		/// <summary>
+		/// Registers the delegate called when the CreateItem call of that handle completes.
+		/// </summary>
+		public static IntPtr SteamAPI_RegisterCreateItemDelegate(ulong apiCall, CreateItemCallback callback)
+		{
+			return apiCall == 0UL ? IntPtr.Zero : SteamAPI.Register(callback);
+		}
+
+		public static IntPtr SteamAPI_RegisterRequestLobbyListDelegate(ulong apiCall, RequestLobbyListCallback callback)
+		{
+			return apiCall == 0UL ? IntPtr.Zero : SteamAPI.Register(callback);
+		}
+
+		public static IntPtr SteamAPI_RegisterSteamUGCQueryCompletedDelegate(ulong apiCall, SteamUGCQueryCompletedCallback callback)
+		{
+			return apiCall == 0UL ? IntPtr.Zero : SteamAPI.Register(callback);
+		}
+
+		public static IntPtr SteamAPI_RegisterSubmitItemUpdateDelegate(ulong apiCall, SubmitItemUpdateCallback callback)
+		{
+			return apiCall == 0UL ? IntPtr.Zero : SteamAPI.Register(callback);
+		}
+
+		#endregion
+
+		/// <summary>
+		/// Drops a registration; an unknown or zero handle is ignored.
+		/// </summary>
+		internal static void Unregister(IntPtr handle)
+		{
+			lock (SteamAPI.Registrations)
+			{
+				SteamAPI.Registrations.Remove(handle);
+			}
+		}
+
+		private static IntPtr Register(Delegate callback)
+		{
+			if (callback == null)
+			{
+				throw new ArgumentNullException("callback");
+			}
+
+			lock (SteamAPI.Registrations)
+			{
+				IntPtr handle = new IntPtr(++SteamAPI.lastRegistrationHandle);
+				SteamAPI.Registrations.Add(handle, callback);
+				return handle;
+			}
+		}
+	}
+}

@@ -1,0 +1,54 @@
+// Part of the engine stand-in (stubs/UnityEngine): stands in for the Unity engine's UnityEngine.GUIContent, what an
+// immediate-mode GUI control shows (text, image, tooltip).
+namespace UnityEngine
+{
+	public class GUIContent
+	{
+		public GUIContent()
+		{
+			this.text = string.Empty;
+			this.tooltip = string.Empty;
+		}
+
+		public GUIContent(string text) : this(text, null, string.Empty)
+		{
+		}
+
+		public GUIContent(Texture image) : this(string.Empty, image, string.Empty)
+		{
+		}
+
+		public GUIContent(string text, Texture image) : this(text, image, string.Empty)
+		{
+		}
+
+		public GUIContent(string text, string tooltip) : this(text, null, tooltip)
+		{
+		}
+
+		public GUIContent(string text, Texture image, string tooltip)
+		{
+			this.text = text;
+			this.image = image;
+			this.tooltip = tooltip;
+		}
+
+		public GUIContent(GUIContent src)
+		{
+			this.text = src.text;
+			this.image = src.image;
+			this.tooltip = src.tooltip;
+		}
+
+		public static GUIContent none
+		{
+			get { return new GUIContent(string.Empty); }
+		}
+
+		public string text { get; set; }
+
+		public Texture image { get; set; }
+
+		public string tooltip { get; set; }
+	}
+}

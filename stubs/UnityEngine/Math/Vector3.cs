@@ -1,0 +1,284 @@
+// Part of the engine stand-in (stubs/UnityEngine): stands in for the Unity engine's UnityEngine.Vector3.
+using System;
+
+namespace UnityEngine
+{
+	[Serializable]
+	public struct Vector3 : IEquatable<Vector3>
+	{
+		public const float kEpsilon = 1E-05f;
+
+		public float x;
+		public float y;
+		public float z;
+
+		public Vector3(float x, float y, float z)
+		{
+			this.x = x;
+			this.y = y;
+			this.z = z;
+		}
+
+		public Vector3(float x, float y)
+		{
+			this.x = x;
+			this.y = y;
+			this.z = 0f;
+		}
+
+		public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
+		public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
+		public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
+		public static Vector3 down { get { return new Vector3(0f, -1f, 0f); } }
+		public static Vector3 left { get { return new Vector3(-1f, 0f, 0f); } }
+		public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
+		public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
+		public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
+
+		public float this[int index]
+		{
+			get
+			{
+				switch (index)
+				{
+				case 0: return this.x;
+				case 1: return this.y;
+				case 2: return this.z;
+				default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
+				}
+			}
+
+			set
+			{
+				switch (index)
+				{
+				case 0: this.x = value; break;
+				case 1: this.y = value; break;
+				case 2: this.z = value; break;
+				default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
+				}
+			}
+		}
+
+		public float magnitude { get { return (float)Math.Sqrt(this.x * this.x + this.y * this.y + this.z * this.z); } }
+		public float sqrMagnitude { get { return this.x * this.x + this.y * this.y + this.z * this.z; } }
+		public Vector3 normalized { get { return Normalize(this); } }
+
+		public void Normalize()
+		{
+			this = Normalize(this);
+		}
+
+		public void Set(float newX, float newY, float newZ)
+		{
+			this.x = newX;
+			this.y = newY;
+			this.z = newZ;
+		}
+
+		public void Scale(Vector3 scale)
+		{
+			this.x *= scale.x;
+			this.y *= scale.y;
+			this.z *= scale.z;
+		}
+
+		public static Vector3 Normalize(Vector3 value)
+		{
+			float length = value.magnitude;
+			if (length > kEpsilon)
+			{
+				return value / length;
+			}
+
+			return zero;
+		}
+
+		public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
+		public static float Dot(Vector3 lhs, Vector3 rhs) { return lhs.x * rhs.x + lhs.y * rhs.y + lhs.z * rhs.z; }
+
+		public static Vector3 Cross(Vector3 lhs, Vector3 rhs)
+		{
+			return new Vector3(lhs.y * rhs.z - lhs.z * rhs.y, lhs.z * rhs.x - lhs.x * rhs.z, lhs.x * rhs.y - lhs.y * rhs.x);
+		}
+
+		public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
+		public static float Magnitude(Vector3 vector) { return vector.magnitude; }
+		public static float SqrMagnitude(Vector3 vector) { return vector.sqrMagnitude; }
+		public static Vector3 Min(Vector3 lhs, Vector3 rhs) { return new Vector3(Mathf.Min(lhs.x, rhs.x), Mathf.Min(lhs.y, rhs.y), Mathf.Min(lhs.z, rhs.z)); }
+		public static Vector3 Max(Vector3 lhs, Vector3 rhs) { return new Vector3(Mathf.Max(lhs.x, rhs.x), Mathf.Max(lhs.y, rhs.y), Mathf.Max(lhs.z, rhs.z)); }
+
+		public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
+		{
+			t = Mathf.Clamp01(t);
+			return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
+		}
+
+		public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t)
+		{
+			return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
+		}
+
+		public static Vector3 Slerp(Vector3 a, Vector3 b, float t)
+		{
+			t = Mathf.Clamp01(t);
+			float lengthA = a.magnitude;
+			float lengthB = b.magnitude;
+			if (lengthA < kEpsilon || lengthB < kEpsilon)
+			{
+				return Lerp(a, b, t);
+			}
+
+			Vector3 direction = Quaternion.Slerp(Quaternion.identity, Quaternion.FromToRotation(a, b), t) * (a / lengthA);
+			return direction * Mathf.LerpUnclamped(lengthA, lengthB, t);
+		}
+
+		public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
+		{
+			Vector3 delta = target - current;
+			float distance = delta.magnitude;
+			if (distance <= maxDistanceDelta || distance == 0f)
+			{
+				return target;
+			}
+
+			return current + delta / distance * maxDistanceDelta;
+		}
+
+		public static Vector3 RotateTowards(Vector3 current, Vector3 target, float maxRadiansDelta, float maxMagnitudeDelta)
+		{
+			float lengthCurrent = current.magnitude;
+			float lengthTarget = target.magnitude;
+			if (lengthCurrent < kEpsilon || lengthTarget < kEpsilon)
+			{
+				return MoveTowards(current, target, maxMagnitudeDelta);
+			}
+
+			float angle = Angle(current, target) * Mathf.Deg2Rad;
+			float length = Mathf.MoveTowards(lengthCurrent, lengthTarget, maxMagnitudeDelta);
+			if (angle <= maxRadiansDelta || angle < 1E-6f)
+			{
+				return target / lengthTarget * length;
+			}
+
+			Vector3 axis = Cross(current, target);
+			if (axis.sqrMagnitude < 1E-12f)
+			{
+				axis = Cross(current, Mathf.Abs(current.x) < 0.9f ? right : up);
+			}
+
+			Quaternion rotation = Quaternion.AngleAxis(maxRadiansDelta * Mathf.Rad2Deg, axis);
+			return (rotation * (current / lengthCurrent)) * length;
+		}
+
+		public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)
+		{
+			return SmoothDamp(current, target, ref currentVelocity, smoothTime, Mathf.Infinity, Time.deltaTime);
+		}
+
+		public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed)
+		{
+			return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
+		}
+
+		public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
+		{
+			smoothTime = Mathf.Max(0.0001f, smoothTime);
+			float omega = 2f / smoothTime;
+			float x = omega * deltaTime;
+			float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
+			Vector3 change = current - target;
+			Vector3 originalTo = target;
+			float maxChange = maxSpeed * smoothTime;
+			change = ClampMagnitude(change, maxChange);
+			target = current - change;
+			Vector3 temp = (currentVelocity + omega * change) * deltaTime;
+			currentVelocity = (currentVelocity - omega * temp) * exp;
+			Vector3 output = target + (change + temp) * exp;
+			if (Dot(originalTo - current, output - originalTo) > 0f)
+			{
+				output = originalTo;
+				currentVelocity = (output - originalTo) / deltaTime;
+			}
+
+			return output;
+		}
+
+		public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
+		{
+			if (vector.sqrMagnitude > maxLength * maxLength)
+			{
+				return vector.normalized * maxLength;
+			}
+
+			return vector;
+		}
+
+		public static float Angle(Vector3 from, Vector3 to)
+		{
+			float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
+			if (denominator < 1E-15f)
+			{
+				return 0f;
+			}
+
+			float dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
+			return (float)Math.Acos(dot) * Mathf.Rad2Deg;
+		}
+
+		public static Vector3 Project(Vector3 vector, Vector3 onNormal)
+		{
+			float sqrLength = Dot(onNormal, onNormal);
+			if (sqrLength < Mathf.Epsilon)
+			{
+				return zero;
+			}
+
+			return onNormal * Dot(vector, onNormal) / sqrLength;
+		}
+
+		public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
+		{
+			return vector - Project(vector, planeNormal);
+		}
+
+		public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal)
+		{
+			return -2f * Dot(inNormal, inDirection) * inNormal + inDirection;
+		}
+
+		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
+		public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
+		public static Vector3 operator -(Vector3 a) { return new Vector3(-a.x, -a.y, -a.z); }
+		public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
+		public static Vector3 operator *(float d, Vector3 a) { return new Vector3(a.x * d, a.y * d, a.z * d); }
+		public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
+		public static bool operator ==(Vector3 lhs, Vector3 rhs) { return (lhs - rhs).sqrMagnitude < 9.99999944E-11f; }
+		public static bool operator !=(Vector3 lhs, Vector3 rhs) { return !(lhs == rhs); }
+
+		public override bool Equals(object other)
+		{
+			return other is Vector3 && this.Equals((Vector3)other);
+		}
+
+		public bool Equals(Vector3 other)
+		{
+			return this.x.Equals(other.x) && this.y.Equals(other.y) && this.z.Equals(other.z);
+		}
+
+		public override int GetHashCode()
+		{
+			return this.x.GetHashCode() ^ (this.y.GetHashCode() << 2) ^ (this.z.GetHashCode() >> 2);
+		}
+
+		public override string ToString()
+		{
+			return string.Format("({0:F1}, {1:F1}, {2:F1})", this.x, this.y, this.z);
+		}
+
+		public string ToString(string format)
+		{
+			return string.Format("({0}, {1}, {2})", this.x.ToString(format), this.y.ToString(format), this.z.ToString(format));
+		}
+	}
+}
