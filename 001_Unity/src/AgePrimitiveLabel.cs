@@ -314,6 +314,20 @@ public class AgePrimitiveLabel : AgePrimitiveWithTextField
 		int lastBreak = -1;
 		for (int index = 0; index < paragraph.Length; index++)
 		{
+			// A colour tag or an escape is never cut: the line is measured after its end.
+			if (!this.DontFormatSymbols && paragraph[index] == '#' && index + AgeUtils.ColorFormatLength - 1 < paragraph.Length && paragraph[index + AgeUtils.ColorFormatLength - 1] == '#')
+			{
+				index += AgeUtils.ColorFormatLength - 1;
+			}
+			else if (!this.DontFormatSymbols && paragraph[index] == '\\')
+			{
+				int end = paragraph.IndexOf('\\', index + 1);
+				if (end != -1 && end > index + 1 && AgeUtils.ParseCharCode(paragraph, index, end) > 0)
+				{
+					index = end;
+				}
+			}
+
 			if (paragraph[index] == ' ')
 			{
 				lastBreak = index;

@@ -5,6 +5,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.View;
 using Hx.Geometry;
 using UnityEngine;
+using Mesh = UnityEngine.Mesh;
 using Vector2 = UnityEngine.Vector2;
 using Vector3 = UnityEngine.Vector3;
 using Vector4 = UnityEngine.Vector4;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using Cyrotor;
+using Cyrotor.Unity;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 using UnityEngine;
+using Mesh = UnityEngine.Mesh;
 
 using Cyrotor;
 using Cyrotor.Unity.Framework;

@@ -9,6 +9,7 @@ using Cyrotor.WorldGenerator;
 using Hx.Geometry;
 using static Hx.Geometry.WorldMeshes;
 using UnityEngine;
+using Mesh = UnityEngine.Mesh;
 using Vector2 = Hx.Geometry.Vector2;
 using Vector3 = UnityEngine.Vector3;
 

@@ -1,6 +1,5 @@
 using System.IO;
 using Cyrotor;
-using Cyrotor.Unity.Diagnostics;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation.Advanced;

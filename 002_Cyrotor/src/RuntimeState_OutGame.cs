@@ -22,7 +22,7 @@ public class RuntimeState_OutGame : RuntimeState
 		}
 
 		global::IGuiService guiService = Services.GetService<global::IGuiService>();
-		GuiPanel mainMenu;
+		Cyrotor.Unity.Gui.GuiPanel mainMenu;
 		if (guiService != null && guiService.TryGetGuiPanelByName(RuntimeState_OutGame.MainMenuPanelName, out mainMenu) && mainMenu != null)
 		{
 			mainMenu.Show();
@@ -36,7 +36,7 @@ public class RuntimeState_OutGame : RuntimeState
 	public override void End(bool abort)
 	{
 		global::IGuiService guiService = Services.GetService<global::IGuiService>();
-		GuiPanel mainMenu;
+		Cyrotor.Unity.Gui.GuiPanel mainMenu;
 		if (guiService != null && guiService.TryGetGuiPanelByName(RuntimeState_OutGame.MainMenuPanelName, out mainMenu) && mainMenu != null)
 		{
 			mainMenu.Hide();

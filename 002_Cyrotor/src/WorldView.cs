@@ -1,4 +1,5 @@
 using Cyrotor;
+using Cyrotor.Unity;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Runtime;

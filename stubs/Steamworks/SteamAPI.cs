@@ -1,14 +1,14 @@
 // Stand-in for the Steam client behind Cyrotor.Interop.Steamworks: the entry points of the Steam
-// API. No Steam client runs here and no user is logged on: Init fails, IsSteamRunning is false,
-// every interface (SteamUser, SteamFriends, ...) is null, and no callback is ever posted. Callback
-// delegates may still be registered and unregistered; they are kept, and never called.
+// API. No Steam client runs here and no user is logged on: IsSteamRunning is false, every interface
+// (SteamUser, SteamFriends, ...) is null, and no callback is ever posted. Callback delegates may
+// still be registered and unregistered; they are kept, and never called.
 namespace Cyrotor.Interop.Steamworks
 {
 	using System;
 	using System.Collections.Generic;
 
 	/// <summary>
-	/// The Steam API: start and stop, the interfaces, and the registration of callbacks.
+	/// The Steam API: whether it runs, its interfaces, and the registration of callbacks.
 	/// </summary>
 	public static class SteamAPI
 	{
@@ -16,7 +16,7 @@ namespace Cyrotor.Interop.Steamworks
 		private static long lastRegistrationHandle;
 
 		/// <summary>
-		/// Whether a Steam client runs and the API is started.
+		/// Whether a Steam client runs and the API is started: never, here.
 		/// </summary>
 		public static bool IsSteamRunning { get; private set; }
 
@@ -40,43 +40,6 @@ namespace Cyrotor.Interop.Steamworks
 		public static SteamUser SteamUser { get; private set; }
 
 		public static SteamUserStats SteamUserStats { get; private set; }
-
-		/// <summary>
-		/// Connects to the running Steam client. There is none here, so it fails and the interfaces
-		/// stay null.
-		/// </summary>
-		public static bool Init()
-		{
-			SteamAPI.IsSteamRunning = false;
-			return false;
-		}
-
-		/// <summary>
-		/// Calls the registered delegates for the callbacks the Steam client has posted. Without a
-		/// client nothing is posted, so none is called.
-		/// </summary>
-		public static void RunCallbacks()
-		{
-			if (!SteamAPI.IsSteamRunning)
-			{
-				return;
-			}
-		}
-
-		/// <summary>
-		/// Disconnects from the Steam client and drops the interfaces.
-		/// </summary>
-		public static void Shutdown()
-		{
-			SteamAPI.IsSteamRunning = false;
-			SteamAPI.SteamApps = null;
-			SteamAPI.SteamFriends = null;
-			SteamAPI.SteamMatchMaking = null;
-			SteamAPI.SteamNetworking = null;
-			SteamAPI.SteamUGC = null;
-			SteamAPI.SteamUser = null;
-			SteamAPI.SteamUserStats = null;
-		}
 
 		#region Callbacks
 

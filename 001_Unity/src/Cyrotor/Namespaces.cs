@@ -73,6 +73,7 @@ namespace Cyrotor.Unity.AI.Tactical { }
 namespace Cyrotor.Unity.AI.Tactical.Asset { }
 namespace Cyrotor.Unity.AI.Town { }
 namespace Cyrotor.Unity.AchievementSystem { }
+namespace Cyrotor.Unity.Action { }
 namespace Cyrotor.Unity.AnimationSystem { }
 namespace Cyrotor.Unity.App { }
 namespace Cyrotor.Unity.AssetBundle { }
@@ -117,6 +118,7 @@ namespace Cyrotor.Unity.Gui.Tooltip { }
 namespace Cyrotor.Unity.Gui.Tooltips { }
 namespace Cyrotor.Unity.Gui.Widget { }
 namespace Cyrotor.Unity.Gui.Widget.Settings { }
+namespace Cyrotor.Unity.Intelligence { }
 namespace Cyrotor.Unity.Interop { }
 namespace Cyrotor.Unity.Localization.Parser { }
 namespace Cyrotor.Unity.Localization.Symbols { }
@@ -131,6 +133,7 @@ namespace Cyrotor.Unity.Networking { }
 namespace Cyrotor.Unity.Options { }
 namespace Cyrotor.Unity.Orders { }
 namespace Cyrotor.Unity.Presentation { }
+namespace Cyrotor.Unity.Quest { }
 namespace Cyrotor.Unity.Relations { }
 namespace Cyrotor.Unity.Render { }
 namespace Cyrotor.Unity.Reporting { }
@@ -140,6 +143,7 @@ namespace Cyrotor.Unity.Scene { }
 namespace Cyrotor.Unity.SceneEntity { }
 namespace Cyrotor.Unity.Serialization.Raw { }
 namespace Cyrotor.Unity.Server { }
+namespace Cyrotor.Unity.Service { }
 namespace Cyrotor.Unity.Simulation.Analyzers { }
 namespace Cyrotor.Unity.Simulation.DownloadableContent { }
 namespace Cyrotor.Unity.Simulation.Error { }
@@ -160,6 +164,7 @@ namespace Cyrotor.Unity.View.Mapping.AddIns { }
 namespace Cyrotor.Unity.View.Mapping.Xml { }
 namespace Cyrotor.Unity.View.UserInterface.StaticLabel { }
 namespace Cyrotor.Unity.Xml { }
+namespace Cyrotor.Unity.Xml.Data { }
 namespace Cyrotor.Unity.Xml.Expression { }
 namespace Cyrotor.Unity.Xml.Origin { }
 namespace Cyrotor.Unity.Xml.Serialization { }

@@ -87,6 +87,15 @@ namespace UnityEngine
 			this.states[layer < 0 ? 0 : layer] = new PlayedState(stateNameHash, float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime);
 		}
 
+		/// <summary>Moves the current state (of the base layer) to the normalized time.</summary>
+		[System.Obsolete("ForceStateNormalizedTime is deprecated. Please use Play or CrossFade instead.")]
+		public void ForceStateNormalizedTime(float normalizedTime)
+		{
+			PlayedState state;
+			this.states.TryGetValue(0, out state);
+			this.states[0] = new PlayedState(state.Hash, normalizedTime);
+		}
+
 		public void CrossFade(string stateName, float transitionDuration) { this.Play(StringToHash(stateName), -1, 0f); }
 		public void CrossFade(string stateName, float transitionDuration, int layer) { this.Play(StringToHash(stateName), layer, 0f); }
 		public void CrossFade(int stateNameHash, float transitionDuration, int layer) { this.Play(stateNameHash, layer, 0f); }

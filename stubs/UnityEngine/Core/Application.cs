@@ -70,6 +70,11 @@ namespace UnityEngine
 		/// <summary>Nothing is drawn here, so no screenshot can be taken: it says so in the log.</summary>
 		public static void CaptureScreenshot(string filename)
 		{
+			CaptureScreenshot(filename, 1);
+		}
+
+		public static void CaptureScreenshot(string filename, int superSize)
+		{
 			Debug.LogWarning("Application.CaptureScreenshot: no screen to capture (" + filename + ").");
 		}
 

@@ -39,7 +39,7 @@ namespace UnityEngine
 
 		public bool isActiveAndEnabled
 		{
-			get { return this.isEnabled && !this.IsDestroyed && this.gameObject.activeInHierarchy; }
+			get { return this.isEnabled && !this.IsDestroyed && (object)this.gameObject != null && this.gameObject.activeInHierarchy; }
 		}
 	}
 }

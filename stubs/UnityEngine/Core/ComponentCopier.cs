@@ -2,6 +2,7 @@
 // clone, as the engine does (not a type of the engine's API): a script's serialized fields (public or
 // [SerializeField], not [NonSerialized]), an engine component's values; references to objects of the copied
 // hierarchy point to their clones.
+#pragma warning disable SYSLIB0050
 using System;
 using System.Collections;
 using System.Collections.Generic;

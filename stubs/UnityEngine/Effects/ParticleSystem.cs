@@ -135,6 +135,11 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>Would emit that many particles: none is simulated here.</summary>
+		public void Emit(int count)
+		{
+		}
+
 		/// <summary>Removes the live particles (there are none here).</summary>
 		public void Clear()
 		{

@@ -44,6 +44,9 @@ namespace UnityEngine
 		public static void BeginArea(Rect screenRect) { }
 		public static void BeginArea(Rect screenRect, string text) { }
 		public static void BeginArea(Rect screenRect, GUIStyle style) { }
+		public static void BeginArea(Rect screenRect, Texture image) { }
+		public static void BeginArea(Rect screenRect, Texture image, GUIStyle style) { }
+		public static void BeginArea(Rect screenRect, string text, GUIStyle style) { }
 		public static void EndArea() { }
 
 		public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) { return scrollPosition; }

@@ -79,7 +79,6 @@ namespace Cyrotor.Unity.Event
 		{
 			base.Releasing();
 			this.pendingEvents.Clear();
-			Services.RemoveService<IEventService>();
 		}
 	}
 }

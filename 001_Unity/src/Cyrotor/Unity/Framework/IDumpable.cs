@@ -1,4 +1,4 @@
-namespace Cyrotor
+namespace Cyrotor.Unity.Framework
 {
 	using System.Text;
 
