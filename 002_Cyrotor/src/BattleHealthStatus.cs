@@ -1265,7 +1265,7 @@ public class BattleHealthStatus : Cyrotor.Unity.Framework.Behaviour
             {
                 if (characterIndex == 0 || characterIndex + 1 == characterCount)
                 {
-                    ageFont.GetCharInfo(' ', '\0', ref charSize, ref charOffset, ref charUV, ref advance);
+                    ageFont.GetCharInfo(' ', '\0', out charSize, out charOffset, out charUV, out advance);
                     // The end cells have zero height and only the space advance as width, so they
                     // widen the background without drawing a glyph.
                     charSize = new Vector2(advance, 0f);
@@ -1273,7 +1273,7 @@ public class BattleHealthStatus : Cyrotor.Unity.Framework.Behaviour
                 else
                 {
                     char character = stringToWrite[characterIndex - 1];
-                    ageFont.GetCharInfo(character, '\0', ref charSize, ref charOffset, ref charUV, ref advance);
+                    ageFont.GetCharInfo(character, '\0', out charSize, out charOffset, out charUV, out advance);
                 }
 
                 Vector3 origin = new Vector3(cursor, 0f, 0f) + new Vector3(charOffset.x, charOffset.y, 0f);

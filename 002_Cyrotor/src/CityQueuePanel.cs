@@ -466,7 +466,7 @@ public class CityQueuePanel : GuiCollapsingPanel
                     {
                         AgeTransform parent = AgeManager.Instance.ActiveControl.AgeTransform;
                         Rect rect = new Rect();
-                        parent.ComputeGlobalPosition(ref rect);
+                        parent.ComputeGlobalPosition(out rect);
 
                         // Walks up from the control under the cursor, because the hit is usually a
                         // child of the row, such as a label or button, and not the QueueGuiItem
@@ -511,7 +511,7 @@ public class CityQueuePanel : GuiCollapsingPanel
                     {
                         Rect rect2 = new Rect();
 
-                        this.QueueScrollView.AgeTransform.ComputeGlobalPosition(ref rect2);
+                        this.QueueScrollView.AgeTransform.ComputeGlobalPosition(out rect2);
                         if (!rect2.Contains(AgeManager.Instance.Cursor))
                         {
                             this.GuiService.GetGuiPanel<QueueDragPanel>().CancelDrag();

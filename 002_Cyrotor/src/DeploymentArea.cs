@@ -23,7 +23,7 @@ public class DeploymentArea : IPathfindingArea, IWorldArea
     public int Count { get { return tiles.Count; } }
 
     List<WorldPosition> tiles;
-    WorldParameters worldParameters = null;
+    WorldParameters worldParameters;
 
     public DeploymentArea(WorldPosition center, WorldOrientation forward, WorldParameters worldParameters)
     {

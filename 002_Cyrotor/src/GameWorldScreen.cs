@@ -764,7 +764,7 @@ public class GameWorldScreen : GuiPlayerControllerScreen
 	{
 		// An open tooltip is closed on every switch, so it cannot stay tied to the panel being
 		// replaced.
-		GuiTooltipService guiTooltipService = Services.GetService<IGuiTooltipService>() as GuiTooltipService;
+		GuiTooltipManager guiTooltipService = Services.GetService<IGuiTooltipService>() as GuiTooltipManager;
 		if (guiTooltipService != null)
 		{
 			guiTooltipService.HideTooltip();

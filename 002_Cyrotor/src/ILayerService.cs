@@ -1,5 +1,6 @@
 using Cyrotor.Unity.Framework;
 using UnityEngine;
+using AnimationCurve = UnityEngine.AnimationCurve;
 
 /// <summary>
 /// Camera tuning values; each pair is given at the minimal and maximal elevation.

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Cyrotor;
+using Cyrotor.Hybrid.World;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;

@@ -1241,7 +1241,7 @@ public class MenuModuleSetupScreen : GuiMenuScreen, System.Collections.Generic.I
                     if (AgeManager.Instance.ActiveControl != null) {
                         AgeTransform dropTransform = AgeManager.Instance.ActiveControl.AgeTransform;
                         UnityEngine.Rect dropRect = default(UnityEngine.Rect);
-                        dropTransform.ComputeGlobalPosition(ref dropRect);
+                        dropTransform.ComputeGlobalPosition(out dropRect);
                         while (dropTransform != null) {
                             ModuleLine dropModuleLine = dropTransform.GetComponent<ModuleLine>();
                             if (dropModuleLine != null) {
@@ -1267,7 +1267,7 @@ public class MenuModuleSetupScreen : GuiMenuScreen, System.Collections.Generic.I
                 // are only rechecked when the cursor actually moved since the last frame.
                 if (this.previousMousePosition.x != AgeManager.Instance.Cursor.x || this.previousMousePosition.y != AgeManager.Instance.Cursor.y) {
                     UnityEngine.Rect scrollViewRect = default(UnityEngine.Rect);
-                    this.EnabledGuiModulesScrollView.AgeTransform.ComputeGlobalPosition(ref scrollViewRect);
+                    this.EnabledGuiModulesScrollView.AgeTransform.ComputeGlobalPosition(out scrollViewRect);
                     if (!scrollViewRect.Contains(AgeManager.Instance.Cursor)) {
                         base.GuiService.GetGuiPanel<ModDragPanel>().CancelDrag();
                     } else {

@@ -6,6 +6,7 @@ using System;
 [Flags]
 public enum PathfindingFlags
 {
+	None = 0,
 	IgnoreArmies = 1,
 	IgnoreOtherEmpireDistrict = 2,
 	IgnoreDiplomacy = 4,

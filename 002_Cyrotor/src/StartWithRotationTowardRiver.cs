@@ -1,5 +1,6 @@
 using UnityEngine;
 using Cyrotor;
+using Cyrotor.Hybrid.World;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Framework.Service;
 using Cyrotor.Unity.Game;

@@ -194,7 +194,7 @@ public class TutorialHighlightPanel : GuiPanel
 		if (this.Target != null)
 		{
 			Rect position = default(Rect);
-			this.Target.ComputeGlobalPosition(ref position);
+			this.Target.ComputeGlobalPosition(out position);
 			this.ModalBackdrop.Visible = true;
 			if (this.RectangularHighlight)
 			{

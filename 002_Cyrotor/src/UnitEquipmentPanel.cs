@@ -458,7 +458,7 @@ public class UnitEquipmentPanel : GuiPanel
 		Rect rect = default(Rect);
 		for (int i = 0; i < allSlots.Count; i++)
 		{
-			allSlots[i].AgeTransform.ComputeGlobalPosition(ref rect);
+			allSlots[i].AgeTransform.ComputeGlobalPosition(out rect);
 			// Disabled slots are skipped so an item cannot be dropped into an incompatible slot.
 			if (rect.Contains(AgeManager.Instance.Cursor) && allSlots[i].AgeTransform.Enable)
 			{
@@ -500,7 +500,7 @@ public class UnitEquipmentPanel : GuiPanel
 		Rect rect = default(Rect);
 		for (int i = 0; i < allSlots.Count; i++)
 		{
-			allSlots[i].AgeTransform.ComputeGlobalPosition(ref rect);
+			allSlots[i].AgeTransform.ComputeGlobalPosition(out rect);
 			if (rect.Contains(AgeManager.Instance.Cursor) && allSlots[i].AgeTransform.Enable)
 			{
 				ImageDragPanel guiPanel = base.GuiService.GetGuiPanel<ImageDragPanel>();

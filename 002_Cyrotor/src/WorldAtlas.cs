@@ -1,4 +1,5 @@
 using Cyrotor;
+using Cyrotor.Hybrid.World;
 using Cyrotor.IO;
 using Cyrotor.Utilities.Maps;
 using System;

@@ -534,7 +534,7 @@ public class WorldCursor : Cyrotor.Unity.View.Cursor
 		base.OnCursorClick(mouseButton, cursorTargets);
 		switch (mouseButton)
 		{
-		case MouseButton.LeftButton:
+		case MouseButton.Left:
 			// Nothing happens on a left click when the hovered tile is invalid.
 			if (WorldCursor.HighlightedWorldPosition.IsValid)
 			{
@@ -594,7 +594,7 @@ public class WorldCursor : Cyrotor.Unity.View.Cursor
 				}
 			}
 			break;
-		case MouseButton.RightButton:
+		case MouseButton.Right:
 			if (this.IsAbleToBackOnRightClick)
 			{
 				this.Back();

@@ -6,7 +6,7 @@ public struct WorldParameters
 
 	public readonly short Rows;
 
-	public WorldParameters(short columns, short rows, bool isCyclicWorld)
+	public WorldParameters(short columns, short rows, bool isCyclicWorld = false)
 	{
 		Columns = columns;
 		Rows = rows;

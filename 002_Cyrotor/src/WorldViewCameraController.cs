@@ -11,6 +11,7 @@ using Cyrotor.Unity.View;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Session;
 using UnityEngine;
+using AnimationCurve = UnityEngine.AnimationCurve;
 
 public class WorldViewCameraController : Cyrotor.Unity.Framework.Behaviour, ICameraController, IWorldViewCameraController
 {

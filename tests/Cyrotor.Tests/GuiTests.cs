@@ -40,6 +40,7 @@ namespace Cyrotor.Tests
 		}
 	}
 
+	[Collection("Framework")]
 	public class GuiTests
 	{
 		private const string FontPath = "/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf";

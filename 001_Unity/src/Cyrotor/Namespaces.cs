@@ -74,6 +74,7 @@ namespace Cyrotor.Unity.AI.Tactical.Asset { }
 namespace Cyrotor.Unity.AI.Town { }
 namespace Cyrotor.Unity.AchievementSystem { }
 namespace Cyrotor.Unity.Action { }
+namespace Cyrotor.Unity.Alteration { }
 namespace Cyrotor.Unity.AnimationSystem { }
 namespace Cyrotor.Unity.App { }
 namespace Cyrotor.Unity.AssetBundle { }

@@ -584,7 +584,7 @@
 				return;
 			}
 
-			IWorldPositionningService worldPositionningService = game.Services.GetService<Cyrotor.IWorldPositionningService>();
+			IWorldPositionningService worldPositionningService = game.Services.GetService<IWorldPositionningService>();
 
 			if (worldPositionningService == null)
 			{

@@ -27,6 +27,6 @@ namespace Cyrotor.Unity.Achievement
         /// fractional part of any value it is given.
         /// </summary>
         [XmlAttribute("StatisticType")]
-        public AchievementStatistic.StatisticType StatisticType { get; private set; }
+        public AchievementStatistic.StatisticType StatisticType { get; set; }
     }
 }

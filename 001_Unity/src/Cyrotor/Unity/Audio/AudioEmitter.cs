@@ -14,6 +14,7 @@ namespace Cyrotor.Unity.Audio
 
 	using UnityEngine;
 
+	using Behaviour = Cyrotor.Unity.Framework.Behaviour;
 	using EVENT_MODE = FMOD.EVENT_MODE;
 	using VECTOR = FMOD.VECTOR;
 

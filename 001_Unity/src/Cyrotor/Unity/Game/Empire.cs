@@ -13,7 +13,15 @@ namespace Cyrotor.Unity.Game
 	/// </summary>
 	public abstract class Empire : SimulationObjectWrapper
 	{
+		/// <summary>
+		/// A step that a department runs at a moment of the turn (the context, e.g.
+		/// "GameClientState_Turn_End"), as a coroutine.
+		/// </summary>
+		public delegate IEnumerator PassDelegate(string context, string name);
+
 		private readonly List<Agency> agencies = new List<Agency>();
+
+		private readonly Dictionary<string, List<KeyValuePair<string, PassDelegate>>> passesByContext = new Dictionary<string, List<KeyValuePair<string, PassDelegate>>>();
 
 		protected Empire(StaticString name) : base(name)
 		{
@@ -67,6 +75,30 @@ namespace Cyrotor.Unity.Game
 			return null;
 		}
 
+		/// <summary>
+		/// Runs the passes registered for the context, in the order of registering, each to its
+		/// end before the next starts.
+		/// </summary>
+		public IEnumerator DoPasses(string context)
+		{
+			List<KeyValuePair<string, PassDelegate>> passes;
+			if (context == null || !this.passesByContext.TryGetValue(context, out passes))
+			{
+				yield break;
+			}
+
+			// A copy, since a pass may register others.
+			KeyValuePair<string, PassDelegate>[] snapshot = passes.ToArray();
+			for (int index = 0; index < snapshot.Length; index++)
+			{
+				IEnumerator pass = snapshot[index].Value(context, snapshot[index].Key);
+				if (pass != null)
+				{
+					yield return pass;
+				}
+			}
+		}
+
 		public IEnumerator Initialize(int index)
 		{
 			if (this.HasBeenInitialized)
@@ -106,6 +138,31 @@ namespace Cyrotor.Unity.Game
 			this.OnRelease();
 			this.HasBeenInitialized = false;
 			this.HasBeenLoaded = false;
+		}
+
+		/// <summary>
+		/// Registers a pass that DoPasses runs for the context.
+		/// </summary>
+		public void RegisterPass(string context, string name, PassDelegate pass)
+		{
+			if (string.IsNullOrEmpty(context))
+			{
+				throw new ArgumentNullException("context");
+			}
+
+			if (pass == null)
+			{
+				throw new ArgumentNullException("pass");
+			}
+
+			List<KeyValuePair<string, PassDelegate>> passes;
+			if (!this.passesByContext.TryGetValue(context, out passes))
+			{
+				passes = new List<KeyValuePair<string, PassDelegate>>();
+				this.passesByContext.Add(context, passes);
+			}
+
+			passes.Add(new KeyValuePair<string, PassDelegate>(name, pass));
 		}
 
 		public override string ToString()
@@ -149,6 +206,7 @@ namespace Cyrotor.Unity.Game
 			{
 				this.Release();
 				this.agencies.Clear();
+				this.passesByContext.Clear();
 			}
 
 			base.Dispose(disposing);

@@ -17,15 +17,20 @@ namespace Cyrotor.Unity.Gui
 		private readonly IGuiPanelHelper guiPanelHelper = new GuiPanelHelper();
 		private AgeTransform root;
 
+		public event EventHandler<GuiSceneStateChangedEventArgs> GuiSceneStateChange;
+
 		public IGuiPanelHelper GuiPanelHelper
 		{
 			get { return this.guiPanelHelper; }
 		}
 
+		public GuiSceneStateChangedEventArgs.GuiSceneState LastGuiSceneState { get; private set; }
+
 		public override IEnumerator BindServices()
 		{
 			yield return base.BindServices();
 			Services.AddService<IGuiService>(this);
+			yield return this.LoadGuiScene();
 		}
 
 		public T GetGuiPanel<T>() where T : GuiPanel
@@ -99,6 +104,7 @@ namespace Cyrotor.Unity.Gui
 
 		protected override void Releasing()
 		{
+			this.ChangeGuiSceneState(GuiSceneStateChangedEventArgs.GuiSceneState.Unloading);
 			foreach (GuiPanel guiPanel in this.panelsByType.Values)
 			{
 				if (guiPanel != null)
@@ -108,7 +114,39 @@ namespace Cyrotor.Unity.Gui
 			}
 
 			this.panelsByType.Clear();
+			this.ChangeGuiSceneState(GuiSceneStateChangedEventArgs.GuiSceneState.Unloaded);
 			base.Releasing();
+		}
+
+		/// <summary>
+		/// Loads the GUI scene: the GUI engine's manager (unless the scene has one already) and
+		/// the panels the scene holds under the GUI's root.
+		/// </summary>
+		protected virtual IEnumerator LoadGuiScene()
+		{
+			this.ChangeGuiSceneState(GuiSceneStateChangedEventArgs.GuiSceneState.Loading);
+			if (AgeManager.Instance == null)
+			{
+				AgeManager ageManager = this.gameObject.AddComponent<AgeManager>();
+				ageManager.MeshBuilder = this.gameObject.AddComponent<AgeMeshBuilder>();
+			}
+
+			while (!AgeManager.Instance.IsInitialized)
+			{
+				yield return null;
+			}
+
+			this.CollectSceneGuiPanels();
+			this.ChangeGuiSceneState(GuiSceneStateChangedEventArgs.GuiSceneState.Loaded);
+		}
+
+		private void ChangeGuiSceneState(GuiSceneStateChangedEventArgs.GuiSceneState state)
+		{
+			this.LastGuiSceneState = state;
+			if (this.GuiSceneStateChange != null)
+			{
+				this.GuiSceneStateChange(this, new GuiSceneStateChangedEventArgs(state));
+			}
 		}
 
 		/// <summary>
@@ -171,7 +209,8 @@ namespace Cyrotor.Unity.Gui
 		private void Register(GuiPanel guiPanel)
 		{
 			this.panelsByType[guiPanel.GetType()] = guiPanel;
-			this.StartCoroutine(guiPanel.Load(this));
+			guiPanel.AttachGuiService(this);
+			guiPanel.Load();
 		}
 
 		/// <summary>

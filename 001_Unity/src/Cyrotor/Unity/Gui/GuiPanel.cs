@@ -45,7 +45,7 @@ namespace Cyrotor.Unity.Gui
 
 		public bool IsLoaded { get; private set; }
 
-		string IGuiPanel.Name
+		public string Name
 		{
 			get { return this.name; }
 		}
@@ -55,6 +55,14 @@ namespace Cyrotor.Unity.Gui
 		protected IGameService GameService
 		{
 			get { return this.gameService; }
+		}
+
+		/// <summary>
+		/// The game in progress, or null.
+		/// </summary>
+		protected IGame Game
+		{
+			get { return (this.gameService != null) ? this.gameService.Game : null; }
 		}
 
 		public virtual void Show(params object[] parameters)
@@ -87,6 +95,36 @@ namespace Cyrotor.Unity.Gui
 		}
 
 		/// <summary>
+		/// Shows the panel once it has finished hiding (at once if it is not hiding).
+		/// </summary>
+		public void ShowWhenFinishedHiding(params object[] parameters)
+		{
+			if (this.IsHiding)
+			{
+				this.StartCoroutine(this.DoShowWhenFinishedHiding(parameters));
+			}
+			else
+			{
+				this.Show(parameters);
+			}
+		}
+
+		/// <summary>
+		/// Hides the panel once it has finished showing (at once if it is not showing).
+		/// </summary>
+		public void HideWhenFinishedShowing(bool instant = false)
+		{
+			if (this.IsShowing)
+			{
+				this.StartCoroutine(this.DoHideWhenFinishedShowing(instant));
+			}
+			else
+			{
+				this.Hide(instant);
+			}
+		}
+
+		/// <summary>
 		/// Asked when the player cancels (escape); true if the panel took the request.
 		/// </summary>
 		public virtual bool HandleCancelRequest()
@@ -105,35 +143,22 @@ namespace Cyrotor.Unity.Gui
 		}
 
 		/// <summary>
-		/// Loads the panel for the GUI service (once): OnInitialize, OnLoad, then OnLoadGame if a
-		/// game is already there; later games are loaded and unloaded as they come and go.
+		/// Loads the panel (once): OnInitialize, OnLoad, then OnLoadGame if a game is already
+		/// there; later games are loaded and unloaded as they come and go.
 		/// </summary>
-		public IEnumerator Load(IGuiService guiService)
+		public virtual void Load()
 		{
-			if (this.IsLoaded)
+			if (!this.IsLoaded)
 			{
-				yield break;
-			}
-
-			this.GuiService = guiService;
-			this.IsLoaded = true;
-			yield return this.OnInitialize();
-			yield return this.OnLoad();
-			this.gameService = Services.GetService<IGameService>();
-			if (this.gameService != null)
-			{
-				this.gameService.GameChange += this.GameService_GameChange;
-				if (this.gameService.Game != null)
-				{
-					yield return this.OnLoadGame();
-				}
+				this.IsLoaded = true;
+				this.StartCoroutine(this.DoLoad());
 			}
 		}
 
 		/// <summary>
 		/// Unloads the panel: its game first if one is there, then OnUnload.
 		/// </summary>
-		public void Unload()
+		public virtual void Unload()
 		{
 			if (!this.IsLoaded)
 			{
@@ -151,6 +176,15 @@ namespace Cyrotor.Unity.Gui
 
 			this.OnUnload();
 			this.IsLoaded = false;
+		}
+
+		protected virtual void Awake()
+		{
+		}
+
+		protected virtual IEnumerator Start()
+		{
+			yield break;
 		}
 
 		protected virtual IEnumerator OnInitialize()
@@ -204,6 +238,54 @@ namespace Cyrotor.Unity.Gui
 					this.AgeTransform.Visible = false;
 				}
 			}
+		}
+
+		/// <summary>
+		/// Gives the panel the GUI service that holds it (before it is loaded).
+		/// </summary>
+		internal void AttachGuiService(IGuiService guiService)
+		{
+			this.GuiService = guiService;
+		}
+
+		private IEnumerator DoLoad()
+		{
+			if (this.GuiService == null)
+			{
+				this.GuiService = Services.GetService<IGuiService>();
+			}
+
+			yield return this.OnInitialize();
+			yield return this.OnLoad();
+			this.gameService = Services.GetService<IGameService>();
+			if (this.gameService != null)
+			{
+				this.gameService.GameChange += this.GameService_GameChange;
+				if (this.gameService.Game != null)
+				{
+					yield return this.OnLoadGame();
+				}
+			}
+		}
+
+		private IEnumerator DoShowWhenFinishedHiding(object[] parameters)
+		{
+			while (this.IsHiding)
+			{
+				yield return null;
+			}
+
+			this.Show(parameters);
+		}
+
+		private IEnumerator DoHideWhenFinishedShowing(bool instant)
+		{
+			while (this.IsShowing)
+			{
+				yield return null;
+			}
+
+			this.Hide(instant);
 		}
 
 		private void GameService_GameChange(object sender, GameChangeEventArgs eventArgs)

@@ -9,7 +9,14 @@ namespace Cyrotor.Unity.Gui
 	/// </summary>
 	public interface IGuiService : IService
 	{
+		/// <summary>
+		/// Raised as the GUI scene loads and unloads.
+		/// </summary>
+		event EventHandler<GuiSceneStateChangedEventArgs> GuiSceneStateChange;
+
 		IGuiPanelHelper GuiPanelHelper { get; }
+
+		GuiSceneStateChangedEventArgs.GuiSceneState LastGuiSceneState { get; }
 
 		T GetGuiPanel<T>() where T : GuiPanel;
 

@@ -4,7 +4,7 @@ namespace Cyrotor.Unity.Simulation
 
 	/// <summary>
 	/// The objects a path leads to from a starting object: whether there is one, how many, the
-	/// first.
+	/// first, all of them.
 	/// </summary>
 	public partial class SimulationPath
 	{
@@ -38,6 +38,32 @@ namespace Cyrotor.Unity.Simulation
 			}
 
 			return count;
+		}
+
+		/// <summary>
+		/// Every object the path leads to from the object, in the order the path reaches them.
+		/// </summary>
+		public SimulationObject[] GetValidatedObjects(SimulationObject simulationObject, PathNavigatorSemantic semantic = PathNavigatorSemantic.CheckValidity)
+		{
+			if (simulationObject == null)
+			{
+				return new SimulationObject[0];
+			}
+
+			System.Collections.Generic.List<SimulationObject> validatedObjects = new System.Collections.Generic.List<SimulationObject>();
+			SimulationPathNavigator navigator = new SimulationPathNavigator(
+				(current, pathIndex) =>
+				{
+					validatedObjects.Add(current);
+					return PathNavigator<SimulationObject>.Result.Continue;
+				},
+				semantic);
+			lock (SimulationObject.SyncObject)
+			{
+				navigator.Traverse(simulationObject, this, 0);
+			}
+
+			return validatedObjects.ToArray();
 		}
 
 		public SimulationObject FindFirstValidatedObject(SimulationObject simulationObject, PathNavigatorSemantic semantic = PathNavigatorSemantic.CheckValidity)

@@ -607,7 +607,7 @@ namespace Cyrotor.Unity.Simulation
         public virtual float BaseValue
         {
             get;
-            private set;
+            set;
         }
 
         [XmlAttribute(AttributeName = "Composition")]
@@ -618,20 +618,20 @@ namespace Cyrotor.Unity.Simulation
                 return this.InternalComposition;
             }
 
-            private set
+            set
             {
                 this.InternalComposition = value;
             }
         }
 
         [XmlAttribute(AttributeName = "RoundingFunction")]
-        public SimulationPropertyRoundingFunction RoundingFunction { get; private set; }
+        public SimulationPropertyRoundingFunction RoundingFunction { get; set; }
 
         [XmlAttribute]
-        public virtual bool IsSealed { get; private set; }
+        public virtual bool IsSealed { get; set; }
 
         [XmlAttribute]
-        public bool IsSerializable { get; private set; }
+        public bool IsSerializable { get; set; }
 
         [XmlIgnore]
         public virtual float MaxValue { get; private set; }
@@ -649,7 +649,7 @@ namespace Cyrotor.Unity.Simulation
         public string XmlSerializableName
         {
             get { return this.Name.ToString(); }
-            private set { this.Name = new StaticString(value); }
+            set { this.Name = new StaticString(value); }
         }
 
         [XmlAttribute(AttributeName = "MaxValue")]
@@ -763,7 +763,7 @@ namespace Cyrotor.Unity.Simulation
                 return this.PrecomputedMaximum.ToString();
             }
 
-            private set
+            set
             {
                 // The evaluated result is kept as an object. The proportional property reads a
                 // float as a constant, a StaticString as a property name, and anything else as 0.
@@ -784,7 +784,7 @@ namespace Cyrotor.Unity.Simulation
                 return this.PrecomputedMinimum.ToString();
             }
 
-            private set
+            set
             {
                 this.PrecomputedMinimum = SimulationHelpers.Evaluate(value);
             }

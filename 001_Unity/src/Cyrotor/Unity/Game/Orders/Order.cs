@@ -5,18 +5,14 @@ namespace Cyrotor.Unity.Game.Orders
 	using System.Text;
 
 	/// <summary>
-	/// Base of every order an empire sends to the server. Pack and Unpack write and read the same
-	/// fields in the same order; derived orders call the base first and then append their own.
+	/// Base of every order sent to the server (the game's Order adds the empire that sends it).
+	/// Pack and Unpack write and read the same fields in the same order; derived orders call the
+	/// base first and then append their own.
 	/// </summary>
 	public abstract class Order
 	{
 		protected Order()
 		{
-		}
-
-		protected Order(int empireIndex)
-		{
-			this.EmpireIndex = empireIndex;
 		}
 
 		/// <summary>
@@ -58,9 +54,6 @@ namespace Cyrotor.Unity.Game.Orders
 		[Flow(Control.SetByServer)]
 		public ulong TicketNumber { get; set; }
 
-		[Flow(Control.SetByClient)]
-		public int EmpireIndex { get; private set; }
-
 		/// <summary>
 		/// The authentication path that routes the order to its processor, for example
 		/// "DepartmentOfEducation/OrderRemoveHero".
@@ -68,7 +61,7 @@ namespace Cyrotor.Unity.Game.Orders
 		public abstract StaticString Path { get; }
 
 		/// <summary>
-		/// Writes the ticket number, then the empire index.
+		/// Writes the ticket number.
 		/// </summary>
 		public virtual void Pack(BinaryWriter writer)
 		{
@@ -78,7 +71,6 @@ namespace Cyrotor.Unity.Game.Orders
 			}
 
 			writer.Write(this.TicketNumber);
-			writer.Write(this.EmpireIndex);
 		}
 
 		public virtual void Unpack(BinaryReader reader)
@@ -89,7 +81,6 @@ namespace Cyrotor.Unity.Game.Orders
 			}
 
 			this.TicketNumber = reader.ReadUInt64();
-			this.EmpireIndex = reader.ReadInt32();
 		}
 
 		public override string ToString()

@@ -31,7 +31,7 @@ namespace Cyrotor.Unity.Simulation.Advanced
         public StaticString[] Flags { get; set; }
 
         [System.Xml.Serialization.XmlAttribute]
-        public bool Inverted { get; private set; }
+        public bool Inverted { get; set; }
 
         [System.Xml.Serialization.XmlAttribute("Flags")]
         public string XmlSerializableFlags

@@ -27,10 +27,10 @@ namespace Cyrotor.Unity.Simulation.Advanced
 
         [System.Xml.Serialization.XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
         [System.Xml.Serialization.XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
-        public Prerequisite[] Prerequisites { get; private set; }
+        public Prerequisite[] Prerequisites { get; set; }
 
         [System.Xml.Serialization.XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-        public SimulationDescriptorReference[] SimulationDescriptorReferences { get; private set; }
+        public SimulationDescriptorReference[] SimulationDescriptorReferences { get; set; }
 
         public void Execute(SimulationObject simulationObject)
         {

@@ -29,7 +29,7 @@ namespace Cyrotor.Unity.Simulation.SimulationModifierDescriptors
                     return this.leftPrecomputedValue.ToString();
                 }
             }
-            private set
+            set
             {
                 // The operand is evaluated once at load; only a StaticString result is remembered
                 // as a property name for dependency tracking.
@@ -57,7 +57,7 @@ namespace Cyrotor.Unity.Simulation.SimulationModifierDescriptors
                     return this.rightPrecomputedValue.ToString();
                 }
             }
-            private set
+            set
             {
                 this.rightPrecomputedValue = SimulationHelpers.Evaluate(value);
                 if (this.rightPrecomputedValue is StaticString)

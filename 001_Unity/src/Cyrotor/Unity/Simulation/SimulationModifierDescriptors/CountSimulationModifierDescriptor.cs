@@ -18,7 +18,7 @@ namespace Cyrotor.Unity.Simulation.SimulationModifierDescriptors
             get { return this.CountPath.ToString(); }
             // Only the XML form is serialized; CountPath itself is rebuilt from the string on
             // load.
-            private set { this.CountPath = new SimulationPath(value); }
+            set { this.CountPath = new SimulationPath(value); }
         }
 
         public object PrecomputedValue
@@ -40,7 +40,7 @@ namespace Cyrotor.Unity.Simulation.SimulationModifierDescriptors
                     return this.valuePrecomputedValue.ToString();
                 }
             }
-            private set
+            set
             {
                 // Same "$(name)" convention as the other descriptors: a StaticString result is
                 // tracked as a property operand.

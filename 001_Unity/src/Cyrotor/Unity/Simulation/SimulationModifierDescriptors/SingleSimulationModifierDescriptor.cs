@@ -25,7 +25,7 @@ namespace Cyrotor.Unity.Simulation.SimulationModifierDescriptors
                     return this.precomputedValue.ToString();
                 }
             }
-            private set
+            set
             {
                 // Evaluated once at load; a StaticString result is remembered as a property name
                 // so dependents can be tracked.

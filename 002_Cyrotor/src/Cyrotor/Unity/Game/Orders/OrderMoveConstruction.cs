@@ -2,7 +2,7 @@ using System.IO;
 
 namespace Cyrotor.Unity.Game.Orders
 {
-	public class OrderMoveConstruction : Order
+	public class OrderMoveConstruction : global::Order
 	{
 		public static StaticString AuthenticationPath = new StaticString("DepartmentOfIndustry/OrderMoveConstruction");
 

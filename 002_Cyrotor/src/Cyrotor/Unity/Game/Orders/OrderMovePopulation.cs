@@ -2,7 +2,7 @@ using System.IO;
 
 namespace Cyrotor.Unity.Game.Orders
 {
-	public class OrderMovePopulation : Order
+	public class OrderMovePopulation : global::Order
 	{
 		public static StaticString AuthenticationPath = new StaticString("DepartmentOfDefense/OrderMovePopulation");
 

@@ -3,7 +3,7 @@ using System.IO;
 
 namespace Cyrotor.Unity.Game.Orders
 {
-	public class OrderMoveTo : Order
+	public class OrderMoveTo : global::Order
 	{
 		public static StaticString AuthenticationPath = new StaticString("DepartmentOfTransportation/OrderMoveTo");
 

@@ -4,7 +4,7 @@ using System.IO;
 
 namespace Cyrotor.Unity.Game.Orders
 {
-	public class OrderPillageSucceed : Order
+	public class OrderPillageSucceed : global::Order
 	{
 		public static StaticString AuthenticationPath = new StaticString("DepartmentOfTheInterior/OrderPillageSucceed");
 

@@ -5,7 +5,7 @@ using System.IO;
 
 namespace Cyrotor.Unity.Game.Orders
 {
-	public class OrderQueueConstruction : Order
+	public class OrderQueueConstruction : global::Order
 	{
 		public static StaticString AuthenticationPath = new StaticString("DepartmentOfIndustry/OrderQueueConstruction");
 

@@ -2,7 +2,7 @@ using System.IO;
 
 namespace Cyrotor.Unity.Game.Orders
 {
-	public class OrderReleasePrisoner : Order
+	public class OrderReleasePrisoner : global::Order
 	{
 		public static StaticString AuthenticationPath = new StaticString("DepartmentOfEducation/OrderReleasePrisoner");
 

@@ -2,7 +2,7 @@ using System.IO;
 
 namespace Cyrotor.Unity.Game.Orders
 {
-	public class OrderRemoveHero : Order
+	public class OrderRemoveHero : global::Order
 	{
 		public static StaticString AuthenticationPath = new StaticString("DepartmentOfEducation/OrderRemoveHero");
 

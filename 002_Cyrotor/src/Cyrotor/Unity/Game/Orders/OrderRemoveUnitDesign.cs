@@ -3,7 +3,7 @@ using System.IO;
 
 namespace Cyrotor.Unity.Game.Orders
 {
-	public class OrderRemoveUnitDesign : Order
+	public class OrderRemoveUnitDesign : global::Order
 	{
 		public static StaticString AuthenticationPath = new StaticString("DepartmentOfDefense/OrderRemoveUnitDesign");
 

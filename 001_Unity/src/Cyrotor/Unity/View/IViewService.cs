@@ -1,0 +1,18 @@
+namespace Cyrotor.Unity.View
+{
+	using System;
+	using Cyrotor.Unity.Framework;
+
+	/// <summary>
+	/// The views of the game: the one shown and focused, and each found by its type.
+	/// </summary>
+	public interface IViewService : IService
+	{
+		View CurrentView { get; }
+
+		/// <summary>
+		/// The view of that type (or of a type derived from it), or null.
+		/// </summary>
+		View FindByType(Type type);
+	}
+}

@@ -1,0 +1,37 @@
+/// <summary>
+/// Per-army AI data: the commander mission the army serves, and the army mission (behaviour tree)
+/// it runs for it.
+/// </summary>
+public class AIData_Army : AIData_GameEntity
+{
+	public AIData_Army()
+	{
+	}
+
+	public Army Army
+	{
+		get
+		{
+			return this.GameEntity as Army;
+		}
+	}
+
+	public AIArmyMission ArmyMission { get; set; }
+
+	public AICommanderMission CommanderMission { get; set; }
+
+	/// <summary>
+	/// The army mission goes with the army; the commander mission stays with its commander.
+	/// </summary>
+	public override void Release()
+	{
+		if (this.ArmyMission != null)
+		{
+			this.ArmyMission.Release();
+			this.ArmyMission = null;
+		}
+
+		this.CommanderMission = null;
+		base.Release();
+	}
+}

@@ -1,0 +1,477 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using Cyrotor;
+using Cyrotor.Interop.Steamworks;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Messaging;
+using Cyrotor.Unity.Session;
+
+/// <summary>
+/// The host's side of a game: it runs the server states (turns, AI, autosaves), keeps one
+/// connection per client, checks each posted order with its preprocessor and sends the accepted
+/// ones to every client, in the order it accepted them. A session played on one computer talks to
+/// its client through local message boxes; the others through Steam's, once the Steam game server
+/// exists. The server also holds the battle encounters of the game.
+/// </summary>
+public class GameServer : GameInterface, IGameServer, IBattleEncounterRepositoryService
+{
+	private readonly Dictionary<GameEntityGUID, BattleEncounter> battleEncounters = new Dictionary<GameEntityGUID, BattleEncounter>();
+
+	private readonly Queue<KeyValuePair<Order, SteamID>> pendingOrders = new Queue<KeyValuePair<Order, SteamID>>();
+
+	public GameServer(Session session) : base(session)
+	{
+		this.GameClientConnections = new Dictionary<ulong, GameClientConnection>();
+		this.AIScheduler = new AIScheduler();
+		GameServer.RegisterStates<GameServerState>(this.FiniteStateMachine, this);
+		this.PostStateChange(typeof(GameServerState_InitializeServer), new object[0]);
+	}
+
+	public AIScheduler AIScheduler { get; private set; }
+
+	/// <summary>
+	/// One connection per client, by the client's Steam id; the host's own client is one of them.
+	/// </summary>
+	public Dictionary<ulong, GameClientConnection> GameClientConnections { get; private set; }
+
+	/// <summary>
+	/// Orders received and not yet checked and sent to the clients.
+	/// </summary>
+	public bool HasPendingOrders
+	{
+		get
+		{
+			return this.pendingOrders.Count > 0;
+		}
+	}
+
+	/// <summary>
+	/// Whether the game is advertised on the Steam master server list.
+	/// </summary>
+	public bool IsPublic
+	{
+		get
+		{
+			return this.Session != null && this.Session.SessionMode == SessionMode.Public;
+		}
+	}
+
+	public GameSaveDescriptor LastAutoGameSaveDescriptor { get; set; }
+
+	/// <summary>
+	/// The serial of the last order sent to the clients; each client acknowledges it once it has
+	/// processed the order.
+	/// </summary>
+	public ulong LastOrderSerial { get; private set; }
+
+	/// <summary>
+	/// The Steam id the clients send their messages to.
+	/// </summary>
+	public SteamID SteamID
+	{
+		get
+		{
+			return (this.MessageBox != null) ? this.MessageBox.SteamID : SteamID.Zero;
+		}
+	}
+
+	/// <summary>
+	/// Finds the processor of an order: first one declared by the game interface's own type, then
+	/// one declared by a department of the order's empire.
+	/// </summary>
+	public static OrderProcessorInfo FindOrderProcessorInfo(object gameInterface, Game game, Order order)
+	{
+		if (order == null)
+		{
+			return null;
+		}
+
+		OrderProcessorInfo info = GameServer.FindOrderProcessorInfo(gameInterface, order.GetType());
+		if (info != null)
+		{
+			return info;
+		}
+
+		if (game != null && game.Empires != null && order.EmpireIndex >= 0 && order.EmpireIndex < game.Empires.Length && game.Empires[order.EmpireIndex] != null)
+		{
+			foreach (Agency agency in game.Empires[order.EmpireIndex].Agencies)
+			{
+				info = GameServer.FindOrderProcessorInfo(agency, order.GetType());
+				if (info != null)
+				{
+					return info;
+				}
+			}
+		}
+
+		return null;
+	}
+
+	/// <summary>
+	/// Registers one state of each concrete type derived from T that is built from the owner.
+	/// </summary>
+	internal static void RegisterStates<T>(FiniteStateMachine finiteStateMachine, object owner) where T : FiniteState
+	{
+		foreach (Type type in typeof(T).Assembly.GetTypes())
+		{
+			if (type.IsAbstract || !typeof(T).IsAssignableFrom(type))
+			{
+				continue;
+			}
+
+			ConstructorInfo constructor = type.GetConstructor(new Type[] { owner.GetType() });
+			if (constructor == null)
+			{
+				continue;
+			}
+
+			finiteStateMachine.RegisterState(type, (FiniteState)constructor.Invoke(new object[] { owner }));
+		}
+	}
+
+	public void Disconnect()
+	{
+		Message message = new GameServerLeaveMessage();
+		this.SendMessageToClients(ref message, false);
+		if (SteamAPI.SteamGameServer != null)
+		{
+			SteamGameServer.Shutdown();
+		}
+	}
+
+	public void DownloadDumps(SteamID[] steamIDUsers)
+	{
+		if (steamIDUsers == null)
+		{
+			return;
+		}
+
+		for (int index = 0; index < steamIDUsers.Length; index++)
+		{
+			Message message = new GameServerDownloadDumpRequestMessage();
+			this.SendMessage(ref message, steamIDUsers[index]);
+		}
+	}
+
+	/// <summary>
+	/// Opens the server's message box: a local one in a session played on one computer, Steam's
+	/// otherwise; the lobby learns the server's id.
+	/// </summary>
+	public void OnSteamGameServerCreated()
+	{
+		if (this.MessageBox != null)
+		{
+			return;
+		}
+
+		if (!Cyrotor.Unity.Session.Session.IsSteamNeeded(this.Session.SessionMode))
+		{
+			this.Session.SteamIDServer = Session.LocalGameServerSteamID;
+			this.MessageBox = new LocalMessageBox(this.Session.SteamIDServer);
+			return;
+		}
+
+		SteamID steamIDServer = SteamAPI.SteamGameServer.SteamID;
+		this.Session.SteamIDServer = steamIDServer;
+		this.MessageBox = new SteamMessageBox(steamIDServer, true);
+		this.Session.SetLobbyData("__gameserverSteamID", (ulong)steamIDServer, true);
+	}
+
+	public void SendMessageToClients(ref Message message)
+	{
+		this.SendMessageToClients(ref message, false);
+	}
+
+	/// <summary>
+	/// Sends to every connected client; skipPendingConnections leaves out the clients that are
+	/// still joining a game in progress.
+	/// </summary>
+	public void SendMessageToClients(ref Message message, bool skipPendingConnections)
+	{
+		foreach (GameClientConnection gameClientConnection in this.GameClientConnections.Values)
+		{
+			if (gameClientConnection.GameClientConnectionState == GameClientConnectionState.DisconnectedFromServer)
+			{
+				continue;
+			}
+
+			if (skipPendingConnections && (gameClientConnection.GameClientConnectionFlags & GameClientConnectionFlags.PendingConnection) != GameClientConnectionFlags.Zero)
+			{
+				continue;
+			}
+
+			this.SendMessage(ref message, gameClientConnection.SteamIDRemote);
+		}
+	}
+
+	/// <summary>
+	/// The server's own orders (the AI's) come back to it like a client's.
+	/// </summary>
+	public override void SendMessageToServer(ref Message message)
+	{
+		if (this.MessageBox != null)
+		{
+			this.MessageBox.SendMessage(ref message, this.MessageBox.SteamID);
+		}
+	}
+
+	void IRepositoryService<BattleEncounter>.Register(BattleEncounter battleEncounter)
+	{
+		if (battleEncounter == null)
+		{
+			throw new ArgumentNullException("battleEncounter");
+		}
+
+		this.battleEncounters[battleEncounter.GUID] = battleEncounter;
+	}
+
+	void IRepositoryService<BattleEncounter>.Unregister(BattleEncounter battleEncounter)
+	{
+		if (battleEncounter != null)
+		{
+			this.battleEncounters.Remove(battleEncounter.GUID);
+		}
+	}
+
+	void IBattleEncounterRepositoryService.Clear()
+	{
+		this.battleEncounters.Clear();
+	}
+
+	bool IBattleEncounterRepositoryService.TryGetValue(GameEntityGUID guid, out BattleEncounter battleEncounter)
+	{
+		return this.battleEncounters.TryGetValue(guid, out battleEncounter);
+	}
+
+	IEnumerator<BattleEncounter> IEnumerable<BattleEncounter>.GetEnumerator()
+	{
+		return this.battleEncounters.Values.GetEnumerator();
+	}
+
+	IEnumerator IEnumerable.GetEnumerator()
+	{
+		return this.battleEncounters.Values.GetEnumerator();
+	}
+
+	protected override void Dispose(bool disposing)
+	{
+		if (disposing && this.AIScheduler != null)
+		{
+			this.AIScheduler.Release();
+			this.AIScheduler = null;
+		}
+
+		this.battleEncounters.Clear();
+		this.pendingOrders.Clear();
+		base.Dispose(disposing);
+	}
+
+	protected override void ProcessMessage(ref IMessage message, ref SteamID steamIDRemote)
+	{
+		Message gameMessage = message as Message;
+		if (gameMessage == null)
+		{
+			return;
+		}
+
+		GameClientConnection gameClientConnection;
+		this.GameClientConnections.TryGetValue((ulong)steamIDRemote, out gameClientConnection);
+		switch ((GameClientMessageID)gameMessage.ID)
+		{
+		case GameClientMessageID.InitiateConnection:
+		{
+			if (gameClientConnection == null)
+			{
+				gameClientConnection = new GameClientConnection();
+				gameClientConnection.SteamIDRemote = steamIDRemote;
+				this.GameClientConnections.Add((ulong)steamIDRemote, gameClientConnection);
+			}
+
+			// A client that joins once the game runs waits for the next transition to enter it.
+			bool pendingConnection = this.Game != null && (ulong)steamIDRemote != (ulong)this.SteamIDUser;
+			gameClientConnection.GameClientConnectionState = GameClientConnectionState.ConnectedToServer;
+			gameClientConnection.GameClientConnectionFlags = pendingConnection ? GameClientConnectionFlags.PendingConnection : GameClientConnectionFlags.Zero;
+			gameClientConnection.GameClientState = string.Empty;
+			gameClientConnection.LastAcknowledgedOrderSerial = 0UL;
+			Message response = new GameServerInitiateConnectionResponseMessage(pendingConnection);
+			this.SendMessage(ref response, steamIDRemote);
+			break;
+		}
+
+		case GameClientMessageID.AuthTicket:
+		{
+			if (gameClientConnection == null)
+			{
+				break;
+			}
+
+			// Only the host's own client is known without Steam: every other client needs Steam's
+			// authentication, which this server can't obtain without a Steam game server.
+			bool isLocalUser = (ulong)steamIDRemote == (ulong)this.SteamIDUser;
+			EAuthSessionResponse authSessionResponse = isLocalUser ? EAuthSessionResponse.k_EAuthSessionResponseOK : EAuthSessionResponse.k_EAuthSessionResponseUserNotConnectedToSteam;
+			gameClientConnection.GameClientConnectionState = (authSessionResponse == EAuthSessionResponse.k_EAuthSessionResponseOK) ? GameClientConnectionState.AuthenticatedToServer : GameClientConnectionState.AuthenticationHasFailed;
+			Message response = new GameServerAuthTicketResponseMessage(authSessionResponse);
+			this.SendMessage(ref response, steamIDRemote);
+			break;
+		}
+
+		case GameClientMessageID.State:
+		{
+			GameClientStateMessage gameClientStateMessage = (GameClientStateMessage)gameMessage;
+			if (gameClientConnection != null)
+			{
+				gameClientConnection.GameClientState = gameClientStateMessage.AssemblyQualifiedName ?? string.Empty;
+				Message update = new GameServerPlayerUpdateMessage(steamIDRemote, gameClientStateMessage.AssemblyQualifiedName, GameServerPlayerUpdateMessage.PlayerAction.StateUpdate);
+				this.SendMessageToClients(ref update, true);
+			}
+
+			break;
+		}
+
+		case GameClientMessageID.PostOrder:
+		{
+			GameClientPostOrderMessage gameClientPostOrderMessage = (GameClientPostOrderMessage)gameMessage;
+			if (gameClientPostOrderMessage.Order != null)
+			{
+				this.pendingOrders.Enqueue(new KeyValuePair<Order, SteamID>(gameClientPostOrderMessage.Order, steamIDRemote));
+			}
+			else
+			{
+				Diagnostics.LogWarning("[Net] An order from {0} could not be read.", steamIDRemote);
+			}
+
+			break;
+		}
+
+		case GameClientMessageID.PostOrderResponse:
+			if (gameClientConnection != null)
+			{
+				gameClientConnection.LastAcknowledgedOrderSerial = ((GameClientPostOrderResponseMessage)gameMessage).OrderSerial;
+			}
+
+			break;
+
+		case GameClientMessageID.Chat:
+		{
+			GameClientChatMessage gameClientChatMessage = (GameClientChatMessage)gameMessage;
+			Message chat = new GameServerChatMessage(gameClientChatMessage.Type, Session.Time, steamIDRemote, gameClientChatMessage.Recipent, gameClientChatMessage.Command);
+			if (gameClientChatMessage.Recipent != null && gameClientChatMessage.Recipent.IsValid)
+			{
+				this.SendMessage(ref chat, gameClientChatMessage.Recipent, steamIDRemote);
+			}
+			else
+			{
+				this.SendMessageToClients(ref chat, false);
+			}
+
+			break;
+		}
+
+		case GameClientMessageID.DownloadGame:
+			if (gameClientConnection != null)
+			{
+				gameClientConnection.GameClientConnectionFlags |= GameClientConnectionFlags.DownloadGameRequestReceived;
+			}
+
+			break;
+
+		case GameClientMessageID.Ping:
+		{
+			GameClientPingMessage gameClientPingMessage = (GameClientPingMessage)gameMessage;
+			Message pong = new GameServerPingMessage(gameClientPingMessage.SessionTime, (Session.Time - gameClientPingMessage.SessionTime) * 0.5);
+			this.SendMessage(ref pong, steamIDRemote);
+			break;
+		}
+
+		case GameClientMessageID.LeaveGame:
+			if (gameClientConnection != null)
+			{
+				gameClientConnection.GameClientConnectionState = GameClientConnectionState.DisconnectedFromServer;
+				Message update = new GameServerPlayerUpdateMessage(steamIDRemote, GameServerPlayerUpdateMessage.PlayerAction.Left);
+				this.SendMessageToClients(ref update, false);
+			}
+
+			break;
+
+		case GameClientMessageID.GameDiagnosticsInfo:
+		case GameClientMessageID.DumpDownloadResponse:
+			Diagnostics.Log("[Net] Received {0} from {1}.", gameMessage, steamIDRemote);
+			break;
+
+		default:
+			Diagnostics.LogWarning("[Net] The server received an unknown message ({0}) from {1}.", gameMessage.ID, steamIDRemote);
+			break;
+		}
+	}
+
+	/// <summary>
+	/// Checks each pending order with its preprocessor, in the order received: an accepted order
+	/// gets the next serial and goes to every client; a refused one goes back to its sender only.
+	/// The server's own tickets are raised at once.
+	/// </summary>
+	protected override void ProcessOrders()
+	{
+		while (this.pendingOrders.Count > 0)
+		{
+			KeyValuePair<Order, SteamID> pendingOrder = this.pendingOrders.Dequeue();
+			Order order = pendingOrder.Key;
+			PostOrderResponse postOrderResponse = PostOrderResponse.Processed;
+			OrderProcessorInfo orderProcessorInfo = GameServer.FindOrderProcessorInfo(this, this.Game, order);
+			try
+			{
+				if (orderProcessorInfo != null && !orderProcessorInfo.Preprocess(order))
+				{
+					postOrderResponse = PostOrderResponse.PreprocessHasFailed;
+				}
+			}
+			catch (Exception exception)
+			{
+				Diagnostics.LogError("[Net] The preprocessing of {0} has failed: {1}", order, exception);
+				postOrderResponse = PostOrderResponse.PreprocessHasFailed;
+			}
+
+			if (postOrderResponse == PostOrderResponse.Processed)
+			{
+				this.LastOrderSerial++;
+				Message message = new GameServerPostOrderMessage(order);
+				this.SendMessageToClients(ref message, false);
+			}
+			else
+			{
+				Message message = new GameServerPostOrderResponseMessage(order, postOrderResponse);
+				if (this.MessageBox != null && (ulong)pendingOrder.Value != (ulong)this.MessageBox.SteamID)
+				{
+					this.SendMessage(ref message, pendingOrder.Value);
+				}
+			}
+
+			this.OnTicketRaised(order.TicketNumber, postOrderResponse, order);
+		}
+	}
+
+	private static OrderProcessorInfo FindOrderProcessorInfo(object target, Type orderType)
+	{
+		if (target == null)
+		{
+			return null;
+		}
+
+		object[] attributes = target.GetType().GetCustomAttributes(typeof(OrderProcessorAttribute), true);
+		for (int index = 0; index < attributes.Length; index++)
+		{
+			OrderProcessorAttribute attribute = (OrderProcessorAttribute)attributes[index];
+			if (attribute.OrderType == orderType)
+			{
+				OrderProcessorInfo info = new OrderProcessorInfo();
+				info.Initialize(target, attribute);
+				return info;
+			}
+		}
+
+		return null;
+	}
+}

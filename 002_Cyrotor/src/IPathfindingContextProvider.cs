@@ -1,0 +1,4 @@
+public interface IPathfindingContextProvider
+{
+  PathfindingContext GenerateContext();
+}
