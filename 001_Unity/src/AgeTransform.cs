@@ -806,6 +806,17 @@ public class AgeTransform : MonoBehaviour
 	#region Layout
 
 	/// <summary>
+	/// Lays the element out again in a parent of the given rectangle: its attached sides are
+	/// placed in it, and its children in the element.
+	/// </summary>
+	public void ComputeExtents(Rect parentPosition)
+	{
+		this.ComputeOwnPosition(parentPosition.width, parentPosition.height);
+		this.ComputeChildrenPositions();
+		this.NotifyPositionRecomputed();
+	}
+
+	/// <summary>
 	/// Sets the rectangle; a new size places the children again, and the primitives and controls
 	/// of this element are told.
 	/// </summary>

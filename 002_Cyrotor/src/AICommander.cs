@@ -168,25 +168,60 @@ public abstract class AICommander : IXmlSerializable
 	}
 
 	/// <summary>
-	/// Ticks the missions that need it, in order.
+	/// Makes the missions that are not active yet active, in order: from then on the tickable
+	/// repository ticks them.
 	/// </summary>
 	public virtual void PromoteMission()
 	{
 		for (int index = 0; index < this.Missions.Count; index++)
 		{
 			AICommanderMission mission = this.Missions[index];
-			if (mission.State == TickableState.NeedTick)
+			if (!mission.IsActive && mission.Completion != AICommanderMission.AICommanderMissionCompletion.Cancelled)
 			{
 				mission.Promote();
-				mission.Tick();
 			}
 		}
 	}
 
+	/// <summary>
+	/// Reads the commander's attributes, then its missions: each mission is created from its
+	/// element's name and initialized with this commander before it reads itself.
+	/// </summary>
 	public virtual void ReadXml(XmlReader reader)
 	{
 		this.ForceArmyGUID = (GameEntityGUID)reader.GetAttribute<ulong>("ForceArmyGUID");
 		reader.ReadStartElement();
+		if (!reader.IsStartElement("Missions"))
+		{
+			return;
+		}
+
+		int count = reader.GetAttribute<int>("Count");
+		if (count == 0 || reader.IsEmptyElement())
+		{
+			reader.Skip();
+			return;
+		}
+
+		reader.ReadStartElement("Missions");
+		for (int index = 0; index < count; index++)
+		{
+			string typeName = System.Xml.XmlConvert.DecodeName(reader.LocalName);
+			System.Type type = typeof(AICommanderMission).Assembly.GetType(typeName, false);
+			if (type == null || type.IsAbstract || !typeof(AICommanderMission).IsAssignableFrom(type))
+			{
+				Diagnostics.LogWarning("No commander mission of type '{0}', the xml node has been skipped.", typeName);
+				reader.Skip();
+				continue;
+			}
+
+			AICommanderMission mission = (AICommanderMission)System.Activator.CreateInstance(type, true);
+			mission.Initialize(this);
+			reader.ReadElementSerializable<AICommanderMission>(ref mission);
+			this.Missions.Add(mission);
+		}
+
+		reader.ReadEndElement();
 	}
 
 	/// <summary>
@@ -227,5 +262,14 @@ public abstract class AICommander : IXmlSerializable
 	public virtual void WriteXml(XmlWriter writer)
 	{
 		writer.WriteAttributeString<ulong>("ForceArmyGUID", (ulong)this.ForceArmyGUID);
+		writer.WriteStartElement("Missions");
+		writer.WriteAttributeString<int>("Count", this.Missions.Count);
+		for (int index = 0; index < this.Missions.Count; index++)
+		{
+			IXmlSerializable mission = this.Missions[index];
+			writer.WriteElementSerializable<IXmlSerializable>(ref mission);
+		}
+
+		writer.WriteEndElement();
 	}
 }

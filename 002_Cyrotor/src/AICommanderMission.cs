@@ -9,7 +9,8 @@ using Cyrotor.Xml.Serialization;
 /// One mission of a commander, carried out by one army (AIDataArmyGUID). Each tick runs the step
 /// of its completion: Initializing finds the army and gives it an army mission (a behaviour tree,
 /// TryCreateArmyMission), Running ticks that army mission until it ends, Success and the failures
-/// free the army. A mission that waits sets its State to NoTick until the next turn.
+/// free the army. A mission that waits sets its State to NoTick until the next turn. A promoted
+/// mission is active: the AI's tickable repository ticks it while its State asks for it.
 /// </summary>
 public abstract class AICommanderMission : ITickable, IXmlSerializable
 {
@@ -48,12 +49,22 @@ public abstract class AICommanderMission : ITickable, IXmlSerializable
 
 	public GameEntityGUID InternalGUID { get; private set; }
 
+	/// <summary>
+	/// Whether the mission was promoted and is ticked by the tickable repository.
+	/// </summary>
+	public bool IsActive { get; set; }
+
 	public AICommanderMissionDefinition MissionDefinition { get; private set; }
 
 	/// <summary>
 	/// How much this mission adds to the commander's will to pillage.
 	/// </summary>
 	public float PillageBoost { get; set; }
+
+	/// <summary>
+	/// The season on which the mission's army changes its plans (e.g. winter).
+	/// </summary>
+	public StaticString SeasonToSwitchTo { get; set; }
 
 	public TickableState State { get; set; }
 
@@ -98,10 +109,17 @@ public abstract class AICommanderMission : ITickable, IXmlSerializable
 	}
 
 	/// <summary>
-	/// The commander makes this mission its main one.
+	/// The commander makes this mission active: the tickable repository ticks it from now on.
 	/// </summary>
 	public virtual void Promote()
 	{
+		ITickableRepositoryAIHelper tickableRepository = (AIScheduler.Services != null) ? AIScheduler.Services.GetService<ITickableRepositoryAIHelper>() : null;
+		if (tickableRepository != null)
+		{
+			tickableRepository.Register(this);
+		}
+
+		this.IsActive = true;
 		this.State = TickableState.NeedTick;
 	}
 
@@ -110,11 +128,26 @@ public abstract class AICommanderMission : ITickable, IXmlSerializable
 		this.InternalGUID = (GameEntityGUID)reader.GetAttribute<ulong>("InternalGUID");
 		this.AIDataArmyGUID = (GameEntityGUID)reader.GetAttribute<ulong>("AIDataArmyGUID");
 		this.Completion = (AICommanderMission.AICommanderMissionCompletion)reader.GetAttribute<int>("Completion");
+		string definitionName = reader.GetAttribute("MissionDefinition");
+		IDatabase<AICommanderMissionDefinition> database = Databases.GetDatabase<AICommanderMissionDefinition>(false);
+		AICommanderMissionDefinition definition;
+		if (!string.IsNullOrEmpty(definitionName) && database != null && database.TryGetValue(definitionName, out definition))
+		{
+			this.MissionDefinition = definition;
+		}
+
 		reader.ReadStartElement();
 	}
 
 	public virtual void Release()
 	{
+		ITickableRepositoryAIHelper tickableRepository = (AIScheduler.Services != null) ? AIScheduler.Services.GetService<ITickableRepositoryAIHelper>() : null;
+		if (tickableRepository != null)
+		{
+			tickableRepository.Unregister(this);
+		}
+
+		this.IsActive = false;
 		this.SetArmyFree();
 		this.ArmyMissionParameters.Clear();
 		this.Commander = null;
@@ -164,6 +197,10 @@ public abstract class AICommanderMission : ITickable, IXmlSerializable
 		writer.WriteAttributeString<ulong>("InternalGUID", (ulong)this.InternalGUID);
 		writer.WriteAttributeString<ulong>("AIDataArmyGUID", (ulong)this.AIDataArmyGUID);
 		writer.WriteAttributeString<int>("Completion", (int)this.Completion);
+		if (this.MissionDefinition != null)
+		{
+			writer.WriteAttributeString("MissionDefinition", (string)this.MissionDefinition.Name);
+		}
 	}
 
 	/// <summary>
@@ -216,8 +253,39 @@ public abstract class AICommanderMission : ITickable, IXmlSerializable
 	}
 
 	/// <summary>
-	/// Ticks the army mission: its success starts the mission over (Initializing), its failure
-	/// fails the mission.
+	/// What the mission becomes when its army mission fails with this error: a move that could not
+	/// be made this turn (no path, no movement left, the target locked by another) is tried again
+	/// next turn, any other error fails the mission.
+	/// </summary>
+	protected virtual AICommanderMission.AICommanderMissionCompletion GetCompletionFor(AIArmyMission.AIArmyMissionErrorCode errorCode, out TickableState tickableState)
+	{
+		switch (errorCode)
+		{
+		case AIArmyMission.AIArmyMissionErrorCode.DestinationNotReached:
+		case AIArmyMission.AIArmyMissionErrorCode.NoMovementPoint:
+		case AIArmyMission.AIArmyMissionErrorCode.PathNotFound:
+		case AIArmyMission.AIArmyMissionErrorCode.NoSavingPosition:
+		case AIArmyMission.AIArmyMissionErrorCode.TargetLocked:
+			tickableState = TickableState.NoTick;
+			return AICommanderMission.AICommanderMissionCompletion.Running;
+		default:
+			tickableState = this.State;
+			return AICommanderMission.AICommanderMissionCompletion.Fail;
+		}
+	}
+
+	/// <summary>
+	/// What the mission becomes when its army mission succeeds: it starts over (Initializing).
+	/// </summary>
+	protected virtual AICommanderMission.AICommanderMissionCompletion GetCompletionWhenSuccess(AIData_Army armyData, out TickableState tickableState)
+	{
+		tickableState = TickableState.NeedTick;
+		return AICommanderMission.AICommanderMissionCompletion.Initializing;
+	}
+
+	/// <summary>
+	/// Ticks the army mission; once it ends, GetCompletionWhenSuccess or GetCompletionFor say what
+	/// the mission becomes. An army mission to try again is reset.
 	/// </summary>
 	protected virtual void Running()
 	{
@@ -228,14 +296,22 @@ public abstract class AICommanderMission : ITickable, IXmlSerializable
 			return;
 		}
 
+		TickableState tickableState;
 		switch (aiDataArmy.ArmyMission.Completion)
 		{
 		case AIArmyMission.AIArmyMissionCompletion.Success:
 			aiDataArmy.ArmyMission.Reset();
-			this.Completion = AICommanderMission.AICommanderMissionCompletion.Initializing;
+			this.Completion = this.GetCompletionWhenSuccess(aiDataArmy, out tickableState);
+			this.State = tickableState;
 			break;
 		case AIArmyMission.AIArmyMissionCompletion.Fail:
-			this.Completion = AICommanderMission.AICommanderMissionCompletion.Fail;
+			this.Completion = this.GetCompletionFor(aiDataArmy.ArmyMission.ErrorCode, out tickableState);
+			this.State = tickableState;
+			if (this.Completion == AICommanderMission.AICommanderMissionCompletion.Running)
+			{
+				aiDataArmy.ArmyMission.Reset();
+			}
+
 			break;
 		default:
 			aiDataArmy.ArmyMission.Tick();

@@ -251,7 +251,7 @@ public class ArmyActionColonizationWorldPlacementCursor : ArmyActionWorldCursor,
         base.OnCursorDeactivate();
     }
 
-    protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+    protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
     {
         base.OnCursorClick(mouseButton, cursorTargets);
         MouseButton mouseButton2 = mouseButton;

@@ -180,7 +180,7 @@ public class ArmyActionTargetSelectionWorldCursor : ArmyActionWorldCursor, IWorl
 		}
 	}
 
-	protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorClick(mouseButton, cursorTargets);
 		switch (mouseButton)
@@ -262,7 +262,7 @@ public class ArmyActionTargetSelectionWorldCursor : ArmyActionWorldCursor, IWorl
 		base.OnCursorDeactivate();
 	}
 
-	protected override void OnHighlightChanged(CursorTarget[] cursorTargets, List<CursorTarget> highlightedCursorTarget)
+	protected override void OnHighlightChanged(Cyrotor.Unity.View.CursorTarget[] cursorTargets, List<Cyrotor.Unity.View.CursorTarget> highlightedCursorTarget)
 	{
 		base.OnHighlightChanged(cursorTargets, highlightedCursorTarget);
 		if (this.Cursor != null)

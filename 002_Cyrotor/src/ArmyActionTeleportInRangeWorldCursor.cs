@@ -180,7 +180,7 @@ public class ArmyActionTeleportInRangeWorldCursor : ArmyActionWorldCursor, IWorl
 		this.WorldCursor.HighlightedWorldPositionChange += this.WorldCursor_HighlightedWorldPositionChange;
 	}
 
-	protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorClick(mouseButton, cursorTargets);
 		switch (mouseButton)

@@ -231,7 +231,7 @@ public class ArmyActionTeleportWorldCursor : ArmyActionWorldCursor, IWorldPlacem
 		}
 	}
 
-	protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorClick(mouseButton, cursorTargets);
 		switch (mouseButton)
@@ -295,7 +295,7 @@ public class ArmyActionTeleportWorldCursor : ArmyActionWorldCursor, IWorldPlacem
 		base.OnCursorDeactivate();
 	}
 
-	protected override void OnHighlightChanged(CursorTarget[] cursorTargets, List<CursorTarget> highlightedCursorTarget)
+	protected override void OnHighlightChanged(Cyrotor.Unity.View.CursorTarget[] cursorTargets, List<Cyrotor.Unity.View.CursorTarget> highlightedCursorTarget)
 	{
 		base.OnHighlightChanged(cursorTargets, highlightedCursorTarget);
 		HighlightedCursorTarget = null;

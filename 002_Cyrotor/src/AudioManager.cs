@@ -786,7 +786,7 @@ public class AudioManager : Cyrotor.Unity.Audio.AudioManager, IService, IAudioLa
     {
         for (int i = 0; i < args.SelectedCursorTargets.Count; i++)
         {
-            CursorTarget cursorTarget = args.SelectedCursorTargets[i];
+            Cyrotor.Unity.View.CursorTarget cursorTarget = args.SelectedCursorTargets[i];
             WorldArmy worldArmy = cursorTarget.GetComponent<WorldArmy>();
             WorldBattleUnit worldUnit = cursorTarget.GetComponent<WorldBattleUnit>();
             if (worldArmy != null || worldUnit != null)

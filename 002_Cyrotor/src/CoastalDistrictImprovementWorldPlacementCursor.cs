@@ -173,7 +173,7 @@ public class CoastalDistrictImprovementWorldPlacementCursor : WorldPlacementCurs
     /// A left click without a highlighted target only goes back. With one, the order is posted for
     /// the tile under the target before going back.
     /// </summary>
-    protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+    protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
     {
         base.OnCursorClick(mouseButton, cursorTargets);
         
@@ -229,7 +229,7 @@ public class CoastalDistrictImprovementWorldPlacementCursor : WorldPlacementCurs
     /// Only the first highlighted target counts. The preview is reset before the loop so it stays
     /// hidden when nothing is highlighted.
     /// </summary>
-    protected override void OnHighlightChanged(CursorTarget[] cursorTargets, List<CursorTarget> highlightedCursorTarget)
+    protected override void OnHighlightChanged(Cyrotor.Unity.View.CursorTarget[] cursorTargets, List<Cyrotor.Unity.View.CursorTarget> highlightedCursorTarget)
     {
         base.OnHighlightChanged(cursorTargets, highlightedCursorTarget);
         

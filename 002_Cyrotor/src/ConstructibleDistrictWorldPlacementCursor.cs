@@ -81,7 +81,7 @@ public class ConstructibleDistrictWorldPlacementCursor : WorldPlacementCursor, I
         this.WorldCursor.HighlightedWorldPositionChange += WorldCursor_HighlightedWorldPositionChange;
     }
 
-    protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+    protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
     {
         // An order is posted only for a position validated on hover, never for the raw click
         // target. The base click handling runs afterwards in all cases.

@@ -11,7 +11,7 @@ using Cyrotor.Xml.Serialization;
 /// The department of diplomacy: the empire's diplomatic relations with the other empires and the
 /// diplomatic terms it may propose to them.
 /// </summary>
-public partial class DepartmentOfForeignAffairs : Agency, IXmlSerializable
+public class DepartmentOfForeignAffairs : Agency, IXmlSerializable
 {
 	public DepartmentOfForeignAffairs(global::Empire empire) : base(empire)
 	{

@@ -12,7 +12,7 @@ using Cyrotor.Xml.Serialization;
 /// each has infiltrated, the infiltration actions they take there, and the anti-spy checks the
 /// cities run against them.
 /// </summary>
-public partial class DepartmentOfIntelligence : Agency, IXmlSerializable
+public class DepartmentOfIntelligence : Agency, IXmlSerializable
 {
 	public DepartmentOfIntelligence(global::Empire empire) : base(empire)
 	{

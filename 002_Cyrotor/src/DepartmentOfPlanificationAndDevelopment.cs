@@ -12,7 +12,7 @@ using Cyrotor.Xml.Serialization;
 /// The department of the empire's plans and boosters: the empire plans chosen for each era, the
 /// boosters active on the empire, its cities and heroes, and the bids for the winter immunity.
 /// </summary>
-public partial class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable
+public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable
 {
 	public DepartmentOfPlanificationAndDevelopment(global::Empire empire) : base(empire)
 	{

@@ -10,7 +10,7 @@ using Cyrotor.Xml.Serialization;
 /// <summary>
 /// The department that moves the empire's armies along their paths, turn after turn.
 /// </summary>
-public partial class DepartmentOfTransportation : Agency, IXmlSerializable
+public class DepartmentOfTransportation : Agency, IXmlSerializable
 {
 	public DepartmentOfTransportation(global::Empire empire) : base(empire)
 	{

@@ -217,7 +217,7 @@ public class DistrictImprovementWorldPlacementCursor : WorldPlacementCursor, IWo
 	/// For the wonder subcategory, clicks are ignored entirely, not even passed to the base, unless
 	/// the content is shared.
 	/// </summary>
-	protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		if (this.ConstructibleElement != null && this.ConstructibleElement.SubCategory == DistrictImprovementDefinition.WonderSubCategory)
 		{
@@ -296,7 +296,7 @@ public class DistrictImprovementWorldPlacementCursor : WorldPlacementCursor, IWo
 	/// Hides all markers, then re-places them on the first highlighted target only. A terraform
 	/// device under the world cursor invalidates the whole highlight.
 	/// </summary>
-	protected override void OnHighlightChanged(CursorTarget[] cursorTargets, List<CursorTarget> highlightedCursorTarget)
+	protected override void OnHighlightChanged(Cyrotor.Unity.View.CursorTarget[] cursorTargets, List<Cyrotor.Unity.View.CursorTarget> highlightedCursorTarget)
 	{
 		base.OnHighlightChanged(cursorTargets, highlightedCursorTarget);
 		if (this.DistrictTypeCityExtensionCursor == null)

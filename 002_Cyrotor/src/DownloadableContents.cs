@@ -232,7 +232,7 @@ public class DownloadableContent8 : DownloadableContent
 			{
 				// Only builds at or below EngineerBeta accessibility read ProtectedOverride; every
 				// other build goes by the date window alone.
-				if (Application.Version.Accessibility <= Accessibility.EngineerBeta)
+				if (Application.Version.Accessibility <= Cyrotor.Unity.Framework.Accessibility.EngineerBeta)
 				{
 					// Only the exact lowercase strings "off" and "on" count; any other value,
 					// including the empty default, falls through to the date check.

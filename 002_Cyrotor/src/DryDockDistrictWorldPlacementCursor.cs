@@ -114,7 +114,7 @@ public class DryDockDistrictWorldPlacementCursor : WorldCursor, IWorldPlacementC
         }
     }
 
-    protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+    protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
     {
         base.OnCursorClick(mouseButton, cursorTargets);
         switch (mouseButton)
@@ -158,7 +158,7 @@ public class DryDockDistrictWorldPlacementCursor : WorldCursor, IWorldPlacementC
         }
     }
 
-    protected override void OnHighlightChanged(CursorTarget[] cursorTargets, List<CursorTarget> highlightedCursorTarget)
+    protected override void OnHighlightChanged(Cyrotor.Unity.View.CursorTarget[] cursorTargets, List<Cyrotor.Unity.View.CursorTarget> highlightedCursorTarget)
     {
         base.OnHighlightChanged(cursorTargets, highlightedCursorTarget);
         if (Cursor != null)
@@ -196,7 +196,7 @@ public class DryDockDistrictWorldPlacementCursor : WorldCursor, IWorldPlacementC
 					
 					// The match is on a substring. A terrain value missing from the table fails
 					// TryGetValue, which also excludes the tile.
-					if (mapTerrainType.Data.TryGetValue(terrainTypeValue, out mapTerrainTypeName) && mapTerrainTypeName.ToString().IndexOf("InlandWaters") == -1)
+					if (mapTerrainType.Data.TryGetValue(terrainTypeValue, ref mapTerrainTypeName) && mapTerrainTypeName.ToString().IndexOf("InlandWaters") == -1)
 					{
 						HighlightedCursorTarget = cursorTargets[i];
 					}
@@ -245,7 +245,7 @@ public class DryDockDistrictWorldPlacementCursor : WorldCursor, IWorldPlacementC
 			{
 				byte terrainTypeValue = mapTerrain.GetValue(this.City.Districts[i].WorldPosition);
 				StaticString mapTerrainTypeName = StaticString.Empty;					
-				if (mapTerrainType.Data.TryGetValue(terrainTypeValue, out mapTerrainTypeName) && mapTerrainTypeName.ToString().IndexOf("InlandWaters") == -1)
+				if (mapTerrainType.Data.TryGetValue(terrainTypeValue, ref mapTerrainTypeName) && mapTerrainTypeName.ToString().IndexOf("InlandWaters") == -1)
 				{
 					this.GenerateTransferTarget(this.City.Districts[i].WorldPosition);
 				}

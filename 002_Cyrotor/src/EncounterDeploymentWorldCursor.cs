@@ -102,7 +102,7 @@ public class EncounterDeploymentWorldCursor : EncounterWorldCursor
         base.LateUpdate();
     }
 
-    protected override void ChangeCursor(Type cursorType, CursorTarget cursorTarget, IGameEntity gameEntity)
+    protected override void ChangeCursor(Type cursorType, Cyrotor.Unity.View.CursorTarget cursorTarget, IGameEntity gameEntity)
     {
         // Changes aimed at this cursor's own encounter are ignored, so hovering it keeps
         // deployment mode active.
@@ -132,7 +132,7 @@ public class EncounterDeploymentWorldCursor : EncounterWorldCursor
         this.WorldPosition = WorldPosition.Invalid;
     }
 
-    protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+    protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
     {
         base.OnCursorClick(mouseButton, cursorTargets);
     }
@@ -146,7 +146,7 @@ public class EncounterDeploymentWorldCursor : EncounterWorldCursor
         CursorTargetService.Select(null);
     }
 
-    protected override void OnCursorDown(MouseButton mouseButton, CursorTarget[] cursorTargets)
+    protected override void OnCursorDown(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
     {
         base.OnCursorDown(mouseButton, cursorTargets);
         MouseButton mouseButton2 = mouseButton;
@@ -158,7 +158,7 @@ public class EncounterDeploymentWorldCursor : EncounterWorldCursor
         }
     }
 
-    protected override void OnCursorDrag(MouseButton mouseButton, CursorTarget[] cursorTargets)
+    protected override void OnCursorDrag(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
     {
         base.OnCursorDrag(mouseButton, cursorTargets);
         MouseButton mouseButton2 = mouseButton;
@@ -169,7 +169,7 @@ public class EncounterDeploymentWorldCursor : EncounterWorldCursor
         }
     }
 
-    protected override void OnCursorUp(MouseButton mouseButton, CursorTarget[] cursorTargets)
+    protected override void OnCursorUp(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
     {
         base.OnCursorUp(mouseButton, cursorTargets);
         MouseButton mouseButton2 = mouseButton;
@@ -213,7 +213,7 @@ public class EncounterDeploymentWorldCursor : EncounterWorldCursor
         }
     }
 
-    protected override void OnHighlightChanged(CursorTarget[] cursorTargets, List<CursorTarget> highlightedCursorTarget)
+    protected override void OnHighlightChanged(Cyrotor.Unity.View.CursorTarget[] cursorTargets, List<Cyrotor.Unity.View.CursorTarget> highlightedCursorTarget)
     {
         base.OnHighlightChanged(cursorTargets, highlightedCursorTarget);
         // The first battle unit in the highlight list wins. With none, HighlightedBattleUnit is

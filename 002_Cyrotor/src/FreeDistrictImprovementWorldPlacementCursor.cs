@@ -31,7 +31,7 @@ using UnityEngine;
             IsAbleToBackOnLeftClick = false;
             freeDistrictCursor = null;
         }
-        protected override void OnCursorClick(MouseButton mouseButton, params CursorTarget[] cursorTargets)
+        protected override void OnCursorClick(MouseButton mouseButton, params Cyrotor.Unity.View.CursorTarget[] cursorTargets)
         {
             // Runs the shared placement click handling first, before the order is queued.
             WorldPlacementCursorOnCursorClick(mouseButton, cursorTargets);

@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using UnityEngine;
+using SimulationEffect = Cyrotor.Unity.Gui.SimulationEffect;
 /// <summary>
 /// Altar screen: voting on the next winter's effect, showing active winter effects, bidding for
 /// winter immunity and buying out the head of the orb unlock queue. Most state changes only set
@@ -645,7 +646,7 @@ public class GameAltarOfAurigaScreen : GuiPlayerControllerScreen
 		{
 			// The winner index is used directly as an index into Game.Empires. The colour key
 			// prefix and the REVERT suffix wrap the name in the empire's colour.
-			Empire empire = base.Game.Empires[this.DepartmentOfPlanificationAndDevelopment.LocalWinterImmunityWinnerIndex];
+			Empire empire = (base.Game as Game).Empires[this.DepartmentOfPlanificationAndDevelopment.LocalWinterImmunityWinnerIndex];
 			string text2;
 			AgeUtils.ColorToHexaKey(empire.Color, out text2);
 			text = text2 + empire.LocalizedName + "#REVERT#";

@@ -143,7 +143,7 @@ public abstract class GarrisonWorldCursor : WorldCursor
 		this.SelectedUnits = null;
 	}
 
-	protected override void OnCursorDown(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	protected override void OnCursorDown(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorDown(mouseButton, cursorTargets);
 		switch (mouseButton)
@@ -190,7 +190,7 @@ public abstract class GarrisonWorldCursor : WorldCursor
 		}
 	}
 
-	protected override void OnCursorDrag(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	protected override void OnCursorDrag(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorDrag(mouseButton, cursorTargets);
 		switch (mouseButton)
@@ -232,7 +232,7 @@ public abstract class GarrisonWorldCursor : WorldCursor
 		}
 	}
 
-	protected override void OnCursorUp(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	protected override void OnCursorUp(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorUp(mouseButton, cursorTargets);
 		// A null selection passes this guard; only an explicitly empty selection ends the release

@@ -199,7 +199,7 @@ public class HxVegetationPatchRenderer : DefaultBatchedPrimitivePatchRenderer {
             StaticString anomalyTypeName = StaticString.Empty;
             // Any hexa with a known anomaly type protects a 0.5 radius around its centre and drops
             // objects in front of it.
-            if (anomaliesTypeDefinitions.Data.TryGetValue(anomalyType, out anomalyTypeName)) {
+            if (anomaliesTypeDefinitions.Data.TryGetValue(anomalyType, ref anomalyTypeName)) {
                instanceHelper.ProtectionRadius = 0.5f;
                instanceHelper.RemoveFrontObject = true;
             }

@@ -135,7 +135,7 @@ public class NotificationPanelCityIdle : NotificationPanelBase
 		base.OnUnload();
 	}
 
-	protected override void OnUnloadGame(IGame game)
+	protected override void OnUnloadGame(Cyrotor.Unity.Game.IGame game)
 	{
 		this.playerControllerRepository = null;
 		this.IdleCitiesTable.DestroyAllChildren();

@@ -131,7 +131,7 @@ public class NotificationPanelCityStarvation : NotificationPanelBase
 		base.OnUnload();
 	}
 
-	protected override void OnUnloadGame(IGame game)
+	protected override void OnUnloadGame(Cyrotor.Unity.Game.IGame game)
 	{
 		this.playerControllerRepository = null;
 		this.validCities = null;

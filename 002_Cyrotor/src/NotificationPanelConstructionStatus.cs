@@ -159,7 +159,7 @@ public class NotificationPanelConstructionStatus : NotificationPanelBase
 		base.OnUnload();
 	}
 
-	protected override void OnUnloadGame(IGame game)
+	protected override void OnUnloadGame(Cyrotor.Unity.Game.IGame game)
 	{
 		this.playerControllerRepository = null;
 		this.ConstructionStatusTable.DestroyAllChildren();

@@ -461,7 +461,7 @@ public class NotificationPanelEncounterSetup : NotificationPanelEncounterBase
 
         // Waits until setup ends, then until the encounter has a world entity, before centering
         // the view on it.
-        while (encounter.EncounterState == Cyrotor.Unity.Simulation.EncounterState.Setup)
+        while (encounter.EncounterState == global::EncounterState.Setup)
         {
             yield return null;
         }

@@ -6,6 +6,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
+using SimulationEffect = Cyrotor.Unity.Gui.SimulationEffect;
 
 /// <summary>
 /// Panel for a world event that adds or removes a global effect. It shows the effect's texts, icons

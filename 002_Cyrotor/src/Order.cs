@@ -11,6 +11,15 @@ public abstract class Order : Cyrotor.Unity.Game.Orders.Order
 		this.EmpireIndex = empireIndex;
 	}
 
+	/// <summary>
+	/// For the orders of the game itself (paths under GameServer/ and GameClient/), which no empire
+	/// issues: their empire index is -1.
+	/// </summary>
+	protected Order()
+		: this(-1)
+	{
+	}
+
 	[Cyrotor.Unity.Game.Orders.Order.Flow(Cyrotor.Unity.Game.Orders.Order.Control.None)]
 	public int EmpireIndex { get; private set; }
 

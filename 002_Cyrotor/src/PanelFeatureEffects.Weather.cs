@@ -8,6 +8,7 @@ using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 using System.Collections;
 using System.Collections.Generic;
+using SimulationEffect = Cyrotor.Unity.Gui.SimulationEffect;
 
 public class PanelFeatureEffects_Weather : PanelFeatureEffects
 {

@@ -8,6 +8,7 @@ using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 using System.Collections;
 using System.Collections.Generic;
+using SimulationEffect = Cyrotor.Unity.Gui.SimulationEffect;
 
 /// <summary>
 /// Effects tooltip for a map tile. It gathers descriptors from the simulation layers of the tile's

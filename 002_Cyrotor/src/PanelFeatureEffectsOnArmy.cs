@@ -12,6 +12,7 @@ using Cyrotor.Unity.Session;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 using UnityEngine;
+using SimulationEffect = Cyrotor.Unity.Gui.SimulationEffect;
 
 /// <summary>
 /// Tooltip feature listing the map boosts on an army, one subtitle and one effect list per boost,

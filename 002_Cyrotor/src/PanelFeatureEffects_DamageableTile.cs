@@ -7,6 +7,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Session;
+using SimulationEffect = Cyrotor.Unity.Gui.SimulationEffect;
 
 /// <summary>
 /// Shows the damage effect of a river tile, using an override text taken from the GUI element

@@ -130,7 +130,7 @@ public class PanelFeatureMovementCost : GuiPanelFeature
         yield return base.OnShow(parameters);
     }
 
-    protected override void OnUnloadGame(IGame game)
+    protected override void OnUnloadGame(Cyrotor.Unity.Game.IGame game)
     {
         this.pathFindingService = null;
         base.OnUnloadGame(game);

@@ -171,7 +171,7 @@ public class PointOfInterestImprovementWorldPlacementCursor : WorldPlacementCurs
         }
     }
 
-    protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+    protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
     {
         base.OnCursorClick(mouseButton, cursorTargets);
         MouseButton mouseButton2 = mouseButton;
@@ -227,7 +227,7 @@ public class PointOfInterestImprovementWorldPlacementCursor : WorldPlacementCurs
         }
     }
 
-    protected override void OnHighlightChanged(CursorTarget[] cursorTargets, List<CursorTarget> highlightedCursorTarget)
+    protected override void OnHighlightChanged(Cyrotor.Unity.View.CursorTarget[] cursorTargets, List<Cyrotor.Unity.View.CursorTarget> highlightedCursorTarget)
     {
         base.OnHighlightChanged(cursorTargets, highlightedCursorTarget);
         if (this.Cursor != null)

@@ -1,3 +1,5 @@
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Gui;
 using UnityEngine;
 
 /// <summary>

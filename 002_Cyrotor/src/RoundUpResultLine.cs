@@ -1,4 +1,5 @@
 using UnityEngine;
+using Cyrotor.Unity.Gui;
 
 public class RoundUpResultLine : MonoBehaviour
 {

@@ -167,7 +167,7 @@ public class SolitaryUnitWorldPlacementCursor : WorldPlacementCursor, IWorldPlac
         GameManager.Preferences.GameplayGraphicOptions.DisplayHexaGridForPlacementCursor = true;
     }
 
-    protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+    protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
     {
         base.OnCursorClick(mouseButton, cursorTargets);
         switch (mouseButton)
@@ -225,7 +225,7 @@ public class SolitaryUnitWorldPlacementCursor : WorldPlacementCursor, IWorldPlac
         }
     }
 
-    protected override void OnHighlightChanged(CursorTarget[] cursorTargets, List<CursorTarget> highlightedCursorTarget)
+    protected override void OnHighlightChanged(Cyrotor.Unity.View.CursorTarget[] cursorTargets, List<Cyrotor.Unity.View.CursorTarget> highlightedCursorTarget)
     {
         base.OnHighlightChanged(cursorTargets, highlightedCursorTarget);
 

@@ -269,7 +269,7 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
     }
   }
 
-  protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+  protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
   {
     base.OnCursorClick(mouseButton, cursorTargets);
     switch (mouseButton)
@@ -340,7 +340,7 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
     this.Army = (Army) null;
   }
 
-  protected override void OnHighlightChanged(CursorTarget[] cursorTargets, List<CursorTarget> highlightedCursorTarget)
+  protected override void OnHighlightChanged(Cyrotor.Unity.View.CursorTarget[] cursorTargets, List<Cyrotor.Unity.View.CursorTarget> highlightedCursorTarget)
   {
     base.OnHighlightChanged(cursorTargets, highlightedCursorTarget);
     if (this.Cursor != (UnityEngine.Object)null)

@@ -150,7 +150,7 @@ public class ColossusWorldPlacementCursor : WorldPlacementCursor, IWorldPlacemen
         GameManager.Preferences.GameplayGraphicOptions.DisplayHexaGridForPlacementCursor = true;
     }
 
-    protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+    protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
     {
         base.OnCursorClick(mouseButton, cursorTargets);
 
@@ -203,7 +203,7 @@ public class ColossusWorldPlacementCursor : WorldPlacementCursor, IWorldPlacemen
         }
     }
 
-    protected override void OnHighlightChanged(CursorTarget[] cursorTargets, List<CursorTarget> highlightedCursorTarget)
+    protected override void OnHighlightChanged(Cyrotor.Unity.View.CursorTarget[] cursorTargets, List<Cyrotor.Unity.View.CursorTarget> highlightedCursorTarget)
     {
         base.OnHighlightChanged(cursorTargets, highlightedCursorTarget);
 

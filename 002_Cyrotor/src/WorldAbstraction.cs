@@ -1,3 +1,4 @@
+using Cyrotor;
 using static Cyrotor.Diagnostics;
 using System;
 using System.Collections.Generic;

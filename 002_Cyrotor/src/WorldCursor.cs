@@ -226,7 +226,7 @@ public class WorldCursor : Cyrotor.Unity.View.Cursor
 		}
 	}
 
-	public override bool ValidateHighlight(CursorTarget cursorTarget)
+	public override bool ValidateHighlight(Cyrotor.Unity.View.CursorTarget cursorTarget)
 	{
 		if (cursorTarget is AbstractEntityWorldCursorTarget)
 		{
@@ -270,7 +270,7 @@ public class WorldCursor : Cyrotor.Unity.View.Cursor
 		return base.ValidateHighlight(cursorTarget);
 	}
 
-	public override bool ValidateSelection(CursorTarget cursorTarget)
+	public override bool ValidateSelection(Cyrotor.Unity.View.CursorTarget cursorTarget)
 	{
 		if (cursorTarget is IWorldPositionable && this.worldPositionningService != null)
 		{
@@ -379,7 +379,7 @@ public class WorldCursor : Cyrotor.Unity.View.Cursor
 		}
 	}
 
-	protected virtual void ChangeCursor(Type cursorType, CursorTarget cursorTarget, IGameEntity gameEntity)
+	protected virtual void ChangeCursor(Type cursorType, Cyrotor.Unity.View.CursorTarget cursorTarget, IGameEntity gameEntity)
 	{
 		// Callers must supply both a target and an entity. The target is selected before the
 		// cursor switch, so the new cursor can find it in SelectedCursorTargets when it activates.
@@ -529,7 +529,7 @@ public class WorldCursor : Cyrotor.Unity.View.Cursor
 		}
 	}
 
-	protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorClick(mouseButton, cursorTargets);
 		switch (mouseButton)

@@ -514,7 +514,7 @@ public partial class WorldEncounter : WorldEntity
 			{
 				// The cursor switches to the encounter cursor only when the army now entering the
 				// battle is one of the player's selected cursor targets.
-				CursorTarget cursorTarget = service.SelectedCursorTargets.FirstOrDefault((CursorTarget iterator) => iterator is ArmyWorldCursorTarget && (iterator as ArmyWorldCursorTarget).WorldArmy.Army.GUID == e.Contender.Garrison.GUID);
+				Cyrotor.Unity.View.CursorTarget cursorTarget = service.SelectedCursorTargets.FirstOrDefault((Cyrotor.Unity.View.CursorTarget iterator) => iterator is ArmyWorldCursorTarget && (iterator as ArmyWorldCursorTarget).WorldArmy.Army.GUID == e.Contender.Garrison.GUID);
 				if (cursorTarget != null)
 				{
 					ICursorService service2 = Services.GetService<ICursorService>();

@@ -1,6 +1,7 @@
-// Stand-in for the FMOD audio engine (namespace FMOD): an event instance. It plays no sound: a
-// started event reports itself playing until it is stopped, and keeps the volume, pause, 3D
-// attributes and parameter values set on it.
+// Stand-in for the FMOD audio engine (namespace FMOD): an event instance. No sound data is loaded,
+// so there is nothing to play: a started event reports itself playing until it is stopped or until
+// the event system's next update, when its (empty) sound has run out. It keeps the volume, pause,
+// 3D attributes and parameter values set on it.
 namespace FMOD
 {
 	using System.Collections.Generic;
@@ -19,9 +20,12 @@ namespace FMOD
 		private bool playing;
 		private bool released;
 
-		internal Event(string name)
+		private readonly EventSystem eventSystem;
+
+		internal Event(string name, EventSystem eventSystem)
 		{
 			this.Name = name;
+			this.eventSystem = eventSystem;
 		}
 
 		internal string Name { get; private set; }
@@ -77,7 +81,8 @@ namespace FMOD
 		}
 
 		/// <summary>
-		/// READY once fetched, with PLAYING and CHANNELSACTIVE from start to stop.
+		/// READY once fetched, with PLAYING and CHANNELSACTIVE from start to stop, or to the event
+		/// system's next update.
 		/// </summary>
 		public RESULT getState(ref EVENT_STATE state)
 		{
@@ -177,6 +182,7 @@ namespace FMOD
 			}
 
 			this.playing = true;
+			this.eventSystem.OnEventStarted(this);
 			return RESULT.OK;
 		}
 
@@ -192,6 +198,14 @@ namespace FMOD
 
 			this.playing = false;
 			return RESULT.OK;
+		}
+
+		/// <summary>
+		/// Ends the playing, as the sound has run out.
+		/// </summary>
+		internal void End()
+		{
+			this.playing = false;
 		}
 	}
 }

@@ -1,7 +1,8 @@
 // Stand-in for the FMOD audio engine (namespace FMOD): the event system, which the game creates
 // once, loads its event projects into and fetches event instances from. No sound data exists here:
 // a load reads nothing, and every event asked for by name comes back as a silent instance that
-// keeps what is set on it. The listener's 3D attributes are kept as set.
+// keeps what is set on it; an event started plays until the next update, as it has nothing to
+// play. The listener's 3D attributes are kept as set.
 namespace FMOD
 {
 	using System.Collections.Generic;
@@ -13,6 +14,7 @@ namespace FMOD
 	{
 		private readonly Dictionary<string, EventCategory> categories = new Dictionary<string, EventCategory>();
 		private readonly List<string> loadedProjects = new List<string>();
+		private readonly List<Event> playingEvents = new List<Event>();
 		private VECTOR listenerPosition;
 		private VECTOR listenerVelocity;
 		private VECTOR listenerForward;
@@ -82,7 +84,7 @@ namespace FMOD
 				return RESULT.ERR_INVALID_PARAM;
 			}
 
-			fmodEvent = new Event(name);
+			fmodEvent = new Event(name, this);
 			return RESULT.OK;
 		}
 
@@ -127,6 +129,7 @@ namespace FMOD
 		/// </summary>
 		public RESULT release()
 		{
+			this.EndPlayingEvents();
 			this.categories.Clear();
 			this.loadedProjects.Clear();
 			this.initialized = false;
@@ -154,12 +157,33 @@ namespace FMOD
 		}
 
 		/// <summary>
-		/// Runs the system once a frame; with nothing to stream or mix, it only reports whether the
-		/// system is initialized.
+		/// Runs the system once a frame: the events started since the last update have played their
+		/// empty sound to its end.
 		/// </summary>
 		public RESULT update()
 		{
-			return this.initialized ? RESULT.OK : RESULT.ERR_UNINITIALIZED;
+			if (!this.initialized)
+			{
+				return RESULT.ERR_UNINITIALIZED;
+			}
+
+			this.EndPlayingEvents();
+			return RESULT.OK;
+		}
+
+		internal void OnEventStarted(Event fmodEvent)
+		{
+			this.playingEvents.Add(fmodEvent);
+		}
+
+		private void EndPlayingEvents()
+		{
+			for (int index = 0; index < this.playingEvents.Count; index++)
+			{
+				this.playingEvents[index].End();
+			}
+
+			this.playingEvents.Clear();
 		}
 	}
 }

@@ -187,7 +187,7 @@ namespace Cyrotor.Tests
 			Assert.False(panel.IsVisible);
 			Assert.False(panel.AgeTransform.Visible);
 
-			GuiPanel unknown;
+			GuiPanel[] unknown;
 			Assert.False(guiService.TryGetGuiPanelByType(typeof(string), out unknown));
 			Object.DestroyImmediate(guiManager.gameObject);
 		}

@@ -9,26 +9,105 @@ namespace Cyrotor.Unity.Audio
 	/// The audio service: it starts the audio engine's event system, loads the audio projects
 	/// (the .fev files of the streaming assets' Audio folder), plays and stops events by name, and sets the volume of their categories.
 	/// The 2D events play once and are released when they have ended.
+	/// It plays the layered events of the audio database too (the musics among them, by
+	/// priority), and keeps the volume settings in the registry.
 	/// </summary>
-	public class AudioManager : Manager, IAudioEventService
+	public class AudioManager : Manager, IAudioEventService, IAudioLayeredMusicService, IAudioSettingsService
 	{
 		/// <summary>
 		/// The number of channels the audio engine mixes.
 		/// </summary>
 		public const int MaximumChannels = 64;
 
+		/// <summary>
+		/// How fast (in volume a second) a music fades in or out as its priority changes.
+		/// </summary>
+		public const float MusicFadeSpeed = 1f;
+
 		protected bool fmodSystemInitialized;
 
+		/// <summary>
+		/// The layer that holds the volume (0 to 1) of a music.
+		/// </summary>
+		protected StaticString eventLayerVolumeName = "Volume";
+
+		private static readonly StaticString MasterVolumeRegistryPath = "Settings/Audio/MasterVolume";
+		private static readonly StaticString MusicVolumeRegistryPath = "Settings/Audio/MusicVolume";
+		private static readonly StaticString AmbianceVolumeRegistryPath = "Settings/Audio/AmbianceVolume";
+		private static readonly StaticString SfxVolumeRegistryPath = "Settings/Audio/SfxVolume";
+
 		private readonly List<FMOD.Event> playing2DEvents = new List<FMOD.Event>();
+		private readonly List<LayeredEvent> layeredEvents = new List<LayeredEvent>();
 		private FMOD.EventSystem eventSystem;
+		private float masterVolume = 1f;
+		private float musicVolume = 1f;
+		private float ambianceVolume = 1f;
+		private float sfxVolume = 1f;
+
+		public bool IsAudioSettingsServiceAvailable
+		{
+			get { return this.fmodSystemInitialized; }
+		}
+
+		public float MasterVolume
+		{
+			get { return this.masterVolume; }
+			set { this.masterVolume = this.ChangeVolume(AudioManager.MasterVolumeRegistryPath, "master", value); }
+		}
+
+		public float MusicVolume
+		{
+			get { return this.musicVolume; }
+			set { this.musicVolume = this.ChangeVolume(AudioManager.MusicVolumeRegistryPath, "music", value); }
+		}
+
+		public float AmbianceVolume
+		{
+			get { return this.ambianceVolume; }
+			set { this.ambianceVolume = this.ChangeVolume(AudioManager.AmbianceVolumeRegistryPath, "ambiance", value); }
+		}
+
+		public float SfxVolume
+		{
+			get { return this.sfxVolume; }
+			set { this.sfxVolume = this.ChangeVolume(AudioManager.SfxVolumeRegistryPath, "sfx", value); }
+		}
+
+		/// <summary>
+		/// The name of the ambient reverb preset chosen (the audio engine here has no reverb to
+		/// apply it to).
+		/// </summary>
+		public string AmbientReverbPresetName { get; private set; }
+
+		/// <summary>
+		/// The layered events playing (the musics among them).
+		/// </summary>
+		protected List<LayeredEvent> LayeredEvents
+		{
+			get { return this.layeredEvents; }
+		}
+
+		protected IDatabase<LayeredEventDefinition> LayeredEventDatabase { get; private set; }
 
 		public override IEnumerator BindServices()
 		{
 			yield return base.BindServices();
 			this.fmodSystemInitialized = this.InitializeEventSystem();
+			this.LayeredEventDatabase = Databases.GetDatabase<LayeredEventDefinition>(true);
+			Registry registry = Cyrotor.Unity.Framework.Application.Registry;
+			if (registry != null)
+			{
+				this.MasterVolume = registry.GetValue<float>(AudioManager.MasterVolumeRegistryPath, 1f);
+				this.MusicVolume = registry.GetValue<float>(AudioManager.MusicVolumeRegistryPath, 1f);
+				this.AmbianceVolume = registry.GetValue<float>(AudioManager.AmbianceVolumeRegistryPath, 1f);
+				this.SfxVolume = registry.GetValue<float>(AudioManager.SfxVolumeRegistryPath, 1f);
+			}
+
+			Services.AddService<IAudioSettingsService>(this);
 			if (this.fmodSystemInitialized)
 			{
 				Services.AddService<IAudioEventService>(this);
+				Services.AddService<IAudioLayeredMusicService>(this);
 			}
 		}
 
@@ -109,8 +188,154 @@ namespace Cyrotor.Unity.Audio
 			this.Check(this.eventSystem.set3DListenerAttributes(0, ref fmodPosition, ref fmodVelocity, ref fmodForward, ref fmodUp), "listener");
 		}
 
+		/// <summary>
+		/// Plays the layered event under that name (the one playing under it, if any, goes on).
+		/// </summary>
+		public LayeredEvent PlayLayeredEvent(LayeredEventDefinition definition, StaticString name)
+		{
+			if (definition == null || StaticString.IsNullOrEmpty(name))
+			{
+				return null;
+			}
+
+			LayeredEvent layeredEvent = this.FindLayeredEvent(name);
+			if (layeredEvent == null)
+			{
+				layeredEvent = new LayeredEvent(this, definition, name);
+				this.layeredEvents.Add(layeredEvent);
+			}
+
+			layeredEvent.Play();
+			return layeredEvent;
+		}
+
+		/// <summary>
+		/// Plays the music under that name with that priority; it starts silent and fades in
+		/// while it has the first priority.
+		/// </summary>
+		public LayeredEvent PlayLayeredMusic(LayeredMusicDefinition definition, StaticString name, int priority)
+		{
+			bool playing = this.FindLayeredEvent(name) != null;
+			LayeredEvent layeredMusic = this.PlayLayeredEvent(definition, name);
+			if (layeredMusic != null)
+			{
+				if (!playing)
+				{
+					layeredMusic.SetLayerValue(this.eventLayerVolumeName, 0f);
+				}
+
+				layeredMusic.Priority = priority;
+			}
+
+			return layeredMusic;
+		}
+
+		public LayeredEvent PlayLayeredMusic(StaticString musicDefinitionName, StaticString name, int priority)
+		{
+			LayeredEventDefinition definition;
+			if (this.LayeredEventDatabase == null || !this.LayeredEventDatabase.TryGetValue(musicDefinitionName, out definition) || !(definition is LayeredMusicDefinition))
+			{
+				Diagnostics.LogWarning("[Audio] There is no layered music named '{0}'.", musicDefinitionName);
+				return null;
+			}
+
+			return this.PlayLayeredMusic((LayeredMusicDefinition)definition, name, priority);
+		}
+
+		public LayeredEvent GetLayeredMusic(StaticString name)
+		{
+			LayeredEvent layeredEvent = this.FindLayeredEvent(name);
+			return (layeredEvent != null && layeredEvent.Definition is LayeredMusicDefinition) ? layeredEvent : null;
+		}
+
+		public bool IsMusicPlaying(StaticString name)
+		{
+			return this.GetLayeredMusic(name) != null;
+		}
+
+		public void SetLayeredMusicPriority(LayeredEvent layeredMusic, int priority)
+		{
+			if (layeredMusic != null)
+			{
+				layeredMusic.Priority = priority;
+			}
+		}
+
+		public void InsertEventInLayeredMusic(StaticString name, StaticString eventName, int position, float delay = 1f)
+		{
+			LayeredEvent layeredMusic = this.GetLayeredMusic(name);
+			if (layeredMusic == null)
+			{
+				Diagnostics.LogWarning("[Audio] No music plays under the name '{0}'.", name);
+				return;
+			}
+
+			layeredMusic.InsertEvent(eventName, position, delay);
+		}
+
+		/// <summary>
+		/// Sets a layer of the layered event playing under that name.
+		/// </summary>
+		public void SetLayerValue(StaticString name, StaticString layerName, float value)
+		{
+			LayeredEvent layeredEvent = this.FindLayeredEvent(name);
+			if (layeredEvent != null)
+			{
+				layeredEvent.SetLayerValue(layerName, value);
+			}
+		}
+
+		public void StopLayeredEvent(StaticString name, bool immediate)
+		{
+			LayeredEvent layeredEvent = this.FindLayeredEvent(name);
+			if (layeredEvent != null)
+			{
+				layeredEvent.Stop(immediate);
+				this.layeredEvents.Remove(layeredEvent);
+			}
+		}
+
+		public void StopMusic(StaticString name)
+		{
+			if (this.GetLayeredMusic(name) != null)
+			{
+				this.StopLayeredEvent(name, false);
+			}
+		}
+
+		public void StopAllMusics()
+		{
+			for (int index = this.layeredEvents.Count - 1; index >= 0; index--)
+			{
+				if (this.layeredEvents[index].Definition is LayeredMusicDefinition)
+				{
+					this.layeredEvents[index].Stop(false);
+					this.layeredEvents.RemoveAt(index);
+				}
+			}
+		}
+
+		public void SetAmbientReverb(string presetName)
+		{
+			this.AmbientReverbPresetName = presetName;
+		}
+
+		/// <summary>
+		/// A new instance of an audio event for a layered event.
+		/// </summary>
+		internal FMOD.Event GetLayeredEventInstance(string eventName)
+		{
+			return this.GetEvent(eventName, FMOD.EVENT_MODE.DEFAULT);
+		}
+
 		protected override void Releasing()
 		{
+			for (int index = 0; index < this.layeredEvents.Count; index++)
+			{
+				this.layeredEvents[index].Stop(true);
+			}
+
+			this.layeredEvents.Clear();
 			for (int index = 0; index < this.playing2DEvents.Count; index++)
 			{
 				this.StopEvent(this.playing2DEvents[index], true, true);
@@ -133,6 +358,8 @@ namespace Cyrotor.Unity.Audio
 			{
 				return;
 			}
+
+			this.UpdateLayeredEvents(Time.deltaTime);
 
 			for (int index = this.playing2DEvents.Count - 1; index >= 0; index--)
 			{
@@ -169,6 +396,53 @@ namespace Cyrotor.Unity.Audio
 			}
 
 			return fmodEvent;
+		}
+
+		/// <summary>
+		/// The music of the first priority fades in, the others fade out; each layered event moves
+		/// on to its next audio event once the one playing has ended.
+		/// </summary>
+		private void UpdateLayeredEvents(float deltaTime)
+		{
+			int firstPriority = int.MaxValue;
+			bool anyMusic = false;
+			for (int index = 0; index < this.layeredEvents.Count; index++)
+			{
+				if (this.layeredEvents[index].Definition is LayeredMusicDefinition)
+				{
+					firstPriority = anyMusic ? Mathf.Min(firstPriority, this.layeredEvents[index].Priority) : this.layeredEvents[index].Priority;
+					anyMusic = true;
+				}
+			}
+
+			for (int index = 0; index < this.layeredEvents.Count; index++)
+			{
+				LayeredEvent layeredEvent = this.layeredEvents[index];
+				if (layeredEvent.Definition is LayeredMusicDefinition)
+				{
+					float target = (layeredEvent.Priority == firstPriority) ? 1f : 0f;
+					layeredEvent.SetLayerValue(this.eventLayerVolumeName, Mathf.MoveTowards(layeredEvent.GetLayerValue(this.eventLayerVolumeName), target, AudioManager.MusicFadeSpeed * deltaTime));
+				}
+
+				layeredEvent.Update(deltaTime);
+			}
+		}
+
+		private LayeredEvent FindLayeredEvent(StaticString name)
+		{
+			return StaticString.IsNullOrEmpty(name) ? null : this.layeredEvents.Find(layeredEvent => layeredEvent.Name == name);
+		}
+
+		private float ChangeVolume(StaticString registryPath, string categoryName, float volume)
+		{
+			volume = Mathf.Clamp01(volume);
+			this.SetCategoryVolume(categoryName, volume);
+			if (Cyrotor.Unity.Framework.Application.Registry != null)
+			{
+				Cyrotor.Unity.Framework.Application.Registry.SetValue<float>(registryPath, volume);
+			}
+
+			return volume;
 		}
 
 		private bool InitializeEventSystem()

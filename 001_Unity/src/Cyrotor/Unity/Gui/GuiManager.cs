@@ -38,20 +38,21 @@ namespace Cyrotor.Unity.Gui
 			return this.GetOrCreateGuiPanel(typeof(T)) as T;
 		}
 
-		public bool TryGetGuiPanelByType(Type type, out GuiPanel guiPanel)
+		public bool TryGetGuiPanelByType<T>(Type type, out T[] guiPanels) where T : GuiPanel
 		{
-			guiPanel = this.GetOrCreateGuiPanel(type);
+			T guiPanel = this.GetOrCreateGuiPanel(type) as T;
+			guiPanels = (guiPanel != null) ? new T[] { guiPanel } : null;
 			return guiPanel != null;
 		}
 
-		public bool TryGetGuiPanelByName(string name, out GuiPanel guiPanel)
+		public bool TryGetGuiPanelByName<T>(string name, out T guiPanel) where T : GuiPanel
 		{
 			this.CollectSceneGuiPanels();
 			foreach (GuiPanel panel in this.panelsByType.Values)
 			{
-				if (panel != null && panel.name == name)
+				if (panel != null && panel.name == name && panel is T)
 				{
-					guiPanel = panel;
+					guiPanel = (T)panel;
 					return true;
 				}
 			}

@@ -20,9 +20,15 @@ namespace Cyrotor.Unity.Gui
 
 		T GetGuiPanel<T>() where T : GuiPanel;
 
-		bool TryGetGuiPanelByType(Type type, out GuiPanel guiPanel);
+		/// <summary>
+		/// The panels of the type (as the kind of panel the caller holds); false if there is none.
+		/// </summary>
+		bool TryGetGuiPanelByType<T>(Type type, out T[] guiPanels) where T : GuiPanel;
 
-		bool TryGetGuiPanelByName(string name, out GuiPanel guiPanel);
+		/// <summary>
+		/// The panel of that name (as the kind of panel the caller holds); false if there is none.
+		/// </summary>
+		bool TryGetGuiPanelByName<T>(string name, out T guiPanel) where T : GuiPanel;
 
 		void Show(Type type, params object[] parameters);
 

@@ -14,5 +14,10 @@ namespace Cyrotor.Unity.View
 		/// The view of that type (or of a type derived from it), or null.
 		/// </summary>
 		View FindByType(Type type);
+
+		/// <summary>
+		/// Shows the view of that type from the next frame on (the one shown before is left).
+		/// </summary>
+		void PostViewChange(Type type, params object[] parameters);
 	}
 }

@@ -77,6 +77,11 @@ namespace Cyrotor.Unity.View
 			view.Focus(true);
 		}
 
+		public void PostViewChange(Type type, params object[] parameters)
+		{
+			this.StartCoroutine(this.ChangeViewNextFrame(type, parameters));
+		}
+
 		protected override void Releasing()
 		{
 			if (this.gameService != null)
@@ -86,6 +91,12 @@ namespace Cyrotor.Unity.View
 
 			this.UnloadGame();
 			base.Releasing();
+		}
+
+		private IEnumerator ChangeViewNextFrame(Type type, object[] parameters)
+		{
+			yield return null;
+			this.SetView(type, parameters);
 		}
 
 		private IEnumerator LoadGame(IGame game)

@@ -1,0 +1,196 @@
+using System;
+using Cyrotor;
+using Cyrotor.Unity.AI.SimpleBehaviorTree;
+
+/// <summary>
+/// An army the AI steers through tasks: it holds its main task, and each tick (while it is active
+/// and asked to run) it runs the behaviour of that task, or its default behaviour when it has none.
+/// The AI layer that owns it sets it to run again each turn.
+/// </summary>
+public abstract class ArmyWithTask : ITickable
+{
+	private ArmyBehavior defaultBehavior;
+
+	private ITickableRepositoryAIHelper tickableRepository;
+
+	protected ArmyWithTask()
+	{
+		this.State = TickableState.NoTick;
+		this.BehaviorState = ArmyWithTask.ArmyBehaviorState.Sleep;
+	}
+
+	/// <summary>
+	/// Whether the army's behaviour is to run (NeedRun) or waits for the next turn (Sleep).
+	/// </summary>
+	public enum ArmyBehaviorState
+	{
+		Sleep,
+		NeedRun
+	}
+
+	public IGarrisonWithPosition Garrison { get; set; }
+
+	public ArmyTask CurrentMainTask { get; private set; }
+
+	/// <summary>
+	/// The garrison the army goes after, chosen by its behaviour.
+	/// </summary>
+	public IGarrisonWithPosition MainAttackableTarget { get; set; }
+
+	public bool IsActive { get; set; }
+
+	public TickableState State { get; set; }
+
+	public ArmyWithTask.ArmyBehaviorState BehaviorState { get; set; }
+
+	/// <summary>
+	/// What the last run of the behaviour gave.
+	/// </summary>
+	public BehaviorNodeReturnCode LastBehaviorReturnCode { get; private set; }
+
+	/// <summary>
+	/// The behaviour run now: the main task's own, else the army's default one.
+	/// </summary>
+	public ArmyBehavior CurrentBehavior
+	{
+		get
+		{
+			if (this.CurrentMainTask != null && this.CurrentMainTask.Behavior != null)
+			{
+				return this.CurrentMainTask.Behavior;
+			}
+			if (this.defaultBehavior == null)
+			{
+				this.defaultBehavior = this.GetDefaultBehavior();
+			}
+			return this.defaultBehavior;
+		}
+	}
+
+	/// <summary>
+	/// Registers the army to be ticked by the AI.
+	/// </summary>
+	public virtual void Initialize()
+	{
+		this.tickableRepository = AIScheduler.Services.GetService<ITickableRepositoryAIHelper>();
+		if (this.tickableRepository != null)
+		{
+			this.tickableRepository.Register(this);
+		}
+	}
+
+	/// <summary>
+	/// Leaves the main task and stops being ticked.
+	/// </summary>
+	public virtual void Release()
+	{
+		this.Unassign();
+		if (this.tickableRepository != null)
+		{
+			this.tickableRepository.Unregister(this);
+			this.tickableRepository = null;
+		}
+		this.State = TickableState.NoTick;
+		this.BehaviorState = ArmyWithTask.ArmyBehaviorState.Sleep;
+		this.Garrison = null;
+		this.MainAttackableTarget = null;
+	}
+
+	/// <summary>
+	/// Takes the task as main task (leaving the one it had), with the fitness it was chosen for.
+	/// </summary>
+	public virtual void Assign(ArmyTask task, HeuristicValue fitness)
+	{
+		if (task == null)
+		{
+			throw new ArgumentNullException("task");
+		}
+		if (this.CurrentMainTask != null && this.CurrentMainTask != task)
+		{
+			this.Unassign();
+		}
+		if (task.AssignedArmy != null && task.AssignedArmy != this)
+		{
+			task.AssignedArmy.Unassign();
+		}
+		this.CurrentMainTask = task;
+		task.AssignedArmy = this;
+		task.CurrentAssignationFitness = fitness;
+		task.State = ArmyTask.TaskState.Ongoing;
+		this.ResetBehavior();
+	}
+
+	/// <summary>
+	/// Leaves the main task, if any.
+	/// </summary>
+	public virtual void Unassign()
+	{
+		if (this.CurrentMainTask == null)
+		{
+			return;
+		}
+		if (this.CurrentMainTask.AssignedArmy == this)
+		{
+			this.CurrentMainTask.AssignedArmy = null;
+			this.CurrentMainTask.CurrentAssignationFitness = null;
+		}
+		this.CurrentMainTask = null;
+		this.MainAttackableTarget = null;
+		this.ResetBehavior();
+	}
+
+	/// <summary>
+	/// Chooses the main task again; true when it changed.
+	/// </summary>
+	public abstract bool ValidateMainTask();
+
+	/// <summary>
+	/// Runs the current behaviour once when the army is to run: a behaviour still at work is ticked
+	/// again, one that ended waits for the next turn.
+	/// </summary>
+	public virtual void Tick()
+	{
+		if (!this.IsActive || this.Garrison == null || this.BehaviorState != ArmyWithTask.ArmyBehaviorState.NeedRun)
+		{
+			this.State = TickableState.NoTick;
+			return;
+		}
+		ArmyBehavior behavior = this.CurrentBehavior;
+		if (behavior == null)
+		{
+			this.BehaviorState = ArmyWithTask.ArmyBehaviorState.Sleep;
+			this.State = TickableState.NoTick;
+			return;
+		}
+		this.LastBehaviorReturnCode = behavior.Behave(this);
+		switch (this.LastBehaviorReturnCode)
+		{
+		case BehaviorNodeReturnCode.Running:
+		case BehaviorNodeReturnCode.IsBusy:
+			this.State = TickableState.NeedTick;
+			break;
+		default:
+			behavior.Reset();
+			this.BehaviorState = ArmyWithTask.ArmyBehaviorState.Sleep;
+			this.State = TickableState.NoTick;
+			break;
+		}
+	}
+
+	/// <summary>
+	/// The behaviour run when the army has no task that brings its own.
+	/// </summary>
+	protected abstract ArmyBehavior GetDefaultBehavior();
+
+	private void ResetBehavior()
+	{
+		if (this.defaultBehavior != null)
+		{
+			this.defaultBehavior.Reset();
+		}
+		if (this.CurrentMainTask != null && this.CurrentMainTask.Behavior != null)
+		{
+			this.CurrentMainTask.Behavior.Reset();
+		}
+	}
+}

@@ -1,0 +1,197 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Xml;
+using Cyrotor.Xml.Serialization;
+
+/// <summary>
+/// The council of a minor empire's villages: the villages it holds, which of them are pacified
+/// or destroyed, and what the roaming armies it raises are made of (its up-to-date unit design,
+/// at the level the world has reached) and where they appear (around an active village).
+/// </summary>
+public class BarbarianCouncil : Agency, IXmlSerializable
+{
+	private readonly List<Village> villages = new List<Village>();
+
+	public BarbarianCouncil(global::Empire empire) : base(empire)
+	{
+	}
+
+	/// <summary>
+	/// Raised when a village turns against its minor empire.
+	/// </summary>
+	public event EventHandler<VillageDissentEventArgs> OnVillageDissent;
+
+	/// <summary>
+	/// True when the council has villages and every one of them is pacified.
+	/// </summary>
+	public bool HasAllVillagesBeenPacified
+	{
+		get
+		{
+			return this.villages.Count > 0 && this.villages.All((Village village) => village.HasBeenPacified);
+		}
+	}
+
+	public bool HasAtLeastOneVillagePacified
+	{
+		get
+		{
+			return this.villages.Any((Village village) => village.HasBeenPacified);
+		}
+	}
+
+	/// <summary>
+	/// True while a village still stands and is neither pacified nor converted: it raises armies.
+	/// </summary>
+	public bool IsAnyVillageActive
+	{
+		get
+		{
+			return this.villages.Any((Village village) => !this.IsVillageDestroyed(village) && !village.HasBeenPacified && !village.HasBeenConverted);
+		}
+	}
+
+	/// <summary>
+	/// The villages of the minor empire, filled when the world's villages are created.
+	/// </summary>
+	public List<Village> Villages
+	{
+		get
+		{
+			return this.villages;
+		}
+	}
+
+	/// <summary>
+	/// The level of the units the council raises: one for each technology era the most advanced
+	/// major empire went past.
+	/// </summary>
+	public int GetCurrentUnitLevel()
+	{
+		IGameService gameService = Services.GetService<IGameService>();
+		Game game = (gameService == null) ? null : (gameService.Game as Game);
+		int era = 1;
+		if (game != null && game.Empires != null)
+		{
+			foreach (global::Empire empire in game.Empires.OfType<MajorEmpire>())
+			{
+				DepartmentOfScience departmentOfScience = empire.GetAgency<DepartmentOfScience>();
+				if (departmentOfScience != null)
+				{
+					era = Math.Max(era, departmentOfScience.CurrentTechnologyEraNumber);
+				}
+			}
+		}
+		return era - 1;
+	}
+
+	/// <summary>
+	/// A tile next to the village where a new army may stand (on land, passable, with no army);
+	/// WorldPosition.Invalid when there is none.
+	/// </summary>
+	public WorldPosition GetRandomValidArmyPosition(Village village)
+	{
+		if (village == null || !village.WorldPosition.IsValid)
+		{
+			return WorldPosition.Invalid;
+		}
+		IGameService gameService = Services.GetService<IGameService>();
+		if (gameService == null || gameService.Game == null)
+		{
+			return WorldPosition.Invalid;
+		}
+		IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
+		IPathfindingService pathfindingService = gameService.Game.Services.GetService<IPathfindingService>();
+		if (worldPositionningService == null)
+		{
+			return WorldPosition.Invalid;
+		}
+		List<WorldPosition> candidates = new List<WorldPosition>();
+		foreach (WorldPosition neighbour in WorldPosition.GetDirectNeighbourTiles(village.WorldPosition))
+		{
+			if (!neighbour.IsValid || worldPositionningService.IsWaterTile(neighbour) || worldPositionningService.GetArmyAtPosition(neighbour) != null)
+			{
+				continue;
+			}
+			if (pathfindingService != null && !pathfindingService.IsTileStopableAndPassable(neighbour, PathfindingMovementCapacity.Ground, PathfindingFlags.None))
+			{
+				continue;
+			}
+			candidates.Add(neighbour);
+		}
+		if (candidates.Count == 0)
+		{
+			return WorldPosition.Invalid;
+		}
+		return candidates[UnityEngine.Random.Range(0, candidates.Count)];
+	}
+
+	/// <summary>
+	/// The name of the latest design the minor empire may build units of (not a hero's).
+	/// </summary>
+	public StaticString GetUpToDateDesignName()
+	{
+		DepartmentOfDefense departmentOfDefense = base.Empire.GetAgency<DepartmentOfDefense>();
+		if (departmentOfDefense == null)
+		{
+			return StaticString.Empty;
+		}
+		UnitDesign unitDesign = departmentOfDefense.UnitDesignDatabase.GetAvailableUnitDesignsAsEnumerable().Where((UnitDesign design) => !(design is UnitProfile)).OrderByDescending((UnitDesign design) => design.ModelRevision).FirstOrDefault();
+		return (unitDesign == null) ? StaticString.Empty : unitDesign.Name;
+	}
+
+	/// <summary>
+	/// The village of the council standing at the position; null when there is none.
+	/// </summary>
+	public Village GetVillageAt(WorldPosition worldPosition)
+	{
+		return this.villages.FirstOrDefault((Village village) => village.WorldPosition == worldPosition);
+	}
+
+	/// <summary>
+	/// A village is destroyed once its building is gone from its point of interest.
+	/// </summary>
+	public bool IsVillageDestroyed(Village village)
+	{
+		if (village == null)
+		{
+			throw new ArgumentNullException("village");
+		}
+		return village.PointOfInterest == null || village.PointOfInterest.PointOfInterestImprovement == null;
+	}
+
+	public int NumberOfDestroyedVillages()
+	{
+		return this.villages.Count(this.IsVillageDestroyed);
+	}
+
+	/// <summary>
+	/// Marks the village as dissented and tells it (OnVillageDissent).
+	/// </summary>
+	internal void DissentVillage(Village village)
+	{
+		if (village == null || !this.villages.Contains(village))
+		{
+			return;
+		}
+		if (village.PointOfInterest != null && village.PointOfInterest.SimulationObject != null)
+		{
+			village.PointOfInterest.SimulationObject.Tags.AddTag(Village.DissentedVillage);
+		}
+		if (this.OnVillageDissent != null)
+		{
+			this.OnVillageDissent(this, new VillageDissentEventArgs(village));
+		}
+	}
+
+	protected override void OnRelease()
+	{
+		base.OnRelease();
+		this.villages.Clear();
+	}
+}
