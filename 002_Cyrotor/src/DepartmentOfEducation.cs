@@ -1,11 +1,13 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 
@@ -18,11 +20,232 @@ public class DepartmentOfEducation : Agency, IXmlSerializable
 {
 	private readonly List<VaultItem> vaultItems = new List<VaultItem>();
 
+	private readonly List<Unit> heroes = new List<Unit>();
+
+	/// <summary>
+	/// The heroes of other empires this empire holds captive, with the index of the empire they
+	/// belong to.
+	/// </summary>
+	private readonly Dictionary<GameEntityGUID, int> prisoners = new Dictionary<GameEntityGUID, int>();
+
 	public DepartmentOfEducation(global::Empire empire) : base(empire)
 	{
 	}
 
 	public event CollectionChangeEventHandler VaultItemsCollectionChange;
+
+	public event CollectionChangeEventHandler HeroCollectionChange;
+
+	/// <summary>
+	/// The empire's heroes, captive or free.
+	/// </summary>
+	public ReadOnlyCollection<Unit> Heroes
+	{
+		get
+		{
+			return this.heroes.AsReadOnly();
+		}
+	}
+
+	/// <summary>
+	/// A hero is locked while it heals from an injury (its injured value counts the turns).
+	/// </summary>
+	public static bool IsLocked(Unit hero)
+	{
+		return DepartmentOfEducation.LockedRemainingTurns(hero) > 0;
+	}
+
+	public static int LockedRemainingTurns(Unit hero)
+	{
+		if (hero == null)
+		{
+			return 0;
+		}
+		return Math.Max(0, (int)Math.Ceiling((double)hero.GetPropertyValue(SimulationProperties.CurrentInjuredValue)));
+	}
+
+	/// <summary>
+	/// Whether an empire of the game holds the hero captive.
+	/// </summary>
+	public static bool IsCaptured(Unit hero)
+	{
+		if (hero == null)
+		{
+			return false;
+		}
+		foreach (DepartmentOfEducation agency in DepartmentOfEducation.GetAgencies())
+		{
+			if (agency.prisoners.ContainsKey(hero.GUID))
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// A hero may be given a garrison when it is neither locked nor captive.
+	/// </summary>
+	public static bool CanAssignHero(Unit hero)
+	{
+		return hero != null && !DepartmentOfEducation.IsLocked(hero) && !DepartmentOfEducation.IsCaptured(hero);
+	}
+
+	/// <summary>
+	/// A hero may go to the garrison (none: be taken out of its own) when it may be assigned, the
+	/// garrison is not its own already, and neither garrison is under siege.
+	/// </summary>
+	public static bool CanAssignHeroTo(Unit hero, IGarrison garrison)
+	{
+		if (!DepartmentOfEducation.CanAssignHero(hero))
+		{
+			return false;
+		}
+		if (garrison != null && hero.Garrison != null && hero.Garrison.GUID == garrison.GUID)
+		{
+			return false;
+		}
+		return !DepartmentOfEducation.CheckGarrisonAgainstSiege(hero, hero.Garrison) && !DepartmentOfEducation.CheckGarrisonAgainstSiege(hero, garrison);
+	}
+
+	/// <summary>
+	/// Whether the garrison (a city) is under siege, which holds its hero in.
+	/// </summary>
+	public static bool CheckGarrisonAgainstSiege(Unit hero, IGarrison garrison)
+	{
+		City city = garrison as City;
+		return city != null && city.BesiegingEmpire != null;
+	}
+
+	/// <summary>
+	/// What the captor pays a turn to hold the hero: the hero's upkeep; zero when it holds it not.
+	/// </summary>
+	public static float GetPrisonerUpkeep(global::Empire captor, GameEntityGUID heroGuid)
+	{
+		if (captor == null)
+		{
+			return 0f;
+		}
+		DepartmentOfEducation agency = captor.GetAgency<DepartmentOfEducation>();
+		if (agency == null || !agency.prisoners.ContainsKey(heroGuid))
+		{
+			return 0f;
+		}
+		Unit hero = DepartmentOfEducation.FindHero(heroGuid);
+		return (hero != null) ? hero.GetPropertyValue(SimulationProperties.HeroUpkeep) : 0f;
+	}
+
+	/// <summary>
+	/// The captor lets the hero go (to the other empire when it is not the hero's own, as in an
+	/// exchange of prisoners).
+	/// </summary>
+	public static bool ReleaseCapturedHero(GameEntityGUID heroGuid, global::Empire captor, global::Empire receiver, bool notify)
+	{
+		if (captor == null)
+		{
+			return false;
+		}
+		DepartmentOfEducation captorAgency = captor.GetAgency<DepartmentOfEducation>();
+		if (captorAgency == null || !captorAgency.prisoners.Remove(heroGuid))
+		{
+			return false;
+		}
+		Unit hero = DepartmentOfEducation.FindHero(heroGuid);
+		if (hero != null && receiver != null)
+		{
+			DepartmentOfEducation receiverAgency = receiver.GetAgency<DepartmentOfEducation>();
+			if (receiverAgency != null && !receiverAgency.heroes.Contains(hero))
+			{
+				foreach (DepartmentOfEducation agency in DepartmentOfEducation.GetAgencies())
+				{
+					agency.RemoveHero(hero);
+				}
+				receiverAgency.AddHero(hero);
+			}
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// Makes a hero of the profile and counts it among the empire's heroes.
+	/// </summary>
+	public Unit CreateHero(GameEntityGUID guid, UnitDesign unitProfile)
+	{
+		Unit hero = DepartmentOfDefense.CreateUnitByDesign(guid, unitProfile);
+		if (hero != null)
+		{
+			this.AddHero(hero);
+		}
+		return hero;
+	}
+
+	/// <summary>
+	/// Takes the hero out of the garrison it leads.
+	/// </summary>
+	public void UnassignHero(Unit hero)
+	{
+		if (hero == null || hero.Garrison == null)
+		{
+			return;
+		}
+		Garrison garrison = hero.Garrison;
+		if (garrison.Hero == hero)
+		{
+			garrison.SetHero(null);
+		}
+		else
+		{
+			garrison.RemoveUnit(hero);
+			hero.Garrison = null;
+		}
+	}
+
+	/// <summary>
+	/// Injures the hero: it leaves its garrison (unless asked not to) and is locked for its
+	/// maximum injured value in turns.
+	/// </summary>
+	public void InjureHero(Unit hero, bool unassign)
+	{
+		if (hero == null)
+		{
+			throw new ArgumentNullException("hero");
+		}
+		if (unassign)
+		{
+			this.UnassignHero(hero);
+		}
+		hero.SetPropertyBaseValue(SimulationProperties.CurrentInjuredValue, hero.GetPropertyValue(SimulationProperties.MaximumInjuredValue));
+		hero.Refresh(false);
+	}
+
+	/// <summary>
+	/// Holds the hero of the other empire captive.
+	/// </summary>
+	public void CaptureHero(Unit hero, int ownerEmpireIndex)
+	{
+		if (hero == null)
+		{
+			throw new ArgumentNullException("hero");
+		}
+		this.UnassignHero(hero);
+		this.prisoners[hero.GUID] = ownerEmpireIndex;
+	}
+
+	/// <summary>
+	/// Counts the turn of healing down for each hero.
+	/// </summary>
+	public void UpdateHeroesLock()
+	{
+		foreach (Unit hero in this.heroes)
+		{
+			float injured = hero.GetPropertyValue(SimulationProperties.CurrentInjuredValue);
+			if (injured > 0f)
+			{
+				hero.SetPropertyBaseValue(SimulationProperties.CurrentInjuredValue, Math.Max(0f, injured - 1f));
+				hero.Refresh(false);
+			}
+		}
+	}
 
 	/// <summary>
 	/// Puts the item in the vault (once) and tells it.
@@ -49,10 +272,80 @@ public class DepartmentOfEducation : Agency, IXmlSerializable
 		return this.vaultItems.Where((VaultItem vaultItem) => vaultItem.Constructible is T).ToList();
 	}
 
+	protected override IEnumerator OnInitialize()
+	{
+		yield return base.OnInitialize();
+		base.Empire.RegisterPass("GameClientState_Turn_End", "UpdateHeroesLock", new Cyrotor.Unity.Game.Empire.PassDelegate(this.GameClientState_Turn_End_UpdateHeroesLock));
+	}
+
 	protected override void OnRelease()
 	{
 		base.OnRelease();
 		this.vaultItems.Clear();
+		this.heroes.Clear();
+		this.prisoners.Clear();
+	}
+
+	private static IEnumerable<DepartmentOfEducation> GetAgencies()
+	{
+		IGameService gameService = Services.GetService<IGameService>();
+		global::Game game = (gameService != null) ? (gameService.Game as global::Game) : null;
+		if (game == null || game.Empires == null)
+		{
+			yield break;
+		}
+		foreach (global::Empire empire in game.Empires)
+		{
+			DepartmentOfEducation agency = (empire != null) ? empire.GetAgency<DepartmentOfEducation>() : null;
+			if (agency != null)
+			{
+				yield return agency;
+			}
+		}
+	}
+
+	private static Unit FindHero(GameEntityGUID heroGuid)
+	{
+		foreach (DepartmentOfEducation agency in DepartmentOfEducation.GetAgencies())
+		{
+			Unit hero = agency.heroes.Find((Unit match) => match.GUID == heroGuid);
+			if (hero != null)
+			{
+				return hero;
+			}
+		}
+		return null;
+	}
+
+	private void AddHero(Unit hero)
+	{
+		if (this.heroes.Contains(hero))
+		{
+			return;
+		}
+		this.heroes.Add(hero);
+		if (this.HeroCollectionChange != null)
+		{
+			this.HeroCollectionChange(this, new CollectionChangeEventArgs(CollectionChangeAction.Add, hero));
+		}
+	}
+
+	private void RemoveHero(Unit hero)
+	{
+		if (!this.heroes.Remove(hero))
+		{
+			return;
+		}
+		if (this.HeroCollectionChange != null)
+		{
+			this.HeroCollectionChange(this, new CollectionChangeEventArgs(CollectionChangeAction.Remove, hero));
+		}
+	}
+
+	private IEnumerator GameClientState_Turn_End_UpdateHeroesLock(string context, string name)
+	{
+		this.UpdateHeroesLock();
+		yield break;
 	}
 
 	private void OnVaultItemsCollectionChange(CollectionChangeAction action, VaultItem vaultItem)

@@ -1,5 +1,6 @@
 /// <summary>
-/// Lifecycle of a diplomatic contract from negotiation to outcome.
+/// Lifecycle of a diplomatic contract from negotiation to outcome. A contract being drafted is in
+/// negotiation: Draft and Idle name that same first state.
 /// </summary>
 public enum DiplomaticContractState
 {
@@ -7,5 +8,7 @@ public enum DiplomaticContractState
 	Proposed,
 	Signed,
 	Refused,
-	Ignored
+	Ignored,
+	Draft = Negotiation,
+	Idle = Negotiation
 }

@@ -17,7 +17,7 @@ public class GameClientPostOrderMessage : GameClientMessage
 	{
 	}
 
-	public GameClientPostOrderMessage(Order order)
+	public GameClientPostOrderMessage(Cyrotor.Unity.Game.Orders.Order order)
 		: base(GameClientMessageID.PostOrder)
 	{
 		this.Order = order;
@@ -25,7 +25,7 @@ public class GameClientPostOrderMessage : GameClientMessage
 
 	// Properties
 
-	public Order Order 
+	public Cyrotor.Unity.Game.Orders.Order Order 
 	{ 
 		get; 
 		private set; 
@@ -74,11 +74,11 @@ public class GameClientPostOrderMessage : GameClientMessage
 				Type type = Type.GetType(assemblyQualifiedName);
 				if (type != null)
 				{
-					if (typeof(Order).IsAssignableFrom(type))
+					if (typeof(Cyrotor.Unity.Game.Orders.Order).IsAssignableFrom(type))
 					{
 						// GetUninitializedObject skips every constructor, so Order.Unpack must set
 						// all fields the order needs.
-						Order = FormatterServices.GetUninitializedObject(type) as Order;
+						Order = FormatterServices.GetUninitializedObject(type) as Cyrotor.Unity.Game.Orders.Order;
 					}
 					else
 					{

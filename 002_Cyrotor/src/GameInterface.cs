@@ -306,7 +306,7 @@ public abstract class GameInterface : IDisposable, IPlayerControllerRepositoryCo
     /// Several tickets can wait on one ticket number. OnTicketRaised raises them all together and
     /// then drops them.
     /// </summary>
-    public void Trace(Order order, out Ticket ticket, EventHandler<TicketRaisedEventArgs> eventHandler)
+    public void Trace(Cyrotor.Unity.Game.Orders.Order order, out Ticket ticket, EventHandler<TicketRaisedEventArgs> eventHandler)
     {
         if (order == null)
             throw new ArgumentNullException("order");
@@ -483,7 +483,7 @@ public abstract class GameInterface : IDisposable, IPlayerControllerRepositoryCo
         }
     }
 
-    protected void OnTicketRaised(ulong ticketNumber, PostOrderResponse action, Order order)
+    protected void OnTicketRaised(ulong ticketNumber, PostOrderResponse action, Cyrotor.Unity.Game.Orders.Order order)
     {
         List<Ticket> tickets = null;
         if (this.ticketsByOrderID.TryGetValue(ticketNumber, out tickets))

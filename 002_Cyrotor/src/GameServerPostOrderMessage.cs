@@ -11,13 +11,13 @@ using Cyrotor.Unity.Messaging;
       {
       }
 
-      public GameServerPostOrderMessage(Order order)
+      public GameServerPostOrderMessage(Cyrotor.Unity.Game.Orders.Order order)
          : base(GameServerMessageID.PostOrder)
       {
          this.Order = order;
       }
 
-      public Order Order { get; private set; }
+      public Cyrotor.Unity.Game.Orders.Order Order { get; private set; }
 
       protected override void Pack(BinaryWriter writer)
       {
@@ -50,11 +50,11 @@ using Cyrotor.Unity.Messaging;
                var type = Type.GetType(assemblyQualifiedName);
                // Only types deriving from Order are instantiated, and an unresolved name leaves
                // Order null.
-               if (type != null && typeof(Order).IsAssignableFrom(type))
+               if (type != null && typeof(Cyrotor.Unity.Game.Orders.Order).IsAssignableFrom(type))
                {
                   // GetUninitializedObject runs no constructor, so Order.Unpack must set every
                   // field the order needs.
-                  this.Order = FormatterServices.GetUninitializedObject(type) as Order;
+                  this.Order = FormatterServices.GetUninitializedObject(type) as Cyrotor.Unity.Game.Orders.Order;
                   if (this.Order != null)
                   {
                      this.Order.Unpack(reader);

@@ -12,14 +12,14 @@ using Cyrotor.Unity.Game;
       {
       }
 
-      public GameServerPostOrderResponseMessage(Order order, PostOrderResponse result)
+      public GameServerPostOrderResponseMessage(Cyrotor.Unity.Game.Orders.Order order, PostOrderResponse result)
          : base(GameServerMessageID.PostOrderResponse)
       {
          this.Order = order;
          this.Response = result;
       }
 
-      public Order Order { get; private set; }
+      public Cyrotor.Unity.Game.Orders.Order Order { get; private set; }
 
       public PostOrderResponse Response { get; private set; }
 
@@ -54,10 +54,10 @@ using Cyrotor.Unity.Game;
             try
             {
                var type = Type.GetType(assemblyQualifiedName);
-               if (type != null && typeof(Order).IsAssignableFrom(type))
+               if (type != null && typeof(Cyrotor.Unity.Game.Orders.Order).IsAssignableFrom(type))
                {
                   // No constructor runs here, so the order's own Unpack must fill every field.
-                  this.Order = FormatterServices.GetUninitializedObject(type) as Order;
+                  this.Order = FormatterServices.GetUninitializedObject(type) as Cyrotor.Unity.Game.Orders.Order;
                   if (this.Order != null)
                   {
                      this.Order.Unpack(reader);

@@ -7,6 +7,7 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.View;
 using UnityEngine;
+using Behaviour = UnityEngine.Behaviour;
 using UnityStandardAssets.ImageEffects;
 
 /// <summary>

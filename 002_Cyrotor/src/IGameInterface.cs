@@ -28,5 +28,5 @@ public interface IGameInterface : IDisposable
 	/// <summary>
 	/// Ticket lets the caller follow the order; the handler is optional.
 	/// </summary>
-	void Trace(Order order, out Ticket ticket, EventHandler<TicketRaisedEventArgs> eventHandler = null);
+	void Trace(Cyrotor.Unity.Game.Orders.Order order, out Ticket ticket, EventHandler<TicketRaisedEventArgs> eventHandler = null);
 }

@@ -16,6 +16,7 @@ using Cyrotor.Unity.Gui.Widget.Settings;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Steam;
 using UnityEngine;
+using Path = System.IO.Path;
 
 public class MenuModScreen : GuiMenuScreen
 {

@@ -5,6 +5,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using SimulationEffect = Cyrotor.Unity.Gui.SimulationEffect;
 
 /// <summary>
 /// Tooltip with each anti-spy result's chance for a city and, for the active player's city that is

@@ -7,6 +7,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
+using SimulationEffect = Cyrotor.Unity.Gui.SimulationEffect;
 
 /// <summary>
 /// Booster tooltip: effects, cost, the lavapool stock when it applies, and the remaining turns.

@@ -1,6 +1,7 @@
 using Cyrotor.Unity.Gui;
 using System.Collections;
 using System.Collections.Generic;
+using SimulationEffect = Cyrotor.Unity.Gui.SimulationEffect;
 
 public class PanelFeatureCityGrowth : PanelFeatureEffects
 {

@@ -4,6 +4,7 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 using System.Collections;
 using System.Collections.Generic;
+using SimulationEffect = Cyrotor.Unity.Gui.SimulationEffect;
 
 public class PanelFeatureCityPopulation : PanelFeatureEffects
 {

@@ -8,6 +8,7 @@ using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 using System.Collections;
 using System.Collections.Generic;
+using SimulationEffect = Cyrotor.Unity.Gui.SimulationEffect;
 
 /// <summary>
 /// Effects tooltip for a simulation property, an empire's net resource, or the cost reduction

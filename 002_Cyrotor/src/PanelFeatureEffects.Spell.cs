@@ -8,6 +8,7 @@ using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 using System.Collections;
 using System.Collections.Generic;
+using SimulationEffect = Cyrotor.Unity.Gui.SimulationEffect;
 
 /// <summary>
 /// Lists the spell's battle actions that the empire's prerequisites allow, each titled by its GUI

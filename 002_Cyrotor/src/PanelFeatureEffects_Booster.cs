@@ -6,6 +6,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Session;
+using SimulationEffect = Cyrotor.Unity.Gui.SimulationEffect;
 
 /// <summary>
 /// Shows the booster produced at a point of interest, but only when the site is visible to the

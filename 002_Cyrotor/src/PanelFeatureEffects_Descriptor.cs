@@ -7,6 +7,7 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Session;
+using SimulationEffect = Cyrotor.Unity.Gui.SimulationEffect;
 
 /// <summary>
 /// Parses this.content as the descriptor. District contexts use the city class, and any other

@@ -9,6 +9,7 @@ using Cyrotor.Unity.Gui.Tooltips;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Session;
+using SimulationEffect = Cyrotor.Unity.Gui.SimulationEffect;
 
 /// <summary>
 /// Lists effects from plain, per-level and parent descriptors of the context, one after another in

@@ -38,7 +38,7 @@ public class PlayerController : Cyrotor.Unity.Game.PlayerController
     /// <summary>
     /// A controller with no player id sends nothing, so the order is dropped silently.
     /// </summary>
-    public void PostOrder(Order order)
+    public void PostOrder(Cyrotor.Unity.Game.Orders.Order order)
     {
         if (!String.IsNullOrEmpty(base.PlayerID))
         {
@@ -51,7 +51,7 @@ public class PlayerController : Cyrotor.Unity.Game.PlayerController
     /// The ticket is always assigned, null when nothing is sent. Tracing is registered before the
     /// message goes out so the ticket can catch the response.
     /// </summary>
-    public void PostOrder(Order order, out Ticket ticket, EventHandler<TicketRaisedEventArgs> eventHandler = null)
+    public void PostOrder(Cyrotor.Unity.Game.Orders.Order order, out Ticket ticket, EventHandler<TicketRaisedEventArgs> eventHandler = null)
     {
         ticket = null;
         if (!String.IsNullOrEmpty(base.PlayerID))

@@ -13,18 +13,18 @@ public class Ticket
 
 	public PostOrderResponse PostOrderResponse { get; set; }
 
-	public Order Order { get; set; }
+	public Cyrotor.Unity.Game.Orders.Order Order { get; set; }
 
 	private EventHandler<TicketRaisedEventArgs> EventHandler { get; set; }
 
-	public Ticket(Order order)
+	public Ticket(Cyrotor.Unity.Game.Orders.Order order)
 	{
 		Order = order;
 		Order.TicketNumber = ++counter;
 		PostOrderResponse = PostOrderResponse.None;
 	}
 
-	public Ticket(Order order, EventHandler<TicketRaisedEventArgs> eventHandler)
+	public Ticket(Cyrotor.Unity.Game.Orders.Order order, EventHandler<TicketRaisedEventArgs> eventHandler)
 		: this(order)
 	{
 		EventHandler = eventHandler;

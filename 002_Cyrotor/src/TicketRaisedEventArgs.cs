@@ -7,11 +7,11 @@ using Cyrotor.Unity.Game;
 /// </summary>
 public class TicketRaisedEventArgs : EventArgs
 {
-	public Order Order { get; private set; }
+	public Cyrotor.Unity.Game.Orders.Order Order { get; private set; }
 
 	public PostOrderResponse Result { get; private set; }
 
-	public TicketRaisedEventArgs(Order order, PostOrderResponse result)
+	public TicketRaisedEventArgs(Cyrotor.Unity.Game.Orders.Order order, PostOrderResponse result)
 	{
 		Order = order;
 		Result = result;

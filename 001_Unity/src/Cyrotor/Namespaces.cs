@@ -137,6 +137,7 @@ namespace Cyrotor.Unity.Presentation { }
 namespace Cyrotor.Unity.Quest { }
 namespace Cyrotor.Unity.Relations { }
 namespace Cyrotor.Unity.Render { }
+namespace Cyrotor.Unity.Renderer { }
 namespace Cyrotor.Unity.Reporting { }
 namespace Cyrotor.Unity.Resources { }
 namespace Cyrotor.Unity.Scenario { }

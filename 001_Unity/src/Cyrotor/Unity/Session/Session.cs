@@ -223,7 +223,11 @@ namespace Cyrotor.Unity.Session
 			return null;
 		}
 
-		public T GetLobbyData<T>(StaticString key, T defaultValue)
+		/// <summary>
+		/// The lobby value converted to T, or defaultValue when the key is not set or does not
+		/// convert.
+		/// </summary>
+		public T GetLobbyData<T>(StaticString key, T defaultValue = default(T))
 		{
 			object data;
 			if (!this.lobbyData.TryGetValue(key, out data))

@@ -1,0 +1,143 @@
+using System;
+using Cyrotor;
+using Cyrotor.Unity.Simulation;
+
+/// <summary>
+/// A booster at work: made from its definition for the empire that set it off, on its target (the
+/// empire, a city, a hero...), named after its definition, for a number of turns (its remaining
+/// time is a simulation property, counted down each turn; a booster of no duration lasts until it
+/// is removed).
+/// </summary>
+public class Booster : SimulationObjectWrapper, IGameEntity
+{
+	private readonly GameEntityGUID guid;
+
+	public Booster(GameEntityGUID guid, BoosterDefinition boosterDefinition, SimulationObjectWrapper context, int instigatorEmpireIndex, int duration) : base(Booster.GetName(boosterDefinition))
+	{
+		if (context == null)
+		{
+			throw new ArgumentNullException("context");
+		}
+		this.guid = guid;
+		this.BoosterDefinition = boosterDefinition;
+		this.Context = context;
+		this.InstigatorEmpireIndex = instigatorEmpireIndex;
+		this.Duration = duration;
+		this.TurnWhenStarted = -1;
+		base.SetPropertyBaseValue(SimulationProperties.RemainingTime, (float)duration);
+	}
+
+	public GameEntityGUID GUID
+	{
+		get
+		{
+			return this.guid;
+		}
+	}
+
+	public BoosterDefinition BoosterDefinition { get; private set; }
+
+	/// <summary>
+	/// What the booster works on.
+	/// </summary>
+	public SimulationObjectWrapper Context { get; private set; }
+
+	/// <summary>
+	/// The GUID of the target, when it is a game entity.
+	/// </summary>
+	public GameEntityGUID TargetGUID
+	{
+		get
+		{
+			IGameEntity gameEntity = this.Context as IGameEntity;
+			return (gameEntity != null) ? gameEntity.GUID : GameEntityGUID.Zero;
+		}
+	}
+
+	public int InstigatorEmpireIndex { get; private set; }
+
+	/// <summary>
+	/// The turns the booster lasts; zero or less for a booster that lasts until it is removed.
+	/// </summary>
+	public int Duration { get; private set; }
+
+	public int TurnWhenStarted { get; private set; }
+
+	public int RemainingTime
+	{
+		get
+		{
+			return (int)Math.Ceiling((double)base.GetPropertyValue(SimulationProperties.RemainingTime));
+		}
+	}
+
+	public bool IsActive
+	{
+		get
+		{
+			return this.TurnWhenStarted >= 0;
+		}
+	}
+
+	/// <summary>
+	/// The booster has run its time.
+	/// </summary>
+	public bool HasEnded
+	{
+		get
+		{
+			return this.Duration > 0 && this.IsActive && this.RemainingTime <= 0;
+		}
+	}
+
+	/// <summary>
+	/// Puts the booster to work on its target, from the turn given.
+	/// </summary>
+	public void Activate(int turn)
+	{
+		if (this.IsActive)
+		{
+			return;
+		}
+		this.TurnWhenStarted = turn;
+		this.Context.AddChild(this);
+		this.Context.Refresh(false);
+	}
+
+	/// <summary>
+	/// Counts a turn down; true when the booster has then ended.
+	/// </summary>
+	public bool EndTurn()
+	{
+		if (!this.IsActive || this.Duration <= 0)
+		{
+			return false;
+		}
+		base.SetPropertyBaseValue(SimulationProperties.RemainingTime, Math.Max(0f, base.GetPropertyValue(SimulationProperties.RemainingTime) - 1f));
+		base.Refresh(false);
+		return this.HasEnded;
+	}
+
+	/// <summary>
+	/// Takes the booster off its target.
+	/// </summary>
+	public void Deactivate()
+	{
+		if (!this.IsActive)
+		{
+			return;
+		}
+		this.Context.RemoveChild(this);
+		this.Context.Refresh(false);
+		this.TurnWhenStarted = -1;
+	}
+
+	private static StaticString GetName(BoosterDefinition boosterDefinition)
+	{
+		if (boosterDefinition == null)
+		{
+			throw new ArgumentNullException("boosterDefinition");
+		}
+		return boosterDefinition.Name;
+	}
+}
