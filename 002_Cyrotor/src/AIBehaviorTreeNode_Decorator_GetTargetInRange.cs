@@ -61,7 +61,7 @@ public class AIBehaviorTreeNode_Decorator_GetTargetInRange : AIBehaviorTreeNode_
             Empire empire = aiBehaviorTree.Variables[TargetEmpireVarName] as Empire;
             if (empire == null)
             {
-                aiBehaviorTree.ErrorCode = AIArmyMission.AIArmyMissionErrorCode.TargetMissing;
+                aiBehaviorTree.ErrorCode = (int)AIArmyMission.AIArmyMissionErrorCode.TargetMissing;
                 return State.Failure;
             }
             targetEmpireIndex = empire.Index;
@@ -91,7 +91,7 @@ public class AIBehaviorTreeNode_Decorator_GetTargetInRange : AIBehaviorTreeNode_
             {
                 aiBehaviorTree.Variables.Add(this.Output_TargetListVarName, null);
             }
-            aiBehaviorTree.ErrorCode = AIArmyMission.AIArmyMissionErrorCode.NoTargetFound;
+            aiBehaviorTree.ErrorCode = (int)AIArmyMission.AIArmyMissionErrorCode.NoTargetFound;
             return State.Failure;
         }
 

@@ -109,7 +109,7 @@ public class AlterationController : Cyrotor.Unity.Framework.Behaviour
             {
                 alteration.Priority = alteration.AlterationData.Priority;
 
-                if (!String.IsNullOrEmpty(alterationData.PrefabPath))
+                if (!string.IsNullOrEmpty(alterationData.PrefabPath))
                 {
                     GameObject prefab = Resources.Load(alterationData.PrefabPath) as GameObject;
 

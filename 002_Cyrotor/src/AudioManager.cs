@@ -70,7 +70,7 @@ public class AudioManager : Cyrotor.Unity.Audio.AudioManager, IService, IAudioLa
         this.InitBattleMusicSystem();
 
         string ambiantReverbPresetName = Cyrotor.Unity.Framework.Application.Registry.GetValue<string>("Settings/Audio/AmbiantReverbPresetName", string.Empty);
-        if (!String.IsNullOrEmpty(ambiantReverbPresetName))
+        if (!string.IsNullOrEmpty(ambiantReverbPresetName))
         {
             this.SetAmbientReverb(ambiantReverbPresetName);
         }
@@ -380,8 +380,8 @@ public class AudioManager : Cyrotor.Unity.Audio.AudioManager, IService, IAudioLa
     {
         // The "AffinityMapping" text is removed from the name to build the event path. For
         // example, "AffinityMappingX" gives "Music/MusiqueFaction/MusicFaction_X".
-        String affinityMappingName = affinityMapping.ToString().Replace("AffinityMapping", String.Empty);
-        return String.Format("Music/MusiqueFaction/MusicFaction_{0}", affinityMappingName);
+        string affinityMappingName = affinityMapping.ToString().Replace("AffinityMapping", string.Empty);
+        return string.Format("Music/MusiqueFaction/MusicFaction_{0}", affinityMappingName);
     }
 
     private static class LayerNames
@@ -950,8 +950,8 @@ public class AudioManager : Cyrotor.Unity.Audio.AudioManager, IService, IAudioLa
     /// </summary>
     private static StaticString GetFactionAmbianceMusicEventName(StaticString affinityMapping)
     {
-        String affinityMappingName = affinityMapping.ToString().Replace("AffinityMapping", String.Empty);
-        return String.Format("Music/MusiqueFactionAmbiance/MusicFaction_Ambiance_{0}", affinityMappingName);
+        string affinityMappingName = affinityMapping.ToString().Replace("AffinityMapping", string.Empty);
+        return string.Format("Music/MusiqueFactionAmbiance/MusicFaction_Ambiance_{0}", affinityMappingName);
     }
 
     private void StopAmbiances()

@@ -177,7 +177,7 @@ public class ConsolePanel : GuiPanel
         { "/whisper ", ChatMessageType.Whisper }, 
         { "/e ", ChatMessageType.Empire }, 
         { "/empire ", ChatMessageType.Empire }, 
-        { String.Empty, ChatMessageType.Player } };
+        { string.Empty, ChatMessageType.Player } };
 
     public const int MaxLines = 50;
     public const int MaxHistory = 20;

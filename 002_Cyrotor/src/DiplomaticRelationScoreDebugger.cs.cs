@@ -85,7 +85,7 @@ public static class DiplomaticRelationScoreDebugger
             throw new ArgumentNullException("diplomaticRelationScoreModifier");
         }
 
-        string scoreExplanation = String.Empty;
+        string scoreExplanation = string.Empty;
         // When either multiplier differs from 1, the line shows the internal value with the
         // factors applied to it. When both equal 1, it shows only the final value.
         if (Math.Abs(diplomaticRelationScoreModifier.Multiplier - 1f) > Single.Epsilon)

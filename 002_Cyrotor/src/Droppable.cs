@@ -23,8 +23,8 @@ public abstract class Droppable : Cyrotor.Xml.Serialization.IXmlSerializable, IB
 
     public virtual void ComputeDroppableTooltipContent(Empire empire, out string tooltipClass, out string tooltipContent, out object clientData)
     {
-        tooltipClass = String.Empty;
-        tooltipContent = String.Empty;
+        tooltipClass = string.Empty;
+        tooltipContent = string.Empty;
         clientData = null;
     }
 
@@ -73,7 +73,7 @@ public abstract class Droppable : Cyrotor.Xml.Serialization.IXmlSerializable, IB
             }
             string placeholder = text.Substring(openIndex, closeIndex - openIndex + 1);
             string propertyName = text.Substring(openIndex + 1, closeIndex - openIndex - 1);
-            string replacement = String.Empty;
+            string replacement = string.Empty;
             PropertyInfo property = type.GetProperty(propertyName, BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.Public);
             if (property != null)
             {
@@ -87,7 +87,7 @@ public abstract class Droppable : Cyrotor.Xml.Serialization.IXmlSerializable, IB
             openIndex = text.IndexOf('{');
         }
         // If no localized text is found, the key itself is shown so the reward is never blank.
-        if (String.IsNullOrEmpty(text))
+        if (string.IsNullOrEmpty(text))
         {
             Diagnostics.LogWarning("QuestReward: Wasn't able to find a localized string for droppable '{0}'.", new object[] { localizationKey });
             text += localizationKey;
@@ -101,7 +101,7 @@ public abstract class Droppable : Cyrotor.Xml.Serialization.IXmlSerializable, IB
     {
         get
         {
-            return String.Empty;
+            return string.Empty;
         }
     }
 

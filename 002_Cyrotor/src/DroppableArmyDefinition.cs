@@ -84,10 +84,10 @@ public class DroppableArmyDefinition : Droppable
 
     public override string ToString()
     {
-        string text = String.Empty;
+        string text = string.Empty;
         for (int index = 0; index < this.UnitDesigns.Length; index++)
         {
-            text += String.Format("Droppable Army definition (UnitTypes.Length: {0})", this.UnitDesigns[index]);
+            text += string.Format("Droppable Army definition (UnitTypes.Length: {0})", this.UnitDesigns[index]);
         }
         return text;
     }

@@ -60,7 +60,7 @@ public class DroppableBlueprint : DroppableReferenceTechnology
 
     public override string ToString()
     {
-        return String.Format("Droppable Blueprint (Technology Name: {0}, Blueprint Name: {1})", this.Name, this.ConstructibleName);
+        return string.Format("Droppable Blueprint (Technology Name: {0}, Blueprint Name: {1})", this.Name, this.ConstructibleName);
     }
 
     public override void ReadXml(XmlReader reader)
@@ -108,7 +108,7 @@ public class DroppableBlueprint : DroppableReferenceTechnology
         // constructible name. An empty result is looked up again on each call.
         get
         {
-            if (String.IsNullOrEmpty(this.localizedBlueprintName))
+            if (string.IsNullOrEmpty(this.localizedBlueprintName))
             {
                 IDatabase<GuiElement> database = Databases.GetDatabase<GuiElement>(false);
                 GuiElement guiElement;
@@ -117,7 +117,7 @@ public class DroppableBlueprint : DroppableReferenceTechnology
                     this.localizedBlueprintName = guiElement.Title;
                     this.localizedBlueprintName = AgeLocalizer.Instance.LocalizeString(this.localizedBlueprintName);
                 }
-                if (String.IsNullOrEmpty(this.localizedBlueprintName))
+                if (string.IsNullOrEmpty(this.localizedBlueprintName))
                 {
                     this.localizedBlueprintName = this.ConstructibleName;
                 }
@@ -133,7 +133,7 @@ public class DroppableBlueprint : DroppableReferenceTechnology
         {
             // Uses the symbol of the item's ItemCategory descriptor. The formatted value is cached
             // in the base symbol field.
-            if (String.IsNullOrEmpty(base.symbol) && this.ItemDefinition != null)
+            if (string.IsNullOrEmpty(base.symbol) && this.ItemDefinition != null)
             {
                 SimulationDescriptor itemCategoryDescriptor = this.ItemDefinition.Descriptors.FirstOrDefault(match => match.Type == (StaticString)"ItemCategory");
                 if (itemCategoryDescriptor != null)
@@ -156,7 +156,7 @@ public class DroppableBlueprint : DroppableReferenceTechnology
         {
             // The lookup is cached, but a failed lookup leaves null, so it is retried on each
             // access.
-            if (this.itemDefinition == null && !String.IsNullOrEmpty(this.ConstructibleName))
+            if (this.itemDefinition == null && !string.IsNullOrEmpty(this.ConstructibleName))
             {
                 IDatabase<ItemDefinition> database = Databases.GetDatabase<ItemDefinition>(false);
                 Diagnostics.Assert(database != null);

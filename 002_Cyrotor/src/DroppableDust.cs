@@ -64,7 +64,7 @@ public class DroppableDust : Droppable, IDroppableWithRewardAllocation
 
     public override string ToString()
     {
-        return String.Format("Droppable Dust (Quantity: {0})", this.Quantity);
+        return string.Format("Droppable Dust (Quantity: {0})", this.Quantity);
     }
 
     public override void WriteXml(XmlWriter writer)
@@ -86,7 +86,7 @@ public class DroppableDust : Droppable, IDroppableWithRewardAllocation
         {
             // Formats the CityMoney symbol once and caches it. A failed format is retried on the
             // next access.
-            if (String.IsNullOrEmpty(this.symbol))
+            if (string.IsNullOrEmpty(this.symbol))
             {
                 IGuiService guiService = Services.GetService<IGuiService>();
                 if (!guiService.TryFormatSymbol((string)SimulationProperties.CityMoney, ref this.symbol, true))

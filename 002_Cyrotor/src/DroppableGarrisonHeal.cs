@@ -74,7 +74,7 @@ public class DroppableGarrisonHeal : Droppable, IDroppableWithRewardAllocation
 
     public override string ToString()
     {
-        return String.Format("Droppable Army Heal (HealthGain: {0})", this.HealthGain);
+        return string.Format("Droppable Army Heal (HealthGain: {0})", this.HealthGain);
     }
 
     public override void WriteXml(XmlWriter writer)
@@ -96,7 +96,7 @@ public class DroppableGarrisonHeal : Droppable, IDroppableWithRewardAllocation
         {
             // Formats the Health symbol once and caches it. A failed format is retried on the next
             // access.
-            if (String.IsNullOrEmpty(this.symbol))
+            if (string.IsNullOrEmpty(this.symbol))
             {
                 IGuiService guiService = Services.GetService<IGuiService>();
                 if (!guiService.TryFormatSymbol((string)SimulationProperties.Health, ref this.symbol, true))

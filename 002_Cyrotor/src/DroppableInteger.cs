@@ -44,7 +44,7 @@ public class DroppableInteger : Droppable
 
     public override string ToString()
     {
-        return String.Format("Droppable Integer (Quantity: {0})", this.Value);
+        return string.Format("Droppable Integer (Quantity: {0})", this.Value);
     }
 
     public override void WriteXml(XmlWriter writer)

@@ -1,6 +1,6 @@
 using System.Xml.Serialization;
 using Cyrotor.Unity.Xml;
-using DepartmentOfPlanificationAndDevelopment;
+using static DepartmentOfPlanificationAndDevelopment;
 
 public class EmpirePlanDefinition : ConstructibleElement
 {

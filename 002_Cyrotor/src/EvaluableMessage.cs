@@ -553,7 +553,7 @@ public class BuyEvaluation : Cyrotor.Xml.Serialization.IXmlSerializable
 
 	public override string ToString()
 	{
-		return String.Format("State: {0}, Cost: {1}, Buyout final score: {2}, Turn gain: {3}", State, DustCost.ToString("0.000"), BuyoutFinalScore.ToString("0.000"), TurnGain);
+		return string.Format("State: {0}, Cost: {1}, Buyout final score: {2}, Turn gain: {3}", State, DustCost.ToString("0.000"), BuyoutFinalScore.ToString("0.000"), TurnGain);
 	}
 
 	public virtual void WriteXml(Cyrotor.Xml.XmlWriter writer)

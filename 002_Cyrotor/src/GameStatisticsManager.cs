@@ -77,7 +77,7 @@ public class GameStatisticsManager : Manager, IGameStatisticsManagementService
 
         // Turn names are assumed to match the count of sub snapshots: with 5 snapshots this looks
         // up "Turn #4".
-        String turnName = String.Format("Turn #{0}", turnSnapshots.Length - 1);
+        string turnName = string.Format("Turn #{0}", turnSnapshots.Length - 1);
 
         Snapshot turnSnapshot;
         // Stays 0 when the turn, the empire or the score entry is absent, so a missing score reads

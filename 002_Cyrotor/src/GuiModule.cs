@@ -108,7 +108,7 @@ public class GuiModule : IComparable, IComparable<GuiModule>
 			if (this.Module != null)
 			{
 				string headStr = this.Module.Description;
-				if (headStr == String.Empty || headStr == null)
+				if (headStr == string.Empty || headStr == null)
 				{
 					headStr = AgeLocalizer.Instance.LocalizeString("%NoInfoAvailableTitle");
 				}
@@ -129,8 +129,8 @@ public class GuiModule : IComparable, IComparable<GuiModule>
 		{
 			if (this.Module != null)
 			{
-				string headStr = String.Join(", ", this.Module.Authors);
-				if (headStr == String.Empty || headStr == null)
+				string headStr = string.Join(", ", this.Module.Authors);
+				if (headStr == string.Empty || headStr == null)
 				{
 					headStr = AgeLocalizer.Instance.LocalizeString("%NoInfoAvailableTitle");
 				}
@@ -148,7 +148,7 @@ public class GuiModule : IComparable, IComparable<GuiModule>
 			if (this.Module != null)
 			{
 				string headStr = this.Module.Homepage;
-				if (headStr == String.Empty || headStr == null)
+				if (headStr == string.Empty || headStr == null)
 				{
 					return AgeLocalizer.Instance.LocalizeString("%NoInfoAvailableTitle");
 				}
@@ -166,7 +166,7 @@ public class GuiModule : IComparable, IComparable<GuiModule>
 			if (this.Module != null)
 			{
 				string headStr = this.Module.ReleaseNotes;
-				if (headStr == String.Empty || headStr == null)
+				if (headStr == string.Empty || headStr == null)
 				{
 					return AgeLocalizer.Instance.LocalizeString("%NoInfoAvailableTitle");
 				}
@@ -184,7 +184,7 @@ public class GuiModule : IComparable, IComparable<GuiModule>
 			if (this.Module != null)
 			{
 				string headStr = this.Module.Version.ToString();
-				if (headStr == String.Empty || headStr == null)
+				if (headStr == string.Empty || headStr == null)
 				{
 					return AgeLocalizer.Instance.LocalizeString("%NoInfoAvailableTitle");
 				}

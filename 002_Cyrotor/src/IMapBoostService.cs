@@ -13,7 +13,7 @@ public interface IMapBoostService : IService
 	/// <summary>
 	/// The three arrays are parallel: the same index describes one boost.
 	/// </summary>
-	void AddMapBoosts(GameEntityGUID[] GUIDs, String[] mapBoostDefinitionNames, WorldPosition[] positions);
+	void AddMapBoosts(GameEntityGUID[] GUIDs, string[] mapBoostDefinitionNames, WorldPosition[] positions);
 
 	void SpawnMapBoosts();
 

@@ -151,7 +151,7 @@ public class MecanimEvent
 
             foreach (EventConditionEntry condition in Conditions)
             {
-                if (String.IsNullOrEmpty(condition.ConditionParam))
+                if (string.IsNullOrEmpty(condition.ConditionParam))
                 {
                     continue;
                 }
@@ -244,7 +244,7 @@ public class MecanimEvent
     [Serializable]
     public class EventConditionEntry
     {
-        public String ConditionParam;
+        public string ConditionParam;
 
         public EventConditionParamTypes ConditionParamType;
 
@@ -272,7 +272,7 @@ public class MecanimEvent
 
     private EventContext context;
 
-    public String EventName;
+    public string EventName;
 
     public StaticString EventStaticName;
 
@@ -286,7 +286,7 @@ public class MecanimEvent
 
     public Single FloatParam;
 
-    public String StringParam;
+    public string StringParam;
 
     public Boolean BoolParam;
 

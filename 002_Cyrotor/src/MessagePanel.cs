@@ -365,7 +365,7 @@ public class MessagePanel : GuiModalPanel
         }
 
 		// don't use ternary conditional, inline if-statements are highly evil when unity is checking object existence
-		if (this.TextProperties.Label != null && this.TextProperties.Label != null && !String.IsNullOrEmpty(message))
+		if (this.TextProperties.Label != null && this.TextProperties.Label != null && !string.IsNullOrEmpty(message))
 		{
 			// Height reset lets ForceText size the label to the new message; an empty message
 			// leaves the old text in place.

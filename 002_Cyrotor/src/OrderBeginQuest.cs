@@ -54,7 +54,7 @@ public class OrderBeginQuest : Cyrotor.Unity.Game.Orders.Order
         writer.Write((ulong)this.QuestGUID);
         // The name is written as a length-prefixed string. Unpack turns it back into a
         // StaticString.
-        writer.Write((String)this.QuestDefinition);
+        writer.Write((string)this.QuestDefinition);
         writer.Write((ulong)this.QuestGiverGUID);
 
         // A null reward array is sent as a count of 0.

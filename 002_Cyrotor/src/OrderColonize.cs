@@ -74,10 +74,10 @@ public class OrderColonize : Order
         writer.Write((ulong)DistrictEntityGUID);
         writer.Write((ulong)MilitiaEntityGUID);
 
-        writer.Write(this.TerrainTypeName != null ? this.TerrainTypeName.ToString() : String.Empty);
-        writer.Write(this.AnomalyTypeName != null ? this.AnomalyTypeName.ToString() : String.Empty);
-        writer.Write(this.BiomeTypeName != null ? this.BiomeTypeName.ToString() : String.Empty);
-        writer.Write(this.RiverTypeName != null ? this.RiverTypeName.ToString() : String.Empty);
+        writer.Write(this.TerrainTypeName != null ? this.TerrainTypeName.ToString() : string.Empty);
+        writer.Write(this.AnomalyTypeName != null ? this.AnomalyTypeName.ToString() : string.Empty);
+        writer.Write(this.BiomeTypeName != null ? this.BiomeTypeName.ToString() : string.Empty);
+        writer.Write(this.RiverTypeName != null ? this.RiverTypeName.ToString() : string.Empty);
 
         writer.Write((ulong)SettlerGUID);
 
@@ -93,10 +93,10 @@ public class OrderColonize : Order
                 writer.Write((short)DistrictDescriptors[i].DistrictType);
                 writer.Write(DistrictDescriptors[i].WorldPosition.Row);
                 writer.Write(DistrictDescriptors[i].WorldPosition.Column);
-                writer.Write(DistrictDescriptors[i].TerrainTypeName != null ? DistrictDescriptors[i].TerrainTypeName.ToString() : String.Empty);
-                writer.Write(DistrictDescriptors[i].AnomalyTypeName != null ? DistrictDescriptors[i].AnomalyTypeName.ToString() : String.Empty);
-                writer.Write(DistrictDescriptors[i].BiomeTypeName != null ? DistrictDescriptors[i].BiomeTypeName.ToString() : String.Empty);
-                writer.Write(DistrictDescriptors[i].RiverTypeName != null ? DistrictDescriptors[i].RiverTypeName.ToString() : String.Empty);
+                writer.Write(DistrictDescriptors[i].TerrainTypeName != null ? DistrictDescriptors[i].TerrainTypeName.ToString() : string.Empty);
+                writer.Write(DistrictDescriptors[i].AnomalyTypeName != null ? DistrictDescriptors[i].AnomalyTypeName.ToString() : string.Empty);
+                writer.Write(DistrictDescriptors[i].BiomeTypeName != null ? DistrictDescriptors[i].BiomeTypeName.ToString() : string.Empty);
+                writer.Write(DistrictDescriptors[i].RiverTypeName != null ? DistrictDescriptors[i].RiverTypeName.ToString() : string.Empty);
             }
         }
 
@@ -158,6 +158,6 @@ public class OrderColonize : Order
 
     public override string ToString()
     {
-        return base.ToString() + String.Format(", empire: {0}, settler guid: {1:X8}, city guid: {2:X8}", EmpireIndex, SettlerGUID, CityGUID);
+        return base.ToString() + string.Format(", empire: {0}, settler guid: {1:X8}, city guid: {2:X8}", EmpireIndex, SettlerGUID, CityGUID);
     }
 }

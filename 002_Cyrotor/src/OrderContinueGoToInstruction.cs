@@ -60,8 +60,8 @@ public class OrderContinueGoToInstruction : Order
     public override string ToString()
     {
         if (this.WorldPath == null)
-            return base.ToString() + String.Format(", empire: {0}, guid: {1:X8}, destination: {2}", EmpireIndex, this.GameEntityGUID, "Null worldPath");
-        return base.ToString() + String.Format(", empire: {0}, guid: {1:X8}, destination: {2}", EmpireIndex, this.GameEntityGUID, this.WorldPath.Destination);
+            return base.ToString() + string.Format(", empire: {0}, guid: {1:X8}, destination: {2}", EmpireIndex, this.GameEntityGUID, "Null worldPath");
+        return base.ToString() + string.Format(", empire: {0}, guid: {1:X8}, destination: {2}", EmpireIndex, this.GameEntityGUID, this.WorldPath.Destination);
     }
 
     public override void Unpack(BinaryReader reader)

@@ -201,18 +201,18 @@ public class OrderSpawnArmies : Order
         {
             // Only name and model are sent per descriptor. Any other descriptor field, such as its
             // entity id, is not carried by this order.
-            writer.Write((String)this.UnitDescriptors[i].UnitDesignName);
+            writer.Write((string)this.UnitDescriptors[i].UnitDesignName);
             writer.Write(this.UnitDescriptors[i].UnitDesignModel);
         }
         writer.Write((short)this.ArmyTags.Length);
         for (int i = 0; i < this.ArmyTags.Length; i++)
         {
-            writer.Write((String)this.ArmyTags[i]);
+            writer.Write((string)this.ArmyTags[i]);
         }
         writer.Write((short)this.UnitsTags.Length);
         for (int i = 0; i < this.UnitsTags.Length; i++)
         {
-            writer.Write((String)this.UnitsTags[i]);
+            writer.Write((string)this.UnitsTags[i]);
         }
         // MaxArmiesPerFrame and UnitsLevel are truncated to 16 bits on the wire. For example 70000
         // is written as 4464.

@@ -178,7 +178,7 @@ public class OrderSpawnArmy : Order
         for (int i = 0; i < this.UnitDescriptors.Length; i++)
         {
             writer.Write((UInt64)this.UnitDescriptors[i].GameEntityGUID);
-            writer.Write((String)this.UnitDescriptors[i].UnitDesignName);
+            writer.Write((string)this.UnitDescriptors[i].UnitDesignName);
             writer.Write(this.UnitDescriptors[i].UnitDesignModel);
         }
         // Level and XP are written at full 32-bit width, unlike the 16-bit values in
@@ -192,12 +192,12 @@ public class OrderSpawnArmy : Order
         writer.Write((Int16)this.ArmyTags.Length);
         for (int i = 0; i < this.ArmyTags.Length; i++)
         {
-            writer.Write((String)this.ArmyTags[i]);
+            writer.Write((string)this.ArmyTags[i]);
         }
         writer.Write((Int16)this.UnitsTags.Length);
         for (int i = 0; i < this.UnitsTags.Length; i++)
         {
-            writer.Write((String)this.UnitsTags[i]);
+            writer.Write((string)this.UnitsTags[i]);
         }
 
         writer.Write(this.ValidatedWorldPosition.Row);
@@ -208,7 +208,7 @@ public class OrderSpawnArmy : Order
     {
         // Format X8 applies only if GameEntityGUID supports hex formatting. Otherwise
         // String.Format falls back to its plain text or throws.
-        return base.ToString() + String.Format(", empire: {0}, guid: {1:X8}, level: {2}", this.EmpireIndex, this.GameEntityGUID, this.Level);
+        return base.ToString() + string.Format(", empire: {0}, guid: {1:X8}, level: {2}", this.EmpireIndex, this.GameEntityGUID, this.Level);
     }
 
     public override void Unpack(BinaryReader reader)

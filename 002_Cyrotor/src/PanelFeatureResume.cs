@@ -36,7 +36,7 @@ public class PanelFeatureResume : GuiPanelFeature
         {
             var value = featureDescription.GetAttribute("Value");
             Boolean result = false;
-            if (!String.IsNullOrEmpty(value) && Boolean.TryParse(value, out result))
+            if (!string.IsNullOrEmpty(value) && Boolean.TryParse(value, out result))
             {
                 DisplayModifiers = result;
             }

@@ -40,7 +40,7 @@ public class PlayerController : Cyrotor.Unity.Game.PlayerController
     /// </summary>
     public void PostOrder(Cyrotor.Unity.Game.Orders.Order order)
     {
-        if (!String.IsNullOrEmpty(base.PlayerID))
+        if (!string.IsNullOrEmpty(base.PlayerID))
         {
             Message message = new GameClientPostOrderMessage(order);
             this.GameInterface.SendMessageToServer(ref message);
@@ -54,7 +54,7 @@ public class PlayerController : Cyrotor.Unity.Game.PlayerController
     public void PostOrder(Cyrotor.Unity.Game.Orders.Order order, out Ticket ticket, EventHandler<TicketRaisedEventArgs> eventHandler = null)
     {
         ticket = null;
-        if (!String.IsNullOrEmpty(base.PlayerID))
+        if (!string.IsNullOrEmpty(base.PlayerID))
         {
             Message message = new GameClientPostOrderMessage(order);
             this.GameInterface.Trace(order, out ticket, eventHandler);

@@ -23,7 +23,7 @@ using UnityEngine;
             // An equal population falls into the decreased message. The shown count is the new
             // value rounded to the nearest whole number.
             if (newPopulation > oldPopulation)
-                this.EvolutionLabel.Text = String.Format(AgeLocalizer.Instance.LocalizeString("%NotificationPopulationIncreased"), new object[]
+                this.EvolutionLabel.Text = string.Format(AgeLocalizer.Instance.LocalizeString("%NotificationPopulationIncreased"), new object[]
                 {
                     city.LocalizedName, Mathf.RoundToInt(newPopulation) 
                 });

@@ -71,7 +71,7 @@ public class QuestBehaviourTreeNode_Action_TriggerQuest : QuestBehaviourTreeNode
 	protected override bool Initialize(QuestBehaviour questBehaviour)
 	{
 		// A missing name fails the node at Initialize instead of on every Execute.
-		if (String.IsNullOrEmpty(QuestDefinitionName))
+		if (string.IsNullOrEmpty(QuestDefinitionName))
 		{
 			Diagnostics.LogError("Action_TriggerQuest: QuestDefinitionName cannot be empty");
 			return false;

@@ -23,7 +23,7 @@ public class TerraformDevice : SimulationObjectWrapper, ILineOfSightEntity, IGam
     private GameEntityGUID dismantlingArmyGUID;
 
     public TerraformDevice(int empireIndex, GameEntityGUID guid, WorldPosition position, TerraformDeviceDefinition definition)
-        : base(new StaticString(String.Concat("TerraformDevice#", guid)))
+        : base(new StaticString(string.Concat("TerraformDevice#", guid)))
     {
         this.empire = null;
         this.GUID = guid;

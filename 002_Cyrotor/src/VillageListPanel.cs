@@ -186,7 +186,7 @@ public class VillageListPanel : GuiPanel
 
         // Colors are added only for types that have a gui element, so FidsColors can end up
         // shorter than FidsTypes and the two lists then stop matching index for index.
-        VillageLine.FidsTypes = new List<String>();
+        VillageLine.FidsTypes = new List<string>();
         VillageLine.FidsTypes.Add(SimulationProperties.DistrictFood);
         VillageLine.FidsTypes.Add(SimulationProperties.DistrictIndustry);
         VillageLine.FidsTypes.Add(SimulationProperties.DistrictScience);

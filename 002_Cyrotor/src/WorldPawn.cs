@@ -274,7 +274,7 @@ public class WorldPawn : AlterableBehavior
 
     public void OnArmyAction(ArmyAction armyAction)
     {
-        if (!String.IsNullOrEmpty(armyAction.AnimationParameterName) && !String.IsNullOrEmpty(armyAction.AnimationParameterType))
+        if (!string.IsNullOrEmpty(armyAction.AnimationParameterName) && !string.IsNullOrEmpty(armyAction.AnimationParameterType))
         {
             switch (armyAction.AnimationParameterType)
             {

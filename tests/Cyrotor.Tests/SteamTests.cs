@@ -60,5 +60,17 @@ namespace Cyrotor.Tests
 			Assert.False(achievements.SteamStatsAndAchievementsReceived);
 			Assert.Equal(-1L, achievements.GetNetworkGlobalStatisticInteger("Test"));
 		}
+
+		[Fact]
+		public void DownloadableContentIsNotOwnedWithoutSteam()
+		{
+			Assert.False(DownloadableContent.FounderPack.IsSubscribed);
+			Assert.False(DownloadableContent.DungeonOfTheEndlessFounderPack.IsInstalled);
+			Assert.False(new DownloadableContent18().IsSubscribed);
+
+			// The free event pack needs no purchase.
+			DownloadableContent8 eventPack = new DownloadableContent8();
+			Assert.True(eventPack.IsSubscribed && eventPack.IsInstalled);
+		}
 	}
 }

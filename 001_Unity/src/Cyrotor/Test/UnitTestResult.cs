@@ -39,8 +39,17 @@ namespace Cyrotor.Test
 
 		public void Success()
 		{
+			this.Success(null);
+		}
+
+		/// <summary>
+		/// Reports a pass with a message (for instance the value that was checked).
+		/// </summary>
+		public void Success(string message)
+		{
 			this.State = UnitTestState.Passed;
 			this.Duration = DateTime.UtcNow - this.StartTime;
+			this.TestMessage = message;
 		}
 
 		public void Fail()

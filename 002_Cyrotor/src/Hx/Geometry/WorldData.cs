@@ -218,5 +218,34 @@ namespace Hx.Geometry
 
 			public int TerrainTypeId;
 		}
+
+		/// <summary>
+		/// A water (or lava) effect placed by the world geometry on the tile (Row, Column): a
+		/// waterfall's top or bottom, or a river's end in a water tile, at Position, facing Direction,
+		/// Size.X wide. WaterPOIType is one of the WaterPOI* values below; 5 to 8 are lava effects.
+		/// </summary>
+		[Serializable]
+		public class WaterPOIData
+		{
+			public const int WaterPOIWaterFallTop = 1;
+
+			public const int WaterPOIWaterFallBottom = 2;
+
+			public const int WaterPOIWaterFallBottomInWaterTile = 3;
+
+			public const int WaterPOIWaterRiverEndInWaterTile = 4;
+
+			public int Row;
+
+			public int Column;
+
+			public Vector3 Position;
+
+			public Vector3 Direction;
+
+			public Vector3 Size;
+
+			public byte WaterPOIType;
+		}
 	}
 }

@@ -19,25 +19,53 @@ namespace Cyrotor.Utilities.Maps
 		}
 
 		/// <summary>
-		/// A map of the given size, holding data if given (Width * Height values, row by row) or
-		/// default values.
+		/// A map of the given size, holding data if given or default values. The data is either
+		/// Width * Height values, row by row (T[]), or a grid of Height rows of Width columns (T[,],
+		/// indexed [row, column]), which is copied.
 		/// </summary>
-		public GridMap(StaticString id, int width, int height, T[] data)
+		public GridMap(StaticString id, int width, int height, Array data)
 		{
 			if (width < 0 || height < 0)
 			{
 				throw new ArgumentOutOfRangeException((width < 0) ? "width" : "height");
 			}
 
-			if (data != null && data.Length != width * height)
-			{
-				throw new ArgumentException("The data must hold width * height values.", "data");
-			}
-
 			this.ID = id;
 			this.Width = width;
 			this.Height = height;
-			this.Data = data ?? new T[width * height];
+			if (data == null)
+			{
+				this.Data = new T[width * height];
+			}
+			else if (data is T[] values)
+			{
+				if (values.Length != width * height)
+				{
+					throw new ArgumentException("The data must hold width * height values.", "data");
+				}
+
+				this.Data = values;
+			}
+			else if (data is T[,] grid)
+			{
+				if (grid.GetLength(0) != height || grid.GetLength(1) != width)
+				{
+					throw new ArgumentException("The grid must hold height rows of width columns.", "data");
+				}
+
+				this.Data = new T[width * height];
+				for (int row = 0; row < height; row++)
+				{
+					for (int column = 0; column < width; column++)
+					{
+						this.Data[row * width + column] = grid[row, column];
+					}
+				}
+			}
+			else
+			{
+				throw new ArgumentException("The data must be a T[] or a T[,].", "data");
+			}
 		}
 
 		public StaticString ID { get; set; }

@@ -189,7 +189,7 @@ namespace Cyrotor.Unity.Gui.SimulationEffect
 			{
 				stringBuilder.Append(' ');
 
-				if (String.IsNullOrEmpty(localizedOn))
+				if (string.IsNullOrEmpty(localizedOn))
 					localizedOn = AgeLocalizer.Instance.LocalizeString("%On");
 
 				stringBuilder.Append(localizedOn);      // (on)
