@@ -1,4 +1,5 @@
 using System;
+using Cyrotor;
 using Cyrotor.Unity.AI.BehaviourTree;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;

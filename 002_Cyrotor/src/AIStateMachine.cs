@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;

@@ -134,7 +134,13 @@ public class BattleAnalysisRuleDefinition : IDatatableElement
         Terrain,
         AvoidEnemy,
         AvoidAllied,
-        Absolute
+        Absolute,
+
+        /// <summary>
+        /// As a propagation cost: the first Terrain or Absolute entry among the propagation modes
+        /// decides the cost.
+        /// </summary>
+        dynamicsat
     }
 
     public enum PropagationOperationEnum

@@ -58,6 +58,18 @@ public class BattleEncounter
 	public PlayerController PlayerController { get; set; }
 
 	/// <summary>
+	/// Whether a contender retreats (it chose to when getting ready for deployment): the battle is
+	/// then not fought.
+	/// </summary>
+	public bool Retreat
+	{
+		get
+		{
+			return this.BattleContenders.Exists((BattleContender contender) => contender.IsRetreating);
+		}
+	}
+
+	/// <summary>
 	/// The name of the targeting strategy flagged as the default one; empty when there is none.
 	/// </summary>
 	public static StaticString GetDefaultStrategy()

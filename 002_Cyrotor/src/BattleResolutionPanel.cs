@@ -126,7 +126,7 @@ public class BattleResolutionPanel : GuiPanel
 
     public override void RefreshContent()
     {
-        if (Encounter == null || Encounter.EncounterState == EncounterState.Undefined)
+        if (Encounter == null || Encounter.EncounterState == EncounterState.Invalid)
         {
             return;
         }
@@ -239,7 +239,7 @@ public class BattleResolutionPanel : GuiPanel
     private void RefreshCaption()
     {
         Caption.Visible = false;
-        if (Encounter == null || Encounter.EncounterState == EncounterState.Undefined)
+        if (Encounter == null || Encounter.EncounterState == EncounterState.Invalid)
         {
             return;
         }

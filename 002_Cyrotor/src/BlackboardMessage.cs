@@ -29,6 +29,17 @@ public class BlackboardMessage : Cyrotor.Unity.AI.BlackboardMessage<BlackboardLa
         }
     }
 
+    /// <summary>
+    /// Drops what the message holds once it leaves the blackboard; subclasses clear their own
+    /// references and then call the base. True when the message is released.
+    /// </summary>
+    public virtual bool Release()
+    {
+        this.State = BlackboardMessage.StateValue.Message_None;
+        this.sender = string.Empty;
+        return true;
+    }
+
     public override void ReadXml(Cyrotor.Xml.XmlReader reader)
     {
         this.State = (BlackboardMessage.StateValue)reader.GetAttribute<int>(nameof(State));

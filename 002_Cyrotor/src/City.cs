@@ -14,9 +14,14 @@ using Cyrotor.Xml.Serialization;
 /// extensions...), its improvements, its militia and camp, its trade routes and roads, and its
 /// siege state. Its population and production are properties of its simulation object.
 /// </summary>
-public class City : Garrison, IGarrison, IGarrisonWithPosition, IGameEntity, IGameEntityWithWorldPosition, IWorldPositionable, IXmlSerializable
+public class City : Garrison, IGarrison, IGarrisonWithPosition, IGameEntity, IGameEntityWithWorldPosition, IWorldPositionable, IPropertyEffectFeatureProvider, IXmlSerializable
 {
 	public static readonly StaticString ReadOnlyCategory = new StaticString("City");
+
+	/// <summary>
+	/// The descriptor (and tag) of a city to be razed or migrated at the next turn.
+	/// </summary>
+	public static readonly StaticString TagCityStatusRazed = new StaticString("CityStatusRazed");
 
 	private readonly List<District> districts = new List<District>();
 
@@ -310,6 +315,11 @@ public class City : Garrison, IGarrison, IGarrisonWithPosition, IGameEntity, IGa
 		{
 			this.CityCadastralChange(this, EventArgs.Empty);
 		}
+	}
+
+	SimulationObject IPropertyEffectFeatureProvider.GetSimulationObject()
+	{
+		return base.SimulationObject;
 	}
 
 	/// <summary>

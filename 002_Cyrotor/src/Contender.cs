@@ -298,7 +298,7 @@ public class Contender : IDisposable, IVisibilityArea
             switch (this.encounter.EncounterState)
             {
                 case EncounterState.BattleHasEnded:
-                case EncounterState.None:
+                case EncounterState.Invalid:
                     yield break;
                 default:
                     break;

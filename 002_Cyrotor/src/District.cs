@@ -71,7 +71,15 @@ public class District : SimulationObjectWrapper, IGameEntity, IWorldPositionable
 	/// </summary>
 	public static bool IsACityTile(District district)
 	{
-		return district != null && district.Type != DistrictType.Exploitation;
+		return district != null && District.IsACityTile(district.Type);
+	}
+
+	/// <summary>
+	/// Every district type but the exploitations covers a tile of the city itself.
+	/// </summary>
+	public static bool IsACityTile(DistrictType districtType)
+	{
+		return districtType != DistrictType.Exploitation;
 	}
 
 	/// <summary>

@@ -12,7 +12,7 @@ using UnityEngine;
 /// faction, color and player controllers. The departments are the agencies each kind of empire
 /// creates in CreateAgencies.
 /// </summary>
-public class Empire : Cyrotor.Unity.Game.Empire, IXmlSerializable
+public class Empire : Cyrotor.Unity.Game.Empire, IDescriptorEffectProvider, IPropertyEffectFeatureProvider, IXmlSerializable
 {
 	/// <summary>
 	/// Set on an empire's simulation object once it is eliminated.
@@ -37,6 +37,17 @@ public class Empire : Cyrotor.Unity.Game.Empire, IXmlSerializable
 	}
 
 	public Faction Faction { get; protected set; }
+
+	/// <summary>
+	/// The class descriptor of every empire, left out of the effects it shows.
+	/// </summary>
+	public StaticString DefaultClass
+	{
+		get
+		{
+			return new StaticString("ClassEmpire");
+		}
+	}
 
 	/// <summary>
 	/// Index of the empire's color in the empire color palette.
@@ -91,6 +102,46 @@ public class Empire : Cyrotor.Unity.Game.Empire, IXmlSerializable
 			this.Color = palette.Colors[this.ColorIndex];
 			break;
 		}
+	}
+
+	/// <summary>
+	/// Runs the state's update on each department that takes part in that game state
+	/// (IGameStateUpdatable of the state's type).
+	/// </summary>
+	public void Update<T>(GameInterface gameInterface, T state) where T : GameState
+	{
+		foreach (Cyrotor.Unity.Game.Agency agency in base.Agencies)
+		{
+			IGameStateUpdatable<T> updatable = agency as IGameStateUpdatable<T>;
+			if (updatable != null)
+			{
+				updatable.Update(gameInterface);
+			}
+		}
+	}
+
+	/// <summary>
+	/// The descriptors the empire holds, but its class.
+	/// </summary>
+	IEnumerable<SimulationDescriptor> IDescriptorEffectProvider.GetDescriptors()
+	{
+		if (base.SimulationObject == null)
+		{
+			yield break;
+		}
+		for (int index = 0; index < base.SimulationObject.DescriptorHolders.Count; index++)
+		{
+			SimulationDescriptor descriptor = base.SimulationObject.DescriptorHolders[index].Descriptor;
+			if (!descriptor.Name.Equals(this.DefaultClass))
+			{
+				yield return descriptor;
+			}
+		}
+	}
+
+	SimulationObject IPropertyEffectFeatureProvider.GetSimulationObject()
+	{
+		return base.SimulationObject;
 	}
 
 	public override void ReadXml(XmlReader reader)

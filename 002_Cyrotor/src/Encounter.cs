@@ -442,5 +442,16 @@ public class Encounter : IGameEntity, IDisposable
 		public double StartTime { get; set; }
 
 		public double EndTime { get; set; }
+
+		/// <summary>
+		/// The length of the phase, in seconds of the game's clock.
+		/// </summary>
+		public double Duration
+		{
+			get
+			{
+				return this.EndTime - this.StartTime;
+			}
+		}
 	}
 }

@@ -68,9 +68,19 @@ public class EncounterVillageGarrison : SimulationObjectWrapper, IGarrison, IGam
 		this.standardUnits.AddRange(this.village.StandardUnits);
 	}
 
+	public void AddUnit(Unit unit)
+	{
+		this.village.AddUnit(unit);
+	}
+
 	public void CleanAfterEncounter(Encounter encounter)
 	{
 		this.village.CleanAfterEncounter(encounter);
+	}
+
+	public void ClearUnits()
+	{
+		this.village.ClearUnits();
 	}
 
 	public bool ContainsUnit(Unit unit)
@@ -115,6 +125,21 @@ public class EncounterVillageGarrison : SimulationObjectWrapper, IGarrison, IGam
 	public void LeaveEncounterAsSpectator(Encounter encounter)
 	{
 		((IGarrison)this.village).LeaveEncounterAsSpectator(encounter);
+	}
+
+	public bool RemoveUnit(Unit unit)
+	{
+		return this.village.RemoveUnit(unit);
+	}
+
+	public bool RemoveUnit(GameEntityGUID guid)
+	{
+		return this.village.RemoveUnit(guid);
+	}
+
+	public void SetHero(Unit hero)
+	{
+		this.village.SetHero(hero);
 	}
 
 	public void UpdateLifeAfterEncounter(Encounter encounter)

@@ -19,9 +19,9 @@ using Coroutine = Cyrotor.Coroutine;
 /// </summary>
 public class GameClient : GameInterface, IGameClient
 {
-	private readonly Queue<Order> pendingOrders = new Queue<Order>();
+	private readonly Queue<Cyrotor.Unity.Game.Orders.Order> pendingOrders = new Queue<Cyrotor.Unity.Game.Orders.Order>();
 
-	private Order processingOrder;
+	private Cyrotor.Unity.Game.Orders.Order processingOrder;
 
 	private Coroutine processingCoroutine;
 
@@ -161,7 +161,7 @@ public class GameClient : GameInterface, IGameClient
 
 		case GameServerMessageID.PostOrder:
 		{
-			Order order = ((GameServerPostOrderMessage)gameMessage).Order;
+			Cyrotor.Unity.Game.Orders.Order order = ((GameServerPostOrderMessage)gameMessage).Order;
 			if (order != null)
 			{
 				this.pendingOrders.Enqueue(order);
@@ -195,10 +195,10 @@ public class GameClient : GameInterface, IGameClient
 
 		case GameServerMessageID.Ping:
 		{
-			IPingService pingService = (this.Game != null) ? this.Game.GetService<IPingService>() : null;
-			if (pingService != null)
+			IPingServiceManager pingServiceManager = (this.Game != null) ? this.Game.GetService<IPingServiceManager>() : null;
+			if (pingServiceManager != null)
 			{
-				pingService.ProcessPingResponse((GameServerPingMessage)gameMessage);
+				pingServiceManager.ProcessPingResponse((GameServerPingMessage)gameMessage);
 			}
 
 			break;
@@ -266,7 +266,7 @@ public class GameClient : GameInterface, IGameClient
 				}
 			}
 
-			Order order = this.processingOrder;
+			Cyrotor.Unity.Game.Orders.Order order = this.processingOrder;
 			this.processingOrder = null;
 			this.processingCoroutine = null;
 			this.lastProcessedOrderSerial++;

@@ -21,7 +21,7 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 {
 	private readonly Dictionary<GameEntityGUID, BattleEncounter> battleEncounters = new Dictionary<GameEntityGUID, BattleEncounter>();
 
-	private readonly Queue<KeyValuePair<Order, SteamID>> pendingOrders = new Queue<KeyValuePair<Order, SteamID>>();
+	private readonly Queue<KeyValuePair<Cyrotor.Unity.Game.Orders.Order, SteamID>> pendingOrders = new Queue<KeyValuePair<Cyrotor.Unity.Game.Orders.Order, SteamID>>();
 
 	public GameServer(Session session) : base(session)
 	{
@@ -83,7 +83,7 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 	/// Finds the processor of an order: first one declared by the game interface's own type, then
 	/// one declared by a department of the order's empire.
 	/// </summary>
-	public static OrderProcessorInfo FindOrderProcessorInfo(object gameInterface, Game game, Order order)
+	public static OrderProcessorInfo FindOrderProcessorInfo(object gameInterface, Game game, Cyrotor.Unity.Game.Orders.Order order)
 	{
 		if (order == null)
 		{
@@ -96,9 +96,10 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 			return info;
 		}
 
-		if (game != null && game.Empires != null && order.EmpireIndex >= 0 && order.EmpireIndex < game.Empires.Length && game.Empires[order.EmpireIndex] != null)
+		int empireIndex = GameServer.GetEmpireIndex(order);
+		if (game != null && game.Empires != null && empireIndex >= 0 && empireIndex < game.Empires.Length && game.Empires[empireIndex] != null)
 		{
-			foreach (Agency agency in game.Empires[order.EmpireIndex].Agencies)
+			foreach (Agency agency in game.Empires[empireIndex].Agencies)
 			{
 				info = GameServer.FindOrderProcessorInfo(agency, order.GetType());
 				if (info != null)
@@ -337,7 +338,7 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 			GameClientPostOrderMessage gameClientPostOrderMessage = (GameClientPostOrderMessage)gameMessage;
 			if (gameClientPostOrderMessage.Order != null)
 			{
-				this.pendingOrders.Enqueue(new KeyValuePair<Order, SteamID>(gameClientPostOrderMessage.Order, steamIDRemote));
+				this.pendingOrders.Enqueue(new KeyValuePair<Cyrotor.Unity.Game.Orders.Order, SteamID>(gameClientPostOrderMessage.Order, steamIDRemote));
 			}
 			else
 			{
@@ -417,8 +418,8 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 	{
 		while (this.pendingOrders.Count > 0)
 		{
-			KeyValuePair<Order, SteamID> pendingOrder = this.pendingOrders.Dequeue();
-			Order order = pendingOrder.Key;
+			KeyValuePair<Cyrotor.Unity.Game.Orders.Order, SteamID> pendingOrder = this.pendingOrders.Dequeue();
+			Cyrotor.Unity.Game.Orders.Order order = pendingOrder.Key;
 			PostOrderResponse postOrderResponse = PostOrderResponse.Processed;
 			OrderProcessorInfo orderProcessorInfo = GameServer.FindOrderProcessorInfo(this, this.Game, order);
 			try
@@ -451,6 +452,28 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 
 			this.OnTicketRaised(order.TicketNumber, postOrderResponse, order);
 		}
+	}
+
+	/// <summary>
+	/// The empire that sends an order: the game's orders carry it in their base, the orders that
+	/// derive from the framework's type directly declare their own EmpireIndex; -1 for an order of
+	/// no empire.
+	/// </summary>
+	private static int GetEmpireIndex(Cyrotor.Unity.Game.Orders.Order order)
+	{
+		Order gameOrder = order as Order;
+		if (gameOrder != null)
+		{
+			return gameOrder.EmpireIndex;
+		}
+
+		PropertyInfo property = order.GetType().GetProperty("EmpireIndex", BindingFlags.Instance | BindingFlags.Public);
+		if (property != null && property.PropertyType == typeof(int))
+		{
+			return (int)property.GetValue(order, null);
+		}
+
+		return -1;
 	}
 
 	private static OrderProcessorInfo FindOrderProcessorInfo(object target, Type orderType)

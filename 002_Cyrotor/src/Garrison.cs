@@ -154,6 +154,17 @@ public abstract class Garrison : SimulationObjectWrapper, IGarrison, IGameEntity
 	}
 
 	/// <summary>
+	/// A copy of the standard units, in their order.
+	/// </summary>
+	public Unit[] StandardUnitsAsArray
+	{
+		get
+		{
+			return this.standardUnits.ToArray();
+		}
+	}
+
+	/// <summary>
 	/// The hero first (if any), then the standard units.
 	/// </summary>
 	public IEnumerable<Unit> Units

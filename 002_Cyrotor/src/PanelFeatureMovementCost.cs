@@ -1,3 +1,4 @@
+using Cyrotor;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.View;
 using Cyrotor.Unity.Framework;

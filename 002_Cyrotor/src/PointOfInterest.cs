@@ -12,7 +12,7 @@ using Cyrotor.Xml.Serialization;
 /// "Type" property. It may hold an improvement (an extractor, a facility), belong to an empire, be
 /// pillaged by an army and be used by quest steps.
 /// </summary>
-public class PointOfInterest : SimulationObjectWrapper, IGameEntity, IGameEntityWithWorldPosition, IWorldPositionable, ILineOfSightEntity, IXmlSerializable
+public class PointOfInterest : SimulationObjectWrapper, IGameEntity, IGameEntityWithWorldPosition, IWorldPositionable, ILineOfSightEntity, IPropertyEffectFeatureProvider, IXmlSerializable
 {
 	public static readonly StaticString ReadOnlyCategory = new StaticString("PointOfInterest");
 
@@ -224,6 +224,11 @@ public class PointOfInterest : SimulationObjectWrapper, IGameEntity, IGameEntity
 		this.PointOfInterestImprovement = null;
 		this.LineOfSightDirty = true;
 		this.Refresh(false);
+	}
+
+	SimulationObject IPropertyEffectFeatureProvider.GetSimulationObject()
+	{
+		return base.SimulationObject;
 	}
 
 	public override void ReadXml(XmlReader reader)

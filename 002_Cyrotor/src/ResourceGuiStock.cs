@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using Cyrotor;
 
 /// <summary>
 /// One resource slot on the trade screen: shows the empire's stock of a single resource and, when a

@@ -1,4 +1,5 @@
 using System;
+using Cyrotor;
 using Cyrotor.Unity.Gui;
 using UnityEngine;
 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Cyrotor;
 
 /// <summary>
 /// One line for a spy hero revealed by another empire, with the hero's name and the city colored by

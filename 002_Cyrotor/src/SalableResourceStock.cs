@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Cyrotor;
 
 /// <summary>
 /// A resource stock the player can tick for sale; empty stocks stay in place but are hidden and

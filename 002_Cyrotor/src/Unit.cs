@@ -4,6 +4,7 @@ using System.Linq;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
+using Cyrotor.Unity.Xml;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 
@@ -12,9 +13,14 @@ using Cyrotor.Xml.Serialization;
 /// camp...), gains experience and levels, unlocks skills (heroes), carries abilities (its design's,
 /// its skills' and those added at run time, counted by reference) and may be embarked on water.
 /// </summary>
-public class Unit : SimulationObjectWrapper, IGameEntity, IUnitAbilityController, IXmlSerializable
+public class Unit : SimulationObjectWrapper, IGameEntity, IUnitAbilityController, IPathfindingContextProvider, IXmlSerializable
 {
 	public static readonly StaticString ReadOnlyCategory = new StaticString("Unit");
+
+	/// <summary>
+	/// The resource that a unit's actions cost (the treasury's action points).
+	/// </summary>
+	public static readonly StaticString ResourceNameActionPoint = DepartmentOfTheTreasury.Resources.ActionPoint;
 
 	/// <summary>
 	/// Carried by an embarked unit (a land unit moving on water).
@@ -359,7 +365,7 @@ public class Unit : SimulationObjectWrapper, IGameEntity, IUnitAbilityController
 	/// <summary>
 	/// A new unit starts with the experience its design rewards at creation.
 	/// </summary>
-	public void UpdateExperienceReward(Empire empire)
+	public void UpdateExperienceReward(Cyrotor.Unity.Game.Empire empire)
 	{
 		if (this.unitDesign == null)
 		{

@@ -27,6 +27,12 @@ public class World
 		this.TerrainTypeValuesByName = new Dictionary<StaticString, byte>();
 	}
 
+	/// <summary>
+	/// The seed the world of the game in progress was generated with (0 when it is not known): the
+	/// seasons draw their durations from it, so that every client draws the same.
+	/// </summary>
+	public static int Seed { get; set; }
+
 	public WorldAtlas Atlas { get; private set; }
 
 	public Continent[] Continents { get; set; }

@@ -652,7 +652,7 @@ public class WorldBattleUnit : BaseWorldUnit<WorldBattlePawn>, IWorldBattleEvent
 
 	public void ApplySimulationDescriptorChangeInstruction(SimulationDescriptorChangeInstruction instruction)
 	{
-		if (instruction.InstructionAction == DescriptorChangeAction.Add)
+		if (instruction.InstructionAction == SimulationDescriptorChangeInstruction.Action.Add)
 		{
 			this.EncounterUnit.AddDescriptor(instruction.DescriptorReference.Name, instruction.SilentInstruction);
 			IEventService service = Services.GetService<IEventService>();

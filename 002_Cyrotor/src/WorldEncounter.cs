@@ -472,6 +472,39 @@ public partial class WorldEncounter : WorldEntity
 		}
 	}
 
+	/// <summary>
+	/// Coroutine. Builds the world contender of a contender entering the encounter: one world battle
+	/// unit for each of its encounter units, made from the prefab, standing on the contender's tile
+	/// and facing its orientation.
+	/// </summary>
+	private IEnumerator ContenderAdded(Encounter encounter, Contender contender)
+	{
+		if (encounter != this.Encounter || this.WorldContenders == null)
+		{
+			yield break;
+		}
+		List<WorldBattleUnit> worldBattleUnits = new List<WorldBattleUnit>();
+		this.WorldContenders.Add(new WorldContender(contender, worldBattleUnits));
+		for (int i = 0; i < contender.EncounterUnits.Count; i++)
+		{
+			EncounterUnit encounterUnit = contender.EncounterUnits[i];
+			GameObject gameObject = UnityEngine.Object.Instantiate(this.WorldBattleUnitPrefab) as GameObject;
+			gameObject.transform.parent = base.transform;
+			WorldBattleUnit worldBattleUnit = gameObject.GetComponent<WorldBattleUnit>();
+			if (worldBattleUnit == null)
+			{
+				worldBattleUnit = gameObject.AddComponent<WorldBattleUnit>();
+			}
+			worldBattleUnit.WorldEncounter = this;
+			worldBattleUnit.WorldOrientation = contender.WorldOrientation;
+			worldBattleUnit.WorldPosition = contender.WorldPosition;
+			yield return worldBattleUnit.Ignite(encounterUnit, this.serviceProvider);
+			// The position is already stored, so this only places the unit on its tile.
+			worldBattleUnit.OnWorldPositionChange(worldBattleUnit.WorldPosition);
+			worldBattleUnits.Add(worldBattleUnit);
+		}
+	}
+
 	private void DeployementExecutionDone()
 	{
 		for (int i = 0; i < this.WorldContenders.Count; i++)

@@ -38,6 +38,14 @@ public struct WorldFormationPosition
 	}
 
 	/// <summary>
+	/// The offset from one slot to another.
+	/// </summary>
+	public static Vector3 operator -(WorldFormationPosition left, WorldFormationPosition right)
+	{
+		return (Vector3)left - (Vector3)right;
+	}
+
+	/// <summary>
 	/// Gets the same slot turned by the given angle (counterclockwise, in degrees).
 	/// </summary>
 	public WorldFormationPosition Rotate(float angle)

@@ -133,6 +133,49 @@ namespace Cyrotor.Tests
 		}
 
 		[Fact]
+		public void GridMapTakesAGridOfRowsAndColumns()
+		{
+			byte[,] grid = new byte[2, 3];
+			grid[1, 2] = 7;
+			GridMap<byte> map = new GridMap<byte>("Orbs", 3, 2, grid);
+			Assert.Equal((byte)7, map.GetValue(1, 2));
+			Assert.Throws<ArgumentException>(() => new GridMap<byte>("Bad", 2, 3, grid));
+		}
+
+		[Fact]
+		public void SimulationChildrenKeptInNameOrderAndAddedOnce()
+		{
+			Cyrotor.Unity.Simulation.SimulationObject parent = new Cyrotor.Unity.Simulation.SimulationObject("CoreTests/Parent");
+			foreach (string name in new[] { "C", "A", "B" })
+			{
+				parent.AddChild(new Cyrotor.Unity.Simulation.SimulationObject(name));
+			}
+
+			parent.AddChild(new Cyrotor.Unity.Simulation.SimulationObject("B"));
+			Assert.Equal(new[] { "A", "B", "C" }, parent.Children.ConvertAll(child => (string)child.Name));
+		}
+
+		[Fact]
+		public void TradeRouteRegionListsReadBack()
+		{
+			TradeRoute route = new TradeRoute { Distance = 4, IntermediateRegions = new List<short> { 3, 17, 42 }, IntermediateRegionsOfTypeOceanic = new List<short>() };
+			TradeRoute read = RoundTrip(route);
+			Assert.Equal((short)4, read.Distance);
+			Assert.Equal(new List<short> { 3, 17, 42 }, read.IntermediateRegions);
+			Assert.Empty(read.IntermediateRegionsOfTypeOceanic);
+		}
+
+		[Fact]
+		public void WildcardsMatchOneOrAnyCharacters()
+		{
+			Assert.True(Cyrotor.String.WildcardCompare("Hand_L02", "hand_l??", true));
+			Assert.False(Cyrotor.String.WildcardCompare("Hand_L02", "hand_l??", false));
+			Assert.True(Cyrotor.String.WildcardCompare("UnitBrokenLordsHero", "Unit*Hero", false));
+			Assert.True(Cyrotor.String.WildcardCompare("abcbc", "a*bc", false));
+			Assert.False(Cyrotor.String.WildcardCompare("Hand_L023", "Hand_L??", false));
+		}
+
+		[Fact]
 		public void PathLeadsDownAndUpTheTree()
 		{
 			Node empire = new Node(null, "ClassEmpire");
@@ -219,18 +262,18 @@ namespace Cyrotor.Tests
 			Assert.False(tags.Contains(new Tags("Capital", "Coastal")));
 		}
 
-		private static Snapshot RoundTrip(Snapshot snapshot)
+		private static T RoundTrip<T>(T value) where T : Cyrotor.Xml.Serialization.IXmlSerializable
 		{
 			StringWriter text = new StringWriter();
 			using (Cyrotor.Xml.XmlWriter writer = Cyrotor.Xml.XmlWriter.Create(text))
 			{
-				Cyrotor.Xml.Serialization.IXmlSerializable serializable = snapshot;
+				Cyrotor.Xml.Serialization.IXmlSerializable serializable = value;
 				writer.WriteElementSerializable(ref serializable);
 			}
 
 			using (Cyrotor.Xml.XmlReader reader = Cyrotor.Xml.XmlReader.Create(new StringReader(text.ToString())))
 			{
-				Snapshot read = reader.ReadElementSerializable<Snapshot>();
+				T read = reader.ReadElementSerializable<T>();
 				Assert.True(reader.EOF);
 				return read;
 			}

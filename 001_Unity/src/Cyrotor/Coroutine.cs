@@ -21,7 +21,7 @@ namespace Cyrotor
 
 		private Coroutine waitedCoroutine;
 
-		private Coroutine(IEnumerator routine, EventHandler<CoroutineExceptionEventArgs> exceptionHandler)
+		protected Coroutine(IEnumerator routine, EventHandler<CoroutineExceptionEventArgs> exceptionHandler)
 		{
 			if (routine == null)
 			{

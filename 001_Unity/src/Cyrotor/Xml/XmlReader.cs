@@ -269,6 +269,16 @@ namespace Cyrotor.Xml
 		}
 
 		/// <summary>
+		/// Reads the element of this name, as ReadElementSerializable&lt;T&gt;() does.
+		/// </summary>
+		public T ReadElementSerializable<T>(string name) where T : IXmlSerializable
+		{
+			T value = default(T);
+			this.ReadElementSerializable<T>(name, ref value);
+			return value;
+		}
+
+		/// <summary>
 		/// Reads an element into value; a null value is created first.
 		/// </summary>
 		public void ReadElementSerializable<T>(ref T value) where T : IXmlSerializable
