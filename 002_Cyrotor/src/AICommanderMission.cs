@@ -320,6 +320,14 @@ public abstract class AICommanderMission : ITickable, IXmlSerializable
 	}
 
 	/// <summary>
+	/// The army a quest gives the mission (its quest army); null leaves the mission without one.
+	/// </summary>
+	protected void QuestSetArmy(Army army)
+	{
+		this.AIDataArmyGUID = (army != null) ? army.GUID : GameEntityGUID.Zero;
+	}
+
+	/// <summary>
 	/// Frees the army of its missions.
 	/// </summary>
 	protected void SetArmyFree()

@@ -12,7 +12,7 @@ using Cyrotor.Unity.Game;
 /// <summary>
 /// Base quest mission: holds the quest objective that decides which army mission gets created.
 /// </summary>
-public class AICommanderMissionQuest : AICommanderMission
+public abstract class AICommanderMissionQuest : AICommanderMission
 {
     #region Fields
     protected QuestArmyObjective objective;

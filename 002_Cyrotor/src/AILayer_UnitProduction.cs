@@ -7,6 +7,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
+using IServiceProvider = Cyrotor.Unity.Framework.IServiceProvider;
 
 [PersonalityRegistryPath(RegistryPath)]
 public class AILayer_UnitProduction : AILayer, IXmlSerializable

@@ -10,12 +10,32 @@ using Cyrotor.Unity.Game;
 /// </summary>
 public abstract class ArmyBehavior
 {
+	protected IGameService gameService;
+
+	protected IWorldPositionningService worldPositionService;
+
+	protected IEndTurnService endTurnService;
+
 	private BehaviorNode<ArmyWithTask> root;
 
 	/// <summary>
 	/// The name shown in the AI's debug views.
 	/// </summary>
 	public abstract string BehaviorName { get; }
+
+	/// <summary>
+	/// Gets the services the nodes use (the game, its world positions, the turn); the task that
+	/// creates the behaviour calls it once.
+	/// </summary>
+	public virtual void Initialize()
+	{
+		this.gameService = Services.GetService<IGameService>();
+		this.endTurnService = Services.GetService<IEndTurnService>();
+		if (this.gameService != null && this.gameService.Game != null)
+		{
+			this.worldPositionService = this.gameService.Game.Services.GetService<IWorldPositionningService>();
+		}
+	}
 
 	/// <summary>
 	/// Runs the tree once for the army (building it on the first run).
@@ -138,6 +158,61 @@ public abstract class ArmyBehavior
 		WorldPath worldPath = new WorldPath();
 		worldPath.Build(pathfindingResult, movementRatio, int.MaxValue, false);
 		return worldPath.IsValid ? worldPath : null;
+	}
+
+	/// <summary>
+	/// The main target stands next to the army (or on its tile): it can be attacked now.
+	/// </summary>
+	public bool IsCloseEnoughToAttackMain(ArmyWithTask army)
+	{
+		if (army == null || army.Garrison == null || army.MainAttackableTarget == null || this.worldPositionService == null)
+		{
+			return false;
+		}
+		return this.worldPositionService.GetDistance(army.Garrison.WorldPosition, army.MainAttackableTarget.WorldPosition) <= 1;
+	}
+
+	/// <summary>
+	/// Computes (or keeps) the army's path to its main target; fails when there is no target or
+	/// no path to it.
+	/// </summary>
+	public BehaviorNodeReturnCode ComputePathToMain(ArmyWithTask army)
+	{
+		if (army == null || army.MainAttackableTarget == null)
+		{
+			return BehaviorNodeReturnCode.Failure;
+		}
+		army.PathToMainTarget = this.ComputePathToPosition(army, army.MainAttackableTarget.WorldPosition, army.PathToMainTarget);
+		if (army.PathToMainTarget == null)
+		{
+			return BehaviorNodeReturnCode.Failure;
+		}
+		return BehaviorNodeReturnCode.Success;
+	}
+
+	/// <summary>
+	/// The order that attacks the main target from where the army stands; null without a target.
+	/// </summary>
+	public Order Attack(ArmyWithTask army)
+	{
+		if (army == null || army.Garrison == null || army.Garrison.Empire == null || army.MainAttackableTarget == null)
+		{
+			return null;
+		}
+		return new OrderAttack(army.Garrison.Empire.Index, army.Garrison.GUID, army.MainAttackableTarget.GUID);
+	}
+
+	/// <summary>
+	/// The order that moves the army along its path to the main target and attacks it on arrival;
+	/// null without a target, a path or movement left.
+	/// </summary>
+	public Order MoveMain(ArmyWithTask army)
+	{
+		if (!this.HasMovementLeft(army) || army.MainAttackableTarget == null || army.PathToMainTarget == null || !army.PathToMainTarget.IsValid)
+		{
+			return null;
+		}
+		return new OrderGoToAndAttack(army.Garrison.Empire.Index, army.Garrison.GUID, army.MainAttackableTarget.GUID, army.PathToMainTarget);
 	}
 
 	/// <summary>

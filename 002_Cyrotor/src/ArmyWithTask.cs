@@ -37,6 +37,11 @@ public abstract class ArmyWithTask : ITickable
 	/// </summary>
 	public IGarrisonWithPosition MainAttackableTarget { get; set; }
 
+	/// <summary>
+	/// The path the army follows to its main target (ArmyBehavior.ComputePathToMain).
+	/// </summary>
+	public WorldPath PathToMainTarget { get; set; }
+
 	public bool IsActive { get; set; }
 
 	public TickableState State { get; set; }
@@ -94,6 +99,7 @@ public abstract class ArmyWithTask : ITickable
 		this.BehaviorState = ArmyWithTask.ArmyBehaviorState.Sleep;
 		this.Garrison = null;
 		this.MainAttackableTarget = null;
+		this.PathToMainTarget = null;
 	}
 
 	/// <summary>

@@ -217,6 +217,13 @@ public abstract class ConstructibleElement : DatatableElement, IDatatableElement
     [XmlAttribute]
     public float ExperienceReward { get; set; }
 
+    /// <summary>
+    /// A unique element is built once at most (a city improvement, a district improvement...);
+    /// the data may say otherwise.
+    /// </summary>
+    [XmlAttribute]
+    public bool IsUnique { get; set; }
+
     [XmlIgnore]
     public virtual Prerequisite[] Prerequisites
     {

@@ -20,9 +20,9 @@ public class GuiEffectMapper : MonoBehaviour
 
 	public List<EffectDescription> EffectDescriptionsToHighlight { get; set; }
 
-	public IGuiService GuiService { get; set; }
+	public Cyrotor.Unity.Gui.IGuiService GuiService { get; set; }
 
-	public void Initialize(IGuiService guiService, bool allowLineFeedFlag = true)
+	public void Initialize(Cyrotor.Unity.Gui.IGuiService guiService, bool allowLineFeedFlag = true)
 	{
 		GuiService = guiService;
 		refreshEffectMapperElementDelegate = RefreshEffectMapperElement;

@@ -210,7 +210,7 @@ public class NavalEmpire : Empire, IXmlSerializable
 
 	private void FindUnitDesign()
 	{
-		IEnumerable<UnitDesign> availableUnitDesignsAsEnumerable = this.defense.GetAvailableUnitDesignsAsEnumerable();
+		IEnumerable<UnitDesign> availableUnitDesignsAsEnumerable = ((IUnitDesignDatabase)this.defense).GetAvailableUnitDesignsAsEnumerable();
 		// Takes the first design that passes the "Naval" check; with none, unitDesign keeps its
 		// old value.
 		foreach (UnitDesign current in availableUnitDesignsAsEnumerable)

@@ -41,7 +41,7 @@ public class PlanEffectBreakdownMapper : GuiEffectMapper
 
     protected Empire Empire { get; set; }
 
-    public void Initialize(IGuiService guiService, Empire empire, StaticString empirePlanClass, int classIndex, GameObject client)
+    public void Initialize(Cyrotor.Unity.Gui.IGuiService guiService, Empire empire, StaticString empirePlanClass, int classIndex, GameObject client)
     {
         // The list is sized to this element's width minus the list's own left and right margins,
         // so rows fill the panel exactly.

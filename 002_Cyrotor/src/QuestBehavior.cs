@@ -310,7 +310,7 @@ public abstract class QuestBehavior : ArmyBehavior
     {
         int num = 0;
         WorldPosition result = WorldPosition.Invalid;
-        int seed = (int)army.Garrison.GUID;
+        int seed = (int)(ulong)army.Garrison.GUID;
         System.Random random = new System.Random(seed + army.CurrentRoamingRegionIndex);
         Region region = worldPositionService.GetRegion(army.CurrentRoamingRegionIndex);
         for (int i = 0; i < region.Borders.Length; i++)

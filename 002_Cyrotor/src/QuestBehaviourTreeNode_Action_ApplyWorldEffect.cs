@@ -108,7 +108,7 @@ public class QuestBehaviourTreeNode_Action_ApplyWorldEffect : QuestBehaviourTree
                 quest_duration = Mathf.RoundToInt(this.Duration * questBehaviour.Initiator.GetPropertyValue(SimulationProperties.GameSpeedMultiplier));
             }
 
-            OrderQuestWorldEffect order = new OrderQuestWorldEffect(worldEffectName, raiseUniqueEvent:true, targetAll:false, targetEmpireIndex:this.TargetEmpireIndex, duration:quest_duration);
+            OrderQuestWorldEffect order = new OrderQuestWorldEffect(worldEffectName, add:true, silent:false, empireIndex:this.TargetEmpireIndex, duration:quest_duration);
             questBehaviour.Initiator.PlayerControllers.Server.PostOrder(order);
         }
 

@@ -168,7 +168,7 @@ public class QuestInstruction_UpdateQuestMarker : QuestInstruction
 				// Land is revealed only when the marker is first created, for this.Empire.
 				if (this.RevealUnexploredLand)
 				{
-                    visibilityService.SetWorldPositionAsExplored(questMarker.WorldPosition, this.Empire);
+                    visibilityService.SetWorldPositionAsExplored(questMarker.WorldPosition, this.Empire, 0);
 					visibilityService.NotifyVisibilityHasChanged(this.Empire);
 				}
 				// Registration order is quest service, then entity repository. Removal above runs

@@ -60,6 +60,28 @@ namespace Cyrotor
 			return patternIndex == pattern.Length;
 		}
 
+		/// <summary>
+		/// Writes into result the text with every occurrence of each variable's name replaced by
+		/// its value, in the dictionary's order (quest texts: "Take $City" with $City = "Oldport"
+		/// gives "Take Oldport").
+		/// </summary>
+		public static void Replace(string text, System.Collections.Generic.IDictionary<string, string> variables, ref string result)
+		{
+			result = text ?? string.Empty;
+			if (variables == null)
+			{
+				return;
+			}
+
+			foreach (System.Collections.Generic.KeyValuePair<string, string> variable in variables)
+			{
+				if (!string.IsNullOrEmpty(variable.Key) && result.Contains(variable.Key))
+				{
+					result = result.Replace(variable.Key, variable.Value ?? string.Empty);
+				}
+			}
+		}
+
 		private static bool SameCharacter(char left, char right, bool ignoreCase)
 		{
 			return left == right || (ignoreCase && char.ToUpperInvariant(left) == char.ToUpperInvariant(right));

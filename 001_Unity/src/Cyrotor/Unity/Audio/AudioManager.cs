@@ -12,7 +12,7 @@ namespace Cyrotor.Unity.Audio
 	/// It plays the layered events of the audio database too (the musics among them, by
 	/// priority), and keeps the volume settings in the registry.
 	/// </summary>
-	public class AudioManager : Manager, IAudioEventService, IAudioLayeredMusicService, IAudioSettingsService
+	public class AudioManager : Manager, IAudioEventService, IAudioLayeredMusicService, IAudioSettingsService, IAudioService
 	{
 		/// <summary>
 		/// The number of channels the audio engine mixes.
@@ -38,6 +38,7 @@ namespace Cyrotor.Unity.Audio
 
 		private readonly List<FMOD.Event> playing2DEvents = new List<FMOD.Event>();
 		private readonly List<LayeredEvent> layeredEvents = new List<LayeredEvent>();
+		private readonly List<CategoryFade> categoryFades = new List<CategoryFade>();
 		private FMOD.EventSystem eventSystem;
 		private float masterVolume = 1f;
 		private float musicVolume = 1f;
@@ -169,6 +170,29 @@ namespace Cyrotor.Unity.Audio
 			{
 				this.Check(category.setVolume(Mathf.Clamp01(volume)), categoryName);
 			}
+		}
+
+		/// <summary>
+		/// Moves the volume of a category from its current one to the volume in fadeDuration seconds
+		/// (at once if zero or less); a new fade of the category replaces the one under way.
+		/// </summary>
+		public void SetCategoryVolume(string categoryName, float volume, float fadeDuration)
+		{
+			this.categoryFades.RemoveAll(fade => fade.CategoryName == categoryName);
+			float from = volume;
+			FMOD.EventCategory category = null;
+			if (this.eventSystem != null && this.Check(this.eventSystem.getCategory(categoryName, ref category), categoryName) && category != null)
+			{
+				category.getVolume(ref from);
+			}
+
+			if (fadeDuration <= 0f)
+			{
+				this.SetCategoryVolume(categoryName, volume);
+				return;
+			}
+
+			this.categoryFades.Add(new CategoryFade { CategoryName = categoryName, From = from, To = Mathf.Clamp01(volume), Duration = fadeDuration });
 		}
 
 		/// <summary>
@@ -360,6 +384,7 @@ namespace Cyrotor.Unity.Audio
 			}
 
 			this.UpdateLayeredEvents(Time.deltaTime);
+			this.UpdateCategoryFades(Time.deltaTime);
 
 			for (int index = this.playing2DEvents.Count - 1; index >= 0; index--)
 			{
@@ -428,6 +453,20 @@ namespace Cyrotor.Unity.Audio
 			}
 		}
 
+		private void UpdateCategoryFades(float deltaTime)
+		{
+			for (int index = this.categoryFades.Count - 1; index >= 0; index--)
+			{
+				CategoryFade fade = this.categoryFades[index];
+				fade.Elapsed = Mathf.Min(fade.Elapsed + deltaTime, fade.Duration);
+				this.SetCategoryVolume(fade.CategoryName, Mathf.Lerp(fade.From, fade.To, fade.Elapsed / fade.Duration));
+				if (fade.Elapsed >= fade.Duration)
+				{
+					this.categoryFades.RemoveAt(index);
+				}
+			}
+		}
+
 		private LayeredEvent FindLayeredEvent(StaticString name)
 		{
 			return StaticString.IsNullOrEmpty(name) ? null : this.layeredEvents.Find(layeredEvent => layeredEvent.Name == name);
@@ -476,6 +515,18 @@ namespace Cyrotor.Unity.Audio
 			}
 
 			return true;
+		}
+
+		/// <summary>
+		/// A category's volume on its way from one volume to another.
+		/// </summary>
+		private class CategoryFade
+		{
+			public string CategoryName;
+			public float From;
+			public float To;
+			public float Duration;
+			public float Elapsed;
 		}
 	}
 }

@@ -1,5 +1,6 @@
 namespace Cyrotor.Unity.Framework
 {
+	using System;
 	using System.Collections;
 
 	/// <summary>
@@ -54,6 +55,30 @@ namespace Cyrotor.Unity.Framework
 
 			this.Releasing();
 			this.HasBeenIgnited = false;
+		}
+
+		/// <summary>
+		/// Waits, a frame at a time, until the provider (the ancillary's container) holds the service,
+		/// then hands it to the action.
+		/// </summary>
+		protected IEnumerator BindService<T>(IServiceProvider serviceProvider, Action<T> action) where T : class, IService
+		{
+			if (serviceProvider == null)
+			{
+				throw new ArgumentNullException("serviceProvider");
+			}
+
+			T service = serviceProvider.GetService<T>();
+			while (service == null)
+			{
+				yield return null;
+				service = serviceProvider.GetService<T>();
+			}
+
+			if (action != null)
+			{
+				action(service);
+			}
 		}
 
 		protected virtual void Releasing()
