@@ -518,7 +518,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
             var simulationDescriptorDataBase = Databases.GetDatabase<SimulationDescriptor>(false);
             var simDescriptor = simulationDescriptorDataBase.GetValue(DepartmentOfTheInterior.CityStatusRoundUpDescriptorName);
             if (simDescriptor != null)
-                city.AddDescriptor(simDescriptor, writeInLog: false);
+                city.AddDescriptor(simDescriptor, false);
         }
         // A progress of 0 marks a round-up just started.
         city.SetPropertyBaseValue(SimulationProperties.RoundUpProgress, 0);
@@ -780,7 +780,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
                     // its property value.
                     continue;
                 }
-                convertedPointOfInterest.AddDescriptor(descriptor, writeInLog: false);
+                convertedPointOfInterest.AddDescriptor(descriptor, false);
             }
             convertedPointOfInterest.SetPropertyBaseValue(wordlDescriptors[descriptorIndex], wordlDescriptorsIndex[descriptorIndex]);
         }

@@ -255,9 +255,9 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable {
 
     private void OnAssimilatedFactionsCollectionChanged(Faction faction, CollectionChangeAction action)
     {
-        if (dzr != null)
+        if (AssimilatedFactionsCollectionChanged != null)
         {
-            dzr(this, new CollectionChangeEventArgs(action, faction));
+            AssimilatedFactionsCollectionChanged(this, new CollectionChangeEventArgs(action, faction));
         }
     }
 
@@ -644,7 +644,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable {
             }
         }
 
-        int fortressIndex = ListExtension.BinarySearch(OccupiedFortresses, (Fortress match) => match.GUID.CompareTo(fortress.GUID));
+        int fortressIndex = ListExtension.BinarySearch(occupiedFortresses, (Fortress match) => match.GUID.CompareTo(fortress.GUID));
         if (fortressIndex < 0)
         {
             Diagnostics.LogWarning("The department of the interior was asked to remove a fortress (guid: {0}) but it is not present in its list of fortresses.", fortress.GUID);
@@ -663,9 +663,9 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable {
 
     private void OnOccupiedFortressCollectionChanged(Fortress fortress, CollectionChangeAction action)
     {
-        if (dzs != null)
+        if (OccupiedFortressesCollectionChanged != null)
         {
-            dzs(this, new CollectionChangeEventArgs(action, fortress));
+            OccupiedFortressesCollectionChanged(this, new CollectionChangeEventArgs(action, fortress));
         }
     }
 
@@ -751,9 +751,9 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable {
         city.Refresh(false);
 
         // Notify about the population repartition.
-        if(dzu != null)
+        if(PopulationRepartitionChanged != null)
         {
-            dzu(this, new PopulationRepartitionEventArgs(city));
+            PopulationRepartitionChanged(this, new PopulationRepartitionEventArgs(city));
         }
         yield break;
     }

@@ -83,7 +83,7 @@ public partial class DepartmentOfTheInterior
         if (this.assimilatedFactions.Exists(delegate(Faction match) { return match.Name == faction.Name; }))
         {
             this.assimilatedFactions.RemoveAll(delegate(Faction match) { return match.Name == faction.Name; });
-            if (this.assimilatedFactionSimulationObject.Tags.Contains(faction.Affinity))
+            if (this.assimilatedFactionSimulationObject.Tags.Contains((StaticString)faction.Affinity))
             {
                 this.assimilatedFactionSimulationObject.RemoveDescriptorByName(faction.Affinity);
             }
@@ -390,7 +390,7 @@ public partial class DepartmentOfTheInterior
             {
                 for (int i = 0; i < majorEmpire.ConvertedVillages.Count; i++)
                 {
-                    this.GenerateResourceForConvertedVillages(this.Empire, majorEmpire.ConvertedVillages[i].PointOfInterest);
+                    DepartmentOfTheInterior.GenerateResourceForConvertedVillages(this.Empire, majorEmpire.ConvertedVillages[i].PointOfInterest);
                 }
             }
         }
@@ -415,7 +415,7 @@ public partial class DepartmentOfTheInterior
                     {
                         if (city.Districts[k].WorldPosition == pointOfInterest.WorldPosition)
                         {
-                            this.ApplyPointOfInterestDescriptors(
+                            DepartmentOfTheInterior.ApplyPointOfInterestDescriptors(
                                 this.Empire,
                                 city.Districts[k],
                                 pointOfInterest,

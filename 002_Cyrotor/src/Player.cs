@@ -82,7 +82,7 @@ public class Player
     {
         // Empire must not be null, because its Index is always read. Argument 7, the player state,
         // prints right after the type and location pair. An empty client state or
-        // SynchronizationState.None prints placeholder text, and a null SteamID prints nothing.
-        return string.Format("[Empire#{0}] #00D0FF#{1}#REVERT# ({2},{3}) {7} {4} {5} {6}", this.Empire.Index, this.LocalizedName, this.Type, this.Location, string.IsNullOrEmpty(this.GameClientState) ? "#FFA000#NoStateInfo#REVERT#" : this.GameClientState, this.SynchronizationState == SynchronizationState.None ? "#FFA000#NoSyncInfo#REVERT#" : this.SynchronizationState.ToString(), this.SteamID == null ? string.Empty : this.SteamID.ToString(), this.State);
+        // SynchronizationState.Unset prints placeholder text, and a null SteamID prints nothing.
+        return string.Format("[Empire#{0}] #00D0FF#{1}#REVERT# ({2},{3}) {7} {4} {5} {6}", this.Empire.Index, this.LocalizedName, this.Type, this.Location, string.IsNullOrEmpty(this.GameClientState) ? "#FFA000#NoStateInfo#REVERT#" : this.GameClientState, this.SynchronizationState == SynchronizationState.Unset ? "#FFA000#NoSyncInfo#REVERT#" : this.SynchronizationState.ToString(), this.SteamID == null ? string.Empty : this.SteamID.ToString(), this.State);
     }
 }

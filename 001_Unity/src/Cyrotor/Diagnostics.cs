@@ -60,19 +60,6 @@ namespace Cyrotor
 			}
 		}
 
-		/// <summary>
-		/// Reports an assertion that failed: the callers call it from the branch that should not be reached.
-		/// </summary>
-		public static void Assert(string message)
-		{
-			Diagnostics.Assert(false, message);
-		}
-
-		public static void Assert(string format, params object[] args)
-		{
-			Diagnostics.Assert(false, format, args);
-		}
-
 		public static void Assert(bool condition, string message)
 		{
 			if (!condition)
@@ -87,14 +74,6 @@ namespace Cyrotor
 			{
 				Diagnostics.Write(LogType.Assert, 0, "Assertion failed: " + Diagnostics.Format(format, args));
 			}
-		}
-
-		/// <summary>
-		/// An assertion that fails wherever it is reached (a branch that should never run).
-		/// </summary>
-		public static void Assert(string format, params object[] args)
-		{
-			Diagnostics.Write(LogType.Assert, 0, "Assertion failed: " + Diagnostics.Format(format, args));
 		}
 
 		public static void Log(object message)

@@ -29,6 +29,23 @@ namespace Hx.Geometry
 			this.Y = y;
 		}
 
+		/// <summary>
+		/// Both components set to the value.
+		/// </summary>
+		public Vector2(float value)
+		{
+			this.X = value;
+			this.Y = value;
+		}
+
+		/// <summary>
+		/// The vector with its components swapped.
+		/// </summary>
+		public Vector2 YX()
+		{
+			return new Vector2(this.Y, this.X);
+		}
+
 		public float Length
 		{
 			get
@@ -104,6 +121,22 @@ namespace Hx.Geometry
 		public static Vector2 operator /(Vector2 v, float s)
 		{
 			return new Vector2(v.X / s, v.Y / s);
+		}
+
+		/// <summary>
+		/// Component by component.
+		/// </summary>
+		public static Vector2 operator *(Vector2 a, Vector2 b)
+		{
+			return new Vector2(a.X * b.X, a.Y * b.Y);
+		}
+
+		/// <summary>
+		/// Component by component.
+		/// </summary>
+		public static Vector2 operator /(Vector2 a, Vector2 b)
+		{
+			return new Vector2(a.X / b.X, a.Y / b.Y);
 		}
 
 		public static bool operator ==(Vector2 a, Vector2 b)

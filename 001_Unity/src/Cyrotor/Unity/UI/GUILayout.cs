@@ -1,7 +1,6 @@
 namespace Cyrotor.Unity.UI
 {
 	using System.Collections.Generic;
-	using System.Globalization;
 	using System.Text.RegularExpressions;
 	using UnityEngine;
 
@@ -10,29 +9,6 @@ namespace Cyrotor.Unity.UI
 	/// </summary>
 	public static class GUILayout
 	{
-		private static readonly Regex RichTextTag = new Regex("</?(b|i|size|color|material|quad)(=[^>]*)?>", RegexOptions.Compiled | RegexOptions.IgnoreCase);
-
-		/// <summary>
-		/// Formats the text; with <paramref name="stripRichText"/> its rich text tags (&lt;b&gt;,
-		/// &lt;color=...&gt;, ...) are left out, for a label that shows them as they are.
-		/// </summary>
-		public static string Format(bool stripRichText, string format, params object[] args)
-		{
-			string text = (args == null || args.Length == 0) ? format : string.Format(CultureInfo.InvariantCulture, format, args);
-			return (stripRichText && text != null) ? GUILayout.RichTextTag.Replace(text, string.Empty) : text;
-		}
-
-		/// <summary>
-		/// A label whose text has the given color.
-		/// </summary>
-		public static void Label(string text, Color color, params GUILayoutOption[] options)
-		{
-			Color contentColor = GUI.contentColor;
-			GUI.contentColor = color;
-			UnityEngine.GUILayout.Label(text, options);
-			GUI.contentColor = contentColor;
-		}
-
 		/// <summary>
 		/// A combo box: a button that shows the label and the selected item, and that opens (and closes)
 		/// a scrolling list of the items, <paramref name="height"/> pixels high; a click on an item selects

@@ -5,7 +5,7 @@ namespace Cyrotor
 	/// <summary>
 	/// Reads and writes the cells of a grid map by world position (row, column).
 	/// </summary>
-	public static class GridMapExtension
+	public static class WorldPositionExtension
 	{
 		public static T GetValue<T>(this GridMap<T> map, WorldPosition worldPosition)
 		{

@@ -1,0 +1,109 @@
+using System.IO;
+using System.Xml.Serialization;
+using Cyrotor.Unity.Simulation;
+using Cyrotor.Unity.Simulation.Advanced;
+using Xunit;
+
+namespace Cyrotor.Tests
+{
+	public class SimulationTests
+	{
+		[Fact]
+		public void PropertyIsComputedFromDescriptorsAndRecomputedWhenOneIsRemoved()
+		{
+			SimulationDescriptor city = Read(
+				"<SimulationDescriptor Name='ClassCity' Type='Class'>" +
+				"<SimulationPropertyDescriptors><SimulationPropertyDescriptor Name='Food' BaseValue='10'/></SimulationPropertyDescriptors>" +
+				"<SimulationModifierDescriptors><SimulationModifierDescriptor TargetProperty='Food' Operation='Addition' Value='5' Path='ClassCity'/></SimulationModifierDescriptors>" +
+				"</SimulationDescriptor>");
+			SimulationDescriptor bonus = Read(
+				"<SimulationDescriptor Name='CityFoodBonus' Type='Bonus'>" +
+				"<SimulationModifierDescriptors><SimulationModifierDescriptor TargetProperty='Food' Operation='Multiplication' Value='2' Path='ClassCity'/></SimulationModifierDescriptors>" +
+				"</SimulationDescriptor>");
+			SimulationObject simulationObject = new SimulationObject("City");
+			simulationObject.AddDescriptor(city);
+			simulationObject.AddDescriptor(bonus);
+			simulationObject.Refresh();
+
+			// The addition comes first, as the descriptors give it: (10 + 5) * 2.
+			Assert.Equal(30f, simulationObject.GetPropertyValue("Food"));
+			Assert.True(simulationObject.Tags.Contains("CityFoodBonus"));
+
+			Assert.True(simulationObject.RemoveDescriptor(bonus));
+			simulationObject.Refresh();
+			Assert.Equal(15f, simulationObject.GetPropertyValue("Food"));
+			Assert.False(simulationObject.Tags.Contains("CityFoodBonus"));
+		}
+
+		[Fact]
+		public void LowerPriorityComesFirstAndForceEndsItsGroup()
+		{
+			SimulationObject simulationObject = new SimulationObject("City");
+			simulationObject.AddDescriptor(Read(
+				"<SimulationDescriptor Name='ClassCity' Type='Class'>" +
+				"<SimulationPropertyDescriptors><SimulationPropertyDescriptor Name='Food' BaseValue='10'/></SimulationPropertyDescriptors>" +
+				"<SimulationModifierDescriptors>" +
+				"<SimulationModifierDescriptor TargetProperty='Food' Operation='Force' Value='100' Priority='1' Path='ClassCity'/>" +
+				"<SimulationModifierDescriptor TargetProperty='Food' Operation='Addition' Value='1' Priority='1' Path='ClassCity'/>" +
+				"<SimulationModifierDescriptor TargetProperty='Food' Operation='Percent' Value='0.5' Priority='0' Path='ClassCity'/>" +
+				"<SimulationModifierDescriptor TargetProperty='Food' Operation='Percent' Value='0.5' Priority='3' Path='ClassCity'/>" +
+				"</SimulationModifierDescriptors></SimulationDescriptor>"));
+			simulationObject.Refresh();
+
+			// 10 + 50% = 15; forced to 100, the addition of its group skipped; + 50% of 100.
+			Assert.Equal(150f, simulationObject.GetPropertyValue("Food"));
+		}
+
+		[Fact]
+		public void ModifierReadsAnotherPropertyComputedBeforeIt()
+		{
+			SimulationObject simulationObject = new SimulationObject("City");
+			simulationObject.AddDescriptor(Read(
+				"<SimulationDescriptor Name='ClassCity' Type='Class'>" +
+				"<SimulationPropertyDescriptors><SimulationPropertyDescriptor Name='Food'/><SimulationPropertyDescriptor Name='Population' BaseValue='1'/></SimulationPropertyDescriptors>" +
+				"<SimulationModifierDescriptors>" +
+				"<SimulationModifierDescriptor TargetProperty='Food' Operation='Addition' Value='$(Population)' Path='ClassCity'/>" +
+				"<SimulationModifierDescriptor TargetProperty='Population' Operation='Addition' Value='3' Path='ClassCity'/>" +
+				"</SimulationModifierDescriptors></SimulationDescriptor>"));
+			simulationObject.Refresh();
+			Assert.Equal(4f, simulationObject.GetPropertyValue("Food"));
+
+			simulationObject.SetPropertyBaseValue("Population", 2f);
+			simulationObject.Refresh();
+			Assert.Equal(5f, simulationObject.GetPropertyValue("Food"));
+		}
+
+		[Fact]
+		public void PrerequisiteHoldsOnItsPathAndFailsOffIt()
+		{
+			SimulationObject empire = new SimulationObject("Empire");
+			empire.AddDescriptor(Read("<SimulationDescriptor Name='ClassEmpire' Type='Class'/>"));
+			SimulationObject city = new SimulationObject("City");
+			city.AddDescriptor(Read("<SimulationDescriptor Name='ClassCity' Type='Class'><SimulationPropertyDescriptors><SimulationPropertyDescriptor Name='Food' BaseValue='20'/></SimulationPropertyDescriptors></SimulationDescriptor>"));
+			city.Refresh();
+			PathPrerequisite underEmpire = new PathPrerequisite("../ClassEmpire", false);
+			InterpreterPrerequisite fedAndFree = new InterpreterPrerequisite("$(Food) >= 15 && !$Path(../ClassEmpire)", false);
+
+			Assert.True(new PathPrerequisite("ClassCity", false).Check(city));
+			Assert.False(underEmpire.Check(city));
+			Assert.True(new PathPrerequisite("../ClassEmpire", true).Check(city));
+			Assert.True(fedAndFree.Check(city));
+
+			empire.AddChild(city);
+			Assert.True(underEmpire.Check(city));
+			Assert.False(fedAndFree.Check(city));
+		}
+
+		/// <summary>
+		/// Reads a descriptor as the databases read their files.
+		/// </summary>
+		private static SimulationDescriptor Read(string xml)
+		{
+			XmlSerializer serializer = new XmlSerializer(typeof(SimulationDescriptor));
+			using (StringReader reader = new StringReader(xml))
+			{
+				return (SimulationDescriptor)serializer.Deserialize(reader);
+			}
+		}
+	}
+}
