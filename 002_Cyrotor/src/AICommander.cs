@@ -47,6 +47,24 @@ public abstract class AICommander : IXmlSerializable
 	}
 
 	/// <summary>
+	/// Checks the commander's objective after a mission changed it: the missions that are over are
+	/// dropped (every mission when forced), so that PopulateMission can give new ones.
+	/// </summary>
+	public virtual void CheckObjectiveInProgress(bool forceStop)
+	{
+		if (!forceStop)
+		{
+			this.EvaluateMission();
+			return;
+		}
+
+		for (int index = this.Missions.Count - 1; index >= 0; index--)
+		{
+			this.CancelMission(this.Missions[index]);
+		}
+	}
+
+	/// <summary>
 	/// Drops the missions that are over (succeeded, failed, interrupted or cancelled).
 	/// </summary>
 	public virtual void EvaluateMission()

@@ -21,6 +21,29 @@ public class AIData_Army : AIData_GameEntity
 	public AICommanderMission CommanderMission { get; set; }
 
 	/// <summary>
+	/// The army holds a manta (a unit of the manta type).
+	/// </summary>
+	public bool IsManta
+	{
+		get
+		{
+			Army army = this.Army;
+			if (army == null)
+			{
+				return false;
+			}
+			foreach (Unit unit in army.Units)
+			{
+				if (unit.UnitDesign != null && unit.UnitDesign.CheckAgainstTag(DownloadableContent13.UnitTypeManta))
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+	}
+
+	/// <summary>
 	/// The army mission goes with the army; the commander mission stays with its commander.
 	/// </summary>
 	public override void Release()

@@ -164,7 +164,7 @@ public abstract class AILayer_BaseNavy : AILayer
 
         this.AIEntity.AIPlayer.AIPlayerStateChange += this.AIPlayer_AIPlayerStateChange;
 
-        global::IGameService gameService = Services.GetService<global::IGameService>();
+        IGameService gameService = Services.GetService<IGameService>();
         Diagnostics.Assert(gameService != null);
         this.game = gameService.Game as global::Game;
         this.worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();

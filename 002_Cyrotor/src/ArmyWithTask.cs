@@ -67,6 +67,10 @@ public abstract class ArmyWithTask : ITickable
 			if (this.defaultBehavior == null)
 			{
 				this.defaultBehavior = this.GetDefaultBehavior();
+				if (this.defaultBehavior != null)
+				{
+					this.defaultBehavior.Initialize();
+				}
 			}
 			return this.defaultBehavior;
 		}
@@ -184,7 +188,8 @@ public abstract class ArmyWithTask : ITickable
 	}
 
 	/// <summary>
-	/// The behaviour run when the army has no task that brings its own.
+	/// The behaviour run when the army has no task that brings its own (CurrentBehavior initializes
+	/// it).
 	/// </summary>
 	protected abstract ArmyBehavior GetDefaultBehavior();
 

@@ -96,6 +96,18 @@ public class Camp : Garrison, IXmlSerializable, ILineOfSightEntity, IGarrison, I
 		return base.SimulationObject;
 	}
 
+	/// <summary>
+	/// A new camp of the city, with no district yet.
+	/// </summary>
+	public Camp(GameEntityGUID guid, GameEntityGUID cityGUID) : base("Camp#" + guid)
+	{
+		this.guid = guid;
+		this.CityGUID = cityGUID;
+		this.districts = new List<District>();
+		this.facilities = new List<PointOfInterest>();
+		this.WorldPosition = WorldPosition.Invalid;
+	}
+
 	public override GameEntityGUID GUID
 	{
 		get

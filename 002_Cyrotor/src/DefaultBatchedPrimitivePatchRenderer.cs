@@ -131,5 +131,5 @@ public abstract class DefaultBatchedPrimitivePatchRenderer : PatchRenderer
         }
     }
 
-    public delegate bool AcceptObjectDelegate(Matrix4x4 containerLocalToWorldMatrix, Vector3 position, Vector3 absoluteWorldPosition, ref float altitude);
+    public delegate bool AcceptObjectDelegate(Matrix4x4 containerLocalToWorldMatrix, Vector3 position, Vector3 absoluteWorldPosition, out float altitude);
 }

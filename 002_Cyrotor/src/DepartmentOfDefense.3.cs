@@ -182,7 +182,7 @@ public partial class DepartmentOfDefense : Agency, IXmlSerializable, IUnitDesign
 			}
 			yield return this.Armies[index];
 		}
-		Empire v = base.Empire;
+		Empire v = base.Empire as Empire;
 		if (v is MajorEmpire)
 		{
 			DepartmentOfTheInterior interior = base.Empire.GetAgency<DepartmentOfTheInterior>();

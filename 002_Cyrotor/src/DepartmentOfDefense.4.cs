@@ -147,6 +147,7 @@ public partial class DepartmentOfDefense
 			this.GameEntityRepositoryService = this.GameService.Game.Services.GetService<IGameEntityRepositoryService>();
 			this.PathfindingService = this.GameService.Game.Services.GetService<IPathfindingService>();
 			this.WorldPositionningService = this.GameService.Game.Services.GetService<IWorldPositionningService>();
+			this.visibilityService = this.GameService.Game.Services.GetService<IVisibilityService>();
 			DepartmentOfDefense.gameEntityRepositoryServiceStatic = this.GameEntityRepositoryService;
 			DepartmentOfDefense.pathfindingServiceStatic = this.PathfindingService;
 			DepartmentOfDefense.worldPositionningServiceStatic = this.WorldPositionningService;

@@ -38,6 +38,23 @@ public partial class DepartmentOfDefense
 		}
 	}
 
+	private EventHandler<ArmyObjectiveUpdatedEventArgs> dvl;
+
+	/// <summary>
+	/// Raised when an army of the empire gets a new quest objective (OrderUpdateArmyObjective).
+	/// </summary>
+	public event EventHandler<ArmyObjectiveUpdatedEventArgs> ObjectiveUpdateChange
+	{
+		add
+		{
+			this.dvl += value;
+		}
+		remove
+		{
+			this.dvl -= value;
+		}
+	}
+
 	ReadOnlyCollection<UnitBodyDefinition> IUnitDesignDatabase.AvailableUnitBodyDefinitions
 	{
 		get

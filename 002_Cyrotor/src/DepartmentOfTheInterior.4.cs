@@ -439,7 +439,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
 			case DistrictType.Extension:
 			{
 				List<OrderCreateDistrictImprovement.DistrictTypeExploitationDescriptor> exploitationDescriptors = new List<OrderCreateDistrictImprovement.DistrictTypeExploitationDescriptor>();
-				int cityRegionIndex = WorldPositionningService.GetRegionIndex(((IGameEntity)city).WorldPosition);
+				int cityRegionIndex = WorldPositionningService.GetRegionIndex(city.WorldPosition);
 				// An extension claims every neighbouring tile that is not yet a district, is in
 				// the city's region, is exploitable and is not the camp tile. Each claimed tile
 				// gets a new exploitation descriptor.

@@ -198,7 +198,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
     DepartmentOfTheInterior.ApplyTerrainTypeDescriptor((SimulationObject) district, terrainTypeName);
     DepartmentOfTheInterior.ApplyBiomeTypeDescriptor((SimulationObject) district, biomeTypeName);
     DepartmentOfTheInterior.ApplyAnomalyDescriptor((SimulationObject) district, anomalyTypeName);
-    DepartmentOfTheInterior.ApplyDistrictType(district, districtType, (DistrictImprovementDefinition) null);
+    DepartmentOfTheInterior.ApplyDistrictType(district, districtType, (StaticString) null);
     DepartmentOfTheInterior.ApplyRiverTypeDescriptor((SimulationObject) district, riverTypeName);
     DepartmentOfTheInterior.ApplyPointOfInterestDescriptors(empire, (SimulationObject) district, district.WorldPosition, district.Type);
     DepartmentOfTheInterior.ApplyWorldEffectTypeDescriptor((SimulationObject) district, district.WorldPosition, false);
@@ -353,7 +353,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
     // Asserts and refuses when the empire has no science department, instead of throwing.
     if (agency == null)
     {
-      Diagnostics.Assert("CanSacrificePopulation: departement of science is null for empire {0}", new object[1]
+      Diagnostics.Assert(false, "CanSacrificePopulation: departement of science is null for empire {0}", new object[1]
       {
         (object) city.Empire.Index
       });

@@ -16,7 +16,7 @@ using Cyrotor.Xml.Serialization;
 /// its stock, the property of its net income per turn and the bounds of its stock. Transfers move
 /// a stock within its bounds; the prerequisites of constructible elements are checked here too.
 /// </summary>
-public class DepartmentOfTheTreasury : Agency, IXmlSerializable
+public partial class DepartmentOfTheTreasury : Agency, IXmlSerializable
 {
 	public DepartmentOfTheTreasury(global::Empire empire) : base(empire)
 	{

@@ -7,7 +7,7 @@ using Cyrotor.Unity.Game;
 /// </summary>
 public class EventFacilityRevealed : GameEvent
 {
-	public EventFacilityRevealed(Cyrotor.Unity.Game.Empire empire, Fortress fortress, PointOfInterest pointOfInterest, bool silent) : base(empire, EventFacilityRevealed.Name, new object[0])
+	public EventFacilityRevealed(Cyrotor.Unity.Game.Empire empire, Fortress fortress, PointOfInterest pointOfInterest, bool silent = false) : base(empire, EventFacilityRevealed.Name, new object[0])
 	{
 		this.Fortress = fortress;
 		this.PointOfInterest = pointOfInterest;

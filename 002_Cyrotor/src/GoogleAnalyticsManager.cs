@@ -199,7 +199,7 @@ public class GoogleAnalyticsManager : Manager, IService, IAnalyticsService
     {
         // Only the host reports the empires added at turn 0, so each faction in a multiplayer game
         // is counted once rather than once per client.
-        if (game.Turn == 0 && e.Action == CollectionChangeAction.Add && sessionService.Session.IsHosting)
+        if (game.Turn == 0 && e.Action == PlayerRepositoryChangeAction.Add && sessionService.Session.IsHosting)
         {
             MajorEmpire majorEmpire = e.Player.Empire as MajorEmpire;
             if (majorEmpire != null)
@@ -439,7 +439,7 @@ public class GoogleAnalyticsManager : Manager, IService, IAnalyticsService
 
                 // Achievement hits are sent only once Steam stats have loaded. Otherwise only
                 // quality and first-time hits go out.
-                if ((this.achievementService as AchievementManager).SteamStatsAndAchievementsLoaded)
+                if ((this.achievementService as SteamAchievementManager).SteamStatsAndAchievementsReceived)
                 {
                     var timesPlayed = (int)this.achievementService.GetStatisticValue("GAMES_PLAYED");
                     GoogleUniversalAnalytics.Instance.SendEventHit(hitCategory, "Has ever played with Steam", timesPlayed > 0);
@@ -512,10 +512,10 @@ public class GoogleAnalyticsManager : Manager, IService, IAnalyticsService
                 GoogleUniversalAnalytics.Instance.SendEventHit(hitCategory, "Dust spent on marketplace", (int)departmentOfPlanificationAndDevelopment.StatDustSpentMarket);
 
                 var departmentOfScience = playerControllerRepositoryService.ActivePlayerController.Empire.GetAgency<DepartmentOfScience>();
-                // Only technology definitions whose visibility is not None and which the active
+                // Only technology definitions that are not hidden and which the active
                 // player has researched are counted.
                 var researchedTechs = departmentOfScience.TechnologyDatabase
-                    .Where(technology => technology is TechnologyDefinition && ((technology as TechnologyDefinition).Visibility != TechnologyVisibility.None)
+                    .Where(technology => technology is TechnologyDefinition && ((technology as TechnologyDefinition).Visibility != TechnologyDefinitionVisibility.Hidden)
                            && (departmentOfScience.GetTechnologyState(technology) == DepartmentOfScience.ConstructibleElement.State.Researched))
                     .ToArray();
 
@@ -545,9 +545,9 @@ public class GoogleAnalyticsManager : Manager, IService, IAnalyticsService
 
     private void TradeManagementService_TransactionComplete(object sender, TradableTransactionCompleteEventArgs e)
     {
-        // Only the active player's Buy transactions add to the stat. The absolute price is added,
+        // Only the active player's buyout transactions add to the stat. The absolute price is added,
         // so a price of -120 adds 120.
-        if (e.Transaction.EmpireIndex == this.playerControllerRepositoryService.ActivePlayerController.Empire.Index && e.Transaction.Type == TradableTransaction.Types.Buy)
+        if (e.Transaction.EmpireIndex == this.playerControllerRepositoryService.ActivePlayerController.Empire.Index && e.Transaction.Type == TradableTransactionType.Buyout)
             departmentOfPlanificationAndDevelopment.StatDustSpentMarket += (float)Mathf.Abs(e.Transaction.Price);
     }
     #endregion

@@ -73,8 +73,47 @@ public class GuiPanel : Cyrotor.Unity.Gui.GuiPanel
 		set;
 	}
 
+	/// <summary>
+	/// The modifier that moves the panel in and out of its frame (set by the panel that holds it).
+	/// </summary>
+	public AgeModifierPosition PositionModifier { get; set; }
+
 	public virtual void RefreshContent()
 	{
+	}
+
+	/// <summary>
+	/// Creates a panel held by another one: the prefab instantiated as the last child of the parent
+	/// (under the name, or the prefab's), or, with no prefab, a new element holding only the panel.
+	/// </summary>
+	public static T Instanciate<T>(AgeTransform parent, Transform prefab, string name = null) where T : Cyrotor.Unity.Gui.GuiPanel
+	{
+		if (parent == null)
+		{
+			Diagnostics.LogError("Can't instantiate the panel '{0}': no parent.", typeof(T).Name);
+			return null;
+		}
+		AgeTransform child;
+		if (prefab != null)
+		{
+			child = parent.InstanciateChild(prefab, string.IsNullOrEmpty(name) ? prefab.name : name);
+		}
+		else
+		{
+			GameObject gameObject = new GameObject(string.IsNullOrEmpty(name) ? typeof(T).Name : name);
+			gameObject.transform.SetParent(parent.transform, false);
+			child = gameObject.AddComponent<AgeTransform>();
+		}
+		if (child == null)
+		{
+			return null;
+		}
+		T panel = child.GetComponent<T>();
+		if (panel == null)
+		{
+			panel = child.gameObject.AddComponent<T>();
+		}
+		return panel;
 	}
 
 	/// <summary>

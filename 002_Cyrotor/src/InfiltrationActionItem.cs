@@ -15,7 +15,7 @@ public class InfiltrationActionItem : Behaviour
 
 	public AgePrimitiveLabel CostValue;
 
-	private IGuiService guiService;
+	private Cyrotor.Unity.Gui.IGuiService guiService;
 
 	public AgeTransform AgeTransform
 	{
@@ -23,7 +23,7 @@ public class InfiltrationActionItem : Behaviour
 		private set;
 	}
 
-	public void Initialize(IGuiService guiService)
+	public void Initialize(Cyrotor.Unity.Gui.IGuiService guiService)
 	{
 		this.guiService = guiService;
 		this.AgeTransform = base.GetComponent<AgeTransform>();

@@ -103,6 +103,7 @@ public class MajorEmpire : Empire, IXmlSerializable
 		base.AddAgency(new DepartmentOfDefense(this));
 		base.AddAgency(new DepartmentOfEducation(this));
 		base.AddAgency(new DepartmentOfForeignAffairs(this));
+		base.AddAgency(new DepartmentOfHealth(this));
 		base.AddAgency(new DepartmentOfIndustry(this));
 		base.AddAgency(new DepartmentOfIntelligence(this));
 		base.AddAgency(new DepartmentOfInternalAffairs(this));

@@ -29,6 +29,16 @@ public class MetaPanel : GuiPanel
 	{
 	}
 
+	/// <summary>
+	/// Binds the panel to the new parameters (the old ones unbound first) and refreshes it.
+	/// </summary>
+	public void Refresh(params object[] parameters)
+	{
+		this.Unbind();
+		this.Bind(parameters);
+		this.RefreshContent();
+	}
+
 	protected override IEnumerator OnHide(bool instant)
 	{
 		// Unbinding happens before the base hide runs, so a hidden panel holds no bound data.

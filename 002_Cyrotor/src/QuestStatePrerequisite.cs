@@ -48,7 +48,7 @@ public class QuestStatePrerequisite : Prerequisite
                     var questRepository = game.Services.GetService<IQuestRepositoryService>();
                     if (questRepository != null)
                     {
-                        var quests = questRepository.AsEnumerable();
+                        var quests = questRepository.AsEnumerable(empire.Index);
                         foreach (var quest in quests)
                         {
                             // Only a quest owned by exactly this empire's bits and passing the

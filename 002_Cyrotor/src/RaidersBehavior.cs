@@ -28,7 +28,7 @@ public abstract class RaidersBehavior : BaseNavyBehavior
             return BehaviorNodeReturnCode.Failure;
 
         RaidersArmy.PathToRoamingPosition = base.ComputePathToPosition(army, RaidersArmy.RoamingNextPosition, RaidersArmy.PathToRoamingPosition);
-        if (RaidersArmy.PathToRoamingPosition == default(VectorPath))
+        if (RaidersArmy.PathToRoamingPosition == default(WorldPath))
         {
             RaidersArmy.RoamingNextPosition = WorldPosition.Invalid;
             return BehaviorNodeReturnCode.Failure;
@@ -120,7 +120,7 @@ public abstract class RaidersBehavior : BaseNavyBehavior
     {
         int max = 0;
         WorldPosition position = WorldPosition.Invalid;
-        int id = (int)army.Garrison.GUID;
+        int id = (int)(ulong)army.Garrison.GUID;
         // Seeded from garrison GUID plus region index, so an army in a given region always draws
         // the same stride sequence.
         System.Random rand = new System.Random(id + army.Commander.RegionData.WaterRegionIndex);

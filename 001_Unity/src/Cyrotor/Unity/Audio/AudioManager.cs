@@ -105,6 +105,7 @@ namespace Cyrotor.Unity.Audio
 			}
 
 			Services.AddService<IAudioSettingsService>(this);
+			Services.AddService<IAudioService>(this);
 			if (this.fmodSystemInitialized)
 			{
 				Services.AddService<IAudioEventService>(this);

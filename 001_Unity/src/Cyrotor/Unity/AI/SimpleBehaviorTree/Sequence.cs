@@ -17,6 +17,21 @@ namespace Cyrotor.Unity.AI.SimpleBehaviorTree
             this.children = children;
         }
 
+        /// <summary>
+        /// The children, in the order they run; trees may set them after construction.
+        /// </summary>
+        public BehaviorNode<T>[] Children
+        {
+            get
+            {
+                return this.children;
+            }
+            set
+            {
+                this.children = value;
+            }
+        }
+
         public override BehaviorNodeReturnCode Behave(T behaviorData)
         {
             // Resumes at the Running child; any other previous result restarts from the first
