@@ -205,6 +205,15 @@ public class AIScheduler
 		}
 	}
 
+	/// <summary>
+	/// The AI player of the major empire.
+	/// </summary>
+	public bool TryGetMajorEmpireAIPlayer(MajorEmpire majorEmpire, out AIPlayer_MajorEmpire aiPlayer)
+	{
+		aiPlayer = null;
+		return majorEmpire != null && this.majorEmpirePlayers.TryGetValue(majorEmpire.Index, out aiPlayer);
+	}
+
 	public bool TryGetMajorEmpireAIState(MajorEmpire majorEmpire, out AIPlayer.PlayerState playerState)
 	{
 		AIPlayer_MajorEmpire aiPlayer;

@@ -13,6 +13,8 @@ public abstract class ArmyWithTask : ITickable
 
 	private ITickableRepositoryAIHelper tickableRepository;
 
+	private ArmyWithTask.ArmyBehaviorState behaviorState;
+
 	protected ArmyWithTask()
 	{
 		this.State = TickableState.NoTick;
@@ -46,7 +48,24 @@ public abstract class ArmyWithTask : ITickable
 
 	public TickableState State { get; set; }
 
-	public ArmyWithTask.ArmyBehaviorState BehaviorState { get; set; }
+	/// <summary>
+	/// Setting it to NeedRun (the layer waking the army for the turn) asks for a tick as well.
+	/// </summary>
+	public ArmyWithTask.ArmyBehaviorState BehaviorState
+	{
+		get
+		{
+			return this.behaviorState;
+		}
+		set
+		{
+			this.behaviorState = value;
+			if (value == ArmyWithTask.ArmyBehaviorState.NeedRun)
+			{
+				this.State = TickableState.NeedTick;
+			}
+		}
+	}
 
 	/// <summary>
 	/// What the last run of the behaviour gave.
@@ -155,8 +174,9 @@ public abstract class ArmyWithTask : ITickable
 	public abstract bool ValidateMainTask();
 
 	/// <summary>
-	/// Runs the current behaviour once when the army is to run: a behaviour still at work is ticked
-	/// again, one that ended waits for the next turn.
+	/// Runs the current behaviour once when the army is to run: a behaviour still at work, or one
+	/// that ended without waiting for the next turn, is ticked again; one that failed or waits
+	/// sleeps until the next turn.
 	/// </summary>
 	public virtual void Tick()
 	{
@@ -180,9 +200,14 @@ public abstract class ArmyWithTask : ITickable
 			this.State = TickableState.NeedTick;
 			break;
 		default:
+			// A run that succeeded without waiting for the next turn (a move done, movement left)
+			// is evaluated again on the next tick; a failed one waits for the next turn.
 			behavior.Reset();
-			this.BehaviorState = ArmyWithTask.ArmyBehaviorState.Sleep;
-			this.State = TickableState.NoTick;
+			if (this.LastBehaviorReturnCode == BehaviorNodeReturnCode.Failure)
+			{
+				this.BehaviorState = ArmyWithTask.ArmyBehaviorState.Sleep;
+			}
+			this.State = (this.BehaviorState == ArmyWithTask.ArmyBehaviorState.NeedRun) ? TickableState.NeedTick : TickableState.NoTick;
 			break;
 		}
 	}

@@ -265,7 +265,7 @@ public class CampBoundaryController : Cyrotor.Unity.Framework.Behaviour
 		}
 		
 		// Set Camp boundary renderer
-		IViewService gameViewService = Services.GetService<Cyrotor.Unity.View.IViewService>();
+		var gameViewService = Services.GetService<Cyrotor.Unity.View.IViewService>();
 		WorldView worldView = gameViewService.CurrentView as WorldView;
 		IGlobalPositionningService globalPositionningService = worldView.CurrentWorldViewTechnique.Services.GetService<IGlobalPositionningService>();
 		

@@ -494,7 +494,7 @@ public class DefaultResourceRenderer : global::WorldViewTechniqueAncillary, ISer
 		for (int j = 0; j < city.CadastralMap.Roads.Count; j++)
 		{
 			ushort roadIndex = city.CadastralMap.Roads[j];
-			global::Road roadByIndex = this.cadasterService.GetRoadByIndex((int)roadIndex);
+			global::Road roadByIndex = this.cadasterService.GetRoadByIndex(roadIndex);
 			if (roadByIndex.FromRegion == (short)regionStartIndex && roadByIndex.ToRegion == (short)regionEndIndex)
 			{
 				this.roadToUsage.Add(new global::DefaultResourceRenderer.RoadInfo(roadByIndex, 1, false));

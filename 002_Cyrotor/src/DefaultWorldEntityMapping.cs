@@ -51,7 +51,7 @@ public class DefaultWorldEntityMapping : WorldViewTechniqueAncillary, IService, 
 	public override IEnumerator BindServices(IServiceContainer serviceContainer)
 	{
 		yield return base.BindServices(serviceContainer);
-		xmlMappingDatabase = Databases.GetDatabase<XmlMapping>(throwOnError: false);
+		xmlMappingDatabase = Databases.GetDatabase<XmlMapping>(false);
 		if (xmlMappingDatabase == null)
 		{
 			Diagnostics.LogError("Invalid null mapping database.");
@@ -176,7 +176,7 @@ public class DefaultWorldEntityMapping : WorldViewTechniqueAncillary, IService, 
 			{
 				if (!string.IsNullOrEmpty(lastPreHookOriginalAssetPath))
 				{
-					IDatabase<RemappingDefinition> database = Databases.GetDatabase<RemappingDefinition>(throwOnError: false);
+					IDatabase<RemappingDefinition> database = Databases.GetDatabase<RemappingDefinition>(false);
 					RemappingDefinition value2;
 					if (database != null && database.TryGetValue(lastPreHookOriginalAssetPath, out value2))
 					{
@@ -289,7 +289,7 @@ public class DefaultWorldEntityMapping : WorldViewTechniqueAncillary, IService, 
 			path = path2;
 			return true;
 		}
-		IDatabase<RemappingDefinition> database = Databases.GetDatabase<RemappingDefinition>(throwOnError: false);
+		IDatabase<RemappingDefinition> database = Databases.GetDatabase<RemappingDefinition>(false);
 		RemappingDefinition value = null;
 		if (database != null && database.TryGetValue(path, out value))
 		{

@@ -139,6 +139,25 @@ public partial class DefaultWorldPathRepresentation
 	}
 
 
+	/// <summary>
+	/// The offset, from the marker position of a tile, of the point at that ratio of the way to
+	/// the next tile (across the world's wrap when the two tiles face each other over it), and the
+	/// orientation (euler angles) of a marker looking from the tile to the next.
+	/// </summary>
+	private void ComputeOffset(WorldPosition worldPosition, WorldPosition nextPosition, float ratio, out Vector3 offset, out Vector3 orientation)
+	{
+		Vector3[] positions = new Vector3[]
+		{
+			this.GetPathPointPositionFromWorldPosition(worldPosition),
+			this.GetPathPointPositionFromWorldPosition(nextPosition)
+		};
+		this.globalPositionningService.FixCyclicInconsistencies(ref positions);
+		Vector3 direction = positions[1] - positions[0];
+		offset = direction * ratio;
+		orientation = new Vector3(0f, Mathf.Atan2(direction.x, direction.z) * Mathf.Rad2Deg, 0f);
+	}
+
+
 	private void MoveAt(GameObject pointGameObject, WorldPosition worldPosition, Vector3 offset, Vector3 orientation)
 	{
 		if (pointGameObject == null)

@@ -100,12 +100,15 @@ public class DefaultWorldViewTechnique : WorldViewTechnique
 	}
 
 	/// <summary>
-	/// The surface of one patch.
+	/// The surface of one patch: its meshes, cliffs and water points of interest (waterfalls,
+	/// river mouths).
 	/// </summary>
 	public class PatchData
 	{
 		public List<Mesh> MeshList = new List<Mesh>();
 
 		public List<WorldData.CliffData> CliffDatas = new List<WorldData.CliffData>();
+
+		public List<WorldData.WaterPOIData> WaterPOIDatas = new List<WorldData.WaterPOIData>();
 	}
 }

@@ -11,7 +11,7 @@ using Cyrotor.Unity.Simulation;
 public partial class DepartmentOfTheTreasury
 {
 	/// <summary>
-	/// The city property multiplying the production left to buy out (in the buyout resource).
+	/// The city property multiplying the production left to buy out (1 when the city has none).
 	/// </summary>
 	public static readonly StaticString BuyoutCostMultiplier = new StaticString("BuyoutCostMultiplier");
 
@@ -80,7 +80,7 @@ public partial class DepartmentOfTheTreasury
 			float stock = (construction.CurrentConstructionStock != null && index < construction.CurrentConstructionStock.Length && construction.CurrentConstructionStock[index] != null) ? construction.CurrentConstructionStock[index].Stock : 0f;
 			remaining += Math.Max(0f, cost - stock);
 		}
-		return remaining * city.GetPropertyValue(DepartmentOfTheTreasury.BuyoutCostMultiplier);
+		return remaining * DepartmentOfTheTreasury.GetMultiplier(city.SimulationObject, DepartmentOfTheTreasury.BuyoutCostMultiplier);
 	}
 
 	/// <summary>
@@ -96,7 +96,7 @@ public partial class DepartmentOfTheTreasury
 		float population = city.GetPropertyValue(SimulationProperties.Population);
 		float stock = city.GetPropertyValue(SimulationProperties.CityGrowthStock);
 		float missingGrowth = Math.Max(0f, DepartmentOfTheInterior.ComputeGrowthLimit(city.SimulationObject, population + 1f) - stock);
-		return missingGrowth * city.GetPropertyValue(DepartmentOfTheTreasury.PopulationBuyoutCostMultiplier);
+		return missingGrowth * DepartmentOfTheTreasury.GetMultiplier(city.SimulationObject, DepartmentOfTheTreasury.PopulationBuyoutCostMultiplier);
 	}
 
 	/// <summary>
@@ -115,7 +115,7 @@ public partial class DepartmentOfTheTreasury
 					continue;
 				}
 				float missingHealth = Math.Max(0f, unit.GetPropertyValue(SimulationProperties.MaximumHealth) - unit.GetPropertyValue(SimulationProperties.Health));
-				value += missingHealth * unit.GetPropertyValue(SimulationProperties.HealingCostMultiplier);
+				value += missingHealth * DepartmentOfTheTreasury.GetMultiplier(unit.SimulationObject, SimulationProperties.HealingCostMultiplier);
 			}
 		}
 		return new ConstructionCost(DepartmentOfTheTreasury.Resources.EmpireMoney, value, true, false);
@@ -164,7 +164,15 @@ public partial class DepartmentOfTheTreasury
 		{
 			return 1f;
 		}
-		SimulationProperty property = context.GetProperty(new StaticString(resourceName + "CostMultiplier"));
+		return DepartmentOfTheTreasury.GetMultiplier(context, new StaticString(resourceName + "CostMultiplier"));
+	}
+
+	/// <summary>
+	/// The context's multiplier property; 1 (no change) when the context has no such property.
+	/// </summary>
+	private static float GetMultiplier(SimulationObject context, StaticString propertyName)
+	{
+		SimulationProperty property = (context == null) ? null : context.GetProperty(propertyName);
 		return (property == null) ? 1f : property.Value;
 	}
 }

@@ -274,9 +274,9 @@ public class FidsPatchRenderer : DefaultBatchedPrimitivePatchRenderer
             return;
         }
         Matrix4x4 rootGameObjectMatrix = prefabData.RootGameObjectMatrix;
-        // The class-wide OffsetX and OffsetZ shift is applied on top of the tile offset before the
+        // The patch's OffsetX and OffsetZ shift is applied on top of the tile offset before the
         // prefab's own root matrix.
-        Matrix4x4 matrix4x = Matrix4x4.TRS(offset + new Vector3((float)FidsPatchRenderer.OffsetX, 0f, (float)FidsPatchRenderer.OffsetZ), Quaternion.identity, Vector3.one);
+        Matrix4x4 matrix4x = Matrix4x4.TRS(offset + new Vector3((float)base.OffsetX, 0f, (float)base.OffsetZ), Quaternion.identity, Vector3.one);
         rootGameObjectMatrix = matrix4x * rootGameObjectMatrix;
         if (!GameManager.Preferences.GameGraphicSettings.DisableInstancing)
         {

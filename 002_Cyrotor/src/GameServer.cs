@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Cyrotor;
 using Cyrotor.Interop.Steamworks;
@@ -17,6 +18,7 @@ using Cyrotor.Unity.Session;
 /// its client through local message boxes; the others through Steam's, once the Steam game server
 /// exists. The server also holds the battle encounters of the game.
 /// </summary>
+[OrderProcessor(typeof(OrderGetAIAttitude), "GetAIAttitude")]
 public class GameServer : GameInterface, IGameServer, IBattleEncounterRepositoryService
 {
 	private readonly Dictionary<GameEntityGUID, BattleEncounter> battleEncounters = new Dictionary<GameEntityGUID, BattleEncounter>();
@@ -452,6 +454,73 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 
 			this.OnTicketRaised(order.TicketNumber, postOrderResponse, order);
 		}
+	}
+
+	/// <summary>
+	/// Answers a player who asks how the AI of an empire regards another: the attitude state that
+	/// the AI's score in its weightiest category falls in, and the modifiers of that category. An
+	/// empire the AI does not play (or an attitude it has not formed) is told as no state.
+	/// </summary>
+	private bool GetAIAttitudePreprocessor(OrderGetAIAttitude order)
+	{
+		if (this.Game == null || order.ReferenceEmpireIndex < 0 || order.ReferenceEmpireIndex >= this.Game.Empires.Length || order.TargetedEmpireIndex < 0 || order.TargetedEmpireIndex >= this.Game.Empires.Length)
+		{
+			return false;
+		}
+
+		MajorEmpire referenceEmpire = this.Game.Empires[order.ReferenceEmpireIndex] as MajorEmpire;
+		MajorEmpire targetedEmpire = this.Game.Empires[order.TargetedEmpireIndex] as MajorEmpire;
+		if (referenceEmpire == null || targetedEmpire == null)
+		{
+			return false;
+		}
+
+		order.AttitudeStateReference = StaticString.Empty;
+		order.MainAttitudeCategoryModifiers = null;
+		AIPlayer_MajorEmpire aiPlayer;
+		if (this.AIScheduler == null || !this.AIScheduler.TryGetMajorEmpireAIPlayer(referenceEmpire, out aiPlayer))
+		{
+			return true;
+		}
+
+		AIEntity_Empire aiEntity = aiPlayer.GetEntity<AIEntity_Empire>();
+		AILayer_Attitude attitudeLayer = (aiEntity != null) ? aiEntity.GetLayer<AILayer_Attitude>() : null;
+		AILayer_Attitude.Attitude attitude = (attitudeLayer != null) ? attitudeLayer.GetAttitude(targetedEmpire) : null;
+		if (attitude == null || attitude.Score == null)
+		{
+			return true;
+		}
+
+		StaticString mainCategory = StaticString.Empty;
+		float mainScore = 0f;
+		List<DiplomaticRelationScore.ModifiersData> modifiersDatas = new List<DiplomaticRelationScore.ModifiersData>(attitude.Score.MofifiersDatas);
+		foreach (DiplomaticRelationScore.ModifiersData modifiersData in modifiersDatas)
+		{
+			float score = attitude.Score.GetScoreByCategory(modifiersData.Category);
+			if (StaticString.IsNullOrEmpty(mainCategory) || Math.Abs(score) > Math.Abs(mainScore))
+			{
+				mainCategory = modifiersData.Category;
+				mainScore = score;
+			}
+		}
+
+		IDatabase<AttitudeStateDefinition> attitudeStateDatabase = Databases.GetDatabase<AttitudeStateDefinition>(false);
+		if (StaticString.IsNullOrEmpty(mainCategory) || attitudeStateDatabase == null)
+		{
+			return true;
+		}
+
+		foreach (AttitudeStateDefinition attitudeStateDefinition in attitudeStateDatabase)
+		{
+			if (attitudeStateDefinition.MainAttitudeCategory == mainCategory && mainScore >= attitudeStateDefinition.MinimumValue && mainScore <= attitudeStateDefinition.MaximumValue)
+			{
+				order.AttitudeStateReference = attitudeStateDefinition.Name;
+				break;
+			}
+		}
+
+		order.MainAttitudeCategoryModifiers = modifiersDatas.Where((DiplomaticRelationScore.ModifiersData modifiersData) => modifiersData.Category == mainCategory).Select((DiplomaticRelationScore.ModifiersData modifiersData) => new OrderGetAIAttitude.AttitudeModifierData(modifiersData.Name, modifiersData.TotalValue)).ToArray();
+		return true;
 	}
 
 	/// <summary>

@@ -51,10 +51,10 @@ public class HxCliffAndRidgePatchRenderer : AbstractCliffAndRidgePatchRenderer
     private void SpawnWaterPOI(DefaultWorldViewTechnique defaultWorldViewTechnique, int row, int column, Vector3 position, Vector3 direction, Vector3 size, int waterPOIType)
     {
         Vector3 localPosition = default(Vector3);
-        // Positions are moved by the class-wide OffsetX and OffsetZ into patch-local space.
-        localPosition.x = position.x - (float)HxCliffAndRidgePatchRenderer.OffsetX;
+        // Positions are moved by the patch's OffsetX and OffsetZ into patch-local space.
+        localPosition.x = position.x - (float)base.OffsetX;
         localPosition.y = position.y;
-        localPosition.z = position.z - (float)HxCliffAndRidgePatchRenderer.OffsetZ;
+        localPosition.z = position.z - (float)base.OffsetZ;
         string text = string.Empty;
         // Types 6, 7 and 8 are lava effects compared as raw numbers. Type 5 matches no branch but,
         // unlike other unknown values, is not rejected: it keeps the empty name and reaches the

@@ -255,7 +255,7 @@ public class HxTerrainPatchRenderer : AbstractTerrainPatchRenderer
                 continue;
 
             Material[] primitiveMaterials = new Material[mesh.SubMeshes.Length];
-            var layerMask = (PrimitiveLayerMask)((mesh.MeshType == EncodingValues.MeshTypeTerrain) ? PrimitiveLayerMask.Terrain : PrimitiveLayerMask.TilePrism);
+            var layerMask = (PrimitiveLayerMask)((mesh.MeshType == EncodingValues.MeshTypeTerrain) ? PrimitiveLayerMask.Terrain : PrimitiveLayerMask.Water);
             Diagnostics.Assert(primitiveMaterials != null);
             for (var i = 0; i < mesh.SubMeshes.Length; ++i)
             {

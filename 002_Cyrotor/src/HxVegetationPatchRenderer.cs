@@ -638,7 +638,7 @@ public class HxVegetationPatchRenderer : DefaultBatchedPrimitivePatchRenderer {
                }
             } else {
                int info = 0;
-               bool succeed = this.GlobalPositionningService.GetWorldInfoFromAbsoluteWorldPosition(worldPosition, pickMask, false, out worldAltitude, out info);
+               bool succeed = this.GlobalPositionningService.GetWorldInfoFromAbsoluteWorldPosition(worldPosition, pickMask, false, ref worldAltitude, ref info);
                if (!succeed) {
                   continue;
                }
@@ -684,7 +684,7 @@ public class HxVegetationPatchRenderer : DefaultBatchedPrimitivePatchRenderer {
                int info = 0;
                // Without a delegate the pick result is not checked, so the altitude stays at
                // whatever the call writes out and the icon is always added.
-               bool succeed = this.GlobalPositionningService.GetWorldInfoFromAbsoluteWorldPosition(new Vector3(worldPosition.x, 0.0f, worldPosition.z), pickMask, false, out worldAltitude, out info);
+               bool succeed = this.GlobalPositionningService.GetWorldInfoFromAbsoluteWorldPosition(new Vector3(worldPosition.x, 0.0f, worldPosition.z), pickMask, false, ref worldAltitude, ref info);
             }
 
             worldPosition.y = worldPosition.y + worldAltitude;
@@ -790,7 +790,7 @@ public class HxVegetationPatchRenderer : DefaultBatchedPrimitivePatchRenderer {
                      float topProbeAltitude = 0.0f;
                      int topProbeInfo = 0;
                      Vector3 newInstanceLocalPosition = new Vector3(absoluteWorldPosition.x + n2.X, 0.0f, absoluteWorldPosition.z + n2.Y);
-                     bool topProbeSucceed = this.GlobalPositionningService.GetWorldInfoFromAbsoluteWorldPosition(newInstanceLocalPosition, this.PickMask, false, out topProbeAltitude, out topProbeInfo);
+                     bool topProbeSucceed = this.GlobalPositionningService.GetWorldInfoFromAbsoluteWorldPosition(newInstanceLocalPosition, this.PickMask, false, ref topProbeAltitude, ref topProbeInfo);
                      if (topProbeSucceed) {
                         localMinAltitude = Math.Max(localMinAltitude, topProbeAltitude - 0.01f);
                         localMaxAltitude = Math.Min(localMaxAltitude, topProbeAltitude + 0.01f);
@@ -811,7 +811,7 @@ public class HxVegetationPatchRenderer : DefaultBatchedPrimitivePatchRenderer {
 
          int info = 0;
          resultAltitude = 0.0f;
-         bool succeed = this.GlobalPositionningService.GetWorldInfoFromAbsoluteWorldPosition(new Vector3(absoluteWorldPosition.x, 0.0f, absoluteWorldPosition.z), this.PickMask, false, out resultAltitude, out info);
+         bool succeed = this.GlobalPositionningService.GetWorldInfoFromAbsoluteWorldPosition(new Vector3(absoluteWorldPosition.x, 0.0f, absoluteWorldPosition.z), this.PickMask, false, ref resultAltitude, ref info);
          if (!succeed) {
             return false;
          }
@@ -849,7 +849,7 @@ public class HxVegetationPatchRenderer : DefaultBatchedPrimitivePatchRenderer {
 
       public bool AcceptObject(Matrix4x4 containerLocalToWorldMatrix, Vector3 translation, Vector3 absoluteWorldPosition, out float resultAltitude) {
          resultAltitude = 0.0f;
-         bool succeed = this.GlobalPositionningService.GetAltitudeWithRadiusFromAbsoluteWorldPosition(new Vector3(absoluteWorldPosition.x, 0.0f, absoluteWorldPosition.z), this.PickMask, this.Radius, out resultAltitude);
+         bool succeed = this.GlobalPositionningService.GetAltitudeWithRadiusFromAbsoluteWorldPosition(new Vector3(absoluteWorldPosition.x, 0.0f, absoluteWorldPosition.z), this.PickMask, this.Radius, ref resultAltitude);
          if (!succeed) {
             return false;
          }

@@ -1,6 +1,5 @@
 using System;
 using Cyrotor;
-using Hx.Geometry;
 using UnityEngine;
 
 /// <summary>
@@ -57,7 +56,11 @@ public static class InstanciedMeshHelpers
 	/// </summary>
 	public static void AddInstance(InstanciedMeshHolders instanciedMeshHolders, InstanciedMeshBlock instanciedMeshBlock, Vector3 position, Vector2 forward2D, float scale, int meshIndex)
 	{
-		InstanciedMeshHelpers.CheckBlock(instanciedMeshHolders, instanciedMeshBlock, InstanciedMeshHelpers.PositionForwardScaleZPixelsPerInstance, meshIndex);
+		if (!InstanciedMeshHelpers.CheckBlock(instanciedMeshHolders, instanciedMeshBlock, InstanciedMeshHelpers.PositionForwardScaleZPixelsPerInstance, meshIndex))
+		{
+			return;
+		}
+
 		Color32 pixel0 = InstanciedMeshHelpers.EncodeXY(position);
 		Color32 pixel1 = InstanciedMeshHelpers.EncodeZForward(position, forward2D);
 		int encodedScale = InstanciedMeshHelpers.Encode(scale, 0f, InstanciedMeshHelpers.ScaleEncodingStep);
@@ -79,7 +82,11 @@ public static class InstanciedMeshHelpers
 	/// </summary>
 	public static void AddIconInstance(InstanciedMeshHolders instanciedMeshHolders, InstanciedMeshBlock instanciedMeshBlock, Vector3 position, Vector2 direction2D, Vector2 texCoord, float worldScale, float textureScale, int meshIndex, byte customData0 = 0, byte customData1 = 0)
 	{
-		InstanciedMeshHelpers.CheckBlock(instanciedMeshHolders, instanciedMeshBlock, InstanciedMeshHelpers.PositionTexCoordWorldScaleTextureScalePixelsPerInstance, meshIndex);
+		if (!InstanciedMeshHelpers.CheckBlock(instanciedMeshHolders, instanciedMeshBlock, InstanciedMeshHelpers.PositionTexCoordWorldScaleTextureScalePixelsPerInstance, meshIndex))
+		{
+			return;
+		}
+
 		Color32 pixel0 = InstanciedMeshHelpers.EncodeXY(position);
 		Color32 pixel1 = InstanciedMeshHelpers.EncodeZForward(position, direction2D);
 		int encodedWorldScale = InstanciedMeshHelpers.Encode(worldScale, 0f, InstanciedMeshHelpers.ScaleEncodingStep);
@@ -111,16 +118,20 @@ public static class InstanciedMeshHelpers
 	/// encoded position, so with no origin): X and Z in PositionXZEncodingStep, Y in
 	/// PositionYEncodingStep.
 	/// </summary>
-	public static void ConvertBoundsToEncodingValues(InstanciedMeshHolders instanciedMeshHolders, Bounds bounds, out Int3 encodedOrigin, out Int3 encodedSize)
+	public static void ConvertBoundsToEncodingValues(InstanciedMeshHolders instanciedMeshHolders, Bounds bounds, out Hx.Geometry.Int3 encodedOrigin, out Hx.Geometry.Int3 encodedSize)
 	{
 		Diagnostics.Assert(instanciedMeshHolders != null);
 		Vector3 center = bounds.center;
 		Vector3 size = bounds.size;
-		encodedOrigin = new Int3(InstanciedMeshHelpers.Round(center.x / InstanciedMeshHelpers.PositionXZEncodingStep), InstanciedMeshHelpers.Round(center.y / InstanciedMeshHelpers.PositionYEncodingStep), InstanciedMeshHelpers.Round(center.z / InstanciedMeshHelpers.PositionXZEncodingStep));
-		encodedSize = new Int3(InstanciedMeshHelpers.Round(size.x / InstanciedMeshHelpers.PositionXZEncodingStep), InstanciedMeshHelpers.Round(size.y / InstanciedMeshHelpers.PositionYEncodingStep), InstanciedMeshHelpers.Round(size.z / InstanciedMeshHelpers.PositionXZEncodingStep));
+		encodedOrigin = new Hx.Geometry.Int3(InstanciedMeshHelpers.Round(center.x / InstanciedMeshHelpers.PositionXZEncodingStep), InstanciedMeshHelpers.Round(center.y / InstanciedMeshHelpers.PositionYEncodingStep), InstanciedMeshHelpers.Round(center.z / InstanciedMeshHelpers.PositionXZEncodingStep));
+		encodedSize = new Hx.Geometry.Int3(InstanciedMeshHelpers.Round(size.x / InstanciedMeshHelpers.PositionXZEncodingStep), InstanciedMeshHelpers.Round(size.y / InstanciedMeshHelpers.PositionYEncodingStep), InstanciedMeshHelpers.Round(size.z / InstanciedMeshHelpers.PositionXZEncodingStep));
 	}
 
-	private static void CheckBlock(InstanciedMeshHolders instanciedMeshHolders, InstanciedMeshBlock instanciedMeshBlock, int pixelsPerInstance, int meshIndex)
+	/// <summary>
+	/// Whether the instance can go into the block: an open block of that kind of instance (an
+	/// instance of the other kind would shift every instance after it, so it is left out).
+	/// </summary>
+	private static bool CheckBlock(InstanciedMeshHolders instanciedMeshHolders, InstanciedMeshBlock instanciedMeshBlock, int pixelsPerInstance, int meshIndex)
 	{
 		if (instanciedMeshHolders == null)
 		{
@@ -138,7 +149,13 @@ public static class InstanciedMeshHelpers
 		}
 
 		Diagnostics.Assert(!instanciedMeshBlock.Closed);
-		Diagnostics.Assert(instanciedMeshBlock.PixelsPerInstance == pixelsPerInstance);
+		if (instanciedMeshBlock.PixelsPerInstance != pixelsPerInstance)
+		{
+			Diagnostics.LogError("An instance of {0} pixels can't go into a block of instances of {1} pixels.", pixelsPerInstance, instanciedMeshBlock.PixelsPerInstance);
+			return false;
+		}
+
+		return true;
 	}
 
 	private static Color32 EncodeXY(Vector3 position)

@@ -7,7 +7,7 @@ using UnityEngine;
 /// </summary>
 public static class InstancingHelper
 {
-    public static void SpawnOnePrefab(PatchRenderer patchRenderer, DefaultWorldViewTechnique defaultWorldViewTechnique, DecorationPrefabData prefabData, Vector3 offset, int worldRow, int worldColumn, DefaultBatchedPrimitivePatchRenderer.AcceptObjectDelegate acceptObjectDelegate, PrimitiveLayerMask meshLayerMask, ref InstanciedMeshBlock meshBlock, PrimitiveLayerMask iconMeshBlockLayerMask, ref InstanciedMeshBlock iconMeshBlock, bool clearable, byte customData0, byte customData1)
+    public static void SpawnOnePrefab(PatchRenderer patchRenderer, DefaultWorldViewTechnique defaultWorldViewTechnique, DecorationPrefabData prefabData, Vector3 offset, int worldRow, int worldColumn, DefaultBatchedPrimitivePatchRenderer.AcceptObjectDelegate acceptObjectDelegate, PrimitiveLayerMask meshLayerMask, ref InstanciedMeshBlock meshBlock, PrimitiveLayerMask iconMeshBlockLayerMask, ref InstanciedMeshBlock iconMeshBlock, bool clearable, byte customData0 = 0, byte customData1 = 0)
     {
         // An empty prefab adds nothing and leaves both mesh blocks untouched, so they may stay
         // null for the caller.

@@ -190,6 +190,14 @@ public class OceanicRegionPanel : GuiPanel
 	}
 
 	/// <summary>
+	/// Binds the fortress given among the parameters (as the meta panel passes its own).
+	/// </summary>
+	public void Bind(params object[] parameters)
+	{
+		this.Bind((parameters != null) ? parameters.OfType<Fortress>().FirstOrDefault() : null);
+	}
+
+	/// <summary>
 	/// Order matches the reverse of Bind; each setter detaches its own handlers.
 	/// </summary>
 	public void Unbind()

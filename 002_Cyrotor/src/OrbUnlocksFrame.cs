@@ -116,7 +116,7 @@ public class OrbUnlocksFrame : MonoBehaviour
 			{
 				continue;
 			}
-			if (technologyDefinition.Visibility == ConstructibleVisibility.Never)
+			if (technologyDefinition.Visibility == TechnologyDefinitionVisibility.Hidden)
 			{
 				continue;
 			}

@@ -24,6 +24,14 @@ public enum PathfindingFlags
 	IgnoreFrozenWaters = 0x4000,
 	IgnoreTerraformDevices = 0x8000,
 	/// <summary>
+	/// The path is only shown, not moved along.
+	/// </summary>
+	Virtual = 0x10000,
+	EnterInZoneOfControl = 0x20000,
+	CheckIsExploredFrom = 0x40000,
+	CheckIncomingRiver = 0x80000,
+	CheckTileRestrictionMoveTilevement = 0x100000,
+	/// <summary>
 	/// -1 sets every bit, so it also covers flags added later.
 	/// </summary>
 	IgnoreAll = -1

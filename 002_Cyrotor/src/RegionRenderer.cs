@@ -263,7 +263,7 @@ public class RegionRenderer : WorldViewTechniqueAncillary, IService
 		int height = this.regionColorAndNeutralLookupTexture.height;
 		Diagnostics.Assert(width == this.regionHighLightLookupTexture.width);
 		Diagnostics.Assert(height == this.regionHighLightLookupTexture.height);
-		List<Region> regions = this.worldController.World.Regions;
+		Region[] regions = this.worldController.World.Regions;
         foreach (Region region in regions)
 		{
 			int colIndex = region.Index % width;

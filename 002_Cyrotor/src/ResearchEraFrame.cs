@@ -377,7 +377,7 @@ public class ResearchEraFrame : MonoBehaviour
             {
                 continue;
             }
-            if (technologyDefinition.Visibility == TechnologyDefinition.VisibilityFlags.Never)
+            if (technologyDefinition.Visibility == TechnologyDefinitionVisibility.Hidden)
             {
                 continue;
             }

@@ -2,6 +2,10 @@ using System;
 using System.Linq;
 using UnityEngine;
 using Cyrotor;
+using Cyrotor.Unity.Audio;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Gui;
 
 /// <summary>
 /// One resource slot on the trade screen: shows the empire's stock of a single resource and, when a

@@ -1,6 +1,9 @@
 using System;
 using UnityEngine;
 using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Gui;
+using Cyrotor.Unity.Simulation;
 
 /// <summary>
 /// A resource stock the player can tick for sale; empty stocks stay in place but are hidden and

@@ -1155,7 +1155,7 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
                     r = (byte)(!explored ? 255 : !exploredOld ? 127 : 0),                                           // Visibility
                     g = (byte)(!battleArea ? 0 : 255),                                                              // Battle zone
                     b = (byte)(!isThereAtAnomaly && !isRessourceProtectedFromWinter ? 0 : 255),                         // Ressource
-                    a = (byte)Math.Min(255, region)                                                                 // Region
+                    a = (byte)Math.Min(255, (int)region)                                                                 // Region
                 };
                 firstColorBuffer[pixelIndex] = first;
                 // Only visibility and battle channel changes stamp the visibility date.

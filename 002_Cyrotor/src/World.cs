@@ -18,13 +18,23 @@ public class World
 
 	public const byte WaterStateFrozen = 1;
 
+	/// <summary>
+	/// The kind of water of a tile in the WaterType map.
+	/// </summary>
+	public enum WaterType : byte
+	{
+		None = 0,
+		Ocean = 1,
+		InlandWater = 2
+	}
+
 	public World(WorldParameters worldParameters, WorldAtlas atlas)
 	{
 		this.WorldParameters = worldParameters;
 		this.Atlas = atlas;
 		this.Regions = new Region[0];
 		this.Continents = new Continent[0];
-		this.TerrainTypeValuesByName = new Dictionary<StaticString, byte>();
+		this.TerrainTypeValuesByName = new Dictionary<StaticString, short>();
 	}
 
 	/// <summary>
@@ -57,7 +67,7 @@ public class World
 	/// <summary>
 	/// The terrain table: the index of each terrain type name in the terrain map.
 	/// </summary>
-	public Dictionary<StaticString, byte> TerrainTypeValuesByName { get; private set; }
+	public Dictionary<StaticString, short> TerrainTypeValuesByName { get; private set; }
 
 	public WorldParameters WorldParameters { get; private set; }
 
@@ -82,7 +92,7 @@ public class World
 		{
 			return false;
 		}
-		foreach (KeyValuePair<StaticString, byte> pair in this.TerrainTypeValuesByName)
+		foreach (KeyValuePair<StaticString, short> pair in this.TerrainTypeValuesByName)
 		{
 			if (pair.Value != terrainType)
 			{

@@ -174,7 +174,7 @@ public static class WorldEntityHelper
 						{
 							// Objects are re-registered with the row and column captured when they
 							// were added.
-							patchRenderer.AddGameObject(wEHCGameObjectHolder.Row, wEHCGameObjectHolder.Column, gameObject, visible: false, wEHCGameObjectHolder.LayerMask);
+							patchRenderer.AddGameObject(wEHCGameObjectHolder.Row, wEHCGameObjectHolder.Column, gameObject, false, wEHCGameObjectHolder.LayerMask);
 						}
 					}
 				}
@@ -187,12 +187,12 @@ public static class WorldEntityHelper
 			if (instanciedMeshBlock3 != null)
 			{
 				Diagnostics.Assert(patchRenderer != null);
-				patchRenderer.AddInstanciedMeshBlock(instanciedMeshBlock3, triggeredAnimators: false);
+				patchRenderer.AddInstanciedMeshBlock(instanciedMeshBlock3, false);
 			}
 			if (instanciedMeshBlock4 != null)
 			{
 				Diagnostics.Assert(patchRenderer != null);
-				patchRenderer.AddInstanciedMeshBlock(instanciedMeshBlock4, triggeredAnimators: false);
+				patchRenderer.AddInstanciedMeshBlock(instanciedMeshBlock4, false);
 			}
 			if (winterProtection.IsValid)
 			{
@@ -227,7 +227,7 @@ public static class WorldEntityHelper
 						GameObject gameObject = wEHCGameObjectHolder.GameObject.Target as GameObject;
 						if (gameObject != null)
 						{
-							patchRenderer.RemoveGameObject(gameObject, unused: false);
+							patchRenderer.RemoveGameObject(gameObject, false);
 							// Hidden objects are deactivated as well as removed from the renderer.
 							gameObject.SetActive(value: false);
 						}
@@ -245,12 +245,12 @@ public static class WorldEntityHelper
 			if (instanciedMeshBlock3 != null)
 			{
 				Diagnostics.Assert(patchRenderer != null);
-				patchRenderer.RemoveInstanciedMeshBlock(instanciedMeshBlock3, triggeredAnimators: false);
+				patchRenderer.RemoveInstanciedMeshBlock(instanciedMeshBlock3, false);
 			}
 			if (instanciedMeshBlock4 != null)
 			{
 				Diagnostics.Assert(patchRenderer != null);
-				patchRenderer.RemoveInstanciedMeshBlock(instanciedMeshBlock4, triggeredAnimators: false);
+				patchRenderer.RemoveInstanciedMeshBlock(instanciedMeshBlock4, false);
 			}
 			if (winterProtection.IsValid)
 			{
@@ -295,7 +295,7 @@ public static class WorldEntityHelper
 			if (visible)
 			{
 				gameObject.SetActive(value: true);
-				this.patchRenderer.AddGameObject(row, column, gameObject, visible: false, layerMask);
+				this.patchRenderer.AddGameObject(row, column, gameObject, false, layerMask);
 			}
 			else
 			{

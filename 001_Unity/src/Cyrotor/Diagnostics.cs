@@ -162,7 +162,7 @@ namespace Cyrotor
 		/// <summary>
 		/// Names the log tag of a class (e.g. "AI", "Pathfinding").
 		/// </summary>
-		[AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Interface, AllowMultiple = false, Inherited = true)]
+		[AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Interface, AllowMultiple = true, Inherited = true)]
 		public sealed class TagAttribute : Attribute
 		{
 			public TagAttribute(string tag)

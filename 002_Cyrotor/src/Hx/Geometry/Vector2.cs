@@ -54,6 +54,14 @@ namespace Hx.Geometry
 			}
 		}
 
+		/// <summary>
+		/// The vector of length 1 in the same direction; the null vector stays null.
+		/// </summary>
+		public Vector2 Normalized()
+		{
+			return Vector2.Normalize(this);
+		}
+
 		public static float Dot(Vector2 a, Vector2 b)
 		{
 			return a.X * b.X + a.Y * b.Y;

@@ -41,6 +41,22 @@ namespace Hx.Geometry
 			}
 		}
 
+		/// <summary>
+		/// The vector's length.
+		/// </summary>
+		public float Magnitude()
+		{
+			return this.Length;
+		}
+
+		/// <summary>
+		/// The vector of length 1 in the same direction; the null vector stays null.
+		/// </summary>
+		public Vector3 Normalized()
+		{
+			return Vector3.Normalize(this);
+		}
+
 		public static float Dot(Vector3 a, Vector3 b)
 		{
 			return a.X * b.X + a.Y * b.Y + a.Z * b.Z;

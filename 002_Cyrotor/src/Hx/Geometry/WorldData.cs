@@ -216,7 +216,7 @@ namespace Hx.Geometry
 
 			public float Height;
 
-			public int TerrainTypeId;
+			public byte TerrainTypeId;
 		}
 
 		/// <summary>
