@@ -23,7 +23,7 @@ public abstract class AICommanderMissionQuest : AICommanderMission
     public override void Initialize(AICommander commander)
     {
         base.Initialize(commander);
-        this.State = Cyrotor.TickableState.NeedTick;
+        this.State = TickableState.NeedTick;
 
         // Starts at the invalid objective rather than null, until the parameters or the commander
         // supply one.
@@ -71,7 +71,7 @@ public abstract class AICommanderMissionQuest : AICommanderMission
             if (TryComputeArmyMissionParameter())
             {
                 this.Completion = AICommanderMissionCompletion.Running;
-                this.State = Cyrotor.TickableState.NeedTick;
+                this.State = TickableState.NeedTick;
                 return;
             }
         }
@@ -82,7 +82,7 @@ public abstract class AICommanderMissionQuest : AICommanderMission
         }
 
         // Else stop the mission 
-        this.State = Cyrotor.TickableState.Optional;
+        this.State = TickableState.Optional;
     }
     #endregion
 }

@@ -65,7 +65,7 @@ public class AICommanderMission_QuestDefense : AICommanderMissionQuest, IXmlSeri
     public override void Initialize(AICommander commander)
     {
         base.Initialize(commander);
-        this.State = Cyrotor.TickableState.NeedTick;
+        this.State = TickableState.NeedTick;
         this.RegionTarget = null;
     }
 
@@ -105,7 +105,7 @@ public class AICommanderMission_QuestDefense : AICommanderMissionQuest, IXmlSeri
             if (TryComputeArmyMissionParameter())
             {
                 this.Completion = AICommanderMissionCompletion.Running;
-                this.State = Cyrotor.TickableState.NeedTick;
+                this.State = TickableState.NeedTick;
                 return;
             }
         }
@@ -116,7 +116,7 @@ public class AICommanderMission_QuestDefense : AICommanderMissionQuest, IXmlSeri
         }
 
         // Else stop the mission 
-        this.State = Cyrotor.TickableState.Optional;
+        this.State = TickableState.Optional;
     }
 
     protected override void Running()

@@ -51,7 +51,7 @@ public class ArmyActionTargetSelectionWorldCursor : ArmyActionWorldCursor, IWorl
 
 	private GameObject Cursor { get; set; }
 
-	private CursorTarget HighlightedCursorTarget { get; set; }
+	private Cyrotor.Unity.View.CursorTarget HighlightedCursorTarget { get; set; }
 
 	private WorldPosition SourcePosition { get; set; }
 

@@ -177,7 +177,7 @@ public class ArmyActionTeleportInRangeWorldCursor : ArmyActionWorldCursor, IWorl
 		}
 		// Subscribed on every activation and removed in OnCursorDeactivate; activating twice
 		// without a deactivation in between would add a second handler.
-		this.WorldCursor.HighlightedWorldPositionChange += this.WorldCursor_HighlightedWorldPositionChange;
+		WorldCursor.HighlightedWorldPositionChange += this.WorldCursor_HighlightedWorldPositionChange;
 	}
 
 	protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
@@ -186,17 +186,17 @@ public class ArmyActionTeleportInRangeWorldCursor : ArmyActionWorldCursor, IWorl
 		switch (mouseButton)
 		{
 		case MouseButton.Left:
-			if (this.WorldCursor.HighlightedWorldPosition.IsValid)
+			if (WorldCursor.HighlightedWorldPosition.IsValid)
 			{
 				// Range is checked again at click time, because the hovered tile may have changed
 				// after the last hover event. An out-of-range click still closes the cursor.
-				bool flag = this.CanTeleportTo(this.WorldCursor.HighlightedWorldPosition);
+				bool flag = this.CanTeleportTo(WorldCursor.HighlightedWorldPosition);
 				if (flag && this.PlayerControllerRepositoryService != null)
 				{
 					Ticket ticket;
 					this.ArmyAction.Execute(this.Army, this.PlayerControllerRepositoryService.ActivePlayerController, out ticket, null, new object[]
 					{
-						this.WorldCursor.HighlightedWorldPosition
+						WorldCursor.HighlightedWorldPosition
 					});
 				}
 				this.Back();
@@ -228,7 +228,7 @@ public class ArmyActionTeleportInRangeWorldCursor : ArmyActionWorldCursor, IWorl
 			this.DestinationCursor.SetActive(false);
 		}
 		this.PathfindingContext = null;
-		this.WorldCursor.HighlightedWorldPositionChange -= this.WorldCursor_HighlightedWorldPositionChange;
+		WorldCursor.HighlightedWorldPositionChange -= this.WorldCursor_HighlightedWorldPositionChange;
 		base.OnCursorDeactivate();
 	}
 
@@ -258,7 +258,7 @@ public class ArmyActionTeleportInRangeWorldCursor : ArmyActionWorldCursor, IWorl
 	/// </summary>
 	private void WorldCursor_HighlightedWorldPositionChange(object sender, HighlightedWorldPositionChangeEventArgs e)
 	{
-		bool flag = this.CanTeleportTo(this.WorldCursor.HighlightedWorldPosition);
+		bool flag = this.CanTeleportTo(WorldCursor.HighlightedWorldPosition);
 		if (!flag)
 		{
 			// SourceCursor is used here without a null check, unlike the code further down.
@@ -287,7 +287,7 @@ public class ArmyActionTeleportInRangeWorldCursor : ArmyActionWorldCursor, IWorl
 			// Both ends are taken from world positions, not from transforms, so the arrow matches
 			// the heights of the tiles.
 			Vector3 vector = this.GlobalPositionningService.Get3DPosition(this.SourcePosition);
-			Vector3 vector2 = this.GlobalPositionningService.Get3DPosition(this.WorldCursor.HighlightedWorldPosition);
+			Vector3 vector2 = this.GlobalPositionningService.Get3DPosition(WorldCursor.HighlightedWorldPosition);
 			BattleArrowRenderer battleArrowRenderer2 = this.SourceCursor.GetComponent<BattleArrowRenderer>();
 			if (battleArrowRenderer2 != null)
 			{
@@ -305,7 +305,7 @@ public class ArmyActionTeleportInRangeWorldCursor : ArmyActionWorldCursor, IWorl
 		}
 		if (this.DestinationCursor != null)
 		{
-			WorldPatch worldPatch = this.GlobalPositionningService.GetWorldPatch(this.WorldCursor.HighlightedWorldPosition);
+			WorldPatch worldPatch = this.GlobalPositionningService.GetWorldPatch(WorldCursor.HighlightedWorldPosition);
 			if (worldPatch != null)
 			{
 				this.DestinationCursor.SetActive(true);
@@ -322,7 +322,7 @@ public class ArmyActionTeleportInRangeWorldCursor : ArmyActionWorldCursor, IWorl
 				this.DestinationCursor.transform.parent = worldPatch.RootedTransform;
 				this.DestinationCursor.transform.localPosition = Vector3.zero;
 				this.DestinationCursor.transform.localRotation = Quaternion.identity;
-				Vector3 position = this.GlobalPositionningService.Get3DPosition(this.WorldCursor.HighlightedWorldPosition);
+				Vector3 position = this.GlobalPositionningService.Get3DPosition(WorldCursor.HighlightedWorldPosition);
 				this.DestinationCursor.transform.position = position;
 			}
 		}

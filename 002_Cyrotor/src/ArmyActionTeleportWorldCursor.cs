@@ -48,7 +48,7 @@ public class ArmyActionTeleportWorldCursor : ArmyActionWorldCursor, IWorldPlacem
 
 	private GameObject Cursor { get; set; }
 
-	private CursorTarget HighlightedCursorTarget { get; set; }
+	private Cyrotor.Unity.View.CursorTarget HighlightedCursorTarget { get; set; }
 
 	private WorldPosition SourcePosition { get; set; }
 

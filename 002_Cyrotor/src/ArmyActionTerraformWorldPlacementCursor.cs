@@ -6,6 +6,7 @@ using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
+using Cyrotor.Unity.View;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -56,7 +56,7 @@ public class ArmyAction_DetachLeader : ArmyAction
 			WorldPosition neighbourTile = worldPositionningService.GetNeighbourTile(army.WorldPosition, (WorldOrientation)i, 1);
 			// The stop check ignores armies here, so occupied tiles are still examined as targets
 			// below.
-			if (!pathfindingService.IsTilePassable(neighbourTile, army, PathfindingFlags.Default, null) || !pathfindingService.IsTransitionPassable(army.WorldPosition, neighbourTile, army, PathfindingFlags.Default, null) || !pathfindingService.IsTileStopable(neighbourTile, army, PathfindingFlags.IgnoreArmies, null))
+			if (!pathfindingService.IsTilePassable(neighbourTile, army, PathfindingFlags.None, null) || !pathfindingService.IsTransitionPassable(army.WorldPosition, neighbourTile, army, PathfindingFlags.None, null) || !pathfindingService.IsTileStopable(neighbourTile, army, PathfindingFlags.IgnoreArmies, null))
 			{
 				continue;
 			}
@@ -96,7 +96,7 @@ public class ArmyAction_DetachLeader : ArmyAction
 				}
 				neighbourArmyHasHero = true;
 			}
-			else if (!isCityTile && armyAtPosition == null && pathfindingService.IsTileStopable(neighbourTile, army, PathfindingFlags.Default, null))
+			else if (!isCityTile && armyAtPosition == null && pathfindingService.IsTileStopable(neighbourTile, army, PathfindingFlags.None, null))
 			{
 				return true;
 			}

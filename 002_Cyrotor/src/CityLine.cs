@@ -610,7 +610,7 @@ public class CityLine : SortedLine
 				// Shared static list cleared before every call, so rows never see each other's
 				// stocks; it is not safe to use from more than one thread.
 				CityLine.emptyList.Clear();
-				QueueGuiItem.GetConstructionTurnInfos(this.City, construction, (IList<ConstructionResourceStock>)CityLine.emptyList, out num4, out productionPercent, out productionStock, out buyoutMaintenanceSupported);
+				QueueGuiItem.GetConstructionTurnInfos(this.City, construction, CityLine.emptyList, out num4, out productionPercent, out productionStock, out buyoutMaintenanceSupported);
 				// Turn text shows at least 1, even when the reported turn count is zero or
 				// negative.
 				int num5 = Mathf.Max(1, num4);

@@ -5,7 +5,9 @@ using System.Linq;
 using Cyrotor;
 using static Cyrotor.Diagnostics;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.View;
 using UnityEngine;
@@ -32,7 +34,7 @@ public class CoastalDistrictImprovementWorldPlacementCursor : WorldPlacementCurs
     }
 
     private GameObject DistrictTypeCityExtensionCursor { get; set; }
-    private CursorTarget HighlightedCursorTarget { get; set; }
+    private Cyrotor.Unity.View.CursorTarget HighlightedCursorTarget { get; set; }
     
     [AncillaryAttribute]
     private IWorldPositionningService WorldPositionningService { get; set; }

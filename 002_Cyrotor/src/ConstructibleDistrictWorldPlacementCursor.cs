@@ -1,7 +1,9 @@
 using Cyrotor;
 using static Cyrotor.Diagnostics;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.View;
 using System.Linq;
 using UnityEngine;
@@ -78,7 +80,7 @@ public class ConstructibleDistrictWorldPlacementCursor : WorldPlacementCursor, I
 
         // Hover changes drive this cursor; the handler is removed in OnCursorDeactivate so
         // repeated activations do not stack subscriptions.
-        this.WorldCursor.HighlightedWorldPositionChange += WorldCursor_HighlightedWorldPositionChange;
+        WorldCursor.HighlightedWorldPositionChange += WorldCursor_HighlightedWorldPositionChange;
     }
 
     protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
@@ -114,7 +116,7 @@ public class ConstructibleDistrictWorldPlacementCursor : WorldPlacementCursor, I
             this.ResourceRendererService.SetHighlightRegion(-1);
         }
 
-        this.WorldCursor.HighlightedWorldPositionChange -= WorldCursor_HighlightedWorldPositionChange;
+        WorldCursor.HighlightedWorldPositionChange -= WorldCursor_HighlightedWorldPositionChange;
 
         GameManager.Preferences.GameplayGraphicOptions.DisplayHexaGridForPlacementCursor = false;
         DestroyCursors(false);

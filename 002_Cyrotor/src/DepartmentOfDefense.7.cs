@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Game;
 
@@ -64,5 +65,102 @@ public partial class DepartmentOfDefense
 		{
 			cityDepartmentOfTheInterior.StopSiege(city);
 		}
+	}
+
+	/// <summary>
+	/// The free tiles next to the garrison where an army made of its units can appear: the tiles
+	/// around a city's own tiles (around the garrison's tile for any other garrison) that hold no
+	/// army and where its units can stop (on water for a fortress, on land otherwise).
+	/// </summary>
+	public static List<WorldPosition> GetAvailablePositionsForArmyCreation(IGarrisonWithPosition garrison)
+	{
+		List<WorldPosition> origins = new List<WorldPosition>();
+		if (garrison is City)
+		{
+			City city = (City)garrison;
+			for (int index = 0; index < city.Districts.Count; index++)
+			{
+				if (District.IsACityTile(city.Districts[index]))
+				{
+					origins.Add(city.Districts[index].WorldPosition);
+				}
+			}
+		}
+		else if (garrison != null)
+		{
+			origins.Add(garrison.WorldPosition);
+		}
+		PathfindingMovementCapacity movementCapacity = (garrison is Fortress) ? PathfindingMovementCapacity.Water : PathfindingMovementCapacity.Ground;
+		return DepartmentOfDefense.GetAvailablePositionsForArmyCreation(origins, movementCapacity);
+	}
+
+	/// <summary>
+	/// The free tiles next to the position where a land army can appear (no army on them, and a
+	/// land unit can stop there).
+	/// </summary>
+	public static List<WorldPosition> GetAvailablePositionsForArmyCreation(WorldPosition worldPosition)
+	{
+		return DepartmentOfDefense.GetAvailablePositionsForArmyCreation(new List<WorldPosition> { worldPosition }, PathfindingMovementCapacity.Ground);
+	}
+
+	/// <summary>
+	/// Whether the army may lay siege to the city now: an army of this empire in the city's region,
+	/// a city of another empire that no third empire besieges already, and (unless the test is
+	/// deferred, the war declaration coming later) a relation with its owner that allows it.
+	/// </summary>
+	public bool CanBesiegeCity(Army army, City city, bool ignoreInfluenceCost, bool deferredTest)
+	{
+		if (army == null || city == null || city.Empire == null || army.Empire != base.Empire || city.Empire == base.Empire)
+		{
+			return false;
+		}
+		if (city.BesiegingEmpire != null && city.BesiegingEmpire != base.Empire)
+		{
+			return false;
+		}
+		if (this.WorldPositionningService != null && this.WorldPositionningService.GetRegion(army.WorldPosition) != city.Region)
+		{
+			return false;
+		}
+		if (!deferredTest)
+		{
+			DepartmentOfForeignAffairs departmentOfForeignAffairs = base.Empire.GetAgency<DepartmentOfForeignAffairs>();
+			if (departmentOfForeignAffairs != null && !departmentOfForeignAffairs.CanBesiegeCity(army, city, ignoreInfluenceCost, deferredTest))
+			{
+				return false;
+			}
+		}
+		return true;
+	}
+
+	private static List<WorldPosition> GetAvailablePositionsForArmyCreation(List<WorldPosition> origins, PathfindingMovementCapacity movementCapacity)
+	{
+		List<WorldPosition> positions = new List<WorldPosition>();
+		IWorldPositionningService worldPositionningService = DepartmentOfDefense.worldPositionningServiceStatic;
+		if (worldPositionningService == null)
+		{
+			return positions;
+		}
+		for (int index = 0; index < origins.Count; index++)
+		{
+			for (int orientation = 0; orientation < 6; orientation++)
+			{
+				WorldPosition neighbour = worldPositionningService.GetNeighbourTile(origins[index], (WorldOrientation)orientation, 1);
+				if (!neighbour.IsValid || origins.Contains(neighbour) || positions.Contains(neighbour))
+				{
+					continue;
+				}
+				if (worldPositionningService.GetArmyAtPosition(neighbour) != null)
+				{
+					continue;
+				}
+				if (DepartmentOfDefense.pathfindingServiceStatic != null && !DepartmentOfDefense.pathfindingServiceStatic.IsTileStopable(neighbour, movementCapacity, PathfindingFlags.IgnoreFogOfWar))
+				{
+					continue;
+				}
+				positions.Add(neighbour);
+			}
+		}
+		return positions;
 	}
 }

@@ -193,6 +193,19 @@ public class DepartmentOfForeignAffairs : Agency, IXmlSerializable, IForeignAffa
 	}
 
 	/// <summary>
+	/// Whether the empire's relation with the city's owner allows besieging its cities.
+	/// </summary>
+	public bool CanBesiegeCity(City city)
+	{
+		if (city == null || city.Empire == null || city.Empire == base.Empire)
+		{
+			return false;
+		}
+		DiplomaticRelation diplomaticRelation = this.GetDiplomaticRelation(city.Empire);
+		return diplomaticRelation == null || diplomaticRelation.HasActiveAbility(DiplomaticAbilityDefinition.SiegeCities);
+	}
+
+	/// <summary>
 	/// Whether the empire's armies may stop on the position: a tile in a region whose owner closed
 	/// its borders to the empire is forbidden (privateers and camouflaged armies go everywhere).
 	/// </summary>
@@ -238,6 +251,20 @@ public class DepartmentOfForeignAffairs : Agency, IXmlSerializable, IForeignAffa
 			this.diplomaticRelations[empire.Index] = diplomaticRelation;
 		}
 		return this.diplomaticRelations[empire.Index];
+	}
+
+	/// <summary>
+	/// The empire's relation with the empire of that index (null if the game has no such empire).
+	/// </summary>
+	public DiplomaticRelation GetDiplomaticRelation(int empireIndex)
+	{
+		IGameService gameService = Services.GetService<IGameService>();
+		Game game = (gameService == null) ? null : (gameService.Game as Game);
+		if (game == null || game.Empires == null || empireIndex < 0 || empireIndex >= game.Empires.Length)
+		{
+			return null;
+		}
+		return this.GetDiplomaticRelation(game.Empires[empireIndex]);
 	}
 
 	public bool IsAtWarWith(Empire empire)

@@ -158,6 +158,21 @@ public partial class DepartmentOfTheTreasury
 		return true;
 	}
 
+	/// <summary>
+	/// What an amount of something the empire pays for (health to heal, a bribe, ...) costs in the
+	/// resource: the amount times the empire's multiplier of that kind ("{Kind}CostMultiplier") and
+	/// its multiplier of the resource ("{Resource}CostMultiplier"), each 1 when it has none.
+	/// </summary>
+	public static float ConvertCostsTo(StaticString resourceName, StaticString costName, float value, Cyrotor.Unity.Game.Empire empire)
+	{
+		if (empire == null || empire.SimulationObject == null)
+		{
+			return value;
+		}
+		float multiplier = DepartmentOfTheTreasury.GetCostMultiplier(empire.SimulationObject, costName);
+		return value * multiplier * DepartmentOfTheTreasury.GetCostMultiplier(empire.SimulationObject, resourceName);
+	}
+
 	private static float GetCostMultiplier(SimulationObject context, StaticString resourceName)
 	{
 		if (context == null || StaticString.IsNullOrEmpty(resourceName))

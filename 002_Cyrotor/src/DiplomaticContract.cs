@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Runtime.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 

@@ -31,7 +31,7 @@ public class DistrictImprovementWorldPlacementCursor : WorldPlacementCursor, IWo
 
 	[Ancillary]
 	protected IResourceRendererService ResourceRendererService { get; private set; }
-	protected CursorTarget HighlightedCursorTarget { get; set; }
+	protected Cyrotor.Unity.View.CursorTarget HighlightedCursorTarget { get; set; }
 	private GameObject DistrictTypeCityExtensionCursor { get; set; }
 	private GameObject[] DistrictTypeExploitationCursors { get; set; }
 	[Ancillary]
@@ -209,7 +209,7 @@ public class DistrictImprovementWorldPlacementCursor : WorldPlacementCursor, IWo
 		}
 		GameManager.Preferences.GameplayGraphicOptions.DisplayHexaGridForPlacementCursor = true;
 	}
-	protected void WorldPlacementCursorOnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	protected void WorldPlacementCursorOnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorClick(mouseButton, cursorTargets);
 	}
@@ -241,7 +241,7 @@ public class DistrictImprovementWorldPlacementCursor : WorldPlacementCursor, IWo
 						WorldPosition worldPosition = GlobalPositionningService.GetWorldPosition(this.HighlightedCursorTarget.transform.position);
 						// No order is posted onto a tile holding a terraform device, but the
 						// cursor still backs out.
-						ITerraformDevice terraformDevice = terraformManager.GetDeviceAtPosition(worldPosition);
+						TerraformDevice terraformDevice = terraformManager.GetDeviceAtPosition(worldPosition);
 						if (terraformDevice == null)
 						{
 							OrderQueueConstruction order = new OrderQueueConstruction(this.City.Empire.Index, this.City.GUID, this.ConstructibleElement, worldPosition, StaticString.Empty);
@@ -320,7 +320,7 @@ public class DistrictImprovementWorldPlacementCursor : WorldPlacementCursor, IWo
 			}
 		}
 		// terraformManager is null after a game change to null, so this assumes a game is loaded.
-		ITerraformDevice terraformDevice = terraformManager.GetDeviceAtPosition(this.WorldCursor.HighlightedWorldPosition);
+		TerraformDevice terraformDevice = terraformManager.GetDeviceAtPosition(WorldCursor.HighlightedWorldPosition);
 		if (terraformDevice != null)
 		{
 			this.HighlightedCursorTarget = null;
@@ -487,7 +487,7 @@ public class DistrictImprovementWorldPlacementCursor : WorldPlacementCursor, IWo
 		if (this.WorldPositionningService != null)
 		{
 			int region = this.WorldPositionningService.GetRegionIndex(worldPosition);
-			int regionCursorTarget = this.WorldPositionningService.GetRegionIndex(this.WorldCursor.HighlightedWorldPosition);
+			int regionCursorTarget = this.WorldPositionningService.GetRegionIndex(WorldCursor.HighlightedWorldPosition);
 			if (region != regionCursorTarget)
 			{
 				return false;

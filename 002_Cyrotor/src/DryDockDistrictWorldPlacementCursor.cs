@@ -47,7 +47,7 @@ public class DryDockDistrictWorldPlacementCursor : WorldCursor, IWorldPlacementC
 
     private GameObject Cursor { get; set; }
 
-    private CursorTarget HighlightedCursorTarget { get; set; }
+    private Cyrotor.Unity.View.CursorTarget HighlightedCursorTarget { get; set; }
 
     protected override void GameChange(IGame game)
     {

@@ -191,13 +191,13 @@ public class EncounterDeploymentWorldCursor : EncounterWorldCursor
                     PathfindingResult pathfindingResult = this.PathfindingService.FindPath(this.HighlightedBattleUnit.WorldBattleUnit.Unit, this.HighlightedBattleUnit.WorldBattleUnit.WorldPosition, this.Selection.WorldBattleUnit.WorldPosition, PathfindingManager.RequestMode.Default, new PathfindingWorldContext(this.Contender.Deployment.BattleZone, null), PathfindingFlags.IgnoreArmies | PathfindingFlags.IgnoreOtherEmpireDistrict | PathfindingFlags.IgnoreDiplomacy | PathfindingFlags.IgnoreEncounterAreas | PathfindingFlags.IgnoreFogOfWar | PathfindingFlags.IgnorePOI | PathfindingFlags.IgnoreSieges, null);
                     if (pathfindingResult != null)
                     {
-                        Order order = new OrderSwapUnitDeployment(this.Encounter.GUID, this.Contender.GUID, this.Selection.WorldBattleUnit.Unit.GUID, this.HighlightedBattleUnit.WorldBattleUnit.Unit.GUID);
+                        var order = new OrderSwapUnitDeployment(this.Encounter.GUID, this.Contender.GUID, this.Selection.WorldBattleUnit.Unit.GUID, this.HighlightedBattleUnit.WorldBattleUnit.Unit.GUID);
                         this.PlayerControllerRepositoryService.ActivePlayerController.PostOrder(order);
                     }
                 }
                 else
                 {
-                    Order order = new OrderChangeUnitDeployment(this.Encounter.GUID, this.Contender.GUID, this.Selection.WorldBattleUnit.Unit.GUID, this.WorldPath.Destination);
+                    var order = new OrderChangeUnitDeployment(this.Encounter.GUID, this.Contender.GUID, this.Selection.WorldBattleUnit.Unit.GUID, this.WorldPath.Destination);
                     this.PlayerControllerRepositoryService.ActivePlayerController.PostOrder(order);
                 }
                 IAudioEventService service = Services.GetService<IAudioEventService>();

@@ -113,7 +113,7 @@ public class EncounterWorldCursor : global::WorldCursor
 			this.CursorTarget = (global::System.Linq.Enumerable.FirstOrDefault<object>((global::System.Collections.Generic.IEnumerable<object>)parameters, delegate(object iterator)
 			{
 				return iterator != null && iterator.GetType() == typeof(EncounterWorldCursorTarget);
-			}) as global::Cyrotor.Unity.View.CursorTarget);
+			}) as global::CursorTarget);
 		}
 		if (this.WorldEncounter == null)
 		{

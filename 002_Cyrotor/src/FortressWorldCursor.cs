@@ -153,7 +153,7 @@ public class FortressWorldCursor : WorldCursor
             }
             // This also covers a null fortress, so everything after the check may use
             // this.Fortress without testing it.
-            if (!CheckWhetherCanSelectOccupiedFortress(this.PlayerControllerRepositoryService.ActivePlayerController.Empire, this.Fortress))
+            if (!CheckWhetherCanSelectOccupiedFortress((Empire)this.PlayerControllerRepositoryService.ActivePlayerController.Empire, this.Fortress))
             {
                 Diagnostics.LogWarning("Cannot select this fortress...");
                 return;

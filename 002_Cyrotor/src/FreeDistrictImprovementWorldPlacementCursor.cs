@@ -4,6 +4,7 @@ using Cyrotor;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;

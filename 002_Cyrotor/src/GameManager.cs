@@ -242,9 +242,9 @@ public class GameManager : Manager, IService, IGameService
 
 	/// <summary>
 	/// Runs the routines side by side, a step of each every frame, until all have ended: each may
-	/// wait for a service that another binds.
+	/// wait for a service that another binds. waiting runs at each frame they wait.
 	/// </summary>
-	private static IEnumerator RunSideBySide(IList<IEnumerator> routines)
+	private static IEnumerator RunSideBySide(IList<IEnumerator> routines, Action waiting)
 	{
 		List<Stack<IEnumerator>> stacks = routines.Select((IEnumerator routine) => new Stack<IEnumerator>(new IEnumerator[] { routine })).ToList();
 		while (stacks.Any((Stack<IEnumerator> stack) => stack.Count > 0))
@@ -272,6 +272,7 @@ public class GameManager : Manager, IService, IGameService
 
 			if (stacks.Any((Stack<IEnumerator> stack) => stack.Count > 0))
 			{
+				waiting();
 				yield return null;
 			}
 		}
@@ -321,7 +322,7 @@ public class GameManager : Manager, IService, IGameService
 
 			Diagnostics.Log("[Game] Creating a new game...");
 			this.OnCreateGameProgressChange(0.1f, "%GameCreationWorldGenerator");
-			archive = Archive.Open(this.GenerateWorld(), ArchiveMode.Read);
+			archive = Archive.Open(this.GenerateWorld(session), ArchiveMode.Read);
 		}
 
 		using (archive)
@@ -343,7 +344,15 @@ public class GameManager : Manager, IService, IGameService
 				ignitions.Add(ancillary.Ignite(game));
 			}
 
-			yield return GameManager.RunSideBySide(ignitions);
+			float reportTime = Time.realtimeSinceStartup + 5f;
+			yield return GameManager.RunSideBySide(ignitions, delegate
+			{
+				if (Time.realtimeSinceStartup >= reportTime)
+				{
+					reportTime = Time.realtimeSinceStartup + 5f;
+					Diagnostics.LogWarning("[Game] Still waiting for ancillaries to ignite: {0}.", string.Join(", ", this.ancillaries.Where((GameAncillary ancillary) => !ancillary.HasBeenIgnited).Select((GameAncillary ancillary) => ancillary.GetType().Name).ToArray()));
+				}
+			});
 
 			this.OnCreateGameProgressChange(0.4f, "%GameCreationWorld");
 			XmlReader reader = null;
@@ -517,12 +526,31 @@ public class GameManager : Manager, IService, IGameService
 	}
 
 	/// <summary>
-	/// Runs the world generator on the configuration of the session and gives the path of the map
-	/// it wrote.
+	/// Runs the world generator on the configuration of the session (each world generator option
+	/// as the lobby sets it, or its default, with the properties of the item chosen) and gives the
+	/// path of the map it wrote.
 	/// </summary>
-	private string GenerateWorld()
+	private string GenerateWorld(global::Session session)
 	{
 		WorldGeneratorConfiguration configuration = new WorldGeneratorConfiguration();
+		IDatabase<WorldGeneratorOptionDefinition> optionDefinitions = Databases.GetDatabase<WorldGeneratorOptionDefinition>(false);
+		if (optionDefinitions != null)
+		{
+			foreach (WorldGeneratorOptionDefinition optionDefinition in optionDefinitions)
+			{
+				string value = session.GetLobbyData<string>(optionDefinition.Name, (string)optionDefinition.DefaultName);
+				configuration.Properties[optionDefinition.Name] = value;
+				OptionDefinition.ItemDefinition itemDefinition = (optionDefinition.ItemDefinitions != null) ? optionDefinition.ItemDefinitions.FirstOrDefault((OptionDefinition.ItemDefinition match) => (string)match.Name == value) : null;
+				if (itemDefinition != null && itemDefinition.KeyValuePairs != null)
+				{
+					foreach (OptionDefinition.ItemDefinition.KeyValuePair keyValuePair in itemDefinition.KeyValuePairs)
+					{
+						configuration.Properties[keyValuePair.Key] = keyValuePair.Value;
+					}
+				}
+			}
+		}
+
 		Directory.CreateDirectory(configuration.OutputDirectory);
 		string configurationPath = System.IO.Path.Combine(configuration.OutputDirectory, "WorldGeneratorConfiguration.xml");
 		using (System.Xml.XmlWriter writer = System.Xml.XmlWriter.Create(configurationPath, new System.Xml.XmlWriterSettings { Indent = true }))
@@ -571,6 +599,7 @@ public class GameManager : Manager, IService, IGameService
 			path = System.IO.Path.Combine(Cyrotor.Unity.Framework.Application.TempDirectory, string.Format("{0}.sav", gameSaveDescriptor.GUID));
 			Directory.CreateDirectory(Cyrotor.Unity.Framework.Application.TempDirectory);
 			File.WriteAllBytes(path, gameSaveDescriptor.Source);
+			gameSaveDescriptor.SourceFileName = path;
 		}
 
 		if (string.IsNullOrEmpty(path) || !File.Exists(path))

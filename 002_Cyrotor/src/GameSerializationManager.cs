@@ -145,6 +145,8 @@ public class GameSerializationManager : Manager, IService, IGameSerializationSer
 			throw new InvalidOperationException("There is no game to save.");
 		}
 
+		GameSaveDescriptor previous = this.GameSaveDescriptor;
+		List<KeyValuePair<string, byte[]>> worldMaps = GameSerializationManager.ReadWorldMaps((previous != null) ? previous.SourceFileName : null);
 		bool memoryOnly = (gameSaveOptions & GameSaveOptions.MemoryOnly) == GameSaveOptions.MemoryOnly;
 		string fileName = memoryOnly ? System.IO.Path.Combine(Application.TempDirectory, string.Format("{0}{1}", Guid.NewGuid(), GameSerializationManager.GameSaveFileExtension)) : outputFilePath;
 		Directory.CreateDirectory(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(fileName)));
@@ -155,7 +157,6 @@ public class GameSerializationManager : Manager, IService, IGameSerializationSer
 			File.Move(fileName, System.IO.Path.Combine(directory, string.Format("{0} ({1}){2}", name, this.ProcessIncremental(directory, name), GameSerializationManager.GameSaveFileExtension)));
 		}
 
-		GameSaveDescriptor previous = this.GameSaveDescriptor;
 		GameSaveDescriptor gameSaveDescriptor = new GameSaveDescriptor
 		{
 			Closed = (gameSaveOptions & GameSaveOptions.Closed) != GameSaveOptions.None,
@@ -169,10 +170,16 @@ public class GameSerializationManager : Manager, IService, IGameSerializationSer
 			GameSaveSessionDescriptor = GameSerializationManager.DescribeSession((previous != null) ? previous.GameSaveSessionDescriptor : null)
 		};
 
-		string worldMapFileName = (previous != null) ? previous.SourceFileName : null;
 		using (Archive archive = Archive.Open(fileName, ArchiveMode.Create))
 		{
-			GameSerializationManager.CopyWorldMaps(worldMapFileName, fileName, archive);
+			foreach (KeyValuePair<string, byte[]> worldMap in worldMaps)
+			{
+				using (MemoryStream stream = new MemoryStream(worldMap.Value, false))
+				{
+					archive.Add(worldMap.Key, stream);
+				}
+			}
+
 			if (game.World != null && game.World.Atlas != null)
 			{
 				game.World.Atlas.SaveGame(archive);
@@ -265,19 +272,20 @@ public class GameSerializationManager : Manager, IService, IGameSerializationSer
 	}
 
 	/// <summary>
-	/// Puts in the save the maps of the world's map (the save the game was loaded from, or the
-	/// world generator's map), which the atlas does not write itself.
+	/// The maps of the world's map (the save the game was loaded from, or the world generator's
+	/// map), which the atlas does not write itself: read before the save replaces that file.
 	/// </summary>
-	private static void CopyWorldMaps(string sourceFileName, string fileName, Archive archive)
+	private static List<KeyValuePair<string, byte[]>> ReadWorldMaps(string sourceFileName)
 	{
+		List<KeyValuePair<string, byte[]>> worldMaps = new List<KeyValuePair<string, byte[]>>();
 		if (string.IsNullOrEmpty(sourceFileName))
 		{
 			sourceFileName = new WorldGeneratorConfiguration().OutputPath;
 		}
 
-		if (!File.Exists(sourceFileName) || string.Equals(System.IO.Path.GetFullPath(sourceFileName), System.IO.Path.GetFullPath(fileName), StringComparison.OrdinalIgnoreCase))
+		if (!File.Exists(sourceFileName))
 		{
-			return;
+			return worldMaps;
 		}
 
 		using (Archive source = Archive.Open(sourceFileName, ArchiveMode.Read))
@@ -290,11 +298,13 @@ public class GameSerializationManager : Manager, IService, IGameSerializationSer
 				{
 					using (stream)
 					{
-						archive.Add(entry.Name, stream);
+						worldMaps.Add(new KeyValuePair<string, byte[]>(entry.Name, stream.ToArray()));
 					}
 				}
 			}
 		}
+
+		return worldMaps;
 	}
 
 	private static GameSaveSessionDescriptor DescribeSession(GameSaveSessionDescriptor previous)

@@ -308,7 +308,7 @@ public class GameSessionDetailsScreen : GuiScreen
 				}
 				if (optionValuesByName.TryGetValue(item.OptionName, out var value))
 				{
-					if (item.Keys.Select((OptionDefinitionConstraint.Key key) => key.Name).Contains(value))
+					if (item.Keys.Select((OptionDefinitionConstraint.Key key) => key.Name).Contains((StaticString)value))
 					{
 						continue;
 					}
@@ -319,7 +319,7 @@ public class GameSessionDetailsScreen : GuiScreen
 		Diagnostics.Assert(OptionDefinitions != null);
 		// If the subcategory is itself an option that offers "Custom", and a different option in
 		// the group was edited, the group selector is switched to "Custom".
-		if (OptionDefinitions.TryGetValue(optionDefinition.SubCategory, out var value2) && value2.Name != optionDefinition.Name && value2.ItemDefinitions != null && value2.ItemDefinitions.Select((OptionDefinition.ItemDefinition item) => item.Name).Contains("Custom") && optionValuesByName.ContainsKey(optionDefinition.SubCategory))
+		if (OptionDefinitions.TryGetValue(optionDefinition.SubCategory, out var value2) && value2.Name != optionDefinition.Name && value2.ItemDefinitions != null && value2.ItemDefinitions.Select((OptionDefinition.ItemDefinition item) => item.Name).Contains((StaticString)"Custom") && optionValuesByName.ContainsKey(optionDefinition.SubCategory))
 		{
 			optionValuesByName[optionDefinition.SubCategory] = "Custom";
 		}

@@ -157,6 +157,17 @@ public static class GuiFormater
 		return (text.Length > 0) ? text.ToString() : "-";
 	}
 
+	/// <summary>
+	/// One cost, shown as by FormatCost.
+	/// </summary>
+	public static string FormatCost(Empire empire, IConstructionCost cost, bool ignoreAffordability, int decimals, SimulationObject context)
+	{
+		return GuiFormater.FormatCost(empire, (cost != null) ? new IConstructionCost[]
+		{
+			cost
+		} : null, ignoreAffordability, decimals, context);
+	}
+
 	private static bool CanAfford(Empire empire, float cost, StaticString resourceName)
 	{
 		if (empire == null)

@@ -41,9 +41,15 @@ public class HxTechniqueGraphicData
 	public int RoadLevelPerRoadType = 2;
 
 	/// <summary>
-	/// The road pieces of each road type and level, at roadType * RoadLevelPerRoadType + level.
+	/// The road pieces of each road type and level, at roadType * RoadLevelPerRoadType + level
+	/// (road type 0, the road type of a terrain that names none, has no pieces until the assets
+	/// give some).
 	/// </summary>
-	public RoadGraphicData[] PackedRoadGraphicDatas = new RoadGraphicData[0];
+	public RoadGraphicData[] PackedRoadGraphicDatas = new RoadGraphicData[]
+	{
+		new RoadGraphicData(),
+		new RoadGraphicData()
+	};
 
 	public AllResourceFidsGraphicData AllResourceFidsGraphicDatas = new AllResourceFidsGraphicData();
 
@@ -74,6 +80,9 @@ public class HxTechniqueGraphicData
 	[NonSerialized]
 	private Dictionary<string, GameObject> prefabCopies;
 
+	[NonSerialized]
+	private OneTerrainTypeGraphicData undecoratedTerrainTypeGraphicData;
+
 	public InstanciedMeshHolders InstanciedMeshHolders
 	{
 		get
@@ -87,8 +96,9 @@ public class HxTechniqueGraphicData
 	}
 
 	/// <summary>
-	/// The graphic data of the terrain type the world's geometry calls by that id; null when the
-	/// id is unknown or the terrain type has none.
+	/// The graphic data of the terrain type the world's geometry calls by that id: a terrain type
+	/// the assets give none shows no decoration (an empty graphic data); null when the id is not
+	/// one of the geometry's.
 	/// </summary>
 	public OneTerrainTypeGraphicData GetOneTerrainTypeGraphicDataFromGeometryIndex(int geometryIndex)
 	{
@@ -97,11 +107,15 @@ public class HxTechniqueGraphicData
 			return null;
 		}
 		int terrainMappingId = this.TerrainIdInGeometryToTerrainMappingId[geometryIndex];
-		if (terrainMappingId >= this.TerrainTypeGraphicDatas.Length)
+		if (terrainMappingId < this.TerrainTypeGraphicDatas.Length && this.TerrainTypeGraphicDatas[terrainMappingId] != null)
 		{
-			return null;
+			return this.TerrainTypeGraphicDatas[terrainMappingId];
 		}
-		return this.TerrainTypeGraphicDatas[terrainMappingId];
+		if (this.undecoratedTerrainTypeGraphicData == null)
+		{
+			this.undecoratedTerrainTypeGraphicData = new OneTerrainTypeGraphicData();
+		}
+		return this.undecoratedTerrainTypeGraphicData;
 	}
 
 	/// <summary>

@@ -310,7 +310,9 @@ public class InstanciedMeshHolders
 					continue;
 				}
 				InstanciedMeshHolders.ObjectInfos infos = this.objectInfos[objectInfosIndex];
-				int batchCount = (instanceCounts[matrixIndex][objectInfosIndex] + infos.MaxPerBatch - 1) / infos.MaxPerBatch;
+				// A block holds one entry for each part of an instance.
+				int instanceCount = (instanceCounts[matrixIndex][objectInfosIndex] + infos.Meshes.Count - 1) / infos.Meshes.Count;
+				int batchCount = (instanceCount + infos.MaxPerBatch - 1) / infos.MaxPerBatch;
 				Matrix4x4 matrix = this.matrices[matrixIndex] * infos.Transformation;
 				for (int batch = 0; batch < batchCount; batch++)
 				{

@@ -159,7 +159,7 @@ public class PillarWorldPlacementCursor : WorldCursor, IWorldPlacementCursorWith
 		}
 		// Subscribed only after every check passed; deactivation unsubscribes unconditionally,
 		// which is harmless when no subscription was made.
-		Cyrotor.Unity.View.WorldCursor.HighlightedWorldPositionChange += this.WorldCursor_HighlightedWorldPositionChange;
+		WorldCursor.HighlightedWorldPositionChange += this.WorldCursor_HighlightedWorldPositionChange;
 		this.InitializeInterpreterContext();
 		this.CreateHighlights();
 	}
@@ -174,10 +174,10 @@ public class PillarWorldPlacementCursor : WorldCursor, IWorldPlacementCursorWith
 				bool flag = false;
 				// Validity is checked again at click time because the last highlight may have been
 				// computed before the game state changed.
-				flag = this.AcceptPillarPosition(Cyrotor.Unity.View.WorldCursor.HighlightedWorldPosition);
+				flag = this.AcceptPillarPosition(WorldCursor.HighlightedWorldPosition);
 				if (flag)
 				{
-					OrderBuyoutAndActivatePillar order = new OrderBuyoutAndActivatePillar(this.PlayerControllerRepositoryService.ActivePlayerController.Empire.Index, this.pillarDefinitionName, Cyrotor.Unity.View.WorldCursor.HighlightedWorldPosition);
+					OrderBuyoutAndActivatePillar order = new OrderBuyoutAndActivatePillar(this.PlayerControllerRepositoryService.ActivePlayerController.Empire.Index, this.pillarDefinitionName, WorldCursor.HighlightedWorldPosition);
 					this.PlayerControllerRepositoryService.ActivePlayerController.PostOrder(order);
 					// Leaves the cursor right after posting so one click places exactly one
 					// pillar.
@@ -264,7 +264,7 @@ public class PillarWorldPlacementCursor : WorldCursor, IWorldPlacementCursorWith
 		{
 			// Placement uses the global highlighted position while validity and visibility use the
 			// event argument; they are expected to be the same tile.
-			WorldPatch worldPatch = this.GlobalPositionningService.GetWorldPatch(Cyrotor.Unity.View.WorldCursor.HighlightedWorldPosition);
+			WorldPatch worldPatch = this.GlobalPositionningService.GetWorldPatch(WorldCursor.HighlightedWorldPosition);
 			if (worldPatch == null)
 			{
 				return;
@@ -278,7 +278,7 @@ public class PillarWorldPlacementCursor : WorldCursor, IWorldPlacementCursorWith
 			// anything under fog of war.
 			this.PillarCursor.SetActive(flag);
 			this.PillarCursor.transform.parent = worldPatch.RootedTransform;
-			this.PillarCursor.transform.position = this.GlobalPositionningService.Get3DPosition(Cyrotor.Unity.View.WorldCursor.HighlightedWorldPosition);
+			this.PillarCursor.transform.position = this.GlobalPositionningService.Get3DPosition(WorldCursor.HighlightedWorldPosition);
 			Renderer[] componentsInChildren = this.PillarCursor.GetComponentsInChildren<Renderer>();
 			for (int i = 0; i < componentsInChildren.Length; i++)
 			{

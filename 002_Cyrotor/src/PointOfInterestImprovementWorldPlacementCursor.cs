@@ -37,7 +37,7 @@ public class PointOfInterestImprovementWorldPlacementCursor : WorldPlacementCurs
         set;
     }
 
-    private CursorTarget HighlightedCursorTarget
+    private Cyrotor.Unity.View.CursorTarget HighlightedCursorTarget
     {
         get;
         set;
@@ -240,7 +240,7 @@ public class PointOfInterestImprovementWorldPlacementCursor : WorldPlacementCurs
         this.HighlightedCursorTarget = null;
         for (int i = 0; i < cursorTargets.Length; i++)
         {
-            CursorTarget cursorTarget = cursorTargets[i];
+            Cyrotor.Unity.View.CursorTarget cursorTarget = cursorTargets[i];
             // Only the first highlighted target is used.
             if (cursorTarget.Highlighted)
             {

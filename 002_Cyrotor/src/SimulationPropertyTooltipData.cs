@@ -15,7 +15,7 @@ public class SimulationPropertyTooltipData
 	{
 	}
 
-	public SimulationPropertyTooltipData(string title, string properties, IPropertyEffectFeatureProvider context)
+	public SimulationPropertyTooltipData(string title, string properties, IPropertyEffectFeatureProvider context = null)
 	{
 		this.Title = title;
 		this.Context = context;

@@ -36,7 +36,7 @@ public class SolitaryUnitWorldPlacementCursor : WorldPlacementCursor, IWorldPlac
         set;
     }
 
-    protected CursorTarget HighlightedCursorTarget
+    protected Cyrotor.Unity.View.CursorTarget HighlightedCursorTarget
     {
         get;
         set;
@@ -245,7 +245,7 @@ public class SolitaryUnitWorldPlacementCursor : WorldPlacementCursor, IWorldPlac
         HighlightedCursorTarget = null;
         for (int i = 0; i < cursorTargets.Length; ++i)
         {
-            CursorTarget cursorTarget = cursorTargets[i];
+            Cyrotor.Unity.View.CursorTarget cursorTarget = cursorTargets[i];
             if (cursorTarget.Highlighted)
             {
                 if (this.DistrictTypeCityExtensionCursor != null)

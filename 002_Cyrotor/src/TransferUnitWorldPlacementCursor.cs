@@ -56,7 +56,7 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
 
   private GameObject Cursor { get; set; }
 
-  private CursorTarget HighlightedCursorTarget { get; set; }
+  private Cyrotor.Unity.View.CursorTarget HighlightedCursorTarget { get; set; }
 
   private PathfindingContext pathfindingContext;
 
@@ -429,7 +429,7 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
       {
         District district = this.WorldPositionningService.GetDistrict(neighbourTile);
         // Keyed by the district's own position, which must itself be one step away and reachable.
-        if (district != null && district.Type == DistrictType.City && (this.WorldPositionningService.GetDistance(this.SourcePosition, district.WorldPosition) == 1 && this.PathfindingService.IsTilePassable(district.WorldPosition, (IPathfindingContextProvider) this.pathfindingContext, (PathfindingFlags) 0, (PathfindingWorldContext) null)) && this.PathfindingService.IsTransitionPassable(this.SourcePosition, district.WorldPosition, (IPathfindingContextProvider) this.pathfindingContext, (PathfindingFlags) 0, (PathfindingWorldContext) null))
+        if (district != null && district.Type == DistrictType.Center && (this.WorldPositionningService.GetDistance(this.SourcePosition, district.WorldPosition) == 1 && this.PathfindingService.IsTilePassable(district.WorldPosition, (IPathfindingContextProvider) this.pathfindingContext, (PathfindingFlags) 0, (PathfindingWorldContext) null)) && this.PathfindingService.IsTransitionPassable(this.SourcePosition, district.WorldPosition, (IPathfindingContextProvider) this.pathfindingContext, (PathfindingFlags) 0, (PathfindingWorldContext) null))
           this.garrisonByWorldPosition.Add(district.WorldPosition, (IGarrison) district.City);
       }
 

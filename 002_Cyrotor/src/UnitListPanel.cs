@@ -52,7 +52,7 @@ public class UnitListPanel : GuiPanel
 		}
 	}
 
-	public ReadOnlyCollection<Unit> SelectedUnits
+	public ReadOnlyCollection<Unit> SelectUnits
 	{
 		get
 		{

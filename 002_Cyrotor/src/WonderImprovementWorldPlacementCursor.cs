@@ -5,7 +5,9 @@ using System.Linq;
 using Cyrotor;
 using static Cyrotor.Diagnostics;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.View;
 using UnityEngine;
@@ -29,7 +31,7 @@ public class ColossusWorldPlacementCursor : WorldPlacementCursor, IWorldPlacemen
         }
     }
 
-    protected CursorTarget HighlightedCursorTarget { get; set; }
+    protected Cyrotor.Unity.View.CursorTarget HighlightedCursorTarget { get; set; }
 
     [AncillaryAttribute]
     private IWorldPositionningService WorldPositionningService { get; set; }

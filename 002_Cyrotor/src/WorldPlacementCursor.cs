@@ -16,7 +16,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using UnityEngine;
-using WorldLayerMask = System.UInt64;
+using WorldLayerMask = System.Int32;
 
 /// <summary>
 /// Base for cursors that place a constructible for a city. Subclasses build highlights in

@@ -143,6 +143,20 @@ namespace Cyrotor.Unity.Gui
 		}
 
 		/// <summary>
+		/// Asked when the player asks for the next (or previous) page of the panel; true if the
+		/// panel took the request.
+		/// </summary>
+		public virtual bool HandleNextRequest()
+		{
+			return false;
+		}
+
+		public virtual bool HandlePreviousRequest()
+		{
+			return false;
+		}
+
+		/// <summary>
 		/// Loads the panel (once): OnInitialize, OnLoad, then OnLoadGame if a game is already
 		/// there; later games are loaded and unloaded as they come and go.
 		/// </summary>

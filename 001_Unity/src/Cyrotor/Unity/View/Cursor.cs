@@ -26,7 +26,7 @@ namespace Cyrotor.Unity.View
 		/// <summary>
 		/// The layers whose cursor targets the cursor sees.
 		/// </summary>
-		public int LayerMask { get; set; }
+		public LayerMask LayerMask { get; set; }
 
 		public bool IsStatic { get; protected set; }
 

@@ -106,10 +106,10 @@ namespace Cyrotor.Unity.View
 			}
 		}
 
-		public void ChangeCursorBack(Type defaultCursorType)
+		public void ChangeCursorBack(Type defaultCursorType, params object[] defaultParameters)
 		{
 			Type cursorType = this.backupCursorType ?? defaultCursorType;
-			object[] parameters = (this.backupCursorType != null) ? this.backupParameters : new object[0];
+			object[] parameters = (this.backupCursorType != null) ? this.backupParameters : (defaultParameters ?? new object[0]);
 			this.backupCursorType = null;
 			this.backupParameters = null;
 			this.ChangeCursor(cursorType, parameters);

@@ -19,9 +19,10 @@ namespace Cyrotor.Unity.View
 		void ChangeCursor(Type cursorType = null, params object[] parameters);
 
 		/// <summary>
-		/// Goes back to the cursor kept by Backup, or else to the cursor of the type.
+		/// Goes back to the cursor kept by Backup (with its parameters), or else to the cursor of the
+		/// type, shown with the parameters given.
 		/// </summary>
-		void ChangeCursorBack(Type defaultCursorType);
+		void ChangeCursorBack(Type defaultCursorType, params object[] parameters);
 
 		/// <summary>
 		/// Keeps the current cursor and its parameters to go back to.
