@@ -52,6 +52,35 @@ public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable
 
 	public int LocalWinterImmunityWinnerBid { get; set; }
 
+	/// <summary>
+	/// The empire's record for the end-of-game statistics: the relations that turned to war, to
+	/// alliance and to peace, and the dust it spent on the marketplace (added by whoever sees the
+	/// purchases).
+	/// </summary>
+	public int StatWarDeclarations { get; set; }
+
+	public int StatAllianceDeclarations { get; set; }
+
+	public int StatPeaceDeclarations { get; set; }
+
+	public float StatDustSpentMarket { get; set; }
+
+	/// <summary>
+	/// The quests that the empire has completed, as its quest journal holds them.
+	/// </summary>
+	public int StatQuestCompleted
+	{
+		get
+		{
+			DepartmentOfInternalAffairs departmentOfInternalAffairs = base.Empire.GetAgency<DepartmentOfInternalAffairs>();
+			if (departmentOfInternalAffairs == null || departmentOfInternalAffairs.QuestJournal == null)
+			{
+				return 0;
+			}
+			return departmentOfInternalAffairs.QuestJournal.Read(QuestState.Completed).Count;
+		}
+	}
+
 	public Booster[] GetActiveBoosters()
 	{
 		return this.boosters.Where((Booster booster) => booster.IsActive).ToArray();
@@ -151,11 +180,21 @@ public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable
 		}
 		base.Empire.AddChild(this.EmpirePlanSimulationWrapper);
 		base.Empire.RegisterPass("GameClientState_Turn_End", "UpdateBoosters", new Cyrotor.Unity.Game.Empire.PassDelegate(this.GameClientState_Turn_End_UpdateBoosters));
+		DepartmentOfForeignAffairs departmentOfForeignAffairs = base.Empire.GetAgency<DepartmentOfForeignAffairs>();
+		if (departmentOfForeignAffairs != null)
+		{
+			departmentOfForeignAffairs.DiplomaticRelationStateChange += this.DepartmentOfForeignAffairs_DiplomaticRelationStateChange;
+		}
 	}
 
 	protected override void OnRelease()
 	{
 		base.OnRelease();
+		DepartmentOfForeignAffairs departmentOfForeignAffairs = base.Empire.GetAgency<DepartmentOfForeignAffairs>();
+		if (departmentOfForeignAffairs != null)
+		{
+			departmentOfForeignAffairs.DiplomaticRelationStateChange -= this.DepartmentOfForeignAffairs_DiplomaticRelationStateChange;
+		}
 		foreach (Booster booster in this.boosters.ToArray())
 		{
 			this.RemoveBooster(booster);
@@ -171,6 +210,27 @@ public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable
 	{
 		this.UpdateBoosters();
 		yield break;
+	}
+
+	private void DepartmentOfForeignAffairs_DiplomaticRelationStateChange(object sender, DiplomaticRelationStateChangeEventArgs e)
+	{
+		if (e.DiplomaticRelationState == null)
+		{
+			return;
+		}
+		StaticString name = e.DiplomaticRelationState.Name;
+		if (name == DiplomaticRelationState.Names.War)
+		{
+			this.StatWarDeclarations++;
+		}
+		else if (name == DiplomaticRelationState.Names.Alliance)
+		{
+			this.StatAllianceDeclarations++;
+		}
+		else if (name == DiplomaticRelationState.Names.Peace)
+		{
+			this.StatPeaceDeclarations++;
+		}
 	}
 
 	private void OnBoosterCollectionChange(BoosterCollectionChangeAction action, Booster booster)

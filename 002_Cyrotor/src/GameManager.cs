@@ -445,6 +445,31 @@ public class GameManager : Manager, IService, IGameService
 					game.Empires = empires.ToArray();
 					yield return empire.Initialize(index);
 				}
+
+				// Then the minor empire of each region the map gives a minor faction.
+				IDatabase<Faction> factions = Databases.GetDatabase<Faction>(false);
+				foreach (Region region in game.World.Regions)
+				{
+					if (region == null || StaticString.IsNullOrEmpty(region.MinorEmpireFactionName))
+					{
+						continue;
+					}
+
+					Faction faction;
+					MinorFaction minorFaction = (factions != null && factions.TryGetValue(region.MinorEmpireFactionName, out faction)) ? faction as MinorFaction : null;
+					if (minorFaction == null)
+					{
+						Diagnostics.LogWarning("[Game] The minor faction '{0}' of the region #{1} is unknown.", region.MinorEmpireFactionName, region.Index);
+						continue;
+					}
+
+					MinorEmpire minorEmpire = new MinorEmpire(string.Format("MinorEmpire#{0}", region.Index), minorFaction, 0);
+					minorEmpire.Region = region;
+					region.MinorEmpire = minorEmpire;
+					empires.Add(minorEmpire);
+					game.Empires = empires.ToArray();
+					yield return minorEmpire.Initialize(empires.Count - 1);
+				}
 			}
 
 			game.Empires = empires.ToArray();

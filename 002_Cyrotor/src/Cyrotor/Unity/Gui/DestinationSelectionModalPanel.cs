@@ -94,7 +94,7 @@ namespace Cyrotor.Unity.Gui
             set;
         }
 
-        public override void Bind(Empire empire)
+        public override void Bind(global::Empire empire)
         {
             base.Bind(empire);
 
