@@ -427,6 +427,14 @@ public class AgeTransform : MonoBehaviour
 	}
 
 	/// <summary>
+	/// As ReserveChildren with a name, the children named after the prefab.
+	/// </summary>
+	public void ReserveChildren(int count, Transform prefab)
+	{
+		this.ReserveChildren(count, prefab, (prefab != null) ? prefab.name : this.name);
+	}
+
+	/// <summary>
 	/// Makes sure the table has at least count children, instantiating the missing ones from the
 	/// prefab; they are named after name and their index, which keeps them in order.
 	/// </summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Simulation;
 
@@ -8,7 +9,7 @@ using Cyrotor.Unity.Simulation;
 /// time is a simulation property, counted down each turn; a booster of no duration lasts until it
 /// is removed).
 /// </summary>
-public class Booster : SimulationObjectWrapper, IGameEntity
+public class Booster : SimulationObjectWrapper, IGameEntity, IDescriptorEffectProvider
 {
 	private readonly GameEntityGUID guid;
 
@@ -36,6 +37,22 @@ public class Booster : SimulationObjectWrapper, IGameEntity
 	}
 
 	public BoosterDefinition BoosterDefinition { get; private set; }
+
+	/// <summary>
+	/// A booster shows the effects of its definition.
+	/// </summary>
+	StaticString IDescriptorEffectProvider.DefaultClass
+	{
+		get
+		{
+			return this.BoosterDefinition.DefaultClass;
+		}
+	}
+
+	IEnumerable<SimulationDescriptor> IDescriptorEffectProvider.GetDescriptors()
+	{
+		return ((IDescriptorEffectProvider)this.BoosterDefinition).GetDescriptors();
+	}
 
 	/// <summary>
 	/// What the booster works on.

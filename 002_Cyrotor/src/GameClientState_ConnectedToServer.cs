@@ -1,4 +1,5 @@
 using System;
+using Cyrotor.Unity.Session;
 
 /// <summary>
 /// Single play skips authentication; networked modes must authenticate first.

@@ -3,6 +3,7 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Messaging;
+using Cyrotor.Unity.Session;
 
 /// <summary>
 /// Moves straight on after sending, since the dump or checksum is computed synchronously within

@@ -2,6 +2,7 @@ using System.Collections;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Steam;
+using Cyrotor.Unity.Session;
 
 public class GameClientState_WaitingForServer : GameClientState
 {

@@ -3,6 +3,7 @@ using System.IO;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Messaging;
+using Cyrotor.Unity.Session;
 using Path = System.IO.Path;
 
 

@@ -40,12 +40,12 @@ public class GameServerState_Turn_End : GameServerState
 		foreach (Empire empire in base.GameServer.Game.Empires)
 		{
 			yield return empire.DoPasses("GameServerState_Bailiff");
-			empire.Refresh(cascadeRefresh: false);
+			empire.Refresh(false);
 		}
 		foreach (Empire empire2 in base.GameServer.Game.Empires)
 		{
 			yield return empire2.DoPasses("GameServerState_Turn_End");
-			empire2.Refresh(cascadeRefresh: false);
+			empire2.Refresh(false);
 		}
 		// Waits so that orders posted by the passes drain before clients are told to end the turn.
 		yield return Coroutine.WaitForNumberOfFrames(4u);

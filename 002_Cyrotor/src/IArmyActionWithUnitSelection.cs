@@ -1,6 +1,6 @@
 /// <summary>
-/// An army action that acts on the units the player selected in the army (given to CanExecute and
-/// Execute as a unit or a collection of units) rather than on the whole army.
+/// Marks an action that works on the units the player selected in the army: it is given them (an
+/// IEnumerable of Unit) among its parameters.
 /// </summary>
 public interface IArmyActionWithUnitSelection
 {

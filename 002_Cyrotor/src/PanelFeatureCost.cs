@@ -38,12 +38,12 @@ public class PanelFeatureCost : GuiPanelFeature
 	/// The costs of the constructible as the empire pays them, and the turns its net income takes
 	/// to gather the first of them (-1 when it gathers none of it).
 	/// </summary>
-	public static void ComputeCostAndTurn(IGuiService guiService, ConstructibleElement constructibleElement, DepartmentOfTheTreasury departmentOfTheTreasury, Empire empire, out string costString, out int turns)
+	public static void ComputeCostAndTurn(Cyrotor.Unity.Gui.IGuiService guiService, ConstructibleElement constructibleElement, DepartmentOfTheTreasury departmentOfTheTreasury, Empire empire, out string costString, out int turns)
 	{
 		PanelFeatureCost.ComputeCostAndTurn(guiService, constructibleElement, departmentOfTheTreasury, empire, (empire != null) ? empire.SimulationObject : null, out costString, out turns);
 	}
 
-	public static void ComputeCostAndTurn(IGuiService guiService, ConstructibleElement constructibleElement, DepartmentOfTheTreasury departmentOfTheTreasury, Empire empire, Cyrotor.Unity.Simulation.SimulationObject context, out string costString, out int turns)
+	public static void ComputeCostAndTurn(Cyrotor.Unity.Gui.IGuiService guiService, ConstructibleElement constructibleElement, DepartmentOfTheTreasury departmentOfTheTreasury, Empire empire, Cyrotor.Unity.Simulation.SimulationObject context, out string costString, out int turns)
 	{
 		turns = -1;
 		if (constructibleElement == null)

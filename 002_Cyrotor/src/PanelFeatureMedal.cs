@@ -1,5 +1,6 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using System.Collections;
 using System.Collections.Generic;

@@ -76,19 +76,16 @@ public class PanelFeatureMultipleConstructibles : PanelFeatureEffects
                     // Each descriptor is named with the technology's DefaultClass. Prerequisites
                     // and descriptor lookup are turned off.
                     this.simulationEffectParser.ParseSimulationDescriptor(
-                        simulationDescriptorName: multipleConstructibleTooltipData.TechnologyDefinition.Descriptors[i], 
-                        effectDescriptionList: effectDescriptions, 
-                        effectDescriptionClass: multipleConstructibleTooltipData.TechnologyDefinition.DefaultClass,
-                        includePrerequisites: false,
-                        context: null,
-                        useClassAsEffectDescriptionName: true,
-                        lookForDescriptors: false,
-                        addCategory: false);
+                        multipleConstructibleTooltipData.TechnologyDefinition.Descriptors[i], 
+                        effectDescriptions, 
+                        multipleConstructibleTooltipData.TechnologyDefinition.DefaultClass,
+                        false,
+                        null);
                 }
             }
         }
 
-        EffectMapper.LoadEffects(effectDescriptions, showHeader: true);
+        EffectMapper.LoadEffects(effectDescriptions, true);
 
         // WAIT FOR THE PRIMITIVES OF THE EFFECTS TO BE CORRECTLY INITIALIZED
         yield return base.OnShow(parameters);

@@ -35,6 +35,15 @@ namespace Cyrotor.Unity.Gui
 		}
 
 		/// <summary>
+		/// Gives a feature made outside the GUI service (by the panel that holds it) the GUI service,
+		/// before it is loaded.
+		/// </summary>
+		public void Initialize()
+		{
+			this.AttachGuiService(Cyrotor.Unity.Framework.Services.GetService<IGuiService>());
+		}
+
+		/// <summary>
 		/// Shows the feature again with new content and context, if it is shown.
 		/// </summary>
 		public void Refresh(params object[] parameters)
