@@ -37,6 +37,12 @@ public class AgePrimitiveLabel : AgePrimitiveWithTextField
 	public bool AdjustHeightToContent;
 
 	/// <summary>
+	/// Whether lines wider than the label are cut at their spaces (on by default); off, each
+	/// paragraph stays on one line.
+	/// </summary>
+	public bool WordWrap = true;
+
+	/// <summary>
 	/// Scratch buffer of the cleaned form of a line (see AgeUtils.CleanLine).
 	/// </summary>
 	public StringBuilder CleanLine = new StringBuilder(512);
@@ -146,7 +152,14 @@ public class AgePrimitiveLabel : AgePrimitiveWithTextField
 			string[] paragraphs = localized.Replace("\r", string.Empty).Split('\n');
 			for (int index = 0; index < paragraphs.Length; index++)
 			{
-				this.WrapParagraph(paragraphs[index], width);
+				if (this.WordWrap)
+				{
+					this.WrapParagraph(paragraphs[index], width);
+				}
+				else
+				{
+					this.textLines.Add(paragraphs[index]);
+				}
 			}
 		}
 

@@ -17,7 +17,7 @@ using Cyrotor.Xml.Serialization;
 /// AI behaviour tree whose nodes share Variables, an error code and an optional commander; its node
 /// graph is read and written through QuestBehaviour.XmlSerializer.
 /// </summary>
-public class AIBehaviorTree : Cyrotor.Unity.AI.BehaviourTree.BehaviourTree, Cyrotor.Xml.Serialization.IXmlSerializable, IDatatableElement
+public partial class AIBehaviorTree : Cyrotor.Unity.AI.BehaviourTree.BehaviourTree, Cyrotor.Xml.Serialization.IXmlSerializable, IDatatableElement
 {
 	/// <summary>
 	/// Behaviour Tree Constructor.

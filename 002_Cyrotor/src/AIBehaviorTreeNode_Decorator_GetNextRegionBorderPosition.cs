@@ -5,6 +5,7 @@ using Cyrotor.Unity.AI.BehaviourTree;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Xml.Serialization;
+using System.Xml.Serialization;
 
 public class AIBehaviorTreeNode_Decorator_GetNextRegionBorderPosition : AIBehaviorTreeNode_Decorator
 {

@@ -28,7 +28,7 @@ public class AIBehaviorTreeNode_Decorator_IsPrivateersArmy : AIBehaviorTreeNode_
         Army selfArmy = aiBehaviorTree.Variables[TargetVarName] as Army;
         if (selfArmy == null)
         {
-            aiBehaviorTree.ErrorCode = AIArmyMission.AIArmyMissionErrorCode.SelfMissing;
+            aiBehaviorTree.ErrorCode = (int)AIArmyMission.AIArmyMissionErrorCode.SelfMissing;
             return State.Failure;
         }
         var val = selfArmy.IsPrivateers;

@@ -5,6 +5,7 @@ using Cyrotor;
 using Cyrotor.Unity.AI;
 using Cyrotor.Unity.AI.Decision;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
 

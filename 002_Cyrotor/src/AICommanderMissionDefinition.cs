@@ -32,7 +32,8 @@ public class AICommanderMissionDefinition : IDatatableElement
 		Roaming,
 		SettlerBail,
 		SiegeBreaker,
-		Solitary
+		Solitary,
+		Colonization
 	}
 
 	[XmlIgnore]

@@ -21,6 +21,21 @@ public class AIData_Army : AIData_GameEntity
 	public AICommanderMission CommanderMission { get; set; }
 
 	/// <summary>
+	/// Binds the army to the commander mission given; the army mission it ran for another
+	/// commander mission stops.
+	/// </summary>
+	public void AssignCommanderMission(AICommanderMission commanderMission)
+	{
+		if (this.CommanderMission != commanderMission && this.ArmyMission != null)
+		{
+			this.ArmyMission.Release();
+			this.ArmyMission = null;
+		}
+
+		this.CommanderMission = commanderMission;
+	}
+
+	/// <summary>
 	/// The army holds a manta (a unit of the manta type).
 	/// </summary>
 	public bool IsManta

@@ -163,8 +163,8 @@ public class AIEmpireDataAIHelper : AIHelper, IAIEmpireDataAIHelper, IService
 	{
 		for (int i = 0; i < baliffReport.AuctionInstructions.Count; i++)
 		{
-			// Only low-priority auction instructions count as units lost to the bailiff.
-			if (baliffReport.AuctionInstructions[i].Priority == AuctionPriority.Low)
+			// Only unit auction instructions count as units lost to the bailiff.
+			if (baliffReport.AuctionInstructions[i].Priority == AuctionInstruction.AuctionType.Unit)
 			{
 				this.RegisterStat(baliffReport.Empire.Index, "UnitDestroyedByBailiff", (float)baliffReport.AuctionInstructions[i].Quantity);
 			}

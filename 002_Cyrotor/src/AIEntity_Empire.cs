@@ -49,11 +49,15 @@ public class AIEntity_Empire : AIEntity
 		base.RegisterLayers();
 		base.AddLayer(new AILayer_Attitude());
 		base.AddLayer(new AILayer_AmasEmpire());
+		base.AddLayer(new AILayer_AccountManager());
+		base.AddLayer(new AILayer_Research());
+		base.AddLayer(new AILayer_EmpirePlan());
 		base.AddLayer(new AILayer_Economy());
 		base.AddLayer(new AILayer_Exploration());
 		base.AddLayer(new AILayer_Colonization());
 		base.AddLayer(new AILayer_Military());
 		base.AddLayer(new AILayer_War());
+		base.AddLayer(new AILayer_Diplomacy());
 		base.AddLayer(new AILayer_Navy());
 		base.AddLayer(new AILayer_Manta());
 		base.AddLayer(new AILayer_Wonder());

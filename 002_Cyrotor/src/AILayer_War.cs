@@ -54,6 +54,14 @@ public class AILayer_War : AILayer, IXmlSerializable
 	/// </summary>
 	public int NumberOfWar { get; private set; }
 
+	/// <summary>
+	/// Whether the empire prepares war against at least one rival.
+	/// </summary>
+	public bool WantWarWithSomoeone()
+	{
+		return this.NumberOfWantedWar > 0;
+	}
+
 	public WarStatusType GetWarStatusWithEmpire(int empireIndex)
 	{
 		if (this.warInfos == null || empireIndex < 0 || empireIndex >= this.warInfos.Length || this.warInfos[empireIndex] == null)

@@ -16,6 +16,7 @@ using Cyrotor.Unity.Xml.Serialize;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 using Cyrotor.Utilities.Maps;
+using UnityEngine;
 
 /// <summary>
 /// Rules that precompute one grid of values per battle contender group, indexed by group number.

@@ -24,7 +24,7 @@ public abstract class AIStrategicPlan_State : AIStateMachine_State<AIStrategicPl
         this.layerStrategy = this.aiEmpire.GetLayer<AILayer_Strategy>();
 
         // Load of the score factor
-        InfluencedByPersonality.LoadFieldAndPropertyValues(this.aiEmpire.Empire, this);
+        InfluencedByPersonalityAttribute.LoadFieldAndPropertyValues(this.aiEmpire.Empire, this);
     }
 
     public override void Begin()

@@ -266,7 +266,7 @@ public class Alteration_Projectile : Alteration
     {
         Vector3[] array = null;
         float angle = projectileData.Angle;
-        if (projectileData.Trajectory == TrajectoryType.Linear)
+        if (projectileData.Trajectory == BattleActionData_Projectile.TrajectoryType.linear)
         {
             array = new Vector3[]
             {

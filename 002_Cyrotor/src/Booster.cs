@@ -149,6 +149,46 @@ public class Booster : SimulationObjectWrapper, IGameEntity, IDescriptorEffectPr
 		this.TurnWhenStarted = -1;
 	}
 
+	/// <summary>
+	/// Whether the effect of a booster applies to the empire: every prerequisite of the effect
+	/// holds on the empire (an effect without prerequisites always applies).
+	/// </summary>
+	public static bool CheckPrerequisites(BoosterEffect boosterEffect, Empire empire)
+	{
+		if (boosterEffect == null || boosterEffect.Prerequisites == null || boosterEffect.Prerequisites.Length == 0)
+		{
+			return boosterEffect != null;
+		}
+		if (empire == null)
+		{
+			return false;
+		}
+		for (int index = 0; index < boosterEffect.Prerequisites.Length; index++)
+		{
+			if (!boosterEffect.Prerequisites[index].Check(empire.SimulationObject))
+			{
+				return false;
+			}
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// Whether the empire may set off a booster of this definition: the definition's prerequisites
+	/// hold on the empire (its costs are checked apart).
+	/// </summary>
+	public static bool CanActivate(BoosterDefinition boosterDefinition, Empire empire)
+	{
+		if (boosterDefinition == null || empire == null)
+		{
+			return false;
+		}
+		return DepartmentOfTheTreasury.CheckConstructiblePrerequisites(empire, boosterDefinition, new string[]
+		{
+			ConstructionFlags.Prerequisite
+		});
+	}
+
 	private static StaticString GetName(BoosterDefinition boosterDefinition)
 	{
 		if (boosterDefinition == null)

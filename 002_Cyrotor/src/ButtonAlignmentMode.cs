@@ -4,5 +4,6 @@
 public enum ButtonAlignmentMode
 {
 	RIGHT,
-	CENTER
+	CENTER,
+	LEFT
 }

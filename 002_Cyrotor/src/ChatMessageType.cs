@@ -7,5 +7,7 @@ public enum ChatMessageType : byte
 	Group,
 	Empire,
 	Player,
-	Server
+	Server,
+	Whisper,
+	System
 }

@@ -106,7 +106,7 @@ public class DefaultWorldEntityFactory : WorldViewTechniqueAncillary, IService, 
 		// changes add to a populated set.
 		if (gameEntityRepository.Count > 0)
 		{
-			foreach (KeyValuePair<ulong, IGameEntity> item in gameEntityRepository)
+			foreach (KeyValuePair<ulong, IGameEntity> item in (IEnumerable<KeyValuePair<ulong, IGameEntity>>)gameEntityRepository)
 			{
 				IEnumerator coroutine = InstanciateWorldEntity(item.Value);
 				yield return coroutine;

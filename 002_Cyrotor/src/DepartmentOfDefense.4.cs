@@ -159,6 +159,12 @@ public partial class DepartmentOfDefense
 	{
 		base.OnRelease();
 		this.armies.Clear();
+		if (this.temporaryGarrison != null)
+		{
+			base.Empire.RemoveChild(this.temporaryGarrison);
+			this.temporaryGarrison.Dispose();
+			this.temporaryGarrison = null;
+		}
 		this.EventService = null;
 		this.GameEntityRepositoryService = null;
 		this.PathfindingService = null;

@@ -55,6 +55,12 @@ public partial class DepartmentOfDefense
 		}
 	}
 
+	/// <summary>
+	/// Raised when a unit design enters the empire's database or moves in it (made available,
+	/// hidden, or outdated by a newer revision of its model).
+	/// </summary>
+	public event EventHandler<UnitDesignDatabaseChangeEventArgs> UnitDesignDatabaseChanged;
+
 	ReadOnlyCollection<UnitBodyDefinition> IUnitDesignDatabase.AvailableUnitBodyDefinitions
 	{
 		get
@@ -183,6 +189,25 @@ public partial class DepartmentOfDefense
 	/// The latest revision of the model among the available and hidden designs (and the outdated
 	/// ones when asked).
 	/// </summary>
+	/// <summary>
+	/// The design of the model given that is closest to the current one: the latest revision
+	/// still in use, or else the latest outdated one (for what was saved on an older revision);
+	/// null when the database knows no design of that model.
+	/// </summary>
+	public static UnitDesign GetClosestUnitDesign(IUnitDesignDatabase unitDesignDatabase, uint model)
+	{
+		if (unitDesignDatabase == null)
+		{
+			return null;
+		}
+		UnitDesign unitDesign;
+		if (unitDesignDatabase.TryGetValue(model, out unitDesign, false) || unitDesignDatabase.TryGetValue(model, out unitDesign, true))
+		{
+			return unitDesign;
+		}
+		return null;
+	}
+
 	bool IUnitDesignDatabase.TryGetValue(uint model, out UnitDesign unitDesign, bool searchAlsoInOutdated)
 	{
 		unitDesign = this.Search(searchAlsoInOutdated).Where((UnitDesign match) => match.Model == model).OrderByDescending((UnitDesign match) => match.ModelRevision).FirstOrDefault();
@@ -229,18 +254,30 @@ public partial class DepartmentOfDefense
 			{
 				this.availableUnitDesigns.Remove(older);
 				this.outdatedUnitDesigns.Add(older);
+				this.OnUnitDesignDatabaseChanged(older, UnitDesignDatabaseChangeEventArgs.UnitDesignDatabaseChangeAction.MoveToObsolet);
 			}
 			this.availableUnitDesigns.Add(unitDesign);
+			this.OnUnitDesignDatabaseChanged(unitDesign, UnitDesignDatabaseChangeEventArgs.UnitDesignDatabaseChangeAction.MoveToAvailable);
 			break;
 		}
 		case DepartmentOfDefense.UnitDesignState.Outdated:
 			this.outdatedUnitDesigns.Add(unitDesign);
+			this.OnUnitDesignDatabaseChanged(unitDesign, UnitDesignDatabaseChangeEventArgs.UnitDesignDatabaseChangeAction.MoveToObsolet);
 			break;
 		default:
 			this.hiddenUnitDesigns.Add(unitDesign);
+			this.OnUnitDesignDatabaseChanged(unitDesign, UnitDesignDatabaseChangeEventArgs.UnitDesignDatabaseChangeAction.MoveToHidden);
 			break;
 		}
 		return unitDesign;
+	}
+
+	private void OnUnitDesignDatabaseChanged(UnitDesign unitDesign, UnitDesignDatabaseChangeEventArgs.UnitDesignDatabaseChangeAction action)
+	{
+		if (this.UnitDesignDatabaseChanged != null)
+		{
+			this.UnitDesignDatabaseChanged(this, new UnitDesignDatabaseChangeEventArgs(base.Empire.Index, unitDesign, action));
+		}
 	}
 
 	private void AddUnitBodyDefinition(UnitBodyDefinition unitBodyDefinition)

@@ -88,6 +88,72 @@ public partial class DepartmentOfDefense
 	}
 
 	/// <summary>
+	/// Takes off the unit what ApplyEquipmentSet gave it: the descriptors of the items of its
+	/// equipment set (each item once), so that the set can be changed and applied again.
+	/// </summary>
+	public static void RemoveEquipmentSet(Unit unit)
+	{
+		if (unit == null || unit.UnitDesign == null || unit.UnitDesign.UnitEquipmentSet == null || unit.UnitDesign.UnitEquipmentSet.Slots == null)
+		{
+			return;
+		}
+		IDatabase<ItemDefinition> itemDatabase = Databases.GetDatabase<ItemDefinition>(false);
+		if (itemDatabase == null)
+		{
+			return;
+		}
+		List<StaticString> processedItems = new List<StaticString>();
+		for (int index = 0; index < unit.UnitDesign.UnitEquipmentSet.Slots.Length; index++)
+		{
+			StaticString itemName = unit.UnitDesign.UnitEquipmentSet.Slots[index].ItemName.ToString().Split(DepartmentOfDefense.ItemSeparators)[0];
+			if (StaticString.IsNullOrEmpty(itemName) || processedItems.Contains(itemName))
+			{
+				continue;
+			}
+			processedItems.Add(itemName);
+			ItemDefinition itemDefinition;
+			if (!itemDatabase.TryGetValue(itemName, out itemDefinition) || itemDefinition.Descriptors == null)
+			{
+				continue;
+			}
+			for (int descriptorIndex = 0; descriptorIndex < itemDefinition.Descriptors.Length; descriptorIndex++)
+			{
+				SimulationDescriptor descriptor = itemDefinition.Descriptors[descriptorIndex];
+				if (descriptor != null && unit.SimulationObject.Tags.Contains(descriptor.Name))
+				{
+					unit.RemoveDescriptorByName(descriptor.Name);
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// Gives the design's equipment set every accessory slot of its default set (its body's) that
+	/// it lacks, empty, so that the accessories can be chosen whatever the design was saved with.
+	/// </summary>
+	public static void ForceUnitEquipmentAccessoriesSlots(UnitDesign unitDesign)
+	{
+		if (unitDesign == null || unitDesign.UnitEquipmentSet == null || unitDesign.DefaultUnitEquipmentSet == null || unitDesign.DefaultUnitEquipmentSet.Slots == null)
+		{
+			return;
+		}
+		UnitEquipmentSet unitEquipmentSet = unitDesign.UnitEquipmentSet;
+		List<UnitEquipmentSet.Slot> slots = new List<UnitEquipmentSet.Slot>(unitEquipmentSet.Slots ?? new UnitEquipmentSet.Slot[0]);
+		UnitEquipmentSet.Slot[] defaultSlots = unitDesign.DefaultUnitEquipmentSet.Slots;
+		for (int index = 0; index < defaultSlots.Length; index++)
+		{
+			UnitEquipmentSet.Slot defaultSlot = defaultSlots[index];
+			if (defaultSlot.SlotType != UnitEquipmentSet.AccessoryType || slots.Exists((UnitEquipmentSet.Slot slot) => slot.Name == defaultSlot.Name))
+			{
+				continue;
+			}
+			defaultSlot.ItemName = StaticString.Empty;
+			slots.Add(defaultSlot);
+		}
+		unitEquipmentSet.Slots = slots.ToArray();
+	}
+
+	/// <summary>
 	/// An army may appear on the tile when it is a valid position that one of the movement
 	/// capacities can stop on.
 	/// </summary>
@@ -121,6 +187,25 @@ public partial class DepartmentOfDefense
 		float gain = maximumHealth * (regenModifier + (float)Math.Max(0, pacifiedVillageCount) * perVillage);
 		unit.SetPropertyBaseValue(SimulationProperties.Health, Math.Min(maximumHealth, health + Math.Max(0f, gain)));
 		unit.Refresh(false);
+	}
+
+	/// <summary>
+	/// Whether the empire's units heal when standing there: the region holding the position is the
+	/// empire's own (its city, or its fortresses) and the empire's in-owned-region regeneration
+	/// is positive.
+	/// </summary>
+	public bool CanBeHealedAtWorldPosition(WorldPosition worldPosition)
+	{
+		if (this.WorldPositionningService == null || !worldPosition.IsValid)
+		{
+			return false;
+		}
+		Region region = this.WorldPositionningService.GetRegion(worldPosition);
+		if (region == null || region.Owner != base.Empire)
+		{
+			return false;
+		}
+		return base.Empire.GetPropertyValue(SimulationProperties.InOwnedRegionUnitRegenModifier) > 0f;
 	}
 
 	/// <summary>
@@ -213,6 +298,55 @@ public partial class DepartmentOfDefense
 			}
 		}
 		army.CheckMapBoostOnUnits();
+	}
+
+	/// <summary>
+	/// After water froze or thawed: the units of each army (seafaring ones aside) are embarked where their
+	/// tile is now open water, and walk again where it is now ice.
+	/// </summary>
+	public void CheckArmiesOnFreezingTiles()
+	{
+		if (this.PathfindingService == null)
+		{
+			return;
+		}
+		for (int index = 0; index < this.Armies.Count; index++)
+		{
+			Army army = this.Armies[index];
+			bool onWater = this.PathfindingService.GetTileMovementCapacity(army.WorldPosition, (PathfindingFlags)0) == PathfindingMovementCapacity.Water;
+			foreach (Unit unit in army.Units)
+			{
+				if (!unit.SimulationObject.Tags.Contains(DownloadableContent16.SeafaringUnit))
+				{
+					unit.SwitchToEmbarkedUnit(onWater);
+				}
+			}
+			army.Refresh(false);
+		}
+	}
+
+	/// <summary>
+	/// Puts the shifters of the empire's armies in their winter form, or back in their usual one.
+	/// </summary>
+	public void ChangeWinterShifterForm(bool winterForm)
+	{
+		for (int index = 0; index < this.Armies.Count; index++)
+		{
+			Army army = this.Armies[index];
+			bool changed = false;
+			foreach (Unit unit in army.Units)
+			{
+				if (unit.IsShifter())
+				{
+					unit.SetShiftingForm(winterForm);
+					changed = true;
+				}
+			}
+			if (changed)
+			{
+				army.Refresh(false);
+			}
+		}
 	}
 
 	/// <summary>

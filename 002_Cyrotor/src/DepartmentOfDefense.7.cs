@@ -1,5 +1,7 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Cyrotor;
 using Cyrotor.Unity.Game;
 
@@ -8,6 +10,12 @@ using Cyrotor.Unity.Game;
 /// </summary>
 public partial class DepartmentOfDefense
 {
+	/// <summary>
+	/// Set once the empire has had a land unit (neither a settler nor a seafaring unit) built or
+	/// bought.
+	/// </summary>
+	public bool LandUnitBuildOrPurchased { get; set; }
+
 	/// <summary>
 	/// A siege starts only from an army of the empire in the region of a city of another empire
 	/// that the empire may besiege; it may be stopped any time.
@@ -57,6 +65,7 @@ public partial class DepartmentOfDefense
 		if (order.ToggleState)
 		{
 			cityDepartmentOfTheInterior.StartSiege(city, army);
+			this.OnArmyActionStateChange();
 			yield break;
 		}
 		army.RemoveDescriptorByName(DepartmentOfTheInterior.ArmyStatusBesiegerDescriptorName);
@@ -65,6 +74,7 @@ public partial class DepartmentOfDefense
 		{
 			cityDepartmentOfTheInterior.StopSiege(city);
 		}
+		this.OnArmyActionStateChange();
 	}
 
 	/// <summary>
@@ -101,6 +111,136 @@ public partial class DepartmentOfDefense
 	public static List<WorldPosition> GetAvailablePositionsForArmyCreation(WorldPosition worldPosition)
 	{
 		return DepartmentOfDefense.GetAvailablePositionsForArmyCreation(new List<WorldPosition> { worldPosition }, PathfindingMovementCapacity.Ground);
+	}
+
+	/// <summary>
+	/// Heals each unit by the share of its maximum health (0.5: half of it), up to its maximum.
+	/// </summary>
+	public static void HealUnits(IEnumerable<Unit> units, float healthGainRatio)
+	{
+		foreach (Unit unit in units)
+		{
+			float maximumHealth = unit.GetPropertyValue(SimulationProperties.MaximumHealth);
+			float health = unit.GetPropertyValue(SimulationProperties.Health);
+			unit.SetPropertyBaseValue(SimulationProperties.Health, Math.Min(maximumHealth, health + healthGainRatio * maximumHealth));
+			unit.Refresh(false);
+		}
+	}
+
+	/// <summary>
+	/// The first free tile next to the position where a land army can appear; WorldPosition.Invalid
+	/// when there is none.
+	/// </summary>
+	public static WorldPosition GetFirstAvailablePositionForArmyCreation(WorldPosition worldPosition)
+	{
+		List<WorldPosition> positions = DepartmentOfDefense.GetAvailablePositionsForArmyCreation(worldPosition);
+		return (positions.Count > 0) ? positions[0] : WorldPosition.Invalid;
+	}
+
+	/// <summary>
+	/// Units leave a garrison of the empire for a new army only when every unit named is in that
+	/// garrison and the army has a valid tile; the new army's GUID is given here.
+	/// </summary>
+	public bool TransferGarrisonToNewArmyPreprocessor(OrderTransferGarrisonToNewArmy order)
+	{
+		IGarrison garrison = this.GetOrderGarrison(order);
+		if (garrison == null)
+		{
+			Diagnostics.LogError("Order preprocessing failed because the garrison is not valid.");
+			return false;
+		}
+		if (!order.ArmyWorldPosition.IsValid)
+		{
+			Diagnostics.LogError("Order preprocessing failed because the army position is not valid.");
+			return false;
+		}
+		if (order.TransferedUnitGUIDs == null || order.TransferedUnitGUIDs.Length == 0)
+		{
+			Diagnostics.LogError("Order preprocessing failed because no unit is transfered.");
+			return false;
+		}
+		for (int index = 0; index < order.TransferedUnitGUIDs.Length; index++)
+		{
+			GameEntityGUID unitGuid = order.TransferedUnitGUIDs[index];
+			if ((garrison.Hero == null || garrison.Hero.GUID != unitGuid) && !garrison.StandardUnits.Any((Unit match) => match.GUID == unitGuid))
+			{
+				Diagnostics.LogError("Order preprocessing failed because the unit #{0} is not in the garrison.", unitGuid);
+				return false;
+			}
+		}
+		order.ArmyGuid = this.GameEntityRepositoryService.GenerateGUID();
+		return true;
+	}
+
+	/// <summary>
+	/// The army comes out facing the given way.
+	/// </summary>
+	public IEnumerator TransferGarrisonToNewArmyProcessor(OrderTransferGarrisonToNewArmy order, WorldOrientation worldOrientation)
+	{
+		IGarrison garrison = this.GetOrderGarrison(order);
+		if (garrison == null || order.ArmyGuid == GameEntityGUID.Zero)
+		{
+			Diagnostics.LogError("Skipping the transfer to a new army because the garrison or the army guid is not valid.");
+			yield break;
+		}
+		Army army = this.CreateArmy(order.ArmyGuid, false);
+		army.SetWorldPositionWithEstimatedTimeOfArrival(order.ArmyWorldPosition, global::Game.Time);
+		army.WorldOrientation = worldOrientation;
+		bool onWater = this.PathfindingService != null && this.PathfindingService.GetTileMovementCapacity(order.ArmyWorldPosition, PathfindingFlags.None) == PathfindingMovementCapacity.Water;
+		for (int index = 0; index < order.TransferedUnitGUIDs.Length; index++)
+		{
+			IGameEntity gameEntity;
+			if (!this.GameEntityRepositoryService.TryGetValue(order.TransferedUnitGUIDs[index], out gameEntity) || !(gameEntity is Unit))
+			{
+				continue;
+			}
+			Unit unit = (Unit)gameEntity;
+			// The hero has its own slot, out of the standard units.
+			if (unit == garrison.Hero)
+			{
+				garrison.SetHero(null);
+				army.SetHero(unit);
+			}
+			else
+			{
+				garrison.RemoveUnit(unit);
+				army.AddUnit(unit);
+			}
+			if (!unit.SimulationObject.Tags.Contains(DownloadableContent16.SeafaringUnit))
+			{
+				unit.SwitchToEmbarkedUnit(onWater);
+			}
+		}
+		if (!StaticString.IsNullOrEmpty(order.Tag))
+		{
+			army.SimulationObject.Tags.AddTag(order.Tag);
+		}
+		army.ClientLocalizedName = this.GenerateArmyClientLocalizedName(army);
+		army.Refresh(true);
+		this.AddArmy(army);
+		if (garrison is Cyrotor.Unity.Simulation.SimulationObjectWrapper)
+		{
+			((Cyrotor.Unity.Simulation.SimulationObjectWrapper)garrison).Refresh(false);
+		}
+	}
+
+	private IEnumerator TransferGarrisonToNewArmyProcessor(OrderTransferGarrisonToNewArmy order)
+	{
+		return this.TransferGarrisonToNewArmyProcessor(order, WorldOrientation.East);
+	}
+
+	/// <summary>
+	/// The garrison of the empire that the order names; none when it is not one.
+	/// </summary>
+	private IGarrison GetOrderGarrison(OrderTransferGarrisonToNewArmy order)
+	{
+		IGameEntity gameEntity;
+		if (!this.GameEntityRepositoryService.TryGetValue(order.GarrisonGuid, out gameEntity))
+		{
+			return null;
+		}
+		IGarrison garrison = gameEntity as IGarrison;
+		return (garrison != null && garrison.Empire == base.Empire) ? garrison : null;
 	}
 
 	/// <summary>

@@ -23,10 +23,10 @@ public class DepartmentOfEducation : Agency, IXmlSerializable
 	private readonly List<Unit> heroes = new List<Unit>();
 
 	/// <summary>
-	/// The heroes of other empires this empire holds captive, with the index of the empire they
-	/// belong to.
+	/// The heroes of other empires this empire holds captive, each with the index of the empire it
+	/// belongs to.
 	/// </summary>
-	private readonly Dictionary<GameEntityGUID, int> prisoners = new Dictionary<GameEntityGUID, int>();
+	private readonly List<Prisoner> prisoners = new List<Prisoner>();
 
 	public DepartmentOfEducation(global::Empire empire) : base(empire)
 	{
@@ -35,6 +35,39 @@ public class DepartmentOfEducation : Agency, IXmlSerializable
 	public event CollectionChangeEventHandler VaultItemsCollectionChange;
 
 	public event CollectionChangeEventHandler HeroCollectionChange;
+
+	/// <summary>
+	/// The number of items in the vault.
+	/// </summary>
+	public int VaultCount
+	{
+		get
+		{
+			return this.vaultItems.Count;
+		}
+	}
+
+	/// <summary>
+	/// The heroes of other empires this empire holds captive.
+	/// </summary>
+	public List<Prisoner> Prisoners
+	{
+		get
+		{
+			return this.prisoners;
+		}
+	}
+
+	/// <summary>
+	/// The item of the vault at that index.
+	/// </summary>
+	public VaultItem this[int index]
+	{
+		get
+		{
+			return this.vaultItems[index];
+		}
+	}
 
 	/// <summary>
 	/// The empire's heroes, captive or free.
@@ -75,7 +108,7 @@ public class DepartmentOfEducation : Agency, IXmlSerializable
 		}
 		foreach (DepartmentOfEducation agency in DepartmentOfEducation.GetAgencies())
 		{
-			if (agency.prisoners.ContainsKey(hero.GUID))
+			if (agency.prisoners.Exists((Prisoner match) => match.UnitGuid == hero.GUID))
 			{
 				return true;
 			}
@@ -118,6 +151,61 @@ public class DepartmentOfEducation : Agency, IXmlSerializable
 	}
 
 	/// <summary>
+	/// The skills the unit's skill tree holds: those of the database whose Discard prerequisites
+	/// hold on the unit (its class, its faction...).
+	/// </summary>
+	public static UnitSkill[] GetAvailableUnitSkills(Unit unit)
+	{
+		IDatabase<UnitSkill> database = Databases.GetDatabase<UnitSkill>(false);
+		if (unit == null || database == null)
+		{
+			return new UnitSkill[0];
+		}
+		return database.Where((UnitSkill unitSkill) => DepartmentOfTheTreasury.CheckConstructiblePrerequisites(unit, unitSkill, new string[]
+		{
+			ConstructionFlags.Discard
+		})).ToArray();
+	}
+
+	/// <summary>
+	/// Whether the unit may take the skill (or a level more of it): a skill it has is unlockable;
+	/// another one needs, of each group of its skill prerequisites, one skill the unit has, and its
+	/// own prerequisites to hold on the unit.
+	/// </summary>
+	public static bool IsUnitSkillUnlockable(Unit unit, StaticString unitSkillName)
+	{
+		if (unit == null || StaticString.IsNullOrEmpty(unitSkillName))
+		{
+			return false;
+		}
+		if (unit.IsSkillUnlocked(unitSkillName))
+		{
+			return true;
+		}
+		IDatabase<UnitSkill> database = Databases.GetDatabase<UnitSkill>(false);
+		UnitSkill unitSkill;
+		if (database == null || !database.TryGetValue(unitSkillName, out unitSkill))
+		{
+			return false;
+		}
+		if (unitSkill.UnitSkillPrerequisites != null)
+		{
+			for (int index = 0; index < unitSkill.UnitSkillPrerequisites.Count; index++)
+			{
+				StaticString[] alternatives = unitSkill.UnitSkillPrerequisites[index];
+				if (alternatives != null && alternatives.Length > 0 && !alternatives.Any((StaticString alternative) => unit.IsSkillUnlocked(alternative)))
+				{
+					return false;
+				}
+			}
+		}
+		return DepartmentOfTheTreasury.CheckConstructiblePrerequisites(unit, unitSkill, new string[]
+		{
+			ConstructionFlags.Prerequisite
+		});
+	}
+
+	/// <summary>
 	/// What the captor pays a turn to hold the hero: the hero's upkeep; zero when it holds it not.
 	/// </summary>
 	public static float GetPrisonerUpkeep(global::Empire captor, GameEntityGUID heroGuid)
@@ -127,7 +215,7 @@ public class DepartmentOfEducation : Agency, IXmlSerializable
 			return 0f;
 		}
 		DepartmentOfEducation agency = captor.GetAgency<DepartmentOfEducation>();
-		if (agency == null || !agency.prisoners.ContainsKey(heroGuid))
+		if (agency == null || !agency.prisoners.Exists((Prisoner match) => match.UnitGuid == heroGuid))
 		{
 			return 0f;
 		}
@@ -146,7 +234,7 @@ public class DepartmentOfEducation : Agency, IXmlSerializable
 			return false;
 		}
 		DepartmentOfEducation captorAgency = captor.GetAgency<DepartmentOfEducation>();
-		if (captorAgency == null || !captorAgency.prisoners.Remove(heroGuid))
+		if (captorAgency == null || captorAgency.prisoners.RemoveAll((Prisoner match) => match.UnitGuid == heroGuid) == 0)
 		{
 			return false;
 		}
@@ -177,6 +265,67 @@ public class DepartmentOfEducation : Agency, IXmlSerializable
 			this.AddHero(hero);
 		}
 		return hero;
+	}
+
+	/// <summary>
+	/// Counts a hero that already exists (a traded one) among the empire's heroes.
+	/// </summary>
+	public void CreateHero(Unit hero)
+	{
+		if (hero == null)
+		{
+			throw new ArgumentNullException("hero");
+		}
+		this.AddHero(hero);
+	}
+
+	/// <summary>
+	/// Takes the hero off the empire's heroes, without anything else (no garrison, no notice).
+	/// </summary>
+	public void InternalRemoveHero(Unit hero)
+	{
+		this.RemoveHero(hero);
+	}
+
+	/// <summary>
+	/// The turns the hero (a prisoner of this empire, or one of its own held by another) has to
+	/// wait before it is free: a captive hero is locked while it heals, and is released then.
+	/// </summary>
+	public float GetNumberOfTurnBeforeRelease(GameEntityGUID heroGuid)
+	{
+		return (float)DepartmentOfEducation.LockedRemainingTurns(DepartmentOfEducation.FindHero(heroGuid));
+	}
+
+	/// <summary>
+	/// The empire that holds the hero captive; none when it is free.
+	/// </summary>
+	public global::Empire GetJailerEmpire(GameEntityGUID heroGuid)
+	{
+		foreach (DepartmentOfEducation agency in DepartmentOfEducation.GetAgencies())
+		{
+			if (agency.prisoners.Exists((Prisoner match) => match.UnitGuid == heroGuid))
+			{
+				return agency.Empire as global::Empire;
+			}
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// The garrisons the empire's heroes are in (each once), in the order of the heroes.
+	/// </summary>
+	public IEnumerable<IGarrison> GetGarrisons()
+	{
+		List<IGarrison> garrisons = new List<IGarrison>();
+		for (int index = 0; index < this.heroes.Count; index++)
+		{
+			IGarrison garrison = this.heroes[index].Garrison;
+			if (garrison != null && !garrisons.Contains(garrison))
+			{
+				garrisons.Add(garrison);
+			}
+		}
+		return garrisons;
 	}
 
 	/// <summary>
@@ -228,11 +377,14 @@ public class DepartmentOfEducation : Agency, IXmlSerializable
 			throw new ArgumentNullException("hero");
 		}
 		this.UnassignHero(hero);
-		this.prisoners[hero.GUID] = ownerEmpireIndex;
+		this.prisoners.RemoveAll((Prisoner match) => match.UnitGuid == hero.GUID);
+		this.prisoners.Add(new Prisoner(hero.GUID, ownerEmpireIndex, false, hero.SimulationObject));
+		this.InjureHero(hero, false);
 	}
 
 	/// <summary>
-	/// Counts the turn of healing down for each hero.
+	/// Counts the turn of healing down for each hero, and lets go of the prisoners whose time is
+	/// over (back to the empire they belong to).
 	/// </summary>
 	public void UpdateHeroesLock()
 	{
@@ -244,6 +396,19 @@ public class DepartmentOfEducation : Agency, IXmlSerializable
 				hero.SetPropertyBaseValue(SimulationProperties.CurrentInjuredValue, Math.Max(0f, injured - 1f));
 				hero.Refresh(false);
 			}
+		}
+		List<Prisoner> released = this.prisoners.FindAll((Prisoner match) => this.GetNumberOfTurnBeforeRelease(match.UnitGuid) <= 0f);
+		foreach (Prisoner prisoner in released)
+		{
+			global::Empire owner = null;
+			foreach (DepartmentOfEducation agency in DepartmentOfEducation.GetAgencies())
+			{
+				if (agency.Empire.Index == prisoner.OwnerEmpireIndex)
+				{
+					owner = agency.Empire as global::Empire;
+				}
+			}
+			DepartmentOfEducation.ReleaseCapturedHero(prisoner.UnitGuid, base.Empire as global::Empire, owner, true);
 		}
 	}
 
@@ -262,6 +427,33 @@ public class DepartmentOfEducation : Agency, IXmlSerializable
 		}
 		this.vaultItems.Add(vaultItem);
 		this.OnVaultItemsCollectionChange(CollectionChangeAction.Add, vaultItem);
+	}
+
+	/// <summary>
+	/// The item of the vault with that GUID; none when the vault has no such item.
+	/// </summary>
+	public VaultItem FirstOrDefault(GameEntityGUID guid)
+	{
+		return this.vaultItems.Find((VaultItem match) => match.GUID == guid);
+	}
+
+	/// <summary>
+	/// Gives the item of the vault to the other empire: it leaves this vault for the other's.
+	/// </summary>
+	public void SwapVaultItemOwner(GameEntityGUID guid, global::Empire receiver)
+	{
+		if (receiver == null)
+		{
+			throw new ArgumentNullException("receiver");
+		}
+		VaultItem vaultItem = this.FirstOrDefault(guid);
+		if (vaultItem == null)
+		{
+			return;
+		}
+		this.vaultItems.Remove(vaultItem);
+		this.OnVaultItemsCollectionChange(CollectionChangeAction.Remove, vaultItem);
+		receiver.GetAgency<DepartmentOfEducation>().AddVaultItem(vaultItem);
 	}
 
 	/// <summary>

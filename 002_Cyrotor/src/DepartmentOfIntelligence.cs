@@ -108,11 +108,11 @@ public class DepartmentOfIntelligence : Agency, IXmlSerializable
 	/// <summary>
 	/// The garrisons the empire's spies are in (or going in), one per spied city.
 	/// </summary>
-	public ReadOnlyCollection<SpiedGarrison> SpiedGarrisons
+	public List<SpiedGarrison> SpiedGarrisons
 	{
 		get
 		{
-			return this.spiedGarrisons.AsReadOnly();
+			return this.spiedGarrisons;
 		}
 	}
 

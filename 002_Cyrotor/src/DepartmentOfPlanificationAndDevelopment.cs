@@ -15,7 +15,7 @@ using Cyrotor.Xml.Serialization;
 /// A booster is added active on its target and counted down at the end of each turn; it is
 /// removed when its time has run.
 /// </summary>
-public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable
+public partial class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable
 {
 	public static readonly StaticString ClassEmpirePlan = new StaticString("ClassEmpirePlan");
 
@@ -23,6 +23,11 @@ public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable
 	/// The empire's property that lengthens its boosters, in turns.
 	/// </summary>
 	public static readonly StaticString BoosterDurationBonus = new StaticString("BoosterDurationBonus");
+
+	/// <summary>
+	/// The registry entry of the turns between two choices of empire plans.
+	/// </summary>
+	public static readonly string EmpirePlanPeriodRegistryPath = "Gameplay/Agencies/DepartmentOfPlanificationAndDevelopment/EmpirePlanPeriod";
 
 	private readonly List<Booster> boosters = new List<Booster>();
 
@@ -37,6 +42,18 @@ public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable
 	/// Raised when a booster starts working on its target.
 	/// </summary>
 	public event EventHandler<BoosterCollectionChangeEventArgs> BoosterActivated;
+
+	/// <summary>
+	/// Raised when an empire plan is unlocked for the empire (its definition in the arguments), so
+	/// that what estimates the empire's plans starts over.
+	/// </summary>
+	public event EventHandler<ConstructibleElementEventArgs> EmpirePlanUnlocked;
+
+	/// <summary>
+	/// Raised when a trade route of the empire's cities is made, changed or cut (the route in the
+	/// arguments, or none for a change of them all).
+	/// </summary>
+	public event EventHandler<TradeRouteChangedEventArgs> TradeRouteChanged;
 
 	/// <summary>
 	/// The simulation object (a child of the empire's) that holds the descriptors of the empire
@@ -79,6 +96,46 @@ public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable
 			}
 			return departmentOfInternalAffairs.QuestJournal.Read(QuestState.Completed).Count;
 		}
+	}
+
+	/// <summary>
+	/// The turns between two choices of empire plans, as the registry sets it (at least one).
+	/// </summary>
+	public int EmpirePlanPeriod
+	{
+		get
+		{
+			int period = (Cyrotor.Unity.Runtime.Runtime.Registry == null) ? 0 : Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<int>(DepartmentOfPlanificationAndDevelopment.EmpirePlanPeriodRegistryPath, 0);
+			return Math.Max(1, period);
+		}
+	}
+
+	/// <summary>
+	/// The turns left before the next turn when empire plans are chosen, the last turn of each
+	/// period (0 on that turn). With a period of 10: 9 on turn 0, 0 on turn 9.
+	/// </summary>
+	public int EmpirePlanChoiceRemainingTurn
+	{
+		get
+		{
+			IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
+			int turn = (endTurnService == null) ? 0 : Math.Max(0, endTurnService.Turn);
+			int period = this.EmpirePlanPeriod;
+			return period - 1 - turn % period;
+		}
+	}
+
+	/// <summary>
+	/// The empire plan of that class and level; null when the database holds none.
+	/// </summary>
+	public EmpirePlanDefinition GetEmpirePlanDefinition(StaticString empirePlanClass, int empirePlanLevel)
+	{
+		IDatabase<DepartmentOfIndustry.ConstructibleElement> database = Databases.GetDatabase<DepartmentOfIndustry.ConstructibleElement>(false);
+		if (database == null)
+		{
+			return null;
+		}
+		return database.OfType<EmpirePlanDefinition>().FirstOrDefault((EmpirePlanDefinition match) => match.EmpirePlanClass == empirePlanClass && match.EmpirePlanLevel == empirePlanLevel);
 	}
 
 	public Booster[] GetActiveBoosters()
@@ -180,6 +237,7 @@ public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable
 		}
 		base.Empire.AddChild(this.EmpirePlanSimulationWrapper);
 		base.Empire.RegisterPass("GameClientState_Turn_End", "UpdateBoosters", new Cyrotor.Unity.Game.Empire.PassDelegate(this.GameClientState_Turn_End_UpdateBoosters));
+		base.Empire.RegisterPass("GameClientState_Turn_End", "ApplyEmpirePlans", new Cyrotor.Unity.Game.Empire.PassDelegate(this.GameClientState_Turn_End_ApplyEmpirePlans));
 		DepartmentOfForeignAffairs departmentOfForeignAffairs = base.Empire.GetAgency<DepartmentOfForeignAffairs>();
 		if (departmentOfForeignAffairs != null)
 		{

@@ -177,6 +177,25 @@ public partial class DepartmentOfTheInterior
 		return Convert.ToSingle(Interpreter.Execute(DepartmentOfTheInterior.assimilationFormulaTokens, DepartmentOfTheInterior.assimilationInterpreterContext));
 	}
 
+	/// <summary>
+	/// What making the village rise against its converter costs the empire, paid at once in
+	/// influence: the village's bribe cost, as the empire's "Dissent" cost multipliers make it,
+	/// rounded down.
+	/// </summary>
+	public static ConstructionCost[] GetDissentionCost(Cyrotor.Unity.Game.Empire empire, Village village)
+	{
+		if (empire == null || village == null)
+		{
+			return null;
+		}
+		float bribeCost = village.GetPropertyValue(SimulationProperties.BribeCost);
+		float cost = (float)Math.Floor(DepartmentOfTheTreasury.ConvertCostsTo(DepartmentOfTheTreasury.Resources.EmpirePoint, "Dissent", bribeCost, empire));
+		return new ConstructionCost[]
+		{
+			new ConstructionCost(DepartmentOfTheTreasury.Resources.EmpirePoint, cost, true, false)
+		};
+	}
+
 	public bool CanAffordAssimilation()
 	{
 		DepartmentOfTheTreasury departmentOfTheTreasury = base.Empire.GetAgency<DepartmentOfTheTreasury>();

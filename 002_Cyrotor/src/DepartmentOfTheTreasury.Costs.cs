@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Cyrotor;
+using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 
 /// <summary>
@@ -156,6 +157,86 @@ public partial class DepartmentOfTheTreasury
 			}
 		}
 		return true;
+	}
+
+	/// <summary>
+	/// The element's instant costs for the empire (one stock a cost: the resource resolved for the
+	/// empire, the amount with its multipliers), and whether the empire can pay them all now.
+	/// </summary>
+	public bool GetInstantConstructionResourceCostForBuyout(Cyrotor.Unity.Game.Empire empire, ConstructibleElement constructibleElement, out ConstructionResourceStock[] constructionResourceStocks)
+	{
+		List<ConstructionResourceStock> stocks = new List<ConstructionResourceStock>();
+		bool affordable = empire != null && constructibleElement != null;
+		if (affordable && constructibleElement.Costs != null)
+		{
+			for (int index = 0; index < constructibleElement.Costs.Length; index++)
+			{
+				IConstructionCost constructionCost = constructibleElement.Costs[index];
+				if (constructionCost == null || !constructionCost.Instant)
+				{
+					continue;
+				}
+				ConstructionResourceStock stock = new ConstructionResourceStock(constructionCost.ResourceName, empire.SimulationObject);
+				stock.Stock = DepartmentOfTheTreasury.GetProductionCostWithBonus(empire.SimulationObject, constructibleElement, constructionCost, true);
+				stocks.Add(stock);
+				if (!this.CanAfford(stock.Stock, constructionCost.ResourceName))
+				{
+					affordable = false;
+				}
+			}
+		}
+		constructionResourceStocks = stocks.ToArray();
+		return affordable;
+	}
+
+	/// <summary>
+	/// The instant costs of the element that the empire's stocks don't cover, with what is asked
+	/// and what lacks; empty when it can pay them all.
+	/// </summary>
+	public List<MissingResource> GetConstructibleMissingRessources(Cyrotor.Unity.Game.Empire empire, ConstructibleElement constructibleElement)
+	{
+		List<MissingResource> missingResources = new List<MissingResource>();
+		ConstructionResourceStock[] costs;
+		this.GetInstantConstructionResourceCostForBuyout(empire, constructibleElement, out costs);
+		for (int index = 0; index < costs.Length; index++)
+		{
+			float stock;
+			if (!this.TryGetResourceStockValue(empire.SimulationObject, costs[index].PropertyName, out stock, true))
+			{
+				stock = 0f;
+			}
+			if (stock < costs[index].Stock)
+			{
+				missingResources.Add(new MissingResource
+				{
+					ResourceName = costs[index].PropertyName,
+					AskedResourceValue = costs[index].Stock,
+					MissingResourceValue = costs[index].Stock - stock
+				});
+			}
+		}
+		return missingResources;
+	}
+
+	/// <summary>
+	/// The strategic resource the empire chose as its affinity (the one whose "Affinity{Name}"
+	/// descriptor the empire holds); null when it chose none.
+	/// </summary>
+	public ResourceDefinition GetAffinityStrategicResource()
+	{
+		IDatabase<ResourceDefinition> database = Databases.GetDatabase<ResourceDefinition>(false);
+		if (database == null || base.Empire == null)
+		{
+			return null;
+		}
+		foreach (ResourceDefinition resourceDefinition in database)
+		{
+			if (resourceDefinition.ResourceType == ResourceDefinition.Type.Strategic && base.Empire.SimulationObject.Tags.Contains(new StaticString("Affinity" + resourceDefinition.Name)))
+			{
+				return resourceDefinition;
+			}
+		}
+		return null;
 	}
 
 	/// <summary>

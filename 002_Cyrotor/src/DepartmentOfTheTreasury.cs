@@ -44,7 +44,22 @@ public partial class DepartmentOfTheTreasury : Agency, IXmlSerializable
 	/// </summary>
 	public static bool CheckConstructiblePrerequisites(Cyrotor.Unity.Game.Empire empire, ConstructibleElement constructibleElement, ref List<StaticString> failureFlags, params string[] flags)
 	{
-		if (empire == null || constructibleElement == null)
+		return DepartmentOfTheTreasury.CheckConstructiblePrerequisites((SimulationObjectWrapper)empire, constructibleElement, ref failureFlags, flags);
+	}
+
+	/// <summary>
+	/// Checks the element's prerequisites against another context than an empire (a city, for
+	/// instance: the prerequisites' paths start from its simulation object).
+	/// </summary>
+	public static bool CheckConstructiblePrerequisites(SimulationObjectWrapper context, ConstructibleElement constructibleElement, params string[] flags)
+	{
+		List<StaticString> failureFlags = null;
+		return DepartmentOfTheTreasury.CheckConstructiblePrerequisites(context, constructibleElement, ref failureFlags, flags);
+	}
+
+	public static bool CheckConstructiblePrerequisites(SimulationObjectWrapper context, ConstructibleElement constructibleElement, ref List<StaticString> failureFlags, params string[] flags)
+	{
+		if (context == null || constructibleElement == null)
 		{
 			return false;
 		}
@@ -65,7 +80,7 @@ public partial class DepartmentOfTheTreasury : Agency, IXmlSerializable
 			{
 				continue;
 			}
-			if (prerequisite.Check(empire.SimulationObject))
+			if (prerequisite.Check(context.SimulationObject))
 			{
 				continue;
 			}

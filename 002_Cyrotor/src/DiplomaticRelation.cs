@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 

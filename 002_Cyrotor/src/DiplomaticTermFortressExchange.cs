@@ -209,11 +209,11 @@ public class DiplomaticTermFortressExchange : DiplomaticTerm, IDiplomaticTermMan
 		GameEntityGUID[] armyGuids = (from unit in fortress.Units
 		select unit.GUID).ToArray<GameEntityGUID>();
 		this.Order = new OrderTransferGarrisonToNewArmy(this.EmpireWhichProvides.Index, this.FortressGUID, armyGuids, firstAvailablePositionForArmyCreation, string.Empty, false);
-		DepartmentOfDefense agency2 = this.EmpireWhichProvides.GetAgency<DepartmentOfDefense>();
-		Diagnostics.Assert(agency2 != null);
+		DepartmentOfDefense agency3 = this.EmpireWhichProvides.GetAgency<DepartmentOfDefense>();
+		Diagnostics.Assert(agency3 != null);
 		// If the preprocessor rejects the order, it is cleared so the postprocessor skips the
 		// move.
-		if (!agency2.TransferGarrisonToNewArmyPreprocessor(this.Order))
+		if (!agency3.TransferGarrisonToNewArmyPreprocessor(this.Order))
 		{
 			this.Order = null;
 		}

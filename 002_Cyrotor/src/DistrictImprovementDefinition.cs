@@ -6,7 +6,7 @@ using System.Xml.Serialization;
 using UnityEngine;
 
 [DistrictImprovementWorldPlacementCursor]
-public class DistrictImprovementDefinition : DepartmentOfIndustry.ConstructibleElement
+public partial class DistrictImprovementDefinition : DepartmentOfIndustry.ConstructibleElement
 {
 	public static readonly string ReadOnlyCategory = "DistrictImprovement";
 

@@ -8,6 +8,7 @@ using System;
 public enum DownloadableContentAccessibility
 {
 	None = 0,
+	Unsubscribed = 0,
 	Installed = 1,
 	Subscribed = 2,
 	Activated = 4,

@@ -12,7 +12,7 @@ public class DownloadableContentRestriction
 	{
 	}
 
-	public DownloadableContentRestriction(DownloadableContentRestrictionCategory category, string contentId, string replacement, DownloadableContentAccessibility requiredAccessibility, bool inverted = false)
+	public DownloadableContentRestriction(DownloadableContentRestrictionCategory category, string contentId, string replacement, DownloadableContentAccessibility requiredAccessibility = DownloadableContentAccessibility.Shared | DownloadableContentAccessibility.Activated, bool inverted = false)
 	{
 		if (string.IsNullOrEmpty(contentId))
 		{

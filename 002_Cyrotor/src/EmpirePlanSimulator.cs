@@ -75,5 +75,23 @@ public class EmpirePlanSimulator : IEmpirePlanProvider
             EmpirePlanQueueChanged(this, new ConstructionChangeEventArgs(ConstructionChangeEventAction.Started, null, null));
         }
     }
+
+    /// <summary>
+    /// The same, raising the queue event only when asked (seeding the simulator with the plans
+    /// already chosen raises none).
+    /// </summary>
+    public void SubmitPlan(EmpirePlanDefinition empirePlanDefinition, bool raiseEvent)
+    {
+        if (raiseEvent)
+        {
+            this.SubmitPlan(empirePlanDefinition);
+            return;
+        }
+        if (empirePlanDefinition == null)
+        {
+            throw new ArgumentNullException();
+        }
+        currentEmpirePlanDefinitionByClass[empirePlanDefinition.EmpirePlanClass] = empirePlanDefinition;
+    }
     #endregion
 }

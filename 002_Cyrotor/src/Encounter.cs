@@ -21,7 +21,7 @@ public class Encounter : IGameEntity, IDisposable
 	public Encounter(GameEntityGUID guid)
 	{
 		this.GUID = guid;
-		this.ExternalArmies = new List<Army>();
+		this.ExternalArmies = new List<GameEntityGUID>();
 		this.SetupPhaseTime = new Encounter.PhaseTime();
 		this.TargetingPhaseTime = new Encounter.PhaseTime();
 		this.encounterState = EncounterState.Invalid;
@@ -118,9 +118,9 @@ public class Encounter : IGameEntity, IDisposable
 	}
 
 	/// <summary>
-	/// Armies that watch the battle from around it without fighting.
+	/// The armies (their GUIDs) that watch the battle from around it without fighting.
 	/// </summary>
-	public List<Army> ExternalArmies { get; private set; }
+	public List<GameEntityGUID> ExternalArmies { get; private set; }
 
 	/// <summary>
 	/// An instant battle is resolved at once, without deployment or targeting by the players.
@@ -280,7 +280,7 @@ public class Encounter : IGameEntity, IDisposable
 		{
 			return true;
 		}
-		return includeExternals && this.ExternalArmies.Any((Army army) => army.GUID == garrisonGuid);
+		return includeExternals && this.ExternalArmies.Contains(garrisonGuid);
 	}
 
 	public bool IsInDeploymentPhase()

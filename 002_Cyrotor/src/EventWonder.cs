@@ -10,7 +10,7 @@ public class EventWonder : Cyrotor.Unity.Event.GameEvent
     public static Cyrotor.StaticString Name = "EventWonder";
 
     /// <summary>
-    /// This overload leaves Type at Available, the enum's default value.
+    /// This overload leaves Type at CanBuild, the enum's default value.
     /// </summary>
     public EventWonder(Cyrotor.Unity.Game.Empire empire)
         : base(empire, EventWonder.Name, new object[0])
@@ -31,7 +31,8 @@ public class EventWonder : Cyrotor.Unity.Event.GameEvent
     }
     public enum EventWonderType
     {
-        Available,
+        CanBuild,
+        Building,
         Completed,
         Failed
     }

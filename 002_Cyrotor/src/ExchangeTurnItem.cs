@@ -71,7 +71,7 @@ public class ExchangeTurnItem : MonoBehaviour
         string arg2 = GuiFormater.FormatInstantCost(game.Empires[(int)transaction.EmpireIndex], Mathf.Abs(transaction.Price), SimulationProperties.EmpireMoney, true, 1);
         string message = string.Empty;
         // Any other transaction type leaves the message empty, so that line is shown blank.
-        if (transaction.Type == TradableTransactionType.Buy)
+        if (transaction.Type == TradableTransactionType.Buyout)
         {
             message = AgeLocalizer.Instance.LocalizeString("%MarketplaceExchangeInfoBuyLine");
         }

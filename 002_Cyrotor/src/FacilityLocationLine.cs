@@ -61,7 +61,7 @@ public class FacilityLocationLine : MonoBehaviour
     // client.
     this.SelectButton.OnActivateMethod = "OnFacilityLocationClickCB";
     this.SelectButton.OnActivateObject = client;
-    this.SelectButton.OnActivateData = (object) pointOfInterest.GUID.ToString();
+    this.SelectButton.OnActivateData = pointOfInterest.GUID.ToString();
   }
 
   public void Clear()

@@ -21,6 +21,11 @@ public class ForgePanel : GuiPanel
 	/// </summary>
 	public GameObject DragReceiver;
 
+	/// <summary>
+	/// The cover shown over the forge while it may not be used.
+	/// </summary>
+	public AgeTransform Foreground;
+
 	private readonly List<ItemDefinition> items = new List<ItemDefinition>();
 
 	public Empire Empire { get; private set; }
@@ -48,6 +53,36 @@ public class ForgePanel : GuiPanel
 		this.Empire = null;
 		this.UnitDesign = null;
 		this.items.Clear();
+	}
+
+	/// <summary>
+	/// Lets the player take items from the forge again.
+	/// </summary>
+	public void Enable()
+	{
+		this.AgeTransform.Enable = true;
+	}
+
+	/// <summary>
+	/// Keeps the player from taking items from the forge; a drag in progress is dropped.
+	/// </summary>
+	public void Disable()
+	{
+		this.CancelDrag();
+		this.AgeTransform.Enable = false;
+	}
+
+	/// <summary>
+	/// Drops the drag of an item in progress without putting the item anywhere: the dragged image
+	/// goes (the drag receiver cancels its own side of the drag).
+	/// </summary>
+	public void CancelDrag()
+	{
+		ImageDragPanel imageDragPanel = (base.GuiService != null) ? base.GuiService.GetGuiPanel<ImageDragPanel>() : null;
+		if (imageDragPanel != null && imageDragPanel.IsVisible)
+		{
+			imageDragPanel.Hide(true);
+		}
 	}
 
 	/// <summary>

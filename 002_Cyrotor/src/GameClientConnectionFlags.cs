@@ -7,6 +7,7 @@ using System;
 public enum GameClientConnectionFlags
 {
 	Zero = 0,
+	None = 0,
 	PendingConnection = 1,
 	DownloadGameRequestReceived = 0x10,
 	DownloadGameRequestAcknowledged = 0x20,

@@ -403,22 +403,22 @@ public class GameEmpireScreen : GuiPlayerControllerScreen
 		IGuiService service = Services.GetService<IGuiService>();
 		effectDescriptions.Clear();
 		// Effects are gathered from several sources into one shared list: the empire itself,
-		// stock-targeted boosters, the empire plan descriptors, and quest world effect children.
+		// empire-targeted boosters, the empire plan descriptors, and quest world effect children.
 		// The list is cleared first so a refresh never shows effects from an earlier pass twice.
 		service.GuiSimulationParser.ParseSimulationDescriptor(base.Empire, effectDescriptions, base.Empire, true, false);
 		Booster[] activeBoosters = DepartmentOfPlanificationAndDevelopment.GetActiveBoosters();
 		for (int j = 0; j < activeBoosters.Length; j++)
 		{
-			// Only boosters aimed at the stock are listed here; boosters with other targets are
+			// Only boosters aimed at the empire are listed here; boosters with other targets are
 			// left out of this panel.
-			if (activeBoosters[j].BoosterDefinition.Target == BoosterDefinition.BoosterTarget.Stock)
+			if (activeBoosters[j].BoosterDefinition.Target == BoosterDefinition.TargetType.Empire)
 			{
 				service.GuiSimulationParser.ParseSimulationDescriptor(activeBoosters[j], effectDescriptions, activeBoosters[j], true, false);
 			}
 		}
 		for (int k = 0; k < DepartmentOfPlanificationAndDevelopment.EmpirePlanSimulationWrapper.SimulationObject.DescriptorHolders.Count; k++)
 		{
-			IDescriptor descriptor = DepartmentOfPlanificationAndDevelopment.EmpirePlanSimulationWrapper.SimulationObject.DescriptorHolders[k].Descriptor;
+			SimulationDescriptor descriptor = DepartmentOfPlanificationAndDevelopment.EmpirePlanSimulationWrapper.SimulationObject.DescriptorHolders[k].Descriptor;
 			service.GuiSimulationParser.ParseSimulationDescriptor(descriptor, effectDescriptions, "ClassEmpire", false, DepartmentOfPlanificationAndDevelopment.EmpirePlanSimulationWrapper.SimulationObject, true, true, false);
 		}
 		for (int l = 0; l < base.Empire.SimulationObject.Children.Count; l++)

@@ -79,6 +79,8 @@ using Cyrotor.Unity.Messaging;
 
          Joined, 
 
-         Left
+         Left, 
+
+         Transition
       }
    }

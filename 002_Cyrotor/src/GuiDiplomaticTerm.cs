@@ -82,6 +82,41 @@ public class GuiDiplomaticTerm
 	/// </summary>
 	public float StockValue { get; private set; }
 
+	/// <summary>
+	/// Whether the term exchanges a quantity (of a resource or of boosters) that the player sets.
+	/// </summary>
+	public bool IsQuantified
+	{
+		get
+		{
+			return this.Term is DiplomaticTermResourceExchange || this.Term is DiplomaticTermBoosterExchange;
+		}
+	}
+
+	/// <summary>
+	/// The quantity the term exchanges: the amount of the resource, or the number of boosters; 0 for
+	/// any other term.
+	/// </summary>
+	public float Amount
+	{
+		get
+		{
+			DiplomaticTermResourceExchange resourceExchange = this.Term as DiplomaticTermResourceExchange;
+			if (resourceExchange != null)
+			{
+				return resourceExchange.Amount;
+			}
+
+			DiplomaticTermBoosterExchange boosterExchange = this.Term as DiplomaticTermBoosterExchange;
+			if (boosterExchange != null && boosterExchange.BoosterGUID != null)
+			{
+				return (float)boosterExchange.BoosterGUID.Length;
+			}
+
+			return 0f;
+		}
+	}
+
 	public string Title
 	{
 		get
@@ -168,6 +203,36 @@ public class GuiDiplomaticTerm
 		}
 
 		label.Text = (text.Length > 0) ? text.ToString() : "-";
+	}
+
+	/// <summary>
+	/// The empire that pays the term's costs: the first of the proposing, providing and receiving
+	/// empires that a cost of the term charges; the proposing empire when the term costs nothing.
+	/// </summary>
+	public Empire GetPayingEmpire()
+	{
+		IDiplomaticCost[] diplomaticCosts = this.Term.DiplomaticCosts;
+		if (diplomaticCosts != null && this.Term.EmpireWhichProposes != null && this.Term.EmpireWhichProvides != null && this.Term.EmpireWhichReceives != null)
+		{
+			Empire[] empires = new Empire[]
+			{
+				this.Term.EmpireWhichProposes,
+				this.Term.EmpireWhichProvides,
+				this.Term.EmpireWhichReceives
+			};
+			for (int empireIndex = 0; empireIndex < empires.Length; empireIndex++)
+			{
+				for (int index = 0; index < diplomaticCosts.Length; index++)
+				{
+					if (diplomaticCosts[index] != null && diplomaticCosts[index].GetValueFor(empires[empireIndex], this.Term) > 0f)
+					{
+						return empires[empireIndex];
+					}
+				}
+			}
+		}
+
+		return this.Term.EmpireWhichProposes;
 	}
 
 	public void GenerateTooltip(AgeTooltip ageTooltip)

@@ -72,9 +72,9 @@ public class GuiEmpire
 
 	/// <summary>
 	/// The empire's name in its colour; with hideUnknownEmpire, a player's empire that has not met
-	/// it reads the unknown-empire label instead.
+	/// it reads the unknown-empire label instead (without a player's empire, the name is shown).
 	/// </summary>
-	public string GetColorizedLocalizedName(Empire playerEmpire, bool hideUnknownEmpire = false)
+	public string GetColorizedLocalizedName(Empire playerEmpire = null, bool hideUnknownEmpire = false)
 	{
 		if (hideUnknownEmpire && GuiEmpire.IsUnknownTo(this.Empire, playerEmpire))
 		{

@@ -422,7 +422,7 @@ public class GuiFactionTrait : System.IComparable, System.IComparable<GuiFaction
 		if (this.FactionTrait.TooltipOverride != null)
 		{
 			FactionTraitTooltipOverride.OverrideType type = this.FactionTrait.TooltipOverride.Type;
-			if (type == FactionTraitTooltipOverride.OverrideType.ConstructibleElement)
+			if (type == FactionTraitTooltipOverride.OverrideType.Constructible)
 			{
 				Cyrotor.Unity.Framework.IDatabase<ConstructibleElement> database = Cyrotor.Unity.Framework.Databases.GetDatabase<ConstructibleElement>(false);
 				// GetValue is used without a lookup check, so an unknown override name is not

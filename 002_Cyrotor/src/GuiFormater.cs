@@ -115,7 +115,7 @@ public static class GuiFormater
 	/// A cost paid at once: the amount (rounded up) and the resource's symbol, marked red when the
 	/// empire cannot pay it, unless ignoreAffordability.
 	/// </summary>
-	public static string FormatInstantCost(Empire empire, float cost, StaticString resourceName, bool ignoreAffordability = false, int decimals = 1)
+	public static string FormatInstantCost(Cyrotor.Unity.Game.Empire empire, float cost, StaticString resourceName, bool ignoreAffordability = false, int decimals = 1)
 	{
 		string text = GuiFormater.FormatGui(cost, false, true, false, decimals) + GuiFormater.FormatSymbol(resourceName);
 		if (!ignoreAffordability && !GuiFormater.CanAfford(empire, cost, resourceName))
@@ -129,7 +129,7 @@ public static class GuiFormater
 	/// The costs (as valued in the context, the empire's by default) each shown as by
 	/// FormatInstantCost, separated by spaces; a cost of nothing shows "-".
 	/// </summary>
-	public static string FormatCost(Empire empire, IConstructionCost[] costs, bool ignoreAffordability, int decimals, SimulationObject context)
+	public static string FormatCost(Cyrotor.Unity.Game.Empire empire, IConstructionCost[] costs, bool ignoreAffordability, int decimals, SimulationObject context)
 	{
 		if (costs == null || costs.Length == 0)
 		{
@@ -160,7 +160,7 @@ public static class GuiFormater
 	/// <summary>
 	/// One cost, shown as by FormatCost.
 	/// </summary>
-	public static string FormatCost(Empire empire, IConstructionCost cost, bool ignoreAffordability, int decimals, SimulationObject context)
+	public static string FormatCost(Cyrotor.Unity.Game.Empire empire, IConstructionCost cost, bool ignoreAffordability, int decimals, SimulationObject context)
 	{
 		return GuiFormater.FormatCost(empire, (cost != null) ? new IConstructionCost[]
 		{
@@ -168,7 +168,7 @@ public static class GuiFormater
 		} : null, ignoreAffordability, decimals, context);
 	}
 
-	private static bool CanAfford(Empire empire, float cost, StaticString resourceName)
+	private static bool CanAfford(Cyrotor.Unity.Game.Empire empire, float cost, StaticString resourceName)
 	{
 		if (empire == null)
 		{

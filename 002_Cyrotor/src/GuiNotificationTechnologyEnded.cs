@@ -32,7 +32,7 @@ public class GuiNotificationTechnologyEnded : GuiStackableNotification
 			if (eventTechnologyEnded.ConstructibleElement is TechnologyDefinition && !eventTechnologyEnded.Silent)
 			{
 				TechnologyDefinition technologyDefinition = eventTechnologyEnded.ConstructibleElement as TechnologyDefinition;
-				if (technologyDefinition.Visibility != TechnologyDefinition.TechnologyVisibility.Hidden)
+				if (technologyDefinition.Visibility != TechnologyDefinitionVisibility.Hidden)
 				{
 					this.constructibles.Add(eventTechnologyEnded.ConstructibleElement);
 					return base.AddEvent(notification);

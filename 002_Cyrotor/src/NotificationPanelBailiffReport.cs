@@ -95,7 +95,7 @@ public class NotificationPanelBailiffReport : NotificationPanelBase
 			break;
 		}
 		case AuctionInstruction.AuctionType.Hero:
-			if (instruction.Action == AuctionInstruction.ActionType.Sell)
+			if (instruction.Action == AuctionInstruction.AuctionAction.Sell)
 			{
 				text = AgeLocalizer.Instance.LocalizeString("%SellHeroAuctionTitle");
 			}
@@ -131,7 +131,7 @@ public class NotificationPanelBailiffReport : NotificationPanelBase
 			break;
 		}
 		case AuctionInstruction.AuctionType.Unit:
-			if (instruction.Action == AuctionInstruction.ActionType.Sell)
+			if (instruction.Action == AuctionInstruction.AuctionAction.Sell)
 			{
 				text = AgeLocalizer.Instance.LocalizeString("%SellUnitAuctionTitle");
 			}

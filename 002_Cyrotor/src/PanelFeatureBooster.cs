@@ -95,8 +95,8 @@ public class PanelFeatureBooster : PanelFeatureEffects
 			int num = 0;
 			// A duration that does not parse counts as 0.
 			int.TryParse(boosterDefinition.XmlSerializableDuration, out num);
-			// A unique booster with no duration has no state row or turn count.
-			if (num == 0 && boosterDefinition.BoosterType == BoosterType.Unique)
+			// An instant booster with no duration has no state row or turn count.
+			if (num == 0 && boosterDefinition.BoosterType == BoosterDefinition.Type.Instant)
 			{
 				showBoosterState = false;
 				TurnDuration = 0;

@@ -60,14 +60,14 @@ public class PanelFeatureTerrainTitle : GuiPanelFeature
 				else
 				{
 					terrainType = this.worldPositionningService.GetTerrainType(worldPosition);
-					terrainTypeName = this.worldPositionningService.GetTerrainTypeMappingName((int)terrainType);
+					terrainTypeName = this.worldPositionningService.GetTerrainTypeMappingName(terrainType);
 				}
 			}
 		}
 		else
 		{
 			// An invalid position falls back to the mapping name for terrain type 0.
-			terrainTypeName = this.worldPositionningService.GetTerrainTypeMappingName((int)terrainType);
+			terrainTypeName = this.worldPositionningService.GetTerrainTypeMappingName(terrainType);
 		}
 		GuiElement guiElement;
 		if (base.GuiService.GuiPanelHelper.TryGetGuiElement(terrainTypeName, out guiElement))

@@ -68,10 +68,10 @@ public class QuestDefinition : DatatableElement
 	public QuestVariableDefinition[] Variables { get; set; }
 
 	/// <summary>
-	/// The global variable that names the winner of a global quest.
+	/// The quest variable that holds the index of the empire that won a global quest (read when
+	/// the quest has failed for the others).
 	/// </summary>
-	[XmlAttribute("WinnerVariableName")]
-	public string WinnerVariableName { get; set; }
+	public static readonly StaticString WinnerVariableName = new StaticString("$WinnerEmpireIndex");
 
 	[XmlAttribute("Category")]
 	public string XmlSerializableCategory

@@ -1,5 +1,7 @@
 using System;
 using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using UnityEngine;
 

@@ -20,6 +20,12 @@ public class Session : Cyrotor.Unity.Session.Session, IGameServerLauncher, IGame
 	/// </summary>
 	public static readonly SteamID LocalGameServerSteamID = new SteamID(1UL);
 
+	/// <summary>
+	/// The lobby data key under which a player tells the server the state of its game's
+	/// synchronization (a SynchronizationState's name: Rematch when it asks to play again).
+	/// </summary>
+	public static readonly StaticString LobbyKey_GameSyncState = new StaticString("GameSyncState");
+
 	private bool localPlayerReady;
 
 	public Session()

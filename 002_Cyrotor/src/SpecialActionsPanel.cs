@@ -33,6 +33,17 @@ public class SpecialActionsPanel : GuiPanel
     public AgeTooltip SpecialActionTooltip;
     private object context;
     /// <summary>
+    /// Binds the context and the action given as parameters, in that order (as the meta panel
+    /// passes them).
+    /// </summary>
+    public void Bind(params object[] parameters)
+    {
+        object context = (parameters != null && parameters.Length > 0) ? parameters[0] : null;
+        Action<object> action = (parameters != null && parameters.Length > 1) ? (parameters[1] as Action<object>) : null;
+        this.Bind(context, action);
+    }
+
+    /// <summary>
     /// Every handler added here must be removed in Unbind, which picks the handlers to remove from
     /// the same Context type.
     /// </summary>

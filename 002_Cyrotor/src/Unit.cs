@@ -425,9 +425,20 @@ public class Unit : SimulationObjectWrapper, IGameEntity, IUnitAbilityController
 		{
 			return;
 		}
-		bool winter = SimulationGlobal.GlobalTagsContains(Season.ReadOnlyWinter);
-		base.SetPropertyBaseValue(SimulationProperties.ShiftingForm, winter ? 1f : 0f);
-		if (winter)
+		this.SetShiftingForm(SimulationGlobal.GlobalTagsContains(Season.ReadOnlyWinter));
+	}
+
+	/// <summary>
+	/// Puts a shifter in its winter form, or in its usual one.
+	/// </summary>
+	public void SetShiftingForm(bool winterForm)
+	{
+		if (!this.IsShifter())
+		{
+			return;
+		}
+		base.SetPropertyBaseValue(SimulationProperties.ShiftingForm, winterForm ? 1f : 0f);
+		if (winterForm)
 		{
 			base.SimulationObject.Tags.AddTag(Unit.TagWinterForm);
 		}

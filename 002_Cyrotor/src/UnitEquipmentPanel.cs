@@ -159,7 +159,7 @@ public class UnitEquipmentPanel : GuiPanel
 				}
 				// allSlots is rebuilt from the laid-out children so its order follows table order,
 				// which the drag and auto-assign searches rely on.
-				List<EquipmentGuiSlot> children = EquipmentSlotTables[j].GetChildren<EquipmentGuiSlot>(_dummy: true);
+				List<EquipmentGuiSlot> children = EquipmentSlotTables[j].GetChildren<EquipmentGuiSlot>(true);
 				for (int k = 0; k < children.Count; k++)
 				{
 					allSlots.Add(children[k]);
@@ -223,7 +223,7 @@ public class UnitEquipmentPanel : GuiPanel
 		RefreshContent();
 		UnitViewport.Visible = true;
 		AgePrimitiveViewport component = UnitViewport.GetComponent<AgePrimitiveViewport>();
-		component.OnVisible(_visible: true);
+		component.OnVisible(true);
 		if (unitBackground != null)
 		{
 			unitBackground.SetActive(value: true);
@@ -306,7 +306,7 @@ public class UnitEquipmentPanel : GuiPanel
 			// Faces the backdrop toward the viewport camera.
 			unitBackground.transform.forward = -Vector3.forward;
 			unitBackground.SetLayerRecursively(ViewPortLayer);
-			Water[] componentsInChildren = unitBackground.GetComponentsInChildren<Water>(_includeInactive: true);
+			Water[] componentsInChildren = unitBackground.GetComponentsInChildren<Water>(true);
 			int num = ((componentsInChildren != null) ? componentsInChildren.Length : 0);
 			int num2 = LayerMask.NameToLayer(ViewPortLayer);
 			Diagnostics.Assert(num2 >= 0);
@@ -603,7 +603,7 @@ public class UnitEquipmentPanel : GuiPanel
 				// against their backdrop.
 				unitGameObject.transform.localPosition = new Vector3(0f, (!flag) ? ((0f - selectorFXHeight) * 0.5f) : ((0f - selectorFXHeight) * 0.25f), num2);
 				unitGameObject.SetLayerRecursively(ViewPortLayer);
-				UnityCoroutine.StartCoroutine(this, worldPawn.Ignite(temporaryUnit, 0, _useLod: true, worldView.CurrentWorldViewTechnique.Services), null);
+				UnityCoroutine.StartCoroutine(this, worldPawn.Ignite(temporaryUnit, 0, true, worldView.CurrentWorldViewTechnique.Services), null);
 				if (unitBackground != null)
 				{
 					unitBackground.transform.localRotation = localRotation;
@@ -680,7 +680,7 @@ public class UnitEquipmentPanel : GuiPanel
 					WorldPawn component3 = gameObject.GetComponent<WorldPawn>();
 					if (component3 != null)
 					{
-						UnityCoroutine.StartCoroutine(this, component3.Ignite(temporaryUnit, 0, _useLod: true, worldView.CurrentWorldViewTechnique.Services), null);
+						UnityCoroutine.StartCoroutine(this, component3.Ignite(temporaryUnit, 0, true, worldView.CurrentWorldViewTechnique.Services), null);
 					}
 					break;
 				}

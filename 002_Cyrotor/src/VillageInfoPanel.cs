@@ -153,6 +153,22 @@ public class VillageInfoPanel : GuiPanel
     }
 
     /// <summary>
+    /// Binds the village given among the parameters (as the meta panel passes its own).
+    /// </summary>
+    public void Bind(params object[] parameters)
+    {
+        Village village = null;
+        for (int index = 0; parameters != null && index < parameters.Length && village == null; index++)
+        {
+            village = parameters[index] as Village;
+        }
+        if (village != null)
+        {
+            this.Bind(village);
+        }
+    }
+
+    /// <summary>
     /// Assumes the village has an Empire, because the loop below reads its faction even though the
     /// department lookup checks it for null.
     /// </summary>

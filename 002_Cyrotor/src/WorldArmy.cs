@@ -36,7 +36,7 @@ public class WorldArmy : WorldEntity, IWorldEntityWithCulling, IWorldEntityWithI
 	/// dummy, raised further by the constraint's maximum label displacement. With no constraint it
 	/// is simply one unit above the army.
 	/// </summary>
-	Vector3 IWorldEntityWithInterfaceConstraintCulling.AnchorPosition
+	public Vector3 AnchorPosition
 	{
 		get
 		{
@@ -706,7 +706,7 @@ public class WorldArmy : WorldEntity, IWorldEntityWithCulling, IWorldEntityWithI
 		string path = "Prefabs/MapBoost/" + eventArgs.MapBoostInfo.BoostName + "_Ch";
 		switch (eventArgs.MapBoostInfo.Action)
 		{
-		case MapBoost.EventType.Applied:
+		case MapBoostChangeAction.Add:
 		{
 			GameObject gameObject;
 			if (this.mapBoosts.TryGetValue(eventArgs.MapBoostInfo.BoostName, out gameObject))

@@ -48,7 +48,7 @@ public class WorldDistrict : WorldEntity, IWorldEntityWithCulling, IWorldEntityW
 
     private DistrictSeparationType[] previousDistrictSeparationType;
 
-    Vector3 IWorldEntityWithInterfaceConstraintCulling.AnchorPosition
+    public Vector3 AnchorPosition
     {
         get
         {

@@ -263,7 +263,7 @@ public class WorldMapBoost : WorldEntity, IWorldEntityWithCulling, IWorldEntityW
         PlayerController controller = this.playerControllerRepositoryControl.GetPlayerControllerById((StaticString)playerControllerId);
         if (controller != null && controller.Empire != null)
         {
-            return controller.Empire;
+            return controller.Empire as Empire;
         }
         return null;
     }

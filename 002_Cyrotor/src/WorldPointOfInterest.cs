@@ -53,7 +53,7 @@ public class WorldPointOfInterest : WorldEntity, IWorldEntityWithCulling, IWorld
     /// <summary>
     /// The anchor sits half a world unit above the site's origin.
     /// </summary>
-    Vector3 IWorldEntityWithInterfaceConstraintCulling.AnchorPosition => base.transform.position + 0.5f * Vector3.up;
+    public Vector3 AnchorPosition => base.transform.position + 0.5f * Vector3.up;
 
     bool IWorldEntityWithCulling.Visible { get; set; }
 
@@ -296,7 +296,7 @@ public class WorldPointOfInterest : WorldEntity, IWorldEntityWithCulling, IWorld
             if (POITypeAutoGOTEffect && isBasicPointOfInterestVisible)
             {
                 worldEntityHelperContentPOIType.SetVisible(isBasicPointOfInterestVisible);
-                worldEntityHelperContentPOIType.LaunchAnimationGOTEffectIFN(GOTEffectApparitionDuration, invert: false, base.transform.position.y);
+                worldEntityHelperContentPOIType.LaunchAnimationGOTEffectIFN(GOTEffectApparitionDuration, false, base.transform.position.y);
             }
             else
             {
@@ -338,7 +338,7 @@ public class WorldPointOfInterest : WorldEntity, IWorldEntityWithCulling, IWorld
             // creates new content, so the fade has to start before the old content goes away.
             if (POITypeAutoGOTEffect)
             {
-                worldEntityHelperContentPOIType.LaunchAnimationGOTEffectIFN(GOTEffectVanishingDuration, invert: true, base.transform.position.y);
+                worldEntityHelperContentPOIType.LaunchAnimationGOTEffectIFN(GOTEffectVanishingDuration, true, base.transform.position.y);
             }
             worldEntityHelperContentPOIType.Clear();
         }
@@ -474,7 +474,7 @@ public class WorldPointOfInterest : WorldEntity, IWorldEntityWithCulling, IWorld
                 // shown again appears without the effect.
                 if (!apparitionAnimationDone)
                 {
-                    worldEntityHelperContent.LaunchAnimationGOTEffectIFN(1f, invert: false, base.transform.position.y);
+                    worldEntityHelperContent.LaunchAnimationGOTEffectIFN(1f, false, base.transform.position.y);
                 }
             }
             if (worldEntityHelperContentPOIType != null)
@@ -482,7 +482,7 @@ public class WorldPointOfInterest : WorldEntity, IWorldEntityWithCulling, IWorld
                 worldEntityHelperContentPOIType.SetVisible(isBasicPointOfInterestVisible);
                 if (!apparitionAnimationDone)
                 {
-                    worldEntityHelperContentPOIType.LaunchAnimationGOTEffectIFN(1f, invert: false, base.transform.position.y);
+                    worldEntityHelperContentPOIType.LaunchAnimationGOTEffectIFN(1f, false, base.transform.position.y);
                 }
             }
             if (worldEntityHelperContentIcon != null)

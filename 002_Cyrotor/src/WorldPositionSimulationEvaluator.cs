@@ -184,7 +184,7 @@ public class WorldPositionSimulationEvaluator : GameAncillary, IWorldPositionSim
 						{
 							this.cityProxy.AddChild_ModifierForwardType_ChildrenOnly(this.districtProxy);
 						}
-						this.cityProxy.Refresh(false);
+						this.cityProxy.Refresh();
 					}
 				}
 				if (isLandRegion)
@@ -194,7 +194,7 @@ public class WorldPositionSimulationEvaluator : GameAncillary, IWorldPositionSim
 					{
 						if (isOwnCity)
 						{
-							List<District> districts = region.City.Districts;
+							IList<District> districts = region.City.Districts;
 							for (int j = 0; j < districts.Count; j++)
 							{
 								bool isSamePosition = districts[j].WorldPosition == worldPositions[positionIndex];
@@ -221,7 +221,7 @@ public class WorldPositionSimulationEvaluator : GameAncillary, IWorldPositionSim
 				}
 				else if (isPirateOcean)
 				{
-					List<Fortress> fortresses = this.pirateCouncil.Fortresses;
+					IList<Fortress> fortresses = this.pirateCouncil.Fortresses;
 					for (int k = 0; k < fortresses.Count; k++)
 					{
 						Fortress fortress = fortresses[k];
@@ -266,7 +266,7 @@ public class WorldPositionSimulationEvaluator : GameAncillary, IWorldPositionSim
 				if (hasSimulationObject)
 				{
 					bool volcanicBonus = this.worldPositionningService.ContainsTerrainTag(worldPositions[positionIndex], terrainTagVolcanic);
-					simulationObject.Refresh(false);
+					simulationObject.Refresh();
 					// With 5 resource names, position i = 3 writes slots 15 to 19.
 					int offset = i * this.resourceNames.Length;
 					for (int j = 0; j < this.resourceNames.Length; j++)

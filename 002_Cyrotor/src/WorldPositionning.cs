@@ -101,6 +101,15 @@ public class WorldPositionning : GameAncillary, IService, IWorldPositionningServ
 		this.RefreshDefensiveTowerMapForEveryone();
 	}
 
+	/// <summary>
+	/// Called by a client at the end of its turn: its own game's tower cover follows the districts
+	/// as the server's does.
+	/// </summary>
+	public void OnClientEndTurn()
+	{
+		this.RefreshDefensiveTowerMapForEveryone();
+	}
+
 	public byte GetAnomalyType(WorldPosition position)
 	{
 		return this.GetValue<byte>(WorldAtlas.Maps.Anomalies, position);

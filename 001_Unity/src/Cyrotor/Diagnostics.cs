@@ -76,6 +76,19 @@ namespace Cyrotor
 			}
 		}
 
+		/// <summary>
+		/// An assertion that fails wherever it is reached (a branch that should never run).
+		/// </summary>
+		public static void Assert(string message)
+		{
+			Diagnostics.Write(LogType.Assert, 0, "Assertion failed: " + message);
+		}
+
+		public static void Assert(string format, params object[] args)
+		{
+			Diagnostics.Write(LogType.Assert, 0, "Assertion failed: " + Diagnostics.Format(format, args));
+		}
+
 		public static void Log(object message)
 		{
 			Diagnostics.Write(LogType.Message, 0, Convert.ToString(message, CultureInfo.InvariantCulture));

@@ -148,6 +148,25 @@ namespace Cyrotor
 			}
 		}
 
+		/// <summary>
+		/// Adds the tags of a text separated by the given characters only.
+		/// </summary>
+		public void Parse(string text, params char[] separators)
+		{
+			if (string.IsNullOrEmpty(text))
+			{
+				return;
+			}
+
+			foreach (string tag in text.Split(separators, StringSplitOptions.RemoveEmptyEntries))
+			{
+				if (tag.Trim().Length > 0)
+				{
+					this.AddTag(tag.Trim());
+				}
+			}
+		}
+
 		public StaticString[] ToArray()
 		{
 			return this.tags.ToArray();
@@ -156,6 +175,14 @@ namespace Cyrotor
 		public override string ToString()
 		{
 			return StaticString.Join(",", this.tags);
+		}
+
+		/// <summary>
+		/// The tags joined by the separator.
+		/// </summary>
+		public string ToString(string separator)
+		{
+			return StaticString.Join(separator, this.tags);
 		}
 
 		System.Xml.Schema.XmlSchema System.Xml.Serialization.IXmlSerializable.GetSchema()

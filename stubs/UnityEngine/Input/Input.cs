@@ -84,6 +84,22 @@ namespace UnityEngine
 			return GetKeyUp(KeyCode.Mouse0 + button);
 		}
 
+		/// <summary>The button given by an enumeration of the engine's button indices (0 left, 1 right, 2 middle).</summary>
+		public static bool GetMouseButton(System.Enum button)
+		{
+			return GetMouseButton(System.Convert.ToInt32(button));
+		}
+
+		public static bool GetMouseButtonDown(System.Enum button)
+		{
+			return GetMouseButtonDown(System.Convert.ToInt32(button));
+		}
+
+		public static bool GetMouseButtonUp(System.Enum button)
+		{
+			return GetMouseButtonUp(System.Convert.ToInt32(button));
+		}
+
 		/// <summary>The value set for the axis (0 if none: no device moves it).</summary>
 		public static float GetAxis(string axisName)
 		{

@@ -50,5 +50,26 @@ namespace Cyrotor.Extensions
 
 			return ~low;
 		}
+
+		/// <summary>
+		/// Shuffles the list in place (every order alike likely) and gives it back.
+		/// </summary>
+		public static List<T> Randomize<T>(this List<T> list)
+		{
+			lock (ListExtension.random)
+			{
+				for (int index = list.Count - 1; index > 0; index--)
+				{
+					int other = ListExtension.random.Next(index + 1);
+					T item = list[index];
+					list[index] = list[other];
+					list[other] = item;
+				}
+			}
+
+			return list;
+		}
+
+		private static readonly Random random = new Random();
 	}
 }

@@ -44,7 +44,7 @@ namespace Cyrotor.IO
 		/// <summary>
 		/// Adds an entry (or replaces the one of the same name) with the stream's whole content.
 		/// </summary>
-		public void Add(string entryName, Stream stream, CompressionMethod compressionMethod = CompressionMethod.Deflated)
+		public void Add(string entryName, Stream stream, CompressionMethod compressionMethod = CompressionMethod.Deflate)
 		{
 			if (this.Mode == ArchiveMode.Read)
 			{
@@ -156,7 +156,7 @@ namespace Cyrotor.IO
 			this.zipFile.BeginUpdate();
 			foreach (KeyValuePair<string, Entry> pair in this.added)
 			{
-				this.zipFile.Add(new BytesDataSource(pair.Value.Data), pair.Key, pair.Value.CompressionMethod);
+				this.zipFile.Add(new BytesDataSource(pair.Value.Data), pair.Key, (pair.Value.CompressionMethod == CompressionMethod.Store) ? ICSharpCode.SharpZipLib.Zip.CompressionMethod.Stored : ICSharpCode.SharpZipLib.Zip.CompressionMethod.Deflated);
 			}
 
 			this.zipFile.CommitUpdate();

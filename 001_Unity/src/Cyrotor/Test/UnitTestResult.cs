@@ -19,6 +19,11 @@ namespace Cyrotor.Test
 			Running,
 			Passed,
 			Failed,
+
+			/// <summary>
+			/// Another name of Passed, which some tests set.
+			/// </summary>
+			Success = Passed,
 		}
 
 		public UnitTestState State { get; set; }

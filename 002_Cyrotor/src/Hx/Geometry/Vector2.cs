@@ -62,6 +62,15 @@ namespace Hx.Geometry
 			return Vector2.Normalize(this);
 		}
 
+		/// <summary>
+		/// Makes this vector of length 1 in the same direction; a null vector becomes the replacement.
+		/// </summary>
+		public void NormalizeReplaceIfNull(Vector2 replacement)
+		{
+			float length = this.Length;
+			this = (length > 0f) ? this / length : replacement;
+		}
+
 		public static float Dot(Vector2 a, Vector2 b)
 		{
 			return a.X * b.X + a.Y * b.Y;

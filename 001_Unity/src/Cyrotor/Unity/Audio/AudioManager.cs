@@ -147,6 +147,17 @@ namespace Cyrotor.Unity.Audio
 			}
 		}
 
+		public bool IsEventPlaying(FMOD.Event fmodEvent)
+		{
+			if (fmodEvent == null)
+			{
+				return false;
+			}
+
+			FMOD.EVENT_STATE state = FMOD.EVENT_STATE.ERROR;
+			return fmodEvent.getState(ref state) == FMOD.RESULT.OK && (state & FMOD.EVENT_STATE.PLAYING) != 0;
+		}
+
 		public void StopEvent(FMOD.Event fmodEvent, bool immediate, bool release)
 		{
 			if (fmodEvent == null)

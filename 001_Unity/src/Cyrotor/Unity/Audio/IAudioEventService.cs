@@ -23,6 +23,11 @@ namespace Cyrotor.Unity.Audio
 		void PlayEvent(FMOD.Event fmodEvent);
 
 		/// <summary>
+		/// Whether the event has been started and is still playing (false for null or a released event).
+		/// </summary>
+		bool IsEventPlaying(FMOD.Event fmodEvent);
+
+		/// <summary>
 		/// Stops the event (at once, or letting it fade out), and releases it if asked.
 		/// </summary>
 		void StopEvent(FMOD.Event fmodEvent, bool immediate, bool release);

@@ -58,6 +58,14 @@ namespace Cyrotor.Unity.Framework
 		}
 
 		/// <summary>
+		/// Waits, a frame at a time, until the provider (the ancillary's container) holds the service.
+		/// </summary>
+		protected IEnumerator BindService<T>(IServiceProvider serviceProvider) where T : class, IService
+		{
+			return this.BindService<T>(serviceProvider, null);
+		}
+
+		/// <summary>
 		/// Waits, a frame at a time, until the provider (the ancillary's container) holds the service,
 		/// then hands it to the action.
 		/// </summary>

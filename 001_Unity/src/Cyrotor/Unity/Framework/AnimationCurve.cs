@@ -15,6 +15,34 @@ namespace Cyrotor.Unity.Framework
 		{
 		}
 
+		/// <summary>
+		/// A named database curve made from an engine curve: its keys' times and values (the segments
+		/// between them are straight).
+		/// </summary>
+		public AnimationCurve(string name, UnityEngine.AnimationCurve curve)
+		{
+			this.Name = name;
+			UnityEngine.Keyframe[] keyframes = curve.keys;
+			Key[] keys = new Key[keyframes.Length];
+			for (int index = 0; index < keyframes.Length; index++)
+			{
+				keys[index] = new Key
+				{
+					Time = keyframes[index].time,
+					Value = keyframes[index].value
+				};
+			}
+
+			this.Keys = keys;
+		}
+
+		/// <summary>
+		/// A named database curve made from an engine curve's keys: their times and values.
+		/// </summary>
+		public AnimationCurve(string name, UnityEngine.Keyframe[] keyframes) : this(name, new UnityEngine.AnimationCurve(keyframes))
+		{
+		}
+
 		[XmlElement("Key")]
 		public Key[] Keys
 		{

@@ -204,5 +204,16 @@ namespace Cyrotor.Unity.Framework
 		}
 
 		#endregion
+
+		/// <summary>
+		/// The codes of <see cref="LastError"/> that all managers share.
+		/// </summary>
+		public static class Error
+		{
+			/// <summary>
+			/// No error: the manager works, or is still waiting for its dependencies.
+			/// </summary>
+			public const int None = 0;
+		}
 	}
 }

@@ -7,11 +7,14 @@ namespace Cyrotor.Unity.Game
 		public GameChangeEventArgs(GameChangeAction action, IGame game)
 		{
 			this.Action = action;
-			this.Game = game;
+			this.Game = game as Game;
 		}
 
 		public GameChangeAction Action { get; private set; }
 
-		public IGame Game { get; private set; }
+		/// <summary>
+		/// The game that changed (every game of the framework derives from <see cref="Cyrotor.Unity.Game.Game"/>).
+		/// </summary>
+		public Game Game { get; private set; }
 	}
 }

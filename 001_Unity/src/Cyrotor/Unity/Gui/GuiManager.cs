@@ -210,8 +210,9 @@ namespace Cyrotor.Unity.Gui
 		private void Register(GuiPanel guiPanel)
 		{
 			this.panelsByType[guiPanel.GetType()] = guiPanel;
-			guiPanel.AttachGuiService(this);
-			guiPanel.Load();
+			// The panels hold the game's GUI service: this manager as the game's GuiManager.
+			guiPanel.AttachGuiService(this as global::IGuiService);
+			guiPanel.Initialize();
 		}
 
 		/// <summary>

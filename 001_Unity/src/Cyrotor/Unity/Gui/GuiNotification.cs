@@ -218,15 +218,6 @@ namespace Cyrotor.Unity.Gui
 		}
 
 		/// <summary>
-		/// The same, for the panels, which hold the engine's GUI service (the program's one serves
-		/// both contracts).
-		/// </summary>
-		public string FormatDescription(string baseFormat, IGuiService guiService)
-		{
-			return this.FormatDescription(baseFormat, guiService as global::IGuiService);
-		}
-
-		/// <summary>
 		/// The text of its item, from its title: localized.
 		/// </summary>
 		public virtual string FormatNotificationItemTitle(string baseFormat, global::IGuiService guiService)

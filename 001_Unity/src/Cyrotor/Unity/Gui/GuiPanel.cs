@@ -15,6 +15,13 @@ namespace Cyrotor.Unity.Gui
 	[RequireComponent(typeof(AgeTransform))]
 	public class GuiPanel : MonoBehaviour, IGuiPanel
 	{
+		/// <summary>
+		/// Whether Show plays the modifiers of the panel's element forward and Hide plays them back
+		/// (and waits for them) before the element is hidden. Panels that drive their modifiers
+		/// themselves turn it off.
+		/// </summary>
+		protected bool autoPlayModifiers = true;
+
 		private AgeTransform ageTransform;
 		private IGameService gameService;
 
@@ -45,12 +52,20 @@ namespace Cyrotor.Unity.Gui
 
 		public bool IsLoaded { get; private set; }
 
+		/// <summary>
+		/// True once the panel's OnInitialize has run (its controls are set up); false again once unloaded.
+		/// </summary>
+		public bool HasBeenInitialized { get; private set; }
+
 		public string Name
 		{
 			get { return this.name; }
 		}
 
-		protected IGuiService GuiService { get; private set; }
+		/// <summary>
+		/// The game's GUI service (the one the game registers), which the game's panels hand on.
+		/// </summary>
+		protected global::IGuiService GuiService { get; private set; }
 
 		protected IGameService GameService
 		{
@@ -92,6 +107,22 @@ namespace Cyrotor.Unity.Gui
 
 			this.IsHiding = true;
 			this.StartCoroutine(this.DoHide(instant));
+		}
+
+		/// <summary>
+		/// Refreshes a shown panel in place with new parameters: OnShow runs again with them, while
+		/// the element stays as it is. A panel that is not shown (or is hiding) is shown instead.
+		/// </summary>
+		public virtual void Refresh(params object[] parameters)
+		{
+			if (this.IsVisible && !this.IsHiding)
+			{
+				this.StartCoroutine(this.OnShow(parameters));
+			}
+			else
+			{
+				this.Show(parameters);
+			}
 		}
 
 		/// <summary>
@@ -157,6 +188,15 @@ namespace Cyrotor.Unity.Gui
 		}
 
 		/// <summary>
+		/// Takes the panel in: the GUI service calls it when it registers the panel. Panels that
+		/// need other services override it, look them up and call the base, which loads the panel.
+		/// </summary>
+		public virtual void Initialize()
+		{
+			this.Load();
+		}
+
+		/// <summary>
 		/// Loads the panel (once): OnInitialize, OnLoad, then OnLoadGame if a game is already
 		/// there; later games are loaded and unloaded as they come and go.
 		/// </summary>
@@ -190,6 +230,7 @@ namespace Cyrotor.Unity.Gui
 
 			this.OnUnload();
 			this.IsLoaded = false;
+			this.HasBeenInitialized = false;
 		}
 
 		protected virtual void Awake()
@@ -236,6 +277,12 @@ namespace Cyrotor.Unity.Gui
 
 		private IEnumerator DoShow(object[] parameters)
 		{
+			if (this.autoPlayModifiers && this.AgeTransform != null && this.AgeTransform.HasModifiers)
+			{
+				this.AgeTransform.ResetAllModifiers(true, false);
+				this.AgeTransform.StartAllModifiers(true, false);
+			}
+
 			yield return this.OnShow(parameters);
 			this.IsShowing = false;
 		}
@@ -243,6 +290,15 @@ namespace Cyrotor.Unity.Gui
 		private IEnumerator DoHide(bool instant)
 		{
 			yield return this.OnHide(instant);
+			if (!instant && this.IsHiding && this.autoPlayModifiers && this.AgeTransform != null && this.AgeTransform.HasModifiers)
+			{
+				this.AgeTransform.StartAllModifiers(false, false);
+				while (this.IsHiding && this.AgeTransform.ModifiersRunning)
+				{
+					yield return null;
+				}
+			}
+
 			if (this.IsHiding)
 			{
 				this.IsHiding = false;
@@ -257,7 +313,7 @@ namespace Cyrotor.Unity.Gui
 		/// <summary>
 		/// Gives the panel the GUI service that holds it (before it is loaded).
 		/// </summary>
-		internal void AttachGuiService(IGuiService guiService)
+		internal void AttachGuiService(global::IGuiService guiService)
 		{
 			this.GuiService = guiService;
 		}
@@ -266,10 +322,11 @@ namespace Cyrotor.Unity.Gui
 		{
 			if (this.GuiService == null)
 			{
-				this.GuiService = Services.GetService<IGuiService>();
+				this.GuiService = Services.GetService<global::IGuiService>();
 			}
 
 			yield return this.OnInitialize();
+			this.HasBeenInitialized = true;
 			yield return this.OnLoad();
 			this.gameService = Services.GetService<IGameService>();
 			if (this.gameService != null)

@@ -40,7 +40,7 @@ namespace Cyrotor.Unity.Gui
 		/// </summary>
 		public void Initialize()
 		{
-			this.AttachGuiService(Cyrotor.Unity.Framework.Services.GetService<IGuiService>());
+			this.AttachGuiService(Cyrotor.Unity.Framework.Services.GetService<global::IGuiService>());
 		}
 
 		/// <summary>

@@ -21,6 +21,19 @@ namespace Cyrotor.Unity.Gui
 			return database != null && database.TryGetValue(name, out guiElement);
 		}
 
+		/// <summary>
+		/// The faction's own element of a thing is named after the thing followed by the faction.
+		/// </summary>
+		public bool TryGetGuiElement(StaticString name, out GuiElement guiElement, StaticString factionName)
+		{
+			if (!StaticString.IsNullOrEmpty(name) && !StaticString.IsNullOrEmpty(factionName) && this.TryGetGuiElement(new StaticString(name.ToString() + factionName.ToString()), out guiElement))
+			{
+				return true;
+			}
+
+			return this.TryGetGuiElement(name, out guiElement);
+		}
+
 		public bool TryGetTextureFromIcon(GuiElement guiElement, StaticString size, out Texture2D texture)
 		{
 			texture = null;

@@ -9,6 +9,12 @@ namespace Cyrotor.Unity.Gui
 	{
 		bool TryGetGuiElement(StaticString name, out GuiElement guiElement);
 
+		/// <summary>
+		/// The GUI element of the named thing as the faction shows it: the faction's own element for
+		/// it when there is one, else the thing's element.
+		/// </summary>
+		bool TryGetGuiElement(StaticString name, out GuiElement guiElement, StaticString factionName);
+
 		bool TryGetTextureFromIcon(GuiElement guiElement, StaticString size, out Texture2D texture);
 	}
 }

@@ -66,6 +66,14 @@ namespace Cyrotor.Unity.Simulation
 			return validatedObjects.ToArray();
 		}
 
+		/// <summary>
+		/// The first object the path leads to from the wrapper's object (null if none, or no wrapper).
+		/// </summary>
+		public SimulationObject GetFirstValidatedObject(SimulationObjectWrapper context, PathNavigatorSemantic semantic = PathNavigatorSemantic.CheckValidity)
+		{
+			return (context == null) ? null : this.FindFirstValidatedObject(context.SimulationObject, semantic);
+		}
+
 		public SimulationObject FindFirstValidatedObject(SimulationObject simulationObject, PathNavigatorSemantic semantic = PathNavigatorSemantic.CheckValidity)
 		{
 			if (simulationObject == null)

@@ -19,5 +19,10 @@ namespace Cyrotor.Unity.View
 		/// Shows the view of that type from the next frame on (the one shown before is left).
 		/// </summary>
 		void PostViewChange(Type type, params object[] parameters);
+
+		/// <summary>
+		/// Selects the game entity and moves the camera onto it, as the game does for its kind.
+		/// </summary>
+		void SelectAndCenter(global::IGameEntity gameEntity);
 	}
 }

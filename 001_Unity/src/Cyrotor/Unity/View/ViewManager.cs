@@ -82,6 +82,53 @@ namespace Cyrotor.Unity.View
 			this.StartCoroutine(this.ChangeViewNextFrame(type, parameters));
 		}
 
+		/// <summary>
+		/// Selects the game entity and moves the camera onto it through the game's view service,
+		/// by the entity's kind; an entity of another kind that has a position is centred on its
+		/// position.
+		/// </summary>
+		public virtual void SelectAndCenter(global::IGameEntity gameEntity)
+		{
+			global::IViewService gameViewService = this as global::IViewService;
+			if (gameViewService == null || gameEntity == null)
+			{
+				return;
+			}
+
+			if (gameEntity is global::Army)
+			{
+				gameViewService.SelectAndCenter((global::Army)gameEntity, true);
+			}
+			else if (gameEntity is global::City)
+			{
+				gameViewService.SelectAndCenter((global::City)gameEntity, true);
+			}
+			else if (gameEntity is global::Camp)
+			{
+				gameViewService.SelectAndCenter((global::Camp)gameEntity, true);
+			}
+			else if (gameEntity is global::Village)
+			{
+				gameViewService.SelectAndCenter((global::Village)gameEntity, true);
+			}
+			else if (gameEntity is global::Fortress)
+			{
+				gameViewService.SelectAndCenter((global::Fortress)gameEntity, true);
+			}
+			else if (gameEntity is global::PointOfInterest)
+			{
+				gameViewService.SelectAndCenter((global::PointOfInterest)gameEntity, true);
+			}
+			else if (gameEntity is global::Encounter)
+			{
+				gameViewService.SelectAndCenter((global::Encounter)gameEntity);
+			}
+			else if (gameEntity is global::IGameEntityWithWorldPosition)
+			{
+				gameViewService.SelectAndCenter(((global::IGameEntityWithWorldPosition)gameEntity).WorldPosition);
+			}
+		}
+
 		protected override void Releasing()
 		{
 			if (this.gameService != null)

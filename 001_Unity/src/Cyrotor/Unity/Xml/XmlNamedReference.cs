@@ -87,6 +87,31 @@ namespace Cyrotor.Unity.Xml
 			return instances;
 		}
 
+		/// <summary>
+		/// The same, for elements kept in the database of a base type (<typeparamref name="TDatabase"/>):
+		/// the elements found there that are not of type <typeparamref name="T"/> are left out too.
+		/// </summary>
+		public static T[] GetInstancesFromXmlReferences<T, TDatabase>(XmlNamedReference[] references, ref T[] instances) where T : class, TDatabase where TDatabase : class, IDatatableElement
+		{
+			if (instances == null && references != null)
+			{
+				IDatabase<TDatabase> database = Databases.GetDatabase<TDatabase>(false);
+				System.Collections.Generic.List<T> list = new System.Collections.Generic.List<T>(references.Length);
+				for (int index = 0; index < references.Length; index++)
+				{
+					TDatabase instance;
+					if (database != null && references[index] != null && database.TryGetValue(references[index].Name, out instance) && instance is T)
+					{
+						list.Add((T)instance);
+					}
+				}
+
+				instances = list.ToArray();
+			}
+
+			return instances;
+		}
+
 		public override string ToString()
 		{
 			return object.ReferenceEquals(this.Name, null) ? string.Empty : this.Name.ToString();

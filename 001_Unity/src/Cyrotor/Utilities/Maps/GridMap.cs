@@ -89,6 +89,19 @@ namespace Cyrotor.Utilities.Maps
 			this.Version++;
 		}
 
+		/// <summary>
+		/// The value of the cell at the world position (its row and column).
+		/// </summary>
+		public T GetValue(WorldPosition worldPosition)
+		{
+			return this.GetValue(worldPosition.Row, worldPosition.Column);
+		}
+
+		public void SetValue(WorldPosition worldPosition, T value)
+		{
+			this.SetValue(worldPosition.Row, worldPosition.Column, value);
+		}
+
 		public bool Contains(int row, int column)
 		{
 			return row >= 0 && column >= 0 && row < this.Height && column < this.Width;

@@ -175,6 +175,17 @@ namespace Cyrotor.Unity.Simulation.Advanced
             }
         }
 
+        /// <summary>
+        /// Registers every value of this context in the other one (over the values it has under the same names).
+        /// </summary>
+        public void CopyRegistersTo(InterpreterContext other)
+        {
+            foreach (System.Collections.Generic.KeyValuePair<StaticString, object> register in this.registers)
+            {
+                other.registers[register.Key] = register.Value;
+            }
+        }
+
         public void Unregister(string name)
         {
             if (this.registers.ContainsKey((StaticString)name))

@@ -57,6 +57,10 @@ namespace Cyrotor.Unity.Game.Orders
 			}
 		}
 
+		public OrderQueueConstruction(int empireIndex, GameEntityGUID contextGUID, DepartmentOfIndustry.ConstructibleElement constructibleElement, WorldPosition worldPosition) : this(empireIndex, contextGUID, constructibleElement, worldPosition, StaticString.Empty)
+		{
+		}
+
 		public OrderQueueConstruction(int empireIndex, GameEntityGUID contextGUID, DepartmentOfIndustry.ConstructibleElement constructibleElement, WorldPosition worldPosition, StaticString tag) : this(empireIndex, contextGUID, constructibleElement, tag)
 		{
 			this.WorldPosition = worldPosition;

@@ -690,12 +690,12 @@ namespace Cyrotor.Unity.AI.Evaluation.Diagnostics
 		{
 			if (toggleOnContent == null)
 			{
-				this.toggleOnContent = new GUIContent(Resources.Load<Texture>("DebugUI/ToggleOn"));
+				this.toggleOnContent = new GUIContent(UnityEngine.Resources.Load<Texture>("DebugUI/ToggleOn"));
 			}
 
 			if (toggleOffContent == null)
 			{
-				this.toggleOffContent = new GUIContent(Resources.Load<Texture>("DebugUI/ToggleOff"));
+				this.toggleOffContent = new GUIContent(UnityEngine.Resources.Load<Texture>("DebugUI/ToggleOff"));
 			}
 		}
 	}

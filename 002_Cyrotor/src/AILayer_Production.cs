@@ -1,0 +1,10 @@
+/// <summary>
+/// The construction queue of a city's AI, registered on each AIEntity_City. It registers no
+/// pass of its own yet, so it adds nothing to the turn of its entity.
+/// </summary>
+public class AILayer_Production : AILayer
+{
+	public AILayer_Production()
+	{
+	}
+}
