@@ -31,6 +31,8 @@ public class AgeTransform : MonoBehaviour
 	public float VerticalMargin;
 	public AgeTableSortOrder FirstOrder = AgeTableSortOrder.TOP_TO_BOTTOM;
 
+	private bool tableArrangement = true;
+
 	/// <summary>
 	/// A transform that is never found under the mouse (its children still are).
 	/// </summary>
@@ -592,6 +594,28 @@ public class AgeTransform : MonoBehaviour
 			for (int index = 0; index < order.Length; index++)
 			{
 				list.Add(sorted[order[index]]);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Whether the table lays its children out: turned off while its children are filled in, it
+	/// arranges them once, with their final sizes, when it is turned back on.
+	/// </summary>
+	public bool TableArrangement
+	{
+		get
+		{
+			return this.tableArrangement;
+		}
+
+		set
+		{
+			bool turnedOn = value && !this.tableArrangement;
+			this.tableArrangement = value;
+			if (turnedOn)
+			{
+				this.ArrangeChildren();
 			}
 		}
 	}

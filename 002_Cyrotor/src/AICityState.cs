@@ -26,7 +26,7 @@ public class AICityState : IDatatableElement
 		[XmlElement(Type = typeof(DownloadableContentPrerequisite), ElementName = "DownloadableContentPrerequisite")]
 		[XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
 		[XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
-		public Prerequisite[] Prerequisites { get; protected set; }
+		public Prerequisite[] Prerequisites { get; set; }
 
 		public AgentModifier[] AgentModifiers { get; set; }
 
@@ -58,7 +58,7 @@ public class AICityState : IDatatableElement
 		/// Stays 0 when the XML attribute is absent.
 		/// </summary>
 		[XmlAttribute]
-		public float UnitBoost { get; private set; }
+		public float UnitBoost { get; set; }
 
 		/// <summary>
 		/// Serialisation goes through this string, which sets and reads Name as a StaticString.

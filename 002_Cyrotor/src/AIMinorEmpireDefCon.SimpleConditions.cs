@@ -27,13 +27,13 @@ using System.Xml.Serialization;
         #region Properties
 
         [XmlAttribute]
-        public bool IsTrue { get; private set; }
+        public bool IsTrue { get; set; }
 
         [XmlAttribute]
-        public float LimitMax { get; private set; }
+        public float LimitMax { get; set; }
 
         [XmlAttribute]
-        public float LimitMin { get; private set; }
+        public float LimitMin { get; set; }
 
         #endregion Properties
 

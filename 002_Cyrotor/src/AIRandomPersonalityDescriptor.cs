@@ -23,15 +23,15 @@ public class AIRandomPersonalityDescriptor : DatatableElement
     [XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
     [XmlElement(Type = typeof(TechnologyPrerequisite), ElementName = "TechnologyPrerequisite")]
     [XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
-    public Prerequisite[] Prerequisites { get; protected set; }
+    public Prerequisite[] Prerequisites { get; set; }
 
     [XmlElement(Type = typeof(PersonalityPrerequisite), ElementName = "PersonalityPrerequisite")]
-    public PersonalityPrerequisite[] PersonalityPrerequisites { get; protected set; }
+    public PersonalityPrerequisite[] PersonalityPrerequisites { get; set; }
 
     [XmlElement(Type = typeof(XmlNamedReference), ElementName = "PersonalityReference")]
-    public XmlNamedReference[] PersonalityReferences { get; protected set; }
+    public XmlNamedReference[] PersonalityReferences { get; set; }
 
     [XmlAttribute]
-    public float Weight { get; private set; }
+    public float Weight { get; set; }
     #endregion
 }

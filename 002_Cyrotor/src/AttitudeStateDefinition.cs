@@ -19,10 +19,10 @@ public class AttitudeStateDefinition : DatatableElement
     public StaticString MainAttitudeCategory { get; private set; }
 
     [XmlElement]
-    public float MaximumValue { get; private set; }
+    public float MaximumValue { get; set; }
 
     [XmlElement]
-    public float MinimumValue { get; private set; }
+    public float MinimumValue { get; set; }
 
     /// <summary>
     /// The category is saved as a plain string and converted to StaticString when loaded.

@@ -18,12 +18,12 @@ public class AttractivenessRule : IDatatableElement
 		{
 			return Name.ToString();
 		}
-		private set
+		set
 		{
 			Name = new StaticString(value);
 		}
 	}
 
 	[XmlAttribute]
-	public int Value { get; private set; }
+	public int Value { get; set; }
 }

@@ -137,7 +137,7 @@ public class BattleActionData_Projectile : BattleActionData
 	}
 
 	[XmlElement("ImpactFx")]
-	public string ImpactFxName { get; private set; }
+	public string ImpactFxName { get; set; }
 	
 	/// <summary>
 	/// None accepts any requested range. Otherwise only an exact match passes, so CloseRange

@@ -50,31 +50,31 @@ public abstract class BattleEffect : Cyrotor.Unity.Framework.IDatatableElement
 	public bool IsPermanentEffect { get; set; }
 
 	[XmlAttribute("IsCumulable")]
-	public bool IsCumulable { get; protected set; }
+	public bool IsCumulable { get; set; }
 
 	[XmlAttribute("ConflictPriority")]
-	public int ConflictPriority { get; protected set; }
+	public int ConflictPriority { get; set; }
 
 	[XmlAttribute("CanBeCanceled")]
-	public bool CanBeCanceled { get; protected set; }
+	public bool CanBeCanceled { get; set; }
 
 	[XmlAttribute("ApplicationMethod")]
-	public BattleEffect.BattleEffectApplicationMethod ApplicationMethod { get; protected set; }
+	public BattleEffect.BattleEffectApplicationMethod ApplicationMethod { get; set; }
 
 	[XmlAttribute("RealizationApplicationMethod")]
-	public BattleEffect.BattleEffectRealizationApplicationMethod RealizationApplicationMethod { get; protected set; }
+	public BattleEffect.BattleEffectRealizationApplicationMethod RealizationApplicationMethod { get; set; }
 
 	[XmlAttribute("RealizationApplicationData")]
-	public string RealizationApplicationData { get; protected set; }
+	public string RealizationApplicationData { get; set; }
 
 	[XmlAttribute("RealizationApplicationIgnoreTarget")]
-	public bool RealizationApplicationIgnoreTarget { get; protected set; }
+	public bool RealizationApplicationIgnoreTarget { get; set; }
 
 	[XmlAttribute("RealizationStartingDuration")]
-	public float RealizationStartingDuration { get; protected set; }
+	public float RealizationStartingDuration { get; set; }
 
 	[XmlAttribute("RealizationEndingDuration")]
-	public float RealizationEndingDuration { get; protected set; }
+	public float RealizationEndingDuration { get; set; }
 
 	[XmlAttribute("Duration")]
 	public int Duration
@@ -94,7 +94,7 @@ public abstract class BattleEffect : Cyrotor.Unity.Framework.IDatatableElement
 		}
 		// The period is created on first assignment and then holds the round count. An XML
 		// Duration overwrites the default of 1.
-		protected set
+		set
 		{
 			if (this.DurationPeriod == null)
 			{

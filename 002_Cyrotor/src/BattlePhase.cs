@@ -13,13 +13,13 @@ public class BattlePhase
     }
 
     [XmlAttribute("Name")]
-    public string Name { get; private set; }
+    public string Name { get; set; }
 
     [XmlElement("Simulation")]
-    public BattlePhaseSimulation Simulation { get; private set; }
+    public BattlePhaseSimulation Simulation { get; set; }
 
     [XmlElement("Realization")]
-    public BattlePhaseRealization Realization { get; private set; }
+    public BattlePhaseRealization Realization { get; set; }
 
     /// <summary>
     /// Returns the realization's round duration, the same value as RoundDuration, not that value

@@ -84,7 +84,7 @@ public class BattleVisualEffect
 	/// Gets the list of alteration event associated with this visual effect.
 	/// </summary>
 	[XmlElement("AlterationEvent")]
-	public AlterationEvent[] AlterationEvents { get; protected set; }
+	public AlterationEvent[] AlterationEvents { get; set; }
 
 	/// <summary>
 	/// Initializes a new instance of the <see cref="BattleVisualEffect"/> class.
@@ -177,24 +177,24 @@ public class BattleVisualEffect
 		/// Gets the selector that determine the source transition unit.
 		/// </summary>
 		[XmlAttribute("SourceUnitSelectionMethod")]
-		public UnitSelectionMethod SourceUnitSelection { get; private set; }
+		public UnitSelectionMethod SourceUnitSelection { get; set; }
 
 		/// <summary>
 		/// Gets the selector that determine the target transition unit.
 		/// </summary>
 		[XmlAttribute("TargetUnitSelectionMethod")]
-		public UnitSelectionMethod TargetUnitSelection { get; private set; }
+		public UnitSelectionMethod TargetUnitSelection { get; set; }
 
 		/// <summary>
 		/// Gets the serializable transition projectile used for this VFX.
 		/// </summary>
 		[XmlElement(typeof(BattleActionData_Projectile), ElementName = "Projectile")]
-		public BattleActionData_Projectile ProjectileData { get; private set; }
+		public BattleActionData_Projectile ProjectileData { get; set; }
 
 		/// <summary>
 		/// Gets the list of alteration event associated at the end of the transition.
 		/// </summary>
 		[XmlElement("TransitionEndAlterationEvent")]
-		public AlterationEvent[] TransitionEndAlterationEvents { get; protected set; }
+		public AlterationEvent[] TransitionEndAlterationEvents { get; set; }
 	}
 }

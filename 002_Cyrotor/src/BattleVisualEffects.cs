@@ -21,7 +21,7 @@ public class BattleVisualEffects : IDatatableElement
 	/// Gets the data describing the <see cref="BattleVisualEffect"/>.
 	/// </summary>
 	[XmlElement("BattleVisualEffect")]
-	public BattleVisualEffect[] BattleVisualEffect { get; protected set; }
+	public BattleVisualEffect[] BattleVisualEffect { get; set; }
 
 	/// <summary>
 	/// Gets the string describing the <see cref="Alteration"/> on which this entry applies.

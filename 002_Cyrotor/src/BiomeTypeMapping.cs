@@ -32,5 +32,5 @@ public class BiomeTypeMapping : DatatableElement
 	[XmlElement(typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
 	[XmlElement(typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
 	[XmlElement(typeof(DownloadableContentPrerequisite), ElementName = "DownloadableContentPrerequisite")]
-	public Prerequisite[] Prerequisites { get; protected set; }
+	public Prerequisite[] Prerequisites { get; set; }
 }

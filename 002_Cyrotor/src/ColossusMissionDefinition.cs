@@ -5,7 +5,7 @@ using Cyrotor.Unity.Framework;
 
 public class ColossusMissionDefinition : IDatatableElement
 {
-	public StaticString Name { get; private set; }
+	public StaticString Name { get; set; }
 
 	/// <summary>
 	/// One entry per repeated UnitBodyPreference element.

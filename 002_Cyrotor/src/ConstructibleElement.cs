@@ -55,7 +55,7 @@ public abstract class ConstructibleElement : DatatableElement, IDatatableElement
     /// /!\ Warning, Don't remove the prefix Xml. XmlSerialization library craft this name directly.
     /// </summary>
     [XmlElement(Type = typeof(XmlNamedReference), ElementName = "ConstructibleElementReferenceToInheritFrom")]
-    public XmlNamedReference[] ConstructibleElementReferencesToInheritFrom { get; protected set; }
+    public XmlNamedReference[] ConstructibleElementReferencesToInheritFrom { get; set; }
 
     /// <summary>
     /// /!\ Warning, Don't remove the prefix Xml. XmlSerialization library craft this name directly.
@@ -64,13 +64,13 @@ public abstract class ConstructibleElement : DatatableElement, IDatatableElement
     [XmlElement(Type = typeof(PopulationConstructionCost), ElementName = "PopulationCost")]
     [XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
     [XmlElement(Type = typeof(CurveCustomConstructionCost), ElementName = "CurveCustomCost")]
-    public IConstructionCost[] XmlSerializableCosts { get; protected set; }
+    public IConstructionCost[] XmlSerializableCosts { get; set; }
 
     /// <summary>
     /// /!\ Warning, Don't remove the prefix Xml. XmlSerialization library craft this name directly.
     /// </summary>
     [XmlElement(Type = typeof(CostReductionReference), ElementName = "CostReductionReference")]
-    public CostReductionReference[] XmlSerializableCostReductionReferences { get; protected set; }
+    public CostReductionReference[] XmlSerializableCostReductionReferences { get; set; }
 
     /// <summary>
     /// /!\ Warning, Don't remove the prefix Xml. XmlSerialization library craft this name directly.
@@ -79,19 +79,19 @@ public abstract class ConstructibleElement : DatatableElement, IDatatableElement
     [XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
     [XmlElement(Type = typeof(DownloadableContentPrerequisite), ElementName = "DownloadableContentPrerequisite")]
     [XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
-    public Prerequisite[] XmlSerializablePrerequisites { get; protected set; }
+    public Prerequisite[] XmlSerializablePrerequisites { get; set; }
 
     /// <summary>
     /// /!\ Warning, Don't remove the prefix Xml. XmlSerialization library craft this name directly.
     /// </summary>
     [XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; protected set; }
+    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
     /// <summary>
     /// /!\ Warning, Don't remove the prefix Xml. XmlSerialization library craft this name directly.
     /// </summary>
     [XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "ConstructionQueueSimulationDescriptorReference")]
-    public SimulationDescriptorReference[] XmlSerializableConstructionQueueSimulationDescriptorReferences { get; protected set; }
+    public SimulationDescriptorReference[] XmlSerializableConstructionQueueSimulationDescriptorReferences { get; set; }
     #endregion
 
     #region IDatatableElementWithCategory implementation
@@ -122,7 +122,7 @@ public abstract class ConstructibleElement : DatatableElement, IDatatableElement
     #endregion
 
     [XmlElement(Type = typeof(AIInfo), ElementName = "AIInfo")]
-    public AIInfo AIInfo { get; protected set; }
+    public AIInfo AIInfo { get; set; }
 
     [XmlIgnore]
     public SimulationDescriptor[] Descriptors
@@ -315,7 +315,7 @@ public abstract class ConstructibleElement : DatatableElement, IDatatableElement
     /// /!\ Warning, Don't remove the prefix Xml. XmlSerialization library craft this name directly.
     /// </summary>
     [XmlElement(ElementName = "XmlMappingOverride", Type = typeof(StringObjectPair))]
-    public StringObjectPair[] XmlMappingProperties { get; private set; }
+    public StringObjectPair[] XmlMappingProperties { get; set; }
 
     [XmlIgnore]
     private IConstructionCost[] costs;

@@ -27,7 +27,7 @@ public class CurveCustomConstructionCost : IConstructionCost, IBinarySerializabl
 		{
 			return this.ResourceName;
 		}
-		private set
+		set
 		{
 			this.ResourceName = value;
 		}
@@ -42,7 +42,7 @@ public class CurveCustomConstructionCost : IConstructionCost, IBinarySerializabl
 		}
 		// Setting the text also re-tokenizes it, so the tokens always match initialValue. The
 		// constructor and Deserialize both rely on going through this setter.
-		private set
+		set
 		{
 			this.initialValue = value;
 			this.interpreterTokens = Interpreter.InfixTransform(value);
@@ -50,16 +50,16 @@ public class CurveCustomConstructionCost : IConstructionCost, IBinarySerializabl
 	}
 
 	[XmlAttribute]
-	public string CurveReference { get; private set; }
+	public string CurveReference { get; set; }
 
 	[XmlAttribute]
-	public float ScaleX { get; private set; }
+	public float ScaleX { get; set; }
 
 	[XmlAttribute]
-	public float ScaleY { get; private set; }
+	public float ScaleY { get; set; }
 
 	[XmlAttribute]
-	public bool Ceil { get; private set; }
+	public bool Ceil { get; set; }
 
 	[XmlAttribute]
 	public bool Instant { get; set; }

@@ -14,7 +14,7 @@ using Cyrotor.Xml.Serialization;
 /// major empire, indexed by its empire index), their states and abilities, which decide whom the
 /// empire's armies may attack, besiege or pass by, and the diplomatic terms it may propose.
 /// </summary>
-public class DepartmentOfForeignAffairs : Agency, IXmlSerializable, IForeignAffairsManagment
+public partial class DepartmentOfForeignAffairs : Agency, IXmlSerializable, IForeignAffairsManagment
 {
 	/// <summary>
 	/// The empire property that lowers the diplomatic costs paid to the empire of that index.

@@ -59,6 +59,44 @@ public partial class DepartmentOfPlanificationAndDevelopment : IEmpirePlanProvid
 	}
 
 	/// <summary>
+	/// The plans of the class, by level.
+	/// </summary>
+	public EmpirePlanDefinition[] GetEmpirePlanDefinitionByClass(StaticString empirePlanClass)
+	{
+		return this.GetEmpirePlanDefinitions().Where((EmpirePlanDefinition definition) => definition.EmpirePlanClass == empirePlanClass).OrderBy((EmpirePlanDefinition definition) => definition.EmpirePlanLevel).ToArray();
+	}
+
+	/// <summary>
+	/// The deepest level of the class; -1 for a class without plans.
+	/// </summary>
+	public int ComputePlanDepth(StaticString empirePlanClass)
+	{
+		EmpirePlanDefinition[] definitions = this.GetEmpirePlanDefinitionByClass(empirePlanClass);
+		return (definitions.Length > 0) ? definitions[definitions.Length - 1].EmpirePlanLevel : -1;
+	}
+
+	/// <summary>
+	/// The highest level of the class the empire may choose: the levels from 0 up whose
+	/// prerequisites it meets, until the first it does not (level 0 at least).
+	/// </summary>
+	public int GetEmpirePlanAvailableLevel(StaticString empirePlanClass)
+	{
+		int availableLevel = 0;
+		for (int level = 1; ; level++)
+		{
+			EmpirePlanDefinition definition = this.GetEmpirePlanDefinition(empirePlanClass, level);
+			if (definition == null || !DepartmentOfTheTreasury.CheckConstructiblePrerequisites(base.Empire, definition, new string[]
+			{
+				ConstructionFlags.Prerequisite
+			}))
+			{
+				return availableLevel;
+			}
+			availableLevel = level;
+		}
+	}
+
+	/// <summary>
 	/// The plan of the class that works for the empire: the one chosen last, or the class's level
 	/// 0.
 	/// </summary>

@@ -22,14 +22,14 @@ public class DeploymentPriorityModifierDefinition : IDatatableElement
     public StaticString Name { get; private set; }
 
     [XmlAttribute("Name")]
-    public string XmlSerializableName { get { return this.Name; } private set {  this.Name = value; } }
+    public string XmlSerializableName { get { return this.Name; } set {  this.Name = value; } }
 
     [XmlElement(typeof(PathPrerequisite))]
     [XmlElement(typeof(InterpreterPrerequisite))]
-    public Prerequisite[] Prerequisites { get; private set; }
+    public Prerequisite[] Prerequisites { get; set; }
 
     [XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-    public SimulationDescriptorReference[] SimulationDescriptorReferences { get; private set; }
+    public SimulationDescriptorReference[] SimulationDescriptorReferences { get; set; }
     /// <summary>
     /// All prerequisites must pass, and the first failure stops the loop; an empty list passes.
     /// </summary>

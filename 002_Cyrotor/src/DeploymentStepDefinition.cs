@@ -10,41 +10,41 @@ using Cyrotor.Unity.Framework;
 public class DeploymentStepDefinition : IDatatableElement
 {
     [XmlElement]
-    public bool ArmyAttackAllowed { get; private set; }
+    public bool ArmyAttackAllowed { get; set; }
 
     [XmlElement]
-    public bool ArmySpawnAllowed { get; private set; }
+    public bool ArmySpawnAllowed { get; set; }
 
     [XmlElement]
-    public int MaxRoamingArmySize { get; private set; }
+    public int MaxRoamingArmySize { get; set; }
 
     [XmlElement]
-    public int MaxSpawnedArmyPerTurn { get; private set; }
+    public int MaxSpawnedArmyPerTurn { get; set; }
 
     [XmlElement]
     [DefaultValue(true)]
-    public bool ArmyStayInRegion { get; private set; }
+    public bool ArmyStayInRegion { get; set; }
 
     [XmlElement]
-    public bool VillageAttackAllowed { get; private set; }
+    public bool VillageAttackAllowed { get; set; }
 
     [XmlElement]
-    public bool FortressAttackAllowed { get; private set; }
+    public bool FortressAttackAllowed { get; set; }
 
     [XmlElement]
-    public bool CityAttackAllowed { get; private set; }
+    public bool CityAttackAllowed { get; set; }
 
     [XmlElement]
-    public bool CitySiegeAllowed { get; private set; }
+    public bool CitySiegeAllowed { get; set; }
 
     [XmlElement]
-    public int CitySiegeDuration { get; private set; }
+    public int CitySiegeDuration { get; set; }
 
     [XmlElement]
-    public float MaxArmyPerVillage { get; private set; }
+    public float MaxArmyPerVillage { get; set; }
 
     [XmlElement]
-    public float MaxArmyPerFortress { get; private set; }
+    public float MaxArmyPerFortress { get; set; }
 
     [XmlIgnore]
     public int MaximumStartTurn { get; private set; }
@@ -56,7 +56,7 @@ public class DeploymentStepDefinition : IDatatableElement
     public StaticString Name { get; private set; }
 
     [XmlAttribute]
-    public float RandomRange { get; private set; }
+    public float RandomRange { get; set; }
 
     [XmlAttribute("Name")]
     public string XmlSerializableName

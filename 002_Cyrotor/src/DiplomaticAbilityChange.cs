@@ -12,13 +12,13 @@ public class DiplomaticAbilityChange
 		ApplicationMethodOverride = DiplomaticTerm.ApplicationMethod.None;
 	}
 	[XmlAttribute("ApplicationMethodOverride")]
-	public DiplomaticTerm.ApplicationMethod ApplicationMethodOverride { get; private set; }
+	public DiplomaticTerm.ApplicationMethod ApplicationMethodOverride { get; set; }
 	/// <summary>
 	/// Add is the enum's zero value, so a change with no Operation attribute reads as Add.
 	/// </summary>
 	[DefaultValue(AbilityOperation.Add)]
 	[XmlAttribute("Operation")]
-	public AbilityOperation Operation { get; private set; }
+	public AbilityOperation Operation { get; set; }
 	[XmlIgnore]
 	public Cyrotor.StaticString DiplomaticAbilityReference { get; private set; }
 	[XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]

@@ -48,16 +48,16 @@ public class DiplomaticAbilityDefinition : DatatableElement
 		}
 	}
 	[XmlAttribute("NotifyVisibilityHasChanged")]
-	public bool NotifyVisibilityHasChanged { get; private set; }
+	public bool NotifyVisibilityHasChanged { get; set; }
 	[XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-	public SimulationDescriptorReference[] SimulationDescriptorReferences { get; protected set; }
+	public SimulationDescriptorReference[] SimulationDescriptorReferences { get; set; }
 	[XmlElement(Type = typeof(DownloadableContentPrerequisite), ElementName = "DownloadableContentPrerequisite")]
-	public Prerequisite[] Prerequisites { get; private set; }
+	public Prerequisite[] Prerequisites { get; set; }
 	/// <summary>
 	/// Only DiplomaticAbilityPrerequisite elements are read into this array.
 	/// </summary>
 	[XmlElement(Type = typeof(DiplomaticAbilityPrerequisite), ElementName = "DiplomaticAbilityPrerequisite")]
-	public DiplomaticPrerequisite[] DiplomaticPrerequisites { get; private set; }
+	public DiplomaticPrerequisite[] DiplomaticPrerequisites { get; set; }
 	/// <summary>
 	/// 外交効果の前提条件を確認します
 	/// </summary>

@@ -16,7 +16,7 @@ public abstract class DiplomaticPrerequisite
 	public bool Inverted
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlAttribute("Flags")]

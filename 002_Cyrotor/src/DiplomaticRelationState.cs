@@ -22,7 +22,7 @@ public class DiplomaticRelationState : DatatableElement
 		public int TurnDurationPrerequisite
 		{
 			get;
-			protected set;
+			set;
 		}
 		
 		[XmlIgnoreAttribute]
@@ -66,7 +66,7 @@ public class DiplomaticRelationState : DatatableElement
 	public DiplomaticRelationState.Transition AutomaticTransition
 	{
 		get;
-		protected set;
+		set;
 	}
 
 	[XmlElementAttribute("DiplomaticAbilityChange"), DefaultValueAttribute(false)]

@@ -10,7 +10,7 @@ public class DiplomaticTermBoosterExchangeDefinition : DiplomaticTermDefinition
 		public XmlNamedReference[] BoosterReferences
 		{
 			get;
-			private set;
+			set;
 		}
 
 		public BoosterList()
@@ -22,7 +22,7 @@ public class DiplomaticTermBoosterExchangeDefinition : DiplomaticTermDefinition
 	public DiplomaticTermBoosterExchangeDefinition.BoosterList Boosters
 	{
 		get;
-		private set;
+		set;
 	}
 
 	public DiplomaticTermBoosterExchangeDefinition()

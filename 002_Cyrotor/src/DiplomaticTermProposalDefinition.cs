@@ -9,7 +9,7 @@ public class DiplomaticTermProposalDefinition : DiplomaticTermDefinition
 {
 	[XmlArrayItem("AllowedTreaty")]
 	[XmlArray("AllowedTreaties")]
-	public XmlNamedReference[] AllowedTreaties { get; private set; }
+	public XmlNamedReference[] AllowedTreaties { get; set; }
 
 	[XmlIgnore]
 	public StaticString AIParametersName { get; set; }

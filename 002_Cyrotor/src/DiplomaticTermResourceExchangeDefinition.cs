@@ -10,9 +10,9 @@ public class DiplomaticTermResourceExchangeDefinition : DiplomaticTermDefinition
 	public class TradableResourceList
 	{
 		[XmlElement("TradableResourceReference")]
-		public XmlNamedReference[] TradableResourceReferences { get; private set; }
+		public XmlNamedReference[] TradableResourceReferences { get; set; }
 	}
 
 	[XmlElement("TradableResourceList")]
-	public TradableResourceList TradableResources { get; private set; }
+	public TradableResourceList TradableResources { get; set; }
 }

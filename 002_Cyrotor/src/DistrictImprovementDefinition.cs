@@ -24,7 +24,7 @@ public partial class DistrictImprovementDefinition : DepartmentOfIndustry.Constr
 	public string ResourceOnMigration
 	{
 		get;
-		protected set;
+		set;
 	}
 
 	/// <summary>
@@ -49,7 +49,7 @@ public partial class DistrictImprovementDefinition : DepartmentOfIndustry.Constr
 	public SimulationDescriptorReference[] PointOfInterestSimulationDescriptorReferences
 	{
 		get;
-		private set;
+		set;
 	}
 
 	public DistrictImprovementDefinition()

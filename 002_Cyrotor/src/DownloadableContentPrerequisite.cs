@@ -11,7 +11,7 @@ using Cyrotor.Unity.Simulation.Advanced;
 /// </summary>
 public class DownloadableContentPrerequisite : Prerequisite
 {
-	public StaticString DownloadableContentName { get; private set; }
+	public StaticString DownloadableContentName { get; set; }
 
 	[XmlText]
 	public string XmlSerializableDownloadableContentName

@@ -98,7 +98,7 @@ public class DroppableReferenceTechnology : DroppableReference<TechnologyDefinit
 
     #region Properties
     [XmlAttribute("Constrained")]
-    public bool Constrained { get; protected set; }
+    public bool Constrained { get; set; }
     [XmlIgnore]
     public DepartmentOfScience.ConstructibleElement ConstructibleElement
     {

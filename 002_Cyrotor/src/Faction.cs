@@ -54,11 +54,23 @@ public class Faction : IDisposable, IDatatableElement, ICloneable, IDescriptorEf
 
     [XmlElement("Affinity", typeof (XmlNamedReference))]
     [XmlElement("FactionAffinity", typeof (XmlNamedReference))]
+    [XmlChoiceIdentifier("AffinityElementName")]
     public XmlNamedReference Affinity { get; set; }
 
     [XmlElement("AffinityMapping", typeof (XmlNamedReference))]
     [XmlElement("FactionAffinityMapping", typeof (XmlNamedReference))]
+    [XmlChoiceIdentifier("AffinityMappingElementName")]
     public XmlNamedReference AffinityMapping { get; set; }
+
+    /// <summary>
+    /// The element each of the two references above was read from (.NET's XmlSerializer needs to be
+    /// told which of the two names of one type was used); written back under the same name.
+    /// </summary>
+    [XmlIgnore]
+    public XmlElementName AffinityElementName = XmlElementName.Affinity;
+
+    [XmlIgnore]
+    public XmlElementName AffinityMappingElementName = XmlElementName.AffinityMapping;
 
     [XmlAttribute("Author")]
     public string Author { get; set; }
@@ -627,5 +639,13 @@ public class Faction : IDisposable, IDatatableElement, ICloneable, IDescriptorEf
                 yield return descriptor;
             }
         }
+    }
+
+    public enum XmlElementName
+    {
+        Affinity,
+        FactionAffinity,
+        AffinityMapping,
+        FactionAffinityMapping
     }
 }

@@ -84,7 +84,7 @@ public class GameClientState_DownloadGame : GameClientState
 		// 13.3 or later, until acknowledged.
 		if (this.DownloadGameMessageAcknowledgedByServer == false)
 		{
-			var timeSinceLastMessageWasSentToServer = this.GameClient.Session.Time - this.TimeWhenLastMessageWasSentToServer;
+			var timeSinceLastMessageWasSentToServer = Session.Time - this.TimeWhenLastMessageWasSentToServer;
 			if (timeSinceLastMessageWasSentToServer >= 1.0)
 			{
 				this.SendDownloadGameMessageToServer();
@@ -103,7 +103,7 @@ public class GameClientState_DownloadGame : GameClientState
 	{
 		Cyrotor.Unity.Messaging.Message message = new GameClientDownloadGameMessage();
 		this.GameClient.SendMessageToServer(ref message);
-		this.TimeWhenLastMessageWasSentToServer = this.GameClient.Session.Time;
+		this.TimeWhenLastMessageWasSentToServer = Session.Time;
 	}
 
 	/// <summary>

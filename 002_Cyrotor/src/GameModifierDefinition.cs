@@ -13,10 +13,10 @@ using System.Xml.Serialization;
 public class GameModifierDefinition : DatatableElement
 {
 	[XmlElement("DescriptorTypeToRemove")]
-	public string[] DescriptorTypesToRemove { get; private set; }
+	public string[] DescriptorTypesToRemove { get; set; }
 
 	[XmlElement("Effects")]
-	public GameModifierDefinition.Effects[] EffectsList { get; private set; }
+	public GameModifierDefinition.Effects[] EffectsList { get; set; }
 
 	/// <summary>
 	/// Prefix plus value, so difficulty "Hard" gives "GameDifficultyHard". The speed and minor
@@ -45,7 +45,7 @@ public class GameModifierDefinition : DatatableElement
 	public class Effects
 	{
 		[XmlElement(Type = typeof(XmlNamedReference), ElementName = "PersonalityReference")]
-		public XmlNamedReference[] PersonalityReferences { get; protected set; }
+		public XmlNamedReference[] PersonalityReferences { get; set; }
 
 		/// <summary>
 		/// Unset matches the declared default, so XmlSerializer leaves the attribute out when the
@@ -53,11 +53,11 @@ public class GameModifierDefinition : DatatableElement
 		/// </summary>
 		[XmlAttribute]
 		[DefaultValue(PlayerType.Unset)]
-		public PlayerType PlayerTypeFilter { get; protected set; }
+		public PlayerType PlayerTypeFilter { get; set; }
 
 		[XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
 		[XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
-		public Prerequisite[] Prerequisites { get; protected set; }
+		public Prerequisite[] Prerequisites { get; set; }
 
 		public SimulationDescriptor[] SimulationDescriptors
 		{
@@ -70,7 +70,7 @@ public class GameModifierDefinition : DatatableElement
 		}
 
 		[XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-		public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; protected set; }
+		public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
 		private SimulationDescriptor[] simulationDescriptors;
 	}

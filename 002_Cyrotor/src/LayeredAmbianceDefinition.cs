@@ -26,7 +26,7 @@ public class LayeredAmbianceDefinition : LayeredEventDefinition {
 		get {
 			return (SeasonPrerequisites == null) ? null : Array.ConvertAll<StaticString, string>(SeasonPrerequisites, (StaticString element) => element.ToString());
 		}
-		private set {
+		set {
 			if (value == null) {
 				SeasonPrerequisites = null;
 			}
@@ -44,7 +44,7 @@ public class LayeredAmbianceDefinition : LayeredEventDefinition {
 		get {
 			return (StatisticNames == null) ? null : Array.ConvertAll<StaticString, string>(StatisticNames, (StaticString element) => element.ToString());
 		}
-		private set {
+		set {
 			if (value == null) {
 				StatisticNames = null;
 			}

@@ -22,7 +22,7 @@ public class LayeredAmbianceMusicDefinition : LayeredMusicDefinition
         {
             return (SeasonPrerequisites == null) ? null : Array.ConvertAll<StaticString, string>(SeasonPrerequisites, (StaticString element) => element.ToString());
         }
-        private set
+        set
         {
             if (value == null)
             {

@@ -8,8 +8,8 @@ using System.Xml.Serialization;
 public class LayeredBattleMusicDefinition : Cyrotor.Unity.Audio.LayeredMusicDefinition
 {
     [XmlAttribute("TimelineBattleStartThresold")]
-    public float TimelineBattleStartThresold { get; private set; }
+    public float TimelineBattleStartThresold { get; set; }
 
     [XmlAttribute("TimelineDeploymentStartThresold")]
-    public float TimelineDeploymentStartThresold { get; private set; }
+    public float TimelineDeploymentStartThresold { get; set; }
 }

@@ -18,7 +18,7 @@ public class MapBoostAttractivenessRule : IDatatableElement
 		{
 			return this.Name.ToString();
 		}
-		private set
+		set
 		{
 			this.Name = new StaticString(value);
 		}
@@ -28,5 +28,5 @@ public class MapBoostAttractivenessRule : IDatatableElement
 	/// Attractiveness value read from the row's attribute.
 	/// </summary>
 	[XmlAttribute]
-	public int Value { get; private set; }
+	public int Value { get; set; }
 }

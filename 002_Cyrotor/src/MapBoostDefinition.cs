@@ -29,7 +29,7 @@ public class MapBoostDefinition : IDatatableElement, IGuiEntity
 		{
 			return this.Name.ToString();
 		}
-		private set
+		set
 		{
 			this.Name = new StaticString(value);
 		}
@@ -63,7 +63,7 @@ public class MapBoostDefinition : IDatatableElement, IGuiEntity
 	public StaticString DefaultClass { get; protected set; }
 
 	[XmlElement]
-	public string[] TerrainTypeMappings { get; private set; }
+	public string[] TerrainTypeMappings { get; set; }
 
 	[XmlElement]
 	public int EffectDuration

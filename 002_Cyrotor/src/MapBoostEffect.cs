@@ -23,7 +23,7 @@ public class MapBoostEffect
 	public float ExperienceReward { get; set; }
 
 	[XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-	public SimulationDescriptorReference[] SimulationDescriptorReferences { get; private set; }
+	public SimulationDescriptorReference[] SimulationDescriptorReferences { get; set; }
 
 	[XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
 	[XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]

@@ -22,25 +22,25 @@ public class MirageDefinition : IDatatableElement
 		public struct NoiseData
 		{
 			[XmlElement(typeof(NoiseFunctionSetting))]
-			public NoiseFunctionSetting F0Settings { get; private set; }
+			public NoiseFunctionSetting F0Settings { get; set; }
 
 			[XmlElement(typeof(NoiseFunctionSetting))]
-			public NoiseFunctionSetting F1Settings { get; private set; }
+			public NoiseFunctionSetting F1Settings { get; set; }
 
 			[XmlElement(typeof(NoiseFunctionSetting))]
-			public NoiseFunctionSetting F2Settings { get; private set; }
+			public NoiseFunctionSetting F2Settings { get; set; }
 
 			[XmlElement(typeof(NoiseFunctionSetting))]
-			public NoiseFunctionSetting F3Settings { get; private set; }
+			public NoiseFunctionSetting F3Settings { get; set; }
 		}
 
 		public struct GenerationOverrides
 		{
 			[XmlAttribute]
-			public string OverrideKey { get; private set; }
+			public string OverrideKey { get; set; }
 
 			[XmlAttribute]
-			public float ThresholdMultiplier { get; private set; }
+			public float ThresholdMultiplier { get; set; }
 		}
 
 		public struct NoiseFunctionSetting
@@ -56,7 +56,7 @@ public class MirageDefinition : IDatatableElement
 		public float Threshold { get; set; }
 
 		[XmlElement(typeof(GenerationOverrides), ElementName = "Overrides")]
-		public GenerationOverrides[] Overrides { get; private set; }
+		public GenerationOverrides[] Overrides { get; set; }
 
 		[XmlElement(typeof(NoiseData), ElementName = "NoiseData")]
 		public NoiseData XmlSerializableNoiseData
@@ -86,28 +86,28 @@ public class MirageDefinition : IDatatableElement
 	}
 
 	[XmlAttribute]
-	public TerrainType AllowedTerrain { get; private set; }
+	public TerrainType AllowedTerrain { get; set; }
 
 	[XmlAttribute]
-	public QuestArmyObjective.QuestBehaviourType ArmyBehaviour { get; private set; }
+	public QuestArmyObjective.QuestBehaviourType ArmyBehaviour { get; set; }
 
 	[XmlAttribute]
-	public int ArmyLevel { get; private set; }
+	public int ArmyLevel { get; set; }
 
 	[XmlAttribute]
-	public int Order { get; private set; }
+	public int Order { get; set; }
 
 	[XmlIgnore]
 	public StaticString Name { get; private set; }
 
 	[XmlAttribute]
-	public bool AllowNeutralRegionsOnly { get; private set; }
+	public bool AllowNeutralRegionsOnly { get; set; }
 
 	[XmlElement("Droplist")]
-	public string DroplistName { get; private set; }
+	public string DroplistName { get; set; }
 
 	[XmlAttribute]
-	public string SeasonType { get; private set; }
+	public string SeasonType { get; set; }
 
 	[XmlIgnore]
 	public StaticString[] UnitDesigns { get; private set; }
@@ -130,7 +130,7 @@ public class MirageDefinition : IDatatableElement
 	}
 
 	[XmlElement]
-	public GenerationSettings Settings { get; private set; }
+	public GenerationSettings Settings { get; set; }
 
 	[XmlAttribute("Name")]
 	public string XmlSerializableName
@@ -139,7 +139,7 @@ public class MirageDefinition : IDatatableElement
 		{
 			return Name.ToString();
 		}
-		private set
+		set
 		{
 			Name = new StaticString(value);
 		}

@@ -10,14 +10,14 @@ using Cyrotor.Unity.Framework;
 public class PathfindingRule : IDatatableElement
 {
     [XmlElement(typeof(PathfindingRuleOverride), ElementName = "RuleOverride")]
-	public PathfindingRuleOverride[] RuleOverrides { get; private set; }
+	public PathfindingRuleOverride[] RuleOverrides { get; set; }
     [XmlIgnore]
     public Cyrotor.StaticString Name { get; private set; }
 
     [XmlAttribute("DefaultCost")]
-    public float DefaultCost { get; private set; }
+    public float DefaultCost { get; set; }
     [XmlAttribute("IsTileUnstopable")]
-    public bool IsTileUnstopable { get; private set; }
+    public bool IsTileUnstopable { get; set; }
     [XmlAttribute("OverrideTerrainCost")]
     public bool OverrideTerrainCost { get; set; }
 
@@ -28,7 +28,7 @@ public class PathfindingRule : IDatatableElement
         {
             return this.Name.ToString();
         }
-        private set
+        set
         {
             this.Name = new Cyrotor.StaticString(value);
         }

@@ -17,16 +17,16 @@ public class PathfindingRuleOverride
     }
 
     [XmlAttribute("Cost")]
-    public float Cost { get; private set; }
+    public float Cost { get; set; }
     [XmlAttribute("IsTileUnstopable")]
-    public bool IsTileUnstopable { get; private set; }
+    public bool IsTileUnstopable { get; set; }
 
     [XmlAttribute("TileHeigh")]
-    public int TileHeigh { get; private set; }
+    public int TileHeigh { get; set; }
     [XmlAttribute("HeightComparison")]
     public TileHeighComparison HeightComparison { get; set; }
     [XmlAttribute("MovementCapacity")]
-    public PathfindingMovementCapacity MovementCapacities { get; private set; }
+    public PathfindingMovementCapacity MovementCapacities { get; set; }
     [XmlAttribute("OverrideTerrainCost")]
     public bool OverrideTerrainCost { get; set; }
 

@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 public class PersonalityPrerequisite
 {
 	[XmlAttribute]
-	public bool Inverted { get; private set; }
+	public bool Inverted { get; set; }
 
 	[XmlIgnore]
 	public virtual StaticString PersonalityReference { get; protected set; }

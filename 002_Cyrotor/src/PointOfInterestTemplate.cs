@@ -63,7 +63,7 @@ public class PointOfInterestTemplate : IDatatableElement
 			}
 			return array;
 		}
-		private set
+		set
 		{
 			// Appends to the existing entries. Add throws if two Property elements share a Name.
 			for (int i = 0; i < value.Length; i++)

@@ -20,7 +20,7 @@ public class QuestStep
     /// Each Reward child element becomes one entry in this array.
     /// </summary>
     [XmlElement("Reward", typeof(QuestRewardDefinition))]
-    public QuestRewardDefinition[] QuestRewardDefinitions { get; private set; }
+    public QuestRewardDefinition[] QuestRewardDefinitions { get; set; }
 
     /// <summary>
     /// Stores the StaticString Name as a plain string attribute.
@@ -32,7 +32,7 @@ public class QuestStep
         {
             return Name;
         }
-        private set
+        set
         {
             Name = value;
         }

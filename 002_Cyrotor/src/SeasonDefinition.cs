@@ -52,10 +52,10 @@ public class SeasonDefinition : DatatableElement
     public XmlNamedReference OptionalSeasonDurationCurveReference { get; set; }
 
     [XmlElement(ElementName = "SimulationData")]
-    public SimulationData[] SimulationDatas { get; protected set; }
+    public SimulationData[] SimulationDatas { get; set; }
 
     [XmlElement(ElementName = "SimulationGlobalTag")]
-    public string[] SimulationGlobalTags { get; protected set; }
+    public string[] SimulationGlobalTags { get; set; }
 
     [XmlElement(Type = typeof(DownloadableContentPrerequisite), ElementName = "DownloadableContentPrerequisite")]
     public Prerequisite[] Prerequisites { get; set; }

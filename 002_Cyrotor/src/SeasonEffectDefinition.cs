@@ -74,13 +74,13 @@ public class SeasonEffectDefinition : DatatableElement, IDescriptorEffectProvide
     public Prerequisite[] Prerequisites { get; set; }
 
     [XmlElement(ElementName = "SimulationGlobalTag")]
-    public string[] SimulationGlobalTags { get; protected set; }
+    public string[] SimulationGlobalTags { get; set; }
 
     [XmlAttribute]
     public string SeasonType { get; set; }
 
     [XmlElement(ElementName = "SimulationData")]
-    public SeasonDefinition.SimulationData[] SimulationDatas { get; protected set; }
+    public SeasonDefinition.SimulationData[] SimulationDatas { get; set; }
 
     /// <summary>
     /// Resolves references against the descriptor database for the active player's empire, so the

@@ -16,7 +16,7 @@ public class TechnologyPrerequisite : Prerequisite
     public StaticString SimulationDescriptorReference
     {
         get;
-        private set;
+        set;
     }
 
     [XmlText]

@@ -48,7 +48,7 @@ public class TerraformDeviceDefinition : ConstructibleElement, IGuiEntity
     public int DismantleDefense
     {
         get;
-        private set;
+        set;
     }
 
     [XmlElement]

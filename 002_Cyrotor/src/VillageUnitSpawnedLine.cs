@@ -23,7 +23,7 @@ public class VillageUnitSpawnedLine : MonoBehaviour
 		this.UnitName.Text						= this.temp;
 
 		// Unit icon
-		Cyrotor.Unity.Gui.IGuiEntity guiEntity	= unit as Cyrotor.Unity.Gui.IGuiEntity;
+		IGuiEntity guiEntity	= unit as IGuiEntity;
 		UnityEngine.Texture2D tex;
 		// Assumes the unit implements IGuiEntity; the cast result is used without a null check.
 		if (guiPanelHelper.TryGetTextureFromIcon(guiEntity.Gui, GuiPanel.IconSize.Small, out tex))

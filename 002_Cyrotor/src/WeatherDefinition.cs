@@ -45,29 +45,29 @@ public class WeatherDefinition : IDatatableElement
         {
             return this.Name.ToString();
         }
-        private set
+        set
         {
             this.Name = new StaticString(value);
         }
     }
     [XmlAttribute]
-    public int Value { get; private set; }
+    public int Value { get; set; }
     [XmlAttribute]
-    public bool AffectedByWind { get; private set; }
+    public bool AffectedByWind { get; set; }
 
     [XmlAttribute]
-    public bool ObstructVisibility { get; private set; }
+    public bool ObstructVisibility { get; set; }
     [XmlAttribute]
-    public bool OverridePathfinding { get; private set; }
+    public bool OverridePathfinding { get; set; }
     [XmlAttribute("DLC")]
-    public string RequiredDLC { get; private set; }
+    public string RequiredDLC { get; set; }
     [XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-    public SimulationDescriptorReference[] SimulationDescriptorReferences { get; private set; }
+    public SimulationDescriptorReference[] SimulationDescriptorReferences { get; set; }
     [XmlElement]
-    public string[] TerrainTypeMappings { get; private set; }
+    public string[] TerrainTypeMappings { get; set; }
 
     [XmlElement(ElementName = "Preferences", Type = typeof(Preferences))]
-    public Preferences[] GameSettingsPreferences { get; private set; }
+    public Preferences[] GameSettingsPreferences { get; set; }
 
     private PathfindingRule rule;
     /// <summary>
@@ -103,7 +103,7 @@ public class WeatherDefinition : IDatatableElement
         [XmlElement]
         public float Priority { get; set; }
         [XmlElement(Type = typeof(PreferencesOverride), ElementName = "Overrides")]
-        public PreferencesOverride[] Overrides { get; private set; }
+        public PreferencesOverride[] Overrides { get; set; }
         [XmlElement(Type = typeof(NoiseData), ElementName = "NoiseData")]
         public NoiseData XmlSerializableNoiseData
         {
@@ -137,21 +137,21 @@ public class WeatherDefinition : IDatatableElement
         public struct PreferencesOverride
         {
             [XmlAttribute]
-            public string OverrideKey { get; private set; }
+            public string OverrideKey { get; set; }
             [XmlAttribute]
-            public float ThresholdMultiplier { get; private set; }
+            public float ThresholdMultiplier { get; set; }
         }
         [StructLayout(LayoutKind.Sequential, Size = 1)]
         public struct NoiseData
         {
             [XmlElement(Type = typeof(NoiseFunctionSetting))]
-            public NoiseFunctionSetting F0Settings { get; private set; }
+            public NoiseFunctionSetting F0Settings { get; set; }
             [XmlElement(Type = typeof(NoiseFunctionSetting))]
-            public NoiseFunctionSetting F1Settings { get; private set; }
+            public NoiseFunctionSetting F1Settings { get; set; }
             [XmlElement(Type = typeof(NoiseFunctionSetting))]
-            public NoiseFunctionSetting F2Settings { get; private set; }
+            public NoiseFunctionSetting F2Settings { get; set; }
             [XmlElement(Type = typeof(NoiseFunctionSetting))]
-            public NoiseFunctionSetting F3Settings { get; private set; }
+            public NoiseFunctionSetting F3Settings { get; set; }
         }
         public struct NoiseFunctionSetting
         {

@@ -1,5 +1,6 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using UnityEngine;
 

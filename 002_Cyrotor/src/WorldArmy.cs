@@ -698,7 +698,7 @@ public class WorldArmy : WorldEntity, IWorldEntityWithCulling, IWorldEntityWithI
 
 	/// <summary>
 	/// Boost effects are cached by boost name. Reapplying a cached boost reparents and re-enables
-	/// the same object instead of loading it again. Any action other than Applied only hides the
+	/// the same object instead of loading it again. Any action other than Add only hides the
 	/// effect, so it can come back later.
 	/// </summary>
 	private void Army_MapBoostChange(object sender, ArmyMapBoostChangeEventArgs eventArgs)

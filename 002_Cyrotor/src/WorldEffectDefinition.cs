@@ -27,7 +27,7 @@ public class WorldEffectDefinition : DatatableElement
     public System.Type EffectType
     {
         get;
-        protected set;
+        set;
     }
 
     /// <summary>

@@ -178,13 +178,13 @@ public class ResourceDefinition : DatatableElement
 	public ResourceLocationDefinition[] ResourceLocationDefinitions { get; set; }
 
 	[System.Xml.Serialization.XmlAttributeAttribute("Type")]
-	public ResourceDefinition.Type ResourceType { get; private set; }
+	public ResourceDefinition.Type ResourceType { get; set; }
 
 	[System.Xml.Serialization.XmlElementAttribute(typeof(Cyrotor.Unity.Simulation.Advanced.SimulationEffect), ElementName = "SimulationEffect")]
-	public Cyrotor.Unity.Simulation.Advanced.SimulationEffect[] SimulationEffects { get; private set; }
+	public Cyrotor.Unity.Simulation.Advanced.SimulationEffect[] SimulationEffects { get; set; }
 
 	[System.Xml.Serialization.XmlAttributeAttribute]
-	public bool CarryOverMigration { get; private set; }
+	public bool CarryOverMigration { get; set; }
 
 	/// <summary>
 	/// Returns null, after logging an error, when the database is not loaded or the name is

@@ -117,7 +117,7 @@ namespace Cyrotor.Tests
 		public void SessionOpenedAloneKeepsItsLobbyData()
 		{
 			ISessionService sessionService = new GameObject("SessionManager").AddComponent<SessionManager>();
-			using (Session session = sessionService.CreateSession())
+			using (Cyrotor.Unity.Session.Session session = sessionService.CreateSession())
 			{
 				List<SessionChangeAction> actions = new List<SessionChangeAction>();
 				List<string> changedKeys = new List<string>();
@@ -136,7 +136,7 @@ namespace Cyrotor.Tests
 				Assert.True(session.GetLobbyData<bool>("_Ready", false));
 				Assert.Equal("True", session.GetLobbyData<string>("_Ready", null));
 				Assert.Equal(7, session.GetLobbyData<int>("Missing", 7));
-				Assert.Equal(new[] { "GameDifficulty", "_Ready" }, changedKeys);
+				Assert.Equal(new[] { "_Ready", "GameDifficulty", "_Ready" }, changedKeys); // the game's session resets "_Ready" as it opens
 			}
 		}
 
@@ -144,7 +144,7 @@ namespace Cyrotor.Tests
 		public void SessionNeedingSteamFailsToOpenWithoutIt()
 		{
 			ISessionService sessionService = new GameObject("SessionManager").AddComponent<SessionManager>();
-			using (Session session = sessionService.CreateSession())
+			using (Cyrotor.Unity.Session.Session session = sessionService.CreateSession())
 			{
 				SessionChangeEventArgs failure = null;
 				session.SessionChange += (sender, e) =>
