@@ -27,5 +27,5 @@ public class AIInfo
     /// </summary>
     [XmlElement(ElementName = "AIParameter", Type = typeof(AIParameterDefinition))]
     [XmlElement(ElementName = "AIParameterInterpreter", Type = typeof(AIParameterInterpreterDefinition))]
-    public IAIParameter<InterpreterContext>[] AIParameters { get; set; }
+    public object[] AIParameters { get; set; }
 }

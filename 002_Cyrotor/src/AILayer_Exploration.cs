@@ -472,7 +472,7 @@ public class AIHeroSkillSchemeDefinition : IDatatableElement
 	[XmlArrayItem(Type = typeof(AIParameter.AIModifier), ElementName = "AIModifier")]
 	[XmlArray("ParameterModifiers")]
 	[XmlArrayItem(Type = typeof(ParameterModifierGroupDefinition), ElementName = "UnitSkills")]
-	public AIParameter.AIModifier[] ParameterModifierList { get; set; }
+	public object[] ParameterModifierList { get; set; }
 
 	/// <summary>
 	/// Name is XmlIgnore, so it is read and written only through this attribute.

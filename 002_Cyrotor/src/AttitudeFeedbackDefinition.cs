@@ -19,7 +19,7 @@ public class AttitudeFeedbackDefinition : DatatableElement
 
 	[XmlElement(Type = typeof(DiplomaticRelationStatePrerequisite), ElementName = "DiplomaticRelationStatePrerequisite")]
 	[XmlElement(Type = typeof(DiplomaticAbilityPrerequisite), ElementName = "DiplomaticAbilityPrerequisite")]
-	public IDiplomaticRelationPrerequisite[] DiplomaticPrerequisites { get; set; }
+	public DiplomaticPrerequisite[] DiplomaticPrerequisites { get; set; }
 
 	[XmlAttributeAttribute]
 	public int MaximumOccurrenceCount { get; set; }

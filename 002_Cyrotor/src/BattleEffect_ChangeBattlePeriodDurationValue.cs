@@ -23,6 +23,7 @@ public class BattleEffect_ChangeBattlePeriodDurationValue : BattleEffect
         this.Operation = OperationType.Addition;
     }
 
+    [XmlType("BattlePeriodDurationOperationType")]
     public enum OperationType
     {
         Addition,

@@ -534,7 +534,7 @@ public class CommunicationAIHelper : AIHelper, ICommunicationAIHelper, ITickable
 			{
 				for (int j = 0; j < attitudeFeedbackDefinition.DiplomaticPrerequisites.Length; j++)
 				{
-					IDiplomaticRelationPrerequisite diplomaticRelationPrerequisite = attitudeFeedbackDefinition.DiplomaticPrerequisites[j];
+					IDiplomaticRelationPrerequisite diplomaticRelationPrerequisite = (IDiplomaticRelationPrerequisite)attitudeFeedbackDefinition.DiplomaticPrerequisites[j];
 					flag &= diplomaticRelationPrerequisite.Check(referenceEmpire, targetEmpire);
 				}
 			}

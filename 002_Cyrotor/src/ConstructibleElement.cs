@@ -64,7 +64,7 @@ public abstract class ConstructibleElement : DatatableElement, IDatatableElement
     [XmlElement(Type = typeof(PopulationConstructionCost), ElementName = "PopulationCost")]
     [XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
     [XmlElement(Type = typeof(CurveCustomConstructionCost), ElementName = "CurveCustomCost")]
-    public IConstructionCost[] XmlSerializableCosts { get; set; }
+    public object[] XmlSerializableCosts { get; set; }
 
     /// <summary>
     /// /!\ Warning, Don't remove the prefix Xml. XmlSerialization library craft this name directly.
@@ -477,7 +477,7 @@ public abstract class ConstructibleElement : DatatableElement, IDatatableElement
             return null;
         }
 
-        var value = property.GetValue(this, null) as T[];
+        var value = (property.GetValue(this, null) as System.Collections.IEnumerable)?.Cast<T>().ToArray();
         if (value != null)
         {
             costList.AddRange(value);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Cyrotor.Unity.AI;
 using Cyrotor.Unity.AI.Decision;
 using Cyrotor.Unity.Framework;
@@ -175,7 +176,7 @@ public class ConstructibleElementEvaluation : AIHelper, IConstructibleElementEva
         AIInfo aiinfo = constructibleElement.AIInfo;
         if (aiinfo != null && aiinfo.AIParameters != null)
         {
-            list.AddRange(aiinfo.AIParameters);
+            list.AddRange(aiinfo.AIParameters.Cast<IAIParameter<InterpreterContext>>());
         }
         else if (this.aiParameterDatabase != null && this.aiParameterDatabase.ContainsKey(constructibleElement.Name))
         {

@@ -481,6 +481,7 @@ public partial class DepartmentOfForeignAffairs : Agency, IXmlSerializable, IFor
 	/// <summary>
 	/// What the department builds: the diplomatic terms.
 	/// </summary>
+	[System.Xml.Serialization.XmlType("DiplomaticTermConstructibleElement")]
 	public abstract class ConstructibleElement : DepartmentOfIndustry.ConstructibleElement
 	{
 	}

@@ -302,6 +302,7 @@ public partial class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSeria
 	/// <summary>
 	/// What the department builds: the boosters.
 	/// </summary>
+	[System.Xml.Serialization.XmlType("BoosterConstructibleElement")]
 	public abstract class ConstructibleElement : DepartmentOfIndustry.ConstructibleElement
 	{
 	}

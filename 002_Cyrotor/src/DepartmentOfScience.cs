@@ -549,6 +549,7 @@ public class DepartmentOfScience : Agency, Cyrotor.Xml.Serialization.IXmlSeriali
 	/// <summary>
 	/// What the department researches: the technologies and the technology eras.
 	/// </summary>
+	[System.Xml.Serialization.XmlType("TechnologyConstructibleElement")]
 	public abstract class ConstructibleElement : DepartmentOfIndustry.ConstructibleElement
 	{
 		/// <summary>

@@ -36,7 +36,7 @@ public class DiplomaticRelationScoreModifierDefinition : DatatableElement
 	public XmlNamedReference CurveReference
 	{
 		get;
-		private set;
+		set;
 	}
 
 	/// <summary>
@@ -63,49 +63,49 @@ public class DiplomaticRelationScoreModifierDefinition : DatatableElement
 	public float MaximumCumulativeTrendValue
 	{
 		get;
-		private set;
+		set;
 	}
 	
 	[XmlElementAttribute]
 	public float MaximumCumulativeValue
 	{
 		get;
-		private set;
+		set;
 	}
 	
 	[XmlElementAttribute]
 	public float MinimumCumulativeTrendValue
 	{
 		get;
-		private set;
+		set;
 	}
 	
 	[XmlElementAttribute]
 	public float MinimumCumulativeValue
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlElementAttribute]
 	public int MinimumTurnDuration
 	{
 		get;
-		private set;
+		set;
 	}
 	
 	[XmlElementAttribute]
 	public float ScoreAxisMaximumValue
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlElementAttribute]
 	public float ScoreAxisMinimumValue
 	{
 		get;
-		private set;
+		set;
 	}
 	
 	private AnimationCurve animationCurve;

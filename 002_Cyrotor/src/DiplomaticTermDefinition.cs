@@ -7,7 +7,7 @@ using Cyrotor.Unity.Xml;
 /// <summary>
 /// Data-driven definition of one diplomatic term, read through the XML attributes below.
 /// </summary>
-public class DiplomaticTermDefinition : DepartmentOfForeignAffairs.ConstructibleElement
+public partial class DiplomaticTermDefinition : DepartmentOfForeignAffairs.ConstructibleElement
 {
 	/// <summary>
 	/// Lookup keys for term definitions. Each string must match the name used in data. Several
@@ -111,12 +111,7 @@ public class DiplomaticTermDefinition : DepartmentOfForeignAffairs.Constructible
 	[XmlElement("DiplomaticAbilityChange")]
 	public DiplomaticAbilityChange[] DiplomaticAbilityChanges { get; set; }
 
-	/// <summary>
-	/// Both element names fill one array. The element name picks the cost type created, and
-	/// document order is kept.
-	/// </summary>
-	[XmlElement(Type = typeof(DiplomaticCustomCost), ElementName = "DiplomaticCustomCost")]
-	[XmlElement(Type = typeof(DiplomaticCost), ElementName = "DiplomaticCost")]
+	[XmlIgnore]
 	public IDiplomaticCost[] DiplomaticCosts { get; set; }
 
 	[XmlElement("DiplomaticRelationScoreModifierReference")]

@@ -22,7 +22,7 @@ public class Droplist : DatatableElement, IDatatableElementWithCategory
 
     private ISeasonService seasonService;
 
-    private IDroppable[] droppables = new IDroppable[0];
+    private Droppable[] droppables = new Droppable[0];
 
     public Droplist()
     {
@@ -39,7 +39,7 @@ public class Droplist : DatatableElement, IDatatableElementWithCategory
     [XmlElement("List", typeof(DroppableReferenceList))]
     [XmlElement("Integer", typeof(DroppableInteger))]
     [XmlElement("Dust", typeof(DroppableDust))]
-    public IDroppable[] Droppables
+    public Droppable[] Droppables
     {
         get
         {

@@ -32,7 +32,7 @@ public class EmpirePlanDefinition : ConstructibleElement
     }
 
     [XmlAttribute("Level")]
-    public int EmpirePlanLevel { get; private set; }
+    public int EmpirePlanLevel { get; set; }
 
     #region Xml serialization 
     

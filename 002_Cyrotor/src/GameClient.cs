@@ -17,6 +17,12 @@ using Coroutine = Cyrotor.Coroutine;
 /// played on one computer talks to its server through local message boxes; the others through
 /// Steam's.
 /// </summary>
+[OrderProcessor(typeof(OrderActivateWeatherControl), "ActivateWeatherControl")]
+[OrderProcessor(typeof(OrderChangeDiplomaticContractState), "ChangeDiplomaticContractState")]
+[OrderProcessor(typeof(OrderChangeDiplomaticContractTermsCollection), "ChangeDiplomaticContractTermsCollection")]
+[OrderProcessor(typeof(OrderCreateDiplomaticContract), "CreateDiplomaticContract")]
+[OrderProcessor(typeof(OrderGenerateNewWeather), "GenerateNewWeather")]
+[OrderProcessor(typeof(OrderRazePointOfInterest), "RazePointOfInterest")]
 public class GameClient : GameInterface, IGameClient
 {
 	private readonly Queue<Cyrotor.Unity.Game.Orders.Order> pendingOrders = new Queue<Cyrotor.Unity.Game.Orders.Order>();
@@ -274,6 +280,88 @@ public class GameClient : GameInterface, IGameClient
 			this.SendMessageToServer(ref message);
 			this.OnTicketRaised(order.TicketNumber, PostOrderResponse.Processed, order);
 		}
+	}
+
+	/// <summary>
+	/// The empire takes the weather control: the weather is drawn anew with its preset.
+	/// </summary>
+	private System.Collections.IEnumerator ActivateWeatherControlProcessor(OrderActivateWeatherControl order)
+	{
+		IWeatherService weatherService = (this.Game != null) ? this.Game.GetService<IWeatherService>() : null;
+		if (weatherService != null)
+		{
+			weatherService.UpdateWeatherControlValues(order.EmpireIndex, order.PresetName);
+		}
+
+		yield break;
+	}
+
+	/// <summary>
+	/// The contract moves to its new state (a signed one applies its terms).
+	/// </summary>
+	private System.Collections.IEnumerator ChangeDiplomaticContractStateProcessor(OrderChangeDiplomaticContractState order)
+	{
+		IDiplomaticContractRepositoryService repository = (this.Game != null) ? this.Game.GetService<IDiplomaticContractRepositoryService>() : null;
+		IDiplomacyControl diplomacyControl = repository as IDiplomacyControl;
+		DiplomaticContract diplomaticContract;
+		if (diplomacyControl != null && repository.TryGetValue(order.ContractGUID, out diplomaticContract))
+		{
+			diplomacyControl.SetDiplomaticContractState(diplomaticContract, order.DiplomaticContractNewState);
+		}
+
+		yield break;
+	}
+
+	private System.Collections.IEnumerator ChangeDiplomaticContractTermsCollectionProcessor(OrderChangeDiplomaticContractTermsCollection order)
+	{
+		IDiplomaticContractRepositoryService repository = (this.Game != null) ? this.Game.GetService<IDiplomaticContractRepositoryService>() : null;
+		DiplomaticContract diplomaticContract;
+		if (repository == null || !repository.TryGetValue(order.ContractGUID, out diplomaticContract))
+		{
+			yield break;
+		}
+
+		for (int index = 0; index < order.DiplomaticTermChanges.Length; index++)
+		{
+			diplomaticContract.ApplyDiplomaticTermChange(order.DiplomaticTermChanges[index]);
+		}
+	}
+
+	/// <summary>
+	/// Registers the contract under the GUID the server gave it, unless it is there already.
+	/// </summary>
+	private System.Collections.IEnumerator CreateDiplomaticContractProcessor(OrderCreateDiplomaticContract order)
+	{
+		IDiplomaticContractRepositoryControl diplomaticContractRepositoryControl = (this.Game != null) ? this.Game.GetService<IDiplomaticContractRepositoryService>() as IDiplomaticContractRepositoryControl : null;
+		if (diplomaticContractRepositoryControl == null || order.ContractGUID == GameEntityGUID.Zero || ((IDiplomaticContractRepositoryService)diplomaticContractRepositoryControl).Contains(order.ContractGUID))
+		{
+			yield break;
+		}
+
+		diplomaticContractRepositoryControl.Register(new DiplomaticContract(order.ContractGUID, this.Game.Empires[order.EmpireWhichInitiatedIndex], this.Game.Empires[order.EmpireWhichReceivesIndex]));
+	}
+
+	private System.Collections.IEnumerator GenerateNewWeatherProcessor(OrderGenerateNewWeather order)
+	{
+		IWeatherService weatherService = (this.Game != null) ? this.Game.GetService<IWeatherService>() : null;
+		if (weatherService != null)
+		{
+			weatherService.GenerateWeatherMap(order.Seed, order.PresetName);
+		}
+
+		yield break;
+	}
+
+	private System.Collections.IEnumerator RazePointOfInterestProcessor(OrderRazePointOfInterest order)
+	{
+		IGameEntityRepositoryService gameEntityRepositoryService = (this.Game != null) ? this.Game.GetService<IGameEntityRepositoryService>() : null;
+		PointOfInterest pointOfInterest;
+		if (gameEntityRepositoryService != null && gameEntityRepositoryService.TryGetValue<PointOfInterest>(order.PointOfInterestGUID, out pointOfInterest))
+		{
+			DepartmentOfTheInterior.DestroyPointOfInterest(pointOfInterest);
+		}
+
+		yield break;
 	}
 
 	/// <summary>

@@ -513,7 +513,7 @@ public class GameManager : Manager, IService, IGameService
 
 	/// <summary>
 	/// The world of the maps of the archive: the size is the terrain map's, the regions those of the
-	/// regions table.
+	/// regions table; the maps of the armies, districts, encounters and points of interest start empty.
 	/// </summary>
 	private static World LoadWorld(Archive archive, bool isCyclicWorld)
 	{
@@ -531,6 +531,11 @@ public class GameManager : Manager, IService, IGameService
 			throw new WorldGeneratorException("The map holds no terrain.");
 		}
 
+		// The maps of what stands on the tiles are filled as the game places its entities.
+		atlas.RegisterMapInstance(new GridMap<Army>(WorldAtlas.Maps.Armies, terrain.Width, terrain.Height, null));
+		atlas.RegisterMapInstance(new GridMap<District>(WorldAtlas.Maps.Districts, terrain.Width, terrain.Height, null));
+		atlas.RegisterMapInstance(new GridMap<Encounter>(WorldAtlas.Maps.Encounters, terrain.Width, terrain.Height, null));
+		atlas.RegisterMapInstance(new GridMap<PointOfInterest>(WorldAtlas.Maps.PointOfInterest, terrain.Width, terrain.Height, null));
 		World world = new World(new WorldParameters((short)terrain.Width, (short)terrain.Height, isCyclicWorld), atlas);
 		Map<Region> regions = atlas.GetMap(WorldAtlas.Tables.Regions) as Map<Region>;
 		if (regions != null)

@@ -18,7 +18,12 @@ using Cyrotor.Unity.Session;
 /// its client through local message boxes; the others through Steam's, once the Steam game server
 /// exists. The server also holds the battle encounters of the game.
 /// </summary>
+[OrderProcessor(typeof(OrderActivateWeatherControl), "ActivateWeatherControl")]
+[OrderProcessor(typeof(OrderChangeDiplomaticContractState), "ChangeDiplomaticContractState")]
+[OrderProcessor(typeof(OrderChangeDiplomaticContractTermsCollection), "ChangeDiplomaticContractTermsCollection")]
+[OrderProcessor(typeof(OrderCreateDiplomaticContract), "CreateDiplomaticContract")]
 [OrderProcessor(typeof(OrderGetAIAttitude), "GetAIAttitude")]
+[OrderProcessor(typeof(OrderRazePointOfInterest), "RazePointOfInterest")]
 public class GameServer : GameInterface, IGameServer, IBattleEncounterRepositoryService
 {
 	private readonly Dictionary<GameEntityGUID, BattleEncounter> battleEncounters = new Dictionary<GameEntityGUID, BattleEncounter>();
@@ -121,7 +126,7 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 	{
 		foreach (Type type in typeof(T).Assembly.GetTypes())
 		{
-			if (type.IsAbstract || !typeof(T).IsAssignableFrom(type))
+			if (type.IsAbstract || type.ContainsGenericParameters || !typeof(T).IsAssignableFrom(type))
 			{
 				continue;
 			}
@@ -457,6 +462,85 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 	}
 
 	/// <summary>
+	/// An empire takes the weather control only when the control's cooldown is over.
+	/// </summary>
+	private bool ActivateWeatherControlPreprocessor(OrderActivateWeatherControl order)
+	{
+		IWeatherService weatherService = (this.Game != null) ? this.Game.GetService<IWeatherService>() : null;
+		if (weatherService == null || order.EmpireIndex < 0 || order.EmpireIndex >= this.Game.Empires.Length || string.IsNullOrEmpty(order.PresetName))
+		{
+			return false;
+		}
+
+		if (weatherService.WeatherControlCooldown > 0)
+		{
+			Diagnostics.LogWarning("[Net] The weather control is cooling down ({0} turns left).", weatherService.WeatherControlCooldown);
+			return false;
+		}
+
+		return true;
+	}
+
+	/// <summary>
+	/// A contract changes state only where its transitions allow it.
+	/// </summary>
+	private bool ChangeDiplomaticContractStatePreprocessor(OrderChangeDiplomaticContractState order)
+	{
+		DiplomaticContract diplomaticContract = this.GetDiplomaticContract(order.ContractGUID);
+		return diplomaticContract != null && diplomaticContract.IsTransitionPossible(order.DiplomaticContractNewState);
+	}
+
+	/// <summary>
+	/// The terms of a contract change only while it is in negotiation.
+	/// </summary>
+	private bool ChangeDiplomaticContractTermsCollectionPreprocessor(OrderChangeDiplomaticContractTermsCollection order)
+	{
+		DiplomaticContract diplomaticContract = this.GetDiplomaticContract(order.ContractGUID);
+		return diplomaticContract != null && diplomaticContract.State == DiplomaticContractState.Negotiation && order.DiplomaticTermChanges != null;
+	}
+
+	/// <summary>
+	/// Gives the contract between two empires its GUID: the one of the contract already in
+	/// negotiation between them, or a new one.
+	/// </summary>
+	private bool CreateDiplomaticContractPreprocessor(OrderCreateDiplomaticContract order)
+	{
+		if (this.Game == null || order.EmpireWhichInitiatedIndex == order.EmpireWhichReceivesIndex || order.EmpireWhichInitiatedIndex < 0 || order.EmpireWhichInitiatedIndex >= this.Game.Empires.Length || order.EmpireWhichReceivesIndex < 0 || order.EmpireWhichReceivesIndex >= this.Game.Empires.Length)
+		{
+			return false;
+		}
+
+		IDiplomacyService diplomacyService = this.Game.GetService<IDiplomacyService>();
+		IGameEntityRepositoryService gameEntityRepositoryService = this.Game.GetService<IGameEntityRepositoryService>();
+		if (diplomacyService == null || gameEntityRepositoryService == null)
+		{
+			return false;
+		}
+
+		DiplomaticContract diplomaticContract;
+		order.ContractGUID = diplomacyService.TryGetActiveDiplomaticContract(this.Game.Empires[order.EmpireWhichInitiatedIndex], this.Game.Empires[order.EmpireWhichReceivesIndex], out diplomaticContract) ? diplomaticContract.GUID : gameEntityRepositoryService.GenerateGUID();
+		return true;
+	}
+
+	/// <summary>
+	/// An army may raze the building of a point of interest next to it (or under it).
+	/// </summary>
+	private bool RazePointOfInterestPreprocessor(OrderRazePointOfInterest order)
+	{
+		IGameEntityRepositoryService gameEntityRepositoryService = (this.Game != null) ? this.Game.GetService<IGameEntityRepositoryService>() : null;
+		IWorldPositionningService worldPositionningService = (this.Game != null) ? this.Game.GetService<IWorldPositionningService>() : null;
+		Army army;
+		PointOfInterest pointOfInterest;
+		if (gameEntityRepositoryService == null || worldPositionningService == null || !gameEntityRepositoryService.TryGetValue<Army>(order.InstigatorGUID, out army) || !gameEntityRepositoryService.TryGetValue<PointOfInterest>(order.PointOfInterestGUID, out pointOfInterest))
+		{
+			Diagnostics.LogError("[Net] Order preprocessing failed because the army or the point of interest is not valid.");
+			return false;
+		}
+
+		return pointOfInterest.PointOfInterestImprovement != null && !army.IsInEncounter && worldPositionningService.GetDistance(army.WorldPosition, pointOfInterest.WorldPosition) <= 1;
+	}
+
+	/// <summary>
 	/// Answers a player who asks how the AI of an empire regards another: the attitude state that
 	/// the AI's score in its weightiest category falls in, and the modifiers of that category. An
 	/// empire the AI does not play (or an attitude it has not formed) is told as no state.
@@ -521,6 +605,13 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 
 		order.MainAttitudeCategoryModifiers = modifiersDatas.Where((DiplomaticRelationScore.ModifiersData modifiersData) => modifiersData.Category == mainCategory).Select((DiplomaticRelationScore.ModifiersData modifiersData) => new OrderGetAIAttitude.AttitudeModifierData(modifiersData.Name, modifiersData.TotalValue)).ToArray();
 		return true;
+	}
+
+	private DiplomaticContract GetDiplomaticContract(GameEntityGUID contractGUID)
+	{
+		IDiplomaticContractRepositoryService repository = (this.Game != null) ? this.Game.GetService<IDiplomaticContractRepositoryService>() : null;
+		DiplomaticContract diplomaticContract;
+		return (repository != null && repository.TryGetValue(contractGUID, out diplomaticContract)) ? diplomaticContract : null;
 	}
 
 	/// <summary>

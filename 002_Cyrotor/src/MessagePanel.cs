@@ -104,7 +104,7 @@ public class MessagePanel : GuiModalPanel
 		this.Show(message, caption, MessagePanelButtons.Ok, eventHandler, type);
     }
 
-    public void Show(string message, string caption, MessagePanelButtons buttons, EventHandler eventHandler, MessagePanelType type, params MessagePanelButton[] messagePanelButtons)
+    public void Show(string message, string caption, MessagePanelButtons buttons, EventHandler eventHandler, MessagePanelType type = MessagePanelType.INFORMATIVE, params MessagePanelButton[] messagePanelButtons)
     {
         // These two fields are read by the button callbacks, so they must be set before any button
         // can be clicked.

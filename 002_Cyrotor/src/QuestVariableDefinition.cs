@@ -32,7 +32,7 @@ public class QuestVariableDefinition
     [XmlElement("Any", typeof(XmlQueryAny))]
     [XmlElement("From", typeof(XmlQuery))]
     [XmlElement("Limit", typeof(XmlQueryLimit))]
-    public IQuery Query { get; set; }
+    public XmlQuery Query { get; set; }
 
     /// <summary>
     /// Builds a session on simObject, which may be null, and registers each float variable under

@@ -10,8 +10,6 @@ using Cyrotor.Unity.Steam;
 /// </summary>
 public class RuntimeState_OutGame : RuntimeState
 {
-	public const string MainMenuPanelName = "MenuMainScreen";
-
 	public override void Begin(params object[] parameters)
 	{
 		base.Begin(parameters);
@@ -22,24 +20,23 @@ public class RuntimeState_OutGame : RuntimeState
 		}
 
 		global::IGuiService guiService = Services.GetService<global::IGuiService>();
-		Cyrotor.Unity.Gui.GuiPanel mainMenu;
-		if (guiService != null && guiService.TryGetGuiPanelByName(RuntimeState_OutGame.MainMenuPanelName, out mainMenu) && mainMenu != null)
+		MenuMainScreen mainMenu = (guiService != null) ? guiService.GetGuiPanel<MenuMainScreen>() : null;
+		if (mainMenu != null)
 		{
-			mainMenu.Show();
+			mainMenu.Show(new object[0]);
 		}
 		else
 		{
-			Diagnostics.LogWarning("[Runtime] The main menu screen is not loaded; the out-game state waits without it.");
+			Diagnostics.LogWarning("[Runtime] The GUI has no main menu screen; the out-game state waits without it.");
 		}
 	}
 
 	public override void End(bool abort)
 	{
 		global::IGuiService guiService = Services.GetService<global::IGuiService>();
-		Cyrotor.Unity.Gui.GuiPanel mainMenu;
-		if (guiService != null && guiService.TryGetGuiPanelByName(RuntimeState_OutGame.MainMenuPanelName, out mainMenu) && mainMenu != null)
+		if (guiService != null)
 		{
-			mainMenu.Hide();
+			guiService.Hide(typeof(MenuMainScreen));
 		}
 
 		base.End(abort);

@@ -38,12 +38,14 @@ public class UnitBodyDefinition : ConstructibleElement
 	public UnitBodyDefinition.Stance[] UnitBodyStances { get; set; }
 
 	/// <summary>
-	/// Prerequisites every design of the body must meet, on top of the design's own.
+	/// Prerequisites every design of the body must meet, on top of the design's own; held in their
+	/// own element, apart from the body's prerequisites, which use the same element names.
 	/// </summary>
-	[XmlElement(Type = typeof(TechnologyPrerequisite), ElementName = "TechnologyPrerequisite")]
-	[XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
-	[XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
-	[XmlElement(Type = typeof(DownloadableContentPrerequisite), ElementName = "DownloadableContentPrerequisite")]
+	[XmlArray("UnitDesignPrerequisites")]
+	[XmlArrayItem(Type = typeof(TechnologyPrerequisite), ElementName = "TechnologyPrerequisite")]
+	[XmlArrayItem(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
+	[XmlArrayItem(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
+	[XmlArrayItem(Type = typeof(DownloadableContentPrerequisite), ElementName = "DownloadableContentPrerequisite")]
 	public Prerequisite[] UnitDesignPrerequisites { get; set; }
 
 	/// <summary>

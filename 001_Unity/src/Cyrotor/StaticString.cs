@@ -27,6 +27,15 @@ namespace Cyrotor
 			StaticString.Empty = StaticString.Intern(string.Empty);
 		}
 
+		/// <summary>
+		/// The empty text, for the XmlSerializer, which needs a constructor without parameters to
+		/// accept a StaticString member.
+		/// </summary>
+		private StaticString()
+			: this(string.Empty)
+		{
+		}
+
 		public StaticString(string value)
 		{
 			this.value = string.Intern(value ?? string.Empty);

@@ -2,6 +2,7 @@ namespace Cyrotor.Unity.Gui
 {
 	using System;
 	using System.Collections;
+	using System.Collections.Generic;
 	using Cyrotor.Unity.Framework;
 	using Cyrotor.Unity.Game;
 	using UnityEngine;
@@ -325,9 +326,20 @@ namespace Cyrotor.Unity.Gui
 				this.GuiService = Services.GetService<global::IGuiService>();
 			}
 
-			yield return this.OnInitialize();
+			yield return this.LoadStep(this.OnInitialize());
+			if (!this.IsLoaded)
+			{
+				yield break;
+			}
+
 			this.HasBeenInitialized = true;
-			yield return this.OnLoad();
+			yield return this.LoadStep(this.OnLoad());
+			if (!this.IsLoaded)
+			{
+				this.HasBeenInitialized = false;
+				yield break;
+			}
+
 			this.gameService = Services.GetService<IGameService>();
 			if (this.gameService != null)
 			{
@@ -335,6 +347,46 @@ namespace Cyrotor.Unity.Gui
 				if (this.gameService.Game != null)
 				{
 					yield return this.OnLoadGame();
+				}
+			}
+		}
+
+		/// <summary>
+		/// Runs a step of the loading with the routines it waits on. A step that throws (a panel
+		/// created without its prefab lacks the elements the prefab would give) leaves the panel
+		/// unloaded, with a warning, so that neither its game nor its unloading runs on it.
+		/// </summary>
+		private IEnumerator LoadStep(IEnumerator step)
+		{
+			Stack<IEnumerator> routines = new Stack<IEnumerator>();
+			routines.Push(step);
+			while (routines.Count > 0)
+			{
+				IEnumerator routine = routines.Peek();
+				bool moved;
+				try
+				{
+					moved = routine.MoveNext();
+				}
+				catch (Exception exception)
+				{
+					string[] trace = (exception.StackTrace ?? string.Empty).Split('\n');
+					Diagnostics.LogWarning("The panel '{0}' is left unloaded: {1} {2}", this.name, exception.GetType().Name, trace[0].Trim());
+					this.IsLoaded = false;
+					yield break;
+				}
+
+				if (!moved)
+				{
+					routines.Pop();
+				}
+				else if (routine.Current is IEnumerator)
+				{
+					routines.Push((IEnumerator)routine.Current);
+				}
+				else
+				{
+					yield return routine.Current;
 				}
 			}
 		}
