@@ -16,7 +16,7 @@ using Cyrotor.Xml.Serialization;
 /// garrison, locked after an injury, or captured), their skills, and the items kept in the vault
 /// (boosters...).
 /// </summary>
-public class DepartmentOfEducation : Agency, IXmlSerializable
+public partial class DepartmentOfEducation : Agency, IXmlSerializable
 {
 	private readonly List<VaultItem> vaultItems = new List<VaultItem>();
 

@@ -154,6 +154,11 @@ public partial class DepartmentOfIndustry : Agency, IXmlSerializable
 	protected override System.Collections.IEnumerator OnInitialize()
 	{
 		yield return base.OnInitialize();
+		IGameService gameService = Services.GetService<IGameService>();
+		if (gameService != null && gameService.Game != null)
+		{
+			this.GameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
+		}
 		List<ConstructibleElement> wonders = new List<ConstructibleElement>();
 		IDatabase<ConstructibleElement> database = Databases.GetDatabase<ConstructibleElement>(false);
 		if (database != null)
@@ -175,6 +180,7 @@ public partial class DepartmentOfIndustry : Agency, IXmlSerializable
 		base.OnRelease();
 		this.constructionQueues.Clear();
 		this.OrderedWonders = null;
+		this.GameEntityRepositoryService = null;
 	}
 
 	/// <summary>

@@ -16,9 +16,11 @@ using Cyrotor.Unity.Session;
 public class Session : Cyrotor.Unity.Session.Session, IGameServerLauncher, IGameClientLauncher
 {
 	/// <summary>
-	/// The id of the local game server's message box in a session played without Steam.
+	/// The id of the local game server's message box in a session played without Steam: a valid id
+	/// (account 1 of the public universe, a game server's account type), as the client sends only
+	/// to a valid server id.
 	/// </summary>
-	public static readonly SteamID LocalGameServerSteamID = new SteamID(1UL);
+	public static readonly SteamID LocalGameServerSteamID = new SteamID((1UL << 56) | (3UL << 52) | 1UL);
 
 	/// <summary>
 	/// The lobby data key under which a player tells the server the state of its game's

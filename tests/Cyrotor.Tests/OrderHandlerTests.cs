@@ -43,7 +43,7 @@ namespace Cyrotor.Tests
 			Assert.Equal(2, changes);
 		}
 
-		private static void Run(IEnumerator coroutine)
+		internal static void Run(IEnumerator coroutine)
 		{
 			while (coroutine.MoveNext())
 			{
@@ -58,7 +58,7 @@ namespace Cyrotor.Tests
 		/// The way from the player to the server and back on one computer: the message is packed and
 		/// read back, the server preprocesses the order and the client processes it.
 		/// </summary>
-		private sealed class Wire : IGameInterface
+		internal sealed class Wire : IGameInterface
 		{
 			public Wire(global::Game game)
 			{
