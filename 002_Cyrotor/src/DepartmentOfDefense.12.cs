@@ -156,6 +156,7 @@ public partial class DepartmentOfDefense
 		{
 			order.UnitDescriptors[index].GameEntityGUID = this.GameEntityRepositoryService.GenerateGUID();
 		}
+		this.GenerateUnitDesignModels(order.UnitDescriptors, order.OnlyDefaultUnitDesign);
 		return true;
 	}
 
@@ -202,6 +203,9 @@ public partial class DepartmentOfDefense
 		}
 		order.ArmiesGUIDs = armiesGuids;
 		order.UnitsGUIDs = unitsGuids;
+		DepartmentOfDefense.UnitDescriptor[] unitDescriptors = order.UnitDescriptors;
+		this.GenerateUnitDesignModels(unitDescriptors, false);
+		order.UnitDescriptors = unitDescriptors;
 		return true;
 	}
 
@@ -309,7 +313,7 @@ public partial class DepartmentOfDefense
 		}
 		foreach (Unit unit in army.Units)
 		{
-			if (this.GameEntityRepositoryService != null && unit != army.Hero)
+			if (this.GameEntityRepositoryService != null && !this.GameEntityRepositoryService.Contains(unit.GUID))
 			{
 				this.GameEntityRepositoryService.Register(unit);
 			}
@@ -328,6 +332,35 @@ public partial class DepartmentOfDefense
 			}
 		}
 		army.Refresh(false);
+	}
+
+	/// <summary>
+	/// A design that the empire doesn't offer is copied from the database by CreateArmy under the
+	/// descriptor's model: the server gives each such design name a new model, the same for every
+	/// descriptor of that name.
+	/// </summary>
+	private void GenerateUnitDesignModels(DepartmentOfDefense.UnitDescriptor[] unitDescriptors, bool onlyDefaultUnitDesign)
+	{
+		Dictionary<StaticString, uint> models = new Dictionary<StaticString, uint>();
+		for (int index = 0; index < unitDescriptors.Length; index++)
+		{
+			StaticString unitDesignName = unitDescriptors[index].UnitDesignName;
+			uint model;
+			if (!models.TryGetValue(unitDesignName, out model))
+			{
+				bool available = false;
+				foreach (UnitDesign unitDesign in this.UnitDesignDatabase.GetAvailableUnitDesignsAsEnumerable())
+				{
+					available |= (!onlyDefaultUnitDesign || unitDesign.ModelRevision == 0u) && unitDesign.Name == unitDesignName;
+				}
+				if (available || !this.GenerateUnitDesignModelId(unitDesignName, out model))
+				{
+					model = unitDescriptors[index].UnitDesignModel;
+				}
+				models.Add(unitDesignName, model);
+			}
+			unitDescriptors[index].UnitDesignModel = model;
+		}
 	}
 
 	/// <summary>

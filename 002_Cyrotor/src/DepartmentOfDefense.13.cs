@@ -3,7 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Cyrotor;
 using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Simulation;
+using Cyrotor.Unity.Simulation.Advanced;
 
 /// <summary>
 /// The department of defense's processors of the army toggles that start or stop a standing
@@ -106,6 +109,83 @@ public partial class DepartmentOfDefense
 			if (this.visibilityService != null)
 			{
 				this.visibilityService.NotifyVisibilityHasChanged(base.Empire as global::Empire);
+			}
+		}
+		this.OnArmyActionStateChange();
+	}
+
+	/// <summary>
+	/// An army of the empire ends the pillage of its target once the site has no pillage
+	/// defense left; the server draws the loot from the pillage rewards of the site's tags.
+	/// </summary>
+	private bool PillageSucceedPreprocessor(OrderPillageSucceed order)
+	{
+		Army army = this.GetArmy(order.ArmyGuid);
+		PointOfInterest pointOfInterest = this.GetPointOfInterest(order.PointOfInterestGuid);
+		if (army == null || pointOfInterest == null || army.PillageTarget != pointOfInterest.GUID || DepartmentOfDefense.GetRemainingTurnToPillage(army, pointOfInterest) != 0)
+		{
+			Diagnostics.LogError("Order preprocessing failed because the army has not pillaged the site to the end.");
+			return false;
+		}
+		List<IDroppable> droppables = new List<IDroppable>();
+		IDatabase<PillageRewardDefinition> pillageRewardDefinitions = Databases.GetDatabase<PillageRewardDefinition>(false);
+		if (pillageRewardDefinitions != null)
+		{
+			InterpreterContext interpreterContext = new InterpreterContext(army.SimulationObject);
+			foreach (PillageRewardDefinition pillageRewardDefinition in pillageRewardDefinitions.GetValues())
+			{
+				if (pillageRewardDefinition.Rewards == null || pillageRewardDefinition.PointOfInterestTags == null || !pointOfInterest.SimulationObject.Tags.Contains(pillageRewardDefinition.PointOfInterestTags))
+				{
+					continue;
+				}
+				foreach (PillageReward reward in pillageRewardDefinition.Rewards)
+				{
+					IDroppable droppable = (reward != null) ? reward.ComputeReward(army, interpreterContext) : null;
+					if (droppable != null)
+					{
+						droppables.Add(droppable);
+					}
+				}
+			}
+		}
+		order.Droppables = droppables.ToArray();
+		return true;
+	}
+
+	/// <summary>
+	/// The pillage stops, the site is left pillaged (no army may pillage it again while it is),
+	/// the empire and its army receive the loot, and both empires are told.
+	/// </summary>
+	private IEnumerator PillageSucceedProcessor(OrderPillageSucceed order)
+	{
+		Army army = this.GetArmy(order.ArmyGuid);
+		PointOfInterest pointOfInterest = this.GetPointOfInterest(order.PointOfInterestGuid);
+		if (army == null || pointOfInterest == null)
+		{
+			yield break;
+		}
+		DepartmentOfDefense.StopPillage(army, pointOfInterest);
+		SimulationDescriptor pillageStatus;
+		IDatabase<SimulationDescriptor> simulationDescriptors = Databases.GetDatabase<SimulationDescriptor>(false);
+		if (simulationDescriptors != null && simulationDescriptors.TryGetValue(DepartmentOfDefense.PillageStatusDescriptor, out pillageStatus))
+		{
+			pointOfInterest.AddDescriptor(pillageStatus, false);
+			pointOfInterest.Refresh(false);
+		}
+		IDroppable[] droppables = order.Droppables ?? new IDroppable[0];
+		foreach (IDroppable droppable in droppables)
+		{
+			if (droppable is IDroppableWithRewardAllocation)
+			{
+				((IDroppableWithRewardAllocation)droppable).AllocateRewardTo(base.Empire as global::Empire, army);
+			}
+		}
+		if (this.EventService != null)
+		{
+			this.EventService.Notify(new EventPillageSucceed(base.Empire, army, pointOfInterest, droppables));
+			if (pointOfInterest.Region.City != null)
+			{
+				this.EventService.Notify(new EventPillageSuffered(pointOfInterest.Region.City.Empire, army, pointOfInterest));
 			}
 		}
 		this.OnArmyActionStateChange();

@@ -7,12 +7,16 @@ using Cyrotor.Unity.Game.Orders;
 
 /// <summary>
 /// The department of education's processors of the orders on the empire's heroes: assign a hero
-/// to a garrison (or take it back), raise one of its skills, make a hero of a profile, remove one.
+/// to a garrison (or take it back), raise one of its skills, make a hero of a profile, remove one;
+/// and on the units the seasons change: force shifters out of their season's form, immolate
+/// units in a heat wave.
 /// </summary>
 [OrderProcessor(typeof(OrderChangeHeroAssignment), "ChangeHeroAssignment")]
 [OrderProcessor(typeof(OrderUnlockUnitSkillLevel), "UnlockUnitSkillLevel")]
 [OrderProcessor(typeof(OrderGenerateHero), "GenerateHero")]
 [OrderProcessor(typeof(OrderRemoveHero), "RemoveHero")]
+[OrderProcessor(typeof(OrderForceShiftUnits), "ForceShiftUnits")]
+[OrderProcessor(typeof(OrderImmolateUnits), "ImmolateUnits")]
 public partial class DepartmentOfEducation
 {
 	/// <summary>
@@ -198,6 +202,131 @@ public partial class DepartmentOfEducation
 			gameEntityRepositoryService.Unregister(hero.GUID);
 		}
 		hero.Dispose();
+	}
+
+	/// <summary>
+	/// Units of the empire, each a shifter in its season's form, once the empire has researched
+	/// the winter shifters' orb unlock; the empire pays their force shifting cost in orbs.
+	/// </summary>
+	private bool ForceShiftUnitsPreprocessor(OrderForceShiftUnits order)
+	{
+		Unit[] units = (order.ShiftingUnitGuids ?? new GameEntityGUID[0]).Select((GameEntityGUID guid) => this.GetEmpireUnit(guid)).ToArray();
+		if (units.Length == 0 || units.Any((Unit unit) => unit == null || !unit.IsShifter() || !unit.IsInCurrentSeasonForm()))
+		{
+			Diagnostics.LogError("Order preprocessing failed because a unit is not a shifter of the empire in its season's form.");
+			return false;
+		}
+		DepartmentOfScience departmentOfScience = base.Empire.GetAgency<DepartmentOfScience>();
+		if (departmentOfScience == null || departmentOfScience.GetTechnologyState("TechnologyDefinitionOrbUnlock17WinterShifters") != DepartmentOfScience.ConstructibleElement.State.Researched)
+		{
+			Diagnostics.LogError("Order preprocessing failed because the empire cannot force shifters yet.");
+			return false;
+		}
+		DepartmentOfTheTreasury departmentOfTheTreasury = base.Empire.GetAgency<DepartmentOfTheTreasury>();
+		if (!departmentOfTheTreasury.CanAfford(departmentOfTheTreasury.GetUnitForceShiftingCost(units)))
+		{
+			Diagnostics.LogError("Order preprocessing failed because the empire cannot pay the force shifting.");
+			return false;
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// The cost is paid, and each unit takes the form of the other season; its army tells it.
+	/// </summary>
+	private IEnumerator ForceShiftUnitsProcessor(OrderForceShiftUnits order)
+	{
+		Unit[] units = (order.ShiftingUnitGuids ?? new GameEntityGUID[0]).Select((GameEntityGUID guid) => this.GetEmpireUnit(guid)).Where((Unit unit) => unit != null).ToArray();
+		DepartmentOfTheTreasury departmentOfTheTreasury = base.Empire.GetAgency<DepartmentOfTheTreasury>();
+		ConstructionCost[] costs = departmentOfTheTreasury.GetUnitForceShiftingCost(units);
+		for (int index = 0; index < costs.Length; index++)
+		{
+			departmentOfTheTreasury.TryTransferResources(base.Empire.SimulationObject, costs[index].ResourceName, -costs[index].GetValue(base.Empire.SimulationObject));
+		}
+		bool winter = Cyrotor.Unity.Simulation.SimulationGlobal.GlobalTagsContains(Season.ReadOnlyWinter);
+		foreach (Unit unit in units)
+		{
+			unit.SetShiftingForm(!winter);
+			Army army = unit.Garrison as Army;
+			if (army != null)
+			{
+				army.ShiftingFormHasChange(true);
+			}
+		}
+		yield break;
+	}
+
+	/// <summary>
+	/// Units of the empire that may be immolated and are not yet, in an empire of the heat wave's
+	/// faction trait, during a heat wave.
+	/// </summary>
+	private bool ImmolateUnitsPreprocessor(OrderImmolateUnits order)
+	{
+		Unit[] units = (order.ImmolateUnitGuids ?? new GameEntityGUID[0]).Select((GameEntityGUID guid) => this.GetEmpireUnit(guid)).ToArray();
+		if (units.Length == 0 || units.Any((Unit unit) => unit == null || !unit.IsImmolableUnit() || unit.IsAlreadyImmolated()))
+		{
+			Diagnostics.LogError("Order preprocessing failed because a unit cannot be immolated.");
+			return false;
+		}
+		IGameService gameService = Services.GetService<IGameService>();
+		ISeasonService seasonService = (gameService != null && gameService.Game != null) ? gameService.Game.Services.GetService<ISeasonService>() : null;
+		if (!base.Empire.SimulationObject.Tags.Contains("FactionTraitBrokenLordsHeatWave") || seasonService == null || seasonService.GetCurrentSeason() == null || seasonService.GetCurrentSeason().SeasonDefinition.SeasonType != Season.ReadOnlyHeatWave)
+		{
+			Diagnostics.LogError("Order preprocessing failed because the empire cannot immolate units now.");
+			return false;
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// Each unit takes the immolated descriptor (its tag alone when the database has none); its
+	/// army tells it.
+	/// </summary>
+	private IEnumerator ImmolateUnitsProcessor(OrderImmolateUnits order)
+	{
+		IDatabase<Cyrotor.Unity.Simulation.SimulationDescriptor> database = Databases.GetDatabase<Cyrotor.Unity.Simulation.SimulationDescriptor>(false);
+		Cyrotor.Unity.Simulation.SimulationDescriptor descriptor = null;
+		if (database != null)
+		{
+			database.TryGetValue(Unit.TagImmolated, out descriptor);
+		}
+		foreach (Unit unit in (order.ImmolateUnitGuids ?? new GameEntityGUID[0]).Select((GameEntityGUID guid) => this.GetEmpireUnit(guid)))
+		{
+			if (unit == null || unit.IsAlreadyImmolated())
+			{
+				continue;
+			}
+			if (descriptor != null)
+			{
+				unit.AddDescriptor(descriptor, false);
+			}
+			else
+			{
+				unit.SimulationObject.Tags.AddTag(Unit.TagImmolated);
+			}
+			unit.Refresh(false);
+			Army army = unit.Garrison as Army;
+			if (army != null)
+			{
+				army.NotifyUnitsImmolated(true);
+			}
+		}
+		yield break;
+	}
+
+	/// <summary>
+	/// Takes the item out of the vault (a booster used up) and tells it.
+	/// </summary>
+	public bool RemoveVaultItem(GameEntityGUID guid)
+	{
+		VaultItem vaultItem = this.FirstOrDefault(guid);
+		if (vaultItem == null)
+		{
+			return false;
+		}
+		this.vaultItems.Remove(vaultItem);
+		this.OnVaultItemsCollectionChange(System.ComponentModel.CollectionChangeAction.Remove, vaultItem);
+		return true;
 	}
 
 	private static UnitProfile GetHeroProfile(StaticString unitProfileName)

@@ -19,7 +19,7 @@ using Cyrotor.Xml.Serialization;
 /// under the hero, one per spied city) stocks the infiltration points the spy earns each turn;
 /// the stock gives the infiltration level, and the actions taken there give seniority.
 /// </summary>
-public class DepartmentOfIntelligence : Agency, IXmlSerializable
+public partial class DepartmentOfIntelligence : Agency, IXmlSerializable
 {
 	/// <summary>
 	/// The registry values of the rules (each with its default): the infiltration points a level

@@ -19,7 +19,7 @@ using UnityEngine;
 /// empire's research object (class ClassResearch, a child of the empire), which is what the
 /// technology prerequisites look for, and its own descriptors on the empire.
 /// </summary>
-public class DepartmentOfScience : Agency, Cyrotor.Xml.Serialization.IXmlSerializable
+public partial class DepartmentOfScience : Agency, Cyrotor.Xml.Serialization.IXmlSerializable
 {
 	/// <summary>
 	/// The class descriptor of the empire's research object.

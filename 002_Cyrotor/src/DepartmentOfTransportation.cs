@@ -15,7 +15,7 @@ using Cyrotor.Xml.Serialization;
 /// finished or cancelled instruction is dropped. Each new turn the instructions still pending go
 /// on.
 /// </summary>
-public class DepartmentOfTransportation : Agency, IXmlSerializable
+public partial class DepartmentOfTransportation : Agency, IXmlSerializable
 {
 	private readonly List<ArmyGoToInstruction> armiesWithPendingGoToInstructions = new List<ArmyGoToInstruction>();
 

@@ -23,7 +23,7 @@ using Coroutine = Cyrotor.Coroutine;
 [OrderProcessor(typeof(OrderCreateDiplomaticContract), "CreateDiplomaticContract")]
 [OrderProcessor(typeof(OrderGenerateNewWeather), "GenerateNewWeather")]
 [OrderProcessor(typeof(OrderRazePointOfInterest), "RazePointOfInterest")]
-public class GameClient : GameInterface, IGameClient
+public partial class GameClient : GameInterface, IGameClient
 {
 	private readonly Queue<Cyrotor.Unity.Game.Orders.Order> pendingOrders = new Queue<Cyrotor.Unity.Game.Orders.Order>();
 

@@ -470,6 +470,18 @@ public class GameManager : Manager, IService, IGameService
 					game.Empires = empires.ToArray();
 					yield return minorEmpire.Initialize(empires.Count - 1);
 				}
+
+				// Last, the empire of the wildlings, of the (non-standard) faction of the lesser affinity.
+				Faction lesserFaction = (factions != null) ? factions.GetValues().FirstOrDefault((Faction match) => !match.IsStandard && match.Affinity != null && match.Affinity.Name == WildlingsManager.LesserFactionAffinityName) : null;
+				if (lesserFaction == null)
+				{
+					throw new GameException(string.Format("No faction of the affinity '{0}' for the lesser empire.", WildlingsManager.LesserFactionAffinityName));
+				}
+
+				LesserEmpire lesserEmpire = new LesserEmpire("LesserEmpire#0", lesserFaction, 0);
+				empires.Add(lesserEmpire);
+				game.Empires = empires.ToArray();
+				yield return lesserEmpire.Initialize(empires.Count - 1);
 			}
 
 			game.Empires = empires.ToArray();

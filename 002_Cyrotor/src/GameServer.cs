@@ -24,7 +24,7 @@ using Cyrotor.Unity.Session;
 [OrderProcessor(typeof(OrderCreateDiplomaticContract), "CreateDiplomaticContract")]
 [OrderProcessor(typeof(OrderGetAIAttitude), "GetAIAttitude")]
 [OrderProcessor(typeof(OrderRazePointOfInterest), "RazePointOfInterest")]
-public class GameServer : GameInterface, IGameServer, IBattleEncounterRepositoryService
+public partial class GameServer : GameInterface, IGameServer, IBattleEncounterRepositoryService
 {
 	private readonly Dictionary<GameEntityGUID, BattleEncounter> battleEncounters = new Dictionary<GameEntityGUID, BattleEncounter>();
 

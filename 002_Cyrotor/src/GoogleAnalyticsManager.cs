@@ -169,7 +169,7 @@ public class GoogleAnalyticsManager : Manager, IService, IAnalyticsService
         // just created.
         this.playerControllerRepositoryService.ActivePlayerControllerChange += PlayerControllerRepositoryService_ActivePlayerControllerChange;
         this.playerRepositoryService.OnChange += PlayerRepositoryService_OnChange;
-        if (tradeManagementService != null) tradeManagementService.TransactionComplete += TradeManagementService_TransactionComplete;
+        tradeManagementService.TransactionComplete += TradeManagementService_TransactionComplete;
         SendSessionMetrics();
     }
 

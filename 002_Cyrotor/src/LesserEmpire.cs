@@ -11,6 +11,10 @@ public class LesserEmpire : Empire
 	{
 	}
 
+	protected LesserEmpire()
+	{
+	}
+
 	public override int Bits
 	{
 		get
@@ -30,5 +34,14 @@ public class LesserEmpire : Empire
 
 			return this.Faction.LocalizedName;
 		}
+	}
+
+	/// <summary>
+	/// The wildlings' armies, which the wildlings manager spawns and the mirages follow.
+	/// </summary>
+	protected override void CreateAgencies()
+	{
+		base.CreateAgencies();
+		base.AddAgency(new DepartmentOfDefense(this));
 	}
 }

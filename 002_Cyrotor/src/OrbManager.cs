@@ -106,6 +106,7 @@ public class OrbManager : GameAncillary, Cyrotor.Xml.Serialization.IXmlSerializa
             writer.WriteString<int>((int)this.orbMap.GetValue((int)worldPosition.Row, (int)worldPosition.Column));
             writer.WriteEndElement();
         }
+        writer.WriteEndElement();
     }
 
     public System.Collections.ObjectModel.ReadOnlyCollection<WorldPosition> OrbSpawns

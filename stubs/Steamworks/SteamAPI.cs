@@ -1,6 +1,7 @@
 // Stand-in for the Steam client behind Cyrotor.Interop.Steamworks: the entry points of the Steam
 // API. No Steam client runs here and no user is logged on: IsSteamRunning is false, every interface
-// (SteamUser, SteamFriends, ...) is null, and no callback is ever posted. Callback delegates may
+// (SteamUser, SteamApps, ...) is null but SteamFriends, which the game calls unchecked (rich presence,
+// the overlay) and which knows no friend, and no callback is ever posted. Callback delegates may
 // still be registered and unregistered; they are kept, and never called.
 namespace Cyrotor.Interop.Steamworks
 {
@@ -22,7 +23,7 @@ namespace Cyrotor.Interop.Steamworks
 
 		public static SteamApps SteamApps { get; private set; }
 
-		public static SteamFriends SteamFriends { get; private set; }
+		public static SteamFriends SteamFriends { get; private set; } = new SteamFriends();
 
 		/// <summary>
 		/// The game server's interface, set while a Steam game server runs (see SteamGameServer.Init).

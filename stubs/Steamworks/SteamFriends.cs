@@ -1,5 +1,5 @@
 // Stand-in for the Steam client behind Cyrotor.Interop.Steamworks: the friends interface (names,
-// rich presence, the overlay). SteamAPI.SteamFriends is null here, since no Steam client runs.
+// rich presence, the overlay). No Steam client runs: the user has no friend, and what is set is kept.
 namespace Cyrotor.Interop.Steamworks
 {
 	using System.Collections.Generic;

@@ -34,7 +34,7 @@ namespace Cyrotor.Tests
 		{
 			Army army;
 			DepartmentOfDefense departmentOfDefense = DefenseOrderTests.CreateArmy(out army);
-			Unit hero = new Unit((GameEntityGUID)9UL, new UnitProfile("Hero"));
+			Unit hero = new Unit(OrderHandlerTests.NewGUID(), new UnitProfile("Hero"));
 			army.SetHero(hero);
 			OrderDisbandUnits order = new OrderDisbandUnits(0, new GameEntityGUID[] { hero.GUID });
 
@@ -51,9 +51,9 @@ namespace Cyrotor.Tests
 			MajorEmpire empire = new MajorEmpire("DefenseOrderTests#0", null, 0);
 			OrderHandlerTests.Run(empire.Initialize(0));
 			DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
-			army = new Army((GameEntityGUID)42UL);
-			army.AddUnit(new Unit((GameEntityGUID)43UL, new UnitDesign("Unit")));
-			army.AddUnit(new Unit((GameEntityGUID)44UL, new UnitDesign("Unit")));
+			army = new Army(OrderHandlerTests.NewGUID());
+			army.AddUnit(new Unit(OrderHandlerTests.NewGUID(), new UnitDesign("Unit")));
+			army.AddUnit(new Unit(OrderHandlerTests.NewGUID(), new UnitDesign("Unit")));
 			typeof(DepartmentOfDefense).GetMethod("AddArmy", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(departmentOfDefense, new object[] { army });
 			return departmentOfDefense;
 		}

@@ -29,7 +29,7 @@ namespace Cyrotor.Tests
 			OrderHandlerTests.Run(empire.Initialize(0));
 			global::Game game = new global::Game { Empires = new global::Empire[] { empire } };
 			DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
-			Army army = new Army((GameEntityGUID)42UL);
+			Army army = new Army(OrderHandlerTests.NewGUID());
 			typeof(DepartmentOfDefense).GetMethod("AddArmy", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(departmentOfDefense, new object[] { army });
 			int changes = 0;
 			departmentOfDefense.ArmyActionStateChange += (object sender, EventArgs e) => changes++;
@@ -41,6 +41,16 @@ namespace Cyrotor.Tests
 			new ArmyAction_Guard().Execute(army, playerController, out ticket, null);
 			Assert.False(army.IsGuarding);
 			Assert.Equal(2, changes);
+		}
+
+		private static ulong lastGUID = 1000000UL;
+
+		/// <summary>
+		/// A GUID no other test uses: the game entity repository may be a service shared by the tests.
+		/// </summary>
+		internal static GameEntityGUID NewGUID()
+		{
+			return (GameEntityGUID)(++OrderHandlerTests.lastGUID);
 		}
 
 		internal static void Run(IEnumerator coroutine)
