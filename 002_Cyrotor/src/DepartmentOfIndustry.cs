@@ -173,6 +173,7 @@ public partial class DepartmentOfIndustry : Agency, IXmlSerializable
 			}
 		}
 		this.OrderedWonders = wonders.ToArray();
+		base.Empire.RegisterPass("GameClientState_Turn_End", "ComputeConstructionProgress", this.GameClientState_Turn_End_ComputeConstructionProgress);
 	}
 
 	protected override void OnRelease()

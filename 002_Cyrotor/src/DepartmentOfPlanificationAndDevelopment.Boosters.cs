@@ -8,9 +8,11 @@ using Cyrotor.Unity.Simulation;
 /// <summary>
 /// The processor of the order that activates a booster for the empire: one from the vault, one
 /// bought with its instant costs (a luxury's, a strategic resource's), or one granted free (a
-/// quest, a facility).
+/// quest, a facility); and the boosters an army's action buys for a city it stands by (the city's
+/// owner, perhaps a friend, gets them).
 /// </summary>
 [OrderProcessor(typeof(OrderBuyoutAndActivateBooster), "BuyoutAndActivateBooster")]
+[OrderProcessor(typeof(OrderBuyoutAndActivateBoosterThroughArmy), "BuyoutAndActivateBoosterThroughArmy")]
 public partial class DepartmentOfPlanificationAndDevelopment
 {
 	/// <summary>
@@ -87,6 +89,103 @@ public partial class DepartmentOfPlanificationAndDevelopment
 		global::Game game = (gameService != null) ? (gameService.Game as global::Game) : null;
 		int duration = DepartmentOfPlanificationAndDevelopment.GetBoosterDurationWithBonus(base.Empire, context.SimulationObject, boosterDefinition);
 		this.AddBooster(new Booster((GameEntityGUID)order.BoosterGameEntityGUID, boosterDefinition, context, base.Empire.Index, duration), (game != null) ? game.Turn : 0);
+	}
+
+	/// <summary>
+	/// An army of the empire, not in a battle nor cooling down, with the action's points, buys
+	/// boosters of the database whose prerequisites the empire meets and whose instant costs it
+	/// can pay, for a city of the target empire; the server gives the boosters their GUID.
+	/// </summary>
+	private bool BuyoutAndActivateBoosterThroughArmyPreprocessor(OrderBuyoutAndActivateBoosterThroughArmy order)
+	{
+		Army army = base.Empire.GetAgency<DepartmentOfDefense>().GetArmy(order.ArmyGUID);
+		City city = this.GetBoosterContext(order.TargetGUID) as City;
+		if (army == null || army.IsInEncounter || city == null || city.Empire == null || city.Empire.Index != order.TargetEmpireIndex)
+		{
+			Diagnostics.LogError("Order preprocessing failed because the army or the city is not valid.");
+			return false;
+		}
+		IGameService gameService = Services.GetService<IGameService>();
+		global::Game game = (gameService != null) ? (gameService.Game as global::Game) : null;
+		ICooldownManagementService cooldownManagementService = (game != null) ? game.Services.GetService<ICooldownManagementService>() : null;
+		Cooldown cooldown;
+		if (cooldownManagementService != null && cooldownManagementService.TryGetCooldown(army.GUID, out cooldown) && (float)cooldown.TurnWhenStarted + cooldown.Duration - (float)game.Turn > 0f)
+		{
+			Diagnostics.LogError("Order preprocessing failed because the army's cooldown is in progress.");
+			return false;
+		}
+		if (order.NumberOfActionPointsToSpend > 0f && army.GetPropertyValue(SimulationProperties.MaximumNumberOfActionPoints) - army.GetPropertyValue(SimulationProperties.ActionPointsSpent) < order.NumberOfActionPointsToSpend)
+		{
+			Diagnostics.LogError("Order preprocessing failed because the army has not enough action points left.");
+			return false;
+		}
+		DepartmentOfTheTreasury departmentOfTheTreasury = base.Empire.GetAgency<DepartmentOfTheTreasury>();
+		for (int index = 0; index < order.BoosterDeclarations.Length; index++)
+		{
+			BoosterDefinition boosterDefinition = DepartmentOfPlanificationAndDevelopment.GetBoosterDefinition(order.BoosterDeclarations[index].BoosterDefinitionName);
+			if (boosterDefinition == null || !DepartmentOfTheTreasury.CheckConstructiblePrerequisites(base.Empire, boosterDefinition, ConstructionFlags.Prerequisite) || !departmentOfTheTreasury.CheckConstructibleInstantCosts(base.Empire, boosterDefinition))
+			{
+				Diagnostics.LogError("Order preprocessing failed because the booster '{0}' cannot be bought.", order.BoosterDeclarations[index].BoosterDefinitionName);
+				return false;
+			}
+		}
+		IGameEntityRepositoryService gameEntityRepositoryService = (game != null) ? game.Services.GetService<IGameEntityRepositoryService>() : null;
+		if (gameEntityRepositoryService == null)
+		{
+			return false;
+		}
+		// One GUID is reserved for each booster; the repository hands them out in a row, so the
+		// order carries the first.
+		order.BoosterGameEntityGUID = (ulong)gameEntityRepositoryService.GenerateGUID();
+		for (int index = 1; index < order.BoosterDeclarations.Length; index++)
+		{
+			gameEntityRepositoryService.GenerateGUID();
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// The army spends the action's points and starts its cooldown; the empire pays the boosters,
+	/// which start on the city for its owner (the first takes the order's GUID, the next ones the
+	/// GUIDs that follow it).
+	/// </summary>
+	private IEnumerator BuyoutAndActivateBoosterThroughArmyProcessor(OrderBuyoutAndActivateBoosterThroughArmy order)
+	{
+		Army army = base.Empire.GetAgency<DepartmentOfDefense>().GetArmy(order.ArmyGUID);
+		City city = this.GetBoosterContext(order.TargetGUID) as City;
+		if (army == null || city == null || city.Empire == null)
+		{
+			yield break;
+		}
+		if (order.NumberOfActionPointsToSpend > 0f)
+		{
+			ArmyAction.SpendSomeNumberOfActionPoints(army, order.NumberOfActionPointsToSpend);
+		}
+		IGameService gameService = Services.GetService<IGameService>();
+		global::Game game = (gameService != null) ? (gameService.Game as global::Game) : null;
+		ICooldownManagementService cooldownManagementService = (game != null) ? game.Services.GetService<ICooldownManagementService>() : null;
+		if (order.ArmyActionCooldownDuration > 0f && cooldownManagementService != null)
+		{
+			cooldownManagementService.AddCooldown(army.GUID, order.ArmyActionCooldownDuration);
+		}
+		DepartmentOfTheTreasury departmentOfTheTreasury = base.Empire.GetAgency<DepartmentOfTheTreasury>();
+		DepartmentOfPlanificationAndDevelopment ownerDepartment = city.Empire.GetAgency<DepartmentOfPlanificationAndDevelopment>();
+		for (int index = 0; index < order.BoosterDeclarations.Length; index++)
+		{
+			BoosterDefinition boosterDefinition = DepartmentOfPlanificationAndDevelopment.GetBoosterDefinition(order.BoosterDeclarations[index].BoosterDefinitionName);
+			if (boosterDefinition == null)
+			{
+				continue;
+			}
+			ConstructionResourceStock[] costs;
+			departmentOfTheTreasury.GetInstantConstructionResourceCostForBuyout(base.Empire, boosterDefinition, out costs);
+			for (int costIndex = 0; costIndex < costs.Length; costIndex++)
+			{
+				departmentOfTheTreasury.TryTransferResources(base.Empire.SimulationObject, costs[costIndex].PropertyName, -costs[costIndex].Stock);
+			}
+			int duration = DepartmentOfPlanificationAndDevelopment.GetBoosterDurationWithBonus(city.Empire, city.SimulationObject, boosterDefinition);
+			ownerDepartment.AddBooster(new Booster((GameEntityGUID)(order.BoosterGameEntityGUID + (ulong)index), boosterDefinition, city, base.Empire.Index, duration), (game != null) ? game.Turn : 0);
+		}
 	}
 
 	private static BoosterDefinition GetBoosterDefinition(StaticString name)

@@ -1045,6 +1045,7 @@ public partial class DepartmentOfTheInterior
 		}
 		this.departmentOfTheTreasury = base.Empire.GetAgency<DepartmentOfTheTreasury>();
 		this.departmentOfIndustry = base.Empire.GetAgency<DepartmentOfIndustry>();
+		this.AddConstructionChangeEventHandlers();
 		this.departmentOfIntelligence = base.Empire.GetAgency<DepartmentOfIntelligence>();
 		this.departmentOfScience = base.Empire.GetAgency<DepartmentOfScience>();
 		this.departmentOfForeignAffairs = base.Empire.GetAgency<DepartmentOfForeignAffairs>();

@@ -1,8 +1,8 @@
 using Cyrotor;
 
 /// <summary>
-/// The game is created on this computer: the client tells the server it is ready and waits for
-/// the first turn.
+/// The game is created on this computer: the local player takes its empire's controller, and the
+/// client tells the server it is ready and waits for the first turn.
 /// </summary>
 public class GameClientState_GameLaunched : GameClientState
 {
@@ -15,6 +15,7 @@ public class GameClientState_GameLaunched : GameClientState
 	{
 		base.Begin(parameters);
 		Diagnostics.Log("GameClientState_GameLaunched.");
+		this.GameClient.BindPlayerController();
 		this.GameClient.PostStateChange(typeof(GameClientState_GameLaunchedAndReady));
 	}
 }

@@ -1,8 +1,8 @@
 using Cyrotor;
 
 /// <summary>
-/// The game exists on the server: it answers the clients that ask for it, and begins the first
-/// turn once every client has launched it.
+/// The game exists on the server: it binds the server's and the AI's player controllers, answers
+/// the clients that ask for it, and begins the first turn once every client has launched it.
 /// </summary>
 public class GameServerState_GameLaunchedAndReady : GameServerState
 {
@@ -14,6 +14,7 @@ public class GameServerState_GameLaunchedAndReady : GameServerState
 	{
 		base.Begin(parameters);
 		Diagnostics.Log("GameServerState_GameLaunchedAndReady.");
+		this.GameServer.BindPlayerControllers();
 		this.GameServer.Session.SetLobbyData("_GameInProgress", true, true);
 	}
 

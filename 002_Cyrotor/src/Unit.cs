@@ -490,6 +490,7 @@ public class Unit : SimulationObjectWrapper, IGameEntity, IUnitAbilityController
 		{
 			this.pathfindingContext.RefreshMovementCapacity(this);
 		}
+		this.pathfindingContext.RefreshProperties(base.GetPropertyValue(SimulationProperties.MovementRatio), base.GetPropertyValue(SimulationProperties.MaximumMovement), false, false, base.GetPropertyValue(SimulationProperties.MaximumMovementOnLand), base.GetPropertyValue(SimulationProperties.MaximumMovementOnWater));
 		return this.pathfindingContext;
 	}
 

@@ -150,7 +150,7 @@ namespace Cyrotor.Tests
 		/// A game on a world of that size (land, or lake where terrain holds 1), whose world effects,
 		/// world positionning and pathfinding are ignited and loaded as the game's ancillaries are.
 		/// </summary>
-		private static PathfindingManager LoadPathfinding(short columns, short rows, byte[] terrain = null)
+		internal static PathfindingManager LoadPathfinding(short columns, short rows, byte[] terrain = null)
 		{
 			global::Game game = new GameObject("Game").AddComponent<global::Game>();
 			WorldAtlas atlas = new WorldAtlas();
