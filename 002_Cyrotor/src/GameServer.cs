@@ -301,7 +301,8 @@ public partial class GameServer : GameInterface, IGameServer, IBattleEncounterRe
 
 			// A client that joins once the game runs waits for the next transition to enter it.
 			bool pendingConnection = this.Game != null && (ulong)steamIDRemote != (ulong)this.SteamIDUser;
-			gameClientConnection.GameClientConnectionState = GameClientConnectionState.ConnectedToServer;
+			// A single-player client skips authentication (GameClientState_ConnectedToServer): it is let in at once.
+			gameClientConnection.GameClientConnectionState = (this.Session.SessionMode == SessionMode.Single) ? GameClientConnectionState.AuthenticatedToServer : GameClientConnectionState.ConnectedToServer;
 			gameClientConnection.GameClientConnectionFlags = pendingConnection ? GameClientConnectionFlags.PendingConnection : GameClientConnectionFlags.Zero;
 			gameClientConnection.GameClientState = string.Empty;
 			gameClientConnection.LastAcknowledgedOrderSerial = 0UL;

@@ -59,9 +59,10 @@ public class PingManager : GameAncillary, IPingService, IPingServiceManager
         {
             throw new InvalidOperationException("Already Pinging.");
         }
-        // The coroutine only advances when Update calls Run on it, once per frame.
-        this.coroutine = Coroutine.StartCoroutine(this.RunAsync(delta), null);
+        // The client is set first: the coroutine sends its first ping as it starts, then advances
+        // when Update calls Run on it, once per frame.
         this.gameClient = gameClient;
+        this.coroutine = Coroutine.StartCoroutine(this.RunAsync(delta), null);
     }
 
     void IPingService.StopPingServer()
