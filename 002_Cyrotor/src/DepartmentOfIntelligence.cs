@@ -545,7 +545,7 @@ public partial class DepartmentOfIntelligence : Agency, IXmlSerializable
 		SpiedGarrison spiedGarrison = this.spiedGarrisons.Find((SpiedGarrison match) => match.GUID == city.GUID);
 		if (spiedGarrison == null)
 		{
-			spiedGarrison = new SpiedGarrison(city.GUID);
+			spiedGarrison = new SpiedGarrison(city.GUID) { Empire = (global::Empire)base.Empire };
 			SimulationDescriptor classDescriptor;
 			IDatabase<SimulationDescriptor> descriptors = Databases.GetDatabase<SimulationDescriptor>(false);
 			if (descriptors != null && descriptors.TryGetValue(DepartmentOfIntelligence.SpiedGarrisonClassName, out classDescriptor))

@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using Cyrotor;
@@ -43,13 +44,22 @@ public partial class DepartmentOfTransportation
 	/// </summary>
 	private IEnumerator GoToProcessor(OrderGoTo order)
 	{
+		return this.GoToProcessor(order, (Army army) => new ArmyGoToInstruction(army.GUID));
+	}
+
+	/// <summary>
+	/// The army gets the instruction made for it (which does at the end what the order names),
+	/// walks the path and shows it.
+	/// </summary>
+	private IEnumerator GoToProcessor(OrderGoTo order, Func<Army, ArmyGoToInstruction> newInstruction)
+	{
 		DepartmentOfDefense departmentOfDefense = base.Empire.GetAgency<DepartmentOfDefense>();
 		Army army = (departmentOfDefense != null) ? departmentOfDefense.GetArmy(order.GameEntityGUID) : null;
 		if (army == null)
 		{
 			yield break;
 		}
-		this.AddGoToInstruction(new ArmyGoToInstruction(army.GUID), order.WorldPath);
+		this.AddGoToInstruction(newInstruction(army), order.WorldPath);
 		army.SetWorldPathWithEstimatedTimeOfArrival(order.WorldPath, global::Game.Time + (double)(order.WorldPath.ShortestLength - 1) * ArmyGoToInstruction.SecondsPerTile);
 		this.UpdateGoToInstructions(global::Game.Time);
 	}

@@ -44,14 +44,17 @@ public class RuntimeState_Lobby : RuntimeState
 		this.Session.SessionChange += this.Session_SessionChange;
 		try
 		{
+			// The game server loads the save that the serialization service holds, and creates a new game
+			// when it holds none: a new game drops the save of the last one (its autosave, or the one loaded).
+			IGameSerializationService gameSerializationService = Services.GetService<IGameSerializationService>();
+			if (gameSerializationService != null)
+			{
+				gameSerializationService.GameSaveDescriptor = parameter as GameSaveDescriptor;
+			}
+
 			if (parameter is GameSaveDescriptor)
 			{
 				GameSaveDescriptor gameSaveDescriptor = (GameSaveDescriptor)parameter;
-				IGameSerializationService gameSerializationService = Services.GetService<IGameSerializationService>();
-				if (gameSerializationService != null)
-				{
-					gameSerializationService.GameSaveDescriptor = gameSaveDescriptor;
-				}
 
 				Diagnostics.Log("[Runtime] Opening a session for the save '{0}'.", gameSaveDescriptor.Title);
 				this.Session.Open(SessionMode.Single, 1);

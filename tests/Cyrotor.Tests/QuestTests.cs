@@ -14,8 +14,35 @@ namespace Cyrotor.Tests
 	/// The quests of a game: the quest manager triggers a quest, runs its behaviour tree on the
 	/// game's events and applies the instructions the tree pushes (steps, quest state).
 	/// </summary>
-	public class QuestTests
+	public class QuestTests : IDisposable
 	{
+		private static ISessionService sessionService;
+
+		private static object[] previousServices;
+
+		/// <summary>
+		/// The test's session closes, and the services it registered give way to those it found (or to
+		/// none), so that the program that another test starts binds its own.
+		/// </summary>
+		public void Dispose()
+		{
+			if (QuestTests.sessionService != null)
+			{
+				QuestTests.sessionService.ReleaseSession();
+				QuestTests.sessionService = null;
+				ServiceContainer container = (ServiceContainer)typeof(Services).GetField("container", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+				Type[] types = new Type[] { typeof(ISessionService), typeof(IGameService), typeof(IEventService) };
+				for (int index = 0; index < types.Length; index++)
+				{
+					container.RemoveService(types[index]);
+					if (QuestTests.previousServices[index] != null)
+					{
+						container.AddService(types[index], QuestTests.previousServices[index]);
+					}
+				}
+			}
+		}
+
 		[Fact]
 		public void TriggeredQuestAdvancesItsStepsOnTheGameEventsAndCompletes()
 		{
@@ -122,11 +149,12 @@ namespace Cyrotor.Tests
 		/// </summary>
 		private static global::Empire StartGame(out QuestManager questManager, out EventManager eventManager)
 		{
+			QuestTests.previousServices = new object[] { Services.GetService<ISessionService>(), Services.GetService<IGameService>(), Services.GetService<IEventService>() };
 			eventManager = new GameObject("EventManager").AddComponent<EventManager>();
 			QuestTests.Run(eventManager.BindServices());
-			ISessionService sessionService = new GameObject("SessionManager").AddComponent<SessionManager>();
-			Services.AddService<ISessionService>(sessionService);
-			sessionService.CreateSession().Open(SessionMode.Single, 1);
+			QuestTests.sessionService = new GameObject("SessionManager").AddComponent<SessionManager>();
+			Services.AddService<ISessionService>(QuestTests.sessionService);
+			QuestTests.sessionService.CreateSession().Open(SessionMode.Single, 1);
 			global::Game game = new GameObject("Game").AddComponent<global::Game>();
 			global::Empire empire = new MajorEmpire("Empire#0", null, 0);
 			empire.Index = 0;

@@ -5,16 +5,19 @@ namespace Cyrotor.Path
 
 	/// <summary>
 	/// A path through a tree of nodes, written as levels separated by "/". Each level is either a
-	/// list of tags (PathTokens) that a node must match, ".." (FirstParent: go to the parent) or
-	/// "..." (Root: go up through the node and its ancestors, to any of them). The first level is
-	/// checked against the node the path starts from; each following tag level is checked against
-	/// the children of the node the previous level matched (or, after "..", against the parent).
+	/// list of tags (PathTokens) that a node must match, "." (Current: the node itself), ".."
+	/// (FirstParent: go to the parent) or "..." (Root: go up through the node and its ancestors, to
+	/// any of them). The first level is checked against the node the path starts from; each
+	/// following tag level is checked against the children of the node the previous level matched
+	/// (or, after "..", against the parent).
 	/// E.g. "ClassEmpire/ClassCity" leads from an empire to its cities, "../ClassEmpire" from a
 	/// city to its empire.
 	/// </summary>
 	public class Path<T> where T : class, IPathCompliant<T>
 	{
 		public const char LevelSeparator = '/';
+
+		public static readonly StaticString Current = ".";
 
 		public static readonly StaticString FirstParent = "..";
 
@@ -66,6 +69,11 @@ namespace Cyrotor.Path
 			}
 
 			return this.Levels[index].Contains(tag);
+		}
+
+		public bool IsCurrentAt(int index)
+		{
+			return this.ContainsAt(Path<T>.Current, index);
 		}
 
 		public bool IsFirstParentAt(int index)

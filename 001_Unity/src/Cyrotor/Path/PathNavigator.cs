@@ -96,7 +96,7 @@ namespace Cyrotor.Path
 				return true;
 			}
 
-			if (!path.ValidateTagsAt(current.Tags, index))
+			if (!path.IsCurrentAt(index) && !path.ValidateTagsAt(current.Tags, index))
 			{
 				return true;
 			}

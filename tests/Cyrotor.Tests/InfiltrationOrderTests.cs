@@ -1,0 +1,77 @@
+using System.IO;
+using System.Reflection;
+using System.Xml.Serialization;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Simulation;
+using UnityEngine;
+using Xunit;
+
+namespace Cyrotor.Tests
+{
+	public class InfiltrationOrderTests
+	{
+		/// <summary>
+		/// A spy infiltrated in a foreign city injures its governor: the server checks the spy and
+		/// draws the city's anti-spy check (no anti-spy: the spy goes unnoticed), the client injures
+		/// the governor, who leaves the city, and the spy stays. Once the governor is gone, the
+		/// action is refused, and so it is once the spy is called back.
+		/// </summary>
+		[Fact]
+		public void AnInfiltratedSpyInjuresTheGovernorAndStaysUnnoticed()
+		{
+			if (Services.GetService<IDownloadableContentService>() == null)
+			{
+				FrameworkTests.CreateManager<DownloadableContentManager>();
+			}
+
+			WorldTests.LoadPathfinding(1, 1);
+			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
+			OrderHandlerTests.Run(new GameObject("GameEntityRepository").AddComponent<GameEntityRepository>().Ignite(game));
+			IGameEntityRepositoryService repository = game.GetService<IGameEntityRepositoryService>();
+			game.Empires = new global::Empire[] { new MajorEmpire("InfiltrationOrderTests#0", null, 0), new MajorEmpire("InfiltrationOrderTests#1", null, 1) };
+			OrderHandlerTests.Run(game.Empires[0].Initialize(0));
+			OrderHandlerTests.Run(game.Empires[1].Initialize(1));
+			if (!Databases.GetDatabase<InfiltrationAction>(true).ContainsKey("InfiltrationOrderTestsInjure"))
+			{
+				Databases.GetDatabase<InfiltrationAction>(true).Add(new InfiltrationActionOnCity_InjureGovernor { XmlSerializableName = "InfiltrationOrderTestsInjure" });
+			}
+
+			City city = new City(OrderHandlerTests.NewGUID());
+			typeof(DepartmentOfTheInterior).GetMethod("AddCity", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(game.Empires[1].GetAgency<DepartmentOfTheInterior>(), new object[] { city, false });
+			Unit governor = new Unit(OrderHandlerTests.NewGUID(), new UnitDesign("Governor"));
+			governor.AddDescriptor(InfiltrationOrderTests.Read("<SimulationDescriptor Name='ClassUnit' Type='Class'><SimulationPropertyDescriptors><SimulationPropertyDescriptor Name='MaximumInjuredValue' BaseValue='3'/><SimulationPropertyDescriptor Name='CurrentInjuredValue'/></SimulationPropertyDescriptors></SimulationDescriptor>"), true);
+			governor.Refresh(false);
+			city.SetHero(governor);
+			Unit spy = new Unit(OrderHandlerTests.NewGUID(), new UnitDesign("Spy"));
+			repository.Register(city);
+			repository.Register(spy);
+			DepartmentOfIntelligence departmentOfIntelligence = game.Empires[0].GetAgency<DepartmentOfIntelligence>();
+			departmentOfIntelligence.StartInfiltration(spy, city, false, 0);
+			departmentOfIntelligence.SpiedGarrisons[0].AddDescriptor(InfiltrationOrderTests.Read("<SimulationDescriptor Name='SpiedGarrison' Type='Class'/>"), true);
+			global::PlayerController playerController = new global::PlayerController(new OrderHandlerTests.Wire(game)) { PlayerID = "Player#0", Empire = game.Empires[0] };
+			Ticket ticket;
+
+			Assert.True(Databases.GetDatabase<InfiltrationAction>(false).GetValue("InfiltrationOrderTestsInjure").Execute(city, playerController, out ticket, null));
+
+			Assert.Null(city.Hero);
+			Assert.True(DepartmentOfEducation.IsLocked(governor));
+			Unit stayed;
+			InfiltrationProcessus.InfiltrationState state;
+			Assert.True(departmentOfIntelligence.TryGetSpyOnGarrison(city, out stayed, out state));
+			Assert.Equal(InfiltrationProcessus.InfiltrationState.Infiltrated, state);
+			OrderInjureHeroByInfiltration again = new OrderInjureHeroByInfiltration(0, governor.GUID, city.GUID, "InfiltrationOrderTestsInjure");
+			Assert.False(GameServer.FindOrderProcessorInfo(null, game, again).Preprocess(again));
+			city.SetHero(governor);
+			Assert.True(GameServer.FindOrderProcessorInfo(null, game, again).Preprocess(again));
+			departmentOfIntelligence.StopInfiltration(spy);
+			Assert.False(GameServer.FindOrderProcessorInfo(null, game, again).Preprocess(again));
+		}
+
+		private static SimulationDescriptor Read(string xml)
+		{
+			return (SimulationDescriptor)new XmlSerializer(typeof(SimulationDescriptor)).Deserialize(new StringReader(xml));
+		}
+	}
+}
