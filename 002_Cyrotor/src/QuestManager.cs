@@ -12,9 +12,10 @@ using Cyrotor.Unity.Framework;
 /// behaviours push to their quests and sends them to the clients (OrderUpdateQuest), and ends the
 /// quests that complete or fail (journal, OrderCompleteQuest, EventQuestComplete or
 /// EventQuestFailed). It keeps the quests in progress (IQuestRepositoryService), the quest markers,
-/// the global quest variables and the quest targets the quests lock.
+/// the global quest variables and the quest targets the quests lock, and the rewards that quests
+/// put on the killing of armies (IQuestRewardRepositoryService).
 /// </summary>
-public class QuestManager : GameAncillary, IService, IQuestManagementService, IQuestRepositoryService
+public class QuestManager : GameAncillary, IService, IQuestManagementService, IQuestRepositoryService, IQuestRewardRepositoryService
 {
 	public static readonly StaticString ReasonTriggered = new StaticString("QuestTriggered");
 
@@ -38,7 +39,17 @@ public class QuestManager : GameAncillary, IService, IQuestManagementService, IQ
 
 	private readonly Dictionary<int, List<QuestTarget>> lockedQuestTargets = new Dictionary<int, List<QuestTarget>>();
 
+	/// <summary>
+	/// The quest world effects that last some turns: the order that removes each, and the turn it
+	/// ends on.
+	/// </summary>
+	private readonly List<KeyValuePair<OrderQuestWorldEffect, int>> worldEffectEnds = new List<KeyValuePair<OrderQuestWorldEffect, int>>();
+
 	private IEventService eventService;
+
+	private readonly Dictionary<ulong, Droplist> armiesKillRewards = new Dictionary<ulong, Droplist>();
+
+	private readonly Dictionary<ulong, IDroppableWithRewardAllocation> armiesKilledRewards = new Dictionary<ulong, IDroppableWithRewardAllocation>();
 
 	private IGameEntityRepositoryService gameEntityRepositoryService;
 
@@ -59,6 +70,28 @@ public class QuestManager : GameAncillary, IService, IQuestManagementService, IQ
 
 	public QuestManagerState State { get; private set; }
 
+	/// <summary>
+	/// The armies whose killing a quest rewards, with the drop list of the reward.
+	/// </summary>
+	public Dictionary<ulong, Droplist> ArmiesKillRewards
+	{
+		get
+		{
+			return this.armiesKillRewards;
+		}
+	}
+
+	/// <summary>
+	/// The rewards drawn for the armies of ArmiesKillRewards that have been destroyed.
+	/// </summary>
+	public Dictionary<ulong, IDroppableWithRewardAllocation> ArmiesKilledRewards
+	{
+		get
+		{
+			return this.armiesKilledRewards;
+		}
+	}
+
 	public IGameEntity this[GameEntityGUID guid]
 	{
 		get
@@ -72,6 +105,7 @@ public class QuestManager : GameAncillary, IService, IQuestManagementService, IQ
 		yield return base.BindServices(serviceContainer);
 		serviceContainer.AddService<IQuestManagementService>(this);
 		serviceContainer.AddService<IQuestRepositoryService>(this);
+		serviceContainer.AddService<IQuestRewardRepositoryService>(this);
 		this.eventService = Services.GetService<IEventService>();
 		if (this.eventService != null)
 		{
@@ -96,6 +130,41 @@ public class QuestManager : GameAncillary, IService, IQuestManagementService, IQ
 	/// has already done.
 	/// </summary>
 	public StaticString ForceTrigger(QuestDefinition questDefinition, Empire empire, bool force)
+	{
+		return this.Trigger(questDefinition, empire, force, GameEntityGUID.Zero);
+	}
+
+	/// <summary>
+	/// Begins, for the empire whose army interacts with a point of interest, the first quest the
+	/// interaction gives: a quest whose definition carries the interaction's tags (e.g. "Talk")
+	/// and the type of the point of interest (e.g. "QuestLocation"), that the empire neither runs
+	/// nor has done; the point of interest is its quest giver. Returns the quest begun, or null.
+	/// </summary>
+	public Quest TriggerInteractionQuest(Empire empire, PointOfInterest pointOfInterest, Tags interactionTags)
+	{
+		IDatabase<QuestDefinition> database = Databases.GetDatabase<QuestDefinition>(false);
+		if (database == null || empire == null || pointOfInterest == null)
+		{
+			return null;
+		}
+
+		foreach (QuestDefinition questDefinition in database.GetValues())
+		{
+			if ((interactionTags != null && !questDefinition.Tags.Contains(interactionTags)) || !questDefinition.Tags.Contains(pointOfInterest.Type))
+			{
+				continue;
+			}
+
+			if (this.Trigger(questDefinition, empire, false, pointOfInterest.GUID) == QuestManager.ReasonTriggered)
+			{
+				return this.quests.Values.LastOrDefault((Quest match) => match.QuestDefinition == questDefinition && (match.EmpireBits & empire.Bits) != 0);
+			}
+		}
+
+		return null;
+	}
+
+	private StaticString Trigger(QuestDefinition questDefinition, Empire empire, bool force, GameEntityGUID questGiverGUID)
 	{
 		if (questDefinition == null || questDefinition.Root == null)
 		{
@@ -138,7 +207,7 @@ public class QuestManager : GameAncillary, IService, IQuestManagementService, IQ
 		List<QuestVariable> questVariables = this.CreateQuestVariables(questDefinition, empire);
 		this.State.QuestVariables = questVariables;
 		QuestReward[] questRewards = this.CreateQuestRewards(questDefinition, empire, questVariables);
-		Quest quest = new Quest(questGUID, questDefinition, questRewards, GameEntityGUID.Zero);
+		Quest quest = new Quest(questGUID, questDefinition, questRewards, questGiverGUID);
 		quest.EmpireBits = empire.Bits;
 		quest.QuestState = QuestState.InProgress;
 		quest.TurnWhenStarted = (base.Game != null) ? base.Game.Turn : 0;
@@ -150,26 +219,71 @@ public class QuestManager : GameAncillary, IService, IQuestManagementService, IQ
 			return QuestManager.ReasonInvalidBehaviour;
 		}
 
-		this.Register(quest);
 		this.questBehaviours.Add(quest.GUID, questBehaviour);
+		if (empire.PlayerControllers.Server != null)
+		{
+			empire.PlayerControllers.Server.PostOrder(new OrderBeginQuest(empire.Index, quest, quest.QuestGiverGUID));
+		}
+
+		this.BeginQuest(quest, empire);
+		this.Execute(questBehaviour);
+		return QuestManager.ReasonTriggered;
+	}
+
+	/// <summary>
+	/// A quest begun for the empire: it enters the repository and the empire's journal, and the
+	/// event is raised. The server does it as it triggers the quest; a client whose game is not
+	/// the server's does it as it processes the quest's OrderBeginQuest.
+	/// </summary>
+	public void BeginQuest(Quest quest, Empire empire)
+	{
+		this.Register(quest);
 		DepartmentOfInternalAffairs agency = empire.GetAgency<DepartmentOfInternalAffairs>();
 		if (agency != null && agency.QuestJournal != null)
 		{
 			agency.QuestJournal.Register(quest);
 		}
 
-		if (empire.PlayerControllers.Server != null)
-		{
-			empire.PlayerControllers.Server.PostOrder(new OrderBeginQuest(empire.Index, quest, quest.QuestGiverGUID));
-		}
-
 		if (this.eventService != null)
 		{
 			this.eventService.Notify(new EventQuestBegun(empire, quest));
 		}
+	}
 
-		this.Execute(questBehaviour);
-		return QuestManager.ReasonTriggered;
+	/// <summary>
+	/// A quest in progress here, or done or in progress in an empire's journal; null if none.
+	/// </summary>
+	public Quest FindQuest(GameEntityGUID questGUID)
+	{
+		Quest quest;
+		if (this.quests.TryGetValue(questGUID, out quest))
+		{
+			return quest;
+		}
+
+		Game game = base.Game;
+		if (game != null && game.Empires != null)
+		{
+			foreach (Empire empire in game.Empires)
+			{
+				DepartmentOfInternalAffairs agency = (empire != null) ? empire.GetAgency<DepartmentOfInternalAffairs>() : null;
+				if (agency == null || agency.QuestJournal == null)
+				{
+					continue;
+				}
+
+				foreach (QuestState questState in new QuestState[] { QuestState.InProgress, QuestState.Completed, QuestState.Failed })
+				{
+					quest = agency.QuestJournal.Read(questState).FirstOrDefault((Quest match) => match.GUID == questGUID);
+					if (quest != null)
+					{
+						return quest;
+					}
+				}
+			}
+		}
+
+		return null;
 	}
 
 	/// <summary>
@@ -182,11 +296,52 @@ public class QuestManager : GameAncillary, IService, IQuestManagementService, IQ
 		{
 			this.Execute(questBehaviour);
 		}
+
+		int turn = (base.Game != null) ? base.Game.Turn : 0;
+		Empire server = (base.Game != null && base.Game.Empires != null) ? base.Game.Empires.FirstOrDefault((Empire match) => match != null && match.PlayerControllers.Server != null) : null;
+		foreach (KeyValuePair<OrderQuestWorldEffect, int> worldEffectEnd in this.worldEffectEnds.ToArray())
+		{
+			if (worldEffectEnd.Value <= turn && server != null)
+			{
+				this.worldEffectEnds.Remove(worldEffectEnd);
+				server.PlayerControllers.Server.PostOrder(worldEffectEnd.Key);
+			}
+		}
+	}
+
+	/// <summary>
+	/// A quest world effect that lasts some turns is removed (by the server, as a turn begins)
+	/// once they are over.
+	/// </summary>
+	public void OnWorldEffectApplied(string worldEffectName, int empireIndex, int duration)
+	{
+		if (duration > 0)
+		{
+			int turn = (base.Game != null) ? base.Game.Turn : 0;
+			this.worldEffectEnds.Add(new KeyValuePair<OrderQuestWorldEffect, int>(new OrderQuestWorldEffect(worldEffectName, false, false, empireIndex, 0), turn + duration));
+		}
 	}
 
 	#endregion
 
 	#region Quest variables, rewards and ranks
+
+	/// <summary>
+	/// The killing of the army will give a reward of the drop list (drawn as the army is
+	/// destroyed); an unknown drop list is ignored.
+	/// </summary>
+	public void AddRewardForArmyKill(GameEntityGUID armyGUID, StaticString droplistName)
+	{
+		IDatabase<Droplist> database = Databases.GetDatabase<Droplist>(false);
+		Droplist droplist;
+		if (database == null || StaticString.IsNullOrEmpty(droplistName) || !database.TryGetValue(droplistName, out droplist))
+		{
+			Diagnostics.LogWarning("[Quest] No drop list named '{0}' for the killing of the army {1}.", droplistName, armyGUID);
+			return;
+		}
+
+		this.armiesKillRewards[armyGUID] = droplist;
+	}
 
 	public QuestVariable GetQuestVariableByName(StaticString variableName)
 	{
@@ -507,6 +662,9 @@ public class QuestManager : GameAncillary, IService, IQuestManagementService, IQ
 		this.quests.Clear();
 		this.questMarkers.Clear();
 		this.lockedQuestTargets.Clear();
+		this.armiesKillRewards.Clear();
+		this.armiesKilledRewards.Clear();
+		this.worldEffectEnds.Clear();
 		this.gameEntityRepositoryService = null;
 		this.OnQuestRepositoryChange(QuestRepositoryChangeAction.Clear, 0UL);
 		base.Releasing();
@@ -542,14 +700,30 @@ public class QuestManager : GameAncillary, IService, IQuestManagementService, IQ
 	}
 
 	/// <summary>
-	/// Closes a quest: its state (and that of the step in progress), the turn, the journal of its
-	/// empire, the order to the clients; then it leaves the repository and the event is raised
-	/// (other quests may wait for it; a failure names the step that was in progress, or -1).
+	/// Closes the quest its behaviour ended, and tells the clients (OrderCompleteQuest).
 	/// </summary>
 	private void EndQuest(QuestBehaviour questBehaviour, QuestState questState)
 	{
 		Quest quest = questBehaviour.Quest;
 		Empire empire = questBehaviour.Initiator;
+		quest.QuestState = questState;
+		if (empire != null && empire.PlayerControllers.Server != null)
+		{
+			empire.PlayerControllers.Server.PostOrder(new OrderCompleteQuest(quest));
+		}
+
+		this.CloseQuest(quest, empire, questState);
+	}
+
+	/// <summary>
+	/// A quest ends: its state (and that of the step in progress), the turn, the journal of its
+	/// empire, the rewards of the steps a completed quest has completed; then it leaves the
+	/// repository and the event is raised (other quests may wait for it; a failure names the step
+	/// that was in progress, or -1). The server does it as the quest ends; a client whose game is
+	/// not the server's does it as it processes the quest's OrderCompleteQuest.
+	/// </summary>
+	public void CloseQuest(Quest quest, Empire empire, QuestState questState)
+	{
 		quest.QuestState = questState;
 		quest.TurnWhenCompleted = (base.Game != null) ? base.Game.Turn : 0;
 		int stepInProgress = -1;
@@ -572,9 +746,9 @@ public class QuestManager : GameAncillary, IService, IQuestManagementService, IQ
 			agency.QuestJournal.Complete(quest);
 		}
 
-		if (empire != null && empire.PlayerControllers.Server != null)
+		if (questState == QuestState.Completed && empire != null)
 		{
-			empire.PlayerControllers.Server.PostOrder(new OrderCompleteQuest(quest));
+			this.GiveRewards(quest, empire);
 		}
 
 		this.Unregister(quest.GUID);
@@ -591,11 +765,61 @@ public class QuestManager : GameAncillary, IService, IQuestManagementService, IQ
 		}
 	}
 
+	/// <summary>
+	/// The empire receives the rewards of each step the quest has completed, but those only shown
+	/// and, in a global quest, those of a better rank than the empire's.
+	/// </summary>
+	private void GiveRewards(Quest quest, Empire empire)
+	{
+		if (quest.QuestRewards == null)
+		{
+			return;
+		}
+
+		foreach (QuestReward questReward in quest.QuestRewards)
+		{
+			if (questReward == null || questReward.JustForShow || questReward.Droppables == null || questReward.StepNumber < 0 || questReward.StepNumber >= quest.StepStates.Length || quest.StepStates[questReward.StepNumber] != QuestState.Completed)
+			{
+				continue;
+			}
+
+			if (questReward.MinimumRank >= 0 && quest.QuestDefinition.IsGlobal)
+			{
+				int participants = 0;
+				if (this.GetGlobalQuestRank(quest, ref participants, null) > questReward.MinimumRank)
+				{
+					continue;
+				}
+			}
+
+			foreach (IDroppable droppable in questReward.Droppables)
+			{
+				IDroppableWithRewardAllocation allocation = droppable as IDroppableWithRewardAllocation;
+				if (allocation != null)
+				{
+					allocation.AllocateRewardTo(empire);
+				}
+			}
+		}
+	}
+
 	private void EventService_EventRaise(object sender, EventRaiseEventArgs e)
 	{
 		if (e == null || e.RaisedEvent == null)
 		{
 			return;
+		}
+
+		EventArmyDestroyed eventArmyDestroyed = e.RaisedEvent as EventArmyDestroyed;
+		Droplist droplist;
+		if (eventArmyDestroyed != null && this.armiesKillRewards.TryGetValue(eventArmyDestroyed.ArmyGUID, out droplist))
+		{
+			this.armiesKillRewards.Remove(eventArmyDestroyed.ArmyGUID);
+			IDroppableWithRewardAllocation reward = Droplist.GetReward(null, droplist) as IDroppableWithRewardAllocation;
+			if (reward != null)
+			{
+				this.armiesKilledRewards[eventArmyDestroyed.ArmyGUID] = reward;
+			}
 		}
 
 		foreach (QuestBehaviour questBehaviour in this.questBehaviours.Values.ToArray())

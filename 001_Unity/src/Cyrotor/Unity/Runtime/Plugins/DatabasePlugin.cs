@@ -8,6 +8,9 @@ namespace Cyrotor.Unity.Runtime.Plugins
 	/// <summary>
 	/// Loads datatable files of the module into the database of their element type:
 	/// &lt;DatabasePlugin DataType="Faction"&gt;&lt;FilePath&gt;Databases/Factions.xml&lt;/FilePath&gt;&lt;/DatabasePlugin&gt;.
+	/// The kinds of an abstract element type are listed as &lt;ExtraType DataType="..."/&gt;, and the
+	/// kinds a member of an element may hold as &lt;Override DataType="..." Name="Member"&gt;&lt;ExtraType .../&gt;&lt;/Override&gt;:
+	/// the database reads them as the framework's datatables do.
 	/// </summary>
 	public class DatabasePlugin : RuntimePlugin
 	{
@@ -24,6 +27,12 @@ namespace Cyrotor.Unity.Runtime.Plugins
 		[XmlElement("FilePath")]
 		public string[] FilePaths { get; set; }
 
+		[XmlElement("ExtraType")]
+		public Cyrotor.Xml.Serialization.XmlExtraType[] ExtraTypes { get; set; }
+
+		[XmlElement("Override")]
+		public Cyrotor.Xml.Serialization.XmlAttributeOverride[] Overrides { get; set; }
+
 		public override void LoadPlugin(RuntimeModule runtimeModule)
 		{
 			base.LoadPlugin(runtimeModule);
@@ -35,7 +44,7 @@ namespace Cyrotor.Unity.Runtime.Plugins
 
 			foreach (string file in RuntimePluginFiles.Find(runtimeModule, this.FilePaths))
 			{
-				if (!Databases.LoadDatabase(type, file))
+				if (!Databases.LoadDatabase(type, file, this.Overrides, this.ExtraTypes))
 				{
 					throw new RuntimePluginLoadException(string.Format("Failed to load the file '{0}' in the database of type '{1}'.", file, type));
 				}
