@@ -44,9 +44,14 @@ public class QuestDefinition : DatatableElement
 	public bool IsGlobal { get; set; }
 
 	/// <summary>
-	/// The behaviour tree that runs the quest; each quest in progress runs a copy of it.
+	/// The behaviour tree that runs the quest, a controller as the data writes it (the nodes its
+	/// children may be are given to the database that reads the quests); each quest in progress
+	/// runs a copy of it.
 	/// </summary>
-	[XmlElement("BehaviourTree")]
+	[XmlElement(Type = typeof(BehaviourTreeNode_Sequence), ElementName = "Controller_Sequence")]
+	[XmlElement(Type = typeof(BehaviourTreeNode_Selector), ElementName = "Controller_Selector")]
+	[XmlElement(Type = typeof(BehaviourTreeNode_Parallel), ElementName = "Controller_Parallel")]
+	[XmlElement(Type = typeof(BehaviourTreeNode_Loop), ElementName = "Controller_Loop")]
 	public BehaviourTreeNode Root { get; set; }
 
 	/// <summary>
