@@ -512,6 +512,7 @@ public partial class DepartmentOfScience : Agency, Cyrotor.Xml.Serialization.IXm
 			this.ResearchSimulationObjectWrapper.AddDescriptor(classDescriptor, true);
 		}
 		base.Empire.AddChild(this.ResearchSimulationObjectWrapper);
+		base.Empire.RegisterPass("GameClientState_Turn_End", "ComputeResearchProgress", this.GameClientState_Turn_End_ComputeResearchProgress);
 	}
 
 	protected override void OnRelease()

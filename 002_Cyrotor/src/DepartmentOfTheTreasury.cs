@@ -329,6 +329,11 @@ public partial class DepartmentOfTheTreasury : Agency, IXmlSerializable
 
 		public static readonly StaticString EmpirePoint = new StaticString("EmpirePoint");
 
+		/// <summary>
+		/// What technologies cost: the empire's research (its net research a turn is NetEmpireResearch).
+		/// </summary>
+		public static readonly StaticString EmpireResearch = new StaticString("EmpireResearch");
+
 		public static readonly StaticString InfiltrationCost = new StaticString("InfiltrationCost");
 
 		public static readonly StaticString InfiltrationPoint = new StaticString("InfiltrationPoint");

@@ -23,6 +23,12 @@ public class OrderQueueResearch : Order
 	[Flow(Order.Control.Write)]
 	public StaticString TechnologyDefinitionName { get; private set; }
 
+	/// <summary>
+	/// The GUID the server gives the research's construction, the same on every client.
+	/// </summary>
+	[Flow(Order.Control.ClientNotModifiable)]
+	public GameEntityGUID ConstructionGameEntityGUID { get; set; }
+
 	public override StaticString Path
 	{
 		get
@@ -35,12 +41,14 @@ public class OrderQueueResearch : Order
 	{
 		base.Pack(writer);
 		writer.Write(this.TechnologyDefinitionName.ToString());
+		writer.Write((ulong)this.ConstructionGameEntityGUID);
 	}
 
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
 		this.TechnologyDefinitionName = new StaticString(reader.ReadString());
+		this.ConstructionGameEntityGUID = (GameEntityGUID)reader.ReadUInt64();
 	}
 
 	public override string ToString()

@@ -7,6 +7,7 @@ using System.Xml.Serialization;
 /// Technology that an empire researches; its display category is taken from an explicit override or
 /// from the first element it unlocks.
 /// </summary>
+[XmlType("TechnologyDefinition")]
 public class TechnologyDefinition : DepartmentOfScience.ConstructibleElement
 {
     public static readonly string ReadOnlyCategory = "Technology";

@@ -5,6 +5,7 @@ using System.Xml.Serialization;
 /// <summary>
 /// Era entry in the research tree; its category is always the fixed era category.
 /// </summary>
+[XmlType("TechnologyEraDefinition")]
 public class TechnologyEraDefinition : DepartmentOfScience.ConstructibleElement
 {
     public static readonly StaticString ReadOnlyCategory = new StaticString("TechnologyEra");

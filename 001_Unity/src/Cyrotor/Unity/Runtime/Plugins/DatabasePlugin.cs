@@ -24,6 +24,13 @@ namespace Cyrotor.Unity.Runtime.Plugins
 		[XmlElement("FilePath")]
 		public string[] FilePaths { get; set; }
 
+		/// <summary>
+		/// The kinds of elements the files hold beside the element type (the concrete kinds of an
+		/// abstract one), each read under its element name.
+		/// </summary>
+		[XmlElement("ExtraType")]
+		public Cyrotor.Xml.Serialization.XmlExtraType[] ExtraTypes { get; set; }
+
 		public override void LoadPlugin(RuntimeModule runtimeModule)
 		{
 			base.LoadPlugin(runtimeModule);
@@ -35,7 +42,7 @@ namespace Cyrotor.Unity.Runtime.Plugins
 
 			foreach (string file in RuntimePluginFiles.Find(runtimeModule, this.FilePaths))
 			{
-				if (!Databases.LoadDatabase(type, file))
+				if (!Databases.LoadDatabase(type, file, null, (this.ExtraTypes != null && this.ExtraTypes.Length > 0) ? this.ExtraTypes : null))
 				{
 					throw new RuntimePluginLoadException(string.Format("Failed to load the file '{0}' in the database of type '{1}'.", file, type));
 				}
