@@ -27,9 +27,17 @@ namespace Cyrotor.Unity.Runtime.Plugins
 		[XmlElement("FilePath")]
 		public string[] FilePaths { get; set; }
 
+		/// <summary>
+		/// The kinds of elements the files hold beside the element type (the concrete kinds of an
+		/// abstract one), each read under its element name.
+		/// </summary>
 		[XmlElement("ExtraType")]
 		public Cyrotor.Xml.Serialization.XmlExtraType[] ExtraTypes { get; set; }
 
+		/// <summary>
+		/// The kinds a member of the elements may hold beside its declared ones (the nodes of a
+		/// quest's tree, ...).
+		/// </summary>
 		[XmlElement("Override")]
 		public Cyrotor.Xml.Serialization.XmlAttributeOverride[] Overrides { get; set; }
 
@@ -44,7 +52,7 @@ namespace Cyrotor.Unity.Runtime.Plugins
 
 			foreach (string file in RuntimePluginFiles.Find(runtimeModule, this.FilePaths))
 			{
-				if (!Databases.LoadDatabase(type, file, this.Overrides, this.ExtraTypes))
+				if (!Databases.LoadDatabase(type, file, (this.Overrides != null && this.Overrides.Length > 0) ? this.Overrides : null, (this.ExtraTypes != null && this.ExtraTypes.Length > 0) ? this.ExtraTypes : null))
 				{
 					throw new RuntimePluginLoadException(string.Format("Failed to load the file '{0}' in the database of type '{1}'.", file, type));
 				}
