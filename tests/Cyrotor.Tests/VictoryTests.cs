@@ -1,0 +1,93 @@
+using System.Collections.Generic;
+using System.Linq;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Session;
+using Xunit;
+
+namespace Cyrotor.Tests
+{
+	/// <summary>
+	/// The victory conditions of a game launched as the program launches one: the victory manager
+	/// checks them for the empires, keeps their progression, raises their alerts, and writes the
+	/// victories in the session's lobby data.
+	/// </summary>
+	[Collection("Framework")]
+	public class VictoryTests
+	{
+		/// <summary>
+		/// A condition of the data's expression kind (a turn to reach, told one turn before):
+		/// progression and alert as the data gives them, once; the victory of each empire that meets
+		/// it, in the lobby's "Victory" data, and no other check once won; a condition the lobby
+		/// turns off is not enabled.
+		/// </summary>
+		[Fact]
+		public void AConditionOfTheDataIsMetAtItsExpressionAndAlertsOnceAtItsProgress()
+		{
+			ResearchTests.LaunchGame();
+			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
+			VictoryManager victoryManager = Assert.IsType<VictoryManager>(game.Services.GetService<IVictoryManagementService>());
+			Cyrotor.Unity.Session.Session session = Services.GetService<ISessionService>().Session;
+			MajorEmpire[] majorEmpires = game.Empires.OfType<MajorEmpire>().ToArray();
+			List<EventVictoryConditionAlert> alerts = new List<EventVictoryConditionAlert>();
+			List<VictoryConditionRaisedEventArgs> raised = new List<VictoryConditionRaisedEventArgs>();
+			System.EventHandler<EventRaiseEventArgs> eventRaise = (sender, e) => { if (e.RaisedEvent is EventVictoryConditionAlert) alerts.Add((EventVictoryConditionAlert)e.RaisedEvent); };
+			Services.GetService<IEventService>().EventRaise += eventRaise;
+			victoryManager.VictoryConditionRaised += (sender, e) => raised.Add(e);
+			int revision = Databases.CurrentRevision;
+			Databases.Commit();
+			try
+			{
+				InterpreterBasedVictoryCondition condition = VictoryTests.CreateTurnCondition("VictoryTestsTurn", 3);
+				Databases.GetDatabase<VictoryCondition>(false).Add(condition);
+
+				Assert.False(condition.Evaluate(majorEmpires[0], game, 2));
+				Assert.True(condition.Evaluate(majorEmpires[0], game, 3));
+				victoryManager.CheckForAlerts(1);
+				Assert.Empty(alerts);
+				Assert.Equal(new[] { 1f }, majorEmpires[0].VictoryConditionStatuses[condition.Name].Variables);
+				victoryManager.CheckForAlerts(2);
+				victoryManager.CheckForAlerts(3);
+				EventVictoryConditionAlert alert = alerts.First((EventVictoryConditionAlert match) => match.Empire == majorEmpires[0]);
+				Assert.Equal(majorEmpires.Length, alerts.Count);
+				Assert.Equal(new[] { 2f }, alert.VictoryConditionStatus.Variables);
+
+				victoryManager.CheckForVictoryConditions(2);
+				Assert.Empty(raised);
+				victoryManager.CheckForVictoryConditions(3);
+				Assert.Equal(majorEmpires, raised.Select((VictoryConditionRaisedEventArgs e) => (MajorEmpire)e.Empire));
+				Assert.True(victoryManager.HasAlreadyWon);
+				Assert.Contains("VictoryTestsTurn,0", session.GetLobbyData<string>(VictoryCondition.ReadOnlyVictory, null).Split('&'));
+				Assert.Same(condition, EmpireInfo.Read(session, 0).VictoryConditions.Single());
+				victoryManager.CheckForVictoryConditions(4);
+				Assert.Equal(majorEmpires.Length, raised.Count);
+
+				Assert.Contains(condition, victoryManager.VictoryConditionsFilteredThisGame);
+				session.SetLobbyData(condition.Name, false, true);
+				Assert.DoesNotContain(condition, victoryManager.VictoryConditionsEnabledThisGame);
+			}
+			finally
+			{
+				Databases.RollbackTo(revision);
+				victoryManager.HasAlreadyWon = false;
+				Services.GetService<IEventService>().EventRaise -= eventRaise;
+			}
+		}
+
+		/// <summary>
+		/// A condition of the expression kind, of the Victory category, met at the turn given and
+		/// alerting the turn before (progression: the turn).
+		/// </summary>
+		internal static InterpreterBasedVictoryCondition CreateTurnCondition(string name, int turn)
+		{
+			InterpreterBasedVictoryCondition condition = new InterpreterBasedVictoryCondition();
+			condition.XmlSerializableName = name;
+			condition.XmlSerializableCategory = VictoryCondition.ReadOnlyVictory;
+			condition.XmlSerializableInterperterExpression = string.Format("$(Turns) >= {0}", turn);
+			condition.Alerts = new VictoryCondition.Alert[] { new VictoryCondition.Alert { XmlSerializableInterperterExpression = string.Format("$(Turns) >= {0}", turn - 1) } };
+			condition.Progression = new VictoryCondition.Progress { Vars = new VictoryCondition.Progress.Variable[] { new VictoryCondition.Progress.Variable { Name = "Turns", XmlSerializableInterperterExpression = "$(Turn)" } } };
+			return condition;
+		}
+	}
+}
