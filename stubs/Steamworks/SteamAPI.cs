@@ -1,8 +1,9 @@
 // Stand-in for the Steam client behind Cyrotor.Interop.Steamworks: the entry points of the Steam
 // API. No Steam client runs here and no user is logged on: IsSteamRunning is false, every interface
-// (SteamUser, SteamApps, ...) is null but SteamFriends, which the game calls unchecked (rich presence,
-// the overlay) and which knows no friend, and no callback is ever posted. Callback delegates may
-// still be registered and unregistered; they are kept, and never called.
+// (SteamApps, ...) is null but those the game calls unchecked: SteamFriends (rich presence, the
+// overlay), which knows no friend, and SteamUser (the score screen's local player), whose id is
+// SteamID.Zero, the id a session gives its user without Steam; and no callback is ever posted.
+// Callback delegates may still be registered and unregistered; they are kept, and never called.
 namespace Cyrotor.Interop.Steamworks
 {
 	using System;
@@ -38,7 +39,7 @@ namespace Cyrotor.Interop.Steamworks
 
 		public static SteamUGC SteamUGC { get; private set; }
 
-		public static SteamUser SteamUser { get; private set; }
+		public static SteamUser SteamUser { get; private set; } = new SteamUser(SteamID.Zero);
 
 		public static SteamUserStats SteamUserStats { get; private set; }
 

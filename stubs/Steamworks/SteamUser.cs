@@ -1,5 +1,5 @@
 // Stand-in for the Steam client behind Cyrotor.Interop.Steamworks: the interface of the logged-on
-// user. SteamAPI.SteamUser is null here, since no Steam client runs and no user is logged on.
+// user. No Steam client runs and no user is logged on: SteamAPI.SteamUser's id is SteamID.Zero.
 namespace Cyrotor.Interop.Steamworks
 {
 	/// <summary>

@@ -3,7 +3,9 @@ using System.Linq;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Session;
+using UnityEngine;
 using Xunit;
 
 namespace Cyrotor.Tests
@@ -71,6 +73,67 @@ namespace Cyrotor.Tests
 			{
 				Databases.RollbackTo(revision);
 				victoryManager.HasAlreadyWon = false;
+				Services.GetService<IEventService>().EventRaise -= eventRaise;
+			}
+		}
+
+		/// <summary>
+		/// An empire that meets a condition of the data (here, reaching turn 2) wins as the turn
+		/// ends: its alert comes at the progress the data gives (turn 1), the server leads the
+		/// clients to the end of the game, whose notification shows the scores, and the game goes
+		/// on once the player has seen them.
+		/// </summary>
+		[Fact]
+		public void AnEmpireMeetingAConditionOfTheDataWinsAtTheTurnsEnd()
+		{
+			global::PlayerController playerController = ResearchTests.LaunchGame();
+			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
+			global::Session session = (global::Session)Services.GetService<ISessionService>().Session;
+			GameClient gameClient = (GameClient)session.GameClient;
+			List<EventVictoryConditionAlert> alerts = new List<EventVictoryConditionAlert>();
+			System.EventHandler<EventRaiseEventArgs> eventRaise = (sender, e) => { if (e.RaisedEvent is EventVictoryConditionAlert) alerts.Add((EventVictoryConditionAlert)e.RaisedEvent); };
+			Services.GetService<IEventService>().EventRaise += eventRaise;
+			int revision = Databases.CurrentRevision;
+			Databases.Commit();
+			try
+			{
+				Databases.GetDatabase<VictoryCondition>(false).Add(VictoryTests.CreateTurnCondition("VictoryTestsTurn", 2));
+				ResearchTests.EndTurn();
+				EventVictoryConditionAlert alert = alerts.Single((EventVictoryConditionAlert match) => match.Empire == playerController.Empire);
+				Assert.Equal(new[] { 1f }, alert.VictoryConditionStatus.Variables);
+				Assert.Null(session.GetLobbyData<string>(VictoryCondition.ReadOnlyVictory, null));
+
+				IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
+				for (int frame = 0; frame < 1200 && !(gameClient.CurrentState is GameClientState_DealWithGameEndingConditions); frame++)
+				{
+					PlayerLoop.RunFrame();
+					endTurnService.TryToEndTurn();
+				}
+
+				Assert.IsType<GameClientState_DealWithGameEndingConditions>(gameClient.CurrentState);
+				Assert.Contains("VictoryTestsTurn,0", session.GetLobbyData<string>(VictoryCondition.ReadOnlyVictory, null).Split('&'));
+				for (int frame = 0; frame < 60; frame++)
+				{
+					PlayerLoop.RunFrame();
+				}
+				GuiNotificationGameEnded notification = Services.GetService<IGuiNotificationService>().GuiNotifications.OfType<GuiNotificationGameEnded>().Single();
+				notification.Open = true;
+				notification.OnItemClick(null);
+				PlayerLoop.RunFrame();
+				IGuiService guiService = Services.GetService<IGuiService>();
+				GameEndedModalPanel panel = guiService.GetGuiPanel<GameEndedModalPanel>();
+				Assert.NotNull(panel);
+				Assert.Same(notification, panel.GuiNotificationGameEnded);
+				panel.ShowScores();
+				for (int frame = 0; frame < 600 && !(game.Turn == 2 && endTurnService.CanEndTurn()); frame++)
+				{
+					PlayerLoop.RunFrame();
+				}
+				Assert.True(endTurnService.CanEndTurn());
+			}
+			finally
+			{
+				Databases.RollbackTo(revision);
 				Services.GetService<IEventService>().EventRaise -= eventRaise;
 			}
 		}
