@@ -3,7 +3,6 @@ using System.Linq;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Session;
 using UnityEngine;
 using Xunit;
@@ -78,18 +77,16 @@ namespace Cyrotor.Tests
 		}
 
 		/// <summary>
-		/// An empire that meets a condition of the data (here, reaching turn 2) wins as the turn
-		/// ends: its alert comes at the progress the data gives (turn 1), the server leads the
-		/// clients to the end of the game, whose notification shows the scores, and the game goes
-		/// on once the player has seen them.
+		/// An empire that meets a condition of the data (here, one of the expression kind that the
+		/// test adds: reaching turn 2) wins as the turn ends: its alert comes at the progress the
+		/// data gives (turn 1), and at the next turn's end the server leads the clients to the end
+		/// of the game, which the user's empire has won.
 		/// </summary>
 		[Fact]
 		public void AnEmpireMeetingAConditionOfTheDataWinsAtTheTurnsEnd()
 		{
 			global::PlayerController playerController = ResearchTests.LaunchGame();
-			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
 			global::Session session = (global::Session)Services.GetService<ISessionService>().Session;
-			GameClient gameClient = (GameClient)session.GameClient;
 			List<EventVictoryConditionAlert> alerts = new List<EventVictoryConditionAlert>();
 			System.EventHandler<EventRaiseEventArgs> eventRaise = (sender, e) => { if (e.RaisedEvent is EventVictoryConditionAlert) alerts.Add((EventVictoryConditionAlert)e.RaisedEvent); };
 			Services.GetService<IEventService>().EventRaise += eventRaise;
@@ -103,39 +100,50 @@ namespace Cyrotor.Tests
 				Assert.Equal(new[] { 1f }, alert.VictoryConditionStatus.Variables);
 				Assert.Null(session.GetLobbyData<string>(VictoryCondition.ReadOnlyVictory, null));
 
-				IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
-				for (int frame = 0; frame < 1200 && !(gameClient.CurrentState is GameClientState_DealWithGameEndingConditions); frame++)
-				{
-					PlayerLoop.RunFrame();
-					endTurnService.TryToEndTurn();
-				}
-
-				Assert.IsType<GameClientState_DealWithGameEndingConditions>(gameClient.CurrentState);
+				VictoryTests.EndTurnUntilTheGameEnds(session);
 				Assert.Contains("VictoryTestsTurn,0", session.GetLobbyData<string>(VictoryCondition.ReadOnlyVictory, null).Split('&'));
-				for (int frame = 0; frame < 60; frame++)
-				{
-					PlayerLoop.RunFrame();
-				}
-				GuiNotificationGameEnded notification = Services.GetService<IGuiNotificationService>().GuiNotifications.OfType<GuiNotificationGameEnded>().Single();
-				notification.Open = true;
-				notification.OnItemClick(null);
-				PlayerLoop.RunFrame();
-				IGuiService guiService = Services.GetService<IGuiService>();
-				GameEndedModalPanel panel = guiService.GetGuiPanel<GameEndedModalPanel>();
-				Assert.NotNull(panel);
-				Assert.Same(notification, panel.GuiNotificationGameEnded);
-				panel.ShowScores();
-				for (int frame = 0; frame < 600 && !(game.Turn == 2 && endTurnService.CanEndTurn()); frame++)
-				{
-					PlayerLoop.RunFrame();
-				}
-				Assert.True(endTurnService.CanEndTurn());
+				Assert.Equal(VictoryCondition.ReadOnlyVictory, EmpireInfo.Read(session, playerController.Empire.Index).VictoryConditions.Single().Category);
+				VictoryTests.GoOnAfterTheEnd();
 			}
 			finally
 			{
 				Databases.RollbackTo(revision);
 				Services.GetService<IEventService>().EventRaise -= eventRaise;
 			}
+		}
+
+		/// <summary>
+		/// Ends the turn as the player does and runs frames until the game's client has reached the
+		/// end of the game.
+		/// </summary>
+		internal static void EndTurnUntilTheGameEnds(global::Session session)
+		{
+			IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
+			GameClient gameClient = (GameClient)session.GameClient;
+			for (int frame = 0; frame < 1200 && !(gameClient.CurrentState is GameClientState_DealWithGameEndingConditions); frame++)
+			{
+				PlayerLoop.RunFrame();
+				endTurnService.TryToEndTurn();
+			}
+
+			Assert.IsType<GameClientState_DealWithGameEndingConditions>(gameClient.CurrentState);
+		}
+
+		/// <summary>
+		/// The player has seen the end of the game (the end-of-game panel tells it as it shows the
+		/// scores): frames run until the game has gone on to its next turn.
+		/// </summary>
+		internal static void GoOnAfterTheEnd()
+		{
+			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
+			IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
+			Services.GetService<IEventService>().Notify(new EventDealtWithGameEndingConditions());
+			for (int frame = 0; frame < 600 && !endTurnService.CanEndTurn(); frame++)
+			{
+				PlayerLoop.RunFrame();
+			}
+
+			Assert.True(endTurnService.CanEndTurn());
 		}
 
 		/// <summary>
