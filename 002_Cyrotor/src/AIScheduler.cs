@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Runtime.ExceptionServices;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 
@@ -86,6 +87,7 @@ public class AIScheduler
 
 		this.Release();
 		AIScheduler.Services = new ServiceContainer();
+		List<IEnumerator> initializations = new List<IEnumerator>();
 		foreach (Type type in typeof(AIHelper).Assembly.GetTypes())
 		{
 			if (type.IsAbstract || type == typeof(AIHelper) || !typeof(AIHelper).IsAssignableFrom(type) || type.GetConstructor(Type.EmptyTypes) == null)
@@ -93,9 +95,19 @@ public class AIScheduler
 				continue;
 			}
 
-			AIHelper aiHelper = (AIHelper)Activator.CreateInstance(type);
-			this.aiHelpers.Add(aiHelper);
-			yield return aiHelper.Initialize(AIScheduler.Services, game);
+			initializations.Add(this.InitializeAIHelper((AIHelper)Activator.CreateInstance(type), game));
+		}
+
+		// A helper may wait for the service of another: they initialize side by side. When one fails,
+		// the helpers initialized so far are released, and the failure goes on to the caller.
+		Exception failure = null;
+		yield return GameManager.Guard(GameManager.RunSideBySide(initializations, delegate
+		{
+		}), (Exception exception) => failure = exception);
+		if (failure != null)
+		{
+			this.Release();
+			ExceptionDispatchInfo.Capture(failure).Throw();
 		}
 
 		AIPlayer_NavalEmpire navalEmpirePlayer = null;
@@ -162,6 +174,15 @@ public class AIScheduler
 		}
 
 		this.Initialized = true;
+	}
+
+	/// <summary>
+	/// The helper joins the scheduler's helpers (those it loads, runs and releases) once initialized.
+	/// </summary>
+	private IEnumerator InitializeAIHelper(AIHelper aiHelper, Game game)
+	{
+		yield return aiHelper.Initialize(AIScheduler.Services, game);
+		this.aiHelpers.Add(aiHelper);
 	}
 
 	public void Release()

@@ -300,7 +300,7 @@ public partial class DepartmentOfDefense
 	/// tags, level and experience; units that may not move on their first turn have no movement
 	/// left.
 	/// </summary>
-	private void SpawnArmy(GameEntityGUID armyGuid, DepartmentOfDefense.UnitDescriptor[] unitDescriptors, WorldPosition worldPosition, bool onlyDefaultUnitDesign, StaticString[] armyTags, StaticString[] unitsTags, int level, int experience, bool canMoveOnSpawn)
+	internal void SpawnArmy(GameEntityGUID armyGuid, DepartmentOfDefense.UnitDescriptor[] unitDescriptors, WorldPosition worldPosition, bool onlyDefaultUnitDesign, StaticString[] armyTags, StaticString[] unitsTags, int level, int experience, bool canMoveOnSpawn)
 	{
 		Army army;
 		if (!this.CreateArmy(armyGuid, unitDescriptors, worldPosition, out army, onlyDefaultUnitDesign, false))

@@ -22,6 +22,11 @@ public partial class DepartmentOfDefense
 	/// </summary>
 	public static readonly StaticString TagTemporary = new StaticString("Temporary");
 
+	/// <summary>
+	/// The class descriptor of the armies.
+	/// </summary>
+	public static readonly StaticString ClassArmy = new StaticString("ClassArmy");
+
 	private static IGameEntityRepositoryService gameEntityRepositoryServiceStatic;
 
 	private static IPathfindingService pathfindingServiceStatic;
@@ -93,11 +98,18 @@ public partial class DepartmentOfDefense
 	}
 
 	/// <summary>
-	/// Builds an empty army of the empire (not yet listed: AddArmy does that).
+	/// Builds an empty army of the empire (not yet listed: AddArmy does that), of the armies' class
+	/// descriptor ("ClassArmy", of the simulation descriptors' database).
 	/// </summary>
 	internal Army CreateArmy(GameEntityGUID armyGUID, bool isPrivateers)
 	{
 		Army army = new Army(armyGUID);
+		IDatabase<SimulationDescriptor> simulationDescriptors = Databases.GetDatabase<SimulationDescriptor>(false);
+		SimulationDescriptor classArmy;
+		if (simulationDescriptors != null && simulationDescriptors.TryGetValue(DepartmentOfDefense.ClassArmy, out classArmy))
+		{
+			army.AddDescriptor(classArmy, false);
+		}
 		army.Empire = base.Empire as global::Empire;
 		if (isPrivateers)
 		{
@@ -153,6 +165,16 @@ public partial class DepartmentOfDefense
 			DepartmentOfDefense.worldPositionningServiceStatic = this.WorldPositionningService;
 		}
 		this.EventService = Services.GetService<IEventService>();
+	}
+
+	/// <summary>
+	/// Once the game is there, the empire may use the unit bodies and designs of the databases whose
+	/// prerequisites it meets.
+	/// </summary>
+	protected override IEnumerator OnLoadGame(Cyrotor.Unity.Game.Game game)
+	{
+		yield return base.OnLoadGame(game);
+		this.UnlockUnitDesign();
 	}
 
 	protected override void OnRelease()

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
@@ -175,6 +176,22 @@ public class Empire : Cyrotor.Unity.Game.Empire, IDescriptorEffectProvider, IPro
 	public override string ToString()
 	{
 		return string.Format("{0} (index: {1})", base.Name, base.Index);
+	}
+
+	/// <summary>
+	/// The empire takes its class descriptor (DefaultClass, of the simulation descriptors' database),
+	/// unless it holds it already (read from a save), before its departments initialize.
+	/// </summary>
+	protected override IEnumerator OnInitialize()
+	{
+		IDatabase<SimulationDescriptor> simulationDescriptors = Databases.GetDatabase<SimulationDescriptor>(false);
+		SimulationDescriptor classEmpire;
+		if (!base.SimulationObject.Tags.Contains(this.DefaultClass) && simulationDescriptors != null && simulationDescriptors.TryGetValue(this.DefaultClass, out classEmpire))
+		{
+			base.AddDescriptor(classEmpire, false);
+		}
+
+		yield return base.OnInitialize();
 	}
 
 	/// <summary>

@@ -198,7 +198,7 @@ public class GameManager : Manager, IService, IGameService
 	/// Runs the routine to its end, the enumerators it yields included, a frame at a time for
 	/// everything else it yields; the exception it throws (if any) is given to onException.
 	/// </summary>
-	private static IEnumerator Guard(IEnumerator routine, Action<Exception> onException)
+	internal static IEnumerator Guard(IEnumerator routine, Action<Exception> onException)
 	{
 		Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		stack.Push(routine);
@@ -244,7 +244,7 @@ public class GameManager : Manager, IService, IGameService
 	/// Runs the routines side by side, a step of each every frame, until all have ended: each may
 	/// wait for a service that another binds. waiting runs at each frame they wait.
 	/// </summary>
-	private static IEnumerator RunSideBySide(IList<IEnumerator> routines, Action waiting)
+	internal static IEnumerator RunSideBySide(IList<IEnumerator> routines, Action waiting)
 	{
 		List<Stack<IEnumerator>> stacks = routines.Select((IEnumerator routine) => new Stack<IEnumerator>(new IEnumerator[] { routine })).ToList();
 		while (stacks.Any((Stack<IEnumerator> stack) => stack.Count > 0))
@@ -485,6 +485,7 @@ public class GameManager : Manager, IService, IGameService
 			}
 
 			game.Empires = empires.ToArray();
+			GameManager.CreatePointsOfInterest(game);
 			this.OnCreateGameProgressChange(0.8f, "%GameCreationLoading");
 			for (int index = 0; index < game.Empires.Length; index++)
 			{
@@ -500,6 +501,11 @@ public class GameManager : Manager, IService, IGameService
 			{
 				yield return game.Empires[index].LoadGame(game);
 			}
+
+			if (gameSaveDescriptor == null)
+			{
+				GameManager.SpawnStartingUnits(game);
+			}
 		}
 
 		global::Game createdGame = (global::Game)this.Game;
@@ -513,6 +519,86 @@ public class GameManager : Manager, IService, IGameService
 		this.OnCreateGameProgressChange(1f, "%GameCreationDone");
 		this.OnGameChange(GameChangeAction.Created, createdGame);
 		this.OnGameChange(GameChangeAction.Set, createdGame);
+	}
+
+	/// <summary>
+	/// The points of interest of each region, from the map's table of them: an entity of the game
+	/// for each, of its template (the PointOfInterestTemplate database), on the map of the points of
+	/// interest. Created once the game's entities of a save are read, so that their GUIDs follow.
+	/// </summary>
+	private static void CreatePointsOfInterest(global::Game game)
+	{
+		IGameEntityRepositoryService gameEntityRepositoryService = game.Services.GetService<IGameEntityRepositoryService>();
+		IWorldPositionningService worldPositionningService = game.Services.GetService<IWorldPositionningService>();
+		IDatabase<PointOfInterestTemplate> templates = Databases.GetDatabase<PointOfInterestTemplate>(false);
+		Map<PointOfInterestDefinition> definitions = game.World.Atlas.GetMap(WorldAtlas.Tables.PointOfInterestDefinitions) as Map<PointOfInterestDefinition>;
+		GridMap<PointOfInterest> pointOfInterestMap = game.World.Atlas.GetMap(WorldAtlas.Maps.PointOfInterest) as GridMap<PointOfInterest>;
+		List<PointOfInterest>[] pointsOfInterest = game.World.Regions.Select((Region region) => new List<PointOfInterest>()).ToArray();
+		foreach (PointOfInterestDefinition definition in (definitions != null) ? definitions.Data : new PointOfInterestDefinition[0])
+		{
+			Region region = worldPositionningService.GetRegion(definition.WorldPosition);
+			if (region == null)
+			{
+				Diagnostics.LogWarning("[Game] The point of interest '{0}' at {1} is in no region.", definition.PointOfInterestTemplateName, definition.WorldPosition);
+				continue;
+			}
+
+			PointOfInterestTemplate template;
+			if (templates != null && templates.TryGetValue(definition.PointOfInterestTemplateName, out template))
+			{
+				definition.PointOfInterestTemplate = template;
+			}
+
+			PointOfInterest pointOfInterest = new PointOfInterest(definition, gameEntityRepositoryService.GenerateGUID(), region);
+			pointOfInterest.Refresh(true);
+			gameEntityRepositoryService.Register(pointOfInterest);
+			pointsOfInterest[region.Index].Add(pointOfInterest);
+			if (pointOfInterestMap != null)
+			{
+				pointOfInterestMap.SetValue(definition.WorldPosition, pointOfInterest);
+			}
+		}
+
+		foreach (Region region in game.World.Regions)
+		{
+			region.PointOfInterests = pointsOfInterest[region.Index].ToArray();
+		}
+	}
+
+	/// <summary>
+	/// What a new game begins with: each major empire, a settler army at its spawn location (the
+	/// world's spawn locations, one for each major empire in their order), of one unit of the first
+	/// design the empire may use that can colonize; each minor empire, what its own code spawns.
+	/// </summary>
+	private static void SpawnStartingUnits(global::Game game)
+	{
+		Map<WorldPosition> spawnLocations = game.World.Atlas.GetMap(WorldAtlas.Tables.SpawnLocations) as Map<WorldPosition>;
+		IGameEntityRepositoryService gameEntityRepositoryService = game.Services.GetService<IGameEntityRepositoryService>();
+		foreach (global::Empire empire in game.Empires)
+		{
+			if (empire is MajorEmpire)
+			{
+				DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+				UnitDesign settler = departmentOfDefense.UnitDesignDatabase.GetAvailableUnitDesignsAsEnumerable().FirstOrDefault((UnitDesign unitDesign) => unitDesign.CheckUnitAbility(UnitAbility.ReadonlyColonize, -1));
+				if (spawnLocations == null || empire.Index >= spawnLocations.Count || settler == null)
+				{
+					Diagnostics.LogError("[Game] The empire #{0} begins with no settler: the map gives it no spawn location, or it has no design that can colonize.", empire.Index);
+					continue;
+				}
+
+				DepartmentOfDefense.UnitDescriptor unitDescriptor = new DepartmentOfDefense.UnitDescriptor
+				{
+					GameEntityGUID = gameEntityRepositoryService.GenerateGUID(),
+					UnitDesignModel = settler.Model,
+					UnitDesignName = settler.Name
+				};
+				departmentOfDefense.SpawnArmy(gameEntityRepositoryService.GenerateGUID(), new DepartmentOfDefense.UnitDescriptor[] { unitDescriptor }, spawnLocations[empire.Index], false, new StaticString[0], new StaticString[0], 0, 0, true);
+			}
+			else if (empire is MinorEmpire)
+			{
+				((MinorEmpire)empire).GenerateStartingUnits();
+			}
+		}
 	}
 
 	/// <summary>
@@ -553,6 +639,7 @@ public class GameManager : Manager, IService, IGameService
 		if (regions != null)
 		{
 			world.Regions = regions.Data;
+			GameManager.LoadRegionWorldPositions(world, atlas.GetMap(WorldAtlas.Maps.Regions) as GridMap<short>);
 		}
 
 		Map<TerrainTypeName> terrains = atlas.GetMap(WorldAtlas.Tables.Terrains) as Map<TerrainTypeName>;
@@ -565,6 +652,35 @@ public class GameManager : Manager, IService, IGameService
 		}
 
 		return world;
+	}
+
+	/// <summary>
+	/// Each region's tiles, as the regions map gives them (the map tables hold none).
+	/// </summary>
+	private static void LoadRegionWorldPositions(World world, GridMap<short> regionMap)
+	{
+		List<WorldPosition>[] worldPositions = new List<WorldPosition>[world.Regions.Length];
+		for (int index = 0; index < worldPositions.Length; index++)
+		{
+			worldPositions[index] = new List<WorldPosition>();
+		}
+
+		for (int row = 0; regionMap != null && row < regionMap.Height; row++)
+		{
+			for (int column = 0; column < regionMap.Width; column++)
+			{
+				short index = regionMap.GetValue(row, column);
+				if (index >= 0 && index < worldPositions.Length)
+				{
+					worldPositions[index].Add(new WorldPosition(row, column));
+				}
+			}
+		}
+
+		for (int index = 0; index < worldPositions.Length; index++)
+		{
+			world.Regions[index].WorldPositions = worldPositions[index].ToArray();
+		}
 	}
 
 	/// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Cyrotor;
 using Cyrotor.Interop.Steamworks;
 using Cyrotor.Unity.Framework;
@@ -8,11 +9,14 @@ using Cyrotor.Unity.Session;
 /// <summary>
 /// The lobby's state: it opens a session for what it is given — a save to load (a GameSaveDescriptor,
 /// played alone), a Steam lobby to join (its SteamID), or nothing (a new game, played alone) — and
-/// goes back to the main menu when the session fails to open or closes.
+/// goes back to the main menu when the session fails to open or closes. The session of a new game gets, once
+/// opened, what the new game's screen would set (SetNewGameLobbyData).
 /// </summary>
 public class RuntimeState_Lobby : RuntimeState
 {
 	private ISessionService sessionService;
+
+	private bool isNewGame;
 
 	public global::Cyrotor.Unity.Session.Session Session { get; private set; }
 
@@ -67,6 +71,7 @@ public class RuntimeState_Lobby : RuntimeState
 			else
 			{
 				Diagnostics.Log("[Runtime] Opening a session for a new game.");
+				this.isNewGame = true;
 				this.Session.Open(SessionMode.Single, 1);
 			}
 		}
@@ -86,6 +91,7 @@ public class RuntimeState_Lobby : RuntimeState
 		}
 
 		this.sessionService = null;
+		this.isNewGame = false;
 		base.End(abort);
 	}
 
@@ -102,6 +108,13 @@ public class RuntimeState_Lobby : RuntimeState
 	{
 		switch (e.Action)
 		{
+		case SessionChangeAction.Opened:
+			if (this.isNewGame)
+			{
+				this.SetNewGameLobbyData();
+			}
+
+			break;
 		case SessionChangeAction.OpenFailed:
 			Diagnostics.LogWarning("[Runtime] The session failed to open; back to the main menu.");
 			this.BackToOutGame();
@@ -110,6 +123,52 @@ public class RuntimeState_Lobby : RuntimeState
 		case SessionChangeAction.Destroy:
 			this.BackToOutGame();
 			break;
+		}
+	}
+
+	/// <summary>
+	/// What the new game's screen sets for the session it opens, from the defaults: each option of the game
+	/// and of the world (the world's as WorldGeneratorScenarioDefinition selects them when no scenario is
+	/// chosen) at the user's last choice, kept in the registry under the option's path, or else at its
+	/// default; then the major empires that NumberOfMajorFactions asks for (at least the user's): the
+	/// user's of the first standard faction, the others, of the standard factions that follow it, played
+	/// by the AI.
+	/// </summary>
+	private void SetNewGameLobbyData()
+	{
+		WorldGeneratorScenarioDefinition.Select(false);
+		IDatabase<OptionDefinition> optionDefinitions = Databases.GetDatabase<OptionDefinition>(false);
+		if (optionDefinitions != null)
+		{
+			foreach (OptionDefinition optionDefinition in optionDefinitions)
+			{
+				string value = Cyrotor.Unity.Framework.Application.Registry.GetValue<string>(optionDefinition.RegistryPath, null);
+				if (optionDefinition.ItemDefinitions != null && !optionDefinition.ItemDefinitions.Any((OptionDefinition.ItemDefinition item) => item.Name == value))
+				{
+					value = (optionDefinition.Default != null) ? (string)optionDefinition.Default.Name : null;
+				}
+
+				if (value != null)
+				{
+					this.Session.SetLobbyData(optionDefinition.Name, value, true);
+				}
+			}
+		}
+
+		IDatabase<Faction> factionDatabase = Databases.GetDatabase<Faction>(false);
+		Faction[] factions = (factionDatabase != null) ? factionDatabase.GetValues().Where((Faction faction) => faction.IsStandard && !faction.IsHidden).ToArray() : new Faction[0];
+		if (factions.Length == 0)
+		{
+			Diagnostics.LogError("[Runtime] No standard faction for the empires of the new game.");
+			return;
+		}
+
+		int numberOfMajorFactions = Math.Max(1, this.Session.GetLobbyData<int>("NumberOfMajorFactions", 1));
+		this.Session.SetLobbyData("NumberOfMajorFactions", numberOfMajorFactions, true);
+		for (int index = 0; index < numberOfMajorFactions; index++)
+		{
+			this.Session.SetLobbyData(string.Format("Faction{0}", index), Faction.Encode(factions[index % factions.Length]), true);
+			this.Session.SetLobbyData(string.Format("Empire{0}", index), (index == 0) ? this.Session.SteamIDUser.ToString() : "AI", true);
 		}
 	}
 }

@@ -34,6 +34,8 @@ public class UnitAbility : DatatableElement
 
 	public static readonly StaticString UnitAbilityInstantHeal = new StaticString("UnitAbilityInstantHeal");
 
+	private Prerequisite[] prerequisites;
+
 	[XmlArray("AbilityLevels")]
 	[XmlArrayItem(Type = typeof(UnitAbility.UnitAbilityLevelDefinition), ElementName = "AbilityLevel")]
 	public UnitAbility.UnitAbilityLevelDefinition[] AbilityLevels { get; set; }
@@ -47,7 +49,18 @@ public class UnitAbility : DatatableElement
 	[XmlElement(typeof(InterpreterPrerequisite))]
 	[XmlElement(typeof(PathPrerequisite))]
 	[XmlElement(typeof(DownloadableContentPrerequisite))]
-	public Prerequisite[] Prerequisites { get; set; }
+	public Prerequisite[] Prerequisites
+	{
+		get
+		{
+			// An ability that its data gives no prerequisite has none.
+			return this.prerequisites ?? new Prerequisite[0];
+		}
+		set
+		{
+			this.prerequisites = value;
+		}
+	}
 
 	/// <summary>
 	/// What one level of the ability adds to what the ability grants at every level.

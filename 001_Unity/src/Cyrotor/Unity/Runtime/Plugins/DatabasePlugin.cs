@@ -4,10 +4,13 @@ namespace Cyrotor.Unity.Runtime.Plugins
 	using System.Collections.Generic;
 	using System.Xml.Serialization;
 	using Cyrotor.Unity.Framework;
+	using Cyrotor.Xml.Serialization;
 
 	/// <summary>
 	/// Loads datatable files of the module into the database of their element type:
 	/// &lt;DatabasePlugin DataType="Faction"&gt;&lt;FilePath&gt;Databases/Factions.xml&lt;/FilePath&gt;&lt;/DatabasePlugin&gt;.
+	/// The kinds of the element type that the files hold are listed as extra types:
+	/// &lt;ExtraType DataType="MinorFaction" /&gt;.
 	/// </summary>
 	public class DatabasePlugin : RuntimePlugin
 	{
@@ -24,6 +27,9 @@ namespace Cyrotor.Unity.Runtime.Plugins
 		[XmlElement("FilePath")]
 		public string[] FilePaths { get; set; }
 
+		[XmlElement("ExtraType")]
+		public XmlExtraType[] ExtraTypes { get; set; }
+
 		public override void LoadPlugin(RuntimeModule runtimeModule)
 		{
 			base.LoadPlugin(runtimeModule);
@@ -35,7 +41,7 @@ namespace Cyrotor.Unity.Runtime.Plugins
 
 			foreach (string file in RuntimePluginFiles.Find(runtimeModule, this.FilePaths))
 			{
-				if (!Databases.LoadDatabase(type, file))
+				if (!Databases.LoadDatabase(type, file, null, this.ExtraTypes))
 				{
 					throw new RuntimePluginLoadException(string.Format("Failed to load the file '{0}' in the database of type '{1}'.", file, type));
 				}
