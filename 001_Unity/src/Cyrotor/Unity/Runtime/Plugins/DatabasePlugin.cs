@@ -4,13 +4,15 @@ namespace Cyrotor.Unity.Runtime.Plugins
 	using System.Collections.Generic;
 	using System.Xml.Serialization;
 	using Cyrotor.Unity.Framework;
+	using Cyrotor.Xml.Serialization;
 
 	/// <summary>
 	/// Loads datatable files of the module into the database of their element type:
 	/// &lt;DatabasePlugin DataType="Faction"&gt;&lt;FilePath&gt;Databases/Factions.xml&lt;/FilePath&gt;&lt;/DatabasePlugin&gt;.
-	/// The kinds of an abstract element type are listed as &lt;ExtraType DataType="..."/&gt;, and the
-	/// kinds a member of an element may hold as &lt;Override DataType="..." Name="Member"&gt;&lt;ExtraType .../&gt;&lt;/Override&gt;:
-	/// the database reads them as the framework's datatables do.
+	/// The kinds of the element type that the files hold are listed as extra types:
+	/// &lt;ExtraType DataType="MinorFaction" /&gt;.
+	/// The kinds a member of an element may hold beside its declared ones are listed as overrides:
+	/// &lt;Override DataType="..." Name="Member"&gt;&lt;ExtraType .../&gt;&lt;/Override&gt;.
 	/// </summary>
 	public class DatabasePlugin : RuntimePlugin
 	{
@@ -27,19 +29,15 @@ namespace Cyrotor.Unity.Runtime.Plugins
 		[XmlElement("FilePath")]
 		public string[] FilePaths { get; set; }
 
-		/// <summary>
-		/// The kinds of elements the files hold beside the element type (the concrete kinds of an
-		/// abstract one), each read under its element name.
-		/// </summary>
 		[XmlElement("ExtraType")]
-		public Cyrotor.Xml.Serialization.XmlExtraType[] ExtraTypes { get; set; }
+		public XmlExtraType[] ExtraTypes { get; set; }
 
 		/// <summary>
 		/// The kinds a member of the elements may hold beside its declared ones (the nodes of a
 		/// quest's tree, ...).
 		/// </summary>
 		[XmlElement("Override")]
-		public Cyrotor.Xml.Serialization.XmlAttributeOverride[] Overrides { get; set; }
+		public XmlAttributeOverride[] Overrides { get; set; }
 
 		public override void LoadPlugin(RuntimeModule runtimeModule)
 		{
