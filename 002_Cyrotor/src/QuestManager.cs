@@ -82,7 +82,8 @@ public class QuestManager : GameAncillary, IService, IQuestManagementService, IQ
 	}
 
 	/// <summary>
-	/// The rewards drawn for the armies of ArmiesKillRewards that have been destroyed.
+	/// The rewards drawn, for the empire that killed them, for the armies of ArmiesKillRewards
+	/// that have been destroyed.
 	/// </summary>
 	public Dictionary<ulong, IDroppableWithRewardAllocation> ArmiesKilledRewards
 	{
@@ -327,8 +328,8 @@ public class QuestManager : GameAncillary, IService, IQuestManagementService, IQ
 	#region Quest variables, rewards and ranks
 
 	/// <summary>
-	/// The killing of the army will give a reward of the drop list (drawn as the army is
-	/// destroyed); an unknown drop list is ignored.
+	/// The killing of the army will give a reward of the drop list; an unknown drop list is
+	/// ignored.
 	/// </summary>
 	public void AddRewardForArmyKill(GameEntityGUID armyGUID, StaticString droplistName)
 	{
@@ -808,18 +809,6 @@ public class QuestManager : GameAncillary, IService, IQuestManagementService, IQ
 		if (e == null || e.RaisedEvent == null)
 		{
 			return;
-		}
-
-		EventArmyDestroyed eventArmyDestroyed = e.RaisedEvent as EventArmyDestroyed;
-		Droplist droplist;
-		if (eventArmyDestroyed != null && this.armiesKillRewards.TryGetValue(eventArmyDestroyed.ArmyGUID, out droplist))
-		{
-			this.armiesKillRewards.Remove(eventArmyDestroyed.ArmyGUID);
-			IDroppableWithRewardAllocation reward = Droplist.GetReward(null, droplist) as IDroppableWithRewardAllocation;
-			if (reward != null)
-			{
-				this.armiesKilledRewards[eventArmyDestroyed.ArmyGUID] = reward;
-			}
 		}
 
 		foreach (QuestBehaviour questBehaviour in this.questBehaviours.Values.ToArray())

@@ -65,6 +65,146 @@ namespace Cyrotor.Tests
 		}
 
 		/// <summary>
+		/// The server refuses an interaction with a point of interest out of the army's reach, and
+		/// one that a quest locked for the empire (the lock counts, so two locks need two unlocks);
+		/// an interaction accepted begins the village's quest once: the empire that has done it
+		/// talks to the village again without a second one.
+		/// </summary>
+		[Fact]
+		public void TheServerRefusesAnInteractionOutOfReachOrLockedAndBeginsAQuestOnce()
+		{
+			global::PlayerController playerController = ResearchTests.LaunchGame();
+			global::Empire empire = (global::Empire)playerController.Empire;
+			Army army = empire.GetAgency<DepartmentOfDefense>().Armies[0];
+			PointOfInterest village = QuestOrderTests.PlaceVillageNextTo(army);
+			QuestJournal questJournal = empire.GetAgency<DepartmentOfInternalAffairs>().QuestJournal;
+			army.SetWorldPositionAndTeleport(new WorldPosition((short)(village.WorldPosition.Row + 3), village.WorldPosition.Column));
+			Assert.Equal(PostOrderResponse.PreprocessHasFailed, ResearchTests.Post(playerController, QuestOrderTests.Talk(army, village)));
+			army.SetWorldPositionAndTeleport(village.WorldPosition);
+
+			global::PlayerController server = (global::PlayerController)empire.PlayerControllers.Server;
+			ulong[] targets = new ulong[] { (ulong)village.GUID };
+			Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(server, new OrderLockInteraction(empire.Index, targets, true, "ArmyActionParley")));
+			Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(server, new OrderLockInteraction(empire.Index, targets, true, "ArmyActionParley")));
+			Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(server, new OrderLockInteraction(empire.Index, targets, false, "ArmyActionParley")));
+			Assert.Equal(PostOrderResponse.PreprocessHasFailed, ResearchTests.Post(playerController, QuestOrderTests.Talk(army, village)));
+			Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(server, new OrderLockInteraction(empire.Index, targets, false, "ArmyActionParley")));
+			Assert.False(village.Interaction.IsLocked(empire.Index, "ArmyActionParley"));
+
+			Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(playerController, QuestOrderTests.Talk(army, village)));
+			Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(playerController, QuestOrderTests.Talk(army, village)));
+			Assert.Single(questJournal.Read(QuestState.Completed));
+			Assert.Empty(questJournal.Read(QuestState.InProgress));
+		}
+
+		/// <summary>
+		/// A quest's rewards are given when it completes, for the steps it completed (the step in
+		/// progress completes with it), but those only shown; a failed quest gives none. The reward a quest puts on an army's killing is drawn as
+		/// the army is destroyed; an unknown drop list puts none.
+		/// </summary>
+		[Fact]
+		public void AQuestGivesTheRewardsOfItsCompletedStepsAndPutsRewardsOnArmies()
+		{
+			global::PlayerController playerController = ResearchTests.LaunchGame();
+			global::Empire empire = (global::Empire)playerController.Empire;
+			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
+			QuestManager questManager = (QuestManager)game.Services.GetService<IQuestManagementService>();
+			QuestDefinition questDefinition = Databases.GetDatabase<QuestDefinition>(false).GetValue("QuestVillageParley");
+			DepartmentOfScience departmentOfScience = empire.GetAgency<DepartmentOfScience>();
+			IDroppable technology = Droplist.GetReward(empire, Databases.GetDatabase<Droplist>(false).GetValue("DroplistQuestVillageParley"));
+
+			Quest failed = QuestOrderTests.BeginQuest(questManager, questDefinition, empire, new QuestReward(0, false, new IDroppable[] { technology }, null));
+			failed.StepStates[0] = QuestState.Completed;
+			questManager.CloseQuest(failed, empire, QuestState.Failed);
+			Quest shown = QuestOrderTests.BeginQuest(questManager, questDefinition, empire, new QuestReward(0, false, new IDroppable[] { technology }, null, true));
+			shown.StepStates[0] = QuestState.Completed;
+			questManager.CloseQuest(shown, empire, QuestState.Completed);
+			Assert.NotEqual(DepartmentOfScience.ConstructibleElement.State.Researched, departmentOfScience.GetTechnologyState("TechnologyDefinitionMarketplaceResources"));
+			Quest completed = QuestOrderTests.BeginQuest(questManager, questDefinition, empire, new QuestReward(0, false, new IDroppable[] { technology }, null));
+			completed.StepStates[0] = QuestState.InProgress;
+			questManager.CloseQuest(completed, empire, QuestState.Completed);
+			Assert.Equal(DepartmentOfScience.ConstructibleElement.State.Researched, departmentOfScience.GetTechnologyState("TechnologyDefinitionMarketplaceResources"));
+
+			IQuestRewardRepositoryService questRewardRepositoryService = game.Services.GetService<IQuestRewardRepositoryService>();
+			Army army = empire.GetAgency<DepartmentOfDefense>().Armies[0];
+			questRewardRepositoryService.AddRewardForArmyKill(army.GUID, "QuestOrderTestsNoDroplist");
+			Assert.Empty(questRewardRepositoryService.ArmiesKillRewards);
+			questRewardRepositoryService.AddRewardForArmyKill(army.GUID, "DroplistQuestVillageParley");
+			Assert.Equal("DroplistQuestVillageParley", (string)questRewardRepositoryService.ArmiesKillRewards[army.GUID].Name);
+		}
+
+		/// <summary>
+		/// A quest's world effect (a descriptor of the data) goes to every major empire, each told
+		/// of it, and is taken back as the turn after its last begins (the quest manager's part of
+		/// the server's turn); an effect the data lacks is refused.
+		/// </summary>
+		[Fact]
+		public void AQuestWorldEffectGoesToTheEmpiresUntilItsTurnsAreOver()
+		{
+			global::PlayerController playerController = ResearchTests.LaunchGame();
+			global::Empire empire = (global::Empire)playerController.Empire;
+			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
+			global::PlayerController server = (global::PlayerController)empire.PlayerControllers.Server;
+			List<EventQuestGlobalEvent> raised = new List<EventQuestGlobalEvent>();
+			System.EventHandler<EventRaiseEventArgs> eventRaise = (sender, e) => { if (e.RaisedEvent is EventQuestGlobalEvent) raised.Add((EventQuestGlobalEvent)e.RaisedEvent); };
+			Services.GetService<IEventService>().EventRaise += eventRaise;
+			try
+			{
+				const string effect = "TechnologyMarketplaceResources";
+				Assert.Equal(PostOrderResponse.PreprocessHasFailed, ResearchTests.Post(server, new OrderQuestWorldEffect("QuestOrderTestsNoEffect", true)));
+				Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(server, new OrderQuestWorldEffect(effect, true, false, -1, 1)));
+				MajorEmpire[] majorEmpires = game.Empires.OfType<MajorEmpire>().ToArray();
+				Assert.All(majorEmpires, (MajorEmpire majorEmpire) => Assert.True(majorEmpire.SimulationObject.Tags.Contains(effect)));
+				Assert.Equal(majorEmpires, raised.Select((EventQuestGlobalEvent e) => (MajorEmpire)e.Empire));
+
+				QuestManager questManager = (QuestManager)game.Services.GetService<IQuestManagementService>();
+				questManager.OnBeginTurn();
+				Assert.True(empire.SimulationObject.Tags.Contains(effect));
+				game.Turn++;
+				questManager.OnBeginTurn();
+				for (int frame = 0; frame < 60 && empire.SimulationObject.Tags.Contains(effect); frame++)
+				{
+					PlayerLoop.RunFrame();
+				}
+
+				Assert.All(majorEmpires, (MajorEmpire majorEmpire) => Assert.False(majorEmpire.SimulationObject.Tags.Contains(effect)));
+				Assert.False(raised.Last().AddEffect);
+			}
+			finally
+			{
+				Services.GetService<IEventService>().EventRaise -= eventRaise;
+			}
+		}
+
+		/// <summary>
+		/// An order of an army of the empire talking (as the parley action posts it) to the point
+		/// of interest.
+		/// </summary>
+		internal static OrderInteractWith Talk(Army army, PointOfInterest pointOfInterest)
+		{
+			OrderInteractWith order = new OrderInteractWith(army.Empire.Index, army.GUID, "ArmyActionParley");
+			order.WorldPosition = army.WorldPosition;
+			order.Tags.AddTag("Talk");
+			order.TargetGUID = pointOfInterest.GUID;
+			order.ArmyActionName = "ArmyActionParley";
+			return order;
+		}
+
+		/// <summary>
+		/// A quest of the definition in progress for the empire (begun as the quest manager begins
+		/// them), with the reward.
+		/// </summary>
+		private static Quest BeginQuest(QuestManager questManager, QuestDefinition questDefinition, global::Empire empire, QuestReward questReward)
+		{
+			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
+			Quest quest = new Quest(game.Services.GetService<IGameEntityRepositoryService>().GenerateGUID(), questDefinition, new QuestReward[] { questReward }, GameEntityGUID.Zero);
+			quest.EmpireBits = empire.Bits;
+			quest.QuestState = QuestState.InProgress;
+			questManager.BeginQuest(quest, empire);
+			return quest;
+		}
+
+		/// <summary>
 		/// Places a village on a tile next to the army, as the program places the points of interest
 		/// of the map it generated: from the map's table of them, of the shipped village template.
 		/// </summary>
