@@ -5,10 +5,10 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 
 /// <summary>
-/// The behaviour an army with a task runs: a behaviour tree its subclass builds once, and the
-/// nodes every tree shares (waiting, movement left, paths and the orders that follow them).
+/// The behaviour an army with a task runs: a behaviour tree its subclass builds, and the nodes every
+/// tree shares (waiting, movement left, paths and the orders that follow them).
 /// </summary>
-public abstract class ArmyBehavior
+public abstract class ArmyBehavior : BehaviorTree<ArmyWithTask>
 {
 	protected IGameService gameService;
 
@@ -16,18 +16,11 @@ public abstract class ArmyBehavior
 
 	protected IEndTurnService endTurnService;
 
-	private BehaviorNode<ArmyWithTask> root;
-
 	/// <summary>
-	/// The name shown in the AI's debug views.
+	/// Gets the services the nodes use (the game, its world positions, the turn), then builds the
+	/// tree; the task that creates the behaviour calls it once.
 	/// </summary>
-	public abstract string BehaviorName { get; }
-
-	/// <summary>
-	/// Gets the services the nodes use (the game, its world positions, the turn); the task that
-	/// creates the behaviour calls it once.
-	/// </summary>
-	public virtual void Initialize()
+	public override void Initialize()
 	{
 		this.gameService = Services.GetService<IGameService>();
 		this.endTurnService = Services.GetService<IEndTurnService>();
@@ -35,35 +28,7 @@ public abstract class ArmyBehavior
 		{
 			this.worldPositionService = this.gameService.Game.Services.GetService<IWorldPositionningService>();
 		}
-	}
-
-	/// <summary>
-	/// Runs the tree once for the army (building it on the first run).
-	/// </summary>
-	public BehaviorNodeReturnCode Behave(ArmyWithTask army)
-	{
-		if (this.root == null)
-		{
-			this.root = this.GenerateRoot();
-		}
-		return this.root.Behave(army);
-	}
-
-	public void Reset()
-	{
-		if (this.root != null)
-		{
-			this.root.Reset();
-		}
-	}
-
-	public BehaviorNodeDebug DumpDebug()
-	{
-		if (this.root == null)
-		{
-			return null;
-		}
-		return this.root.DumpDebug();
+		base.Initialize();
 	}
 
 	/// <summary>
@@ -214,9 +179,4 @@ public abstract class ArmyBehavior
 		}
 		return new OrderGoToAndAttack(army.Garrison.Empire.Index, army.Garrison.GUID, army.MainAttackableTarget.GUID, army.PathToMainTarget);
 	}
-
-	/// <summary>
-	/// Builds the behaviour's tree.
-	/// </summary>
-	protected abstract BehaviorNode<ArmyWithTask> GenerateRoot();
 }

@@ -19,7 +19,7 @@ using UnityEngine;
 /// A game is a "Game" object holding the game's ancillaries (one of each GameAncillary class),
 /// its world and its empires.
 /// </summary>
-public class GameManager : Manager, IService, IGameService
+public partial class GameManager : Manager, IService, IGameService
 {
 	/// <summary>
 	/// The title of the autosaves (a localization key).
@@ -109,6 +109,8 @@ public class GameManager : Manager, IService, IGameService
 		yield return base.BindServices();
 		GameManager.instance = this;
 		Services.AddService<IGameService>(this);
+		Services.AddService<IGameDiagnosticsService>(this);
+		Services.AddService<ISynchronizationService>(this);
 		yield return base.BindService<ISessionService>(delegate(ISessionService service)
 		{
 			this.sessionService = service;

@@ -407,6 +407,9 @@ public partial class GameServer : GameInterface, IGameServer, IBattleEncounterRe
 			break;
 
 		case GameClientMessageID.GameDiagnosticsInfo:
+			this.CheckGameDiagnosticsInfo((GameClientDiagnosticsInfoMessage)gameMessage, steamIDRemote);
+			break;
+
 		case GameClientMessageID.DumpDownloadResponse:
 			Diagnostics.Log("[Net] Received {0} from {1}.", gameMessage, steamIDRemote);
 			break;

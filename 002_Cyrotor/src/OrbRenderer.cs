@@ -12,8 +12,9 @@ using Cyrotor.WorldGenerator.Embedded;
 /// <summary>
 /// Marks map patches whose orbs changed by bumping per-patch counters, so a renderer can compare
 /// stored values and redraw only what moved. Does nothing unless orbs are available when bound.
+/// The vortex renderer's contract is the same, and is served with it.
 /// </summary>
-public class OrbRenderer : WorldViewTechniqueAncillary, IService, IOrbRendererService
+public class OrbRenderer : WorldViewTechniqueAncillary, IService, IOrbRendererService, IVortexRendererService
 {
 	public OrbRenderer()
 	{
@@ -65,6 +66,7 @@ public class OrbRenderer : WorldViewTechniqueAncillary, IService, IOrbRendererSe
 		this.orbAvailable = (downloadableContentService != null) && downloadableContentService.IsShared(DownloadableContent13.ReadOnlyName);
 
 		serviceContainer.AddService<IOrbRendererService>(this);
+		serviceContainer.AddService<IVortexRendererService>(this);
 	}
 
 

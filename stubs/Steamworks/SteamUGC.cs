@@ -46,6 +46,16 @@ namespace Cyrotor.Interop.Steamworks
 			return EItemUpdateStatus.Invalid;
 		}
 
+		/// <summary>
+		/// How much of a subscribed item is downloaded; false for an item that is not downloading.
+		/// </summary>
+		public bool GetItemDownloadInfo(ulong publishedFileId, out ulong bytesDownloaded, out ulong bytesTotal)
+		{
+			bytesDownloaded = 0UL;
+			bytesTotal = 0UL;
+			return false;
+		}
+
 		public bool GetQueryUGCResult(ulong queryHandle, uint index, ref SteamUGCDetails details)
 		{
 			return false;
@@ -102,6 +112,11 @@ namespace Cyrotor.Interop.Steamworks
 		}
 
 		public ulong SubscribeItem(ulong publishedFileId)
+		{
+			return 0UL;
+		}
+
+		public ulong UnsubscribeItem(ulong publishedFileId)
 		{
 			return 0UL;
 		}

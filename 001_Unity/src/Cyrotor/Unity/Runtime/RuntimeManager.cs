@@ -113,6 +113,14 @@ namespace Cyrotor.Unity.Runtime
 			}
 		}
 
+		/// <summary>
+		/// The configuration the runtime starts with: the game's own module alone.
+		/// </summary>
+		protected virtual RuntimeModuleConfiguration[] GetStartConfiguration()
+		{
+			return new RuntimeModuleConfiguration[] { (string)this.VanillaModuleName };
+		}
+
 		protected virtual void OnRuntimeChange(RuntimeChangeEventArgs e)
 		{
 			if (this.RuntimeChange != null)
@@ -136,7 +144,7 @@ namespace Cyrotor.Unity.Runtime
 				// The game's runtime states look up the managers' services as they are built.
 				if (!this.isLoading && Bootloader.HasIgnitedManagers && !StaticString.IsNullOrEmpty(this.VanillaModuleName))
 				{
-					base.StartCoroutine(this.ReloadRuntimeAsync(new RuntimeModuleConfiguration[] { (string)this.VanillaModuleName }));
+					base.StartCoroutine(this.ReloadRuntimeAsync(this.GetStartConfiguration()));
 				}
 
 				return;
