@@ -216,10 +216,19 @@ namespace Cyrotor.Tests
 			Assert.IsType<RuntimeState_OutGame>(runtimeService.Runtime.FiniteStateMachine.CurrentState);
 		}
 
+		/// <summary>
+		/// Releases the manager and ignites it again, as the bootloader does, over frames.
+		/// </summary>
 		private static void RestartManager(Manager manager)
 		{
 			manager.Release();
-			GameManagerTests.Run(manager.Ignite());
+			manager.StartCoroutine(manager.Ignite());
+			for (int frame = 0; frame < 60 && !manager.HasBeenIgnited; frame++)
+			{
+				PlayerLoop.RunFrame();
+			}
+
+			Assert.True(manager.HasBeenIgnited);
 		}
 
 		/// <summary>
