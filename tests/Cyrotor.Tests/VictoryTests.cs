@@ -3,6 +3,8 @@ using System.Linq;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Session;
 using UnityEngine;
 using Xunit;
@@ -110,6 +112,46 @@ namespace Cyrotor.Tests
 				Databases.RollbackTo(revision);
 				Services.GetService<IEventService>().EventRaise -= eventRaise;
 			}
+		}
+
+		/// <summary>
+		/// The user's last rival is eliminated (as a quest eliminates an empire: the server posts
+		/// the order): at the turn's end the game ends with the user's victory, its client reaches
+		/// the end of the game, whose notification gives the score screen each major empire, and
+		/// the scores the screen reads (the statistics of the last turn) are there for each.
+		/// </summary>
+		[Fact]
+		public void AGameWhoseLastRivalIsEliminatedEndsWithTheRemainingEmpiresVictory()
+		{
+			global::PlayerController playerController = ResearchTests.LaunchGame();
+			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
+			global::Session session = (global::Session)Services.GetService<ISessionService>().Session;
+			MajorEmpire rival = game.Empires.OfType<MajorEmpire>().Single((MajorEmpire match) => match != playerController.Empire);
+			ResearchTests.EndTurn();
+			Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post((global::PlayerController)rival.PlayerControllers.Server, new OrderEliminateEmpire(rival.Index)));
+			Assert.True(rival.IsEliminated);
+
+			VictoryTests.EndTurnUntilTheGameEnds(session);
+			Assert.Equal("Elimination," + playerController.Empire.Index, session.GetLobbyData<string>(VictoryCondition.ReadOnlyVictory, null));
+			GuiNotificationGameEnded notification = Services.GetService<IGuiNotificationService>().GuiNotifications.OfType<GuiNotificationGameEnded>().Single();
+			Assert.Equal(game.Empires.OfType<MajorEmpire>().Select((MajorEmpire empire) => empire.Index), notification.EmpireInfo.Select((EmpireInfo empireInfo) => empireInfo.EmpireIndex));
+			Assert.IsType<EliminationVictoryCondition>(notification.EmpireInfo[playerController.Empire.Index].VictoryConditions.Single());
+			Assert.Empty(notification.EmpireInfo[rival.Index].VictoryConditions);
+
+			Snapshot statistics = Services.GetService<IGameStatisticsManagementService>().Snapshot;
+			Snapshot lastTurn;
+			Assert.True(statistics.TryGetSnapshot(string.Format("Turn #{0}", statistics.Snapshots.Length - 1), out lastTurn));
+			GameScoreDefinition score = Databases.GetDatabase<GameScoreDefinition>(false).GetValues()[0];
+			foreach (EmpireInfo empireInfo in notification.EmpireInfo)
+			{
+				Snapshot empireStatistics;
+				float value;
+				Assert.True(lastTurn.TryGetSnapshot(empireInfo.EmpireName, out empireStatistics));
+				Assert.True(empireStatistics.TryRead(score.Name, out value));
+				Assert.Equal(game.Empires[empireInfo.EmpireIndex].GetAgency<DepartmentOfDefense>().Armies.Count, value);
+			}
+
+			VictoryTests.GoOnAfterTheEnd();
 		}
 
 		/// <summary>
