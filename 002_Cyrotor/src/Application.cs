@@ -46,6 +46,13 @@ public class Application : Cyrotor.Unity.Framework.Application
 		if (Application.CommandLineArguments != null)
 		{
 			Cyrotor.Unity.Framework.Application.Preferences.EnableModdingTools |= Application.CommandLineArguments.EnableModdingTools;
+
+			// The lobby named on the command line (+connect_lobby, as Steam starts the game for an
+			// invitation) is the one the runtime joins once started.
+			if (Application.CommandLineArguments.ConnectLobby != 0UL)
+			{
+				Cyrotor.Unity.Runtime.RuntimeManager.LobbyData = new Cyrotor.Interop.Steamworks.SteamID(Application.CommandLineArguments.ConnectLobby);
+			}
 		}
 
 		Application.FantasyPreferences.EnableAIEntityCityReRun = Cyrotor.Unity.Framework.Application.Registry.GetValue<bool>(Application.FantasyPreferences.Registers.EnableAIEntityCityReRun, false);

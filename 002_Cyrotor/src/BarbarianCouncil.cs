@@ -15,6 +15,11 @@ using Cyrotor.Xml.Serialization;
 /// </summary>
 public class BarbarianCouncil : Agency, IXmlSerializable
 {
+	/// <summary>
+	/// The type of the points of interest that are villages.
+	/// </summary>
+	public static readonly StaticString VillageType = new StaticString("Village");
+
 	private readonly List<Village> villages = new List<Village>();
 
 	public BarbarianCouncil(global::Empire empire) : base(empire)
@@ -186,6 +191,42 @@ public class BarbarianCouncil : Agency, IXmlSerializable
 		if (this.OnVillageDissent != null)
 		{
 			this.OnVillageDissent(this, new VillageDissentEventArgs(village));
+		}
+	}
+
+	/// <summary>
+	/// Once the game is there, the council holds the villages of its minor empire's region: one for
+	/// each point of interest of the type Village, standing with the improvement of its template
+	/// (the point of interest improvement that the empire may build on it).
+	/// </summary>
+	protected override IEnumerator OnLoadGame(Cyrotor.Unity.Game.Game game)
+	{
+		yield return base.OnLoadGame(game);
+		MinorEmpire minorEmpire = base.Empire as MinorEmpire;
+		if (minorEmpire == null || minorEmpire.Region == null || minorEmpire.Region.PointOfInterests == null)
+		{
+			yield break;
+		}
+		IGameEntityRepositoryService gameEntityRepositoryService = ((Game)game).Services.GetService<IGameEntityRepositoryService>();
+		DepartmentOfIndustry departmentOfIndustry = base.Empire.GetAgency<DepartmentOfIndustry>();
+		ConstructibleElement[] improvements = departmentOfIndustry.ConstructibleElementDatabase.GetAvailableConstructibleElements(PointOfInterestImprovementDefinition.ReadOnlyCategory);
+		foreach (PointOfInterest pointOfInterest in minorEmpire.Region.PointOfInterests)
+		{
+			if (pointOfInterest.Type != BarbarianCouncil.VillageType)
+			{
+				continue;
+			}
+			Village village = new Village(gameEntityRepositoryService.GenerateGUID());
+			village.Empire = minorEmpire;
+			village.Region = minorEmpire.Region;
+			village.PointOfInterest = pointOfInterest;
+			PointOfInterestImprovementDefinition improvement = improvements.OfType<PointOfInterestImprovementDefinition>().FirstOrDefault((PointOfInterestImprovementDefinition match) => match.PointOfInterestTemplateName == pointOfInterest.PointOfInterestDefinition.PointOfInterestTemplateName);
+			pointOfInterest.SwapPointOfInterestImprovement(improvement, minorEmpire);
+			village.AddChild(pointOfInterest);
+			minorEmpire.AddChild(village);
+			village.Refresh(false);
+			gameEntityRepositoryService.Register(village);
+			this.villages.Add(village);
 		}
 	}
 

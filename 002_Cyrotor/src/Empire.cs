@@ -179,19 +179,26 @@ public class Empire : Cyrotor.Unity.Game.Empire, IDescriptorEffectProvider, IPro
 	}
 
 	/// <summary>
-	/// The empire takes its class descriptor (DefaultClass, of the simulation descriptors' database),
-	/// unless it holds it already (read from a save), before its departments initialize.
+	/// The empire takes its class descriptor (DefaultClass) before its departments initialize.
 	/// </summary>
 	protected override IEnumerator OnInitialize()
 	{
-		IDatabase<SimulationDescriptor> simulationDescriptors = Databases.GetDatabase<SimulationDescriptor>(false);
-		SimulationDescriptor classEmpire;
-		if (!base.SimulationObject.Tags.Contains(this.DefaultClass) && simulationDescriptors != null && simulationDescriptors.TryGetValue(this.DefaultClass, out classEmpire))
-		{
-			base.AddDescriptor(classEmpire, false);
-		}
-
+		this.AddDescriptorFromDatabase(this.DefaultClass);
 		yield return base.OnInitialize();
+	}
+
+	/// <summary>
+	/// Adds the descriptor of that name, of the simulation descriptors' database, unless the empire
+	/// holds it already (read from a save).
+	/// </summary>
+	protected void AddDescriptorFromDatabase(StaticString descriptorName)
+	{
+		IDatabase<SimulationDescriptor> simulationDescriptors = Databases.GetDatabase<SimulationDescriptor>(false);
+		SimulationDescriptor descriptor;
+		if (!base.SimulationObject.Tags.Contains(descriptorName) && simulationDescriptors != null && simulationDescriptors.TryGetValue(descriptorName, out descriptor))
+		{
+			base.AddDescriptor(descriptor, false);
+		}
 	}
 
 	/// <summary>

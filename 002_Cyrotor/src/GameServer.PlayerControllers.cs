@@ -12,7 +12,8 @@ public partial class GameServer
 	/// <summary>
 	/// Registers the "server" controller with the game and gives every empire it and an AI
 	/// controller of its own; registers every major empire's players: one AI player if its slot
-	/// starts with "AI", else a human one for each Steam id of the slot.
+	/// starts with "AI" (the empire is then controlled by the AI), else a human one for each Steam id
+	/// of the slot.
 	/// </summary>
 	internal void BindPlayerControllers()
 	{
@@ -31,6 +32,11 @@ public partial class GameServer
 			if (string.IsNullOrEmpty(players))
 			{
 				continue;
+			}
+
+			if (players.StartsWith("AI"))
+			{
+				majorEmpire.IsControlledByAI = true;
 			}
 
 			foreach (string steamID in players.StartsWith("AI") ? new string[] { null } : players.Split(Cyrotor.String.Separators, StringSplitOptions.RemoveEmptyEntries))

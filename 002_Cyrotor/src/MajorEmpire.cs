@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Cyrotor;
@@ -13,6 +14,11 @@ using Cyrotor.Xml.Serialization;
 /// </summary>
 public class MajorEmpire : Empire, IXmlSerializable
 {
+	/// <summary>
+	/// The kind of the major empires, as the data's paths name it (".../EmpireTypeMajor/...").
+	/// </summary>
+	public static readonly StaticString EmpireTypeMajor = new StaticString("EmpireTypeMajor");
+
 	private readonly List<Village> convertedVillages = new List<Village>();
 
 	private readonly List<Player> players = new List<Player>();
@@ -95,6 +101,12 @@ public class MajorEmpire : Empire, IXmlSerializable
 	public void RemovePlayer(Player player)
 	{
 		this.players.Remove(player);
+	}
+
+	protected override IEnumerator OnInitialize()
+	{
+		base.AddDescriptorFromDatabase(MajorEmpire.EmpireTypeMajor);
+		yield return base.OnInitialize();
 	}
 
 	protected override void CreateAgencies()

@@ -48,8 +48,8 @@ public class PointOfInterestDefinition : IBinarySerializable
 	void IBinarySerializable.Serialize(BinaryWriter writer)
 	{
 		writer.Write(PointOfInterestTemplateName);
-		writer.Write(this.WorldPosition.Row);
-		writer.Write(this.WorldPosition.Column);
+		writer.Write((int)this.WorldPosition.Row);
+		writer.Write((int)this.WorldPosition.Column);
 		int count = overrides.Count;
 		writer.Write(count);
 		foreach (KeyValuePair<StaticString, string> @override in overrides)

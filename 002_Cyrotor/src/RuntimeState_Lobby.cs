@@ -116,7 +116,12 @@ public class RuntimeState_Lobby : RuntimeState
 
 			break;
 		case SessionChangeAction.OpenFailed:
-			Diagnostics.LogWarning("[Runtime] The session failed to open; back to the main menu.");
+			Diagnostics.LogWarning("[Runtime] The session failed to open ({0}); back to the main menu.", e.Message);
+			if (MessagePanel.Instance != null)
+			{
+				MessagePanel.Instance.Show(e.Message, "Error", MessagePanelButtons.Ok, null, MessagePanelType.IMPORTANT);
+			}
+
 			this.BackToOutGame();
 			break;
 		case SessionChangeAction.Closed:
@@ -131,8 +136,8 @@ public class RuntimeState_Lobby : RuntimeState
 	/// and of the world (the world's as WorldGeneratorScenarioDefinition selects them when no scenario is
 	/// chosen) at the user's last choice, kept in the registry under the option's path, or else at its
 	/// default; then the major empires that NumberOfMajorFactions asks for (at least the user's): the
-	/// user's of the first standard faction, the others, of the standard factions that follow it, played
-	/// by the AI.
+	/// user's of the first standard faction of the data (not a custom one), the others, of the standard
+	/// factions that follow it, played by the AI.
 	/// </summary>
 	private void SetNewGameLobbyData()
 	{
@@ -156,7 +161,7 @@ public class RuntimeState_Lobby : RuntimeState
 		}
 
 		IDatabase<Faction> factionDatabase = Databases.GetDatabase<Faction>(false);
-		Faction[] factions = (factionDatabase != null) ? factionDatabase.GetValues().Where((Faction faction) => faction.IsStandard && !faction.IsHidden).ToArray() : new Faction[0];
+		Faction[] factions = (factionDatabase != null) ? factionDatabase.GetValues().Where((Faction faction) => faction.IsStandard && !faction.IsHidden && !faction.IsCustom).ToArray() : new Faction[0];
 		if (factions.Length == 0)
 		{
 			Diagnostics.LogError("[Runtime] No standard faction for the empires of the new game.");

@@ -4,7 +4,8 @@
 // plainest world that the configuration asks for, through the game's own WorldAtlas serialization: Width x Height
 // tiles (the properties that the world's size option gives), of plains, cut in vertical strips into one region for
 // each empire and one region more, all of one biome; each empire's spawn location is the middle of its region,
-// and the last region holds a lake. It prints why it failed on its error output and ends with 1.
+// and the last region holds a lake and, when the generator's settings (the configuration's SettingsPath) name
+// minor factions, the first one's village. It prints why it failed on its error output and ends with 1.
 //
 //   WorldGenerator CONFIGURATION
 using System;
@@ -66,6 +67,9 @@ public static class Program
 			}
 		}
 
+		string settingsPath = (string)configuration.Element("SettingsPath");
+		XElement[] minorFactions = (!string.IsNullOrEmpty(settingsPath) && File.Exists(settingsPath)) ? XDocument.Load(settingsPath).Root.Elements("MinorFaction").ToArray() : new XElement[0];
+		List<PointOfInterestDefinition> pointsOfInterest = new List<PointOfInterestDefinition>();
 		Region[] regions = new Region[regionCount];
 		WorldPosition[] spawnLocations = new WorldPosition[empires];
 		for (int index = 0; index < regionCount; index++)
@@ -91,6 +95,16 @@ public static class Program
 			}
 
 			regions[index] = Program.CreateRegion(index, tiles, middle, regionIndices, width, height);
+			if (index >= empires && minorFactions.Length > 0)
+			{
+				XElement minorFaction = minorFactions[(index - empires) % minorFactions.Length];
+				Program.Set(regions[index], "MinorEmpireFactionName", new StaticString((string)minorFaction.Attribute("Name")));
+				pointsOfInterest.Add(new PointOfInterestDefinition
+				{
+					PointOfInterestTemplateName = (string)minorFaction.Attribute("VillageTemplate"),
+					WorldPosition = new WorldPosition(middle.Row + 1, middle.Column)
+				});
+			}
 		}
 
 		WorldAtlas atlas = new WorldAtlas();
@@ -108,6 +122,7 @@ public static class Program
 		atlas.RegisterMapInstance(new GridMap<short>(WorldAtlas.Maps.Regions, width, height, regionIndices));
 		atlas.RegisterMapInstance(new Map<Region>(WorldAtlas.Tables.Regions, regions));
 		atlas.RegisterMapInstance(new Map<WorldPosition>(WorldAtlas.Tables.SpawnLocations, spawnLocations));
+		atlas.RegisterMapInstance(new Map<PointOfInterestDefinition>(WorldAtlas.Tables.PointOfInterestDefinitions, pointsOfInterest.ToArray()));
 		atlas.RegisterMapInstance(new GridMap<byte>(WorldAtlas.Maps.Anomalies, width, height, null));
 		atlas.RegisterMapInstance(new Map<AnomalyTypeDefinition>(WorldAtlas.Tables.Anomalies));
 		atlas.RegisterMapInstance(new GridMap<byte>(WorldAtlas.Maps.TerraformState, width, height, null));
