@@ -41,7 +41,7 @@ namespace Cyrotor.Unity.Runtime.Plugins
 
 			foreach (string file in RuntimePluginFiles.Find(runtimeModule, this.FilePaths))
 			{
-				if (!Databases.LoadDatabase(type, file, null, this.ExtraTypes))
+				if (!Databases.LoadDatabase(type, file, null, (this.ExtraTypes != null && this.ExtraTypes.Length > 0) ? this.ExtraTypes : null))
 				{
 					throw new RuntimePluginLoadException(string.Format("Failed to load the file '{0}' in the database of type '{1}'.", file, type));
 				}
