@@ -133,15 +133,15 @@ public class RuntimeState_Lobby : RuntimeState
 
 	/// <summary>
 	/// What the new game's screen sets for the session it opens, from the defaults: each option of the game
-	/// and of the world (the world's as WorldGeneratorScenarioDefinition selects them when no scenario is
-	/// chosen) at the user's last choice, kept in the registry under the option's path, or else at its
+	/// and of the world (the world's selected anew from the options of the modules loaded, as when no
+	/// scenario is chosen) at the user's last choice, kept in the registry under the option's path, or else at its
 	/// default; then the major empires that NumberOfMajorFactions asks for (at least the user's): the
 	/// user's of the first standard faction of the data (not a custom one), the others, of the standard
 	/// factions that follow it, played by the AI.
 	/// </summary>
 	private void SetNewGameLobbyData()
 	{
-		WorldGeneratorScenarioDefinition.Select(false);
+		WorldGeneratorScenarioDefinition.Select(true);
 		IDatabase<OptionDefinition> optionDefinitions = Databases.GetDatabase<OptionDefinition>(false);
 		if (optionDefinitions != null)
 		{
