@@ -5,7 +5,6 @@ using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
-using Cyrotor.Utilities.Maps;
 using UnityEngine;
 using Xunit;
 
@@ -21,9 +20,9 @@ namespace Cyrotor.Tests
 	public class QuestOrderTests
 	{
 		/// <summary>
-		/// The user's settler army talks (the parley action, as its button runs it) to a village
-		/// next to it: the village's quest begins, its step begins and ends, and its completion
-		/// gives the reward (a technology).
+		/// The user's settler army, next to a minor empire's village, talks to it (the parley action,
+		/// as its button runs it): the village's quest begins, its step begins and ends, and its
+		/// completion gives the reward (a technology).
 		/// </summary>
 		[Fact]
 		public void AnArmyTalkingToAVillageBeginsItsQuestWhoseCompletionGivesItsReward()
@@ -31,7 +30,7 @@ namespace Cyrotor.Tests
 			global::PlayerController playerController = ResearchTests.LaunchGame();
 			global::Empire empire = (global::Empire)playerController.Empire;
 			Army army = empire.GetAgency<DepartmentOfDefense>().Armies[0];
-			PointOfInterest village = QuestOrderTests.PlaceVillageNextTo(army);
+			PointOfInterest village = QuestOrderTests.BringNextToAVillage(army);
 			List<Cyrotor.Unity.Event.Event> raised = new List<Cyrotor.Unity.Event.Event>();
 			System.EventHandler<EventRaiseEventArgs> eventRaise = (sender, e) => raised.Add(e.RaisedEvent);
 			Services.GetService<IEventService>().EventRaise += eventRaise;
@@ -41,14 +40,13 @@ namespace Cyrotor.Tests
 				Ticket ticket;
 				PostOrderResponse? response = null;
 				parley.Execute(army, playerController, out ticket, (sender, e) => response = e.Result, village);
-				QuestJournal questJournal = empire.GetAgency<DepartmentOfInternalAffairs>().QuestJournal;
 				for (int frame = 0; frame < 300 && raised.OfType<EventQuestUpdated>().Count() < 2; frame++)
 				{
 					PlayerLoop.RunFrame();
 				}
 
 				Assert.Equal(PostOrderResponse.Processed, response);
-				Quest quest = Assert.Single(questJournal.Read(QuestState.Completed));
+				Quest quest = Assert.Single(empire.GetAgency<DepartmentOfInternalAffairs>().QuestJournal.Read(QuestState.Completed));
 				Assert.Equal("QuestVillageParley", (string)quest.QuestDefinition.Name);
 				Assert.Equal(village.GUID, quest.QuestGiverGUID);
 				Assert.Same(quest, raised.OfType<EventQuestBegun>().Single().Quest);
@@ -76,7 +74,7 @@ namespace Cyrotor.Tests
 			global::PlayerController playerController = ResearchTests.LaunchGame();
 			global::Empire empire = (global::Empire)playerController.Empire;
 			Army army = empire.GetAgency<DepartmentOfDefense>().Armies[0];
-			PointOfInterest village = QuestOrderTests.PlaceVillageNextTo(army);
+			PointOfInterest village = QuestOrderTests.BringNextToAVillage(army);
 			QuestJournal questJournal = empire.GetAgency<DepartmentOfInternalAffairs>().QuestJournal;
 			army.SetWorldPositionAndTeleport(new WorldPosition((short)(village.WorldPosition.Row + 3), village.WorldPosition.Column));
 			Assert.Equal(PostOrderResponse.PreprocessHasFailed, ResearchTests.Post(playerController, QuestOrderTests.Talk(army, village)));
@@ -205,18 +203,16 @@ namespace Cyrotor.Tests
 		}
 
 		/// <summary>
-		/// Places a village on a tile next to the army, as the program places the points of interest
-		/// of the map it generated: from the map's table of them, of the shipped village template.
+		/// The nearest village of the world (a minor empire's, placed from the generated map); the
+		/// army is brought to the tile beside it, on its side.
 		/// </summary>
-		internal static PointOfInterest PlaceVillageNextTo(Army army)
+		internal static PointOfInterest BringNextToAVillage(Army army)
 		{
 			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
-			PointOfInterestDefinition definition = new PointOfInterestDefinition();
-			definition.PointOfInterestTemplateName = "PointOfInterestTemplateVillage";
-			definition.WorldPosition = army.WorldPosition.GetNeighbours(game.World.WorldParameters).First();
-			game.World.Atlas.RegisterMapInstance(new Map<PointOfInterestDefinition>(WorldAtlas.Tables.PointOfInterestDefinitions, new PointOfInterestDefinition[] { definition }));
-			typeof(GameManager).GetMethod("CreatePointsOfInterest", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { game });
-			return game.Services.GetService<IWorldPositionningService>().GetPointOfInterest(definition.WorldPosition);
+			IWorldPositionningService worldPositionningService = game.Services.GetService<IWorldPositionningService>();
+			PointOfInterest village = game.World.Regions.SelectMany((Region region) => region.PointOfInterests).Where((PointOfInterest pointOfInterest) => pointOfInterest.Type == "Village").OrderBy((PointOfInterest pointOfInterest) => worldPositionningService.GetDistance(army.WorldPosition, pointOfInterest.WorldPosition)).First();
+			army.SetWorldPositionAndTeleport(new WorldPosition(village.WorldPosition.Row, (short)(village.WorldPosition.Column + ((army.WorldPosition.Column < village.WorldPosition.Column) ? -1 : 1))));
+			return village;
 		}
 	}
 }
