@@ -7,9 +7,14 @@ using Cyrotor.Unity.Game.Orders;
 
 /// <summary>
 /// The processors of the orders that sell to the marketplace: resources from the empire's stock,
-/// heroes, and boosters from the vault. The server prices the sale and writes what goes on the market into the order; each
-/// client takes the goods from the empire, pays it and puts them on sale.
+/// heroes, units of its garrisons, and boosters from the vault. The server prices the sale and writes what goes on the market into the order; each
+/// client takes the goods from the empire, pays it and puts them on sale. And of those that buy
+/// from it: the server prices the purchase, each client makes the empire pay it and gives it the
+/// goods.
 /// </summary>
+[OrderProcessor(typeof(OrderBuyoutTradable), "BuyoutTradable")]
+[OrderProcessor(typeof(OrderBuyoutTradableUnit), "BuyoutTradableUnit")]
+[OrderProcessor(typeof(OrderSelloutTradableUnits), "SelloutTradableUnits")]
 [OrderProcessor(typeof(OrderSelloutTradableResource), "SelloutTradableResource")]
 [OrderProcessor(typeof(OrderSelloutTradableHero), "SelloutTradableHero")]
 [OrderProcessor(typeof(OrderSelloutTradableBooster), "SelloutTradableBooster")]
@@ -169,6 +174,178 @@ public partial class DepartmentOfPlanificationAndDevelopment
 		base.Empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(base.Empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, order.Price);
 		tradeManagementService.CollectTradableBooster(tradableBooster);
 		tradeManagementService.NotifyTradableTransactionComplete(TradableTransactionType.Sellout, (global::Empire)base.Empire, tradableBooster, tradableBooster.Quantity, order.Price);
+	}
+
+	/// <summary>
+	/// A quantity the market has of a tradable the empire may see and trade (resources and
+	/// boosters once their technology is researched and while no ban holds, units and heroes once
+	/// theirs are), at a price the empire can pay; the order gets the price and the category's
+	/// tendency once the purchase has pushed it up.
+	/// </summary>
+	private bool BuyoutTradablePreprocessor(OrderBuyoutTradable order)
+	{
+		ITradeManagementService tradeManagementService = DepartmentOfPlanificationAndDevelopment.GetTradeManagementService();
+		ITradable found;
+		Tradable tradable = (tradeManagementService != null && tradeManagementService.TryGetTradableByUID(order.TradableUID, out found)) ? found as Tradable : null;
+		if (tradable == null || !tradable.IsTradableValid((global::Empire)base.Empire) || order.Quantity <= 0f || order.Quantity > tradable.Quantity)
+		{
+			Diagnostics.LogError("Order preprocessing failed because the market has not {0} of the tradable {1}.", order.Quantity, order.TradableUID);
+			return false;
+		}
+		DepartmentOfScience departmentOfScience = base.Empire.GetAgency<DepartmentOfScience>();
+		StaticString technologyName = (tradable is TradableHero) ? TechnologyDefinition.Names.MarketplaceHeroes : TechnologyDefinition.Names.MarketplaceMercenaries;
+		if (departmentOfScience == null || ((tradable is TradableUnit) ? departmentOfScience.GetTechnologyState(technologyName) != DepartmentOfScience.ConstructibleElement.State.Researched : !departmentOfScience.CanTradeResourcesAndBoosters(false)))
+		{
+			Diagnostics.LogError("Order preprocessing failed because the empire may not buy the tradable {0}.", order.TradableUID);
+			return false;
+		}
+		order.Price = tradable.GetPriceWithSalesTaxes(TradableTransactionType.Buyout, (global::Empire)base.Empire, order.Quantity);
+		DepartmentOfTheTreasury departmentOfTheTreasury = base.Empire.GetAgency<DepartmentOfTheTreasury>();
+		if (departmentOfTheTreasury == null || !departmentOfTheTreasury.CanAfford(order.Price, DepartmentOfTheTreasury.Resources.EmpireMoney))
+		{
+			Diagnostics.LogError("Order preprocessing failed because the empire cannot pay {0} for the tradable {1}.", order.Price, order.TradableUID);
+			return false;
+		}
+		TradableCategoryTendency tendency;
+		tradeManagementService.TryGetTradableCategoryState(tradable.TradableCategoryDefinition.Name, out tendency);
+		order.UpdatedTradableCategoryTendency = ((tendency != null) ? tendency.Value : 0f) + tradable.TradableCategoryDefinition.SensitivityToInflation * order.Quantity;
+		return true;
+	}
+
+	private IEnumerator BuyoutTradableProcessor(OrderBuyoutTradable order)
+	{
+		this.Buyout(order, new object[0]);
+		yield break;
+	}
+
+	/// <summary>
+	/// A unit (or a hero) bought goes to a garrison of the empire (its main city when none is
+	/// given).
+	/// </summary>
+	private bool BuyoutTradableUnitPreprocessor(OrderBuyoutTradableUnit order)
+	{
+		if (order.Destination.IsValid && this.GetEmpireGarrison(order.Destination) == null)
+		{
+			Diagnostics.LogError("Order preprocessing failed because {0} is no garrison of the empire.", order.Destination);
+			return false;
+		}
+		return this.BuyoutTradablePreprocessor(order);
+	}
+
+	private IEnumerator BuyoutTradableUnitProcessor(OrderBuyoutTradableUnit order)
+	{
+		Garrison garrison = order.Destination.IsValid ? this.GetEmpireGarrison(order.Destination) : null;
+		this.Buyout(order, (garrison != null) ? new object[] { garrison, order.SpawnLocation, order.SpawnNewArmyGUID } : new object[0]);
+		yield break;
+	}
+
+	/// <summary>
+	/// Units of the empire's garrisons (no hero), none of them in a battle, that the market
+	/// trades; the order carries their price and the tradables that stand for them.
+	/// </summary>
+	private bool SelloutTradableUnitsPreprocessor(OrderSelloutTradableUnits order)
+	{
+		TradableCategoryDefinition tradableCategoryDefinition = DepartmentOfPlanificationAndDevelopment.GetTradableCategoryDefinition(TradableUnit.ReadOnlyCategory);
+		if (tradableCategoryDefinition == null || DepartmentOfPlanificationAndDevelopment.GetTradeManagementService() == null || order.GameEntityGUIDs == null || order.GameEntityGUIDs.Length == 0 || order.GameEntityGUIDs.Distinct().Count() != order.GameEntityGUIDs.Length)
+		{
+			Diagnostics.LogError("Order preprocessing failed because the market does not trade units or no unit is sold.");
+			return false;
+		}
+		Unit[] units = order.GameEntityGUIDs.Select((GameEntityGUID guid) => this.GetSellableUnit(guid)).ToArray();
+		if (units.Any((Unit unit) => unit == null || unit.Garrison.IsInEncounter))
+		{
+			Diagnostics.LogError("Order preprocessing failed because a unit sold is not one of the empire's garrisons' or is in a battle.");
+			return false;
+		}
+		order.Tradables = units.Select((Unit unit) => new TradableUnit
+		{
+			GameEntityGUID = unit.GUID,
+			Barcode = unit.UnitDesign.Barcode,
+			Level = (short)unit.Level,
+			Value = TradableUnit.GetValue(unit),
+			Quantity = 1f,
+			TradableCategoryDefinition = tradableCategoryDefinition
+		}).ToArray<ITradable>();
+		order.Price = units.Sum((Unit unit) => TradableUnit.GetPriceWithSalesTaxes(unit, TradableTransactionType.Sellout, (global::Empire)base.Empire, 1f));
+		return true;
+	}
+
+	/// <summary>
+	/// The units leave their garrisons and go on sale; the empire is paid.
+	/// </summary>
+	private IEnumerator SelloutTradableUnitsProcessor(OrderSelloutTradableUnits order)
+	{
+		ITradeManagementService tradeManagementService = DepartmentOfPlanificationAndDevelopment.GetTradeManagementService();
+		if (tradeManagementService == null || order.Tradables == null)
+		{
+			yield break;
+		}
+		base.Empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(base.Empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, order.Price);
+		foreach (TradableUnit tradableUnit in order.Tradables.OfType<TradableUnit>())
+		{
+			Unit unit = this.GetSellableUnit(tradableUnit.GameEntityGUID);
+			if (unit == null)
+			{
+				continue;
+			}
+			Garrison garrison = unit.Garrison;
+			garrison.RemoveUnit(unit);
+			Army army = garrison as Army;
+			if (army != null && army.IsEmpty)
+			{
+				base.Empire.GetAgency<DepartmentOfDefense>().RemoveArmy(army);
+			}
+			tradeManagementService.CollectTradableUnit(tradableUnit, unit, base.Empire.Index);
+			tradeManagementService.NotifyTradableTransactionComplete(TradableTransactionType.Sellout, (global::Empire)base.Empire, tradableUnit, 1f, order.Price / (float)order.Tradables.Length);
+		}
+	}
+
+	/// <summary>
+	/// The empire pays the price, the market gives it the quantity bought (or, when it cannot, the
+	/// price back) and its category takes the tendency the purchase gave it.
+	/// </summary>
+	private void Buyout(OrderBuyoutTradable order, object[] parameters)
+	{
+		ITradeManagementService tradeManagementService = DepartmentOfPlanificationAndDevelopment.GetTradeManagementService();
+		DepartmentOfTheTreasury departmentOfTheTreasury = base.Empire.GetAgency<DepartmentOfTheTreasury>();
+		ITradable tradable;
+		if (tradeManagementService == null || !tradeManagementService.TryGetTradableByUID(order.TradableUID, out tradable) || !departmentOfTheTreasury.TryTransferResources(base.Empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, -order.Price))
+		{
+			Diagnostics.LogError("The purchase of the tradable {0} could not be paid.", order.TradableUID);
+			return;
+		}
+		StaticString tradableCategoryName = ((Tradable)tradable).TradableCategoryDefinition.Name;
+		if (!tradeManagementService.TryConsumeTradableAndAllocateTo(order.TradableUID, order.Quantity, (global::Empire)base.Empire, parameters))
+		{
+			Diagnostics.LogError("The tradable {0} could not be given to the empire.", order.TradableUID);
+			departmentOfTheTreasury.TryTransferResources(base.Empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, order.Price);
+			return;
+		}
+		tradeManagementService.SetTendency(tradableCategoryName, order.UpdatedTradableCategoryTendency);
+		tradeManagementService.NotifyTradableTransactionComplete(TradableTransactionType.Buyout, (global::Empire)base.Empire, tradable, order.Quantity, order.Price);
+	}
+
+	private Garrison GetEmpireGarrison(GameEntityGUID guid)
+	{
+		IGameService gameService = Services.GetService<IGameService>();
+		IGameEntityRepositoryService gameEntityRepositoryService = (gameService != null && gameService.Game != null) ? gameService.Game.Services.GetService<IGameEntityRepositoryService>() : null;
+		Garrison garrison;
+		return (gameEntityRepositoryService != null && gameEntityRepositoryService.TryGetValue<Garrison>(guid, out garrison) && garrison.Empire == base.Empire) ? garrison : null;
+	}
+
+	/// <summary>
+	/// A unit (not a hero) of one of the empire's garrisons.
+	/// </summary>
+	private Unit GetSellableUnit(GameEntityGUID unitGuid)
+	{
+		IGameService gameService = Services.GetService<IGameService>();
+		IGameEntityRepositoryService gameEntityRepositoryService = (gameService != null && gameService.Game != null) ? gameService.Game.Services.GetService<IGameEntityRepositoryService>() : null;
+		Unit unit;
+		if (gameEntityRepositoryService == null || !gameEntityRepositoryService.TryGetValue<Unit>(unitGuid, out unit) || unit.Garrison == null || unit.Garrison.Empire != base.Empire || unit.Garrison.Hero == unit || !unit.Garrison.StandardUnits.Contains(unit))
+		{
+			return null;
+		}
+		return unit;
 	}
 
 	private Unit GetSellableHero(GameEntityGUID heroGuid)

@@ -1,5 +1,6 @@
 using System.Collections;
 using Cyrotor;
+using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Simulation;
@@ -10,6 +11,8 @@ using Cyrotor.Unity.Simulation;
 /// </summary>
 [OrderProcessor(typeof(OrderEliminateEmpire), "EliminateEmpire")]
 [OrderProcessor(typeof(OrderChangeAdministrationSpeciality), "ChangeAdministrationSpeciality")]
+[OrderProcessor(typeof(OrderSelectAffinityStrategicResource), "SelectAffinityStrategicResource")]
+[OrderProcessor(typeof(OrderRemoveAffinityStrategicResource), "RemoveAffinityStrategicResource")]
 public partial class GameClient
 {
 	/// <summary>
@@ -49,5 +52,56 @@ public partial class GameClient
 			city.AdministrationSpeciality = order.AdministrationSpeciality;
 		}
 		yield break;
+	}
+
+	/// <summary>
+	/// The empire takes the resource's affinity descriptor ("Affinity" and the resource's name:
+	/// its effect) and the one that marks its choice made, and is told.
+	/// </summary>
+	private IEnumerator SelectAffinityStrategicResourceProcessor(OrderSelectAffinityStrategicResource order)
+	{
+		this.ChangeAffinityStrategicResource(order.EmpireIndex, order.ResourceName, true);
+		yield break;
+	}
+
+	/// <summary>
+	/// The empire gives the resource's affinity descriptors back, and is told.
+	/// </summary>
+	private IEnumerator RemoveAffinityStrategicResourceProcessor(OrderRemoveAffinityStrategicResource order)
+	{
+		this.ChangeAffinityStrategicResource(order.EmpireIndex, order.ResourceName, false);
+		yield break;
+	}
+
+	private void ChangeAffinityStrategicResource(int empireIndex, string resourceName, bool select)
+	{
+		global::Empire empire = this.GetEmpire(empireIndex);
+		IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
+		if (empire == null || database == null)
+		{
+			return;
+		}
+		foreach (StaticString descriptorName in new StaticString[] { new StaticString("Affinity" + resourceName), OrderSelectAffinityStrategicResource.AffinityResourceChosenDescriptor })
+		{
+			SimulationDescriptor descriptor;
+			if (!database.TryGetValue(descriptorName, out descriptor))
+			{
+				continue;
+			}
+			if (select)
+			{
+				empire.AddDescriptor(descriptor, false);
+			}
+			else
+			{
+				empire.RemoveDescriptor(descriptor);
+			}
+		}
+		empire.Refresh(true);
+		IEventService eventService = Services.GetService<IEventService>();
+		if (eventService != null)
+		{
+			eventService.Notify(new EventAffinityStrategicResourceChanged(empire));
+		}
 	}
 }
