@@ -6,9 +6,11 @@ using Cyrotor.Unity.Game.Orders;
 
 /// <summary>
 /// Each client's processing of the orders between empires: the diplomacy manager moves the
-/// relation of both empires, and the empires are told.
+/// relation of both empires, and the empires are told; and of the diplomacy points claimed at a
+/// village.
 /// </summary>
 [OrderProcessor(typeof(OrderChangeDiplomaticRelationState), "ChangeDiplomaticRelationState")]
+[OrderProcessor(typeof(OrderClaimDiplomacyPoints), "ClaimDiplomacyPoints")]
 [OrderProcessor(typeof(OrderNotifyEmpireDiscovery), "NotifyEmpireDiscovery")]
 [OrderProcessor(typeof(OrderSendAIAttitudeFeedback), "SendAIAttitudeFeedback")]
 public partial class GameClient
@@ -63,6 +65,42 @@ public partial class GameClient
 			eventService.Notify(new EventAIAttitudeFeedbackReceived(empire, referenceEmpire, order.FeedbackLocalizationString));
 		}
 		yield break;
+	}
+
+	/// <summary>
+	/// The army spends its action points, the empire pays the claim and gets the village's
+	/// reward, and the village is claimed for the empire (the action is no more open to it there).
+	/// </summary>
+	private IEnumerator ClaimDiplomacyPointsProcessor(OrderClaimDiplomacyPoints order)
+	{
+		global::Empire empire = this.GetEmpire(order.EmpireIndex);
+		Army army = (empire != null) ? empire.GetAgency<DepartmentOfDefense>().GetArmy(order.InstigatorGUID) : null;
+		IGameEntityRepositoryService gameEntityRepositoryService = (this.Game != null) ? this.Game.GetService<IGameEntityRepositoryService>() : null;
+		PointOfInterest pointOfInterest;
+		if (army == null || gameEntityRepositoryService == null || !gameEntityRepositoryService.TryGetValue<PointOfInterest>(order.TargetGUID, out pointOfInterest))
+		{
+			yield break;
+		}
+		if (order.NumberOfActionPointsToSpend > 0f)
+		{
+			ArmyAction.SpendSomeNumberOfActionPoints(army, order.NumberOfActionPointsToSpend);
+		}
+		if (order.EmpirePointsCost > 0f)
+		{
+			empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpirePoint, -order.EmpirePointsCost);
+		}
+		for (int index = 0; order.QuestRewards != null && index < order.QuestRewards.Length; index++)
+		{
+			for (int droppableIndex = 0; order.QuestRewards[index].Droppables != null && droppableIndex < order.QuestRewards[index].Droppables.Length; droppableIndex++)
+			{
+				IDroppableWithRewardAllocation droppable = order.QuestRewards[index].Droppables[droppableIndex] as IDroppableWithRewardAllocation;
+				if (droppable != null)
+				{
+					droppable.AllocateRewardTo(empire, army);
+				}
+			}
+		}
+		pointOfInterest.Interaction.AddInteractionLock(empire.Index, order.InteractionName);
 	}
 
 	private global::Empire GetEmpire(int empireIndex)
