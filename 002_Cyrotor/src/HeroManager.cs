@@ -124,7 +124,7 @@ public class HeroManager : GameAncillary, IHeroManagementService, IXmlSerializab
 	{
 		ITradeManagementService tradeManagementService = (this.Game != null) ? this.Game.Services.GetService<ITradeManagementService>() : null;
 		List<ITradable> tradables;
-		if (tradeManagementService == null || !tradeManagementService.TryGetTradablesByCategory(TradableHero.ReadOnlyCategory, out tradables))
+		if (tradeManagementService == null || !tradeManagementService.TryGetTradables(TradableHero.ReadOnlyCategory, out tradables))
 		{
 			return new List<TradableHero>();
 		}

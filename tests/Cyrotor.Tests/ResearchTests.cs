@@ -73,32 +73,48 @@ namespace Cyrotor.Tests
 		}
 
 		/// <summary>
-		/// Launches a new game and gives the active player controller (the user's empire's).
+		/// Launches a new game and gives, once its first turn runs, the active player controller (the
+		/// user's empire's).
 		/// </summary>
 		internal static global::PlayerController LaunchGame()
 		{
 			GameManagerTests.Start();
 			GameManagerTests.Launch(null);
+			for (int frame = 0; frame < 600 && !Services.GetService<IEndTurnService>().CanEndTurn(); frame++)
+			{
+				PlayerLoop.RunFrame();
+			}
+
 			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
 			return (global::PlayerController)game.Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
 		}
 
 		/// <summary>
-		/// Posts the order and runs frames until the server answered it and, when it passed, every
-		/// client applied it.
+		/// Posts the order and runs frames until the server answered it and, when it passed, the
+		/// client applied it (a controller of the server's is answered once the server has checked
+		/// the order: then until the order applied holds).
 		/// </summary>
-		internal static PostOrderResponse Post(global::PlayerController playerController, Order order)
+		internal static PostOrderResponse Post(global::PlayerController playerController, Cyrotor.Unity.Game.Orders.Order order, Func<bool> applied = null)
 		{
 			Ticket ticket;
 			PostOrderResponse? response = null;
 			playerController.PostOrder(order, out ticket, (object sender, TicketRaisedEventArgs e) => response = e.Result);
-			for (int frame = 0; frame < 300 && response == null; frame++)
+			for (int frame = 0; frame < 300 && (response == null || (response == PostOrderResponse.Processed && applied != null && !applied())); frame++)
 			{
 				PlayerLoop.RunFrame();
 			}
 
 			Assert.NotNull(response);
 			return response.Value;
+		}
+
+		/// <summary>
+		/// The major empire of the game that is not the user's: the AI's.
+		/// </summary>
+		internal static MajorEmpire OtherEmpire(global::Empire empire)
+		{
+			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
+			return game.Empires.OfType<MajorEmpire>().Single((MajorEmpire other) => other != empire);
 		}
 
 		/// <summary>
