@@ -340,7 +340,7 @@ public partial class DepartmentOfEducation
 		return unitProfile;
 	}
 
-	private static IGameEntityRepositoryService GetGameEntityRepositoryService()
+	internal static IGameEntityRepositoryService GetGameEntityRepositoryService()
 	{
 		IGameService gameService = Services.GetService<IGameService>();
 		if (gameService == null || gameService.Game == null)

@@ -271,7 +271,8 @@ public partial class DepartmentOfPlanificationAndDevelopment
 	}
 
 	/// <summary>
-	/// The units leave their garrisons and go on sale; the empire is paid.
+	/// The units leave their garrisons and the game's entities (the market holds them until a
+	/// buyer's empire registers them again) and go on sale; the empire is paid.
 	/// </summary>
 	private IEnumerator SelloutTradableUnitsProcessor(OrderSelloutTradableUnits order)
 	{
@@ -294,6 +295,11 @@ public partial class DepartmentOfPlanificationAndDevelopment
 			if (army != null && army.IsEmpty)
 			{
 				base.Empire.GetAgency<DepartmentOfDefense>().RemoveArmy(army);
+			}
+			IGameEntityRepositoryService gameEntityRepositoryService = DepartmentOfEducation.GetGameEntityRepositoryService();
+			if (gameEntityRepositoryService != null)
+			{
+				gameEntityRepositoryService.Unregister(unit);
 			}
 			tradeManagementService.CollectTradableUnit(tradableUnit, unit, base.Empire.Index);
 			tradeManagementService.NotifyTradableTransactionComplete(TradableTransactionType.Sellout, (global::Empire)base.Empire, tradableUnit, 1f, order.Price / (float)order.Tradables.Length);
@@ -327,8 +333,7 @@ public partial class DepartmentOfPlanificationAndDevelopment
 
 	private Garrison GetEmpireGarrison(GameEntityGUID guid)
 	{
-		IGameService gameService = Services.GetService<IGameService>();
-		IGameEntityRepositoryService gameEntityRepositoryService = (gameService != null && gameService.Game != null) ? gameService.Game.Services.GetService<IGameEntityRepositoryService>() : null;
+		IGameEntityRepositoryService gameEntityRepositoryService = DepartmentOfEducation.GetGameEntityRepositoryService();
 		Garrison garrison;
 		return (gameEntityRepositoryService != null && gameEntityRepositoryService.TryGetValue<Garrison>(guid, out garrison) && garrison.Empire == base.Empire) ? garrison : null;
 	}
@@ -338,8 +343,7 @@ public partial class DepartmentOfPlanificationAndDevelopment
 	/// </summary>
 	private Unit GetSellableUnit(GameEntityGUID unitGuid)
 	{
-		IGameService gameService = Services.GetService<IGameService>();
-		IGameEntityRepositoryService gameEntityRepositoryService = (gameService != null && gameService.Game != null) ? gameService.Game.Services.GetService<IGameEntityRepositoryService>() : null;
+		IGameEntityRepositoryService gameEntityRepositoryService = DepartmentOfEducation.GetGameEntityRepositoryService();
 		Unit unit;
 		if (gameEntityRepositoryService == null || !gameEntityRepositoryService.TryGetValue<Unit>(unitGuid, out unit) || unit.Garrison == null || unit.Garrison.Empire != base.Empire || unit.Garrison.Hero == unit || !unit.Garrison.StandardUnits.Contains(unit))
 		{

@@ -35,8 +35,7 @@ public partial class DepartmentOfScience
 			Diagnostics.LogError("Order preprocessing failed because '{0}' is researched, queued or out of reach.", order.TechnologyDefinitionName);
 			return false;
 		}
-		IGameService gameService = Services.GetService<IGameService>();
-		IGameEntityRepositoryService gameEntityRepositoryService = (gameService != null && gameService.Game != null) ? gameService.Game.Services.GetService<IGameEntityRepositoryService>() : null;
+		IGameEntityRepositoryService gameEntityRepositoryService = DepartmentOfEducation.GetGameEntityRepositoryService();
 		if (gameEntityRepositoryService == null)
 		{
 			Diagnostics.LogError("Order preprocessing failed because there is no game entity repository to give the research a GUID.");

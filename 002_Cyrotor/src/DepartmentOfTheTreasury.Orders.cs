@@ -48,8 +48,7 @@ public partial class DepartmentOfTheTreasury
 		{
 			return base.Empire.SimulationObject;
 		}
-		IGameService gameService = Services.GetService<IGameService>();
-		IGameEntityRepositoryService gameEntityRepositoryService = (gameService != null && gameService.Game != null) ? gameService.Game.Services.GetService<IGameEntityRepositoryService>() : null;
+		IGameEntityRepositoryService gameEntityRepositoryService = DepartmentOfEducation.GetGameEntityRepositoryService();
 		IGameEntity gameEntity;
 		SimulationObjectWrapper wrapper = (gameEntityRepositoryService != null && gameEntityRepositoryService.TryGetValue(contextGUID, out gameEntity)) ? gameEntity as SimulationObjectWrapper : null;
 		if (wrapper == null || wrapper.SimulationObject == null || !this.IsOfEmpire(wrapper.SimulationObject))
