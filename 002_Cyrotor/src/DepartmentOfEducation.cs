@@ -262,6 +262,7 @@ public partial class DepartmentOfEducation : Agency, IXmlSerializable
 		Unit hero = DepartmentOfDefense.CreateUnitByDesign(guid, unitProfile);
 		if (hero != null)
 		{
+			hero.Refresh(true);
 			this.AddHero(hero);
 		}
 		return hero;
