@@ -1,7 +1,5 @@
 using System.Collections;
 using Cyrotor;
-using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Simulation;
 

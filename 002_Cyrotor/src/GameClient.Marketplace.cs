@@ -70,7 +70,7 @@ public partial class GameClient
 			}
 			unit = DepartmentOfDefense.CreateUnitByDesign((GameEntityGUID)order.GameEntityGUIDs[index], unitDesign);
 			unit.SetPropertyBaseValue(SimulationProperties.Level, (float)order.Levels[index]);
-			foreach (var skill in order.UnlockedSkills[index])
+			foreach (System.Collections.Generic.KeyValuePair<StaticString, int> skill in order.UnlockedSkills[index])
 			{
 				unit.UnlockSkill(skill.Key, skill.Value);
 			}
