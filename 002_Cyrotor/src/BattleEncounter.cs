@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
 
 /// <summary>
 /// The server's side of a battle: its contenders (group 0 attacks), the order that created it,
@@ -105,6 +107,100 @@ public class BattleEncounter
 
 		ulong guid = (ulong)this.EncounterGUID;
 		this.BattleController = new BattleController(this, battleSequences[0], (int)(guid ^ (guid >> 32)));
+	}
+
+	/// <summary>
+	/// The contender's place on the battlefield. Its deployment area faces the first contender of
+	/// another group and reaches back from the contender's tile: DeploymentAreaWidth rows on each
+	/// side of that tile and DeploymentAreaDepth rows behind it (registry Gameplay/Battle/, 2 and 1
+	/// by default), less the tiles its units can't stop on. Its units stand on the tiles nearest the
+	/// front, the front row's middle first, in the order of the garrison; those left over wait for a
+	/// reinforcement point: the rearmost tiles, as many as the garrison's ReinforcementPointCount
+	/// (at least one).
+	/// </summary>
+	public Deployment ComputeDeployment(BattleContender battleContender)
+	{
+		if (battleContender == null)
+		{
+			throw new ArgumentNullException("battleContender");
+		}
+
+		IGameService gameService = Services.GetService<IGameService>();
+		IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
+		IPathfindingService pathfindingService = gameService.Game.Services.GetService<IPathfindingService>();
+		WorldParameters worldParameters = worldPositionningService.World.WorldParameters;
+		WorldPosition center = battleContender.WorldPosition;
+		BattleContender enemy = this.BattleContenders.Find((BattleContender contender) => contender.Group != battleContender.Group && contender.IsMainContender) ?? this.BattleContenders.Find((BattleContender contender) => contender.Group != battleContender.Group);
+		WorldOrientation forward = (enemy != null) ? worldPositionningService.GetOrientation(center, enemy.WorldPosition) : battleContender.WorldOrientation;
+		if (forward == WorldOrientation.Undefined)
+		{
+			forward = WorldOrientation.East;
+		}
+
+		Deployment deployment = new Deployment();
+		deployment.DeploymentArea = new DeploymentArea(center, forward, worldParameters);
+		int width = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<int>("Gameplay/Battle/DeploymentAreaWidth", 2);
+		int depth = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<int>("Gameplay/Battle/DeploymentAreaDepth", 1);
+		deployment.DeploymentArea.Initialize(width, depth);
+		Unit firstUnit = battleContender.Garrison.Units.FirstOrDefault<Unit>();
+		if (firstUnit != null)
+		{
+			PathfindingMovementCapacity movementCapacities = firstUnit.GenerateContext().MovementCapacities;
+			foreach (WorldPosition worldPosition in deployment.DeploymentArea.GetWorldPositions())
+			{
+				if (!pathfindingService.IsTileStopable(worldPosition, movementCapacities, PathfindingFlags.IgnoreArmies))
+				{
+					deployment.DeploymentArea.RemoveWorldPosition(worldPosition);
+				}
+			}
+		}
+
+		deployment.BattleZone = new BattleZone_Deployment(deployment, worldParameters);
+		List<WorldPosition> tiles = new List<WorldPosition>(deployment.DeploymentArea.GetWorldPositions());
+		tiles.Sort(delegate(WorldPosition left, WorldPosition right)
+		{
+			WorldPosition leftRelative = deployment.DeploymentArea.WorldPositionToRelativePosition(left);
+			WorldPosition rightRelative = deployment.DeploymentArea.WorldPositionToRelativePosition(right);
+			int result = rightRelative.Column.CompareTo(leftRelative.Column);
+			if (result == 0)
+			{
+				result = Math.Abs((int)leftRelative.Row).CompareTo(Math.Abs((int)rightRelative.Row));
+			}
+
+			return (result != 0) ? result : leftRelative.Row.CompareTo(rightRelative.Row);
+		});
+		List<UnitDeployment> unitDeployments = new List<UnitDeployment>();
+		foreach (Unit unit in battleContender.Garrison.Units)
+		{
+			if (unitDeployments.Count < tiles.Count)
+			{
+				unitDeployments.Add(new UnitDeployment(unit.GUID, tiles[unitDeployments.Count]));
+			}
+		}
+
+		deployment.UnitDeployment = unitDeployments.ToArray();
+		int reinforcementPointCount = Math.Min(tiles.Count, Math.Max(1, (int)Math.Round(battleContender.GetNumberOfReinforcementPoints())));
+		deployment.ReinforcementPoints = tiles.Skip(tiles.Count - reinforcementPointCount).Reverse().ToArray();
+		return deployment;
+	}
+
+	/// <summary>
+	/// A contender's units may be moved between the start of the deployment and the moment it is
+	/// ready for the battle; the defender of a city keeps the position it is given.
+	/// </summary>
+	public bool CanChangeDeployment(BattleContender battleContender)
+	{
+		if (this.BattleController == null || this.BattleController.IsBattleRunning || battleContender.Deployment == null || (this.forceDefenderPosition && !battleContender.IsAttacking))
+		{
+			return false;
+		}
+
+		return battleContender.ContenderState != ContenderState.ReadyForBattle && battleContender.ContenderState != ContenderState.ReadyForBattle_DeploymentFinished;
+	}
+
+	public BattleContender GetBattleContender(GameEntityGUID guid)
+	{
+		return this.BattleContenders.Find((BattleContender contender) => contender.GUID == guid);
 	}
 
 	/// <summary>

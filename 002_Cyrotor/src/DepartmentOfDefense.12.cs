@@ -14,7 +14,8 @@ public partial class DepartmentOfDefense
 	/// An army of the empire that is not in a battle attacks a garrison of another empire that
 	/// stands next to it (the step onto it passable as an attack takes it). Whether the relation
 	/// with the defender's owner allows the attack is not refused here (the panel offers to
-	/// declare war first): the server passes it on to the encounter it creates between the two.
+	/// declare war first): the server passes it on to the encounter it creates between the two (the
+	/// assault of a city, its militia beside it, when the defender is a city).
 	/// </summary>
 	private bool AttackPreprocessor(OrderAttack order)
 	{
@@ -57,9 +58,69 @@ public partial class DepartmentOfDefense
 		PlayerController serverPlayerController = (base.Empire as global::Empire).PlayerControllers.Server;
 		if (serverPlayerController != null)
 		{
-			serverPlayerController.PostOrder(new OrderCreateEncounter(this.GameEntityRepositoryService.GenerateGUID(), attacker.GUID, defender.GUID, false, isAttackAllowedByDiplomacy, EncounterOptionChoice.Manual));
+			City city = gameEntity as City;
+			OrderCreateEncounter orderCreateEncounter = (city != null) ? new OrderCreateCityAssaultEncounter(this.GameEntityRepositoryService.GenerateGUID(), attacker.GUID, defender.GUID, city.GUID, (city.Militia != null) ? city.Militia.GUID : GameEntityGUID.Zero, false, isAttackAllowedByDiplomacy, EncounterOptionChoice.Manual) : new OrderCreateEncounter(this.GameEntityRepositoryService.GenerateGUID(), attacker.GUID, defender.GUID, false, isAttackAllowedByDiplomacy, EncounterOptionChoice.Manual);
+			serverPlayerController.PostOrder(orderCreateEncounter);
 		}
 		return true;
+	}
+
+	/// <summary>
+	/// A garrison of the empire that fought beside a parasite's victims raises as many undead: new
+	/// units of its parasite unit's design, whose GUIDs the server gives.
+	/// </summary>
+	private bool CreateUndeadUnitsPreprocessor(OrderCreateUndeadUnits order)
+	{
+		IGameEntity gameEntity;
+		IGarrison garrison = (this.GameEntityRepositoryService != null && this.GameEntityRepositoryService.TryGetValue(order.GarrisonGUID, out gameEntity)) ? gameEntity as IGarrison : null;
+		if (garrison == null || garrison.Empire != base.Empire || order.UnitsToCreateCount <= 0 || DepartmentOfDefense.GetParasite(garrison) == null)
+		{
+			Diagnostics.LogError("Order preprocessing failed because the garrison has no parasite to raise undead units.");
+			return false;
+		}
+		order.GameEntityGUIDs = new GameEntityGUID[order.UnitsToCreateCount];
+		for (int index = 0; index < order.GameEntityGUIDs.Length; index++)
+		{
+			order.GameEntityGUIDs[index] = this.GameEntityRepositoryService.GenerateGUID();
+		}
+		return true;
+	}
+
+	private IEnumerator CreateUndeadUnitsProcessor(OrderCreateUndeadUnits order)
+	{
+		IGameEntity gameEntity;
+		IGarrison garrison = (order.GameEntityGUIDs != null && this.GameEntityRepositoryService.TryGetValue(order.GarrisonGUID, out gameEntity)) ? gameEntity as IGarrison : null;
+		Unit parasite = (garrison != null) ? DepartmentOfDefense.GetParasite(garrison) : null;
+		if (parasite == null)
+		{
+			yield break;
+		}
+		IEncounterRepositoryService encounterRepositoryService = this.GameService.Game.Services.GetService<IEncounterRepositoryService>();
+		Encounter encounter;
+		Contender contender = (encounterRepositoryService != null && encounterRepositoryService.TryGetValue(order.EncounterGUID, out encounter)) ? encounter.Contenders.Find((Contender match) => match.GUID == order.GarrisonGUID) : null;
+		for (int index = 0; index < order.GameEntityGUIDs.Length; index++)
+		{
+			Unit unit = DepartmentOfDefense.CreateUnitByDesign(order.GameEntityGUIDs[index], parasite.UnitDesign);
+			unit.Refresh(true);
+			garrison.AddUnit(unit);
+			this.GameEntityRepositoryService.Register(unit);
+			if (contender != null)
+			{
+				contender.NewUndeadUnitGUIDs.Add(unit.GUID);
+			}
+		}
+	}
+
+	private static Unit GetParasite(IGarrison garrison)
+	{
+		foreach (Unit unit in garrison.Units)
+		{
+			if (unit.CheckUnitAbility(UnitAbility.ReadonlyParasite, -1))
+			{
+				return unit;
+			}
+		}
+		return null;
 	}
 
 	/// <summary>

@@ -181,6 +181,8 @@ public class Deployment
 			this.DeploymentArea = new DeploymentArea(worldPosition, orientation, worldParameters);
 			this.DeploymentArea.Unpack(reader);
 			this.BattleZone = new BattleZone_Deployment(null, worldParameters);
+			this.BattleZone.CenterWorldPosition = worldPosition;
+			this.BattleZone.Forward = orientation;
 			this.BattleZone.Unpack(reader);
 		}
 

@@ -147,7 +147,14 @@ public class Encounter : IGameEntity, IDisposable
 
 	public Contender AddContender(GameEntityGUID guid, byte group, bool isReinforcement)
 	{
-		Contender contender = new Contender(guid, group, isReinforcement, this);
+		return this.AddContender(new Contender(guid, group, isReinforcement, this));
+	}
+
+	/// <summary>
+	/// Adds a contender made for this encounter (of the kind of its garrison).
+	/// </summary>
+	public Contender AddContender(Contender contender)
+	{
 		this.contenders.Add(contender);
 		if (this.ContenderCollectionChange != null)
 		{

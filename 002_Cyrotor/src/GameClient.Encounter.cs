@@ -6,15 +6,23 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// The client's processing of the orders that open and close a battle: the encounter that the
 /// panels, the world view and the AI read, its contenders' garrisons locked in it while it lasts,
-/// and the battle's toll on them once it ends.
+/// their places and the players' choices while it is set up, and the battle's toll on them once it
+/// ends.
 /// </summary>
 [OrderProcessor(typeof(OrderCreateEncounter), "CreateEncounter")]
+[OrderProcessor(typeof(OrderCreateCityAssaultEncounter), "CreateEncounter")]
+[OrderProcessor(typeof(OrderJoinEncounter), "JoinEncounter")]
+[OrderProcessor(typeof(OrderChangeContenderEncounterOption), "ChangeContenderEncounterOption")]
+[OrderProcessor(typeof(OrderIncludeContenderInEncounter), "IncludeContenderInEncounter")]
+[OrderProcessor(typeof(OrderSwitchContendersReinforcementRanking), "SwitchContendersReinforcementRanking")]
+[OrderProcessor(typeof(OrderReadyForDeployment), "ReadyForDeployment")]
+[OrderProcessor(typeof(OrderLockEncounterExternalArmies), "LockEncounterExternalArmies")]
 [OrderProcessor(typeof(OrderEndEncounter), "EndEncounter")]
 public partial class GameClient
 {
 	/// <summary>
 	/// The encounter is registered with its contenders (the attacker in group 0, the others in
-	/// group 1), whose garrisons join it; it starts with its setup.
+	/// group 1; a city fights with its militia), whose garrisons join it; it starts with its setup.
 	/// </summary>
 	private IEnumerator CreateEncounterProcessor(OrderCreateEncounter order)
 	{
@@ -24,7 +32,7 @@ public partial class GameClient
 		encounter.OrderCreateEncounter = order;
 		for (int index = 0; index < order.ContenderGUIDs.Length; index++)
 		{
-			encounter.AddContender(order.ContenderGUIDs[index], (byte)((index == 0) ? 0 : 1), false);
+			this.AddContender(encounter, order.ContenderGUIDs[index], (byte)((index == 0) ? 0 : 1), false);
 		}
 
 		encounter.SetContendersState(ContenderState.Setup);
@@ -34,17 +42,154 @@ public partial class GameClient
 	}
 
 	/// <summary>
+	/// The contenders take their place in the encounter (those new to it are added) with the
+	/// deployment the server gave them; the player of this client acknowledges each of them.
+	/// </summary>
+	private IEnumerator JoinEncounterProcessor(OrderJoinEncounter order)
+	{
+		Encounter encounter;
+		if (!this.TryGetEncounter(order.EncounterGUID, out encounter))
+		{
+			yield break;
+		}
+
+		IPlayerControllerRepositoryService playerControllerRepositoryService = this.Game.Services.GetService<IPlayerControllerRepositoryService>();
+		PlayerController playerController = (playerControllerRepositoryService != null) ? playerControllerRepositoryService.ActivePlayerController : null;
+		for (int index = 0; index < order.ContenderInfos.Count; index++)
+		{
+			OrderJoinEncounter.ContenderInfo contenderInfo = order.ContenderInfos[index];
+			if (!contenderInfo.IsValid)
+			{
+				continue;
+			}
+
+			Contender contender = encounter.Contenders.Find((Contender match) => match.GUID == contenderInfo.ContenderGUID);
+			if (contender == null)
+			{
+				contender = this.AddContender(encounter, contenderInfo.ContenderGUID, contenderInfo.Group, contenderInfo.IsReinforcement);
+				encounter.SetContenderState(contender, ContenderState.Setup);
+			}
+
+			contender.Deployment = contenderInfo.Deployment;
+			contender.IsTakingPartInBattle = contenderInfo.IsTakingPartInBattle;
+			contender.ReinforcementRanking = contenderInfo.ReinforcementRanking;
+			if (playerController != null)
+			{
+				playerController.PostOrder(new OrderJoinEncounterAcknowledge(order.EncounterGUID, contender.GUID));
+			}
+		}
+	}
+
+	private IEnumerator ChangeContenderEncounterOptionProcessor(OrderChangeContenderEncounterOption order)
+	{
+		Encounter encounter;
+		Contender contender;
+		if (this.TryGetContender(order.EncounterGUID, order.ContenderGUID, out encounter, out contender))
+		{
+			contender.ContenderEncounterOptionChoice = order.ContenderEncounterOptionChoice;
+			encounter.NotifyContenderUpdate(contender);
+		}
+
+		yield break;
+	}
+
+	private IEnumerator IncludeContenderInEncounterProcessor(OrderIncludeContenderInEncounter order)
+	{
+		Encounter encounter;
+		Contender contender;
+		if (this.TryGetContender(order.EncounterGUID, order.ContenderGUID, out encounter, out contender))
+		{
+			contender.IsTakingPartInBattle = order.Include;
+			encounter.NotifyContenderUpdate(contender);
+		}
+
+		yield break;
+	}
+
+	private IEnumerator SwitchContendersReinforcementRankingProcessor(OrderSwitchContendersReinforcementRanking order)
+	{
+		Encounter encounter;
+		Contender first;
+		Contender second;
+		if (this.TryGetContender(order.EncounterGUID, order.FirstContenderGUID, out encounter, out first) && this.TryGetContender(order.EncounterGUID, order.SecondContenderGUID, out encounter, out second))
+		{
+			int ranking = first.ReinforcementRanking;
+			first.ReinforcementRanking = second.ReinforcementRanking;
+			second.ReinforcementRanking = ranking;
+			encounter.NotifyContenderUpdate(first);
+			encounter.NotifyContenderUpdate(second);
+		}
+
+		yield break;
+	}
+
+	/// <summary>
+	/// The contender has chosen how it takes part and whether it retreats; it waits for its
+	/// deployment.
+	/// </summary>
+	private IEnumerator ReadyForDeploymentProcessor(OrderReadyForDeployment order)
+	{
+		Encounter encounter;
+		Contender contender;
+		if (this.TryGetContender(order.EncounterGUID, order.ContenderGUID, out encounter, out contender))
+		{
+			contender.ContenderEncounterOptionChoice = order.ContenderEncounterOptionChoice;
+			contender.IsRetreating = order.IsRetreating;
+			if (order.Deployment != null && order.Deployment.DeploymentArea != null)
+			{
+				contender.Deployment = order.Deployment;
+			}
+
+			encounter.SetContenderState(contender, ContenderState.ReadyForDeployment);
+		}
+
+		yield break;
+	}
+
+	/// <summary>
+	/// The armies around the battle watch it, locked in it, or are let go.
+	/// </summary>
+	private IEnumerator LockEncounterExternalArmiesProcessor(OrderLockEncounterExternalArmies order)
+	{
+		Encounter encounter;
+		if (!this.TryGetEncounter(order.EncounterGUID, out encounter))
+		{
+			yield break;
+		}
+
+		IGameEntityRepositoryService gameEntityRepositoryService = this.Game.GetService<IGameEntityRepositoryService>();
+		for (int index = 0; index < order.ArmyGuids.Count; index++)
+		{
+			IGameEntity gameEntity;
+			Army army = gameEntityRepositoryService.TryGetValue(order.ArmyGuids[index], out gameEntity) ? gameEntity as Army : null;
+			encounter.ExternalArmies.Remove(order.ArmyGuids[index]);
+			if (order.Locked)
+			{
+				encounter.ExternalArmies.Add(order.ArmyGuids[index]);
+			}
+
+			if (army != null && order.Locked)
+			{
+				army.JoinEncounterAsSpectator(encounter);
+			}
+			else if (army != null)
+			{
+				army.LeaveEncounterAsSpectator(encounter);
+			}
+		}
+	}
+
+	/// <summary>
 	/// The battle has ended: each contender's garrison keeps the health its units have left and
-	/// loses its dead; a contender with a living unit survived, the others are defeated; the
-	/// garrisons leave the encounter, which stays in the repository (ended) until the turn ends.
+	/// loses its dead; a contender with a living unit survived, the others are defeated; an attacker
+	/// pays the attack's action points (unless the order spares them); the garrisons leave the
+	/// encounter, which stays in the repository (ended) until the turn ends.
 	/// </summary>
 	private IEnumerator EndEncounterProcessor(OrderEndEncounter order)
 	{
-		IEncounterRepositoryService encounterRepositoryService = this.Game.GetService<IEncounterRepositoryService>();
 		Encounter encounter;
-		if (encounterRepositoryService == null || !encounterRepositoryService.TryGetValue(order.EncounterGUID, out encounter))
+		if (!this.TryGetEncounter(order.EncounterGUID, out encounter))
 		{
-			Diagnostics.LogError("[Net] The encounter {0} is unknown.", order.EncounterGUID);
 			yield break;
 		}
 
@@ -61,10 +206,53 @@ public partial class GameClient
 			departmentOfDefense.UpdateLifeAfterEncounter(garrison);
 			bool survived = garrison.Units.Any((Unit unit) => unit.GetPropertyValue(SimulationProperties.Health) > 0f);
 			encounter.SetContenderState(contender, survived ? ContenderState.Survived : ContenderState.Defeated);
+			if (!order.DoNotSubtractActionPoints)
+			{
+				contender.UpdateActionPoints();
+			}
+
 			departmentOfDefense.CleanGarrisonAfterEncounter(garrison);
 			garrison.CleanAfterEncounter(encounter);
 		}
 
 		encounter.EncounterState = EncounterState.BattleHasEnded;
+	}
+
+	/// <summary>
+	/// A contender of the kind of its garrison: a city's holds the city and its militia.
+	/// </summary>
+	private Contender AddContender(Encounter encounter, GameEntityGUID guid, byte group, bool isReinforcement)
+	{
+		IGameEntity gameEntity;
+		if (this.Game.GetService<IGameEntityRepositoryService>().TryGetValue(guid, out gameEntity) && gameEntity is City)
+		{
+			return encounter.AddContender(new Contender_City(guid, group, isReinforcement, encounter));
+		}
+
+		return encounter.AddContender(guid, group, isReinforcement);
+	}
+
+	private bool TryGetContender(GameEntityGUID encounterGuid, GameEntityGUID contenderGuid, out Encounter encounter, out Contender contender)
+	{
+		contender = this.TryGetEncounter(encounterGuid, out encounter) ? encounter.Contenders.Find((Contender match) => match.GUID == contenderGuid) : null;
+		if (encounter != null && contender == null)
+		{
+			Diagnostics.LogError("[Net] The contender {0} is not in the encounter {1}.", contenderGuid, encounterGuid);
+		}
+
+		return contender != null;
+	}
+
+	private bool TryGetEncounter(GameEntityGUID encounterGuid, out Encounter encounter)
+	{
+		IEncounterRepositoryService encounterRepositoryService = this.Game.GetService<IEncounterRepositoryService>();
+		encounter = null;
+		if (encounterRepositoryService == null || !encounterRepositoryService.TryGetValue(encounterGuid, out encounter))
+		{
+			Diagnostics.LogError("[Net] The encounter {0} is unknown.", encounterGuid);
+			return false;
+		}
+
+		return true;
 	}
 }
