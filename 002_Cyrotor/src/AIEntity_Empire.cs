@@ -4,9 +4,9 @@ using Cyrotor.Unity.Framework;
 
 /// <summary>
 /// AI entity for the whole of a major empire (its cities have their own entities): the layers of
-/// the empire's strategy, attitude and diplomacy, expansion, military, encounters and navy,
-/// exploration, economy and espionage. Its context reads the limits of the AI parameters under the
-/// empire entity's registry path.
+/// the empire's strategy, attitude and diplomacy, expansion, military and navy, exploration,
+/// economy and espionage. Its context reads the limits of the AI parameters under the empire
+/// entity's registry path.
 /// </summary>
 public class AIEntity_Empire : AIEntity
 {
@@ -57,7 +57,6 @@ public class AIEntity_Empire : AIEntity
 		base.AddLayer(new AILayer_Colonization());
 		base.AddLayer(new AILayer_Military());
 		base.AddLayer(new AILayer_War());
-		base.AddLayer(new AILayer_Encounter());
 		base.AddLayer(new AILayer_Diplomacy());
 		base.AddLayer(new AILayer_Navy());
 		base.AddLayer(new AILayer_Manta());
