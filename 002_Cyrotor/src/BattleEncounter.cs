@@ -7,9 +7,9 @@ using Cyrotor.Unity.Game;
 
 /// <summary>
 /// The server's side of a battle: its contenders (group 0 attacks), the order that created it,
-/// the battle controller that simulates the rounds, and the states it goes through (setup,
-/// deployment, countdown, battle, report, terminate). The server updates it each frame of the
-/// turn; its player controller posts the orders that tell the clients what happened.
+/// the battle controller that simulates the rounds, and the states it goes through from its setup
+/// on (setup, deployment, countdown, battle, report, terminate). The server updates it each frame
+/// of the turn; its player controller posts the orders that tell the clients what happened.
 /// </summary>
 public class BattleEncounter
 {
@@ -32,6 +32,7 @@ public class BattleEncounter
 		this.finiteStateMachine.RegisterState(new BattleEncounterState_Battle(this));
 		this.finiteStateMachine.RegisterState(new BattleEncounterState_Report(this));
 		this.finiteStateMachine.RegisterState(new BattleEncounterState_Terminate(this));
+		this.finiteStateMachine.PostStateChange(this.finiteStateMachine.InitialStateType);
 	}
 
 	public List<BattleContender> BattleContenders { get; private set; }
