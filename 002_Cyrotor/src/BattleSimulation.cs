@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
@@ -10,9 +11,10 @@ using Random = Cyrotor.Utilities.Random;
 
 /// <summary>
 /// The server's simulation of an encounter's battle, driven by the BattleController: one army for
-/// each contender, one battle unit for each unit of its garrison (working on a copy of the unit's
-/// simulation object), placed by the contenders' deployments; then a targeting phase and rounds,
-/// each giving a report that the clients play.
+/// each contender, one battle unit for each unit of its garrison when it takes part in the battle
+/// (working on a copy of the unit's simulation object), placed by the contenders' deployments; then
+/// a targeting phase and rounds, each giving a report that the clients play. The army actions (the
+/// spells) the contenders give are played at the start of the next round.
 /// <para>A round: every unit on the battlefield that can play takes its turn, by initiative
 /// (highest first); it picks its target (the one its contender's targeting intention names, or the
 /// nearest enemy it can reach, the weakest first), walks towards it within its battle movement and
@@ -34,12 +36,14 @@ public class BattleSimulation : IDisposable
 	private const float HitTypeChanceScale = 0.3f;
 
 	private readonly HashSet<StaticString> appliedDescriptors = new HashSet<StaticString>();
+	private readonly List<KeyValuePair<BattleContender, BattleArmyAction>> armyActions = new List<KeyValuePair<BattleContender, BattleArmyAction>>();
 	private readonly BattleEncounter encounter;
 	private readonly Dictionary<WorldPosition, List<BattleActionGround>> groundActions = new Dictionary<WorldPosition, List<BattleActionGround>>();
 	private readonly IPathfindingService pathfindingService;
 	private readonly IWorldPositionningService worldPositionningService;
 	private readonly World world;
 	private BattleZone battleZone;
+	private int nextContenderActionID;
 	private int nextStateID;
 	private bool roundInitialized;
 
@@ -145,6 +149,24 @@ public class BattleSimulation : IDisposable
 	}
 
 	/// <summary>
+	/// The contender's army action (a spell) is played at the start of the next round.
+	/// </summary>
+	public void AddArmyAction(BattleContender contender, BattleArmyAction armyAction)
+	{
+		if (contender == null)
+		{
+			throw new ArgumentNullException("contender");
+		}
+
+		if (armyAction == null)
+		{
+			throw new ArgumentNullException("armyAction");
+		}
+
+		this.armyActions.Add(new KeyValuePair<BattleContender, BattleArmyAction>(contender, armyAction));
+	}
+
+	/// <summary>
 	/// Adds the descriptor (a battle phase's modifier) to every unit of the battle.
 	/// </summary>
 	public void ApplyDescriptor(SimulationDescriptor simulationDescriptor)
@@ -214,6 +236,7 @@ public class BattleSimulation : IDisposable
 		}
 
 		this.roundInitialized = false;
+		this.PlayArmyActions(report);
 		List<BattleSimulationUnit> units = this.ComputeRoundOrder();
 		for (int index = 0; index < units.Count; index++)
 		{
@@ -830,7 +853,7 @@ public class BattleSimulation : IDisposable
 	{
 		BattleSimulationArmy army = new BattleSimulationArmy(contender);
 		this.BattleSimulationArmies.Add(army);
-		if (contender.Garrison == null)
+		if (contender.Garrison == null || !contender.IsTakingPartInBattle)
 		{
 			return;
 		}
@@ -941,14 +964,16 @@ public class BattleSimulation : IDisposable
 	}
 
 	/// <summary>
-	/// Starts a round: reinforcements come in, the units start their round (states, counters and
+	/// Starts a round: reinforcements come in (the units still waiting, of the contenders in the
+	/// order of their reinforcement ranking, then in their garrison's order, each on a free
+	/// reinforcement point of its contender), the units start their round (states, counters and
 	/// movement reset), the actions and effects running count down, the ground actions act on who
 	/// stands on them, and every unit learns its available targets and picks its target.
 	/// </summary>
 	private void InitializeRound()
 	{
 		BattleSimulation.RoundInstructionContainer container = new BattleSimulation.RoundInstructionContainer(this);
-		foreach (BattleSimulationArmy army in this.BattleSimulationArmies)
+		foreach (BattleSimulationArmy army in this.BattleSimulationArmies.OrderBy((BattleSimulationArmy match) => match.Contender.ReinforcementRanking).ToArray<BattleSimulationArmy>())
 		{
 			foreach (BattleSimulationUnit unit in army.Units)
 			{
@@ -1035,6 +1060,38 @@ public class BattleSimulation : IDisposable
 		}
 
 		this.roundInitialized = true;
+	}
+
+	/// <summary>
+	/// Plays the army actions given since the last round: each one's battle actions are cast by the
+	/// contender's first unit on the battlefield (the action's reference unit) on what stands on the
+	/// action's tile, and the contender's report tells the action; an action of a contender with no
+	/// unit on the battlefield is lost.
+	/// </summary>
+	private void PlayArmyActions(RoundReport report)
+	{
+		BattleSimulation.RoundInstructionContainer container = new BattleSimulation.RoundInstructionContainer(this);
+		foreach (KeyValuePair<BattleContender, BattleArmyAction> armyAction in this.armyActions)
+		{
+			BattleSimulationArmy army = this.BattleSimulationArmies.Find((BattleSimulationArmy match) => match.Contender == armyAction.Key);
+			BattleSimulationUnit referenceUnit = (army != null) ? army.Units.Find((BattleSimulationUnit unit) => !unit.IsDead && unit.Position.IsValid) : null;
+			if (referenceUnit == null)
+			{
+				continue;
+			}
+
+			int actionID = this.nextContenderActionID++;
+			report.ReportInstruction(armyAction.Key.GUID, armyAction.Value.BuildContenderActionInstruction(armyAction.Key.GUID, actionID, referenceUnit.UnitGUID));
+			BattleSimulationUnit standing = this.GetUnitAt(armyAction.Value.TargetPosition);
+			BattleSimulationTarget[] targets = new BattleSimulationTarget[] { (standing != null) ? new BattleSimulationTarget(standing) : new BattleSimulationTarget(armyAction.Value.TargetPosition) };
+			foreach (BattleAction battleAction in armyAction.Value.BattleActions)
+			{
+				this.ExecuteBattleAction(battleAction, referenceUnit, targets, container);
+			}
+		}
+
+		this.armyActions.Clear();
+		container.Flush();
 	}
 
 	/// <summary>

@@ -8,8 +8,9 @@ using Cyrotor.Unity.Game.Orders;
 /// The client's processing of the orders of a battle being fought: the encounter goes through its
 /// deployment, its targeting phases and rounds to its report, as the server's battle reports them;
 /// its contenders' states follow the players' readiness, their units the places, strategies and
-/// targets the players give them and what each round did to them. Once the battle is over, the
-/// units keep what it left them and the survivors share the experience of the enemies killed.
+/// targets the players give them, the spells their empires pay for, and what each round did to
+/// them. Once the battle is over, the units keep what it left them and the survivors share the
+/// experience of the enemies killed.
 /// </summary>
 [OrderProcessor(typeof(OrderEncounterDeploymentStart), "EncounterDeploymentStart")]
 [OrderProcessor(typeof(OrderEncounterDeploymentUpdate), "EncounterDeploymentUpdate")]
@@ -29,6 +30,7 @@ using Cyrotor.Unity.Game.Orders;
 [OrderProcessor(typeof(OrderReadyForNextRound), "ReadyForNextRound")]
 [OrderProcessor(typeof(OrderEncounterRoundEnd), "EncounterRoundEnd")]
 [OrderProcessor(typeof(OrderReportEncounter), "ReportEncounter")]
+[OrderProcessor(typeof(OrderBuyoutSpellAndPlayBattleAction), "BuyoutSpellAndPlayBattleAction")]
 public partial class GameClient
 {
 	/// <summary>
@@ -317,6 +319,33 @@ public partial class GameClient
 		}
 
 		encounter.EncounterState = EncounterState.BattleIsReporting;
+	}
+
+	/// <summary>
+	/// The contender's empire pays for the spell it casts; the spell's battle actions are in
+	/// progress for the contender.
+	/// </summary>
+	private IEnumerator BuyoutSpellAndPlayBattleActionProcessor(OrderBuyoutSpellAndPlayBattleAction order)
+	{
+		Encounter encounter;
+		Contender contender;
+		IDatabase<SpellDefinition> database = Databases.GetDatabase<SpellDefinition>(false);
+		SpellDefinition spellDefinition;
+		if (!this.TryGetContender(order.EncounterGUID, order.ContenderGUID, out encounter, out contender) || database == null || !database.TryGetValue(order.SpellDefinitionName, out spellDefinition))
+		{
+			yield break;
+		}
+
+		DepartmentOfTheTreasury departmentOfTheTreasury = contender.Empire.GetAgency<DepartmentOfTheTreasury>();
+		for (int index = 0; order.ConstructionResourceStocks != null && index < order.ConstructionResourceStocks.Length; index++)
+		{
+			departmentOfTheTreasury.TryTransferResources(contender.Empire.SimulationObject, order.ConstructionResourceStocks[index].PropertyName, -order.ConstructionResourceStocks[index].Stock);
+		}
+
+		foreach (BattleActionUser battleActionUser in spellDefinition.GetAvailableBattleActionUser(contender.Empire))
+		{
+			contender.ReportBattleAction(battleActionUser.Name, BattleAction.State.InProgress);
+		}
 	}
 
 	/// <summary>

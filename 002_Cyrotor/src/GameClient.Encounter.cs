@@ -1,6 +1,8 @@
 using System.Collections;
 using System.Linq;
 using Cyrotor;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game.Orders;
 
 /// <summary>
@@ -38,6 +40,7 @@ public partial class GameClient
 		encounter.SetContendersState(ContenderState.Setup);
 		encounterRepositoryService.Register(encounter);
 		encounter.EncounterState = EncounterState.Setup;
+		GameClient.NotifyEncounterStateChange(encounter);
 		yield break;
 	}
 
@@ -216,6 +219,25 @@ public partial class GameClient
 		}
 
 		encounter.EncounterState = EncounterState.BattleHasEnded;
+		GameClient.NotifyEncounterStateChange(encounter);
+	}
+
+	/// <summary>
+	/// Each empire that fights in the encounter is told of its state (its setup, its end), as its
+	/// notifications show them.
+	/// </summary>
+	private static void NotifyEncounterStateChange(Encounter encounter)
+	{
+		IEventService eventService = Services.GetService<IEventService>();
+		if (eventService == null)
+		{
+			return;
+		}
+
+		foreach (Empire empire in encounter.Contenders.Select((Contender contender) => contender.Empire).Distinct<Empire>().ToArray<Empire>())
+		{
+			eventService.Notify(new EventEncounterStateChange(empire, new EncounterStateChangeEventArgs(encounter, encounter.EncounterState)));
+		}
 	}
 
 	/// <summary>

@@ -7,7 +7,7 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// The server's checks of the orders of a battle being fought: the players move their units while
 /// they deploy, tell when they are ready for the battle, for each targeting phase and each round,
-/// and give their units strategies and targets that the battle's simulation follows.
+/// give their units strategies and targets that the battle's simulation follows, and cast spells.
 /// </summary>
 [OrderProcessor(typeof(OrderChangeDeployment), "ChangeDeployment")]
 [OrderProcessor(typeof(OrderChangeUnitDeployment), "ChangeUnitDeployment")]
@@ -19,6 +19,7 @@ using Cyrotor.Unity.Game.Orders;
 [OrderProcessor(typeof(OrderChangeStrategy), "ChangeStrategy")]
 [OrderProcessor(typeof(OrderChangeUnitStrategy), "ChangeUnitStrategy")]
 [OrderProcessor(typeof(OrderChangeUnitTargeting), "ChangeUnitTargeting")]
+[OrderProcessor(typeof(OrderBuyoutSpellAndPlayBattleAction), "BuyoutSpellAndPlayBattleAction")]
 public partial class GameServer
 {
 	/// <summary>
@@ -195,6 +196,37 @@ public partial class GameServer
 
 		battleContender.SetTargetingIntentionForUnit(order.UnitGUID, order.TargetingIntention);
 		order.AvailableOpportunityTargets = battleSimulationUnit.AvailableTargets.ConvertAll((UnitAvailableTarget availableTarget) => availableTarget.TargetGUID);
+		return true;
+	}
+
+	/// <summary>
+	/// While its units' targets are chosen, the contender's empire buys a spell out and casts it on
+	/// a tile of the battle: the spell's battle actions that the empire has unlocked are played at
+	/// the start of the next round; the order carries what the spell costs.
+	/// </summary>
+	private bool BuyoutSpellAndPlayBattleActionPreprocessor(OrderBuyoutSpellAndPlayBattleAction order)
+	{
+		BattleEncounter battleEncounter;
+		BattleContender battleContender = this.GetBattleContender(order.EncounterGUID, order.ContenderGUID, out battleEncounter);
+		IDatabase<SpellDefinition> database = Databases.GetDatabase<SpellDefinition>(false);
+		SpellDefinition spellDefinition = null;
+		if (battleContender == null || battleEncounter.BattleController == null || battleContender.ContenderState != ContenderState.TargetingPhaseInProgress || database == null || !database.TryGetValue(order.SpellDefinitionName, out spellDefinition))
+		{
+			Diagnostics.LogError("[Net] Order preprocessing failed because the spell can't be cast now.");
+			return false;
+		}
+
+		global::Empire empire = (global::Empire)battleContender.Garrison.Empire;
+		List<BattleAction> battleActions = spellDefinition.GetAvailableBattleActionUser(empire).ConvertAll((BattleActionUser battleActionUser) => (BattleAction)battleActionUser);
+		ConstructionResourceStock[] constructionResourceStocks;
+		if (battleActions.Count == 0 || !empire.GetAgency<DepartmentOfTheTreasury>().GetInstantConstructionResourceCostForBuyout(empire, spellDefinition, out constructionResourceStocks))
+		{
+			Diagnostics.LogError("[Net] Order preprocessing failed because the empire can't cast the spell '{0}'.", order.SpellDefinitionName);
+			return false;
+		}
+
+		order.ConstructionResourceStocks = constructionResourceStocks;
+		battleEncounter.BattleController.BattleSimulation.AddArmyAction(battleContender, new BattleArmyAction_Spell(spellDefinition.Name, battleActions[0].Name, battleActions, order.TargetPosition));
 		return true;
 	}
 
