@@ -184,7 +184,8 @@ public partial class GameClient
 
 	/// <summary>
 	/// The battle has ended: each contender's garrison keeps the health its units have left and
-	/// loses its dead; a contender with a living unit survived, the others are defeated; an attacker
+	/// loses its dead (a city's, and its militia's); a contender with a living unit survived, the
+	/// others are defeated; an attacker
 	/// pays the attack's action points (unless the order spares them); the garrisons leave the
 	/// encounter, which stays in the repository (ended) until the turn ends.
 	/// </summary>
@@ -206,7 +207,7 @@ public partial class GameClient
 			}
 
 			DepartmentOfDefense departmentOfDefense = garrison.Empire.GetAgency<DepartmentOfDefense>();
-			departmentOfDefense.UpdateLifeAfterEncounter(garrison);
+			garrison.UpdateLifeAfterEncounter(encounter);
 			bool survived = garrison.Units.Any((Unit unit) => unit.GetPropertyValue(SimulationProperties.Health) > 0f);
 			encounter.SetContenderState(contender, survived ? ContenderState.Survived : ContenderState.Defeated);
 			if (!order.DoNotSubtractActionPoints)
@@ -214,7 +215,17 @@ public partial class GameClient
 				contender.UpdateActionPoints();
 			}
 
-			departmentOfDefense.CleanGarrisonAfterEncounter(garrison);
+			EncounterCityGarrison encounterCityGarrison = garrison as EncounterCityGarrison;
+			if (encounterCityGarrison != null)
+			{
+				departmentOfDefense.CleanGarrisonAfterEncounter(encounterCityGarrison.City);
+				departmentOfDefense.CleanGarrisonAfterEncounter(encounterCityGarrison.City.Militia);
+			}
+			else
+			{
+				departmentOfDefense.CleanGarrisonAfterEncounter(garrison);
+			}
+
 			garrison.CleanAfterEncounter(encounter);
 		}
 
