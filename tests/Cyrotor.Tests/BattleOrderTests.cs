@@ -179,8 +179,17 @@ namespace Cyrotor.Tests
 				GameClientPostOrderMessage received = new GameClientPostOrderMessage();
 				received.Unpack(message.Pack());
 				OrderProcessorInfo server = GameServer.FindOrderProcessorInfo(this.GameServer, this.Game, received.Order);
-				if (server == null || !server.Preprocess(received.Order))
+				try
 				{
+					if (server == null || !server.Preprocess(received.Order))
+					{
+						return;
+					}
+				}
+				catch (TargetInvocationException)
+				{
+					// As the game server does, an order whose check throws is refused: here the
+					// contenders' joining, which needs a world this game hasn't.
 					return;
 				}
 
