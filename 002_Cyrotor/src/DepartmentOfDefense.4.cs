@@ -75,6 +75,7 @@ public partial class DepartmentOfDefense
 				unit.AddDescriptor(descriptor, true);
 			}
 		}
+		unit.Refresh(true);
 		unit.SetPropertyBaseValue(SimulationProperties.Health, unit.GetPropertyValue(SimulationProperties.MaximumHealth));
 		return unit;
 	}

@@ -261,6 +261,9 @@ public partial class GameClient
 		return this.SetContenderState(order.EncounterGUID, order.ContenderGUID, ContenderState.ReadyForNextRound);
 	}
 
+	/// <summary>
+	/// The round is over: each contender takes the snapshot of its units at this round.
+	/// </summary>
 	private IEnumerator EncounterRoundEndProcessor(OrderEncounterRoundEnd order)
 	{
 		Encounter encounter;
@@ -269,6 +272,7 @@ public partial class GameClient
 			foreach (Contender contender in encounter.Contenders)
 			{
 				contender.OnRoundEnd();
+				contender.TakeSnapShot(encounter);
 			}
 
 			encounter.NotifyRoundEnd();

@@ -24,7 +24,8 @@ public partial class GameClient
 {
 	/// <summary>
 	/// The encounter is registered with its contenders (the attacker in group 0, the others in
-	/// group 1; a city fights with its militia), whose garrisons join it; it starts with its setup.
+	/// group 1; a city fights with its militia), whose garrisons join it and whose first snapshots
+	/// are taken; it starts with its setup, which the empires are told.
 	/// </summary>
 	private IEnumerator CreateEncounterProcessor(OrderCreateEncounter order)
 	{
@@ -38,6 +39,11 @@ public partial class GameClient
 		}
 
 		encounter.SetContendersState(ContenderState.Setup);
+		foreach (Contender contender in encounter.Contenders)
+		{
+			contender.TakeSnapShot(encounter);
+		}
+
 		encounterRepositoryService.Register(encounter);
 		encounter.EncounterState = EncounterState.Setup;
 		GameClient.NotifyEncounterStateChange(encounter);
@@ -71,6 +77,7 @@ public partial class GameClient
 			{
 				contender = this.AddContender(encounter, contenderInfo.ContenderGUID, contenderInfo.Group, contenderInfo.IsReinforcement);
 				encounter.SetContenderState(contender, ContenderState.Setup);
+				contender.TakeSnapShot(encounter);
 			}
 
 			contender.Deployment = contenderInfo.Deployment;
@@ -183,11 +190,11 @@ public partial class GameClient
 	}
 
 	/// <summary>
-	/// The battle has ended: each contender's garrison keeps the health its units have left and
-	/// loses its dead (a city's, and its militia's); a contender with a living unit survived, the
-	/// others are defeated; an attacker
-	/// pays the attack's action points (unless the order spares them); the garrisons leave the
-	/// encounter, which stays in the repository (ended) until the turn ends.
+	/// The battle has ended: each contender's garrison keeps the health its units have left; a
+	/// contender with a living unit survived, the others are defeated; an attacker pays the attack's
+	/// action points (unless the order spares them); the empires are told; then each garrison loses
+	/// its dead (a city's, and its militia's) and leaves the encounter, which stays in the
+	/// repository (ended) until the turn ends.
 	/// </summary>
 	private IEnumerator EndEncounterProcessor(OrderEndEncounter order)
 	{
@@ -197,24 +204,24 @@ public partial class GameClient
 			yield break;
 		}
 
-		for (int index = 0; index < encounter.Contenders.Count; index++)
+		Contender[] contenders = encounter.Contenders.Where((Contender contender) => contender.Garrison != null).ToArray<Contender>();
+		foreach (Contender contender in contenders)
 		{
-			Contender contender = encounter.Contenders[index];
-			IGarrison garrison = contender.Garrison;
-			if (garrison == null)
-			{
-				continue;
-			}
-
-			DepartmentOfDefense departmentOfDefense = garrison.Empire.GetAgency<DepartmentOfDefense>();
-			garrison.UpdateLifeAfterEncounter(encounter);
-			bool survived = garrison.Units.Any((Unit unit) => unit.GetPropertyValue(SimulationProperties.Health) > 0f);
+			contender.Garrison.UpdateLifeAfterEncounter(encounter);
+			bool survived = contender.Garrison.Units.Any((Unit unit) => unit.GetPropertyValue(SimulationProperties.Health) > 0f);
 			encounter.SetContenderState(contender, survived ? ContenderState.Survived : ContenderState.Defeated);
 			if (!order.DoNotSubtractActionPoints)
 			{
 				contender.UpdateActionPoints();
 			}
+		}
 
+		encounter.EncounterState = EncounterState.BattleHasEnded;
+		GameClient.NotifyEncounterStateChange(encounter);
+		foreach (Contender contender in contenders)
+		{
+			IGarrison garrison = contender.Garrison;
+			DepartmentOfDefense departmentOfDefense = garrison.Empire.GetAgency<DepartmentOfDefense>();
 			EncounterCityGarrison encounterCityGarrison = garrison as EncounterCityGarrison;
 			if (encounterCityGarrison != null)
 			{
@@ -228,9 +235,6 @@ public partial class GameClient
 
 			garrison.CleanAfterEncounter(encounter);
 		}
-
-		encounter.EncounterState = EncounterState.BattleHasEnded;
-		GameClient.NotifyEncounterStateChange(encounter);
 	}
 
 	/// <summary>

@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using UnityEngine;
+using Xunit;
+
+namespace Cyrotor.Tests
+{
+	/// <summary>
+	/// Battles in a new game launched as the program launches it: an encounter fought from its start
+	/// to its end, its contenders played as their players play them.
+	/// </summary>
+	[Collection("Framework")]
+	public class EncounterTests
+	{
+		/// <summary>
+		/// The user's army of three settlers attacks the AI's army of one, next to it: the contenders
+		/// join, deploy, get ready and fight the rounds of the battle's simulation until the AI's side
+		/// is beaten; its unit is killed and its army leaves the game, the user's army keeps the
+		/// health the rounds left it, its survivors gain the experience of the kill, the user wins.
+		/// </summary>
+		[Fact]
+		public void AnArmyAttackingAWeakerArmyFightsTheBattleToItsEnd()
+		{
+			global::Game game = EncounterTests.LaunchGame();
+			Army attacker = EncounterTests.Army(game, 0);
+			Army defender = EncounterTests.Army(game, 1);
+			EncounterTests.Reinforce(game, attacker, 2);
+			EncounterTests.MoveNextTo(game, attacker, defender);
+			using (Players players = new Players(game))
+			{
+				Ticket ticket;
+				new ArmyAction_Attack().Execute(attacker, game.Empires[0].PlayerControllers.Client, out ticket, null, defender);
+				EncounterTests.RunFramesUntil(() => players.Encounter != null && players.Encounter.EncounterState == EncounterState.BattleHasEnded, 30.0);
+
+				Assert.NotEmpty(players.RoundReports);
+				Assert.Equal(EncounterResult.Victory, players.Encounter.GetEncounterResultForEmpire(game.Empires[0]));
+				Assert.Empty(game.Empires[1].GetAgency<DepartmentOfDefense>().Armies);
+				Assert.InRange(attacker.StandardUnits.Count, 1, 3);
+				Assert.True(attacker.StandardUnits.Any((Unit unit) => unit.GetPropertyValue(SimulationProperties.Health) < unit.GetPropertyValue(SimulationProperties.MaximumHealth)) || attacker.StandardUnits.Count < 3);
+				Assert.All(attacker.StandardUnits, (Unit unit) => Assert.True(unit.GetPropertyValue(SimulationProperties.UnitExperience) > 0f));
+				Assert.False(attacker.IsInEncounter);
+			}
+		}
+
+		private static global::Game LaunchGame()
+		{
+			GameManagerTests.Start();
+			GameManagerTests.Launch(null);
+			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
+			EncounterTests.RunFramesUntil(() => Services.GetService<IEndTurnService>().CanEndTurn(), 10.0);
+			return game;
+		}
+
+		private static Army Army(global::Game game, int empireIndex)
+		{
+			return Assert.Single(game.Empires[empireIndex].GetAgency<DepartmentOfDefense>().Armies);
+		}
+
+		/// <summary>
+		/// Units of the army's design join it, as the AI's unit production posts them.
+		/// </summary>
+		private static void Reinforce(global::Game game, Army army, int count)
+		{
+			int expected = army.StandardUnits.Count + count;
+			for (int index = 0; index < count; index++)
+			{
+				army.Empire.PlayerControllers.AI.PostOrder(new OrderSpawnUnit(army.Empire.Index, 0, false, army.StandardUnits[0].UnitDesign.Name, army.GUID, true));
+			}
+
+			EncounterTests.RunFramesUntil(() => army.StandardUnits.Count == expected, 10.0);
+		}
+
+		/// <summary>
+		/// Both armies walk toward each other (the user's through the user's controller, the AI's
+		/// through the AI's) until they stand side by side.
+		/// </summary>
+		private static void MoveNextTo(global::Game game, Army army, Army other)
+		{
+			IWorldPositionningService worldPositionningService = game.Services.GetService<IWorldPositionningService>();
+			WorldPosition middle = new WorldPosition((army.WorldPosition.Row + other.WorldPosition.Row) / 2, (army.WorldPosition.Column + other.WorldPosition.Column) / 2);
+			WorldPosition next = middle.GetNeighbours(game.World.WorldParameters).First((WorldPosition neighbour) => worldPositionningService.GetDistance(neighbour, other.WorldPosition) < worldPositionningService.GetDistance(middle, other.WorldPosition));
+			army.Empire.PlayerControllers.Client.PostOrder(new OrderGoTo(army.Empire.Index, army.GUID, middle));
+			other.Empire.PlayerControllers.AI.PostOrder(new OrderGoTo(other.Empire.Index, other.GUID, next));
+			EncounterTests.RunFramesUntil(() => army.WorldPosition == middle && other.WorldPosition == next, 10.0);
+		}
+
+		private static void RunFramesUntil(Func<bool> condition, double seconds)
+		{
+			System.Diagnostics.Stopwatch stopwatch = System.Diagnostics.Stopwatch.StartNew();
+			while (!condition() && stopwatch.Elapsed.TotalSeconds < seconds)
+			{
+				PlayerLoop.RunFrame();
+			}
+
+			Assert.True(condition());
+		}
+
+		/// <summary>
+		/// Plays the contenders of the encounter that begins as their players do: the user's through
+		/// the user's controller, as the setup panel (fight), the deployment panel (ready), the world
+		/// encounter (deployment done, round played) and the targeting panel (ready) post them; the AI
+		/// empire's through its AI controller, as the AI's encounter layer would. Keeps the reports of
+		/// the rounds played.
+		/// </summary>
+		private sealed class Players : IDisposable
+		{
+			private readonly global::Game game;
+
+			private readonly IEncounterRepositoryService encounterRepositoryService;
+
+			public Players(global::Game game)
+			{
+				this.game = game;
+				this.RoundReports = new List<RoundReport>();
+				this.encounterRepositoryService = game.Services.GetService<IEncounterRepositoryService>();
+				this.encounterRepositoryService.EncounterRepositoryChange += this.EncounterRepositoryService_EncounterRepositoryChange;
+			}
+
+			public Encounter Encounter { get; private set; }
+
+			/// <summary>
+			/// Called when a contender's targeting phase begins, before it is said ready.
+			/// </summary>
+			public Action<Contender> TargetingPhase { get; set; }
+
+			public List<RoundReport> RoundReports { get; private set; }
+
+			public void Dispose()
+			{
+				this.encounterRepositoryService.EncounterRepositoryChange -= this.EncounterRepositoryService_EncounterRepositoryChange;
+			}
+
+			public global::PlayerController PlayerControllerOf(Contender contender)
+			{
+				return (contender.Empire.Index == 0) ? contender.Empire.PlayerControllers.Client : contender.Empire.PlayerControllers.AI;
+			}
+
+			private void EncounterRepositoryService_EncounterRepositoryChange(object sender, EncounterRepositoryChangeEventArgs e)
+			{
+				Encounter encounter;
+				if (e.Action != EncounterRepositoryChangeAction.Add || !this.encounterRepositoryService.TryGetValue(e.EncounterGUID, out encounter))
+				{
+					return;
+				}
+
+				this.Encounter = encounter;
+				encounter.EncounterStateChange += this.Encounter_EncounterStateChange;
+				encounter.ContenderStateChange += this.Encounter_ContenderStateChange;
+				encounter.RoundUpdate += (object s, RoundUpdateEventArgs args) => this.RoundReports.Add(args.RoundReport);
+			}
+
+			private void Encounter_EncounterStateChange(object sender, EncounterStateChangeEventArgs e)
+			{
+				foreach (Contender contender in e.Encounter.Contenders)
+				{
+					if (e.EncounterState == EncounterState.Setup)
+					{
+						this.PlayerControllerOf(contender).PostOrder(new OrderReadyForDeployment(e.Encounter.GUID, contender.GUID, EncounterOptionChoice.Manual, false));
+					}
+					else if (e.EncounterState == EncounterState.BattleIsPending)
+					{
+						this.PlayerControllerOf(contender).PostOrder(new OrderSetDeploymentFinished(e.Encounter.GUID, contender.GUID));
+					}
+				}
+			}
+
+			private void Encounter_ContenderStateChange(object sender, ContenderStateChangeEventArgs e)
+			{
+				Encounter encounter = (Encounter)sender;
+				switch (e.ContenderState)
+				{
+				case ContenderState.Deployment:
+					this.PlayerControllerOf(e.Contender).PostOrder(new OrderReadyForBattle(encounter.GUID, e.Contender.GUID));
+					break;
+				case ContenderState.TargetingPhaseInProgress:
+					if (this.TargetingPhase != null)
+					{
+						this.TargetingPhase(e.Contender);
+					}
+
+					this.PlayerControllerOf(e.Contender).PostOrder(new OrderReadyForNextPhase(encounter.GUID, e.Contender.GUID));
+					break;
+				case ContenderState.RoundInProgress:
+					this.PlayerControllerOf(e.Contender).PostOrder(new OrderReadyForNextRound(encounter.GUID, e.Contender.GUID));
+					break;
+				}
+			}
+		}
+	}
+}
