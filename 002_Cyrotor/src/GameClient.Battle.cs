@@ -173,12 +173,11 @@ public partial class GameClient
 		encounter.BattlePhaseIndex = order.Report.PhaseIndex;
 		encounter.EncounterState = EncounterState.BattleIsInProgress;
 		GameClient.AnalyseRoundReport(encounter, order.Report);
+		encounter.NotifyTargetingPhaseUpdate(order.Report, order.EndPhaseDateTime);
 		foreach (Contender contender in encounter.Contenders.Where((Contender match) => match.IsTakingPartInBattle).ToArray<Contender>())
 		{
 			encounter.SetContenderState(contender, ContenderState.TargetingPhaseInProgress);
 		}
-
-		encounter.NotifyTargetingPhaseUpdate(order.Report, order.EndPhaseDateTime);
 	}
 
 	private IEnumerator ReadyForNextPhaseProcessor(OrderReadyForNextPhase order)

@@ -45,6 +45,57 @@ namespace Cyrotor.Tests
 			}
 		}
 
+		/// <summary>
+		/// During the battle's first targeting phase, the user gives the unit at the front of its army
+		/// the other enemy unit than the one the simulation proposed for it: the first round plays
+		/// the unit against the target the user chose.
+		/// </summary>
+		[Fact]
+		public void AUnitGivenATargetDuringTheBattleGoesForItInTheRound()
+		{
+			global::Game game = EncounterTests.LaunchGame();
+			Army attacker = EncounterTests.Army(game, 0);
+			Army defender = EncounterTests.Army(game, 1);
+			EncounterTests.Reinforce(game, attacker, 1);
+			EncounterTests.Reinforce(game, defender, 1);
+			EncounterTests.MoveNextTo(game, attacker, defender);
+			using (Players players = new Players(game))
+			{
+				GameEntityGUID unit = GameEntityGUID.Zero;
+				GameEntityGUID proposed = GameEntityGUID.Zero;
+				GameEntityGUID chosen = GameEntityGUID.Zero;
+				players.TargetingPhase = delegate(Contender contender)
+				{
+					if (contender.Empire.Index != 0 || unit.IsValid)
+					{
+						return;
+					}
+
+					unit = contender.Deployment.UnitDeployment[0].UnitGUID;
+					proposed = EncounterTests.TargetOf(players.TargetingReport, unit);
+					chosen = defender.StandardUnits.First((Unit enemy) => enemy.GUID != proposed).GUID;
+					players.PlayerControllerOf(contender).PostOrder(new OrderChangeUnitTargeting(players.Encounter.GUID, contender.GUID, unit, chosen, WorldPosition.Invalid));
+				};
+				Ticket ticket;
+				new ArmyAction_Attack().Execute(attacker, game.Empires[0].PlayerControllers.Client, out ticket, null, defender);
+				EncounterTests.RunFramesUntil(() => players.RoundReports.Count > 0, 10.0);
+
+				Assert.True(proposed.IsValid);
+				Assert.NotEqual(proposed, chosen);
+				Assert.Equal(chosen, EncounterTests.TargetOf(players.RoundReports[0], unit));
+				Assert.Equal(chosen, players.Encounter.Contenders[0].GetTargetingInstructionByUnit(unit).TargetUnitGUID);
+			}
+		}
+
+		/// <summary>
+		/// The unit the report says the unit targets.
+		/// </summary>
+		private static GameEntityGUID TargetOf(RoundReport report, GameEntityGUID unit)
+		{
+			RoundUnitReport roundUnitReport = report.RoundContenderReports.SelectMany((RoundContenderReport roundContenderReport) => roundContenderReport.RoundUnitReports).First((RoundUnitReport match) => match.UnitGUID == unit);
+			return roundUnitReport.Instructions.OfType<UnitTargetChangeInstruction>().Last().TargetUnitGUID;
+		}
+
 		private static global::Game LaunchGame()
 		{
 			GameManagerTests.Start();
@@ -128,6 +179,11 @@ namespace Cyrotor.Tests
 
 			public List<RoundReport> RoundReports { get; private set; }
 
+			/// <summary>
+			/// The report of the last targeting phase begun.
+			/// </summary>
+			public RoundReport TargetingReport { get; private set; }
+
 			public void Dispose()
 			{
 				this.encounterRepositoryService.EncounterRepositoryChange -= this.EncounterRepositoryService_EncounterRepositoryChange;
@@ -150,6 +206,7 @@ namespace Cyrotor.Tests
 				encounter.EncounterStateChange += this.Encounter_EncounterStateChange;
 				encounter.ContenderStateChange += this.Encounter_ContenderStateChange;
 				encounter.RoundUpdate += (object s, RoundUpdateEventArgs args) => this.RoundReports.Add(args.RoundReport);
+				encounter.TargetingPhaseUpdate += (object s, TargetingPhaseStartEventArgs args) => this.TargetingReport = args.Report;
 			}
 
 			private void Encounter_EncounterStateChange(object sender, EncounterStateChangeEventArgs e)
