@@ -112,12 +112,12 @@ public class BattleEncounter
 
 	/// <summary>
 	/// The contender's place on the battlefield. Its deployment area faces the first contender of
-	/// another group and reaches back from the contender's tile: DeploymentAreaWidth rows on each
-	/// side of that tile and DeploymentAreaDepth rows behind it (registry Gameplay/Battle/, 2 and 1
-	/// by default), less the tiles its units can't stop on. Its units stand on the tiles nearest the
-	/// front, the front row's middle first, in the order of the garrison; those left over wait for a
-	/// reinforcement point: the rearmost tiles, as many as the garrison's ReinforcementPointCount
-	/// (at least one).
+	/// another group: a front row through the contender's tile, DeploymentAreaWidth tiles to each
+	/// side of it, and DeploymentAreaDepth rows behind (registry Gameplay/Battle/, 2 and 1 by
+	/// default), less the tiles its units can't stop on. Its units stand on the tiles of the front
+	/// row, from the contender's tile outward (0, 1, -1, 2, -2 tiles aside), then on those of the rows
+	/// behind, in the order of the garrison; those left over wait for a reinforcement point: the last
+	/// tiles of that order, as many as the garrison's ReinforcementPointCount (at least one).
 	/// </summary>
 	public Deployment ComputeDeployment(BattleContender battleContender)
 	{
@@ -157,19 +157,19 @@ public class BattleEncounter
 		}
 
 		deployment.BattleZone = new BattleZone_Deployment(deployment, worldParameters);
-		List<WorldPosition> tiles = new List<WorldPosition>(deployment.DeploymentArea.GetWorldPositions());
-		tiles.Sort(delegate(WorldPosition left, WorldPosition right)
+		List<WorldPosition> tiles = new List<WorldPosition>();
+		for (int column = 0; column >= -depth; column--)
 		{
-			WorldPosition leftRelative = deployment.DeploymentArea.WorldPositionToRelativePosition(left);
-			WorldPosition rightRelative = deployment.DeploymentArea.WorldPositionToRelativePosition(right);
-			int result = rightRelative.Column.CompareTo(leftRelative.Column);
-			if (result == 0)
+			for (int row = 0; row <= 2 * width; row++)
 			{
-				result = Math.Abs((int)leftRelative.Row).CompareTo(Math.Abs((int)rightRelative.Row));
+				WorldPosition tile = deployment.DeploymentArea.RelativePositionToWorldPosition(new WorldPosition(((row % 2) == 0) ? -row / 2 : (row + 1) / 2, column));
+				if (deployment.DeploymentArea.Contains(tile) && !tiles.Contains(tile))
+				{
+					tiles.Add(tile);
+				}
 			}
+		}
 
-			return (result != 0) ? result : leftRelative.Row.CompareTo(rightRelative.Row);
-		});
 		List<UnitDeployment> unitDeployments = new List<UnitDeployment>();
 		foreach (Unit unit in battleContender.Garrison.Units)
 		{

@@ -199,8 +199,8 @@ public class BattleSimulation : IDisposable
 	}
 
 	/// <summary>
-	/// Places every unit on its deployment position; the report tells the clients where each unit
-	/// stands.
+	/// Places every unit on its deployment position (a unit without one waits off the battlefield
+	/// for a reinforcement point); the report tells the clients where each unit stands.
 	/// </summary>
 	public RoundReport DoDeployment()
 	{
@@ -212,6 +212,10 @@ public class BattleSimulation : IDisposable
 			{
 				unit.Spawn(position);
 				unit.Orientation = unit.Contender.WorldOrientation;
+			}
+			else
+			{
+				unit.SetPosition(WorldPosition.Invalid);
 			}
 		}
 

@@ -121,6 +121,139 @@ namespace Cyrotor.Tests
 		}
 
 		/// <summary>
+		/// Each side deploys behind its own tile, facing the other: its units stand on the front row,
+		/// its own tile first, its reinforcement point at the back; the battle's zone holds both
+		/// sides. While it deploys, the user moves a unit to a free tile of its area and swaps two
+		/// units, as the deployment cursor posts them; a move onto another unit or out of the area is
+		/// refused.
+		/// </summary>
+		[Fact]
+		public void EachSideDeploysBehindItsFrontFacingTheOtherAndMovesItsUnitsWithinItsArea()
+		{
+			global::Game game = EncounterTests.LaunchGame();
+			Army attacker = EncounterTests.Army(game, 0);
+			Army defender = EncounterTests.Army(game, 1);
+			EncounterTests.Reinforce(game, attacker, 2);
+			EncounterTests.MoveNextTo(game, attacker, defender);
+			IWorldPositionningService worldPositionningService = game.Services.GetService<IWorldPositionningService>();
+			using (Players players = new Players(game))
+			{
+				players.HoldsDeployment = true;
+				Ticket ticket;
+				new ArmyAction_Attack().Execute(attacker, game.Empires[0].PlayerControllers.Client, out ticket, null, defender);
+				EncounterTests.RunFramesUntil(() => players.Encounter != null && players.Encounter.EncounterState == EncounterState.Deployment && players.Encounter.Contenders[1].ContenderState == ContenderState.ReadyForBattle, 10.0);
+				Contender user = players.Encounter.Contenders[0];
+				Contender enemy = players.Encounter.Contenders[1];
+
+				Assert.Equal(worldPositionningService.GetOrientation(attacker.WorldPosition, defender.WorldPosition), user.Deployment.DeploymentArea.Forward);
+				Assert.Equal(worldPositionningService.GetOrientation(defender.WorldPosition, attacker.WorldPosition), enemy.Deployment.DeploymentArea.Forward);
+				Assert.Equal(new GameEntityGUID[] { attacker.StandardUnits[0].GUID, attacker.StandardUnits[1].GUID, attacker.StandardUnits[2].GUID }, user.Deployment.UnitDeployment.Select((UnitDeployment unitDeployment) => unitDeployment.UnitGUID));
+				DeploymentArea area = user.Deployment.DeploymentArea;
+				Assert.Equal(attacker.WorldPosition, area.Center);
+				Assert.Equal(new WorldPosition[] { area.Center, area.RelativePositionToWorldPosition(new WorldPosition(1, 0)), area.RelativePositionToWorldPosition(new WorldPosition(-1, 0)) }, user.Deployment.UnitDeployment.Select((UnitDeployment unitDeployment) => unitDeployment.WorldPosition));
+				WorldPosition reinforcementPoint = Assert.Single(user.Deployment.ReinforcementPoints);
+				Assert.Equal(area.RelativePositionToWorldPosition(new WorldPosition(-2, -1)), reinforcementPoint);
+				Assert.All(user.Deployment.DeploymentArea.GetWorldPositions().Concat(enemy.Deployment.DeploymentArea.GetWorldPositions()), (WorldPosition worldPosition) => Assert.True(players.Encounter.BattleZone.Contains(worldPosition)));
+
+				global::PlayerController playerController = game.Empires[0].PlayerControllers.Client;
+				GameEntityGUID[] units = user.Deployment.UnitDeployment.Select((UnitDeployment unitDeployment) => unitDeployment.UnitGUID).ToArray();
+				WorldPosition second = user.Deployment.UnitDeployment[1].WorldPosition;
+				WorldPosition third = user.Deployment.UnitDeployment[2].WorldPosition;
+				Cyrotor.Unity.Game.Orders.Order[] orders = new Cyrotor.Unity.Game.Orders.Order[]
+				{
+					new OrderChangeUnitDeployment(players.Encounter.GUID, user.GUID, units[0], reinforcementPoint),
+					new OrderChangeUnitDeployment(players.Encounter.GUID, user.GUID, units[1], third),
+					new OrderChangeUnitDeployment(players.Encounter.GUID, user.GUID, units[1], defender.WorldPosition),
+					new OrderSwapUnitDeployment(players.Encounter.GUID, user.GUID, units[1], units[2])
+				};
+				PostOrderResponse[] responses = new PostOrderResponse[orders.Length];
+				for (int index = 0; index < orders.Length; index++)
+				{
+					int answer = index;
+					responses[answer] = PostOrderResponse.None;
+					playerController.PostOrder(orders[index], out ticket, (object sender, TicketRaisedEventArgs e) => responses[answer] = e.Result);
+				}
+
+				EncounterTests.RunFramesUntil(() => !responses.Contains(PostOrderResponse.None), 10.0);
+
+				Assert.Equal(new PostOrderResponse[] { PostOrderResponse.Processed, PostOrderResponse.PreprocessHasFailed, PostOrderResponse.PreprocessHasFailed, PostOrderResponse.Processed }, responses);
+				Assert.Equal(new WorldPosition[] { reinforcementPoint, third, second }, user.Deployment.UnitDeployment.Select((UnitDeployment unitDeployment) => unitDeployment.WorldPosition));
+			}
+		}
+
+		/// <summary>
+		/// Deployment areas of one tile (registry Gameplay/Battle/DeploymentAreaWidth and Depth at 0):
+		/// each of the three units' armies deploys its first unit; the two others wait and come in,
+		/// the second before the third, on the reinforcement point as it frees during the battle.
+		/// </summary>
+		[Fact]
+		public void UnitsWithoutRoomInTheDeploymentComeInOnTheReinforcementPointInTheirGarrisonsOrder()
+		{
+			global::Game game = EncounterTests.LaunchGame();
+			Army attacker = EncounterTests.Army(game, 0);
+			Army defender = EncounterTests.Army(game, 1);
+			EncounterTests.Reinforce(game, attacker, 2);
+			EncounterTests.Reinforce(game, defender, 2);
+			EncounterTests.MoveNextTo(game, attacker, defender);
+			Cyrotor.Unity.Runtime.Runtime.Registry.SetValue("Gameplay/Battle/DeploymentAreaWidth", 0);
+			Cyrotor.Unity.Runtime.Runtime.Registry.SetValue("Gameplay/Battle/DeploymentAreaDepth", 0);
+			try
+			{
+				using (Players players = new Players(game))
+				{
+					Ticket ticket;
+					new ArmyAction_Attack().Execute(attacker, game.Empires[0].PlayerControllers.Client, out ticket, null, defender);
+					EncounterTests.RunFramesUntil(() => players.Encounter != null && players.Encounter.EncounterState == EncounterState.BattleHasEnded, 30.0);
+					Contender user = players.Encounter.Contenders[0];
+					GameEntityGUID[] units = user.EncounterUnits.Select((EncounterUnit encounterUnit) => encounterUnit.Unit.GUID).ToArray();
+					int[] spawns = units.Select((GameEntityGUID unit) => players.Reports.FindIndex((RoundReport report) => EncounterTests.Spawns(report, unit))).ToArray();
+
+					Assert.Equal(units[0], Assert.Single(user.Deployment.UnitDeployment).UnitGUID);
+					Assert.Equal(attacker.WorldPosition, Assert.Single(user.Deployment.ReinforcementPoints));
+					Assert.Equal(-1, spawns[0]);
+					Assert.True(spawns[1] >= 0);
+					Assert.True(spawns[2] < 0 || spawns[2] > spawns[1]);
+				}
+			}
+			finally
+			{
+				Cyrotor.Unity.Runtime.Runtime.Registry.SetValue("Gameplay/Battle/DeploymentAreaWidth", 2);
+				Cyrotor.Unity.Runtime.Runtime.Registry.SetValue("Gameplay/Battle/DeploymentAreaDepth", 1);
+			}
+		}
+
+		/// <summary>
+		/// The AI's army retreats when the encounter is set up, as the setup panel's retreat posts it:
+		/// the battle ends without a round; both armies keep their units and their health, neither
+		/// side wins.
+		/// </summary>
+		[Fact]
+		public void ABattleEndsWithoutARoundWhenAContenderRetreats()
+		{
+			global::Game game = EncounterTests.LaunchGame();
+			Army attacker = EncounterTests.Army(game, 0);
+			Army defender = EncounterTests.Army(game, 1);
+			EncounterTests.MoveNextTo(game, attacker, defender);
+			using (Players players = new Players(game))
+			{
+				players.Retreats = true;
+				Ticket ticket;
+				new ArmyAction_Attack().Execute(attacker, game.Empires[0].PlayerControllers.Client, out ticket, null, defender);
+				EncounterTests.RunFramesUntil(() => players.Encounter != null && players.Encounter.EncounterState == EncounterState.BattleHasEnded, 30.0);
+
+				Assert.Empty(players.RoundReports.Where((RoundReport report) => report.RoundIndex >= 0));
+				Assert.Equal(EncounterResult.Draw, players.Encounter.GetEncounterResultForEmpire(game.Empires[0]));
+				Assert.Equal(10f, Assert.Single(attacker.StandardUnits).GetPropertyValue(SimulationProperties.Health));
+				Assert.Equal(10f, Assert.Single(defender.StandardUnits).GetPropertyValue(SimulationProperties.Health));
+			}
+		}
+
+		private static bool Spawns(RoundReport report, GameEntityGUID unit)
+		{
+			return report.RoundContenderReports.SelectMany((RoundContenderReport roundContenderReport) => roundContenderReport.RoundUnitReports).Any((RoundUnitReport roundUnitReport) => roundUnitReport.UnitGUID == unit && roundUnitReport.Instructions.OfType<UnitSpawnInstruction>().Any());
+		}
+
+		/// <summary>
 		/// The unit the report says the unit targets.
 		/// </summary>
 		private static GameEntityGUID TargetOf(RoundReport report, GameEntityGUID unit)
@@ -199,6 +332,7 @@ namespace Cyrotor.Tests
 			{
 				this.game = game;
 				this.RoundReports = new List<RoundReport>();
+				this.Reports = new List<RoundReport>();
 				this.encounterRepositoryService = game.Services.GetService<IEncounterRepositoryService>();
 				this.encounterRepositoryService.EncounterRepositoryChange += this.EncounterRepositoryService_EncounterRepositoryChange;
 			}
@@ -206,11 +340,26 @@ namespace Cyrotor.Tests
 			public Encounter Encounter { get; private set; }
 
 			/// <summary>
+			/// Whether the user keeps deploying (is never ready for the battle).
+			/// </summary>
+			public bool HoldsDeployment { get; set; }
+
+			/// <summary>
+			/// Whether the AI's contenders retreat when the encounter is set up.
+			/// </summary>
+			public bool Retreats { get; set; }
+
+			/// <summary>
 			/// Called when a contender's targeting phase begins, before it is said ready.
 			/// </summary>
 			public Action<Contender> TargetingPhase { get; set; }
 
 			public List<RoundReport> RoundReports { get; private set; }
+
+			/// <summary>
+			/// The reports of the targeting phases and of the rounds, as they came.
+			/// </summary>
+			public List<RoundReport> Reports { get; private set; }
 
 			/// <summary>
 			/// The report of the last targeting phase begun.
@@ -239,7 +388,9 @@ namespace Cyrotor.Tests
 				encounter.EncounterStateChange += this.Encounter_EncounterStateChange;
 				encounter.ContenderStateChange += this.Encounter_ContenderStateChange;
 				encounter.RoundUpdate += (object s, RoundUpdateEventArgs args) => this.RoundReports.Add(args.RoundReport);
+				encounter.RoundUpdate += (object s, RoundUpdateEventArgs args) => this.Reports.Add(args.RoundReport);
 				encounter.TargetingPhaseUpdate += (object s, TargetingPhaseStartEventArgs args) => this.TargetingReport = args.Report;
+				encounter.TargetingPhaseUpdate += (object s, TargetingPhaseStartEventArgs args) => this.Reports.Add(args.Report);
 			}
 
 			private void Encounter_EncounterStateChange(object sender, EncounterStateChangeEventArgs e)
@@ -248,7 +399,8 @@ namespace Cyrotor.Tests
 				{
 					if (e.EncounterState == EncounterState.Setup)
 					{
-						this.PlayerControllerOf(contender).PostOrder(new OrderReadyForDeployment(e.Encounter.GUID, contender.GUID, EncounterOptionChoice.Manual, false));
+						bool retreats = this.Retreats && contender.Empire.Index != 0;
+						this.PlayerControllerOf(contender).PostOrder(new OrderReadyForDeployment(e.Encounter.GUID, contender.GUID, retreats ? EncounterOptionChoice.Simulated : EncounterOptionChoice.Manual, retreats));
 					}
 					else if (e.EncounterState == EncounterState.BattleIsPending)
 					{
@@ -263,7 +415,11 @@ namespace Cyrotor.Tests
 				switch (e.ContenderState)
 				{
 				case ContenderState.Deployment:
-					this.PlayerControllerOf(e.Contender).PostOrder(new OrderReadyForBattle(encounter.GUID, e.Contender.GUID));
+					if (!this.HoldsDeployment || e.Contender.Empire.Index != 0)
+					{
+						this.PlayerControllerOf(e.Contender).PostOrder(new OrderReadyForBattle(encounter.GUID, e.Contender.GUID));
+					}
+
 					break;
 				case ContenderState.TargetingPhaseInProgress:
 					if (this.TargetingPhase != null)
