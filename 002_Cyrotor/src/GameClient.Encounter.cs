@@ -52,7 +52,7 @@ public partial class GameClient
 
 	/// <summary>
 	/// The contenders take their place in the encounter (those new to it are added) with the
-	/// deployment the server gave them; the player of this client acknowledges each of them.
+	/// deployment the server gave them.
 	/// </summary>
 	private IEnumerator JoinEncounterProcessor(OrderJoinEncounter order)
 	{
@@ -62,8 +62,6 @@ public partial class GameClient
 			yield break;
 		}
 
-		IPlayerControllerRepositoryService playerControllerRepositoryService = this.Game.Services.GetService<IPlayerControllerRepositoryService>();
-		PlayerController playerController = (playerControllerRepositoryService != null) ? playerControllerRepositoryService.ActivePlayerController : null;
 		for (int index = 0; index < order.ContenderInfos.Count; index++)
 		{
 			OrderJoinEncounter.ContenderInfo contenderInfo = order.ContenderInfos[index];
@@ -83,10 +81,6 @@ public partial class GameClient
 			contender.Deployment = contenderInfo.Deployment;
 			contender.IsTakingPartInBattle = contenderInfo.IsTakingPartInBattle;
 			contender.ReinforcementRanking = contenderInfo.ReinforcementRanking;
-			if (playerController != null)
-			{
-				playerController.PostOrder(new OrderJoinEncounterAcknowledge(order.EncounterGUID, contender.GUID));
-			}
 		}
 	}
 
@@ -135,7 +129,8 @@ public partial class GameClient
 
 	/// <summary>
 	/// The contender has chosen how it takes part and whether it retreats; it waits for its
-	/// deployment.
+	/// deployment. The player of this client acknowledges it: the setup ends once every player has
+	/// acknowledged every contender.
 	/// </summary>
 	private IEnumerator ReadyForDeploymentProcessor(OrderReadyForDeployment order)
 	{
@@ -151,6 +146,11 @@ public partial class GameClient
 			}
 
 			encounter.SetContenderState(contender, ContenderState.ReadyForDeployment);
+			IPlayerControllerRepositoryService playerControllerRepositoryService = this.Game.Services.GetService<IPlayerControllerRepositoryService>();
+			if (playerControllerRepositoryService != null && playerControllerRepositoryService.ActivePlayerController != null)
+			{
+				playerControllerRepositoryService.ActivePlayerController.PostOrder(new OrderJoinEncounterAcknowledge(order.EncounterGUID, contender.GUID));
+			}
 		}
 
 		yield break;

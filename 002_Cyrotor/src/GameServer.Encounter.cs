@@ -154,8 +154,8 @@ public partial class GameServer
 	}
 
 	/// <summary>
-	/// A player's client has the contender in the battle: the battle's setup waits until every
-	/// human player has acknowledged every contender.
+	/// A player's client has the contender ready for its deployment: the battle's setup waits until
+	/// every human player has acknowledged every contender.
 	/// </summary>
 	private bool JoinEncounterAcknowledgePreprocessor(OrderJoinEncounterAcknowledge order)
 	{
