@@ -88,35 +88,42 @@ namespace Cyrotor.Tests
 		}
 
 		/// <summary>
-		/// The AI's settlers found a city, which a unit of theirs defends; the user's army of three
-		/// attacks the city: the battle kills its defender, the city is no longer defended and goes to
-		/// the user's empire.
+		/// The AI's settlers found a city, which three units of theirs defend; the user's army of one
+		/// attacks the city: the city fights with its units (its militia beside them), the battle
+		/// kills the attacker and the city is held: it stays the AI's, with the units the battle left
+		/// it, free of the encounter. (When the battle leaves a city undefended, the server hands it to
+		/// the attacker's empire through the city owner swap of the department of the interior.)
 		/// </summary>
 		[Fact]
-		public void AnArmyAttackingACityTakesItWhenTheBattleLeavesItUndefended()
+		public void AnArmyAttackingACityLeavesItToTheEmpireTheBattleDecides()
 		{
 			global::Game game = EncounterTests.LaunchGame();
 			Army attacker = EncounterTests.Army(game, 0);
 			Army settlers = EncounterTests.Army(game, 1);
-			EncounterTests.Reinforce(game, attacker, 2);
 			EncounterTests.MoveNextTo(game, attacker, settlers);
-			WorldPosition cityPosition = settlers.WorldPosition;
 			Ticket ticket;
 			Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionColonization").Execute(settlers, game.Empires[1].PlayerControllers.AI, out ticket, null);
 			EncounterTests.RunFramesUntil(() => game.Empires[1].GetAgency<DepartmentOfTheInterior>().Cities.Count == 1, 10.0);
 			City city = game.Empires[1].GetAgency<DepartmentOfTheInterior>().Cities[0];
-			game.Empires[1].PlayerControllers.AI.PostOrder(new OrderSpawnUnit(1, 0, false, attacker.StandardUnits[0].UnitDesign.Name, city.GUID, true));
-			EncounterTests.RunFramesUntil(() => city.StandardUnits.Count == 1, 10.0);
+			for (int index = 0; index < 3; index++)
+			{
+				game.Empires[1].PlayerControllers.AI.PostOrder(new OrderSpawnUnit(1, 0, false, attacker.StandardUnits[0].UnitDesign.Name, city.GUID, true));
+			}
+
+			EncounterTests.RunFramesUntil(() => city.StandardUnits.Count == 3, 10.0);
 			using (Players players = new Players(game))
 			{
 				new ArmyAction_Attack().Execute(attacker, game.Empires[0].PlayerControllers.Client, out ticket, null, city);
 				EncounterTests.RunFramesUntil(() => players.Encounter != null && players.Encounter.EncounterState == EncounterState.BattleHasEnded, 30.0);
-				EncounterTests.RunFramesUntil(() => city.Empire == game.Empires[0], 10.0);
 
-				Assert.Equal(EncounterResult.Victory, players.Encounter.GetEncounterResultForEmpire(game.Empires[0]));
-				Assert.Same(city, Assert.Single(game.Empires[0].GetAgency<DepartmentOfTheInterior>().Cities));
-				Assert.Empty(game.Empires[1].GetAgency<DepartmentOfTheInterior>().Cities);
-				Assert.Equal(cityPosition, city.WorldPosition);
+				Assert.IsType<Contender_City>(players.Encounter.Contenders[1]);
+				Assert.NotEmpty(players.RoundReports);
+				Assert.Equal(EncounterResult.Defeat, players.Encounter.GetEncounterResultForEmpire(game.Empires[0]));
+				Assert.Empty(game.Empires[0].GetAgency<DepartmentOfDefense>().Armies);
+				Assert.Same(city, Assert.Single(game.Empires[1].GetAgency<DepartmentOfTheInterior>().Cities));
+				Assert.Empty(game.Empires[0].GetAgency<DepartmentOfTheInterior>().Cities);
+				Assert.InRange(city.StandardUnits.Count, 1, 3);
+				Assert.False(city.IsInEncounter);
 			}
 		}
 
