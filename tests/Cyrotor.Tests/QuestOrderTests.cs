@@ -17,8 +17,13 @@ namespace Cyrotor.Tests
 	/// the clients.
 	/// </summary>
 	[Collection("Framework")]
-	public class QuestOrderTests
+	public class QuestOrderTests : System.IDisposable
 	{
+		public void Dispose()
+		{
+			VictoryTests.LeaveTheGame();
+		}
+
 		/// <summary>
 		/// The user's settler army, next to a minor empire's village, talks to it (the parley action,
 		/// as its button runs it): the village's quest begins, its step begins and ends, and its

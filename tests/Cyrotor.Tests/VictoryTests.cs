@@ -5,6 +5,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
+using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
 using UnityEngine;
 using Xunit;
@@ -17,8 +18,16 @@ namespace Cyrotor.Tests
 	/// victories in the session's lobby data.
 	/// </summary>
 	[Collection("Framework")]
-	public class VictoryTests
+	public class VictoryTests : System.IDisposable
 	{
+		/// <summary>
+		/// The test's game is left as the player leaves it, for the main menu: its session goes.
+		/// </summary>
+		public void Dispose()
+		{
+			VictoryTests.LeaveTheGame();
+		}
+
 		/// <summary>
 		/// A condition of the data's expression kind (a turn to reach, told one turn before):
 		/// progression and alert as the data gives them, once; the victory of each empire that meets
@@ -152,6 +161,20 @@ namespace Cyrotor.Tests
 			}
 
 			VictoryTests.GoOnAfterTheEnd();
+		}
+
+		/// <summary>
+		/// Goes back to the main menu (the runtime's out-of-game state), which releases the session
+		/// and its game.
+		/// </summary>
+		internal static void LeaveTheGame()
+		{
+			IRuntimeService runtimeService = Services.GetService<IRuntimeService>();
+			if (runtimeService != null && runtimeService.Runtime != null)
+			{
+				runtimeService.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame));
+				PlayerLoop.RunFrame();
+			}
 		}
 
 		/// <summary>
