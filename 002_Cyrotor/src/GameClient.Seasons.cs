@@ -5,11 +5,14 @@ using Cyrotor.Unity.Game.Orders;
 
 /// <summary>
 /// Each client's processing of the season orders: the new season and its effects, the votes, the
-/// bids for immunity to the winter.
+/// bids for immunity to the winter and their settling; and the wind that the weather control
+/// sets.
 /// </summary>
 [OrderProcessor(typeof(OrderChangeSeason), "ChangeSeason")]
 [OrderProcessor(typeof(OrderVoteForSeasonEffect), "VoteForSeasonEffect")]
 [OrderProcessor(typeof(OrderWinterImmunityBid), "WinterImmunityBid")]
+[OrderProcessor(typeof(OrderUpdateWinterImmunityBids), "UpdateWinterImmunityBids")]
+[OrderProcessor(typeof(OrderSetWindPreferences), "SetWindPreferences")]
 public partial class GameClient
 {
 	private IEnumerator ChangeSeasonProcessor(OrderChangeSeason order)
@@ -66,5 +69,32 @@ public partial class GameClient
 			yield break;
 		}
 		seasonService.WinterImmunityBid(order.EmpireIndex, order.Value);
+	}
+
+	/// <summary>
+	/// The outbid get their orbs back; as the winter begins, the best bidder becomes immune to it.
+	/// </summary>
+	private IEnumerator UpdateWinterImmunityBidsProcessor(OrderUpdateWinterImmunityBids order)
+	{
+		SeasonManager seasonManager = this.Game.GetService<ISeasonService>() as SeasonManager;
+		if (seasonManager != null)
+		{
+			seasonManager.UpdateWinterImmunityBids(order.StartWinter);
+		}
+		yield break;
+	}
+
+	/// <summary>
+	/// The weather's wind is the one set, which carries the weathers it moves at the turn's end.
+	/// </summary>
+	private IEnumerator SetWindPreferencesProcessor(OrderSetWindPreferences order)
+	{
+		IWeatherService weatherService = this.Game.GetService<IWeatherService>();
+		if (weatherService != null)
+		{
+			weatherService.ControlledWind = new Wind(order.WindDirection, order.WindStrength);
+			weatherService.OnWindChange();
+		}
+		yield break;
 	}
 }

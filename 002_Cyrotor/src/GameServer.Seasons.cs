@@ -5,11 +5,14 @@ using Cyrotor.Unity.Game.Orders;
 
 /// <summary>
 /// The server's checks of the season orders: the season manager's change of season, the votes for
-/// the next winter's effects and the bids for immunity to it, both paid in orbs.
+/// the next winter's effects and the bids for immunity to it, both paid in orbs, and the settling
+/// of the bids; and of the wind that the weather control sets.
 /// </summary>
 [OrderProcessor(typeof(OrderChangeSeason), "ChangeSeason")]
 [OrderProcessor(typeof(OrderVoteForSeasonEffect), "VoteForSeasonEffect")]
 [OrderProcessor(typeof(OrderWinterImmunityBid), "WinterImmunityBid")]
+[OrderProcessor(typeof(OrderUpdateWinterImmunityBids), "UpdateWinterImmunityBids")]
+[OrderProcessor(typeof(OrderSetWindPreferences), "SetWindPreferences")]
 public partial class GameServer
 {
 	/// <summary>
@@ -66,6 +69,25 @@ public partial class GameServer
 		if (departmentOfTheTreasury == null || !departmentOfTheTreasury.CanAfford((float)(order.Value - seasonService.GetImmunityBid(order.EmpireIndex)), DepartmentOfTheTreasury.Resources.Orb))
 		{
 			Diagnostics.LogError("[Net] Order preprocessing failed because the empire cannot pay its bid of {0} orbs.", order.Value);
+			return false;
+		}
+		return true;
+	}
+
+	private bool UpdateWinterImmunityBidsPreprocessor(OrderUpdateWinterImmunityBids order)
+	{
+		return this.Game != null && this.Game.GetService<ISeasonService>() is SeasonManager;
+	}
+
+	/// <summary>
+	/// The wind blows towards one of the six directions of a tile, at a strength of no tile or
+	/// more.
+	/// </summary>
+	private bool SetWindPreferencesPreprocessor(OrderSetWindPreferences order)
+	{
+		if (this.Game == null || this.Game.GetService<IWeatherService>() == null || order.WindDirection < 0 || order.WindDirection > 5 || order.WindStrength < 0)
+		{
+			Diagnostics.LogError("[Net] Order preprocessing failed because the wind ({0}, {1}) is not valid.", order.WindDirection, order.WindStrength);
 			return false;
 		}
 		return true;

@@ -203,6 +203,16 @@ public class GameServerState_Turn_Begin : GameServerState
         {
             orbManager.OnBeginTurn();
         }
+        PillarManager pillarManager = this.GameServer.Game.GetService<IPillarService>() as PillarManager;
+        if (pillarManager != null)
+        {
+            pillarManager.OnBeginTurn();
+        }
+        TerraformDeviceManager terraformDeviceManager = this.GameServer.Game.GetService<ITerraformDeviceService>() as TerraformDeviceManager;
+        if (terraformDeviceManager != null)
+        {
+            terraformDeviceManager.OnBeginTurn();
+        }
         WeatherManager weatherManager = this.GameServer.Game.GetService<IWeatherService>() as WeatherManager;
         bool flag10 = weatherManager != null;
         if (flag10)

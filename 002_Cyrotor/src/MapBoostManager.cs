@@ -18,9 +18,9 @@ using Cyrotor.Unity.Simulation;
 /// adds them (AddMapBoosts). The first army that steps on a boost takes its buff: the valid effects'
 /// descriptors and experience go to its units for the definition's duration. When the heat wave
 /// ends, OrderMapBoostRemoval asks for RemoveMapBoosts, which takes the effects back and removes
-/// the boosts.
+/// the boosts. The boosts on the map are its repository (IMapBoostRepositoryService).
 /// </summary>
-public class MapBoostManager : GameAncillary, IService, IMapBoostService
+public class MapBoostManager : GameAncillary, IService, IMapBoostService, IMapBoostRepositoryService
 {
 	private readonly StaticString worldMapBoostSpawnTilePercentage = new StaticString("Gameplay/Ancillaries/MapBoost/WorldMapBoostSpawnTilePercentage");
 
@@ -41,6 +41,39 @@ public class MapBoostManager : GameAncillary, IService, IMapBoostService
 	private IWorldPositionningService worldPositionningService;
 
 	private System.Random random = new System.Random();
+
+	private EventHandler<MapBoostRepositoryChangeEventArgs> mapBoostRepositoryChange;
+
+	public event EventHandler<MapBoostRepositoryChangeEventArgs> MapBoostRepositoryChange
+	{
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
+		add
+		{
+			this.mapBoostRepositoryChange += value;
+		}
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
+		remove
+		{
+			this.mapBoostRepositoryChange -= value;
+		}
+	}
+
+	public int Count
+	{
+		get
+		{
+			return this.mapBoosts.Count;
+		}
+	}
+
+	public IGameEntity this[GameEntityGUID guid]
+	{
+		get
+		{
+			MapBoost mapBoost;
+			return this.mapBoosts.TryGetValue(guid, out mapBoost) ? mapBoost : null;
+		}
+	}
 
 	public Dictionary<ulong, MapBoost> MapBoosts
 	{
@@ -79,6 +112,7 @@ public class MapBoostManager : GameAncillary, IService, IMapBoostService
 		this.attractivenessDatabase = Databases.GetDatabase<MapBoostAttractivenessRule>(false);
 		this.simulationDescriptorDatabase = Databases.GetDatabase<SimulationDescriptor>(false);
 		serviceContainer.AddService<IMapBoostService>(this);
+		serviceContainer.AddService<IMapBoostRepositoryService>(this);
 	}
 
 	public override IEnumerator LoadGame(Game game)
@@ -106,12 +140,90 @@ public class MapBoostManager : GameAncillary, IService, IMapBoostService
 				Diagnostics.LogWarning("Cannot find the map boost definition '{0}'.", mapBoostDefinitionNames[index]);
 				continue;
 			}
-			MapBoost mapBoost = new MapBoost(GUIDs[index], positions[index], mapBoostDefinition, this);
-			this.mapBoosts.Add(mapBoost.GUID, mapBoost);
-			if (this.gameEntityRepositoryService != null)
+			this.Register(new MapBoost(GUIDs[index], positions[index], mapBoostDefinition, this));
+		}
+	}
+
+	/// <summary>
+	/// The boosts whose buff an army of the empire holds.
+	/// </summary>
+	public IEnumerable<MapBoost> AsEnumerable(int empireIndex)
+	{
+		foreach (MapBoost mapBoost in this.mapBoosts.Values)
+		{
+			if (mapBoost.AffectedUnits != null && mapBoost.AffectedEmpireIndex == empireIndex)
 			{
-				this.gameEntityRepositoryService.Register(mapBoost);
+				yield return mapBoost;
 			}
+		}
+	}
+
+	public bool Contains(GameEntityGUID guid)
+	{
+		return this.mapBoosts.ContainsKey(guid);
+	}
+
+	public bool TryGetValue(GameEntityGUID guid, out MapBoost gameEntity)
+	{
+		return this.mapBoosts.TryGetValue(guid, out gameEntity);
+	}
+
+	public IEnumerator<MapBoost> GetEnumerator()
+	{
+		return this.mapBoosts.Values.GetEnumerator();
+	}
+
+	IEnumerator<KeyValuePair<ulong, MapBoost>> IEnumerable<KeyValuePair<ulong, MapBoost>>.GetEnumerator()
+	{
+		return this.mapBoosts.GetEnumerator();
+	}
+
+	IEnumerator IEnumerable.GetEnumerator()
+	{
+		return this.mapBoosts.Values.GetEnumerator();
+	}
+
+	public void Register(MapBoost mapBoost)
+	{
+		if (mapBoost == null)
+		{
+			throw new ArgumentNullException("mapBoost");
+		}
+		this.mapBoosts.Add(mapBoost.GUID, mapBoost);
+		this.OnMapBoostRepositoryChange(MapBoostRepositoryChangeAction.Add, mapBoost.GUID);
+		if (this.gameEntityRepositoryService != null)
+		{
+			this.gameEntityRepositoryService.Register(mapBoost);
+		}
+	}
+
+	public void Unregister(MapBoost mapBoost)
+	{
+		if (mapBoost == null)
+		{
+			throw new ArgumentNullException("mapBoost");
+		}
+		this.Unregister(mapBoost.GUID);
+	}
+
+	public void Unregister(IGameEntity gameEntity)
+	{
+		if (gameEntity == null)
+		{
+			throw new ArgumentNullException("gameEntity");
+		}
+		this.Unregister(gameEntity.GUID);
+	}
+
+	public void Unregister(GameEntityGUID guid)
+	{
+		if (this.mapBoosts.Remove(guid))
+		{
+			this.OnMapBoostRepositoryChange(MapBoostRepositoryChangeAction.Remove, guid);
+		}
+		if (this.gameEntityRepositoryService != null)
+		{
+			this.gameEntityRepositoryService.Unregister(guid);
 		}
 	}
 
@@ -323,6 +435,7 @@ public class MapBoostManager : GameAncillary, IService, IMapBoostService
 			}
 		}
 		this.mapBoosts.Clear();
+		this.OnMapBoostRepositoryChange(MapBoostRepositoryChangeAction.Clear, 0UL);
 	}
 
 	public MapBoost GetMapBoostAtPosition(WorldPosition position)
@@ -345,6 +458,14 @@ public class MapBoostManager : GameAncillary, IService, IMapBoostService
 		this.gameEntityRepositoryService = null;
 		this.worldPositionningService = null;
 		this.eventService = null;
+	}
+
+	private void OnMapBoostRepositoryChange(MapBoostRepositoryChangeAction action, ulong guid)
+	{
+		if (this.mapBoostRepositoryChange != null)
+		{
+			this.mapBoostRepositoryChange(this, new MapBoostRepositoryChangeEventArgs(action, guid));
+		}
 	}
 
 	private int GetAttractiveness(WorldPosition worldPosition)

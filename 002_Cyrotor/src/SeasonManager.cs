@@ -1966,6 +1966,9 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
             this.currentSeasonIntensityName = (string)SeasonManager.NoSeasonIntensity;
         }
         prevSeason.FollowingSeason = string.Empty;
+        // The bids for immunity are settled as the season changes; a winter's start makes the
+        // best bidder immune.
+        this.ServerPlayerController.PostOrder(new OrderUpdateWinterImmunityBids(newSeason.SeasonDefinition.SeasonType == Season.ReadOnlyWinter));
         this.BroadcastSeasonChange(newSeason, prevSeason);
     }
 
