@@ -30,7 +30,8 @@ public partial class DepartmentOfTheInterior
 			Diagnostics.LogError("Order preprocessing failed because the army is locked in a battle.");
 			return false;
 		}
-		Unit settler = army.StandardUnits.FirstOrDefault((Unit unit) => unit.CheckUnitAbility(UnitAbility.ReadonlyColonize, -1));
+		StaticString ability = (order is OrderResettle) ? UnitAbility.ReadonlyResettle : UnitAbility.ReadonlyColonize;
+		Unit settler = army.StandardUnits.FirstOrDefault((Unit unit) => unit.CheckUnitAbility(ability, -1));
 		if (settler == null)
 		{
 			Diagnostics.LogError("Order preprocessing failed because the army has no unit that can colonize.");

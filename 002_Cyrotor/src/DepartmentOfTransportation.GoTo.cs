@@ -16,6 +16,7 @@ using Cyrotor.Unity.Game.Orders;
 [OrderProcessor(typeof(OrderMoveTo), "MoveTo")]
 [OrderProcessor(typeof(OrderContinueGoToInstruction), "ContinueGoToInstruction")]
 [OrderProcessor(typeof(OrderResetGoToInstruction), "ResetGoToInstruction")]
+[OrderProcessor(typeof(OrderCancelMove), "CancelMove")]
 public partial class DepartmentOfTransportation
 {
 	private const PathfindingFlags MoveCostFlags = PathfindingFlags.IgnoreArmies | PathfindingFlags.IgnoreFogOfWar;
@@ -180,6 +181,34 @@ public partial class DepartmentOfTransportation
 	private IEnumerator ResetGoToInstructionProcessor(OrderResetGoToInstruction order)
 	{
 		this.ResetPendingGoToInstruction(order.GameEntityGUID, order.WorldPath, global::Game.Time + (double)(order.WorldPath.ShortestLength - 1) * ArmyGoToInstruction.SecondsPerTile);
+		yield break;
+	}
+
+	/// <summary>
+	/// An army of the empire on its way may stop.
+	/// </summary>
+	private bool CancelMovePreprocessor(OrderCancelMove order)
+	{
+		if (!this.armiesWithPendingGoToInstructions.Exists((ArmyGoToInstruction match) => match.ArmyGUID == order.GameEntityGUID))
+		{
+			Diagnostics.LogError("Order preprocessing failed because the army is not on its way.");
+			return false;
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// The army's journey ends where it stands, and it shows no path any more.
+	/// </summary>
+	private IEnumerator CancelMoveProcessor(OrderCancelMove order)
+	{
+		this.RemoveGoToInstruction(order.GameEntityGUID, false);
+		DepartmentOfDefense departmentOfDefense = base.Empire.GetAgency<DepartmentOfDefense>();
+		Army army = (departmentOfDefense != null) ? departmentOfDefense.GetArmy(order.GameEntityGUID) : null;
+		if (army != null)
+		{
+			army.SetWorldPathWithEstimatedTimeOfArrival(null, global::Game.Time);
+		}
 		yield break;
 	}
 
