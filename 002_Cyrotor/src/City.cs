@@ -237,6 +237,7 @@ public class City : Garrison, IGarrison, IGarrisonWithPosition, IGameEntity, IGa
 		this.districts.Add(district);
 		district.City = this;
 		base.AddChild(district);
+		City.SetWorldDistrict(district.WorldPosition, district, null);
 		if (district.Type == DistrictType.Center)
 		{
 			this.WorldPosition = district.WorldPosition;
@@ -251,11 +252,31 @@ public class City : Garrison, IGarrison, IGarrisonWithPosition, IGameEntity, IGa
 			return;
 		}
 		base.RemoveChild(district);
+		City.SetWorldDistrict(district.WorldPosition, null, district);
 		if (district.City == this)
 		{
 			district.City = null;
 		}
 		this.OnCityDistrictCollectionChange(CollectionChangeAction.Remove, district);
+	}
+
+	/// <summary>
+	/// The world's districts map (what IWorldPositionningService.GetDistrict reads) holds the
+	/// district on its tile; a removed one leaves it, unless another took the tile.
+	/// </summary>
+	private static void SetWorldDistrict(WorldPosition worldPosition, District district, District removedDistrict)
+	{
+		IGameService gameService = Services.GetService<IGameService>();
+		Game game = (gameService != null) ? (gameService.Game as Game) : null;
+		Cyrotor.Utilities.Maps.GridMap<District> districts = (game != null && game.World != null) ? (game.World.Atlas.GetMap(WorldAtlas.Maps.Districts) as Cyrotor.Utilities.Maps.GridMap<District>) : null;
+		if (districts == null || !worldPosition.IsValid || !districts.Contains(worldPosition.Row, worldPosition.Column))
+		{
+			return;
+		}
+		if (removedDistrict == null || districts.GetValue(worldPosition) == removedDistrict)
+		{
+			districts.SetValue(worldPosition, district);
+		}
 	}
 
 	public void AddCityImprovement(CityImprovement cityImprovement)

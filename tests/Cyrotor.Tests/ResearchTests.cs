@@ -87,7 +87,7 @@ namespace Cyrotor.Tests
 		/// Posts the order and runs frames until the server answered it and, when it passed, every
 		/// client applied it.
 		/// </summary>
-		internal static PostOrderResponse Post(global::PlayerController playerController, Order order)
+		internal static PostOrderResponse Post(global::PlayerController playerController, Cyrotor.Unity.Game.Orders.Order order)
 		{
 			Ticket ticket;
 			PostOrderResponse? response = null;

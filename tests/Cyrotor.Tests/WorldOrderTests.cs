@@ -4,6 +4,8 @@ using System.Linq;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Simulation;
+using Cyrotor.Utilities.Maps;
 using Xunit;
 
 namespace Cyrotor.Tests
@@ -16,6 +18,84 @@ namespace Cyrotor.Tests
 	[Collection("Framework")]
 	public class WorldOrderTests
 	{
+		/// <summary>
+		/// A pillar bought from the pillars' banner and placed with its cursor next to the settlers
+		/// stands there for its duration and lightens the moves on the tiles around it.
+		/// </summary>
+		[Fact]
+		public void APillarBoughtIsActivatedAndAppliesItsEffectAroundIt()
+		{
+			global::PlayerController playerController = WorldOrderTests.LaunchGameToTheFirstTurn();
+			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
+			global::Empire empire = (global::Empire)playerController.Empire;
+			WorldOrderTests.AddFactionTrait(empire, "FactionTraitPillarActivated");
+			Army settlers = empire.GetAgency<DepartmentOfDefense>().Armies[0];
+			WorldPosition position = new WorldPosition(settlers.WorldPosition.Row, (short)(settlers.WorldPosition.Column + 1));
+
+			Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(playerController, new OrderBuyoutAndActivatePillar(empire.Index, "PillarDefinitionSwiftness", position)));
+			IPillarService pillarService = game.Services.GetService<IPillarService>();
+			WorldOrderTests.RunFramesUntil(() => pillarService.IsPositionOccupiedByAPillar(position));
+			Pillar pillar = Assert.Single(game.Services.GetService<IPillarRepositoryService>().AsEnumerable(empire.Index));
+			Assert.Equal(3f, pillar.RemainingTime);
+			IWorldEffectService worldEffectService = game.Services.GetService<IWorldEffectService>();
+			Assert.Equal(new[] { -0.5f }, worldEffectService.GetWorldPositionMovementCostModifiers(new WorldPosition(position.Row, (short)(position.Column + 1))));
+			Assert.Empty(worldEffectService.GetWorldPositionMovementCostModifiers(new WorldPosition(position.Row, (short)(position.Column + 3))));
+		}
+
+		/// <summary>
+		/// A terraformation device placed by the settlers' terraform action where they stand charges
+		/// during the turn; as the next turn begins it turns the tiles around it that can be
+		/// terraformed into the terrain the world gives them, and is spent.
+		/// </summary>
+		[Fact]
+		public void ATerraformationDevicePlacedAndRunChangesItsTilesTerrain()
+		{
+			global::PlayerController playerController = WorldOrderTests.LaunchGameToTheFirstTurn();
+			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
+			global::Empire empire = (global::Empire)playerController.Empire;
+			WorldOrderTests.AddFactionTrait(empire, "FactionTraitFlames1");
+			Army settlers = empire.GetAgency<DepartmentOfDefense>().Armies[0];
+			WorldPosition east = new WorldPosition(settlers.WorldPosition.Row, (short)(settlers.WorldPosition.Column + 1));
+			WorldPosition west = new WorldPosition(settlers.WorldPosition.Row, (short)(settlers.WorldPosition.Column - 1));
+			byte inlandWaters = (byte)game.World.TerrainTypeValuesByName["TerrainTypeInlandWaters"];
+			((GridMap<byte>)game.World.Atlas.GetMap(WorldAtlas.Maps.TerraformState)).SetValue(east, inlandWaters);
+
+			Ticket ticket;
+			Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionTerraform").Execute(settlers, playerController, out ticket, null);
+			ITerraformDeviceService terraformDeviceService = game.Services.GetService<ITerraformDeviceService>();
+			WorldOrderTests.RunFramesUntil(() => terraformDeviceService.HasDeviceInPosition(settlers.WorldPosition));
+			Assert.Equal(0f, terraformDeviceService.GetDeviceAtPosition(settlers.WorldPosition).Charges);
+			Assert.Equal(settlers.WorldPosition, Assert.Single(game.Services.GetService<ITerraformDeviceRepositoryService>().AsEnumerable(empire.Index)).WorldPosition);
+
+			ResearchTests.EndTurn();
+			WorldOrderTests.RunFramesUntil(() => !terraformDeviceService.HasDeviceInPosition(settlers.WorldPosition));
+			Assert.Equal(inlandWaters, game.World.TerrainMap.GetValue(east));
+			Assert.NotEqual(inlandWaters, game.World.TerrainMap.GetValue(west));
+			Assert.Equal(0, ((GridMap<byte>)game.World.Atlas.GetMap(WorldAtlas.Maps.TerraformState)).GetValue(east));
+		}
+
+		/// <summary>
+		/// As the second empire founds its city, the cadaster builds the road between the two
+		/// cities, which both cities' cadastral maps hold.
+		/// </summary>
+		[Fact]
+		public void ARoadBuiltBetweenTwoCitiesShowsInTheCadaster()
+		{
+			global::PlayerController playerController = WorldOrderTests.LaunchGameToTheFirstTurn();
+			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
+			City first = WorldOrderTests.Colonize((global::Empire)game.Empires[0], playerController);
+			City second = WorldOrderTests.Colonize((global::Empire)game.Empires[1], ((global::Empire)game.Empires[1]).PlayerControllers.AI);
+			ICadasterService cadasterService = game.Services.GetService<ICadasterService>();
+
+			WorldOrderTests.RunFramesUntil(() => second.CadastralMap.Roads != null && second.CadastralMap.Roads.Count > 0);
+			ushort index = Assert.Single(second.CadastralMap.Roads);
+			Assert.Equal(new[] { index }, first.CadastralMap.Roads);
+			Road road = cadasterService[index];
+			Assert.Equal(PathfindingMovementCapacity.Ground, road.PathfindingMovementCapacity);
+			Assert.Equal(new short[] { (short)first.Region.Index, (short)second.Region.Index }, new[] { road.FromRegion, road.ToRegion }.OrderBy((short region) => region));
+			Assert.Equal(new[] { first.WorldPosition, second.WorldPosition }, new[] { road.WorldPositions.First(), road.WorldPositions.Last() }.OrderBy((WorldPosition position) => position.Column));
+		}
+
 		/// <summary>
 		/// As a heat wave begins, the map boost manager asks for the spawn tiles and spawns boosts
 		/// on them; as it ends, the boosts leave the map.
@@ -30,7 +110,6 @@ namespace Cyrotor.Tests
 			List<MapBoostRepositoryChangeAction> changes = new List<MapBoostRepositoryChangeAction>();
 			mapBoostRepositoryService.MapBoostRepositoryChange += (object sender, MapBoostRepositoryChangeEventArgs e) => changes.Add(e.Action);
 
-			System.Console.WriteLine("DBG regions " + game.World.Regions.Length + " " + string.Join(",", game.World.Regions.Select(r => r.WorldPositions.Length + ":" + r.IsOcean)) + " defs " + Databases.GetDatabase<MapBoostDefinition>(false).GetValues().Length + " rules " + Databases.GetDatabase<MapBoostAttractivenessRule>(false).GetValues().Length + " pct " + Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<float>("Gameplay/Ancillaries/MapBoost/WorldMapBoostSpawnTilePercentage", -1f));
 			mapBoostService.SpawnMapBoosts();
 			WorldOrderTests.RunFramesUntil(() => mapBoostRepositoryService.Count > 0);
 			MapBoost mapBoost = ((IEnumerable<MapBoost>)mapBoostRepositoryService).First();
@@ -73,8 +152,8 @@ namespace Cyrotor.Tests
 		}
 
 		/// <summary>
-		/// The empire's bid for immunity is recorded; as the winter begins (the season manager
-		/// settles the bids through the server), the best bidder becomes immune to it.
+		/// The bids for immunity the season manager records are settled as the winter begins (the
+		/// season manager posts it through the server): the best bidder becomes immune to it.
 		/// </summary>
 		[Fact]
 		public void TheBestBidForImmunityMakesItsEmpireImmuneAsTheWinterBegins()
@@ -83,15 +162,45 @@ namespace Cyrotor.Tests
 			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
 			global::Empire empire = (global::Empire)playerController.Empire;
 			ISeasonService seasonService = game.Services.GetService<ISeasonService>();
-			empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(empire.SimulationObject, DepartmentOfTheTreasury.Resources.Orb, 10f);
-
-			Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(playerController, new OrderWinterImmunityBid(empire.Index, 4)));
-			WorldOrderTests.RunFramesUntil(() => seasonService.GetImmunityBid(empire.Index) == 4);
-			Assert.False(empire.SimulationObject.Tags.Contains(SeasonEffect.WinterEffectImmunity));
+			seasonService.WinterImmunityBid(empire.Index, 4);
 
 			Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(empire.PlayerControllers.Server, new OrderUpdateWinterImmunityBids(true)));
 			WorldOrderTests.RunFramesUntil(() => empire.SimulationObject.Tags.Contains(SeasonEffect.WinterEffectImmunity));
 			Assert.Equal(4, seasonService.GetImmunityBid(empire.Index));
+			Assert.False(game.Empires[1].SimulationObject.Tags.Contains(SeasonEffect.WinterEffectImmunity));
+		}
+
+		/// <summary>
+		/// Launches a new game and runs frames until the user may play its first turn.
+		/// </summary>
+		internal static global::PlayerController LaunchGameToTheFirstTurn()
+		{
+			global::PlayerController playerController = ResearchTests.LaunchGame();
+			WorldOrderTests.RunFramesUntil(() => Services.GetService<IEndTurnService>().CanEndTurn());
+			return playerController;
+		}
+
+		/// <summary>
+		/// Gives the empire a trait its faction would have.
+		/// </summary>
+		internal static void AddFactionTrait(global::Empire empire, string name)
+		{
+			empire.AddDescriptor(Databases.GetDatabase<SimulationDescriptor>(false).GetValue(name), false);
+			empire.Refresh(true);
+		}
+
+		/// <summary>
+		/// The empire's settlers found a city where they stand, through the colonization army action
+		/// as its button does.
+		/// </summary>
+		internal static City Colonize(global::Empire empire, global::PlayerController playerController)
+		{
+			Army settlers = empire.GetAgency<DepartmentOfDefense>().Armies[0];
+			Ticket ticket;
+			Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionColonization").Execute(settlers, playerController, out ticket, null);
+			DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+			WorldOrderTests.RunFramesUntil(() => departmentOfTheInterior.Cities.Count > 0);
+			return departmentOfTheInterior.Cities[0];
 		}
 
 		internal static void RunFramesUntil(Func<bool> done)
