@@ -4,10 +4,13 @@ namespace Cyrotor.Unity.Runtime.Plugins
 	using System.Collections.Generic;
 	using System.Xml.Serialization;
 	using Cyrotor.Unity.Framework;
+	using Cyrotor.Xml.Serialization;
 
 	/// <summary>
 	/// Loads datatable files of the module into the database of their element type:
 	/// &lt;DatabasePlugin DataType="Faction"&gt;&lt;FilePath&gt;Databases/Factions.xml&lt;/FilePath&gt;&lt;/DatabasePlugin&gt;.
+	/// The kinds of the element type that the files hold are listed as extra types:
+	/// &lt;ExtraType DataType="MinorFaction" /&gt;.
 	/// </summary>
 	public class DatabasePlugin : RuntimePlugin
 	{
@@ -24,12 +27,8 @@ namespace Cyrotor.Unity.Runtime.Plugins
 		[XmlElement("FilePath")]
 		public string[] FilePaths { get; set; }
 
-		/// <summary>
-		/// The kinds of elements the files hold beside the element type (the concrete kinds of an
-		/// abstract one), each read under its element name.
-		/// </summary>
 		[XmlElement("ExtraType")]
-		public Cyrotor.Xml.Serialization.XmlExtraType[] ExtraTypes { get; set; }
+		public XmlExtraType[] ExtraTypes { get; set; }
 
 		public override void LoadPlugin(RuntimeModule runtimeModule)
 		{
