@@ -19,7 +19,7 @@ using Cyrotor.Xml.Serialization;
 /// </summary>
 public class CadasterManager : GameAncillary, ICadasterService, IXmlSerializable
 {
-	private const PathfindingFlags RoadPathfindingFlags = PathfindingFlags.IgnoreArmies | PathfindingFlags.IgnoreFogOfWar;
+	private const PathfindingFlags RoadPathfindingFlags = PathfindingFlags.IgnoreArmies | PathfindingFlags.IgnoreFogOfWar | PathfindingFlags.IgnoreOtherEmpireDistrict | PathfindingFlags.IgnoreDiplomacy;
 
 	private readonly List<Road> roads = new List<Road>();
 
@@ -66,7 +66,9 @@ public class CadasterManager : GameAncillary, ICadasterService, IXmlSerializable
 			int index = this.roads.FindIndex((Road road) => road != null && road.PathfindingMovementCapacity == movementCapacity && ((road.FromRegion == city.Region.Index && road.ToRegion == other.Region.Index) || (road.FromRegion == other.Region.Index && road.ToRegion == city.Region.Index)));
 			if (index < 0)
 			{
-				PathfindingResult path = this.pathfindingService.FindPath(new PathfindingContext(GameEntityGUID.Zero, city.Empire, movementCapacity), city.WorldPosition, other.WorldPosition, PathfindingManager.RequestMode.Default, null, CadasterManager.RoadPathfindingFlags, null);
+				PathfindingContext pathfindingContext = new PathfindingContext(GameEntityGUID.Zero, null, movementCapacity);
+				pathfindingContext.RefreshProperties(1f, 1f, false, false, 1f, 1f);
+				PathfindingResult path = this.pathfindingService.FindPath(pathfindingContext, city.WorldPosition, other.WorldPosition, PathfindingManager.RequestMode.Default, null, CadasterManager.RoadPathfindingFlags, null);
 				if (path == null)
 				{
 					continue;

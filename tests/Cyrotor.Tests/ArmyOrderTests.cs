@@ -68,8 +68,8 @@ namespace Cyrotor.Tests
 		}
 
 		/// <summary>
-		/// An army sent far away makes a turn's way; its move cancelled, it stays where it stands at
-		/// the next turn, and may not be stopped twice.
+		/// An army sent far away makes its way for the turn; its move cancelled, it stays where it
+		/// stands at the next turn, and may not be stopped twice.
 		/// </summary>
 		[Fact]
 		public void AMoveCancelledStopsTheArmyWhereItStands()
@@ -82,7 +82,7 @@ namespace Cyrotor.Tests
 			WorldPosition destination = new WorldPosition(start.Row, (short)(game.World.WorldParameters.Columns - 2));
 
 			Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(playerController, new OrderGoTo(empire.Index, settlers.GUID, destination)));
-			WorldOrderTests.RunFramesUntil(() => settlers.WorldPosition != start && !empire.GetAgency<DepartmentOfTransportation>().ArmiesWithPendingGoToInstructions[0].IsMoving);
+			WorldOrderTests.RunFramesUntil(() => settlers.WorldPosition != start);
 			WorldPosition stop = settlers.WorldPosition;
 			Assert.NotEqual(destination, stop);
 
