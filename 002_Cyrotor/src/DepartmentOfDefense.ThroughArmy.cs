@@ -15,8 +15,9 @@ using Cyrotor.Unity.Game.Orders;
 public partial class DepartmentOfDefense
 {
 	/// <summary>
-	/// The healing army, out of battle, not cooling down and with the action's points, stands
-	/// next to the army of the empire whose units it heals, and its empire can pay the healing.
+	/// The healing army, out of battle, not cooling down and with the action's points, of the
+	/// empire or of a friend, stands next to the army of the empire whose units it heals, and its
+	/// empire can pay the healing.
 	/// </summary>
 	private bool HealUnitsThroughArmyPreprocessor(OrderHealUnitsThroughArmy order)
 	{
@@ -28,6 +29,11 @@ public partial class DepartmentOfDefense
 		if (order.UnitGUIDs == null || order.UnitGUIDs.Length == 0)
 		{
 			Diagnostics.LogError("Order preprocessing failed because no unit is healed.");
+			return false;
+		}
+		if (healer.Empire != base.Empire && !healer.Empire.GetAgency<DepartmentOfForeignAffairs>().IsFriend(base.Empire as global::Empire))
+		{
+			Diagnostics.LogError("Order preprocessing failed because the healer's empire is no friend of the empire.");
 			return false;
 		}
 		for (int index = 0; index < order.UnitGUIDs.Length; index++)

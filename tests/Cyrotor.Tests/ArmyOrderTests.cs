@@ -40,6 +40,30 @@ namespace Cyrotor.Tests
 		}
 
 		/// <summary>
+		/// The server refuses healing by an army that does not stand next to the units, or whose
+		/// empire is no friend of theirs.
+		/// </summary>
+		[Fact]
+		public void OnlyAFriendlyArmyNextToTheUnitsHealsThem()
+		{
+			global::PlayerController playerController = WorldOrderTests.LaunchGameToTheFirstTurn();
+			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
+			global::Empire empire = (global::Empire)playerController.Empire;
+			Army wounded = empire.GetAgency<DepartmentOfDefense>().Armies[0];
+			global::Empire other = game.Empires[1];
+			Army otherSettlers = other.GetAgency<DepartmentOfDefense>().Armies[0];
+			Army farHealers = ArmyOrderTests.SpawnArmy(empire, otherSettlers.WorldPosition.GetNeighbours(game.World.WorldParameters).ToArray(), wounded.StandardUnits[0].UnitDesign.Name);
+			Army nearHealers = ArmyOrderTests.SpawnArmy(other, wounded.WorldPosition.GetNeighbours(game.World.WorldParameters).ToArray(), wounded.StandardUnits[0].UnitDesign.Name);
+
+			foreach (Army healers in new Army[] { farHealers, nearHealers })
+			{
+				OrderHealUnitsThroughArmy order = new OrderHealUnitsThroughArmy(empire.Index, wounded.Units, 0.5f);
+				order.ArmyGUID = healers.GUID;
+				Assert.Equal(PostOrderResponse.PreprocessHasFailed, ResearchTests.Post(healers.Empire.PlayerControllers.Server, order));
+			}
+		}
+
+		/// <summary>
 		/// An army standing in its empire's city raises the city's defense by the amount, up to its
 		/// maximum.
 		/// </summary>

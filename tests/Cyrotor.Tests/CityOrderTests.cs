@@ -59,6 +59,28 @@ namespace Cyrotor.Tests
 		}
 
 		/// <summary>
+		/// A city destroyed takes its roads with it: they leave the cadaster and the other city's
+		/// cadastral map.
+		/// </summary>
+		[Fact]
+		public void ADestroyedCitysRoadsLeaveTheCadaster()
+		{
+			global::PlayerController playerController = WorldOrderTests.LaunchGameToTheFirstTurn();
+			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
+			global::Empire empire = (global::Empire)playerController.Empire;
+			City city = WorldOrderTests.Colonize(empire, playerController);
+			City other = WorldOrderTests.Colonize(game.Empires[1], game.Empires[1].PlayerControllers.AI);
+			WorldOrderTests.RunFramesUntil(() => other.CadastralMap.Roads != null && other.CadastralMap.Roads.Count > 0);
+			ushort road = other.CadastralMap.Roads[0];
+			ICadasterService cadasterService = game.Services.GetService<ICadasterService>();
+			Assert.NotNull(cadasterService[road]);
+
+			Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(playerController, new OrderDestroyCity(empire.Index, city.GUID, true, true, -1)));
+			WorldOrderTests.RunFramesUntil(() => cadasterService[road] == null);
+			Assert.Empty(other.CadastralMap.Roads);
+		}
+
+		/// <summary>
 		/// The server keeps a city from being destroyed or given away by an empire that does not
 		/// hold it, and from being given to its own empire or to no empire.
 		/// </summary>

@@ -68,6 +68,9 @@ namespace Cyrotor.Tests
 			Assert.Equal(settlers.WorldPosition, Assert.Single(game.Services.GetService<ITerraformDeviceRepositoryService>().AsEnumerable(empire.Index)).WorldPosition);
 
 			ResearchTests.EndTurn();
+			// What the server's turn begin does once a turn (it stops today at the AI scheduler's
+			// load, which lacks the AI's data, before it gets there).
+			((TerraformDeviceManager)terraformDeviceService).OnBeginTurn();
 			WorldOrderTests.RunFramesUntil(() => !terraformDeviceService.HasDeviceInPosition(settlers.WorldPosition));
 			Assert.Equal(inlandWaters, game.World.TerrainMap.GetValue(east));
 			Assert.NotEqual(inlandWaters, game.World.TerrainMap.GetValue(west));
@@ -94,6 +97,37 @@ namespace Cyrotor.Tests
 			Assert.Equal(PathfindingMovementCapacity.Ground, road.PathfindingMovementCapacity);
 			Assert.Equal(new short[] { (short)first.Region.Index, (short)second.Region.Index }, new[] { road.FromRegion, road.ToRegion }.OrderBy((short region) => region));
 			Assert.Equal(new[] { first.WorldPosition, second.WorldPosition }, new[] { road.WorldPositions.First(), road.WorldPositions.Last() }.OrderBy((WorldPosition position) => position.Column));
+		}
+
+		/// <summary>
+		/// The server refuses a pillar to an empire whose faction does not invoke them, on a tile
+		/// the empire does not see, or of no known definition; and a terraformation device to an
+		/// empire whose faction does not place them, or next to another device.
+		/// </summary>
+		[Fact]
+		public void TheServerRefusesThePillarsAndDevicesTheEmpireMayNotPlaceThere()
+		{
+			global::PlayerController playerController = WorldOrderTests.LaunchGameToTheFirstTurn();
+			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
+			global::Empire empire = (global::Empire)playerController.Empire;
+			Army settlers = empire.GetAgency<DepartmentOfDefense>().Armies[0];
+			WorldPosition seen = new WorldPosition(settlers.WorldPosition.Row, (short)(settlers.WorldPosition.Column + 1));
+			WorldPosition unseen = new WorldPosition(settlers.WorldPosition.Row, (short)(game.World.WorldParameters.Columns - 1));
+
+			Assert.Equal(PostOrderResponse.PreprocessHasFailed, ResearchTests.Post(playerController, new OrderBuyoutAndActivatePillar(empire.Index, "PillarDefinitionSwiftness", seen)));
+			WorldOrderTests.AddFactionTrait(empire, "FactionTraitPillarActivated");
+			Assert.Equal(PostOrderResponse.PreprocessHasFailed, ResearchTests.Post(playerController, new OrderBuyoutAndActivatePillar(empire.Index, "PillarDefinitionSwiftness", unseen)));
+			Assert.Equal(PostOrderResponse.PreprocessHasFailed, ResearchTests.Post(playerController, new OrderBuyoutAndActivatePillar(empire.Index, "WorldOrderTestsNoPillar", seen)));
+			Assert.Empty(game.Services.GetService<IPillarService>().GetPositionsOccupiedByPillars());
+
+			OrderBuyoutAndPlaceTerraformationDevice device = new OrderBuyoutAndPlaceTerraformationDevice(empire.Index, settlers.GUID, "ArmyActionTerraform", "TerraformDevice1");
+			Assert.Equal(PostOrderResponse.PreprocessHasFailed, ResearchTests.Post(playerController, device));
+			WorldOrderTests.AddFactionTrait(empire, "FactionTraitFlames1");
+			Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(playerController, device));
+			WorldOrderTests.RunFramesUntil(() => game.Services.GetService<ITerraformDeviceService>().HasDeviceInPosition(settlers.WorldPosition));
+			Assert.True(game.Services.GetService<ITerraformDeviceService>().IsPositionNextToDevice(seen));
+			Assert.Equal(PostOrderResponse.PreprocessHasFailed, ResearchTests.Post(playerController, new OrderBuyoutAndPlaceTerraformationDevice(empire.Index, settlers.GUID, "ArmyActionTerraform", "TerraformDevice1")));
+			Assert.Single(game.Services.GetService<ITerraformDeviceService>().GetDevicesPositions());
 		}
 
 		/// <summary>
