@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
@@ -11,8 +12,16 @@ namespace Cyrotor.Tests
 	/// city founded by the user's settlers.
 	/// </summary>
 	[Collection("Framework")]
-	public class CityOrderTests
+	public class GameCityOrderTests : IDisposable
 	{
+		/// <summary>
+		/// The player goes back to the main menu, which closes the game's session.
+		/// </summary>
+		public void Dispose()
+		{
+			GameWorldOrderTests.QuitToTheMainMenu();
+		}
+
 		/// <summary>
 		/// A city given up (as the AI's auction of cities gives it up) leaves the world: its empire,
 		/// its region and the game's entities hold it no more, nor its districts.
@@ -20,16 +29,16 @@ namespace Cyrotor.Tests
 		[Fact]
 		public void ACityDestroyedLeavesTheWorld()
 		{
-			global::PlayerController playerController = WorldOrderTests.LaunchGameToTheFirstTurn();
+			global::PlayerController playerController = GameWorldOrderTests.LaunchGameToTheFirstTurn();
 			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
 			global::Empire empire = (global::Empire)playerController.Empire;
-			City city = WorldOrderTests.Colonize(empire, playerController);
+			City city = GameWorldOrderTests.Colonize(empire, playerController);
 			Region region = city.Region;
 			GameEntityGUID[] districts = city.Districts.Select((District district) => district.GUID).ToArray();
 
 			Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(playerController, new OrderDestroyCity(empire.Index, city.GUID, true, true, -1)));
 			DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
-			WorldOrderTests.RunFramesUntil(() => departmentOfTheInterior.Cities.Count == 0);
+			GameWorldOrderTests.RunFramesUntil(() => departmentOfTheInterior.Cities.Count == 0);
 			Assert.Null(region.City);
 			IGameEntityRepositoryService gameEntityRepositoryService = game.Services.GetService<IGameEntityRepositoryService>();
 			Assert.False(gameEntityRepositoryService.Contains(city.GUID));
@@ -44,14 +53,14 @@ namespace Cyrotor.Tests
 		[Fact]
 		public void ACityGivenToAnotherEmpireChangesOwner()
 		{
-			global::PlayerController playerController = WorldOrderTests.LaunchGameToTheFirstTurn();
+			global::PlayerController playerController = GameWorldOrderTests.LaunchGameToTheFirstTurn();
 			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
 			global::Empire empire = (global::Empire)playerController.Empire;
 			global::Empire other = game.Empires[1];
-			City city = WorldOrderTests.Colonize(empire, playerController);
+			City city = GameWorldOrderTests.Colonize(empire, playerController);
 
 			Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(playerController, new OrderSwapCityOwner(empire.Index, city.GUID, other.Index)));
-			WorldOrderTests.RunFramesUntil(() => city.Empire == other);
+			GameWorldOrderTests.RunFramesUntil(() => city.Empire == other);
 			Assert.Empty(empire.GetAgency<DepartmentOfTheInterior>().Cities);
 			Assert.Same(city, Assert.Single(other.GetAgency<DepartmentOfTheInterior>().Cities));
 			Assert.Same(city, city.Region.City);
@@ -65,18 +74,18 @@ namespace Cyrotor.Tests
 		[Fact]
 		public void ADestroyedCitysRoadsLeaveTheCadaster()
 		{
-			global::PlayerController playerController = WorldOrderTests.LaunchGameToTheFirstTurn();
+			global::PlayerController playerController = GameWorldOrderTests.LaunchGameToTheFirstTurn();
 			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
 			global::Empire empire = (global::Empire)playerController.Empire;
-			City city = WorldOrderTests.Colonize(empire, playerController);
-			City other = WorldOrderTests.Colonize(game.Empires[1], game.Empires[1].PlayerControllers.AI);
-			WorldOrderTests.RunFramesUntil(() => other.CadastralMap.Roads != null && other.CadastralMap.Roads.Count > 0);
+			City city = GameWorldOrderTests.Colonize(empire, playerController);
+			City other = GameWorldOrderTests.Colonize(game.Empires[1], game.Empires[1].PlayerControllers.AI);
+			GameWorldOrderTests.RunFramesUntil(() => other.CadastralMap.Roads != null && other.CadastralMap.Roads.Count > 0);
 			ushort road = other.CadastralMap.Roads[0];
 			ICadasterService cadasterService = game.Services.GetService<ICadasterService>();
 			Assert.NotNull(cadasterService[road]);
 
 			Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(playerController, new OrderDestroyCity(empire.Index, city.GUID, true, true, -1)));
-			WorldOrderTests.RunFramesUntil(() => cadasterService[road] == null);
+			GameWorldOrderTests.RunFramesUntil(() => cadasterService[road] == null);
 			Assert.Empty(other.CadastralMap.Roads);
 		}
 
@@ -87,11 +96,11 @@ namespace Cyrotor.Tests
 		[Fact]
 		public void OnlyTheCitysEmpireDestroysOrGivesItAndOnlyToAnotherEmpire()
 		{
-			global::PlayerController playerController = WorldOrderTests.LaunchGameToTheFirstTurn();
+			global::PlayerController playerController = GameWorldOrderTests.LaunchGameToTheFirstTurn();
 			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
 			global::Empire empire = (global::Empire)playerController.Empire;
 			global::Empire other = game.Empires[1];
-			City city = WorldOrderTests.Colonize(empire, playerController);
+			City city = GameWorldOrderTests.Colonize(empire, playerController);
 
 			Assert.Equal(PostOrderResponse.PreprocessHasFailed, ResearchTests.Post(other.PlayerControllers.AI, new OrderDestroyCity(other.Index, city.GUID, true, true, -1)));
 			Assert.Equal(PostOrderResponse.PreprocessHasFailed, ResearchTests.Post(other.PlayerControllers.AI, new OrderSwapCityOwner(other.Index, city.GUID, other.Index)));

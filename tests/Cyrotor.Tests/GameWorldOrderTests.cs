@@ -16,7 +16,7 @@ namespace Cyrotor.Tests
 	/// winter's immunity bids and the roads of the cadaster.
 	/// </summary>
 	[Collection("Framework")]
-	public class WorldOrderTests
+	public class GameWorldOrderTests : IDisposable
 	{
 		/// <summary>
 		/// A pillar bought from the pillars' banner and placed with its cursor next to the settlers
@@ -25,16 +25,16 @@ namespace Cyrotor.Tests
 		[Fact]
 		public void APillarBoughtIsActivatedAndAppliesItsEffectAroundIt()
 		{
-			global::PlayerController playerController = WorldOrderTests.LaunchGameToTheFirstTurn();
+			global::PlayerController playerController = GameWorldOrderTests.LaunchGameToTheFirstTurn();
 			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
 			global::Empire empire = (global::Empire)playerController.Empire;
-			WorldOrderTests.AddFactionTrait(empire, "FactionTraitPillarActivated");
+			GameWorldOrderTests.AddFactionTrait(empire, "FactionTraitPillarActivated");
 			Army settlers = empire.GetAgency<DepartmentOfDefense>().Armies[0];
 			WorldPosition position = new WorldPosition(settlers.WorldPosition.Row, (short)(settlers.WorldPosition.Column + 1));
 
 			Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(playerController, new OrderBuyoutAndActivatePillar(empire.Index, "PillarDefinitionSwiftness", position)));
 			IPillarService pillarService = game.Services.GetService<IPillarService>();
-			WorldOrderTests.RunFramesUntil(() => pillarService.IsPositionOccupiedByAPillar(position));
+			GameWorldOrderTests.RunFramesUntil(() => pillarService.IsPositionOccupiedByAPillar(position));
 			Pillar pillar = Assert.Single(game.Services.GetService<IPillarRepositoryService>().AsEnumerable(empire.Index));
 			Assert.Equal(3f, pillar.RemainingTime);
 			IWorldEffectService worldEffectService = game.Services.GetService<IWorldEffectService>();
@@ -50,10 +50,10 @@ namespace Cyrotor.Tests
 		[Fact]
 		public void ATerraformationDevicePlacedAndRunChangesItsTilesTerrain()
 		{
-			global::PlayerController playerController = WorldOrderTests.LaunchGameToTheFirstTurn();
+			global::PlayerController playerController = GameWorldOrderTests.LaunchGameToTheFirstTurn();
 			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
 			global::Empire empire = (global::Empire)playerController.Empire;
-			WorldOrderTests.AddFactionTrait(empire, "FactionTraitFlames1");
+			GameWorldOrderTests.AddFactionTrait(empire, "FactionTraitFlames1");
 			Army settlers = empire.GetAgency<DepartmentOfDefense>().Armies[0];
 			WorldPosition east = new WorldPosition(settlers.WorldPosition.Row, (short)(settlers.WorldPosition.Column + 1));
 			WorldPosition west = new WorldPosition(settlers.WorldPosition.Row, (short)(settlers.WorldPosition.Column - 1));
@@ -63,7 +63,7 @@ namespace Cyrotor.Tests
 			Ticket ticket;
 			Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionTerraform").Execute(settlers, playerController, out ticket, null);
 			ITerraformDeviceService terraformDeviceService = game.Services.GetService<ITerraformDeviceService>();
-			WorldOrderTests.RunFramesUntil(() => terraformDeviceService.HasDeviceInPosition(settlers.WorldPosition));
+			GameWorldOrderTests.RunFramesUntil(() => terraformDeviceService.HasDeviceInPosition(settlers.WorldPosition));
 			Assert.Equal(0f, terraformDeviceService.GetDeviceAtPosition(settlers.WorldPosition).Charges);
 			Assert.Equal(settlers.WorldPosition, Assert.Single(game.Services.GetService<ITerraformDeviceRepositoryService>().AsEnumerable(empire.Index)).WorldPosition);
 
@@ -71,7 +71,7 @@ namespace Cyrotor.Tests
 			// What the server's turn begin does once a turn (it stops today at the AI scheduler's
 			// load, which lacks the AI's data, before it gets there).
 			((TerraformDeviceManager)terraformDeviceService).OnBeginTurn();
-			WorldOrderTests.RunFramesUntil(() => !terraformDeviceService.HasDeviceInPosition(settlers.WorldPosition));
+			GameWorldOrderTests.RunFramesUntil(() => !terraformDeviceService.HasDeviceInPosition(settlers.WorldPosition));
 			Assert.Equal(inlandWaters, game.World.TerrainMap.GetValue(east));
 			Assert.NotEqual(inlandWaters, game.World.TerrainMap.GetValue(west));
 			Assert.Equal(0, ((GridMap<byte>)game.World.Atlas.GetMap(WorldAtlas.Maps.TerraformState)).GetValue(east));
@@ -84,13 +84,13 @@ namespace Cyrotor.Tests
 		[Fact]
 		public void ARoadBuiltBetweenTwoCitiesShowsInTheCadaster()
 		{
-			global::PlayerController playerController = WorldOrderTests.LaunchGameToTheFirstTurn();
+			global::PlayerController playerController = GameWorldOrderTests.LaunchGameToTheFirstTurn();
 			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
-			City first = WorldOrderTests.Colonize((global::Empire)game.Empires[0], playerController);
-			City second = WorldOrderTests.Colonize((global::Empire)game.Empires[1], ((global::Empire)game.Empires[1]).PlayerControllers.AI);
+			City first = GameWorldOrderTests.Colonize((global::Empire)game.Empires[0], playerController);
+			City second = GameWorldOrderTests.Colonize((global::Empire)game.Empires[1], ((global::Empire)game.Empires[1]).PlayerControllers.AI);
 			ICadasterService cadasterService = game.Services.GetService<ICadasterService>();
 
-			WorldOrderTests.RunFramesUntil(() => second.CadastralMap.Roads != null && second.CadastralMap.Roads.Count > 0);
+			GameWorldOrderTests.RunFramesUntil(() => second.CadastralMap.Roads != null && second.CadastralMap.Roads.Count > 0);
 			ushort index = Assert.Single(second.CadastralMap.Roads);
 			Assert.Equal(new[] { index }, first.CadastralMap.Roads);
 			Road road = cadasterService[index];
@@ -107,7 +107,7 @@ namespace Cyrotor.Tests
 		[Fact]
 		public void TheServerRefusesThePillarsAndDevicesTheEmpireMayNotPlaceThere()
 		{
-			global::PlayerController playerController = WorldOrderTests.LaunchGameToTheFirstTurn();
+			global::PlayerController playerController = GameWorldOrderTests.LaunchGameToTheFirstTurn();
 			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
 			global::Empire empire = (global::Empire)playerController.Empire;
 			Army settlers = empire.GetAgency<DepartmentOfDefense>().Armies[0];
@@ -115,16 +115,16 @@ namespace Cyrotor.Tests
 			WorldPosition unseen = new WorldPosition(settlers.WorldPosition.Row, (short)(game.World.WorldParameters.Columns - 1));
 
 			Assert.Equal(PostOrderResponse.PreprocessHasFailed, ResearchTests.Post(playerController, new OrderBuyoutAndActivatePillar(empire.Index, "PillarDefinitionSwiftness", seen)));
-			WorldOrderTests.AddFactionTrait(empire, "FactionTraitPillarActivated");
+			GameWorldOrderTests.AddFactionTrait(empire, "FactionTraitPillarActivated");
 			Assert.Equal(PostOrderResponse.PreprocessHasFailed, ResearchTests.Post(playerController, new OrderBuyoutAndActivatePillar(empire.Index, "PillarDefinitionSwiftness", unseen)));
-			Assert.Equal(PostOrderResponse.PreprocessHasFailed, ResearchTests.Post(playerController, new OrderBuyoutAndActivatePillar(empire.Index, "WorldOrderTestsNoPillar", seen)));
+			Assert.Equal(PostOrderResponse.PreprocessHasFailed, ResearchTests.Post(playerController, new OrderBuyoutAndActivatePillar(empire.Index, "GameWorldOrderTestsNoPillar", seen)));
 			Assert.Empty(game.Services.GetService<IPillarService>().GetPositionsOccupiedByPillars());
 
 			OrderBuyoutAndPlaceTerraformationDevice device = new OrderBuyoutAndPlaceTerraformationDevice(empire.Index, settlers.GUID, "ArmyActionTerraform", "TerraformDevice1");
 			Assert.Equal(PostOrderResponse.PreprocessHasFailed, ResearchTests.Post(playerController, device));
-			WorldOrderTests.AddFactionTrait(empire, "FactionTraitFlames1");
+			GameWorldOrderTests.AddFactionTrait(empire, "FactionTraitFlames1");
 			Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(playerController, device));
-			WorldOrderTests.RunFramesUntil(() => game.Services.GetService<ITerraformDeviceService>().HasDeviceInPosition(settlers.WorldPosition));
+			GameWorldOrderTests.RunFramesUntil(() => game.Services.GetService<ITerraformDeviceService>().HasDeviceInPosition(settlers.WorldPosition));
 			Assert.True(game.Services.GetService<ITerraformDeviceService>().IsPositionNextToDevice(seen));
 			Assert.Equal(PostOrderResponse.PreprocessHasFailed, ResearchTests.Post(playerController, new OrderBuyoutAndPlaceTerraformationDevice(empire.Index, settlers.GUID, "ArmyActionTerraform", "TerraformDevice1")));
 			Assert.Single(game.Services.GetService<ITerraformDeviceService>().GetDevicesPositions());
@@ -145,14 +145,14 @@ namespace Cyrotor.Tests
 			mapBoostRepositoryService.MapBoostRepositoryChange += (object sender, MapBoostRepositoryChangeEventArgs e) => changes.Add(e.Action);
 
 			mapBoostService.SpawnMapBoosts();
-			WorldOrderTests.RunFramesUntil(() => mapBoostRepositoryService.Count > 0);
+			GameWorldOrderTests.RunFramesUntil(() => mapBoostRepositoryService.Count > 0);
 			MapBoost mapBoost = ((IEnumerable<MapBoost>)mapBoostRepositoryService).First();
 			Assert.Same(mapBoost, mapBoostService.GetMapBoostAtPosition(mapBoost.WorldPosition));
 			Assert.Same(mapBoost, game.Services.GetService<IGameEntityRepositoryService>()[mapBoost.GUID]);
 			Assert.Equal("TerrainTypePlains", (string)game.Services.GetService<IWorldPositionningService>().GetTerrainTypeMappingName(game.Services.GetService<IWorldPositionningService>().GetTerrainType(mapBoost.WorldPosition)));
 
 			mapBoostService.OrderMapBoostRemoval();
-			WorldOrderTests.RunFramesUntil(() => mapBoostRepositoryService.Count == 0);
+			GameWorldOrderTests.RunFramesUntil(() => mapBoostRepositoryService.Count == 0);
 			Assert.Null(mapBoostService.GetMapBoostAtPosition(mapBoost.WorldPosition));
 			Assert.False(game.Services.GetService<IGameEntityRepositoryService>().Contains(mapBoost.GUID));
 			Assert.Equal(new[] { MapBoostRepositoryChangeAction.Add, MapBoostRepositoryChangeAction.Clear }, changes.Distinct());
@@ -175,7 +175,7 @@ namespace Cyrotor.Tests
 			{
 				Assert.Equal(PostOrderResponse.PreprocessHasFailed, ResearchTests.Post(playerController, new OrderSetWindPreferences(6, 1)));
 				Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(playerController, new OrderSetWindPreferences(4, 2)));
-				WorldOrderTests.RunFramesUntil(() => weatherService.ControlledWind.IsValid());
+				GameWorldOrderTests.RunFramesUntil(() => weatherService.ControlledWind.IsValid());
 				Assert.Equal(new Wind(4, 2), weatherService.ControlledWind);
 				Assert.Equal(new Wind(4, 2), told);
 			}
@@ -199,9 +199,23 @@ namespace Cyrotor.Tests
 			seasonService.WinterImmunityBid(empire.Index, 4);
 
 			Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(empire.PlayerControllers.Server, new OrderUpdateWinterImmunityBids(true)));
-			WorldOrderTests.RunFramesUntil(() => empire.SimulationObject.Tags.Contains(SeasonEffect.WinterEffectImmunity));
+			GameWorldOrderTests.RunFramesUntil(() => empire.SimulationObject.Tags.Contains(SeasonEffect.WinterEffectImmunity));
 			Assert.Equal(4, seasonService.GetImmunityBid(empire.Index));
 			Assert.False(game.Empires[1].SimulationObject.Tags.Contains(SeasonEffect.WinterEffectImmunity));
+		}
+
+		/// <summary>
+		/// The player goes back to the main menu, which closes the game's session.
+		/// </summary>
+		public void Dispose()
+		{
+			GameWorldOrderTests.QuitToTheMainMenu();
+		}
+
+		internal static void QuitToTheMainMenu()
+		{
+			Services.GetService<Cyrotor.Unity.Runtime.IRuntimeService>().Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame));
+			GameWorldOrderTests.RunFramesUntil(() => Services.GetService<Cyrotor.Unity.Session.ISessionService>().Session == null);
 		}
 
 		/// <summary>
@@ -210,7 +224,7 @@ namespace Cyrotor.Tests
 		internal static global::PlayerController LaunchGameToTheFirstTurn()
 		{
 			global::PlayerController playerController = ResearchTests.LaunchGame();
-			WorldOrderTests.RunFramesUntil(() => Services.GetService<IEndTurnService>().CanEndTurn());
+			GameWorldOrderTests.RunFramesUntil(() => Services.GetService<IEndTurnService>().CanEndTurn());
 			return playerController;
 		}
 
@@ -233,7 +247,7 @@ namespace Cyrotor.Tests
 			Ticket ticket;
 			Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionColonization").Execute(settlers, playerController, out ticket, null);
 			DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
-			WorldOrderTests.RunFramesUntil(() => departmentOfTheInterior.Cities.Count > 0);
+			GameWorldOrderTests.RunFramesUntil(() => departmentOfTheInterior.Cities.Count > 0);
 			return departmentOfTheInterior.Cities[0];
 		}
 

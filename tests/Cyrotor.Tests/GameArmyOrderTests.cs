@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
@@ -14,8 +15,16 @@ namespace Cyrotor.Tests
 	/// game launched as the program launches one.
 	/// </summary>
 	[Collection("Framework")]
-	public class ArmyOrderTests
+	public class GameArmyOrderTests : IDisposable
 	{
+		/// <summary>
+		/// The player goes back to the main menu, which closes the game's session.
+		/// </summary>
+		public void Dispose()
+		{
+			GameWorldOrderTests.QuitToTheMainMenu();
+		}
+
 		/// <summary>
 		/// The settlers, healers here, heal through their army action the wounded units of the
 		/// empire's army that stands next to them.
@@ -23,19 +32,19 @@ namespace Cyrotor.Tests
 		[Fact]
 		public void AnArmyHealsTheUnitsOfTheArmyNextToIt()
 		{
-			global::PlayerController playerController = WorldOrderTests.LaunchGameToTheFirstTurn();
+			global::PlayerController playerController = GameWorldOrderTests.LaunchGameToTheFirstTurn();
 			global::Empire empire = (global::Empire)playerController.Empire;
 			Army healers = empire.GetAgency<DepartmentOfDefense>().Armies[0];
-			Army wounded = ArmyOrderTests.SpawnArmy(empire, healers.WorldPosition.GetNeighbours(((global::Game)Services.GetService<IGameService>().Game).World.WorldParameters).ToArray(), healers.StandardUnits[0].UnitDesign.Name);
+			Army wounded = GameArmyOrderTests.SpawnArmy(empire, healers.WorldPosition.GetNeighbours(((global::Game)Services.GetService<IGameService>().Game).World.WorldParameters).ToArray(), healers.StandardUnits[0].UnitDesign.Name);
 			Unit unit = wounded.StandardUnits[0];
 			unit.SetPropertyBaseValue(SimulationProperties.Health, 4f);
 			unit.Refresh(false);
-			healers.StandardUnits[0].AddDescriptor(ArmyOrderTests.Descriptor("<SimulationDescriptor Name='ArmyOrderTestsHealer'><SimulationPropertyDescriptors><SimulationPropertyDescriptor Name='HealingPower' BaseValue='0.5'/><SimulationPropertyDescriptor Name='HealingCostMultiplier' BaseValue='0'/></SimulationPropertyDescriptors></SimulationDescriptor>"), false);
+			healers.StandardUnits[0].AddDescriptor(GameArmyOrderTests.Descriptor("<SimulationDescriptor Name='ArmyOrderTestsHealer'><SimulationPropertyDescriptors><SimulationPropertyDescriptor Name='HealingPower' BaseValue='0.5'/><SimulationPropertyDescriptor Name='HealingCostMultiplier' BaseValue='0'/></SimulationPropertyDescriptors></SimulationDescriptor>"), false);
 			healers.Refresh(true);
 
 			Ticket ticket;
 			Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionHeal").Execute(healers, playerController, out ticket, null, wounded);
-			WorldOrderTests.RunFramesUntil(() => unit.GetPropertyValue(SimulationProperties.Health) > 4f);
+			GameWorldOrderTests.RunFramesUntil(() => unit.GetPropertyValue(SimulationProperties.Health) > 4f);
 			Assert.Equal(9f, unit.GetPropertyValue(SimulationProperties.Health));
 		}
 
@@ -46,14 +55,14 @@ namespace Cyrotor.Tests
 		[Fact]
 		public void OnlyAFriendlyArmyNextToTheUnitsHealsThem()
 		{
-			global::PlayerController playerController = WorldOrderTests.LaunchGameToTheFirstTurn();
+			global::PlayerController playerController = GameWorldOrderTests.LaunchGameToTheFirstTurn();
 			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
 			global::Empire empire = (global::Empire)playerController.Empire;
 			Army wounded = empire.GetAgency<DepartmentOfDefense>().Armies[0];
 			global::Empire other = game.Empires[1];
 			Army otherSettlers = other.GetAgency<DepartmentOfDefense>().Armies[0];
-			Army farHealers = ArmyOrderTests.SpawnArmy(empire, otherSettlers.WorldPosition.GetNeighbours(game.World.WorldParameters).ToArray(), wounded.StandardUnits[0].UnitDesign.Name);
-			Army nearHealers = ArmyOrderTests.SpawnArmy(other, wounded.WorldPosition.GetNeighbours(game.World.WorldParameters).ToArray(), wounded.StandardUnits[0].UnitDesign.Name);
+			Army farHealers = GameArmyOrderTests.SpawnArmy(empire, otherSettlers.WorldPosition.GetNeighbours(game.World.WorldParameters).ToArray(), wounded.StandardUnits[0].UnitDesign.Name);
+			Army nearHealers = GameArmyOrderTests.SpawnArmy(other, wounded.WorldPosition.GetNeighbours(game.World.WorldParameters).ToArray(), wounded.StandardUnits[0].UnitDesign.Name);
 
 			foreach (Army healers in new Army[] { farHealers, nearHealers })
 			{
@@ -70,24 +79,24 @@ namespace Cyrotor.Tests
 		[Fact]
 		public void AnArmyFortifiesTheCityItStandsIn()
 		{
-			global::PlayerController playerController = WorldOrderTests.LaunchGameToTheFirstTurn();
+			global::PlayerController playerController = GameWorldOrderTests.LaunchGameToTheFirstTurn();
 			global::Empire empire = (global::Empire)playerController.Empire;
 			Army settlers = empire.GetAgency<DepartmentOfDefense>().Armies[0];
 			StaticString unitDesignName = settlers.StandardUnits[0].UnitDesign.Name;
-			City city = WorldOrderTests.Colonize(empire, playerController);
-			city.AddDescriptor(ArmyOrderTests.Descriptor("<SimulationDescriptor Name='ArmyOrderTestsWalls'><SimulationPropertyDescriptors><SimulationPropertyDescriptor Name='CityDefensePoint' BaseValue='10'/><SimulationPropertyDescriptor Name='MaximumCityDefensePoint' BaseValue='25'/></SimulationPropertyDescriptors></SimulationDescriptor>"), false);
+			City city = GameWorldOrderTests.Colonize(empire, playerController);
+			city.AddDescriptor(GameArmyOrderTests.Descriptor("<SimulationDescriptor Name='ArmyOrderTestsWalls'><SimulationPropertyDescriptors><SimulationPropertyDescriptor Name='CityDefensePoint' BaseValue='10'/><SimulationPropertyDescriptor Name='MaximumCityDefensePoint' BaseValue='25'/></SimulationPropertyDescriptors></SimulationDescriptor>"), false);
 			city.Refresh(true);
-			Army army = ArmyOrderTests.SpawnArmy(empire, new WorldPosition[] { city.WorldPosition }, unitDesignName);
+			Army army = GameArmyOrderTests.SpawnArmy(empire, new WorldPosition[] { city.WorldPosition }, unitDesignName);
 
 			OrderFortifyCityDefensesThroughArmy order = new OrderFortifyCityDefensesThroughArmy(empire.Index, city.GUID, 10f);
 			order.ArmyGUID = army.GUID;
 			Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(playerController, order));
-			WorldOrderTests.RunFramesUntil(() => city.GetPropertyValue(SimulationProperties.CityDefensePoint) > 10f);
+			GameWorldOrderTests.RunFramesUntil(() => city.GetPropertyValue(SimulationProperties.CityDefensePoint) > 10f);
 			Assert.Equal(20f, city.GetPropertyValue(SimulationProperties.CityDefensePoint));
 			order = new OrderFortifyCityDefensesThroughArmy(empire.Index, city.GUID, 10f);
 			order.ArmyGUID = army.GUID;
 			Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(playerController, order));
-			WorldOrderTests.RunFramesUntil(() => city.GetPropertyValue(SimulationProperties.CityDefensePoint) > 20f);
+			GameWorldOrderTests.RunFramesUntil(() => city.GetPropertyValue(SimulationProperties.CityDefensePoint) > 20f);
 			Assert.Equal(25f, city.GetPropertyValue(SimulationProperties.CityDefensePoint));
 		}
 
@@ -98,7 +107,7 @@ namespace Cyrotor.Tests
 		[Fact]
 		public void AMoveCancelledStopsTheArmyWhereItStands()
 		{
-			global::PlayerController playerController = WorldOrderTests.LaunchGameToTheFirstTurn();
+			global::PlayerController playerController = GameWorldOrderTests.LaunchGameToTheFirstTurn();
 			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
 			global::Empire empire = (global::Empire)playerController.Empire;
 			Army settlers = empire.GetAgency<DepartmentOfDefense>().Armies[0];
@@ -106,12 +115,12 @@ namespace Cyrotor.Tests
 			WorldPosition destination = new WorldPosition(start.Row, (short)(game.World.WorldParameters.Columns - 2));
 
 			Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(playerController, new OrderGoTo(empire.Index, settlers.GUID, destination)));
-			WorldOrderTests.RunFramesUntil(() => settlers.WorldPosition != start);
+			GameWorldOrderTests.RunFramesUntil(() => settlers.WorldPosition != start);
 			WorldPosition stop = settlers.WorldPosition;
 			Assert.NotEqual(destination, stop);
 
 			Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(playerController, new OrderCancelMove(empire.Index, settlers)));
-			WorldOrderTests.RunFramesUntil(() => empire.GetAgency<DepartmentOfTransportation>().ArmiesWithPendingGoToInstructions.Count == 0);
+			GameWorldOrderTests.RunFramesUntil(() => empire.GetAgency<DepartmentOfTransportation>().ArmiesWithPendingGoToInstructions.Count == 0);
 			Assert.Null(settlers.WorldPath);
 			ResearchTests.EndTurn();
 			Assert.Equal(stop, settlers.WorldPosition);
@@ -128,7 +137,7 @@ namespace Cyrotor.Tests
 			Army[] armies = departmentOfDefense.Armies.ToArray();
 			OrderSpawnArmy order = new OrderSpawnArmy(empire.Index, wantedPositions, unitDesignName);
 			Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(empire.PlayerControllers.Server, order));
-			WorldOrderTests.RunFramesUntil(() => departmentOfDefense.Armies.Count > armies.Length);
+			GameWorldOrderTests.RunFramesUntil(() => departmentOfDefense.Armies.Count > armies.Length);
 			return departmentOfDefense.Armies.First((Army candidate) => !armies.Contains(candidate));
 		}
 
