@@ -19,9 +19,12 @@ namespace Cyrotor.Tests
 	[Collection("Framework")]
 	public class QuestOrderTests : System.IDisposable
 	{
+		/// <summary>
+		/// The player goes back to the main menu, which closes the game's session.
+		/// </summary>
 		public void Dispose()
 		{
-			VictoryTests.LeaveTheGame();
+			GameWorldOrderTests.QuitToTheMainMenu();
 		}
 
 		/// <summary>

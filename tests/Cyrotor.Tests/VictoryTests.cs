@@ -5,7 +5,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
 using UnityEngine;
 using Xunit;
@@ -21,11 +20,11 @@ namespace Cyrotor.Tests
 	public class VictoryTests : System.IDisposable
 	{
 		/// <summary>
-		/// The test's game is left as the player leaves it, for the main menu: its session goes.
+		/// The player goes back to the main menu, which closes the game's session.
 		/// </summary>
 		public void Dispose()
 		{
-			VictoryTests.LeaveTheGame();
+			GameWorldOrderTests.QuitToTheMainMenu();
 		}
 
 		/// <summary>
@@ -161,20 +160,6 @@ namespace Cyrotor.Tests
 			}
 
 			VictoryTests.GoOnAfterTheEnd();
-		}
-
-		/// <summary>
-		/// Goes back to the main menu (the runtime's out-of-game state), which releases the session
-		/// and its game.
-		/// </summary>
-		internal static void LeaveTheGame()
-		{
-			IRuntimeService runtimeService = Services.GetService<IRuntimeService>();
-			if (runtimeService != null && runtimeService.Runtime != null)
-			{
-				runtimeService.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame));
-				PlayerLoop.RunFrame();
-			}
 		}
 
 		/// <summary>
