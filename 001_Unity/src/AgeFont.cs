@@ -35,6 +35,7 @@ public class AgeFont : MonoBehaviour
 	private float lineHeight;
 	private float ascender;
 	private float descender;
+	private string failedPath;
 	private Dictionary<KerningPairKey, float> kerningPairs = new Dictionary<KerningPairKey, float>(new KerningPairKeyComparer());
 
 	/// <summary>
@@ -209,11 +210,18 @@ public class AgeFont : MonoBehaviour
 
 	/// <summary>
 	/// Loads the font file into a new FreeType face and computes the pixel metrics. A file that
-	/// can't be read leaves the font without a face.
+	/// can't be read leaves the font without a face, and is not tried again.
 	/// </summary>
 	private void Load()
 	{
 		string path = this.FontPath;
+		if (path == this.failedPath)
+		{
+			// Tried already: the font is tried again once given another file.
+			return;
+		}
+
+		this.failedPath = path;
 		if (string.IsNullOrEmpty(path))
 		{
 			Diagnostics.LogWarning("Font '{0}' has no font file.", this.name);
@@ -240,6 +248,7 @@ public class AgeFont : MonoBehaviour
 		}
 
 		this.freeTypeFont = face;
+		this.failedPath = null;
 		this.lineHeight = Mathf.Ceil(face.ConvertToPixel(face.LineHeight, this.FontSize));
 		this.ascender = Mathf.Ceil(face.ConvertToPixel(face.Ascender, this.FontSize));
 		this.descender = Mathf.Ceil(Mathf.Abs(face.ConvertToPixel(face.Descender, this.FontSize)));

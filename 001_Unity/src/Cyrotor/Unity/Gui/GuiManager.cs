@@ -8,8 +8,9 @@ namespace Cyrotor.Unity.Gui
 
 	/// <summary>
 	/// The GUI service: each panel asked for by type is found under the GUI's root element, or,
-	/// if the scene has none, created on a game object of its own (without a prefab, it has only
-	/// its root element), loaded once and kept; the service shows and hides them.
+	/// if the scene has none, created on a game object of its own (without a prefab, with the
+	/// placeholder that stands for it: see GuiPlaceholder), loaded once and kept; the service shows
+	/// and hides them.
 	/// </summary>
 	public class GuiManager : Manager, IGuiService
 	{
@@ -178,7 +179,10 @@ namespace Cyrotor.Unity.Gui
 				return null;
 			}
 
+			// Without a prefab, the panel gets its placeholder before it wakes (its game object is inactive meanwhile);
+			// the panels created under it are taken in after it, as those of the scene are.
 			GameObject panelObject = new GameObject(type.Name);
+			panelObject.SetActive(false);
 			panelObject.transform.SetParent(this.GetRoot().transform, false);
 			AgeTransform panelTransform = panelObject.AddComponent<AgeTransform>();
 			panelTransform.Visible = false;
@@ -187,8 +191,31 @@ namespace Cyrotor.Unity.Gui
 			panelTransform.AttachTop = true;
 			panelTransform.AttachBottom = true;
 			guiPanel = (GuiPanel)panelObject.AddComponent(type);
-			this.Register(guiPanel);
+			List<GuiPanel> createdPanels = new List<GuiPanel>();
+			createdPanels.Add(guiPanel);
+			this.panelsByType[type] = guiPanel;
+			GuiPlaceholder placeholder = new GuiPlaceholder(this.FindGuiPanel, delegate(GuiPanel created)
+			{
+				this.panelsByType[created.GetType()] = created;
+				createdPanels.Add(created);
+			});
+			placeholder.Fill(guiPanel);
+			panelObject.SetActive(true);
+			foreach (GuiPanel created in createdPanels)
+			{
+				this.Register(created);
+			}
+
 			return guiPanel;
+		}
+
+		/// <summary>
+		/// The panel of the type that the service holds (or is creating), or null.
+		/// </summary>
+		private GuiPanel FindGuiPanel(Type type)
+		{
+			GuiPanel guiPanel;
+			return (this.panelsByType.TryGetValue(type, out guiPanel) && guiPanel != null) ? guiPanel : null;
 		}
 
 		/// <summary>

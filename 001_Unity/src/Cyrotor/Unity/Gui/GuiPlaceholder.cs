@@ -1,0 +1,785 @@
+namespace Cyrotor.Unity.Gui
+{
+	using System;
+	using System.Collections;
+	using System.Collections.Generic;
+	using System.Reflection;
+	using System.Reflection.Emit;
+	using UnityEngine;
+
+	/// <summary>
+	/// What the GUI service gives a panel that it creates without a prefab (the prefab is the engine's
+	/// asset: none exists here), so that the panel's own code runs: each serialized field whose type is
+	/// a component gets a blank element of that type under its owner, with the AgeTransform it needs
+	/// (a field of a panel type gets the service's panel of that type if it holds one); a template (a
+	/// field whose object the code copies, to make a table's items or a panel's parts) gets a blank
+	/// item, kept out of the scene, holding the components that the code asks of its copies. The
+	/// elements and items are filled the same way. No layout and no art is set: the labels share one
+	/// blank font (it has no file: it measures and draws nothing); a list of elements is empty, as the
+	/// engine reads an unset one.
+	/// </summary>
+	internal class GuiPlaceholder
+	{
+		private const BindingFlags DeclaredMembers = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+		private static readonly Dictionary<short, OpCode> OpCodesByValue = new Dictionary<short, OpCode>();
+
+		/// <summary>
+		/// The components that the code of a type asks of the copies of each of its templates (null: not a template).
+		/// </summary>
+		private static readonly Dictionary<Type, Dictionary<FieldInfo, List<Type>>> TemplatesByType = new Dictionary<Type, Dictionary<FieldInfo, List<Type>>>();
+
+		/// <summary>
+		/// Holds the templates' items out of the scene: it is inactive, so that they neither wake nor draw, while
+		/// their copies are active.
+		/// </summary>
+		private static GameObject templates;
+
+		private readonly Func<Type, GuiPanel> findGuiPanel;
+		private readonly Action<GuiPanel> addGuiPanel;
+		private readonly Stack<Type> filling = new Stack<Type>();
+
+		static GuiPlaceholder()
+		{
+			foreach (FieldInfo field in typeof(OpCodes).GetFields(BindingFlags.Public | BindingFlags.Static))
+			{
+				OpCode opCode = (OpCode)field.GetValue(null);
+				GuiPlaceholder.OpCodesByValue[opCode.Value] = opCode;
+			}
+		}
+
+		/// <param name="findGuiPanel">The panel of a type that the GUI service holds, or null.</param>
+		/// <param name="addGuiPanel">Hands the service a panel created under another one (not under a template).</param>
+		public GuiPlaceholder(Func<Type, GuiPanel> findGuiPanel, Action<GuiPanel> addGuiPanel)
+		{
+			this.findGuiPanel = findGuiPanel;
+			this.addGuiPanel = addGuiPanel;
+		}
+
+		/// <summary>
+		/// Gives each unset serialized field of the component its placeholder.
+		/// </summary>
+		public void Fill(Component component)
+		{
+			this.Fill(component, false);
+		}
+
+		private static bool IsSerialized(FieldInfo field)
+		{
+			return !field.IsInitOnly && !field.IsLiteral && (field.Attributes & FieldAttributes.NotSerialized) == 0 && (field.IsPublic || field.IsDefined(typeof(SerializeField), true));
+		}
+
+		private static bool IsUnset(object value)
+		{
+			UnityEngine.Object engineObject = value as UnityEngine.Object;
+			return value == null || ((object)engineObject != null && engineObject == null);
+		}
+
+		private void Fill(Component component, bool inTemplate)
+		{
+			Type type = component.GetType();
+			if (this.filling.Contains(type))
+			{
+				return;
+			}
+
+			this.filling.Push(type);
+			for (Type declaringType = type; declaringType != null && declaringType != typeof(MonoBehaviour) && declaringType != typeof(Component); declaringType = declaringType.BaseType)
+			{
+				foreach (FieldInfo field in declaringType.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (!GuiPlaceholder.IsSerialized(field) || !GuiPlaceholder.IsUnset(field.GetValue(component)))
+					{
+						continue;
+					}
+
+					object value = this.CreatePlaceholder(component, field, inTemplate);
+					if (value != null)
+					{
+						field.SetValue(component, value);
+					}
+				}
+			}
+
+			this.filling.Pop();
+		}
+
+		private object CreatePlaceholder(Component owner, FieldInfo field, bool inTemplate)
+		{
+			Type fieldType = field.FieldType;
+			List<Type> components;
+			if ((fieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(fieldType)) && GuiPlaceholder.GetTemplates(owner.GetType()).TryGetValue(field, out components))
+			{
+				return this.CreateTemplate(field, components);
+			}
+
+			if (fieldType == typeof(AgeFont))
+			{
+				// A font is art that the labels share, not an element: they all get the one blank font.
+				return GuiPlaceholder.GetTemplateHolder().GetComponent<AgeFont>() ?? GuiPlaceholder.GetTemplateHolder().AddComponent<AgeFont>();
+			}
+
+			if (typeof(Component).IsAssignableFrom(fieldType))
+			{
+				if (fieldType.IsAbstract || fieldType.ContainsGenericParameters || this.filling.Contains(fieldType))
+				{
+					return null;
+				}
+
+				if (typeof(GuiPanel).IsAssignableFrom(fieldType))
+				{
+					GuiPanel guiPanel = this.findGuiPanel(fieldType);
+					if (guiPanel != null)
+					{
+						return guiPanel;
+					}
+				}
+
+				Component element = this.CreateElement(owner.transform, field.Name, fieldType, inTemplate);
+				if (!inTemplate && element is GuiPanel)
+				{
+					this.addGuiPanel((GuiPanel)element);
+				}
+
+				return element;
+			}
+
+			if (fieldType.IsArray && fieldType.GetArrayRank() == 1)
+			{
+				return Array.CreateInstance(fieldType.GetElementType(), 0);
+			}
+
+			if (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>))
+			{
+				return Activator.CreateInstance(fieldType);
+			}
+
+			return null;
+		}
+
+		/// <summary>
+		/// A blank element under the parent: a game object with its AgeTransform and the component, filled.
+		/// </summary>
+		private Component CreateElement(Transform parent, string name, Type type, bool inTemplate)
+		{
+			GameObject gameObject = new GameObject(name);
+			gameObject.transform.SetParent(parent, false);
+			Component component = gameObject.AddComponent<AgeTransform>();
+			if (type == typeof(Transform))
+			{
+				return gameObject.transform;
+			}
+
+			if (!type.IsInstanceOfType(component))
+			{
+				component = gameObject.AddComponent(type);
+				this.Fill(component, inTemplate);
+			}
+
+			return component;
+		}
+
+		/// <summary>
+		/// The blank item of a template: a game object with its AgeTransform and the components that the code asks
+		/// of its copies, filled; the field gets the item, or its component of the field's type.
+		/// </summary>
+		private object CreateTemplate(FieldInfo field, List<Type> components)
+		{
+			GameObject item = new GameObject(field.Name);
+			item.transform.SetParent(GuiPlaceholder.GetTemplateHolder().transform, false);
+			item.AddComponent<AgeTransform>();
+			foreach (Type type in components)
+			{
+				if (item.GetComponent(type) == null)
+				{
+					this.Fill(item.AddComponent(type), true);
+				}
+			}
+
+			if (field.FieldType == typeof(GameObject))
+			{
+				return item;
+			}
+
+			Component component = item.GetComponent(field.FieldType);
+			if (component == null)
+			{
+				component = item.AddComponent(field.FieldType);
+				this.Fill(component, true);
+			}
+
+			return component;
+		}
+
+		private static GameObject GetTemplateHolder()
+		{
+			if (GuiPlaceholder.templates == null)
+			{
+				GuiPlaceholder.templates = new GameObject("Templates");
+				GuiPlaceholder.templates.SetActive(false);
+			}
+
+			return GuiPlaceholder.templates;
+		}
+
+		/// <summary>
+		/// The templates of a type (its fields that its code copies, and the fields of its bases that its code or
+		/// theirs copies), with the components asked of their copies: read from the code.
+		/// </summary>
+		private static Dictionary<FieldInfo, List<Type>> GetTemplates(Type type)
+		{
+			Dictionary<FieldInfo, List<Type>> result;
+			if (GuiPlaceholder.TemplatesByType.TryGetValue(type, out result))
+			{
+				return result;
+			}
+
+			result = new Dictionary<FieldInfo, List<Type>>();
+			List<Call> calls = new List<Call>();
+			Dictionary<string, MethodBase> delegatesByField = new Dictionary<string, MethodBase>();
+			for (Type declaringType = type; declaringType != null && declaringType.Assembly == typeof(GuiPlaceholder).Assembly; declaringType = declaringType.BaseType)
+			{
+				GuiPlaceholder.ReadType(declaringType, calls, delegatesByField);
+			}
+
+			for (Type declaringType = type; declaringType != null && declaringType.Assembly == typeof(GuiPlaceholder).Assembly; declaringType = declaringType.BaseType)
+			{
+				foreach (FieldInfo field in declaringType.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (GuiPlaceholder.IsSerialized(field) && (field.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(field.FieldType)))
+					{
+						List<Type> components = GuiPlaceholder.FindCopies(type, field, calls, delegatesByField);
+						if (components != null)
+						{
+							result[field] = components;
+						}
+					}
+				}
+			}
+
+			GuiPlaceholder.TemplatesByType[type] = result;
+			return result;
+		}
+
+		/// <summary>
+		/// The components asked of the copies of the field's object (null if the code copies it nowhere): of what
+		/// copies it (Instantiate, a table's InstanciateChild, a panel's Instanciate), of the children of the tables
+		/// it fills (ReserveChildren), and of the items that their refreshing methods are handed.
+		/// </summary>
+		private static List<Type> FindCopies(Type type, FieldInfo field, List<Call> calls, Dictionary<string, MethodBase> delegatesByField)
+		{
+			string key = GuiPlaceholder.GetKey(field);
+			List<Type> components = null;
+			HashSet<string> copies = new HashSet<string>();
+			HashSet<string> tables = new HashSet<string>();
+			foreach (Call call in calls)
+			{
+				string name = call.Method.Name;
+				if ((name == "Instantiate" || name == "InstanciateChild" || name == "ReserveChildren" || name == "Instanciate") && GuiPlaceholder.GetCopied(call) == key)
+				{
+					components = components ?? new List<Type>();
+					copies.Add(call.Result.Key);
+					if (name == "Instanciate" && call.Method.IsGenericMethod)
+					{
+						GuiPlaceholder.AddComponent(components, call.Method.GetGenericArguments()[0]);
+					}
+
+					if (name == "InstanciateChild" || name == "ReserveChildren")
+					{
+						tables.Add(call.Receiver.Key);
+					}
+				}
+			}
+
+			if (components == null)
+			{
+				return null;
+			}
+
+			foreach (Call call in calls)
+			{
+				string name = call.Method.Name;
+				if ((name == "GetComponent" || name == "GetComponentInChildren") && call.Method.IsGenericMethod && (copies.Contains(call.Receiver.Key) || (call.Receiver.Key.StartsWith("I", StringComparison.Ordinal) && tables.Contains(call.Receiver.Key.Substring(1)))))
+				{
+					GuiPlaceholder.AddComponent(components, call.Method.GetGenericArguments()[0]);
+				}
+				else if ((name == "GetChildren" || name == "GetComponentsInChildren") && call.Method.IsGenericMethod && tables.Contains(call.Receiver.Key))
+				{
+					GuiPlaceholder.AddComponent(components, call.Method.GetGenericArguments()[0]);
+				}
+				else if ((name == "RefreshChildrenIList" || name == "RefreshChildrenArray") && tables.Contains(call.Receiver.Key) && call.Arguments.Length > 1)
+				{
+					MethodBase method = call.Arguments[1].Method;
+					if (method == null)
+					{
+						delegatesByField.TryGetValue(call.Arguments[1].Key, out method);
+					}
+
+					// The item is the first argument of the refreshing method.
+					GuiPlaceholder.FindItemComponents(type, method, 0, components, 3);
+				}
+			}
+
+			return components;
+		}
+
+		/// <summary>
+		/// Adds the components that the method asks of an item handed to it as the argument of that index, and
+		/// that the methods of the type it hands the item on to ask.
+		/// </summary>
+		private static void FindItemComponents(Type type, MethodBase method, int argument, List<Type> components, int depth)
+		{
+			method = GuiPlaceholder.FindOverride(type, method);
+			if (method == null || depth == 0)
+			{
+				return;
+			}
+
+			List<Call> calls = new List<Call>();
+			GuiPlaceholder.ReadMethod(method, calls, new Dictionary<string, MethodBase>());
+			string item = "A" + (method.IsStatic ? argument : (argument + 1));
+			foreach (Call call in calls)
+			{
+				if ((call.Method.Name == "GetComponent" || call.Method.Name == "GetComponentInChildren") && call.Method.IsGenericMethod && call.Receiver.Key == item)
+				{
+					GuiPlaceholder.AddComponent(components, call.Method.GetGenericArguments()[0]);
+				}
+				else if (call.Method.DeclaringType != null && call.Method.DeclaringType.IsAssignableFrom(type))
+				{
+					int index = Array.FindIndex(call.Arguments, (Value value) => value.Key == item);
+					if (index >= 0)
+					{
+						GuiPlaceholder.FindItemComponents(type, call.Method, index, components, depth - 1);
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// The key of what a call that copies copies: its first argument that is an engine object (not an element).
+		/// </summary>
+		private static string GetCopied(Call call)
+		{
+			ParameterInfo[] parameters = call.Method.GetParameters();
+			for (int index = 0; index < parameters.Length; index++)
+			{
+				Type type = parameters[index].ParameterType;
+				if (type == typeof(Transform) || type == typeof(GameObject) || type == typeof(UnityEngine.Object) || type.IsGenericParameter)
+				{
+					return call.Arguments[index].Key;
+				}
+			}
+
+			return null;
+		}
+
+		/// <summary>
+		/// Adds a component type to those of an item, unless one of them is of that type.
+		/// </summary>
+		private static void AddComponent(List<Type> components, Type type)
+		{
+			if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type.ContainsGenericParameters || type == typeof(Transform) || components.Exists((Type component) => type.IsAssignableFrom(component)))
+			{
+				return;
+			}
+
+			components.RemoveAll((Type component) => component.IsAssignableFrom(type));
+			components.Add(type);
+		}
+
+		/// <summary>
+		/// The method of the type that overrides the virtual method (the method itself if none does).
+		/// </summary>
+		private static MethodBase FindOverride(Type type, MethodBase method)
+		{
+			MethodInfo methodInfo = method as MethodInfo;
+			if (methodInfo == null || !methodInfo.IsVirtual)
+			{
+				return method;
+			}
+
+			for (Type declaringType = type; declaringType != null; declaringType = declaringType.BaseType)
+			{
+				foreach (MethodInfo candidate in declaringType.GetMethods(GuiPlaceholder.DeclaredMembers))
+				{
+					if (candidate.IsVirtual && candidate.GetBaseDefinition().MetadataToken == methodInfo.GetBaseDefinition().MetadataToken && candidate.GetBaseDefinition().DeclaringType.Module == methodInfo.Module)
+					{
+						return candidate;
+					}
+				}
+			}
+
+			return method;
+		}
+
+		/// <summary>
+		/// Reads the methods of the type and of the types nested in it (its iterators and lambdas).
+		/// </summary>
+		private static void ReadType(Type type, List<Call> calls, Dictionary<string, MethodBase> delegatesByField)
+		{
+			foreach (MethodBase method in type.GetMethods(GuiPlaceholder.DeclaredMembers))
+			{
+				GuiPlaceholder.ReadMethod(method, calls, delegatesByField);
+			}
+
+			foreach (MethodBase method in type.GetConstructors(GuiPlaceholder.DeclaredMembers))
+			{
+				GuiPlaceholder.ReadMethod(method, calls, delegatesByField);
+			}
+
+			foreach (Type nestedType in type.GetNestedTypes(BindingFlags.Public | BindingFlags.NonPublic))
+			{
+				Type readType = nestedType;
+				if (nestedType.IsGenericTypeDefinition && type.IsGenericType && nestedType.GetGenericArguments().Length == type.GetGenericArguments().Length)
+				{
+					readType = nestedType.MakeGenericType(type.GetGenericArguments());
+				}
+
+				if (!readType.ContainsGenericParameters)
+				{
+					GuiPlaceholder.ReadType(readType, calls, delegatesByField);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Follows the values of the method's code on its evaluation stack, in its locals and in the fields it
+		/// sets (an iterator's locals are fields), and notes each call with the values it is made on and with,
+		/// and each field that a delegate is stored in. A value is known by a key: "F" and
+		/// a field's token for the field's value (the item of a game object or of its transform is the same), "A"
+		/// and an index for an argument, "I" and a table's key for one of its children; any other value has a key
+		/// of its own.
+		/// </summary>
+		private static void ReadMethod(MethodBase method, List<Call> calls, Dictionary<string, MethodBase> delegatesByField)
+		{
+			MethodBody body = method.IsAbstract ? null : method.GetMethodBody();
+			if (body == null)
+			{
+				return;
+			}
+
+			byte[] code = body.GetILAsByteArray();
+			Type[] typeArguments = (method.DeclaringType != null && method.DeclaringType.IsGenericType) ? method.DeclaringType.GetGenericArguments() : null;
+			Type[] methodArguments = method.IsGenericMethod ? method.GetGenericArguments() : null;
+			Stack<Value> stack = new Stack<Value>();
+			Dictionary<int, Value> locals = new Dictionary<int, Value>();
+			Dictionary<string, Value> fields = new Dictionary<string, Value>();
+			Dictionary<int, Value[]> stacksByTarget = new Dictionary<int, Value[]>();
+			bool unreachable = false;
+			int offset = 0;
+			while (offset < code.Length)
+			{
+				Value[] saved;
+				if (stacksByTarget.TryGetValue(offset, out saved) && unreachable)
+				{
+					stack = new Stack<Value>(saved);
+				}
+				else if (unreachable)
+				{
+					stack.Clear();
+				}
+
+				unreachable = false;
+				short value = code[offset++];
+				if (value == 0xFE)
+				{
+					value = (short)(0xFE00 | code[offset++]);
+				}
+
+				OpCode opCode;
+				if (!GuiPlaceholder.OpCodesByValue.TryGetValue(value, out opCode))
+				{
+					return;
+				}
+
+				int operand = 0;
+				int next = offset;
+				switch (opCode.OperandType)
+				{
+				case OperandType.InlineNone:
+					break;
+				case OperandType.ShortInlineBrTarget:
+				case OperandType.ShortInlineI:
+				case OperandType.ShortInlineVar:
+					operand = (opCode.OperandType == OperandType.ShortInlineBrTarget) ? (sbyte)code[offset] : code[offset];
+					next += 1;
+					break;
+				case OperandType.InlineVar:
+					operand = BitConverter.ToUInt16(code, offset);
+					next += 2;
+					break;
+				case OperandType.InlineI8:
+				case OperandType.InlineR:
+					next += 8;
+					break;
+				case OperandType.InlineSwitch:
+					operand = BitConverter.ToInt32(code, offset);
+					next += 4 + (4 * operand);
+					break;
+				default:
+					operand = BitConverter.ToInt32(code, offset);
+					next += 4;
+					break;
+				}
+
+				if (opCode.FlowControl == FlowControl.Branch || opCode.FlowControl == FlowControl.Cond_Branch)
+				{
+					int popped = (opCode.FlowControl == FlowControl.Cond_Branch) ? GuiPlaceholder.CountPops(opCode.StackBehaviourPop) : 0;
+					for (int index = 0; index < popped; index++)
+					{
+						GuiPlaceholder.Pop(stack);
+					}
+
+					if (opCode.OperandType == OperandType.InlineSwitch)
+					{
+						for (int index = 0; index < operand; index++)
+						{
+							GuiPlaceholder.SaveStack(stacksByTarget, next + BitConverter.ToInt32(code, offset + 4 + (4 * index)), stack);
+						}
+					}
+					else
+					{
+						GuiPlaceholder.SaveStack(stacksByTarget, next + operand, stack);
+					}
+
+					unreachable = opCode.FlowControl == FlowControl.Branch;
+					offset = next;
+					continue;
+				}
+
+				if (opCode.FlowControl == FlowControl.Return || opCode.FlowControl == FlowControl.Throw)
+				{
+					unreachable = true;
+					offset = next;
+					continue;
+				}
+
+				if (opCode == OpCodes.Ldarg_0 || opCode == OpCodes.Ldarg_1 || opCode == OpCodes.Ldarg_2 || opCode == OpCodes.Ldarg_3)
+				{
+					stack.Push(new Value("A" + (opCode.Value - OpCodes.Ldarg_0.Value)));
+				}
+				else if (opCode == OpCodes.Ldarg_S || opCode == OpCodes.Ldarg)
+				{
+					stack.Push(new Value("A" + operand));
+				}
+				else if (opCode == OpCodes.Ldloc_0 || opCode == OpCodes.Ldloc_1 || opCode == OpCodes.Ldloc_2 || opCode == OpCodes.Ldloc_3 || opCode == OpCodes.Ldloc_S || opCode == OpCodes.Ldloc)
+				{
+					int local = (opCode.OperandType == OperandType.InlineNone) ? (opCode.Value - OpCodes.Ldloc_0.Value) : operand;
+					Value stored;
+					stack.Push(locals.TryGetValue(local, out stored) ? stored : new Value(null));
+				}
+				else if (opCode == OpCodes.Stloc_0 || opCode == OpCodes.Stloc_1 || opCode == OpCodes.Stloc_2 || opCode == OpCodes.Stloc_3 || opCode == OpCodes.Stloc_S || opCode == OpCodes.Stloc)
+				{
+					int local = (opCode.OperandType == OperandType.InlineNone) ? (opCode.Value - OpCodes.Stloc_0.Value) : operand;
+					locals[local] = GuiPlaceholder.Pop(stack);
+				}
+				else if (opCode == OpCodes.Ldfld || opCode == OpCodes.Ldsfld)
+				{
+					if (opCode == OpCodes.Ldfld)
+					{
+						GuiPlaceholder.Pop(stack);
+					}
+
+					string key = GuiPlaceholder.GetKey(GuiPlaceholder.Resolve(method, operand, typeArguments, methodArguments) as FieldInfo);
+					Value stored;
+					stack.Push((key != null && fields.TryGetValue(key, out stored)) ? stored : new Value(key));
+				}
+				else if (opCode == OpCodes.Stfld || opCode == OpCodes.Stsfld)
+				{
+					Value stored = GuiPlaceholder.Pop(stack);
+					if (opCode == OpCodes.Stfld)
+					{
+						GuiPlaceholder.Pop(stack);
+					}
+
+					string key = GuiPlaceholder.GetKey(GuiPlaceholder.Resolve(method, operand, typeArguments, methodArguments) as FieldInfo);
+					if (key != null)
+					{
+						fields[key] = stored;
+						if (stored.Method != null)
+						{
+							delegatesByField[key] = stored.Method;
+						}
+					}
+				}
+				else if (opCode == OpCodes.Ldftn || opCode == OpCodes.Ldvirtftn)
+				{
+					if (opCode == OpCodes.Ldvirtftn)
+					{
+						GuiPlaceholder.Pop(stack);
+					}
+
+					Value function = new Value(null);
+					function.Method = GuiPlaceholder.Resolve(method, operand, typeArguments, methodArguments) as MethodBase;
+					stack.Push(function);
+				}
+				else if (opCode == OpCodes.Dup)
+				{
+					Value top = GuiPlaceholder.Pop(stack);
+					stack.Push(top);
+					stack.Push(top);
+				}
+				else if (opCode == OpCodes.Castclass || opCode == OpCodes.Isinst || opCode == OpCodes.Unbox_Any)
+				{
+					stack.Push(GuiPlaceholder.Pop(stack));
+				}
+				else if (opCode == OpCodes.Call || opCode == OpCodes.Callvirt || opCode == OpCodes.Newobj)
+				{
+					MethodBase called = GuiPlaceholder.Resolve(method, operand, typeArguments, methodArguments) as MethodBase;
+					if (called == null)
+					{
+						return;
+					}
+
+					Call call = new Call();
+					call.Method = called;
+					call.Arguments = new Value[called.GetParameters().Length];
+					for (int index = call.Arguments.Length - 1; index >= 0; index--)
+					{
+						call.Arguments[index] = GuiPlaceholder.Pop(stack);
+					}
+
+					call.Receiver = (called.IsStatic || opCode == OpCodes.Newobj) ? new Value(null) : GuiPlaceholder.Pop(stack);
+					call.Result = GuiPlaceholder.GetResult(call);
+					calls.Add(call);
+					if (opCode == OpCodes.Newobj || (called is MethodInfo && ((MethodInfo)called).ReturnType != typeof(void)))
+					{
+						stack.Push(call.Result);
+					}
+				}
+				else if (opCode == OpCodes.Calli)
+				{
+					return;
+				}
+				else
+				{
+					int popped = GuiPlaceholder.CountPops(opCode.StackBehaviourPop);
+					for (int index = 0; index < popped; index++)
+					{
+						GuiPlaceholder.Pop(stack);
+					}
+
+					int pushed = (opCode.StackBehaviourPush == StackBehaviour.Push0) ? 0 : ((opCode.StackBehaviourPush == StackBehaviour.Push1_push1) ? 2 : 1);
+					for (int index = 0; index < pushed; index++)
+					{
+						stack.Push(new Value(null));
+					}
+				}
+
+				offset = next;
+			}
+		}
+
+		/// <summary>
+		/// The value a call gives: a game object's or a component's transform or game object is the value itself;
+		/// a property read from a value is known by the property and the value; a table's child by the table; a
+		/// delegate by its method.
+		/// </summary>
+		private static Value GetResult(Call call)
+		{
+			string name = call.Method.Name;
+			if ((name == "get_transform" || name == "get_gameObject") && (call.Method.DeclaringType == typeof(Component) || call.Method.DeclaringType == typeof(GameObject)))
+			{
+				return call.Receiver;
+			}
+
+			if (call.Method is ConstructorInfo && typeof(Delegate).IsAssignableFrom(call.Method.DeclaringType) && call.Arguments.Length == 2)
+			{
+				return call.Arguments[1];
+			}
+
+			if (name == "GetChildren" && !call.Method.IsGenericMethod && call.Receiver.Key != null)
+			{
+				return new Value("C" + call.Receiver.Key);
+			}
+
+			if (name == "get_Item" && call.Receiver.Key != null && call.Receiver.Key.StartsWith("C", StringComparison.Ordinal))
+			{
+				return new Value("I" + call.Receiver.Key.Substring(1));
+			}
+
+			if (name.StartsWith("get_", StringComparison.Ordinal) && call.Arguments.Length == 0 && call.Receiver.Key != null)
+			{
+				return new Value("P" + call.Method.MetadataToken + "/" + call.Receiver.Key);
+			}
+
+			return new Value(null);
+		}
+
+		/// <summary>
+		/// The key of a field's value (null for no field).
+		/// </summary>
+		private static string GetKey(FieldInfo field)
+		{
+			return (field != null) ? ("F" + field.Module.Name + ":" + field.MetadataToken) : null;
+		}
+
+		private static int CountPops(StackBehaviour behaviour)
+		{
+			if (behaviour == StackBehaviour.Pop0 || behaviour == StackBehaviour.Varpop)
+			{
+				return 0;
+			}
+
+			return behaviour.ToString().Split('_').Length;
+		}
+
+		private static Value Pop(Stack<Value> stack)
+		{
+			return (stack.Count > 0) ? stack.Pop() : new Value(null);
+		}
+
+		private static void SaveStack(Dictionary<int, Value[]> stacksByTarget, int target, Stack<Value> stack)
+		{
+			if (!stacksByTarget.ContainsKey(target))
+			{
+				Value[] values = stack.ToArray();
+				Array.Reverse(values);
+				stacksByTarget[target] = values;
+			}
+		}
+
+		private static MemberInfo Resolve(MethodBase method, int token, Type[] typeArguments, Type[] methodArguments)
+		{
+			try
+			{
+				return method.Module.ResolveMember(token, typeArguments, methodArguments);
+			}
+			catch (Exception)
+			{
+				return null;
+			}
+		}
+
+		/// <summary>
+		/// A value on the evaluation stack: its key (null: a value of its own), and the method of a delegate.
+		/// </summary>
+		private sealed class Value
+		{
+			private static int count;
+
+			public Value(string key)
+			{
+				this.Key = key ?? ("U" + (++Value.count));
+			}
+
+			public string Key { get; private set; }
+
+			public MethodBase Method { get; set; }
+		}
+
+		/// <summary>
+		/// A call of the code: the method, the value it is called on, its arguments and what it gives.
+		/// </summary>
+		private sealed class Call
+		{
+			public MethodBase Method { get; set; }
+
+			public Value Receiver { get; set; }
+
+			public Value[] Arguments { get; set; }
+
+			public Value Result { get; set; }
+		}
+	}
+}
