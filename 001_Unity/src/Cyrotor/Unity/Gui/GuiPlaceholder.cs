@@ -30,6 +30,11 @@ namespace Cyrotor.Unity.Gui
 		private static readonly Dictionary<Type, Dictionary<FieldInfo, List<Type>>> TemplatesByType = new Dictionary<Type, Dictionary<FieldInfo, List<Type>>>();
 
 		/// <summary>
+		/// The components that the code of a type asks of its object, and of its children.
+		/// </summary>
+		private static readonly Dictionary<Type, List<Type>[]> ComponentsAskedByType = new Dictionary<Type, List<Type>[]>();
+
+		/// <summary>
 		/// Holds the templates' items out of the scene: it is inactive, so that they neither wake nor draw, while
 		/// their copies are active.
 		/// </summary>
@@ -101,6 +106,24 @@ namespace Cyrotor.Unity.Gui
 				}
 			}
 
+			GuiPlaceholder.GetTemplates(type);
+			List<Type>[] asked = GuiPlaceholder.ComponentsAskedByType[type];
+			foreach (Type askedType in asked[0])
+			{
+				if (component.GetComponent(askedType) == null && !this.filling.Contains(askedType))
+				{
+					this.Fill(component.gameObject.AddComponent(askedType), inTemplate);
+				}
+			}
+
+			foreach (Type askedType in asked[1])
+			{
+				if (component.GetComponentInChildren(askedType, true) == null && !this.filling.Contains(askedType))
+				{
+					this.AddGuiPanel(this.CreateElement(component.transform, askedType.Name, askedType, inTemplate), inTemplate);
+				}
+			}
+
 			this.filling.Pop();
 		}
 
@@ -135,13 +158,7 @@ namespace Cyrotor.Unity.Gui
 					}
 				}
 
-				Component element = this.CreateElement(owner.transform, field.Name, fieldType, inTemplate);
-				if (!inTemplate && element is GuiPanel)
-				{
-					this.addGuiPanel((GuiPanel)element);
-				}
-
-				return element;
+				return this.AddGuiPanel(this.CreateElement(owner.transform, field.Name, fieldType, inTemplate), inTemplate);
 			}
 
 			if (fieldType.IsArray && fieldType.GetArrayRank() == 1)
@@ -155,6 +172,19 @@ namespace Cyrotor.Unity.Gui
 			}
 
 			return null;
+		}
+
+		/// <summary>
+		/// Hands the service an element that is a panel (not one of a template's item: its copies are the panels).
+		/// </summary>
+		private Component AddGuiPanel(Component element, bool inTemplate)
+		{
+			if (!inTemplate && element is GuiPanel)
+			{
+				this.addGuiPanel((GuiPanel)element);
+			}
+
+			return element;
 		}
 
 		/// <summary>
@@ -257,7 +287,26 @@ namespace Cyrotor.Unity.Gui
 				}
 			}
 
+			// What the code asks of the component's own object, and of its children.
+			List<Type> own = new List<Type>();
+			List<Type> children = new List<Type>();
+			foreach (Call call in calls)
+			{
+				if (call.Method.IsGenericMethod && call.Receiver.Key == "A0" && call.Method.GetParameters().Length <= 1 && typeof(Component).IsAssignableFrom(call.Method.DeclaringType))
+				{
+					if (call.Method.Name == "GetComponent")
+					{
+						GuiPlaceholder.AddComponent(own, call.Method.GetGenericArguments()[0]);
+					}
+					else if (call.Method.Name == "GetComponentInChildren" || call.Method.Name == "GetComponentsInChildren")
+					{
+						GuiPlaceholder.AddComponent(children, call.Method.GetGenericArguments()[0]);
+					}
+				}
+			}
+
 			GuiPlaceholder.TemplatesByType[type] = result;
+			GuiPlaceholder.ComponentsAskedByType[type] = new List<Type>[] { own, children };
 			return result;
 		}
 
@@ -580,9 +629,18 @@ namespace Cyrotor.Unity.Gui
 						GuiPlaceholder.Pop(stack);
 					}
 
-					string key = GuiPlaceholder.GetKey(GuiPlaceholder.Resolve(method, operand, typeArguments, methodArguments) as FieldInfo);
+					FieldInfo field = GuiPlaceholder.Resolve(method, operand, typeArguments, methodArguments) as FieldInfo;
+					string key = GuiPlaceholder.GetKey(field);
 					Value stored;
-					stack.Push((key != null && fields.TryGetValue(key, out stored)) ? stored : new Value(key));
+					if (field != null && field.Name == "<>4__this")
+					{
+						// The object that an iterator or a lambda runs for.
+						stack.Push(new Value("A0"));
+					}
+					else
+					{
+						stack.Push((key != null && fields.TryGetValue(key, out stored)) ? stored : new Value(key));
+					}
 				}
 				else if (opCode == OpCodes.Stfld || opCode == OpCodes.Stsfld)
 				{
