@@ -63,7 +63,8 @@ namespace Cyrotor.Unity.Runtime
 		}
 
 		/// <summary>
-		/// Reads the modules of every module folder into the runtime module database.
+		/// Reads the modules of every module folder into the runtime module database (those it holds already
+		/// are kept).
 		/// </summary>
 		public void LoadRuntimeModuleDatabase()
 		{
@@ -92,6 +93,12 @@ namespace Cyrotor.Unity.Runtime
 						if (!string.IsNullOrEmpty(folder.Affix))
 						{
 							runtimeModule.Name = folder.Affix + runtimeModule.Name;
+						}
+
+						if (database.ContainsKey(runtimeModule.Name))
+						{
+							// Read again, a module already found stays the one the runtime may hold.
+							continue;
 						}
 
 						database.Add(runtimeModule);

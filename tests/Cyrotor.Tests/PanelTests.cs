@@ -1,0 +1,157 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Runtime;
+using UnityEngine;
+using Xunit;
+
+namespace Cyrotor.Tests
+{
+	using Path = System.IO.Path;
+
+	/// <summary>
+	/// The panels that the GUI service creates without their prefabs, through the program as it starts: a
+	/// control's handler is called as its click calls it (the message sent to the panel with the control).
+	/// </summary>
+	[Collection("Framework")]
+	public class PanelTests
+	{
+		private const string ModuleName = "PanelTests";
+
+		[Fact]
+		public void TheModsScreenOpensFromTheMainMenuAndListsTheModulesFound()
+		{
+			PanelTests.WithModule(delegate(List<string> errors)
+			{
+				MenuModScreen screen = PanelTests.OpenFromTheMainMenu<MenuModScreen>("OnModsCB", mainScreen => mainScreen.ModsButton);
+				try
+				{
+					// The game's own module is the default game, not a line.
+					ModLine line = Assert.Single(screen.ModsTable.GetChildren().Where(child => child.Visible)).GetComponent<ModLine>();
+					Assert.Equal(PanelTests.ModuleName, line.Title.Text);
+					Assert.False(screen.NoModsTitle.AgeTransform.Visible);
+
+					screen.gameObject.SendMessage("OnSelectModLineCB", line.LineSelect.gameObject, SendMessageOptions.RequireReceiver);
+					Assert.Equal(PanelTests.ModuleName, screen.ModTitle.Text);
+					Assert.True(screen.ValidateButton.AgeTransform.Enable);
+					Assert.Empty(errors);
+				}
+				finally
+				{
+					PanelTests.BackToTheMainMenu(screen);
+				}
+			});
+		}
+
+		[Fact]
+		public void TheModsScreenWithNoModuleButTheGamesOwnShowsAnEmptyTable()
+		{
+			GameManagerTests.Start();
+			PanelTests.RecordErrors(delegate(List<string> errors)
+			{
+				MenuModScreen screen = PanelTests.OpenFromTheMainMenu<MenuModScreen>("OnModsCB", mainScreen => mainScreen.ModsButton);
+				try
+				{
+					Assert.Equal(0, screen.ModsTable.ComputeVisibleChildren());
+					Assert.True(screen.NoModsTitle.AgeTransform.Visible);
+					Assert.False(screen.ValidateButton.AgeTransform.Enable);
+					Assert.Empty(errors);
+				}
+				finally
+				{
+					PanelTests.BackToTheMainMenu(screen);
+				}
+			});
+		}
+
+		/// <summary>
+		/// Starts the program, places a second module (a conversion) in the game's module folder and has the runtime
+		/// manager read the folders again, as it reads them at the start; the module is taken away afterwards.
+		/// </summary>
+		private static void WithModule(Action<List<string>> action)
+		{
+			GameManagerTests.Start();
+			int revision = Databases.CurrentRevision;
+			Databases.Commit();
+			string directory = Path.Combine(Cyrotor.Unity.Framework.Path.GetFullPath("Public/Modules"), PanelTests.ModuleName);
+			Directory.CreateDirectory(directory);
+			File.WriteAllText(Path.Combine(directory, PanelTests.ModuleName + ".xml"), "<RuntimeModule Name=\"PanelTests\" Type=\"Conversion\"><Title>PanelTests</Title><Version Major=\"1\" Minor=\"0\" Revision=\"0\" /></RuntimeModule>");
+			try
+			{
+				((RuntimeManager)Services.GetService<IRuntimeService>()).LoadRuntimeModuleDatabase();
+				PanelTests.RecordErrors(action);
+			}
+			finally
+			{
+				Directory.Delete(directory, true);
+				Databases.RollbackTo(revision);
+			}
+		}
+
+		/// <summary>
+		/// Runs the action with the list of the errors logged meanwhile, and of the panels left unloaded.
+		/// </summary>
+		private static void RecordErrors(Action<List<string>> action)
+		{
+			List<string> errors = new List<string>();
+			UnityEngine.Application.LogCallback logged = delegate(string condition, string stackTrace, LogType type)
+			{
+				if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert || condition.Contains("left unloaded"))
+				{
+					errors.Add(condition);
+				}
+			};
+
+			UnityEngine.Application.logMessageReceived += logged;
+			try
+			{
+				action(errors);
+			}
+			finally
+			{
+				UnityEngine.Application.logMessageReceived -= logged;
+			}
+		}
+
+		/// <summary>
+		/// Brings the program to the main menu, clicks the main menu's button of that handler and runs frames until
+		/// the screen it opens is shown.
+		/// </summary>
+		private static T OpenFromTheMainMenu<T>(string handler, Func<MenuMainScreen, AgeControlButton> button) where T : GuiMenuScreen
+		{
+			GameManagerTests.Start();
+			IRuntimeService runtimeService = Services.GetService<IRuntimeService>();
+			runtimeService.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame));
+			PlayerLoop.RunFrame();
+			global::IGuiService guiService = Services.GetService<global::IGuiService>();
+			MenuMainScreen mainScreen = guiService.GetGuiPanel<MenuMainScreen>();
+			PanelTests.RunFramesWhile(() => !mainScreen.IsVisible || mainScreen.IsShowing);
+			mainScreen.gameObject.SendMessage(handler, button(mainScreen).gameObject, SendMessageOptions.RequireReceiver);
+			T screen = guiService.GetGuiPanel<T>();
+			PanelTests.RunFramesWhile(() => !screen.IsVisible || screen.IsShowing || mainScreen.IsVisible);
+			Assert.True(screen.IsLoaded);
+			return screen;
+		}
+
+		/// <summary>
+		/// Cancels the screen (the escape key), which goes back to the main menu.
+		/// </summary>
+		private static void BackToTheMainMenu(GuiMenuScreen screen)
+		{
+			screen.HandleCancelRequest();
+			PanelTests.RunFramesWhile(() => screen.IsVisible);
+		}
+
+		private static void RunFramesWhile(Func<bool> condition)
+		{
+			for (int frame = 0; frame < 120 && condition(); frame++)
+			{
+				PlayerLoop.RunFrame();
+			}
+
+			Assert.False(condition());
+		}
+	}
+}
