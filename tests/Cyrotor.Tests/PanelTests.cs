@@ -23,9 +23,10 @@ namespace Cyrotor.Tests
 		[Fact]
 		public void TheModsScreenOpensFromTheMainMenuAndListsTheModulesFound()
 		{
+			MenuMainScreen mainScreen = PanelTests.ToTheMainMenu();
 			PanelTests.WithModule(delegate(List<string> errors)
 			{
-				MenuModScreen screen = PanelTests.OpenFromTheMainMenu<MenuModScreen>("OnModsCB", mainScreen => mainScreen.ModsButton);
+				MenuModScreen screen = PanelTests.OpenFromTheMainMenu<MenuModScreen>(mainScreen, "OnModsCB", mainScreen.ModsButton);
 				try
 				{
 					// The game's own module is the default game, not a line.
@@ -48,10 +49,10 @@ namespace Cyrotor.Tests
 		[Fact]
 		public void TheModsScreenWithNoModuleButTheGamesOwnShowsAnEmptyTable()
 		{
-			GameManagerTests.Start();
+			MenuMainScreen mainScreen = PanelTests.ToTheMainMenu();
 			PanelTests.RecordErrors(delegate(List<string> errors)
 			{
-				MenuModScreen screen = PanelTests.OpenFromTheMainMenu<MenuModScreen>("OnModsCB", mainScreen => mainScreen.ModsButton);
+				MenuModScreen screen = PanelTests.OpenFromTheMainMenu<MenuModScreen>(mainScreen, "OnModsCB", mainScreen.ModsButton);
 				try
 				{
 					Assert.Equal(0, screen.ModsTable.ComputeVisibleChildren());
@@ -67,12 +68,11 @@ namespace Cyrotor.Tests
 		}
 
 		/// <summary>
-		/// Starts the program, places a second module (a conversion) in the game's module folder and has the runtime
+		/// Places a second module (a conversion) in the game's module folder and has the runtime
 		/// manager read the folders again, as it reads them at the start; the module is taken away afterwards.
 		/// </summary>
 		private static void WithModule(Action<List<string>> action)
 		{
-			GameManagerTests.Start();
 			int revision = Databases.CurrentRevision;
 			Databases.Commit();
 			string directory = Path.Combine(Cyrotor.Unity.Framework.Path.GetFullPath("Public/Modules"), PanelTests.ModuleName);
@@ -116,20 +116,25 @@ namespace Cyrotor.Tests
 		}
 
 		/// <summary>
-		/// Brings the program to the main menu, clicks the main menu's button of that handler and runs frames until
-		/// the screen it opens is shown.
+		/// Starts the program and brings it to the main menu (a game there is left).
 		/// </summary>
-		private static T OpenFromTheMainMenu<T>(string handler, Func<MenuMainScreen, AgeControlButton> button) where T : GuiMenuScreen
+		private static MenuMainScreen ToTheMainMenu()
 		{
 			GameManagerTests.Start();
-			IRuntimeService runtimeService = Services.GetService<IRuntimeService>();
-			runtimeService.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame));
+			Services.GetService<IRuntimeService>().Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame));
 			PlayerLoop.RunFrame();
-			global::IGuiService guiService = Services.GetService<global::IGuiService>();
-			MenuMainScreen mainScreen = guiService.GetGuiPanel<MenuMainScreen>();
+			MenuMainScreen mainScreen = Services.GetService<global::IGuiService>().GetGuiPanel<MenuMainScreen>();
 			PanelTests.RunFramesWhile(() => !mainScreen.IsVisible || mainScreen.IsShowing);
-			mainScreen.gameObject.SendMessage(handler, button(mainScreen).gameObject, SendMessageOptions.RequireReceiver);
-			T screen = guiService.GetGuiPanel<T>();
+			return mainScreen;
+		}
+
+		/// <summary>
+		/// Clicks the main menu's button of that handler and runs frames until the screen it opens is shown.
+		/// </summary>
+		private static T OpenFromTheMainMenu<T>(MenuMainScreen mainScreen, string handler, AgeControlButton button) where T : GuiMenuScreen
+		{
+			mainScreen.gameObject.SendMessage(handler, button.gameObject, SendMessageOptions.RequireReceiver);
+			T screen = Services.GetService<global::IGuiService>().GetGuiPanel<T>();
 			PanelTests.RunFramesWhile(() => !screen.IsVisible || screen.IsShowing || mainScreen.IsVisible);
 			Assert.True(screen.IsLoaded);
 			return screen;

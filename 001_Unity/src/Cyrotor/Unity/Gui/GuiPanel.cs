@@ -11,7 +11,7 @@ namespace Cyrotor.Unity.Gui
 	/// A panel of the GUI, on the game object of its root element. The GUI service loads it once
 	/// (OnInitialize, OnLoad, and OnLoadGame while a game is there) and shows and hides it: Show
 	/// makes its element visible and runs OnShow, Hide runs OnHide and then hides the element.
-	/// When a game goes, OnUnloadGame runs; on release, OnUnload.
+	/// When a game goes, OnUnloadGame runs (if its OnLoadGame ran to its end); on release, OnUnload.
 	/// </summary>
 	[RequireComponent(typeof(AgeTransform))]
 	public class GuiPanel : MonoBehaviour, IGuiPanel
@@ -25,6 +25,8 @@ namespace Cyrotor.Unity.Gui
 
 		private AgeTransform ageTransform;
 		private IGameService gameService;
+		private bool isGameLoaded;
+		private bool stepFailed;
 
 		public AgeTransform AgeTransform
 		{
@@ -223,8 +225,9 @@ namespace Cyrotor.Unity.Gui
 			if (this.gameService != null)
 			{
 				this.gameService.GameChange -= this.GameService_GameChange;
-				if (this.gameService.Game != null)
+				if (this.gameService.Game != null && this.isGameLoaded)
 				{
+					this.isGameLoaded = false;
 					this.OnUnloadGame(this.gameService.Game);
 				}
 			}
@@ -326,16 +329,18 @@ namespace Cyrotor.Unity.Gui
 				this.GuiService = Services.GetService<global::IGuiService>();
 			}
 
-			yield return this.LoadStep(this.OnInitialize());
-			if (!this.IsLoaded)
+			yield return this.LoadStep(this.OnInitialize(), false);
+			if (this.stepFailed || !this.IsLoaded)
 			{
+				this.IsLoaded = false;
 				yield break;
 			}
 
 			this.HasBeenInitialized = true;
-			yield return this.LoadStep(this.OnLoad());
-			if (!this.IsLoaded)
+			yield return this.LoadStep(this.OnLoad(), false);
+			if (this.stepFailed || !this.IsLoaded)
 			{
+				this.IsLoaded = false;
 				this.HasBeenInitialized = false;
 				yield break;
 			}
@@ -346,18 +351,30 @@ namespace Cyrotor.Unity.Gui
 				this.gameService.GameChange += this.GameService_GameChange;
 				if (this.gameService.Game != null)
 				{
-					yield return this.OnLoadGame();
+					yield return this.LoadGame();
 				}
 			}
 		}
 
 		/// <summary>
-		/// Runs a step of the loading with the routines it waits on. A step that throws (a panel
-		/// created without its prefab lacks the elements the prefab would give) leaves the panel
-		/// unloaded, with a warning, so that neither its game nor its unloading runs on it.
+		/// Loads the game in the panel; a panel whose game failed to load is not asked to unload it.
 		/// </summary>
-		private IEnumerator LoadStep(IEnumerator step)
+		private IEnumerator LoadGame()
 		{
+			this.isGameLoaded = false;
+			yield return this.LoadStep(this.OnLoadGame(), true);
+			this.isGameLoaded = !this.stepFailed;
+		}
+
+		/// <summary>
+		/// Runs a step of the loading with the routines it waits on. A step that throws (a panel
+		/// lacking what its code reads) is reported with a warning; the panel is left unloaded,
+		/// so that neither its game nor its unloading runs on it (a game's step: the game is left
+		/// unloaded in the panel).
+		/// </summary>
+		private IEnumerator LoadStep(IEnumerator step, bool gameStep)
+		{
+			this.stepFailed = false;
 			Stack<IEnumerator> routines = new Stack<IEnumerator>();
 			routines.Push(step);
 			while (routines.Count > 0)
@@ -371,8 +388,8 @@ namespace Cyrotor.Unity.Gui
 				catch (Exception exception)
 				{
 					string[] trace = (exception.StackTrace ?? string.Empty).Split('\n');
-					Diagnostics.LogWarning("The panel '{0}' is left unloaded: {1} {2}", this.name, exception.GetType().Name, trace[0].Trim());
-					this.IsLoaded = false;
+					Diagnostics.LogWarning(gameStep ? "The game is left unloaded in the panel '{0}': {1} {2}" : "The panel '{0}' is left unloaded: {1} {2}", this.name, exception.GetType().Name, trace[0].Trim());
+					this.stepFailed = true;
 					yield break;
 				}
 
@@ -416,10 +433,15 @@ namespace Cyrotor.Unity.Gui
 			switch (eventArgs.Action)
 			{
 			case GameChangeAction.Set:
-				this.StartCoroutine(this.OnLoadGame());
+				this.StartCoroutine(this.LoadGame());
 				break;
 			case GameChangeAction.Releasing:
-				this.OnUnloadGame(eventArgs.Game);
+				if (this.isGameLoaded)
+				{
+					this.isGameLoaded = false;
+					this.OnUnloadGame(eventArgs.Game);
+				}
+
 				break;
 			}
 		}
