@@ -227,6 +227,19 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IV
 
 	public override IEnumerator BindServices()
 	{
+		// The scene holds the game's view under the view manager: the world view, on a game object of
+		// its own with the components it asks for (its camera controller, world controller and world
+		// renderer), without a rendering technique (the techniques are the engine's assets).
+		if (this.GetComponentInChildren<WorldView>(true) == null)
+		{
+			GameObject worldViewObject = new GameObject("WorldView");
+			worldViewObject.transform.SetParent(this.transform, false);
+			worldViewObject.AddComponent<WorldViewCameraController>();
+			worldViewObject.AddComponent<WorldController>();
+			worldViewObject.AddComponent<WorldRenderer>();
+			worldViewObject.AddComponent<WorldView>().WorldViewTechniques = new GameObject[0];
+		}
+
 		// Base services are bound first and the cursor services next. Registration comes last, so
 		// the service is published only after its cursor services are bound.
 		yield return base.BindServices();
@@ -241,7 +254,14 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IV
 			this.CursorTargetService = service;
 		});
 		
+		// Its default view, shown once the service is published, sets a cursor that asks for the mouse cursor
+		// service.
+		yield return this.BindService<IMouseCursorService>(delegate(IMouseCursorService service)
+		{
+		});
+
 		Services.AddService<IViewService>(this);
+		this.SetView(typeof(WorldView));
 	}
 
 	#endregion

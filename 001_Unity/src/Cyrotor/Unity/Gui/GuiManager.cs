@@ -31,7 +31,7 @@ namespace Cyrotor.Unity.Gui
 		{
 			yield return base.BindServices();
 			Services.AddService<IGuiService>(this);
-			yield return this.LoadGuiScene();
+			this.StartCoroutine(this.LoadGuiScene());
 		}
 
 		public T GetGuiPanel<T>() where T : GuiPanel
@@ -122,7 +122,8 @@ namespace Cyrotor.Unity.Gui
 
 		/// <summary>
 		/// Loads the GUI scene: the GUI engine's manager (unless the scene has one already) and
-		/// the panels the scene holds under the GUI's root.
+		/// the panels the scene holds under the GUI's root, once the managers are ignited (the
+		/// panels load with the services they ask for).
 		/// </summary>
 		protected virtual IEnumerator LoadGuiScene()
 		{
@@ -133,7 +134,7 @@ namespace Cyrotor.Unity.Gui
 				ageManager.MeshBuilder = this.gameObject.AddComponent<AgeMeshBuilder>();
 			}
 
-			while (!AgeManager.Instance.IsInitialized)
+			while (!AgeManager.Instance.IsInitialized || !Bootloader.HasIgnitedManagers)
 			{
 				yield return null;
 			}
