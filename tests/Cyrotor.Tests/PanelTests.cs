@@ -47,6 +47,31 @@ namespace Cyrotor.Tests
 		}
 
 		[Fact]
+		public void TheModuleSetupScreenOpensFromTheMainMenuAndListsTheModulesFound()
+		{
+			MenuMainScreen mainScreen = PanelTests.ToTheMainMenu();
+			PanelTests.WithModule(delegate(List<string> errors)
+			{
+				MenuModuleSetupScreen screen = PanelTests.OpenFromTheMainMenu<MenuModuleSetupScreen>(mainScreen, "OnModuleSetupCB", mainScreen.ModuleSetupButton);
+				try
+				{
+					// The game's own module is implied by every configuration: the vanilla playlist's card stands for it.
+					ModuleLine line = Assert.Single(screen.AvailableGuiModulesTable.GetChildren().Where(child => child.Visible)).GetComponent<ModuleLine>();
+					Assert.Equal(PanelTests.ModuleName, line.GuiModule.Name);
+					ModulePlaylistCard card = Assert.Single(screen.GuiModulePlaylistsTable.GetChildren().Where(child => child.Visible)).GetComponent<ModulePlaylistCard>();
+					Assert.Equal("Vanilla", Assert.Single(card.GuiModulePlaylist.ModulePlaylist.Configuration).ModuleName);
+					Assert.Equal(0, screen.EnabledGuiModulesTable.ComputeVisibleChildren());
+					Assert.True(screen.NoEnabledModulesLabel.Visible);
+					Assert.Empty(errors);
+				}
+				finally
+				{
+					PanelTests.BackToTheMainMenu(screen);
+				}
+			});
+		}
+
+		[Fact]
 		public void TheModsScreenWithNoModuleButTheGamesOwnShowsAnEmptyTable()
 		{
 			MenuMainScreen mainScreen = PanelTests.ToTheMainMenu();
@@ -77,7 +102,7 @@ namespace Cyrotor.Tests
 			Databases.Commit();
 			string directory = Path.Combine(Cyrotor.Unity.Framework.Path.GetFullPath("Public/Modules"), PanelTests.ModuleName);
 			Directory.CreateDirectory(directory);
-			File.WriteAllText(Path.Combine(directory, PanelTests.ModuleName + ".xml"), "<RuntimeModule Name=\"PanelTests\" Type=\"Conversion\"><Title>PanelTests</Title><Version Major=\"1\" Minor=\"0\" Revision=\"0\" /></RuntimeModule>");
+			File.WriteAllText(Path.Combine(directory, PanelTests.ModuleName + ".xml"), "<RuntimeModule Name=\"PanelTests\" Type=\"Conversion\"><Title>PanelTests</Title><Author>PanelTests</Author><Version Major=\"1\" Minor=\"0\" Revision=\"0\" /></RuntimeModule>");
 			try
 			{
 				((RuntimeManager)Services.GetService<IRuntimeService>()).LoadRuntimeModuleDatabase();

@@ -30,9 +30,15 @@ namespace Cyrotor.Unity.Gui
 		private static readonly Dictionary<Type, Dictionary<FieldInfo, List<Type>>> TemplatesByType = new Dictionary<Type, Dictionary<FieldInfo, List<Type>>>();
 
 		/// <summary>
-		/// The components that the code of a type asks of its object, and of its children.
+		/// The components that the code of a type asks of its object ("A0") and of its fields' objects (by their
+		/// keys): of the object itself, and of its children.
 		/// </summary>
-		private static readonly Dictionary<Type, List<Type>[]> ComponentsAskedByType = new Dictionary<Type, List<Type>[]>();
+		private static readonly Dictionary<Type, Dictionary<string, List<Type>[]>> ComponentsAskedByType = new Dictionary<Type, Dictionary<string, List<Type>[]>>();
+
+		/// <summary>
+		/// The components that an accessor (a property of a component) gets from its object.
+		/// </summary>
+		private static readonly Dictionary<MethodBase, List<Type>> ComponentsByAccessor = new Dictionary<MethodBase, List<Type>>();
 
 		/// <summary>
 		/// Holds the templates' items out of the scene: it is inactive, so that they neither wake nor draw, while
@@ -106,25 +112,39 @@ namespace Cyrotor.Unity.Gui
 				}
 			}
 
+			this.AddAskedComponents(component, type, "A0", inTemplate);
+			this.filling.Pop();
+		}
+
+		/// <summary>
+		/// Gives an element the components that the code of the type asks of the value of that key (the element):
+		/// on its object, and on a child of its own for those asked of its children.
+		/// </summary>
+		private void AddAskedComponents(Component element, Type type, string key, bool inTemplate)
+		{
 			GuiPlaceholder.GetTemplates(type);
-			List<Type>[] asked = GuiPlaceholder.ComponentsAskedByType[type];
+			List<Type>[] asked;
+			if (!GuiPlaceholder.ComponentsAskedByType[type].TryGetValue(key, out asked))
+			{
+				return;
+			}
+
 			foreach (Type askedType in asked[0])
 			{
-				if (component.GetComponent(askedType) == null && !this.filling.Contains(askedType))
+				if (element.GetComponent(askedType) == null && !this.filling.Contains(askedType))
 				{
-					this.Fill(component.gameObject.AddComponent(askedType), inTemplate);
+					this.AddGuiPanel(element.gameObject.AddComponent(askedType), inTemplate);
+					this.Fill(element.GetComponent(askedType), inTemplate);
 				}
 			}
 
 			foreach (Type askedType in asked[1])
 			{
-				if (component.GetComponentInChildren(askedType, true) == null && !this.filling.Contains(askedType))
+				if (element.GetComponentInChildren(askedType, true) == null && !this.filling.Contains(askedType))
 				{
-					this.AddGuiPanel(this.CreateElement(component.transform, askedType.Name, askedType, inTemplate), inTemplate);
+					this.AddGuiPanel(this.CreateElement(element.transform, askedType.Name, askedType, inTemplate), inTemplate);
 				}
 			}
-
-			this.filling.Pop();
 		}
 
 		private object CreatePlaceholder(Component owner, FieldInfo field, bool inTemplate)
@@ -158,7 +178,9 @@ namespace Cyrotor.Unity.Gui
 					}
 				}
 
-				return this.AddGuiPanel(this.CreateElement(owner.transform, field.Name, fieldType, inTemplate), inTemplate);
+				Component element = this.AddGuiPanel(this.CreateElement(owner.transform, field.Name, fieldType, inTemplate), inTemplate);
+				this.AddAskedComponents(element, owner.GetType(), GuiPlaceholder.GetKey(field), inTemplate);
+				return element;
 			}
 
 			if (fieldType.IsArray && fieldType.GetArrayRank() == 1)
@@ -287,27 +309,71 @@ namespace Cyrotor.Unity.Gui
 				}
 			}
 
-			// What the code asks of the component's own object, and of its children.
-			List<Type> own = new List<Type>();
-			List<Type> children = new List<Type>();
+			// What the code asks of the component's own object and of its fields' objects, and of their children.
+			Dictionary<string, List<Type>[]> asked = new Dictionary<string, List<Type>[]>();
 			foreach (Call call in calls)
 			{
-				if (call.Method.IsGenericMethod && call.Receiver.Key == "A0" && call.Method.GetParameters().Length <= 1 && typeof(Component).IsAssignableFrom(call.Method.DeclaringType))
+				if (call.Receiver.Key == "A0" || call.Receiver.Key.StartsWith("F", StringComparison.Ordinal))
 				{
-					if (call.Method.Name == "GetComponent")
+					List<Type>[] lists;
+					if (!asked.TryGetValue(call.Receiver.Key, out lists))
 					{
-						GuiPlaceholder.AddComponent(own, call.Method.GetGenericArguments()[0]);
+						lists = new List<Type>[] { new List<Type>(), new List<Type>() };
 					}
-					else if (call.Method.Name == "GetComponentInChildren" || call.Method.Name == "GetComponentsInChildren")
+
+					if (GuiPlaceholder.FindAskedComponents(call, lists) && !asked.ContainsKey(call.Receiver.Key))
 					{
-						GuiPlaceholder.AddComponent(children, call.Method.GetGenericArguments()[0]);
+						asked[call.Receiver.Key] = lists;
 					}
 				}
 			}
 
 			GuiPlaceholder.TemplatesByType[type] = result;
-			GuiPlaceholder.ComponentsAskedByType[type] = new List<Type>[] { own, children };
+			GuiPlaceholder.ComponentsAskedByType[type] = asked;
 			return result;
+		}
+
+		/// <summary>
+		/// Adds the component that a call asks of the object it is made on (GetComponent, or an accessor that gets
+		/// a component of its object) to the first list, or of its children to the second; false if it asks none.
+		/// </summary>
+		private static bool FindAskedComponents(Call call, List<Type>[] lists)
+		{
+			string name = call.Method.Name;
+			if (call.Method.IsGenericMethod && call.Method.GetParameters().Length <= 1 && (name == "GetComponent" || name == "GetComponentInChildren" || name == "GetComponentsInChildren"))
+			{
+				GuiPlaceholder.AddComponent(lists[(name == "GetComponent") ? 0 : 1], call.Method.GetGenericArguments()[0]);
+				return true;
+			}
+
+			if (!name.StartsWith("get_", StringComparison.Ordinal) || call.Arguments.Length != 0 || call.Method.IsStatic || !typeof(Component).IsAssignableFrom(call.Method.DeclaringType) || call.Method.DeclaringType.Assembly != typeof(GuiPlaceholder).Assembly)
+			{
+				return false;
+			}
+
+			List<Type> accessed;
+			if (!GuiPlaceholder.ComponentsByAccessor.TryGetValue(call.Method, out accessed))
+			{
+				accessed = new List<Type>();
+				List<Call> accessorCalls = new List<Call>();
+				GuiPlaceholder.ReadMethod(call.Method, accessorCalls, new Dictionary<string, MethodBase>());
+				foreach (Call accessorCall in accessorCalls)
+				{
+					if (accessorCall.Method.Name == "GetComponent" && accessorCall.Method.IsGenericMethod && accessorCall.Receiver.Key == "A0")
+					{
+						GuiPlaceholder.AddComponent(accessed, accessorCall.Method.GetGenericArguments()[0]);
+					}
+				}
+
+				GuiPlaceholder.ComponentsByAccessor[call.Method] = accessed;
+			}
+
+			foreach (Type type in accessed)
+			{
+				GuiPlaceholder.AddComponent(lists[0], type);
+			}
+
+			return accessed.Count > 0;
 		}
 
 		/// <summary>
@@ -389,9 +455,10 @@ namespace Cyrotor.Unity.Gui
 			string item = "A" + (method.IsStatic ? argument : (argument + 1));
 			foreach (Call call in calls)
 			{
-				if ((call.Method.Name == "GetComponent" || call.Method.Name == "GetComponentInChildren") && call.Method.IsGenericMethod && call.Receiver.Key == item)
+				List<Type>[] lists = new List<Type>[] { components, components };
+				if (call.Receiver.Key == item && GuiPlaceholder.FindAskedComponents(call, lists))
 				{
-					GuiPlaceholder.AddComponent(components, call.Method.GetGenericArguments()[0]);
+					continue;
 				}
 				else if (call.Method.DeclaringType != null && call.Method.DeclaringType.IsAssignableFrom(type))
 				{
