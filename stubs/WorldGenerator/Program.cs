@@ -3,8 +3,8 @@
 // (WorldGeneratorConfiguration: the output path, the world's options as properties, the empires). It writes the
 // plainest world that the configuration asks for, through the game's own WorldAtlas serialization: Width x Height
 // tiles (the properties that the world's size option gives), of plains, cut in vertical strips into one region for
-// each empire and one region more, all of one biome; each empire's spawn location is the middle of its region,
-// and the last region holds a lake. It prints why it failed on its error output and ends with 1.
+// each empire and one region more, all of one biome and flat (its relief at height 0); each empire's spawn location
+// is the middle of its region, and the last region holds a lake. It prints why it failed on its error output and ends with 1.
 //
 //   WorldGenerator CONFIGURATION
 using System;
@@ -111,6 +111,7 @@ public static class Program
 		atlas.RegisterMapInstance(new GridMap<byte>(WorldAtlas.Maps.Anomalies, width, height, null));
 		atlas.RegisterMapInstance(new Map<AnomalyTypeDefinition>(WorldAtlas.Tables.Anomalies));
 		atlas.RegisterMapInstance(new GridMap<byte>(WorldAtlas.Maps.TerraformState, width, height, null));
+		atlas.RegisterMapInstance(new GridMap<sbyte>(WorldAtlas.Maps.Height, width, height, null));
 		using (Archive archive = Archive.Open(outputPath, ArchiveMode.Create))
 		{
 			foreach (IMap map in ((Atlas)atlas).Maps.ToList())

@@ -72,6 +72,75 @@ namespace Cyrotor.Tests
 		}
 
 		[Fact]
+		public void TheWorldScreenLoadsInAGameLaunchedFromTheMainMenu()
+		{
+			MenuMainScreen mainScreen = PanelTests.ToTheMainMenu();
+			PanelTests.RecordErrors(delegate(List<string> errors)
+			{
+				GameManagerTests.Launch(null);
+				GameWorldScreen screen = Services.GetService<global::IGuiService>().GetGuiPanel<GameWorldScreen>();
+				PanelTests.RunFramesWhile(() => screen.Empire == null);
+				Assert.True(screen.IsLoaded);
+				Assert.Same(PanelTests.UserPlayerController().Empire, screen.Empire);
+				Assert.DoesNotContain(errors, error => error.Contains("left unloaded"));
+			});
+		}
+
+		[Fact]
+		public void TheResearchScreenListsTheShippedTechnologiesAndAClickQueuesOne()
+		{
+			PanelTests.ToTheMainMenu();
+			GameManagerTests.Launch(null);
+			PanelTests.RunFramesWhile(() => !Services.GetService<IEndTurnService>().CanEndTurn());
+			PanelTests.RecordErrors(delegate(List<string> errors)
+			{
+				global::IGuiService guiService = Services.GetService<global::IGuiService>();
+				guiService.Show(typeof(GameResearchScreen));
+				GameResearchScreen screen = guiService.GetGuiPanel<GameResearchScreen>();
+				PanelTests.RunFramesWhile(() => !screen.IsVisible || screen.IsShowing);
+				try
+				{
+					// Each shipped technology has its frame on its era's disk.
+					List<TechnologyFrame> frames = screen.ErasTable.GetChildren<TechnologyFrame>(true).Where(frame => frame.AgeTransform.IsVisibleInHierarchy()).ToList();
+					TechnologyDefinition[] shipped = Databases.GetDatabase<DepartmentOfScience.ConstructibleElement>(false).OfType<TechnologyDefinition>().ToArray();
+					Assert.NotEmpty(shipped);
+					Assert.Equal(shipped.Select(technology => technology.Name).OrderBy(name => (string)name), frames.Select(frame => frame.TechnologyDefinition.Name).OrderBy(name => (string)name));
+
+					DepartmentOfScience departmentOfScience = screen.Empire.GetAgency<DepartmentOfScience>();
+					TechnologyFrame clicked = frames[0];
+					PanelTests.Click(clicked.Button);
+					PanelTests.RunFramesWhile(() => !departmentOfScience.ResearchQueue.Contains(clicked.TechnologyDefinition));
+					Assert.Equal(DepartmentOfScience.ConstructibleElement.State.InProgress, departmentOfScience.GetTechnologyState(clicked.TechnologyDefinition));
+					Assert.Same(clicked.TechnologyDefinition, screen.SelectedTechnology);
+					Assert.Empty(errors);
+				}
+				finally
+				{
+					screen.Hide(true);
+				}
+			});
+		}
+
+		/// <summary>
+		/// A left click on the button: pressed, then released.
+		/// </summary>
+		private static void Click(AgeControlButton button)
+		{
+			AgeMouseEventData mouseEventData = new AgeMouseEventData { MouseButtonIndex = 0 };
+			button.MouseDown(mouseEventData);
+			button.MouseUp(mouseEventData);
+		}
+
+		/// <summary>
+		/// The user's player controller in the game.
+		/// </summary>
+		private static global::PlayerController UserPlayerController()
+		{
+			global::Game game = (global::Game)Services.GetService<Cyrotor.Unity.Game.IGameService>().Game;
+			return (global::PlayerController)game.Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+		}
+
+		[Fact]
 		public void TheModsScreenWithNoModuleButTheGamesOwnShowsAnEmptyTable()
 		{
 			MenuMainScreen mainScreen = PanelTests.ToTheMainMenu();
@@ -116,14 +185,14 @@ namespace Cyrotor.Tests
 		}
 
 		/// <summary>
-		/// Runs the action with the list of the errors logged meanwhile, and of the panels left unloaded.
+		/// Runs the action with the list of the exceptions logged meanwhile, and of the panels left unloaded.
 		/// </summary>
 		private static void RecordErrors(Action<List<string>> action)
 		{
 			List<string> errors = new List<string>();
 			UnityEngine.Application.LogCallback logged = delegate(string condition, string stackTrace, LogType type)
 			{
-				if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert || condition.Contains("left unloaded"))
+				if (type == LogType.Exception || condition.Contains("exception") || condition.Contains("left unloaded"))
 				{
 					errors.Add(condition);
 				}

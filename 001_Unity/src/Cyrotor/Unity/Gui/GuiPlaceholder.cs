@@ -346,15 +346,31 @@ namespace Cyrotor.Unity.Gui
 				return true;
 			}
 
-			if (!name.StartsWith("get_", StringComparison.Ordinal) || call.Arguments.Length != 0 || call.Method.IsStatic || !typeof(Component).IsAssignableFrom(call.Method.DeclaringType) || call.Method.DeclaringType.Assembly != typeof(GuiPlaceholder).Assembly)
+			List<Type> accessed = GuiPlaceholder.GetAccessedComponents(call);
+			foreach (Type type in accessed)
 			{
-				return false;
+				GuiPlaceholder.AddComponent(lists[0], type);
 			}
 
+			return accessed.Count > 0;
+		}
+
+		/// <summary>
+		/// The components that a call of an accessor (a property of a component of the project) gets from the
+		/// object it is called on; none for any other call.
+		/// </summary>
+		private static List<Type> GetAccessedComponents(Call call)
+		{
 			List<Type> accessed;
+			if (!call.Method.Name.StartsWith("get_", StringComparison.Ordinal) || call.Arguments.Length != 0 || call.Method.IsStatic || !typeof(Component).IsAssignableFrom(call.Method.DeclaringType) || call.Method.DeclaringType.Assembly != typeof(GuiPlaceholder).Assembly)
+			{
+				return new List<Type>();
+			}
+
 			if (!GuiPlaceholder.ComponentsByAccessor.TryGetValue(call.Method, out accessed))
 			{
 				accessed = new List<Type>();
+				GuiPlaceholder.ComponentsByAccessor[call.Method] = accessed;
 				List<Call> accessorCalls = new List<Call>();
 				GuiPlaceholder.ReadMethod(call.Method, accessorCalls, new Dictionary<string, MethodBase>());
 				foreach (Call accessorCall in accessorCalls)
@@ -364,16 +380,9 @@ namespace Cyrotor.Unity.Gui
 						GuiPlaceholder.AddComponent(accessed, accessorCall.Method.GetGenericArguments()[0]);
 					}
 				}
-
-				GuiPlaceholder.ComponentsByAccessor[call.Method] = accessed;
 			}
 
-			foreach (Type type in accessed)
-			{
-				GuiPlaceholder.AddComponent(lists[0], type);
-			}
-
-			return accessed.Count > 0;
+			return accessed;
 		}
 
 		/// <summary>
@@ -796,7 +805,8 @@ namespace Cyrotor.Unity.Gui
 		}
 
 		/// <summary>
-		/// The value a call gives: a game object's or a component's transform or game object is the value itself;
+		/// The value a call gives: a game object's or a component's transform or game object, or a component of
+		/// its object that an accessor gets, is the value itself;
 		/// a property read from a value is known by the property and the value; a table's child by the table; a
 		/// delegate by its method.
 		/// </summary>
@@ -825,7 +835,8 @@ namespace Cyrotor.Unity.Gui
 
 			if (name.StartsWith("get_", StringComparison.Ordinal) && call.Arguments.Length == 0 && call.Receiver.Key != null)
 			{
-				return new Value("P" + call.Method.MetadataToken + "/" + call.Receiver.Key);
+				// A component's accessor of a component of its object gives the same object.
+				return (GuiPlaceholder.GetAccessedComponents(call).Count > 0) ? call.Receiver : new Value("P" + call.Method.MetadataToken + "/" + call.Receiver.Key);
 			}
 
 			return new Value(null);
