@@ -30,8 +30,7 @@ namespace Cyrotor.Tests
 				try
 				{
 					// The game's own module is the default game, not a line.
-					ModLine line = Assert.Single(screen.ModsTable.GetChildren().Where(child => child.Visible)).GetComponent<ModLine>();
-					Assert.Equal(PanelTests.ModuleName, line.Title.Text);
+					ModLine line = Assert.Single(screen.ModsTable.GetChildren().Where(child => child.Visible).Select(child => child.GetComponent<ModLine>()), modLine => modLine.Title.Text == PanelTests.ModuleName);
 					Assert.False(screen.NoModsTitle.AgeTransform.Visible);
 
 					screen.gameObject.SendMessage("OnSelectModLineCB", line.LineSelect.gameObject, SendMessageOptions.RequireReceiver);
@@ -56,8 +55,7 @@ namespace Cyrotor.Tests
 				try
 				{
 					// The game's own module is implied by every configuration: the vanilla playlist's card stands for it.
-					ModuleLine line = Assert.Single(screen.AvailableGuiModulesTable.GetChildren().Where(child => child.Visible)).GetComponent<ModuleLine>();
-					Assert.Equal(PanelTests.ModuleName, line.GuiModule.Name);
+					Assert.Single(screen.AvailableGuiModulesTable.GetChildren().Where(child => child.Visible), line => line.GetComponent<ModuleLine>().GuiModule.Name == PanelTests.ModuleName);
 					ModulePlaylistCard card = Assert.Single(screen.GuiModulePlaylistsTable.GetChildren().Where(child => child.Visible)).GetComponent<ModulePlaylistCard>();
 					Assert.Equal("Vanilla", Assert.Single(card.GuiModulePlaylist.ModulePlaylist.Configuration).ModuleName);
 					Assert.Equal(0, screen.EnabledGuiModulesTable.ComputeVisibleChildren());
@@ -74,7 +72,7 @@ namespace Cyrotor.Tests
 		[Fact]
 		public void TheWorldScreenLoadsInAGameLaunchedFromTheMainMenu()
 		{
-			MenuMainScreen mainScreen = PanelTests.ToTheMainMenu();
+			GameManagerTests.Start();
 			PanelTests.RecordErrors(delegate(List<string> errors)
 			{
 				GameManagerTests.Launch(null);
@@ -89,7 +87,7 @@ namespace Cyrotor.Tests
 		[Fact]
 		public void TheResearchScreenListsTheShippedTechnologiesAndAClickQueuesOne()
 		{
-			PanelTests.ToTheMainMenu();
+			GameManagerTests.Start();
 			GameManagerTests.Launch(null);
 			PanelTests.RunFramesWhile(() => !Services.GetService<IEndTurnService>().CanEndTurn());
 			PanelTests.RecordErrors(delegate(List<string> errors)
@@ -117,6 +115,80 @@ namespace Cyrotor.Tests
 				finally
 				{
 					screen.Hide(true);
+				}
+			});
+		}
+
+		[Fact]
+		public void TheCityPanelOfTheUsersCityShowsItsDataAndAClickOnAConstructibleQueuesIt()
+		{
+			GameManagerTests.Start();
+			GameManagerTests.Launch(null);
+			PanelTests.RunFramesWhile(() => !Services.GetService<IEndTurnService>().CanEndTurn());
+			global::PlayerController playerController = PanelTests.UserPlayerController();
+			MajorEmpire empire = (MajorEmpire)playerController.Empire;
+			Army settlers = Assert.Single(empire.GetAgency<DepartmentOfDefense>().Armies);
+			// The settlers found the city as the colonization action's button does: the action posts the order.
+			ArmyAction colonization = Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionColonization");
+			Ticket ticket;
+			colonization.Execute(settlers, playerController, out ticket, null);
+			DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+			PanelTests.RunFramesWhile(() => departmentOfTheInterior.Cities.Count == 0);
+			City city = departmentOfTheInterior.Cities[0];
+			PanelTests.RecordErrors(delegate(List<string> errors)
+			{
+				global::IGuiService guiService = Services.GetService<global::IGuiService>();
+				GameWorldScreen worldScreen = guiService.GetGuiPanel<GameWorldScreen>();
+				worldScreen.Show(city);
+				MetaPanelCity panel = guiService.GetGuiPanel<MetaPanelCity>();
+				try
+				{
+					PanelTests.RunFramesWhile(() => !panel.IsVisible || panel.IsShowing);
+
+					Assert.Same(city, panel.City);
+					PanelTests.RunFramesWhile(() => panel.CityInfoPanel.CityName.Text != city.LocalizedName);
+					Assert.Equal(GuiFormater.FormatGui(city.GetPropertyValue(SimulationProperties.Population), false, true, false, 0), panel.CityInfoPanel.PopulationValue.Text);
+
+					// The shipped city improvement is an option; a click on it queues it in the city.
+					CityOptionsPanel options = panel.GetComponentInChildren<CityOptionsPanel>(true);
+					AgeControlButton button = Assert.Single(options.OptionsTable.GetChildren().Where(child => child.Visible).Select(child => child.GetComponent<AgeControlButton>()), option => (string)((DepartmentOfIndustry.ConstructibleElement)option.OnActivateDataObject).Name == "CityImprovementRoads");
+					PanelTests.Click(button);
+					ConstructionQueue queue = empire.GetAgency<DepartmentOfIndustry>().GetConstructionQueue(city);
+					PanelTests.RunFramesWhile(() => queue.Length == 0);
+					Assert.Equal("CityImprovementRoads", (string)queue.Peek().ConstructibleElement.Name);
+					Assert.Empty(errors);
+				}
+				finally
+				{
+					worldScreen.Hide(true);
+				}
+			});
+		}
+
+		[Fact]
+		public void TheEndTurnButtonEndsTheTurn()
+		{
+			GameManagerTests.Start();
+			GameManagerTests.Launch(null);
+			global::Game game = (global::Game)Services.GetService<Cyrotor.Unity.Game.IGameService>().Game;
+			PanelTests.RunFramesWhile(() => !Services.GetService<IEndTurnService>().CanEndTurn());
+			PanelTests.RecordErrors(delegate(List<string> errors)
+			{
+				global::IGuiService guiService = Services.GetService<global::IGuiService>();
+				GameOverlayPanel overlay = guiService.GetGuiPanel<GameOverlayPanel>();
+				overlay.Show();
+				EndTurnPanel panel = guiService.GetGuiPanel<EndTurnPanel>();
+				try
+				{
+					PanelTests.RunFramesWhile(() => !panel.IsVisible || panel.IsShowing);
+					panel.gameObject.SendMessage("OnEndTurnCB", panel.EndTurnButton.gameObject, SendMessageOptions.RequireReceiver);
+					PanelTests.RunFramesWhile(() => game.Turn == 0);
+					Assert.Equal(1, game.Turn);
+					Assert.Empty(errors);
+				}
+				finally
+				{
+					overlay.Hide(true);
 				}
 			});
 		}

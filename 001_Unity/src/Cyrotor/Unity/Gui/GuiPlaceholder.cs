@@ -315,15 +315,15 @@ namespace Cyrotor.Unity.Gui
 			{
 				if (call.Receiver.Key == "A0" || call.Receiver.Key.StartsWith("F", StringComparison.Ordinal))
 				{
-					List<Type>[] lists;
-					if (!asked.TryGetValue(call.Receiver.Key, out lists))
-					{
-						lists = new List<Type>[] { new List<Type>(), new List<Type>() };
-					}
+					GuiPlaceholder.FindAskedComponents(type, call.Receiver.Key, call, asked, 2);
+				}
 
-					if (GuiPlaceholder.FindAskedComponents(call, lists) && !asked.ContainsKey(call.Receiver.Key))
+				for (int index = 0; index < call.Arguments.Length; index++)
+				{
+					string key = call.Arguments[index].Key;
+					if ((key == "A0" || key.StartsWith("F", StringComparison.Ordinal)) && call.Method.DeclaringType != null && call.Method.DeclaringType.IsAssignableFrom(type))
 					{
-						asked[call.Receiver.Key] = lists;
+						GuiPlaceholder.FindAskedComponents(type, key, call.Method, call.Method.IsStatic ? index : (index + 1), asked, 2);
 					}
 				}
 			}
@@ -331,6 +331,52 @@ namespace Cyrotor.Unity.Gui
 			GuiPlaceholder.TemplatesByType[type] = result;
 			GuiPlaceholder.ComponentsAskedByType[type] = asked;
 			return result;
+		}
+
+		/// <summary>
+		/// Notes what a call asks of the object of that key.
+		/// </summary>
+		private static void FindAskedComponents(Type type, string key, Call call, Dictionary<string, List<Type>[]> asked, int depth)
+		{
+			List<Type>[] lists;
+			if (!asked.TryGetValue(key, out lists))
+			{
+				lists = new List<Type>[] { new List<Type>(), new List<Type>() };
+			}
+
+			if (GuiPlaceholder.FindAskedComponents(call, lists) && !asked.ContainsKey(key))
+			{
+				asked[key] = lists;
+			}
+		}
+
+		/// <summary>
+		/// Notes what a method of the type, handed the object of that key as its argument of that index, asks of it.
+		/// </summary>
+		private static void FindAskedComponents(Type type, string key, MethodBase method, int argument, Dictionary<string, List<Type>[]> asked, int depth)
+		{
+			method = GuiPlaceholder.FindOverride(type, method);
+			if (method == null || depth == 0)
+			{
+				return;
+			}
+
+			List<Call> calls = new List<Call>();
+			GuiPlaceholder.ReadMethod(method, calls, new Dictionary<string, MethodBase>());
+			string parameter = "A" + argument;
+			foreach (Call call in calls)
+			{
+				if (call.Receiver.Key == parameter)
+				{
+					GuiPlaceholder.FindAskedComponents(type, key, call, asked, depth);
+				}
+
+				int index = Array.FindIndex(call.Arguments, (Value value) => value.Key == parameter);
+				if (index >= 0 && call.Method.DeclaringType != null && call.Method.DeclaringType.IsAssignableFrom(type))
+				{
+					GuiPlaceholder.FindAskedComponents(type, key, call.Method, call.Method.IsStatic ? index : (index + 1), asked, depth - 1);
+				}
+			}
 		}
 
 		/// <summary>
