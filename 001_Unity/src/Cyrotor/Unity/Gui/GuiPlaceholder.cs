@@ -1,7 +1,6 @@
 namespace Cyrotor.Unity.Gui
 {
 	using System;
-	using System.Collections;
 	using System.Collections.Generic;
 	using System.Reflection;
 	using System.Reflection.Emit;
@@ -13,8 +12,10 @@ namespace Cyrotor.Unity.Gui
 	/// a component gets a blank element of that type under its owner, with the AgeTransform it needs
 	/// (a field of a panel type gets the service's panel of that type if it holds one); a template (a
 	/// field whose object the code copies, to make a table's items or a panel's parts) gets a blank
-	/// item, kept out of the scene, holding the components that the code asks of its copies. The
-	/// elements and items are filled the same way. No layout and no art is set: the labels share one
+	/// item, kept out of the scene, holding the components that the code asks of its copies; an element
+	/// gets the components that the code asks of it too. What is asked is read from the code: the
+	/// types' compiled methods, followed value by value. The elements and items are filled the same
+	/// way. No layout and no art is set: the labels share one
 	/// blank font (it has no file: it measures and draws nothing); a list of elements is empty, as the
 	/// engine reads an unset one.
 	/// </summary>
@@ -315,7 +316,7 @@ namespace Cyrotor.Unity.Gui
 			{
 				if (call.Receiver.Key == "A0" || call.Receiver.Key.StartsWith("F", StringComparison.Ordinal))
 				{
-					GuiPlaceholder.FindAskedComponents(type, call.Receiver.Key, call, asked, 2);
+					GuiPlaceholder.FindAskedComponents(call.Receiver.Key, call, asked);
 				}
 
 				for (int index = 0; index < call.Arguments.Length; index++)
@@ -336,7 +337,7 @@ namespace Cyrotor.Unity.Gui
 		/// <summary>
 		/// Notes what a call asks of the object of that key.
 		/// </summary>
-		private static void FindAskedComponents(Type type, string key, Call call, Dictionary<string, List<Type>[]> asked, int depth)
+		private static void FindAskedComponents(string key, Call call, Dictionary<string, List<Type>[]> asked)
 		{
 			List<Type>[] lists;
 			if (!asked.TryGetValue(key, out lists))
@@ -368,7 +369,7 @@ namespace Cyrotor.Unity.Gui
 			{
 				if (call.Receiver.Key == parameter)
 				{
-					GuiPlaceholder.FindAskedComponents(type, key, call, asked, depth);
+					GuiPlaceholder.FindAskedComponents(key, call, asked);
 				}
 
 				int index = Array.FindIndex(call.Arguments, (Value value) => value.Key == parameter);
