@@ -8,8 +8,9 @@ namespace Cyrotor.Unity.Gui
 
 	/// <summary>
 	/// The GUI service: each panel asked for by type is found under the GUI's root element, or,
-	/// if the scene has none, created on a game object of its own (without a prefab, it has only
-	/// its root element), loaded once and kept; the service shows and hides them.
+	/// if the scene has none, created on a game object of its own (without a prefab, with the
+	/// placeholder that stands for it: see GuiPlaceholder), loaded once and kept; the service shows
+	/// and hides them.
 	/// </summary>
 	public class GuiManager : Manager, IGuiService
 	{
@@ -30,7 +31,7 @@ namespace Cyrotor.Unity.Gui
 		{
 			yield return base.BindServices();
 			Services.AddService<IGuiService>(this);
-			yield return this.LoadGuiScene();
+			this.StartCoroutine(this.LoadGuiScene());
 		}
 
 		public T GetGuiPanel<T>() where T : GuiPanel
@@ -121,7 +122,8 @@ namespace Cyrotor.Unity.Gui
 
 		/// <summary>
 		/// Loads the GUI scene: the GUI engine's manager (unless the scene has one already) and
-		/// the panels the scene holds under the GUI's root.
+		/// the panels the scene holds under the GUI's root, once the managers are ignited (the
+		/// panels load with the services they ask for).
 		/// </summary>
 		protected virtual IEnumerator LoadGuiScene()
 		{
@@ -132,7 +134,7 @@ namespace Cyrotor.Unity.Gui
 				ageManager.MeshBuilder = this.gameObject.AddComponent<AgeMeshBuilder>();
 			}
 
-			while (!AgeManager.Instance.IsInitialized)
+			while (!AgeManager.Instance.IsInitialized || !Bootloader.HasIgnitedManagers)
 			{
 				yield return null;
 			}
@@ -178,7 +180,10 @@ namespace Cyrotor.Unity.Gui
 				return null;
 			}
 
+			// Without a prefab, the panel gets its placeholder before it wakes (its game object is inactive meanwhile);
+			// the panels created under it are taken in after it, as those of the scene are.
 			GameObject panelObject = new GameObject(type.Name);
+			panelObject.SetActive(false);
 			panelObject.transform.SetParent(this.GetRoot().transform, false);
 			AgeTransform panelTransform = panelObject.AddComponent<AgeTransform>();
 			panelTransform.Visible = false;
@@ -187,8 +192,31 @@ namespace Cyrotor.Unity.Gui
 			panelTransform.AttachTop = true;
 			panelTransform.AttachBottom = true;
 			guiPanel = (GuiPanel)panelObject.AddComponent(type);
-			this.Register(guiPanel);
+			List<GuiPanel> createdPanels = new List<GuiPanel>();
+			createdPanels.Add(guiPanel);
+			this.panelsByType[type] = guiPanel;
+			GuiPlaceholder placeholder = new GuiPlaceholder(this.FindGuiPanel, delegate(GuiPanel created)
+			{
+				this.panelsByType[created.GetType()] = created;
+				createdPanels.Add(created);
+			});
+			placeholder.Fill(guiPanel);
+			panelObject.SetActive(true);
+			foreach (GuiPanel created in createdPanels)
+			{
+				this.Register(created);
+			}
+
 			return guiPanel;
+		}
+
+		/// <summary>
+		/// The panel of the type that the service holds (or is creating), or null.
+		/// </summary>
+		private GuiPanel FindGuiPanel(Type type)
+		{
+			GuiPanel guiPanel;
+			return (this.panelsByType.TryGetValue(type, out guiPanel) && guiPanel != null) ? guiPanel : null;
 		}
 
 		/// <summary>
