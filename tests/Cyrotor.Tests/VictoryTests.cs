@@ -113,7 +113,6 @@ namespace Cyrotor.Tests
 				VictoryTests.EndTurnUntilTheGameEnds(session);
 				Assert.Contains("VictoryTestsTurn,0", session.GetLobbyData<string>(VictoryCondition.ReadOnlyVictory, null).Split('&'));
 				Assert.Equal(VictoryCondition.ReadOnlyVictory, EmpireInfo.Read(session, playerController.Empire.Index).VictoryConditions.Single().Category);
-				VictoryTests.GoOnAfterTheEnd();
 			}
 			finally
 			{
@@ -125,8 +124,8 @@ namespace Cyrotor.Tests
 		/// <summary>
 		/// The user's last rival is eliminated (as a quest eliminates an empire: the server posts
 		/// the order): at the turn's end the game ends with the user's victory, its client reaches
-		/// the end of the game, whose notification gives the score screen each major empire, and
-		/// the scores the screen reads (the statistics of the last turn) are there for each.
+		/// the end of the game, whose panel (its Scores button) shows the score screen: each major
+		/// empire's score over the turns, the user's own and its victory; the game then goes on.
 		/// </summary>
 		[Fact]
 		public void AGameWhoseLastRivalIsEliminatedEndsWithTheRemainingEmpiresVictory()
@@ -146,20 +145,38 @@ namespace Cyrotor.Tests
 			Assert.IsType<EliminationVictoryCondition>(notification.EmpireInfo[playerController.Empire.Index].VictoryConditions.Single());
 			Assert.Empty(notification.EmpireInfo[rival.Index].VictoryConditions);
 
-			Snapshot statistics = Services.GetService<IGameStatisticsManagementService>().Snapshot;
-			Snapshot lastTurn;
-			Assert.True(statistics.TryGetSnapshot(string.Format("Turn #{0}", statistics.Snapshots.Length - 1), out lastTurn));
-			GameScoreDefinition score = Databases.GetDatabase<GameScoreDefinition>(false).GetValues()[0];
-			foreach (EmpireInfo empireInfo in notification.EmpireInfo)
+			IGuiService guiService = Services.GetService<IGuiService>();
+			GameEndedModalPanel panel = guiService.GetGuiPanel<GameEndedModalPanel>();
+			for (int frame = 0; frame < 60 && !(panel.IsVisible && panel.GuiNotificationGameEnded == notification); frame++)
 			{
-				Snapshot empireStatistics;
-				float value;
-				Assert.True(lastTurn.TryGetSnapshot(empireInfo.EmpireName, out empireStatistics));
-				Assert.True(empireStatistics.TryRead(score.Name, out value));
-				Assert.Equal(game.Empires[empireInfo.EmpireIndex].GetAgency<DepartmentOfDefense>().Armies.Count, value);
+				PlayerLoop.RunFrame();
 			}
 
-			VictoryTests.GoOnAfterTheEnd();
+			Assert.True(panel.IsVisible);
+			typeof(GameEndedModalPanel).GetMethod("OnScoresCB", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(panel, new object[] { null });
+			MenuScoreScreen scoreScreen = guiService.GetGuiPanel<MenuScoreScreen>();
+			for (int frame = 0; frame < 60 && !scoreScreen.IsVisible; frame++)
+			{
+				PlayerLoop.RunFrame();
+			}
+
+			Assert.Same(notification.EmpireInfo, scoreScreen.EmpireInfos);
+			ScoreGraphsPanel scoreGraphsPanel = (ScoreGraphsPanel)typeof(MenuScoreScreen).GetField("scoreGraphsPanel", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(scoreScreen);
+			Assert.Equal(notification.EmpireInfo.Select((EmpireInfo empireInfo) => empireInfo.EmpireIndex), scoreGraphsPanel.Scores.Keys.OrderBy((int index) => index));
+			foreach (EmpireInfo empireInfo in notification.EmpireInfo)
+			{
+				Assert.Equal(game.Empires[empireInfo.EmpireIndex].GetAgency<DepartmentOfDefense>().Armies.Count, scoreGraphsPanel.Scores[empireInfo.EmpireIndex].Last());
+			}
+
+			Assert.Equal("Score: 1", scoreScreen.ScoreLabel.Text);
+			Assert.Equal("%ScoreScreenVictoriousTitle", scoreScreen.MainOutcomeTitle.Text);
+			IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
+			for (int frame = 0; frame < 600 && !endTurnService.CanEndTurn(); frame++)
+			{
+				PlayerLoop.RunFrame();
+			}
+
+			Assert.True(endTurnService.CanEndTurn());
 		}
 
 		/// <summary>
@@ -177,23 +194,6 @@ namespace Cyrotor.Tests
 			}
 
 			Assert.IsType<GameClientState_DealWithGameEndingConditions>(gameClient.CurrentState);
-		}
-
-		/// <summary>
-		/// The player has seen the end of the game (the end-of-game panel tells it as it shows the
-		/// scores): frames run until the game has gone on to its next turn.
-		/// </summary>
-		internal static void GoOnAfterTheEnd()
-		{
-			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
-			IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
-			Services.GetService<IEventService>().Notify(new EventDealtWithGameEndingConditions());
-			for (int frame = 0; frame < 600 && !endTurnService.CanEndTurn(); frame++)
-			{
-				PlayerLoop.RunFrame();
-			}
-
-			Assert.True(endTurnService.CanEndTurn());
 		}
 
 		/// <summary>
