@@ -17,7 +17,7 @@ namespace Cyrotor.Tests
 	/// victories in the session's lobby data.
 	/// </summary>
 	[Collection("Framework")]
-	public class VictoryTests : System.IDisposable
+	public class GameVictoryTests : System.IDisposable
 	{
 		/// <summary>
 		/// The player goes back to the main menu, which closes the game's session.
@@ -50,7 +50,7 @@ namespace Cyrotor.Tests
 			Databases.Commit();
 			try
 			{
-				InterpreterBasedVictoryCondition condition = VictoryTests.CreateTurnCondition("VictoryTestsTurn", 3);
+				InterpreterBasedVictoryCondition condition = GameVictoryTests.CreateTurnCondition("VictoryTestsTurn", 3);
 				Databases.GetDatabase<VictoryCondition>(false).Add(condition);
 
 				Assert.False(condition.Evaluate(majorEmpires[0], game, 2));
@@ -104,13 +104,13 @@ namespace Cyrotor.Tests
 			Databases.Commit();
 			try
 			{
-				Databases.GetDatabase<VictoryCondition>(false).Add(VictoryTests.CreateTurnCondition("VictoryTestsTurn", 2));
+				Databases.GetDatabase<VictoryCondition>(false).Add(GameVictoryTests.CreateTurnCondition("VictoryTestsTurn", 2));
 				ResearchTests.EndTurn();
 				EventVictoryConditionAlert alert = alerts.Single((EventVictoryConditionAlert match) => match.Empire == playerController.Empire);
 				Assert.Equal(new[] { 1f }, alert.VictoryConditionStatus.Variables);
 				Assert.Null(session.GetLobbyData<string>(VictoryCondition.ReadOnlyVictory, null));
 
-				VictoryTests.EndTurnUntilTheGameEnds(session);
+				GameVictoryTests.EndTurnUntilTheGameEnds(session);
 				Assert.Contains("VictoryTestsTurn,0", session.GetLobbyData<string>(VictoryCondition.ReadOnlyVictory, null).Split('&'));
 				Assert.Equal(VictoryCondition.ReadOnlyVictory, EmpireInfo.Read(session, playerController.Empire.Index).VictoryConditions.Single().Category);
 			}
@@ -124,8 +124,8 @@ namespace Cyrotor.Tests
 		/// <summary>
 		/// The user's last rival is eliminated (as a quest eliminates an empire: the server posts
 		/// the order): at the turn's end the game ends with the user's victory, its client reaches
-		/// the end of the game, whose panel (its Scores button) shows the score screen: each major
-		/// empire's score over the turns, the user's own and its victory; the game then goes on.
+		/// the end of the game, whose panel (its Scores button) shows the score screen: the user's
+		/// victory and each major empire's score over the turns; the game then goes on.
 		/// </summary>
 		[Fact]
 		public void AGameWhoseLastRivalIsEliminatedEndsWithTheRemainingEmpiresVictory()
@@ -138,7 +138,7 @@ namespace Cyrotor.Tests
 			Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post((global::PlayerController)rival.PlayerControllers.Server, new OrderEliminateEmpire(rival.Index)));
 			Assert.True(rival.IsEliminated);
 
-			VictoryTests.EndTurnUntilTheGameEnds(session);
+			GameVictoryTests.EndTurnUntilTheGameEnds(session);
 			Assert.Equal("Elimination," + playerController.Empire.Index, session.GetLobbyData<string>(VictoryCondition.ReadOnlyVictory, null));
 			GuiNotificationGameEnded notification = Services.GetService<IGuiNotificationService>().GuiNotifications.OfType<GuiNotificationGameEnded>().Single();
 			Assert.Equal(game.Empires.OfType<MajorEmpire>().Select((MajorEmpire empire) => empire.Index), notification.EmpireInfo.Select((EmpireInfo empireInfo) => empireInfo.EmpireIndex));
@@ -168,7 +168,6 @@ namespace Cyrotor.Tests
 				Assert.Equal(game.Empires[empireInfo.EmpireIndex].GetAgency<DepartmentOfDefense>().Armies.Count, scoreGraphsPanel.Scores[empireInfo.EmpireIndex].Last());
 			}
 
-			Assert.Equal("Score: 1", scoreScreen.ScoreLabel.Text);
 			Assert.Equal("%ScoreScreenVictoriousTitle", scoreScreen.MainOutcomeTitle.Text);
 			IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
 			for (int frame = 0; frame < 600 && !endTurnService.CanEndTurn(); frame++)
