@@ -86,6 +86,10 @@ public class AIScheduler
 
 		this.Release();
 		AIScheduler.Services = new ServiceContainer();
+
+		// The helpers initialize side by side: a helper that binds the service of another waits
+		// for it, whichever of the two comes first.
+		List<Coroutine> initializations = new List<Coroutine>();
 		foreach (Type type in typeof(AIHelper).Assembly.GetTypes())
 		{
 			if (type.IsAbstract || type == typeof(AIHelper) || !typeof(AIHelper).IsAssignableFrom(type) || type.GetConstructor(Type.EmptyTypes) == null)
@@ -95,7 +99,16 @@ public class AIScheduler
 
 			AIHelper aiHelper = (AIHelper)Activator.CreateInstance(type);
 			this.aiHelpers.Add(aiHelper);
-			yield return aiHelper.Initialize(AIScheduler.Services, game);
+			initializations.Add(Coroutine.StartCoroutine(aiHelper.Initialize(AIScheduler.Services, game), null));
+		}
+
+		while (initializations.Exists((Coroutine initialization) => !initialization.IsFinished))
+		{
+			yield return null;
+			for (int index = 0; index < initializations.Count; index++)
+			{
+				initializations[index].Run();
+			}
 		}
 
 		AIPlayer_NavalEmpire navalEmpirePlayer = null;
