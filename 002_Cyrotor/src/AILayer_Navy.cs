@@ -127,7 +127,12 @@ public class AILayer_Navy : AILayer_BaseNavy
 	protected override void RefreshObjectives(StaticString context, StaticString pass)
 	{
 		base.RefreshObjectives(context, pass);
-		this.navyStateMachine.Update();
+		// The strategy chooses among the fleets' commanders (one a water region the empire
+		// borders): an empire with none has no navy to lead.
+		if (this.NavyCommanders.Count > 0)
+		{
+			this.navyStateMachine.Update();
+		}
 	}
 
 	/// <summary>

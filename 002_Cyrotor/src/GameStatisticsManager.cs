@@ -71,9 +71,9 @@ public class GameStatisticsManager : Manager, IGameStatisticsManagementService
     /// <returns>The value of the score with the same name in last game turn</returns>
     public float TryReadLastTurnScore(Empire empire, string scoreDefinitionName)
     {
-        // Assumes a recording exists and holds at least one sub snapshot; with none, Snapshot or
-        // Snapshots is null and this throws.
-        Snapshot[] turnSnapshots = Snapshot.Snapshots;
+        // Assumes a recording exists. Before the first turn's snapshot there is no sub snapshot:
+        // the score of the turn before the first reads as zero.
+        Snapshot[] turnSnapshots = Snapshot.Snapshots ?? new Snapshot[0];
 
         // Turn names are assumed to match the count of sub snapshots: with 5 snapshots this looks
         // up "Turn #4".

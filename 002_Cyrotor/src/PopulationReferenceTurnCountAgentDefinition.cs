@@ -24,7 +24,7 @@ public class PopulationReferenceTurnCountAgentDefinition : SimulationAgentDefini
 		{
 			return this.initialValue;
 		}
-		private set
+		set
 		{
 			this.initialValue = value;
 			// The text is tokenised once at load; an empty value leaves the tokens null, which the

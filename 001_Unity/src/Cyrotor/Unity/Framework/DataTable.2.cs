@@ -338,8 +338,13 @@ namespace Cyrotor.Unity.Framework
 							{
 								for (int i = 0; i < elementAttributes.Length; i++)
 								{
+									// An element mapping without a type names the member's own type: nothing
+									// more to register.
 									dataType = ((XmlElementAttribute)elementAttributes[i]).Type;
-									attributes.Add(dataType, typeName, listAttributes);
+									if (dataType != null)
+									{
+										attributes.Add(dataType, typeName, listAttributes);
+									}
 								}
 							}
 						}

@@ -31,6 +31,13 @@ namespace Cyrotor.Unity.Runtime.Plugins
 		[XmlElement("ExtraType")]
 		public Cyrotor.Xml.Serialization.XmlExtraType[] ExtraTypes { get; set; }
 
+		/// <summary>
+		/// The members of the elements (a type's member by name) that hold more kinds than they
+		/// declare, each with its extra types read under their element names.
+		/// </summary>
+		[XmlElement("Override")]
+		public Cyrotor.Xml.Serialization.XmlAttributeOverride[] Overrides { get; set; }
+
 		public override void LoadPlugin(RuntimeModule runtimeModule)
 		{
 			base.LoadPlugin(runtimeModule);
@@ -42,7 +49,7 @@ namespace Cyrotor.Unity.Runtime.Plugins
 
 			foreach (string file in RuntimePluginFiles.Find(runtimeModule, this.FilePaths))
 			{
-				if (!Databases.LoadDatabase(type, file, null, (this.ExtraTypes != null && this.ExtraTypes.Length > 0) ? this.ExtraTypes : null))
+				if (!Databases.LoadDatabase(type, file, (this.Overrides != null && this.Overrides.Length > 0) ? this.Overrides : null, (this.ExtraTypes != null && this.ExtraTypes.Length > 0) ? this.ExtraTypes : null))
 				{
 					throw new RuntimePluginLoadException(string.Format("Failed to load the file '{0}' in the database of type '{1}'.", file, type));
 				}

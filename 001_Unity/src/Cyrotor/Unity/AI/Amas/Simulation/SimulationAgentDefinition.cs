@@ -6,6 +6,7 @@ namespace Cyrotor.Unity.AI.Amas.Simulation
     /// Definition of an agent whose value is a simulation property of its context object. The
     /// minimum and maximum properties, when named, bound the property for a normalized agent.
     /// </summary>
+    [XmlType("SimulationAgent")]
     public class SimulationAgentDefinition : AgentDefinition
     {
         public SimulationAgentDefinition()
