@@ -4,8 +4,8 @@ using Cyrotor.Unity.Framework;
 
 /// <summary>
 /// AI entity for the whole of a major empire (its cities have their own entities): the layers of
-/// the empire's strategy, attitude and diplomacy, expansion, military and navy, exploration,
-/// economy and espionage. Its context reads the limits of the AI parameters under the empire
+/// the empire's strategy, attitude and diplomacy, expansion, armies, military and navy,
+/// exploration, economy, espionage and battles. Its context reads the limits of the AI parameters under the empire
 /// entity's registry path.
 /// </summary>
 public class AIEntity_Empire : AIEntity
@@ -54,6 +54,7 @@ public class AIEntity_Empire : AIEntity
 		base.AddLayer(new AILayer_EmpirePlan());
 		base.AddLayer(new AILayer_Economy());
 		base.AddLayer(new AILayer_Exploration());
+		base.AddLayer(new AILayer_ArmyManagement());
 		base.AddLayer(new AILayer_Colonization());
 		base.AddLayer(new AILayer_Military());
 		base.AddLayer(new AILayer_War());
@@ -64,6 +65,7 @@ public class AIEntity_Empire : AIEntity
 		base.AddLayer(new AILayer_WeatherControl());
 		base.AddLayer(new AILayer_EmpireAntiSpy());
 		base.AddLayer(new AILayer_AutoAction());
+		base.AddLayer(new AILayer_Encounter());
 		base.AddLayer(new AILayer_Strategy());
 	}
 }

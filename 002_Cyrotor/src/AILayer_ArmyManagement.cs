@@ -1,17 +1,28 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
 
 /// <summary>
 /// The armies of a major empire's AI, shared between the layers that lead commanders toward
 /// objectives: each such layer tells, for its objective type, how many commanders it may lead at
-/// once.
+/// once. The layer gives each global objective of the blackboard its commander (AICommander_ and
+/// the objective type: AICommander_Colonization for a Colonization objective...), within that
+/// limit; and it answers the commanders' missions' army requests with the empire's free armies,
+/// the most pressing request first: a settler for a colonization, another army for the rest, the
+/// nearest to where the request wants it.
 /// </summary>
-public class AILayer_ArmyManagement : AILayer
+public class AILayer_ArmyManagement : AILayerCommanderController
 {
 	private readonly Dictionary<StaticString, Func<int>> commanderLimitDelegates = new Dictionary<StaticString, Func<int>>();
 
-	public AILayer_ArmyManagement()
+	private IAIDataRepositoryAIHelper aiDataRepositoryHelper;
+
+	private IWorldPositionningService worldPositionningService;
+
+	public AILayer_ArmyManagement() : base("AILayer_ArmyManagement")
 	{
 	}
 
@@ -27,6 +38,19 @@ public class AILayer_ArmyManagement : AILayer
 			return 0;
 		}
 		return commanderLimit();
+	}
+
+	public override IEnumerator Initialize(AIEntity aiEntity)
+	{
+		yield return base.Initialize(aiEntity);
+		this.aiDataRepositoryHelper = AIScheduler.Services.GetService<IAIDataRepositoryAIHelper>();
+		this.worldPositionningService = Services.GetService<IGameService>().Game.Services.GetService<IWorldPositionningService>();
+		base.AIEntity.RegisterPass(AIEntity.Passes.ExecuteNeeds.ToString(), "AILayer_ArmyManagement_ExecuteNeeds", new AIEntity.AIAction(this.ExecuteNeeds), this, new StaticString[0]);
+	}
+
+	public override bool IsActive()
+	{
+		return base.AIEntity.AIPlayer.AIState == AIPlayer.PlayerState.EmpireControlledByAI;
 	}
 
 	/// <summary>
@@ -45,6 +69,103 @@ public class AILayer_ArmyManagement : AILayer
 	public override void Release()
 	{
 		this.commanderLimitDelegates.Clear();
+		this.aiDataRepositoryHelper = null;
+		this.worldPositionningService = null;
 		base.Release();
+	}
+
+	/// <summary>
+	/// The free army that suits the request best: one that no commander mission holds, out of any
+	/// encounter, a settler for a colonization and no settler for the rest, the nearest to where
+	/// the request wants it; null when there is none.
+	/// </summary>
+	public Army FindArmyForRequest(RequestArmyMessage request, ICollection<GameEntityGUID> takenArmies)
+	{
+		Army bestArmy = null;
+		int bestDistance = int.MaxValue;
+		bool wantsSettler = request.CommanderCategory == AICommanderMissionDefinition.AICommanderCategory.Colonization;
+		foreach (Army army in base.AIEntity.Empire.GetAgency<DepartmentOfDefense>().Armies)
+		{
+			AIData_Army aiDataArmy;
+			if (takenArmies.Contains(army.GUID) || army.IsInEncounter || army.IsLocked || army.StandardUnits.Count == 0 || army.IsSettler != wantsSettler || !this.aiDataRepositoryHelper.TryGetAIData<AIData_Army>(army.GUID, out aiDataArmy) || aiDataArmy.CommanderMission != null)
+			{
+				continue;
+			}
+
+			int distance = request.FinalPosition.IsValid ? this.worldPositionningService.GetDistance(army.WorldPosition, request.FinalPosition) : 0;
+			if (distance < bestDistance)
+			{
+				bestDistance = distance;
+				bestArmy = army;
+			}
+		}
+
+		return bestArmy;
+	}
+
+	/// <summary>
+	/// Gives each global objective without a commander its commander, while the objective type's
+	/// limit allows.
+	/// </summary>
+	protected override void GenerateNewCommander()
+	{
+		base.GenerateNewCommander();
+		foreach (GlobalObjectiveMessage objective in base.AIEntity.AIPlayer.Blackboard.GetMessages<GlobalObjectiveMessage>(BlackboardLayerID.Empire, (GlobalObjectiveMessage match) => match.State == BlackboardMessage.StateValue.Message_InProgress))
+		{
+			if (base.AIEntity.GetCommanderProcessingTheNeededGlobalObjective(objective.ID) != null)
+			{
+				continue;
+			}
+
+			Type commanderType = typeof(AICommander).Assembly.GetType("AICommander_" + objective.ObjectiveType, false);
+			if (commanderType == null || !typeof(AICommanderWithObjective).IsAssignableFrom(commanderType))
+			{
+				continue;
+			}
+
+			int commanders = this.aiCommanders.FindAll((AICommander match) => match.GetType() == commanderType).Count;
+			if (commanders >= this.GetCommanderLimit(objective.ObjectiveType))
+			{
+				continue;
+			}
+
+			AICommanderWithObjective commander = (AICommanderWithObjective)Activator.CreateInstance(commanderType, new object[] { objective.ID, objective.RegionIndex });
+			commander.AIPlayer = base.AIEntity.AIPlayer;
+			commander.Empire = base.AIEntity.Empire;
+			base.AddCommander(commander);
+		}
+	}
+
+	/// <summary>
+	/// Answers the army requests still waiting for an army, the most pressing first.
+	/// </summary>
+	protected override void ExecuteNeeds(StaticString context, StaticString pass)
+	{
+		base.ExecuteNeeds(context, pass);
+		List<RequestArmyMessage> requests = new List<RequestArmyMessage>(base.AIEntity.AIPlayer.Blackboard.GetMessages<RequestArmyMessage>(BlackboardLayerID.Empire, (RequestArmyMessage match) => match.State == BlackboardMessage.StateValue.Message_InProgress && !match.ArmyGUID.IsValid));
+		requests.Sort((RequestArmyMessage left, RequestArmyMessage right) => right.Priority.CompareTo(left.Priority));
+		List<GameEntityGUID> takenArmies = new List<GameEntityGUID>();
+		foreach (RequestArmyMessage answered in base.AIEntity.AIPlayer.Blackboard.GetMessages<RequestArmyMessage>(BlackboardLayerID.Empire, (RequestArmyMessage match) => match.State == BlackboardMessage.StateValue.Message_InProgress && match.ArmyGUID.IsValid))
+		{
+			takenArmies.Add(answered.ArmyGUID);
+		}
+
+		for (int index = 0; index < requests.Count; index++)
+		{
+			Army army = this.FindArmyForRequest(requests[index], takenArmies);
+			if (army == null)
+			{
+				continue;
+			}
+
+			requests[index].ArmyGUID = army.GUID;
+			takenArmies.Add(army.GUID);
+			AICommanderMissionWithRequestArmy mission = base.AIEntity.GetCommanderMissionBasedOnItsArmyRequestArmy(requests[index].ID);
+			if (mission != null)
+			{
+				// The mission takes its army at its next tick, this turn.
+				mission.State = TickableState.NeedTick;
+			}
+		}
 	}
 }
