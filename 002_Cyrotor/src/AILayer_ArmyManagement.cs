@@ -104,13 +104,21 @@ public class AILayer_ArmyManagement : AILayerCommanderController
 	}
 
 	/// <summary>
+	/// A message still stands until it succeeds, fails or is cancelled.
+	/// </summary>
+	private static bool IsAlive(BlackboardMessage message)
+	{
+		return message.State == BlackboardMessage.StateValue.Message_None || message.State == BlackboardMessage.StateValue.Message_InProgress;
+	}
+
+	/// <summary>
 	/// Gives each global objective without a commander its commander, while the objective type's
 	/// limit allows.
 	/// </summary>
 	protected override void GenerateNewCommander()
 	{
 		base.GenerateNewCommander();
-		foreach (GlobalObjectiveMessage objective in base.AIEntity.AIPlayer.Blackboard.GetMessages<GlobalObjectiveMessage>(BlackboardLayerID.Empire, (GlobalObjectiveMessage match) => match.State == BlackboardMessage.StateValue.Message_InProgress))
+		foreach (GlobalObjectiveMessage objective in base.AIEntity.AIPlayer.Blackboard.GetMessages<GlobalObjectiveMessage>(BlackboardLayerID.Empire, (GlobalObjectiveMessage match) => AILayer_ArmyManagement.IsAlive(match)))
 		{
 			if (base.AIEntity.GetCommanderProcessingTheNeededGlobalObjective(objective.ID) != null)
 			{
@@ -142,10 +150,10 @@ public class AILayer_ArmyManagement : AILayerCommanderController
 	protected override void ExecuteNeeds(StaticString context, StaticString pass)
 	{
 		base.ExecuteNeeds(context, pass);
-		List<RequestArmyMessage> requests = new List<RequestArmyMessage>(base.AIEntity.AIPlayer.Blackboard.GetMessages<RequestArmyMessage>(BlackboardLayerID.Empire, (RequestArmyMessage match) => match.State == BlackboardMessage.StateValue.Message_InProgress && !match.ArmyGUID.IsValid));
+		List<RequestArmyMessage> requests = new List<RequestArmyMessage>(base.AIEntity.AIPlayer.Blackboard.GetMessages<RequestArmyMessage>(BlackboardLayerID.Empire, (RequestArmyMessage match) => AILayer_ArmyManagement.IsAlive(match) && !match.ArmyGUID.IsValid));
 		requests.Sort((RequestArmyMessage left, RequestArmyMessage right) => right.Priority.CompareTo(left.Priority));
 		List<GameEntityGUID> takenArmies = new List<GameEntityGUID>();
-		foreach (RequestArmyMessage answered in base.AIEntity.AIPlayer.Blackboard.GetMessages<RequestArmyMessage>(BlackboardLayerID.Empire, (RequestArmyMessage match) => match.State == BlackboardMessage.StateValue.Message_InProgress && match.ArmyGUID.IsValid))
+		foreach (RequestArmyMessage answered in base.AIEntity.AIPlayer.Blackboard.GetMessages<RequestArmyMessage>(BlackboardLayerID.Empire, (RequestArmyMessage match) => AILayer_ArmyManagement.IsAlive(match) && match.ArmyGUID.IsValid))
 		{
 			takenArmies.Add(answered.ArmyGUID);
 		}

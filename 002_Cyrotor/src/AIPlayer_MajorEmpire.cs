@@ -185,6 +185,9 @@ public class AIPlayer_MajorEmpire : AIPlayer, ITickable
 	/// </summary>
 	private IEnumerator InitializeCity(AIEntity_City newCity)
 	{
+		// The entity initializes from the next tick on: the city joins the game's entities (and
+		// gets its AI data) only after the interior has told of it.
+		yield return null;
 		yield return newCity.Initialize();
 		yield return newCity.Load();
 		yield break;
