@@ -7,14 +7,16 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Takes the army in $Army to the position held by the destination variable: it succeeds once the
 /// army stands there, runs while the army walks (after posting its move), and fails when the army
-/// has no movement left this turn (NoMovementPoint) or no path leads there (PathNotFound), so that
-/// its mission tries again next turn.
+/// stopped short of it (NoMovementPoint: its movement of the turn is spent) or the move is refused
+/// (PathNotFound), so that its mission tries again next turn.
 /// </summary>
 public class AIBehaviorTreeNode_Action_Move : AIBehaviorTreeNode_Action
 {
 	private bool isOrderPending;
 
 	private bool isOrderRefused;
+
+	private bool hasMoved;
 
 	public AIBehaviorTreeNode_Action_Move()
 	{
@@ -28,6 +30,7 @@ public class AIBehaviorTreeNode_Action_Move : AIBehaviorTreeNode_Action
 		base.Reset();
 		this.isOrderPending = false;
 		this.isOrderRefused = false;
+		this.hasMoved = false;
 	}
 
 	protected override State Execute(AIBehaviorTree aiBehaviorTree, params object[] parameters)
@@ -66,13 +69,14 @@ public class AIBehaviorTreeNode_Action_Move : AIBehaviorTreeNode_Action
 			return State.Running;
 		}
 
-		if (army.GetPropertyValue(SimulationProperties.Movement) <= 0f)
+		if (this.hasMoved)
 		{
 			aiBehaviorTree.ErrorCode = (int)AIArmyMission.AIArmyMissionErrorCode.NoMovementPoint;
 			return State.Failure;
 		}
 
 		this.isOrderPending = true;
+		this.hasMoved = true;
 		Ticket ticket;
 		army.Empire.PlayerControllers.AI.PostOrder(new OrderGoTo(army.Empire.Index, army.GUID, (WorldPosition)destination), out ticket, delegate(object sender, TicketRaisedEventArgs e)
 		{

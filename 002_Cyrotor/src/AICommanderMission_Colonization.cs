@@ -85,7 +85,7 @@ public class AICommanderMission_Colonization : AICommanderMissionWithRequestArmy
 	}
 
 	/// <summary>
-	/// The settler goes to the first place of the commander's list where a city may be founded.
+	/// The settler goes to the first place of the commander's list that it can reach and stop on.
 	/// </summary>
 	protected override bool TryComputeArmyMissionParameter()
 	{
@@ -96,13 +96,26 @@ public class AICommanderMission_Colonization : AICommanderMissionWithRequestArmy
 			return false;
 		}
 
-		if (!this.AIDataArmyGUID.IsValid)
+		AIData_Army aiDataArmy;
+		if (!this.AIDataArmyGUID.IsValid || !this.aiDataRepository.TryGetAIData<AIData_Army>(this.AIDataArmyGUID, out aiDataArmy))
+		{
+			return false;
+		}
+
+		// The first place where the settler stands already, or where it may stop and no other army
+		// stands.
+		IGameService gameService = Services.GetService<IGameService>();
+		IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
+		IPathfindingService pathfindingService = gameService.Game.Services.GetService<IPathfindingService>();
+		Army army = aiDataArmy.Army;
+		int destination = System.Array.FindIndex(commander.ListOfPosition, (WorldPosition position) => position == army.WorldPosition || (worldPositionningService.GetArmyAtPosition(position) == null && pathfindingService.IsTileStopable(position, army, PathfindingFlags.IgnoreFogOfWar, null)));
+		if (destination < 0)
 		{
 			return false;
 		}
 
 		base.ArmyMissionParameters.Clear();
-		base.ArmyMissionParameters.Add(commander.ListOfPosition[0]);
+		base.ArmyMissionParameters.Add(commander.ListOfPosition[destination]);
 		return base.TryCreateArmyMission("ColonizeAt", new List<object>(base.ArmyMissionParameters));
 	}
 }

@@ -1,0 +1,217 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using UnityEngine;
+using Xunit;
+
+namespace Cyrotor.Tests
+{
+	/// <summary>
+	/// The AI playing its empire's turns in a new game launched as the program launches it, on the data the
+	/// project ships: the user's major empire and the AI's.
+	/// </summary>
+	[Collection("Framework")]
+	public class AIPlayTests
+	{
+		/// <summary>
+		/// The AI's errors: a pass of an AI entity that threw, a helper or layer that stopped the AI's loading, or
+		/// anything the AI itself reports as an error.
+		/// </summary>
+		private static bool IsAIError(Diagnostics.LogMessage message)
+		{
+			return message.Type == Diagnostics.LogType.Error && (message.Message.StartsWith("AIEntity error") || message.Message.StartsWith("[AI]") || message.Message.Contains("AIScheduler") || message.Message.Contains("AIHelper") || message.Message.Contains("AILayer") || message.Message.Contains("There was no group in the context") || message.Message.Contains("Can't found"));
+		}
+
+		/// <summary>
+		/// Over the turns the user ends, the AI's turn runs every turn with no error of its own; the AI founds its
+		/// city with its settler, its city queues a building and it queues a technology to research; a second
+		/// settler of the AI's walks toward another region to found a city there.
+		/// </summary>
+		[Fact]
+		public void TheAIEmpirePlaysItsTurnsAndItsOrdersAreApplied()
+		{
+			GameManagerTests.Start();
+			GameServer gameServer = GameManagerTests.Launch(null);
+			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
+			MajorEmpire aiEmpire = (MajorEmpire)game.Empires[1];
+			List<string> errors = new List<string>();
+			Action<Diagnostics.LogMessage> listener = delegate(Diagnostics.LogMessage message)
+			{
+				if (AIPlayTests.IsAIError(message))
+				{
+					lock (errors)
+					{
+						errors.Add(message.Message);
+					}
+				}
+			};
+			Diagnostics.MessageLogged += listener;
+			try
+			{
+				DepartmentOfTheInterior departmentOfTheInterior = aiEmpire.GetAgency<DepartmentOfTheInterior>();
+				DepartmentOfIndustry departmentOfIndustry = aiEmpire.GetAgency<DepartmentOfIndustry>();
+				DepartmentOfScience departmentOfScience = aiEmpire.GetAgency<DepartmentOfScience>();
+				AIPlayTests.PlayUntil(game, () => departmentOfTheInterior.Cities.Count > 0 && departmentOfIndustry.GetConstructionQueue(departmentOfTheInterior.Cities[0]).Length > 0 && departmentOfScience.GetTechnologyState("TechnologyDefinitionMarketplaceResources") != DepartmentOfScience.ConstructibleElement.State.Available);
+				AIPlayer.PlayerState aiState;
+				Assert.True(gameServer.AIScheduler.TryGetMajorEmpireAIState(aiEmpire, out aiState));
+				Assert.Equal(AIPlayer.PlayerState.EmpireControlledByAI, aiState);
+				City city = Assert.Single(departmentOfTheInterior.Cities);
+				Assert.Equal("CityImprovementGranary", departmentOfIndustry.GetConstructionQueue(city).Peek().ConstructibleElement.Name.ToString());
+
+				aiEmpire.PlayerControllers.Server.PostOrder(new OrderSpawnArmy(aiEmpire.Index, new WorldPosition(city.WorldPosition.Row, (short)(city.WorldPosition.Column - 1)), "UnitDesignSettler"));
+				Army settler = null;
+				AIPlayTests.PlayUntil(game, () => (settler = aiEmpire.GetAgency<DepartmentOfDefense>().Armies.FirstOrDefault()) != null);
+				WorldPosition start = settler.WorldPosition;
+				AIPlayTests.PlayUntil(game, () => settler.WorldPosition != start || aiEmpire.GetAgency<DepartmentOfTheInterior>().Cities.Count > 1);
+			}
+			finally
+			{
+				Diagnostics.MessageLogged -= listener;
+			}
+
+			Assert.Empty(errors);
+		}
+
+		/// <summary>
+		/// The synchronous jobs the AI registers run on the main thread, each tick: a job that runs is kept for the
+		/// next tick (and holds the turn: the repository is not empty), one that succeeds or fails leaves.
+		/// </summary>
+		[Fact]
+		public void SynchronousJobsRunEachTickUntilTheyEnd()
+		{
+			GameManagerTests.Start();
+			GameServer gameServer = GameManagerTests.Launch(null);
+			AIPlayTests.PlayUntil((global::Game)gameServer.Game, () => gameServer.AIScheduler.Initialized);
+			ISynchronousJobRepositoryAIHelper repository = AIScheduler.Services.GetService<ISynchronousJobRepositoryAIHelper>();
+			ITickable tickable = (ITickable)repository;
+			int runs = 0;
+			int failures = 0;
+			repository.RegisterSynchronousJob(() => ++runs < 3 ? SynchronousJobState.Running : SynchronousJobState.Success);
+			repository.RegisterSynchronousJob(() => { failures++; return SynchronousJobState.Failure; });
+			Assert.False(repository.IsEmpty);
+			Assert.Equal(TickableState.NeedTick, tickable.State);
+
+			tickable.Tick();
+			Assert.Equal(1, runs);
+			Assert.Equal(1, failures);
+			Assert.False(repository.IsEmpty);
+			tickable.Tick();
+			tickable.Tick();
+			Assert.Equal(3, runs);
+			Assert.Equal(1, failures);
+			Assert.True(repository.IsEmpty);
+			Assert.Equal(TickableState.NoTick, tickable.State);
+		}
+
+		/// <summary>
+		/// The world position helper compares positions by their distance to an origin, finds their middle, and
+		/// scores a city founded on a position by what the tiles around it give.
+		/// </summary>
+		[Fact]
+		public void WorldPositionHelperEvaluatesPositions()
+		{
+			GameManagerTests.Start();
+			GameServer gameServer = GameManagerTests.Launch(null);
+			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
+			AIPlayTests.PlayUntil(game, () => gameServer.AIScheduler.Initialized);
+			IWorldPositionEvaluationAIHelper helper = AIScheduler.Services.GetService<IWorldPositionEvaluationAIHelper>();
+			WorldPosition origin = new WorldPosition(1, 1);
+			WorldPosition near = new WorldPosition(1, 2);
+			WorldPosition far = new WorldPosition(3, 4);
+			WorldPosition result;
+
+			helper.ComputeFarestPositionInList(new[] { near, far }, origin, out result);
+			Assert.Equal(far, result);
+			helper.ComputeClosestPositionInList(new[] { near, far }, origin, out result);
+			Assert.Equal(near, result);
+			helper.ComputeClosestPositionInList(new WorldPosition[0], origin, out result);
+			Assert.False(result.IsValid);
+			helper.ComputeBarycenter(new[] { origin, far }, out result);
+			Assert.Equal(new WorldPosition(2, 2), result);
+			Assert.True(helper.IsPositionInRange(origin, near, 1));
+			Assert.False(helper.IsPositionInRange(origin, far, 1));
+
+			WorldPositionScore[] scores = helper.GetWorldPositionColonizationScore(game.Empires[1], new[] { near, far });
+			Assert.Equal(new[] { near, far }, scores.Select(score => score.WorldPosition));
+			Assert.Equal(WorldPositionEvaluationAIHelper.ResourceNames, scores[0].Scores.Select(score => score.Name));
+			int[] countByOrientation = new int[6];
+			helper.ComputeCountByOrientation(near, ref countByOrientation);
+			Assert.Contains(countByOrientation, count => count > 0);
+		}
+
+		/// <summary>
+		/// The world atlas helper tells, for an empire, the regions it holds, those it can reach by land from its
+		/// armies and cities, and how much of them it has seen.
+		/// </summary>
+		[Fact]
+		public void WorldAtlasHelperKnowsTheRegionsOfEachEmpire()
+		{
+			GameManagerTests.Start();
+			GameManagerTests.Launch(null);
+			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
+			MajorEmpire aiEmpire = (MajorEmpire)game.Empires[1];
+			AIPlayTests.PlayUntil(game, () => aiEmpire.GetAgency<DepartmentOfTheInterior>().Cities.Count > 0);
+			IWorldAtlasAIHelper atlas = AIScheduler.Services.GetService<IWorldAtlasAIHelper>();
+			atlas.GetType().GetMethod("RunAIThread").Invoke(atlas, null);
+			Region cityRegion = aiEmpire.GetAgency<DepartmentOfTheInterior>().Cities[0].Region;
+			Region other = game.World.Regions.First(region => region.IsLand && region.City == null);
+
+			Assert.True(atlas.IsRegionColonized(aiEmpire, cityRegion));
+			Assert.False(atlas.IsRegionColonized(game.Empires[0], cityRegion));
+			Assert.True(atlas.IsRegionColonizedBySomeone(cityRegion.Index));
+			Assert.False(atlas.IsRegionColonizedBySomeone(other));
+			Assert.True(atlas.IsContinentColonizedByEmpire(aiEmpire, cityRegion.ContinentID));
+			Assert.True(atlas.IsRegionExplored(aiEmpire, cityRegion, 0.01f));
+			Assert.True(atlas.GetRegionExplorationRatio(aiEmpire, cityRegion) > atlas.GetRegionExplorationRatio(aiEmpire, other) || atlas.GetRegionExplorationRatio(aiEmpire, other) == 1f);
+			List<int> connected = new List<int>();
+			atlas.ComputeConnectedRegion(aiEmpire, ref connected);
+			Assert.Contains(cityRegion.Index, connected);
+			atlas.ComputeRegionCandidateToColonization(aiEmpire, ref connected);
+			Assert.DoesNotContain(cityRegion.Index, connected);
+			Assert.Equal(1f / game.World.Regions.Count(region => region.IsLand), atlas.GetWorldColonizationRatio(aiEmpire));
+			Assert.True(atlas.IsRegionPacified(aiEmpire, cityRegion));
+		}
+
+		/// <summary>
+		/// In a battle, the AI plays the strategy of the highest force ratio its contender's group reaches: the
+		/// careful one when weaker, the bold one when twice as strong; none without strategies.
+		/// </summary>
+		[Fact]
+		public void EncounterStrategyFollowsTheForceRatio()
+		{
+			AIEncounterStrategyDefinition careful = AIPlayTests.Strategy("Careful", 0f, "StrategyDefensive");
+			AIEncounterStrategyDefinition bold = AIPlayTests.Strategy("Bold", 2f, "StrategyAggressive");
+
+			Assert.Equal("StrategyDefensive", AILayer_Encounter.ChooseStrategy(new[] { careful, bold }, 0.5f).ToString());
+			Assert.Equal("StrategyAggressive", AILayer_Encounter.ChooseStrategy(new[] { careful, bold }, 2.5f).ToString());
+			Assert.True(StaticString.IsNullOrEmpty(AILayer_Encounter.ChooseStrategy(new AIEncounterStrategyDefinition[0], 1f)));
+		}
+
+		private static AIEncounterStrategyDefinition Strategy(string name, float forceRatio, string strategy)
+		{
+			return new AIEncounterStrategyDefinition
+			{
+				Name = name,
+				Modifiers = new[] { new AIParameter.AIModifier(AILayer_Encounter.ForceRatioModifier, forceRatio) },
+				Behaviors = new[] { new AIEncounterStrategyDefinition.ArchetypeBehavior { Archetype = AILayer_Encounter.DefaultArchetype, Strategy = strategy } }
+			};
+		}
+
+		/// <summary>
+		/// Runs frames, the user ending each turn, until the condition holds.
+		/// </summary>
+		private static void PlayUntil(global::Game game, Func<bool> condition)
+		{
+			IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
+			for (int frame = 0; frame < 3000 && !condition(); frame++)
+			{
+				PlayerLoop.RunFrame();
+				endTurnService.TryToEndTurn();
+			}
+
+			Assert.True(condition(), string.Format("turn {0}", game.Turn));
+		}
+	}
+}
