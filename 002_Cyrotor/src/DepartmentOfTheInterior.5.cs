@@ -460,8 +460,9 @@ public partial class DepartmentOfTheInterior
     {
         bool valid = true;
         // The warnings are raised only for the local active player's own empire, and only when the
-        // end of turn is not forced. Otherwise the turn is always valid.
-        if (this.playerControllerRepositoryService.ActivePlayerController.Empire == this.Empire && force == false)
+        // end of turn is not forced. Otherwise the turn is always valid (so is it for a department
+        // that found no player controllers, out of a game).
+        if (this.playerControllerRepositoryService != null && this.playerControllerRepositoryService.ActivePlayerController.Empire == this.Empire && force == false)
         {
             for (int i = 0; i < this.cities.Count; i++)
             {
