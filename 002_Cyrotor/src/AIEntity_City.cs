@@ -464,7 +464,12 @@ public class AIEntity_City : AIEntity, IXmlSerializable
         {
             DepartmentOfIndustry departmentOfIndustry = this.City.Empire.GetAgency<DepartmentOfIndustry>();
             ConstructionQueue constructionQueue = departmentOfIndustry.GetConstructionQueue(this.City);
-            constructionQueue.CollectionChanged -= this.ConstructionQueue_CollectionChanged;
+            // A city destroyed has lost its construction queue already.
+            if (constructionQueue != null)
+            {
+                constructionQueue.CollectionChanged -= this.ConstructionQueue_CollectionChanged;
+            }
+
             this.City.AdministrationSpecialityChange -= this.City_AdministrationSpecialityChange;
             this.City = null;
         }

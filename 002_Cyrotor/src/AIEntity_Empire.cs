@@ -59,6 +59,7 @@ public class AIEntity_Empire : AIEntity
 		base.AddLayer(new AILayer_Military());
 		base.AddLayer(new AILayer_War());
 		base.AddLayer(new AILayer_Diplomacy());
+		base.AddLayer(new AILayer_Dissent());
 		base.AddLayer(new AILayer_Navy());
 		base.AddLayer(new AILayer_Manta());
 		base.AddLayer(new AILayer_Wonder());

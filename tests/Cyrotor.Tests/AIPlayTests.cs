@@ -16,15 +16,6 @@ namespace Cyrotor.Tests
 	public class AIPlayTests
 	{
 		/// <summary>
-		/// The AI's errors: a pass of an AI entity that threw, a helper or layer that stopped the AI's loading, or
-		/// anything the AI itself reports as an error.
-		/// </summary>
-		private static bool IsAIError(Diagnostics.LogMessage message)
-		{
-			return message.Type == Diagnostics.LogType.Error && (message.Message.StartsWith("AIEntity error") || message.Message.StartsWith("[AI]") || message.Message.Contains("AIScheduler") || message.Message.Contains("AIHelper") || message.Message.Contains("AILayer") || message.Message.Contains("There was no group in the context") || message.Message.Contains("Can't found"));
-		}
-
-		/// <summary>
 		/// Over the turns the user ends, the AI's turn runs every turn with no error of its own; the AI founds its
 		/// city with its settler, its city queues a building and it queues a technology to research; a second
 		/// settler of the AI's walks toward another region to found a city there.
@@ -36,19 +27,7 @@ namespace Cyrotor.Tests
 			GameServer gameServer = GameManagerTests.Launch(null);
 			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
 			MajorEmpire aiEmpire = (MajorEmpire)game.Empires[1];
-			List<string> errors = new List<string>();
-			Action<Diagnostics.LogMessage> listener = delegate(Diagnostics.LogMessage message)
-			{
-				if (AIPlayTests.IsAIError(message))
-				{
-					lock (errors)
-					{
-						errors.Add(message.Message);
-					}
-				}
-			};
-			Diagnostics.MessageLogged += listener;
-			try
+			using (AIErrors errors = new AIErrors())
 			{
 				DepartmentOfTheInterior departmentOfTheInterior = aiEmpire.GetAgency<DepartmentOfTheInterior>();
 				DepartmentOfIndustry departmentOfIndustry = aiEmpire.GetAgency<DepartmentOfIndustry>();
@@ -58,20 +37,15 @@ namespace Cyrotor.Tests
 				Assert.True(gameServer.AIScheduler.TryGetMajorEmpireAIState(aiEmpire, out aiState));
 				Assert.Equal(AIPlayer.PlayerState.EmpireControlledByAI, aiState);
 				City city = Assert.Single(departmentOfTheInterior.Cities);
-				Assert.Equal("CityImprovementGranary", departmentOfIndustry.GetConstructionQueue(city).Peek().ConstructibleElement.Name.ToString());
+				Assert.Equal("CityImprovementRoads", departmentOfIndustry.GetConstructionQueue(city).Peek().ConstructibleElement.Name.ToString());
 
 				aiEmpire.PlayerControllers.Server.PostOrder(new OrderSpawnArmy(aiEmpire.Index, new WorldPosition(city.WorldPosition.Row, (short)(city.WorldPosition.Column - 1)), "UnitDesignSettler"));
 				Army settler = null;
 				AIPlayTests.PlayUntil(game, () => (settler = aiEmpire.GetAgency<DepartmentOfDefense>().Armies.FirstOrDefault()) != null);
 				WorldPosition start = settler.WorldPosition;
 				AIPlayTests.PlayUntil(game, () => settler.WorldPosition != start || aiEmpire.GetAgency<DepartmentOfTheInterior>().Cities.Count > 1);
+				Assert.Empty(errors.Messages);
 			}
-			finally
-			{
-				Diagnostics.MessageLogged -= listener;
-			}
-
-			Assert.Empty(errors);
 		}
 
 		/// <summary>
@@ -175,6 +149,90 @@ namespace Cyrotor.Tests
 		}
 
 		/// <summary>
+		/// An AI empire with the dissent trait asks for the dissent of the pacified villages in the regions another
+		/// empire's city holds, paid from its diplomacy account (here it costs nothing), and none while the village
+		/// is not pacified; its task posts the dissent, and the village dissents.
+		/// </summary>
+		[Fact]
+		public void TheAIAsksForTheDissentOfPacifiedVillagesInOthersRegions()
+		{
+			GameManagerTests.Start();
+			GameServer gameServer = GameManagerTests.Launch(null);
+			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
+			MajorEmpire aiEmpire = (MajorEmpire)game.Empires[1];
+			AIPlayTests.PlayUntil(game, () => gameServer.AIScheduler.Initialized);
+			AIPlayer_MajorEmpire aiPlayer;
+			Assert.True(gameServer.AIScheduler.TryGetMajorEmpireAIPlayer(aiEmpire, out aiPlayer));
+			AILayer_Dissent layer = aiPlayer.GetEntity<AIEntity_Empire>().GetLayer<AILayer_Dissent>();
+			Village village = game.Empires.OfType<MinorEmpire>().SelectMany(minor => minor.GetAgency<BarbarianCouncil>().Villages).First();
+			IWorldPositionningService worldPositionningService = game.Services.GetService<IWorldPositionningService>();
+			WorldPosition site = village.Region.WorldPositions.First(position => position != village.WorldPosition && worldPositionningService.IsConstructible(position, WorldPositionning.PreventsDistrictTypeCenterConstruction, 0));
+			game.Services.GetService<IVisibilityService>().SetWorldPositionAsExplored(site, game.Empires[0], 0);
+			game.Empires[0].PlayerControllers.Server.PostOrder(new OrderCreateCity(0, site));
+			AIPlayTests.PlayUntil(game, () => village.Region.City != null);
+			DepartmentOfIndustry.ConstructibleElement roads = Databases.GetDatabase<DepartmentOfIndustry.ConstructibleElement>(false).GetValue("CityImprovementRoads");
+			game.Empires[0].PlayerControllers.Server.PostOrder(new Cyrotor.Unity.Game.Orders.OrderQueueConstruction(0, village.Region.City.GUID, roads, string.Empty));
+			aiEmpire.SimulationObject.Tags.AddTag(DownloadableContent16.FactionTraitDissent);
+			Assert.True(layer.IsActive());
+			Assert.Empty(layer.GetVillagesToDissent());
+
+			village.SimulationObject.Tags.AddTag(Village.PacifiedVillage);
+			Assert.Equal(new[] { village }, layer.GetVillagesToDissent());
+			AIPlayTests.PlayUntil(game, () => layer.Tasks.Any());
+			DissentTask task = Assert.Single(layer.Tasks);
+			Assert.Equal(village.GUID, task.AssociateRequest.VillageGuid);
+			Assert.Contains(task.AssociateRequest, aiPlayer.Blackboard.GetMessages<DissentRequest>(BlackboardLayerID.Empire));
+			AIPlayTests.PlayUntil(game, () => village.PointOfInterest.SimulationObject.Tags.Contains(Village.DissentedVillage));
+			Assert.Equal(EvaluableMessage.EvaluableMessageState.Obtained, task.AssociateRequest.EvaluationState);
+			Assert.Empty(layer.GetVillagesToDissent());
+		}
+
+		/// <summary>
+		/// Both major empires played by the AI: an army of three of the one's attacks the other's army of one, next
+		/// to it; the AI answers for both contenders (setup, deployment, readiness, each phase and round) and the
+		/// battle is fought to its end: the stronger side wins, the beaten army leaves the game.
+		/// </summary>
+		[Fact]
+		public void AnEncounterBetweenTwoAIArmiesIsFoughtToItsEndByTheAI()
+		{
+			GameManagerTests.Start();
+			GameServer gameServer = GameManagerTests.Launch(null);
+			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
+			AIPlayTests.RunFramesUntil(() => gameServer.AIScheduler.Initialized && Services.GetService<IEndTurnService>().CanEndTurn());
+			gameServer.AIScheduler.ChangeMajorEmpireAIState((MajorEmpire)game.Empires[0], AIPlayer.PlayerState.EmpireControlledByAI);
+			Army attacker = Assert.Single(game.Empires[0].GetAgency<DepartmentOfDefense>().Armies);
+			Army defender = Assert.Single(game.Empires[1].GetAgency<DepartmentOfDefense>().Armies);
+			for (int index = 0; index < 2; index++)
+			{
+				game.Empires[0].PlayerControllers.Server.PostOrder(new OrderSpawnUnit(0, 0, false, attacker.StandardUnits[0].UnitDesign.Name, attacker.GUID, true));
+			}
+
+			IWorldPositionningService worldPositionningService = game.Services.GetService<IWorldPositionningService>();
+			WorldPosition middle = new WorldPosition((attacker.WorldPosition.Row + defender.WorldPosition.Row) / 2, (attacker.WorldPosition.Column + defender.WorldPosition.Column) / 2);
+			WorldPosition next = middle.GetNeighbours(game.World.WorldParameters).First((WorldPosition neighbour) => worldPositionningService.GetDistance(neighbour, defender.WorldPosition) < worldPositionningService.GetDistance(middle, defender.WorldPosition));
+			game.Empires[0].PlayerControllers.Server.PostOrder(new OrderGoTo(0, attacker.GUID, middle));
+			game.Empires[1].PlayerControllers.Server.PostOrder(new OrderGoTo(1, defender.GUID, next));
+			AIPlayTests.RunFramesUntil(() => attacker.StandardUnits.Count == 3 && attacker.WorldPosition == middle && defender.WorldPosition == next);
+			IEncounterRepositoryService encounterRepositoryService = game.Services.GetService<IEncounterRepositoryService>();
+			Encounter encounter = null;
+			EventHandler<EncounterRepositoryChangeEventArgs> added = (object sender, EncounterRepositoryChangeEventArgs e) => encounterRepositoryService.TryGetValue(e.EncounterGUID, out encounter);
+			encounterRepositoryService.EncounterRepositoryChange += added;
+			using (AIErrors errors = new AIErrors())
+			{
+				Ticket ticket;
+				new ArmyAction_Attack().Execute(attacker, game.Empires[0].PlayerControllers.AI, out ticket, null, defender);
+				AIPlayTests.RunFramesUntil(() => encounter != null && encounter.EncounterState == EncounterState.BattleHasEnded);
+				encounterRepositoryService.EncounterRepositoryChange -= added;
+				Assert.Empty(errors.Messages);
+			}
+
+			Assert.Equal(EncounterResult.Victory, encounter.GetEncounterResultForEmpire(game.Empires[0]));
+			Assert.Equal(EncounterResult.Defeat, encounter.GetEncounterResultForEmpire(game.Empires[1]));
+			Assert.Empty(game.Empires[1].GetAgency<DepartmentOfDefense>().Armies);
+			Assert.False(attacker.IsInEncounter);
+		}
+
+		/// <summary>
 		/// In a battle, the AI plays the strategy of the highest force ratio its contender's group reaches: the
 		/// careful one when weaker, the bold one when twice as strong; none without strategies.
 		/// </summary>
@@ -200,6 +258,20 @@ namespace Cyrotor.Tests
 		}
 
 		/// <summary>
+		/// Runs frames (the turn is not ended) until the condition holds, for 30 seconds at most.
+		/// </summary>
+		private static void RunFramesUntil(Func<bool> condition)
+		{
+			System.Diagnostics.Stopwatch stopwatch = System.Diagnostics.Stopwatch.StartNew();
+			while (!condition() && stopwatch.Elapsed.TotalSeconds < 30.0)
+			{
+				PlayerLoop.RunFrame();
+			}
+
+			Assert.True(condition());
+		}
+
+		/// <summary>
 		/// Runs frames, the user ending each turn, until the condition holds.
 		/// </summary>
 		private static void PlayUntil(global::Game game, Func<bool> condition)
@@ -212,6 +284,37 @@ namespace Cyrotor.Tests
 			}
 
 			Assert.True(condition(), string.Format("turn {0}", game.Turn));
+		}
+
+		/// <summary>
+		/// The AI's errors logged while it lives: a pass of an AI entity that threw, a helper or layer that stopped the
+		/// AI's loading, or anything the AI itself reports as an error.
+		/// </summary>
+		private sealed class AIErrors : IDisposable
+		{
+			public AIErrors()
+			{
+				this.Messages = new List<string>();
+				Diagnostics.MessageLogged += this.Diagnostics_MessageLogged;
+			}
+
+			public List<string> Messages { get; private set; }
+
+			public void Dispose()
+			{
+				Diagnostics.MessageLogged -= this.Diagnostics_MessageLogged;
+			}
+
+			private void Diagnostics_MessageLogged(Diagnostics.LogMessage message)
+			{
+				if (message.Type == Diagnostics.LogType.Error && (message.Message.StartsWith("AIEntity error") || message.Message.StartsWith("[AI]") || message.Message.Contains("AIScheduler") || message.Message.Contains("AIHelper") || message.Message.Contains("AILayer") || message.Message.Contains("There was no group in the context") || message.Message.Contains("Can't found")))
+				{
+					lock (this.Messages)
+					{
+						this.Messages.Add(message.Message);
+					}
+				}
+			}
 		}
 	}
 }

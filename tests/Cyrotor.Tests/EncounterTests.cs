@@ -241,6 +241,8 @@ namespace Cyrotor.Tests
 			Army attacker = EncounterTests.Army(game, 0);
 			Army defender = EncounterTests.Army(game, 1);
 			EncounterTests.MoveNextTo(game, attacker, defender);
+			// The AI's empire is played here as a user plays it: its encounter layer leaves its contender to the test.
+			((GameServer)((global::Session)Services.GetService<Cyrotor.Unity.Session.ISessionService>().Session).GameServer).AIScheduler.ChangeMajorEmpireAIState((MajorEmpire)game.Empires[1], AIPlayer.PlayerState.EmpireControlledByHuman);
 			using (Players players = new Players(game))
 			{
 				players.Retreats = true;
