@@ -11,8 +11,6 @@ namespace Cyrotor.Unity.Runtime.Plugins
 	/// &lt;DatabasePlugin DataType="Faction"&gt;&lt;FilePath&gt;Databases/Factions.xml&lt;/FilePath&gt;&lt;/DatabasePlugin&gt;.
 	/// The kinds of the element type that the files hold are listed as extra types:
 	/// &lt;ExtraType DataType="MinorFaction" /&gt;.
-	/// The kinds a member of an element may hold beside its declared ones are listed as overrides:
-	/// &lt;Override DataType="..." Name="Member"&gt;&lt;ExtraType .../&gt;&lt;/Override&gt;.
 	/// </summary>
 	public class DatabasePlugin : RuntimePlugin
 	{
@@ -33,11 +31,11 @@ namespace Cyrotor.Unity.Runtime.Plugins
 		public XmlExtraType[] ExtraTypes { get; set; }
 
 		/// <summary>
-		/// The kinds a member of the elements may hold beside its declared ones (the nodes of a
-		/// quest's tree, ...).
+		/// The members of the elements (a type's member by name) that hold more kinds than they
+		/// declare, each with its extra types read under their element names.
 		/// </summary>
 		[XmlElement("Override")]
-		public XmlAttributeOverride[] Overrides { get; set; }
+		public Cyrotor.Xml.Serialization.XmlAttributeOverride[] Overrides { get; set; }
 
 		public override void LoadPlugin(RuntimeModule runtimeModule)
 		{
