@@ -165,7 +165,9 @@ namespace Cyrotor.Tests
 			Assert.Equal(notification.EmpireInfo.Select((EmpireInfo empireInfo) => empireInfo.EmpireIndex), scoreGraphsPanel.Scores.Keys.OrderBy((int index) => index));
 			foreach (EmpireInfo empireInfo in notification.EmpireInfo)
 			{
-				Assert.Equal(game.Empires[empireInfo.EmpireIndex].GetAgency<DepartmentOfDefense>().Armies.Count, scoreGraphsPanel.Scores[empireInfo.EmpireIndex].Last());
+				// The shipped score: ten for each city, one for each army.
+				global::Empire empire = game.Empires[empireInfo.EmpireIndex];
+				Assert.Equal((10 * empire.GetAgency<DepartmentOfTheInterior>().Cities.Count) + empire.GetAgency<DepartmentOfDefense>().Armies.Count, scoreGraphsPanel.Scores[empireInfo.EmpireIndex].Last());
 			}
 
 			Assert.Equal("%ScoreScreenVictoriousTitle", scoreScreen.MainOutcomeTitle.Text);
