@@ -91,8 +91,7 @@ namespace Cyrotor.Tests
 		/// The AI's settlers found a city, which three units of theirs defend; the user's army of one
 		/// attacks the city: the city fights with its units (its militia beside them), the battle
 		/// kills the attacker and the city is held: it stays the AI's, with the units the battle left
-		/// it, free of the encounter. (When the battle leaves a city undefended, the server hands it to
-		/// the attacker's empire through the city owner swap of the department of the interior.)
+		/// it, free of the encounter.
 		/// </summary>
 		[Fact]
 		public void AnArmyAttackingACityLeavesItToTheEmpireTheBattleDecides()
@@ -123,6 +122,41 @@ namespace Cyrotor.Tests
 				Assert.Same(city, Assert.Single(game.Empires[1].GetAgency<DepartmentOfTheInterior>().Cities));
 				Assert.Empty(game.Empires[0].GetAgency<DepartmentOfTheInterior>().Cities);
 				Assert.InRange(city.StandardUnits.Count, 1, 3);
+				Assert.False(city.IsInEncounter);
+			}
+		}
+
+		/// <summary>
+		/// The AI's settlers found a city, which one unit of theirs defends; the user's army of three
+		/// attacks it: the battle kills the defender and its militia, and at the assault's end the
+		/// server hands the city, free of the encounter, to the user's empire through the city owner
+		/// swap.
+		/// </summary>
+		[Fact]
+		public void AnArmyAttackingACityTakesItWhenTheBattleLeavesItUndefended()
+		{
+			global::Game game = EncounterTests.LaunchGame();
+			Army attacker = EncounterTests.Army(game, 0);
+			Army settlers = EncounterTests.Army(game, 1);
+			EncounterTests.Reinforce(game, attacker, 2);
+			EncounterTests.MoveNextTo(game, attacker, settlers);
+			Ticket ticket;
+			Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionColonization").Execute(settlers, game.Empires[1].PlayerControllers.AI, out ticket, null);
+			EncounterTests.RunFramesUntil(() => game.Empires[1].GetAgency<DepartmentOfTheInterior>().Cities.Count == 1, 10.0);
+			City city = game.Empires[1].GetAgency<DepartmentOfTheInterior>().Cities[0];
+			WorldPosition position = city.WorldPosition;
+			game.Empires[1].PlayerControllers.AI.PostOrder(new OrderSpawnUnit(1, 0, false, attacker.StandardUnits[0].UnitDesign.Name, city.GUID, true));
+			EncounterTests.RunFramesUntil(() => city.StandardUnits.Count == 1, 10.0);
+			using (Players players = new Players(game))
+			{
+				new ArmyAction_Attack().Execute(attacker, game.Empires[0].PlayerControllers.Client, out ticket, null, city);
+				EncounterTests.RunFramesUntil(() => players.Encounter != null && players.Encounter.EncounterState == EncounterState.BattleHasEnded, 30.0);
+				EncounterTests.RunFramesUntil(() => city.Empire == game.Empires[0], 10.0);
+
+				Assert.Equal(EncounterResult.Victory, players.Encounter.GetEncounterResultForEmpire(game.Empires[0]));
+				Assert.Same(city, Assert.Single(game.Empires[0].GetAgency<DepartmentOfTheInterior>().Cities));
+				Assert.Empty(game.Empires[1].GetAgency<DepartmentOfTheInterior>().Cities);
+				Assert.Equal(position, city.WorldPosition);
 				Assert.False(city.IsInEncounter);
 			}
 		}
