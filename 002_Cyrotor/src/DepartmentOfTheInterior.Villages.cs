@@ -151,7 +151,7 @@ public partial class DepartmentOfTheInterior
 			return false;
 		}
 		int occupied = (village.Converter == base.Empire) ? village.UnitsCount : 0;
-		int inside = Math.Max(0, Math.Min(order.UnitsToCreateCount, (int)village.GetPropertyValue(SimulationProperties.MaximumUnitSlotCount) - occupied));
+		int inside = Math.Max(0, Math.Min(order.UnitsToCreateCount, village.MaximumUnitSlot - occupied));
 		order.OutsideUnitsToCreateCount = order.UnitsToCreateCount - inside;
 		order.GameEntityGUIDs = new GameEntityGUID[order.UnitsToCreateCount + ((order.OutsideUnitsToCreateCount > 0) ? 1 : 0)];
 		for (int index = 0; index < order.GameEntityGUIDs.Length; index++)

@@ -8,7 +8,8 @@ namespace Cyrotor.Unity.Messaging
 	/// A message box for peers of the same process, as when a session is opened alone, without
 	/// Steam. Each box is registered under its id; a message sent to an id is packed and unpacked
 	/// into a new instance of its class, as it would be over the network, and queued in the box
-	/// registered under that id. A message sent to an id nobody holds is dropped.
+	/// registered under that id; a message a box sends to its own id (the server's own orders)
+	/// crosses no network and is queued as it is. A message sent to an id nobody holds is dropped.
 	/// </summary>
 	public class LocalMessageBox : MessageBox
 	{
@@ -61,6 +62,12 @@ namespace Cyrotor.Unity.Messaging
 					Diagnostics.LogWarning("No local message box is open under the id {0}; the message {1} is dropped.", (ulong)steamIDRemote, message);
 					return;
 				}
+			}
+
+			if (remote == this)
+			{
+				remote.OnMessageReceived(message, this.SteamID);
+				return;
 			}
 
 			byte[] bytes = message.Pack();
