@@ -108,11 +108,12 @@ public class ArmyGoToInstruction : IXmlSerializable
 
 	/// <summary>
 	/// Starts the next leg: from the army's position to the path's next control point (or its end),
-	/// arriving after the tiles crossed; false when there is nothing left to walk.
+	/// arriving after the tiles crossed; false when there is nothing left to walk, or when the army
+	/// has spent its movement (its next leg waits for the turn that gives it back).
 	/// </summary>
 	public bool StartNextLeg(double time)
 	{
-		if (this.IsMoving || this.IsMoveCancelled || this.IsFinished)
+		if (this.IsMoving || this.IsMoveCancelled || this.IsFinished || (this.Army != null && this.Army.GetPropertyValue(SimulationProperties.MovementRatio) <= 0f))
 		{
 			return false;
 		}

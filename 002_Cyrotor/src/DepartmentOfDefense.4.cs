@@ -166,6 +166,8 @@ public partial class DepartmentOfDefense
 			DepartmentOfDefense.worldPositionningServiceStatic = this.WorldPositionningService;
 		}
 		this.EventService = Services.GetService<IEventService>();
+		base.Empire.RegisterPass("GameClientState_Turn_Begin", "RefillMovementAndActionPoints", this.GameClientState_Turn_Begin_RefillMovementAndActionPoints);
+		base.Empire.RegisterPass("GameClientState_Turn_End", "UnitHealthPerTurnGain", this.GameClientState_Turn_End_UnitHealthPerTurnGain);
 	}
 
 	/// <summary>
