@@ -492,6 +492,9 @@ public partial class GameManager : Manager, IService, IGameService
 			for (int index = 0; index < game.Empires.Length; index++)
 			{
 				yield return game.Empires[index].Load();
+				// Its properties take their values, which the ancillaries read as they load the game
+				// (the game's speed the seasons' durations are stretched by...).
+				game.Empires[index].Refresh(true);
 			}
 
 			for (int index = 0; index < this.ancillaries.Count; index++)

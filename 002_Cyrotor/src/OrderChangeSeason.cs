@@ -123,7 +123,8 @@ public class OrderChangeSeason : Cyrotor.Unity.Game.Orders.Order
             writer.Write(this.Seasons[i].CurrentDuration);
             writer.Write(this.Seasons[i].EndTurn);
         }
-        writer.Write(this.PickedSeasonEffectName);
+        // No picked effect (a season change without votes) is sent as an empty string.
+        writer.Write(this.PickedSeasonEffectName ?? string.Empty);
         if (this.PreselectedSeasonEffectNames != null)
         {
             // The count is a single byte, so the list must hold fewer than 256 entries. For
@@ -154,7 +155,7 @@ public class OrderChangeSeason : Cyrotor.Unity.Game.Orders.Order
 
         // This is written last, so older readers that stop before it still parse the fields above
         // it.
-        writer.Write(FollowingSeasonName);
+        writer.Write(FollowingSeasonName ?? string.Empty);
     }
 
     public override void Unpack(BinaryReader reader)

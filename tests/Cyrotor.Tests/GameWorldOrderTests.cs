@@ -68,9 +68,6 @@ namespace Cyrotor.Tests
 			Assert.Equal(settlers.WorldPosition, Assert.Single(game.Services.GetService<ITerraformDeviceRepositoryService>().AsEnumerable(empire.Index)).WorldPosition);
 
 			ResearchTests.EndTurn();
-			// What the server's turn begin does once a turn (it stops today at the AI scheduler's
-			// load, which lacks the AI's data, before it gets there).
-			((TerraformDeviceManager)terraformDeviceService).OnBeginTurn();
 			GameWorldOrderTests.RunFramesUntil(() => !terraformDeviceService.HasDeviceInPosition(settlers.WorldPosition));
 			Assert.Equal(inlandWaters, game.World.TerrainMap.GetValue(east));
 			Assert.NotEqual(inlandWaters, game.World.TerrainMap.GetValue(west));
