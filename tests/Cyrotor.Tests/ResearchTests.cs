@@ -1,11 +1,8 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Xml.Serialization;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
-using Cyrotor.Unity.Simulation;
 using UnityEngine;
 using Xunit;
 
@@ -28,6 +25,10 @@ namespace Cyrotor.Tests
 			global::Empire empire = (global::Empire)playerController.Empire;
 			DepartmentOfScience departmentOfScience = empire.GetAgency<DepartmentOfScience>();
 			Assert.False(departmentOfScience.CanTradeResourcesAndBoosters(false));
+			Assert.Equal(0f, empire.GetPropertyValue(SimulationProperties.NetEmpireResearch));
+			City city = GameWorldOrderTests.Colonize(empire, playerController);
+			// The city builds meanwhile, as the player keeps it at work (an idle city holds the turn).
+			Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(playerController, new OrderQueueConstruction(empire.Index, city.GUID, Databases.GetDatabase<DepartmentOfIndustry.ConstructibleElement>(false).GetValue("CityImprovementRoads"), string.Empty)));
 
 			Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(playerController, new OrderQueueResearch(empire.Index, ResearchTests.Technology)));
 			Construction research = Assert.Single(departmentOfScience.ResearchQueue.PendingConstructions);
@@ -35,10 +36,9 @@ namespace Cyrotor.Tests
 			Assert.Equal(DepartmentOfScience.ConstructibleElement.State.InProgress, departmentOfScience.GetTechnologyState(ResearchTests.Technology));
 
 			float cost = DepartmentOfTheTreasury.GetProductionCostWithBonus(empire.SimulationObject, research.ConstructibleElement, DepartmentOfTheTreasury.Resources.EmpireResearch);
-			// The empire's research output: its cities' in a game; this game has none yet.
-			empire.AddDescriptor((SimulationDescriptor)new XmlSerializer(typeof(SimulationDescriptor)).Deserialize(new StringReader("<SimulationDescriptor Name='ResearchTestsOutput'><SimulationPropertyDescriptors><SimulationPropertyDescriptor Name='NetEmpireResearch' BaseValue='4'/></SimulationPropertyDescriptors></SimulationDescriptor>")), true);
-			empire.Refresh(true);
+			// The empire's research: its city's, which its districts yield.
 			float researchOutput = empire.GetPropertyValue(SimulationProperties.NetEmpireResearch);
+			Assert.Equal(city.GetPropertyValue(SimulationProperties.NetCityResearch), researchOutput);
 			Assert.True(researchOutput > 0f && researchOutput < cost);
 			ResearchTests.EndTurn();
 			Assert.Equal(researchOutput, research.CurrentConstructionStock[0].Stock);
