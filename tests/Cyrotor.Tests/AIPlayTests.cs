@@ -17,8 +17,9 @@ namespace Cyrotor.Tests
 	{
 		/// <summary>
 		/// Over the turns the user ends, the AI's turn runs every turn with no error of its own; the AI founds its
-		/// city with its settler, its city queues a building and it queues a technology to research; a second
-		/// settler of the AI's walks toward another region to found a city there.
+		/// city with its settler, its city (which produces from its districts) queues a settler to expand and it
+		/// queues a technology to research; a second settler of the AI's walks toward another region to found a
+		/// city there.
 		/// </summary>
 		[Fact]
 		public void TheAIEmpirePlaysItsTurnsAndItsOrdersAreApplied()
@@ -37,7 +38,7 @@ namespace Cyrotor.Tests
 				Assert.True(gameServer.AIScheduler.TryGetMajorEmpireAIState(aiEmpire, out aiState));
 				Assert.Equal(AIPlayer.PlayerState.EmpireControlledByAI, aiState);
 				City city = Assert.Single(departmentOfTheInterior.Cities);
-				Assert.Equal("CityImprovementRoads", departmentOfIndustry.GetConstructionQueue(city).Peek().ConstructibleElement.Name.ToString());
+				Assert.Equal("UnitDesignSettler", departmentOfIndustry.GetConstructionQueue(city).Peek().ConstructibleElement.Name.ToString());
 
 				aiEmpire.PlayerControllers.Server.PostOrder(new OrderSpawnArmy(aiEmpire.Index, new WorldPosition(city.WorldPosition.Row, (short)(city.WorldPosition.Column - 1)), "UnitDesignSettler"));
 				Army settler = null;
