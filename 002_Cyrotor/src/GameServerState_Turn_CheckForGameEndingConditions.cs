@@ -39,6 +39,9 @@ public class GameServerState_Turn_CheckForGameEndingConditions : GameServerState
 		}
 		else
 		{
+			// The clients check the end of the game too; a client still loading shows its screens first.
+			Cyrotor.Unity.Messaging.Message message = new GameServerPostStateChangeMessage(typeof(GameClientState_DealWithGameEndingConditions));
+			this.GameServer.SendMessageToClients(ref message, true);
 			this.GameServer.PostStateChange(typeof(GameServerState_Turn_AI), new object[0]);
 		}
 	}

@@ -168,6 +168,9 @@ public class GoogleAnalyticsManager : Manager, IService, IAnalyticsService
         // These subscriptions come after the new-game metrics and target the services of the game
         // just created.
         this.playerControllerRepositoryService.ActivePlayerControllerChange += PlayerControllerRepositoryService_ActivePlayerControllerChange;
+        // The client may have bound its player controller while the game was being created.
+        if (this.playerControllerRepositoryService.ActivePlayerController != null)
+            departmentOfPlanificationAndDevelopment = this.playerControllerRepositoryService.ActivePlayerController.Empire.GetAgency<DepartmentOfPlanificationAndDevelopment>();
         this.playerRepositoryService.OnChange += PlayerRepositoryService_OnChange;
         tradeManagementService.TransactionComplete += TradeManagementService_TransactionComplete;
         SendSessionMetrics();

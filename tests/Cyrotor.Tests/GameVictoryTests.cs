@@ -181,6 +181,43 @@ namespace Cyrotor.Tests
 		}
 
 		/// <summary>
+		/// The game's end, on the client, sends the analytics' victory metrics of the user's empire
+		/// (its planning department's statistics) without error.
+		/// </summary>
+		[Fact]
+		public void TheGamesEndSendsTheVictoryMetricsWithoutError()
+		{
+			ResearchTests.LaunchGame();
+			global::Session session = (global::Session)Services.GetService<ISessionService>().Session;
+			List<string> errors = new List<string>();
+			bool ended = false;
+			UnityEngine.Application.LogCallback logged = (condition, stackTrace, type) => { if (condition.Contains("Google Analytics")) errors.Add(condition); };
+			System.EventHandler<EventRaiseEventArgs> eventRaise = (sender, e) => ended = ended || e.RaisedEvent is EventGameEnded;
+			UnityEngine.Application.logMessageReceived += logged;
+			Services.GetService<IEventService>().EventRaise += eventRaise;
+			int revision = Databases.CurrentRevision;
+			Databases.Commit();
+			try
+			{
+				Databases.GetDatabase<VictoryCondition>(false).Add(GameVictoryTests.CreateTurnCondition("VictoryTestsTurn", 1));
+				GameVictoryTests.EndTurnUntilTheGameEnds(session);
+				for (int frame = 0; frame < 60 && !ended; frame++)
+				{
+					PlayerLoop.RunFrame();
+				}
+
+				Assert.True(ended);
+				Assert.Empty(errors);
+			}
+			finally
+			{
+				Databases.RollbackTo(revision);
+				UnityEngine.Application.logMessageReceived -= logged;
+				Services.GetService<IEventService>().EventRaise -= eventRaise;
+			}
+		}
+
+		/// <summary>
 		/// Ends the turn as the player does and runs frames until the game's client has reached the
 		/// end of the game.
 		/// </summary>
@@ -188,7 +225,8 @@ namespace Cyrotor.Tests
 		{
 			IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
 			GameClient gameClient = (GameClient)session.GameClient;
-			for (int frame = 0; frame < 1200 && !(gameClient.CurrentState is GameClientState_DealWithGameEndingConditions); frame++)
+			// The client checks the end of the game at each turn: the game ends once a victory is recorded.
+			for (int frame = 0; frame < 1200 && !(gameClient.CurrentState is GameClientState_DealWithGameEndingConditions && !string.IsNullOrEmpty(session.GetLobbyData<string>(VictoryCondition.ReadOnlyVictory, null))); frame++)
 			{
 				PlayerLoop.RunFrame();
 				endTurnService.TryToEndTurn();

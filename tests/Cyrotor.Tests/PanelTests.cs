@@ -85,6 +85,20 @@ namespace Cyrotor.Tests
 		}
 
 		[Fact]
+		public void TheInGameScreensReplaceTheLoadingScreenAtTheLaunchOfAGameFromTheMainMenu()
+		{
+			GameManagerTests.Start();
+			GameManagerTests.Launch(null);
+			global::IGuiService guiService = Services.GetService<global::IGuiService>();
+			Assert.True(guiService.GetGuiPanel<LoadingScreen>().IsVisible);
+			PanelTests.RunFramesWhile(() => !Services.GetService<IEndTurnService>().CanEndTurn());
+			Assert.False(guiService.GetGuiPanel<LoadingScreen>().IsVisible);
+			Assert.True(guiService.GetGuiPanel<GameWorldScreen>().IsVisible);
+			Assert.True(guiService.GetGuiPanel<GameOverlayPanel>().IsVisible);
+			Assert.True(guiService.GetGuiPanel<EndTurnPanel>().IsVisible);
+		}
+
+		[Fact]
 		public void TheResearchScreenListsTheShippedTechnologiesAndAClickQueuesOne()
 		{
 			GameManagerTests.Start();
