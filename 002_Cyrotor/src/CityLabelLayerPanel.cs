@@ -74,7 +74,7 @@ public class CityLabelLayerPanel : LabelLayerPanel<CityLabelLayer>
 
 	protected override void RefreshLayerLabel()
 	{
-		IWorldEntityCullingService service = base.WorldViewTechnique.GetService<IWorldEntityCullingService>();
+		IWorldEntityCullingService service = (base.WorldViewTechnique != null) ? base.WorldViewTechnique.GetService<IWorldEntityCullingService>() : null;
 		if (service != null)
 		{
 			int num = 0;

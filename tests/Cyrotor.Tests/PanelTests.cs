@@ -153,7 +153,8 @@ namespace Cyrotor.Tests
 			{
 				global::IGuiService guiService = Services.GetService<global::IGuiService>();
 				GameWorldScreen worldScreen = guiService.GetGuiPanel<GameWorldScreen>();
-				worldScreen.Show(city);
+				// The world screen is up since the launch: the city is selected as a notification selects it.
+				Services.GetService<global::IViewService>().SelectAndCenter(city, true);
 				MetaPanelCity panel = guiService.GetGuiPanel<MetaPanelCity>();
 				try
 				{
