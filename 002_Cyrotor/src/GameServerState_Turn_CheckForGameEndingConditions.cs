@@ -39,9 +39,14 @@ public class GameServerState_Turn_CheckForGameEndingConditions : GameServerState
 		}
 		else
 		{
-			// The clients check the end of the game too; a client still loading shows its screens first.
-			Cyrotor.Unity.Messaging.Message message = new GameServerPostStateChangeMessage(typeof(GameClientState_DealWithGameEndingConditions));
-			this.GameServer.SendMessageToClients(ref message, true);
+			// Until a victory is recorded (the clients' state tells it as it begins), the clients check
+			// the end of the game too; a client still loading shows its screens first.
+			if (string.IsNullOrEmpty(this.GameServer.Session.GetLobbyData<string>(VictoryCondition.ReadOnlyVictory, null)))
+			{
+				Cyrotor.Unity.Messaging.Message message = new GameServerPostStateChangeMessage(typeof(GameClientState_DealWithGameEndingConditions));
+				this.GameServer.SendMessageToClients(ref message, true);
+			}
+
 			this.GameServer.PostStateChange(typeof(GameServerState_Turn_AI), new object[0]);
 		}
 	}
