@@ -94,6 +94,40 @@ namespace Cyrotor.Tests
 			Assert.False(fedAndFree.Check(city));
 		}
 
+		[Fact]
+		public void UpwardModifierReachesTheAncestorItsPathNames()
+		{
+			SimulationObject empire = new SimulationObject("Empire");
+			empire.AddDescriptor(Read("<SimulationDescriptor Name='ClassEmpire' Type='Class'><SimulationPropertyDescriptors><SimulationPropertyDescriptor Name='Food' BaseValue='10'/><SimulationPropertyDescriptor Name='Gold' BaseValue='10'/></SimulationPropertyDescriptors></SimulationDescriptor>"));
+			SimulationObject city = new SimulationObject("City");
+			city.AddDescriptor(Read("<SimulationDescriptor Name='ClassCity' Type='Class'><SimulationPropertyDescriptors><SimulationPropertyDescriptor Name='Food' BaseValue='10'/><SimulationPropertyDescriptor Name='Gold' BaseValue='10'/></SimulationPropertyDescriptors></SimulationDescriptor>"));
+			empire.AddChild(city);
+			SimulationObject district = new SimulationObject("District");
+			district.AddDescriptor(Read(
+				"<SimulationDescriptor Name='ClassDistrict' Type='Class'>" +
+				"<SimulationPropertyDescriptors><SimulationPropertyDescriptor Name='Food' BaseValue='10'/><SimulationPropertyDescriptor Name='Gold' BaseValue='10'/></SimulationPropertyDescriptors>" +
+				"<SimulationModifierDescriptors>" +
+				"<SimulationModifierDescriptor TargetProperty='Food' Operation='Addition' Value='5' Path='../ClassCity'/>" +
+				"<SimulationModifierDescriptor TargetProperty='Food' Operation='Addition' Value='1' Path='..'/>" +
+				"<SimulationModifierDescriptor TargetProperty='Gold' Operation='Addition' Value='3' Path='../../ClassEmpire'/>" +
+				"</SimulationModifierDescriptors></SimulationDescriptor>"));
+
+			// The district gets its modifiers before it joins its city, as a built district does.
+			city.AddChild(district);
+			empire.Refresh();
+			city.Refresh();
+			district.Refresh();
+			Assert.Equal(new[] { 10f, 16f, 10f }, new[] { empire.GetPropertyValue("Food"), city.GetPropertyValue("Food"), district.GetPropertyValue("Food") });
+			Assert.Equal(new[] { 13f, 10f, 10f }, new[] { empire.GetPropertyValue("Gold"), city.GetPropertyValue("Gold"), district.GetPropertyValue("Gold") });
+
+			// Leaving the city withdraws both.
+			city.RemoveChild(district);
+			empire.Refresh();
+			city.Refresh();
+			Assert.Equal(10f, city.GetPropertyValue("Food"));
+			Assert.Equal(10f, empire.GetPropertyValue("Gold"));
+		}
+
 		/// <summary>
 		/// Reads a descriptor as the databases read their files.
 		/// </summary>

@@ -7,7 +7,8 @@ namespace Cyrotor.Path
 	/// Walks a Path from a node and calls the found function for each node the path leads to
 	/// (with the index of the last level). Before it goes down to the children of a node, and
 	/// before it goes up to the parent, it calls the matching function with the node and the
-	/// index of the level to come (or of the ".." or "..." level).
+	/// index of the level to come: after "..", the level checked against the parent (a walk
+	/// from the parent resumes there); for "...", the "..." level itself.
 	/// </summary>
 	public class PathNavigator<T> where T : class, IPathCompliant<T>
 	{
@@ -51,6 +52,13 @@ namespace Cyrotor.Path
 		/// </summary>
 		public bool Traverse(T current, Path<T> path, int pathIndex)
 		{
+			// A walk resumed from the parent reached by a last ".." level has no level left: the
+			// parent is what the path leads to.
+			if (current != null && path != null && pathIndex > 0 && pathIndex == path.Length && path.IsFirstParentAt(pathIndex - 1))
+			{
+				return this.foundFunction(current, pathIndex - 1) == Result.Continue;
+			}
+
 			if (current == null || path == null || pathIndex < 0 || pathIndex >= path.Length)
 			{
 				return true;
@@ -65,7 +73,7 @@ namespace Cyrotor.Path
 			{
 				if (this.beforeMoveToParentFunction != null)
 				{
-					this.beforeMoveToParentFunction(current, index);
+					this.beforeMoveToParentFunction(current, index + 1);
 				}
 
 				T parent = current.Parent;
