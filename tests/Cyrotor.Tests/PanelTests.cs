@@ -85,6 +85,20 @@ namespace Cyrotor.Tests
 		}
 
 		[Fact]
+		public void TheInGameScreensReplaceTheLoadingScreenAtTheLaunchOfAGameFromTheMainMenu()
+		{
+			GameManagerTests.Start();
+			GameManagerTests.Launch(null);
+			global::IGuiService guiService = Services.GetService<global::IGuiService>();
+			Assert.True(guiService.GetGuiPanel<LoadingScreen>().IsVisible);
+			PanelTests.RunFramesWhile(() => !Services.GetService<IEndTurnService>().CanEndTurn());
+			Assert.False(guiService.GetGuiPanel<LoadingScreen>().IsVisible);
+			Assert.True(guiService.GetGuiPanel<GameWorldScreen>().IsVisible);
+			Assert.True(guiService.GetGuiPanel<GameOverlayPanel>().IsVisible);
+			Assert.True(guiService.GetGuiPanel<EndTurnPanel>().IsVisible);
+		}
+
+		[Fact]
 		public void TheResearchScreenListsTheShippedTechnologiesAndAClickQueuesOne()
 		{
 			GameManagerTests.Start();
@@ -139,7 +153,8 @@ namespace Cyrotor.Tests
 			{
 				global::IGuiService guiService = Services.GetService<global::IGuiService>();
 				GameWorldScreen worldScreen = guiService.GetGuiPanel<GameWorldScreen>();
-				worldScreen.Show(city);
+				// The world screen is up since the launch: the city is selected as a notification selects it.
+				Services.GetService<global::IViewService>().SelectAndCenter(city, true);
 				MetaPanelCity panel = guiService.GetGuiPanel<MetaPanelCity>();
 				try
 				{
