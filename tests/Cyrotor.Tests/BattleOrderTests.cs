@@ -117,7 +117,7 @@ namespace Cyrotor.Tests
 				game.SetValue(this.GameClient, this.Game);
 				for (int index = 0; index < this.Game.Empires.Length; index++)
 				{
-					OrderHandlerTests.Run(this.Game.Empires[index].Initialize(index));
+					OrderHandlerTests.Initialize(this.Game.Empires[index], index);
 					typeof(DepartmentOfDefense).GetProperty("GameEntityRepositoryService", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(this.Game.Empires[index].GetAgency<DepartmentOfDefense>(), this.Game.GetService<IGameEntityRepositoryService>());
 					this.Game.Empires[index].PlayerControllers.Server = new global::PlayerController(this) { PlayerID = "server" };
 				}

@@ -27,7 +27,7 @@ namespace Cyrotor.Tests
 			CityImprovementDefinition improvement = new CityImprovementDefinition { XmlSerializableName = "ConstructionOrderTestsImprovement", IsUnique = true };
 			Databases.GetDatabase<DepartmentOfIndustry.ConstructibleElement>(true).Add(improvement);
 			MajorEmpire empire = new MajorEmpire("ConstructionOrderTests#0", null, 0);
-			OrderHandlerTests.Run(empire.Initialize(0));
+			OrderHandlerTests.Initialize(empire, 0);
 			global::Game game = new global::Game { Empires = new global::Empire[] { empire } };
 			DepartmentOfIndustry departmentOfIndustry = empire.GetAgency<DepartmentOfIndustry>();
 			GameEntityRepository repository = new GameEntityRepository();

@@ -32,7 +32,7 @@ namespace Cyrotor.Tests
 			CityImprovementDefinition first = ConstructionTurnTests.Improvement("ConstructionTurnTestsFirst");
 			CityImprovementDefinition second = ConstructionTurnTests.Improvement("ConstructionTurnTestsSecond");
 			MajorEmpire empire = new MajorEmpire("ConstructionTurnTests#0", null, 0);
-			OrderHandlerTests.Run(empire.Initialize(0));
+			OrderHandlerTests.Initialize(empire, 0);
 			global::Game game = new global::Game { Empires = new global::Empire[] { empire } };
 			DepartmentOfIndustry departmentOfIndustry = empire.GetAgency<DepartmentOfIndustry>();
 			typeof(DepartmentOfIndustry).GetProperty("GameEntityRepositoryService", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(departmentOfIndustry, new GameEntityRepository());

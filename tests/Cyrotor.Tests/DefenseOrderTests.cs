@@ -49,7 +49,7 @@ namespace Cyrotor.Tests
 			}
 
 			MajorEmpire empire = new MajorEmpire("DefenseOrderTests#0", null, 0);
-			OrderHandlerTests.Run(empire.Initialize(0));
+			OrderHandlerTests.Initialize(empire, 0);
 			DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
 			army = new Army(OrderHandlerTests.NewGUID());
 			army.AddUnit(new Unit(OrderHandlerTests.NewGUID(), new UnitDesign("Unit")));

@@ -13,6 +13,14 @@ namespace Cyrotor.Tests
 	public class DefenseOrderTests2
 	{
 		/// <summary>
+		/// Each test has a game of its own: the last one's empires were released after it.
+		/// </summary>
+		public DefenseOrderTests2()
+		{
+			DefenseOrderTests2.game = null;
+		}
+
+		/// <summary>
 		/// The attack action posts its order; the server's department of defense accepts an attack
 		/// on another empire's army and begins the battle: it posts, through the empire's server
 		/// controller, the encounter of the attacker and the defender; the two empires have not met,
@@ -67,7 +75,7 @@ namespace Cyrotor.Tests
 				DefenseOrderTests2.repository = new GameEntityRepository();
 				for (int index = 0; index < DefenseOrderTests2.game.Empires.Length; index++)
 				{
-					OrderHandlerTests.Run(DefenseOrderTests2.game.Empires[index].Initialize(index));
+					OrderHandlerTests.Initialize(DefenseOrderTests2.game.Empires[index], index);
 					typeof(DepartmentOfDefense).GetProperty("GameEntityRepositoryService", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(DefenseOrderTests2.game.Empires[index].GetAgency<DepartmentOfDefense>(), DefenseOrderTests2.repository);
 					// No world here: the program's game, if another test started one, is not this game's.
 					typeof(DepartmentOfDefense).GetProperty("PathfindingService", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(DefenseOrderTests2.game.Empires[index].GetAgency<DepartmentOfDefense>(), null);

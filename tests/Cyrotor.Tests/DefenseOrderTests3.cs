@@ -19,7 +19,7 @@ namespace Cyrotor.Tests
 				FrameworkTests.CreateManager<DownloadableContentManager>();
 			}
 			MajorEmpire empire = new MajorEmpire("DefenseOrderTests3#0", null, 0);
-			OrderHandlerTests.Run(empire.Initialize(0));
+			OrderHandlerTests.Initialize(empire, 0);
 			GameEntityRepository repository = new GameEntityRepository();
 			typeof(DepartmentOfDefense).GetProperty("GameEntityRepositoryService", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(empire.GetAgency<DepartmentOfDefense>(), repository);
 			City city = new City(OrderHandlerTests.NewGUID()) { Militia = new Militia(OrderHandlerTests.NewGUID()) };

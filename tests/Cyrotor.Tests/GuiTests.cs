@@ -103,6 +103,7 @@ namespace Cyrotor.Tests
 		[Fact]
 		public void ToggleClickedSwitchesAndCallsItsTargetOnceUnlessDisabled()
 		{
+			AgeManager programs = AgeManager.Instance;
 			AgeManager ageManager = new GameObject("AgeManager").AddComponent<AgeManager>();
 			AgeTransform root = GuiTests.NewTransform("Root", null, 0f, 0f, 200f, 200f);
 			AgeTransform toggleTransform = GuiTests.NewTransform("Toggle", root, 10f, 10f, 50f, 20f);
@@ -126,6 +127,8 @@ namespace Cyrotor.Tests
 			Assert.Equal(1, receiver.Calls);
 			Object.DestroyImmediate(root.gameObject);
 			Object.DestroyImmediate(ageManager.gameObject);
+			// The program's GUI engine manager, if another test started the program, is the GUI's again.
+			typeof(AgeManager).GetField("instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, programs);
 		}
 
 		[Fact]

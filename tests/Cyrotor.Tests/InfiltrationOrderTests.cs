@@ -79,8 +79,8 @@ namespace Cyrotor.Tests
 			OrderHandlerTests.Run(new GameObject("GameEntityRepository").AddComponent<GameEntityRepository>().Ignite(game));
 			IGameEntityRepositoryService repository = game.GetService<IGameEntityRepositoryService>();
 			game.Empires = new global::Empire[] { new MajorEmpire("InfiltrationOrderTests#0", null, 0), new MajorEmpire("InfiltrationOrderTests#1", null, 1) };
-			OrderHandlerTests.Run(game.Empires[0].Initialize(0));
-			OrderHandlerTests.Run(game.Empires[1].Initialize(1));
+			OrderHandlerTests.Initialize(game.Empires[0], 0);
+			OrderHandlerTests.Initialize(game.Empires[1], 1);
 			if (!Databases.GetDatabase<InfiltrationAction>(true).ContainsKey(action.Name))
 			{
 				Databases.GetDatabase<InfiltrationAction>(true).Add(action);

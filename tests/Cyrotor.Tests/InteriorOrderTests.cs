@@ -25,7 +25,7 @@ namespace Cyrotor.Tests
 			}
 
 			MajorEmpire empire = new MajorEmpire("InteriorOrderTests#0", null, 0);
-			OrderHandlerTests.Run(empire.Initialize(0));
+			OrderHandlerTests.Initialize(empire, 0);
 			global::Game game = new global::Game { Empires = new global::Empire[] { empire } };
 			DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
 			City city = new City(OrderHandlerTests.NewGUID());

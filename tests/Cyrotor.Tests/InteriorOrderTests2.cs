@@ -17,7 +17,7 @@ namespace Cyrotor.Tests
 			}
 
 			MajorEmpire empire = new MajorEmpire("InteriorOrderTests2#0", null, 0);
-			OrderHandlerTests.Run(empire.Initialize(0));
+			OrderHandlerTests.Initialize(empire, 0);
 			global::Game game = new global::Game { Empires = new global::Empire[] { empire } };
 			OrderDissentVillage dissent = new OrderDissentVillage(0, new WorldPosition(1, 1));
 			Assert.False(GameServer.FindOrderProcessorInfo(null, game, dissent).Preprocess(dissent));

@@ -26,7 +26,7 @@ namespace Cyrotor.Tests
 			}
 
 			MajorEmpire empire = new MajorEmpire("OrderHandlerTests#0", null, 0);
-			OrderHandlerTests.Run(empire.Initialize(0));
+			OrderHandlerTests.Initialize(empire, 0);
 			global::Game game = new global::Game { Empires = new global::Empire[] { empire } };
 			DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
 			Army army = new Army(OrderHandlerTests.NewGUID());
@@ -51,6 +51,15 @@ namespace Cyrotor.Tests
 		internal static GameEntityGUID NewGUID()
 		{
 			return (GameEntityGUID)(++OrderHandlerTests.lastGUID);
+		}
+
+		/// <summary>
+		/// Initializes an empire built by hand, which is released after the test (see GiveBackAttribute).
+		/// </summary>
+		internal static void Initialize(global::Empire empire, int index)
+		{
+			GiveBackAttribute.Empires.Add(empire);
+			OrderHandlerTests.Run(empire.Initialize(index));
 		}
 
 		internal static void Run(IEnumerator coroutine)
