@@ -186,6 +186,7 @@ namespace Cyrotor.Tests
 			{
 				GameManager.DumpingMethod = dumpingMethod;
 				Services.GetService<ISynchronizationService>().SynchronizationStateChanged -= changed;
+				GameWorldOrderTests.QuitToTheMainMenu();
 			}
 		}
 
