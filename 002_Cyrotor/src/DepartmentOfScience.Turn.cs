@@ -22,7 +22,7 @@ public partial class DepartmentOfScience
 	private void ComputeResearchProgress()
 	{
 		DepartmentOfTheTreasury departmentOfTheTreasury = base.Empire.GetAgency<DepartmentOfTheTreasury>();
-		if (departmentOfTheTreasury == null || this.ResearchQueue.Length == 0)
+		if (departmentOfTheTreasury == null)
 		{
 			return;
 		}

@@ -4,7 +4,7 @@ using Cyrotor.Unity.Framework;
 /// <summary>
 /// The treasury's turn: at the turn's end each resource kept at the empire (its money, its
 /// influence...) gets the empire's net income of it for the turn (NetEmpireMoney for the money,
-/// its cities' summed).
+/// its cities' summed); the research is kept by the department of science's pass.
 /// </summary>
 public partial class DepartmentOfTheTreasury
 {
@@ -24,7 +24,8 @@ public partial class DepartmentOfTheTreasury
 		foreach (ResourceDefinition resourceDefinition in database)
 		{
 			float net;
-			if (this.TryGetNetResourceValue(base.Empire.SimulationObject, resourceDefinition.Name, out net, true) && net != 0f)
+			// The research's net goes to the research queue: the department of science's pass keeps what is left.
+			if (resourceDefinition.Name != DepartmentOfTheTreasury.Resources.EmpireResearch && this.TryGetNetResourceValue(base.Empire.SimulationObject, resourceDefinition.Name, out net, true) && net != 0f)
 			{
 				this.TryTransferResources(base.Empire.SimulationObject, resourceDefinition.Name, net);
 			}
