@@ -151,6 +151,43 @@ public partial class DepartmentOfDefense
 		base.Empire.Refresh(false);
 	}
 
+	/// <summary>
+	/// Reads back the armies that WriteXml wrote, with their units: listed and registered as AddArmy does.
+	/// </summary>
+	public override void ReadXml(Cyrotor.Xml.XmlReader reader)
+	{
+		base.ReadXml(reader);
+		int count = reader.GetAttribute<int>("Count");
+		reader.ReadStartElement("Armies");
+		for (int index = 0; index < count; index++)
+		{
+			Army army = this.CreateArmy((GameEntityGUID)reader.GetAttribute<ulong>("GUID"), false);
+			reader.ReadElementSerializable<Army>(ref army);
+			if (army != null)
+			{
+				this.AddArmy(army);
+				foreach (Unit unit in army.Units)
+				{
+					this.GameEntityRepositoryService.Register(unit);
+				}
+			}
+		}
+		reader.ReadEndElement("Armies");
+	}
+
+	public override void WriteXml(Cyrotor.Xml.XmlWriter writer)
+	{
+		base.WriteXml(writer);
+		writer.WriteStartElement("Armies");
+		writer.WriteAttributeString<int>("Count", this.armies.Count);
+		for (int index = 0; index < this.armies.Count; index++)
+		{
+			Cyrotor.Xml.Serialization.IXmlSerializable army = this.armies[index];
+			writer.WriteElementSerializable<Cyrotor.Xml.Serialization.IXmlSerializable>(ref army);
+		}
+		writer.WriteEndElement();
+	}
+
 	protected override IEnumerator OnInitialize()
 	{
 		yield return base.OnInitialize();

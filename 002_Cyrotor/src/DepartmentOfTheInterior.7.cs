@@ -604,6 +604,51 @@ public partial class DepartmentOfTheInterior
 	}
 
 	/// <summary>
+	/// Reads back the cities that WriteXml wrote: each of the empire, in the region of its position,
+	/// listed as AddCity does and registered with its districts and militia as the city's creation does.
+	/// </summary>
+	public override void ReadXml(Cyrotor.Xml.XmlReader reader)
+	{
+		base.ReadXml(reader);
+		int count = reader.GetAttribute<int>("Count");
+		reader.ReadStartElement("Cities");
+		for (int index = 0; index < count; index++)
+		{
+			City city = new City((GameEntityGUID)reader.GetAttribute<ulong>("GUID"));
+			city.Empire = base.Empire as global::Empire;
+			reader.ReadElementSerializable<City>(ref city);
+			if (city != null)
+			{
+				city.Region = this.WorldPositionningService.GetRegion(city.WorldPosition);
+				this.AddCity(city, false);
+				this.GameEntityRepositoryService.Register(city);
+				for (int districtIndex = 0; districtIndex < city.Districts.Count; districtIndex++)
+				{
+					this.GameEntityRepositoryService.Register(city.Districts[districtIndex]);
+				}
+				if (city.Militia != null)
+				{
+					this.GameEntityRepositoryService.Register(city.Militia);
+				}
+			}
+		}
+		reader.ReadEndElement("Cities");
+	}
+
+	public override void WriteXml(Cyrotor.Xml.XmlWriter writer)
+	{
+		base.WriteXml(writer);
+		writer.WriteStartElement("Cities");
+		writer.WriteAttributeString<int>("Count", this.cities.Count);
+		for (int index = 0; index < this.cities.Count; index++)
+		{
+			Cyrotor.Xml.Serialization.IXmlSerializable city = this.cities[index];
+			writer.WriteElementSerializable<Cyrotor.Xml.Serialization.IXmlSerializable>(ref city);
+		}
+		writer.WriteEndElement();
+	}
+
+	/// <summary>
 	/// Takes the city out of the list and of the empire; the next city becomes the main city
 	/// when it was the main one.
 	/// </summary>

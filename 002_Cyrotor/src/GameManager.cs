@@ -408,6 +408,26 @@ public partial class GameManager : Manager, IService, IGameService
 						yield return empire.Initialize(index);
 					}
 
+					for (int index = 0; index < empires.Count && reader.IsStartElement("Agencies"); index++)
+					{
+						count = reader.GetAttribute<int>("Count");
+						reader.ReadStartElement("Agencies");
+						for (int agencyIndex = 0; agencyIndex < count; agencyIndex++)
+						{
+							string elementName = reader.LocalName;
+							Cyrotor.Xml.Serialization.IXmlSerializable agency = empires[index].Agencies.FirstOrDefault((Agency match) => System.Xml.XmlConvert.EncodeLocalName(match.GetType().ToString()) == elementName);
+							if (agency == null)
+							{
+								reader.Skip();
+								continue;
+							}
+
+							reader.ReadElementSerializable<Cyrotor.Xml.Serialization.IXmlSerializable>(ref agency);
+						}
+
+						reader.ReadEndElement("Agencies");
+					}
+
 					reader.ReadEndElement("Empires");
 					count = reader.GetAttribute<int>("Count");
 					reader.ReadStartElement("Ancillaries");

@@ -383,6 +383,20 @@ public class GameSerializationManager : Manager, IService, IGameSerializationSer
 			writer.WriteElementSerializable<Cyrotor.Xml.Serialization.IXmlSerializable>(ref empire);
 		}
 
+		// The departments of each empire, in the empires' order: read back once every empire is initialized.
+		for (int index = 0; index < game.Empires.Length; index++)
+		{
+			writer.WriteStartElement("Agencies");
+			writer.WriteAttributeString<int>("Count", game.Empires[index].Agencies.Count());
+			foreach (Cyrotor.Xml.Serialization.IXmlSerializable agency in game.Empires[index].Agencies.ToArray())
+			{
+				Cyrotor.Xml.Serialization.IXmlSerializable value = agency;
+				writer.WriteElementSerializable<Cyrotor.Xml.Serialization.IXmlSerializable>(ref value);
+			}
+
+			writer.WriteEndElement();
+		}
+
 		writer.WriteEndElement();
 		List<Cyrotor.Xml.Serialization.IXmlSerializable> ancillaries = (gameManager != null) ? gameManager.Ancillaries.OfType<Cyrotor.Xml.Serialization.IXmlSerializable>().ToList() : new List<Cyrotor.Xml.Serialization.IXmlSerializable>();
 		writer.WriteStartElement("Ancillaries");

@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using System.Linq;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Xunit;
+
+namespace Cyrotor.Tests
+{
+	using Path = System.IO.Path;
+
+	/// <summary>
+	/// A game saved and loaded back through the program as it saves and loads one keeps its world's
+	/// game entities: the user's armies and cities, the minor empire's villages.
+	/// </summary>
+	[Collection("Framework")]
+	public class SaveTests : IDisposable
+	{
+		/// <summary>
+		/// The player goes back to the main menu, which closes the game's session.
+		/// </summary>
+		public void Dispose()
+		{
+			GameWorldOrderTests.QuitToTheMainMenu();
+		}
+
+		[Fact]
+		public void AGameSavedAndLoadedBackKeepsTheUsersArmyAndCityAtTheirPlaces()
+		{
+			global::PlayerController playerController = GameWorldOrderTests.LaunchGameToTheFirstTurn();
+			global::Empire empire = (global::Empire)playerController.Empire;
+			Army settlers = Assert.Single(empire.GetAgency<DepartmentOfDefense>().Armies);
+			GameEntityGUID settlersGUID = settlers.GUID;
+			WorldPosition settlersPosition = settlers.WorldPosition;
+			StaticString[] settlersDesigns = settlers.StandardUnits.Select(unit => unit.UnitDesign.Name).ToArray();
+			GameSaveDescriptor withArmy = SaveTests.Save("SaveTestsArmy");
+			City city = GameWorldOrderTests.Colonize(empire, playerController);
+			GameEntityGUID cityGUID = city.GUID;
+			int regionIndex = city.Region.Index;
+			WorldPosition[] districtPositions = city.Districts.Select(district => district.WorldPosition).ToArray();
+			GameSaveDescriptor withCity = SaveTests.Save("SaveTestsCity");
+
+			GameManagerTests.Launch(withArmy);
+			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
+			Army army = Assert.Single(game.Empires[0].GetAgency<DepartmentOfDefense>().Armies);
+			Assert.Equal(settlersGUID, army.GUID);
+			Assert.Equal(settlersPosition, army.WorldPosition);
+			Assert.Equal(settlersDesigns, army.StandardUnits.Select(unit => unit.UnitDesign.Name));
+			Assert.Same(army, ((Cyrotor.Utilities.Maps.GridMap<Army>)game.World.Atlas.GetMap(WorldAtlas.Maps.Armies)).GetValue(army.WorldPosition));
+
+			GameManagerTests.Launch(withCity);
+			game = (global::Game)Services.GetService<IGameService>().Game;
+			Assert.Empty(game.Empires[0].GetAgency<DepartmentOfDefense>().Armies);
+			City loadedCity = Assert.Single(game.Empires[0].GetAgency<DepartmentOfTheInterior>().Cities);
+			Assert.Equal(cityGUID, loadedCity.GUID);
+			Assert.Equal(districtPositions[0], loadedCity.WorldPosition);
+			Assert.Equal(districtPositions, loadedCity.Districts.Select(district => district.WorldPosition));
+			Assert.Same(loadedCity, game.World.Regions[regionIndex].City);
+			Assert.Same(loadedCity, game.Services.GetService<IGameEntityRepositoryService>()[cityGUID]);
+		}
+
+		private static GameSaveDescriptor Save(string title)
+		{
+			IGameSerializationService gameSerializationService = Services.GetService<IGameSerializationService>();
+			string path = Path.Combine(Cyrotor.Unity.Framework.Application.GameSaveDirectory, title + ".sav");
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			GameManagerTests.Run(gameSerializationService.SaveGameAsync(title, path));
+			GameSaveDescriptor saved;
+			Assert.True(gameSerializationService.TryExtractGameSaveDescriptorFromFile(path, out saved, false));
+			return saved;
+		}
+	}
+}
