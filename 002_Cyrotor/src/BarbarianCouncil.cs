@@ -210,13 +210,16 @@ public class BarbarianCouncil : Agency, IXmlSerializable
 		IGameEntityRepositoryService gameEntityRepositoryService = ((Game)game).Services.GetService<IGameEntityRepositoryService>();
 		DepartmentOfIndustry departmentOfIndustry = base.Empire.GetAgency<DepartmentOfIndustry>();
 		ConstructibleElement[] improvements = departmentOfIndustry.ConstructibleElementDatabase.GetAvailableConstructibleElements(PointOfInterestImprovementDefinition.ReadOnlyCategory);
+		// The villages of a save were read in the order of their points of interest.
+		List<Village> loadedVillages = new List<Village>(this.villages);
+		this.villages.Clear();
 		foreach (PointOfInterest pointOfInterest in minorEmpire.Region.PointOfInterests)
 		{
 			if (pointOfInterest.Type != BarbarianCouncil.VillageType)
 			{
 				continue;
 			}
-			Village village = new Village(gameEntityRepositoryService.GenerateGUID());
+			Village village = (this.villages.Count < loadedVillages.Count) ? loadedVillages[this.villages.Count] : new Village(gameEntityRepositoryService.GenerateGUID());
 			village.Empire = minorEmpire;
 			village.Region = minorEmpire.Region;
 			village.PointOfInterest = pointOfInterest;
@@ -228,6 +231,38 @@ public class BarbarianCouncil : Agency, IXmlSerializable
 			gameEntityRepositoryService.Register(village);
 			this.villages.Add(village);
 		}
+	}
+
+	/// <summary>
+	/// Reads back the villages that WriteXml wrote (with their garrisons); OnLoadGame sets them on
+	/// their points of interest.
+	/// </summary>
+	public override void ReadXml(XmlReader reader)
+	{
+		base.ReadXml(reader);
+		int count = reader.GetAttribute<int>("Count");
+		reader.ReadStartElement("Villages");
+		for (int index = 0; index < count; index++)
+		{
+			Village village = new Village((GameEntityGUID)reader.GetAttribute<ulong>("GUID"));
+			village.Empire = base.Empire as global::Empire;
+			reader.ReadElementSerializable<Village>(ref village);
+			this.villages.Add(village);
+		}
+		reader.ReadEndElement("Villages");
+	}
+
+	public override void WriteXml(XmlWriter writer)
+	{
+		base.WriteXml(writer);
+		writer.WriteStartElement("Villages");
+		writer.WriteAttributeString<int>("Count", this.villages.Count);
+		for (int index = 0; index < this.villages.Count; index++)
+		{
+			IXmlSerializable village = this.villages[index];
+			writer.WriteElementSerializable<IXmlSerializable>(ref village);
+		}
+		writer.WriteEndElement();
 	}
 
 	protected override void OnRelease()

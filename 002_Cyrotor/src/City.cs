@@ -444,6 +444,14 @@ public class City : Garrison, IGarrison, IGarrisonWithPosition, IGameEntity, IGa
 			}
 		}
 		reader.ReadEndElement("TradeRoutes");
+		count = reader.GetAttribute<int>("Count");
+		reader.ReadStartElement("Ownership");
+		this.Ownership = new float[count];
+		for (int index = 0; index < count; index++)
+		{
+			this.Ownership[index] = reader.ReadElementString<float>("Value");
+		}
+		reader.ReadEndElement("Ownership");
 	}
 
 	public override void WriteXml(XmlWriter writer)
@@ -483,6 +491,13 @@ public class City : Garrison, IGarrison, IGarrisonWithPosition, IGameEntity, IGa
 		{
 			IXmlSerializable tradeRoute = this.TradeRoutes[index];
 			writer.WriteElementSerializable<IXmlSerializable>(ref tradeRoute);
+		}
+		writer.WriteEndElement();
+		writer.WriteStartElement("Ownership");
+		writer.WriteAttributeString<int>("Count", this.Ownership.Length);
+		for (int index = 0; index < this.Ownership.Length; index++)
+		{
+			writer.WriteElementString<float>("Value", this.Ownership[index]);
 		}
 		writer.WriteEndElement();
 	}

@@ -628,6 +628,7 @@ public partial class DepartmentOfTheInterior
 				}
 				if (city.Militia != null)
 				{
+					city.AddChild(city.Militia);
 					this.GameEntityRepositoryService.Register(city.Militia);
 				}
 			}

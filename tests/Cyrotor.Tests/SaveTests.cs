@@ -26,7 +26,7 @@ namespace Cyrotor.Tests
 		}
 
 		[Fact]
-		public void AGameSavedAndLoadedBackKeepsTheUsersArmyAndCityAtTheirPlaces()
+		public void AGameSavedAndLoadedBackKeepsTheUsersArmyAndCityAndTheVillagesAtTheirPlaces()
 		{
 			global::PlayerController playerController = GameWorldOrderTests.LaunchGameToTheFirstTurn();
 			global::Empire empire = (global::Empire)playerController.Empire;
@@ -39,6 +39,7 @@ namespace Cyrotor.Tests
 			GameEntityGUID cityGUID = city.GUID;
 			int regionIndex = city.Region.Index;
 			WorldPosition[] districtPositions = city.Districts.Select(district => district.WorldPosition).ToArray();
+			object[] villages = SaveTests.GetVillages();
 			GameSaveDescriptor withCity = SaveTests.Save("SaveTestsCity");
 
 			GameManagerTests.Launch(withArmy);
@@ -56,8 +57,16 @@ namespace Cyrotor.Tests
 			Assert.Equal(cityGUID, loadedCity.GUID);
 			Assert.Equal(districtPositions[0], loadedCity.WorldPosition);
 			Assert.Equal(districtPositions, loadedCity.Districts.Select(district => district.WorldPosition));
+			Assert.Equal(1f, loadedCity.Ownership[0]);
 			Assert.Same(loadedCity, game.World.Regions[regionIndex].City);
 			Assert.Same(loadedCity, game.Services.GetService<IGameEntityRepositoryService>()[cityGUID]);
+			Assert.Equal(villages, SaveTests.GetVillages());
+		}
+
+		private static object[] GetVillages()
+		{
+			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
+			return game.Empires.OfType<MinorEmpire>().SelectMany(minor => minor.GetAgency<BarbarianCouncil>().Villages).Select(village => (object)Tuple.Create(village.GUID, village.WorldPosition, village.StandardUnits.Count)).ToArray();
 		}
 
 		private static GameSaveDescriptor Save(string title)
