@@ -10,13 +10,15 @@ using Cyrotor.Unity.Session;
 /// The lobby's state: it opens a session for what it is given — a save to load (a GameSaveDescriptor,
 /// played alone), a Steam lobby to join (its SteamID), or nothing (a new game, played alone) — and
 /// goes back to the main menu when the session fails to open or closes. The session of a new game gets, once
-/// opened, what the new game's screen would set (SetNewGameLobbyData).
+/// opened, what the new game's screen would set (SetNewGameLobbyData); the session of a save, the lobby data it kept.
 /// </summary>
 public class RuntimeState_Lobby : RuntimeState
 {
 	private ISessionService sessionService;
 
 	private bool isNewGame;
+
+	private GameSaveDescriptor gameSaveDescriptor;
 
 	public global::Cyrotor.Unity.Session.Session Session { get; private set; }
 
@@ -59,7 +61,7 @@ public class RuntimeState_Lobby : RuntimeState
 			if (parameter is GameSaveDescriptor)
 			{
 				GameSaveDescriptor gameSaveDescriptor = (GameSaveDescriptor)parameter;
-
+				this.gameSaveDescriptor = gameSaveDescriptor;
 				Diagnostics.Log("[Runtime] Opening a session for the save '{0}'.", gameSaveDescriptor.Title);
 				this.Session.Open(SessionMode.Single, 1);
 			}
@@ -92,6 +94,7 @@ public class RuntimeState_Lobby : RuntimeState
 
 		this.sessionService = null;
 		this.isNewGame = false;
+		this.gameSaveDescriptor = null;
 		base.End(abort);
 	}
 
@@ -112,6 +115,14 @@ public class RuntimeState_Lobby : RuntimeState
 			if (this.isNewGame)
 			{
 				this.SetNewGameLobbyData();
+			}
+			else if (this.gameSaveDescriptor != null && this.gameSaveDescriptor.GameSaveSessionDescriptor != null)
+			{
+				// The session of a save gets back the lobby data the save kept of its own (its empires, its options).
+				foreach (GameSaveSessionDescriptor.LobbyDataEntry entry in this.gameSaveDescriptor.GameSaveSessionDescriptor.LobbyData)
+				{
+					this.Session.SetLobbyData(entry.Key, entry.Value, true);
+				}
 			}
 
 			break;

@@ -50,6 +50,10 @@ namespace Cyrotor.Tests
 			Assert.Equal(settlersDesigns, army.StandardUnits.Select(unit => unit.UnitDesign.Name));
 			Assert.Same(army, ((Cyrotor.Utilities.Maps.GridMap<Army>)game.World.Atlas.GetMap(WorldAtlas.Maps.Armies)).GetValue(army.WorldPosition));
 
+			// The session gets back the lobby data the save kept: the user plays the user's empire on.
+			Assert.Same(game.Empires[0], game.Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.Empire);
+			ResearchTests.EndTurn();
+
 			GameManagerTests.Launch(withCity);
 			game = (global::Game)Services.GetService<IGameService>().Game;
 			Assert.Empty(game.Empires[0].GetAgency<DepartmentOfDefense>().Armies);
