@@ -32,6 +32,9 @@ namespace Cyrotor.Tests
 			IGameService gameService = Services.GetService<IGameService>();
 			ISessionService sessionService = Services.GetService<ISessionService>();
 			Wire wire = null;
+			// The wire adds the rank of its units to the database: it goes with the test.
+			int revision = Databases.CurrentRevision;
+			Databases.Commit();
 			try
 			{
 				wire = new Wire();
@@ -75,6 +78,8 @@ namespace Cyrotor.Tests
 					Services.AddService<IGameService>(gameService);
 					Services.AddService<ISessionService>(sessionService);
 				}
+
+				Databases.RollbackTo(revision);
 			}
 		}
 

@@ -24,27 +24,36 @@ namespace Cyrotor.Tests
 			{
 				FrameworkTests.CreateManager<KeyMappingManager>();
 			}
-			CityImprovementDefinition improvement = new CityImprovementDefinition { XmlSerializableName = "ConstructionOrderTestsImprovement", IsUnique = true };
-			Databases.GetDatabase<DepartmentOfIndustry.ConstructibleElement>(true).Add(improvement);
-			MajorEmpire empire = new MajorEmpire("ConstructionOrderTests#0", null, 0);
-			OrderHandlerTests.Initialize(empire, 0);
-			global::Game game = new global::Game { Empires = new global::Empire[] { empire } };
-			DepartmentOfIndustry departmentOfIndustry = empire.GetAgency<DepartmentOfIndustry>();
-			GameEntityRepository repository = new GameEntityRepository();
-			typeof(DepartmentOfIndustry).GetProperty("GameEntityRepositoryService", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(departmentOfIndustry, repository);
-			City city = new City((GameEntityGUID)7000UL);
-			typeof(DepartmentOfTheInterior).GetMethod("AddCity", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(empire.GetAgency<DepartmentOfTheInterior>(), new object[] { city, false });
-			departmentOfIndustry.AddQueueTo(city);
-			global::PlayerController playerController = new global::PlayerController(new OrderHandlerTests.Wire(game)) { PlayerID = "Player#0" };
+			int revision = Databases.CurrentRevision;
+			Databases.Commit();
+			try
+			{
+				CityImprovementDefinition improvement = new CityImprovementDefinition { XmlSerializableName = "ConstructionOrderTestsImprovement", IsUnique = true };
+				Databases.GetDatabase<DepartmentOfIndustry.ConstructibleElement>(true).Add(improvement);
+				MajorEmpire empire = new MajorEmpire("ConstructionOrderTests#0", null, 0);
+				OrderHandlerTests.Initialize(empire, 0);
+				global::Game game = new global::Game { Empires = new global::Empire[] { empire } };
+				DepartmentOfIndustry departmentOfIndustry = empire.GetAgency<DepartmentOfIndustry>();
+				GameEntityRepository repository = new GameEntityRepository();
+				typeof(DepartmentOfIndustry).GetProperty("GameEntityRepositoryService", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(departmentOfIndustry, repository);
+				City city = new City((GameEntityGUID)7000UL);
+				typeof(DepartmentOfTheInterior).GetMethod("AddCity", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(empire.GetAgency<DepartmentOfTheInterior>(), new object[] { city, false });
+				departmentOfIndustry.AddQueueTo(city);
+				global::PlayerController playerController = new global::PlayerController(new OrderHandlerTests.Wire(game)) { PlayerID = "Player#0" };
 
-			playerController.PostOrder(new OrderQueueConstruction(empire.Index, city.GUID, improvement, string.Empty));
-			ConstructionQueue queue = departmentOfIndustry.GetConstructionQueue(city);
-			Assert.Equal(1, queue.Length);
-			Assert.Equal("ConstructionOrderTestsImprovement", (string)queue.Peek().ConstructibleElement.Name);
-			Assert.True(repository.Contains(queue.Peek().GUID));
+				playerController.PostOrder(new OrderQueueConstruction(empire.Index, city.GUID, improvement, string.Empty));
+				ConstructionQueue queue = departmentOfIndustry.GetConstructionQueue(city);
+				Assert.Equal(1, queue.Length);
+				Assert.Equal("ConstructionOrderTestsImprovement", (string)queue.Peek().ConstructibleElement.Name);
+				Assert.True(repository.Contains(queue.Peek().GUID));
 
-			OrderQueueConstruction again = new OrderQueueConstruction(empire.Index, city.GUID, improvement, string.Empty);
-			Assert.False(GameServer.FindOrderProcessorInfo(null, game, again).Preprocess(again));
+				OrderQueueConstruction again = new OrderQueueConstruction(empire.Index, city.GUID, improvement, string.Empty);
+				Assert.False(GameServer.FindOrderProcessorInfo(null, game, again).Preprocess(again));
+			}
+			finally
+			{
+				Databases.RollbackTo(revision);
+			}
 		}
 	}
 }

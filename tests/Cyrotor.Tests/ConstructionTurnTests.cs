@@ -29,36 +29,45 @@ namespace Cyrotor.Tests
 			{
 				FrameworkTests.CreateManager<KeyMappingManager>();
 			}
-			CityImprovementDefinition first = ConstructionTurnTests.Improvement("ConstructionTurnTestsFirst");
-			CityImprovementDefinition second = ConstructionTurnTests.Improvement("ConstructionTurnTestsSecond");
-			MajorEmpire empire = new MajorEmpire("ConstructionTurnTests#0", null, 0);
-			OrderHandlerTests.Initialize(empire, 0);
-			global::Game game = new global::Game { Empires = new global::Empire[] { empire } };
-			DepartmentOfIndustry departmentOfIndustry = empire.GetAgency<DepartmentOfIndustry>();
-			typeof(DepartmentOfIndustry).GetProperty("GameEntityRepositoryService", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(departmentOfIndustry, new GameEntityRepository());
-			City city = new City(OrderHandlerTests.NewGUID()) { Militia = new Militia(OrderHandlerTests.NewGUID()) };
-			XmlSerializer serializer = new XmlSerializer(typeof(SimulationDescriptor));
-			city.AddDescriptor((SimulationDescriptor)serializer.Deserialize(new StringReader("<SimulationDescriptor Name='ConstructionTurnTestsCity' Type='Class'><SimulationPropertyDescriptors><SimulationPropertyDescriptor Name='NetCityProduction' BaseValue='20'/></SimulationPropertyDescriptors></SimulationDescriptor>")), true);
-			typeof(DepartmentOfTheInterior).GetMethod("AddCity", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(empire.GetAgency<DepartmentOfTheInterior>(), new object[] { city, false });
-			departmentOfIndustry.AddQueueTo(city);
-			global::PlayerController playerController = new global::PlayerController(new OrderHandlerTests.Wire(game)) { PlayerID = "Player#0" };
-			playerController.PostOrder(new OrderQueueConstruction(empire.Index, city.GUID, first, string.Empty));
-			playerController.PostOrder(new OrderQueueConstruction(empire.Index, city.GUID, second, string.Empty));
-			ConstructionQueue queue = departmentOfIndustry.GetConstructionQueue(city);
-			Construction firstConstruction = queue.Peek();
+			int revision = Databases.CurrentRevision;
+			Databases.Commit();
+			try
+			{
+				CityImprovementDefinition first = ConstructionTurnTests.Improvement("ConstructionTurnTestsFirst");
+				CityImprovementDefinition second = ConstructionTurnTests.Improvement("ConstructionTurnTestsSecond");
+				MajorEmpire empire = new MajorEmpire("ConstructionTurnTests#0", null, 0);
+				OrderHandlerTests.Initialize(empire, 0);
+				global::Game game = new global::Game { Empires = new global::Empire[] { empire } };
+				DepartmentOfIndustry departmentOfIndustry = empire.GetAgency<DepartmentOfIndustry>();
+				typeof(DepartmentOfIndustry).GetProperty("GameEntityRepositoryService", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(departmentOfIndustry, new GameEntityRepository());
+				City city = new City(OrderHandlerTests.NewGUID()) { Militia = new Militia(OrderHandlerTests.NewGUID()) };
+				XmlSerializer serializer = new XmlSerializer(typeof(SimulationDescriptor));
+				city.AddDescriptor((SimulationDescriptor)serializer.Deserialize(new StringReader("<SimulationDescriptor Name='ConstructionTurnTestsCity' Type='Class'><SimulationPropertyDescriptors><SimulationPropertyDescriptor Name='NetCityProduction' BaseValue='20'/></SimulationPropertyDescriptors></SimulationDescriptor>")), true);
+				typeof(DepartmentOfTheInterior).GetMethod("AddCity", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(empire.GetAgency<DepartmentOfTheInterior>(), new object[] { city, false });
+				departmentOfIndustry.AddQueueTo(city);
+				global::PlayerController playerController = new global::PlayerController(new OrderHandlerTests.Wire(game)) { PlayerID = "Player#0" };
+				playerController.PostOrder(new OrderQueueConstruction(empire.Index, city.GUID, first, string.Empty));
+				playerController.PostOrder(new OrderQueueConstruction(empire.Index, city.GUID, second, string.Empty));
+				ConstructionQueue queue = departmentOfIndustry.GetConstructionQueue(city);
+				Construction firstConstruction = queue.Peek();
 
-			OrderHandlerTests.Run(empire.DoPasses("GameClientState_Turn_End"));
-			Assert.Equal(2, queue.Length);
-			Assert.Equal(20f, firstConstruction.CurrentConstructionStock[0].Stock);
-			Assert.Empty(city.CityImprovements);
+				OrderHandlerTests.Run(empire.DoPasses("GameClientState_Turn_End"));
+				Assert.Equal(2, queue.Length);
+				Assert.Equal(20f, firstConstruction.CurrentConstructionStock[0].Stock);
+				Assert.Empty(city.CityImprovements);
 
-			OrderHandlerTests.Run(empire.DoPasses("GameClientState_Turn_End"));
-			Assert.Equal("ConstructionTurnTestsSecond", (string)queue.Peek().ConstructibleElement.Name);
-			Assert.Equal(1, queue.Length);
-			Assert.Equal(10f, queue.Peek().CurrentConstructionStock[0].Stock);
-			CityImprovement improvement = city.CityImprovements.Single();
-			Assert.Equal(first, improvement.CityImprovementDefinition);
-			Assert.Equal(firstConstruction.GUID, improvement.GUID);
+				OrderHandlerTests.Run(empire.DoPasses("GameClientState_Turn_End"));
+				Assert.Equal("ConstructionTurnTestsSecond", (string)queue.Peek().ConstructibleElement.Name);
+				Assert.Equal(1, queue.Length);
+				Assert.Equal(10f, queue.Peek().CurrentConstructionStock[0].Stock);
+				CityImprovement improvement = city.CityImprovements.Single();
+				Assert.Equal(first, improvement.CityImprovementDefinition);
+				Assert.Equal(firstConstruction.GUID, improvement.GUID);
+			}
+			finally
+			{
+				Databases.RollbackTo(revision);
+			}
 		}
 
 		private static CityImprovementDefinition Improvement(string name)

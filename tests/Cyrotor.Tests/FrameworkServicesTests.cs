@@ -200,15 +200,15 @@ namespace Cyrotor.Tests
 		}
 
 		/// <summary>
-		/// Starts the runtime manager again, as the program does at its next start, and runs frames
-		/// until its runtime reaches the main menu.
+		/// Starts the runtime manager again, as the program does at its next start (it finds the modules anew: one
+		/// whose folder has gone is no more), and runs frames until its runtime reaches the main menu.
 		/// </summary>
 		private static void RestartRuntime()
 		{
 			IRuntimeService runtimeService = Services.GetService<IRuntimeService>();
 			runtimeService.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame));
 			PlayerLoop.RunFrame();
-			FrameworkServicesTests.RestartManager((Manager)runtimeService);
+			FrameworkServicesTests.RestartManager((Manager)runtimeService, () => Databases.GetDatabase<RuntimeModule>(true).Clear());
 			for (int frame = 0; frame < 600 && !(runtimeService.Runtime != null && runtimeService.Runtime.FiniteStateMachine.CurrentState is RuntimeState_OutGame); frame++)
 			{
 				PlayerLoop.RunFrame();
@@ -218,11 +218,17 @@ namespace Cyrotor.Tests
 		}
 
 		/// <summary>
-		/// Releases the manager and ignites it again, as the bootloader does, over frames.
+		/// Releases the manager and ignites it again, as the bootloader does, over frames (what a new process would
+		/// not hold any more is forgotten in between).
 		/// </summary>
-		private static void RestartManager(Manager manager)
+		private static void RestartManager(Manager manager, Action released = null)
 		{
 			manager.Release();
+			if (released != null)
+			{
+				released();
+			}
+
 			manager.StartCoroutine(manager.Ignite());
 			for (int frame = 0; frame < 60 && !manager.HasBeenIgnited; frame++)
 			{

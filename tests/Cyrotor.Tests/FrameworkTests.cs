@@ -66,37 +66,52 @@ namespace Cyrotor.Tests
 		[Fact]
 		public void RuntimeLoadsAnAcceptedConfigurationAndUnloadsIt()
 		{
-			string registryFile = Path.Combine(Path.GetTempPath(), "FrameworkTests.Registry.xml");
-			File.WriteAllText(registryFile, "<Registry><Test><Value>42</Value></Test></Registry>");
-			FrameworkTests.AddModule("TestStandalone", RuntimeModuleType.Standalone, new RuntimeRegistryPlugin { FilePaths = new[] { Path.GetFileName(registryFile) } });
-			FrameworkTests.AddModule("TestConversion", RuntimeModuleType.Conversion);
-			FrameworkTests.AddModule("TestExtension", RuntimeModuleType.Extension);
+			// The runtimes share their registry and the databases: the program's runtime, if one runs, finds them again
+			// as they were.
+			string programRegistryFile = Path.Combine(Path.GetTempPath(), "FrameworkTests.ProgramRegistry.xml");
+			Cyrotor.Unity.Runtime.Runtime.Registry.Save(programRegistryFile);
+			int revision = Databases.CurrentRevision;
+			Databases.Commit();
+			try
+			{
+				string registryFile = Path.Combine(Path.GetTempPath(), "FrameworkTests.Registry.xml");
+				File.WriteAllText(registryFile, "<Registry><Test><Value>42</Value></Test></Registry>");
+				FrameworkTests.AddModule("TestStandalone", RuntimeModuleType.Standalone, new RuntimeRegistryPlugin { FilePaths = new[] { Path.GetFileName(registryFile) } });
+				FrameworkTests.AddModule("TestConversion", RuntimeModuleType.Conversion);
+				FrameworkTests.AddModule("TestExtension", RuntimeModuleType.Extension);
 
-			string message;
-			Assert.True(Cyrotor.Unity.Runtime.Runtime.CheckRuntimeConfiguration(new RuntimeModuleConfiguration[] { "TestStandalone", "TestConversion", "TestExtension" }, out message));
-			Assert.False(Cyrotor.Unity.Runtime.Runtime.CheckRuntimeConfiguration(new RuntimeModuleConfiguration[] { "TestStandalone", "TestExtension", "TestConversion" }, out message));
-			Assert.Contains("should be defined at index 1", message);
-			Assert.False(Cyrotor.Unity.Runtime.Runtime.CheckRuntimeConfiguration(new RuntimeModuleConfiguration[] { "TestExtension" }, out message));
-			Assert.False(Cyrotor.Unity.Runtime.Runtime.CheckRuntimeConfiguration(new RuntimeModuleConfiguration[] { "TestStandalone", "Unknown" }, out message));
+				string message;
+				Assert.True(Cyrotor.Unity.Runtime.Runtime.CheckRuntimeConfiguration(new RuntimeModuleConfiguration[] { "TestStandalone", "TestConversion", "TestExtension" }, out message));
+				Assert.False(Cyrotor.Unity.Runtime.Runtime.CheckRuntimeConfiguration(new RuntimeModuleConfiguration[] { "TestStandalone", "TestExtension", "TestConversion" }, out message));
+				Assert.Contains("should be defined at index 1", message);
+				Assert.False(Cyrotor.Unity.Runtime.Runtime.CheckRuntimeConfiguration(new RuntimeModuleConfiguration[] { "TestExtension" }, out message));
+				Assert.False(Cyrotor.Unity.Runtime.Runtime.CheckRuntimeConfiguration(new RuntimeModuleConfiguration[] { "TestStandalone", "Unknown" }, out message));
 
-			Cyrotor.Unity.Runtime.Runtime runtime = new Cyrotor.Unity.Runtime.Runtime();
-			MethodInfo load = typeof(Cyrotor.Unity.Runtime.Runtime).GetMethod("Load", BindingFlags.Instance | BindingFlags.NonPublic);
-			MethodInfo unload = typeof(Cyrotor.Unity.Runtime.Runtime).GetMethod("Unload", BindingFlags.Instance | BindingFlags.NonPublic);
-			FrameworkTests.Run((IEnumerator)load.Invoke(runtime, new object[] { new RuntimeModuleConfiguration[] { "TestStandalone", "TestExtension" } }));
-			Assert.True(runtime.HasBeenLoaded);
-			Assert.Equal(2, runtime.RuntimeModules.Count);
-			Assert.Equal(42, Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<int>("Test/Value"));
+				Cyrotor.Unity.Runtime.Runtime runtime = new Cyrotor.Unity.Runtime.Runtime();
+				MethodInfo load = typeof(Cyrotor.Unity.Runtime.Runtime).GetMethod("Load", BindingFlags.Instance | BindingFlags.NonPublic);
+				MethodInfo unload = typeof(Cyrotor.Unity.Runtime.Runtime).GetMethod("Unload", BindingFlags.Instance | BindingFlags.NonPublic);
+				FrameworkTests.Run((IEnumerator)load.Invoke(runtime, new object[] { new RuntimeModuleConfiguration[] { "TestStandalone", "TestExtension" } }));
+				Assert.True(runtime.HasBeenLoaded);
+				Assert.Equal(2, runtime.RuntimeModules.Count);
+				Assert.Equal(42, Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<int>("Test/Value"));
 
-			// A module added while the runtime was loaded goes away with it.
-			FrameworkTests.AddModule("TestLoadedLater", RuntimeModuleType.Extension);
-			FrameworkTests.Run((IEnumerator)unload.Invoke(runtime, null));
-			Assert.False(runtime.HasBeenLoaded);
-			Assert.False(Databases.GetDatabase<RuntimeModule>(false).ContainsKey("TestLoadedLater"));
-			Assert.True(Databases.GetDatabase<RuntimeModule>(false).ContainsKey("TestStandalone"));
+				// A module added while the runtime was loaded goes away with it.
+				FrameworkTests.AddModule("TestLoadedLater", RuntimeModuleType.Extension);
+				FrameworkTests.Run((IEnumerator)unload.Invoke(runtime, null));
+				Assert.False(runtime.HasBeenLoaded);
+				Assert.False(Databases.GetDatabase<RuntimeModule>(false).ContainsKey("TestLoadedLater"));
+				Assert.True(Databases.GetDatabase<RuntimeModule>(false).ContainsKey("TestStandalone"));
 
-			// A refused configuration does not load.
-			Assert.ThrowsAny<Exception>(() => FrameworkTests.Run((IEnumerator)load.Invoke(runtime, new object[] { new RuntimeModuleConfiguration[] { "TestConversion" } })));
-			Assert.False(runtime.HasBeenLoaded);
+				// A refused configuration does not load.
+				Assert.ThrowsAny<Exception>(() => FrameworkTests.Run((IEnumerator)load.Invoke(runtime, new object[] { new RuntimeModuleConfiguration[] { "TestConversion" } })));
+				Assert.False(runtime.HasBeenLoaded);
+			}
+			finally
+			{
+				Databases.RollbackTo(revision);
+				Cyrotor.Unity.Runtime.Runtime.Registry.Clear();
+				Cyrotor.Unity.Runtime.Runtime.Registry.Import(programRegistryFile);
+			}
 		}
 
 		[Fact]
@@ -117,12 +132,21 @@ namespace Cyrotor.Tests
 		[Fact]
 		public void SerializersReadDatabaseFilesAndTheShippedModule()
 		{
-			string file = Path.Combine(Path.GetTempPath(), "FrameworkTests.Localization.xml");
-			File.WriteAllText(file, "<Datatable><LocalizationPair Name=\"%TestKey\">Test text</LocalizationPair><LocalizationPair Name=\"\">x</LocalizationPair></Datatable>");
-			Assert.True(Databases.LoadDatabase<LocalizationDatatableElement>(file));
-			Assert.Equal("Test text", (string)Databases.GetDatabase<LocalizationDatatableElement>(false).GetValue("%TestKey").Value);
-			File.WriteAllText(file, "<Datatable><LocalizationPair Name=\"%TestKey\">");
-			Assert.False(Databases.LoadDatabase<LocalizationDatatableElement>(file));
+			int revision = Databases.CurrentRevision;
+			Databases.Commit();
+			try
+			{
+				string file = Path.Combine(Path.GetTempPath(), "FrameworkTests.Localization.xml");
+				File.WriteAllText(file, "<Datatable><LocalizationPair Name=\"%TestKey\">Test text</LocalizationPair><LocalizationPair Name=\"\">x</LocalizationPair></Datatable>");
+				Assert.True(Databases.LoadDatabase<LocalizationDatatableElement>(file));
+				Assert.Equal("Test text", (string)Databases.GetDatabase<LocalizationDatatableElement>(false).GetValue("%TestKey").Value);
+				File.WriteAllText(file, "<Datatable><LocalizationPair Name=\"%TestKey\">");
+				Assert.False(Databases.LoadDatabase<LocalizationDatatableElement>(file));
+			}
+			finally
+			{
+				Databases.RollbackTo(revision);
+			}
 
 			SerializationManager serializationManager = FrameworkTests.CreateManager<SerializationManager>();
 			Assert.Same(serializationManager.GetXmlSerializer<RuntimeModuleEx>(), Services.GetService<ISerializationService>().GetXmlSerializer<RuntimeModuleEx>());
