@@ -123,6 +123,15 @@ namespace Cyrotor.Tests
 				Assert.True(saved.GetValue<bool>("Settings/UI/HighDefinitionUI", false));
 				Assert.Equal("Pastel", saved.GetValue<string>("Settings/UI/EmpireColorPalette", null));
 
+				// At a start the view service shows its world view before the GUI loads its screens (a game's end
+				// leaves none shown).
+				global::IViewService viewService = Services.GetService<global::IViewService>();
+				viewService.PostViewChange(typeof(WorldView));
+				for (int frame = 0; frame < 10 && viewService.CurrentView == null; frame++)
+				{
+					PlayerLoop.RunFrame();
+				}
+
 				FrameworkServicesTests.RestartManager(guiManager);
 				Assert.True(guiManager.HighDefinitionUI);
 				Assert.Equal("Pastel", guiManager.EmpireColorPalette);
