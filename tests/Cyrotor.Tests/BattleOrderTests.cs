@@ -117,6 +117,9 @@ namespace Cyrotor.Tests
 				this.GameServer = new GameServer((global::Session)sessionService.Session);
 				// The client only processes here: it opens no message box (the program's own may be open).
 				this.GameClient = (GameClient)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(GameClient));
+				// Never constructed, it has nothing for its finalizer to dispose (whose lists it lacks: the finalizer
+				// would throw on the collector's thread, and end the process, in a later test).
+				GC.SuppressFinalize(this.GameClient);
 				PropertyInfo game = typeof(GameInterface).GetProperty("Game");
 				game.SetValue(this.GameServer, this.Game);
 				game.SetValue(this.GameClient, this.Game);
