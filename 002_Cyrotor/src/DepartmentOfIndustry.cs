@@ -185,9 +185,9 @@ public partial class DepartmentOfIndustry : Agency, IXmlSerializable
 	}
 
 	/// <summary>
-	/// The constructible elements of the database that the empire may build: those of the asked
-	/// categories (all when none is asked) whose prerequisites flagged Discard pass, and that are
-	/// not a unique wonder already built by another empire.
+	/// The constructible elements of the database, and the empire's available unit designs, that the
+	/// empire may build: those of the asked categories (all when none is asked) whose prerequisites
+	/// flagged Discard pass, and that are not a unique wonder already built by another empire.
 	/// </summary>
 	private class AvailableConstructibleElementDatabase : IConstructibleElementDatabase
 	{
@@ -228,7 +228,9 @@ public partial class DepartmentOfIndustry : Agency, IXmlSerializable
 			{
 				yield break;
 			}
-			foreach (ConstructibleElement constructibleElement in database)
+			// The empire's unit designs are built too: its department of defense holds them.
+			IUnitDesignDatabase unitDesignDatabase = this.departmentOfIndustry.Empire.GetAgency<DepartmentOfDefense>();
+			foreach (ConstructibleElement constructibleElement in database.Concat(unitDesignDatabase.GetAvailableUnitDesignsAsEnumerable().Cast<ConstructibleElement>()))
 			{
 				if (categories != null && categories.Length > 0 && !categories.Contains(constructibleElement.Category))
 				{

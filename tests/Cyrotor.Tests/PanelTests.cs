@@ -211,7 +211,7 @@ namespace Cyrotor.Tests
 		/// <summary>
 		/// A left click on the button: pressed, then released.
 		/// </summary>
-		private static void Click(AgeControlButton button)
+		internal static void Click(AgeControlButton button)
 		{
 			AgeMouseEventData mouseEventData = new AgeMouseEventData { MouseButtonIndex = 0 };
 			button.MouseDown(mouseEventData);
@@ -274,7 +274,7 @@ namespace Cyrotor.Tests
 		/// <summary>
 		/// Runs the action with the list of the exceptions logged meanwhile, and of the panels left unloaded.
 		/// </summary>
-		private static void RecordErrors(Action<List<string>> action)
+		internal static void RecordErrors(Action<List<string>> action)
 		{
 			List<string> errors = new List<string>();
 			UnityEngine.Application.LogCallback logged = delegate(string condition, string stackTrace, LogType type)
@@ -330,7 +330,7 @@ namespace Cyrotor.Tests
 			PanelTests.RunFramesWhile(() => screen.IsVisible);
 		}
 
-		private static void RunFramesWhile(Func<bool> condition)
+		internal static void RunFramesWhile(Func<bool> condition)
 		{
 			for (int frame = 0; frame < 120 && condition(); frame++)
 			{

@@ -3,6 +3,7 @@ namespace Cyrotor.Unity.Gui
 	using System;
 	using System.Collections;
 	using System.Collections.Generic;
+	using System.Reflection;
 	using Cyrotor.Unity.Framework;
 	using UnityEngine;
 
@@ -122,8 +123,8 @@ namespace Cyrotor.Unity.Gui
 
 		/// <summary>
 		/// Loads the GUI scene: the GUI engine's manager (unless the scene has one already) and
-		/// the panels the scene holds under the GUI's root, once the managers are ignited (the
-		/// panels load with the services they ask for).
+		/// the panels the scene holds under the GUI's root, and those reached through a static
+		/// instance, once the managers are ignited (the panels load with the services they ask for).
 		/// </summary>
 		protected virtual IEnumerator LoadGuiScene()
 		{
@@ -140,6 +141,15 @@ namespace Cyrotor.Unity.Gui
 			}
 
 			this.CollectSceneGuiPanels();
+			foreach (Type type in this.GetType().Assembly.GetTypes())
+			{
+				// The scene holds from the start the panels that the code reaches through the static instance each sets as it wakes.
+				if (typeof(GuiPanel).IsAssignableFrom(type) && type.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly) != null)
+				{
+					this.GetOrCreateGuiPanel(type);
+				}
+			}
+
 			this.ChangeGuiSceneState(GuiSceneStateChangedEventArgs.GuiSceneState.Loaded);
 		}
 

@@ -100,21 +100,70 @@ namespace Cyrotor.Unity.Gui
 			{
 				foreach (FieldInfo field in declaringType.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (!GuiPlaceholder.IsSerialized(field) || !GuiPlaceholder.IsUnset(field.GetValue(component)))
-					{
-						continue;
-					}
-
-					object value = this.CreatePlaceholder(component, field, inTemplate);
-					if (value != null)
-					{
-						field.SetValue(component, value);
-					}
+					this.FillField(component, component, field, inTemplate);
 				}
 			}
 
 			this.AddAskedComponents(component, type, "A0", inTemplate);
 			this.filling.Pop();
+		}
+
+		/// <summary>
+		/// Gives the serialized field of the target (the component, or an object of a serializable class that the
+		/// component holds) its placeholder if it is unset; an object of a serializable class of the project (or an
+		/// array of them) that it holds is filled too, as the engine's serializer creates them (never null).
+		/// </summary>
+		private void FillField(Component owner, object target, FieldInfo field, bool inTemplate)
+		{
+			if (!GuiPlaceholder.IsSerialized(field))
+			{
+				return;
+			}
+
+			object value = field.GetValue(target);
+			if (GuiPlaceholder.IsUnset(value))
+			{
+				value = this.CreatePlaceholder(owner, field, inTemplate);
+				if (value != null)
+				{
+					field.SetValue(target, value);
+				}
+			}
+
+			Type elementType = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType;
+			if (value == null || !GuiPlaceholder.IsSerializableClass(elementType) || this.filling.Contains(elementType))
+			{
+				return;
+			}
+
+			this.filling.Push(elementType);
+			Array array = value as Array;
+			for (int index = 0; index < ((array != null) ? array.Length : 1); index++)
+			{
+				object element = (array != null) ? (array.GetValue(index) ?? Activator.CreateInstance(elementType)) : value;
+				for (Type declaringType = element.GetType(); declaringType != null && declaringType != typeof(object); declaringType = declaringType.BaseType)
+				{
+					foreach (FieldInfo elementField in declaringType.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					{
+						this.FillField(owner, element, elementField, inTemplate);
+					}
+				}
+
+				if (array != null)
+				{
+					array.SetValue(element, index);
+				}
+			}
+
+			this.filling.Pop();
+		}
+
+		/// <summary>
+		/// A class of the project that the engine serializes by value in a component's fields.
+		/// </summary>
+		private static bool IsSerializableClass(Type type)
+		{
+			return type.IsClass && !type.IsAbstract && (type.Attributes & TypeAttributes.Serializable) != 0 && type.Assembly == typeof(GuiPlaceholder).Assembly && !typeof(UnityEngine.Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null;
 		}
 
 		/// <summary>
@@ -181,6 +230,15 @@ namespace Cyrotor.Unity.Gui
 
 				Component element = this.AddGuiPanel(this.CreateElement(owner.transform, field.Name, fieldType, inTemplate), inTemplate);
 				this.AddAskedComponents(element, owner.GetType(), GuiPlaceholder.GetKey(field), inTemplate);
+
+				// The code finds some children by their name, into fields it doesn't serialize: the element gets what
+				// it asks of the owner's field of the element's name too.
+				FieldInfo named = owner.GetType().GetField(field.Name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.IgnoreCase);
+				if (named != null)
+				{
+					this.AddAskedComponents(element, owner.GetType(), GuiPlaceholder.GetKey(named), inTemplate);
+				}
+
 				return element;
 			}
 
@@ -189,7 +247,7 @@ namespace Cyrotor.Unity.Gui
 				return Array.CreateInstance(fieldType.GetElementType(), 0);
 			}
 
-			if (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>))
+			if ((fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>)) || GuiPlaceholder.IsSerializableClass(fieldType))
 			{
 				return Activator.CreateInstance(fieldType);
 			}
