@@ -67,6 +67,23 @@ namespace Cyrotor.Tests
 			Assert.Equal(villages, SaveTests.GetVillages());
 		}
 
+		/// <summary>
+		/// The autosave written as a turn begins shows as the english title and its turn, and its
+		/// file, in the save folder, is named after its title.
+		/// </summary>
+		[Fact]
+		public void TheAutosaveOfATurnsStartShowsItsLocalizedTitleAndItsFileIsNamedAfterIt()
+		{
+			GameWorldOrderTests.LaunchGameToTheFirstTurn();
+			ResearchTests.EndTurn();
+			global::Session session = (global::Session)Services.GetService<Cyrotor.Unity.Session.ISessionService>().Session;
+			GameSaveDescriptor autosave = ((GameServer)session.GameServer).LastAutoGameSaveDescriptor;
+			Assert.Equal(1, autosave.Turn);
+			Assert.Equal("Autosave (turn 2)", autosave.TitleWithTurn);
+			Assert.Equal(Path.Combine(Cyrotor.Unity.Framework.Application.GameSaveDirectory, autosave.Title + ".sav"), autosave.SourceFileName);
+			Assert.True(File.Exists(autosave.SourceFileName));
+		}
+
 		private static object[] GetVillages()
 		{
 			global::Game game = (global::Game)Services.GetService<IGameService>().Game;

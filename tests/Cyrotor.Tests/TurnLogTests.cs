@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using Cyrotor.Unity.AI.Amas.Simulation;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Session;
 using Xunit;
 
 namespace Cyrotor.Tests
@@ -18,15 +20,18 @@ namespace Cyrotor.Tests
 		/// <summary>
 		/// Over the turns ended as the end-turn button ends them, while the user's city builds and
 		/// the AI plays, researches and builds, no error is logged and no resource is unknown to the
-		/// treasury. The research of a turn with nothing queued goes once into the empire's stock.
+		/// treasury; once the AI's empire has its city, nothing asserts either, and the AI's money
+		/// agent has a positive range (its city's workers yield dust). The research of a turn with
+		/// nothing queued goes once into the empire's stock.
 		/// </summary>
 		[Fact]
 		public void NoErrorIsLoggedOverTheTurnsOfAGameWithAnAIEmpire()
 		{
 			List<string> logged = new List<string>();
+			DepartmentOfTheInterior aiInterior = null;
 			Action<Diagnostics.LogMessage> handler = message =>
 			{
-				if (message.Type == Diagnostics.LogType.Error || (message.Type == Diagnostics.LogType.Warning && message.Message.Contains("resource '")))
+				if (message.Type == Diagnostics.LogType.Error || (message.Type == Diagnostics.LogType.Assert && aiInterior != null && aiInterior.Cities.Count > 0) || (message.Type == Diagnostics.LogType.Warning && message.Message.Contains("resource '")))
 				{
 					logged.Add(message.Message);
 				}
@@ -36,6 +41,8 @@ namespace Cyrotor.Tests
 			{
 				global::PlayerController playerController = GameWorldOrderTests.LaunchGameToTheFirstTurn();
 				global::Empire empire = (global::Empire)playerController.Empire;
+				MajorEmpire aiEmpire = ResearchTests.OtherEmpire(empire);
+				aiInterior = aiEmpire.GetAgency<DepartmentOfTheInterior>();
 				City city = GameWorldOrderTests.Colonize(empire, playerController);
 				// The city builds meanwhile (an idle city holds the turn).
 				Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(playerController, new OrderQueueConstruction(empire.Index, city.GUID, Databases.GetDatabase<DepartmentOfIndustry.ConstructibleElement>(false).GetValue("CityImprovementRoads"), string.Empty)));
@@ -51,6 +58,11 @@ namespace Cyrotor.Tests
 				}
 
 				Assert.True(((global::Game)Services.GetService<IGameService>().Game).Turn >= 3);
+				GameServer gameServer = (GameServer)((global::Session)Services.GetService<ISessionService>().Session).GameServer;
+				AIPlayer_MajorEmpire aiPlayer;
+				Assert.True(gameServer.AIScheduler.TryGetMajorEmpireAIPlayer(aiEmpire, out aiPlayer));
+				SimulationNormalizedAgent money = (SimulationNormalizedAgent)aiPlayer.GetEntity<AIEntity_Amas>().GetLayer<AILayer_ResourceAmas>().Amas.GetAgent("NetEmpireMoney");
+				Assert.True(money.MaximumValue > money.MinimumValue);
 
 				Assert.Empty(logged);
 			}
