@@ -1,5 +1,7 @@
 // Part of the engine stand-in (stubs/UnityEngine): stands in for the Unity engine's asset types TextAsset and Sprite,
-// and for UnityEngine.Resources. No asset of the game's is here: Resources.Load finds none and returns null.
+// and for UnityEngine.Resources with its ResourcesAPI. No asset of the game's is here: Resources.Load finds none and
+// returns null, unless the program has set ResourcesAPI.overrideAPI, through which the engine lets a program answer
+// Resources.Load itself.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -81,20 +83,20 @@ namespace UnityEngine
 
 	public static class Resources
 	{
-		/// <summary>The asset at the path in the game's Resources: none is here, so null.</summary>
+		/// <summary>The asset at the path in the game's Resources, through the active ResourcesAPI.</summary>
 		public static Object Load(string path)
 		{
-			return null;
+			return Load(path, typeof(Object));
 		}
 
 		public static Object Load(string path, Type systemTypeInstance)
 		{
-			return null;
+			return ResourcesAPI.ActiveAPI.Load(path, systemTypeInstance);
 		}
 
 		public static T Load<T>(string path) where T : Object
 		{
-			return null;
+			return (T)Load(path, typeof(T));
 		}
 
 		public static Object[] LoadAll(string path)
@@ -133,6 +135,31 @@ namespace UnityEngine
 		{
 			GC.Collect();
 			return new AsyncOperation();
+		}
+	}
+
+	/// <summary>
+	/// What Resources.Load calls: the engine's own (it finds no asset here), or the one a program sets as overrideAPI.
+	/// </summary>
+	public class ResourcesAPI
+	{
+		private static readonly ResourcesAPI DefaultAPI = new ResourcesAPI();
+
+		protected internal ResourcesAPI()
+		{
+		}
+
+		public static ResourcesAPI overrideAPI { get; set; }
+
+		internal static ResourcesAPI ActiveAPI
+		{
+			get { return overrideAPI ?? DefaultAPI; }
+		}
+
+		/// <summary>The asset at the path in the game's Resources: none is here, so null.</summary>
+		protected internal virtual Object Load(string path, Type systemTypeInstance)
+		{
+			return null;
 		}
 	}
 

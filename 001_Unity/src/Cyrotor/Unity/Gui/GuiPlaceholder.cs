@@ -12,10 +12,11 @@ namespace Cyrotor.Unity.Gui
 	/// a component gets a blank element of that type under its owner, with the AgeTransform it needs
 	/// (a field of a panel type gets the service's panel of that type if it holds one); a template (a
 	/// field whose object the code copies, to make a table's items or a panel's parts) gets a blank
-	/// item, kept out of the scene, holding the components that the code asks of its copies; an element
-	/// gets the components that the code asks of it too. What is asked is read from the code: the
-	/// types' compiled methods, followed value by value. The elements and items are filled the same
-	/// way. No layout and no art is set: the labels share one
+	/// item, kept out of the scene, holding the components that the code asks of its copies, and so does
+	/// a prefab that the code loads by its path from Resources and copies (Resources.Load answers its
+	/// path with the item); an element gets the components that the code asks of it too. What is asked
+	/// is read from the code: the types' compiled methods, followed value by value. The elements and
+	/// items are filled the same way. No layout and no art is set: the labels share one
 	/// blank font (it has no file: it measures and draws nothing); a list of elements is empty, as the
 	/// engine reads an unset one.
 	/// </summary>
@@ -29,6 +30,22 @@ namespace Cyrotor.Unity.Gui
 		/// The components that the code of a type asks of the copies of each of its templates (null: not a template).
 		/// </summary>
 		private static readonly Dictionary<Type, Dictionary<FieldInfo, List<Type>>> TemplatesByType = new Dictionary<Type, Dictionary<FieldInfo, List<Type>>>();
+
+		/// <summary>
+		/// The prefabs that the code of a type loads by their paths from Resources and copies, with the components
+		/// that it asks of their copies.
+		/// </summary>
+		private static readonly Dictionary<Type, Dictionary<string, List<Type>>> PrefabsByType = new Dictionary<Type, Dictionary<string, List<Type>>>();
+
+		/// <summary>
+		/// The blank items that stand for those prefabs, by their paths: what Resources.Load gives for them.
+		/// </summary>
+		private static readonly Dictionary<string, GameObject> PrefabsByPath = new Dictionary<string, GameObject>();
+
+		/// <summary>
+		/// A field set is noted as a call of the field's SetValue, made on the field's value with the value set.
+		/// </summary>
+		private static readonly MethodInfo FieldSetValue = typeof(FieldInfo).GetMethod("SetValue", new Type[] { typeof(object), typeof(object) });
 
 		/// <summary>
 		/// The components that the code of a type asks of its object ("A0") and of its fields' objects (by their
@@ -58,6 +75,8 @@ namespace Cyrotor.Unity.Gui
 				OpCode opCode = (OpCode)field.GetValue(null);
 				GuiPlaceholder.OpCodesByValue[opCode.Value] = opCode;
 			}
+
+			ResourcesAPI.overrideAPI = new PrefabResources();
 		}
 
 		/// <param name="findGuiPanel">The panel of a type that the GUI service holds, or null.</param>
@@ -113,8 +132,29 @@ namespace Cyrotor.Unity.Gui
 				}
 			}
 
+			this.CreatePrefabs(type);
 			this.AddAskedComponents(component, type, "A0", inTemplate);
 			this.filling.Pop();
+		}
+
+		/// <summary>
+		/// Gives each prefab that the code of the type loads by its path from Resources and copies the blank item
+		/// that a template gets.
+		/// </summary>
+		private void CreatePrefabs(Type type)
+		{
+			GuiPlaceholder.GetTemplates(type);
+			foreach (KeyValuePair<string, List<Type>> prefab in GuiPlaceholder.PrefabsByType[type])
+			{
+				GameObject item;
+				if (!GuiPlaceholder.PrefabsByPath.TryGetValue(prefab.Key, out item) || item == null)
+				{
+					item = new GameObject(prefab.Key.Substring(prefab.Key.LastIndexOf('/') + 1));
+					GuiPlaceholder.PrefabsByPath[prefab.Key] = item;
+				}
+
+				this.FillItem(item, prefab.Value);
+			}
 		}
 
 		/// <summary>
@@ -239,16 +279,7 @@ namespace Cyrotor.Unity.Gui
 		private object CreateTemplate(FieldInfo field, List<Type> components)
 		{
 			GameObject item = new GameObject(field.Name);
-			item.transform.SetParent(GuiPlaceholder.GetTemplateHolder().transform, false);
-			item.AddComponent<AgeTransform>();
-			foreach (Type type in components)
-			{
-				if (item.GetComponent(type) == null)
-				{
-					this.Fill(item.AddComponent(type), true);
-				}
-			}
-
+			this.FillItem(item, components);
 			if (field.FieldType == typeof(GameObject))
 			{
 				return item;
@@ -262,6 +293,26 @@ namespace Cyrotor.Unity.Gui
 			}
 
 			return component;
+		}
+
+		/// <summary>
+		/// Keeps the item out of the scene and gives it its AgeTransform and the components that it lacks, filled.
+		/// </summary>
+		private void FillItem(GameObject item, List<Type> components)
+		{
+			item.transform.SetParent(GuiPlaceholder.GetTemplateHolder().transform, false);
+			if (item.GetComponent<AgeTransform>() == null)
+			{
+				item.AddComponent<AgeTransform>();
+			}
+
+			foreach (Type type in components)
+			{
+				if (item.GetComponent(type) == null)
+				{
+					this.Fill(item.AddComponent(type), true);
+				}
+			}
 		}
 
 		private static GameObject GetTemplateHolder()
@@ -301,7 +352,7 @@ namespace Cyrotor.Unity.Gui
 				{
 					if (GuiPlaceholder.IsSerialized(field) && (field.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(field.FieldType)))
 					{
-						List<Type> components = GuiPlaceholder.FindCopies(type, field, calls, delegatesByField);
+						List<Type> components = GuiPlaceholder.FindCopies(type, GuiPlaceholder.GetKey(field), calls, delegatesByField);
 						if (components != null)
 						{
 							result[field] = components;
@@ -329,7 +380,23 @@ namespace Cyrotor.Unity.Gui
 				}
 			}
 
+			// The prefabs loaded by their paths from Resources and copied.
+			Dictionary<string, List<Type>> prefabs = new Dictionary<string, List<Type>>();
+			foreach (Call call in calls)
+			{
+				string key = call.Result.Key;
+				if (key.StartsWith("R", StringComparison.Ordinal) && !prefabs.ContainsKey(key.Substring(1)))
+				{
+					List<Type> components = GuiPlaceholder.FindCopies(type, key, calls, delegatesByField);
+					if (components != null)
+					{
+						prefabs[key.Substring(1)] = components;
+					}
+				}
+			}
+
 			GuiPlaceholder.TemplatesByType[type] = result;
+			GuiPlaceholder.PrefabsByType[type] = prefabs;
 			GuiPlaceholder.ComponentsAskedByType[type] = asked;
 			return result;
 		}
@@ -433,13 +500,14 @@ namespace Cyrotor.Unity.Gui
 		}
 
 		/// <summary>
-		/// The components asked of the copies of the field's object (null if the code copies it nowhere): of what
-		/// copies it (Instantiate, a table's InstanciateChild, a panel's Instanciate), of the children of the tables
-		/// it fills (ReserveChildren), and of the items that their refreshing methods are handed.
+		/// The components asked of the copies of the object of that key (a field's, or a prefab's loaded from
+		/// Resources; null if the code copies it nowhere): of what copies it (Instantiate, a table's
+		/// InstanciateChild, a panel's Instanciate), and of what the code keeps of a copy (a component of it, a
+		/// field it is set in), of the children of the tables it fills (ReserveChildren), and of the items that
+		/// their refreshing methods are handed.
 		/// </summary>
-		private static List<Type> FindCopies(Type type, FieldInfo field, List<Call> calls, Dictionary<string, MethodBase> delegatesByField)
+		private static List<Type> FindCopies(Type type, string key, List<Call> calls, Dictionary<string, MethodBase> delegatesByField)
 		{
-			string key = GuiPlaceholder.GetKey(field);
 			List<Type> components = null;
 			HashSet<string> copies = new HashSet<string>();
 			HashSet<string> tables = new HashSet<string>();
@@ -467,12 +535,29 @@ namespace Cyrotor.Unity.Gui
 				return null;
 			}
 
+			// What the code keeps of a copy (a component of it, a field set to it) is the copy too.
+			for (int count = 0; count != copies.Count;)
+			{
+				count = copies.Count;
+				foreach (Call call in calls)
+				{
+					if (call.Method == GuiPlaceholder.FieldSetValue && copies.Contains(call.Arguments[1].Key))
+					{
+						copies.Add(call.Receiver.Key);
+					}
+					else if (call.Method.Name == "GetComponent" && call.Method.IsGenericMethod && copies.Contains(call.Receiver.Key))
+					{
+						copies.Add(call.Result.Key);
+					}
+				}
+			}
+
 			foreach (Call call in calls)
 			{
 				string name = call.Method.Name;
-				if ((name == "GetComponent" || name == "GetComponentInChildren") && call.Method.IsGenericMethod && (copies.Contains(call.Receiver.Key) || (call.Receiver.Key.StartsWith("I", StringComparison.Ordinal) && tables.Contains(call.Receiver.Key.Substring(1)))))
+				if ((copies.Contains(call.Receiver.Key) || (call.Receiver.Key.StartsWith("I", StringComparison.Ordinal) && tables.Contains(call.Receiver.Key.Substring(1)))) && GuiPlaceholder.FindAskedComponents(call, new List<Type>[] { components, components }))
 				{
-					GuiPlaceholder.AddComponent(components, call.Method.GetGenericArguments()[0]);
+					continue;
 				}
 				else if ((name == "GetChildren" || name == "GetComponentsInChildren") && call.Method.IsGenericMethod && tables.Contains(call.Receiver.Key))
 				{
@@ -619,8 +704,9 @@ namespace Cyrotor.Unity.Gui
 		/// sets (an iterator's locals are fields), and notes each call with the values it is made on and with,
 		/// and each field that a delegate is stored in. A value is known by a key: "F" and
 		/// a field's token for the field's value (the item of a game object or of its transform is the same), "A"
-		/// and an index for an argument, "I" and a table's key for one of its children; any other value has a key
-		/// of its own.
+		/// and an index for an argument, "I" and a table's key for one of its children, "S" and a string for a
+		/// string, "R" and a path for the asset loaded from Resources at that path; any other value has a key of
+		/// its own.
 		/// </summary>
 		private static void ReadMethod(MethodBase method, List<Call> calls, Dictionary<string, MethodBase> delegatesByField)
 		{
@@ -776,6 +862,12 @@ namespace Cyrotor.Unity.Gui
 					string key = GuiPlaceholder.GetKey(GuiPlaceholder.Resolve(method, operand, typeArguments, methodArguments) as FieldInfo);
 					if (key != null)
 					{
+						Call call = new Call();
+						call.Method = GuiPlaceholder.FieldSetValue;
+						call.Receiver = new Value(key);
+						call.Arguments = new Value[] { new Value(null), stored };
+						call.Result = new Value(null);
+						calls.Add(call);
 						fields[key] = stored;
 						if (stored.Method != null)
 						{
@@ -793,6 +885,10 @@ namespace Cyrotor.Unity.Gui
 					Value function = new Value(null);
 					function.Method = GuiPlaceholder.Resolve(method, operand, typeArguments, methodArguments) as MethodBase;
 					stack.Push(function);
+				}
+				else if (opCode == OpCodes.Ldstr)
+				{
+					stack.Push(new Value("S" + method.Module.ResolveString(operand)));
 				}
 				else if (opCode == OpCodes.Dup)
 				{
@@ -870,6 +966,12 @@ namespace Cyrotor.Unity.Gui
 				return call.Arguments[1];
 			}
 
+			if (name == "Load" && call.Method.DeclaringType == typeof(Resources) && call.Arguments.Length > 0 && call.Arguments[0].Key.StartsWith("S", StringComparison.Ordinal))
+			{
+				// A prefab loaded by its path from Resources.
+				return new Value("R" + call.Arguments[0].Key.Substring(1));
+			}
+
 			if (name == "GetChildren" && !call.Method.IsGenericMethod && call.Receiver.Key != null)
 			{
 				return new Value("C" + call.Receiver.Key);
@@ -931,6 +1033,32 @@ namespace Cyrotor.Unity.Gui
 			catch (Exception)
 			{
 				return null;
+			}
+		}
+
+		/// <summary>
+		/// Answers Resources.Load for the path of a prefab that a panel loads and copies with the blank item that
+		/// stands for it; any other path is left to the engine's own (which finds no asset here).
+		/// </summary>
+		private sealed class PrefabResources : ResourcesAPI
+		{
+			protected override UnityEngine.Object Load(string path, Type systemTypeInstance)
+			{
+				GameObject item;
+				if (path != null && GuiPlaceholder.PrefabsByPath.TryGetValue(path, out item) && item != null)
+				{
+					if (systemTypeInstance.IsInstanceOfType(item))
+					{
+						return item;
+					}
+
+					if (typeof(Component).IsAssignableFrom(systemTypeInstance))
+					{
+						return item.GetComponent(systemTypeInstance);
+					}
+				}
+
+				return base.Load(path, systemTypeInstance);
 			}
 		}
 
