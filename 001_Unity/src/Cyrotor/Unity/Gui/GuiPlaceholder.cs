@@ -12,8 +12,9 @@ namespace Cyrotor.Unity.Gui
 	/// a component gets a blank element of that type under its owner, with the AgeTransform it needs
 	/// (a field of a panel type gets the service's panel of that type if it holds one); a template (a
 	/// field whose object the code copies, to make a table's items or a panel's parts) gets a blank
-	/// item, kept out of the scene, holding the components that the code asks of its copies; an element
-	/// gets the components that the code asks of it too. What is asked is read from the code: the
+	/// item, kept out of the scene, holding the components that the code asks of its copies (where the
+	/// code picks the template after a test of an object's type, the kind of the component asked whose
+	/// code tests that type); an element gets the components that the code asks of it too. What is asked is read from the code: the
 	/// types' compiled methods, followed value by value. The elements and items are filled the same
 	/// way. No layout and no art is set: the labels share one
 	/// blank font (it has no file: it measures and draws nothing); a list of elements is empty, as the
@@ -40,6 +41,13 @@ namespace Cyrotor.Unity.Gui
 		/// The components that an accessor (a property of a component) gets from its object.
 		/// </summary>
 		private static readonly Dictionary<MethodBase, List<Type>> ComponentsByAccessor = new Dictionary<MethodBase, List<Type>>();
+
+		/// <summary>
+		/// The types of the attributes that the project's types and members carry.
+		/// </summary>
+		private static HashSet<Type> carriedAttributes;
+
+		private static Type[] projectTypes;
 
 		/// <summary>
 		/// Holds the templates' items out of the scene: it is inactive, so that they neither wake nor draw, while
@@ -443,10 +451,11 @@ namespace Cyrotor.Unity.Gui
 			List<Type> components = null;
 			HashSet<string> copies = new HashSet<string>();
 			HashSet<string> tables = new HashSet<string>();
+			List<Type> tested = new List<Type>();
 			foreach (Call call in calls)
 			{
 				string name = call.Method.Name;
-				if ((name == "Instantiate" || name == "InstanciateChild" || name == "ReserveChildren" || name == "Instanciate") && GuiPlaceholder.GetCopied(call) == key)
+				if ((name == "Instantiate" || name == "InstanciateChild" || name == "ReserveChildren" || name == "Instanciate") && GuiPlaceholder.IsCopied(call, key, tested))
 				{
 					components = components ?? new List<Type>();
 					copies.Add(call.Result.Key);
@@ -472,11 +481,11 @@ namespace Cyrotor.Unity.Gui
 				string name = call.Method.Name;
 				if ((name == "GetComponent" || name == "GetComponentInChildren") && call.Method.IsGenericMethod && (copies.Contains(call.Receiver.Key) || (call.Receiver.Key.StartsWith("I", StringComparison.Ordinal) && tables.Contains(call.Receiver.Key.Substring(1)))))
 				{
-					GuiPlaceholder.AddComponent(components, call.Method.GetGenericArguments()[0]);
+					GuiPlaceholder.AddComponent(components, GuiPlaceholder.FindKind(call.Method.GetGenericArguments()[0], tested));
 				}
 				else if ((name == "GetChildren" || name == "GetComponentsInChildren") && call.Method.IsGenericMethod && tables.Contains(call.Receiver.Key))
 				{
-					GuiPlaceholder.AddComponent(components, call.Method.GetGenericArguments()[0]);
+					GuiPlaceholder.AddComponent(components, GuiPlaceholder.FindKind(call.Method.GetGenericArguments()[0], tested));
 				}
 				else if ((name == "RefreshChildrenIList" || name == "RefreshChildrenArray") && tables.Contains(call.Receiver.Key) && call.Arguments.Length > 1)
 				{
@@ -528,9 +537,11 @@ namespace Cyrotor.Unity.Gui
 		}
 
 		/// <summary>
-		/// The key of what a call that copies copies: its first argument that is an engine object (not an element).
+		/// Whether a call that copies copies the value of that key: its first argument that is an engine object (not
+		/// an element), or one of the values that this argument holds on other paths; adds to the tested types the
+		/// type that the code tested before it took the value of that key (the template picked by that test).
 		/// </summary>
-		private static string GetCopied(Call call)
+		private static bool IsCopied(Call call, string key, List<Type> tested)
 		{
 			ParameterInfo[] parameters = call.Method.GetParameters();
 			for (int index = 0; index < parameters.Length; index++)
@@ -538,11 +549,106 @@ namespace Cyrotor.Unity.Gui
 				Type type = parameters[index].ParameterType;
 				if (type == typeof(Transform) || type == typeof(GameObject) || type == typeof(UnityEngine.Object) || type.IsGenericParameter)
 				{
-					return call.Arguments[index].Key;
+					List<Value> values = new List<Value>(call.Arguments[index].Alternatives);
+					values.Add(call.Arguments[index]);
+					values.RemoveAll((Value value) => value.Key != key);
+					foreach (Value value in values)
+					{
+						if (value.Tested != null && GuiPlaceholder.CanPass(value.Tested) && !tested.Contains(value.Tested))
+						{
+							tested.Add(value.Tested);
+						}
+					}
+
+					return values.Count > 0;
 				}
 			}
 
-			return null;
+			return false;
+		}
+
+		/// <summary>
+		/// The kind of the component type (a type of the project derived from it) whose code tests one of the
+		/// types that the code tested before it picked the template: the copies of a template picked for an
+		/// object of that type are the items made for it. The type itself if no kind tests one.
+		/// </summary>
+		private static Type FindKind(Type type, List<Type> tested)
+		{
+			if (tested.Count == 0)
+			{
+				return type;
+			}
+
+			foreach (Type kind in GuiPlaceholder.GetProjectTypes())
+			{
+				if (kind.IsAbstract || kind == type || kind.ContainsGenericParameters || !type.IsAssignableFrom(kind))
+				{
+					continue;
+				}
+
+				List<Type> tests = new List<Type>();
+				foreach (MethodBase method in kind.GetMethods(GuiPlaceholder.DeclaredMembers))
+				{
+					GuiPlaceholder.ReadMethod(method, new List<Call>(), new Dictionary<string, MethodBase>(), tests);
+				}
+
+				if (tests.Exists((Type test) => tested.Contains(test)))
+				{
+					return kind;
+				}
+			}
+
+			return type;
+		}
+
+		/// <summary>
+		/// Whether an object of the project can pass a test of the type: an attribute's objects are those that the
+		/// project's types and members carry (an attribute that none carries passes no test); any other type's are
+		/// taken to be made.
+		/// </summary>
+		private static bool CanPass(Type type)
+		{
+			if (!typeof(Attribute).IsAssignableFrom(type))
+			{
+				return true;
+			}
+
+			if (GuiPlaceholder.carriedAttributes == null)
+			{
+				GuiPlaceholder.carriedAttributes = new HashSet<Type>();
+				foreach (Type carrier in GuiPlaceholder.GetProjectTypes())
+				{
+					List<MemberInfo> members = new List<MemberInfo>(carrier.GetMembers(GuiPlaceholder.DeclaredMembers));
+					members.Add(carrier);
+					foreach (MemberInfo member in members)
+					{
+						foreach (CustomAttributeData attribute in member.CustomAttributes)
+						{
+							GuiPlaceholder.carriedAttributes.Add(attribute.AttributeType);
+						}
+					}
+				}
+			}
+
+			foreach (Type carried in GuiPlaceholder.carriedAttributes)
+			{
+				if (type.IsAssignableFrom(carried))
+				{
+					return true;
+				}
+			}
+
+			return false;
+		}
+
+		private static Type[] GetProjectTypes()
+		{
+			if (GuiPlaceholder.projectTypes == null)
+			{
+				GuiPlaceholder.projectTypes = typeof(GuiPlaceholder).Assembly.GetTypes();
+			}
+
+			return GuiPlaceholder.projectTypes;
 		}
 
 		/// <summary>
@@ -617,12 +723,13 @@ namespace Cyrotor.Unity.Gui
 		/// <summary>
 		/// Follows the values of the method's code on its evaluation stack, in its locals and in the fields it
 		/// sets (an iterator's locals are fields), and notes each call with the values it is made on and with,
-		/// and each field that a delegate is stored in. A value is known by a key: "F" and
+		/// and each field that a delegate is stored in, and the types it tests (isinst). A value is known by a key: "F" and
 		/// a field's token for the field's value (the item of a game object or of its transform is the same), "A"
 		/// and an index for an argument, "I" and a table's key for one of its children; any other value has a key
-		/// of its own.
+		/// of its own. A field's value keeps the type last tested before it was taken; a local stored again before
+		/// it is read keeps the values stored before as those it holds on other paths.
 		/// </summary>
-		private static void ReadMethod(MethodBase method, List<Call> calls, Dictionary<string, MethodBase> delegatesByField)
+		private static void ReadMethod(MethodBase method, List<Call> calls, Dictionary<string, MethodBase> delegatesByField, List<Type> tests = null)
 		{
 			MethodBody body = method.IsAbstract ? null : method.GetMethodBody();
 			if (body == null)
@@ -637,6 +744,8 @@ namespace Cyrotor.Unity.Gui
 			Dictionary<int, Value> locals = new Dictionary<int, Value>();
 			Dictionary<string, Value> fields = new Dictionary<string, Value>();
 			Dictionary<int, Value[]> stacksByTarget = new Dictionary<int, Value[]>();
+			HashSet<int> read = new HashSet<int>();
+			Type tested = null;
 			bool unreachable = false;
 			int offset = 0;
 			while (offset < code.Length)
@@ -739,11 +848,25 @@ namespace Cyrotor.Unity.Gui
 					int local = (opCode.OperandType == OperandType.InlineNone) ? (opCode.Value - OpCodes.Ldloc_0.Value) : operand;
 					Value stored;
 					stack.Push(locals.TryGetValue(local, out stored) ? stored : new Value(null));
+					read.Add(local);
 				}
 				else if (opCode == OpCodes.Stloc_0 || opCode == OpCodes.Stloc_1 || opCode == OpCodes.Stloc_2 || opCode == OpCodes.Stloc_3 || opCode == OpCodes.Stloc_S || opCode == OpCodes.Stloc)
 				{
 					int local = (opCode.OperandType == OperandType.InlineNone) ? (opCode.Value - OpCodes.Stloc_0.Value) : operand;
-					locals[local] = GuiPlaceholder.Pop(stack);
+					Value stored = GuiPlaceholder.Pop(stack);
+					Value previous;
+					if (locals.TryGetValue(local, out previous) && !read.Contains(local))
+					{
+						Value latest = stored;
+						stored = new Value(latest.Key);
+						stored.Method = latest.Method;
+						stored.Tested = latest.Tested;
+						stored.Alternatives.AddRange(previous.Alternatives);
+						stored.Alternatives.Add(previous);
+					}
+
+					locals[local] = stored;
+					read.Remove(local);
 				}
 				else if (opCode == OpCodes.Ldfld || opCode == OpCodes.Ldsfld)
 				{
@@ -760,9 +883,15 @@ namespace Cyrotor.Unity.Gui
 						// The object that an iterator or a lambda runs for.
 						stack.Push(new Value("A0"));
 					}
+					else if (key != null && fields.TryGetValue(key, out stored))
+					{
+						stack.Push(stored);
+					}
 					else
 					{
-						stack.Push((key != null && fields.TryGetValue(key, out stored)) ? stored : new Value(key));
+						Value loaded = new Value(key);
+						loaded.Tested = tested;
+						stack.Push(loaded);
 					}
 				}
 				else if (opCode == OpCodes.Stfld || opCode == OpCodes.Stsfld)
@@ -802,6 +931,15 @@ namespace Cyrotor.Unity.Gui
 				}
 				else if (opCode == OpCodes.Castclass || opCode == OpCodes.Isinst || opCode == OpCodes.Unbox_Any)
 				{
+					if (opCode == OpCodes.Isinst)
+					{
+						tested = GuiPlaceholder.Resolve(method, operand, typeArguments, methodArguments) as Type;
+						if (tests != null && tested != null)
+						{
+							tests.Add(tested);
+						}
+					}
+
 					stack.Push(GuiPlaceholder.Pop(stack));
 				}
 				else if (opCode == OpCodes.Call || opCode == OpCodes.Callvirt || opCode == OpCodes.Newobj)
@@ -935,7 +1073,8 @@ namespace Cyrotor.Unity.Gui
 		}
 
 		/// <summary>
-		/// A value on the evaluation stack: its key (null: a value of its own), and the method of a delegate.
+		/// A value on the evaluation stack: its key (null: a value of its own), the method of a delegate, the type
+		/// tested before a field's value was taken, and the values a local holds on other paths.
 		/// </summary>
 		private sealed class Value
 		{
@@ -944,11 +1083,22 @@ namespace Cyrotor.Unity.Gui
 			public Value(string key)
 			{
 				this.Key = key ?? ("U" + (++Value.count));
+				this.Alternatives = new List<Value>();
 			}
 
 			public string Key { get; private set; }
 
 			public MethodBase Method { get; set; }
+
+			/// <summary>
+			/// The type last tested before a field's value was taken.
+			/// </summary>
+			public Type Tested { get; set; }
+
+			/// <summary>
+			/// The values that a local holds on other paths.
+			/// </summary>
+			public List<Value> Alternatives { get; private set; }
 		}
 
 		/// <summary>
