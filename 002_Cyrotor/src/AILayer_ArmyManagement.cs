@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
@@ -12,7 +13,8 @@ using Cyrotor.Unity.Game;
 /// the objective type: AICommander_Colonization for a Colonization objective...), within that
 /// limit; and it answers the commanders' missions' army requests with the empire's free armies,
 /// the most pressing request first: a settler for a colonization, another army for the rest, the
-/// nearest to where the request wants it.
+/// nearest to where the request wants it; a settler still in a city's garrison is first brought
+/// out into an army.
 /// </summary>
 public class AILayer_ArmyManagement : AILayerCommanderController
 {
@@ -104,6 +106,36 @@ public class AILayer_ArmyManagement : AILayerCommanderController
 	}
 
 	/// <summary>
+	/// A colonization request that no free army answers: a settler waiting in one of the empire's
+	/// cities, that no regroup commander brings out yet, is brought out of the city's garrison into
+	/// an army beside it by a regroup commander of the request (AICommander_RegroupArmies); once
+	/// free, that army answers the request.
+	/// </summary>
+	private void RegroupSettlerFor(RequestArmyMessage request)
+	{
+		List<AICommander> regroupCommanders = this.aiCommanders.FindAll((AICommander match) => match is AICommander_RegroupArmies);
+		if (request.CommanderCategory != AICommanderMissionDefinition.AICommanderCategory.Colonization || regroupCommanders.Exists((AICommander match) => ((AICommander_RegroupArmies)match).RequestUnitListMessageID == request.ID))
+		{
+			return;
+		}
+
+		foreach (City city in base.AIEntity.Empire.GetAgency<DepartmentOfTheInterior>().Cities)
+		{
+			Unit settler = city.StandardUnits.FirstOrDefault((Unit unit) => unit.CheckUnitAbility(UnitAbility.ReadonlyColonize, -1) && !regroupCommanders.Exists((AICommander match) => Array.IndexOf(((AICommander_RegroupArmies)match).Units, unit.GUID) >= 0));
+			if (settler != null)
+			{
+				AICommander_RegroupArmies commander = new AICommander_RegroupArmies(new GameEntityGUID[] { settler.GUID }, request.ID);
+				commander.AIPlayer = base.AIEntity.AIPlayer;
+				commander.Empire = base.AIEntity.Empire;
+				commander.Initialize();
+				commander.Load();
+				base.AddCommander(commander);
+				return;
+			}
+		}
+	}
+
+	/// <summary>
 	/// A message still stands until it succeeds, fails or is cancelled.
 	/// </summary>
 	private static bool IsAlive(BlackboardMessage message)
@@ -163,6 +195,7 @@ public class AILayer_ArmyManagement : AILayerCommanderController
 			Army army = this.FindArmyForRequest(requests[index], takenArmies);
 			if (army == null)
 			{
+				this.RegroupSettlerFor(requests[index]);
 				continue;
 			}
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Cyrotor;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
@@ -11,8 +12,8 @@ using Cyrotor.Xml.Serialization;
 /// empire that can't colonize (a cultist empire holds one city only) wants none. Each region it
 /// wants becomes a Colonization objective on the blackboard (led by a colonization commander, as
 /// many at once as it wants cities); an objective whose region someone colonized is cancelled.
-/// When the empire has cities and fewer free settlers than objectives, it asks its cities for a
-/// settler (EvaluableMessage_SettlerProduction).
+/// When the empire has cities and fewer free settlers (in its armies or waiting in its cities'
+/// garrisons) than objectives, it asks its cities for a settler (EvaluableMessage_SettlerProduction).
 /// </summary>
 [PersonalityRegistryPath("AI/MajorEmpire/AIEntity_Empire/AILayer_Colonization")]
 public class AILayer_Colonization : AILayerWithObjective, IXmlSerializable
@@ -153,8 +154,8 @@ public class AILayer_Colonization : AILayerWithObjective, IXmlSerializable
 
 	/// <summary>
 	/// Asks the cities for a settler (of the first design the empire may build whose units
-	/// colonize) while the objectives outnumber the free settlers; cancels the request when they
-	/// don't.
+	/// colonize) while the objectives outnumber the free settlers, those of its armies and those
+	/// waiting in its cities; cancels the request when they don't.
 	/// </summary>
 	private void RequestSettler()
 	{
@@ -170,6 +171,11 @@ public class AILayer_Colonization : AILayerWithObjective, IXmlSerializable
 		foreach (Army army in departmentOfDefense.Armies)
 		{
 			settlers += army.IsSettler ? 1 : 0;
+		}
+
+		foreach (City city in base.AIEntity.Empire.GetAgency<DepartmentOfTheInterior>().Cities)
+		{
+			settlers += city.StandardUnits.Count((Unit unit) => unit.CheckUnitAbility(UnitAbility.ReadonlyColonize, -1));
 		}
 
 		UnitDesign settlerDesign = null;

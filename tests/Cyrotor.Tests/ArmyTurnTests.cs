@@ -59,7 +59,7 @@ namespace Cyrotor.Tests
 		/// Runs frames until the condition holds or, the army's legs taking the game's time, the seconds
 		/// given have passed.
 		/// </summary>
-		private static void RunUntil(Func<bool> condition, double seconds = 5)
+		internal static void RunUntil(Func<bool> condition, double seconds = 5)
 		{
 			Stopwatch stopwatch = Stopwatch.StartNew();
 			while (!condition() && stopwatch.Elapsed.TotalSeconds < seconds)
