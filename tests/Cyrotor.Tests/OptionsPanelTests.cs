@@ -19,7 +19,8 @@ namespace Cyrotor.Tests
 		/// <summary>
 		/// The options open from the pause screen with a tab for each settings category and a row for each of
 		/// its options; a slider, a checkbox and a drop list changed through their rows and validated are applied
-		/// and kept in the registry, and read back at the next start; a change cancelled is put back.
+		/// and kept in the registry, and read back at the next start (a latent one, depth of field, once the
+		/// confirmation's Ok button is clicked); a change cancelled is put back.
 		/// </summary>
 		[Fact]
 		public void AnOptionChangedThroughItsRowAndValidatedIsKeptAtTheNextStartAndACancelPutsItBack()
@@ -29,6 +30,7 @@ namespace Cyrotor.Tests
 			IAdvancedVideoSettingsService video = Services.GetService<IAdvancedVideoSettingsService>();
 			float volume = audio.MasterVolume;
 			bool enhancedAnimation = video.ActivateEnhancedAnimation;
+			bool depthOfField = video.ActivateDepthOfField;
 			string postProcessing = video.PostProcessingQualityLevel;
 			try
 			{
@@ -49,11 +51,18 @@ namespace Cyrotor.Tests
 				OptionAttributeDropList dropList = OptionsPanelTests.Row<OptionAttributeDropList>(options, "PostProcessingQualityLevel");
 				dropList.DropList.SelectedItem = (int)PostProcessingQualityLevel.Low;
 				dropList.SendMessage("OnEntrySelectedCB", dropList.DropList.gameObject);
+				OptionAttributeCheckbox latent = OptionsPanelTests.Row<OptionAttributeCheckbox>(options, "ActivateDepthOfField");
+				latent.Toggle.State = !depthOfField;
+				latent.SendMessage("OnSwitchCB", latent.Toggle.gameObject);
 				options.SendMessage("OnValidateCB", null);
-				GameWorldOrderTests.RunFramesUntil(() => !options.IsVisible);
+				MessagePanel confirmation = MessagePanel.Instance;
+				GameWorldOrderTests.RunFramesUntil(() => confirmation.IsVisible && !confirmation.IsShowing);
+				confirmation.SendMessage("OnButton1CB", confirmation.ButtonsProperties.ButtonProperties[0].Button.gameObject);
+				GameWorldOrderTests.RunFramesUntil(() => !options.IsVisible && !confirmation.IsVisible);
 				Assert.Equal(0.5f, audio.MasterVolume);
 				Assert.Equal(!enhancedAnimation, video.ActivateEnhancedAnimation);
 				Assert.Equal(PostProcessingQualityLevel.Low.ToString(), video.PostProcessingQualityLevel);
+				Assert.Equal(!depthOfField, video.ActivateDepthOfField);
 				Assert.Equal(0.5f, Cyrotor.Unity.Framework.Application.Registry.GetValue<float>("Settings/Audio/MasterVolume", 1f));
 				Assert.Equal(!enhancedAnimation, Cyrotor.Unity.Framework.Application.Registry.GetValue<bool>("Settings/Video/Advanced/ActivateEnhancedAnimation", enhancedAnimation));
 				Assert.Equal("Low", Cyrotor.Unity.Framework.Application.Registry.GetValue<string>("Settings/Video/Advanced/PostProcessingQualityLevel", null));
@@ -73,6 +82,7 @@ namespace Cyrotor.Tests
 				Assert.Equal(0.5f, Services.GetService<IAudioSettingsService>().MasterVolume);
 				Assert.Equal(!enhancedAnimation, Services.GetService<IAdvancedVideoSettingsService>().ActivateEnhancedAnimation);
 				Assert.Equal("Low", Services.GetService<IAdvancedVideoSettingsService>().PostProcessingQualityLevel);
+				Assert.Equal(!depthOfField, Services.GetService<IAdvancedVideoSettingsService>().ActivateDepthOfField);
 			}
 			finally
 			{
@@ -80,18 +90,27 @@ namespace Cyrotor.Tests
 				Services.GetService<IAudioSettingsService>().MasterVolume = volume;
 				Services.GetService<IAdvancedVideoSettingsService>().ActivateEnhancedAnimation = enhancedAnimation;
 				Services.GetService<IAdvancedVideoSettingsService>().PostProcessingQualityLevel = postProcessing;
+				Services.GetService<IAdvancedVideoSettingsService>().ActivateDepthOfField = depthOfField;
 				Cyrotor.Unity.Framework.Application.SaveRegistry();
 			}
 		}
 
 		/// <summary>
-		/// The pause screen's main-menu button leaves the game for the main menu, from which New game starts
-		/// another game.
+		/// The pause screen's main-menu button leaves the game for the main menu (with nothing logged as an error
+		/// or an assert meanwhile), from which New game starts another game.
 		/// </summary>
 		[Fact]
 		public void ThePauseScreensMainMenuButtonLeavesTheGameAndNewGameStartsAnother()
 		{
 			GameWorldOrderTests.LaunchGameToTheFirstTurn();
+			List<string> logged = new List<string>();
+			System.Action<Diagnostics.LogMessage> handler = message =>
+			{
+				if (message.Type == Diagnostics.LogType.Error || message.Type == Diagnostics.LogType.Assert)
+				{
+					logged.Add(message.Message);
+				}
+			};
 			try
 			{
 				IGame game = Services.GetService<IGameService>().Game;
@@ -99,9 +118,12 @@ namespace Cyrotor.Tests
 				guiService.GetGuiPanel<GameWorldScreen>().HandleCancelRequest();
 				GamePauseScreen pauseScreen = guiService.GetGuiPanel<GamePauseScreen>();
 				GameWorldOrderTests.RunFramesUntil(() => pauseScreen.IsVisible);
+				Diagnostics.MessageLogged += handler;
 				pauseScreen.SendMessage("OnMainMenuCB", null);
 				IRuntimeService runtimeService = Services.GetService<IRuntimeService>();
 				GameWorldOrderTests.RunFramesUntil(() => runtimeService.Runtime.FiniteStateMachine.CurrentState is RuntimeState_OutGame && guiService.GetGuiPanel<MenuMainScreen>().IsVisible);
+				Diagnostics.MessageLogged -= handler;
+				Assert.Empty(logged);
 				Assert.Null(Services.GetService<IGameService>().Game);
 				Assert.False(pauseScreen.IsVisible);
 
@@ -112,6 +134,7 @@ namespace Cyrotor.Tests
 			}
 			finally
 			{
+				Diagnostics.MessageLogged -= handler;
 				GameWorldOrderTests.QuitToTheMainMenu();
 			}
 		}

@@ -19,19 +19,20 @@ namespace Cyrotor.Tests
 	{
 		/// <summary>
 		/// Over the turns ended as the end-turn button ends them, while the user's city builds and
-		/// the AI plays, researches and builds, no error is logged and no resource is unknown to the
-		/// treasury; once the AI's empire has its city, nothing asserts either, and the AI's money
-		/// agent has a positive range (its city's workers yield dust). The research of a turn with
-		/// nothing queued goes once into the empire's stock.
+		/// the AI plays, researches and builds, no error is logged, nothing asserts (from the launch, while
+		/// the empires have no city yet, on) and no resource is unknown to the treasury; once the AI's
+		/// empire has its city, the AI's money agent has a positive range (its city's workers yield
+		/// dust). The research of a turn with nothing queued goes once into the empire's stock.
 		/// </summary>
 		[Fact]
 		public void NoErrorIsLoggedOverTheTurnsOfAGameWithAnAIEmpire()
 		{
+			// The program runs first: what is recorded is the game's, from New game on.
+			GameManagerTests.Start();
 			List<string> logged = new List<string>();
-			DepartmentOfTheInterior aiInterior = null;
 			Action<Diagnostics.LogMessage> handler = message =>
 			{
-				if (message.Type == Diagnostics.LogType.Error || (message.Type == Diagnostics.LogType.Assert && aiInterior != null && aiInterior.Cities.Count > 0) || (message.Type == Diagnostics.LogType.Warning && message.Message.Contains("resource '")))
+				if (message.Type == Diagnostics.LogType.Error || message.Type == Diagnostics.LogType.Assert || (message.Type == Diagnostics.LogType.Warning && message.Message.Contains("resource '")))
 				{
 					logged.Add(message.Message);
 				}
@@ -42,7 +43,6 @@ namespace Cyrotor.Tests
 				global::PlayerController playerController = GameWorldOrderTests.LaunchGameToTheFirstTurn();
 				global::Empire empire = (global::Empire)playerController.Empire;
 				MajorEmpire aiEmpire = ResearchTests.OtherEmpire(empire);
-				aiInterior = aiEmpire.GetAgency<DepartmentOfTheInterior>();
 				City city = GameWorldOrderTests.Colonize(empire, playerController);
 				// The city builds meanwhile (an idle city holds the turn).
 				Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(playerController, new OrderQueueConstruction(empire.Index, city.GUID, Databases.GetDatabase<DepartmentOfIndustry.ConstructibleElement>(false).GetValue("CityImprovementRoads"), string.Empty)));

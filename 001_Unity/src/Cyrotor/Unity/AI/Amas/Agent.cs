@@ -129,7 +129,8 @@ namespace Cyrotor.Unity.AI.Amas
 
         /// <summary>
         /// Computes the initial value again and starts the agent over from it. A subclass that
-        /// can't compute its values sets Enable to false instead of calling this.
+        /// can't compute its values sets Enable to false instead of calling this, or after it (a
+        /// normalized agent without a range): a disabled agent takes no part in the cycles.
         /// </summary>
         public virtual void Reset()
         {

@@ -23,6 +23,20 @@ namespace Cyrotor.Unity.AI.Amas.Simulation
             }
         }
 
+        /// <summary>
+        /// Starts the agent over; one whose range (MaximumValue - MinimumValue, as its initial value
+        /// set it) is not positive can't bring a value into it (an empire without a city, for the
+        /// agents that sum its cities'), so it is disabled until a reset finds a range.
+        /// </summary>
+        public override void Reset()
+        {
+            base.Reset();
+            if (!(this.MaximumValue - this.MinimumValue > 0f))
+            {
+                this.Enable = false;
+            }
+        }
+
         protected override void ComputeInitValue()
         {
             // The simulation agent's value is the raw property, replaced here by its normalized form.
