@@ -4,6 +4,7 @@ namespace Cyrotor.Unity.Gui
 	using System.Collections;
 	using System.Collections.Generic;
 	using Cyrotor.Unity.Framework;
+	using Cyrotor.Unity.Runtime;
 	using UnityEngine;
 
 	/// <summary>
@@ -122,8 +123,8 @@ namespace Cyrotor.Unity.Gui
 
 		/// <summary>
 		/// Loads the GUI scene: the GUI engine's manager (unless the scene has one already) and
-		/// the panels the scene holds under the GUI's root, once the managers are ignited (the
-		/// panels load with the services they ask for).
+		/// the panels the scene holds under the GUI's root, once the managers are ignited and the
+		/// runtime is loaded (the panels load with the services they ask for and read its databases).
 		/// </summary>
 		protected virtual IEnumerator LoadGuiScene()
 		{
@@ -132,9 +133,17 @@ namespace Cyrotor.Unity.Gui
 			{
 				AgeManager ageManager = this.gameObject.AddComponent<AgeManager>();
 				ageManager.MeshBuilder = this.gameObject.AddComponent<AgeMeshBuilder>();
+				// The model of the images' materials is an asset of the scene; a blank one draws each texture as it is.
+				ageManager.MeshBuilder.DynamicMaterialModel = new Material(Shader.Find("Unlit/Transparent"));
 			}
 
 			while (!AgeManager.Instance.IsInitialized || !Bootloader.HasIgnitedManagers)
+			{
+				yield return null;
+			}
+
+			IRuntimeService runtimeService = Services.GetService<IRuntimeService>();
+			while (runtimeService.Runtime == null || !runtimeService.Runtime.HasBeenLoaded)
 			{
 				yield return null;
 			}

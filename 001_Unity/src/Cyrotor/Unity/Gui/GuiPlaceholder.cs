@@ -42,6 +42,11 @@ namespace Cyrotor.Unity.Gui
 		private static readonly Dictionary<MethodBase, List<Type>> ComponentsByAccessor = new Dictionary<MethodBase, List<Type>>();
 
 		/// <summary>
+		/// The rows that the code of a type reads by index of its tables that it does not fill (by the tables' keys).
+		/// </summary>
+		private static readonly Dictionary<Type, Dictionary<string, int>> RowsByType = new Dictionary<Type, Dictionary<string, int>>();
+
+		/// <summary>
 		/// Holds the templates' items out of the scene: it is inactive, so that they neither wake nor draw, while
 		/// their copies are active.
 		/// </summary>
@@ -181,6 +186,7 @@ namespace Cyrotor.Unity.Gui
 
 				Component element = this.AddGuiPanel(this.CreateElement(owner.transform, field.Name, fieldType, inTemplate), inTemplate);
 				this.AddAskedComponents(element, owner.GetType(), GuiPlaceholder.GetKey(field), inTemplate);
+				this.AddRows(element, owner.GetType(), GuiPlaceholder.GetKey(field), inTemplate);
 				return element;
 			}
 
@@ -314,7 +320,7 @@ namespace Cyrotor.Unity.Gui
 			Dictionary<string, List<Type>[]> asked = new Dictionary<string, List<Type>[]>();
 			foreach (Call call in calls)
 			{
-				if (call.Receiver.Key == "A0" || call.Receiver.Key.StartsWith("F", StringComparison.Ordinal))
+				if (call.Receiver.Key == "A0" || call.Receiver.Key.StartsWith("F", StringComparison.Ordinal) || call.Receiver.Key.StartsWith("I", StringComparison.Ordinal))
 				{
 					GuiPlaceholder.FindAskedComponents(call.Receiver.Key, call, asked);
 				}
@@ -331,6 +337,7 @@ namespace Cyrotor.Unity.Gui
 
 			GuiPlaceholder.TemplatesByType[type] = result;
 			GuiPlaceholder.ComponentsAskedByType[type] = asked;
+			GuiPlaceholder.RowsByType[type] = GuiPlaceholder.FindRows(calls);
 			return result;
 		}
 
@@ -639,8 +646,10 @@ namespace Cyrotor.Unity.Gui
 			Dictionary<int, Value[]> stacksByTarget = new Dictionary<int, Value[]>();
 			bool unreachable = false;
 			int offset = 0;
+			List<KeyValuePair<int[], string>> namedRegions = new List<KeyValuePair<int[], string>>();
 			while (offset < code.Length)
 			{
+				int start = offset;
 				Value[] saved;
 				if (stacksByTarget.TryGetValue(offset, out saved) && unreachable)
 				{
@@ -699,7 +708,7 @@ namespace Cyrotor.Unity.Gui
 					int popped = (opCode.FlowControl == FlowControl.Cond_Branch) ? GuiPlaceholder.CountPops(opCode.StackBehaviourPop) : 0;
 					for (int index = 0; index < popped; index++)
 					{
-						GuiPlaceholder.Pop(stack);
+						GuiPlaceholder.NoteNamedRegion(opCode, GuiPlaceholder.Pop(stack), next, next + operand, namedRegions);
 					}
 
 					if (opCode.OperandType == OperandType.InlineSwitch)
@@ -820,7 +829,7 @@ namespace Cyrotor.Unity.Gui
 						call.Arguments[index] = GuiPlaceholder.Pop(stack);
 					}
 
-					call.Receiver = (called.IsStatic || opCode == OpCodes.Newobj) ? new Value(null) : GuiPlaceholder.Pop(stack);
+					call.Receiver = (called.IsStatic || opCode == OpCodes.Newobj) ? new Value(null) : GuiPlaceholder.GetNamed(GuiPlaceholder.Pop(stack), start, namedRegions);
 					call.Result = GuiPlaceholder.GetResult(call);
 					calls.Add(call);
 					if (opCode == OpCodes.Newobj || (called is MethodInfo && ((MethodInfo)called).ReturnType != typeof(void)))
@@ -831,6 +840,10 @@ namespace Cyrotor.Unity.Gui
 				else if (opCode == OpCodes.Calli)
 				{
 					return;
+				}
+				else if (opCode == OpCodes.Ldstr)
+				{
+					stack.Push(new Value("S" + method.Module.ResolveString(operand)));
 				}
 				else
 				{
@@ -880,6 +893,12 @@ namespace Cyrotor.Unity.Gui
 				return new Value("I" + call.Receiver.Key.Substring(1));
 			}
 
+			Value named = GuiPlaceholder.GetNameTest(call);
+			if (named != null)
+			{
+				return named;
+			}
+
 			if (name.StartsWith("get_", StringComparison.Ordinal) && call.Arguments.Length == 0 && call.Receiver.Key != null)
 			{
 				// A component's accessor of a component of its object gives the same object.
@@ -887,6 +906,126 @@ namespace Cyrotor.Unity.Gui
 			}
 
 			return new Value(null);
+		}
+
+		/// <summary>
+		/// An element's name ("N" and the element's key), and its test against a string ("?", the string, "/" and
+		/// the element's key): null for any other call.
+		/// </summary>
+		private static Value GetNameTest(Call call)
+		{
+			string name = call.Method.Name;
+			if (name == "get_name" && call.Method.DeclaringType == typeof(UnityEngine.Object))
+			{
+				return new Value("N" + call.Receiver.Key);
+			}
+
+			if ((name == "op_Equality" || name == "EndsWith") && call.Method.DeclaringType == typeof(string) && call.Arguments.Length > 0)
+			{
+				string element = ((name == "EndsWith") ? call.Receiver : call.Arguments[0]).Key;
+				string text = call.Arguments[(name == "EndsWith") ? 0 : 1].Key;
+				if (element.StartsWith("N", StringComparison.Ordinal) && text.StartsWith("S", StringComparison.Ordinal))
+				{
+					return new Value("?" + text.Substring(1) + "/" + element.Substring(1));
+				}
+			}
+
+			return null;
+		}
+
+		/// <summary>
+		/// Notes the code that a branch on a test of an element's name runs when the test holds: from the branch to
+		/// its target if it branches when the test fails.
+		/// </summary>
+		private static void NoteNamedRegion(OpCode opCode, Value tested, int start, int end, List<KeyValuePair<int[], string>> namedRegions)
+		{
+			if ((opCode == OpCodes.Brfalse || opCode == OpCodes.Brfalse_S) && tested.Key.StartsWith("?", StringComparison.Ordinal))
+			{
+				namedRegions.Add(new KeyValuePair<int[], string>(new int[] { start, end }, tested.Key.Substring(1)));
+			}
+		}
+
+		/// <summary>
+		/// An element known by its name in the code at that offset (that runs when its name is the one tested) is
+		/// its key, "/" and the name.
+		/// </summary>
+		private static Value GetNamed(Value value, int offset, List<KeyValuePair<int[], string>> namedRegions)
+		{
+			for (int index = namedRegions.Count - 1; index >= 0; index--)
+			{
+				string[] test = namedRegions[index].Value.Split(new char[] { '/' }, 2);
+				if (offset >= namedRegions[index].Key[0] && offset < namedRegions[index].Key[1] && test[1] == value.Key)
+				{
+					return new Value(value.Key + "/" + test[0]);
+				}
+			}
+
+			return value;
+		}
+
+		/// <summary>
+		/// The rows of the tables that the code reads by index and does not fill itself: as many as the longest
+		/// list that it reads with the same index holds items that its code adds.
+		/// </summary>
+		private static Dictionary<string, int> FindRows(List<Call> calls)
+		{
+			Dictionary<string, int> rows = new Dictionary<string, int>();
+			HashSet<string> filled = new HashSet<string>();
+			foreach (Call call in calls)
+			{
+				if (call.Method.Name == "ReserveChildren" || call.Method.Name == "InstanciateChild")
+				{
+					filled.Add(call.Receiver.Key);
+				}
+			}
+
+			foreach (Call row in calls)
+			{
+				if (row.Method.Name != "get_Item" || !row.Receiver.Key.StartsWith("CF", StringComparison.Ordinal) || filled.Contains(row.Receiver.Key.Substring(1)) || !row.Arguments[0].Key.StartsWith("U", StringComparison.Ordinal))
+				{
+					continue;
+				}
+
+				foreach (Call item in calls)
+				{
+					if (item.Method.Name == "get_Item" && item.Arguments.Length == 1 && item.Arguments[0].Key == row.Arguments[0].Key && item.Receiver.Key != row.Receiver.Key)
+					{
+						int count = calls.FindAll((Call call) => call.Method.Name == "Add" && call.Receiver.Key == item.Receiver.Key).Count;
+						int known;
+						rows.TryGetValue(row.Receiver.Key.Substring(1), out known);
+						rows[row.Receiver.Key.Substring(1)] = Math.Max(known, count);
+					}
+				}
+			}
+
+			return rows;
+		}
+
+		/// <summary>
+		/// Gives a table that the code reads by index its rows: each with the components that the code asks of a
+		/// row, and the children, named as the code tests their names, with those it asks of them.
+		/// </summary>
+		private void AddRows(Component table, Type type, string key, bool inTemplate)
+		{
+			int count;
+			if (!GuiPlaceholder.RowsByType[type].TryGetValue(key, out count))
+			{
+				return;
+			}
+
+			for (int index = 0; index < count; index++)
+			{
+				Component row = this.CreateElement(table.transform, "Row" + index.ToString("D3"), typeof(AgeTransform), inTemplate);
+				this.AddAskedComponents(row, type, "I" + key, inTemplate);
+				foreach (string asked in GuiPlaceholder.ComponentsAskedByType[type].Keys)
+				{
+					if (asked.StartsWith("II" + key + "/", StringComparison.Ordinal))
+					{
+						Component child = this.CreateElement(row.transform, asked.Substring(key.Length + 3), typeof(AgeTransform), inTemplate);
+						this.AddAskedComponents(child, type, asked, inTemplate);
+					}
+				}
+			}
 		}
 
 		/// <summary>
