@@ -11,10 +11,12 @@ using Cyrotor.Unity.Simulation;
 /// The encounters of an AI empire, registered on its entity: the AI plays the battles of its
 /// contenders itself. The layer is ticked with the AI's tickables while battles run; for each
 /// contender of its empire that takes part in an encounter, it answers each state the contender
-/// is put in, once: it takes part simulated, is ready for battle and done with its deployment, and
-/// in each round chooses its strategy (AIEncounterStrategyDefinition) and is ready for the next
-/// phase and the next round. A lesser empire's rounds are made ready by the clients, which show
-/// them.
+/// is put in, once: it takes part simulated, is ready for battle and done with its deployment once
+/// the deployment ends, and in each round chooses its strategy (AIEncounterStrategyDefinition) and
+/// is ready for the next phase and the next round. A lesser empire's rounds are made ready by the
+/// clients, which show them. In an empire the user plays, it plays in the same way the contenders
+/// that the user left to the simulation (the automatic participation, a retreat), from their
+/// deployment on, keeping the strategy the user chose.
 /// </summary>
 public class AILayer_Encounter : AILayer, ITickable
 {
@@ -133,11 +135,12 @@ public class AILayer_Encounter : AILayer, ITickable
 	}
 
 	/// <summary>
-	/// Answers the state of each contender of the empire that takes part in an encounter.
+	/// Answers the state of each contender of the empire that takes part in an encounter (while the
+	/// user plays the empire, of those the user left to the simulation once set up).
 	/// </summary>
 	public void Tick()
 	{
-		if (base.AIEntity == null || this.encounterRepositoryService == null || !this.IsActive())
+		if (base.AIEntity == null || this.encounterRepositoryService == null)
 		{
 			return;
 		}
@@ -147,7 +150,7 @@ public class AILayer_Encounter : AILayer, ITickable
 			for (int index = 0; index < encounter.Contenders.Count; index++)
 			{
 				Contender contender = encounter.Contenders[index];
-				if (contender.Empire != base.AIEntity.Empire || !contender.IsTakingPartInBattle)
+				if (contender.Empire != base.AIEntity.Empire || !contender.IsTakingPartInBattle || (!this.IsActive() && (contender.ContenderEncounterOptionChoice != EncounterOptionChoice.Simulated || contender.ContenderState == ContenderState.Setup)))
 				{
 					continue;
 				}
@@ -182,12 +185,19 @@ public class AILayer_Encounter : AILayer, ITickable
 			playerController.PostOrder(new OrderReadyForBattle(encounter.GUID, contender.GUID));
 			return true;
 		case ContenderState.ReadyForBattle:
+			// The deployment is done once every contender is ready for the battle (the encounter is
+			// then pending), as the world encounter tells it for the clients' players.
+			if (encounter.EncounterState != EncounterState.BattleIsPending)
+			{
+				return false;
+			}
+
 			playerController.PostOrder(new OrderSetDeploymentFinished(encounter.GUID, contender.GUID));
 			return true;
 		case ContenderState.TargetingPhaseInProgress:
 		{
 			IDatabase<AIEncounterStrategyDefinition> strategyDatabase = Databases.GetDatabase<AIEncounterStrategyDefinition>(false);
-			StaticString strategy = (strategyDatabase != null) ? AILayer_Encounter.ChooseStrategy(strategyDatabase, AILayer_Encounter.ComputeForceRatio(encounter, contender)) : StaticString.Empty;
+			StaticString strategy = (strategyDatabase != null && this.IsActive()) ? AILayer_Encounter.ChooseStrategy(strategyDatabase, AILayer_Encounter.ComputeForceRatio(encounter, contender)) : StaticString.Empty;
 			if (!StaticString.IsNullOrEmpty(strategy))
 			{
 				playerController.PostOrder(new OrderChangeStrategy(encounter.GUID, contender.GUID, strategy));

@@ -42,6 +42,23 @@ public class BattleEncounter
 	public GameEntityGUID EncounterGUID { get; private set; }
 
 	/// <summary>
+	/// How the encounter is played, from its contenders' choices: manually if one of them takes
+	/// part manually, else watched if one of them watches, else simulated.
+	/// </summary>
+	public EncounterOptionChoice EncounterMode
+	{
+		get
+		{
+			if (this.BattleContenders.Exists((BattleContender contender) => contender.ContenderEncounterOptionChoice == EncounterOptionChoice.Manual))
+			{
+				return EncounterOptionChoice.Manual;
+			}
+
+			return this.BattleContenders.Exists((BattleContender contender) => contender.ContenderEncounterOptionChoice == EncounterOptionChoice.Spectator) ? EncounterOptionChoice.Spectator : EncounterOptionChoice.Simulated;
+		}
+	}
+
+	/// <summary>
 	/// The armies around the battle that it locks while it lasts.
 	/// </summary>
 	public List<GameEntityGUID> ExternalArmies { get; private set; }

@@ -24,6 +24,8 @@ public class BattleEncounterState_Deployment : BattleEncounterState
         PlayerController playerController = this.BattleEncounter.PlayerController;
         if (playerController != null)
         {
+            // The encounter begins in the mode its contenders chose, which the battle panel follows.
+            playerController.PostOrder(new OrderBeginEncounter(this.BattleEncounter.EncounterGUID, this.BattleEncounter.OrderCreateEncounter.Instant, this.BattleEncounter.EncounterMode));
             OrderEncounterDeploymentStart order = new OrderEncounterDeploymentStart(this.BattleEncounter.EncounterGUID);
             playerController.PostOrder(order);
         }

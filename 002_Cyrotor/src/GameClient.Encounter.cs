@@ -14,6 +14,7 @@ using Cyrotor.Unity.Game.Orders;
 [OrderProcessor(typeof(OrderCreateEncounter), "CreateEncounter")]
 [OrderProcessor(typeof(OrderCreateCityAssaultEncounter), "CreateEncounter")]
 [OrderProcessor(typeof(OrderJoinEncounter), "JoinEncounter")]
+[OrderProcessor(typeof(OrderBeginEncounter), "BeginEncounter")]
 [OrderProcessor(typeof(OrderChangeContenderEncounterOption), "ChangeContenderEncounterOption")]
 [OrderProcessor(typeof(OrderIncludeContenderInEncounter), "IncludeContenderInEncounter")]
 [OrderProcessor(typeof(OrderSwitchContendersReinforcementRanking), "SwitchContendersReinforcementRanking")]
@@ -82,6 +83,21 @@ public partial class GameClient
 			contender.IsTakingPartInBattle = contenderInfo.IsTakingPartInBattle;
 			contender.ReinforcementRanking = contenderInfo.ReinforcementRanking;
 		}
+	}
+
+	/// <summary>
+	/// The encounter begins in the mode its contenders chose (the battle panel shows a watched one
+	/// without its deployment and targeting).
+	/// </summary>
+	private IEnumerator BeginEncounterProcessor(OrderBeginEncounter order)
+	{
+		Encounter encounter;
+		if (this.TryGetEncounter(order.EncounterGUID, out encounter))
+		{
+			encounter.OrderBeginEncounter = order;
+		}
+
+		yield break;
 	}
 
 	private IEnumerator ChangeContenderEncounterOptionProcessor(OrderChangeContenderEncounterOption order)

@@ -6,13 +6,15 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// The server's checks of the orders that open and close a battle: it creates the battle encounter
 /// of the contenders (the attacker in group 0, the defender in group 1), gives each contender that
-/// joins it its place on the battlefield, notes the players' choices while it is set up, keeps it
-/// while its states run the battle, and drops it when the battle ends.
+/// joins it its place on the battlefield, notes the players' choices while it is set up, begins it
+/// in the mode they chose, keeps it while its states run the battle, and drops it when the battle
+/// ends.
 /// </summary>
 [OrderProcessor(typeof(OrderCreateEncounter), "CreateEncounter")]
 [OrderProcessor(typeof(OrderCreateCityAssaultEncounter), "CreateEncounter")]
 [OrderProcessor(typeof(OrderJoinEncounter), "JoinEncounter")]
 [OrderProcessor(typeof(OrderJoinEncounterAcknowledge), "JoinEncounterAcknowledge")]
+[OrderProcessor(typeof(OrderBeginEncounter), "BeginEncounter")]
 [OrderProcessor(typeof(OrderChangeContenderEncounterOption), "ChangeContenderEncounterOption")]
 [OrderProcessor(typeof(OrderIncludeContenderInEncounter), "IncludeContenderInEncounter")]
 [OrderProcessor(typeof(OrderSwitchContendersReinforcementRanking), "SwitchContendersReinforcementRanking")]
@@ -174,6 +176,20 @@ public partial class GameServer
 		if (!battleContender.ContenderJoinAcknowledges.Contains(order.SteamIDUser))
 		{
 			battleContender.ContenderJoinAcknowledges.Add(order.SteamIDUser);
+		}
+
+		return true;
+	}
+
+	/// <summary>
+	/// The encounter, set up, begins in the mode its contenders chose.
+	/// </summary>
+	private bool BeginEncounterPreprocessor(OrderBeginEncounter order)
+	{
+		if (!this.battleEncounters.ContainsKey(order.EncounterGUID))
+		{
+			Diagnostics.LogError("[Net] Order preprocessing failed because the encounter is unknown.");
+			return false;
 		}
 
 		return true;

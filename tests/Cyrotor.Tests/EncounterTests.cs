@@ -322,7 +322,7 @@ namespace Cyrotor.Tests
 		/// <summary>
 		/// Units of the army's design join it, as the AI's unit production posts them.
 		/// </summary>
-		private static void Reinforce(global::Game game, Army army, int count)
+		internal static void Reinforce(global::Game game, Army army, int count)
 		{
 			int expected = army.StandardUnits.Count + count;
 			for (int index = 0; index < count; index++)
@@ -337,7 +337,7 @@ namespace Cyrotor.Tests
 		/// Both armies walk toward each other (the user's through the user's controller, the AI's
 		/// through the AI's) until they stand side by side.
 		/// </summary>
-		private static void MoveNextTo(global::Game game, Army army, Army other)
+		internal static void MoveNextTo(global::Game game, Army army, Army other)
 		{
 			IWorldPositionningService worldPositionningService = game.Services.GetService<IWorldPositionningService>();
 			WorldPosition middle = new WorldPosition((army.WorldPosition.Row + other.WorldPosition.Row) / 2, (army.WorldPosition.Column + other.WorldPosition.Column) / 2);
@@ -347,7 +347,7 @@ namespace Cyrotor.Tests
 			EncounterTests.RunFramesUntil(() => army.WorldPosition == middle && other.WorldPosition == next, 10.0);
 		}
 
-		private static void RunFramesUntil(Func<bool> condition, double seconds)
+		internal static void RunFramesUntil(Func<bool> condition, double seconds)
 		{
 			System.Diagnostics.Stopwatch stopwatch = System.Diagnostics.Stopwatch.StartNew();
 			while (!condition() && stopwatch.Elapsed.TotalSeconds < seconds)
