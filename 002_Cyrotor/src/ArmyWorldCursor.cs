@@ -10,6 +10,12 @@ using Cyrotor.Unity.View;
 /// </summary>
 public class ArmyWorldCursor : WorldCursor
 {
+	public ArmyWorldCursor()
+	{
+		// A right click sends the army: it does not go back to the default cursor first.
+		this.IsAbleToBackOnRightClick = false;
+	}
+
 	public Army Army { get; private set; }
 
 	public WorldArmy WorldArmy { get; private set; }

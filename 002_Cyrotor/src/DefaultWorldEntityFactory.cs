@@ -141,8 +141,10 @@ public class DefaultWorldEntityFactory : WorldViewTechniqueAncillary, IService, 
 					WorldEntity component = gameObject.GetComponent<WorldEntity>();
 					if (component != null)
 					{
+						// Destroyed at once, as DestroyWorldEntity destroys one, so that none of its parts (its world
+						// unit) updates released.
 						component.Release();
-						UnityEngine.Object.Destroy(component.gameObject);
+						UnityEngine.Object.DestroyImmediate(component.gameObject);
 					}
 				}
 			}

@@ -119,6 +119,10 @@ public class WorldView : View
     {
         yield return base.LoadGame(game);
 
+        // Given no technique (their prefabs are the engine's assets), the world view holds the placeholder of its
+        // default one while it has a game.
+        WorldViewPlaceholder.GiveTechnique(this);
+
         if (this.worldRenderer != null)
         {
             yield return this.worldRenderer.Load();
@@ -128,6 +132,22 @@ public class WorldView : View
         if (this.worldController != null)
         {
             yield return this.worldController.LoadGame(fantasyGame);
+        }
+
+        // The world view shows its game once the game binds the active player's controller: its technique draws
+        // the world as that player sees it (the visibility renderer reads the player's empire as it loads), and the
+        // game of a save is set before its client is launched.
+        IPlayerControllerRepositoryService playerControllerRepositoryService = game.Services.GetService<IPlayerControllerRepositoryService>();
+        while (playerControllerRepositoryService.ActivePlayerController == null)
+        {
+            yield return null;
+        }
+
+        // Shown since the start, before any game, the world view has the focus already: it loads its technique
+        // with its game.
+        if (this.IsFocused)
+        {
+            this.ReloadWorldViewTechnique(this.DefaultWorldViewTechniqueName);
         }
     }
 
@@ -154,6 +174,7 @@ public class WorldView : View
         Diagnostics.Log("Unloading game; destroying all world patches...");
         this.worldController.UnloadGame(game);
         this.worldRenderer.Unload();
+        WorldViewPlaceholder.TakeTechnique(this);
 
         base.UnloadGame(game);
     }

@@ -5,8 +5,9 @@
 // tiles (the properties that the world's size option gives), of plains, cut in vertical strips into one region for
 // each empire and one region more, all of one biome and flat (the relief that a battle's units stand on is 0);
 // each empire's spawn location is the middle of its region, and the last region holds a lake and, when the
-// generator's settings (the configuration's SettingsPath) name minor factions, the first one's village. It prints
-// why it failed on its error output and ends with 1.
+// generator's settings (the configuration's SettingsPath) name minor factions, the first one's village; each empire's
+// region holds, two tiles west of its spawn location, a point of interest of each template that the settings name
+// for the empires' regions. It prints why it failed on its error output and ends with 1.
 //
 //   WorldGenerator CONFIGURATION
 using System;
@@ -69,7 +70,9 @@ public static class Program
 		}
 
 		string settingsPath = (string)configuration.Element("SettingsPath");
-		XElement[] minorFactions = (!string.IsNullOrEmpty(settingsPath) && File.Exists(settingsPath)) ? XDocument.Load(settingsPath).Root.Elements("MinorFaction").ToArray() : new XElement[0];
+		XElement settings = (!string.IsNullOrEmpty(settingsPath) && File.Exists(settingsPath)) ? XDocument.Load(settingsPath).Root : new XElement("WorldGeneratorSettings");
+		XElement[] minorFactions = settings.Elements("MinorFaction").ToArray();
+		XElement[] empirePointsOfInterest = settings.Elements("EmpirePointOfInterest").ToArray();
 		List<PointOfInterestDefinition> pointsOfInterest = new List<PointOfInterestDefinition>();
 		Region[] regions = new Region[regionCount];
 		WorldPosition[] spawnLocations = new WorldPosition[empires];
@@ -88,6 +91,14 @@ public static class Program
 			if (index < empires)
 			{
 				spawnLocations[index] = middle;
+				foreach (XElement pointOfInterest in empirePointsOfInterest)
+				{
+					pointsOfInterest.Add(new PointOfInterestDefinition
+					{
+						PointOfInterestTemplateName = (string)pointOfInterest.Attribute("Template"),
+						WorldPosition = new WorldPosition(middle.Row, Math.Max(tiles.Min(tile => tile.Column), middle.Column - 2))
+					});
+				}
 			}
 			else
 			{

@@ -337,7 +337,7 @@ namespace Cyrotor.Tests
 		/// Both armies walk toward each other (the user's through the user's controller, the AI's
 		/// through the AI's) until they stand side by side.
 		/// </summary>
-		private static void MoveNextTo(global::Game game, Army army, Army other)
+		internal static void MoveNextTo(global::Game game, Army army, Army other)
 		{
 			IWorldPositionningService worldPositionningService = game.Services.GetService<IWorldPositionningService>();
 			WorldPosition middle = new WorldPosition((army.WorldPosition.Row + other.WorldPosition.Row) / 2, (army.WorldPosition.Column + other.WorldPosition.Column) / 2);

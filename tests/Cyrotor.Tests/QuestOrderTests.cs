@@ -218,7 +218,7 @@ namespace Cyrotor.Tests
 		{
 			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
 			IWorldPositionningService worldPositionningService = game.Services.GetService<IWorldPositionningService>();
-			PointOfInterest village = game.World.Regions.SelectMany((Region region) => region.PointOfInterests).Where((PointOfInterest pointOfInterest) => pointOfInterest.Type == "Village").OrderBy((PointOfInterest pointOfInterest) => worldPositionningService.GetDistance(army.WorldPosition, pointOfInterest.WorldPosition)).First();
+			PointOfInterest village = game.World.Regions.Where((Region region) => region.MinorEmpire != null).SelectMany((Region region) => region.PointOfInterests).Where((PointOfInterest pointOfInterest) => pointOfInterest.Type == "Village").OrderBy((PointOfInterest pointOfInterest) => worldPositionningService.GetDistance(army.WorldPosition, pointOfInterest.WorldPosition)).First();
 			army.SetWorldPositionAndTeleport(new WorldPosition(village.WorldPosition.Row, (short)(village.WorldPosition.Column + ((army.WorldPosition.Column < village.WorldPosition.Column) ? -1 : 1))));
 			return village;
 		}

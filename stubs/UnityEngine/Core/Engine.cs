@@ -246,21 +246,23 @@ namespace UnityEngine
 				return;
 			}
 
+			// The object's own components go first, then its children's: a component's OnDestroy still finds its
+			// children, as in the engine.
 			bool wasActive = gameObject.activeInHierarchy;
-			foreach (Transform child in gameObject.transform.Children.ToArray())
-			{
-				if (!Object.IsNull(child))
-				{
-					DestroyGameObject(child.gameObject);
-				}
-			}
-
 			List<Component> components = gameObject.ComponentList;
 			for (int index = components.Count - 1; index >= 0; index--)
 			{
 				if (!(components[index] is Transform))
 				{
 					DestroyComponent(components[index], wasActive);
+				}
+			}
+
+			foreach (Transform child in gameObject.transform.Children.ToArray())
+			{
+				if (!Object.IsNull(child))
+				{
+					DestroyGameObject(child.gameObject);
 				}
 			}
 

@@ -10,6 +10,12 @@ namespace UnityEngine
 		private Color[] pixels;
 		private bool created;
 
+		/// <summary>The pixels of the texture last copied in (with its size and wrap mode), which its copy was made of.</summary>
+		private Color[] copiedPixels;
+		private int copiedWidth;
+		private int copiedHeight;
+		private TextureWrapMode copiedWrapMode;
+
 		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default, RenderTextureReadWrite.Default)
 		{
 		}
@@ -139,9 +145,20 @@ namespace UnityEngine
 		internal void CopyPixelsFrom(Texture source)
 		{
 			this.created = true;
-			this.pixels = new Color[this.textureWidth * this.textureHeight];
 			Texture2D texture = source as Texture2D;
 			RenderTexture renderTexture = source as RenderTexture;
+			// The same pixels copied again give the same copy, which the texture holds already.
+			Color[] sourcePixels = !IsNull(texture) ? texture.GetPixels() : ((!IsNull(renderTexture) && renderTexture.pixels != null) ? (Color[])renderTexture.pixels.Clone() : null);
+			if (this.pixels != null && sourcePixels != null && this.copiedPixels != null && this.copiedWidth == source.width && this.copiedHeight == source.height && this.copiedWrapMode == source.wrapMode && System.Linq.Enumerable.SequenceEqual(this.copiedPixels, sourcePixels))
+			{
+				return;
+			}
+
+			this.copiedPixels = sourcePixels;
+			this.copiedWidth = source.width;
+			this.copiedHeight = source.height;
+			this.copiedWrapMode = source.wrapMode;
+			this.pixels = new Color[this.textureWidth * this.textureHeight];
 			for (int y = 0; y < this.textureHeight; y++)
 			{
 				for (int x = 0; x < this.textureWidth; x++)
@@ -163,6 +180,7 @@ namespace UnityEngine
 		internal void Fill(Color color)
 		{
 			this.created = true;
+			this.copiedPixels = null;
 			this.pixels = new Color[this.textureWidth * this.textureHeight];
 			for (int index = 0; index < this.pixels.Length; index++)
 			{

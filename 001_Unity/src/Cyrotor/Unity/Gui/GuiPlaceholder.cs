@@ -17,7 +17,8 @@ namespace Cyrotor.Unity.Gui
 	/// types' compiled methods, followed value by value. The elements and items are filled the same
 	/// way. No layout and no art is set: the labels share one
 	/// blank font (it has no file: it measures and draws nothing); a list of elements is empty, as the
-	/// engine reads an unset one.
+	/// engine reads an unset one. The world view's placeholders are filled the same way, in the world's
+	/// form (see the constructor).
 	/// </summary>
 	internal class GuiPlaceholder
 	{
@@ -42,6 +43,11 @@ namespace Cyrotor.Unity.Gui
 		private static readonly Dictionary<MethodBase, List<Type>> ComponentsByAccessor = new Dictionary<MethodBase, List<Type>>();
 
 		/// <summary>
+		/// The components that the code of a type adds itself to its own object (read for the world's objects).
+		/// </summary>
+		private static readonly Dictionary<Type, List<Type>> ComponentsAddedByType = new Dictionary<Type, List<Type>>();
+
+		/// <summary>
 		/// Holds the templates' items out of the scene: it is inactive, so that they neither wake nor draw, while
 		/// their copies are active.
 		/// </summary>
@@ -50,6 +56,11 @@ namespace Cyrotor.Unity.Gui
 		private readonly Func<Type, GuiPanel> findGuiPanel;
 		private readonly Action<GuiPanel> addGuiPanel;
 		private readonly Stack<Type> filling = new Stack<Type>();
+
+		/// <summary>
+		/// Fills an object of the world rather than of the GUI (see the constructor).
+		/// </summary>
+		private readonly bool inWorld;
 
 		static GuiPlaceholder()
 		{
@@ -66,6 +77,15 @@ namespace Cyrotor.Unity.Gui
 		{
 			this.findGuiPanel = findGuiPanel;
 			this.addGuiPanel = addGuiPanel;
+		}
+
+		/// <param name="inWorld">Fills an object of the world (a prefab of the world view): its elements have no
+		/// AgeTransform, and what the code asks of its children is left to the code, which makes them from the
+		/// world's prefabs.</param>
+		public GuiPlaceholder(Func<Type, GuiPanel> findGuiPanel, Action<GuiPanel> addGuiPanel, bool inWorld)
+			: this(findGuiPanel, addGuiPanel)
+		{
+			this.inWorld = inWorld;
 		}
 
 		/// <summary>
@@ -132,6 +152,12 @@ namespace Cyrotor.Unity.Gui
 
 			foreach (Type askedType in asked[0])
 			{
+				if (this.inWorld && key == "A0" && GuiPlaceholder.GetComponentsAdded(type).Contains(askedType))
+				{
+					// An object of the world gets from its code what its code adds itself (its prefab has none).
+					continue;
+				}
+
 				if (element.GetComponent(askedType) == null && !this.filling.Contains(askedType))
 				{
 					this.AddGuiPanel(element.gameObject.AddComponent(askedType), inTemplate);
@@ -141,7 +167,7 @@ namespace Cyrotor.Unity.Gui
 
 			foreach (Type askedType in asked[1])
 			{
-				if (element.GetComponentInChildren(askedType, true) == null && !this.filling.Contains(askedType))
+				if (!this.inWorld && element.GetComponentInChildren(askedType, true) == null && !this.filling.Contains(askedType))
 				{
 					this.AddGuiPanel(this.CreateElement(element.transform, askedType.Name, askedType, inTemplate), inTemplate);
 				}
@@ -217,7 +243,7 @@ namespace Cyrotor.Unity.Gui
 		{
 			GameObject gameObject = new GameObject(name);
 			gameObject.transform.SetParent(parent, false);
-			Component component = gameObject.AddComponent<AgeTransform>();
+			Component component = this.inWorld ? null : gameObject.AddComponent<AgeTransform>();
 			if (type == typeof(Transform))
 			{
 				return gameObject.transform;
@@ -240,7 +266,11 @@ namespace Cyrotor.Unity.Gui
 		{
 			GameObject item = new GameObject(field.Name);
 			item.transform.SetParent(GuiPlaceholder.GetTemplateHolder().transform, false);
-			item.AddComponent<AgeTransform>();
+			if (!this.inWorld)
+			{
+				item.AddComponent<AgeTransform>();
+			}
+
 			foreach (Type type in components)
 			{
 				if (item.GetComponent(type) == null)
@@ -332,6 +362,36 @@ namespace Cyrotor.Unity.Gui
 			GuiPlaceholder.TemplatesByType[type] = result;
 			GuiPlaceholder.ComponentsAskedByType[type] = asked;
 			return result;
+		}
+
+		/// <summary>
+		/// The components that the code of the type (and of its bases) adds to its own object (AddComponent).
+		/// </summary>
+		private static List<Type> GetComponentsAdded(Type type)
+		{
+			List<Type> added;
+			if (GuiPlaceholder.ComponentsAddedByType.TryGetValue(type, out added))
+			{
+				return added;
+			}
+
+			added = new List<Type>();
+			List<Call> calls = new List<Call>();
+			for (Type declaringType = type; declaringType != null && declaringType.Assembly == typeof(GuiPlaceholder).Assembly; declaringType = declaringType.BaseType)
+			{
+				GuiPlaceholder.ReadType(declaringType, calls, new Dictionary<string, MethodBase>());
+			}
+
+			foreach (Call call in calls)
+			{
+				if (call.Method.Name == "AddComponent" && call.Method.IsGenericMethod && call.Receiver.Key == "A0")
+				{
+					added.Add(call.Method.GetGenericArguments()[0]);
+				}
+			}
+
+			GuiPlaceholder.ComponentsAddedByType[type] = added;
+			return added;
 		}
 
 		/// <summary>

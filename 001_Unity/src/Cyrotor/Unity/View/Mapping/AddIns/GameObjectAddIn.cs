@@ -7,7 +7,8 @@ namespace Cyrotor.Unity.View.Mapping.AddIns
 	/// Makes the game objects of the mappings' nodes from their prefabs. Before the prefab is
 	/// loaded, the pre-hooks may change its path (the first that returns true has given the final
 	/// one); once the object is made (or not), the post-hooks are told (until one returns true).
-	/// Under the GetPrefab policy the prefab itself is given, not a copy.
+	/// Under the GetPrefab policy the prefab itself is given, not a copy. A prefab that can't be
+	/// loaded (the engine's assets: none is here) is stood for by the placeholder the view gives.
 	/// </summary>
 	public static class GameObjectAddIn
 	{
@@ -41,6 +42,11 @@ namespace Cyrotor.Unity.View.Mapping.AddIns
 		public static Policy GlobalPolicy { get; set; }
 
 		/// <summary>
+		/// Gives the placeholder of the prefab at a resource path that can't be loaded (null: none).
+		/// </summary>
+		public static Func<string, GameObject> Placeholder { get; set; }
+
+		/// <summary>
 		/// The object of the prefab at that resource path (a copy, or the prefab under the
 		/// GetPrefab policy), named as asked; null when there is no such prefab.
 		/// </summary>
@@ -67,6 +73,11 @@ namespace Cyrotor.Unity.View.Mapping.AddIns
 			GameObject gameObject = null;
 			bool instanciated = false;
 			GameObject prefab = Resources.Load<GameObject>(assetPath);
+			if (prefab == null && GameObjectAddIn.Placeholder != null)
+			{
+				prefab = GameObjectAddIn.Placeholder(assetPath);
+			}
+
 			if (prefab == null)
 			{
 				Diagnostics.LogWarning("Unable to load the prefab '{0}' of a mapping.", assetPath);
