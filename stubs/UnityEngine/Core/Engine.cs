@@ -246,6 +246,8 @@ namespace UnityEngine
 				return;
 			}
 
+			// The object's own components go first, then its children's: a component's OnDestroy still finds its
+			// children, as in the engine.
 			bool wasActive = gameObject.activeInHierarchy;
 			List<Component> components = gameObject.ComponentList;
 			for (int index = components.Count - 1; index >= 0; index--)
