@@ -142,9 +142,7 @@ public partial class GameManager : Manager, IService, IGameService
 
 	/// <summary>
 	/// Releases the ancillaries (last ignited first), the empires and the game object; the game
-	/// change events tell it as Releasing, Release, Destroy, then Released. From Releasing on the
-	/// service holds no game (the events hand it on), so that what comes during the release
-	/// (a panel created then) doesn't take up the game being released.
+	/// change events tell it as Releasing, Release, Destroy, then Released.
 	/// </summary>
 	public void ReleaseGame()
 	{
@@ -155,7 +153,6 @@ public partial class GameManager : Manager, IService, IGameService
 		}
 
 		Diagnostics.Log("[Game] Releasing the game...");
-		this.Game = null;
 		this.OnGameChange(GameChangeAction.Releasing, game);
 		for (int index = this.ancillaries.Count - 1; index >= 0; index--)
 		{
@@ -176,6 +173,7 @@ public partial class GameManager : Manager, IService, IGameService
 
 		this.ancillaries.Clear();
 		game.Dispose();
+		this.Game = null;
 		this.OnGameChange(GameChangeAction.Destroy, game);
 		UnityEngine.Object.Destroy(game.gameObject);
 		this.OnGameChange(GameChangeAction.Released, game);

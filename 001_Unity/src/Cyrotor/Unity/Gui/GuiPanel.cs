@@ -24,6 +24,11 @@ namespace Cyrotor.Unity.Gui
 		protected bool autoPlayModifiers = true;
 
 		private AgeTransform ageTransform;
+		/// <summary>
+		/// The game that the panels are told is releasing: a panel created meanwhile doesn't take it up.
+		/// </summary>
+		private static object releasingGame;
+
 		private IGameService gameService;
 		private bool isGameLoaded;
 		private bool stepFailed;
@@ -349,7 +354,7 @@ namespace Cyrotor.Unity.Gui
 			if (this.gameService != null)
 			{
 				this.gameService.GameChange += this.GameService_GameChange;
-				if (this.gameService.Game != null)
+				if (this.gameService.Game != null && this.gameService.Game != GuiPanel.releasingGame)
 				{
 					yield return this.LoadGame();
 				}
@@ -436,12 +441,16 @@ namespace Cyrotor.Unity.Gui
 				this.StartCoroutine(this.LoadGame());
 				break;
 			case GameChangeAction.Releasing:
+				GuiPanel.releasingGame = eventArgs.Game;
 				if (this.isGameLoaded)
 				{
 					this.isGameLoaded = false;
 					this.OnUnloadGame(eventArgs.Game);
 				}
 
+				break;
+			case GameChangeAction.Released:
+				GuiPanel.releasingGame = null;
 				break;
 			}
 		}
