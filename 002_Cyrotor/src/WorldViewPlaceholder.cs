@@ -68,9 +68,6 @@ public class WorldViewPlaceholder
 		}
 
 		GameObjectAddIn.Placeholder = WorldViewPlaceholder.GetPrefab;
-		// The renderers' materials are engine assets that they load by path (none is here): there is no material
-		// to keep from their changes, so they copy none (a copy of none fails).
-		GameManager.Preferences.GameGraphicSettings.UseCopyOfMaterialThatCouldBeChanged = false;
 		GameObject technique = new GameObject(worldView.DefaultWorldViewTechniqueName);
 		technique.transform.SetParent(WorldViewPlaceholder.GetPrefabHolder().transform, false);
 		GuiPlaceholder placeholder = WorldViewPlaceholder.CreateGuiPlaceholder();

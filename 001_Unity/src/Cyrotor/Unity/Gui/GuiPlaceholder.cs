@@ -15,9 +15,10 @@ namespace Cyrotor.Unity.Gui
 	/// item, kept out of the scene, holding the components that the code asks of its copies (where the
 	/// code picks the template after a test of an object's type, the kind of the component asked whose
 	/// code tests that type), and so does a prefab that the code loads by its path from Resources and
-	/// copies (Resources.Load answers its path with the item); an element gets the components that the
+	/// copies (Resources.Load answers its path with the item), and so does the art that the code loads by a
+	/// fixed path (a material: a blank one); an element gets the components that the
 	/// code asks of it too. What is asked is read from the code: the types' compiled methods, followed
-	/// value by value. The elements and items are filled the same way. No layout and no art is set: the
+	/// value by value. The elements and items are filled the same way. No layout and no other art is set: the
 	/// labels share one
 	/// blank font (it has no file: it measures and draws nothing); a list of elements is empty, as the
 	/// engine reads an unset one. The world view's placeholders are filled the same way, in the world's
@@ -44,6 +45,17 @@ namespace Cyrotor.Unity.Gui
 		/// The blank items that stand for those prefabs, by their paths: what Resources.Load gives for them.
 		/// </summary>
 		private static readonly Dictionary<string, GameObject> PrefabsByPath = new Dictionary<string, GameObject>();
+
+		/// <summary>
+		/// The art that the code of a type loads by a fixed path from Resources (a material), by its path, with the type
+		/// that the code asks.
+		/// </summary>
+		private static readonly Dictionary<Type, Dictionary<string, Type>> AssetsByType = new Dictionary<Type, Dictionary<string, Type>>();
+
+		/// <summary>
+		/// The blank assets that stand for that art, by their paths: what Resources.Load gives for them.
+		/// </summary>
+		private static readonly Dictionary<string, UnityEngine.Object> AssetsByPath = new Dictionary<string, UnityEngine.Object>();
 
 		/// <summary>
 		/// A field set is noted as a call of the field's SetValue, made on the field's value with the value set.
@@ -83,6 +95,11 @@ namespace Cyrotor.Unity.Gui
 		/// their copies are active.
 		/// </summary>
 		private static GameObject templates;
+
+		/// <summary>
+		/// The material of the renderers of the world's placeholders.
+		/// </summary>
+		private static Material blankMaterial;
 
 		private readonly Func<Type, GuiPanel> findGuiPanel;
 		private readonly Action<GuiPanel> addGuiPanel;
@@ -149,6 +166,19 @@ namespace Cyrotor.Unity.Gui
 			}
 
 			this.filling.Push(type);
+			Renderer renderer = component as Renderer;
+			if (this.inWorld && renderer != null && renderer.sharedMaterial == null)
+			{
+				// A renderer's material is art that the world's prefab holds: the renderers share one blank material.
+				if (GuiPlaceholder.blankMaterial == null)
+				{
+					GuiPlaceholder.blankMaterial = new Material((Shader)null);
+					GuiPlaceholder.blankMaterial.name = "Blank";
+				}
+
+				renderer.sharedMaterial = GuiPlaceholder.blankMaterial;
+			}
+
 			for (Type declaringType = type; declaringType != null && declaringType != typeof(MonoBehaviour) && declaringType != typeof(Component); declaringType = declaringType.BaseType)
 			{
 				foreach (FieldInfo field in declaringType.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -158,6 +188,7 @@ namespace Cyrotor.Unity.Gui
 			}
 
 			this.CreatePrefabs(type);
+			GuiPlaceholder.CreateAssets(type);
 			this.AddAskedComponents(component, type, "A0", inTemplate);
 			this.filling.Pop();
 		}
@@ -237,6 +268,25 @@ namespace Cyrotor.Unity.Gui
 				}
 
 				this.FillItem(item, prefab.Value);
+			}
+		}
+
+		/// <summary>
+		/// Gives the art that the code of the type loads by a fixed path from Resources a blank asset of the type asked:
+		/// a material with no shader (no shader runs here).
+		/// </summary>
+		public static void CreateAssets(Type type)
+		{
+			GuiPlaceholder.GetTemplates(type);
+			foreach (KeyValuePair<string, Type> asset in GuiPlaceholder.AssetsByType[type])
+			{
+				UnityEngine.Object blank;
+				if (!GuiPlaceholder.AssetsByPath.TryGetValue(asset.Key, out blank) || blank == null)
+				{
+					blank = new Material((Shader)null);
+					blank.name = asset.Key.Substring(asset.Key.LastIndexOf('/') + 1);
+					GuiPlaceholder.AssetsByPath[asset.Key] = blank;
+				}
 			}
 		}
 
@@ -496,9 +546,96 @@ namespace Cyrotor.Unity.Gui
 
 			GuiPlaceholder.TemplatesByType[type] = result;
 			GuiPlaceholder.PrefabsByType[type] = prefabs;
+			GuiPlaceholder.AssetsByType[type] = GuiPlaceholder.FindAssets(type, calls);
 			GuiPlaceholder.ComponentsAskedByType[type] = asked;
 			GuiPlaceholder.RowsByType[type] = GuiPlaceholder.FindRows(calls);
 			return result;
+		}
+
+		/// <summary>
+		/// The materials that the code of the type loads by a fixed path from Resources (the type asked is the
+		/// generic argument of the load, or the type its code casts the asset to), by their paths.
+		/// </summary>
+		private static Dictionary<string, Type> FindAssets(Type type, List<Call> calls)
+		{
+			Dictionary<string, Type> assets = new Dictionary<string, Type>();
+			foreach (Call call in calls)
+			{
+				if (call.Method.Name == "Load" && call.Method.DeclaringType == typeof(Resources) && call.Arguments.Length > 0)
+				{
+					Type asked = call.Method.IsGenericMethod ? call.Method.GetGenericArguments()[0] : call.Result.Cast;
+					if (asked == typeof(Material))
+					{
+						for (Type declaringType = type; declaringType != null && declaringType.Assembly == typeof(GuiPlaceholder).Assembly; declaringType = declaringType.BaseType)
+						{
+							foreach (string path in GuiPlaceholder.FindPaths(declaringType, call.Arguments[0].Key, calls))
+							{
+								assets[path] = asked;
+							}
+						}
+					}
+				}
+			}
+
+			return assets;
+		}
+
+		/// <summary>
+		/// The fixed paths that a value of that key holds: a string's; for a field of the type (or of a type nested in
+		/// it), the strings that its code sets the field to, directly or as the argument of a method of its own that
+		/// the code hands a string.
+		/// </summary>
+		private static List<string> FindPaths(Type type, string key, List<Call> calls)
+		{
+			List<string> paths = new List<string>();
+			if (key.StartsWith("S", StringComparison.Ordinal))
+			{
+				paths.Add(key.Substring(1));
+				return paths;
+			}
+
+			if (!key.StartsWith("F", StringComparison.Ordinal))
+			{
+				return paths;
+			}
+
+			List<MethodBase> methods = new List<MethodBase>(type.GetMethods(GuiPlaceholder.DeclaredMembers));
+			methods.AddRange(type.GetConstructors(GuiPlaceholder.DeclaredMembers));
+			foreach (MethodBase method in methods)
+			{
+				List<Call> sets = new List<Call>();
+				GuiPlaceholder.ReadMethod(method, sets, new Dictionary<string, MethodBase>());
+				foreach (Call set in sets)
+				{
+					string stored = (set.Method == GuiPlaceholder.FieldSetValue && set.Receiver.Key == key) ? set.Arguments[1].Key : string.Empty;
+					if (stored.StartsWith("S", StringComparison.Ordinal))
+					{
+						paths.Add(stored.Substring(1));
+					}
+					else if (stored.StartsWith("A", StringComparison.Ordinal))
+					{
+						// The argument of the method that sets the field: the strings that the code hands it.
+						int index = int.Parse(stored.Substring(1)) - (method.IsStatic ? 0 : 1);
+						foreach (Call handed in calls)
+						{
+							if (handed.Method.MetadataToken == method.MetadataToken && handed.Method.Module == method.Module && index >= 0 && index < handed.Arguments.Length && handed.Arguments[index].Key.StartsWith("S", StringComparison.Ordinal))
+							{
+								paths.Add(handed.Arguments[index].Key.Substring(1));
+							}
+						}
+					}
+				}
+			}
+
+			foreach (Type nestedType in type.GetNestedTypes(BindingFlags.Public | BindingFlags.NonPublic))
+			{
+				if (!nestedType.ContainsGenericParameters)
+				{
+					paths.AddRange(GuiPlaceholder.FindPaths(nestedType, key, calls));
+				}
+			}
+
+			return paths;
 		}
 
 		/// <summary>
@@ -1164,7 +1301,13 @@ namespace Cyrotor.Unity.Gui
 						}
 					}
 
-					stack.Push(GuiPlaceholder.Pop(stack));
+					Value cast = GuiPlaceholder.Pop(stack);
+					if (opCode != OpCodes.Unbox_Any)
+					{
+						cast.Cast = GuiPlaceholder.Resolve(method, operand, typeArguments, methodArguments) as Type;
+					}
+
+					stack.Push(cast);
 				}
 				else if (opCode == OpCodes.Call || opCode == OpCodes.Callvirt || opCode == OpCodes.Newobj)
 				{
@@ -1434,12 +1577,19 @@ namespace Cyrotor.Unity.Gui
 
 		/// <summary>
 		/// Answers Resources.Load for the path of a prefab that a panel loads and copies with the blank item that
-		/// stands for it; any other path is left to the engine's own (which finds no asset here).
+		/// stands for it, and for the path of the art that the code loads by a fixed path with its blank asset; any
+		/// other path is left to the engine's own (which finds no asset here).
 		/// </summary>
 		private sealed class PrefabResources : ResourcesAPI
 		{
 			protected override UnityEngine.Object Load(string path, Type systemTypeInstance)
 			{
+				UnityEngine.Object asset;
+				if (path != null && GuiPlaceholder.AssetsByPath.TryGetValue(path, out asset) && asset != null && systemTypeInstance.IsInstanceOfType(asset))
+				{
+					return asset;
+				}
+
 				GameObject item;
 				if (path != null && GuiPlaceholder.PrefabsByPath.TryGetValue(path, out item) && item != null)
 				{
@@ -1480,6 +1630,11 @@ namespace Cyrotor.Unity.Gui
 			/// The type last tested before a field's value was taken.
 			/// </summary>
 			public Type Tested { get; set; }
+
+			/// <summary>
+			/// The type that the code casts the value to (isinst, castclass).
+			/// </summary>
+			public Type Cast { get; set; }
 
 			/// <summary>
 			/// The values that a local holds on other paths.
