@@ -4,6 +4,7 @@ using System.Linq;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.View;
 using Xunit;
 
 namespace Cyrotor.Tests
@@ -18,9 +19,10 @@ namespace Cyrotor.Tests
 	{
 		/// <summary>
 		/// The user's city builds a settler (queued as the AI queues one, by the design), which joins its garrison;
-		/// moved out of the garrison into a new army on the tile east of the city, the settler walks to a tile of the
-		/// region that no city holds (the AI's city holding its own) and founds a second city there, by the
-		/// colonization's own rules.
+		/// moved out of the garrison by the create control of the city panel's garrison into a new army on a tile next
+		/// to the city (the new army selected, as the control selects it), the settler, sent by the army cursor, walks to
+		/// a tile of the region that no city holds (the AI's city holding its own) and founds a second city there, by
+		/// the colonization's own rules.
 		/// </summary>
 		[Fact]
 		public void ASettlerMovedOutOfTheGarrisonWalksToAFreeRegionAndFoundsASecondCity()
@@ -33,20 +35,29 @@ namespace Cyrotor.Tests
 			Unit settler = Assert.Single(city.StandardUnits);
 			Assert.Equal("UnitDesignSettler", settler.UnitDesign.Name.ToString());
 
-			WorldPosition east = new WorldPosition(city.WorldPosition.Row, (short)(city.WorldPosition.Column + 1));
-			Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(playerController, new OrderTransferGarrisonToNewArmy(empire.Index, city.GUID, new[] { settler.GUID }, east, StaticString.Empty), () => empire.GetAgency<DepartmentOfDefense>().Armies.Count == 1));
+			// The city selected as a click on it selects it: its garrison panel selects the settler; its create control.
+			Services.GetService<global::IViewService>().SelectAndCenter(city, true);
+			CityGarrisonPanel garrisonPanel = Services.GetService<global::IGuiService>().GetGuiPanel<MetaPanelCity>().GetComponentInChildren<CityGarrisonPanel>(true);
+			GameWorldOrderTests.RunFramesUntil(() => garrisonPanel.City == city && garrisonPanel.SelectUnits.Contains(settler));
+			garrisonPanel.gameObject.SendMessage("OnCreateCB", garrisonPanel.CreateButton.gameObject, UnityEngine.SendMessageOptions.RequireReceiver);
+			GameWorldOrderTests.RunFramesUntil(() => empire.GetAgency<DepartmentOfDefense>().Armies.Count == 1 && Services.GetService<ICursorService>().CurrentCursor is ArmyWorldCursor);
 			Army army = Assert.Single(empire.GetAgency<DepartmentOfDefense>().Armies);
-			Assert.Equal(east, army.WorldPosition);
+			Assert.Same(army, ((ArmyWorldCursor)Services.GetService<ICursorService>().CurrentCursor).Army);
 			Assert.Empty(city.StandardUnits);
-
 			IWorldPositionningService worldPositionningService = game.Services.GetService<IWorldPositionningService>();
+			Assert.Equal(1, worldPositionningService.GetDistance(city.WorldPosition, army.WorldPosition));
+
 			GameWorldOrderTests.RunFramesUntil(() => ResearchTests.OtherEmpire(empire).GetAgency<DepartmentOfTheInterior>().Cities.Count > 0);
 			Region free = game.World.Regions.First((Region region) => region.IsLand && region.City == null);
-			WorldPosition site = free.WorldPositions.Where((WorldPosition position) => worldPositionningService.IsConstructible(position, WorldPositionning.PreventsDistrictTypeCenterConstruction, 0)).OrderBy((WorldPosition position) => worldPositionningService.GetDistance(position, east)).First();
+			WorldPosition site = free.WorldPositions.Where((WorldPosition position) => worldPositionningService.IsConstructible(position, WorldPositionning.PreventsDistrictTypeCenterConstruction, 0)).OrderBy((WorldPosition position) => worldPositionningService.GetDistance(position, army.WorldPosition)).First();
 			DepartmentOfTransportation departmentOfTransportation = empire.GetAgency<DepartmentOfTransportation>();
 			Func<bool> standing = () => !departmentOfTransportation.ArmiesWithPendingGoToInstructions.Exists((ArmyGoToInstruction match) => match.ArmyGUID == army.GUID && match.IsMoving);
-			// Each turn's move is walked to its end before the turn is ended.
-			Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(playerController, new OrderGoTo(empire.Index, army.GUID, site)));
+			// The army cursor's right click on the site (the tile the world camera's picking highlights, no target on a
+			// plain tile) sends the army there; each turn's move is walked to its end before the turn is ended.
+			WorldPosition start = army.WorldPosition;
+			WorldCursor.HighlightedWorldPosition = site;
+			typeof(Cursor).GetMethod("MouseClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(Services.GetService<ICursorService>().CurrentCursor, new object[] { MouseButton.Right, Services.GetService<ICursorTargetService>().HoveredCursorTargets.ToArray() });
+			ArmyTurnTests.RunUntil(() => army.WorldPosition != start);
 			ArmyTurnTests.RunUntil(standing);
 			for (int turn = 0; turn < 4 && army.WorldPosition != site; turn++)
 			{
