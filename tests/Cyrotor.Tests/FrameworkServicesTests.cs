@@ -215,6 +215,7 @@ namespace Cyrotor.Tests
 		private static void RestartRuntime()
 		{
 			IRuntimeService runtimeService = Services.GetService<IRuntimeService>();
+			GameManagerTests.PlayTheGuiAnimations();
 			runtimeService.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame));
 			PlayerLoop.RunFrame();
 			FrameworkServicesTests.RestartManager((Manager)runtimeService, () => Databases.GetDatabase<RuntimeModule>(true).Clear());

@@ -211,6 +211,7 @@ namespace Cyrotor.Tests
 
 		internal static void QuitToTheMainMenu()
 		{
+			GameManagerTests.PlayTheGuiAnimations();
 			Services.GetService<Cyrotor.Unity.Runtime.IRuntimeService>().Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame));
 			GameWorldOrderTests.RunFramesUntil(() => Services.GetService<Cyrotor.Unity.Session.ISessionService>().Session == null);
 		}

@@ -302,6 +302,7 @@ namespace Cyrotor.Tests
 		private static MenuMainScreen ToTheMainMenu()
 		{
 			GameManagerTests.Start();
+			GameManagerTests.PlayTheGuiAnimations();
 			Services.GetService<IRuntimeService>().Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame));
 			PlayerLoop.RunFrame();
 			MenuMainScreen mainScreen = Services.GetService<global::IGuiService>().GetGuiPanel<MenuMainScreen>();
