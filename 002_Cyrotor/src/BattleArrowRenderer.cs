@@ -61,8 +61,12 @@ public class BattleArrowRenderer : Cyrotor.Unity.Framework.Behaviour
 	[SerializeField]
 	private int vertexCount = 10;
 
+	/// <summary>
+	/// Narrow enough for the ends (their texture parts at this width) to fit in an arrow of one unit, the length
+	/// that an arrow collapsed onto its start is drawn at (the prefab may set another).
+	/// </summary>
 	[SerializeField]
-	private float width = 1f;
+	private float width = 0.5f;
 
 	[SerializeField]
 	private Color startColor = Color.white;
@@ -90,11 +94,15 @@ public class BattleArrowRenderer : Cyrotor.Unity.Framework.Behaviour
 	[SerializeField]
 	private float heightProportion;
 
+	/// <summary>
+	/// The columns where the texture's second and third parts begin: with the texture laid evenly along the
+	/// default ten columns, at 100 / 512 and 200 / 512 of the arrow (the prefab may set others).
+	/// </summary>
 	[SerializeField]
-	private int firstPartVertexIndex;
+	private int firstPartVertexIndex = 2;
 
 	[SerializeField]
-	private int secondPartVertexIndex;
+	private int secondPartVertexIndex = 4;
 
 	[SerializeField]
 	private bool useWorldSpace;

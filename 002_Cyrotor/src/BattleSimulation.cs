@@ -639,7 +639,7 @@ public class BattleSimulation : IDisposable
 		BattleSimulationTarget[] attackerTarget = new BattleSimulationTarget[] { new BattleSimulationTarget(attacker) };
 		this.TriggerBattleActions(defender, BattleActionUnit.ActionType.Defense, attackerTarget, defenseState, false);
 
-		attackState.HitType = this.Strike(attacker, defender, defenseState.AdditiveInstructions);
+		attackState.HitType = this.Strike(attacker, defender, attackState.AdditiveInstructions);
 		this.TriggerBattleActions(attacker, BattleActionUnit.ActionType.Hit, defenderTarget, attackState, true);
 		if (defender.IsDead)
 		{
@@ -655,7 +655,7 @@ public class BattleSimulation : IDisposable
 			counter.IsStrikeBack = true;
 			defenseState.StrikeBacks.Add(new BattleUnitState_Defense.StrikeBack(attackState, counter));
 			this.TriggerBattleActions(defender, BattleActionUnit.ActionType.Attack, attackerTarget, counter, false);
-			counter.HitType = this.Strike(defender, attacker, attackState.AdditivePostInstructions);
+			counter.HitType = this.Strike(defender, attacker, counter.AdditiveInstructions);
 			this.TriggerBattleActions(defender, BattleActionUnit.ActionType.Hit, attackerTarget, counter, true);
 			if (attacker.IsDead)
 			{
@@ -1283,14 +1283,29 @@ public class BattleSimulation : IDisposable
 
 	/// <summary>
 	/// The attacker's blow on the defender: the kind of hit is drawn (critical, normal, glancing),
-	/// the damage lowered by the defender's armor is taken off its health.
+	/// the damage lowered by the defender's armor is taken off its health. The blow is reported in
+	/// the attacker's instructions as the hit of its attack on the defender (an effect that begins,
+	/// realized on the hit, holding the defender's change of health), as the world's battle plays a
+	/// blow: the defender takes it once the attacker's attack ends.
 	/// </summary>
 	private BattleSimulation.HitType Strike(BattleSimulationUnit attacker, BattleSimulationUnit defender, List<IUnitReportInstruction> instructions)
 	{
 		BattleSimulation.HitType hitType = BattleSimulation.DrawHitType(attacker.GetPropertyValue(SimulationProperties.Attack), defender.GetPropertyValue(SimulationProperties.Defense), this.BattleSimulationRandom.NextDouble());
 		float damage = BattleSimulation.ComputeDamage(attacker.GetPropertyValue(SimulationProperties.Damage), defender.GetPropertyValue(SimulationProperties.Armor), hitType);
 		float health = defender.GetPropertyValue(SimulationProperties.Health);
-		defender.SetPropertyBaseValue(SimulationProperties.Health, Mathf.Max(0f, health - damage), false, instructions);
+		BattleEffectUpdateInstruction hit = new BattleEffectUpdateInstruction(attacker.UnitGUID);
+		hit.BattleEffectName = StaticString.Empty;
+		hit.BattleActionName = StaticString.Empty;
+		hit.UnitAbilityLevel = -1;
+		hit.TargetGUID = defender.UnitGUID;
+		hit.TargetWorldPosition = defender.Position;
+		hit.BattleEffectState = BattleEffect.State.InProgress;
+		hit.IsBeginning = true;
+		hit.RealizationApplicationMethod = BattleEffect.BattleEffectRealizationApplicationMethod.OnHit;
+		hit.RealizationApplicationData = string.Empty;
+		hit.Critical = hitType == BattleSimulation.HitType.Critical;
+		defender.SetPropertyBaseValue(SimulationProperties.Health, Mathf.Max(0f, health - damage), false, hit.ReportInstructions);
+		instructions.Add(hit);
 		return hitType;
 	}
 

@@ -2,13 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cyrotor;
+using Cyrotor.Unity.Simulation.Advanced;
 
 /// <summary>
 /// A battle as the game client sees it: its contenders (the garrisons that fight, grouped by
 /// side), the armies that watch it, its state and phases (setup, deployment, targeting, rounds),
 /// its battle zone, and the rewards it gives. Contenders of the same group are allies.
 /// </summary>
-public class Encounter : IGameEntity, IDisposable
+public class Encounter : IGameEntity, IDisposable, IWorldEntityMappingOverride
 {
 	private readonly List<Contender> contenders = new List<Contender>();
 
@@ -418,6 +419,24 @@ public class Encounter : IGameEntity, IDisposable
 				snapShot.Round
 			});
 		}
+	}
+
+	/// <summary>
+	/// An encounter stands in the world as its "Encounter" entity mapping gives it.
+	/// </summary>
+	public bool TryResolve(out string mappingName)
+	{
+		mappingName = "Encounter";
+		return true;
+	}
+
+	/// <summary>
+	/// Reports success while giving no interpreter context.
+	/// </summary>
+	public bool TryResolve(out InterpreterContext context)
+	{
+		context = null;
+		return true;
 	}
 
 	public void Dispose()

@@ -26,7 +26,8 @@ public partial class GameClient
 	/// <summary>
 	/// The encounter is registered with its contenders (the attacker in group 0, the others in
 	/// group 1; a city fights with its militia), whose garrisons join it and whose first snapshots
-	/// are taken; it starts with its setup, which the empires are told.
+	/// are taken, as a game entity (the world view makes its world entity) and as an encounter; it
+	/// starts with its setup, which the empires are told.
 	/// </summary>
 	private IEnumerator CreateEncounterProcessor(OrderCreateEncounter order)
 	{
@@ -45,6 +46,7 @@ public partial class GameClient
 			contender.TakeSnapShot(encounter);
 		}
 
+		this.Game.GetService<IGameEntityRepositoryService>().Register(encounter);
 		encounterRepositoryService.Register(encounter);
 		encounter.EncounterState = EncounterState.Setup;
 		GameClient.NotifyEncounterStateChange(encounter);

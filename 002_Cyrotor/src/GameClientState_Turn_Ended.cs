@@ -25,11 +25,14 @@ public class GameClientState_Turn_Ended : GameClientState
 		EncounterRepositoryService = GameClient.Game.GetService<IEncounterRepositoryService>();
 		if (EncounterRepositoryService != null)
 		{
-			// Each encounter is disposed and reported by GUID before the repository is cleared.
+			// Each encounter is disposed and reported by GUID before the repository is cleared; it
+			// leaves the game's entities (and the world view its world entity).
+			IGameEntityRepositoryService gameEntityRepositoryService = GameClient.Game.GetService<IGameEntityRepositoryService>();
 			foreach (Encounter encounter in EncounterRepositoryService)
 			{
 				encounter.Dispose();
 				EncounterRepositoryService.OnEncounterDisposed(encounter.GUID);
+				gameEntityRepositoryService.Unregister(encounter);
 			}
 			EncounterRepositoryService.Clear();
 		}

@@ -15,10 +15,12 @@ using UnityEngine;
 /// game and loads it as it loads a prefab. Nothing is drawn: it has no patch renderer and no
 /// geometry (a position's height is the elevation map's), and the renderers' materials, which they
 /// load by path, are engine assets that are not here.
+/// The prefabs that the world's cursors load by their paths get theirs as a panel's do.
 /// The prefabs that the technique's mappings name get their placeholders here too: a blank object
 /// holding the component that the last name of the prefab's path gives (a world entity such as
 /// WorldArmy, a world unit, a cursor target) and those that its code asks of its object, filled
-/// the same way; or nothing, for a name that is no component.
+/// the same way, and a world entity's the cursor target of its kind (EncounterWorldCursorTarget for
+/// WorldEncounter), through which the cursors pick it; or nothing, for a name that is no component.
 /// </summary>
 public class WorldViewPlaceholder
 {
@@ -71,6 +73,15 @@ public class WorldViewPlaceholder
 		GameObject technique = new GameObject(worldView.DefaultWorldViewTechniqueName);
 		technique.transform.SetParent(WorldViewPlaceholder.GetPrefabHolder().transform, false);
 		GuiPlaceholder placeholder = WorldViewPlaceholder.CreateGuiPlaceholder();
+		foreach (Type type in typeof(WorldViewPlaceholder).Assembly.GetTypes())
+		{
+			if (!type.IsAbstract && typeof(Cyrotor.Unity.View.Cursor).IsAssignableFrom(type))
+			{
+				// The world's cursors load their prefabs by their paths, as the world's objects do.
+				placeholder.CreatePrefabs(type);
+			}
+		}
+
 		foreach (Type type in WorldViewPlaceholder.AncillaryTypes)
 		{
 			GameObject ancillary = new GameObject(type.Name);
@@ -122,10 +133,38 @@ public class WorldViewPlaceholder
 		if (type != null && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
 		{
 			WorldViewPlaceholder.CreateGuiPlaceholder().Fill(prefab.AddComponent(type));
+			Type cursorTargetType = WorldViewPlaceholder.GetCursorTargetType(type);
+			if (cursorTargetType != null && prefab.GetComponent(cursorTargetType) == null)
+			{
+				WorldViewPlaceholder.CreateGuiPlaceholder().Fill(prefab.AddComponent(cursorTargetType));
+			}
 		}
 
 		WorldViewPlaceholder.PrefabsByPath[path] = prefab;
 		return prefab;
+	}
+
+	/// <summary>
+	/// The cursor target through which the cursors pick a world entity of that type: the kind of
+	/// EntityWorldCursorTarget whose entity is of that type (null if none is, or for any other type).
+	/// </summary>
+	private static Type GetCursorTargetType(Type type)
+	{
+		if (!typeof(WorldEntity).IsAssignableFrom(type))
+		{
+			return null;
+		}
+
+		Type entityCursorTargetType = typeof(EntityWorldCursorTarget<>).MakeGenericType(type);
+		foreach (Type candidate in typeof(WorldViewPlaceholder).Assembly.GetTypes())
+		{
+			if (!candidate.IsAbstract && entityCursorTargetType.IsAssignableFrom(candidate))
+			{
+				return candidate;
+			}
+		}
+
+		return null;
 	}
 
 	/// <summary>

@@ -26,15 +26,9 @@ namespace Cyrotor.Tests
 		[Fact]
 		public void FightWithTheAutomaticParticipationFightsTheBattleToItsEndWhichIsNotified()
 		{
-			global::PlayerController playerController = GameWorldOrderTests.LaunchGameToTheFirstTurn();
-			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
-			Army attacker = game.Empires[0].GetAgency<DepartmentOfDefense>().Armies[0];
-			Army defender = game.Empires[1].GetAgency<DepartmentOfDefense>().Armies[0];
-			EncounterTests.Reinforce(game, attacker, 2);
-			EncounterTests.MoveNextTo(game, attacker, defender);
-			Ticket ticket;
-			new ArmyAction_Attack().Execute(attacker, playerController, out ticket, null, defender);
-			NotificationPanelEncounterSetup setup = EncounterPanelTests.SetupNotification();
+			global::Game game;
+			Army attacker;
+			NotificationPanelEncounterSetup setup = EncounterPanelTests.AttackTheAIsArmy(out game, out attacker);
 			Encounter encounter = setup.Encounter;
 
 			Assert.False(setup.RetreatButton.AgeTransform.Visible);
@@ -52,6 +46,51 @@ namespace Cyrotor.Tests
 			Assert.True(attacker.StandardUnits.Any((Unit unit) => unit.GetPropertyValue(SimulationProperties.Health) < unit.GetPropertyValue(SimulationProperties.MaximumHealth)) || attacker.StandardUnits.Count < 3);
 			Assert.All(attacker.StandardUnits, (Unit unit) => Assert.True(unit.GetPropertyValue(SimulationProperties.UnitExperience) > 0f));
 			Assert.False(attacker.IsInEncounter);
+		}
+
+		/// <summary>
+		/// The user's army of three settlers attacks the AI's army of one and fights with the manual
+		/// participation: the battle panel opens at the deployment, on the encounter's world entity,
+		/// and its deployment panel's launch starts the battle; the world encounter reports the
+		/// deployment done and each round played, and the user gives each targeting phase's
+		/// readiness through the targeting panel, until the battle's end, which is notified.
+		/// </summary>
+		[Fact]
+		public void FightWithTheManualParticipationIsPlayedThroughTheBattlePanel()
+		{
+			global::Game game;
+			Army attacker;
+			NotificationPanelEncounterSetup setup = EncounterPanelTests.AttackTheAIsArmy(out game, out attacker);
+			Encounter encounter = setup.Encounter;
+			global::IGuiService guiService = Services.GetService<global::IGuiService>();
+			MetaPanelBattle battle = guiService.GetGuiPanel<MetaPanelBattle>();
+			BattleDeploymentPanel deployment = guiService.GetGuiPanel<BattleDeploymentPanel>();
+			BattleTargetingPanel targeting = guiService.GetGuiPanel<BattleTargetingPanel>();
+			int targetingPhases = 0;
+
+			setup.gameObject.SendMessage("OnToggleManualCB", setup.ManualToggle.gameObject, SendMessageOptions.RequireReceiver);
+			setup.gameObject.SendMessage("OnFightCB", setup.ReadyToFightButton.gameObject, SendMessageOptions.RequireReceiver);
+			GameWorldOrderTests.RunFramesUntil(() => battle.IsVisible && deployment.IsVisible && deployment.LaunchButton.AgeTransform.Enable);
+			Assert.Same(encounter, battle.Encounter);
+			Assert.Equal(EncounterState.Deployment, encounter.EncounterState);
+			deployment.gameObject.SendMessage("OnLaunchCB", deployment.LaunchButton.gameObject, SendMessageOptions.RequireReceiver);
+			while (encounter.EncounterState != EncounterState.BattleHasEnded && targetingPhases <= 10)
+			{
+				EncounterTests.RunFramesUntil(() => encounter.EncounterState == EncounterState.BattleHasEnded || (targeting.IsVisible && targeting.ReadyButton.AgeTransform.Enable), 30.0);
+				if (encounter.EncounterState != EncounterState.BattleHasEnded)
+				{
+					targeting.gameObject.SendMessage("OnReadyCB", targeting.ReadyButton.gameObject, SendMessageOptions.RequireReceiver);
+					targetingPhases++;
+					EncounterTests.RunFramesUntil(() => !encounter.IsPlayerInPhase(ContenderState.TargetingPhaseInProgress), 30.0);
+				}
+			}
+
+			EncounterPanelTests.EndedNotification(encounter);
+			Assert.False(encounter.OrderBeginEncounter.Simulated);
+			Assert.InRange(targetingPhases, 1, 10);
+			Assert.Equal(EncounterResult.Victory, encounter.GetEncounterResultForEmpire(game.Empires[0]));
+			Assert.Empty(game.Empires[1].GetAgency<DepartmentOfDefense>().Armies);
+			GameWorldOrderTests.RunFramesUntil(() => !battle.IsVisible);
 		}
 
 		/// <summary>
@@ -90,6 +129,23 @@ namespace Cyrotor.Tests
 		public void Dispose()
 		{
 			GameWorldOrderTests.QuitToTheMainMenu();
+		}
+
+		/// <summary>
+		/// In a game launched to its first turn, the user's army of three settlers attacks the AI's army of one, next
+		/// to it, as the army's attack action does it: the setup notification of the encounter, once shown.
+		/// </summary>
+		private static NotificationPanelEncounterSetup AttackTheAIsArmy(out global::Game game, out Army attacker)
+		{
+			global::PlayerController playerController = GameWorldOrderTests.LaunchGameToTheFirstTurn();
+			game = (global::Game)Services.GetService<IGameService>().Game;
+			attacker = game.Empires[0].GetAgency<DepartmentOfDefense>().Armies[0];
+			Army defender = game.Empires[1].GetAgency<DepartmentOfDefense>().Armies[0];
+			EncounterTests.Reinforce(game, attacker, 2);
+			EncounterTests.MoveNextTo(game, attacker, defender);
+			Ticket ticket;
+			new ArmyAction_Attack().Execute(attacker, playerController, out ticket, null, defender);
+			return EncounterPanelTests.SetupNotification();
 		}
 
 		/// <summary>

@@ -116,8 +116,9 @@ namespace Cyrotor.Tests
 		}
 
 		/// <summary>
-		/// The user's settlers attack the AI's: the encounter, selected as its notification selects it, is looked for
-		/// among the world's entities that the technique's factory made, without an error.
+		/// The user's settlers attack the AI's: the encounter, selected as its notification selects it, is found among
+		/// the world's entities that the technique's factory made (its world encounter), whose cursor target is
+		/// selected, without an error.
 		/// </summary>
 		[Fact]
 		public void AnEncounterSelectedAsItsNotificationSelectsItLogsNoError()
@@ -133,8 +134,10 @@ namespace Cyrotor.Tests
 			GameWorldOrderTests.RunFramesUntil(() => encounterRepositoryService.Count > 0);
 			List<string> errors = WorldViewPlaceholderTests.RecordErrors();
 
-			Services.GetService<global::IViewService>().SelectAndCenter(encounterRepositoryService.First());
+			Encounter encounter = encounterRepositoryService.First();
+			Services.GetService<global::IViewService>().SelectAndCenter(encounter);
 			WorldViewPlaceholderTests.RunFrames();
+			Assert.Contains(Services.GetService<ICursorTargetService>().SelectedCursorTargets, target => target is EncounterWorldCursorTarget && target.GetComponent<WorldEncounter>().Encounter == encounter);
 			Assert.Empty(errors);
 		}
 

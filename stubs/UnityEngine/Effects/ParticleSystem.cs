@@ -1,7 +1,9 @@
 // Part of the engine stand-in (stubs/UnityEngine): stands in for the Unity engine's UnityEngine.ParticleSystem: it
-// keeps its settings and whether it plays; no particle is simulated or drawn here, so none is ever alive.
+// keeps its settings and whether it plays; no particle is simulated or drawn here, so none is ever alive. It comes
+// with its renderer, as the engine adds one with it.
 namespace UnityEngine
 {
+	[RequireComponent(typeof(ParticleSystemRenderer))]
 	public sealed class ParticleSystem : Component
 	{
 		private bool playing;

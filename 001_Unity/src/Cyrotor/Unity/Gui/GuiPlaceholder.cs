@@ -10,19 +10,21 @@ namespace Cyrotor.Unity.Gui
 	/// What the GUI service gives a panel that it creates without a prefab (the prefab is the engine's
 	/// asset: none exists here), so that the panel's own code runs: each serialized field whose type is
 	/// a component gets a blank element of that type under its owner, with the AgeTransform it needs
-	/// (a field of a panel type gets the service's panel of that type if it holds one); a template (a
+	/// (a field of a panel type gets the service's panel of that type if it holds one, and a game object
+	/// field that the code sends messages to by name the service's panel that receives them); a template (a
 	/// field whose object the code copies, to make a table's items or a panel's parts) gets a blank
 	/// item, kept out of the scene, holding the components that the code asks of its copies (where the
 	/// code picks the template after a test of an object's type, the kind of the component asked whose
 	/// code tests that type), and so does a prefab that the code loads by its path from Resources and
-	/// copies (Resources.Load answers its path with the item), and so does the art that the code loads by a
+	/// copies (Resources.Load answers its path with the item; the components that the engine adds with
+	/// those of an item are filled too), and so does the art that the code loads by a
 	/// fixed path (a material: a blank one); an element gets the components that the
 	/// code asks of it too. What is asked is read from the code: the types' compiled methods, followed
 	/// value by value. The elements and items are filled the same way. No layout and no other art is set: the
 	/// labels share one
 	/// blank font (it has no file: it measures and draws nothing); a list of elements is empty, as the
-	/// engine reads an unset one. The world view's placeholders are filled the same way, in the world's
-	/// form (see the constructor).
+	/// engine reads an unset one, but for an array that the code reads at fixed indexes, which holds as
+	/// many. The world view's placeholders are filled the same way, in the world's form (see the constructor).
 	/// </summary>
 	internal class GuiPlaceholder
 	{
@@ -63,6 +65,11 @@ namespace Cyrotor.Unity.Gui
 		private static readonly MethodInfo FieldSetValue = typeof(FieldInfo).GetMethod("SetValue", new Type[] { typeof(object), typeof(object) });
 
 		/// <summary>
+		/// An array's element read is noted as a call of the array's GetValue, made on the array with the index.
+		/// </summary>
+		private static readonly MethodInfo ArrayGetValue = typeof(Array).GetMethod("GetValue", new Type[] { typeof(int) });
+
+		/// <summary>
 		/// The components that the code of a type asks of its object ("A0") and of its fields' objects (by their
 		/// keys): of the object itself, and of its children.
 		/// </summary>
@@ -84,6 +91,11 @@ namespace Cyrotor.Unity.Gui
 		/// The rows that the code of a type reads by index of its tables that it does not fill (by the tables' keys).
 		/// </summary>
 		private static readonly Dictionary<Type, Dictionary<string, int>> RowsByType = new Dictionary<Type, Dictionary<string, int>>();
+
+		/// <summary>
+		/// The messages that the code of a type sends by their names to the objects of its fields (by the fields' keys).
+		/// </summary>
+		private static readonly Dictionary<Type, Dictionary<string, List<string>>> MessagesByType = new Dictionary<Type, Dictionary<string, List<string>>>();
 
 		/// <summary>
 		/// The components that the code of a type adds itself to its own object (read for the world's objects).
@@ -169,10 +181,11 @@ namespace Cyrotor.Unity.Gui
 			Renderer renderer = component as Renderer;
 			if (this.inWorld && renderer != null && renderer.sharedMaterial == null)
 			{
-				// A renderer's material is art that the world's prefab holds: the renderers share one blank material.
+				// A renderer's material is art that the world's prefab holds: the renderers share one blank material,
+				// with a blank shader, as an engine material always has one.
 				if (GuiPlaceholder.blankMaterial == null)
 				{
-					GuiPlaceholder.blankMaterial = new Material((Shader)null);
+					GuiPlaceholder.blankMaterial = new Material(Shader.Find("Blank"));
 					GuiPlaceholder.blankMaterial.name = "Blank";
 				}
 
@@ -253,9 +266,10 @@ namespace Cyrotor.Unity.Gui
 
 		/// <summary>
 		/// Gives each prefab that the code of the type loads by its path from Resources and copies the blank item
-		/// that a template gets.
+		/// that a template gets (called for the types whose objects are filled, and for those that the world's code
+		/// makes itself: its cursors, and the components that a world object's code adds to it).
 		/// </summary>
-		private void CreatePrefabs(Type type)
+		public void CreatePrefabs(Type type)
 		{
 			GuiPlaceholder.GetTemplates(type);
 			foreach (KeyValuePair<string, List<Type>> prefab in GuiPlaceholder.PrefabsByType[type])
@@ -307,7 +321,9 @@ namespace Cyrotor.Unity.Gui
 			{
 				if (this.inWorld && key == "A0" && GuiPlaceholder.GetComponentsAdded(type).Contains(askedType))
 				{
-					// An object of the world gets from its code what its code adds itself (its prefab has none).
+					// An object of the world gets from its code what its code adds itself (its prefab has none); the
+					// prefabs that those load by their paths are the world's too.
+					this.CreatePrefabs(askedType);
 					continue;
 				}
 
@@ -340,6 +356,23 @@ namespace Cyrotor.Unity.Gui
 			{
 				// A font is art that the labels share, not an element: they all get the one blank font.
 				return GuiPlaceholder.GetTemplateHolder().GetComponent<AgeFont>() ?? GuiPlaceholder.GetTemplateHolder().AddComponent<AgeFont>();
+			}
+
+			List<string> messages;
+			if (fieldType == typeof(GameObject) && GuiPlaceholder.MessagesByType[owner.GetType()].TryGetValue(GuiPlaceholder.GetKey(field), out messages))
+			{
+				// An object that the code sends messages to by their names is the GUI service's panel that receives them.
+				foreach (Type receiverType in GuiPlaceholder.GetProjectTypes())
+				{
+					if (typeof(GuiPanel).IsAssignableFrom(receiverType) && messages.Exists((string message) => receiverType.GetMember(message, GuiPlaceholder.DeclaredMembers).Length > 0))
+					{
+						GuiPanel receiver = this.findGuiPanel(receiverType);
+						if (receiver != null)
+						{
+							return receiver.gameObject;
+						}
+					}
+				}
 			}
 
 			if (typeof(Component).IsAssignableFrom(fieldType))
@@ -375,7 +408,25 @@ namespace Cyrotor.Unity.Gui
 
 			if (fieldType.IsArray && fieldType.GetArrayRank() == 1)
 			{
-				return Array.CreateInstance(fieldType.GetElementType(), 0);
+				// An array of elements that the code reads at fixed indexes holds as many elements as the highest
+				// index read; any other is empty.
+				Type elementType = fieldType.GetElementType();
+				int count;
+				GuiPlaceholder.GetTemplates(owner.GetType());
+				if (!typeof(Component).IsAssignableFrom(elementType) || elementType.IsAbstract || !GuiPlaceholder.RowsByType[owner.GetType()].TryGetValue(GuiPlaceholder.GetKey(field), out count))
+				{
+					count = 0;
+				}
+
+				Array array = Array.CreateInstance(elementType, count);
+				for (int index = 0; index < count; index++)
+				{
+					Component element = this.AddGuiPanel(this.CreateElement(owner.transform, field.Name + index, elementType, inTemplate), inTemplate);
+					this.AddAskedComponents(element, owner.GetType(), "I" + GuiPlaceholder.GetKey(field), inTemplate);
+					array.SetValue(element, index);
+				}
+
+				return array;
 			}
 
 			if ((fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>)) || GuiPlaceholder.IsSerializableClass(fieldType))
@@ -459,7 +510,18 @@ namespace Cyrotor.Unity.Gui
 			{
 				if (item.GetComponent(type) == null)
 				{
-					this.Fill(item.AddComponent(type), true);
+					Component[] held = item.GetComponents<Component>();
+					Component added = item.AddComponent(type);
+					foreach (Component required in item.GetComponents<Component>())
+					{
+						// The components that the engine adds with it (those it requires) are filled too.
+						if (required != added && Array.IndexOf(held, required) < 0)
+						{
+							this.Fill(required, true);
+						}
+					}
+
+					this.Fill(added, true);
 				}
 			}
 		}
@@ -529,17 +591,27 @@ namespace Cyrotor.Unity.Gui
 				}
 			}
 
-			// The prefabs loaded by their paths from Resources and copied.
+			// The prefabs loaded by their paths from Resources and copied (or only taken as game objects): at a path
+			// that the code gives as a string, keeps in a field, or hands to a method of its own that loads it.
 			Dictionary<string, List<Type>> prefabs = new Dictionary<string, List<Type>>();
 			foreach (Call call in calls)
 			{
-				string key = call.Result.Key;
-				if (key.StartsWith("R", StringComparison.Ordinal) && !prefabs.ContainsKey(key.Substring(1)))
+				if (call.Method.Name != "Load" || call.Method.DeclaringType != typeof(Resources) || call.Arguments.Length == 0)
 				{
-					List<Type> components = GuiPlaceholder.FindCopies(type, key, calls, delegatesByField);
-					if (components != null)
+					continue;
+				}
+
+				List<Type> components = GuiPlaceholder.FindCopies(type, call.Result.Key, calls, delegatesByField);
+				if (components == null && call.Result.Cast == typeof(GameObject))
+				{
+					components = new List<Type>();
+				}
+
+				foreach (string path in (components != null) ? GuiPlaceholder.FindPaths(type, call.Caller, call.Arguments[0].Key, calls, 3) : new List<string>())
+				{
+					if (!prefabs.ContainsKey(path))
 					{
-						prefabs[key.Substring(1)] = components;
+						prefabs[path] = components;
 					}
 				}
 			}
@@ -549,6 +621,23 @@ namespace Cyrotor.Unity.Gui
 			GuiPlaceholder.AssetsByType[type] = GuiPlaceholder.FindAssets(type, calls);
 			GuiPlaceholder.ComponentsAskedByType[type] = asked;
 			GuiPlaceholder.RowsByType[type] = GuiPlaceholder.FindRows(calls);
+			Dictionary<string, List<string>> messagesByField = new Dictionary<string, List<string>>();
+			foreach (Call call in calls)
+			{
+				if (call.Method.Name == "SendMessage" && call.Method.DeclaringType == typeof(GameObject) && call.Receiver.Key.StartsWith("F", StringComparison.Ordinal) && call.Arguments.Length > 0 && call.Arguments[0].Key.StartsWith("S", StringComparison.Ordinal))
+				{
+					List<string> messages;
+					if (!messagesByField.TryGetValue(call.Receiver.Key, out messages))
+					{
+						messages = new List<string>();
+						messagesByField[call.Receiver.Key] = messages;
+					}
+
+					messages.Add(call.Arguments[0].Key.Substring(1));
+				}
+			}
+
+			GuiPlaceholder.MessagesByType[type] = messagesByField;
 			return result;
 		}
 
@@ -566,12 +655,9 @@ namespace Cyrotor.Unity.Gui
 					Type asked = call.Method.IsGenericMethod ? call.Method.GetGenericArguments()[0] : call.Result.Cast;
 					if (asked == typeof(Material))
 					{
-						for (Type declaringType = type; declaringType != null && declaringType.Assembly == typeof(GuiPlaceholder).Assembly; declaringType = declaringType.BaseType)
+						foreach (string path in GuiPlaceholder.FindPaths(type, call.Caller, call.Arguments[0].Key, calls, 3))
 						{
-							foreach (string path in GuiPlaceholder.FindPaths(declaringType, call.Arguments[0].Key, calls))
-							{
-								assets[path] = asked;
-							}
+							assets[path] = asked;
 						}
 					}
 				}
@@ -581,11 +667,12 @@ namespace Cyrotor.Unity.Gui
 		}
 
 		/// <summary>
-		/// The fixed paths that a value of that key holds: a string's; for a field of the type (or of a type nested in
-		/// it), the strings that its code sets the field to, directly or as the argument of a method of its own that
-		/// the code hands a string.
+		/// The fixed paths that a value of that key in the code of the method holds (followed through so many values
+		/// at most): a string's; for an argument of the method, those of the values that the code hands it there; for
+		/// a field, those of the values that the code of the type, of its bases and of the types nested in them sets
+		/// the field to.
 		/// </summary>
-		private static List<string> FindPaths(Type type, string key, List<Call> calls)
+		private static List<string> FindPaths(Type type, MethodBase method, string key, List<Call> calls, int depth)
 		{
 			List<string> paths = new List<string>();
 			if (key.StartsWith("S", StringComparison.Ordinal))
@@ -594,48 +681,64 @@ namespace Cyrotor.Unity.Gui
 				return paths;
 			}
 
+			if (depth == 0)
+			{
+				return paths;
+			}
+
+			if (key.StartsWith("A", StringComparison.Ordinal) && method != null)
+			{
+				int index = int.Parse(key.Substring(1)) - (method.IsStatic ? 0 : 1);
+				foreach (Call handed in calls)
+				{
+					if (GuiPlaceholder.IsSameMethod(handed.Method, method) && index >= 0 && index < handed.Arguments.Length)
+					{
+						paths.AddRange(GuiPlaceholder.FindPaths(type, handed.Caller, handed.Arguments[index].Key, calls, depth - 1));
+					}
+				}
+
+				return paths;
+			}
+
 			if (!key.StartsWith("F", StringComparison.Ordinal))
 			{
 				return paths;
 			}
 
-			List<MethodBase> methods = new List<MethodBase>(type.GetMethods(GuiPlaceholder.DeclaredMembers));
-			methods.AddRange(type.GetConstructors(GuiPlaceholder.DeclaredMembers));
-			foreach (MethodBase method in methods)
+			List<Type> declaringTypes = new List<Type>();
+			for (Type declaringType = type; declaringType != null && declaringType.Assembly == typeof(GuiPlaceholder).Assembly; declaringType = declaringType.BaseType)
 			{
-				List<Call> sets = new List<Call>();
-				GuiPlaceholder.ReadMethod(method, sets, new Dictionary<string, MethodBase>());
-				foreach (Call set in sets)
+				declaringTypes.Add(declaringType);
+			}
+
+			for (int index = 0; index < declaringTypes.Count; index++)
+			{
+				declaringTypes.AddRange(Array.FindAll(declaringTypes[index].GetNestedTypes(BindingFlags.Public | BindingFlags.NonPublic), (Type nestedType) => !nestedType.ContainsGenericParameters));
+				List<MethodBase> methods = new List<MethodBase>(declaringTypes[index].GetMethods(GuiPlaceholder.DeclaredMembers));
+				methods.AddRange(declaringTypes[index].GetConstructors(GuiPlaceholder.DeclaredMembers));
+				foreach (MethodBase setter in methods)
 				{
-					string stored = (set.Method == GuiPlaceholder.FieldSetValue && set.Receiver.Key == key) ? set.Arguments[1].Key : string.Empty;
-					if (stored.StartsWith("S", StringComparison.Ordinal))
+					List<Call> sets = new List<Call>();
+					GuiPlaceholder.ReadMethod(setter, sets, new Dictionary<string, MethodBase>());
+					foreach (Call set in sets)
 					{
-						paths.Add(stored.Substring(1));
-					}
-					else if (stored.StartsWith("A", StringComparison.Ordinal))
-					{
-						// The argument of the method that sets the field: the strings that the code hands it.
-						int index = int.Parse(stored.Substring(1)) - (method.IsStatic ? 0 : 1);
-						foreach (Call handed in calls)
+						if (set.Method == GuiPlaceholder.FieldSetValue && set.Receiver.Key == key)
 						{
-							if (handed.Method.MetadataToken == method.MetadataToken && handed.Method.Module == method.Module && index >= 0 && index < handed.Arguments.Length && handed.Arguments[index].Key.StartsWith("S", StringComparison.Ordinal))
-							{
-								paths.Add(handed.Arguments[index].Key.Substring(1));
-							}
+							paths.AddRange(GuiPlaceholder.FindPaths(type, setter, set.Arguments[1].Key, calls, depth - 1));
 						}
 					}
 				}
 			}
 
-			foreach (Type nestedType in type.GetNestedTypes(BindingFlags.Public | BindingFlags.NonPublic))
-			{
-				if (!nestedType.ContainsGenericParameters)
-				{
-					paths.AddRange(GuiPlaceholder.FindPaths(nestedType, key, calls));
-				}
-			}
-
 			return paths;
+		}
+
+		/// <summary>
+		/// Whether the two are the same method (a method read from the code is another object than the type's own).
+		/// </summary>
+		private static bool IsSameMethod(MethodBase method, MethodBase other)
+		{
+			return method != null && other != null && method.MetadataToken == other.MetadataToken && method.Module == other.Module;
 		}
 
 		/// <summary>
@@ -778,6 +881,7 @@ namespace Cyrotor.Unity.Gui
 			List<Type> components = null;
 			HashSet<string> copies = new HashSet<string>();
 			HashSet<string> tables = new HashSet<string>();
+			List<MethodBase> copiers = new List<MethodBase>();
 			List<Type> tested = new List<Type>();
 			foreach (Call call in calls)
 			{
@@ -786,6 +890,7 @@ namespace Cyrotor.Unity.Gui
 				{
 					components = components ?? new List<Type>();
 					copies.Add(call.Result.Key);
+					copiers.Add(call.Caller);
 					if (name == "Instanciate" && call.Method.IsGenericMethod)
 					{
 						GuiPlaceholder.AddComponent(components, call.Method.GetGenericArguments()[0]);
@@ -803,17 +908,23 @@ namespace Cyrotor.Unity.Gui
 				return null;
 			}
 
-			// What the code keeps of a copy (a component of it, a field set to it) is the copy too.
+			// What the code keeps of a copy (a component of it, a field set to it, what a method of its own that makes
+			// the copy gives) is the copy too.
 			for (int count = 0; count != copies.Count;)
 			{
 				count = copies.Count;
 				foreach (Call call in calls)
 				{
+					MethodInfo method = call.Method as MethodInfo;
 					if (call.Method == GuiPlaceholder.FieldSetValue && copies.Contains(call.Arguments[1].Key))
 					{
 						copies.Add(call.Receiver.Key);
 					}
 					else if (call.Method.Name == "GetComponent" && call.Method.IsGenericMethod && copies.Contains(call.Receiver.Key))
+					{
+						copies.Add(call.Result.Key);
+					}
+					else if (method != null && (method.ReturnType == typeof(GameObject) || typeof(Component).IsAssignableFrom(method.ReturnType)) && copiers.Exists((MethodBase copier) => GuiPlaceholder.IsSameMethod(copier, method)))
 					{
 						copies.Add(call.Result.Key);
 					}
@@ -845,6 +956,11 @@ namespace Cyrotor.Unity.Gui
 
 					// The item is the first argument of the refreshing method.
 					GuiPlaceholder.FindItemComponents(type, method, 0, components, 3);
+				}
+				else if (call.Method.DeclaringType != null && call.Method.DeclaringType.Assembly == typeof(GuiPlaceholder).Assembly && Array.Exists(call.Arguments, (Value value) => copies.Contains(value.Key)))
+				{
+					// A method of the project handed a copy asks of it what it asks of that argument.
+					GuiPlaceholder.FindItemComponents(type, call.Method, Array.FindIndex(call.Arguments, (Value value) => copies.Contains(value.Key)), components, 1);
 				}
 			}
 
@@ -1257,6 +1373,7 @@ namespace Cyrotor.Unity.Gui
 					if (key != null)
 					{
 						Call call = new Call();
+						call.Caller = method;
 						call.Method = GuiPlaceholder.FieldSetValue;
 						call.Receiver = new Value(key);
 						call.Arguments = new Value[] { new Value(null), stored };
@@ -1283,6 +1400,24 @@ namespace Cyrotor.Unity.Gui
 				else if (opCode == OpCodes.Ldstr)
 				{
 					stack.Push(new Value("S" + method.Module.ResolveString(operand)));
+				}
+				else if (opCode.Value >= OpCodes.Ldc_I4_0.Value && opCode.Value <= OpCodes.Ldc_I4.Value)
+				{
+					Value constant = new Value(null);
+					constant.Constant = (opCode == OpCodes.Ldc_I4_S || opCode == OpCodes.Ldc_I4) ? operand : (opCode.Value - OpCodes.Ldc_I4_0.Value);
+					stack.Push(constant);
+				}
+				else if (opCode == OpCodes.Ldelem_Ref)
+				{
+					Value index = GuiPlaceholder.Pop(stack);
+					Call call = new Call();
+					call.Caller = method;
+					call.Method = GuiPlaceholder.ArrayGetValue;
+					call.Receiver = GuiPlaceholder.Pop(stack);
+					call.Arguments = new Value[] { index };
+					call.Result = (index.Constant >= 0 && call.Receiver.Key.StartsWith("F", StringComparison.Ordinal)) ? new Value("I" + call.Receiver.Key) : new Value(null);
+					calls.Add(call);
+					stack.Push(call.Result);
 				}
 				else if (opCode == OpCodes.Dup)
 				{
@@ -1318,6 +1453,7 @@ namespace Cyrotor.Unity.Gui
 					}
 
 					Call call = new Call();
+					call.Caller = method;
 					call.Method = called;
 					call.Arguments = new Value[called.GetParameters().Length];
 					for (int index = call.Arguments.Length - 1; index >= 0; index--)
@@ -1467,7 +1603,8 @@ namespace Cyrotor.Unity.Gui
 
 		/// <summary>
 		/// The rows of the tables that the code reads by index and does not fill itself: as many as the longest
-		/// list that it reads with the same index holds items that its code adds.
+		/// list that it reads with the same index holds items that its code adds; and the elements of the arrays
+		/// that it reads at fixed indexes: one more than the highest index read.
 		/// </summary>
 		private static Dictionary<string, int> FindRows(List<Call> calls)
 		{
@@ -1478,6 +1615,13 @@ namespace Cyrotor.Unity.Gui
 				if (call.Method.Name == "ReserveChildren" || call.Method.Name == "InstanciateChild")
 				{
 					filled.Add(call.Receiver.Key);
+				}
+
+				if (call.Method == GuiPlaceholder.ArrayGetValue && call.Result.Key.StartsWith("I", StringComparison.Ordinal))
+				{
+					int known;
+					rows.TryGetValue(call.Receiver.Key, out known);
+					rows[call.Receiver.Key] = Math.Max(known, call.Arguments[0].Constant + 1);
 				}
 			}
 
@@ -1620,6 +1764,7 @@ namespace Cyrotor.Unity.Gui
 			{
 				this.Key = key ?? ("U" + (++Value.count));
 				this.Alternatives = new List<Value>();
+				this.Constant = -1;
 			}
 
 			public string Key { get; private set; }
@@ -1640,6 +1785,11 @@ namespace Cyrotor.Unity.Gui
 			/// The values that a local holds on other paths.
 			/// </summary>
 			public List<Value> Alternatives { get; private set; }
+
+			/// <summary>
+			/// The integer constant it is (-1: none).
+			/// </summary>
+			public int Constant { get; set; }
 		}
 
 		/// <summary>
@@ -1648,6 +1798,11 @@ namespace Cyrotor.Unity.Gui
 		private sealed class Call
 		{
 			public MethodBase Method { get; set; }
+
+			/// <summary>
+			/// The method whose code makes the call.
+			/// </summary>
+			public MethodBase Caller { get; set; }
 
 			public Value Receiver { get; set; }
 
