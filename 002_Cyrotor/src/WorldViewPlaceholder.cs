@@ -12,9 +12,10 @@ using UnityEngine;
 /// ancillaries whose services the code asks of a technique, in the order they wait for each
 /// other's, and the blank layers that the code asks of it by name; each component gets the
 /// placeholders of its serialized fields as a panel's do. The world view holds it while it has a
-/// game and loads it as it loads a prefab. Nothing is drawn: it has no patch renderer and no
-/// geometry (a position's height is the elevation map's), and the renderers' materials, which they
-/// load by path, are engine assets that are not here.
+/// game and loads it as it loads a prefab. Nothing is drawn: its one patch renderer, the terrain's
+/// (HxTerrainPatchRenderer), on which the world's areas and decals put their primitives, builds its
+/// content with the blank materials that stand for those it loads by path (engine assets that are
+/// not here), and a position's height is the elevation map's.
 /// The prefabs that the world's cursors load by their paths get theirs as a panel's do.
 /// The prefabs that the technique's mappings name get their placeholders here too: a blank object
 /// holding the component that the last name of the prefab's path gives (a world entity such as
@@ -99,6 +100,8 @@ public class WorldViewPlaceholder
 		DefaultWorldViewTechnique defaultWorldViewTechnique = technique.AddComponent<DefaultWorldViewTechnique>();
 		defaultWorldViewTechnique.TechniqueName = worldView.DefaultWorldViewTechniqueName;
 		placeholder.Fill(defaultWorldViewTechnique);
+		defaultWorldViewTechnique.PatchRendererTypeNames = new string[] { typeof(HxTerrainPatchRenderer).FullName };
+		GuiPlaceholder.CreateAssets(typeof(HxTerrainPatchRenderer));
 		worldView.WorldViewTechniques = new GameObject[] { technique };
 	}
 

@@ -27,11 +27,11 @@ namespace Hx.Geometry
 			public const int TripleTransitionCliffMaterialType = 5;
 			public const int SeaMaterialType = 6;
 			public const int HoleMaterialType = 7;
-			public const int RiverMaterialType = 8;
-			public const int RiverBedMaterialType = 9;
-			public const int RegionLineMaterialType = 10;
-			public const int LevelLineMaterialType = 11;
-			public const int RiverLineMaterialType = 12;
+			public const int RegionLineMaterialType = 8;
+			public const int LevelLineMaterialType = 9;
+			public const int RiverLineMaterialType = 10;
+			public const int RiverMaterialType = 11;
+			public const int RiverBedMaterialType = 12;
 
 			public const int CollidableMeshOptionMask = 1;
 			public const int CastShadowOptionMask = 2;
