@@ -11,7 +11,8 @@ using Cyrotor.Unity.Simulation;
 /// The encounters of an AI empire, registered on its entity: the AI plays the battles of its
 /// contenders itself. The layer is ticked with the AI's tickables while battles run; for each
 /// contender of its empire that takes part in an encounter, it answers each state the contender
-/// is put in, once: it takes part simulated, is ready for battle and done with its deployment once
+/// is put in, once in each round (the rounds of a phase follow each other without a targeting
+/// phase between them): it takes part simulated, is ready for battle and done with its deployment once
 /// the deployment ends, and in each round chooses its strategy (AIEncounterStrategyDefinition) and
 /// is ready for the next phase and the next round. A lesser empire's rounds are made ready by the
 /// clients, which show them. In an empire the user plays, it plays in the same way the contenders
@@ -31,7 +32,7 @@ public class AILayer_Encounter : AILayer, ITickable
 	/// </summary>
 	public static readonly StaticString DefaultArchetype = "Default";
 
-	private readonly Dictionary<GameEntityGUID, ContenderState> answeredStates = new Dictionary<GameEntityGUID, ContenderState>();
+	private readonly Dictionary<GameEntityGUID, KeyValuePair<ContenderState, int>> answeredStates = new Dictionary<GameEntityGUID, KeyValuePair<ContenderState, int>>();
 
 	private IEncounterRepositoryService encounterRepositoryService;
 
@@ -155,15 +156,15 @@ public class AILayer_Encounter : AILayer, ITickable
 					continue;
 				}
 
-				ContenderState answered;
-				if (this.answeredStates.TryGetValue(contender.GUID, out answered) && answered == contender.ContenderState)
+				KeyValuePair<ContenderState, int> answered;
+				if (this.answeredStates.TryGetValue(contender.GUID, out answered) && answered.Key == contender.ContenderState && answered.Value == encounter.BattleRoundIndex)
 				{
 					continue;
 				}
 
 				if (this.AnswerContenderState(encounter, contender))
 				{
-					this.answeredStates[contender.GUID] = contender.ContenderState;
+					this.answeredStates[contender.GUID] = new KeyValuePair<ContenderState, int>(contender.ContenderState, encounter.BattleRoundIndex);
 				}
 			}
 		}

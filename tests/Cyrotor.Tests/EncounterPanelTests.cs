@@ -28,7 +28,7 @@ namespace Cyrotor.Tests
 		{
 			global::Game game;
 			Army attacker;
-			NotificationPanelEncounterSetup setup = EncounterPanelTests.AttackTheAIsArmy(out game, out attacker);
+			NotificationPanelEncounterSetup setup = EncounterPanelTests.AttackTheAIsArmy(out game, out attacker, 2);
 			Encounter encounter = setup.Encounter;
 
 			Assert.False(setup.RetreatButton.AgeTransform.Visible);
@@ -49,19 +49,22 @@ namespace Cyrotor.Tests
 		}
 
 		/// <summary>
-		/// The user's army of three settlers attacks the AI's army of one and fights with the manual
+		/// The user's settlers attack the AI's, one against one, and fight with the manual
 		/// participation: the battle panel opens at the deployment, on the encounter's world entity,
 		/// and its deployment panel's launch starts the battle; the world encounter reports the
-		/// deployment done and each round played, and the user gives each targeting phase's
-		/// readiness through the targeting panel, until the battle's end, which is notified.
+		/// deployment done and each round played, the AI's encounter layer its own contender's
+		/// readiness in each round, and the user gives each targeting phase's readiness through the
+		/// targeting panel: the battle goes on over several rounds until its end, which is notified.
 		/// </summary>
 		[Fact]
 		public void FightWithTheManualParticipationIsPlayedThroughTheBattlePanel()
 		{
 			global::Game game;
 			Army attacker;
-			NotificationPanelEncounterSetup setup = EncounterPanelTests.AttackTheAIsArmy(out game, out attacker);
+			NotificationPanelEncounterSetup setup = EncounterPanelTests.AttackTheAIsArmy(out game, out attacker, 0);
 			Encounter encounter = setup.Encounter;
+			List<RoundReport> rounds = new List<RoundReport>();
+			encounter.RoundUpdate += (object sender, RoundUpdateEventArgs e) => rounds.Add(e.RoundReport);
 			global::IGuiService guiService = Services.GetService<global::IGuiService>();
 			MetaPanelBattle battle = guiService.GetGuiPanel<MetaPanelBattle>();
 			BattleDeploymentPanel deployment = guiService.GetGuiPanel<BattleDeploymentPanel>();
@@ -88,6 +91,7 @@ namespace Cyrotor.Tests
 			EncounterPanelTests.EndedNotification(encounter);
 			Assert.False(encounter.OrderBeginEncounter.Simulated);
 			Assert.InRange(targetingPhases, 1, 10);
+			Assert.True(rounds.Count((RoundReport report) => report.RoundIndex >= 0) > 1);
 			Assert.Equal(EncounterResult.Victory, encounter.GetEncounterResultForEmpire(game.Empires[0]));
 			Assert.Empty(game.Empires[1].GetAgency<DepartmentOfDefense>().Armies);
 			GameWorldOrderTests.RunFramesUntil(() => !battle.IsVisible);
@@ -132,16 +136,17 @@ namespace Cyrotor.Tests
 		}
 
 		/// <summary>
-		/// In a game launched to its first turn, the user's army of three settlers attacks the AI's army of one, next
-		/// to it, as the army's attack action does it: the setup notification of the encounter, once shown.
+		/// In a game launched to its first turn, the user's army of settlers, given the settlers more, attacks the AI's
+		/// army of one, next to it, as the army's attack action does it: the setup notification of the encounter, once
+		/// shown.
 		/// </summary>
-		private static NotificationPanelEncounterSetup AttackTheAIsArmy(out global::Game game, out Army attacker)
+		private static NotificationPanelEncounterSetup AttackTheAIsArmy(out global::Game game, out Army attacker, int reinforcements)
 		{
 			global::PlayerController playerController = GameWorldOrderTests.LaunchGameToTheFirstTurn();
 			game = (global::Game)Services.GetService<IGameService>().Game;
 			attacker = game.Empires[0].GetAgency<DepartmentOfDefense>().Armies[0];
 			Army defender = game.Empires[1].GetAgency<DepartmentOfDefense>().Armies[0];
-			EncounterTests.Reinforce(game, attacker, 2);
+			EncounterTests.Reinforce(game, attacker, reinforcements);
 			EncounterTests.MoveNextTo(game, attacker, defender);
 			Ticket ticket;
 			new ArmyAction_Attack().Execute(attacker, playerController, out ticket, null, defender);
