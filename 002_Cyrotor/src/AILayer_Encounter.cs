@@ -12,9 +12,9 @@ using Cyrotor.Unity.Simulation;
 /// contenders itself. The layer is ticked with the AI's tickables while battles run; for each
 /// contender of its empire that takes part in an encounter, it answers each state the contender
 /// is put in, once in each round (the rounds of a phase follow each other without a targeting
-/// phase between them): it takes part simulated, is ready for battle and done with its deployment once
-/// the deployment ends, and in each round chooses its strategy (AIEncounterStrategyDefinition) and
-/// is ready for the next phase and the next round. A lesser empire's rounds are made ready by the
+/// phase between them): it takes part simulated, is ready for battle and done with its
+/// deployment once the deployment ends, and in each round chooses its strategy
+/// (AIEncounterStrategyDefinition) and is ready for the next phase and the next round. A lesser empire's rounds are made ready by the
 /// clients, which show them. In an empire the user plays, it plays in the same way the contenders
 /// that the user left to the simulation (the automatic participation, a retreat), from their
 /// deployment on, keeping the strategy the user chose.
