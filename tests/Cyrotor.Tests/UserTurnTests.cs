@@ -104,18 +104,22 @@ namespace Cyrotor.Tests
 		}
 
 		/// <summary>
-		/// Eight turns of a game, each ended with the end-turn button, the city given settlers to build through its
-		/// panel whenever it is idle: each turn ends, no exception is logged and no panel is left unloaded.
+		/// The turns of a game, each ended with the end-turn button, the city given settlers to build through its
+		/// panel whenever it is idle, until the game ends (the AI's empire holds the two cities of the shipped
+		/// expansion first): each turn ends; the game-ended notification's item opens the game's end, whose Scores
+		/// show the score screen of the user's defeat, whose cancel goes back to the main menu; no exception is logged
+		/// and no panel is left unloaded.
 		/// </summary>
 		[Fact]
-		public void EightTurnsEndedWithTheButtonLogNoExceptionAndLeaveNoPanelUnloaded()
+		public void TheTurnsEndedWithTheButtonReachTheGamesEndWhoseScoresGoBackToTheMainMenu()
 		{
 			global::PlayerController playerController = GameWorldOrderTests.LaunchGameToTheFirstTurn();
 			City city = GameWorldOrderTests.Colonize((global::Empire)playerController.Empire, playerController);
 			ConstructionQueue queue = playerController.Empire.GetAgency<DepartmentOfIndustry>().GetConstructionQueue(city);
+			global::IGuiService guiService = Services.GetService<global::IGuiService>();
 			PanelTests.RecordErrors(delegate(List<string> errors)
 			{
-				for (int turn = 0; turn < 8; turn++)
+				for (int turn = 0; turn < 12 && UserTurnTests.GameEndedItem() == null; turn++)
 				{
 					if (queue.Length == 0)
 					{
@@ -128,6 +132,24 @@ namespace Cyrotor.Tests
 					UserTurnTests.EndTurnWithTheButton();
 				}
 
+				NotificationItem item = UserTurnTests.GameEndedItem();
+				Assert.NotNull(item);
+				GameEndedModalPanel panel = guiService.GetGuiPanel<GameEndedModalPanel>();
+				if (!panel.IsVisible)
+				{
+					item.Toggle.State = true;
+					item.SendMessage("OnToggleEventCB", item.Toggle.gameObject, SendMessageOptions.RequireReceiver);
+				}
+
+				PanelTests.RunFramesWhile(() => !panel.IsVisible || panel.IsShowing);
+				Assert.Equal(AgeLocalizer.Instance.LocalizeString("%NotificationGameEndedVictoryDescription"), panel.DescriptionText);
+				panel.gameObject.SendMessage("OnScoresCB", panel.ScoresButton.gameObject, SendMessageOptions.RequireReceiver);
+				MenuScoreScreen scoreScreen = guiService.GetGuiPanel<MenuScoreScreen>();
+				PanelTests.RunFramesWhile(() => !scoreScreen.IsVisible || scoreScreen.IsShowing);
+				Assert.Equal("%ScoreScreenDefeatedTitle", scoreScreen.MainOutcomeTitle.Text);
+				GameManagerTests.PlayTheGuiAnimations();
+				scoreScreen.gameObject.SendMessage("OnCancelCB", null, SendMessageOptions.RequireReceiver);
+				GameWorldOrderTests.RunFramesUntil(() => Services.GetService<Cyrotor.Unity.Session.ISessionService>().Session == null && guiService.GetGuiPanel<MenuMainScreen>().IsVisible);
 				Assert.Empty(errors);
 			});
 		}
@@ -162,7 +184,16 @@ namespace Cyrotor.Tests
 		}
 
 		/// <summary>
-		/// Clicks the end-turn button and runs frames until the next turn has begun and may be ended.
+		/// The game-ended notification's item in the notification list, once listed.
+		/// </summary>
+		private static NotificationItem GameEndedItem()
+		{
+			return Services.GetService<global::IGuiService>().GetGuiPanel<NotificationListPanel>().NotificationTable.GetChildren<NotificationItem>(true).FirstOrDefault(item => item.GuiNotification is GuiNotificationGameEnded);
+		}
+
+		/// <summary>
+		/// Clicks the end-turn button and runs frames until the next turn has begun and may be ended, or the game's
+		/// end is listed.
 		/// </summary>
 		private static void EndTurnWithTheButton()
 		{
@@ -171,12 +202,12 @@ namespace Cyrotor.Tests
 			int turn = game.Turn;
 			EndTurnPanel endTurnPanel = Services.GetService<global::IGuiService>().GetGuiPanel<EndTurnPanel>();
 			endTurnPanel.gameObject.SendMessage("OnEndTurnCB", endTurnPanel.EndTurnButton.gameObject, SendMessageOptions.RequireReceiver);
-			for (int frame = 0; frame < 1200 && !(game.Turn > turn && endTurnService.CanEndTurn()); frame++)
+			for (int frame = 0; frame < 1200 && !(game.Turn > turn && endTurnService.CanEndTurn()) && UserTurnTests.GameEndedItem() == null; frame++)
 			{
 				PlayerLoop.RunFrame();
 			}
 
-			Assert.True(game.Turn > turn && endTurnService.CanEndTurn(), "The turn " + turn + " has not ended.");
+			Assert.True(game.Turn > turn && (endTurnService.CanEndTurn() || UserTurnTests.GameEndedItem() != null), "The turn " + turn + " has not ended.");
 		}
 	}
 }
