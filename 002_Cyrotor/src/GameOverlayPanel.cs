@@ -10,8 +10,8 @@ public class GameOverlayPanel : GuiPlayerControllerPanel
 	private bool doCheckShortcut;
 
 	/// <summary>
-	/// Polls the end-turn and notification shortcuts once per frame. OnHide clears doCheckShortcut,
-	/// and the loop exits on its next check.
+	/// Polls the end-turn, notification and console shortcuts once per frame. OnHide clears
+	/// doCheckShortcut, and the loop exits on its next check.
 	/// </summary>
 	private IEnumerator CheckShortcut()
 	{
@@ -19,6 +19,7 @@ public class GameOverlayPanel : GuiPlayerControllerPanel
 		{
 			this.GuiService.GetGuiPanel<EndTurnPanel>().CheckShortcut();
 			this.GuiService.GetGuiPanel<NotificationListPanel>().CheckShortcut();
+			this.GuiService.GetGuiPanel<InGameConsolePanel>().CheckShortcut();
 			yield return null;
 			continue;
 		}

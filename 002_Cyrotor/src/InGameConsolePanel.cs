@@ -163,6 +163,32 @@ public class InGameConsolePanel : ConsolePanel
 		}
 	}
 
+	/// <summary>
+	/// Shows the console out of its discreet mode, its input focused, on the console shortcut.
+	/// </summary>
+	public void CheckShortcut()
+	{
+		if (keyMappingService == null || GuiModalPanel.GuiModalManager.CurrentModalPanel != null || (AgeManager.Instance.FocusedControl != null && AgeManager.Instance.FocusedControl.IsKeyExclusive))
+		{
+			return;
+		}
+		if (keyMappingService.GetKeyDown(KeyAction.ControlBindingsConsole))
+		{
+			if (!base.IsVisible)
+			{
+				Show();
+			}
+			if (IsDiscreet)
+			{
+				IsDiscreet = false;
+			}
+			else
+			{
+				GetFocus();
+			}
+		}
+	}
+
 	protected override IEnumerator OnShow(params object[] parameters)
 	{
 		yield return base.OnShow(parameters);

@@ -209,6 +209,64 @@ namespace Cyrotor.Tests
 		}
 
 		/// <summary>
+		/// The console key (Return) shows the console out of its discreet mode, its input focused; a text typed
+		/// and validated goes to the server as a global chat message and comes back as a line with the user's
+		/// name and the text, the input emptied.
+		/// </summary>
+		[Fact]
+		public void TheConsoleKeyOpensTheConsoleAndATextValidatedComesBackAsAChatLine()
+		{
+			GameManagerTests.Start();
+			GameManagerTests.Launch(null);
+			PanelTests.RunFramesWhile(() => !Services.GetService<IEndTurnService>().CanEndTurn());
+			PanelTests.RecordErrors(delegate(List<string> errors)
+			{
+				InGameConsolePanel console = Services.GetService<global::IGuiService>().GetGuiPanel<InGameConsolePanel>();
+				// The console's asset names the input's handlers; its placeholder has none.
+				console.InputTextfield.OnValidateMethod = "OnValidateCB";
+				console.InputTextfield.OnKeyDownObject = console.gameObject;
+				console.InputTextfield.OnKeyDownMethod = "OnKeyDownCB";
+				try
+				{
+					PanelTests.Press(KeyCode.Return, null);
+					Assert.True(console.IsVisible);
+					Assert.False(console.IsDiscreet);
+					Assert.Same(console.InputTextfield, AgeManager.Instance.FocusedControl);
+
+					PanelTests.Press(KeyCode.H, "hello everyone");
+					PanelTests.Press(KeyCode.Return, null);
+					PanelTests.RunFramesWhile(() => console.LinesContainer.GetChildren<ConsoleLine>(false).Count == 0);
+					string user = ((MajorEmpire)PanelTests.UserPlayerController().Empire).Players[0].LocalizedName;
+					Assert.NotEmpty(user);
+					Assert.Contains(user + ": hello everyone", Assert.Single(console.LinesContainer.GetChildren<ConsoleLine>(false)).Content.Text);
+					Assert.Equal(string.Empty, console.InputLabel.Text);
+					Assert.Empty(errors);
+				}
+				finally
+				{
+					console.IsDiscreet = true;
+					console.Hide(true);
+				}
+			});
+		}
+
+		/// <summary>
+		/// A key pressed for a frame, with the text that it types, then released.
+		/// </summary>
+		private static void Press(KeyCode key, string text)
+		{
+			InputDevice.SetKey(key, true);
+			if (text != null)
+			{
+				InputDevice.Type(text);
+			}
+
+			PlayerLoop.RunFrame();
+			InputDevice.SetKey(key, false);
+			PlayerLoop.RunFrame();
+		}
+
+		/// <summary>
 		/// A left click on the button: pressed, then released.
 		/// </summary>
 		internal static void Click(AgeControlButton button)

@@ -11,7 +11,8 @@ namespace Cyrotor.Unity.Gui
 	/// asset: none exists here), so that the panel's own code runs: each serialized field whose type is
 	/// a component gets a blank element of that type under its owner, with the AgeTransform it needs
 	/// (a field of a panel type gets the service's panel of that type if it holds one, and a game object
-	/// field that the code sends messages to by name the service's panel that receives them); a template (a
+	/// field that the code sends messages to by name the service's panel that receives them, and a label named
+	/// after a text field beside it the text field's own label); a template (a
 	/// field whose object the code copies, to make a table's items or a panel's parts) gets a blank
 	/// item, kept out of the scene, holding the components that the code asks of its copies (where the
 	/// code picks the template after a test of an object's type, the kind of the component asked whose
@@ -389,6 +390,20 @@ namespace Cyrotor.Unity.Gui
 					{
 						return guiPanel;
 					}
+				}
+
+				// A label named after a text field of its owner (the console's InputLabel beside its InputTextfield) is
+				// that text field's label: the one that the text field finds among its children and types into.
+				FieldInfo textField = null;
+				if (fieldType == typeof(AgePrimitiveLabel) && field.Name.EndsWith("Label", StringComparison.Ordinal))
+				{
+					textField = owner.GetType().GetField(field.Name.Substring(0, field.Name.Length - "Label".Length) + "TextField", BindingFlags.Instance | BindingFlags.Public | BindingFlags.IgnoreCase);
+				}
+
+				if (textField != null && typeof(AgeControlTextArea).IsAssignableFrom(textField.FieldType))
+				{
+					this.FillField(owner, owner, textField, inTemplate);
+					return ((Component)textField.GetValue(owner)).GetComponentInChildren<AgePrimitiveLabel>(true);
 				}
 
 				Component element = this.AddGuiPanel(this.CreateElement(owner.transform, field.Name, fieldType, inTemplate), inTemplate);
