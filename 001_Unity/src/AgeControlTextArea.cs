@@ -530,6 +530,7 @@ public class AgeControlTextArea : AgeControl
 
 		char[] wordSeparators			= WordSparators.ToCharArray();
 		text							= text.TrimEnd(wordSeparators);
+		if (text.Length == 0) return 0;
 
 		int pos							= text.Length - 1;
 		for (; pos > 0; pos--)
@@ -570,6 +571,7 @@ public class AgeControlTextArea : AgeControl
 			// vertical offset as the line math below.
 			if (AgePrimitiveLabel.TextLines.Count == 0 || string.IsNullOrEmpty(AgePrimitiveLabel.Text))
 			{
+				if (string.IsNullOrEmpty(AgePrimitiveLabel.Text)) cursorPositionInText = 0;
 				cursorPosition.x		= AgePrimitiveLabel.AgeTransform.PixelMarginLeft;
 				cursorPosition.y		= AgePrimitiveLabel.AgeTransform.PixelMarginTop - 4f;
 			}
