@@ -976,8 +976,9 @@ public class AgeMeshBuilder : MonoBehaviour
       for(int j = 0; j < currentLineLength; ++j)
       {
         char character;
+        bool cursorSlot = currentChar >= 0 && i == numTextLines - 1 && j >= currentLineLength - 1;
 
-        if (currentChar >= 0 && i == numTextLines - 1 && j >= currentLineLength - 1)
+        if (cursorSlot)
         {
           character = cursorChar;
         }
@@ -1042,8 +1043,8 @@ public class AgeMeshBuilder : MonoBehaviour
         }
 
         // Protects the nextChar lookup and skips slots past the line's end, which can be reached
-        // after a tag.
-        if (j >= textLines[i].Length) continue;
+        // after a tag. The cursor slot is always drawn.
+        if (j >= textLines[i].Length && !cursorSlot) continue;
 
         // The next character is passed along so the font can apply kerning for the pair. '\0'
         // marks the end of the line.
