@@ -467,8 +467,7 @@ namespace Cyrotor.Unity.AI.Evaluation.Diagnostics
 		private void DetailsWindowOnGUI(List<ElementEvaluationData<TElement, TContext>> elementEvaluationData, float detailsHeight)
 		{
 			// Clamping keeps a stale index valid when a different, shorter list is shown. The
-			// output index is not clamped, so it still has to fit the chosen element's
-			// OutputResults.
+			// output index is checked against the chosen element's OutputResults.
 			this.selectedRowElementIndex = Mathf.Clamp(this.selectedRowElementIndex, -1, elementEvaluationData.Count - 1);
 			var selectedEvaluationData = selectedRowElementIndex >= 0 ? elementEvaluationData[this.selectedRowElementIndex] : null;
 			OutputResult<TContext> selectedOutputResult = null;
@@ -476,7 +475,12 @@ namespace Cyrotor.Unity.AI.Evaluation.Diagnostics
 			{
 				// An element-row selection leaves the output index at -1, so no output is looked
 				// up.
-				selectedOutputResult = selectedRowOutputIndex >= 0 ? selectedEvaluationData.OutputResults[selectedRowOutputIndex] : null;
+				selectedOutputResult = selectedRowOutputIndex >= 0 && selectedRowOutputIndex < selectedEvaluationData.OutputResults.Count ? selectedEvaluationData.OutputResults[selectedRowOutputIndex] : null;
+			}
+
+			if (selectedEvaluationData == null || (this.selectedRowId == RowId.OutputRow && selectedOutputResult == null))
+			{
+				this.selectedRowId = RowId.Header;
 			}
 
 			// Only the element's global interest and the four output score cells have a details
