@@ -677,9 +677,9 @@ namespace Cyrotor.Unity.Audio
 
 			this.Position = this.parentTransform.position;
 			// Velocity is the distance moved since the last frame divided by the frame time, so
-			// 0.5 units in 0.02 s gives 10 units/s. A zero deltaTime would give an infinite or NaN
+			// 0.5 units in 0.02 s gives 10 units/s. A zero deltaTime gives a zero
 			// velocity.
-			this.Velocity = (this.Position - this.lastPosition) / Time.deltaTime;
+			this.Velocity = Time.deltaTime > 0f ? (this.Position - this.lastPosition) / Time.deltaTime : Vector3.zero;
 			this.Orientation = this.parentTransform.forward;
 			
 			this.UpdateNormalEvents();
