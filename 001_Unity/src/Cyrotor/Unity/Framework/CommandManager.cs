@@ -150,8 +150,13 @@ namespace Cyrotor.Unity.Framework
                 return false;
             }
 
+            if (commands.ContainsKey(commandAlias) || commands.ContainsKey(commandAlias.ToLowerInvariant()))
+            {
+                Diagnostics.LogError("Wont register alias because there is already a command having the same name (name: '{0}').", new object[] { commandAlias });
+                return false;
+            }
+
             CommandDescriptor descriptor = commands[commandName];
-            // Dictionary.Add throws if the alias or its lowercase form is already a key.
             commands.Add(commandAlias, new CommandDescriptor(descriptor.Command, descriptor.Function, true));
 
             string loweredAlias = commandAlias.ToLowerInvariant();
@@ -171,7 +176,7 @@ namespace Cyrotor.Unity.Framework
                 return false;
             }
 
-            if (commands.ContainsKey(command.Name))
+            if (commands.ContainsKey(command.Name) || commands.ContainsKey(command.Name.ToLowerInvariant()))
             {
                 Diagnostics.LogError("Wont register command because there is already one having the same name (name: '{0}').", new object[] { command.Name });
                 return false;
