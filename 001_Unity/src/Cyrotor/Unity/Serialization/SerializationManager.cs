@@ -18,7 +18,7 @@ namespace Cyrotor.Unity.Serialization
     public class SerializationManager : Manager, IService, ISerializationService
     {
         private Dictionary<Type, XmlSerializer> cache = new Dictionary<Type, XmlSerializer>();
-        private Dictionary<Type, XmlSerializer> cacheWithExtraTypes = new Dictionary<Type, XmlSerializer>();
+        private Dictionary<string, XmlSerializer> cacheWithExtraTypes = new Dictionary<string, XmlSerializer>();
 
         public SerializationManager()
         {
@@ -79,12 +79,13 @@ namespace Cyrotor.Unity.Serialization
             XmlSerializer serializer = null;
 
             // The framework does not cache serializers built with extra types and generates a new
-            // assembly for each one, so this cache keeps it to one per type.
-            if (false == this.cacheWithExtraTypes.TryGetValue(type, out serializer))
+            // assembly for each one, so this cache keeps it to one per type and extra type list.
+            string key = type.AssemblyQualifiedName + "|" + string.Join("|", Array.ConvertAll(extraTypes, t => t == null ? string.Empty : t.AssemblyQualifiedName));
+            if (false == this.cacheWithExtraTypes.TryGetValue(key, out serializer))
             {
                 serializer = new XmlSerializer(type, extraTypes);
 
-                this.cacheWithExtraTypes.Add(type, serializer);
+                this.cacheWithExtraTypes.Add(key, serializer);
             }
 
             return serializer;
