@@ -347,7 +347,10 @@ namespace Cyrotor.Unity.Simulation
 
         public void Dispose()
         {
-            this.Dispose(true);
+            lock (SyncObject)
+            {
+                this.Dispose(true);
+            }
         }
 
         public SimulationDescriptor GetDescriptorFromType(StaticString type)
@@ -1609,22 +1612,23 @@ namespace Cyrotor.Unity.Simulation
         {
             SimulationProperty property = this.properties.Data[propertyIndex];
             this.SetPropertyDirty(propertyIndex);
-            for (int i = this.propertyBits.Length, j = propertyIndex; j < i; j++)
+            int byteIndex = propertyIndex >> 3;
+            int lowerMask = (1 << (propertyIndex & 7)) - 1;
+            int upperBits = (this.propertyBits[byteIndex] >> 1) & ~lowerMask;
+            this.propertyBits[byteIndex] = (byte)((this.propertyBits[byteIndex] & lowerMask) | upperBits);
+            for (int i = byteIndex + 1; i < this.propertyBits.Length; i++)
             {
-                if (j + 1 < i)
+                if ((this.propertyBits[i] & 1) != 0)
                 {
-                    this.propertyBits[j] = this.propertyBits[j + 1];
+                    this.propertyBits[i - 1] = (byte)(this.propertyBits[i - 1] | 0x80);
                 }
-                else
-                {
-                    this.propertyBits[j] = 0;
-                }
+                this.propertyBits[i] = (byte)(this.propertyBits[i] >> 1);
             }
-            // Every provider from another object held a dependency reference on this object, so
-            // each releases one before the provider list is cleared.
+            // Every bind-on-source provider from another object held a dependency reference on
+            // this object, so each releases one before the provider list is cleared.
             for (int j = 0; j < property.InternalModifierProviders.Count; j++)
             {
-                if (property.InternalModifierProviders.Data[j].InternalDescriptorHolder.Context != this)
+                if (property.InternalModifierProviders.Data[j].InternalModifierDescriptor.IsBindOnSource && property.InternalModifierProviders.Data[j].InternalDescriptorHolder.Context != this)
                 {
                     property.InternalModifierProviders.Data[j].InternalDescriptorHolder.Context.RemoveDependency(this);
                 }
