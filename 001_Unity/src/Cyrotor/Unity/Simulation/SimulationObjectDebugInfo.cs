@@ -70,23 +70,23 @@ namespace Cyrotor.Unity.Simulation
 
         internal void RemovePropertyAt(int propertyIndex)
         {
-            for (int index = propertyIndex; index < this.displayPropertyContent.Length; index++)
+            for (int index = propertyIndex; index < this.displayPropertyContent.Length * 8; index++)
             {
-                if (index + 1 < this.displayPropertyContent.Length)
+                if (index + 1 < this.displayPropertyContent.Length * 8)
                 {
-                    this.displayPropertyContent[index] = this.displayPropertyContent[index + 1];
-                    this.displayPropertyModifiers[index] = this.displayPropertyModifiers[index + 1];
+                    this.SetBit(index, this.GetBit(index + 1, this.displayPropertyContent), this.displayPropertyContent);
+                    this.SetBit(index, this.GetBit(index + 1, this.displayPropertyModifiers), this.displayPropertyModifiers);
                 }
                 else
                 {
-                    this.displayPropertyContent[index] = 0;
-                    this.displayPropertyModifiers[index] = 0;
+                    this.SetBit(index, false, this.displayPropertyContent);
+                    this.SetBit(index, false, this.displayPropertyModifiers);
                 }
             }
         }
 
         /// <summary>
-        /// In the first byte, bits from bitIndex upward are shifted left and merged in by OR. Each
+        /// In the first byte, bits from bitIndex upward are shifted left, clearing bitIndex. Each
         /// later byte shifts whole and takes the previous byte's former bit 7 as its new bit 0. For
         /// example, propertyIndex 11 is byte 1 with mask 0xF8.
         /// </summary>
@@ -99,7 +99,7 @@ namespace Cyrotor.Unity.Simulation
             byte shiftedBits = (byte)(255 << bitIndex);
             shiftedBits = (byte)(array[byteIndex] & shiftedBits);
             shiftedBits <<= 1;
-            array[byteIndex] = (byte)(array[byteIndex] | shiftedBits);
+            array[byteIndex] = (byte)((array[byteIndex] & ~(255 << bitIndex)) | shiftedBits);
             byteIndex++;
             for (; byteIndex < array.Length; byteIndex++)
             {
