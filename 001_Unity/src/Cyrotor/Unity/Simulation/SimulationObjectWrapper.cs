@@ -350,7 +350,7 @@ namespace Cyrotor.Unity.Simulation
 
             OnDescriptorCollectionChanged(null, CollectionChangeAction.Remove);
 
-            return true;
+            return valueToReturn;
         }
 
         /// <summary>
