@@ -664,7 +664,7 @@ namespace Cyrotor.Unity.Simulation
                     return string.Empty;
                 }
 
-                return this.MaxValue.ToString();
+                return this.MaxValue.ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
 
             set
@@ -678,7 +678,7 @@ namespace Cyrotor.Unity.Simulation
                 else
                 {
                     float i;
-                    float.TryParse(value, out i);
+                    float.TryParse(value, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out i);
                     this.MaxValue = i;
                 }
             }
@@ -694,7 +694,7 @@ namespace Cyrotor.Unity.Simulation
                 {
                     return "Negative";
                 }
-                return this.MinValue.ToString();
+                return this.MinValue.ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
             set
             {
