@@ -21,6 +21,7 @@ namespace Cyrotor.Unity.Simulation {
         /// taken.
         /// </summary>
         private static Stack<SimulationPropertyRefreshContext>[] propertyContextStackByRequest = new Stack<SimulationPropertyRefreshContext>[8];
+        private static readonly object propertyContextLock = new object();
         /// <summary>
         /// Lowest slot thought to be free; Process lowers it again when a request's stack empties.
         /// </summary>
@@ -34,7 +35,7 @@ namespace Cyrotor.Unity.Simulation {
         /// so an idle top is reused.
         /// </summary>
         public static SimulationPropertyRefreshContext GetContext(int requestId = -1) {
-            lock (propertyContextStackByRequest) {
+            lock (propertyContextLock) {
                 if (requestId == -1) {
                     if (firstEmpty >= propertyContextStackByRequest.Length) {
                         // Max with 1 keeps a zero-length array growing: 0 becomes 1, 8 becomes 16.
@@ -77,14 +78,18 @@ namespace Cyrotor.Unity.Simulation {
 
             if (!property.InternalPropertyDescriptor.IsSealed) {
                 // Modifiers are taken to be sorted by ascending priority; one below the current
-                // priority is skipped, which is how a Force drops the rest of its own priority
-                // group.
+                // priority is skipped, and after a Force the rest of its own priority group is
+                // skipped too.
                 float currentPriority = float.MinValue;
                 float value = 0f;
+                bool forced = false;
                 for (int i = 0, count = property.InternalModifierProviders.Count; i < count; i++) {
                     SimulationModifierProvider modifierProvider = property.InternalModifierProviders.Data[i];
                     SimulationModifierDescriptor modifierDescriptor = modifierProvider.InternalModifierDescriptor;
                     if (modifierDescriptor.Priority < currentPriority)
+                        continue;
+
+                    if (forced && modifierDescriptor.Priority == currentPriority)
                         continue;
 
                     if (isBase && !modifierDescriptor.IsBase)
@@ -92,6 +97,7 @@ namespace Cyrotor.Unity.Simulation {
 
                     if (currentPriority != modifierDescriptor.Priority) {
                         currentPriority = modifierDescriptor.Priority;
+                        forced = false;
                         // Each new priority group measures its percentages against the value
                         // reached at the end of the previous group. Example: base 10, +50% at
                         // priority 1 gives 15, then +10% at priority 2 adds 1.5, not 1.
@@ -105,9 +111,8 @@ namespace Cyrotor.Unity.Simulation {
                     }
 
                     if (modifierDescriptor.Operation == SimulationModifierDescriptor.ModifierOperation.Force) {
-                        // After a Force, raising the priority makes the remaining modifiers of the
-                        // same group fall below it and be skipped.
-                        currentPriority++;
+                        // After a Force, the remaining modifiers of the same group are skipped.
+                        forced = true;
                     }
                 }
 
@@ -119,7 +124,7 @@ namespace Cyrotor.Unity.Simulation {
 
             // Drop the nested context pushed above this one, and once only this context is left,
             // free the slot and let firstEmpty point back to it.
-            lock (propertyContextStackByRequest) {
+            lock (propertyContextLock) {
                 if (propertyContextStackByRequest[this.InternalRequestId].Count > 0 && propertyContextStackByRequest[this.InternalRequestId].Peek() != this) {
                     propertyContextStackByRequest[this.InternalRequestId].Pop();
                 }
