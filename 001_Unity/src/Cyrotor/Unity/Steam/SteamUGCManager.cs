@@ -72,9 +72,8 @@ namespace Cyrotor.Unity.Steam
         {
             if (this.steamAPICall_CreateItem == 0)
             {
-                // The file type argument is not passed on; the call always uses the first workshop
-                // file type.
-                this.steamAPICall_CreateItem = this.SteamUGC.CreateItem(consumerApplicationId, SteamRemoteStorage.EWorkshopFileType.k_EWorkshopFileTypeFirst);
+                // The file type argument is passed on to the call as requested.
+                this.steamAPICall_CreateItem = this.SteamUGC.CreateItem(consumerApplicationId, workshopFileType);
 
                 // A zero handle means Steam did not start the call; the method then returns zero
                 // and nothing stays in flight.
