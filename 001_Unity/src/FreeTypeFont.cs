@@ -227,9 +227,17 @@ public class FreeTypeFont
         Diagnostics.Assert(stream != null);
         IntPtr face = IntPtr.Zero;
         int num = FreeType.FT_New_Memory_Face(this.library, stream, stream.Length, 0, out face);
-        Diagnostics.Assert(num == 0);
+        if (num != 0)
+        {
+            Diagnostics.LogError("Failed to load font '{0}' (error: {1}).", new object[]
+            {
+                fontNameForDebug,
+                num
+            });
+            return false;
+        }
         // The previous face is only released after the new one has been created, so if creation
-        // fails, the old face has already been swapped out anyway.
+        // fails, the old face stays loaded.
         this.ReleaseFont();
         this.currentFace = face;
         FreeType.FT_FaceRec ft_FaceRec = this.FaceRec(this.currentFace);
@@ -251,14 +259,15 @@ public class FreeTypeFont
     }
 
     /// <summary>
-    /// currentFace keeps its old pointer after FT_Done_Face; only emSize is zeroed, which makes the
-    /// metric getters assert.
+    /// currentFace is reset after FT_Done_Face and emSize is zeroed, which makes the metric getters
+    /// assert.
     /// </summary>
     public void ReleaseFont()
     {
         if (this.currentFace != IntPtr.Zero)
         {
             FreeType.FT_Done_Face(this.currentFace);
+            this.currentFace = IntPtr.Zero;
         }
         this.emSize = 0u;
     }
