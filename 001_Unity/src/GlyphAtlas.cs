@@ -130,8 +130,8 @@ public class GlyphAtlas
 			}
 			else
 			{
-				// The key is added before growing, so it stays in the dictionary even when no size
-				// up to the limit can fit it.
+				// The key is added before growing and is removed again when no size up to the
+				// limit can fit it.
 				glyphSlots.Add(key, value);
 				uint num2 = width;
 				uint num3 = height;
@@ -174,6 +174,10 @@ public class GlyphAtlas
 						break;
 					}
 					Diagnostics.Log("Failed resizing atlas [{0}] from {1}x{2} to {3}x{4}x{5}", texture.name, texture.width, texture.height, num2, num3, texture.format);
+				}
+				if (!flag)
+				{
+					glyphSlots.Remove(key);
 				}
 				// Growing leaves a fragmented layout, so a repack is flagged even after success.
 				isRepackNeeded = true;
