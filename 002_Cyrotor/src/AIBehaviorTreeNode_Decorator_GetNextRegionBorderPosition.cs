@@ -99,6 +99,10 @@ public class AIBehaviorTreeNode_Decorator_GetNextRegionBorderPosition : AIBehavi
         if (aiBehaviorTree.Variables.ContainsKey("PreviousBorderTargert"))
         {
             previousBorderTarget = (int)aiBehaviorTree.Variables["PreviousBorderTargert"];
+            if (previousBorderTarget >= targetRegion.Borders.Length)
+            {
+                previousBorderTarget = -1;
+            }
         }
         else
         {
