@@ -42,7 +42,7 @@ public class AIBehaviorTreeNode_Decorator_IsTargetLocked : AIBehaviorTreeNode_De
 		}
 		else
 		{
-			aiBehaviorTree.LogError("ArmyGUID {O} not found in AIDataRepository", new object[]
+			aiBehaviorTree.LogError("ArmyGUID {0} not found in AIDataRepository", new object[]
 			{
 				army.GUID
 			});
