@@ -61,9 +61,9 @@ public class AIBehaviorTreeNode_Decorator_SelectCityToFortify : AIBehaviorTreeNo
         float spentActionPoint = army.GetPropertyValue(SimulationProperties.ActionPointsSpent);
         float actionCost = armyActionFortify.GetCostInActionPoints();
 
-        // Equality also fails, so the army needs strictly more than the fortify cost left. For
-        // example, with a maximum of 3, 2 spent and a cost of 1, the check fails.
-        if (maxActionPoint <= spentActionPoint + actionCost)
+        // Equality passes, so the army only needs at least the fortify cost left. For
+        // example, with a maximum of 3, 2 spent and a cost of 1, the check passes.
+        if (maxActionPoint < spentActionPoint + actionCost)
         {
             aiBehaviorTree.ErrorCode = AIBehaviorTree.Error.NoMoreActionPoint;
             return State.Failure;
