@@ -71,7 +71,7 @@ public class AICityState_PlayerState : AIStateMachine_State<AICityState>
 			// dust cost. For example, 120 in stock against a cost of 150 buys nothing.
 			if (agency.TryGetResourceStockValue(entityCity.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, out value, false) && message2.BuyEvaluations[0] != null && value >= message2.BuyEvaluations[0].DustCost)
 			{
-				BuyEvaluation buyEvaluation = new BuyEvaluation();
+				BuyEvaluation buyEvaluation = message2.BuyEvaluations[0];
 				message2.ValidateBuyEvaluation(buyEvaluation);
 			}
 		}
