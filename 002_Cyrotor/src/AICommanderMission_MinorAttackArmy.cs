@@ -147,10 +147,10 @@ public class AICommanderMission_MinorAttackArmy : AICommanderMission_MinorEmpire
 
         if (this.TargetArmy.IsCamouflaged)
         {
-            // Uses the target's own DetectionRange. For example, a distance of 4 against a range
+            // Uses the pursuer's DetectionRange. For example, a distance of 4 against a range
             // of 3 means the target is lost.
             int distance = this.worldPositionningService.GetDistance(this.TargetArmy.WorldPosition, armyAIData.Army.WorldPosition);
-            float armyDetectionRange = this.TargetArmy.GetPropertyValue(SimulationProperties.DetectionRange);
+            float armyDetectionRange = armyAIData.Army.GetPropertyValue(SimulationProperties.DetectionRange);
             if (distance > armyDetectionRange)
             {
                 return false;
@@ -211,7 +211,7 @@ public class AICommanderMission_MinorAttackArmy : AICommanderMission_MinorEmpire
         if (this.TargetArmy.IsCamouflaged)
         {
             int distance = this.worldPositionningService.GetDistance(this.TargetArmy.WorldPosition, armyAIData.Army.WorldPosition);
-            float armyDetectionRange = this.TargetArmy.GetPropertyValue(SimulationProperties.DetectionRange);
+            float armyDetectionRange = armyAIData.Army.GetPropertyValue(SimulationProperties.DetectionRange);
             if (distance > armyDetectionRange)
             {
                 AICommander_Roaming commander = this.Commander as AICommander_Roaming;
