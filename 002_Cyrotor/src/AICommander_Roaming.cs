@@ -170,6 +170,7 @@ public class AICommander_Roaming : AICommander, IXmlSerializable
                             this.turnsSinceSiegeStarted++;
                             if (this.turnsSinceSiegeStarted >= citySiegeDuration)
                             {
+                                this.turnsSinceSiegeStarted = -1;
                                 if (cityAttackAllowed)
                                 {
                                     missionCategory = "MinorAttackCity";
@@ -183,6 +184,7 @@ public class AICommander_Roaming : AICommander, IXmlSerializable
                                     {
                                         this.CancelMission(this.Missions[0]);
                                     }
+                                    this.CurrentTargetGUID = GameEntityGUID.Zero;
                                     missionCategory = string.Empty;
                                 }
                             }
