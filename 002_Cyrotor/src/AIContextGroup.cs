@@ -100,7 +100,7 @@ public class AIContextGroup
 	}
 
 	/// <summary>
-	/// A new modifier adds its base straight to the total. An existing one is updated in place and
+	/// A new modifier marks the group dirty. An existing one is updated in place and
 	/// marks the group dirty.
 	/// </summary>
 	public void RegisterModifier(StaticString modifierName, float baseValue)
@@ -115,7 +115,7 @@ public class AIContextGroup
 			}
 		}
 		this.modifiers.Add(new AIContextModifier(modifierName, baseValue));
-		this.overallValue += baseValue;
+		this.isDirty = true;
 	}
 
 	public void RemoveBoost(StaticString modifierName, StaticString layerName)
