@@ -20,6 +20,7 @@ public class AIData_Camp : AIData_GameEntity, ICommanderMissionProvider
 		this.CurrentCityState = StaticString.Empty;
 		this.FundationTurn = -1;
 		this.MaturityDebugger = new System.Collections.Generic.List<string>();
+		this.NeighbourgRegions = new System.Collections.Generic.List<int>();
 	}
     public Cyrotor.Unity.AI.AIData MaturityAIData
 	{
@@ -177,6 +178,10 @@ public class AIData_Camp : AIData_GameEntity, ICommanderMissionProvider
         // Sample size is ceil(limit * game speed). For example, 8 * 1.5 gives 12 samples.
         this.MaturityAIData = new Cyrotor.Unity.AI.AIData(Mathf.CeilToInt(this.limitOfTurnForMaturity * this.Camp.Empire.GetPropertyValue(SimulationProperties.GameSpeedMultiplier)));
 
+        IGameService service2 = Cyrotor.Unity.Framework.Services.GetService<IGameService>();
+        Diagnostics.Assert(service2 != null);
+        // The visibility service is fetched on every path, and RunAIThread relies on it.
+        this.visibilityService = service2.Game.Services.GetService<IVisibilityService>();
         // A saved non-negative founding turn is kept as is. Only the -1 and -2 markers fall
         // through.
         if (this.FundationTurn >= 0)
@@ -184,10 +189,6 @@ public class AIData_Camp : AIData_GameEntity, ICommanderMissionProvider
             return;
         }
         IEndTurnService service = Cyrotor.Unity.Framework.Services.GetService<IEndTurnService>();
-        IGameService service2 = Cyrotor.Unity.Framework.Services.GetService<IGameService>();
-        Diagnostics.Assert(service2 != null);
-        // The visibility service is only fetched on this path, and RunAIThread relies on it.
-        this.visibilityService = service2.Game.Services.GetService<IVisibilityService>();
         if (this.FundationTurn == -2)
         {
             this.FundationTurn = service.Turn;
@@ -200,7 +201,6 @@ public class AIData_Camp : AIData_GameEntity, ICommanderMissionProvider
         {
             this.FundationTurn = service.Turn;
             this.CurrentExtensionOrientation = WorldOrientation.Undefined;
-            // Only fresh entities get a new list here.
             this.NeighbourgRegions = new List<int>();
         }
     }
