@@ -188,16 +188,17 @@ public class AIData_City : AIData_GameEntity, ICommanderMissionProvider
         // Sample size is ceil(limit * game speed). For example, 8 * 1.5 gives 12.
         this.MaturityAIData = new Cyrotor.Unity.AI.AIData(Mathf.CeilToInt(this.limitOfTurnForMaturity * this.City.Empire.GetPropertyValue(SimulationProperties.GameSpeedMultiplier)));
 
+        IGameService service2 = Cyrotor.Unity.Framework.Services.GetService<IGameService>();
+        Diagnostics.Assert(service2 != null);
+        // RunAIThread relies on the visibility service and the neighbour list.
+        this.visibilityService = service2.Game.Services.GetService<IVisibilityService>();
+        this.NeighbourgRegions = new List<int>();
         // Only the -1 and -2 markers fall through. A saved turn is kept.
         if (this.FundationTurn >= 0)
         {
             return;
         }
         IEndTurnService service = Cyrotor.Unity.Framework.Services.GetService<IEndTurnService>();
-        IGameService service2 = Cyrotor.Unity.Framework.Services.GetService<IGameService>();
-        Diagnostics.Assert(service2 != null);
-        // The visibility service is only fetched on this path, and RunAIThread relies on it.
-        this.visibilityService = service2.Game.Services.GetService<IVisibilityService>();
         if (this.FundationTurn == -2)
         {
             this.FundationTurn = service.Turn;
