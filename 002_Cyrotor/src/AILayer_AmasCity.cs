@@ -288,17 +288,22 @@ public class AILayer_AmasCity : AILayer, IXmlSerializable
     }
 
 	/// <summary>
-	/// The highest criticity among the stress agents, never below 0. Both agents must exist in the
-	/// city group.
+	/// The highest criticity among the stress agents, never below 0. Agents missing from the city
+	/// group are skipped.
 	/// </summary>
 	private float GetEconomicStress()
 	{
 		float economicStress = 0f;
 		AgentGroup amasCityAgentGroup = this.aiLayerResourceAmas.GetCityAgentGroup(this.aiEntityCity.City);
+		if (amasCityAgentGroup == null)
+		{
+			return economicStress;
+		}
+
 		for (int i = 0; i < AILayer_AmasCity.EconomicStressAgentNames.Length; i++)
 		{
 			Agent agent = amasCityAgentGroup.GetAgent(EconomicStressAgentNames[i]);
-			if (economicStress < agent.CriticityMax.Intensity)
+			if (agent != null && economicStress < agent.CriticityMax.Intensity)
 			{
 				economicStress = agent.CriticityMax.Intensity;
 			}
