@@ -93,11 +93,25 @@ public class AILayer_AutoAction : AILayerCommanderController
             }
         }
 
-        // This runs for every army, including ones that already have a commander. Each call may
-        // add another commander and reserve another region.
+        // This runs for every army that has no commander yet. Each call may add one commander and
+        // reserve one region.
         for (int i = 0; i < this.departmentOfDefense.Armies.Count; i++)
         {
-            GenerateCommanderForArmy(this.departmentOfDefense.Armies[i]);
+            Army army = this.departmentOfDefense.Armies[i];
+            bool hasCommander = false;
+            for (int j = 0; j < aiCommanders.Count; j++)
+            {
+                AICommander_AutoAction autoActionCommander = aiCommanders[j] as AICommander_AutoAction;
+                if (autoActionCommander != null && autoActionCommander.ArmyGuid == army.GUID)
+                {
+                    hasCommander = true;
+                    break;
+                }
+            }
+            if (!hasCommander)
+            {
+                GenerateCommanderForArmy(army);
+            }
         }
 
         return;
