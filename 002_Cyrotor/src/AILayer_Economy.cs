@@ -601,14 +601,13 @@ public class AILayer_Economy : AILayer, IXmlSerializable
 
 					resources.Clear ( );
 					// Resources are reserved only once a viable city is found. A shortfall flags
-					// the message but continues the inner loop, which can charge the same costs
-					// again for a later option.
+					// the message and ends the inner loop, so the costs are charged only once.
 					this.ComputeMissingResourceFromMessageType ( evaluableMessages [ i ], out resourceName, ref resources );
 
 					if (resources.Count > 0)
 					{
 						evaluableMessages [ i ].SetMissingResource ( );
-						continue;
+						break;
 					}
 
 					evaluableMessage.ValidateProductionEvaluation ( selectedBestProduction );
