@@ -135,9 +135,10 @@ public class AILayer_Manta : AILayerCommanderController
 				{
 					AIRegionData aIRegionData = list2[j];
 					// Each region seeds or joins a zone at most once per call.
-					if (!list.Contains(aIRegionData.RegionIndex))
+					if (!list.Contains(aIRegionData.RegionIndex) && !this.usedRegion.Contains(aIRegionData.RegionIndex))
 					{
 						list.Add(aIRegionData.RegionIndex);
+						this.usedRegion.Add(aIRegionData.RegionIndex);
 						if (aIRegionData.Region.IsLand)
 						{
 							// A new zone starts when there is none yet or the current one has
@@ -178,9 +179,9 @@ public class AILayer_Manta : AILayerCommanderController
 			if (!this.usedRegion.Contains(neighbourRegionIndex))
 			{
 				this.usedRegion.Add(neighbourRegionIndex);
-				if (aIRegionData.Region.IsLand)
+				AIRegionData regionData = this.worldAtlasAIHelper.GetRegionData(this.AIEntity.Empire.Index, neighbourRegionIndex);
+				if (regionData.Region.IsLand)
 				{
-					AIRegionData regionData = this.worldAtlasAIHelper.GetRegionData(this.AIEntity.Empire.Index, neighbourRegionIndex);
 					mantaZone.AddRegion(regionData);
 					if (mantaZone.Regions.Count >= this.limitRegionPerZone)
 					{
@@ -327,10 +328,10 @@ public class AILayer_Manta : AILayerCommanderController
 				float globalPriority = this.GlobalMantaConstructionPriority();
 				float localPriority = this.LocalMantaConstructionPriority();
 				EvaluableMessage_SolitaryUnit evaluableMessage_SolitaryUnit = null;
-				// The int index is compared with a float, so the loop runs ceil(num) times. For
-				// example, num 2.5 runs it three times. Live messages are reused first, and new
-				// ones are posted only when those run out.
-				for (int i = 0; i < num; i++)
+				// The int index is compared with a float, so the loop runs from the army count up
+				// to ceil(num). For example, num 2.5 with one army runs it twice. Live messages are
+				// reused first, and new ones are posted only when those run out.
+				for (int i = this.mantaArmies.Count; i < num; i++)
 				{
 					if (this.mantaConstructionMessages.Count > 0)
 					{
@@ -494,7 +495,7 @@ public class AILayer_Manta : AILayerCommanderController
                     flag = true;
                     if (mantaZone != null && mantaZone.Manta != null)
                     {
-                        AICommander_Manta mantaCommander2 = this.GetMantaCommander(this.mantaArmies[i]);
+                        AICommander_Manta mantaCommander2 = this.GetMantaCommander(mantaZone.Manta);
                         mantaCommander2.ChangeMantaMission(AILayer_Manta.MantaMission.Explore, null);
                     }
                     // The old zone is released before the mission changes. The new zone then
