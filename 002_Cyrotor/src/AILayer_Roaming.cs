@@ -187,15 +187,11 @@ public class AILayer_Roaming : AILayerCommanderController, IXmlSerializable
 
     private void ComputeCurrentDeploymentStep()
     {
-        if (this.currentDeploymentStepIndex < (this.deploymentSteps.Count - 1))
+        while (this.currentDeploymentStepIndex < (this.deploymentSteps.Count - 1) && this.aiEntityMinorEmpire.Turn >= this.deploymentSteps[this.currentDeploymentStepIndex + 1].StartTurn)
         {
-            // Moves forward only on the exact start turn of the next step and by one step per
-            // call. A turn that is missed, or two steps sharing a start turn, leaves the index
-            // behind.
-            if (this.aiEntityMinorEmpire.Turn == this.deploymentSteps[this.currentDeploymentStepIndex + 1].StartTurn)
-            {
-                this.currentDeploymentStepIndex++;
-            }
+            // Moves forward through every step whose start turn has been reached, so a missed
+            // turn or steps sharing a start turn do not leave the index behind.
+            this.currentDeploymentStepIndex++;
         }
 
         // Steps are pushed to every roaming commander so all of them switch phase on the same
