@@ -200,10 +200,9 @@ public class AILayer_UnitProduction : AILayer, IXmlSerializable
 			int num = (int)((float)count * deploymentStep.MaxArmyPerVillage);
 			int count2 = this.departmentOfDefense.Armies.Count;
 			int num2 = num - count2;
-			// num2 goes negative when armies already exceed the cap; the next line only caps from
-			// above, so the planned count can drop below zero and ExecuteNeeds then spawns
-			// nothing.
-			this.numberArmiesToCreateThisTurn += Math.Min(count, num2);
+			// num2 goes negative when armies already exceed the cap; it is floored at zero so the
+			// planned count never drops below zero.
+			this.numberArmiesToCreateThisTurn += Math.Min(count, Math.Max(0, num2));
 			this.numberArmiesToCreateThisTurn = Math.Min(this.numberArmiesToCreateThisTurn, this.maxArmySpawnedPerTurn);
 			this.TurnUntilNextArmy = this.personalityAIHelper.GetValue<int>(this.MinorEmpire, "AIMinorEmpireDefConDefinition/ArmyProductionCooldown", threatLevel.ArmyProductionCooldown);
 		}
