@@ -49,6 +49,8 @@ public class AIPersonalityDefinition : DatatableElement
                     {
                         this.ReadElement(reader, string.Empty);
                     }
+
+                    reader.ReadEndElement();
             }
             catch (Exception e)
             {
