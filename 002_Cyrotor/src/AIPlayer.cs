@@ -318,6 +318,7 @@ public class AIPlayer : IXmlSerializable
             this.thread.Abort();
             this.thread.Dispose();
             this.thread = null;
+            this.IsProcessing = false;
         }
 
         this.Blackboard.Clear();
