@@ -222,10 +222,12 @@ public class AITradeDataRepository : AIHelper, ITradeDataRepository, IService
 	private void UpdateTradableStatus(ITradable tradable)
 	{
 		AIData_Tradable aIData_Tradable;
+		ITradable currentTradable;
 		// The argument is replaced with the service's current instance when the UID is still
 		// listed.
-		if (this.tradeManagementService.TryGetTradableByUID(tradable.UID, out tradable))
+		if (this.tradeManagementService.TryGetTradableByUID(tradable.UID, out currentTradable))
 		{
+			tradable = currentTradable;
 			if (!this.TryGetAIData((GameEntityGUID)tradable.UID, out aIData_Tradable) && this.TryInstanciateAIData(tradable, out aIData_Tradable))
 			{
 				this.tradableDataRepository.Add((GameEntityGUID)tradable.UID, aIData_Tradable);
