@@ -73,7 +73,7 @@ public class Account {
     }
 
     /// <summary>
-    /// Return the amount of cash required to prevent a bailiff in x turn. NetOutcome negative => return a value above 0  [turns remaining before end of winter Or -netoutcome * 4]
+    /// Return the amount of cash required to prevent a bailiff in x turn. NetOutcome negative => return a value above 0  [-netoutcome * turns remaining before end of winter Or -netoutcome * 4]
     /// </summary>
     public float GetBailiffPreventionSaving()
     {
@@ -94,13 +94,13 @@ public class Account {
             if (seasonService != null)
             {
                 Season localSeason = seasonService.GetCurrentSeason();
-                // In winter the result is the larger of four and the turns left until the season's
-                // end turn.
+                // In winter the result is the loss times the larger of four and the turns left until
+                // the season's end turn.
                 if (localSeason != null && localSeason.SeasonDefinition.SeasonType == Season.ReadOnlyWinter)
                 {
                     var endTurn = seasonService.GetExactSeasonEndTurn(localSeason);
                     var remainingTurn = endTurn - endTurnService.Turn;
-                    return Math.Max(minTurns, remainingTurn);
+                    return -EstimatedNetOutcome * Math.Max(minTurns, remainingTurn);
                 }
             }
         }
