@@ -125,8 +125,11 @@ public class AlterationController : Cyrotor.Unity.Framework.Behaviour
 
                             for (int i = 0; i < infos.Length; i++)
                             {
-                                FieldInfo targetInfo = prefabAlteration.GetType().GetField(infos[i].Name, BindingFlags.Public | BindingFlags.Instance);
-                                targetInfo.SetValue(alteration, infos[i].GetValue(prefabAlteration));
+                                FieldInfo targetInfo = alteration.GetType().GetField(infos[i].Name, BindingFlags.Public | BindingFlags.Instance);
+                                if (targetInfo != null && targetInfo.FieldType.IsAssignableFrom(infos[i].FieldType))
+                                {
+                                    targetInfo.SetValue(alteration, infos[i].GetValue(prefabAlteration));
+                                }
                             }
                         }
                     }
