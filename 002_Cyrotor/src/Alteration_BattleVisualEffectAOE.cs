@@ -127,8 +127,7 @@ public class Alteration_BattleVisualEffectAOE : Alteration
                     if (activeAOEEffect.CurrentTarget != null)
                     {
                         // The attacker variant aims from the attacker toward the current target.
-                        // It still places the fx at CurrentPosition, which may be invalid on the
-                        // first target.
+                        // It places the fx at the attacker's position.
                         if (eventName == Alteration.Events.AlterationBattleVisualEffectAOEFxAttacker)
                         {
                             WorldPosition targetPosition = activeAOEEffect.CurrentTarget.WorldPosition;
@@ -137,7 +136,7 @@ public class Alteration_BattleVisualEffectAOE : Alteration
                                 this.positionService.Get3DPosition(activeAOEEffect.AOEHitInformation.AttackerUnit.WorldPosition);
                             Vector3 direction = targetPosition3d - attackerPosition3d;
                             this.WorldBattleUnit.AlterationController.NotifyEvent(
-                                Alteration.Events.AlterationDefaultFx, parameters[0], activeAOEEffect.CurrentPosition, direction);
+                                Alteration.Events.AlterationDefaultFx, parameters[0], activeAOEEffect.AOEHitInformation.AttackerUnit.WorldPosition, direction);
                         }
                         else
                         {
@@ -188,16 +187,16 @@ public class Alteration_BattleVisualEffectAOE : Alteration
             // Resets the timer to now, so any wait events sent after this launch delay the next
             // target from this moment.
             aoeEffect.NextActivationTime = Time.time;
-            // This reads the property set by the latest start event, not the effect's own
-            // AOEHitInformation, so with overlapping effects it uses the newest instruction.
-            if (!string.IsNullOrEmpty(this.AOEHitInformation.AOEInstruction.RealizationVisualEffectName))
+            // This reads the effect's own AOEHitInformation, so overlapping effects each use
+            // their own instruction.
+            if (!string.IsNullOrEmpty(aoeEffect.AOEHitInformation.AOEInstruction.RealizationVisualEffectName))
             {
                 this.WorldBattleUnit.WorldEncounter.WorldBattleDirector.NotifyBattleVisualEffectToUnitAndPawns(
                     this.WorldBattleUnit,
                     this.WorldBattleUnit,
                     Alteration.Events.BattleActionStart,
-                    this.AOEHitInformation.AOEInstruction.RealizationVisualEffectName,
-                    this.AOEHitInformation.AOEInstruction);
+                    aoeEffect.AOEHitInformation.AOEInstruction.RealizationVisualEffectName,
+                    aoeEffect.AOEHitInformation.AOEInstruction);
             }
         }
         else
