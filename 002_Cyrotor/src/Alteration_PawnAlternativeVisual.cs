@@ -81,10 +81,10 @@ public class Alteration_PawnAlternativeVisual : Alteration
                         }
                     }
                 }
-                // With no alternative visuals this array stays null. The fade paths that pass it
-                // to UpdateMaterialsVisibility need it set.
-                this.battlePawnAlternativeMaterials = list.ToArray();
             }
+            // With no alternative visuals this array is empty. The fade paths that pass it
+            // to UpdateMaterialsVisibility need it set.
+            this.battlePawnAlternativeMaterials = list.ToArray();
         }
     }
 
@@ -219,7 +219,7 @@ public class Alteration_PawnAlternativeVisual : Alteration
             float time = Time.time;
             if (time >= this.altVisualFadeOutEndTime)
             {
-                for (int i = 0; i < this.BattlePawnAlternativeVisuals.Length; i++)
+                for (int i = 0; this.BattlePawnAlternativeVisuals != null && i < this.BattlePawnAlternativeVisuals.Length; i++)
                 {
                     // The alternative objects are deactivated before the callback, so a callback
                     // that swaps the look again starts from hidden visuals.
