@@ -30,6 +30,18 @@ public class Alteration_Projectile : Alteration
     private List<WorldBattleProjectile> runningProjectiles;
 
     /// <summary>
+    /// Data and target captured for each projectile when it is launched.
+    /// </summary>
+    private Dictionary<WorldBattleProjectile, ProjectileLaunchInfo> launchInfos = new Dictionary<WorldBattleProjectile, ProjectileLaunchInfo>();
+
+    private class ProjectileLaunchInfo
+    {
+        public BattleActionData_Projectile ProjectileData;
+        public WorldBattlePawn TargetBattlePawn;
+        public WorldBattleUnit TargetBattleUnit;
+    }
+
+    /// <summary>
     /// True when the shot runs between unit barycenters rather than between individual pawn bones.
     /// </summary>
     private bool bindedOnUnits;
@@ -216,6 +228,12 @@ public class Alteration_Projectile : Alteration
                         this.WorldBattlePawn.LaunchProjectile();
                     }
                     this.runningProjectiles.Add(worldBattleProjectile);
+                    this.launchInfos[worldBattleProjectile] = new ProjectileLaunchInfo
+                    {
+                        ProjectileData = battleActionData_Projectile,
+                        TargetBattlePawn = worldBattlePawn2,
+                        TargetBattleUnit = worldBattleUnit2
+                    };
                 }
             }
         }
@@ -305,6 +323,17 @@ public class Alteration_Projectile : Alteration
         if (worldBattleProjectile == null)
         {
             return;
+        }
+        BattleActionData_Projectile projectileData = this.projectileData;
+        WorldBattlePawn targetBattlePawn = this.targetBattlePawn;
+        WorldBattleUnit targetBattleUnit = this.targetBattleUnit;
+        ProjectileLaunchInfo launchInfo;
+        if (this.launchInfos.TryGetValue(worldBattleProjectile, out launchInfo))
+        {
+            projectileData = launchInfo.ProjectileData;
+            targetBattlePawn = launchInfo.TargetBattlePawn;
+            targetBattleUnit = launchInfo.TargetBattleUnit;
+            this.launchInfos.Remove(worldBattleProjectile);
         }
         if (this.WorldBattlePawn != null)
         {
