@@ -91,7 +91,7 @@ public class Alteration_UnitMove : Alteration
                         // Start is ignored when too few pawns live for any trail variant.
                         int prefabIndex = GetPrefabIndex();
 
-                        if (prefabIndex >= 0 && prefabIndex < particuleSystem.Length)
+                        if (prefabIndex >= 0 && particuleSystem.Length > 0 && prefabIndex < unitMoveFxSettings.Length)
                         {
                             UpdatePosition();
                             isUnitMoving = true;
@@ -113,7 +113,7 @@ public class Alteration_UnitMove : Alteration
                 {
                     int prefabIndex = GetPrefabIndex();
 
-                    if (prefabIndex >= 0 && prefabIndex < particuleSystem.Length)
+                    if (prefabIndex >= 0 && particuleSystem.Length > 0 && prefabIndex < unitMoveFxSettings.Length)
                     {
                         // Trail ends by itself 1 s after the TimeSpan given as the second
                         // parameter.
