@@ -258,10 +258,10 @@ public class Alteration_UnitStatusFx : Alteration
 			intensityCoef *= isVisible ? 1 : 0;
 		}
 
-		if(intensityCoef < 1.0f)
+		if(statusFxLights != null)
 		{
 			for(int i = 0 ; i < statusFxLights.Length ; ++i)
-				statusFxLights[i].intensity *= intensityCoef;
+				statusFxLights[i].intensity = statusFxLightsDefaultIntensity[statusFxLights[i]] * fadeValueCurrent * intensityCoef;
 		}
 	}
 		
