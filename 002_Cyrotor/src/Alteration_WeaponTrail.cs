@@ -165,10 +165,10 @@ public class Alteration_WeaponTrail : Alteration
 			if (emitSample)
 			{
 				Sample sample = default(Sample);
-				// Samples are stored relative to the trail object's position, because the mesh is
+				// Samples are stored in the trail object's local space, because the mesh is
 				// drawn in its local space.
-				sample.Base = this.weaponTrailBase.position - this.WeaponTrail.transform.position;
-				sample.Tip = this.weaponTrailTip.position - this.WeaponTrail.transform.position;
+				sample.Base = this.WeaponTrail.transform.InverseTransformPoint(this.weaponTrailBase.position);
+				sample.Tip = this.WeaponTrail.transform.InverseTransformPoint(this.weaponTrailTip.position);
 				sample.Time = Time.time;
 
 				samples.Add(sample);
@@ -180,7 +180,7 @@ public class Alteration_WeaponTrail : Alteration
 			}
 
 			// Remove the old samples.
-			int removeCount = 0;
+			int removeCount = this.samples.Count - 1;
 			for (int i = 0; i < this.samples.Count; i++)
 			{
 				float currentTime = Time.time;
