@@ -1058,9 +1058,9 @@ public class Army : Garrison, IXmlSerializable, IPathfindingContextProvider, ILi
 		get
 		{
 			// Solitary means exactly one unit, and whichever of hero or standard unit is present
-			// must carry the solitary tag. The standard unit is read at index 0, so StandardUnits
-			// must not be empty when no hero is present.
-			return this.UnitsCount == 1 && (this.Hero == null || this.Hero.UnitDesign.Tags.Contains(DownloadableContent9.TagSolitary)) && (this.StandardUnits == null || this.StandardUnits[0].UnitDesign.Tags.Contains(DownloadableContent9.TagSolitary));
+			// must carry the solitary tag. The standard unit is read at index 0 only when
+			// StandardUnits is not empty.
+			return this.UnitsCount == 1 && (this.Hero == null || this.Hero.UnitDesign.Tags.Contains(DownloadableContent9.TagSolitary)) && (this.StandardUnits == null || this.StandardUnits.Count == 0 || this.StandardUnits[0].UnitDesign.Tags.Contains(DownloadableContent9.TagSolitary));
 		}
 	}
 
