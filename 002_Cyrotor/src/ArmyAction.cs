@@ -292,6 +292,10 @@ public class ArmyAction : ConstructibleElement
 		}
 		Empire empire = army.Empire;
 		Diagnostics.Assert(empire != null);
+		if (this.Costs == null)
+		{
+			return true;
+		}
 		for (int i = 0; i < this.Costs.Length; i++)
 		{
 			IConstructionCost constructionCost = this.Costs[i];
