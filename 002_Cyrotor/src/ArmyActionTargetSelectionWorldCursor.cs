@@ -148,8 +148,11 @@ public class ArmyActionTargetSelectionWorldCursor : ArmyActionWorldCursor, IWorl
 			this.ArmyAction = (from iterator in parameters
 				where iterator is IArmyActionWithTargetSelection
 				select iterator).FirstOrDefault<object>() as ArmyAction;
-			// This line runs before the null check and assumes such a parameter was found.
-			base.AddMouseCursorKey(this.ArmyAction.GetType().ToString());
+			// The mouse cursor key is only added when such a parameter was found.
+			if (this.ArmyAction != null)
+			{
+				base.AddMouseCursorKey(this.ArmyAction.GetType().ToString());
+			}
 		}
 		if (this.ArmyAction == null)
 		{
@@ -204,7 +207,7 @@ public class ArmyActionTargetSelectionWorldCursor : ArmyActionWorldCursor, IWorl
 						if (gameEntity == null)
 						{
 							gameEntity = (from iterator in this.targets
-								where ((IGameEntityWithWorldPosition)iterator).WorldPosition == worldPosition
+								where iterator is IGameEntityWithWorldPosition && ((IGameEntityWithWorldPosition)iterator).WorldPosition == worldPosition
 								select iterator).FirstOrDefault<IGameEntity>();
 						}
 						if (gameEntity != null)
