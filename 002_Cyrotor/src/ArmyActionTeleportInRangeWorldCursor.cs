@@ -316,7 +316,7 @@ public class ArmyActionTeleportInRangeWorldCursor : ArmyActionWorldCursor, IWorl
 				{
 					ParticleSystem particleSystem2 = componentsInChildren2[j];
 					ParticleSystem.EmissionModule emission2 = particleSystem2.emission;
-					emission2.enabled = false;
+					emission2.enabled = true;
 					j++;
 				}
 				this.DestinationCursor.transform.parent = worldPatch.RootedTransform;
