@@ -312,9 +312,9 @@ public class ArmyActionTerraformWorldPlacementCursor : ArmyActionWorldCursor, IW
 		Diagnostics.Assert(empire != null);
 		Color color2 = empire.Color;
 		bool flag1 = true;
-		// Reached even when the ghost is null; GetComponentsInChildren is then called on a null
-		// object.
-		WorldAreaHexagonRenderer[] worldAreaHexagonRendererArray = this.VolcanoformCursor.GetComponentsInChildren<WorldAreaHexagonRenderer>(true);
+		// Reached even when the ghost is null; there are then no renderers and the overlay is
+		// skipped.
+		WorldAreaHexagonRenderer[] worldAreaHexagonRendererArray = (this.VolcanoformCursor != null) ? this.VolcanoformCursor.GetComponentsInChildren<WorldAreaHexagonRenderer>(true) : null;
 		if (worldAreaHexagonRendererArray != null && (int)worldAreaHexagonRendererArray.Length > 0)
 		{
 			World world = ((Game)GameService.Game).World;
