@@ -110,10 +110,14 @@ using UnityEngine;
       {
         // Points come from the region owner by default. For a converted village they come from the
         // village's own empire.
-        int peacePointSender = pointOfInterest.Region.Owner.Index;
+        int peacePointSender;
         if (pointOfInterest.SimulationObject.Tags.Contains("ConvertedVillage"))
         {
           peacePointSender = pointOfInterest.Empire.Index;
+        }
+        else
+        {
+          peacePointSender = pointOfInterest.Region.Owner.Index;
         }
         string droplist = "DroplistPeacePoint";
         // The own empire, peace or alliance use the allies droplist. Any other relation, or no
