@@ -303,14 +303,15 @@ public class AudioManager : Cyrotor.Unity.Audio.AudioManager, IService, IAudioLa
                 {
                     StaticString statisticsName = layeredAmbianceDefinition.StatisticNames[j];
                     DefaultWorldViewStatistics.RenderStatistics renderStatistics = this.worldViewStatisticsService.GetStatistics(statisticsName);
-                    if (renderStatistics == null)
+                    if (renderStatistics == null || occupationPercent <= 0f)
                     {
                         continue;
                     }
 
                     // The panoramic value is a weighted average of each statistic's panoramic,
-                    // weighted by its share of the ambiance's total occupation. For example,
-                    // occupations 0.2 and 0.6 with panoramics 1 and 0 give 0.25*1 + 0.75*0 = 0.25.
+                    // weighted by its share of the ambiance's total occupation, or 0 when nothing
+                    // is occupied. For example, occupations 0.2 and 0.6 with panoramics 1 and 0
+                    // give 0.25*1 + 0.75*0 = 0.25.
                     panoramic += (renderStatistics.OccupationPercent / occupationPercent) * renderStatistics.Panoramic;
                 }
             }
@@ -329,8 +330,9 @@ public class AudioManager : Cyrotor.Unity.Audio.AudioManager, IService, IAudioLa
             LayeredAmbianceDefinition layeredAmbianceDefinition = layeredAmbiance.Definition;
             Diagnostics.Assert(layeredAmbianceDefinition != null);
             // Occupation is normalized against the ambiance that fills the most screen, so the
-            // largest always reads 1. For example, raw values 0.3 and 0.1 become 1 and 0.33.
-            float normalizedOccupationPercent = (layeredAmbiance.OccupationPercent / maxOccupationPercent);
+            // largest reads 1, or all read 0 when none is occupied. For example, raw values 0.3
+            // and 0.1 become 1 and 0.33.
+            float normalizedOccupationPercent = maxOccupationPercent > 0f ? (layeredAmbiance.OccupationPercent / maxOccupationPercent) : 0f;
             this.SetLayerValue(layeredAmbianceDefinition.Name, LayerNames.ScreenOccupation, normalizedOccupationPercent);
             this.SetLayerValue(layeredAmbianceDefinition.Name, LayerNames.Panoramic, layeredAmbiance.Panoramic);
             this.SetLayerValue(layeredAmbianceDefinition.Name, LayerNames.Elevation, elevation);
