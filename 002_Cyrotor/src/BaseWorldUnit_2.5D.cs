@@ -264,9 +264,9 @@ public class BaseWorldUnit<T> : AlterableBehavior where T : WorldPawn
         });
 
         // Measure the max distance between 2 slots
-        float maxSlotsDistance = float.MaxValue;
-        // Starts at float.MaxValue and only grows on a larger distance, so after both loops it
-        // still equals float.MaxValue whatever the slot spacing.
+        float maxSlotsDistance = 0f;
+        // Starts at zero and only grows on a larger distance, so after both loops it holds the
+        // largest squared distance between two slots.
         for (int i = 0; i < formation.WorldFormationPositions.Length; i++)
         {
             for (int j = 0; j < formation.WorldFormationPositions.Length; j++)
