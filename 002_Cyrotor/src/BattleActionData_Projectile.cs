@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml.Serialization;
 using UnityEngine;
 
@@ -69,14 +70,14 @@ public class BattleActionData_Projectile : BattleActionData
 	/// <summary>
 	/// Vector3 is stored as "x,y,z" text because it cannot be an XML attribute. Empty text, or a
 	/// part count other than three, leaves the offset unchanged. A part that fails to parse becomes
-	/// 0. Both the formatting and the parsing use the current culture.
+	/// 0. Both the formatting and the parsing use the invariant culture.
 	/// </summary>
 	[XmlAttribute("LocalOriginOffset")]
 	public string XmlSerializableLocalOriginOffset
 	{
 		get
 		{
-			return string.Format("{0},{1},{2}", new object[]
+			return string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", new object[]
 			{
 				this.LocalOriginOffset.x,
 				this.LocalOriginOffset.y,
@@ -91,11 +92,11 @@ public class BattleActionData_Projectile : BattleActionData
 				if (array.Length == 3)
 				{
 					float x;
-					float.TryParse(array[0], out x);
+					float.TryParse(array[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out x);
 					float y;
-					float.TryParse(array[1], out y);
+					float.TryParse(array[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out y);
 					float z;
-					float.TryParse(array[2], out z);
+					float.TryParse(array[2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out z);
 					this.LocalOriginOffset = new Vector3(x, y, z);
 				}
 			}
@@ -110,7 +111,7 @@ public class BattleActionData_Projectile : BattleActionData
 	{
 		get
 		{
-			return string.Format("{0},{1},{2}", new object[]
+			return string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", new object[]
 			{
 				this.LocalTargetOffset.x,
 				this.LocalTargetOffset.y,
@@ -125,11 +126,11 @@ public class BattleActionData_Projectile : BattleActionData
 				if (array.Length == 3)
 				{
 					float x;
-					float.TryParse(array[0], out x);
+					float.TryParse(array[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out x);
 					float y;
-					float.TryParse(array[1], out y);
+					float.TryParse(array[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out y);
 					float z;
-					float.TryParse(array[2], out z);
+					float.TryParse(array[2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out z);
 					this.LocalTargetOffset = new Vector3(x, y, z);
 				}
 			}
