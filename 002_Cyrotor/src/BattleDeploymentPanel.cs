@@ -116,7 +116,7 @@ public class BattleDeploymentPanel : GuiPlayerControllerPanel
 		RefreshContent();
 		Encounter.DeployementPhaseTimeChanged += Encounter_DeployementPhaseTimeChanged;
 		StartCountdown();
-		StartCoroutine(CheckDeploymentEndPhaseKey());
+		StartCoroutine("CheckDeploymentEndPhaseKey");
 	}
 
 	protected override System.Collections.IEnumerator OnHide(bool instant)
@@ -145,7 +145,7 @@ public class BattleDeploymentPanel : GuiPlayerControllerPanel
 		if (Encounter.DeployementPhaseTime.EndTime > global::Game.Time)
 		{
 			DurationProgress.Visible = true;
-			StartCoroutine(RunCountdown(Encounter.DeployementPhaseTime));
+			StartCoroutine("RunCountdown", Encounter.DeployementPhaseTime);
 		}
 		else
 		{
@@ -159,7 +159,7 @@ public class BattleDeploymentPanel : GuiPlayerControllerPanel
 		// The key watcher stops after one press, so it is restarted here to accept the key again
 		// when the phase time changes.
 		StopCoroutine("CheckDeploymentEndPhaseKey");
-		StartCoroutine(CheckDeploymentEndPhaseKey());
+		StartCoroutine("CheckDeploymentEndPhaseKey");
 	}
 
 	private void OnBackwardCB(GameObject obj)
