@@ -360,7 +360,7 @@ public class BattleEffectController
             BattleActionContext actionContextToUse = this.battleEffects[beContextIndex].CurrentBattleActionContext;
 
             // The new battle effect is used unless the current one has a greater conflict priority value
-            if (battleEffect.ConflictPriority <= effectToUse.ConflictPriority)
+            if (battleEffect.ConflictPriority >= effectToUse.ConflictPriority)
             {
                 effectToUse = battleEffect;
                 actionContextToUse = actionContext;
