@@ -73,8 +73,13 @@ public class BattleEncounterState_Deployment : BattleEncounterState
         // Contenders are set to TargetingPhaseInProgress before the update order is posted. This
         // moves them out of the states that Run treats as blocking.
         this.BattleEncounter.SetContendersState(ContenderState.TargetingPhaseInProgress);
-        OrderEncounterDeploymentUpdate orderDeploymentUpdate = new OrderEncounterDeploymentUpdate(this.BattleEncounter.EncounterGUID, report);
-        this.BattleEncounter.PlayerController.PostOrder(orderDeploymentUpdate);
+        PlayerController playerController = this.BattleEncounter.PlayerController;
+        if (playerController != null)
+        {
+            OrderEncounterDeploymentUpdate orderDeploymentUpdate = new OrderEncounterDeploymentUpdate(this.BattleEncounter.EncounterGUID, report);
+            playerController.PostOrder(orderDeploymentUpdate);
+        }
+
         yield break;
     }
 }
