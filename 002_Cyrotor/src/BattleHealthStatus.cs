@@ -379,6 +379,16 @@ public class BattleHealthStatus : Cyrotor.Unity.Framework.Behaviour
             this.iconStatusGroundMesh = null;
         }
 
+        if (this.variationAnimations != null)
+        {
+            for (int index = 0; index < this.variationAnimations.Count; index++)
+            {
+                this.variationAnimations[index].ClearContent();
+            }
+
+            this.variationAnimations.Clear();
+        }
+
         this.battleFeedbackMappingDatabase = null;
         this.globalPositionningService = null;
     }
@@ -1226,7 +1236,7 @@ public class BattleHealthStatus : Cyrotor.Unity.Framework.Behaviour
             indices[indexIndex + 5] = vertexIndex + 1;
         }
 
-        private void ClearContent()
+        internal void ClearContent()
         {
             UnityGraphicObjectPool.Singleton.Release(this.mesh, PrimitiveLayerMask.BattleHealth);
             this.mesh = null;
