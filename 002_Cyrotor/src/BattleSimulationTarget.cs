@@ -146,14 +146,9 @@ public class BattleSimulationTarget : IEquatable<BattleSimulationTarget>
 
     public override int GetHashCode()
     {
-        if (this.Unit != null)
-        {
-            return this.Unit.UnitGUID.GetHashCode();
-        }
-        else
-        {
-            return this.position.GetHashCode();
-        }
+        // Equals matches on either the tile or the unit, so neither field alone gives a hash
+        // that agrees with it for every pair of equal targets.
+        return 0;
     }
     WorldPosition position;
 }
