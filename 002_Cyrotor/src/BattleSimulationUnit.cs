@@ -1177,8 +1177,13 @@ public class BattleSimulationUnit : SimulationObjectWrapper, IPathfindingContext
             return;
         }
 
-        // The start tile costs zero. Every other tile starts at Mathf.Infinity from the
-        // constructor, so any finite path cost is lower and gets recorded.
+        // The start tile costs zero. Every other tile is first reset to Mathf.Infinity,
+        // so any finite path cost is lower and gets recorded.
+        for (int i = 0; i < this.distanceToPositions.Count; i++)
+        {
+            this.distanceToPositions[i] = new DistanceToPosition(this.distanceToPositions[i].WorldPosition, Mathf.Infinity);
+        }
+
         var startDistanceToPosition = new DistanceToPosition(startPosition, 0f);
         this.distanceToPositions[startPositionIndex] = startDistanceToPosition;
 
