@@ -132,7 +132,7 @@ public class BattleTargetingPanel : GuiPlayerControllerPanel
 
         this.StartCountdown();
 
-        this.StartCoroutine(this.CheckTargetingEndPhaseKey());
+        this.StartCoroutine("CheckTargetingEndPhaseKey");
 
         this.RefreshContent();
     }
@@ -159,7 +159,7 @@ public class BattleTargetingPanel : GuiPlayerControllerPanel
         this.StartCountdown();
 
         this.StopCoroutine("CheckTargetingEndPhaseKey");
-        this.StartCoroutine(this.CheckTargetingEndPhaseKey());
+        this.StartCoroutine("CheckTargetingEndPhaseKey");
     }
 
     #endregion
@@ -172,7 +172,7 @@ public class BattleTargetingPanel : GuiPlayerControllerPanel
         if (this.Encounter.TargetingPhaseTime.EndTime > global::Game.Time)
         {
             this.DurationProgress.Visible = true;
-            this.StartCoroutine(this.RunCountdown(this.Encounter.TargetingPhaseTime));
+            this.StartCoroutine("RunCountdown", this.Encounter.TargetingPhaseTime);
         }
         else
         {
