@@ -74,9 +74,9 @@ public class BattleZone_Battle : BattleZone
         this.CenterWorldPosition = deployment.BattleZone.CenterWorldPosition;
         this.Forward = deployment.BattleZone.Forward;
         this.MinColumn = deployment.BattleZone.MinColumn;
-        // Widened by the source zone's width beyond its own maximum column, so other contenders'
-        // tiles placed along the column axis fit before AddWorldPosition has to regrow the grid.
-        this.MaxColumn = deployment.BattleZone.MaxColumn + deployment.BattleZone.Width - 1;
+        // Framed on the source zone's own columns; other contenders' tiles that fall outside
+        // are handled by AddWorldPosition regrowing the grid.
+        this.MaxColumn = deployment.BattleZone.MaxColumn;
         this.MinRow = deployment.BattleZone.MinRow;
         this.MaxRow = deployment.BattleZone.MaxRow;
         this.availableTiles = new GridMap<byte>(new StaticString("BattleZone"), this.Width, this.Height, null);
