@@ -486,6 +486,7 @@ public class Camp : Garrison, IXmlSerializable, ILineOfSightEntity, IGarrison, I
 		// that is leaving.
 		district.Refreshed -= this.District_OnRefreshed;
 		district.Refresh(false);
+		this.RefreshCampSimulationProperties();
 		if (disposeDistrict)
 		{
 			district.Dispose();
