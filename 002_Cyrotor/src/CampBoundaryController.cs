@@ -220,9 +220,9 @@ public class CampBoundaryController : Cyrotor.Unity.Framework.Behaviour
 		EventSwapCity eventSwapCity = e.RaisedEvent as EventSwapCity;
 		if (eventSwapCity != null)
 		{
-			// Any swap involving the old owner, or naming a different new owner, recolours the
+			// A swap of this camp's city to a different new owner recolours the
 			// boundary; the ground hexes keep their look.
-			if (eventSwapCity.OldOwnerEmpireIndex == this.ownerEmpireIndex || eventSwapCity.NewOwnerEmpireIndex != ownerEmpireIndex)
+			if (eventSwapCity.City == this.camp.City && eventSwapCity.NewOwnerEmpireIndex != ownerEmpireIndex)
 			{
 				this.ownerEmpireIndex = eventSwapCity.NewOwnerEmpireIndex;
 
