@@ -176,6 +176,7 @@ public class CitySelectionModalPanel : GuiPlayerControllerModalPanel
 
         // Seeds the flag here because the state change handler only reacts to changes.
         interactionsAllowed = PlayerController.CanSendOrders();
+        this.cityListPanel.AgeTransform.Enable = this.interactionsAllowed;
 
         if (parameters.Length > 0)
         {
@@ -184,6 +185,7 @@ public class CitySelectionModalPanel : GuiPlayerControllerModalPanel
 
         // Reset on every show because only a seafaring "UnitTransfer" sets it.
         this.cityListPanel.DisableCitiesWithNoSeafaringArmySpawnLocation = false;
+        this.cityListPanel.FilteredCities = null;
         if (parameters.Length > 1)
         {
             string text = parameters[1] as string;
