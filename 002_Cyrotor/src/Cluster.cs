@@ -162,13 +162,20 @@ public class Cluster
                 else
                 {
                     // An infinite step from the previous border tile closes the current gate, and
-                    // a new one begins at this tile.
+                    // a new one begins at this tile if it is passable.
                     if (float.IsInfinity(this.pathfindingService.GetTransitionCost(borderTiles[j], borderTiles[j - 1], movementCapacities[i], default(PathfindingFlags))))
                     {
                         this.clusterGates.Add(clusterGate);
                         clusterGate = new ClusterGate(this, movementCapacities[i]);
+                        if (this.pathfindingService.IsTilePassable(borderTiles[j], movementCapacities[i], default(PathfindingFlags)))
+                        {
+                            clusterGate.AddTile(borderTiles[j]);
+                        }
                     }
-                    clusterGate.AddTile(borderTiles[j]);
+                    else
+                    {
+                        clusterGate.AddTile(borderTiles[j]);
+                    }
                 }
             }
             if (clusterGate.Tiles.Count > 0)
