@@ -53,8 +53,9 @@ public class ConstructedBuildingGuiItem : MonoBehaviour
         this.CityImprovement = cityImprovement;
         // Cleared so that an entry reused from a region building no longer reports one.
         this.PointOfInterest = null;
+        this.PillageOverlay.Visible = false;
         // If no GUI element matches, Name and Image keep whatever they showed before.
-        if (guiPanelHelper.TryGetGuiElement(this.CityImprovement.CityImprovementDefinition.Name, out guiElement))
+        if (this.CityImprovement.CityImprovementDefinition != null && guiPanelHelper.TryGetGuiElement(this.CityImprovement.CityImprovementDefinition.Name, out guiElement))
         {
             AgeUtils.TruncateString(AgeLocalizer.Instance.LocalizeString(guiElement.Title), this.Name, out this.temp, '.');
             this.Name.Text = this.temp;
@@ -95,7 +96,7 @@ public class ConstructedBuildingGuiItem : MonoBehaviour
         Texture2D texture2D;
         this.CityImprovement = null;
         this.PointOfInterest = pointOfInterest;
-        if (helper.TryGetGuiElement(this.PointOfInterest.PointOfInterestImprovement.Name, out guiElement))
+        if (this.PointOfInterest.PointOfInterestImprovement != null && helper.TryGetGuiElement(this.PointOfInterest.PointOfInterestImprovement.Name, out guiElement))
         {
             AgeUtils.TruncateString(AgeLocalizer.Instance.LocalizeString(guiElement.Title), this.Name, out this.temp, '.');
             this.Name.Text = this.temp;
