@@ -96,6 +96,7 @@ public class ConstructibleDistrictWorldPlacementCursor : WorldPlacementCursor, I
             PlayerController playerController = playerControllerRepository.ActivePlayerController;
             OrderQueueConstruction orderQueueConstruction = new OrderQueueConstruction(City.Empire.Index, City.GUID, this.ConstructibleElement, validatedTargetPosition);
             playerController.PostOrder(orderQueueConstruction);
+            validatedTargetPosition = WorldPosition.Invalid;
             IAudioEventService audioEventService = Services.GetService<IAudioEventService>();
             Diagnostics.Assert(audioEventService != null);
             audioEventService.Play2DEvent("Gui/Interface/InGame/DistrictImprovementConstruction");
@@ -120,6 +121,7 @@ public class ConstructibleDistrictWorldPlacementCursor : WorldPlacementCursor, I
 
         GameManager.Preferences.GameplayGraphicOptions.DisplayHexaGridForPlacementCursor = false;
         DestroyCursors(false);
+        validatedTargetPosition = WorldPosition.Invalid;
 
         base.OnCursorDeactivate();
     }
