@@ -508,11 +508,12 @@ public abstract class ConstructibleElement : DatatableElement, IDatatableElement
                     }
 
                     Diagnostics.Assert(constructibleElement != null);
-                    // This only detects a direct two-element cycle and only logs it, then carries
-                    // on. A longer cycle is not caught here.
+                    // This only detects a direct two-element cycle, logs it and skips that parent.
+                    // A longer cycle is not caught here.
                     if (constructibleElement.ConstructibleElementReferencesToInheritFrom != null && Array.Find(constructibleElement.ConstructibleElementReferencesToInheritFrom, (XmlNamedReference r) => r.Name == this.Name) != null)
                     {
                         Diagnostics.LogError("You have a cyclic inheritance with constructible elements {0} and {1}.", this.Name, constructibleElement.Name);
+                        continue;
                     }
 
                     // Reading the parent's public property, such as Costs, makes the parent
