@@ -217,6 +217,7 @@ public class ConstructionQueue : IXmlSerializable
 				this.Enqueue(construction);
 			}
 		}
+		reader.ReadEndElement();
 	}
 
 	public void Remove(Construction construction)
