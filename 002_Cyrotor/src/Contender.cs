@@ -369,8 +369,7 @@ public class Contender : IDisposable, IVisibilityArea
             if (battleTargetingStrategyChangeInstruction != null)
             {
                 Diagnostics.Assert(!StaticString.IsNullOrEmpty(battleTargetingStrategyChangeInstruction.StrategyName));
-                this.Strategy = battleTargetingStrategyChangeInstruction.StrategyName;
-                this.ReportStrategyChange(this.Strategy);
+                this.ReportStrategyChange(battleTargetingStrategyChangeInstruction.StrategyName);
             }
 
             BattleReinforcementPriorityChangeInstruction battleReinforcementPriorityChangeInstruction = iContenderReportInstruction as BattleReinforcementPriorityChangeInstruction;
