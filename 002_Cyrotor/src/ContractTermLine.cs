@@ -543,23 +543,31 @@ public class ContractTermLine : MonoBehaviour
 
             this.ThirdEmpireNameDropList.ItemTable = this.empireNames.ToArray();
             this.ThirdEmpireNameDropList.TooltipTable = this.empireDescriptions.ToArray();
+            bool dropListWasVisible = this.ThirdEmpireNameDropList.AgeTransform.Visible;
             this.ThirdEmpireNameDropList.AgeTransform.Visible = true;
             // The list can only be edited during negotiation.
             this.ThirdEmpireNameDropList.ReadOnly = !(this.parent.DiplomaticContract.State == DiplomaticContractState.Negotiation);
             this.ThirdEmpireNameDropList.SelectedItem = selectedIndex;
 
-            // This branch takes away the drop list width each time it runs, including from
-            // OnApplyHighDefinition.
+            // The drop list width is only taken away when the list was hidden before, so running
+            // this again, including from OnApplyHighDefinition, does not shrink the name group twice.
             this.SelectionGroup.PixelMarginRight = dropListWidthWithMargin;
-            this.NameGroup.Width -= dropListWidthWithMargin;
+            if (!dropListWasVisible)
+            {
+                this.NameGroup.Width -= dropListWidthWithMargin;
+            }
         }
         else
         {
-            // The width is only given back when no quantity group needs the space and the list is
-            // already hidden.
-            if (!this.GuiDiplomaticTerm.IsQuantified && !this.ThirdEmpireNameDropList.AgeTransform.Visible)
+            // The width is given back when the list was visible; the margin is only cleared when no
+            // quantity group needs the space.
+            if (this.ThirdEmpireNameDropList.AgeTransform.Visible)
             {
-                this.SelectionGroup.PixelMarginRight = 0;
+                if (!this.GuiDiplomaticTerm.IsQuantified)
+                {
+                    this.SelectionGroup.PixelMarginRight = 0;
+                }
+
                 this.NameGroup.Width += dropListWidthWithMargin;
             }
 
