@@ -242,9 +242,9 @@ public class CurrentQuestPanel : GuiPlayerControllerPanel
 	}
 	private void DepartmentOfForeignAffairs_DiplomaticRelationStateChange(object sender, DiplomaticRelationStateChangeEventArgs e)
 	{
-		// Assumes the active quest still has a definition; RefreshContent logs and hides when it
-		// does not.
-		if (this.QuestJournal != null && this.QuestJournal.ActiveQuest != null && this.QuestJournal.ActiveQuest.QuestDefinition.IsGlobal)
+		// A missing definition is passed on to RefreshContent, which logs and hides when the
+		// definition is gone.
+		if (this.QuestJournal != null && this.QuestJournal.ActiveQuest != null && (this.QuestJournal.ActiveQuest.QuestDefinition == null || this.QuestJournal.ActiveQuest.QuestDefinition.IsGlobal))
 		{
 			this.RefreshContent();
 		}
