@@ -215,6 +215,7 @@ public class PathfindingAStar
 				float num5 = transitionCost2 / maximumMovementPoints2;
 				float num6 = num5;
 				bool flag = pathfindingService.IsTileStopable(node6.Position, pathfindingContext, flags);
+				num3 = node3.CurrentMovementRatio;
 				// Entering a non-stoppable tile with no more than the remaining ratio also adds
 				// that remaining ratio to the cost, charging the rest of the turn, and the next
 				// ratio starts from a full 1. For example, with 0.3 left and a step costing 0.5,
@@ -222,8 +223,7 @@ public class PathfindingAStar
 				if (!flag && pathfindingContext.CurrentMovementRatio <= num6)
 				{
 					num6 += pathfindingContext.CurrentMovementRatio;
-					// This overwrites num3 for the remaining neighbours of the same node as well,
-					// not only for this one.
+					// This overwrites num3 for this neighbour only; it is reset for each neighbour.
 					num3 = 1f;
 				}
 				if (!num && num2 >= 1f)
@@ -537,6 +537,7 @@ public class PathfindingAStar
 				float num5 = transitionCost2 / maximumMovementPoints2;
 				float num6 = num5;
 				bool flag = pathfindingService.IsTileStopable(node6.Position, pathfindingContext, flags, worldContext);
+				num3 = node3.CurrentMovementRatio;
 				if (!flag && pathfindingContext.CurrentMovementRatio <= num6)
 				{
 					num6 += pathfindingContext.CurrentMovementRatio;
