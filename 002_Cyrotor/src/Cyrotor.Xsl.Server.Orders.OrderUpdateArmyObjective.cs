@@ -15,7 +15,7 @@ public class OrderUpdateArmyObjective : Order
 	{
 		get
 		{
-			return OrderDestroyArmy.AuthenticationPath;
+			return OrderUpdateArmyObjective.AuthenticationPath;
 		}
 	}
 
