@@ -27,7 +27,7 @@ public class OrderVoteForSeasonEffect : Order
 	{
 		get
 		{
-			return OrderAttack.AuthenticationPath;
+			return OrderVoteForSeasonEffect.AuthenticationPath;
 		}
 	}
 
