@@ -159,6 +159,7 @@ namespace Cyrotor.Unity.Gui
             // Captured at opening. Later changes arrive through
             // EndTurnService_GameClientStateChange.
             this.interactionsAllowed = this.PlayerController.CanSendOrders();
+            this.CityListPanel.AgeTransform.Enable = this.interactionsAllowed;
             if (parameters.Length > 0)
             {
                 this.selectionValidatedClient = (parameters[0] as UnityEngine.GameObject);
