@@ -661,7 +661,7 @@ public struct DecorationPrefabData
 						iconMeshFilters.Add(meshFilters[iterFilter]);
 					}
 				}
-				InstancingIconInfos = BuildInstancingIconInfosIFN(iconMeshFilters, getOrCreateInstanciedMeshIndexDelegate, retrieveInstanciedMeshIndexDelegate, additionalMaxPerBatchSmallMeshInstance);
+				InstancingIconInfos = (getOrCreateInstanciedMeshIndexDelegate != null) ? BuildInstancingIconInfosIFN(iconMeshFilters, getOrCreateInstanciedMeshIndexDelegate, retrieveInstanciedMeshIndexDelegate, additionalMaxPerBatchSmallMeshInstance) : null;
 
 				if (verbose)
 				{
