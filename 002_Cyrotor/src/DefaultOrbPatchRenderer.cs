@@ -324,7 +324,10 @@ public class DefaultOrbPatchRenderer : DefaultBatchedPrimitivePatchRenderer
                 if (overallModificationDate != orbRendererServiceGlobalDateChange)
                 {
                     var perPatchModificationDate = orbRendererService.PerPatchModificationDate(patchRowIndex, patchColumnIndex);
-                    return perPatchModificationDate != perPatchOrbRendererServiceGlobalDateChange;
+                    if (perPatchModificationDate != perPatchOrbRendererServiceGlobalDateChange)
+                    {
+                        return true;
+                    }
                 }
             }
         }
