@@ -167,7 +167,7 @@ public class DefaultPathRenderer : WorldViewTechniqueAncillary, IService, IPathR
 				if (worldEntityMappingService != null)
 				{
 					// The transition markers come from the entity mapping service. If it is
-					// missing or returns nothing, null is added to the pool and returned, and
+					// missing or returns nothing, null is returned without joining the pool, and
 					// callers log an error.
 					GameObject gameObject = worldEntityMappingService.Instantiate("DefaultPathRenderer." + pathPointType.ToString(), null, null);
 					if (gameObject != null)
@@ -180,7 +180,10 @@ public class DefaultPathRenderer : WorldViewTechniqueAncillary, IService, IPathR
 
 		// New instances join the pool straight away, so once released they are reused instead of
 		// instantiated again.
-		pathPointInstancesPool.Add(instanciated);
+		if (instanciated != null)
+		{
+			pathPointInstancesPool.Add(instanciated);
+		}
 
 		return instanciated;
 	}
