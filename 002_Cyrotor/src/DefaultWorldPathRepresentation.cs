@@ -67,7 +67,7 @@ public partial class DefaultWorldPathRepresentation
 		}
 
 		// If in the meanwhile the release method call, skip the refresh as the path point will be reused.
-		if (this.IsReleasing)
+		if (this.IsReleasing || this.pathPointProvider == null)
 		{
 			yield break;
 		}
