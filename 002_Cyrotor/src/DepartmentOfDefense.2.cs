@@ -452,7 +452,7 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, IXmlSerial
             UpdateLifeAfterEncounter(unit.Garrison);
             CleanGarrisonAfterEncounter(unit.Garrison);
         }
-        else if (unit.UnitDesign is UnitProfile && health <= 0f)
+        else if (unit.UnitDesign is UnitProfile && health - damage <= 0f)
         {
             DepartmentOfEducation departmentOfEducation = base.Empire.GetAgency<DepartmentOfEducation>();
             Diagnostics.Assert(departmentOfEducation != null);
@@ -684,9 +684,9 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, IXmlSerial
 
     internal void AddCatspawUnitDesignAndRetrofit(Unit unit, bool catspaw)
     {
-        // An existing design with the same name is reused as is, whatever its mercenary tag. A
+        // An existing design with the same name and the requested mercenary tag is reused as is. A
         // tagged clone is made only when none is available.
-        UnitDesign unitDesign = UnitDesignDatabase.GetAvailableUnitDesignsAsEnumerable().FirstOrDefault(iterator => iterator.Name == unit.UnitDesign.Name);
+        UnitDesign unitDesign = UnitDesignDatabase.GetAvailableUnitDesignsAsEnumerable().FirstOrDefault(iterator => iterator.Name == unit.UnitDesign.Name && iterator.Tags.Contains(TradableUnit.ReadOnlyMercenary) == catspaw);
         if (unitDesign == null)
         {
             unitDesign = unit.UnitDesign.Clone() as UnitDesign;
