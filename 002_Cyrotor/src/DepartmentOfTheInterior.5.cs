@@ -61,16 +61,15 @@ public partial class DepartmentOfTheInterior
             this.Empire,
             district,
             district.WorldPosition,
-            district.Type);
+            districtType);
 
         ApplyWorldEffectTypeDescriptor(
                 district,
                 district.WorldPosition,
                 false);
 
-        // The type is set only after the descriptor and point-of-interest steps, so
-        // ApplyPointOfInterestDescriptors above receives district.Type as it was before this
-        // assignment, not districtType.
+        // The type is set only after the descriptor and point-of-interest steps;
+        // ApplyPointOfInterestDescriptors above is given districtType directly.
         district.Type = districtType;
 
         return district;
@@ -550,8 +549,8 @@ public partial class DepartmentOfTheInterior
 
                 foreach (Unit unit in this.cities[i].Militia.StandardUnits)
                 {
-                    // If any militia unit has an older model than the best design, the whole
-                    // militia is rebuilt below. Units already at the best model are healed to
+                    // Militia units with an older model than the best design are replaced
+                    // below. Units already at the best model are healed to
                     // maximum health instead. Each replacement reuses the old unit's GUID.
                     if(unit.UnitDesign.Model < militiaUnitDesign.Model)
                     {
@@ -573,10 +572,15 @@ public partial class DepartmentOfTheInterior
                 {
                     // Old units are removed, unregistered and disposed before the replacements are
                     // registered, because replacements share their GUIDs. Units that were healed
-                    // are rebuilt as well, to the best design.
-                    while(this.cities[i].Militia.StandardUnits.Count > 0) 
+                    // stay in the militia.
+                    for (int j = this.cities[i].Militia.StandardUnits.Count - 1; j >= 0; j--)
                     {
-                        var unit = this.cities[i].Militia.StandardUnits[0];
+                        var unit = this.cities[i].Militia.StandardUnits[j];
+                        if (unit.UnitDesign.Model >= militiaUnitDesign.Model)
+                        {
+                            continue;
+                        }
+
                         this.cities[i].Militia.RemoveUnit(unit);
                         this.GameEntityRepositoryService.Unregister(unit.GUID);
                         unit.Dispose();
