@@ -169,9 +169,9 @@ public class DeploymentArea : IPathfindingArea, IWorldArea
     /// </summary>
     public WorldPosition WorldPositionToRelativePosition(WorldPosition worldPosition)
     {
-        // The local frame faces backwards, so positive local columns lie behind the centre,
-        // matching the negative columns built by Initialize.
-        var powerPoint = new WorldTransform(Center, Forward.Rotate(3));
+        // The local frame faces along Forward, so tiles behind the centre get negative local
+        // columns, matching the negative columns built by Initialize.
+        var powerPoint = new WorldTransform(Center, Forward);
         var worldPositionCopy = worldPosition;
 
         // On a wrapping map the column is moved by one map width, to whichever copy lies nearest
