@@ -75,8 +75,14 @@ public class DiplomacyEvaluationAmas
 
 	public void Release()
 	{
-		this.amas.Release();
-		this.relationAgentGroupDefinition.Release();
+		if (this.amas != null)
+		{
+			this.amas.Release();
+		}
+		if (this.relationAgentGroupDefinition != null)
+		{
+			this.relationAgentGroupDefinition.Release();
+		}
 		this.AIPlayer = null;
 	}
 
