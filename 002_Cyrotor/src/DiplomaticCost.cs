@@ -54,7 +54,7 @@ public class DiplomaticCost : IBinarySerializable, IDiplomaticCost
 
     public IDiplomaticCost Clone()
     {
-        return new DiplomaticCost(this.Responsible, this.ResourceName, this.Value);
+        return new DiplomaticCost(this.Responsible, this.ResourceName, this.Value) { CanBeConvertedToPeacePoint = this.CanBeConvertedToPeacePoint };
     }
 
     /// <summary>
