@@ -76,7 +76,7 @@ public class DiplomaticCustomCost : IBinarySerializable, IDiplomaticCost
 
     public IDiplomaticCost Clone()
     {
-        return new DiplomaticCustomCost(this.Responsible, this.ResourceName, this.XmlSerializableInterperterValue);
+        return new DiplomaticCustomCost(this.Responsible, this.ResourceName, this.XmlSerializableInterperterValue) { CanBeConvertedToPeacePoint = this.CanBeConvertedToPeacePoint };
     }
 
     /// <summary>
