@@ -187,6 +187,7 @@ public class DiplomaticNegotiationViewport : MonoBehaviour
 			this.backgroundObject = null;
 			this.backgroundObjectRenderers = null;
 			this.guiPanelHelper = null;
+			this.currentDiplomatIndex = -1;
 			this.loaded = false;
 		}
 	}
@@ -382,6 +383,7 @@ public class DiplomaticNegotiationViewport : MonoBehaviour
 		private float timeForNextAlternativeIdle = -1f;
 		private System.Random random;
 		private Animator animator;
+		private ISeasonService seasonService;
 
 		private Color factionColor = Color.white;
 		private bool factionColorIsDefined;
@@ -481,6 +483,7 @@ public class DiplomaticNegotiationViewport : MonoBehaviour
 							shiftingFormAtDate1 = 0f;
 						}
 						seasonService.SeasonChange += this.UpdateDiplomatShiftingForm_SeasonChange;
+						this.seasonService = seasonService;
 					}
 					else
 					{
@@ -639,6 +642,11 @@ public class DiplomaticNegotiationViewport : MonoBehaviour
 				GameObject.DestroyImmediate(this.diplomatObject);
 				this.diplomatObject = null;
 				this.diplomatRenderers = null;
+			}
+			if (this.seasonService != null)
+			{
+				this.seasonService.SeasonChange -= this.UpdateDiplomatShiftingForm_SeasonChange;
+				this.seasonService = null;
 			}
 			this.affinityMapping = null;
 			this.diplomaticPos = null;
