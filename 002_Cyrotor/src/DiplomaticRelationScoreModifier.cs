@@ -269,6 +269,14 @@ public class DiplomaticRelationScoreModifier : IXmlSerializable
 	/// </summary>
 	public void EndTurnUpdate(float trendRatio)
 	{
+		if (this.Definition == null)
+		{
+			Diagnostics.LogError("The diplomatic relation modifier {0} has no definition.", new object[]
+			{
+				this.Id
+			});
+			return;
+		}
 		this.RefreshTrend(trendRatio);
 		if (this.curve == null)
 		{
