@@ -132,6 +132,7 @@ public partial class DiplomaticTermDefinition : DepartmentOfForeignAffairs.Const
 	public DiplomaticTermDefinition()
 	{
 		this.CanUseEvaluationBonus = true;
+		this.Alignment = DiplomaticTermAlignment.Neutral;
 		this.DefaultClass = DiplomaticTermDefinition.ReadOnlyDefaultClass;
 	}
 }
