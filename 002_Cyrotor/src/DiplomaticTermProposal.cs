@@ -51,7 +51,15 @@ public class DiplomaticTermProposal : DiplomaticTerm, IDiplomaticTermManagement
 	public DiplomaticTermProposal(DiplomaticTermProposalDefinition proposalDefinition, Empire empireWhichProposes, Empire empireWhichProvides, Empire empireWhichReceives)
 		: base(proposalDefinition, empireWhichProposes, empireWhichProvides, empireWhichReceives)
 	{
+		ChosenEmpireIndex = -1;
 		Initialize();
+		// A new proposal names the first valid empire, the one the term line's drop list shows
+		// first; with none, no empire is chosen.
+		List<Empire> validEmpires = new List<Empire>();
+		if (this.game != null && this.availableDiplomaticTermDefinition != null && this.TryGetValidEmpires(null, ref validEmpires))
+		{
+			ChangeEmpire(null, validEmpires[0]);
+		}
 	}
 
 	/// <summary>
