@@ -402,11 +402,10 @@ public class Droplist : DatatableElement, IDatatableElementWithCategory
                 droppable = fallback.Pick(empire, out fallback, parameters);
             }
         }
-        // A successful pick still reports this list's fallback when none was set, so GetReward
-        // keeps going to the fallback. The last list in the chain decides the result.
-        if (droppable != null && fallback == null)
+        // A successful pick reports no fallback, so GetReward stops at this result.
+        if (droppable != null)
         {
-            fallback = this.GetFallback();
+            fallback = null;
         }
         return droppable;
     }
