@@ -214,7 +214,7 @@ public class DroppableResource : Droppable, IDroppableWithRewardAllocation
     {
         // Luxury resources get booster data in their tooltip, taken from the entry named "Booster"
         // plus the resource name, for example BoosterSilk for Silk.
-        if (this.ResourceDefinition.ResourceType == ResourceDefinition.Type.Luxury)
+        if (this.ResourceDefinition != null && this.ResourceDefinition.ResourceType == ResourceDefinition.Type.Luxury)
         {
             ResourceTooltipData resourceTooltipData = new ResourceTooltipData(this.ResourceDefinition, empire);
 
