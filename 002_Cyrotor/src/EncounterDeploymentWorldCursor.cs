@@ -294,6 +294,10 @@ public class EncounterDeploymentWorldCursor : EncounterWorldCursor
                 this.WorldPath.Build(pathfindingResult, this.Selection.WorldBattleUnit.Unit.GetPropertyValue(SimulationProperties.MovementRatio), 20, true);
                 this.PathRendererService.RenderPath(this.WorldPath, this.Selection.WorldBattleUnit.WorldPosition);
             }
+            else
+            {
+                this.WorldPath = null;
+            }
         }
     }
 }
