@@ -343,7 +343,7 @@ public class EncounterTargetingPhaseWorldCursor : EncounterWorldCursor
 		}
 		else
 		{
-			this.PathfindingService = null;
+			this.PathRendererService = null;
 		}
 	}
 
