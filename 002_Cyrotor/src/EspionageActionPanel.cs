@@ -160,7 +160,7 @@ public class EspionageActionPanel : GuiPanel
             if (database != null)
             {
                 int num = 0;
-                if (this.Observer != null)
+                if (this.Observer != null && this.TargetedCity != null)
                 {
                     DepartmentOfIntelligence agency = this.Observer.GetAgency<DepartmentOfIntelligence>();
                     if (agency != null)
