@@ -37,11 +37,14 @@ public class EvaluableMessage_UnitRequest : EvaluableMessageWithUnitDesign
         {
             IAIUnitDesignDataRepository service = AIScheduler.Services.GetService<IAIUnitDesignDataRepository>();
             AIUnitDesignData aiunitDesignData = null;
-            if (service != null && service.TryGetUnitDesignData(empire.Index, this.UnitDesign.Model, out aiunitDesignData))
+            if (service != null && service.TryGetUnitDesignData(empire.Index, this.UnitDesign.Model, out aiunitDesignData) && aiunitDesignData.UnitPatternAffinities != null && aiunitDesignData.UnitPatternAffinities.Length > 0)
             {
-                // Assumes at least one affinity and that the first is an AIUnitPatternDefinition;
-                // Summary checks the length, this line does not.
-                this.WantedUnitPatternCategory = (aiunitDesignData.UnitPatternAffinities[0].Element as AIUnitPatternDefinition).Category;
+                // Uses the first affinity only when it is an AIUnitPatternDefinition.
+                AIUnitPatternDefinition aiunitPatternDefinition = aiunitDesignData.UnitPatternAffinities[0].Element as AIUnitPatternDefinition;
+                if (aiunitPatternDefinition != null)
+                {
+                    this.WantedUnitPatternCategory = aiunitPatternDefinition.Category;
+                }
             }
         }
     }
@@ -52,6 +55,10 @@ public class EvaluableMessage_UnitRequest : EvaluableMessageWithUnitDesign
         // which writes its own attributes first.
         int num = reader.ReadVersionAttribute();
         this.RequestUnitListMessageID = reader.GetAttribute<ulong>("ArmyRequestMessageID");
+        if (num >= 3)
+        {
+            this.WantedUnitPatternCategory = reader.GetAttribute<string>("WantedUnitPatternCategory");
+        }
 
         base.ReadXml(reader);
 
@@ -97,10 +104,13 @@ public class EvaluableMessage_UnitRequest : EvaluableMessageWithUnitDesign
             if (service != null && service.TryGetUnitDesignData(empire.Index, this.UnitDesign.Model, out aiunitDesignData) && aiunitDesignData.UnitPatternAffinities != null && aiunitDesignData.UnitPatternAffinities.Length > 0)
             {
                 AIUnitPatternDefinition aiunitPatternDefinition = aiunitDesignData.UnitPatternAffinities[0].Element as AIUnitPatternDefinition;
-                text = this.UnitDesign.Name + "=>" + aiunitPatternDefinition.Name;
-                if (this.WantedUnitPatternCategory != StaticString.Empty && aiunitPatternDefinition.Category != this.WantedUnitPatternCategory)
+                if (aiunitPatternDefinition != null)
                 {
-                    text = text + "~(" + this.WantedUnitPatternCategory + " wanted)";
+                    text = this.UnitDesign.Name + "=>" + aiunitPatternDefinition.Name;
+                    if (this.WantedUnitPatternCategory != StaticString.Empty && aiunitPatternDefinition.Category != this.WantedUnitPatternCategory)
+                    {
+                        text = text + "~(" + this.WantedUnitPatternCategory + " wanted)";
+                    }
                 }
             }
         }
