@@ -92,8 +92,7 @@ public class Faction : IDisposable, IDatatableElement, ICloneable, IDescriptorEf
             {
                 return false;
             }
-            // Returns false when TraitReferences is null, but the setter below assumes it is
-            // non-null.
+            // Returns false when TraitReferences is null.
             return Array.Exists(
                 this.TraitReferences, element => (Cyrotor.StaticString) element == Faction.CustomFaction);
         }
@@ -101,11 +100,14 @@ public class Faction : IDisposable, IDatatableElement, ICloneable, IDescriptorEf
         {
             // Adding or removing the marker always builds a new array, so the trait cache behind
             // Traits may need to pick up the new references.
-            bool hasReference = this.TraitReferences.Any(iterator => iterator.Name == Faction.CustomFaction);
+            bool hasReference = this.TraitReferences != null && this.TraitReferences.Any(iterator => iterator.Name == Faction.CustomFaction);
             if (value && !hasReference)
             {
                 var newReferences = new List<XmlNamedReference>();
-                newReferences.AddRange(this.TraitReferences);
+                if (this.TraitReferences != null)
+                {
+                    newReferences.AddRange(this.TraitReferences);
+                }
                 var reference = new XmlNamedReference(Faction.CustomFaction);
                 newReferences.Add(reference);
                 this.TraitReferences = newReferences.ToArray();
