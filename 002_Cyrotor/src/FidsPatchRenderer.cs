@@ -117,6 +117,7 @@ public class FidsPatchRenderer : DefaultBatchedPrimitivePatchRenderer
         int start = 0;
         int increment = columnHexaCount;
         int minimum = 2;
+        int maximum = FidsPatchRenderer.cacheForEvaluationValues.Length / Math.Max(1, this.worldPositionSimulationEvaluatorService.GetWorldPositionResourceNames().Length);
         const double ticksPerFrame = 40000d;
         double iterations = 1d;
         double accumulator = increment;
@@ -137,6 +138,10 @@ public class FidsPatchRenderer : DefaultBatchedPrimitivePatchRenderer
             accumulator += (count * ticksPerFrame / (post - pre));
             ++iterations;
             increment = (int)(accumulator / iterations);
+            if (increment > maximum)
+            {
+                increment = maximum;
+            }
             // Each batch holds at least 2 tiles, so the loop always moves forward.
             if (increment < minimum)
             {
