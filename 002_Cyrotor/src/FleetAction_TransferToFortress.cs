@@ -196,10 +196,15 @@ public class FleetAction_TransferToFortress : FleetAction_BaseFortress, IArmyAct
 
 		if (parameters.Length == 1) // Transfer all
 		{
-			// Heroes and units without a simulation object are not filtered out here, unlike in
-			// CanExecute.
+			// Heroes are skipped as in CanExecute; units without a simulation object are not
+			// filtered out here.
 			foreach (Unit unit in army.Units)
 			{
+				if (unit.IsHero())
+				{
+					continue;
+				}
+
 				transferingSlot += (int)unit.GetPropertyValue(SimulationProperties.UnitSlotCount);
 				unitsGuid.Add(unit.GUID);
 			}
