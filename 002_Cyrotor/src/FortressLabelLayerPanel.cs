@@ -218,6 +218,10 @@ public class FortressLabelLayerPanel : LabelLayerPanel<FortressLabelLayer>
         for (int i = 0; i < children.Count; i++)
         {
             Fortress fort = children[i].Fortress;
+            if (fort == null)
+            {
+                continue;
+            }
             Quest quest;
             questsByGivers.TryGetValue(fort, out quest);
             children[i].Unbind();
