@@ -162,7 +162,7 @@ public class FortressWorldCursor : WorldCursor
             {
                 Focus(this.Fortress, false);
                 // The territory area is built only when the renderer exists and the occupant is
-                // the active empire; otherwise WorldArea keeps its previous value.
+                // the active empire; otherwise the one-tile fallback below is used.
                 if (this.ResourceRendererService != null && this.Fortress.Occupant == this.PlayerControllerRepositoryService.ActivePlayerController.Empire)
                 {
                     this.ResourceRendererService.Clear();
@@ -196,6 +196,13 @@ public class FortressWorldCursor : WorldCursor
                             this.Fortress.WorldPosition
                         });
                     }
+                }
+                if (this.WorldArea == null)
+                {
+                    this.WorldArea = new WorldArea(new WorldPosition[]
+                    {
+                        this.Fortress.WorldPosition
+                    });
                 }
                 this.CreateFortressBoundaryIFN();
                 this.CreateFortressHexFidsIFN();
