@@ -110,14 +110,15 @@ public class FxManager : WorldViewTechniqueAncillary, IService, IFxService
             Diagnostics.LogError("FxManager wasn't able to generate the fx '{0}'", fxName);
             return 0;
          }
-         // Only new instances get an id; a pooled instance keeps its earlier one, so callers
-         // holding an id from before a Stop can reach the same object again.
-         instantiatedFx.FxId = this.GenerateFxId();
       }
 
+      // Every Get hands out a fresh id, so callers holding an id from before a Stop cannot
+      // reach a reused pooled object.
+      instantiatedFx.FxId = this.GenerateFxId();
+
       instantiatedFx.AudioEmitter = audioEmitter;
-      // Add throws on a duplicate key. Pooled instances keep the id they were given at creation,
-      // and Stop removes that id before pooling, so a reused id is never already present here.
+      // Add throws on a duplicate key. Every Get generates a new id, so it is never already
+      // present here.
       this.alreadyAttributedFxs.Add(instantiatedFx.FxId, instantiatedFx);
       return instantiatedFx.FxId;
    }
@@ -607,11 +608,11 @@ public class FxManager : WorldViewTechniqueAncillary, IService, IFxService
       }
 
       IAudioEventService service = Services.GetService<IAudioEventService>();
-      // Skips the stop call for an event that has already ended. SoundEvent is then left set,
-      // which for a persistent sound makes the next PlaySound log a warning and skip.
+      // Skips the stop call for an event that has already ended, and only clears SoundEvent.
       if (service.IsEventPlaying(instantiatedFx.SoundEvent) == false)
       {
          // Event already stopped or not created. Stop requested is not needed.
+         instantiatedFx.SoundEvent = null;
          return;
       }
 
