@@ -233,6 +233,10 @@ public class GameAltarOfAurigaScreen : GuiPlayerControllerScreen
 	}
 	public override void Unbind()
 	{
+		this.DepartmentOfTheTreasury = null;
+		this.DepartmentOfPlanificationAndDevelopment = null;
+		this.DepartmentOfScience = null;
+		this.DepartmentOfTheInterior = null;
 		base.Unbind();
 	}
 	/// <summary>
