@@ -3,7 +3,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Messaging;
 
 /// <summary>
-/// Asks the host for a save; the parameterless form defaults to the initial game state with a null
+/// Asks the host for a save; the parameterless form defaults to the initial game state with an empty
 /// Title.
 /// </summary>
 public class GameClientDownloadGameMessage : GameClientMessage
@@ -12,6 +12,7 @@ public class GameClientDownloadGameMessage : GameClientMessage
 		: base(GameClientMessageID.DownloadGame)
 	{
 		this.RequestedSaveType = SaveType.InitialGameState;
+		this.Title = "";
 	}
 
 	public GameClientDownloadGameMessage(SaveType requestedSaveType, string title = "")
@@ -42,7 +43,7 @@ public class GameClientDownloadGameMessage : GameClientMessage
 		base.Pack(writer);
 
 		writer.Write((byte)this.RequestedSaveType);
-		// Title must not be null when packing, which the parameterless constructor leaves it as.
+		// Title must not be null when packing; the parameterless constructor leaves it empty.
 		writer.Write(this.Title);
 	}
 
