@@ -55,6 +55,7 @@ public class GameClientState_DisconnectedFromServer : GameClientState
 			case GameDisconnectionReason.Default:
 			case GameDisconnectionReason.ClientLeft:
 				this.guiRedirection = GuiRedirection.MainMenu;
+				this.acknowledged = true;
 				break;
 
 			// A desync goes back to the lobby at once without a message.
