@@ -466,6 +466,9 @@ public class GameEmpireScreen : GuiPlayerControllerScreen
 		// The cached flag is set on show so EndTurnService_GameClientStateChange only reacts to
 		// real changes after that point.
 		interactionsAllowed = base.PlayerController.CanSendOrders();
+		StrategicResourcesEnumerator.AgeTransform.Enable = interactionsAllowed;
+		LuxuryResourcesEnumerator.AgeTransform.Enable = interactionsAllowed;
+		BoostersEnumerator.AgeTransform.Enable = interactionsAllowed;
 		StrategicResourcesEnumerator.Show();
 		LuxuryResourcesEnumerator.Show();
 		BoostersEnumerator.Show();
