@@ -371,10 +371,10 @@ public class EventBoosterUnused : GameEvent
 public class EventCamouflagedArmyDetected : GameEvent
 {
     /// <summary>
-    /// The base is given EventMajorFactionDiscovery.Name rather than this class's own Name field.
+    /// The base is given this class's own Name field.
     /// </summary>
     public EventCamouflagedArmyDetected(Cyrotor.Unity.Game.Empire empire, Empire detectedEmpire, Region region)
-        : base(empire, EventMajorFactionDiscovery.Name)
+        : base(empire, EventCamouflagedArmyDetected.Name)
     {
         this.DetectedEmpire = detectedEmpire;
         this.Region = region;
