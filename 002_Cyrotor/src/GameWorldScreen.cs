@@ -436,9 +436,9 @@ public class GameWorldScreen : GuiPlayerControllerScreen
 					}
 					else
 					{
-						// Army is dereferenced here without the null check used in the branch
+						// Army is checked for null here, as in the branch
 						// above.
-						if (armyWorldCursor.Army.IsEmpty)
+						if (armyWorldCursor.Army != null && armyWorldCursor.Army.IsEmpty)
 						{
 							this.CurrentMetaPanel.Hide(true);
 						}
