@@ -79,7 +79,7 @@ public abstract class GarrisonWorldCursor : WorldCursor
 		{
 			// When every standard unit plus the hero is selected, the whole garrison moves, so its
 			// own context is used instead of one built from the selection alone.
-			if (selectedUnits.Length == this.Garrison.StandardUnits.Count && this.Garrison.Hero != null && this.Garrison is IPathfindingContextProvider)
+			if (selectedUnits.Length == this.Garrison.StandardUnits.Count + 1 && this.Garrison.Hero != null && this.Garrison is IPathfindingContextProvider)
 			{
 				this.pathfindingContext = ((IPathfindingContextProvider)this.Garrison).GenerateContext();
 			}
@@ -283,7 +283,7 @@ public abstract class GarrisonWorldCursor : WorldCursor
 			{
 				// Splitting off every standard unit of an army would just move it, so splits
 				// require a strict subset unless the source is a city.
-				if (this.SelectedUnits.Length < this.Garrison.StandardUnits.Count || this.Garrison is City)
+				if (this.SelectedUnits != null && (this.SelectedUnits.Length < this.Garrison.StandardUnits.Count || this.Garrison is City))
 				{
 					if (this.IsSplitPathValid(highlightedWorldPosition))
 					{
