@@ -82,8 +82,7 @@ public class GuiSeasonEffectCandidateItem : MonoBehaviour
 		{
 			SelectionToggle.OnSwitchObject = client;
 			SelectionToggle.OnSwitchDataObject = this;
-			((AgeControl)SelectionToggle).AgeTransform.Enable = interactionsAllowed;
-			((AgeControl)SelectionToggle).AgeTransform.Enable = votingEnabled;
+			((AgeControl)SelectionToggle).AgeTransform.Enable = interactionsAllowed && votingEnabled;
 			// When voting is closed, only the highlighted row stays enabled.
 			if (!votingEnabled)
 			{
