@@ -683,9 +683,8 @@ public class GuiUnit : IComparable, IUnitAbilityController, IUnitRankController,
 		Booster poisonBooster = this.GetPoisonBooster();
 		if (poisonBooster != null)
 		{
-			// The poisoned element is cached after its first fill, and its description is
-			// overwritten with the duration and value at that moment, so later turns keep showing
-			// the first values.
+			// The poisoned element is cached after its first lookup, and its description is
+			// rebuilt from the original text with the current duration and value on every call.
 			if (this.healthPoisonedGuiElement == null)
 			{
 				GuiElement guiElement;
@@ -699,7 +698,18 @@ public class GuiUnit : IComparable, IUnitAbilityController, IUnitRankController,
 				else
 				{
 					this.healthPoisonedGuiElement = (guiElement as ExtendedGuiElement);
-					string text = AgeLocalizer.Instance.LocalizeString(this.healthPoisonedGuiElement.Description).Replace("$Duration", poisonBooster.RemainingTime.ToString());
+				}
+			}
+			if (this.healthPoisonedGuiElement != null)
+			{
+				{
+					string template;
+					if (!GuiUnit.poisonedDescriptionTemplates.TryGetValue(this.healthPoisonedGuiElement, out template))
+					{
+						template = this.healthPoisonedGuiElement.Description;
+						GuiUnit.poisonedDescriptionTemplates.Add(this.healthPoisonedGuiElement, template);
+					}
+					string text = AgeLocalizer.Instance.LocalizeString(template).Replace("$Duration", poisonBooster.RemainingTime.ToString());
 					// This reads the live Unit directly, so the poisoned path needs a non-null
 					// Unit; the absolute value is shown.
 					text = text.Replace("$Value", GuiFormater.FormatGui(Math.Abs(this.Unit.GetPropertyValue(SimulationProperties.UnitPoison)), true, false, false, 1));
@@ -828,6 +838,8 @@ public class GuiUnit : IComparable, IUnitAbilityController, IUnitRankController,
 	protected ExtendedGuiElement healthCriticalGuiElement;
 
 	protected ExtendedGuiElement healthPoisonedGuiElement;
+
+	private static Dictionary<ExtendedGuiElement, string> poisonedDescriptionTemplates = new Dictionary<ExtendedGuiElement, string>();
 
 	protected IGuiPanelHelper guiPanelHelper;
 }
