@@ -49,6 +49,10 @@ public class HeroEquipmentCostPanel : GuiPanel
 				// Each entry is the value, then the resource symbol, then a space.
 				stringBuilder.Append(GuiFormater.FormatGui(retrofitCosts[i].Value, false, true, false, 1));
 				stringBuilder.Append(base.GuiService.FormatSymbol(retrofitCosts[i].ResourceName));
+				if (retrofitCosts[i].Value > num)
+				{
+					stringBuilder.Append("#REVERT#");
+				}
 				stringBuilder.Append(" ");
 			}
 		}
