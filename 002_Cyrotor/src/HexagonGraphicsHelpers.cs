@@ -235,8 +235,8 @@ public class HexagonGraphicsHelpers {
         Vector2 patchOffset = new Vector2(HexConstants.kHalfSqrt3, 1);
         
         int currentIndexEnd = 0;
-        // An empty area leaves borderStartEndIndex empty, and reading it here would then throw.
-        int currentIndexEndMax = borderStartEndIndex[(currentIndexEnd * 2) + 1];
+        // An empty area leaves borderStartEndIndex empty; -1 is used then, and no edge is read.
+        int currentIndexEndMax = borderStartEndIndex.Count > 0 ? borderStartEndIndex[(currentIndexEnd * 2) + 1] : -1;
         for (int i = 0; (i * 2) < borderStartEnd.Count; i++) {
             // Passing the end of a loop flushes the positions gathered so far as one closed strip
             // before the next loop begins.
@@ -336,11 +336,13 @@ public class HexagonGraphicsHelpers {
 
         if ((optionMask & (int)BoundaryGeometryOption.AddCurvilinearAbscissa3D) != 0) {
             uvHasBeenSet = true;
-            // In 3D mode each entry holds the length of one segment, not a running total.
-            curvilinearAbscissa.Add(0);
+            // In 3D mode each entry holds the running total of the segment lengths, altitude included.
+            float tmpAbscissa = 0;
+            curvilinearAbscissa.Add(tmpAbscissa);
             for (int i = 1; i <= positions.Count; i++) {
                 float tmpPas = (positions[i % positions.Count] - positions[i - 1]).magnitude;
-                curvilinearAbscissa.Add(tmpPas);
+                tmpAbscissa += tmpPas;
+                curvilinearAbscissa.Add(tmpAbscissa);
             }
         }
 
@@ -383,9 +385,8 @@ public class HexagonGraphicsHelpers {
             if ((optionMask & (int)BoundaryGeometryOption.DontAddUV) == 0) {
                 if (uvHasBeenSet) {
                     float x0 = curvilinearAbscissa[i];
-                    // Reads i+1. curvilinearAbscissa is only cleared in InitGeometryCacheIFN, so a
-                    // second loop in the same call indexes entries that belong to the earlier
-                    // loops.
+                    // Reads i+1. curvilinearAbscissa is cleared after each loop, so it holds only
+                    // the entries of the current loop.
                     float x1 = curvilinearAbscissa[i + 1];
                     uv.Add(new UnityEngine.Vector2(0, x0));
                     uv.Add(new UnityEngine.Vector2(1, x0));
@@ -429,6 +430,7 @@ public class HexagonGraphicsHelpers {
 
         positions.Clear();
         bisectrix.Clear();
+        curvilinearAbscissa.Clear();
 
         Diagnostics.Assert(normals.Count == 0 || normals.Count == vertices.Count);
         Diagnostics.Assert(uv.Count == 0 || uv.Count == vertices.Count);
