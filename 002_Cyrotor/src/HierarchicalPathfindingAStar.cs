@@ -255,9 +255,12 @@ public class HierarchicalPathfindingAStar
 
     public void Unload()
     {
-        for (byte i = 0; i < numberOfAbstractionLevel; i++)
+        for (byte i = 0; worldAbstractions != null && i < worldAbstractions.Length; i++)
         {
-            worldAbstractions[i].Dispose();
+            if (worldAbstractions[i] != null)
+            {
+                worldAbstractions[i].Dispose();
+            }
         }
         worldAbstractions = new IWorldAbstraction[0];
         graph = null;
