@@ -401,7 +401,7 @@ public class HxTerrainPatchRenderer : AbstractTerrainPatchRenderer
                     var prefabDataNE = edgeOfTheWorldData.GetNorthPrefabData(this.WorldPatch.ColumnIndex + 1);
                     SpawnPrefab(defaultWorldViewTechnique, prefabDataNE, new UnityEngine.Vector3(patchColWidth, 0, patchRowWidth), Quaternion.Euler(new UnityEngine.Vector3(0.0f, 180.0f, 0.0f)), northScaleFactor);
 
-                    var prefabDataEN = edgeOfTheWorldData.GetNorthPrefabData(-this.WorldPatch.RowIndex-1);
+                    var prefabDataEN = edgeOfTheWorldData.GetEastWestPrefabData(-this.WorldPatch.RowIndex-1);
                     SpawnPrefab(defaultWorldViewTechnique, prefabDataEN, new UnityEngine.Vector3(patchColWidth, 0, patchRowWidth*2), Quaternion.Euler(new UnityEngine.Vector3(0.0f, -90.0f, 0.0f)), scale);
                 }
             }
