@@ -50,7 +50,7 @@ public class HxVegetationPatchRenderer : DefaultBatchedPrimitivePatchRenderer {
          roadRendererRevisionChanged |= parDirtyFlags;
       }
 
-      roadRendererRevisionChanged |= base.OverrideDirtyFlag(patchExplorationChanged, patchExplorationChanged, patchVisibilityChanged, patchTerrainTypeChanged);
+      roadRendererRevisionChanged |= base.OverrideDirtyFlag(parPatchExplored, patchExplorationChanged, patchVisibilityChanged, patchTerrainTypeChanged);
       return roadRendererRevisionChanged;
    }
    protected override IEnumerator OnRegenerate() {
