@@ -66,7 +66,7 @@ public class InfiltrationActionOnEmpire_Booster : InfiltrationActionOnEmpire, II
                 List<OrderBuyoutAndActivateBoosterByInfiltration.BoosterDeclaration> list = new List<OrderBuyoutAndActivateBoosterByInfiltration.BoosterDeclaration>();
                 // Names that are not found are skipped, so a partly valid list still posts an
                 // order for the boosters that resolve.
-                for (int i = 0; i < this.BoosterReferences.Length; i++)
+                for (int i = 0; this.BoosterReferences != null && i < this.BoosterReferences.Length; i++)
                 {
                     BoosterDefinition boosterDefinition;
                     if (database.TryGetValue(this.BoosterReferences[i].Name, out boosterDefinition))
