@@ -76,7 +76,14 @@ public class InsideFramePostProcess : WorldViewTechniqueAncillary
     public override void Unload()
     {
         Diagnostics.Log("InsideFramePostProcess.Unload");
-        UnityGraphicObjectPool.Singleton.Release(this.mesh, PrimitiveLayerMask.Debug);
+        if (UnityGraphicObjectPool.Singleton == null)
+        {
+            UnityEngine.Object.Destroy(this.mesh);
+        }
+        else
+        {
+            UnityGraphicObjectPool.Singleton.Release(this.mesh, PrimitiveLayerMask.Debug);
+        }
         this.mesh = null;
         this.gameCamera = null;
         this.loaded = false;
