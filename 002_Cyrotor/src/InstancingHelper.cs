@@ -71,9 +71,8 @@ public static class InstancingHelper
                 GameObject go = Object.Instantiate(prefabData.GameObject);
                 go.transform.parent = patchRenderer.WorldPatch.RootedTransform;
                 go.transform.position = Vector3.zero;
-                // Adding the altitude and then subtracting the adjusted Y leaves a net vertical
-                // offset of zero relative to offset.
-                go.transform.localPosition = offset + new Vector3(0f, ralativeAlti - globalPosition.y, 0f);
+                // The terrain altitude is added on top of offset, matching the instanced path.
+                go.transform.localPosition = offset + new Vector3(0f, ralativeAlti, 0f);
                 go.transform.localScale = Vector3.one;
                 go.transform.forward = new Vector3(1f, 0f, 0f);
                 patchRenderer.AddGameObject(worldRow, worldColumn, go, clearable, meshLayerMask);
