@@ -271,11 +271,12 @@ public class ItemDefinition : ConstructibleElement, IUnitAbilityController
 					Diagnostics.LogWarning("Can't found the item definition to inherit from ({0}) for the item definition {1}.", xmlNamedReference, Name);
 					continue;
 				}
-				// Only a direct two-way cycle is detected, and it is only logged. Reading
-				// value.Slots below would then recurse back into this definition.
+				// Only a direct two-way cycle is detected. It is logged and that parent is skipped,
+				// so reading value.Slots below does not recurse back into this definition.
 				if (value.ConstructibleElementReferencesToInheritFrom != null && Array.Find(value.ConstructibleElementReferencesToInheritFrom, (XmlNamedReference reference) => reference.Name == Name) != null)
 				{
 					Diagnostics.LogError("You have a cyclic inheritance with constructible elements {0} and {1}.", Name, value.Name);
+					continue;
 				}
 				Slot[] slots = value.Slots;
 				if (slots == null)
