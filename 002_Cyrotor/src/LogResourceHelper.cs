@@ -249,10 +249,10 @@ public static class LogResourceHelper
             case TextureFormat.RGBA32: sizeInByte = GetPixelCount(width, height, mipmapCount) * 4; break;
             case TextureFormat.ARGB32: sizeInByte = GetPixelCount(width, height, mipmapCount) * 4; break;
             case TextureFormat.RGB565: sizeInByte = GetPixelCount(width, height, mipmapCount) * 2; break;
-            // Block formats are counted per 4x4 block: 4 bytes per DXT1 block and 8 per DXT5
+            // Block formats are counted per 4x4 block: 8 bytes per DXT1 block and 16 per DXT5
             // block, on dimensions divided by 4.
-            case TextureFormat.DXT1: sizeInByte = GetPixelCount(width / 4, height / 4, mipmapCount) * 4; break;
-            case TextureFormat.DXT5: sizeInByte = GetPixelCount(width / 4, height / 4, mipmapCount) * 8; break;
+            case TextureFormat.DXT1: sizeInByte = GetPixelCount(width / 4, height / 4, mipmapCount) * 8; break;
+            case TextureFormat.DXT5: sizeInByte = GetPixelCount(width / 4, height / 4, mipmapCount) * 16; break;
         }
         return sizeInByte;
     }
@@ -270,9 +270,9 @@ public static class LogResourceHelper
     private static int GetPixelCount(int width, int height, int mipmapCount)
     {
         int pixelCount = 0;
-        // The loop runs mipmapCount + 1 times, so for a 4x4 texture with mipmapCount 3 it adds 16
-        // + 4 + 1 + 0 = 21; dimensions reach zero rather than clamping to 1.
-        for (int i = 0; i <= mipmapCount; i++)
+        // The loop runs mipmapCount times, so for a 4x4 texture with mipmapCount 3 it adds 16
+        // + 4 + 1 = 21; dimensions reach zero rather than clamping to 1.
+        for (int i = 0; i < mipmapCount; i++)
         {
             // int arithmetic; very large textures or high byte multipliers can overflow and come
             // out negative, which then prints as "?".
