@@ -55,18 +55,26 @@ public class MenuModuleSettingsGroup : MonoBehaviour
 		{
 			int i = 0;
 			int l = modulePlaylist.Configuration.Length;
-			// There is one entry per configured module, in playlist order. FirstOrDefault runs
-			// inside each pass, so the captured i is still the current index.
+			// There is one entry per configured module found in the database, in playlist order.
+			// FirstOrDefault runs inside each pass, so the captured i is still the current index.
 			while (i < l)
 			{
-				runtimeModules.Add(modules.FirstOrDefault((RuntimeModule module) => module.Name == modulePlaylist.Configuration[i].ModuleName));
+				RuntimeModule runtimeModule = modules.FirstOrDefault((RuntimeModule module) => module.Name == modulePlaylist.Configuration[i].ModuleName);
+				if (runtimeModule != null)
+				{
+					runtimeModules.Add(runtimeModule);
+				}
 				i++;
 			}
 		}
 		else
 		{
 			// Without a playlist, only the standalone vanilla module is listed.
-			runtimeModules.Add(modules.FirstOrDefault((RuntimeModule module) => module.Type == RuntimeModuleType.Standalone && module.Name == runtimeService.VanillaModuleName));
+			RuntimeModule vanillaModule = modules.FirstOrDefault((RuntimeModule module) => module.Type == RuntimeModuleType.Standalone && module.Name == runtimeService.VanillaModuleName);
+			if (vanillaModule != null)
+			{
+				runtimeModules.Add(vanillaModule);
+			}
 		}
 
 		setupGuiModuleNameDelegate = new AgeTransform.RefreshTableItem<RuntimeModule>(this.SetupGuiModuleName);
