@@ -302,6 +302,9 @@ public class MessagePanel : GuiModalPanel
 
     public override void Show(params object[] parameters)
     {
+        // Any running countdown belongs to the previous dialog and must not close this one.
+        base.StopCoroutine("RefreshTimeout");
+
         // Hiding first closes the previous dialog before this one is shown over it.
         if (base.IsVisible)
         {
