@@ -119,7 +119,7 @@ public class NavyState_BuildUp : NavyState
 				}
 			}
 		}
-		if (bestIndex >= 0)
+		if (bestIndex >= 0 && bestIndex < base.NavyLayer.NavyCommanders.Count)
 		{
 			NavyCommander chosenCommander = base.NavyLayer.NavyCommanders[bestIndex] as NavyCommander;
 			if (chosenCommander != null)
