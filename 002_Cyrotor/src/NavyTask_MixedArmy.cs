@@ -17,8 +17,8 @@ public class NavyTask_MixedArmy : NavyTask
 		{
 			return false;
 		}
-		// The task becomes invalid once it is assigned to the same fleet it targets.
-		if (AssignedArmy != null && AssignedArmy.Garrison.GUID == NavyArmy.Garrison.GUID)
+		// The task becomes invalid once it is assigned to a fleet other than the one it targets.
+		if (AssignedArmy != null && AssignedArmy.Garrison.GUID != NavyArmy.Garrison.GUID)
 		{
 			return false;
 		}
