@@ -146,7 +146,7 @@ public class NotificationItem : MonoBehaviour {
 
     private void OnToggleEventCB(GameObject obj) {
         // Items without a raised event ignore the toggle.
-        if (this.GuiNotification.RaisedEvent == null) {
+        if (this.GuiNotification == null || this.GuiNotification.RaisedEvent == null) {
             return;
         }
         this.GuiNotification.Open = this.Toggle.State;
