@@ -62,6 +62,7 @@ public class NotificationPanelCityStarvation : NotificationPanelBase
 			this.CityStarvationTable.ReserveChildren(this.validCities.Count, this.CityStarvationPrefab, "Item");
 			for (int i = 0; i < this.validCities.Count; i++)
 			{
+				this.CityStarvationTable.GetChildren()[i].Alpha = 1f;
 				CityStarvationLine component = this.CityStarvationTable.GetChildren()[i].GetComponent<CityStarvationLine>();
 				component.RefreshContent(this.validCities[i], base.gameObject);
 			}
