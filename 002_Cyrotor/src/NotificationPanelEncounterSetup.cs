@@ -339,6 +339,7 @@ public class NotificationPanelEncounterSetup : NotificationPanelEncounterBase
             this.playerControllerRepositoryService.ActivePlayerController.PostOrder(order);
         }
 
+        this.pauseCountdown = true;
         this.Hide(false);
     }
 
@@ -377,6 +378,7 @@ public class NotificationPanelEncounterSetup : NotificationPanelEncounterBase
             viewService.SelectAndCenter((garrison as Camp), true);
         }
 
+        this.pauseCountdown = true;
         this.Hide(false);
     }
 
