@@ -72,8 +72,8 @@ public class NotificationPanelMinorFactionDiscovery : NotificationPanelBase
 		if (base.GuiService.GuiPanelHelper.TryGetGuiElement(eventMinorFactionDiscovery.MinorFaction.Name, out guiElement))
 		{
 			Description.Text = guiElement.Description;
-			// The label is sized to the scroll view's viewport height.
-			Description.AgeTransform.Height = DescriptionSW.Viewport.Height;
+			// The label is at least the scroll view's viewport height, and grows to fit its text.
+			Description.AgeTransform.Height = Mathf.Max(DescriptionSW.Viewport.Height, Description.Font.LineHeight * (float)Description.TextLines.Count);
 		}
 		IPlayerControllerRepositoryService service = base.Game.Services.GetService<IPlayerControllerRepositoryService>();
 		// Without a player-controller service the faction slot is not set up.
