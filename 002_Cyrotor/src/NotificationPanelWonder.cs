@@ -91,7 +91,7 @@ public class NotificationPanelWonder : NotificationPanelBase
               }
               this.SubBoxText.Text = string.Join(", ", resourcesRefunded.Select(refund => refund.ToGuiString()).ToArray<string>());
             }
-            else
+            else if (wonderGuiElement != null)
               this.SubBoxText.Text = wonderGuiElement.Title;
           }
           else if (wonderGuiElement != null)
