@@ -231,7 +231,7 @@ public class OceanicRegionListPanel : GuiPanel
 		tableitem.StartNewMesh = true;
 		OceanicRegionLine component = tableitem.GetComponent<OceanicRegionLine>();
 		// selectionClient is only set when OnShow received a second parameter.
-		component.Bind(this.Empire, oceanicRegion, this.selectionClient.gameObject);
+		component.Bind(this.Empire, oceanicRegion, this.selectionClient);
 		component.RefreshContent();
 		component.AgeTransform.Enable = true;
 	}
