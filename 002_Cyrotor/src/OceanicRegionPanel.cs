@@ -342,6 +342,7 @@ public class OceanicRegionPanel : GuiPanel
 			if (this.interactionsAllowed != flag)
 			{
 				this.interactionsAllowed = flag;
+				base.NeedRefresh = true;
 				if (!this.interactionsAllowed && MessagePanel.Instance.IsVisible)
 				{
 					MessagePanel.Instance.Hide(false);
@@ -375,14 +376,14 @@ public class OceanicRegionPanel : GuiPanel
 
 	private void RefreshButtons()
 	{
-		// Overridden right below in both branches: ownership of the region alone decides the final
-		// state.
+		// Overridden right below in both branches: ownership of the region and the interactions
+		// flag decide the final state.
 		this.RenameButton.AgeTransform.Enable = this.interactionsAllowed;
 		IPlayerControllerRepositoryService service = base.Game.Services.GetService<IPlayerControllerRepositoryService>();
 		global::Cyrotor.Diagnostics.Assert(service != null);
 		if (this.Region.BelongToEmpire(service.ActivePlayerController.Empire as Empire))
 		{
-			this.RenameButton.AgeTransform.Enable = true;
+			this.RenameButton.AgeTransform.Enable = this.interactionsAllowed;
 			this.RenameButton.AgeTransform.AgeTooltip.Content = "%OceanicRegionRenameDescription";
 			return;
 		}
