@@ -137,11 +137,14 @@ public class OrbRenderer : WorldViewTechniqueAncillary, IService, IOrbRendererSe
 			this.orbService = null;
 		}
 
-		// Runs even when orbs were never available, so it assumes a game and its player controller
-		// repository still exist at unload time.
+		// Runs even when orbs were never available, so it tolerates a game service or game that
+		// no longer exists at unload time.
 		IGameService gameService = Cyrotor.Unity.Framework.Services.GetService<IGameService>();
-		IPlayerControllerRepositoryService playerControllerRepository = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
-		playerControllerRepository.ActivePlayerControllerChange -= this.PlayerControllerRepository_ActivePlayerControllerChange;
+		if ((gameService != null) && (gameService.Game != null))
+		{
+			IPlayerControllerRepositoryService playerControllerRepository = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+			playerControllerRepository.ActivePlayerControllerChange -= this.PlayerControllerRepository_ActivePlayerControllerChange;
+		}
 		// Resets the shader global so orb visuals do not carry over to the next session.
 		this.ExportOrbHunterTraitToGlobalShader(0.0f);
 
