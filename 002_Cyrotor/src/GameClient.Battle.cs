@@ -342,7 +342,10 @@ public partial class GameClient
 		DepartmentOfTheTreasury departmentOfTheTreasury = contender.Empire.GetAgency<DepartmentOfTheTreasury>();
 		for (int index = 0; order.ConstructionResourceStocks != null && index < order.ConstructionResourceStocks.Length; index++)
 		{
-			departmentOfTheTreasury.TryTransferResources(contender.Empire.SimulationObject, order.ConstructionResourceStocks[index].PropertyName, -order.ConstructionResourceStocks[index].Stock);
+			if (order.ConstructionResourceStocks[index] != null)
+			{
+				departmentOfTheTreasury.TryTransferResources(contender.Empire.SimulationObject, order.ConstructionResourceStocks[index].PropertyName, -order.ConstructionResourceStocks[index].Stock);
+			}
 		}
 
 		foreach (BattleActionUser battleActionUser in spellDefinition.GetAvailableBattleActionUser(contender.Empire))

@@ -88,10 +88,11 @@ public class OrderBuyoutAndActivatePillar : Cyrotor.Unity.Game.Orders.Order
 				}
 				else
 				{
-					// The stock goes out as a float and is followed by the property name. Unpack
-					// reads the name only when that stock is above zero.
+					// The stock goes out as a float and, when above zero, is followed by the property
+					// name. Unpack reads the name only when that stock is above zero.
 					writer.Write(ConstructionResourceStocks[index].Stock);
-					writer.Write((string)ConstructionResourceStocks[index].PropertyName);
+					if (ConstructionResourceStocks[index].Stock > 0)
+						writer.Write((string)ConstructionResourceStocks[index].PropertyName);
 				}
 			}
 		}
@@ -237,7 +238,7 @@ public class OrderBuyoutAndPlaceTerraformationDevice : Cyrotor.Unity.Game.Orders
 
 	public override StaticString Path
 	{
-		get { return OrderBuyoutAndActivatePillar.AuthenticationPath; }
+		get { return OrderBuyoutAndPlaceTerraformationDevice.AuthenticationPath; }
 	}
 
 	/// <summary>
@@ -272,7 +273,8 @@ public class OrderBuyoutAndPlaceTerraformationDevice : Cyrotor.Unity.Game.Orders
 				else
 				{
 					writer.Write(ConstructionResourceStocks[index].Stock);
-					writer.Write((string)ConstructionResourceStocks[index].PropertyName);
+					if (ConstructionResourceStocks[index].Stock > 0)
+						writer.Write((string)ConstructionResourceStocks[index].PropertyName);
 				}
 			}
 		}
@@ -455,7 +457,8 @@ public class OrderBuyoutSpellAndPlayBattleAction : Cyrotor.Unity.Game.Orders.Ord
 				else
 				{
 					writer.Write(ConstructionResourceStocks[index].Stock);
-					writer.Write((string)ConstructionResourceStocks[index].PropertyName);
+					if (ConstructionResourceStocks[index].Stock > 0)
+						writer.Write((string)ConstructionResourceStocks[index].PropertyName);
 				}
 			}
 		}
@@ -728,7 +731,7 @@ public class OrderCancelResearch : Order
 
 	public override StaticString Path
 	{
-		get { return OrderCancelConstruction.AuthenticationPath; }
+		get { return OrderCancelResearch.AuthenticationPath; }
 	}
 
 	public override void Pack(BinaryWriter writer)
