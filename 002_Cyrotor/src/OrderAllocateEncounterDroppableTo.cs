@@ -8,7 +8,7 @@ public class OrderAllocateEncounterDroppableTo : Order
 {
 	#region Private fields
 
-	public static StaticString AuthenticationPath = new StaticString("GameServer/OrderQueryInteraction");
+	public static StaticString AuthenticationPath = new StaticString("GameServer/OrderAllocateEncounterDroppableTo");
 
 	#endregion
 
