@@ -17,13 +17,13 @@ public class OrderDestroyMilitiaUnits : Order
     public static StaticString AuthenticationPath = (StaticString)"DepartmentOfTheInterior/OrderDestroyMilitiaUnits";
 
     /// <summary>
-    /// This returns OrderCreateMilitiaUnits.AuthenticationPath, not this class's own path.
+    /// This returns this class's own AuthenticationPath.
     /// </summary>
     public override StaticString Path
     {
         get
         {
-            return OrderCreateMilitiaUnits.AuthenticationPath;
+            return OrderDestroyMilitiaUnits.AuthenticationPath;
         }
     }
 
