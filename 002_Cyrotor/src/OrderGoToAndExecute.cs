@@ -4,7 +4,7 @@ using System.IO;
 
 public class OrderGoToAndExecute : OrderGoTo
 {
-	public static StaticString AuthenticationPath = new StaticString("DepartmentOfTransportation/OrderGoToAndColonize");
+	public static StaticString AuthenticationPath = new StaticString("DepartmentOfTransportation/OrderGoToAndExecute");
 
 	[Order.Flow(Order.Control.Enforce)]
 	public StaticString ArmyActionName
