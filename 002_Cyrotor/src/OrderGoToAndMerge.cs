@@ -34,6 +34,7 @@ public class OrderGoToAndMerge : OrderGoTo
 	/// </summary>
 	public OrderGoToAndMerge(int empireIndex, GameEntityGUID fromArmyGuid, GameEntityGUID toArmyGuid, GameEntityGUID[] transferedUnitGuids, WorldPath worldPath) : base(empireIndex, fromArmyGuid, worldPath.Destination)
 	{
+		this.SourceGUID = fromArmyGuid;
 		this.DestinationGUID = toArmyGuid;
 	}
 
