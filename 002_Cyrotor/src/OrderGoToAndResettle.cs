@@ -10,4 +10,12 @@ public class OrderGoToAndResettle : OrderGoToAndColonize
 	public OrderGoToAndResettle(int empireIndex, GameEntityGUID armyGuid, StaticString armyActionName, WorldPath worldPath) : base(empireIndex, armyGuid, armyActionName, worldPath)
 	{
 	}
+
+	public override StaticString Path
+	{
+		get
+		{
+			return OrderGoToAndResettle.AuthenticationPath;
+		}
+	}
 }
