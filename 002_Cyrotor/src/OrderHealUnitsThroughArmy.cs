@@ -118,7 +118,8 @@ public class OrderHealUnitsThroughArmy : Order
 		{
 			if (this.Costs[j] == null)
 			{
-				writer.Write(0);
+				writer.Write(0f);
+				writer.Write(string.Empty);
 			}
 			else
 			{
