@@ -16,7 +16,7 @@ public class OrderImmolateUnits : Order
 	{
 		get
 		{
-			return OrderForceShiftUnits.AuthenticationPath;
+			return OrderImmolateUnits.AuthenticationPath;
 		}
 	}
 
