@@ -198,7 +198,10 @@ public abstract class InfiltrationAction : ConstructibleElement
 			bool flag = true;
 			for (int i = 0; i < order.InfiltrationCosts.Length; i++)
 			{
-				flag &= agency.TryTransferResources(context.SimulationObject, order.InfiltrationCosts[i].ResourceName, -order.InfiltrationCosts[i].Value);
+				if (order.InfiltrationCosts[i] != null)
+				{
+					flag &= agency.TryTransferResources(context.SimulationObject, order.InfiltrationCosts[i].ResourceName, -order.InfiltrationCosts[i].Value);
+				}
 			}
 			return flag;
 		}

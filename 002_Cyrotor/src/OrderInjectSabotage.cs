@@ -44,7 +44,10 @@ public static class IOrderByInfiltrationExtension
                 }
 
                 writer.Write(order.InfiltrationCosts[i].Value);
-                writer.Write((string)order.InfiltrationCosts[i].ResourceName);
+                if (order.InfiltrationCosts[i].Value > 0)
+                {
+                    writer.Write((string)order.InfiltrationCosts[i].ResourceName);
+                }
             }
         }
     }
