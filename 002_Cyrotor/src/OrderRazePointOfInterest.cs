@@ -20,7 +20,7 @@ public class OrderRazePointOfInterest : Cyrotor.Unity.Game.Orders.Order
 		set;
 	}
 
-	public override StaticString Path => OrderInteractWith.AuthenticationPath;
+	public override StaticString Path => OrderRazePointOfInterest.AuthenticationPath;
 
 	[Flow(Control.Client)]
 	public GameEntityGUID PointOfInterestGUID
