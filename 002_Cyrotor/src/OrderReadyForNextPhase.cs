@@ -20,7 +20,7 @@ public class OrderReadyForNextPhase : Cyrotor.Unity.Game.Orders.Order
 		set;
 	}
 
-	public override StaticString Path => OrderReadyForBattle.AuthenticationPath;
+	public override StaticString Path => OrderReadyForNextPhase.AuthenticationPath;
 
 	public OrderReadyForNextPhase(GameEntityGUID encounterGuid, GameEntityGUID contenderGuid)
 	{
