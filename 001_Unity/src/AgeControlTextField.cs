@@ -84,6 +84,7 @@ public class AgeControlTextField : AgeControlTextArea
 			// Centres one text line vertically in the control.
 			cursorPosition.y			= 0.5f * (AgeTransform.Height - AgePrimitiveLabel.Font.LineHeight - 1f);
 
+			if (string.IsNullOrEmpty(AgePrimitiveLabel.Text)) cursorPositionInText = 0;
 			if (!string.IsNullOrEmpty(AgePrimitiveLabel.Text))
 			{
 				string cleanText;
