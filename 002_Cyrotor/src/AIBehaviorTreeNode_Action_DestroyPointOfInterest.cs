@@ -70,9 +70,9 @@ public class AIBehaviorTreeNode_Action_DestroyPointOfInterest : AIBehaviorTreeNo
         float maximumNumberOfActionPoints = army.GetPropertyValue(SimulationProperties.MaximumNumberOfActionPoints);
         float actionPointsSpent = army.GetPropertyValue(SimulationProperties.ActionPointsSpent);
         float costInActionPoints = armyActionDestroyRegionBuilding.GetCostInActionPoints();
-        // The comparison is <=, so the army must have strictly more points left than the cost.
-        // Example: maximum 3, spent 1, cost 2 gives 3 <= 3 and fails.
-        if (maximumNumberOfActionPoints <= actionPointsSpent + costInActionPoints)
+        // The comparison is <, so the army only needs at least the cost left.
+        // Example: maximum 3, spent 1, cost 2 gives 3 < 3 and passes.
+        if (maximumNumberOfActionPoints < actionPointsSpent + costInActionPoints)
         {
             aiBehaviorTree.ErrorCode = (int)AIArmyMission.AIArmyMissionErrorCode.NotEnoughActionPoint;
             return Cyrotor.Unity.AI.BehaviourTree.State.Failure;

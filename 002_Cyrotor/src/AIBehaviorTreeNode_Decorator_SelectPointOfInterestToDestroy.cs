@@ -58,9 +58,9 @@ public class AIBehaviorTreeNode_Decorator_SelectPointOfInterestToDestroy : AIBeh
         var maximumActionPoints = army.GetPropertyValue(SimulationProperties.MaximumNumberOfActionPoints);
         var currentActionPoints = army.GetPropertyValue(SimulationProperties.ActionPointsSpent);
         var requiredActionPoints = this.armyActionDestroyRegionBuilding.GetCostInActionPoints();
-        // The army needs strictly more points than spent plus cost. With a maximum of 4, 2 spent
-        // and a cost of 2, the check fails.
-        if (maximumActionPoints <= (currentActionPoints + requiredActionPoints))
+        // The army needs at least spent plus cost. With a maximum of 4, 2 spent
+        // and a cost of 2, the check passes.
+        if (maximumActionPoints < (currentActionPoints + requiredActionPoints))
         {
             aiBehaviorTree.ErrorCode = (int)AIArmyMission.AIArmyMissionErrorCode.ArmyActionPointsExhausted;
             return State.Failure;
