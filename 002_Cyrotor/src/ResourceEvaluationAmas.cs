@@ -86,8 +86,14 @@ public class ResourceEvaluationAmas
 
 		public void Release()
 		{
-			this.amas.Release();
-			this.cityAgentsGroupDefinition.Release();
+			if (this.amas != null)
+			{
+				this.amas.Release();
+			}
+			if (this.cityAgentsGroupDefinition != null)
+			{
+				this.cityAgentsGroupDefinition.Release();
+			}
 			if (this.departmentOfTheInterior != null)
 			{
 				this.departmentOfTheInterior.CitiesCollectionChanged -= this.DepartmentOfTheInterior_CitiesCollectionChanged;
