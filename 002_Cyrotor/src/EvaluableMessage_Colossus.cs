@@ -16,11 +16,11 @@ public class EvaluableMessage_Colossus : EvaluableMessageWithUnitDesign
     }
 
     /// <summary>
-    /// Only assigns when the passed design is non-null and already equal to the current one.
+    /// Only assigns when the passed design is non-null.
     /// </summary>
     public void ResetUnitDesign(UnitDesign unitDesign)
     {
-        if (unitDesign != null && this.UnitDesign == unitDesign)
+        if (unitDesign != null)
         {
             this.UnitDesign = unitDesign;
         }
