@@ -47,7 +47,7 @@ public class InfiltrationActionOnCity_Booster : InfiltrationActionOnCity, IInfil
 			{
 				List<OrderBuyoutAndActivateBoosterByInfiltration.BoosterDeclaration> boosterDeclarations = new List<OrderBuyoutAndActivateBoosterByInfiltration.BoosterDeclaration>();
 				BoosterDefinition definition;
-				for (int i = 0; i < this.BoosterReferences.Length; i++)
+				for (int i = 0; this.BoosterReferences != null && i < this.BoosterReferences.Length; i++)
 				{
 					if (database.TryGetValue(this.BoosterReferences[i].Name, out definition))
 					{
