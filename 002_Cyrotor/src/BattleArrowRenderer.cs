@@ -245,22 +245,37 @@ public class BattleArrowRenderer : Cyrotor.Unity.Framework.Behaviour
 
 	/// <summary>
 	/// Every mesh here, current or fading, goes back to the shared pool under the BattleArrow
-	/// layer, and the fading list ends up empty.
+	/// layer (or is destroyed when there is no pool), and the fading list ends up empty.
 	/// </summary>
 	private void DestroyMesh()
 	{
 		if (this.currentMesh != null)
 		{
-			UnityGraphicObjectPool.Singleton.Release(this.currentMesh, PrimitiveLayerMask.BattleArrow);
+			BattleArrowRenderer.ReleaseMesh(this.currentMesh);
 			this.currentMesh = null;
 		}
 		int index = 0;
 		while (index < this.previousMeshes.Count)
 		{
-			UnityGraphicObjectPool.Singleton.Release(this.previousMeshes[index].Key, PrimitiveLayerMask.BattleArrow);
+			BattleArrowRenderer.ReleaseMesh(this.previousMeshes[index].Key);
 			index++;
 		}
 		this.previousMeshes.Clear();
+	}
+
+	/// <summary>
+	/// CreateEmptyMesh makes the mesh with new Mesh() when there is no pool, so it is destroyed then.
+	/// </summary>
+	private static void ReleaseMesh(Mesh mesh)
+	{
+		if (UnityGraphicObjectPool.Singleton == null)
+		{
+			UnityEngine.Object.Destroy(mesh);
+		}
+		else
+		{
+			UnityGraphicObjectPool.Singleton.Release(mesh, PrimitiveLayerMask.BattleArrow);
+		}
 	}
 
 	public void Dispose()
@@ -459,7 +474,7 @@ public class BattleArrowRenderer : Cyrotor.Unity.Framework.Behaviour
 			}
 			else
 			{
-				UnityGraphicObjectPool.Singleton.Release(previous.Key, PrimitiveLayerMask.BattleArrow);
+				BattleArrowRenderer.ReleaseMesh(previous.Key);
 				this.previousMeshes.RemoveAt(index);
 			}
 		}
