@@ -564,6 +564,13 @@ public class DiplomaticRelationScore : IXmlSerializable, IDumpable, IRelationSco
         {
             DiplomaticRelationScoreModifier modifier = reader.ReadElementSerializable<DiplomaticRelationScoreModifier>();
 
+            // A modifier whose definition is missing (its ReadXml logs it) cannot be scored or
+            // saved again, so it is dropped.
+            if (modifier.Definition == null)
+            {
+                continue;
+            }
+
             Diagnostics.Assert(modifier != null && modifier.Definition != null);
 
             StaticString name = modifier.Definition.Name;
