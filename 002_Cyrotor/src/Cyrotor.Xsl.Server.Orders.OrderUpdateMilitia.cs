@@ -9,7 +9,7 @@ using System.Xml.XPath;
 /// </summary>
 public class OrderUpdateMilitia : Order
 {
-	public static StaticString AuthenticationPath = "DepartmentOfDefense/OrderColonize";
+	public static StaticString AuthenticationPath = "DepartmentOfDefense/OrderUpdateMilitia";
 
 	public GameEntityGUID CityGuid { get; set; }
 
@@ -21,7 +21,7 @@ public class OrderUpdateMilitia : Order
 	{
 		get
 		{
-			return OrderColonize.AuthenticationPath;
+			return OrderUpdateMilitia.AuthenticationPath;
 		}
 	}
 

@@ -51,8 +51,7 @@ public class OrderChangeContenderReinforcementRanking : Cyrotor.Unity.Game.Order
 	{
 		get
 		{
-			// Path comes from another order type, so authorisation follows that type's path.
-			return OrderSwitchContendersReinforcementRanking.AuthenticationPath;
+			return OrderChangeContenderReinforcementRanking.AuthenticationPath;
 		}
 	}
 

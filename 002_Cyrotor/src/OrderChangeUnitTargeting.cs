@@ -58,15 +58,11 @@ public class OrderChangeUnitTargeting : Order
 	[Order.Flow(Order.Control.Client)]
 	public GameEntityGUID EncounterGUID { get; set; }
 
-	/// <summary>
-	/// Returns another order's path, so this order is authenticated under that path rather than its
-	/// own.
-	/// </summary>
 	public override StaticString Path
 	{
 		get
 		{
-			return OrderChangeUnitDeployment.AuthenticationPath;
+			return OrderChangeUnitTargeting.AuthenticationPath;
 		}
 	}
 

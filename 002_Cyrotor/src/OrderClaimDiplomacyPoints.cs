@@ -46,14 +46,11 @@ public class OrderClaimDiplomacyPoints : Order
 	[Order.Flow(Order.Control.Server)]
 	public float EmpirePointsCost { get; set; }
 
-	/// <summary>
-	/// Routed under the interaction order's path, not this order's own.
-	/// </summary>
 	public override StaticString Path
 	{
 		get
 		{
-			return OrderInteractWith.AuthenticationPath;
+			return OrderClaimDiplomacyPoints.AuthenticationPath;
 		}
 	}
 

@@ -20,7 +20,7 @@ public class OrderReadyForNextRound : Cyrotor.Unity.Game.Orders.Order
 		set;
 	}
 
-	public override StaticString Path => OrderReadyForBattle.AuthenticationPath;
+	public override StaticString Path => OrderReadyForNextRound.AuthenticationPath;
 
 	public OrderReadyForNextRound(GameEntityGUID encounterGuid, GameEntityGUID contenderGuid)
 	{

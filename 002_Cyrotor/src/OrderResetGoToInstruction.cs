@@ -3,7 +3,7 @@ using Cyrotor;
 
 public class OrderResetGoToInstruction : Order
 {
-	public static StaticString AuthenticationPath = new StaticString("DepartmentOfTransportation/OrderContinueGoToInstruction");
+	public static StaticString AuthenticationPath = new StaticString("DepartmentOfTransportation/OrderResetGoToInstruction");
 
 	[Flow(Order.Control.Read)]
 	public GameEntityGUID GameEntityGUID { get; set; }

@@ -9,7 +9,7 @@ public class OrderRunTerraformationForDevice : Cyrotor.Unity.Game.Orders.Order
     [Flow(Order.Control.Read)]
     public GameEntityGUID DeviceGUID { get; set; }
 
-    public override StaticString Path => OrderInjureHero.AuthenticationPath;
+    public override StaticString Path => OrderRunTerraformationForDevice.AuthenticationPath;
 
     public OrderRunTerraformationForDevice(GameEntityGUID deviceGUID)
     {

@@ -37,7 +37,7 @@ public class OrderSetEncounterDeployementEndTime : Order
 	{
 		get
 		{
-			return OrderNotifyEncounter.AuthenticationPath;
+			return OrderSetEncounterDeployementEndTime.AuthenticationPath;
 		}
 	}
 

@@ -32,11 +32,7 @@ public class OrderSpawnUnit : Order
 
     public static StaticString AuthenticationPath = "DepartmentOfDefense/OrderSpawnUnit";
 
-    /// <summary>
-    /// Path returns OrderGenerateHero's path, not this class's AuthenticationPath, so
-    /// authentication routes this order under that other name.
-    /// </summary>
-    public override StaticString Path { get { return OrderGenerateHero.AuthenticationPath; } }
+    public override StaticString Path { get { return OrderSpawnUnit.AuthenticationPath; } }
 
     [Order.Flow(Order.Control.Callback)]
     public GameEntityGUID UnitGUID { get; set; }

@@ -20,7 +20,7 @@ public class OrderSwapUnitDeployment : Cyrotor.Unity.Game.Orders.Order
 		set;
 	}
 
-	public override StaticString Path => OrderChangeUnitDeployment.AuthenticationPath;
+	public override StaticString Path => OrderSwapUnitDeployment.AuthenticationPath;
 
 	[Flow(Control.Client)]
 	public GameEntityGUID Unit1GUID
