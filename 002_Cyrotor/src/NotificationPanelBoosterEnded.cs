@@ -169,6 +169,7 @@ public class NotificationPanelBoosterEnded : NotificationPanelBase
 
 	private void RefreshEndedBooster(AgeTransform tableitem, BoosterDefinition boosterDefinition, int index)
 	{
+		tableitem.Alpha = 1f;
 		BoosterEndedLine component = tableitem.GetComponent<BoosterEndedLine>();
 		component.RefreshContentEnded(playerControllerRepository.ActivePlayerController.Empire as Empire, boosterDefinition, base.gameObject, index);
 	}

@@ -164,6 +164,7 @@ public class NotificationPanelBoosterUnused : NotificationPanelBase
 
 	private void RefreshUnusedBooster(AgeTransform tableitem, BoosterDefinition boosterDefinition, int index)
 	{
+		tableitem.Alpha = 1f;
 		BoosterEndedLine component = tableitem.GetComponent<BoosterEndedLine>();
 		component.RefreshContentUnused(this.playerControllerRepository.ActivePlayerController.Empire as Empire, boosterDefinition, base.gameObject, index);
 	}

@@ -86,6 +86,7 @@ public class NotificationPanelPopulationModified : NotificationPanelBase
 			for (int i = 0; i < validCities.Count; i++)
 			{
 				AgeTransform ageTransform = PopulationModifiedTable.GetChildren()[i];
+				ageTransform.Alpha = 1f;
 				PopulationModifiedLine component = ageTransform.GetComponent<PopulationModifiedLine>();
 				component.RefreshContent(validCities[i], guiNotificationPopulationModified.EvolutionByContext[validCities[i].GUID].OldValue, guiNotificationPopulationModified.EvolutionByContext[validCities[i].GUID].NewValue, base.gameObject);
 			}
