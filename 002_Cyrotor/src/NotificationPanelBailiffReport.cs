@@ -45,9 +45,6 @@ public class NotificationPanelBailiffReport : NotificationPanelBase
 				if (base.GuiService.GuiPanelHelper.TryGetGuiElement(guiNotificationBailiffReport.RaisedEvent.EventName, out guiElement))
 				{
 					Title.Text = guiElement.Description;
-					// The label is sized to the viewport before the text is set, and ResetUp then
-					// scrolls the view back to the top for the new content.
-					Description.AgeTransform.Height = DescriptionSW.Viewport.Height;
 					string text = AgeLocalizer.Instance.LocalizeString("%NotificationBailiffReportLongDescription");
 					// With no instructions the description is only the localized header; each
 					// instruction adds one line after a newline.
@@ -57,6 +54,9 @@ public class NotificationPanelBailiffReport : NotificationPanelBase
 						text = text + "\n" + BuildString(instruction, base.GuiService);
 					}
 					Description.Text = text;
+					// The label is at least the viewport height and grows to fit its text; ResetUp
+					// then scrolls the view back to the top for the new content.
+					Description.AgeTransform.Height = Mathf.Max(DescriptionSW.Viewport.Height, Description.Font.LineHeight * (float)Description.TextLines.Count);
 					DescriptionSW.ResetUp();
 				}
 			}

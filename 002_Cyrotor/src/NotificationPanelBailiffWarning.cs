@@ -39,10 +39,10 @@ public class NotificationPanelBailiffWarning : NotificationPanelBase
 				if (base.GuiService.GuiPanelHelper.TryGetGuiElement(guiNotificationBailiffWarning.RaisedEvent.EventName, out guiElement))
 				{
 					Title.Text = guiElement.Description;
-					Description.AgeTransform.Height = DescriptionSW.Viewport.Height;
 					// The key is assigned unlocalized and relies on the label to resolve the '%'
 					// key.
 					Description.Text = "%NotificationBailiffWarningLongDescription";
+					Description.AgeTransform.Height = Mathf.Max(DescriptionSW.Viewport.Height, Description.Font.LineHeight * (float)Description.TextLines.Count);
 					DescriptionSW.ResetUp();
 				}
 			}

@@ -53,9 +53,8 @@ public class NotificationPanelDiplomaticRelationStateChange : NotificationPanelB
 				if (GuiService.GuiPanelHelper.TryGetGuiElement(guiNotificationDiplomaticRelationStateChange.RaisedEvent.EventName, out element))
 				{
 					Description.Text = guiNotificationDiplomaticRelationStateChange.FormatDescription(element.Description, GuiService);
-					// The label is sized to the scroll view's viewport so the description fills
-					// the visible area before any scrolling.
-					Description.AgeTransform.Height = DescriptionSW.Viewport.Height;
+					// The label is at least the scroll view's viewport height, and grows to fit its text.
+					Description.AgeTransform.Height = Mathf.Max(DescriptionSW.Viewport.Height, Description.Font.LineHeight * (float)Description.TextLines.Count);
 				}
 				EventDiplomaticRelationStateChange eventDiplomaticRelationStateChange = guiNotificationDiplomaticRelationStateChange.RaisedEvent as EventDiplomaticRelationStateChange;
 				if (eventDiplomaticRelationStateChange != null && eventDiplomaticRelationStateChange.EmpireWithWhichTheStatusChange != null)

@@ -210,7 +210,6 @@ public class NotificationPanelInfiltrationActionResult : NotificationPanelBase
 
         // Set description, show location for foreign objects
         this.DescriptionSW.ResetUp();
-        this.Description.AgeTransform.Height = this.DescriptionSW.Viewport.Height;
         // Only city actions have a place to show, so the location button is hidden for empire-wide
         // actions.
         if (eventInfiltrationActionResult.InfiltrationAction.Category == InfiltrationActionOnCity.ReadonlyActionCategory)
@@ -237,6 +236,7 @@ public class NotificationPanelInfiltrationActionResult : NotificationPanelBase
             }
             this.ShowLocationButton.AgeTransform.Visible = false;
         }
+        this.Description.AgeTransform.Height = Mathf.Max(this.DescriptionSW.Viewport.Height, this.Description.Font.LineHeight * (float)this.Description.TextLines.Count);
 
         // Set outcome description and portrait overlay
         string immersiveImagePath = string.Empty;
