@@ -206,8 +206,7 @@ public class OceanicRegionLine : SortedLine
 	{
 		tableitem.StartNewMesh = true;
 		FortressLine component = tableitem.GetComponent<FortressLine>();
-		// Assumes Bind supplied a selection client; a null client would throw here.
-		component.Bind(fortress, this.Empire, this.selectionClient.gameObject, true);
+		component.Bind(fortress, this.Empire, this.selectionClient, true);
 		component.AgeTransform.Enable = true;
 		// Row height of 32 is scaled by the high-definition factor when that mode is on.
 		component.AgeTransform.Height = ((!AgeUtils.HighDefinition) ? 32f : (32f * AgeUtils.HighDefinitionFactor));
