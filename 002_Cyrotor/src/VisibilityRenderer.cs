@@ -913,8 +913,11 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
         {
             gameService.CreateGameComplete -= GameService_CreateGameComplete;
         }
-        IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
-        playerControllerRepositoryService.ActivePlayerControllerChange -= this.PlayerControllerRepository_ActivePlayerControllerChange;
+        if (gameService != null && gameService.Game != null)
+        {
+            IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+            playerControllerRepositoryService.ActivePlayerControllerChange -= this.PlayerControllerRepository_ActivePlayerControllerChange;
+        }
 
         if (worldRenderer != null)
         {
