@@ -164,9 +164,10 @@ namespace Cyrotor.Tests
 		/// <summary>
 		/// Each side deploys behind its own tile, facing the other: its units stand on the front row,
 		/// its own tile first, its reinforcement point at the back; the battle's zone holds both
-		/// sides. While it deploys, the user moves a unit to a free tile of its area and swaps two
-		/// units, as the deployment cursor posts them; a move onto another unit or out of the area is
-		/// refused.
+		/// sides. The user's area, as the client reads it from the server, keeps its bounds (two rows
+		/// to each side of its tile, one column behind it). While it deploys, the user moves a unit to
+		/// a free tile of its area and swaps two units, as the deployment cursor posts them; a move
+		/// onto another unit or out of the area is refused.
 		/// </summary>
 		[Fact]
 		public void EachSideDeploysBehindItsFrontFacingTheOtherAndMovesItsUnitsWithinItsArea()
@@ -191,6 +192,7 @@ namespace Cyrotor.Tests
 				Assert.Equal(new GameEntityGUID[] { attacker.StandardUnits[0].GUID, attacker.StandardUnits[1].GUID, attacker.StandardUnits[2].GUID }, user.Deployment.UnitDeployment.Select((UnitDeployment unitDeployment) => unitDeployment.UnitGUID));
 				DeploymentArea area = user.Deployment.DeploymentArea;
 				Assert.Equal(attacker.WorldPosition, area.Center);
+				Assert.Equal(new int[] { -2, 2, -1, 0 }, new int[] { area.MinRow, area.MaxRow, area.MinColumn, area.MaxColumn });
 				Assert.Equal(new WorldPosition[] { area.Center, area.RelativePositionToWorldPosition(new WorldPosition(1, 0)), area.RelativePositionToWorldPosition(new WorldPosition(-1, 0)) }, user.Deployment.UnitDeployment.Select((UnitDeployment unitDeployment) => unitDeployment.WorldPosition));
 				WorldPosition reinforcementPoint = Assert.Single(user.Deployment.ReinforcementPoints);
 				Assert.Equal(area.RelativePositionToWorldPosition(new WorldPosition(-2, -1)), reinforcementPoint);

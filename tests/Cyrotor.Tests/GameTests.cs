@@ -82,8 +82,11 @@ namespace Cyrotor.Tests
 			{
 				Message ping = new GameClientPingMessage(4.0, 0.5);
 				Message post = new GameClientPostOrderMessage(new OrderRemoveHero(1, 5UL));
+				// The request of a joining client for the game, as its download state sends it.
+				Message download = new GameClientDownloadGameMessage();
 				client.SendMessage(ref ping, server.SteamID);
 				client.SendMessage(ref post, server.SteamID);
+				client.SendMessage(ref download, server.SteamID);
 
 				IMessage message = null;
 				SteamID sender = null;
@@ -94,6 +97,10 @@ namespace Cyrotor.Tests
 				Assert.Equal(9002UL, (ulong)sender);
 				Assert.True(server.TryReceiveMessage(ref message, ref sender));
 				Assert.Equal(5UL, (ulong)((OrderRemoveHero)Assert.IsType<GameClientPostOrderMessage>(message).Order).HeroGUID);
+				Assert.True(server.TryReceiveMessage(ref message, ref sender));
+				GameClientDownloadGameMessage receivedDownload = Assert.IsType<GameClientDownloadGameMessage>(message);
+				Assert.Equal(SaveType.InitialGameState, receivedDownload.RequestedSaveType);
+				Assert.Equal(string.Empty, receivedDownload.Title);
 				Assert.False(server.TryReceiveMessage(ref message, ref sender));
 				Assert.Equal(0, client.ReceivedMessageCount);
 			}

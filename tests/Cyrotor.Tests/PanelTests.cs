@@ -209,9 +209,9 @@ namespace Cyrotor.Tests
 		}
 
 		/// <summary>
-		/// The console key (Return) shows the console out of its discreet mode, its input focused; a text typed
-		/// and validated goes to the server as a global chat message and comes back as a line with the user's
-		/// name and the text, the input emptied.
+		/// The console key (Return) shows the console out of its discreet mode, its input focused; Ctrl+Left and
+		/// Ctrl+Right in the empty input move nothing; a text typed and validated goes to the server as a global
+		/// chat message and comes back as a line with the user's name and the text, the input emptied.
 		/// </summary>
 		[Fact]
 		public void TheConsoleKeyOpensTheConsoleAndATextValidatedComesBackAsAChatLine()
@@ -232,6 +232,13 @@ namespace Cyrotor.Tests
 					Assert.True(console.IsVisible);
 					Assert.False(console.IsDiscreet);
 					Assert.Same(console.InputTextfield, AgeManager.Instance.FocusedControl);
+
+					InputDevice.SetKey(KeyCode.LeftControl, true);
+					PanelTests.Press(KeyCode.LeftArrow, null);
+					PanelTests.Press(KeyCode.RightArrow, null);
+					InputDevice.SetKey(KeyCode.LeftControl, false);
+					PlayerLoop.RunFrame();
+					Assert.Empty(errors);
 
 					PanelTests.Press(KeyCode.H, "hello everyone");
 					PanelTests.Press(KeyCode.Return, null);

@@ -106,7 +106,8 @@ namespace Cyrotor.Tests
 		/// <summary>
 		/// A quest's rewards are given when it completes, for the steps it completed (the step in
 		/// progress completes with it), but those only shown; a failed quest gives none. The reward a quest puts on an army's killing is drawn as
-		/// the army is destroyed; an unknown drop list puts none.
+		/// the army is destroyed; an unknown drop list puts none. A drop list's reward is its own pick; its fallback list is
+		/// drawn from only when it picks nothing.
 		/// </summary>
 		[Fact]
 		public void AQuestGivesTheRewardsOfItsCompletedStepsAndPutsRewardsOnArmies()
@@ -118,6 +119,9 @@ namespace Cyrotor.Tests
 			QuestDefinition questDefinition = Databases.GetDatabase<QuestDefinition>(false).GetValue("QuestVillageParley");
 			DepartmentOfScience departmentOfScience = empire.GetAgency<DepartmentOfScience>();
 			IDroppable technology = Droplist.GetReward(empire, Databases.GetDatabase<Droplist>(false).GetValue("DroplistQuestVillageParley"));
+			Droplist withFallback = new Droplist { Droppables = new Droppable[] { new DroppableString { Value = "QuestOrderTestsReward" } }, XmlSerializableFallback = "DroplistQuestVillageParley" };
+			Assert.Equal("QuestOrderTestsReward", Assert.IsType<DroppableString>(Droplist.GetReward(empire, withFallback)).Value);
+			Assert.Same(technology, Droplist.GetReward(empire, new Droplist { XmlSerializableFallback = "DroplistQuestVillageParley" }));
 
 			Quest failed = QuestOrderTests.BeginQuest(questManager, questDefinition, empire, new QuestReward(0, false, new IDroppable[] { technology }, null));
 			failed.StepStates[0] = QuestState.Completed;

@@ -36,6 +36,30 @@ namespace Cyrotor.Tests
 		}
 
 		[Fact]
+		public void AChangeAfterAPropertyRemovedBeforeItStillReachesTheParent()
+		{
+			// Read in this order, the city's properties sort as area, granary stock, gold.
+			SimulationDescriptor cityClass = Read("<SimulationDescriptor Name='ClassCity' Type='Class'><SimulationPropertyDescriptors><SimulationPropertyDescriptor Name='AreaOfRemoval' BaseValue='1'/></SimulationPropertyDescriptors></SimulationDescriptor>");
+			SimulationDescriptor granary = Read("<SimulationDescriptor Name='CityGranaryOfRemoval' Type='Bonus'><SimulationPropertyDescriptors><SimulationPropertyDescriptor Name='GranaryStockOfRemoval' BaseValue='1'/></SimulationPropertyDescriptors></SimulationDescriptor>");
+			SimulationDescriptor treasury = Read("<SimulationDescriptor Name='CityTreasuryOfRemoval' Type='Bonus'><SimulationPropertyDescriptors><SimulationPropertyDescriptor Name='GoldOfRemoval' BaseValue='5'/></SimulationPropertyDescriptors></SimulationDescriptor>");
+			SimulationObject empire = new SimulationObject("Empire");
+			empire.AddDescriptor(Read("<SimulationDescriptor Name='ClassEmpire' Type='Class'><SimulationPropertyDescriptors><SimulationPropertyDescriptor Name='GoldOfRemoval' Composition='Sum'/></SimulationPropertyDescriptors></SimulationDescriptor>"));
+			SimulationObject city = new SimulationObject("City");
+			city.AddDescriptor(cityClass);
+			city.AddDescriptor(granary);
+			city.AddDescriptor(treasury);
+			empire.AddChild(city);
+			empire.Refresh();
+			Assert.Equal(5f, empire.GetPropertyValue("GoldOfRemoval"));
+
+			// The granary goes, then the city's gold changes: the gold is still refreshed into the empire's.
+			Assert.True(city.RemoveDescriptor(granary));
+			city.SetPropertyBaseValue("GoldOfRemoval", 8f);
+			empire.Refresh();
+			Assert.Equal(8f, empire.GetPropertyValue("GoldOfRemoval"));
+		}
+
+		[Fact]
 		public void LowerPriorityComesFirstAndForceEndsItsGroup()
 		{
 			SimulationObject simulationObject = new SimulationObject("City");
