@@ -84,7 +84,6 @@ public class AgeControlTextField : AgeControlTextArea
 			// Centres one text line vertically in the control.
 			cursorPosition.y			= 0.5f * (AgeTransform.Height - AgePrimitiveLabel.Font.LineHeight - 1f);
 
-			if (string.IsNullOrEmpty(AgePrimitiveLabel.Text)) cursorPositionInText = 0;
 			if (!string.IsNullOrEmpty(AgePrimitiveLabel.Text))
 			{
 				string cleanText;
@@ -111,6 +110,10 @@ public class AgeControlTextField : AgeControlTextArea
 				}
 
 				cursorPosition.x		+= AgePrimitiveLabel.Font.ComputeTextWidth(sub, false, false);
+			}
+			else
+			{
+				cursorPositionInText	= 0;
 			}
 		}
 
