@@ -398,7 +398,9 @@ namespace Cyrotor.Tests
 
 		internal static void RunFramesWhile(Func<bool> condition)
 		{
-			for (int frame = 0; frame < 120 && condition(); frame++)
+			// The GUI's animations play in real time, so a fast machine needs more frames than a slow one.
+			float until = UnityEngine.Time.realtimeSinceStartup + 10f;
+			for (int frame = 0; (frame < 120 || UnityEngine.Time.realtimeSinceStartup < until) && condition(); frame++)
 			{
 				PlayerLoop.RunFrame();
 			}
