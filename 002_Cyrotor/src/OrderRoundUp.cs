@@ -30,6 +30,7 @@ public class OrderRoundUp : Order
 		if (HeroesGUIDs == null)
 		{
 			Cyrotor.Diagnostics.LogError("GarrisonsGuids can't be null");
+			writer.Write(0);
 			return;
 		}
 		writer.Write(HeroesGUIDs.Length);
