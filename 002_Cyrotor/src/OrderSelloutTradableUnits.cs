@@ -24,8 +24,9 @@ public class OrderSelloutTradableUnits : OrderSelloutTradable
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
-		writer.Write(GameEntityGUIDs.Length);
-		for (int i = 0; i < GameEntityGUIDs.Length; i++)
+		int num = (GameEntityGUIDs != null) ? GameEntityGUIDs.Length : 0;
+		writer.Write(num);
+		for (int i = 0; i < num; i++)
 		{
 			writer.Write((ulong)GameEntityGUIDs[i]);
 		}
