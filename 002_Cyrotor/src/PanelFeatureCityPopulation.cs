@@ -76,8 +76,12 @@ public class PanelFeatureCityPopulation : PanelFeatureEffects
 			this.EffectMapper.LoadEffects(list, true);
 			string format = "#####0.#";
 			string lpString = "";
-			base.GuiService.TryFormatSymbol((base.context as SimulationPropertyTooltipData).Title, ref lpString, true);
-			this.Value.Text = simulationObject.GetPropertyValue((base.context as SimulationPropertyTooltipData).Title).ToString(format) + ' ' + lpString;
+			SimulationPropertyTooltipData tooltipData = base.context as SimulationPropertyTooltipData;
+			if (tooltipData != null)
+			{
+				base.GuiService.TryFormatSymbol(tooltipData.Title, ref lpString, true);
+				this.Value.Text = simulationObject.GetPropertyValue(tooltipData.Title).ToString(format) + ' ' + lpString;
+			}
 		}
 		yield return base.OnShow(parameters);
 		yield break;
