@@ -137,8 +137,8 @@ public class PanelFeatureEffectsOnArmy : GuiPanelFeature
 				}
 
 				EffectMapper[index].EffectsList.Visible = true;
-				// The panel height counts only the effect lists with their offsets and margins,
-				// not the subtitles, although offsetY does include the subtitles.
+				// The panel height counts the effect lists with their offsets and margins, and
+				// the subtitles are added below, as they are in offsetY.
 				height += EffectMapper[index].EffectsList.PixelOffsetTop + EffectMapper[index].EffectsList.PixelMarginTop + EffectMapper[index].EffectsList.Height + EffectMapper[index].EffectsList.PixelMarginBottom + EffectMapper[index].EffectsList.PixelOffsetBottom;
 
 				// Check to see if we need to show Empty Effects Message
@@ -195,6 +195,7 @@ public class PanelFeatureEffectsOnArmy : GuiPanelFeature
                 // including margins.
                 EffectMapper[index].EffectsList.Y = this.EffectSubtitle[index].AgeTransform.Y + subTitleOffset;
                 offsetY += subTitleOffset;
+                height += subTitleOffset;
 				// The list height is read before the list is moved, so the next subtitle starts
 				// below this list.
 				offsetY += EffectMapper[index].EffectsList.Height;
