@@ -45,7 +45,10 @@ public class PanelFeaturePillar : PanelFeatureEffects
 		else if (context is ConstructibleTooltipData)
 		{
 			pillarDefinition = (context as ConstructibleTooltipData).Constructible as PillarDefinition;
-			base.TurnDuration = (int)pillarDefinition.GetDuration(empire);
+			if (pillarDefinition != null)
+			{
+				base.TurnDuration = (int)pillarDefinition.GetDuration(empire);
+			}
 		}
 		if (pillarDefinition != null)
 		{
