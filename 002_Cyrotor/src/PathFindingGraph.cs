@@ -238,8 +238,8 @@ public class PathFindingGraph
     /// </summary>
     private void SetClusterContactAreaLevel(ClusterContactArea contactArea, byte level, HierarchicalPathfindingAStar pathfinding)
     {
-        Cluster inputCluster = contactArea.Input.Cluster;
-        Cluster outputCluster = contactArea.Output.Cluster;
+        Cluster inputCluster = pathfinding.FindCluster(contactArea.Input.Cluster.WorldPosition, level);
+        Cluster outputCluster = pathfinding.FindCluster(contactArea.Output.Cluster.WorldPosition, level);
         List<PathFindingNode> inputNodes = contactArea.Input.Cluster.Nodes;
         List<PathFindingNode> outputNodes = contactArea.Output.Cluster.Nodes;
         List<WorldPosition[]> gates = contactArea.GetNodePositions(this.world, pathfinding);
@@ -268,8 +268,16 @@ public class PathFindingGraph
                 continue;
             }
 
-            inputCluster.Nodes.Add(inputNode);
-            outputCluster.Nodes.Add(outputNode);
+            if (!inputCluster.Nodes.Contains(inputNode))
+            {
+                inputCluster.Nodes.Add(inputNode);
+            }
+
+            if (!outputCluster.Nodes.Contains(outputNode))
+            {
+                outputCluster.Nodes.Add(outputNode);
+            }
+
             // Raises both nodes to the new level and retags their crossing edges to that level.
             inputNode.SetLevel(level, outputNode);
             outputNode.SetLevel(level, inputNode);
