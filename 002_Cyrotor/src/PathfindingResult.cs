@@ -66,11 +66,11 @@ public class PathfindingResult : IDisposable
         [DebuggerHidden]
         get
         {
-            // While transitions remain, the goal is taken from the start of the last transition;
+            // While transitions remain, the goal is taken from the end of the last transition;
             // once all are refined, the last tile holds the goal.
             if (this.path.Count > 0)
             {
-                return this.path[this.path.Count - 1].Start;
+                return this.path[this.path.Count - 1].End;
             }
             if (this.refinedPath.Count > 0)
             {
@@ -261,7 +261,7 @@ public class PathfindingResult : IDisposable
         {
             // More tiles are needed, so one more transition is expanded lazily and the step is
             // retried.
-            if (tmpLastPosition > this.refinedPath.Count - 1)
+            if (tmpLastPosition > this.refinedPath.Count - 1 || (tmpLastPosition == this.refinedPath.Count - 1 && this.path.Count > 0))
             {
                 if (this.path.Count > 0)
                 {
@@ -414,15 +414,17 @@ public class PathfindingResult : IDisposable
             if (cluster == null)
             {
                 Diagnostics.LogError("Can't find the cluster of the start position at level {0}.", this.path[0].Level);
+                this.path.RemoveAt(0);
                 return;
             }
             var result = this.hierarchicalPathfinding.FindPathInCluster(cluster, transition.Start, transition.End, this.PathfindingContext);
-            // A result with several transitions is still coarse, so it replaces the current one
-            // and is refined on later calls.
-            if (result.path.Count > 1)
+            // A result with transitions is still coarse, so it replaces the current one and is
+            // refined on later calls.
+            if (result.path.Count > 0)
             {
                 this.path.RemoveAt(0);
                 this.path.InsertRange(0, result.path);
+                return;
             }
             for (int i = 0; i < result.refinedPath.Count - 1; i++)
             {
@@ -436,7 +438,6 @@ public class PathfindingResult : IDisposable
             if (this.pathfindingService.GetTransitionCost(transition.Start, transition.End, this.PathfindingContext) == float.PositiveInfinity)
             {
                 Diagnostics.LogError("The two positions of the Inter edge are not adjacent.");
-                return;
             }
 
             this.refinedPath.Add(transition.Start);
