@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
@@ -187,7 +188,7 @@ public class Personality : IXmlSerializable
                 bool modifierBool;
                 // A value parsed as a float here but as a bool in another definition for the same
                 // key fails the type assert, so one key must keep one kind across definitions.
-                if (float.TryParse(multiplier.Modifier, out modifierFloat))
+                if (float.TryParse(multiplier.Modifier, NumberStyles.Float, CultureInfo.InvariantCulture, out modifierFloat))
                 {
                     if (this.Multipliers.ContainsKey(multiplier.Key))
                     {
