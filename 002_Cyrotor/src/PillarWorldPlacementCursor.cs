@@ -322,7 +322,7 @@ public class PillarWorldPlacementCursor : WorldCursor, IWorldPlacementCursorWith
 			PillarWorldPlacementCursor.factionColorShaderParamId = Shader.PropertyToID(WorldPillar.FactionColorShaderParamName);
 		}
 		// Includes inactive children, so the area is prepared even while the ghost is hidden.
-		WorldAreaHexagonRenderer[] areaRenderers = PillarCursor.GetComponentsInChildren<WorldAreaHexagonRenderer>(true);
+		WorldAreaHexagonRenderer[] areaRenderers = (this.PillarCursor != null) ? this.PillarCursor.GetComponentsInChildren<WorldAreaHexagonRenderer>(true) : null;
 		if (areaRenderers != null && areaRenderers.Length > 0)
 		{
 			WorldCircle circle = new WorldCircle(WorldCursor.HighlightedWorldPosition, mh);
