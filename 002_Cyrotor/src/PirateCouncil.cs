@@ -142,10 +142,23 @@ public class PirateCouncil : Agency, IXmlSerializable
 		writer.WriteEndElement();
 
 		writer.WriteStartElement("StockpileFacilities");
-		// Count is the size of the whole dictionary, but only entries whose facility still belongs
-		// to a fortress and has a FacilityImprovement property are written below, so Count can be
-		// larger than the number of StockpileFacility elements.
-		writer.WriteAttributeString("Count", stockPiles.Count);
+		// Only entries whose facility still belongs to a fortress and has a FacilityImprovement
+		// property are written below, so Count is the number of such entries, which matches the
+		// number of StockpileFacility elements.
+		int stockpilesCount = 0;
+		for (int i = 0; i < fortresses.Count; i++)
+		{
+			for (int j = 0; j < fortresses[i].Facilities.Count; j++)
+			{
+				PointOfInterest facility = fortresses[i].Facilities[j];
+				string gained;
+				if (stockPiles.ContainsKey(facility.GUID) && facility.PointOfInterestDefinition.PointOfInterestTemplate.Properties.TryGetValue("FacilityImprovement", out gained))
+				{
+					stockpilesCount++;
+				}
+			}
+		}
+		writer.WriteAttributeString("Count", stockpilesCount);
 
 		for (int i = 0; i < fortresses.Count; i++)
 		{
