@@ -513,7 +513,7 @@ public class PlanAreaPanel : GuiPanel
 		}
 		this.lastEmpirePlanClassDrag = staticString;
 		this.lastEmpirePlanLevelDrag = num2;
-		if (this.planEffectMappers != null)
+		if (this.planEffectMappers != null && num < this.planEffectMappers.Count)
 		{
 			this.planEffectMappers[num].ForceCurrentLevel(num2);
 		}
