@@ -638,7 +638,7 @@ public class Quest : IXmlSerializable, IGameEntity, ICategoryProvider
 
     public int GetCurrentStepIndex()
     {
-        for (int i =0;i< this.QuestDefinition.Steps.Length;++i)
+        for (int i =0;i< this.QuestDefinition.Steps.Length && i < this.StepStates.Length;++i)
         {
             if (this.StepStates[i] == QuestState.InProgress)
             {
