@@ -43,7 +43,10 @@ public class QuestBehaviourTreeNode_Action_RemoveWorldEffect : QuestBehaviourTre
 				}
 			}
 			OrderQuestWorldEffect order = new OrderQuestWorldEffect(this.WorldEffectName, false, false, -1, 0);
-			questBehaviour.Initiator.PlayerControllers.Server.PostOrder(order);
+			if (questBehaviour.Initiator.PlayerControllers.Server != null)
+			{
+				questBehaviour.Initiator.PlayerControllers.Server.PostOrder(order);
+			}
 		}
 		return State.Success;
 	}
