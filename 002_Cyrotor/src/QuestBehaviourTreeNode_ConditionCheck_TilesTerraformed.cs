@@ -27,25 +27,26 @@ public class QuestBehaviourTreeNode_ConditionCheck_TilesTerraformed : QuestBehav
 	public override bool Initialize(QuestBehaviour questBehaviour)
 	{
 		// The count is looked up in order. First comes a quest variable of that name whose Object
-		// is unboxed as int, then a register variable, then a droppable that must be a
-		// DroppableInteger. The first match wins.
+		// is a register variable or a boxed int, then a register variable, then a droppable that
+		// must be a DroppableInteger. The first match wins.
 		if (this.VolcanoformedCount == -1)
 		{
 			IDroppable element;
+			QuestRegisterVariable registerVelement;
 			QuestVariable questVelement = questBehaviour.QuestVariables.Find((QuestVariable variable) => variable.Name == this.VolcanoformedCountVarName);
 			if (questVelement != null)
 			{
-				// Object must hold a boxed int, or the cast throws InvalidCastException.
-				VolcanoformedCount = (int)questVelement.Object;
+				// Object holds a register variable or a boxed int.
+				VolcanoformedCount = (questVelement.Object is QuestRegisterVariable) ? ((QuestRegisterVariable)questVelement.Object).Value : (int)questVelement.Object;
 			}
-			else if (questBehaviour.TryGetQuestVariableValueByName(this.VolcanoformedCountVarName, out questVelement))
+			else if (questBehaviour.TryGetQuestVariableValueByName(this.VolcanoformedCountVarName, out registerVelement))
 			{
-				if (questVelement == null)
+				if (registerVelement == null)
 				{
 					Cyrotor.Diagnostics.LogError("QuestRegisterVariable is null, quest variable (varname: '{0}')", new object[] { this.VolcanoformedCountVarName });
 					return false;
 				}
-				this.VolcanoformedCount = (int)questVelement.Object;
+				this.VolcanoformedCount = registerVelement.Value;
 			}
 			else if (questBehaviour.TryGetQuestVariableValueByName(this.VolcanoformedCountVarName, out element))
 			{
@@ -116,7 +117,7 @@ public class QuestBehaviourTreeNode_ConditionCheck_TilesTerraformed : QuestBehav
 		QuestVariable questVelement = questBehaviour.QuestVariables.Find((QuestVariable variable) => variable.Name == this.VolcanoformedCountVarName);
 		if (questVelement != null)
 		{
-			VolcanoformedCount = (int)questVelement.Object;
+			VolcanoformedCount = (questVelement.Object is QuestRegisterVariable) ? ((QuestRegisterVariable)questVelement.Object).Value : (int)questVelement.Object;
 		}
 
 		// Reaching the target counts as done, and going past it also succeeds.
