@@ -140,11 +140,11 @@ public class QuestBehaviourTreeNode_Decorator_OccupyFortress : QuestBehaviourTre
                 return false;
             }
             IGameEntity gameEntity;
-            // A GUID that no longer resolves, or that resolves to something other than a Fortress,
-            // is skipped without error.
+            // A GUID that no longer resolves, or that resolves to something other than a point of
+            // interest, is skipped without error.
             if (service2.TryGetValue((GameEntityGUID)this.TargetFortressGUID, out gameEntity))
             {
-                Fortress fortress = gameEntity as Fortress;
+                PointOfInterest fortress = gameEntity as PointOfInterest;
                 if (fortress != null)
                 {
                     QuestVariable questVariable = new QuestVariable(this.Output_OccupiedFortressVarName);
