@@ -56,11 +56,11 @@ public class QuestInstruction_Alert : QuestInstruction
                     var eventAlert = new EventAlert(empire, this.Message);
                     eventService.Notify(eventAlert);
 
-                    // With ToSelf set, only the first matching empire gets the alert, while all
+                    // With ToSelf set, every participating empire gets the alert, while all
                     // non-participants get it otherwise.
                     if (this.ToSelf)
                     {
-                        break;
+                        continue;
                     }
                 }
             }
