@@ -36,7 +36,10 @@ public class QuestItem : UnityEngine.MonoBehaviour
         if (typeTitle != null)
         {
             typeTitle.Text = string.Empty;
-            typeTitle.AgeTransform.AgeTooltip.Content = string.Empty;
+            if (typeTitle.AgeTransform.AgeTooltip != null)
+            {
+                typeTitle.AgeTransform.AgeTooltip.Content = string.Empty;
+            }
         }
 
         if (isMainQuest == true)
