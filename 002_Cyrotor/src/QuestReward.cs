@@ -94,9 +94,21 @@ public class QuestReward : IBinarySerializable
             writer.Write(0);
             return;
         }
-        writer.Write(this.Droppables.Length);
+        int count = 0;
         for (int i = 0; i < this.Droppables.Length; i++)
         {
+            if (this.Droppables[i] != null)
+            {
+                count++;
+            }
+        }
+        writer.Write(count);
+        for (int i = 0; i < this.Droppables.Length; i++)
+        {
+            if (this.Droppables[i] == null)
+            {
+                continue;
+            }
             writer.Write(this.Droppables[i].GetType().FullName);
             ((IBinarySerializable)this.Droppables[i]).Serialize(writer);
         }
