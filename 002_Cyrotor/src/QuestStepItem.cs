@@ -255,9 +255,8 @@ public class QuestStepItem : MonoBehaviour
 			{
 				break;
 			}
-			// This takes the prefix from index 0, not from num. From the second match on, text
-			// that was already copied gets appended again.
-			text += localizedText.Substring(0, num2);
+			// This takes the text between the previous match and this one.
+			text += localizedText.Substring(num, num2 - num);
 			string text2 = localizedText.Substring(num2 + 2, num3 - num2 - 2);
 			if (!string.IsNullOrEmpty(text2))
 			{
