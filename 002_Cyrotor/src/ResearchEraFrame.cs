@@ -303,7 +303,7 @@ public class ResearchEraFrame : MonoBehaviour
                 TechnologyEra era = this.Era;
                 // OrderedWonders is indexed by era number minus one. Eras past the end of the
                 // array, or numbered 0 or below, get no wonder here.
-                if (era.EraNumber <= this.departmentOfIndustry.OrderedWonders.Length)
+                if (era.EraNumber > 0 && era.EraNumber <= this.departmentOfIndustry.OrderedWonders.Length)
                 {
                     this.wonders = new DepartmentOfIndustry.ConstructibleElement[] { this.departmentOfIndustry.OrderedWonders[this.Era.EraNumber - 1] };
                     this.WondersContainer.ReserveChildren(this.wonders.Length, this.WonderPrefab, "Wonder" + this.Era.EraNumber + "_");
