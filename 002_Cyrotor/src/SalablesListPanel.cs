@@ -166,10 +166,9 @@ public class SalablesListPanel : CategorySubPanel
 				BoosterDefinition boosterDefinition = this.vaultBoosters[i].Constructible as BoosterDefinition;
 				if (!(boosterDefinition == null) && !boosterDefinition.Unsalable)
 				{
-					// Boosters are stacked by RewardType, so vault items of different definitions
-					// but the same reward type share one row. The first definition met for a
-					// reward type is the one the stack is built from.
-					GuiStackedBooster guiStackedBooster = this.stackedBoosters.Find((GuiStackedBooster booster) => booster.BoosterDefinition.RewardType == boosterDefinition.RewardType);
+					// Boosters are stacked by definition name, so only vault items of the same
+					// definition share one row.
+					GuiStackedBooster guiStackedBooster = this.stackedBoosters.Find((GuiStackedBooster booster) => booster.BoosterDefinition.Name == boosterDefinition.Name);
 					if (guiStackedBooster == null)
 					{
 						guiStackedBooster = new GuiStackedBooster(boosterDefinition);
