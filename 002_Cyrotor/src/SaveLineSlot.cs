@@ -70,8 +70,8 @@ public class SaveLineSlot : SortedLine
 			if (runtimeService != null && runtimeModuleNames.Count > 0)
 			{
 				IRuntimeModuleSubscriptionService runtimeModuleSubscriptionService = Services.GetService<IRuntimeModuleSubscriptionService>();
-				string[] closedRuntimeModuleNames = null;
-				string[] suspendedRuntimeModuleNames = null;
+				string[] closedRuntimeModuleNames = new string[0];
+				string[] suspendedRuntimeModuleNames = new string[0];
 				if (runtimeModuleSubscriptionService != null)
 				{
 					this.GameSaveRuntimeConfigurationState = runtimeModuleSubscriptionService.GetRuntimeModuleListState(runtimeModuleNames, out closedRuntimeModuleNames, out suspendedRuntimeModuleNames);
