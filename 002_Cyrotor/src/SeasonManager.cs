@@ -176,10 +176,8 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
                                         this.seasons[l].AdditionalSeasonEffects.Add(additionalSeasonEffect);
                                     }
                                 }
+                                reader.ReadEndElement("AdditionalSeasonEffects");
                             }
-                            // This end tag is read for every version of 3 or more, including those
-                            // below 10 that have no matching start tag.
-                            reader.ReadEndElement("AdditionalSeasonEffects");
                             reader.ReadEndElement("Season");
                             seasonParsed = true;
                         }
@@ -272,9 +270,9 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
         }
         else if (version >= 4)
         {
-            // From version 9 on, the counters are part of the block read at the top of this
-            // method. Only versions 4–8 still derive them here, the same way as versions 2–3.
-            if (version < 9)
+            // From version 10 on, the counters are part of the block read at the top of this
+            // method. Only versions 4–9 still derive them here, the same way as versions 2–3.
+            if (version < 10)
             {
                 this.NumberOfPastYears = reader.ReadElementString<int>("NumberOfPastYears");
                 this.CurrentSeasonNumber = 2 * this.NumberOfPastYears;
@@ -1636,8 +1634,8 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
     }
 
     /// <summary>
-    /// Yields effects of the given type that were last candidates at the season index equal to the
-    /// number of seasons until the next season of that type. Nothing is yielded before the counter
+    /// Yields effects of the given type that were last candidates at the current season number minus
+    /// the number of seasons until the next season of that type. Nothing is yielded before the counter
     /// is restored or in season 0.
     /// </summary>
     public IEnumerable<SeasonEffect> GetLastEffectCandidates(StaticString seasonType)
@@ -1649,7 +1647,7 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
         int numOfSeasonsUntilNextSeasonOfType = this.GetNumOfSeasonsUntilNextSeasonOfType((string)seasonType);
         for (int i = this.seasonEffects.Count - 1; i >= 0; i--)
         {
-            if (this.CurrentSeasonNumber > 0 && this.seasonEffects[i].SeasonEffectDefinition.SeasonType == seasonType && this.seasonEffects[i].SeasonIndexOfTheLastCandidate == numOfSeasonsUntilNextSeasonOfType)
+            if (this.CurrentSeasonNumber > 0 && this.seasonEffects[i].SeasonEffectDefinition.SeasonType == seasonType && this.seasonEffects[i].SeasonIndexOfTheLastCandidate == this.CurrentSeasonNumber - numOfSeasonsUntilNextSeasonOfType)
             {
                 yield return this.seasonEffects[i];
             }
@@ -2395,7 +2393,7 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
                     {
                         return seasonIndexesOfType[i + 1] - seasonIndexesOfType[i] - 1;
                     }
-                    return seasonIndexesOfType.Count - (seasonIndexesOfType[i] - seasonIndexesOfType[0]) - 1;
+                    return this.seasons.Count - (seasonIndexesOfType[i] - seasonIndexesOfType[0]) - 1;
                 }
             }
             Diagnostics.LogError("The specified season type could not be found on the seasons list");
