@@ -3,6 +3,7 @@ using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 /// <summary>
@@ -114,9 +115,9 @@ public class Snapshot : IXmlSerializable
             {
                 writer.WriteStartElement("Property");
                 writer.WriteAttributeString("Key", pair.Key);
-                // Uses the current culture; reading back under a culture with a different decimal
-                // separator may not match.
-                writer.WriteAttributeString("Value", pair.Value.ToString());
+                // Uses the invariant culture, so the stored text does not depend on the machine's
+                // decimal separator.
+                writer.WriteAttributeString("Value", pair.Value.ToString(CultureInfo.InvariantCulture));
                 writer.WriteEndElement();
             }
         }
