@@ -82,7 +82,7 @@ public class SortButtonsContainer : MonoBehaviour
 			if (activeSortButtonIndex != this.ActiveSortButtonIndex || !activeSortIsAscending)
 			{
 				this.SortButtons[activeSortButtonIndex].OnSortCB(null);
-				if (activeSortIsDescending)
+				if (activeSortIsDescending && !this.ActiveSortIsDescending)
 				{
 					this.SortButtons[activeSortButtonIndex].OnSortCB(null);
 				}
@@ -104,7 +104,7 @@ public class SortButtonsContainer : MonoBehaviour
 			}
 			else
 			{
-				this.ActiveSortButtonIndex = i;
+				this.ActiveSortButtonIndex = this.SortButtons.IndexOf(sortButton);
 				this.ActiveSortIsAscending = sortButton.CornerAscendingImage.AgeTransform.Visible;
 				this.ActiveSortIsDescending = sortButton.CornerDescendingImage.AgeTransform.Visible;
 			}
