@@ -18,12 +18,13 @@ public class StartGenerator : MonoBehaviour
             RedirectStandardError = true,
 	    };
         var process = Process.Start(startInfo);
-	    // Start blocks until the generator exits. Its error output is read only afterwards.
+	    // Start blocks until the generator exits. Its error output is read while it runs.
+	    var errorOutput = process.StandardError.ReadToEnd();
 	    process.WaitForExit();
 
         // Each non-empty line is logged separately. The empty piece after a trailing newline is
         // skipped.
-        var errorLines = process.StandardError.ReadToEnd().Split('\n');
+        var errorLines = errorOutput.Split('\n');
 	    foreach (var errorLine in errorLines)
 	    {
 	        if (!string.IsNullOrEmpty(errorLine))
