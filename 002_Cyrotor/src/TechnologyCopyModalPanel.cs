@@ -60,7 +60,7 @@ public class TechnologyCopyModalPanel : GuiPlayerControllerModalPanel
     /// </summary>
     private void OnToggleTechnologyLine()
     {
-        this.SelectButton.Enable = true;
+        this.SelectButton.Enable = (TechnologyLine.CurrentTechnology != null);
     }
 
     protected override IEnumerator OnLoad()
