@@ -165,10 +165,11 @@ public class TerraformDevice : SimulationObjectWrapper, ILineOfSightEntity, IGam
             float charges = this.Charges;
 
             // decreases charges while it's dismantled
-            if (this.DismantlingArmyGUID.IsValid)
+            Army dismantlingArmy = this.DismantlingArmy;
+            if (dismantlingArmy != null)
             {
-                // Throws if the GUID is valid but the army is no longer in the repository.
-                charges -= this.DismantlingArmy.GetPropertyValue(SimulationProperties.DeviceDismantlePower);
+                // An army no longer in the repository counts as not dismantling, as in OnBeginTurn.
+                charges -= dismantlingArmy.GetPropertyValue(SimulationProperties.DeviceDismantlePower);
             }
             else
             {
