@@ -149,13 +149,16 @@ public class TradeRoute : IXmlSerializable
         // Int16.Parse throw.
         this.IntermediateRegions = indices.Select(x => Int16.Parse(x)).ToList();
 
-        // Saves before version 2 lack this element, and the oceanic list stays unset rather than
-        // empty.
+        // Saves before version 2 lack this element, and the oceanic list is left empty.
         if (version >= 2)
         {
             string oceanicRegionsIndices = reader.ReadElementString("IntermediateRegionsOfTypeOceanic");
             string[] oceanicIndices = oceanicRegionsIndices.Split(Cyrotor.String.Separators, StringSplitOptions.RemoveEmptyEntries);
             this.IntermediateRegionsOfTypeOceanic = oceanicIndices.Select(x => Int16.Parse(x)).ToList();
+        }
+        else
+        {
+            this.IntermediateRegionsOfTypeOceanic = new List<short>();
         }
     }
 
@@ -177,8 +180,7 @@ public class TradeRoute : IXmlSerializable
 
         if (version >= 2)
         {
-            // Also throws if the oceanic list is null, which happens after loading a save older
-            // than version 2.
+            // Also throws if the oceanic list is null.
             string oceanicRegionsIndices = string.Join(",", this.IntermediateRegionsOfTypeOceanic.Select(x => x.ToString()).ToArray<string>());
             writer.WriteElementString("IntermediateRegionsOfTypeOceanic", oceanicRegionsIndices);
         }
