@@ -156,6 +156,7 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
         if (!(parameters[2] is Unit[]))
         {
           this.Back();
+          return;
         }
         else
         {
@@ -208,6 +209,7 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
         if (this.Army == null || this.Army.Hero == null)
         {
           this.Back();
+          return;
         }
         else
         {
