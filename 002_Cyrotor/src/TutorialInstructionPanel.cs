@@ -426,6 +426,7 @@ public class TutorialInstructionPanel : GuiPanel
                 }
                 else
                 {
+                    this.BackgroundMask.Visible = false;
                     TutorialHighlightPanel highlightPanel = this.GuiService.GetGuiPanel<TutorialHighlightPanel>();
                     if (highlightPanel != null)
                     {
