@@ -135,6 +135,7 @@ public class UnitDesignAIEvaluationHelper : AIHelper, IUnitDesignAIHelper, IAIEv
         yield return base.Initialize(serviceContainer, game);
         serviceContainer.AddService<IUnitDesignAIHelper>(this);
         aiParameterDatabase = Databases.GetDatabase<AIParameterDatatableElement>(false);
+        aiParameterConverterDatabase = Databases.GetDatabase<AIParameterConverter>(false);
     }
 
     public override IEnumerator Load(Game game)
