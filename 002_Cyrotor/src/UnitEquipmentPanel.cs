@@ -175,7 +175,6 @@ public class UnitEquipmentPanel : GuiPanel
 
 	public void Unbind()
 	{
-		empire = null;
 		this.UnitDesign = null;
 		temporaryUnit = null;
 		// Rebuilding the viewport with no unit disables the camera and destroys the previous pawn.
@@ -434,7 +433,7 @@ public class UnitEquipmentPanel : GuiPanel
 					for (int j = 0; j < allSlots.Count; j++)
 					{
 						UnitEquipmentSet.Slot equipementSlot3 = allSlots[j].EquipementSlot;
-						bool flag = equipementSlot3.SlotType == value.Slots[i].SlotType;
+						bool flag = equipementSlot3.SlotType == value.Slots[i].SlotType || (i > 0 && allSlots[j].AgeTransform.Enable);
 						allSlots[j].DropHighlight.Visible = flag;
 						allSlots[j].AgeTransform.Enable = flag;
 					}
