@@ -208,7 +208,7 @@ public class VillageGarrisonPanel : UnitListPanel
                         base.AgeTransform.Enable = false;
                         // Only one order is posted; the loop stops at the first suitable position,
                         // and the selection is cleared right away, before the response arrives.
-                        OrderTransferGarrisonToNewArmy order = new OrderTransferGarrisonToNewArmy(this.Village.Empire.Index, this.Village.GUID, this.selectedUnits.ConvertAll<GameEntityGUID>((Unit unit) => unit.GUID).ToArray(), worldPosition, StaticString.Empty, false);
+                        OrderTransferGarrisonToNewArmy order = new OrderTransferGarrisonToNewArmy(this.Village.Converter.Index, this.Village.GUID, this.selectedUnits.ConvertAll<GameEntityGUID>((Unit unit) => unit.GUID).ToArray(), worldPosition, StaticString.Empty, false);
                         Ticket ticket = null;
                         this.playerControllerRepositoryService.ActivePlayerController.PostOrder(order, out ticket, new EventHandler<TicketRaisedEventArgs>(this.OnCreateResponse));
                         this.UnselectAll();
