@@ -198,6 +198,10 @@ public class VillageLabelLayerPanel : LabelLayerPanel<VillageLabelLayer>
 		{
 			VillageLabel villageLabel = children[i];
 			Village village = villageLabel.Village;
+			if (village == null)
+			{
+				continue;
+			}
 			Quest questGiven;
 			this.questsByGivers.TryGetValue(village, out questGiven);
 			villageLabel.Unbind();
