@@ -294,6 +294,11 @@ public class VillageLine : SortedLine
 		SimulationPropertyTooltipData tooltipData;
 		for (int i = 0; i < this.FidsOutputs.Length; ++i)
 		{
+			if (this.FidsOutputs[i].AgeTransform.AgeTooltip == null)
+			{
+				continue;
+			}
+
 			tooltipData = this.FidsOutputs[i].AgeTransform.AgeTooltip.ClientData as SimulationPropertyTooltipData;
 			if (tooltipData != null)
 			{
