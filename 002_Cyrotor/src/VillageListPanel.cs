@@ -253,9 +253,9 @@ public class VillageListPanel : GuiPanel
         tableitem.StartNewMesh = true;
         VillageLine component = tableitem.GetComponent<VillageLine>();
 
-        // selectionClient is dereferenced here, so a panel shown with fewer than two parameters
-        // throws as soon as a line is filled.
-        component.Bind(village, selectionClient.gameObject);
+        // selectionClient is passed as is, so a panel shown with fewer than two parameters
+        // binds its lines to no selection client.
+        component.Bind(village, selectionClient);
         component.RefreshContent();
 
         component.AgeTransform.Enable = true;
