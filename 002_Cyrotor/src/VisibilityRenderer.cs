@@ -595,6 +595,10 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
             this.fidsEnhanceVisibilityHex[i] = 0;
         }
 
+        // The terrain atlas map must be filled before the first GenerateTextureFromMap call after
+        // load.
+        this.LoadAtlasIndexesFromTerrainMappings();
+
         // Intialize rendering
         UpdateHexaGridVisibilityStatus(true);
         UpdateFidsVisibilityStatus(true);
@@ -610,12 +614,19 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
             AddWinterProtection(pos);
         }
         pendingWinterProtection.Clear();
+        foreach (WorldPosition pos in pendingBattleZoneHex)
+        {
+            AddBattleZoneHex(pos);
+        }
+        pendingBattleZoneHex.Clear();
+        foreach (WorldPosition pos in pendingFidsEnhanceVisibilityHex)
+        {
+            AddFidsEnhanceVisibilityHex(pos);
+        }
+        pendingFidsEnhanceVisibilityHex.Clear();
         
         // Set us as loaded
         eventService.EventRaise += EventService_EventRaise;
-        // The terrain atlas map must be filled before the first GenerateTextureFromMap call after
-        // load. The call at line 574 runs before this, so it sees an empty map.
-        this.LoadAtlasIndexesFromTerrainMappings();
         loaded = true;
     }
 
@@ -1148,11 +1159,8 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
                 short region = this.regionsMap.GetValue(row, column);
                 int pixelIndex = GetPixelIndex(column, row, worldColumnCount, worldRowCount);
                 Color32 firstOld = firstColorBuffer[pixelIndex];
-                // These compare raw channel values against the new flags, and the r encoding (0,
-                // 127, 255) differs from the exploredOld flag, so these dates can move even when
-                // nothing really changed.
                 bool firstOldExplored = firstOld.r == 0;
-                bool firstOldBattleArea = firstOld.g == 0;
+                bool firstOldBattleArea = firstOld.g != 0;
                 Color32 first = new Color32()
                 {
                     r = (byte)(!explored ? 255 : !exploredOld ? 127 : 0),                                           // Visibility
@@ -1408,10 +1416,9 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
         int hexaRowPerPatch = this.hexaRowPerPatch;
         int hexaColumnPerPatch = this.hexaColumnPerPatch;
         WorldParameters worldParameters = worldController.World.WorldParameters;
-        // Integer division drops any partial patch at the right or bottom edge, so handlers
-        // registered for hexes there are never called here.
-        int patchColumnCount = worldParameters.Columns / hexaColumnPerPatch;
-        int patchRowCount = worldParameters.Rows / hexaRowPerPatch;
+        // Rounded up so any partial patch at the right or bottom edge is included.
+        int patchColumnCount = (worldParameters.Columns + hexaColumnPerPatch - 1) / hexaColumnPerPatch;
+        int patchRowCount = (worldParameters.Rows + hexaRowPerPatch - 1) / hexaRowPerPatch;
 
         Diagnostics.Assert(lastPatchVisibilityChangedDate != null &&
                            patchVisibilityEventHandlers != null);
@@ -1420,9 +1427,9 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
             for (int patchColumn = 0; patchColumn < patchColumnCount; patchColumn++)
             {
                 int patchIndex = patchColumn + patchRow * exploredPatchWidth;
-                // Patches stamped with the current refresh date are skipped. Handlers therefore
-                // run only for patches whose visibility stamp was not set in this pass.
-                if (lastPatchVisibilityChangedDate[patchIndex] == refreshDate)
+                // Patches not stamped with the current refresh date are skipped. Handlers therefore
+                // run only for patches whose visibility stamp was set in this pass.
+                if (lastPatchVisibilityChangedDate[patchIndex] != refreshDate)
                 {
                     continue;
                 }
