@@ -171,7 +171,7 @@ namespace WIP
                 Diagnostics.Assert(this.CurrentScope != null);
                 // With no parameters the format is logged as is, so braces in it need no escaping;
                 // with parameters, string.Format rules apply.
-                this.CurrentScope.RegisterLog(parameters == null ? format : string.Format(format, parameters));
+                this.CurrentScope.RegisterLog(parameters == null || parameters.Length == 0 ? format : string.Format(format, parameters));
             }
 
             public override string ToString()
