@@ -377,6 +377,7 @@ public class WorldAreaHexagonRenderer : WorldPatchDependantBehaviour
             }
 
             primitivePatchRenderer.RemovePrimitive(this.primitive);
+            primitive.PrimitiveMatrix = worldPatch.transform.worldToLocalMatrix * this.transform.localToWorldMatrix;
             patchRenderer.AddPrimitive(primitive);
             primitiveWorldPatch = worldPatch;
         }
