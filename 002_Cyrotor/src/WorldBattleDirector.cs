@@ -832,8 +832,7 @@ public class WorldBattleDirector
                 for (int index = 0; index < battleEffectUpdateInstruction.ReportInstructions.Count; index++)
                 {
                     // Nested effects are parsed first. When the state is Finished, the loop below
-                    // parses every nested instruction again, so nested effects are handled a
-                    // second time.
+                    // parses the remaining nested instructions.
                     if (battleEffectUpdateInstruction.ReportInstructions[index] is BattleEffectUpdateInstruction)
                     {
                         this.ParseBattleEffectInstruction(worldBattleUnit, battleEffectUpdateInstruction.ReportInstructions[index]);
@@ -841,12 +840,15 @@ public class WorldBattleDirector
                 }
             }
 
-			if (battleEffectUpdateInstruction.BattleEffectState == BattleEffect.State.Finished)
+			if (battleEffectUpdateInstruction.BattleEffectState == BattleEffect.State.Finished && battleEffectUpdateInstruction.ReportInstructions != null)
 			{
 				for (int j = 0; j < battleEffectUpdateInstruction.ReportInstructions.Count; j++)
 				{
 					IReportInstruction reportInstruction2 = battleEffectUpdateInstruction.ReportInstructions[j];
-					this.ParseInstruction(worldBattleUnit, reportInstruction2);
+					if (!(reportInstruction2 is BattleEffectUpdateInstruction))
+					{
+						this.ParseInstruction(worldBattleUnit, reportInstruction2);
+					}
 				}
 			}
 			
