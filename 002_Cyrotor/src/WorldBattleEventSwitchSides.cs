@@ -35,7 +35,7 @@ public class WorldBattleEventSwitchSides : WorldBattleEvent<WorldBattleUnit>
     public override void Execute()
     {
         // Get corresponding world contenders
-        WorldContender worldContender = this.Context.WorldEncounter.WorldContenders.Find(item => item.Contender.GUID == this.Context.Unit.GUID);
+        WorldContender worldContender = this.Context.WorldEncounter.WorldContenders.Find(item => item.Contender.GUID == this.Context.EncounterUnit.Contender.GUID);
         // If no contender matches the new GUID, the lines below that use it throw.
         WorldContender newWorldContender = this.Context.WorldEncounter.WorldContenders.Find(item => item.Contender.GUID == this.NewContenderGUID);
 
