@@ -55,6 +55,7 @@ public class WorldBattlePawn : WorldPawn, IWorldBattleEventQueue<WorldBattlePawn
 			// this.
 			worldBattleEvent.Clean();
 		}
+		CurrentRunningEvent = null;
 	}
 
 	public void Enqueue(WorldBattleEvent<WorldBattlePawn> worldBattleEvent)
@@ -239,6 +240,7 @@ public class WorldBattlePawn : WorldPawn, IWorldBattleEventQueue<WorldBattlePawn
 	public void RoundStart()
 	{
 		worldBattleEventQueue.Clear();
+		CurrentRunningEvent = null;
 
 		if (this.AlterationController != null)
 		{
