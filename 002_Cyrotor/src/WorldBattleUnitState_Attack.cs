@@ -257,11 +257,6 @@ public class WorldBattleUnitState_Attack : WorldBattleUnitState
 	public override void End(bool abort)
 	{
 		base.End(abort);
-		// An aborted attack skips both the altitude reset and OnAttackEnd.
-		if (abort)
-		{
-			return;
-		}
 		if (this.highestUnit != null)
 		{
 			// Withdraws the altitude bonus granted in ComputeAltitudeDifference.
@@ -269,6 +264,12 @@ public class WorldBattleUnitState_Attack : WorldBattleUnitState
 			{
 				false
 			});
+			this.highestUnit = null;
+		}
+		// An aborted attack skips OnAttackEnd.
+		if (abort)
+		{
+			return;
 		}
 		this.BattleUnit.OnAttackEnd();
 	}
