@@ -21,7 +21,7 @@ public class WorldColumn : WorldPatch
     #region IWorldSectorService Members
     public override void Unload()
     {
-        for (int i = 0; i < this.WorldPatches.Length; i++)
+        for (int i = 0; this.WorldPatches != null && i < this.WorldPatches.Length; i++)
         {
             this.WorldPatches[i].Unload();
         }
