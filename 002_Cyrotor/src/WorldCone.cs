@@ -54,11 +54,12 @@ public class WorldCone : IPathfindingArea, IWorldArea
         if (worldParameters.IsCyclicWorld)
         {
             // A large column gap suggests the tile lies across the wrap seam, so the test is
-            // retried from a centre shifted one map width. Only the positive shift is tried.
+            // retried from a centre shifted one map width towards the tile's side of the seam.
             if (Mathf.Abs(center.Column - positionInWorldReference.Column) > radius)
             {
-                // We add world size map to center position to test for cyclic world.
-                var tempCenter = new WorldPosition(center.Row, center.Column + worldParameters.Columns);
+                // We shift the center position by the world size map to test for cyclic world.
+                int shift = center.Column > positionInWorldReference.Column ? -worldParameters.Columns : worldParameters.Columns;
+                var tempCenter = new WorldPosition(center.Row, center.Column + shift);
                 var localMinAngleCyclic = new WorldTransform(tempCenter, this.orientation.Rotate(-1));
                 var localMaxAngleCyclic = new WorldTransform(tempCenter, this.orientation.Rotate(1));
 
