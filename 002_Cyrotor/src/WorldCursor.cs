@@ -639,6 +639,7 @@ public class WorldCursor : Cyrotor.Unity.View.Cursor
 			if (worldView == null)
 			{
 				Diagnostics.LogError("Unable to retrieve the worl view.");
+				return;
 			}
 			worldView.WorldViewTechniqueChange += new EventHandler<WorldViewTechniqueChangeEventArgs>(this.WorldView_WorldViewTechniqueChanged);
 			if (worldView.CurrentWorldViewTechnique != null)
