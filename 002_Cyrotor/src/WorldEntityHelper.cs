@@ -174,6 +174,7 @@ public static class WorldEntityHelper
 						{
 							// Objects are re-registered with the row and column captured when they
 							// were added.
+							gameObject.SetActive(value: true);
 							patchRenderer.AddGameObject(wEHCGameObjectHolder.Row, wEHCGameObjectHolder.Column, gameObject, false, wEHCGameObjectHolder.LayerMask);
 						}
 					}
@@ -233,9 +234,7 @@ public static class WorldEntityHelper
 						}
 					}
 				}
-				// The object list is emptied on Hide, so a later Show does not bring these objects
-				// back. They must be added again.
-				addedObjects.Clear();
+				// The object list is kept on Hide, so a later Show brings these objects back.
 			}
 			if (protection != null)
 			{
