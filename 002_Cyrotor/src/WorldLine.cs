@@ -34,8 +34,9 @@ public class WorldLine : IPathfindingArea, IWorldArea
     
     public bool Contains(WorldPosition positionInWorldReference, WorldParameters worldParameters)
     {
-        // Only the local row is compared, and it has no lower bound or column check.
-        return transform.WorldToLocal(positionInWorldReference).Row < lenght;
+        // The tile must lie on local row 0, in a column from 0 to length-1.
+        WorldPosition localPosition = transform.WorldToLocal(positionInWorldReference);
+        return localPosition.Row == 0 && localPosition.Column >= 0 && localPosition.Column < lenght;
     }
     
     public WorldPosition[] GetWorldPositions(WorldParameters worldParameters)
