@@ -305,7 +305,7 @@ public class WorldPatchDecal : WorldPatchDependantBehaviour
 	{
 		if (this.VisibilityTransitionTime > 0f)
 		{
-			this.SetPrimitiveMaterialStatus(true, this.VisibilityTransitionTime, false);
+			this.SetPrimitiveMaterialStatus(true, this.VisibilityTransitionTime, true);
 		}
 	}
 
