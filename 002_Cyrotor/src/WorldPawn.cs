@@ -75,6 +75,10 @@ public class WorldPawn : AlterableBehavior
 
     private float shiftingForm;
 
+    private float shiftingFormDate0;
+
+    private float shiftingFormDate1;
+
     private VisibilityUpdateDoneDelegate visisibilityUpdateDone;
 
     private bool visibilityCurrent;
@@ -440,7 +444,7 @@ public class WorldPawn : AlterableBehavior
             // Particle emission is turned back on only once the fade-in completes, through the
             // done callback. When hiding, emission stops straight away.
             this.visisibilityUpdateDone += this.SetParticleSystemsActive;
-            float visibility = this.ComputePawn3DVisibility();
+            float visibility = this.camouflaged && !this.isInEquipmentPanel ? 0f : 1f;
             this.TransitionVisibilityTo(visibility, transitionDuration, true);
         }
         else
@@ -477,11 +481,14 @@ public class WorldPawn : AlterableBehavior
         this.GlobalPositionningService.FixCyclicInconsistencies(ref waypoints);
         this.tracking = this.StartCoroutine("Tracking", new object[] { waypoints, estimatedTimeOfArrival, delay, rotationSpeedScaleFactor });
         this.TargetPosition = waypoints[0];
-        // This needs at least two waypoints. The first waypoint is the pawn's own position, so the
+        // With at least two waypoints, the first waypoint is the pawn's own position, so the
         // initial direction runs from it to the second waypoint.
-        Vector3 direction = waypoints[1] - waypoints[0];
-        Vector3 flattenedDirection = new UnityEngine.Vector3(direction.x, 0f, direction.z);
-        this.TargetDirection = flattenedDirection.normalized;
+        if (waypoints.Length > 1)
+        {
+            Vector3 direction = waypoints[1] - waypoints[0];
+            Vector3 flattenedDirection = new UnityEngine.Vector3(direction.x, 0f, direction.z);
+            this.TargetDirection = flattenedDirection.normalized;
+        }
 
         if (this.GlobalPositionningService != null)
         {
@@ -729,10 +736,9 @@ public class WorldPawn : AlterableBehavior
         float shiftingFormDelta = Math.Abs(this.shiftingForm - newShiftingForm);
         float realisticDuration = duration * shiftingFormDelta;
         float currentTime = UnityEngine.Time.time;
-        // This writes the same date0 and date1 that the visibility fade uses. Starting a
-        // shape-shift fade therefore also changes the timing that CurrentVisibility reads.
-        date0 = currentTime;
-        date1 = currentTime + realisticDuration;
+        // The shape-shift fade keeps its own dates, separate from the visibility fade.
+        this.shiftingFormDate0 = currentTime;
+        this.shiftingFormDate1 = currentTime + realisticDuration;
         this.shiftingFormAtDate0 = this.shiftingForm;
         this.shiftingFormAtDate1 = newShiftingForm;
 
@@ -741,7 +747,7 @@ public class WorldPawn : AlterableBehavior
 
     protected void ApplyCurrentShiftingFormStatusToMaterials()
     {
-        UpdateMaterialShiftingFormStatus(new Vector4(this.shiftingFormAtDate1, date1, this.shiftingFormAtDate0, date0));
+        UpdateMaterialShiftingFormStatus(new Vector4(this.shiftingFormAtDate1, this.shiftingFormDate1, this.shiftingFormAtDate0, this.shiftingFormDate0));
     }
 
     protected virtual void Update()
@@ -997,10 +1003,9 @@ public class WorldPawn : AlterableBehavior
             if (uniteBodyDefinition.UnitBodyStances[index].Attachments == null || uniteBodyDefinition.UnitBodyStances[index].Attachments.Length == 0)
             {
                 Diagnostics.LogWarning("There are no attachments on body stance for unit pawn (design: {0}, body definition: {1}), using default.", this.Unit.UnitDesign.Name, this.Unit.UnitDesign.UnitBodyDefinitionReference.Name);
-                yield break;
             }
             
-            for (int jndex = 0; jndex < uniteBodyDefinition.UnitBodyStances[index].Attachments.Length; jndex++)
+            for (int jndex = 0; uniteBodyDefinition.UnitBodyStances[index].Attachments != null && jndex < uniteBodyDefinition.UnitBodyStances[index].Attachments.Length; jndex++)
             {
                 SimulationObject source = null;
                 bool Func_Predicate(SimulationObject iterator)
