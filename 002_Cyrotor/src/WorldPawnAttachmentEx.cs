@@ -31,8 +31,8 @@ public class WorldPawnAttachmentEx : WorldPawnAttachment
     }
 
     /// <summary>
-    /// Destroys only the clones. It does not call the base OnDestroy, so Auxiliary sub-parts are
-    /// not cleaned up here.
+    /// Destroys the clones, then calls the base OnDestroy so that Auxiliary sub-parts are
+    /// cleaned up as well.
     /// </summary>
     protected override void OnDestroy()
     {
@@ -44,6 +44,8 @@ public class WorldPawnAttachmentEx : WorldPawnAttachment
             }
             this.clones = null;
         }
+
+        base.OnDestroy();
     }
 
     private void ApplyOnWildCar(string baseRoot, Transform transform)
@@ -110,6 +112,10 @@ public class WorldPawnAttachmentEx : WorldPawnAttachment
 
         if (clones.Count != 0)
         {
+            if (this.clones != null)
+            {
+                clones.AddRange(this.clones);
+            }
             this.clones = clones.ToArray();
         }
     }
