@@ -382,7 +382,7 @@ public class WorldPointOfInterest : WorldEntity, IWorldEntityWithCulling, IWorld
         // A site is hidden only while it has no improvement, its definition names a
         // "VisibilityTechnology", and the active empire has not researched that technology.
         // Anything else shows it, including a definition without that key.
-        if (PointOfInterest.PointOfInterestImprovement == null && !flag && PointOfInterest.PointOfInterestDefinition.TryGetValue("VisibilityTechnology", out string value) && departmentOfScience.GetTechnologyState(value) != DepartmentOfScience.ConstructibleElement.State.Researched)
+        if (PointOfInterest.PointOfInterestImprovement == null && !flag && PointOfInterest.PointOfInterestDefinition.TryGetValue("VisibilityTechnology", out string value) && (departmentOfScience == null || departmentOfScience.GetTechnologyState(value) != DepartmentOfScience.ConstructibleElement.State.Researched))
         {
             HideBasicPointOfInterest();
         }
