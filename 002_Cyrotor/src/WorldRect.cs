@@ -167,10 +167,9 @@ public class WorldRect : IPathfindingArea, IWorldArea
     /// <returns>An array of <see cref="WorldPosition"/> structures.</returns>
     public WorldPosition[] GetNeighbourTiles(WorldParameters worldParameters)
     {
-        // A rect two rows and two columns larger from the same origin and orientation. Its border
-        // is the ring of neighbours only if the transform grows it evenly on all sides, which
-        // depends on how the origin is placed.
-        var neighbourTiles = new WorldRect(this.transform.Origin, this.transform.Orientation, (short)(this.rows + 2), (short)(this.columns + 2), worldParameters);
+        // A rect two rows and two columns larger with the same orientation, started one tile
+        // behind and left of this rect's first tile. Its border is the ring of neighbours.
+        var neighbourTiles = new WorldRect(this.transform.LocalToWorld(new WorldPosition(this.minPoint.Row - 1, this.minPoint.Column - 1)), this.transform.Orientation, (short)(this.rows + 2), (short)(this.columns + 2), worldParameters);
         return neighbourTiles.GetBorderTiles(worldParameters);
     }
 
@@ -188,7 +187,7 @@ public class WorldRect : IPathfindingArea, IWorldArea
         WorldPosition[] borderTiles = this.GetBorderTiles(worldParameters);
 
         // Get the tiles past the border tiles.
-        var neighbourTiles = new WorldRect(this.transform.Origin, this.transform.Orientation, (short)(this.rows + 2), (short)(this.columns + 2), worldParameters);
+        var neighbourTiles = new WorldRect(this.transform.LocalToWorld(new WorldPosition(this.minPoint.Row - 1, this.minPoint.Column - 1)), this.transform.Orientation, (short)(this.rows + 2), (short)(this.columns + 2), worldParameters);
         WorldPosition[] borderTilesOfNeighbourTiles = neighbourTiles.GetBorderTiles(worldParameters);
 
         // Every border tile is paired with every outer ring tile at distance 1. A corner tile can
@@ -316,7 +315,8 @@ public class WorldRect : IPathfindingArea, IWorldArea
                 (leftmost1 >= this.minPoint.Row && leftmost1 <= this.virtualMaxPoint.Row) ||
                 (rightmost1 >= this.minPoint.Row && rightmost1 <= this.virtualMaxPoint.Row) ||
                 (leftmost1 >= this.virtualMinPoint.Row && leftmost1 <= this.maxPoint.Row) ||
-                (rightmost1 >= this.virtualMinPoint.Row && rightmost1 <= this.maxPoint.Row);
+                (rightmost1 >= this.virtualMinPoint.Row && rightmost1 <= this.maxPoint.Row) ||
+                (leftmost1 <= this.minPoint.Row && rightmost1 >= this.virtualMaxPoint.Row);
 
             if (isIntersectingOnRows)
             {
@@ -324,7 +324,8 @@ public class WorldRect : IPathfindingArea, IWorldArea
                     (topmost1 >= this.minPoint.Column && topmost1 <= this.virtualMaxPoint.Column) ||
                     (bottommost1 >= this.minPoint.Column && bottommost1 <= this.virtualMaxPoint.Column) ||
                     (topmost1 >= this.virtualMinPoint.Column && topmost1 <= this.maxPoint.Column) ||
-                    (bottommost1 >= this.virtualMinPoint.Column && bottommost1 <= this.maxPoint.Column);
+                    (bottommost1 >= this.virtualMinPoint.Column && bottommost1 <= this.maxPoint.Column) ||
+                    (topmost1 <= this.minPoint.Column && bottommost1 >= this.virtualMaxPoint.Column);
 
                 if (isIntersectingOnColumns)
                     return true;
@@ -340,7 +341,7 @@ public class WorldRect : IPathfindingArea, IWorldArea
         if (otherArea is WorldRect)
         {
             var otherWorldRect = otherArea as WorldRect;
-            var border = new WorldRect(transform.Origin, transform.Orientation, (short)(rows + 2), (short)(columns + 2), worldParameters);
+            var border = new WorldRect(transform.LocalToWorld(new WorldPosition(minPoint.Row - 1, minPoint.Column - 1)), transform.Orientation, (short)(rows + 2), (short)(columns + 2), worldParameters);
             // Adjacent means touching the one-tile ring around this rect without overlapping it,
             // so diagonal contact at a corner counts too.
             return !Intersects(otherWorldRect, worldParameters) && (border.Intersects(otherWorldRect, worldParameters));
