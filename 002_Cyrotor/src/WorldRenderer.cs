@@ -182,8 +182,8 @@ public class WorldRenderer : Cyrotor.Unity.Framework.Behaviour
             if (this.worldController.WorldColumns != null)
             {
                 Plane[] frustumPlanes = GeometryUtility.CalculateFrustumPlanes(camera);
-                // visibilityRendererService is used here without a null check.
-                int currentRefreshDate = visibilityRendererService.GetCurrentRefreshDate();
+                // Without a visibility renderer service the refresh date is not read again, so zero is used.
+                int currentRefreshDate = (visibilityRendererService != null) ? visibilityRendererService.GetCurrentRefreshDate() : 0;
                 WorldCursor.ResetMousePickedPosition();
                 for (int i = 0; i < this.worldController.WorldColumns.Length; i++)
                 {
