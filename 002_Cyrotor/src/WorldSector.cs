@@ -98,8 +98,8 @@ public class WorldSector : Cyrotor.Unity.Framework.Behaviour
     {
         base.Awake();
         this.Transform = this.transform;
-        // Assumes a parent transform exists; a sector at the scene root has none to read.
-        this.worldSectorParent = this.gameObject.transform.parent.GetComponent<WorldSector>();
+        // A sector at the scene root has no parent transform, so it has no parent sector.
+        this.worldSectorParent = this.gameObject.transform.parent != null ? this.gameObject.transform.parent.GetComponent<WorldSector>() : null;
         // GetComponent on the parent never returns this object, so the check only guards a self
         // reference.
         if (this.worldSectorParent == this)
