@@ -138,7 +138,7 @@ public class WorldTerraformDevice : WorldEntity, IWorldEntityWithCulling, IWorld
 			global::Cyrotor.Diagnostics.Assert(this.terraformDeviceTypeObject == null);
 			global::Cyrotor.Unity.Simulation.Advanced.InterpreterContext interpreterContext = new global::Cyrotor.Unity.Simulation.Advanced.InterpreterContext(null);
 			interpreterContext.Register("PlacementCursorClass", base.GetType().ToString());
-			interpreterContext.Register("TerraformDeviceDefinitionName", "TerraformDevice2");
+			interpreterContext.Register("TerraformDeviceDefinitionName", this.terraformDevice.TerraformDeviceDefinition.Name.ToString());
 			this.terraformDeviceTypeObject = this.WorldEntityMappingService.Instantiate(this.terraformDevice, "WorldTerraformDevice", new InterpreterContext[]
 			{
 				interpreterContext
