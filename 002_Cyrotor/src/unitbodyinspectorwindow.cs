@@ -643,6 +643,7 @@ public class UnitBodyInspectorWindow : MonoBehaviour
                             {
                                 writer.WriteStartElement("effect");
                                 writer.WriteAttributeString("id", renderer.name + "-sharedmaterial" + "-effect");
+                                legacyNormalMap = renderer.sharedMaterial.mainTexture != null ? renderer.sharedMaterial.GetTexture("_BumpMap") : null;
                                 writer.WriteStartElement("profile_COMMON");
                                 if (renderer.sharedMaterial.mainTexture != null)
                                 {
@@ -752,11 +753,11 @@ public class UnitBodyInspectorWindow : MonoBehaviour
                                 builder.Length = 0;
                                 for (int i = 0; i < mesh.vertexCount; i++)
                                 {
-                                    builder.Append(mesh.vertices[i].x.ToString());
+                                    builder.Append(mesh.vertices[i].x.ToString(System.Globalization.CultureInfo.InvariantCulture));
                                     builder.Append(' ');
-                                    builder.Append(mesh.vertices[i].y.ToString());
+                                    builder.Append(mesh.vertices[i].y.ToString(System.Globalization.CultureInfo.InvariantCulture));
                                     builder.Append(' ');
-                                    builder.Append(mesh.vertices[i].z.ToString());
+                                    builder.Append(mesh.vertices[i].z.ToString(System.Globalization.CultureInfo.InvariantCulture));
                                     // Each vertex is written as one chunk. The builder is then
                                     // reset to a single space that separates it from the next
                                     // chunk.
@@ -794,11 +795,11 @@ public class UnitBodyInspectorWindow : MonoBehaviour
                                 builder.Length = 0;
                                 for (int i = 0; i < mesh.vertexCount; i++)
                                 {
-                                    builder.Append(mesh.normals[i].x.ToString());
+                                    builder.Append(mesh.normals[i].x.ToString(System.Globalization.CultureInfo.InvariantCulture));
                                     builder.Append(' ');
-                                    builder.Append(mesh.normals[i].y.ToString());
+                                    builder.Append(mesh.normals[i].y.ToString(System.Globalization.CultureInfo.InvariantCulture));
                                     builder.Append(' ');
-                                    builder.Append(mesh.normals[i].z.ToString());
+                                    builder.Append(mesh.normals[i].z.ToString(System.Globalization.CultureInfo.InvariantCulture));
                                     writer.WriteString(builder.ToString());
                                     builder.Length = 0;
                                     builder.Append(' ');
@@ -834,9 +835,9 @@ public class UnitBodyInspectorWindow : MonoBehaviour
                                 builder.Length = 0;
                                 for (int i = 0; i < mesh.vertexCount; i++)
                                 {
-                                    builder.Append(mesh.uv[i].x.ToString());
+                                    builder.Append(mesh.uv[i].x.ToString(System.Globalization.CultureInfo.InvariantCulture));
                                     builder.Append(' ');
-                                    builder.Append(mesh.uv[i].y.ToString());
+                                    builder.Append(mesh.uv[i].y.ToString(System.Globalization.CultureInfo.InvariantCulture));
                                     writer.WriteString(builder.ToString());
                                     builder.Length = 0;
                                     builder.Append(' ');
@@ -872,7 +873,7 @@ public class UnitBodyInspectorWindow : MonoBehaviour
                                 writer.WriteEndElement();
 
                                 writer.WriteStartElement("triangles");
-                                writer.WriteAttributeString("count", mesh.triangles.Length.ToString());
+                                writer.WriteAttributeString("count", (mesh.triangles.Length / 3).ToString());
                                 // This material symbol must match instance_material's symbol in
                                 // library_nodes so the binding resolves.
                                 writer.WriteAttributeString("material", renderer.sharedMaterial.name);
