@@ -848,6 +848,7 @@ public class WorldBattleUnit : BaseWorldUnit<WorldBattlePawn>, IWorldBattleEvent
 			this.DeploymentEnd();
 		}
 		this.worldBattleEventQueue.Clear();
+		this.CurrentRunningEvent = null;
 		this.MainStatesDoneThisRoundCount = 0;
 		this.MainStatesToPlayThisRoundCount = 0;
 		this.AllWorldBattleUnitActionsFinished = null;
