@@ -359,6 +359,8 @@ public class CityLine : SortedLine
 			this.ConstructionName.AgeTransform.AgeTooltip.ClientData = null;
 		for (int index = 0; index < FidsOutputs.Length; ++index)
 		{
+			if (FidsOutputs[index].AgeTransform.AgeTooltip == null)
+				continue;
 			var data = FidsOutputs[index].AgeTransform.AgeTooltip.ClientData as SimulationPropertyTooltipData;
 			if (data != null)
 				data.Context = null;
