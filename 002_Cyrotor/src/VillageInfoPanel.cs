@@ -215,6 +215,10 @@ public class VillageInfoPanel : GuiPanel
                     }
                 }
             }
+            if (this.valuesFIDS[i].AgeTransform.AgeTooltip == null)
+            {
+                continue;
+            }
             SimulationPropertyTooltipData simulationPropertyTooltipData = this.valuesFIDS[i].AgeTransform.AgeTooltip.ClientData as SimulationPropertyTooltipData;
             if (simulationPropertyTooltipData != null)
             {
@@ -241,6 +245,10 @@ public class VillageInfoPanel : GuiPanel
             this.leechedResourceValues = null;
             for (int i = 0; i < this.valuesFIDS.Count; i++)
             {
+                if (this.valuesFIDS[i].AgeTransform.AgeTooltip == null)
+                {
+                    continue;
+                }
                 SimulationPropertyTooltipData simulationPropertyTooltipData = this.valuesFIDS[i].AgeTransform.AgeTooltip.ClientData as SimulationPropertyTooltipData;
                 if (simulationPropertyTooltipData != null)
                 {
