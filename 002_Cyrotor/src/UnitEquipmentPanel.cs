@@ -273,12 +273,15 @@ public class UnitEquipmentPanel : GuiPanel
 		{
 			Diagnostics.LogError("Unable to retrieve the worl view.");
 		}
-		// The mapping service used to instantiate pawns comes from the current world view
-		// technique, so it is tracked through technique changes.
-		worldView.WorldViewTechniqueChange += WorldView_WorldViewTechniqueChanged;
-		if (worldView.CurrentWorldViewTechnique != null)
+		else
 		{
-			WorldViewTechniqueChange(worldView.CurrentWorldViewTechnique);
+			// The mapping service used to instantiate pawns comes from the current world view
+			// technique, so it is tracked through technique changes.
+			worldView.WorldViewTechniqueChange += WorldView_WorldViewTechniqueChanged;
+			if (worldView.CurrentWorldViewTechnique != null)
+			{
+				WorldViewTechniqueChange(worldView.CurrentWorldViewTechnique);
+			}
 		}
 		AgeControlMouseCaptureArea component = UnitViewport.GetComponent<AgeControlMouseCaptureArea>();
 		if (component != null)
