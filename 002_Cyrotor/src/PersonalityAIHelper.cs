@@ -221,7 +221,7 @@ public class PersonalityAIHelper : AIHelper, IPersonalityAIHelper, IXmlSerializa
 		string value = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue(regitryPath);
 		if (!string.IsNullOrEmpty(value))
 		{
-			obj = Convert.ChangeType(value, valueType);
+			obj = Convert.ChangeType(value, valueType, System.Globalization.CultureInfo.InvariantCulture);
 		}
 		return this.GetValue<object>(empire, regitryPath, obj);
 	}
