@@ -538,7 +538,7 @@ public class GameQuestScreen : GuiPlayerControllerScreen
                     int stepIndex = this.CurrentQuest.GetStepIndexByName(questStep.Name);
                     // A step counts as reached when its name resolves to a state slot whose value
                     // is nonzero. Steps with no slot (-1) stay unreached.
-                    if (stepIndex != -1 && this.CurrentQuest.StepStates[stepIndex] != 0)
+                    if (stepIndex != -1 && stepIndex < this.CurrentQuest.StepStates.Length && this.CurrentQuest.StepStates[stepIndex] != 0)
                     {
                         activeSteps.Add(questStep);
                     }
