@@ -129,7 +129,7 @@ public class QuestStatePrerequisite : Prerequisite
         if (!string.IsNullOrEmpty(QuestStepName))
         {
             int stepIndexByName = quest.GetStepIndexByName(QuestStepName);
-            return stepIndexByName >= 0 && quest.StepStates[stepIndexByName] == QuestStepState;
+            return stepIndexByName >= 0 && stepIndexByName < quest.StepStates.Length && quest.StepStates[stepIndexByName] == QuestStepState;
         }
         return true;
     }
