@@ -163,6 +163,14 @@ namespace Cyrotor.Tests
 			Assert.Equal((short)4, read.Distance);
 			Assert.Equal(new List<short> { 3, 17, 42 }, read.IntermediateRegions);
 			Assert.Empty(read.IntermediateRegionsOfTypeOceanic);
+
+			// A version-1 route has no oceanic list, and is saved again with an empty one.
+			using (Cyrotor.Xml.XmlReader reader = Cyrotor.Xml.XmlReader.Create(new StringReader("<TradeRoute Distance=\"4\"><IntermediateRegions>3,17</IntermediateRegions></TradeRoute>")))
+			{
+				TradeRoute old = RoundTrip(reader.ReadElementSerializable<TradeRoute>());
+				Assert.Equal(new List<short> { 3, 17 }, old.IntermediateRegions);
+				Assert.Empty(old.IntermediateRegionsOfTypeOceanic);
+			}
 		}
 
 		[Fact]

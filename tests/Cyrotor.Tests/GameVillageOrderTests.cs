@@ -55,7 +55,7 @@ namespace Cyrotor.Tests
 		/// An empire of the cultists' trait that researched the conversion converts the village
 		/// with its army next to it: it pays the conversion, the village is its converted village,
 		/// the villagers leave and as many units of the faction's design, marked as the empire's
-		/// converted villagers, spawn in it.
+		/// converted villagers, spawn in it; the empire moves them out of it into an army of its own.
 		/// </summary>
 		[Fact]
 		public void AVillageConvertedIsTheEmpiresAndItsUnitsSpawnInIt()
@@ -72,6 +72,13 @@ namespace Cyrotor.Tests
 			Assert.All(village.StandardUnits, (Unit unit) => Assert.True(unit.SimulationObject.Tags.Contains(DepartmentOfTheInterior.TagConvertedVillageUnit)));
 			Assert.All(village.StandardUnits, (Unit unit) => Assert.Equal(villagers[0].UnitDesign.Name, unit.UnitDesign.Name));
 			Assert.Equal(20f, empire.GetPropertyValue("EmpireMoneyStock"));
+
+			// The converter moves the village's units out into a new army of its own.
+			Unit[] converted = village.StandardUnits.ToArray();
+			WorldPosition position = DepartmentOfDefense.GetAvailablePositionsForArmyCreation(village)[0];
+			Assert.Equal(PostOrderResponse.Processed, ResearchTests.Post(playerController, new OrderTransferGarrisonToNewArmy(empire.Index, village.GUID, converted.Select((Unit unit) => unit.GUID).ToArray(), position, StaticString.Empty, false), () => village.StandardUnits.Count == 0));
+			Army army = Assert.Single(empire.GetAgency<DepartmentOfDefense>().Armies, (Army candidate) => candidate.WorldPosition == position);
+			Assert.Equal(converted, army.StandardUnits);
 		}
 
 		/// <summary>

@@ -64,7 +64,13 @@ namespace Cyrotor.Tests
 			Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionTerraform").Execute(settlers, playerController, out ticket, null);
 			ITerraformDeviceService terraformDeviceService = game.Services.GetService<ITerraformDeviceService>();
 			GameWorldOrderTests.RunFramesUntil(() => terraformDeviceService.HasDeviceInPosition(settlers.WorldPosition));
-			Assert.Equal(0f, terraformDeviceService.GetDeviceAtPosition(settlers.WorldPosition).Charges);
+			TerraformDevice device = terraformDeviceService.GetDeviceAtPosition(settlers.WorldPosition);
+			Assert.Equal(0f, device.Charges);
+
+			// A dismantling army that no longer exists counts as none: the device charges.
+			device.DismantlingArmyGUID = game.Services.GetService<IGameEntityRepositoryService>().GenerateGUID();
+			Assert.Equal(device.ChargesPerTurn, device.ChargesNextTurn);
+			device.DismantlingArmyGUID = GameEntityGUID.Zero;
 			Assert.Equal(settlers.WorldPosition, Assert.Single(game.Services.GetService<ITerraformDeviceRepositoryService>().AsEnumerable(empire.Index)).WorldPosition);
 
 			ResearchTests.EndTurn();

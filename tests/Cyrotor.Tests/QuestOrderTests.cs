@@ -144,6 +144,23 @@ namespace Cyrotor.Tests
 		}
 
 		/// <summary>
+		/// A quest saved while its definition had fewer steps (the data changed since) loads with
+		/// fewer step states; its current step is then its definition's last.
+		/// </summary>
+		[Fact]
+		public void AQuestSavedWithFewerStepsThanItsDefinitionLoads()
+		{
+			ResearchTests.LaunchGame();
+			const string saved = "<Quest GUID=\"9\" EmpireBits=\"1\" QuestDefinitionName=\"QuestVillageParley\" QuestState=\"1\" TurnWhenStarted=\"0\" TurnWhenCompleted=\"-1\" QuestGiverGUID=\"0\"><StepStates Count=\"0\" /><QuestVariables Count=\"0\" /><QuestLocalizationVariables Count=\"0\" /><QuestRewards Count=\"0\" /></Quest>";
+			using (Cyrotor.Xml.XmlReader reader = Cyrotor.Xml.XmlReader.Create(new System.IO.StringReader(saved)))
+			{
+				Quest quest = reader.ReadElementSerializable<Quest>();
+				Assert.Empty(quest.StepStates);
+				Assert.Equal(0, quest.GetCurrentStepIndex());
+			}
+		}
+
+		/// <summary>
 		/// A quest's world effect (a descriptor of the data) goes to every major empire, each told
 		/// of it, and is taken back as the turn after its last begins (the quest manager's part of
 		/// the server's turn); an effect the data lacks is refused.

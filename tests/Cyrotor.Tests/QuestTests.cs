@@ -122,6 +122,23 @@ namespace Cyrotor.Tests
 		}
 
 		[Fact]
+		public void RewardIsPackedWithoutTheDroppablesItsLoadLeftEmpty()
+		{
+			QuestReward reward = new QuestReward(1, false, new IDroppable[] { null, new DroppableString { Value = "QuestTestsReward" } }, "%Reward");
+			System.IO.MemoryStream stream = new System.IO.MemoryStream();
+			System.IO.BinaryWriter writer = new System.IO.BinaryWriter(stream);
+			reward.Serialize(writer);
+			writer.Write(42);
+
+			stream.Position = 0;
+			System.IO.BinaryReader reader = new System.IO.BinaryReader(stream);
+			QuestReward read = new QuestReward();
+			read.Deserialize(reader);
+			Assert.Equal("QuestTestsReward", Assert.IsType<DroppableString>(Assert.Single(read.Droppables)).Value);
+			Assert.Equal(42, reader.ReadInt32());
+		}
+
+		[Fact]
 		public void BehaviourGivesEachStepAProgressionVariableAndFailsWhenTheStepCheckFails()
 		{
 			QuestManager questManager;
@@ -130,7 +147,7 @@ namespace Cyrotor.Tests
 			QuestDefinition definition = QuestTests.CreateDefinition("QuestCount", new string[] { "Count" }, new BehaviourTreeNode[0]);
 			definition.Steps[0].ProgressionRange = new QuestStepProgressionRange { StartValue = 2, EndValue = 5 };
 			Quest quest = new Quest((GameEntityGUID)8UL, definition);
-			QuestBehaviour questBehaviour = new QuestBehaviour(quest, empire, new QuestVariable[0], new QuestInstruction[0], new Dictionary<Region, List<string>>());
+			QuestBehaviour questBehaviour = new QuestBehaviour(quest, empire, new QuestVariable[] { new QuestVariable("Target", new QuestRegisterVariable(3)) }, new QuestInstruction[0], new Dictionary<Region, List<string>>());
 
 			QuestRegisterVariable count;
 			Assert.True(questBehaviour.TryGetQuestVariableValueByName<QuestRegisterVariable>("Count", out count));
@@ -141,6 +158,13 @@ namespace Cyrotor.Tests
 			Assert.Equal(Cyrotor.Unity.AI.BehaviourTree.State.Failure, check.CheckCondition(questBehaviour, null));
 			quest.StepStates[0] = QuestState.InProgress;
 			Assert.Equal(Cyrotor.Unity.AI.BehaviourTree.State.Success, check.CheckCondition(questBehaviour, null));
+
+			// A check may count on the step's variable, which holds a register variable.
+			QuestBehaviourTreeNode_ConditionCheck_TilesTerraformed terraformed = new QuestBehaviourTreeNode_ConditionCheck_TilesTerraformed { VolcanoformedCountVarName = "Count", VolcanoformTargetVarName = "Target" };
+			Assert.True(terraformed.Initialize(questBehaviour));
+			Assert.Equal(Cyrotor.Unity.AI.BehaviourTree.State.Failure, terraformed.CheckCondition(questBehaviour, null));
+			count.Value = 3;
+			Assert.Equal(Cyrotor.Unity.AI.BehaviourTree.State.Success, terraformed.CheckCondition(questBehaviour, null));
 		}
 
 		/// <summary>

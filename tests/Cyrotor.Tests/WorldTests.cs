@@ -63,6 +63,37 @@ namespace Cyrotor.Tests
 		}
 
 		[Fact]
+		public void LinesAndConesHoldTheirTilesAndConesWrapOnACyclicWorld()
+		{
+			WorldParameters cyclic = new WorldParameters(10, 6, true);
+			WorldLine line = new WorldLine(new WorldPosition(2, 2), 3, WorldOrientation.East);
+			Assert.True(line.Contains(new WorldPosition(2, 2), cyclic));
+			Assert.True(line.Contains(new WorldPosition(2, 4), cyclic));
+			Assert.False(line.Contains(new WorldPosition(3, 2), cyclic));
+			Assert.False(line.Contains(new WorldPosition(2, 1), cyclic));
+
+			WorldCone cone = new WorldCone(new WorldPosition(2, 9), 2, WorldOrientation.East);
+			Assert.True(cone.Contains(new WorldPosition(2, 0), cyclic));
+			Assert.True(cone.Contains(new WorldPosition(2, 1), cyclic));
+			Assert.False(cone.Contains(new WorldPosition(2, 8), cyclic));
+		}
+
+		[Fact]
+		public void RectsRingTouchAndCoverTheRectsAroundThem()
+		{
+			WorldParameters world = new WorldParameters(10, 6, false);
+			WorldRect rect = new WorldRect(new WorldPosition(2, 2), WorldOrientation.East, 2, 2, world);
+			WorldPosition[] ring = rect.GetNeighbourTiles(world);
+			Assert.Equal(12, ring.Length);
+			Assert.Contains(new WorldPosition(1, 1), ring);
+			Assert.All(ring, (WorldPosition tile) => Assert.False(rect.Contains(tile, world)));
+			Assert.True(rect.IsAdjacent(new WorldRect(new WorldPosition(1, 2), WorldOrientation.East, 1, 1, world), world));
+
+			WorldRect inner = new WorldRect(new WorldPosition(3, 3), WorldOrientation.East, 1, 1, world);
+			Assert.True(inner.Intersects(new WorldRect(new WorldPosition(2, 2), WorldOrientation.East, 3, 3, world), world));
+		}
+
+		[Fact]
 		public void NeighboursLieAtTheirOrientationOnTheHexagonGrid()
 		{
 			WorldPosition center = new WorldPosition(2, 2);
