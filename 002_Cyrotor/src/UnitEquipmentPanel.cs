@@ -175,7 +175,6 @@ public class UnitEquipmentPanel : GuiPanel
 
 	public void Unbind()
 	{
-		empire = null;
 		this.UnitDesign = null;
 		temporaryUnit = null;
 		// Rebuilding the viewport with no unit disables the camera and destroys the previous pawn.
@@ -274,12 +273,15 @@ public class UnitEquipmentPanel : GuiPanel
 		{
 			Diagnostics.LogError("Unable to retrieve the worl view.");
 		}
-		// The mapping service used to instantiate pawns comes from the current world view
-		// technique, so it is tracked through technique changes.
-		worldView.WorldViewTechniqueChange += WorldView_WorldViewTechniqueChanged;
-		if (worldView.CurrentWorldViewTechnique != null)
+		else
 		{
-			WorldViewTechniqueChange(worldView.CurrentWorldViewTechnique);
+			// The mapping service used to instantiate pawns comes from the current world view
+			// technique, so it is tracked through technique changes.
+			worldView.WorldViewTechniqueChange += WorldView_WorldViewTechniqueChanged;
+			if (worldView.CurrentWorldViewTechnique != null)
+			{
+				WorldViewTechniqueChange(worldView.CurrentWorldViewTechnique);
+			}
 		}
 		AgeControlMouseCaptureArea component = UnitViewport.GetComponent<AgeControlMouseCaptureArea>();
 		if (component != null)
@@ -434,7 +436,7 @@ public class UnitEquipmentPanel : GuiPanel
 					for (int j = 0; j < allSlots.Count; j++)
 					{
 						UnitEquipmentSet.Slot equipementSlot3 = allSlots[j].EquipementSlot;
-						bool flag = equipementSlot3.SlotType == value.Slots[i].SlotType;
+						bool flag = equipementSlot3.SlotType == value.Slots[i].SlotType || (i > 0 && allSlots[j].AgeTransform.Enable);
 						allSlots[j].DropHighlight.Visible = flag;
 						allSlots[j].AgeTransform.Enable = flag;
 					}
