@@ -230,8 +230,8 @@ public partial class DepartmentOfDefense
 	}
 
 	/// <summary>
-	/// The garrison of the empire (or the village it converted) that the order names; none when it
-	/// is not one.
+	/// The garrison of the empire that the order names, the villages it converted among them; none
+	/// when it is not one.
 	/// </summary>
 	private IGarrison GetOrderGarrison(OrderTransferGarrisonToNewArmy order)
 	{
@@ -241,7 +241,7 @@ public partial class DepartmentOfDefense
 			return null;
 		}
 		IGarrison garrison = gameEntity as IGarrison;
-		return (garrison != null && (garrison.Empire == base.Empire || (garrison is Village && ((Village)garrison).Converter == base.Empire))) ? garrison : null;
+		return (garrison != null && garrison.Empire == base.Empire) ? garrison : this.GetGarrison(order.GarrisonGuid);
 	}
 
 	/// <summary>
