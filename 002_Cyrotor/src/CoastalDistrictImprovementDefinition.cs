@@ -2,11 +2,6 @@ using UnityEngine;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 
-[FreeDistrictImprovementWorldPlacementCursor]
-public class FreeDistrictImprovementDefinition : DistrictImprovementDefinition
-{
-}
-
 [CoastalDistrictImprovementWorldPlacementCursor]
 public class CoastalDistrictImprovementDefinition : DistrictImprovementDefinition, IDistrictImprovementWithOrientation
 {
@@ -45,9 +40,4 @@ public class CoastalDistrictImprovementDefinition : DistrictImprovementDefinitio
 		}
 		return WorldOrientation.East;
 	}
-}
-
-[FreeCoastalDistrictImprovementWorldPlacementCursor]
-public class FreeCoastalDistrictImprovementDefinition : CoastalDistrictImprovementDefinition
-{
 }

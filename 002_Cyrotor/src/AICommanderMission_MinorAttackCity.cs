@@ -1,0 +1,181 @@
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Xml;
+using System;
+using System.Collections.Generic;
+using Cyrotor.Xml.Serialization;
+
+public class AICommanderMission_MinorAttackCity : AICommanderMission_MinorEmpire, IXmlSerializable
+{
+
+	private IEndTurnService endTurnService;
+	
+	public AICommanderMission_MinorAttackCity()
+	{
+		this.TargetCity = null;
+	}
+	
+	public override void ReadXml(XmlReader reader)
+	{
+		// Zero marks "no target" in the save, so no lookup is made. An invalid GUID leaves
+		// TargetCity null, and TryGetArmyData then fails the mission.
+		GameEntityGUID attribute = (GameEntityGUID)reader.GetAttribute<ulong>("TargetGUID");
+		if (attribute.IsValid)
+		{
+			IGameService service = Services.GetService<IGameService>();
+			Diagnostics.Assert(service != null);
+			IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
+			Diagnostics.Assert(service2 != null);
+			IGameEntity target;
+			if (service2.TryGetValue(attribute, out target))
+			{
+				this.TargetCity = (target as City);
+				Diagnostics.Assert(this.TargetCity != null);
+			}
+		}
+		base.ReadXml(reader);
+	}
+	
+	public override void WriteXml(XmlWriter writer)
+	{
+		writer.WriteAttributeString<ulong>("TargetGUID", (ulong)((this.TargetCity != null) ? this.TargetCity.GUID : GameEntityGUID.Zero));
+		base.WriteXml(writer);
+	}
+	
+	public City TargetCity { get; set; }
+	
+	public override WorldPosition TargetPosition
+	{
+		get
+		{
+			if (this.TargetCity == null)
+			{
+				return WorldPosition.Invalid;
+			}
+			return this.TargetCity.WorldPosition;
+		}
+	}
+	
+	public override void Initialize(AICommander commander)
+	{
+		base.Initialize(commander);
+		this.endTurnService = Services.GetService<IEndTurnService>();
+		if (this.endTurnService == null)
+		{
+			Diagnostics.Log("Failed to retrieve the end turn service.");
+		}
+	}
+	
+	public override void Release()
+	{
+		base.Release();
+		this.TargetCity = null;
+	}
+	
+	public override void SetParameters(AICommanderMissionDefinition missionDefinition, params object[] parameters)
+	{
+		base.SetParameters(missionDefinition, parameters);
+		this.TargetCity = (parameters[0] as City);
+	}
+	
+	protected override void Running()
+	{
+		AIData_Army aidata_Army = this.aiDataRepository.GetAIData<AIData_Army>(this.AIDataArmyGUID);
+		if (aidata_Army == null || aidata_Army.ArmyMission == null)
+		{
+			this.Completion = AICommanderMission.AICommanderMissionCompletion.Interrupted;
+			return;
+		}
+		IGameService service = Services.GetService<IGameService>();
+		Diagnostics.Assert(service != null);
+		IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
+		Diagnostics.Assert(service2 != null);
+		IGameEntity gameEntity;
+		// A target that has left the entity repository counts as success, for example when the
+		// city was destroyed. Running assumes TargetCity is not null here.
+		if (!service2.TryGetValue(this.TargetCity.GUID, out gameEntity))
+		{
+			this.Completion = AICommanderMission.AICommanderMissionCompletion.Success;
+			return;
+		}
+		switch (aidata_Army.ArmyMission.Completion)
+		{
+		case AIArmyMission.AIArmyMissionCompletion.Success:
+			aidata_Army.ArmyMission.Reset();
+			this.Completion = AICommanderMission.AICommanderMissionCompletion.Initializing;
+			break;
+		case AIArmyMission.AIArmyMissionCompletion.Fail:
+			switch (aidata_Army.ArmyMission.ErrorCode)
+			{
+			case AIArmyMission.AIArmyMissionErrorCode.NoMovementPoint:
+			case AIArmyMission.AIArmyMissionErrorCode.DestinationNotReached:
+			case AIArmyMission.AIArmyMissionErrorCode.PathNotFound:
+			case AIArmyMission.AIArmyMissionErrorCode.NoSavingPosition:
+			case AIArmyMission.AIArmyMissionErrorCode.TargetLocked:
+				// These failures are treated as temporary. The army mission is reset and this
+				// mission pauses, so it is tried again later instead of failing.
+				this.State = TickableState.NoTick;
+				aidata_Army.ArmyMission.Reset();
+				break;
+			default:
+				// A failure that matches none of the listed codes is still retried while any
+				// empire besieges the target city, and only fails otherwise.
+				Boolean condition = this.TargetCity != null && this.TargetCity.BesiegingEmpire != null;
+				if (condition)
+				{
+					this.State = TickableState.NoTick;
+					aidata_Army.ArmyMission.Reset();
+				}
+				else
+				{
+					this.Completion = AICommanderMission.AICommanderMissionCompletion.Fail;
+				}
+				break;
+			}
+			break;
+		case AIArmyMission.AIArmyMissionCompletion.Running:
+			aidata_Army.ArmyMission.Tick();
+			break;
+		}
+	}
+	
+	protected override bool TryComputeArmyMissionParameter()
+	{
+		this.ArmyMissionParameters.Clear();
+		AIData_Army aidata_Army = this.aiDataRepository.GetAIData<AIData_Army>(this.AIDataArmyGUID);
+		if (aidata_Army == null)
+		{
+			return false;
+		}
+		if (aidata_Army.Army == null)
+		{
+			return false;
+		}
+		// Holds off while a different empire is besieging the city. A siege by this commander's
+		// own empire does not block the attack.
+		Boolean condition = this.TargetCity.BesiegingEmpire != null && this.TargetCity.BesiegingEmpire != this.Commander.Empire;
+		if (condition)
+		{
+			return false;
+		}
+		List<Object> list = new List<Object>();
+		list.Add(this.TargetCity);
+		Boolean flag = base.TryCreateArmyMission("AttackCity", list);
+		if (flag)
+		{
+			return true;
+		}
+		return false;
+	}
+	
+	protected override bool TryGetArmyData()
+	{
+		if (this.TargetCity == null)
+		{
+			this.Completion = AICommanderMission.AICommanderMissionCompletion.Fail;
+			return false;
+		}
+		return base.TryGetArmyData();
+	}
+}

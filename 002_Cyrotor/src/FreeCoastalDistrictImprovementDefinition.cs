@@ -1,0 +1,8 @@
+using UnityEngine;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Simulation;
+
+[FreeCoastalDistrictImprovementWorldPlacementCursor]
+public class FreeCoastalDistrictImprovementDefinition : CoastalDistrictImprovementDefinition
+{
+}

@@ -1,0 +1,26 @@
+using Cyrotor;
+using Cyrotor.IO;
+using Cyrotor.Unity.AI.Decision;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Runtime;
+using Cyrotor.Unity.Simulation;
+using Cyrotor.Unity.Simulation.Advanced;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Runtime.InteropServices;
+using UnityEngine;
+
+public interface IOrderByInfiltration
+{
+  GameEntityGUID InfiltratedCityGUID { get; set; }
+
+  string InfiltrationActionName { get; set; }
+
+  ConstructionCost[] InfiltrationCosts { get; set; }
+
+  DepartmentOfIntelligence.AntiSpyResult AntiSpyResult { get; set; }
+
+  float AntiSpyParameter { get; set; }
+}

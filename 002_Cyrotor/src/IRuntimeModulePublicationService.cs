@@ -1,0 +1,30 @@
+using Cyrotor;
+using Cyrotor.IO;
+using Cyrotor.Unity.AI.Decision;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Runtime;
+using Cyrotor.Unity.Simulation;
+using Cyrotor.Unity.Simulation.Advanced;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Runtime.InteropServices;
+using UnityEngine;
+
+public interface IRuntimeModulePublicationService : IService
+{
+  event EventHandler<RuntimeModulePublicationProgressEventArgs> RuntimeModulePublicationProgress;
+
+  event EventHandler<RuntimeModulePublicationSubmitedEventArgs> RuntimeModulePublicationSubmited;
+
+  event EventHandler<RuntimeModulePublicationSubmitionFailedEventArgs> RuntimeModulePublicationSubmitionFailed;
+
+  IRuntimeModulePublicationTask CurrentRuntimeModulePublicationTask { get; }
+
+  /// <summary>
+  /// The callback is optional. The bool result reports whether publishing was started, and
+  /// progress, submission and failure are raised through the events above.
+  /// </summary>
+  bool Publish(RuntimeModuleEx runtimeModule, string changeNotes, RuntimeModulePublicationEventHandler callback = null);
+}

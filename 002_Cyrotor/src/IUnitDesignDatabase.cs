@@ -1,0 +1,51 @@
+using Cyrotor;
+using Cyrotor.IO;
+using Cyrotor.Unity.AI.Decision;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Runtime;
+using Cyrotor.Unity.Simulation;
+using Cyrotor.Unity.Simulation.Advanced;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Runtime.InteropServices;
+using UnityEngine;
+
+public interface IUnitDesignDatabase
+{
+  ReadOnlyCollection<UnitDesign> DatabaseCompatibleUnitDesigns { get; }
+
+  ReadOnlyCollection<UnitDesign> UserDefinedUnitDesigns { get; }
+
+  ReadOnlyCollection<UnitBodyDefinition> AvailableUnitBodyDefinitions { get; }
+
+  /// <summary>
+  /// The parameter is a UnitBodyDefinition despite its name.
+  /// </summary>
+  bool CheckWhetherUnitBodyDefinitionIsValid(UnitBodyDefinition unitDesign);
+
+  bool CheckWhetherUnitDesignIsValid(UnitDesign unitDesign);
+
+  IEnumerable<UnitBodyDefinition> GetAvailableUnitBodyDefinitionsAsEnumerable();
+
+  IEnumerable<UnitDesign> GetAvailableUnitDesignsAsEnumerable();
+
+  IEnumerable<UnitDesign> GetDatabaseCompatibleUnitDesignsAsEnumerable();
+
+  IEnumerable<UnitDesign> GetUserDefinedUnitDesignsAsEnumerable();
+
+  IEnumerable<UnitDesign> GetOutdatedUnitDesignsAsEnumerable();
+
+  IEnumerable<UnitDesign> GetRegisteredUnitDesignsAsEnumerable();
+
+  /// <summary>
+  /// Lookups by model, by model and revision, or by name. searchAlsoInOutdated defaults to false,
+  /// so outdated designs are searched only when true is passed.
+  /// </summary>
+  bool TryGetValue(uint model, out UnitDesign unitDesign, bool searchAlsoInOutdated = false);
+
+  bool TryGetValue(uint model, uint modelRevision, out UnitDesign unitDesign, bool searchAlsoInOutdated = false);
+
+  bool TryGetValue(StaticString unitDesignName, out UnitDesign unitDesign, bool searchAlsoInOutdated = false);
+}

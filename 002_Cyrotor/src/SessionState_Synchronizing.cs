@@ -1,0 +1,62 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Xml.Serialization;
+using Cyrotor;
+using Cyrotor.Extensions;
+using Cyrotor.Path;
+using Cyrotor.Unity.Audio;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Gui;
+using Cyrotor.Unity.Localization;
+using Cyrotor.Unity.Networking;
+using Cyrotor.Unity.Session;
+using Cyrotor.Unity.Simulation;
+using Cyrotor.Unity.Steam;
+using Cyrotor.Unity.View;
+using UnityEngine;
+using Coroutine = Cyrotor.Coroutine;
+using Random = UnityEngine.Random;
+
+public class SessionState_Synchronizing : SessionState
+{
+	private Cyrotor.Unity.Networking.ITimeSynchronizationService timeSyncService;
+
+	public SessionState_Synchronizing(Session session)
+		: base(session)
+	{
+	}
+
+	public override void Begin(params object[] parameters)
+	{
+		base.Begin(parameters);
+		this.timeSyncService = Services.GetService<ITimeSynchronizationService>();
+		Diagnostics.Assert(this.timeSyncService != null);
+		this.Session.SendLocalChatMessage("s:/" + AgeLocalizer.Instance.LocalizeString("%LobbyChatSynchronizing"));
+	}
+
+	public override void End(bool abort)
+	{
+		base.End(abort);
+		this.Session.SendLocalChatMessage("s:/" + AgeLocalizer.Instance.LocalizeString("%LobbyChatSynchronized"));
+	}
+
+	public override void Run()
+	{
+		// Nothing happens until the clock is at least partly synchronized, because the countdown
+		// depends on the synchronized time.
+		if (this.timeSyncService.PartiallySynchronized)
+		{
+			object obj = this.Session.GetLobbyData("_Ready");
+			var gameReadyState = (obj as Session.LobbyReadyState) ?? Session.LobbyReadyState.Parse(obj as string);
+			if (gameReadyState.IsReady)
+			{
+				this.Session.PostStateChange(typeof(SessionState_OpenedAndCounting), new object[0]);
+				return;
+			}
+			this.Session.PostStateChange(typeof(SessionState_Opened), new object[0]);
+		}
+	}
+}
