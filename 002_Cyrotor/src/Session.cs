@@ -10,8 +10,7 @@ using Cyrotor.Unity.Session;
 /// The game's session: the framework's lobby with the game's lobby states, the local player's
 /// ready flag and the game server and client it launches. A session played on one computer
 /// (Single, SinglePlayer) launches its game as soon as it is opened; Hotseat and the lobby modes
-/// wait in the lobby states until the players are ready. The file is named Session.Global.cs
-/// because Session.cs holds the lobby states.
+/// wait in the lobby states until the players are ready.
 /// </summary>
 public class Session : Cyrotor.Unity.Session.Session, IGameServerLauncher, IGameClientLauncher
 {
