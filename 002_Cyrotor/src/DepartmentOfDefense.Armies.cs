@@ -711,7 +711,7 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, IXmlSerial
         Diagnostics.Assert(unitBodyDefinitionDatabase != null);
         UnitBodyDefinition[] unitBodyDefinitions = unitBodyDefinitionDatabase.GetValues();
         Diagnostics.Assert(unitBodyDefinitions != null);
-        foreach (UnitBodyDefinition unitBodyDefinition in unitBodyDefinitions.Where(dwd))
+        foreach (UnitBodyDefinition unitBodyDefinition in unitBodyDefinitions.Where(isUnitBodyDefinitionValid))
             AddUnitBodyDefinition(unitBodyDefinition);
 
         Diagnostics.Assert(unitDesignDatabase != null);

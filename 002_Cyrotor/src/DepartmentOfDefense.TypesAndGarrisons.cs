@@ -42,9 +42,9 @@ public partial class DepartmentOfDefense : Agency, IXmlSerializable, IUnitDesign
 	/// </summary>
 	private void OnArmiesCollectionChange(CollectionChangeAction action, Army element)
 	{
-		if (this.dvk != null)
+		if (this.armiesCollectionChange != null)
 		{
-			this.dvk(this, new CollectionChangeEventArgs(action, element));
+			this.armiesCollectionChange(this, new CollectionChangeEventArgs(action, element));
 		}
 		if (this.EnableDetection)
 		{

@@ -22,7 +22,7 @@ public partial class DepartmentOfDefense
 
 	private readonly List<UnitDesign> outdatedUnitDesigns = new List<UnitDesign>();
 
-	private CollectionChangeEventHandler dvk;
+	private CollectionChangeEventHandler armiesCollectionChange;
 
 	private uint nextAvailableUnitDesignModelId = 1u;
 
@@ -30,15 +30,15 @@ public partial class DepartmentOfDefense
 	{
 		add
 		{
-			this.dvk += value;
+			this.armiesCollectionChange += value;
 		}
 		remove
 		{
-			this.dvk -= value;
+			this.armiesCollectionChange -= value;
 		}
 	}
 
-	private EventHandler<ArmyObjectiveUpdatedEventArgs> dvl;
+	private EventHandler<ArmyObjectiveUpdatedEventArgs> objectiveUpdateChange;
 
 	/// <summary>
 	/// Raised when an army of the empire gets a new quest objective (OrderUpdateArmyObjective).
@@ -47,11 +47,11 @@ public partial class DepartmentOfDefense
 	{
 		add
 		{
-			this.dvl += value;
+			this.objectiveUpdateChange += value;
 		}
 		remove
 		{
-			this.dvl -= value;
+			this.objectiveUpdateChange -= value;
 		}
 	}
 
@@ -102,7 +102,7 @@ public partial class DepartmentOfDefense
 	/// <summary>
 	/// Which unit bodies the empire may use: those whose prerequisites hold for it.
 	/// </summary>
-	private Func<UnitBodyDefinition, bool> dwd
+	private Func<UnitBodyDefinition, bool> isUnitBodyDefinitionValid
 	{
 		get
 		{

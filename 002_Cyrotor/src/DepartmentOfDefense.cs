@@ -158,8 +158,8 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, Cyrotor.Xm
     private System.Collections.IEnumerator UpdateArmyObjectiveProcessor(OrderUpdateArmyObjective orderUpdate) {
         ArmyObjectiveUpdatedEventArgs eventArgs = new ArmyObjectiveUpdatedEventArgs(orderUpdate.ArmyGUID, orderUpdate.Objective);
         // The processor only raises the event. Consumers of this event apply the objective.
-        if ((object)dvl != null) {
-            dvl.Invoke((object)this, eventArgs);
+        if ((object)objectiveUpdateChange != null) {
+            objectiveUpdateChange.Invoke((object)this, eventArgs);
         }
         yield break;
     }
