@@ -58,10 +58,10 @@ namespace Cyrotor.Unity.AI
 
                 if (data is AIHeuristicAnalyser.Data)
                 {
-                    AIHeuristicAnalyser.Data data2 = (AIHeuristicAnalyser.Data)data;
+                    AIHeuristicAnalyser.Data dataLine = (AIHeuristicAnalyser.Data)data;
                     float height = RowHeight;
                     Rect position = new Rect(x, y, width, height);
-                    GUI.Label(position, data2.Value);
+                    GUI.Label(position, dataLine.Value);
                     y += height;
                 }
                 else if (data is AIHeuristicAnalyser.Scope)
@@ -73,8 +73,8 @@ namespace Cyrotor.Unity.AI
                     y += height;
                     int rowCount = subscope.ComputeLineCount() - 1;
                     height = rowCount * RowHeight;
-                    Rect position2 = new Rect(x + IndentWidth, y, width - IndentWidth, height);
-                    GUI.BeginGroup(position2);
+                    Rect subscopePosition = new Rect(x + IndentWidth, y, width - IndentWidth, height);
+                    GUI.BeginGroup(subscopePosition);
                     ScopeOnGUI(subscope, width - IndentWidth);
                     GUI.EndGroup();
                     y += height;
@@ -90,10 +90,10 @@ namespace Cyrotor.Unity.AI
 
                 if (data is AIHeuristicAnalyser.Data)
                 {
-                    AIHeuristicAnalyser.Data data2 = (AIHeuristicAnalyser.Data)data;
+                    AIHeuristicAnalyser.Data dataLine = (AIHeuristicAnalyser.Data)data;
                     GUILayout.BeginHorizontal();
                     GUILayout.Space(indent);
-                    GUILayout.Label(data2.Value);
+                    GUILayout.Label(dataLine.Value);
                     GUILayout.EndHorizontal();
                 }
                 else if (data is AIHeuristicAnalyser.Scope)
@@ -473,26 +473,26 @@ namespace Cyrotor.Unity.AI
 
             public int ComputeLineCount()
             {
-                int num = 1;
+                int lineCount = 1;
                 for (int i = 0; i < this.Data.Count; i++)
                 {
-                    num += this.Data[i].ComputeLineCount();
+                    lineCount += this.Data[i].ComputeLineCount();
                 }
 
-                return num;
+                return lineCount;
             }
 
             public float ComputeMaximumWidth(GUIStyle guiStyle, float indentWidth, GUIContent cache)
             {
                 cache.text = this.Title;
-                float num = guiStyle.CalcSize(cache).x;
+                float maximumWidth = guiStyle.CalcSize(cache).x;
                 for (int i = 0; i < this.Data.Count; i++)
                 {
-                    float num2 = indentWidth + this.Data[i].ComputeMaximumWidth(guiStyle, indentWidth, cache);
-                    num = Mathf.Max(num, num2);
+                    float dataWidth = indentWidth + this.Data[i].ComputeMaximumWidth(guiStyle, indentWidth, cache);
+                    maximumWidth = Mathf.Max(maximumWidth, dataWidth);
                 }
 
-                return num;
+                return maximumWidth;
             }
 
             public void RegisterLog(string data)
