@@ -25,15 +25,15 @@ namespace Cyrotor.Unity.Framework
 			unitTestResult.Start();
 		
 			string path = Path.GetFullPath("Public/Audio/");
-			string path2 = Path.MakeRelativeToAssetPath(path);
+			string relativePath = Path.MakeRelativeToAssetPath(path);
 			// Expects backslash separators, so this test passes only where the separator is '\\'.
-			if (string.Compare(path2, "Assets\\..\\Public\\Audio\\", StringComparison.CurrentCultureIgnoreCase) == 0)
+			if (string.Compare(relativePath, "Assets\\..\\Public\\Audio\\", StringComparison.CurrentCultureIgnoreCase) == 0)
 			{
-				unitTestResult.Success(path2);
+				unitTestResult.Success(relativePath);
 				return;
 			}
 
-			unitTestResult.Fail(path2);
+			unitTestResult.Fail(relativePath);
 		}
 
 		[UnitTestMethod("Framework", UnitTestMethodAttribute.Scope.Global)]
@@ -137,29 +137,29 @@ namespace Cyrotor.Unity.Framework
 			}
 
 			// Determine how much of the path is the same
-			int a = 0;
+			int index = 0;
 			int lastSlash = -1;
-			while (a < directory.Length && a < path.Length)
+			while (index < directory.Length && index < path.Length)
 			{
-				if (char.ToLowerInvariant(directory[a]) != char.ToLowerInvariant(path[a]))
+				if (char.ToLowerInvariant(directory[index]) != char.ToLowerInvariant(path[index]))
 				{
 					break;
 				}
-				if (directory[a] == ITPath.DirectorySeparatorChar)
+				if (directory[index] == ITPath.DirectorySeparatorChar)
 				{
-					lastSlash = a;
+					lastSlash = index;
 				}
-				a++;
+				index++;
 			}
 
 			// Cannot make relative at all
-			if (a == 0)
+			if (index == 0)
 			{
 				// With no common prefix, as with a different drive, path is returned unchanged.
 				return path;
 			}
 			// The paths are identical
-			if (a == directory.Length && a == path.Length)
+			if (index == directory.Length && index == path.Length)
 			{
 				return string.Empty;
 			}
@@ -167,14 +167,14 @@ namespace Cyrotor.Unity.Framework
 			// How deep into the "directory" path the relative path is
 			StringBuilder result = new StringBuilder();
 			// Each separator left in directory after the common prefix adds one "..".
-			while (a < directory.Length)
+			while (index < directory.Length)
 			{
-				if (directory[a] == ITPath.DirectorySeparatorChar)
+				if (directory[index] == ITPath.DirectorySeparatorChar)
 				{
 					result.Append("..");
 					result.Append(ITPath.DirectorySeparatorChar);
 				}
-				a++;
+				index++;
 			}
 
 			// Check if 'path' is identical with the directory provided
