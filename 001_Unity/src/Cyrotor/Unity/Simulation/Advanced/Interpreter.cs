@@ -159,10 +159,10 @@ namespace Cyrotor.Unity.Simulation.Advanced
 					}
 
 					string word = expression.Substring(start, index - start);
-					bool flag;
-					if (bool.TryParse(word, out flag))
+					bool booleanValue;
+					if (bool.TryParse(word, out booleanValue))
 					{
-						output.Add(flag);
+						output.Add(booleanValue);
 					}
 					else
 					{
