@@ -66,9 +66,9 @@ public class AIBehaviorTreeNode_Action_LockTarget : AIBehaviorTreeNode_Action
 		}
 		IGameService service = Services.GetService<IGameService>();
 		Diagnostics.Assert(!(service == null));
-		IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
+		IGameEntityRepositoryService gameEntityRepositoryService = service.Game.Services.GetService<IGameEntityRepositoryService>();
 		// The variable can still hold an entity that is gone from the game's repository.
-		if (!service2.Contains(gameEntity.GUID))
+		if (!gameEntityRepositoryService.Contains(gameEntity.GUID))
 		{
 			aiBehaviorTree.ErrorCode = 10;
 			aiBehaviorTree.LogError("Target {0} not found", TargetVarName);
