@@ -30,15 +30,15 @@ public class AICommander_Defense : AICommanderWithObjective, IXmlSerializable
 	public override void ReadXml(XmlReader reader)
 	{
 		// -1 is what WriteXml stores when there is no target.
-		int attribute = reader.GetAttribute<int>("RegionTargetIndex");
+		int regionTargetIndex = reader.GetAttribute<int>("RegionTargetIndex");
 		this.RegionTarget = null;
-		if (attribute != -1)
+		if (regionTargetIndex != -1)
 		{
 			IGameService service = Services.GetService<IGameService>();
 			Diagnostics.Assert(service != null);
 			Game game = service.Game as Game;
 			World world = game.World;
-			this.RegionTarget = world.Regions[attribute];
+			this.RegionTarget = world.Regions[regionTargetIndex];
 			Diagnostics.Assert(this.RegionTarget != null);
 		}
 		base.ReadXml(reader);
@@ -83,35 +83,35 @@ public class AICommander_Defense : AICommanderWithObjective, IXmlSerializable
 	/// </summary>
 	public int ComputeCurrentUnitInDefense()
 	{
-		int num = 0;
+		int unitCount = 0;
 		for (int i = 0; i < base.Missions.Count; i++)
 		{
 			if (base.Missions[i] is AICommanderMission_Garrison)
 			{
-				AICommanderMission_Garrison aicommanderMission_Garrison = base.Missions[i] as AICommanderMission_Garrison;
-				num += aicommanderMission_Garrison.City.StandardUnits.Count;
-				GameEntityGUID aidataArmyGUID = aicommanderMission_Garrison.AIDataArmyGUID;
-				AIData_Army aidata_Army;
-				if (aidataArmyGUID.IsValid && this.aiDataRepository.TryGetAIData<AIData_Army>(aicommanderMission_Garrison.AIDataArmyGUID, out aidata_Army))
+				AICommanderMission_Garrison garrisonMission = base.Missions[i] as AICommanderMission_Garrison;
+				unitCount += garrisonMission.City.StandardUnits.Count;
+				GameEntityGUID garrisonArmyGUID = garrisonMission.AIDataArmyGUID;
+				AIData_Army garrisonArmyData;
+				if (garrisonArmyGUID.IsValid && this.aiDataRepository.TryGetAIData<AIData_Army>(garrisonMission.AIDataArmyGUID, out garrisonArmyData))
 				{
-					num += aidata_Army.Army.StandardUnits.Count;
+					unitCount += garrisonArmyData.Army.StandardUnits.Count;
 				}
 			}
 			else if (base.Missions[i] is AICommanderMission_GarrisonCamp)
 			{
-				AICommanderMission_GarrisonCamp aicommanderMission_GarrisonCamp = base.Missions[i] as AICommanderMission_GarrisonCamp;
-				if (aicommanderMission_GarrisonCamp.Camp != null)
+				AICommanderMission_GarrisonCamp garrisonCampMission = base.Missions[i] as AICommanderMission_GarrisonCamp;
+				if (garrisonCampMission.Camp != null)
 				{
-					num += aicommanderMission_GarrisonCamp.Camp.StandardUnits.Count;
-					AIData_Army aidata_Army2;
-					if (aicommanderMission_GarrisonCamp.AIDataArmyGUID.IsValid && this.aiDataRepository.TryGetAIData<AIData_Army>(aicommanderMission_GarrisonCamp.AIDataArmyGUID, out aidata_Army2))
+					unitCount += garrisonCampMission.Camp.StandardUnits.Count;
+					AIData_Army campArmyData;
+					if (garrisonCampMission.AIDataArmyGUID.IsValid && this.aiDataRepository.TryGetAIData<AIData_Army>(garrisonCampMission.AIDataArmyGUID, out campArmyData))
 					{
-						num += aidata_Army2.Army.StandardUnits.Count;
+						unitCount += campArmyData.Army.StandardUnits.Count;
 					}
 				}
 			}
 		}
-		return num;
+		return unitCount;
 	}
 
 	public override float GetPriority(AICommanderMission mission)
@@ -119,10 +119,10 @@ public class AICommander_Defense : AICommanderWithObjective, IXmlSerializable
 		// Garrison missions get GlobalPriority times LocalPriority; for example 2 and 3 give 6. A
 		// null mission or definition also returns this product, so the null checks in the
 		// BreakSiege test are never reached.
-		float num = (float)base.GlobalPriority * (float)base.LocalPriority;
+		float priority = (float)base.GlobalPriority * (float)base.LocalPriority;
 		if (mission == null || mission.MissionDefinition == null || mission.MissionDefinition.Category.Contains("Garrison"))
 		{
-			return num;
+			return priority;
 		}
 		if (mission == null || mission.MissionDefinition == null || mission.MissionDefinition.Category.Contains("BreakSiege"))
 		{
@@ -130,7 +130,7 @@ public class AICommander_Defense : AICommanderWithObjective, IXmlSerializable
 			// priorities.
 			return 1f;
 		}
-		return AILayer.Boost(num, 0.05f);
+		return AILayer.Boost(priority, 0.05f);
 	}
 
 	public override void Initialize()
@@ -174,22 +174,22 @@ public class AICommander_Defense : AICommanderWithObjective, IXmlSerializable
 		{
 			return;
 		}
-		AICommanderMission_Garrison aicommanderMission_Garrison = null;
+		AICommanderMission_Garrison garrisonMission = null;
 		for (int i = 0; i < base.Missions.Count; i++)
 		{
 			// This keeps the first match only if it is an AICommanderMission_Garrison. Otherwise
 			// the cast gives null and a garrison mission is populated.
 			if (base.Missions[i].MissionDefinition.Category.Contains("Garrison"))
 			{
-				aicommanderMission_Garrison = (base.Missions[i] as AICommanderMission_Garrison);
+				garrisonMission = (base.Missions[i] as AICommanderMission_Garrison);
 				break;
 			}
 		}
-		if (aicommanderMission_Garrison == null)
+		if (garrisonMission == null)
 		{
 			this.PopulateMission();
 		}
-		AICommanderMission aicommanderMission = null;
+		AICommanderMission defaultMission = null;
 		for (int j = 0; j < base.Missions.Count; j++)
 		{
 			if (!base.Missions[j].MissionDefinition.Category.Contains("Garrison") && !base.Missions[j].MissionDefinition.Category.Contains("BreakSiege"))
@@ -197,27 +197,27 @@ public class AICommander_Defense : AICommanderWithObjective, IXmlSerializable
 				// Only the first mission that is neither garrison nor break-siege is looked at. It
 				// is cancelled only if it is an AICommanderMission_DefenseDefault, so at most one
 				// mission is dropped per refresh.
-				aicommanderMission = (base.Missions[j] as AICommanderMission_DefenseDefault);
+				defaultMission = (base.Missions[j] as AICommanderMission_DefenseDefault);
 				break;
 			}
 		}
-		if (aicommanderMission != null)
+		if (defaultMission != null)
 		{
-			this.CancelMission(aicommanderMission);
+			this.CancelMission(defaultMission);
 		}
-		AICommanderMission aicommanderMission2 = null;
+		AICommanderMission breakSiegeMission = null;
 		for (int k = 0; k < base.Missions.Count; k++)
 		{
 			if (base.Missions[k].MissionDefinition.Category.Contains("BreakSiege"))
 			{
-				aicommanderMission2 = (base.Missions[k] as AICommanderMission_GarrisonBreakSiege);
+				breakSiegeMission = (base.Missions[k] as AICommanderMission_GarrisonBreakSiege);
 				break;
 			}
 		}
 		// CommanderIsValid passed above, so the region and its city are not null here.
 		if (this.RegionTarget.City.BesiegingEmpire != null)
 		{
-			if (aicommanderMission2 == null)
+			if (breakSiegeMission == null)
 			{
 				Tags tags = new Tags();
 				tags.AddTag(this.Category.ToString());
@@ -230,27 +230,27 @@ public class AICommander_Defense : AICommanderWithObjective, IXmlSerializable
 				});
 			}
 		}
-		else if (aicommanderMission2 != null)
+		else if (breakSiegeMission != null)
 		{
-			this.CancelMission(aicommanderMission2);
+			this.CancelMission(breakSiegeMission);
 		}
-		AICommanderMission aicommanderMission3 = null;
+		AICommanderMission garrisonCampMission = null;
 		for (int l = 0; l < base.Missions.Count; l++)
 		{
 			if (base.Missions[l].MissionDefinition.Category.Contains("GarrisonCamp"))
 			{
-				aicommanderMission3 = (base.Missions[l] as AICommanderMission_GarrisonCamp);
+				garrisonCampMission = (base.Missions[l] as AICommanderMission_GarrisonCamp);
 				break;
 			}
 		}
 		if (this.RegionTarget.City != null && this.RegionTarget.City.Camp != null)
 		{
-			if (aicommanderMission3 == null)
+			if (garrisonCampMission == null)
 			{
-				Tags tags2 = new Tags();
-				tags2.AddTag(this.Category.ToString());
-				tags2.AddTag("GarrisonCamp");
-				base.PopulationFirstMissionFromCategory(tags2, new object[]
+				Tags garrisonCampTags = new Tags();
+				garrisonCampTags.AddTag(this.Category.ToString());
+				garrisonCampTags.AddTag("GarrisonCamp");
+				base.PopulationFirstMissionFromCategory(garrisonCampTags, new object[]
 				{
 					this.RegionTarget,
 					this.RegionIndex,
@@ -258,9 +258,9 @@ public class AICommander_Defense : AICommanderWithObjective, IXmlSerializable
 				});
 			}
 		}
-		else if (aicommanderMission3 != null)
+		else if (garrisonCampMission != null)
 		{
-			this.CancelMission(aicommanderMission3);
+			this.CancelMission(garrisonCampMission);
 		}
 		// Evaluation and promotion run after the garrison, break-siege and camp missions have been
 		// added or cancelled.
