@@ -19,34 +19,34 @@ public class AIEmpireDataAIHelper : AIHelper, IAIEmpireDataAIHelper, IService
 	{
 		// The version is read from this element before the base class reads it. Saves below
 		// version 2 carry no stats and leave the table empty.
-		int num = reader.ReadVersionAttribute();
+		int version = reader.ReadVersionAttribute();
 		base.ReadXml(reader);
-		if (num >= 2)
+		if (version >= 2)
 		{
-			int attribute = reader.GetAttribute<int>("Count");
+			int statCount = reader.GetAttribute<int>("Count");
 			reader.ReadStartElement("Stats");
-			for (int i = 0; i < attribute; i++)
+			for (int i = 0; i < statCount; i++)
 			{
-				string attribute2 = reader.GetAttribute("Name");
-				int attribute3 = reader.GetAttribute<int>("Count");
+				string statName = reader.GetAttribute("Name");
+				int valueCount = reader.GetAttribute<int>("Count");
 				// Initialize must have run so empireInfos is set. A row saved for a different
 				// empire count is skipped whole rather than misaligned.
-				if (attribute3 != this.empireInfos.Length)
+				if (valueCount != this.empireInfos.Length)
 				{
 					reader.Skip("Statistic");
 				}
 				else
 				{
-					float[] array = new float[this.empireInfos.Length];
+					float[] values = new float[this.empireInfos.Length];
 					reader.ReadStartElement("Statistic");
 					for (int j = 0; j < this.empireInfos.Length; j++)
 					{
-						array[j] = reader.ReadElementString<float>("Value");
+						values[j] = reader.ReadElementString<float>("Value");
 					}
 					reader.ReadEndElement();
 					// Add throws on a duplicate name, so the table is expected to be empty when
 					// loading.
-					this.stats.Add(attribute2, array);
+					this.stats.Add(statName, values);
 				}
 			}
 			reader.ReadEndElement();
@@ -120,8 +120,8 @@ public class AIEmpireDataAIHelper : AIHelper, IAIEmpireDataAIHelper, IService
 
 	private void DisplayLine(StaticString statName)
 	{
-		float[] array;
-		if (!this.stats.TryGetValue(statName, out array))
+		float[] values;
+		if (!this.stats.TryGetValue(statName, out values))
 		{
 			return;
 		}
@@ -130,9 +130,9 @@ public class AIEmpireDataAIHelper : AIHelper, IAIEmpireDataAIHelper, IService
 		{
 			GUILayout.Width((float)this.statNameWidth)
 		});
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < values.Length; i++)
 		{
-			GUILayout.Label(array[i].ToString("F"), new GUILayoutOption[]
+			GUILayout.Label(values[i].ToString("F"), new GUILayoutOption[]
 			{
 				GUILayout.Width((float)this.statValueWidth)
 			});
@@ -181,71 +181,71 @@ public class AIEmpireDataAIHelper : AIHelper, IAIEmpireDataAIHelper, IService
 		{
 			return;
 		}
-		string text = string.Empty;
+		string statName = string.Empty;
 		// The stat name reflects the kind of empire that lost the units. If several checks match,
 		// the later one wins.
 		if (unitKilledByEncounter.Empire is MinorEmpire)
 		{
-			text = "UnitDestroyByMinorEmpire";
+			statName = "UnitDestroyByMinorEmpire";
 		}
 		if (unitKilledByEncounter.Empire is LesserEmpire)
 		{
-			text = "UnitDestroyByLesserEmpire";
+			statName = "UnitDestroyByLesserEmpire";
 		}
 		if (unitKilledByEncounter.Empire is MajorEmpire)
 		{
-			text = "UnitDestroyedByMajorEmpire";
+			statName = "UnitDestroyedByMajorEmpire";
 		}
 		if (unitKilledByEncounter.Empire is NavalEmpire)
 		{
-			text = "UnitDestroyedByNavalEmpire";
+			statName = "UnitDestroyedByNavalEmpire";
 		}
-		int num = 0;
-		int num2 = 0;
+		int seafaringUnitCount = 0;
+		int landUnitCount = 0;
 		// Seafaring units go to the "_sail" stat and all others to "_land". Empty tallies are not
 		// recorded.
 		for (int i = 0; i < unitKilledByEncounter.UnitsKilledInAction.Count; i++)
 		{
 			if (unitKilledByEncounter.UnitsKilledInAction[i].SimulationObject.Tags.Contains(DownloadableContent16.SeafaringUnit))
 			{
-				num++;
+				seafaringUnitCount++;
 			}
 			else
 			{
-				num2++;
+				landUnitCount++;
 			}
 		}
-		if (num > 0)
+		if (seafaringUnitCount > 0)
 		{
-			this.RegisterStat(firstEnemyContenderFromEmpire.Empire.Index, text + "_sail", (float)num);
+			this.RegisterStat(firstEnemyContenderFromEmpire.Empire.Index, statName + "_sail", seafaringUnitCount);
 		}
-		if (num2 > 0)
+		if (landUnitCount > 0)
 		{
-			this.RegisterStat(firstEnemyContenderFromEmpire.Empire.Index, text + "_land", (float)num2);
+			this.RegisterStat(firstEnemyContenderFromEmpire.Empire.Index, statName + "_land", landUnitCount);
 		}
 	}
 
 	private void Process_EventArmyHit(EventArmyHit armyHit)
 	{
-		AIEmpireData aiempireData;
-		if (!this.TryGet(armyHit.Empire.Index, out aiempireData))
+		AIEmpireData empireData;
+		if (!this.TryGet(armyHit.Empire.Index, out empireData))
 		{
 			return;
 		}
 		// For example, 5 units before the hit and 3 after gives 2 destroyed.
-		int num = armyHit.ArmyInfo.ArmyUnitCountBeforeHit - armyHit.ArmyInfo.ArmyUnitCount;
-		if (num > 0)
+		int destroyedUnitCount = armyHit.ArmyInfo.ArmyUnitCountBeforeHit - armyHit.ArmyInfo.ArmyUnitCount;
+		if (destroyedUnitCount > 0)
 		{
 			switch (armyHit.ArmyInfo.Hit)
 			{
 			case ArmyHitInfo.HitType.Retaliate:
-				this.RegisterStat(armyHit.Empire.Index, "UnitDestroyedByRetaliate", (float)num);
+				this.RegisterStat(armyHit.Empire.Index, "UnitDestroyedByRetaliate", destroyedUnitCount);
 				return;
 			case ArmyHitInfo.HitType.Weather:
-				this.RegisterStat(armyHit.Empire.Index, "UnitDestroyedByWeather", (float)num);
+				this.RegisterStat(armyHit.Empire.Index, "UnitDestroyedByWeather", destroyedUnitCount);
 				return;
 			case ArmyHitInfo.HitType.Drown:
-				this.RegisterStat(armyHit.Empire.Index, "UnitDestroyedByDrowning", (float)num);
+				this.RegisterStat(armyHit.Empire.Index, "UnitDestroyedByDrowning", destroyedUnitCount);
 				return;
 			default:
 				Diagnostics.LogError("Invalid hit info for stats...");
@@ -259,13 +259,13 @@ public class AIEmpireDataAIHelper : AIHelper, IAIEmpireDataAIHelper, IService
 			switch (armyHit.ArmyInfo.Hit)
 			{
 			case ArmyHitInfo.HitType.Retaliate:
-				this.RegisterStat(armyHit.Empire.Index, "UnitWoundByRetaliate", (float)armyHit.ArmyInfo.ArmyUnitCount);
+				this.RegisterStat(armyHit.Empire.Index, "UnitWoundByRetaliate", armyHit.ArmyInfo.ArmyUnitCount);
 				return;
 			case ArmyHitInfo.HitType.Weather:
-				this.RegisterStat(armyHit.Empire.Index, "UnitWoundByWeather", (float)armyHit.ArmyInfo.ArmyUnitCount);
+				this.RegisterStat(armyHit.Empire.Index, "UnitWoundByWeather", armyHit.ArmyInfo.ArmyUnitCount);
 				return;
 			case ArmyHitInfo.HitType.Drown:
-				this.RegisterStat(armyHit.Empire.Index, "UnitWoundByDrowning", (float)armyHit.ArmyInfo.ArmyUnitCount);
+				this.RegisterStat(armyHit.Empire.Index, "UnitWoundByDrowning", armyHit.ArmyInfo.ArmyUnitCount);
 				return;
 			}
 			Diagnostics.LogError("Invalid hit info for stats...");
