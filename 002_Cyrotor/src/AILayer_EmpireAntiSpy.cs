@@ -142,10 +142,10 @@ public class AILayer_EmpireAntiSpy : AILayer
 		this.interpreterContext.Register ( "ThriftyFactor", this.ThriftyFactor );
 		this.interpreterContext.Register ( "CarefulnessFactor", this.CarefulnessFactor );
 
-		int num2 = 0;
+		int evaluatedCityCount = 0;
 		this.GlobalRoundUpDesire = 0.0f;
-		GameEntityGUID empty = GameEntityGUID.Zero;
-		float num3 = 0f;
+		GameEntityGUID bestRoundUpCityGUID = GameEntityGUID.Zero;
+		float researchAntiSpyDesire = 0f;
 		foreach (CityAntiSpyMessage message in this.AIEntity.AIPlayer.Blackboard.GetMessages<CityAntiSpyMessage> ( BlackboardLayerID.City ))
 		{
 			this.interpreterContext.Register ( "SpyPresenceProbability", message.SpyPresenceProbability );
@@ -155,11 +155,11 @@ public class AILayer_EmpireAntiSpy : AILayer
 
 			// If the formula does not return a float, the raw spy probability is used as the
 			// round-up desire, but the research desire falls back to 0.
-			float result = message.SpyPresenceProbability;
-			object obj2 = Interpreter.Execute ( this.roundUpDesireFormulaTokens, this.interpreterContext );
-			if (obj2 is float)
+			float roundUpDesire = message.SpyPresenceProbability;
+			object formulaResult = Interpreter.Execute ( this.roundUpDesireFormulaTokens, this.interpreterContext );
+			if (formulaResult is float)
 			{
-				result = ( float ) obj2;
+				roundUpDesire = ( float ) formulaResult;
 			}
 			else
 			{
@@ -168,44 +168,44 @@ public class AILayer_EmpireAntiSpy : AILayer
 
 			// Keeps the single city with the highest desire. Starting from 0 means no city is
 			// chosen unless its desire is positive.
-			if (result > this.GlobalRoundUpDesire)
+			if (roundUpDesire > this.GlobalRoundUpDesire)
 			{
-				empty = message.CityGuid;
-				this.GlobalRoundUpDesire = result;
+				bestRoundUpCityGUID = message.CityGuid;
+				this.GlobalRoundUpDesire = roundUpDesire;
 			}
 
-			float item = 0f;
-			obj2 = Interpreter.Execute ( this.antiSpyDesireFormulaTokens, this.interpreterContext );
-			if (obj2 is float)
+			float cityResearchAntiSpyDesire = 0f;
+			formulaResult = Interpreter.Execute ( this.antiSpyDesireFormulaTokens, this.interpreterContext );
+			if (formulaResult is float)
 			{
-				item = ( float ) obj2;
+				cityResearchAntiSpyDesire = ( float ) formulaResult;
 			}
 			else
 			{
 				Diagnostics.LogError ( "Round up desire formula does not return a float value." );
 			}
 
-			num3 += item;
-			num2++;
+			researchAntiSpyDesire += cityResearchAntiSpyDesire;
+			evaluatedCityCount++;
 		}
 
 		// Research desire is summed across all cities and then clamped, so several cities at
 		// moderate risk can saturate the boost at 1.
-		num3 = Mathf.Clamp01 ( num3 );
+		researchAntiSpyDesire = Mathf.Clamp01 ( researchAntiSpyDesire );
 		AILayer_Research layerResearch = this.AIEntity.GetLayer<AILayer_Research> ( );
 		Cyrotor.StaticString contextGroupName = layerResearch.GetResearchContextGroupName ( );
 
 		this.AIEntity.Context.RegisterBoost ( contextGroupName,
 												nameof ( AILayer_EmpireAntiSpy ),
 												AILayer_EmpireAntiSpy.AntiSpyParameterModifier,
-												num3 );
+												researchAntiSpyDesire );
 
 		this.WantedRoundUpOnCityGUID = GameEntityGUID.Zero;
 		// A round-up is requested only above 1 minus carefulness. With the default 0.25, the
 		// desire must exceed 0.75.
 		if (!this.IsAtLeastOneCityRoundingUp && this.GlobalRoundUpDesire > ( 1.0f - this.CarefulnessFactor ))
 		{
-			this.WantedRoundUpOnCityGUID = empty;
+			this.WantedRoundUpOnCityGUID = bestRoundUpCityGUID;
 		}
 	}
 
