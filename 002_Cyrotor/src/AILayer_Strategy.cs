@@ -155,8 +155,8 @@ public class AILayer_Strategy : AILayer, IXmlSerializable
         {
             return false;
         }
-        float f = this.strategicInfo.BesiegedCityCount / (float)departmentOfTheInterior.Cities.Count;
-        if (f > limitToThreat)
+        float besiegedCityRatio = this.strategicInfo.BesiegedCityCount / (float)departmentOfTheInterior.Cities.Count;
+        if (besiegedCityRatio > limitToThreat)
         {
             return true;
         }
@@ -173,8 +173,8 @@ public class AILayer_Strategy : AILayer, IXmlSerializable
     /// </summary>
     public bool StillWantToColonize()
     {
-        int num = this.colonizationLayer.WantedNewCity;
-        if (num == 0)
+        int wantedNewCity = this.colonizationLayer.WantedNewCity;
+        if (wantedNewCity == 0)
         {
             return false;
         }
@@ -192,9 +192,9 @@ public class AILayer_Strategy : AILayer, IXmlSerializable
         {
             return true;
         }
-        float propertyValue = this.AIEntity.Empire.GetPropertyValue(SimulationProperties.Population);
-        float num = propertyValue / (float)departmentOfTheInterior.Cities.Count - (float)departmentOfTheInterior.Cities.Count;
-        if ((float)this.strategicInfo.MatureCityCount / (float)departmentOfTheInterior.Cities.Count >= limitOfMatureCity || num > limitPopulationToExpand)
+        float population = this.AIEntity.Empire.GetPropertyValue(SimulationProperties.Population);
+        float populationPerCityMinusCityCount = population / (float)departmentOfTheInterior.Cities.Count - (float)departmentOfTheInterior.Cities.Count;
+        if ((float)this.strategicInfo.MatureCityCount / (float)departmentOfTheInterior.Cities.Count >= limitOfMatureCity || populationPerCityMinusCityCount > limitPopulationToExpand)
         {
             return true;
         }
@@ -368,10 +368,10 @@ public class AILayer_Strategy : AILayer, IXmlSerializable
         }
         for (int i = 0; i < departmentOfTheInterior.Cities.Count; i++)
         {
-            AIData_City aIData_City;
-            if (this.aiDataRepositoryHelper.TryGetAIData<AIData_City>(departmentOfTheInterior.Cities[i].GUID, out aIData_City) && aIData_City.CurrentCityState == AIEntity_City.Forge)
+            AIData_City cityAIData;
+            if (this.aiDataRepositoryHelper.TryGetAIData<AIData_City>(departmentOfTheInterior.Cities[i].GUID, out cityAIData) && cityAIData.CurrentCityState == AIEntity_City.Forge)
             {
-                aIData_City.CurrentCityState = AIEntity_City.Balanced;
+                cityAIData.CurrentCityState = AIEntity_City.Balanced;
             }
         }
         AIStrategicPlanDefinition currentStrategicPlan = this.GetCurrentStrategicPlan();
@@ -379,8 +379,8 @@ public class AILayer_Strategy : AILayer, IXmlSerializable
         {
             return;
         }
-        int i2 = Mathf.CeilToInt(currentStrategicPlan.CitySpecializations.MaximalSpecializationPercentage * (float)departmentOfTheInterior.Cities.Count);
-        if (i2 == 0)
+        int remainingForgeSlots = Mathf.CeilToInt(currentStrategicPlan.CitySpecializations.MaximalSpecializationPercentage * (float)departmentOfTheInterior.Cities.Count);
+        if (remainingForgeSlots == 0)
         {
             return;
         }
@@ -394,19 +394,19 @@ public class AILayer_Strategy : AILayer, IXmlSerializable
         }
         list.Sort((int left, int right) =>
         {
-            float propertyValue = departmentOfTheInterior.Cities[left].GetPropertyValue(SimulationProperties.NetCityProduction);
-            float propertyValue2 = departmentOfTheInterior.Cities[right].GetPropertyValue(SimulationProperties.NetCityProduction);
-            return -1 * propertyValue.CompareTo(propertyValue2);
+            float leftNetProduction = departmentOfTheInterior.Cities[left].GetPropertyValue(SimulationProperties.NetCityProduction);
+            float rightNetProduction = departmentOfTheInterior.Cities[right].GetPropertyValue(SimulationProperties.NetCityProduction);
+            return -1 * leftNetProduction.CompareTo(rightNetProduction);
         });
         for (int k = 0; k < list.Count; k++)
         {
-            AIData_City aIData_City2;
-            if (this.aiDataRepositoryHelper.TryGetAIData<AIData_City>(departmentOfTheInterior.Cities[list[k]].GUID, out aIData_City2))
+            AIData_City forgeCityAIData;
+            if (this.aiDataRepositoryHelper.TryGetAIData<AIData_City>(departmentOfTheInterior.Cities[list[k]].GUID, out forgeCityAIData))
             {
-                aIData_City2.CurrentCityState = AIEntity_City.Forge;
+                forgeCityAIData.CurrentCityState = AIEntity_City.Forge;
                 // Only cities that have AI data use up a slot.
-                i2--;
-                if (i2 <= 0)
+                remainingForgeSlots--;
+                if (remainingForgeSlots <= 0)
                 {
                     break;
                 }
@@ -430,50 +430,50 @@ public class AILayer_Strategy : AILayer, IXmlSerializable
         {
             return;
         }
-        int z = Mathf.CeilToInt(currentPlanDefinition.CitySpecializations.MaximalSpecializationPercentage * (float)departmentOfTheInterior.Cities.Count);
-        if (z == 0)
+        int specializationBudget = Mathf.CeilToInt(currentPlanDefinition.CitySpecializations.MaximalSpecializationPercentage * (float)departmentOfTheInterior.Cities.Count);
+        if (specializationBudget == 0)
         {
             return;
         }
         List<int> list = new List<int>();
         for (int i = 0; i < departmentOfTheInterior.Cities.Count; i++)
         {
-            AIData_City aIData_City;
-            if (this.aiDataRepositoryHelper.TryGetAIData<AIData_City>(departmentOfTheInterior.Cities[i].GUID, out aIData_City))
+            AIData_City cityAIData;
+            if (this.aiDataRepositoryHelper.TryGetAIData<AIData_City>(departmentOfTheInterior.Cities[i].GUID, out cityAIData))
             {
                 // Cleared only after the early returns above, so a plan without specializations
                 // leaves the previous values in place.
-                aIData_City.SpecializedState = StaticString.Empty;
-                if (aIData_City.CurrentCityState == AIEntity_City.Balanced)
+                cityAIData.SpecializedState = StaticString.Empty;
+                if (cityAIData.CurrentCityState == AIEntity_City.Balanced)
                 {
                     list.Add(i);
                 }
             }
         }
-        z = Mathf.Min(z, list.Count);
+        specializationBudget = Mathf.Min(specializationBudget, list.Count);
         for (int j = 0; j < currentPlanDefinition.CitySpecializations.CitySpecializations.Length; j++)
         {
-            int num = Mathf.CeilToInt((float)z * currentPlanDefinition.CitySpecializations.CitySpecializations[j].MaximalSpecializationPercentage);
-            num = Mathf.Clamp(num, 0, z);
-            z -= num;
+            int specializationCount = Mathf.CeilToInt((float)specializationBudget * currentPlanDefinition.CitySpecializations.CitySpecializations[j].MaximalSpecializationPercentage);
+            specializationCount = Mathf.Clamp(specializationCount, 0, specializationBudget);
+            specializationBudget -= specializationCount;
             // Re-sorted for each specialization by its own property, highest first. Assigned
             // cities are removed from the list, so no city gets two specializations.
             list.Sort((int left, int right) =>
             {
-                float propertyValue = departmentOfTheInterior.Cities[left].GetPropertyValue(currentPlanDefinition.CitySpecializations.CitySpecializations[j].SortingPropertyName);
-                float propertyValue2 = departmentOfTheInterior.Cities[right].GetPropertyValue(currentPlanDefinition.CitySpecializations.CitySpecializations[j].SortingPropertyName);
-                return -1 * propertyValue.CompareTo(propertyValue2);
+                float leftSortingValue = departmentOfTheInterior.Cities[left].GetPropertyValue(currentPlanDefinition.CitySpecializations.CitySpecializations[j].SortingPropertyName);
+                float rightSortingValue = departmentOfTheInterior.Cities[right].GetPropertyValue(currentPlanDefinition.CitySpecializations.CitySpecializations[j].SortingPropertyName);
+                return -1 * leftSortingValue.CompareTo(rightSortingValue);
             });
-            while (num > 0 && list.Count > 0)
+            while (specializationCount > 0 && list.Count > 0)
             {
                 // The count drops even when a city has no AI data.
-                num--;
+                specializationCount--;
                 int cityIndex = list[0];
                 list.RemoveAt(0);
-                AIData_City aIData_City;
-                if (this.aiDataRepositoryHelper.TryGetAIData<AIData_City>(departmentOfTheInterior.Cities[cityIndex].GUID, out aIData_City))
+                AIData_City cityAIData;
+                if (this.aiDataRepositoryHelper.TryGetAIData<AIData_City>(departmentOfTheInterior.Cities[cityIndex].GUID, out cityAIData))
                 {
-                    aIData_City.SpecializedState = currentPlanDefinition.CitySpecializations.CitySpecializations[j].Name;
+                    cityAIData.SpecializedState = currentPlanDefinition.CitySpecializations.CitySpecializations[j].Name;
                 }
             }
         }
@@ -481,72 +481,72 @@ public class AILayer_Strategy : AILayer, IXmlSerializable
 
     private void UpdateStrategicInformation()
     {
-        int num = 0;
-        int num2 = 0;
+        int besiegedCityCount = 0;
+        int matureCityCount = 0;
         for (int i = 0; i < departmentOfTheInterior.Cities.Count; i++)
         {
             if (departmentOfTheInterior.Cities[i].BesiegingEmpire != null)
             {
-                num++;
+                besiegedCityCount++;
             }
             if (this.entityInfoHelper.IsCityMature(departmentOfTheInterior.Cities[i]))
             {
-                num2++;
+                matureCityCount++;
             }
         }
-        float num3 = departmentOfTheInterior.Cities.Count;
-        if (num3 == 0f)
+        float cityCount = departmentOfTheInterior.Cities.Count;
+        if (cityCount == 0f)
         {
-            num3 = 1f;
+            cityCount = 1f;
         }
-        this.strategicInfo.BesiegedCityCount = (float)num;
-        this.strategicInfo.MatureCityCount = num2;
+        this.strategicInfo.BesiegedCityCount = besiegedCityCount;
+        this.strategicInfo.MatureCityCount = matureCityCount;
         this.strategicInfo.IsAtWarWithSomeone = departmentOfForeignAffairs.IsInWarWithSomeone();
-        AILayer_War layer = this.AIEntity.GetLayer<AILayer_War>();
-        this.strategicInfo.IsPreparingWarWithSomeone = layer.WantWarWithSomoeone();
-        float num4 = this.gameStatisticsManagement.TryReadLastTurnScore(this.AIEntity.Empire, "ScienceScore");
-        float propertyValue = this.AIEntity.Empire.GetPropertyValue("EmpireMoneyAccumulator");
-        float propertyValue2 = this.AIEntity.Empire.GetPropertyValue("EmpirePeacePointStock");
-        AILayer_Diplomacy layer2 = this.AIEntity.GetLayer<AILayer_Diplomacy>();
-        float globalWarNeed = layer2.GetGlobalWarNeed();
-        float num5 = 0f;
+        AILayer_War warLayer = this.AIEntity.GetLayer<AILayer_War>();
+        this.strategicInfo.IsPreparingWarWithSomeone = warLayer.WantWarWithSomoeone();
+        float scienceScore = this.gameStatisticsManagement.TryReadLastTurnScore(this.AIEntity.Empire, "ScienceScore");
+        float moneyAccumulator = this.AIEntity.Empire.GetPropertyValue("EmpireMoneyAccumulator");
+        float peacePointStock = this.AIEntity.Empire.GetPropertyValue("EmpirePeacePointStock");
+        AILayer_Diplomacy diplomacyLayer = this.AIEntity.GetLayer<AILayer_Diplomacy>();
+        float globalWarNeed = diplomacyLayer.GetGlobalWarNeed();
+        float warContinuationScore = 0f;
         // These maxima start at 1, so the ratios below never divide by zero. Values under 1 are
         // compared against 1.
-        float num6 = 1f;
-        float num7 = 1f;
-        float num8 = 1f;
+        float maxScienceScore = 1f;
+        float maxPeacePointStock = 1f;
+        float maxMoneyAccumulator = 1f;
         for (int j = 0; j < this.game.Empires.Length; j++)
         {
             Empire empire = this.game.Empires[j];
-            float num9 = this.gameStatisticsManagement.TryReadLastTurnScore(empire, "ScienceScore");
-            if (num6 < num9)
+            float empireScienceScore = this.gameStatisticsManagement.TryReadLastTurnScore(empire, "ScienceScore");
+            if (maxScienceScore < empireScienceScore)
             {
-                num6 = num9;
+                maxScienceScore = empireScienceScore;
             }
-            float propertyValue3 = empire.GetPropertyValue("EmpireMoneyAccumulator");
-            if (num8 < propertyValue3)
+            float empireMoneyAccumulator = empire.GetPropertyValue("EmpireMoneyAccumulator");
+            if (maxMoneyAccumulator < empireMoneyAccumulator)
             {
-                num8 = propertyValue3;
+                maxMoneyAccumulator = empireMoneyAccumulator;
             }
-            float propertyValue4 = empire.GetPropertyValue("EmpirePeacePointStock");
-            if (num7 < propertyValue4)
+            float empirePeacePointStock = empire.GetPropertyValue("EmpirePeacePointStock");
+            if (maxPeacePointStock < empirePeacePointStock)
             {
-                num7 = propertyValue4;
+                maxPeacePointStock = empirePeacePointStock;
             }
             if (this.departmentOfForeignAffairs.IsAtWarWith(empire))
             {
                 // Summed only over empires currently at war with this one. With no war the total
                 // stays 0 and DoIWantThisWarToContinue is false.
-                num5 += layer2.GetWantWarScore(empire) - layer2.GetWantTruceScore(empire);
+                warContinuationScore += diplomacyLayer.GetWantWarScore(empire) - diplomacyLayer.GetWantTruceScore(empire);
             }
         }
         // Each focus is this empire's value over the highest across game.Empires, times its
         // personality factor. Science 40 against a best of 80 gives 0.5 × researchScoreFactor.
-        FocusAIData.RegisterValue("ScienceFocus", num4 / num6 * this.researchScoreFactor);
-        FocusAIData.RegisterValue("EconomicFocus", propertyValue / num8 * this.economicScoreFactor);
-        FocusAIData.RegisterValue("DiplomacyFocus", propertyValue2 / num7 * this.diplomaticScoreFactor);
+        FocusAIData.RegisterValue("ScienceFocus", scienceScore / maxScienceScore * this.researchScoreFactor);
+        FocusAIData.RegisterValue("EconomicFocus", moneyAccumulator / maxMoneyAccumulator * this.economicScoreFactor);
+        FocusAIData.RegisterValue("DiplomacyFocus", peacePointStock / maxPeacePointStock * this.diplomaticScoreFactor);
         FocusAIData.RegisterValue("PrepareWar", globalWarNeed * this.prepareWarScoreFactor);
-        this.strategicInfo.DoIWantThisWarToContinue = (num5 > 0f);
+        this.strategicInfo.DoIWantThisWarToContinue = (warContinuationScore > 0f);
     }
 
     private void InitializeMainStrategicPlan()
