@@ -50,11 +50,11 @@ public class AIUnitAffinityDefinition : IDatatableElement
 	/// </summary>
 	public bool CheckProportions()
 	{
-		int num = 0;
+		int percentTotal = 0;
 		for (int i = 0; i < this.ParameterProportions.Length; i++)
 		{
-			num += (int)System.Math.Round((double)(this.ParameterProportions[i].Value * 100f));
+			percentTotal += (int)System.Math.Round(this.ParameterProportions[i].Value * 100f);
 		}
-		return num == 100;
+		return percentTotal == 100;
 	}
 }
