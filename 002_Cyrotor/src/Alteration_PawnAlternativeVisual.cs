@@ -62,29 +62,29 @@ public class Alteration_PawnAlternativeVisual : Alteration
                     this.BattlePawnDefaultVisuals[i] = base.transform.GetChild(i).gameObject;
                 }
             }
-            List<Material> list = new List<Material>();
+            List<Material> alternativeMaterials = new List<Material>();
             if (this.BattlePawnAlternativeVisuals != null)
             {
                 for (int j = 0; j < this.BattlePawnAlternativeVisuals.Length; j++)
                 {
                     // Passing true also collects renderers on inactive children, so hidden
                     // alternative visuals still get their fade values.
-                    Renderer[] componentsInChildren = this.BattlePawnAlternativeVisuals[j].GetComponentsInChildren<Renderer>(true);
-                    if (componentsInChildren != null)
+                    Renderer[] renderers = this.BattlePawnAlternativeVisuals[j].GetComponentsInChildren<Renderer>(true);
+                    if (renderers != null)
                     {
-                        for (int k = 0; k < componentsInChildren.Length; k++)
+                        for (int k = 0; k < renderers.Length; k++)
                         {
-                            Renderer renderer = componentsInChildren[k];
+                            Renderer renderer = renderers[k];
                             // Reading Renderer.materials gives per-renderer material instances.
                             // Fading them leaves shared materials on other pawns unchanged.
-                            list.AddRange(renderer.materials);
+                            alternativeMaterials.AddRange(renderer.materials);
                         }
                     }
                 }
             }
             // With no alternative visuals this array is empty. The fade paths that pass it
             // to UpdateMaterialsVisibility need it set.
-            this.battlePawnAlternativeMaterials = list.ToArray();
+            this.battlePawnAlternativeMaterials = alternativeMaterials.ToArray();
         }
     }
 
@@ -116,24 +116,24 @@ public class Alteration_PawnAlternativeVisual : Alteration
         {
             // The fade takes 2 s by default. A first parameter overrides it and must be a boxed
             // float, or the unboxing cast throws.
-            float num = 2f;
+            float fadeDuration = 2f;
             if (parameters.Length >= 1)
             {
-                num = (float)parameters[0];
+                fadeDuration = (float)parameters[0];
             }
             if (!this.BattlePawn.IsDisplayed)
             {
-                this.UpdateMaterialsVisibility(1f, 0f, num, this.battlePawnAlternativeMaterials);
-                float time2 = Time.time;
+                this.UpdateMaterialsVisibility(1f, 0f, fadeDuration, this.battlePawnAlternativeMaterials);
+                float time = Time.time;
                 this.altVisualIsFadingOut = true;
-                this.altVisualFadeOutEndTime = time2 + num;
+                this.altVisualFadeOutEndTime = time + fadeDuration;
                 this.alternativeVisualsFadeOutEnd = null;
             }
             else
             {
                 // Default look: the pawn fades itself out, and its callback deactivates the
                 // default visuals when the fade is done.
-                this.FadeDefaultVisuals(false, num);
+                this.FadeDefaultVisuals(false, fadeDuration);
             }
         }
         return Alteration.Response.Pass;
@@ -241,14 +241,14 @@ public class Alteration_PawnAlternativeVisual : Alteration
         float time = Time.time;
         // Packs the fade for the shader as (target, end time, start value, start time). A fade
         // from 0 to 1 over 1.5 s at time 10 gives (1, 11.5, 0, 10).
-        Vector4 value = new Vector4(visibility, time + duration, currentVisibility, time);
+        Vector4 visibilityStatus = new Vector4(visibility, time + duration, currentVisibility, time);
         int nameID = Shader.PropertyToID("_VisibilityStatus");
         for (int i = 0; i < materials.Length; i++)
         {
             // Materials whose shader lacks _VisibilityStatus are skipped, not faulted.
             if (materials[i].HasProperty(nameID))
             {
-                materials[i].SetVector(nameID, value);
+                materials[i].SetVector(nameID, visibilityStatus);
             }
         }
     }
