@@ -106,8 +106,8 @@ public class ArmyContentPanel : UnitListPanel
                         }
                     }
                 }
-                IPlayerControllerRepositoryService service = base.Game.Services.GetService<IPlayerControllerRepositoryService>();
-                this.ArmyName.Text = this.Army.GetLocalizedName(service.ActivePlayerController.Empire as Empire);
+                IPlayerControllerRepositoryService playerControllerRepositoryService = base.Game.Services.GetService<IPlayerControllerRepositoryService>();
+                this.ArmyName.Text = this.Army.GetLocalizedName(playerControllerRepositoryService.ActivePlayerController.Empire as Empire);
                 this.ArmyHealth.Text = GuiFormater.FormatGui(this.Army.GetPropertyValue(SimulationProperties.Health), false, true, false, 1);
                 IDownloadableContentService service2 = Services.GetService<IDownloadableContentService>();
                 AgeTransform parent = ((AgePrimitive)this.ArmyVision).AgeTransform.GetParent();
@@ -159,15 +159,15 @@ public class ArmyContentPanel : UnitListPanel
                 {
                     parent.Visible = false;
                 }
-                string text = GuiFormater.FormatGui(this.Army.GetPropertyValue(SimulationProperties.Movement), false, false, false, 1);
-                string text2 = GuiFormater.FormatGui(this.Army.GetPropertyValue(SimulationProperties.MaximumMovement), false, false, false, 1);
+                string movementText = GuiFormater.FormatGui(this.Army.GetPropertyValue(SimulationProperties.Movement), false, false, false, 1);
+                string maximumMovementText = GuiFormater.FormatGui(this.Army.GetPropertyValue(SimulationProperties.MaximumMovement), false, false, false, 1);
                 // A naval or partly naval army on frozen water shows a fixed token in place of its
                 // current movement; the maximum is still shown after the slash.
                 if (this.IsOnFrozenWaterTile(this.Army) && this.Army.IsNavalOrPartiallySo)
                 {
-                    text = "\\7902\\";
+                    movementText = "\\7902\\";
                 }
-                this.ArmyMove.Text = text + "/" + text2;
+                this.ArmyMove.Text = movementText + "/" + maximumMovementText;
                 parent = ((AgePrimitive)this.ArmyMove).AgeTransform.GetParent();
                 if (this.Army.IsNaval)
                 {
