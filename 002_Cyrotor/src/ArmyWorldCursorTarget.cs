@@ -67,12 +67,12 @@ public class ArmyWorldCursorTarget : EntityWorldCursorTarget<WorldArmy>
 			{
 				if (this.WorldArmy.Army.IsPrivateers)
 				{
-					IGameService service = Services.GetService<IGameService>();
-					Diagnostics.Assert(service != null);
-					IPlayerControllerRepositoryService service2 = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
-					Diagnostics.Assert(service2 != null);
-					Empire empire = service2.ActivePlayerController.Empire as Empire;
-					if (this.WorldArmy.Army.Empire.Index != empire.Index)
+					IGameService gameService = Services.GetService<IGameService>();
+					Diagnostics.Assert(gameService != null);
+					IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+					Diagnostics.Assert(playerControllerRepositoryService != null);
+					Empire activeEmpire = playerControllerRepositoryService.ActivePlayerController.Empire as Empire;
+					if (this.WorldArmy.Army.Empire.Index != activeEmpire.Index)
 					{
 						return AgeLocalizer.Instance.LocalizeString("%RoamingArmyTitle");
 					}
@@ -170,23 +170,23 @@ public class ArmyWorldCursorTarget : EntityWorldCursorTarget<WorldArmy>
 	/// </summary>
 	private void AddMouseKey()
 	{
-		IGameService service = Services.GetService<IGameService>();
-		if (service != null && this.WorldArmy != null && this.WorldArmy.Army != null)
+		IGameService gameService = Services.GetService<IGameService>();
+		if (gameService != null && this.WorldArmy != null && this.WorldArmy.Army != null)
 		{
-			Diagnostics.Assert(service.Game != null);
-			IPlayerControllerRepositoryService service2 = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
-			Diagnostics.Assert(service2 != null);
-			Diagnostics.Assert(service2.ActivePlayerController != null);
-			Diagnostics.Assert(service2.ActivePlayerController.Empire != null);
+			Diagnostics.Assert(gameService.Game != null);
+			IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+			Diagnostics.Assert(playerControllerRepositoryService != null);
+			Diagnostics.Assert(playerControllerRepositoryService.ActivePlayerController != null);
+			Diagnostics.Assert(playerControllerRepositoryService.ActivePlayerController.Empire != null);
 			Diagnostics.Assert(this.WorldArmy.Army.Empire != null);
-			Cyrotor.Unity.Game.Empire empire = service2.ActivePlayerController.Empire;
-			Cyrotor.Unity.Game.Empire empire2 = this.WorldArmy.Army.Empire;
+			Cyrotor.Unity.Game.Empire activeEmpire = playerControllerRepositoryService.ActivePlayerController.Empire;
+			Cyrotor.Unity.Game.Empire armyEmpire = this.WorldArmy.Army.Empire;
 			// Empires are compared by Index, not by reference.
-			if (empire.Index == empire2.Index)
+			if (activeEmpire.Index == armyEmpire.Index)
 			{
 				this.AddMouseKey(ArmyWorldCursorTarget.PlayerArmyMouseCursorKey);
 			}
-			else if (!(empire2 is MajorEmpire))
+			else if (!(armyEmpire is MajorEmpire))
 			{
 				this.AddMouseKey(ArmyWorldCursorTarget.MinorEmpireArmyMouseCursorKey);
 			}
@@ -197,7 +197,7 @@ public class ArmyWorldCursorTarget : EntityWorldCursorTarget<WorldArmy>
 			else
 			{
 				this.AddMouseKey(ArmyWorldCursorTarget.OtherPlayerArmyMouseCursorKey);
-				DepartmentOfForeignAffairs agency = empire.GetAgency<DepartmentOfForeignAffairs>();
+				DepartmentOfForeignAffairs agency = activeEmpire.GetAgency<DepartmentOfForeignAffairs>();
 				if (agency != null)
 				{
 					DiplomaticRelation diplomaticRelation = agency.GetDiplomaticRelation(this.WorldArmy.Army.Empire);
@@ -207,17 +207,17 @@ public class ArmyWorldCursorTarget : EntityWorldCursorTarget<WorldArmy>
 					}
 				}
 				WorldPosition worldPosition = this.WorldArmy.WorldPosition;
-				Game game = service.Game as Game;
-				IWorldPositionningService service3 = service.Game.Services.GetService<IWorldPositionningService>();
+				Game game = gameService.Game as Game;
+				IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
 				// A negative index means the position is in no region, and indexing Regions with
 				// it would throw.
-				int regionIndex = service3.GetRegionIndex(worldPosition);
+				int regionIndex = worldPositionningService.GetRegionIndex(worldPosition);
 				if (regionIndex >= 0)
 				{
 					Region region = game.World.Regions[regionIndex];
 					// The territory key is added only when the army stands in a region whose city
 					// belongs to the army's own empire.
-					if (region.City != null && region.City.Empire != null && region.City.Empire.Index == empire2.Index)
+					if (region.City != null && region.City.Empire != null && region.City.Empire.Index == armyEmpire.Index)
 					{
 						this.AddMouseKey(ArmyWorldCursorTarget.InHisEmpireLandMouseCursorKey);
 					}
