@@ -15,8 +15,8 @@ public class Auction_CityImprovement : Auction<AuctionItem_GameEntity>
 		DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
 		for (int i = 0; i < agency.Cities.Count; i++)
 		{
-			float propertyValue = agency.Cities[i].GetPropertyValue(SimulationProperties.CityMoneyUpkeep);
-			if (propertyValue != 0f)
+			float moneyUpkeep = agency.Cities[i].GetPropertyValue(SimulationProperties.CityMoneyUpkeep);
+			if (moneyUpkeep != 0f)
 			{
 				for (int j = 0; j < agency.Cities[i].CityImprovements.Count; j++)
 				{
@@ -25,10 +25,10 @@ public class Auction_CityImprovement : Auction<AuctionItem_GameEntity>
 						// Score is 1 minus the improvement's share of city upkeep, e.g. 3 of 12
 						// gives 0.75; a score of exactly 1 means no upkeep and the item is left
 						// out.
-						float num = this.CityImprovementScore(agency.Cities[i].CityImprovements[j], propertyValue);
-						if (num != 1f)
+						float improvementScore = this.CityImprovementScore(agency.Cities[i].CityImprovements[j], moneyUpkeep);
+						if (improvementScore != 1f)
 						{
-							base.AuctionItems.Add(new AuctionItem_GameEntity(agency.Cities[i].CityImprovements[j], num));
+							base.AuctionItems.Add(new AuctionItem_GameEntity(agency.Cities[i].CityImprovements[j], improvementScore));
 						}
 					}
 				}
