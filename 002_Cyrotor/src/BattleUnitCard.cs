@@ -110,15 +110,15 @@ public class BattleUnitCard : GuiPanel
 		this.BattleEffectsEnumerator.RefreshContent(this.WorldBattleUnit);
 		// Sections are stacked top to bottom with a 2-unit gap scaled by the UI upscale factor; at
 		// factor 1.5 the gap is 3.
-		float num = 2f * AgeUtils.CurrentUpscaleFactor();
+		float sectionSpacing = 2f * AgeUtils.CurrentUpscaleFactor();
 		// Each section's Y depends on the previous one's Y and height, so this order must follow
 		// the visual stacking order.
-		this.panelFeatureAttributes.AgeTransform.Y = this.panelFeatureHeader.AgeTransform.Y + this.panelFeatureHeader.AgeTransform.Height + num;
-		this.panelFeatureCapacities.AgeTransform.Y = this.panelFeatureAttributes.AgeTransform.Y + this.panelFeatureAttributes.AgeTransform.Height + num;
+		this.panelFeatureAttributes.AgeTransform.Y = this.panelFeatureHeader.AgeTransform.Y + this.panelFeatureHeader.AgeTransform.Height + sectionSpacing;
+		this.panelFeatureCapacities.AgeTransform.Y = this.panelFeatureAttributes.AgeTransform.Y + this.panelFeatureAttributes.AgeTransform.Height + sectionSpacing;
 		base.AgeTransform.StartNewMesh = true;
-		this.BattleEffectsEnumerator.AgeTransform.Y = this.panelFeatureCapacities.AgeTransform.Y + this.panelFeatureCapacities.AgeTransform.Height + num;
-		this.panelFeatureExperience.AgeTransform.Y = this.BattleEffectsEnumerator.AgeTransform.Y + this.BattleEffectsEnumerator.AgeTransform.Height + num;
-		this.StrategiesContainer.Y = this.panelFeatureExperience.AgeTransform.Y + this.panelFeatureExperience.AgeTransform.Height + num;
+		this.BattleEffectsEnumerator.AgeTransform.Y = this.panelFeatureCapacities.AgeTransform.Y + this.panelFeatureCapacities.AgeTransform.Height + sectionSpacing;
+		this.panelFeatureExperience.AgeTransform.Y = this.BattleEffectsEnumerator.AgeTransform.Y + this.BattleEffectsEnumerator.AgeTransform.Height + sectionSpacing;
+		this.StrategiesContainer.Y = this.panelFeatureExperience.AgeTransform.Y + this.panelFeatureExperience.AgeTransform.Height + sectionSpacing;
 		if (this.StrategiesContainer.Visible)
 		{
 			// The card height ends at the stance container only when it is visible, otherwise at
