@@ -11,13 +11,13 @@ public class CadaversCounter : MonoBehaviour
 	{
 		// Meant only for empires carrying the necrophage recycling trait tag.
 		Diagnostics.Assert(empire.SimulationObject.Tags.Contains("FactionTraitNecrophagesRecycling"));
-		float propertyValue = empire.GetPropertyValue(SimulationProperties.CadaverStock);
-		float propertyValue2 = empire.GetPropertyValue(SimulationProperties.CadaverCountNeededToObtainBooster);
+		float cadaverStock = empire.GetPropertyValue(SimulationProperties.CadaverStock);
+		float cadaverCountNeeded = empire.GetPropertyValue(SimulationProperties.CadaverCountNeededToObtainBooster);
 		// Percent of the needed count, clamped to 0–100: 30 of 120 gives 25, and a stock above the
 		// need shows a full gauge.
-		this.CadaversCounterGauge.PercentRight = Mathf.Clamp(100f * propertyValue / propertyValue2, 0f, 100f);
-		this.CadaversCounterGaugeValue.Text = GuiFormater.FormatGui(propertyValue, false, false, false, 1) + "/" + GuiFormater.FormatGui(propertyValue2, false, false, false, 1);
+		this.CadaversCounterGauge.PercentRight = Mathf.Clamp(100f * cadaverStock / cadaverCountNeeded, 0f, 100f);
+		this.CadaversCounterGaugeValue.Text = GuiFormater.FormatGui(cadaverStock, false, false, false, 1) + "/" + GuiFormater.FormatGui(cadaverCountNeeded, false, false, false, 1);
 		// The tooltip gets the raw values, not the label's formatted ones.
-		this.CadaversCounterGaugeAndValue.AgeTooltip.Content = string.Format(AgeLocalizer.Instance.LocalizeString("%EmpireCadaversCounterValueDescription"), propertyValue, propertyValue2);
+		this.CadaversCounterGaugeAndValue.AgeTooltip.Content = string.Format(AgeLocalizer.Instance.LocalizeString("%EmpireCadaversCounterValueDescription"), cadaverStock, cadaverCountNeeded);
 	}
 }
