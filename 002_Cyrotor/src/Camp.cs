@@ -129,14 +129,14 @@ public class Camp : Garrison, IXmlSerializable, ILineOfSightEntity, IGarrison, I
 
 		this.CityGUID = (GameEntityGUID)reader.ReadElementString<ulong>(SerializableNames.CityGUID);
 
-		int attribute = reader.GetAttribute<int>(Camp.SerializableNames.DistrictsCount);
+		int districtCount = reader.GetAttribute<int>(Camp.SerializableNames.DistrictsCount);
 		reader.ReadStartElement(Camp.SerializableNames.Districts);
 		// Clearing first means a second load does not pile districts onto the old list.
 		this.districts.Clear();
-		for (int i = 0; i < attribute; i++)
+		for (int i = 0; i < districtCount; i++)
 		{
-			ulong gameEntityGUID = reader.GetAttribute<ulong>("GUID");
-			District district = new District((GameEntityGUID)gameEntityGUID);
+			ulong districtGUID = reader.GetAttribute<ulong>("GUID");
+			District district = new District((GameEntityGUID)districtGUID);
 			reader.ReadElementSerializable<District>(ref district);
 			// AddDistrict runs its normal checks here, so a duplicate district or a second
 			// Camp-type district is handled as it would be at run time.
@@ -222,11 +222,11 @@ public class Camp : Garrison, IXmlSerializable, ILineOfSightEntity, IGarrison, I
 			if (this.facilities == null)
 			{
 				this.facilities = new List<PointOfInterest>();
-				IGameService service = Services.GetService<IGameService>();
-				IWorldPositionningService service2 = service.Game.Services.GetService<IWorldPositionningService>();
-				if (service2 != null)
+				IGameService gameService = Services.GetService<IGameService>();
+				IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
+				if (worldPositionningService != null)
 				{
-					PointOfInterest pointOfInterest = service2.GetPointOfInterest(this.WorldPosition);
+					PointOfInterest pointOfInterest = worldPositionningService.GetPointOfInterest(this.WorldPosition);
 					if (pointOfInterest != null)
 					{
 						this.facilities.Add(pointOfInterest);
@@ -501,12 +501,12 @@ public class Camp : Garrison, IXmlSerializable, ILineOfSightEntity, IGarrison, I
 	/// </summary>
 	public District GetValidDistrictToTarget(Army army = null)
 	{
-		IGameService service = Services.GetService<IGameService>();
-		Diagnostics.Assert(service != null);
-		IWorldPositionningService service2 = service.Game.Services.GetService<IWorldPositionningService>();
-		Diagnostics.Assert(service2 != null);
-		IPathfindingService service3 = service.Game.Services.GetService<IPathfindingService>();
-		Diagnostics.Assert(service3 != null);
+		IGameService gameService = Services.GetService<IGameService>();
+		Diagnostics.Assert(gameService != null);
+		IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
+		Diagnostics.Assert(worldPositionningService != null);
+		IPathfindingService pathfindingService = gameService.Game.Services.GetService<IPathfindingService>();
+		Diagnostics.Assert(pathfindingService != null);
 		for (int i = 0; i < this.districts.Count; i++)
 		{
 			District district = this.districts[i];
@@ -514,22 +514,22 @@ public class Camp : Garrison, IXmlSerializable, ILineOfSightEntity, IGarrison, I
 			{
 				for (int j = 0; j < 6; j++)
 				{
-					WorldPosition neighbourTile = service2.GetNeighbourTile(district.WorldPosition, (WorldOrientation)j, 1);
-					if (!service2.IsWaterTile(neighbourTile))
+					WorldPosition neighbourTile = worldPositionningService.GetNeighbourTile(district.WorldPosition, (WorldOrientation)j, 1);
+					if (!worldPositionningService.IsWaterTile(neighbourTile))
 					{
-						if (army == null || service3.IsTileStopable(neighbourTile, army, PathfindingFlags.IgnoreFogOfWar | PathfindingFlags.IgnoreZoneOfControl, null))
+						if (army == null || pathfindingService.IsTileStopable(neighbourTile, army, PathfindingFlags.IgnoreFogOfWar | PathfindingFlags.IgnoreZoneOfControl, null))
 						{
 							for (int k = 0; k < this.districts.Count; k++)
 							{
-								District district2 = this.districts[k];
-								if (district2.WorldPosition == neighbourTile)
+								District neighbourDistrict = this.districts[k];
+								if (neighbourDistrict.WorldPosition == neighbourTile)
 								{
-									if (service3.IsTransitionPassable(district2.WorldPosition, district.WorldPosition, PathfindingMovementCapacity.Ground, PathfindingFlags.IgnoreArmies | PathfindingFlags.IgnoreDiplomacy | PathfindingFlags.IgnoreFogOfWar | PathfindingFlags.IgnoreZoneOfControl | PathfindingFlags.IgnoreSieges))
+									if (pathfindingService.IsTransitionPassable(neighbourDistrict.WorldPosition, district.WorldPosition, PathfindingMovementCapacity.Ground, PathfindingFlags.IgnoreArmies | PathfindingFlags.IgnoreDiplomacy | PathfindingFlags.IgnoreFogOfWar | PathfindingFlags.IgnoreZoneOfControl | PathfindingFlags.IgnoreSieges))
 									{
-										Army armyAtPosition = service2.GetArmyAtPosition(district2.WorldPosition);
+										Army armyAtPosition = worldPositionningService.GetArmyAtPosition(neighbourDistrict.WorldPosition);
 										if (armyAtPosition == null || armyAtPosition == army)
 										{
-											return district2;
+											return neighbourDistrict;
 										}
 									}
 									// Only one district can match a tile, so the search stops at
@@ -563,25 +563,25 @@ public class Camp : Garrison, IXmlSerializable, ILineOfSightEntity, IGarrison, I
 	/// </summary>
 	private void RefreshCampSimulationProperties()
 	{
-		float num = 0f;
-		float num2 = 0f;
-		float num3 = 0f;
-		float num4 = 0f;
-		float num5 = 0f;
+		float foodPoints = 0f;
+		float sciencePoints = 0f;
+		float industryPoints = 0f;
+		float dustPoints = 0f;
+		float cityPoints = 0f;
 		for (int i = 0; i < this.districts.Count; i++)
 		{
 			District district = this.districts[i];
-			num += district.GetPropertyValue(SimulationProperties.DistrictFood);
-			num2 += district.GetPropertyValue(SimulationProperties.DistrictScience);
-			num3 += district.GetPropertyValue(SimulationProperties.DistrictIndustry);
-			num4 += district.GetPropertyValue(SimulationProperties.DistrictDust);
-			num5 += district.GetPropertyValue(SimulationProperties.DistrictCityPoint);
+			foodPoints += district.GetPropertyValue(SimulationProperties.DistrictFood);
+			sciencePoints += district.GetPropertyValue(SimulationProperties.DistrictScience);
+			industryPoints += district.GetPropertyValue(SimulationProperties.DistrictIndustry);
+			dustPoints += district.GetPropertyValue(SimulationProperties.DistrictDust);
+			cityPoints += district.GetPropertyValue(SimulationProperties.DistrictCityPoint);
 		}
-		base.SimulationObject.SetPropertyBaseValue(SimulationProperties.CampDistrictsFood, num);
-		base.SimulationObject.SetPropertyBaseValue(SimulationProperties.CampDistrictsScience, num2);
-		base.SimulationObject.SetPropertyBaseValue(SimulationProperties.CampDistrictsIndustry, num3);
-		base.SimulationObject.SetPropertyBaseValue(SimulationProperties.CampDistrictsDust, num4);
-		base.SimulationObject.SetPropertyBaseValue(SimulationProperties.CampDistrictsCityPoint, num5);
+		base.SimulationObject.SetPropertyBaseValue(SimulationProperties.CampDistrictsFood, foodPoints);
+		base.SimulationObject.SetPropertyBaseValue(SimulationProperties.CampDistrictsScience, sciencePoints);
+		base.SimulationObject.SetPropertyBaseValue(SimulationProperties.CampDistrictsIndustry, industryPoints);
+		base.SimulationObject.SetPropertyBaseValue(SimulationProperties.CampDistrictsDust, dustPoints);
+		base.SimulationObject.SetPropertyBaseValue(SimulationProperties.CampDistrictsCityPoint, cityPoints);
 
 		base.SimulationObject.Refresh();
 		this.Refresh(false);
