@@ -16,8 +16,8 @@ public class CatspawTask_HelpFortress : CatspawTask
             if (this.fortress == null)
             {
                 IGameService service = Services.GetService<IGameService>();
-                IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
-                service2.TryGetValue<Fortress>(this.TargetGuid, out this.fortress);
+                IGameEntityRepositoryService gameEntityRepositoryService = service.Game.Services.GetService<IGameEntityRepositoryService>();
+                gameEntityRepositoryService.TryGetValue<Fortress>(this.TargetGuid, out this.fortress);
             }
             return this.fortress;
         }
