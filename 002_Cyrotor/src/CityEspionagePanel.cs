@@ -102,16 +102,16 @@ public class CityEspionagePanel : GuiPanel
 	{
 		base.RefreshContent();
 		IGameService gameService = Services.GetService<IGameService>();
-		IPlayerControllerRepositoryService service = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+		IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
 		// The property is read as a percentage and scaled to 0..1 for the label; e.g. 40 gives
 		// 0.4, and the gauge then sets PercentRight back to 40.
-		float num = (float)this.City.GetPropertyValue(SimulationProperties.CityAntiSpy) * 0.01f;
-		this.AntiSpyGauge.PercentRight = 100f * num;
+		float antiSpyRatio = this.City.GetPropertyValue(SimulationProperties.CityAntiSpy) * 0.01f;
+		this.AntiSpyGauge.PercentRight = 100f * antiSpyRatio;
 		// Prediction, bonus, hero and round-up label are reset on every refresh and re-enabled
 		// below only when they apply, so nothing from a previous city or state lingers.
 		this.AntiSpyGaugePrediction.Visible = false;
 		this.antiSpyData.StockBonus = 0f;
-		this.AntiSpyValue.Text = GuiFormater.FormatGui(num, true, true, false, 0);
+		this.AntiSpyValue.Text = GuiFormater.FormatGui(antiSpyRatio, true, true, false, 0);
 		this.HeroGroup.Visible = false;
 		this.SpyingEffectsGroup.Visible = false;
 		this.RoundUpDurationLabel.AgeTransform.Visible = false;
@@ -121,18 +121,18 @@ public class CityEspionagePanel : GuiPanel
 		}
 		// Foreign city: the round-up toggle belongs to the owner, so both buttons are hidden and
 		// the active player's spy is looked up instead.
-		if (this.City.Empire != service.ActivePlayerController.Empire)
+		if (this.City.Empire != playerControllerRepositoryService.ActivePlayerController.Empire)
 		{
 			this.RoundUpOnButton.AgeTransform.Visible = false;
 			this.RoundUpOffButton.AgeTransform.Visible = false;
-			DepartmentOfIntelligence agency = service.ActivePlayerController.Empire.GetAgency<DepartmentOfIntelligence>();
+			DepartmentOfIntelligence agency = playerControllerRepositoryService.ActivePlayerController.Empire.GetAgency<DepartmentOfIntelligence>();
 			Unit unit; InfiltrationProcessus.InfiltrationState infiltrationState;
 			// A spy in state None counts as no spy, so the hero group stays hidden.
 			if (agency.TryGetSpyOnGarrison(this.City, out unit, out infiltrationState) && infiltrationState != InfiltrationProcessus.InfiltrationState.None)
 			{
 				this.HeroGroup.Visible = true;
 				this.SpyingEffectsGroup.Visible = true;
-				this.HeroCard.Bind(unit, service.ActivePlayerController.Empire as Empire, null);
+				this.HeroCard.Bind(unit, playerControllerRepositoryService.ActivePlayerController.Empire as Empire, null);
 				this.HeroCard.RefreshContent(false);
 				if (this.HeroCard.GuiHero != null)
 				{
@@ -160,8 +160,8 @@ public class CityEspionagePanel : GuiPanel
 					this.HeroCard.AgeTransform.Alpha = 0.75f;
 					this.InfiltrationTurnSymbol.AgeTransform.Visible = true;
 					this.InfiltrationTurnValue.AgeTransform.Visible = true;
-					int value = DepartmentOfIntelligence.InfiltrationRemainingTurns(unit);
-					this.InfiltrationTurnValue.Text = GuiFormater.FormatGui(value);
+					int remainingTurns = DepartmentOfIntelligence.InfiltrationRemainingTurns(unit);
+					this.InfiltrationTurnValue.Text = GuiFormater.FormatGui(remainingTurns);
 					this.ActiveSpyTitle.AgeTransform.Visible = false;
 					this.InfiltratingSpyTitle.AgeTransform.Visible = true;
 				}
@@ -173,32 +173,32 @@ public class CityEspionagePanel : GuiPanel
 			this.RoundUpOffButton.AgeTransform.Visible = true;
 			// Exactly one of the on/off buttons stays visible, chosen by whether round-up is
 			// running.
-			bool flag = this.City.IsRoundingUp;
-			this.RoundUpDurationLabel.AgeTransform.Visible = flag;
-			this.RoundUpOnButton.AgeTransform.Visible = !flag;
-			this.RoundUpOffButton.AgeTransform.Visible = flag;
-			if (flag)
+			bool isRoundingUp = this.City.IsRoundingUp;
+			this.RoundUpDurationLabel.AgeTransform.Visible = isRoundingUp;
+			this.RoundUpOnButton.AgeTransform.Visible = !isRoundingUp;
+			this.RoundUpOffButton.AgeTransform.Visible = isRoundingUp;
+			if (isRoundingUp)
 			{
 				// Turns left = activation turn minus progress; e.g. 5 - 3 = 2 picks the plural
 				// text, and anything at or below 1, zero included, uses the singular.
-				int num2 = (int)this.City.GetPropertyValue(SimulationProperties.RoundUpTurnToActivate) - (int)this.City.GetPropertyValue(SimulationProperties.RoundUpProgress);
-				if (num2 > 1)
+				int remainingRoundUpTurns = (int)this.City.GetPropertyValue(SimulationProperties.RoundUpTurnToActivate) - (int)this.City.GetPropertyValue(SimulationProperties.RoundUpProgress);
+				if (remainingRoundUpTurns > 1)
 				{
-					this.RoundUpDurationLabel.Text = string.Format(AgeLocalizer.Instance.LocalizeString("%EspionageRoundUpTurnsFormatPlural"), num2);
+					this.RoundUpDurationLabel.Text = string.Format(AgeLocalizer.Instance.LocalizeString("%EspionageRoundUpTurnsFormatPlural"), remainingRoundUpTurns);
 				}
 				else
 				{
-					this.RoundUpDurationLabel.Text = string.Format(AgeLocalizer.Instance.LocalizeString("%EspionageRoundUpTurnsFormatSingle"), num2);
+					this.RoundUpDurationLabel.Text = string.Format(AgeLocalizer.Instance.LocalizeString("%EspionageRoundUpTurnsFormatSingle"), remainingRoundUpTurns);
 				}
-				float t = Mathf.Round(this.city.GetPropertyValue((StaticString)"RoundUpBonusPerTurn"));
-				if (t > 0f)
+				float roundUpBonusPerTurn = Mathf.Round(this.city.GetPropertyValue((StaticString)"RoundUpBonusPerTurn"));
+				if (roundUpBonusPerTurn > 0f)
 				{
 					this.AntiSpyGaugePrediction.Visible = true;
 					this.AntiSpyGaugePrediction.PercentLeft = this.AntiSpyGauge.PercentRight;
 					// The prediction bar starts where the current gauge ends and grows by the
 					// rounded per-turn bonus, clamped at 100; e.g. 90 + 15 ends at 100.
-					this.AntiSpyGaugePrediction.PercentRight = Mathf.Min(100f, this.AntiSpyGaugePrediction.PercentLeft + t);
-					this.antiSpyData.StockBonus = t;
+					this.AntiSpyGaugePrediction.PercentRight = Mathf.Min(100f, this.AntiSpyGaugePrediction.PercentLeft + roundUpBonusPerTurn);
+					this.antiSpyData.StockBonus = roundUpBonusPerTurn;
 				}
 			}
 		}
