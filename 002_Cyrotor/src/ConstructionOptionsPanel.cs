@@ -146,13 +146,13 @@ public abstract class ConstructionOptionsPanel : GuiCollapsingPanel
 			}
 			return;
 		}
-		IPlayerControllerRepositoryService service = (base.Game != null) ? base.Game.Services.GetService<IPlayerControllerRepositoryService>() : null;
-		if (service == null || service.ActivePlayerController == null)
+		IPlayerControllerRepositoryService playerControllerRepositoryService = (base.Game != null) ? base.Game.Services.GetService<IPlayerControllerRepositoryService>() : null;
+		if (playerControllerRepositoryService == null || playerControllerRepositoryService.ActivePlayerController == null)
 		{
 			return;
 		}
 		OrderQueueConstruction order = new OrderQueueConstruction(this.Context.Empire.Index, this.Context.GUID, constructibleElement, string.Empty);
-		service.ActivePlayerController.PostOrder(order);
+		playerControllerRepositoryService.ActivePlayerController.PostOrder(order);
 	}
 
 	/// <summary>
