@@ -153,9 +153,9 @@ namespace Cyrotor.Unity.Game.Orders
 		{
 			base.Unpack(reader);
 			this.GameEntityGUID = reader.ReadUInt64();
-			int num = reader.ReadInt32();
-			this.MovementCostRatioPerUnit = new float[num];
-			for (int i = 0; i < num; i++)
+			int movementCostRatioCount = reader.ReadInt32();
+			this.MovementCostRatioPerUnit = new float[movementCostRatioCount];
+			for (int i = 0; i < movementCostRatioCount; i++)
 			{
 				this.MovementCostRatioPerUnit[i] = reader.ReadSingle();
 			}
@@ -174,10 +174,10 @@ namespace Cyrotor.Unity.Game.Orders
 			row = reader.ReadInt16();
 			column = reader.ReadInt16();
 			this.To = new WorldPosition(row, column);
-			int num2 = reader.ReadInt32();
-			if (num2 > 0)
+			int intermediatePositionCount = reader.ReadInt32();
+			if (intermediatePositionCount > 0)
 			{
-				this.IntermediatesPositions = new WorldPosition[num2];
+				this.IntermediatesPositions = new WorldPosition[intermediatePositionCount];
 				for (int j = 0; j < this.IntermediatesPositions.Length; j++)
 				{
 					row = reader.ReadInt16();
