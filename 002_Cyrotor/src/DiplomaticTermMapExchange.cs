@@ -23,12 +23,12 @@ public class DiplomaticTermMapExchange : DiplomaticTerm, IDiplomaticTermManageme
 		Diagnostics.Assert(service != null);
 		Diagnostics.Assert(service.Game != null);
 		Diagnostics.Assert(service.Game.Services != null);
-		IVisibilityService service2 = service.Game.Services.GetService<IVisibilityService>();
+		IVisibilityService visibilityService = service.Game.Services.GetService<IVisibilityService>();
 		// A missing visibility service is skipped, not asserted, and the term then applies with no
 		// effect.
-		if (service2 != null)
+		if (visibilityService != null)
 		{
-			service2.ShareExplorationMapBetweenEmpire(this.EmpireWhichProvides, this.EmpireWhichReceives);
+			visibilityService.ShareExplorationMapBetweenEmpire(this.EmpireWhichProvides, this.EmpireWhichReceives);
 		}
 	}
 
