@@ -48,7 +48,7 @@ public class DroppableReferenceTechnology : DroppableReference<TechnologyDefinit
 
         // A technology cannot be picked if it is in progress or already researched. NotAvailable
         // returns false at once, so the quest check below is skipped.
-        bool flag = true;
+        bool isAvailable = true;
 
         var departmentOfScience = empire.GetAgency<DepartmentOfScience>();
         if (departmentOfScience != null && this.ConstructibleElement != null)
@@ -59,7 +59,7 @@ public class DroppableReferenceTechnology : DroppableReference<TechnologyDefinit
                 case DepartmentOfScience.ConstructibleElement.State.InProgress:
                 case DepartmentOfScience.ConstructibleElement.State.Researched:
                     {
-                        flag = false;
+                        isAvailable = false;
                         break;
                     }
                 case DepartmentOfScience.ConstructibleElement.State.NotAvailable:
@@ -69,7 +69,7 @@ public class DroppableReferenceTechnology : DroppableReference<TechnologyDefinit
             }
         }
 
-        if (flag)
+        if (isAvailable)
         {
             // The quest service is fetched lazily and cached only once a Game exists.
             if (this.questManagementService == null)
@@ -88,11 +88,11 @@ public class DroppableReferenceTechnology : DroppableReference<TechnologyDefinit
             if (this.questManagementService != null)
             {
                 // This stops two running quests from promising the same technology.
-                flag = !this.questManagementService.IsDroppableRewaredByQuestsInProgress(empire, this);
+                isAvailable = !this.questManagementService.IsDroppableRewaredByQuestsInProgress(empire, this);
             }
         }
 
-        return flag;
+        return isAvailable;
     }
     #endregion
 
