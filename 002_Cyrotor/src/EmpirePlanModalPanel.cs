@@ -50,19 +50,19 @@ public class EmpirePlanModalPanel : GuiPlayerControllerModalPanel
     {
         base.RefreshContent();
 
-        DepartmentOfTheTreasury agency = this.Empire.GetAgency<DepartmentOfTheTreasury>();
+        DepartmentOfTheTreasury departmentOfTheTreasury = this.Empire.GetAgency<DepartmentOfTheTreasury>();
 
         float empirePointStockValue;
         // Stock alone understates what the player can spend; the points already invested in the
         // current plans are added back below, so a player with 10 in stock and 30 invested has 40
         // to work with.
-        if (!agency.TryGetResourceStockValue(this.Empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpirePoint, out empirePointStockValue, false))
+        if (!departmentOfTheTreasury.TryGetResourceStockValue(this.Empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpirePoint, out empirePointStockValue, false))
         {
             Diagnostics.LogError("Can't get resource stock value {0} on simulation object {1}.", new object[] { DepartmentOfTheTreasury.Resources.EmpirePoint, this.Empire.SimulationObject });
         }
 
-        DepartmentOfPlanificationAndDevelopment agency2 = this.Empire.GetAgency<DepartmentOfPlanificationAndDevelopment>();
-        empirePointStockValue += agency2.GetCurrentEmpirePlanInvestment(DepartmentOfTheTreasury.Resources.EmpirePoint, null);
+        DepartmentOfPlanificationAndDevelopment departmentOfPlanification = this.Empire.GetAgency<DepartmentOfPlanificationAndDevelopment>();
+        empirePointStockValue += departmentOfPlanification.GetCurrentEmpirePlanInvestment(DepartmentOfTheTreasury.Resources.EmpirePoint, null);
         this.EmpirePointsValue.Text = GuiFormater.FormatQuantity(empirePointStockValue, SimulationProperties.EmpirePoint, 0);
 
         this.planAreaPanel.RefreshContent();
@@ -84,12 +84,12 @@ public class EmpirePlanModalPanel : GuiPlayerControllerModalPanel
 
         // Can't edit EP if there is no city
         Diagnostics.Assert(Empire != null, "Invalid Empire when refreshing EmpirePlanModalPanel");
-        DepartmentOfTheInterior agency3 = this.Empire.GetAgency<DepartmentOfTheInterior>();
-        Diagnostics.Assert(agency3 != null, "Invalid DepartmentOfTheInterior when refreshing EmpirePlanModalPanel");
-        Diagnostics.Assert(agency3.Cities != null, "Invalid Cities List when refreshing EmpirePlanModalPanel");
+        DepartmentOfTheInterior departmentOfTheInterior = this.Empire.GetAgency<DepartmentOfTheInterior>();
+        Diagnostics.Assert(departmentOfTheInterior != null, "Invalid DepartmentOfTheInterior when refreshing EmpirePlanModalPanel");
+        Diagnostics.Assert(departmentOfTheInterior.Cities != null, "Invalid Cities List when refreshing EmpirePlanModalPanel");
         // With no cities the plan cannot be edited, so this overrides the mode-based button choice
         // above and always leaves only Close visible.
-        if (agency3.Cities.Count == 0)
+        if (departmentOfTheInterior.Cities.Count == 0)
         {
             this.ApplyButton.Visible = false;
             this.CancelButton.Visible = false;
@@ -202,17 +202,17 @@ public class EmpirePlanModalPanel : GuiPlayerControllerModalPanel
     /// </summary>
     private bool CanApplyCurrentEmpirePlan()
     {
-        DepartmentOfTheTreasury agency = this.Empire.GetAgency<DepartmentOfTheTreasury>();
+        DepartmentOfTheTreasury departmentOfTheTreasury = this.Empire.GetAgency<DepartmentOfTheTreasury>();
 
         float empirePointStockValue;
-        if (!agency.TryGetResourceStockValue(this.Empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpirePoint, out empirePointStockValue, false))
+        if (!departmentOfTheTreasury.TryGetResourceStockValue(this.Empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpirePoint, out empirePointStockValue, false))
         {
             Diagnostics.LogError("Can't get resource stock value {0} on simulation object {1}.", new object[] { DepartmentOfTheTreasury.Resources.EmpirePoint, this.Empire.SimulationObject });
             return false;
         }
 
-        DepartmentOfPlanificationAndDevelopment agency2 = this.Empire.GetAgency<DepartmentOfPlanificationAndDevelopment>();
-        empirePointStockValue += agency2.GetCurrentEmpirePlanInvestment(DepartmentOfTheTreasury.Resources.EmpirePoint, null);
+        DepartmentOfPlanificationAndDevelopment departmentOfPlanification = this.Empire.GetAgency<DepartmentOfPlanificationAndDevelopment>();
+        empirePointStockValue += departmentOfPlanification.GetCurrentEmpirePlanInvestment(DepartmentOfTheTreasury.Resources.EmpirePoint, null);
 
         return this.planAreaPanel.EmpirePlanCost <= empirePointStockValue;
     }
@@ -249,28 +249,28 @@ public class EmpirePlanModalPanel : GuiPlayerControllerModalPanel
         for (int i = 0; i < this.empirePlanClasses.Length; i++)
         {
             StaticString key = this.empirePlanClasses[i];
-            EmpirePlanDefinition projectedEmpirePlanDefinition = agency.GetProjectedEmpirePlanDefinition(key);
-            EmpirePlanDefinition projectedEmpirePlanDefinition2 = this.empirePlanSimulator.GetProjectedEmpirePlanDefinition(key);
+            EmpirePlanDefinition currentPlanDefinition = agency.GetProjectedEmpirePlanDefinition(key);
+            EmpirePlanDefinition simulatedPlanDefinition = this.empirePlanSimulator.GetProjectedEmpirePlanDefinition(key);
 			// Classes whose level is unchanged or raised are left to the second loop; equal levels
 			// post no order in either loop.
-			if (projectedEmpirePlanDefinition2.EmpirePlanLevel >= projectedEmpirePlanDefinition.EmpirePlanLevel)
+			if (simulatedPlanDefinition.EmpirePlanLevel >= currentPlanDefinition.EmpirePlanLevel)
 			{
 				continue;
 			}
-            var order = new OrderChangeEmpirePlan(this.Empire.Index, projectedEmpirePlanDefinition2.EmpirePlanClass, projectedEmpirePlanDefinition2.EmpirePlanLevel);
+            var order = new OrderChangeEmpirePlan(this.Empire.Index, simulatedPlanDefinition.EmpirePlanClass, simulatedPlanDefinition.EmpirePlanLevel);
             this.PlayerController.PostOrder(order);
 		}
         // Increasing plan levels
         for (int i = 0; i < this.empirePlanClasses.Length; i++)
         {
             StaticString key = this.empirePlanClasses[i];
-            EmpirePlanDefinition projectedEmpirePlanDefinition = agency.GetProjectedEmpirePlanDefinition(key);
-            EmpirePlanDefinition projectedEmpirePlanDefinition3 = this.empirePlanSimulator.GetProjectedEmpirePlanDefinition(key);
-            if (projectedEmpirePlanDefinition3.EmpirePlanLevel <= projectedEmpirePlanDefinition.EmpirePlanLevel)
+            EmpirePlanDefinition currentPlanDefinition = agency.GetProjectedEmpirePlanDefinition(key);
+            EmpirePlanDefinition simulatedPlanDefinition = this.empirePlanSimulator.GetProjectedEmpirePlanDefinition(key);
+            if (simulatedPlanDefinition.EmpirePlanLevel <= currentPlanDefinition.EmpirePlanLevel)
             {
                 continue;
             }
-            var order = new OrderChangeEmpirePlan(this.Empire.Index, projectedEmpirePlanDefinition3.EmpirePlanClass, projectedEmpirePlanDefinition3.EmpirePlanLevel);
+            var order = new OrderChangeEmpirePlan(this.Empire.Index, simulatedPlanDefinition.EmpirePlanClass, simulatedPlanDefinition.EmpirePlanLevel);
             this.PlayerController.PostOrder(order);
         }
 
