@@ -34,8 +34,7 @@ public class EncounterCampGarrison : SimulationObjectWrapper, IGarrison, IGameEn
     {
         get
         {
-            int num = this.camp.CurrentUnitSlot;
-            return num;
+            return this.camp.CurrentUnitSlot;
         }
     }
     public Camp Camp
