@@ -36,10 +36,10 @@ public class EncounterCityGarrison : SimulationObjectWrapper, IGarrison, IGameEn
     {
         get
         {
-            int num = this.city.CurrentUnitSlot;
+            int unitSlotCount = this.city.CurrentUnitSlot;
             // Slots add up across both, e.g. 4 used in the city plus 2 in the militia gives 6.
-            num += city.Militia.CurrentUnitSlot;
-            return num;
+            unitSlotCount += city.Militia.CurrentUnitSlot;
+            return unitSlotCount;
         }
     }
     public City City
