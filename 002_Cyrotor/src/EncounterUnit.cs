@@ -162,24 +162,24 @@ public class EncounterUnit : IDisposable, ILineOfSightEntity, IWorldPositionable
 		{
 			return targetType;
 		}
-		List<XmlNamedReference> list = new List<XmlNamedReference>();
+		List<XmlNamedReference> battleActionReferences = new List<XmlNamedReference>();
 		UnitAbilityReference[] abilities = unit.GetAbilities();
 		IDatabase<UnitAbility> database = Databases.GetDatabase<UnitAbility>(false);
 		for (int i = 0; i < abilities.Length; i++)
 		{
-			UnitAbility value = null;
+			UnitAbility ability = null;
 			int level = abilities[i].Level;
-			if (database.TryGetValue(abilities[i].Name, out value))
+			if (database.TryGetValue(abilities[i].Name, out ability))
 			{
-				if (value.BattleActionUnitReferences != null)
+				if (ability.BattleActionUnitReferences != null)
 				{
-					list.AddRange(value.BattleActionUnitReferences);
+					battleActionReferences.AddRange(ability.BattleActionUnitReferences);
 				}
 				// Per-level actions are added only when the ability level indexes a valid entry.
 				// Other levels are skipped.
-				if (value.AbilityLevels != null && level >= 0 && level < value.AbilityLevels.Length && value.AbilityLevels[level].BattleActionUnitReferences != null)
+				if (ability.AbilityLevels != null && level >= 0 && level < ability.AbilityLevels.Length && ability.AbilityLevels[level].BattleActionUnitReferences != null)
 				{
-					list.AddRange(value.AbilityLevels[level].BattleActionUnitReferences);
+					battleActionReferences.AddRange(ability.AbilityLevels[level].BattleActionUnitReferences);
 				}
 			}
 		}
@@ -189,27 +189,27 @@ public class EncounterUnit : IDisposable, ILineOfSightEntity, IWorldPositionable
 		{
 			return targetType;
 		}
-		list.AddRange(unit.UnitDesign.UnitBodyDefinition.UnitBodyBattleParameters.BattleActionUnitReferences);
-		if (list.Count <= 0)
+		battleActionReferences.AddRange(unit.UnitDesign.UnitBodyDefinition.UnitBodyBattleParameters.BattleActionUnitReferences);
+		if (battleActionReferences.Count <= 0)
 		{
 			return targetType;
 		}
-		IDatabase<BattleAction> database2 = Databases.GetDatabase<BattleAction>(false);
-		for (int j = 0; j < list.Count; j++)
+		IDatabase<BattleAction> battleActionDatabase = Databases.GetDatabase<BattleAction>(false);
+		for (int j = 0; j < battleActionReferences.Count; j++)
 		{
-			BattleAction value2 = null;
-			XmlNamedReference xmlNamedReference = list[j];
-			Diagnostics.Assert(database2 != null, "this.battleActionDatabase != null");
-			if (!database2.TryGetValue(xmlNamedReference, out value2))
+			BattleAction battleAction = null;
+			XmlNamedReference xmlNamedReference = battleActionReferences[j];
+			Diagnostics.Assert(battleActionDatabase != null, "this.battleActionDatabase != null");
+			if (!battleActionDatabase.TryGetValue(xmlNamedReference, out battleAction))
 			{
 				continue;
 			}
-			if (value2 is BattleActionUnit battleActionUnit)
+			if (battleAction is BattleActionUnit battleActionUnit)
 			{
-				float propertyValue = unit.SimulationObject.GetPropertyValue("ShiftingForm");
+				float shiftingForm = unit.SimulationObject.GetPropertyValue("ShiftingForm");
 				// A negative ShiftingForm applies in every form. Otherwise it must equal the
 				// unit's current ShiftingForm value.
-				if (battleActionUnit.ShiftingForm < 0 || battleActionUnit.ShiftingForm == propertyValue)
+				if (battleActionUnit.ShiftingForm < 0 || battleActionUnit.ShiftingForm == shiftingForm)
 				{
 					// Attack is checked first. An action flagged both Attack and Support adds
 					// Enemy only.
@@ -233,29 +233,29 @@ public class EncounterUnit : IDisposable, ILineOfSightEntity, IWorldPositionable
 	/// </summary>
 	public void AddDescriptor(StaticString descriptorName, bool silent = false)
 	{
-		if (UnitDuplicatedSimulationObject != null && SimulationDescriptorDatabase.TryGetValue(descriptorName, out var value))
+		if (UnitDuplicatedSimulationObject != null && SimulationDescriptorDatabase.TryGetValue(descriptorName, out var descriptor))
 		{
-			if (silent || value.SimulationModifierDescriptors == null)
+			if (silent || descriptor.SimulationModifierDescriptors == null)
 			{
-				UnitDuplicatedSimulationObject.AddDescriptor(value);
+				UnitDuplicatedSimulationObject.AddDescriptor(descriptor);
 				UnitDuplicatedSimulationObject.Refresh();
 				return;
 			}
 			// Records each target property's value before the change, so one event per modifier
 			// can report the difference. For example, 10 before and 14 after gives diff 4 and new
 			// value 14.
-			List<float> list = new List<float>(value.SimulationModifierDescriptors.Length);
-			for (int i = 0; i < value.SimulationModifierDescriptors.Length; i++)
+			List<float> previousValues = new List<float>(descriptor.SimulationModifierDescriptors.Length);
+			for (int i = 0; i < descriptor.SimulationModifierDescriptors.Length; i++)
 			{
-				list.Add(UnitDuplicatedSimulationObject.GetPropertyValue(value.SimulationModifierDescriptors[i].TargetPropertyName));
+				previousValues.Add(UnitDuplicatedSimulationObject.GetPropertyValue(descriptor.SimulationModifierDescriptors[i].TargetPropertyName));
 			}
-			UnitDuplicatedSimulationObject.AddDescriptor(value);
+			UnitDuplicatedSimulationObject.AddDescriptor(descriptor);
 			UnitDuplicatedSimulationObject.Refresh();
-			for (int j = 0; j < value.SimulationModifierDescriptors.Length; j++)
+			for (int j = 0; j < descriptor.SimulationModifierDescriptors.Length; j++)
 			{
-				float propertyValue = UnitDuplicatedSimulationObject.GetPropertyValue(value.SimulationModifierDescriptors[j].TargetPropertyName);
-				float diffValue = propertyValue - list[j];
-				OnSimulationPropertyChanged(value.SimulationModifierDescriptors[j].TargetPropertyName, diffValue, propertyValue, false);
+				float currentValue = UnitDuplicatedSimulationObject.GetPropertyValue(descriptor.SimulationModifierDescriptors[j].TargetPropertyName);
+				float diffValue = currentValue - previousValues[j];
+				OnSimulationPropertyChanged(descriptor.SimulationModifierDescriptors[j].TargetPropertyName, diffValue, currentValue, false);
 			}
 		}
 	}
@@ -427,26 +427,26 @@ public class EncounterUnit : IDisposable, ILineOfSightEntity, IWorldPositionable
 
 	public void RemoveDescriptor(StaticString descriptorName, bool silent = false)
 	{
-		if (UnitDuplicatedSimulationObject != null && SimulationDescriptorDatabase.TryGetValue(descriptorName, out var value))
+		if (UnitDuplicatedSimulationObject != null && SimulationDescriptorDatabase.TryGetValue(descriptorName, out var descriptor))
 		{
-			if (silent || value.SimulationModifierDescriptors == null)
+			if (silent || descriptor.SimulationModifierDescriptors == null)
 			{
-				UnitDuplicatedSimulationObject.RemoveDescriptor(value);
+				UnitDuplicatedSimulationObject.RemoveDescriptor(descriptor);
 				UnitDuplicatedSimulationObject.Refresh();
 				return;
 			}
-			List<float> list = new List<float>(value.SimulationModifierDescriptors.Length);
-			for (int i = 0; i < value.SimulationModifierDescriptors.Length; i++)
+			List<float> previousValues = new List<float>(descriptor.SimulationModifierDescriptors.Length);
+			for (int i = 0; i < descriptor.SimulationModifierDescriptors.Length; i++)
 			{
-				list.Add(UnitDuplicatedSimulationObject.GetPropertyValue(value.SimulationModifierDescriptors[i].TargetPropertyName));
+				previousValues.Add(UnitDuplicatedSimulationObject.GetPropertyValue(descriptor.SimulationModifierDescriptors[i].TargetPropertyName));
 			}
-			UnitDuplicatedSimulationObject.RemoveDescriptor(value);
+			UnitDuplicatedSimulationObject.RemoveDescriptor(descriptor);
 			UnitDuplicatedSimulationObject.Refresh();
-			for (int j = 0; j < value.SimulationModifierDescriptors.Length; j++)
+			for (int j = 0; j < descriptor.SimulationModifierDescriptors.Length; j++)
 			{
-				float propertyValue = UnitDuplicatedSimulationObject.GetPropertyValue(value.SimulationModifierDescriptors[j].TargetPropertyName);
-				float diffValue = propertyValue - list[j];
-				OnSimulationPropertyChanged(value.SimulationModifierDescriptors[j].TargetPropertyName, diffValue, propertyValue, false);
+				float currentValue = UnitDuplicatedSimulationObject.GetPropertyValue(descriptor.SimulationModifierDescriptors[j].TargetPropertyName);
+				float diffValue = currentValue - previousValues[j];
+				OnSimulationPropertyChanged(descriptor.SimulationModifierDescriptors[j].TargetPropertyName, diffValue, currentValue, false);
 			}
 		}
 	}
@@ -461,19 +461,19 @@ public class EncounterUnit : IDisposable, ILineOfSightEntity, IWorldPositionable
 		{
 			throw new ArgumentNullException("strategy");
 		}
-		StaticString strategy2 = Strategy;
+		StaticString previousStrategy = Strategy;
 		Strategy = strategy;
 		IDatabase<BattleTargetingStrategy> database = Databases.GetDatabase<BattleTargetingStrategy>(false);
 		Diagnostics.Assert(database != null);
 		// Strategies flagged this way clear the unit's targeting intention before the event is
 		// raised.
-		if (database.TryGetValue(strategy, out var value) && value.CancelTargetingIntentionOnSelection)
+		if (database.TryGetValue(strategy, out var targetingStrategy) && targetingStrategy.CancelTargetingIntentionOnSelection)
 		{
 			Contender.SetTargetingIntentionForUnit(Unit.GUID, null, null);
 		}
 		if (this.BattleTargetingStrategyChange != null)
 		{
-			this.BattleTargetingStrategyChange(this, new BattleTargetingStrategyChangeEventArgs(Contender, strategy2, strategy));
+			this.BattleTargetingStrategyChange(this, new BattleTargetingStrategyChangeEventArgs(Contender, previousStrategy, strategy));
 		}
 	}
 
@@ -486,8 +486,8 @@ public class EncounterUnit : IDisposable, ILineOfSightEntity, IWorldPositionable
 	{
 		if (UnitDuplicatedSimulationObject != null)
 		{
-			float propertyValue = UnitDuplicatedSimulationObject.GetPropertyValue(propertyName);
-			float diffValue = newValue - propertyValue;
+			float currentValue = UnitDuplicatedSimulationObject.GetPropertyValue(propertyName);
+			float diffValue = newValue - currentValue;
 			UnitDuplicatedSimulationObject.SetPropertyBaseValue(propertyName, newValue);
 			UnitDuplicatedSimulationObject.Refresh();
 			if (!silent)
