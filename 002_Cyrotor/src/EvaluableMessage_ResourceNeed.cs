@@ -27,32 +27,32 @@ public class EvaluableMessage_ResourceNeed : EvaluableMessage
     /// </summary>
     public override void ReadXml(XmlReader reader)
     {
-        int num = reader.ReadVersionAttribute();
-        if (num >= 2)
+        int version = reader.ReadVersionAttribute();
+        if (version >= 2)
         {
             this.ReferenceEvaluableMessageID = reader.GetAttribute<ulong>("ReferenceEvaluableMessageID");
             this.ReferenceItem = (StaticString)reader.GetAttribute<string>("ReferenceItem");
         }
         base.ReadXml(reader);
-        if (num >= 2)
+        if (version >= 2)
         {
             // With a count of zero the empty MissingResources element is skipped instead of being
             // entered.
-            int attribute = reader.GetAttribute<int>("Count");
-            if (attribute > 0)
+            int missingResourceCount = reader.GetAttribute<int>("Count");
+            if (missingResourceCount > 0)
             {
                 reader.ReadStartElement("MissingResources");
-                for (int i = 0; i < attribute; i++)
+                for (int i = 0; i < missingResourceCount; i++)
                 {
-                    float attribute2 = reader.GetAttribute<float>("Value");
+                    float missingResourceValue = reader.GetAttribute<float>("Value");
                     // Files without AskedResourceValue get -1.
-                    float attribute3 = reader.GetAttribute<float>("AskedResourceValue", -1f);
-                    StaticString attribute4 = (StaticString)reader.GetAttribute<string>("ResourceName");
+                    float askedResourceValue = reader.GetAttribute<float>("AskedResourceValue", -1f);
+                    StaticString resourceName = (StaticString)reader.GetAttribute<string>("ResourceName");
                     this.MissingResources.Add(new MissingResource
                     {
-                        ResourceName = attribute4,
-                        AskedResourceValue = attribute3,
-                        MissingResourceValue = attribute2
+                        ResourceName = resourceName,
+                        AskedResourceValue = askedResourceValue,
+                        MissingResourceValue = missingResourceValue
                     });
                     // Moves past the current ConstructionCost element to the next entry.
                     reader.Skip("ConstructionCost");
@@ -63,19 +63,19 @@ public class EvaluableMessage_ResourceNeed : EvaluableMessage
             {
                 reader.Skip();
             }
-            if (num >= 3)
+            if (version >= 3)
             {
-                int attribute5 = reader.GetAttribute<int>("Count");
+                int buyoutPriceCount = reader.GetAttribute<int>("Count");
                 // Always replaced on version 3, even when empty; below version 3 the previous list
                 // is kept.
                 this.ExpectedBuyoutUnitPrices = new List<float>();
-                if (attribute5 > 0)
+                if (buyoutPriceCount > 0)
                 {
                     reader.ReadStartElement("ExpectedBuyoutUnitPrices");
-                    for (int j = 0; j < attribute5; j++)
+                    for (int j = 0; j < buyoutPriceCount; j++)
                     {
-                        float attribute6 = reader.GetAttribute<float>("Value");
-                        this.ExpectedBuyoutUnitPrices.Add(attribute6);
+                        float buyoutUnitPrice = reader.GetAttribute<float>("Value");
+                        this.ExpectedBuyoutUnitPrices.Add(buyoutUnitPrice);
                         reader.Skip("ExpectedBuyoutUnitPrice");
                     }
                     reader.ReadEndElement("ExpectedBuyoutUnitPrices");
@@ -124,14 +124,14 @@ public class EvaluableMessage_ResourceNeed : EvaluableMessage
     public override void WriteXml(XmlWriter writer)
     {
         // Always writes version 3, so both optional blocks are written.
-        int num = writer.WriteVersionAttribute(3);
-        if (num >= 2)
+        int version = writer.WriteVersionAttribute(3);
+        if (version >= 2)
         {
             writer.WriteAttributeString<ulong>("ReferenceEvaluableMessageID", this.ReferenceEvaluableMessageID);
             writer.WriteAttributeString<string>("ReferenceItem", this.ReferenceItem);
         }
         base.WriteXml(writer);
-        if (num >= 2)
+        if (version >= 2)
         {
             writer.WriteStartElement("MissingResources");
             // A null list is written as Count 0, which ReadXml reads back as an empty list.
@@ -152,7 +152,7 @@ public class EvaluableMessage_ResourceNeed : EvaluableMessage
                 writer.WriteAttributeString<int>("Count", 0);
             }
             writer.WriteEndElement();
-            if (num >= 3)
+            if (version >= 3)
             {
                 writer.WriteStartElement("ExpectedBuyoutUnitPrices");
                 if (this.ExpectedBuyoutUnitPrices != null)
