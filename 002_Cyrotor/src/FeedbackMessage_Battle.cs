@@ -93,7 +93,7 @@ public class FeedbackMessage_Battle : FeedbackMessage
 
     public override void ReadXml(Cyrotor.Xml.XmlReader reader)
     {
-        int num = reader.ReadVersionAttribute();
+        int version = reader.ReadVersionAttribute();
 
         this.BattleState = (BattleStateType)reader.GetAttribute<int>("BattleState");
         this.OpponentEmpireIndex = reader.GetAttribute<int>("OpponentEmpireIndex");
@@ -106,7 +106,7 @@ public class FeedbackMessage_Battle : FeedbackMessage
         // to the MilitaryPower ones.
         this.AllyUnitPatternPower = reader.GetAttribute<float>("AllyPower");
         this.OpponentUnitPatternPower = reader.GetAttribute<float>("OpponentPower");
-        if (num >= 2)
+        if (version >= 2)
         {
             this.AllyMilitaryPower = reader.GetAttribute<float>("AllyMilitaryPower");
             this.OpponentMilitaryPower = reader.GetAttribute<float>("OpponentMilitaryPower");
@@ -123,10 +123,10 @@ public class FeedbackMessage_Battle : FeedbackMessage
 
         // Count is read while the reader is still on the parent, before entering UnitPatternStats.
         // Yet WriteXml writes Count on the UnitPatternStats element itself.
-        int num2 = reader.GetAttribute<int>("Count");
+        int unitPatternStatCount = reader.GetAttribute<int>("Count");
         this.UnitPatternStats = new Dictionary<StaticString, UnitPatternStatistics>();
         reader.ReadStartElement("UnitPatternStats");
-        for (int i = 0; i < num2; i++)
+        for (int i = 0; i < unitPatternStatCount; i++)
         {
             UnitPatternStatistics unitPatternStatistics = new UnitPatternStatistics();
             unitPatternStatistics.AllyCount = reader.GetAttribute<int>("AllyCount");
