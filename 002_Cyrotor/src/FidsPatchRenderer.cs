@@ -40,8 +40,8 @@ public class FidsPatchRenderer : DefaultBatchedPrimitivePatchRenderer
         }
         // Lists every tile of the patch in row-major order, then sorts them by region index so
         // each evaluation batch tends to hold tiles of the same region.
-        int num = base.WorldPatch.ColumnHexaCount * base.WorldPatch.RowHexaCount;
-        List<WorldPosition> list = new List<WorldPosition>(num);
+        int tileCount = base.WorldPatch.ColumnHexaCount * base.WorldPatch.RowHexaCount;
+        List<WorldPosition> list = new List<WorldPosition>(tileCount);
         for (int i = 0; i < base.WorldPatch.RowHexaCount; i++)
         {
             for (int j = 0; j < base.WorldPatch.ColumnHexaCount; j++)
@@ -72,8 +72,8 @@ public class FidsPatchRenderer : DefaultBatchedPrimitivePatchRenderer
             if (!this.lastOverallEvaluationTime.Equals(this.worldPositionSimulationEvaluatorService.GetOverallUpdateTime()))
             {
                 bool ifSomethingChangedOnRegion = this.worldPositionSimulationEvaluatorService.GetIfSomethingChangedOnRegion(this.coveredRegionIndex, this.coveredRegionEvaluationTime);
-                bool flag = !this.lastEmpireEvaluationTime.Equals(this.worldPositionSimulationEvaluatorService.GetLastEmpireUpdateTime());
-                result |= (ifSomethingChangedOnRegion || flag);
+                bool empireEvaluationChanged = !this.lastEmpireEvaluationTime.Equals(this.worldPositionSimulationEvaluatorService.GetLastEmpireUpdateTime());
+                result |= (ifSomethingChangedOnRegion || empireEvaluationChanged);
             }
             // A terrain type change dirties an explored patch even when no evaluation time moved.
             result |= patchTerrainTypeChanged;
@@ -154,14 +154,14 @@ public class FidsPatchRenderer : DefaultBatchedPrimitivePatchRenderer
         Cyrotor.Diagnostics.Assert(service != null);
         Game game = service.Game as Game;
         Cyrotor.Diagnostics.Assert(game != null);
-        IPlayerControllerRepositoryService service2 = game.Services.GetService<IPlayerControllerRepositoryService>();
-        Cyrotor.Diagnostics.Assert(service2 != null);
+        IPlayerControllerRepositoryService playerControllerRepositoryService = game.Services.GetService<IPlayerControllerRepositoryService>();
+        Cyrotor.Diagnostics.Assert(playerControllerRepositoryService != null);
         // With no active player controller the empire is null, so only cities whose Empire is also
         // null match below.
         Empire empire = null;
-        if (service2.ActivePlayerController != null)
+        if (playerControllerRepositoryService.ActivePlayerController != null)
         {
-            empire = (service2.ActivePlayerController.Empire as Empire);
+            empire = (playerControllerRepositoryService.ActivePlayerController.Empire as Empire);
         }
         Map<Region> map = base.WorldViewTechnique.WorldController.WorldAtlas.GetMap(WorldAtlas.Tables.Regions) as Map<Region>;
         for (int i = 0; i < this.coveredRegionIndex.Length; i++)
@@ -222,19 +222,19 @@ public class FidsPatchRenderer : DefaultBatchedPrimitivePatchRenderer
         this.worldPositionSimulationEvaluatorService.EvaluateWorldPositions(this.cacheForEvaluationPosition, 1, FidsPatchRenderer.cacheForEvaluationValues, 0);
         for (int i = 0; i < defaultWorldViewTechnique.HxTechniqueGraphicData.AllResourceFidsGraphicDatas.FidsIncomePrefabData.Length; i++)
         {
-            float num = FidsPatchRenderer.cacheForEvaluationValues[i];
+            float resourceValue = FidsPatchRenderer.cacheForEvaluationValues[i];
             // Values are rounded for display, but the zero test uses the raw float, so a value
             // such as 0.3 still spawns an icon, picked from the negative set because it rounds to
             // 0.
-            int num2 = (int)Math.Round((double)num);
-            if (num != 0f)
+            int roundedValue = (int)Math.Round(resourceValue);
+            if (resourceValue != 0f)
             {
                 // Adds 99 and clamps at 0, then splits into low and high bytes for the icon
                 // shader. Example: +5 becomes 104, giving 104 and 0; -120 clamps to 0.
-                int data = Math.Max(0, num2 + 99);
-                byte a = (byte)(data & 0xFF);
-                byte b = (byte)((data & 0xFF00) >> 8);
-                this.SpawnOnePrefab((num2 <= 0) ? defaultWorldViewTechnique.HxTechniqueGraphicData.AllResourceFidsGraphicDatas.NegativeFidsIncomePrefabData[i] : defaultWorldViewTechnique.HxTechniqueGraphicData.AllResourceFidsGraphicDatas.FidsIncomePrefabData[i], offset, worldRow, worldColumn, meshBlock, iconMeshBlock, defaultWorldViewTechnique, a, b);
+                int data = Math.Max(0, roundedValue + 99);
+                byte lowByte = (byte)(data & 0xFF);
+                byte highByte = (byte)((data & 0xFF00) >> 8);
+                this.SpawnOnePrefab((roundedValue <= 0) ? defaultWorldViewTechnique.HxTechniqueGraphicData.AllResourceFidsGraphicDatas.NegativeFidsIncomePrefabData[i] : defaultWorldViewTechnique.HxTechniqueGraphicData.AllResourceFidsGraphicDatas.FidsIncomePrefabData[i], offset, worldRow, worldColumn, meshBlock, iconMeshBlock, defaultWorldViewTechnique, lowByte, highByte);
             }
         }
     }
@@ -246,7 +246,7 @@ public class FidsPatchRenderer : DefaultBatchedPrimitivePatchRenderer
     protected void SpawnDecorationFromTerrainFidsBatched(int start, int count, InstanciedMeshBlock meshBlock, InstanciedMeshBlock iconMeshBlock, DefaultWorldViewTechnique defaultWorldViewTechnique)
     {
         this.worldPositionSimulationEvaluatorService.EvaluateWorldPositions(this.cacheForEvaluationPosition, count, FidsPatchRenderer.cacheForEvaluationValues, start);
-        int num = this.worldPositionSimulationEvaluatorService.GetWorldPositionResourceNames().Length;
+        int resourceNameCount = this.worldPositionSimulationEvaluatorService.GetWorldPositionResourceNames().Length;
         for (int i = 0; i < count; i++)
         {
             int row = this.cacheForEvaluationPosition[start + i].Row;
@@ -256,14 +256,14 @@ public class FidsPatchRenderer : DefaultBatchedPrimitivePatchRenderer
             {
                 // The stride is the number of resource names, while only the first
                 // FidsIncomePrefabData.Length values of each tile are read.
-                float num2 = FidsPatchRenderer.cacheForEvaluationValues[i * num + j];
-                int num3 = (int)Math.Round((double)num2);
-                if (num2 != 0f)
+                float resourceValue = FidsPatchRenderer.cacheForEvaluationValues[i * resourceNameCount + j];
+                int roundedValue = (int)Math.Round(resourceValue);
+                if (resourceValue != 0f)
                 {
-                    int data = Math.Max(0, num3 + 99);
-                    byte a = (byte)(data & 0xFF);
-                    byte b = (byte)((data & 0xFF00) >> 8);
-                    this.SpawnOnePrefab((num3 <= 0) ? defaultWorldViewTechnique.HxTechniqueGraphicData.AllResourceFidsGraphicDatas.NegativeFidsIncomePrefabData[j] : defaultWorldViewTechnique.HxTechniqueGraphicData.AllResourceFidsGraphicDatas.FidsIncomePrefabData[j], offset, row, column, meshBlock, iconMeshBlock, defaultWorldViewTechnique, a, b);
+                    int data = Math.Max(0, roundedValue + 99);
+                    byte lowByte = (byte)(data & 0xFF);
+                    byte highByte = (byte)((data & 0xFF00) >> 8);
+                    this.SpawnOnePrefab((roundedValue <= 0) ? defaultWorldViewTechnique.HxTechniqueGraphicData.AllResourceFidsGraphicDatas.NegativeFidsIncomePrefabData[j] : defaultWorldViewTechnique.HxTechniqueGraphicData.AllResourceFidsGraphicDatas.FidsIncomePrefabData[j], offset, row, column, meshBlock, iconMeshBlock, defaultWorldViewTechnique, lowByte, highByte);
                 }
             }
         }
@@ -281,8 +281,8 @@ public class FidsPatchRenderer : DefaultBatchedPrimitivePatchRenderer
         Matrix4x4 rootGameObjectMatrix = prefabData.RootGameObjectMatrix;
         // The patch's OffsetX and OffsetZ shift is applied on top of the tile offset before the
         // prefab's own root matrix.
-        Matrix4x4 matrix4x = Matrix4x4.TRS(offset + new Vector3((float)base.OffsetX, 0f, (float)base.OffsetZ), Quaternion.identity, Vector3.one);
-        rootGameObjectMatrix = matrix4x * rootGameObjectMatrix;
+        Matrix4x4 offsetMatrix = Matrix4x4.TRS(offset + new Vector3((float)base.OffsetX, 0f, (float)base.OffsetZ), Quaternion.identity, Vector3.one);
+        rootGameObjectMatrix = offsetMatrix * rootGameObjectMatrix;
         if (!GameManager.Preferences.GameGraphicSettings.DisableInstancing)
         {
             Cyrotor.Diagnostics.Assert(meshBlock != null);
@@ -306,12 +306,12 @@ public class FidsPatchRenderer : DefaultBatchedPrimitivePatchRenderer
         else if (prefabData.NotEmpty)
         {
             // Without instancing the prefab is attached with its height at the terrain altitude
-            // under the offset; the y term subtracts b.y after b.y already includes that altitude.
-            Vector3 b = base.WorldPatch.RootedTransform.localToWorldMatrix.MultiplyPoint(offset);
-            float altitudeFromAbsoluteWorldPosition = GlobalPositionningService.GetAltitudeFromAbsoluteWorldPosition(new Vector3(b.x, 0f, b.z));
-            b.y += altitudeFromAbsoluteWorldPosition;
+            // under the offset; the y term subtracts worldPoint.y after worldPoint.y already includes that altitude.
+            Vector3 worldPoint = base.WorldPatch.RootedTransform.localToWorldMatrix.MultiplyPoint(offset);
+            float altitudeFromAbsoluteWorldPosition = GlobalPositionningService.GetAltitudeFromAbsoluteWorldPosition(new Vector3(worldPoint.x, 0f, worldPoint.z));
+            worldPoint.y += altitudeFromAbsoluteWorldPosition;
             GameObject go = UnityEngine.Object.Instantiate<GameObject>(prefabData.GameObject);
-            base.AttachGameObjectAt(worldRow, worldColumn, go, offset + new Vector3(0f, altitudeFromAbsoluteWorldPosition - b.y, 0f), PrimitiveLayerMask.Fids, false);
+            base.AttachGameObjectAt(worldRow, worldColumn, go, offset + new Vector3(0f, altitudeFromAbsoluteWorldPosition - worldPoint.y, 0f), PrimitiveLayerMask.Fids, false);
         }
     }
 
@@ -329,9 +329,9 @@ public class FidsPatchRenderer : DefaultBatchedPrimitivePatchRenderer
                 Vector3 point = globalTransform.MultiplyPoint(instancingMeshInfo.Position);
                 float altitudeFromAbsoluteWorldPosition = GlobalPositionningService.GetAltitudeFromAbsoluteWorldPosition(new Vector3(point.x, 0f, point.z));
                 point.y += altitudeFromAbsoluteWorldPosition;
-                Vector3 vector = globalTransform.MultiplyVector(instancingMeshInfo.Direction2D);
-                Vector3 vector2 = globalTransform.MultiplyVector(new Vector3(1f, instancingMeshInfo.Scale, 1f));
-                InstanciedMeshHelpers.AddInstance(defaultWorldViewTechnique.HxTechniqueGraphicData.InstanciedMeshHolders, meshBlock, point, new Vector2(vector.x, vector.z), vector2.y, (int)instancingMeshInfo.MeshIndex);
+                Vector3 direction = globalTransform.MultiplyVector(instancingMeshInfo.Direction2D);
+                Vector3 scale = globalTransform.MultiplyVector(new Vector3(1f, instancingMeshInfo.Scale, 1f));
+                InstanciedMeshHelpers.AddInstance(defaultWorldViewTechnique.HxTechniqueGraphicData.InstanciedMeshHolders, meshBlock, point, new Vector2(direction.x, direction.z), scale.y, (int)instancingMeshInfo.MeshIndex);
             }
         }
     }
@@ -343,14 +343,14 @@ public class FidsPatchRenderer : DefaultBatchedPrimitivePatchRenderer
         if (prefabData.InstancingIconInfos != null && prefabData.InstancingIconInfos.Length > 0)
         {
             // Icons always face the same fixed direction, not the prefab's rotation.
-            Vector2 direction2D_ = Vector2.right;
+            Vector2 direction2D = Vector2.right;
             for (int i = 0; i < prefabData.InstancingIconInfos.Length; i++)
             {
                 DecorationPrefabData.InstancingIconInfo instancingIconInfo = prefabData.InstancingIconInfos[i];
                 Vector3 point = globalTransform.MultiplyPoint(instancingIconInfo.Position);
                 float altitudeFromAbsoluteWorldPosition = GlobalPositionningService.GetAltitudeFromAbsoluteWorldPosition(new Vector3(point.x, 0f, point.z));
                 point.y += altitudeFromAbsoluteWorldPosition;
-                InstanciedMeshHelpers.AddIconInstance(defaultWorldViewTechnique.HxTechniqueGraphicData.InstanciedMeshHolders, iconMeshBlock, point, direction2D_, instancingIconInfo.TexCoord, instancingIconInfo.WorldScale, instancingIconInfo.TextureScale, (int)instancingIconInfo.MeshIndex, customData0, customData1);
+                InstanciedMeshHelpers.AddIconInstance(defaultWorldViewTechnique.HxTechniqueGraphicData.InstanciedMeshHolders, iconMeshBlock, point, direction2D, instancingIconInfo.TexCoord, instancingIconInfo.WorldScale, instancingIconInfo.TextureScale, (int)instancingIconInfo.MeshIndex, customData0, customData1);
             }
         }
     }
@@ -361,7 +361,7 @@ public class FidsPatchRenderer : DefaultBatchedPrimitivePatchRenderer
     /// </summary>
     private void ExtractCoveredRegionIndex()
     {
-        GridMap<short> gridMap = base.WorldViewTechnique.WorldController.WorldAtlas.GetMap(WorldAtlas.Maps.Regions) as GridMap<short>;
+        GridMap<short> regionMap = base.WorldViewTechnique.WorldController.WorldAtlas.GetMap(WorldAtlas.Maps.Regions) as GridMap<short>;
         int upperHexaColumn = base.WorldPatch.UpperHexaColumn;
         int upperHexaRow = base.WorldPatch.UpperHexaRow;
         Cyrotor.Diagnostics.Assert(FidsPatchRenderer.cacheForCoveredRegionIndex != null);
@@ -372,12 +372,12 @@ public class FidsPatchRenderer : DefaultBatchedPrimitivePatchRenderer
             for (int j = 0; j < base.WorldPatch.ColumnHexaCount; j++)
             {
                 int column = j + upperHexaColumn;
-                short value = gridMap.GetValue(row, column);
+                short regionIndex = regionMap.GetValue(row, column);
                 // Contains is a linear search, so the cost grows with the number of distinct
                 // regions in the patch.
-                if (!FidsPatchRenderer.cacheForCoveredRegionIndex.Contains(value))
+                if (!FidsPatchRenderer.cacheForCoveredRegionIndex.Contains(regionIndex))
                 {
-                    FidsPatchRenderer.cacheForCoveredRegionIndex.Add(value);
+                    FidsPatchRenderer.cacheForCoveredRegionIndex.Add(regionIndex);
                 }
             }
         }
@@ -419,9 +419,9 @@ public class FidsPatchRenderer : DefaultBatchedPrimitivePatchRenderer
 
         public override int Compare(WorldPosition x, WorldPosition y)
         {
-            short value = this.regions.GetValue<short>(x);
-            short value2 = this.regions.GetValue<short>(y);
-            return value.CompareTo(value2);
+            short xRegionIndex = this.regions.GetValue<short>(x);
+            short yRegionIndex = this.regions.GetValue<short>(y);
+            return xRegionIndex.CompareTo(yRegionIndex);
         }
 
         private GridMap<short> regions;
