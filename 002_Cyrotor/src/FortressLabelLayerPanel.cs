@@ -94,14 +94,14 @@ public class FortressLabelLayerPanel : LabelLayerPanel<FortressLabelLayer>
 	protected override void RefreshWorldEntityBinding(AgeTransform tableitem, IWorldEntityWithCulling worldEntity, int index)
 	{
 		WorldPointOfInterest worldPointOfInterest = (object)worldEntity as WorldPointOfInterest;
-		FortressLabel component = tableitem.GetComponent<FortressLabel>();
+		FortressLabel fortressLabel = tableitem.GetComponent<FortressLabel>();
 		// While a city screen is open, every label is unbound and hidden. It rebinds once the
 		// screen closes, because its Fortress is null again.
 		if (base.GuiService.GetGuiPanel<GameWorldScreen>().CurrentMetaPanel is MetaPanelCity)
 		{
-			if (component.Fortress != null)
+			if (fortressLabel.Fortress != null)
 			{
-				component.Unbind();
+				fortressLabel.Unbind();
 			}
 			tableitem.Visible = false;
 			return;
@@ -110,16 +110,16 @@ public class FortressLabelLayerPanel : LabelLayerPanel<FortressLabelLayer>
 		// site comes back into sight.
 		if (this.VisibilityService != null && !this.VisibilityService.IsWorldPositionVisibleFor(worldPointOfInterest.WorldPosition, this.Empire))
 		{
-			if (component.Fortress != null)
+			if (fortressLabel.Fortress != null)
 			{
-				component.Unbind();
+				fortressLabel.Unbind();
 			}
 			tableitem.Visible = false;
 			return;
 		}
 		// Content refresh is throttled to every tenth FixedUpdate tick (Counter resets on show). A
 		// new binding below forces an immediate refresh.
-		bool flag = base.Counter % 10 == 0;
+		bool needsRefresh = base.Counter % 10 == 0;
 		IDownloadableContentService service = Services.GetService<IDownloadableContentService>();
         if (service.IsShared(DownloadableContent16.ReadOnlyName))
         {
@@ -133,14 +133,14 @@ public class FortressLabelLayerPanel : LabelLayerPanel<FortressLabelLayer>
                     {
                         // A label is rebound only when it is unbound or shows another site.
                         // Otherwise it keeps its binding and its current visibility.
-                        if(component.Fortress == null || (component.Fortress != null && component.Fortress.PointOfInterest != worldPointOfInterest.PointOfInterest))
+                        if(fortressLabel.Fortress == null || (fortressLabel.Fortress != null && fortressLabel.Fortress.PointOfInterest != worldPointOfInterest.PointOfInterest))
                         {
                             Quest quest;
                             // The quest stays null when this fortress gives no in-progress quest.
                             questsByGivers.TryGetValue(agency.Fortresses[i], out quest);
-                            component.Bind(agency.Fortresses[i], quest, this.GuiService);
+                            fortressLabel.Bind(agency.Fortresses[i], quest, this.GuiService);
                             tableitem.Visible = true;
-                            flag = true;
+                            needsRefresh = true;
                         }
                         break;
                     }
@@ -148,18 +148,18 @@ public class FortressLabelLayerPanel : LabelLayerPanel<FortressLabelLayer>
             }
         }
         Vector3 anchorPosition = worldPointOfInterest.AnchorPosition;
-		Vector3 vector = this.cameraController.Camera.WorldToScreenPoint(anchorPosition);
-		Vector3 vector2 = this.cameraController.Camera.WorldToScreenPoint(worldPointOfInterest.Transform.position);
+		Vector3 anchorScreenPosition = this.cameraController.Camera.WorldToScreenPoint(anchorPosition);
+		Vector3 siteScreenPosition = this.cameraController.Camera.WorldToScreenPoint(worldPointOfInterest.Transform.position);
 		// GUI Y counts from the top and screen Y from the bottom, so the label's bottom edge sits
 		// on the anchor. Example: screen height 1080, anchor y 700, label height 40 gives Y = 340.
-		Vector2 vector3 = new Vector3(vector.x - component.LeftOffset, (float)Screen.height - vector.y - component.Height);
-		component.AgeTransform.X = vector3.x;
-		component.AgeTransform.Y = vector3.y;
+		Vector2 labelPosition = new Vector3(anchorScreenPosition.x - fortressLabel.LeftOffset, (float)Screen.height - anchorScreenPosition.y - fortressLabel.Height);
+		fortressLabel.AgeTransform.X = labelPosition.x;
+		fortressLabel.AgeTransform.Y = labelPosition.y;
 		// The pin line spans from the anchor down to the site's own on-screen position.
-		component.PinLine.AgeTransform.Height = vector.y - vector2.y;
-		if (flag)
+		fortressLabel.PinLine.AgeTransform.Height = anchorScreenPosition.y - siteScreenPosition.y;
+		if (needsRefresh)
 		{
-			component.RefreshContent();
+			fortressLabel.RefreshContent();
 		}
 	}
 
