@@ -42,10 +42,10 @@ public class GameServerState_Turn_End : GameServerState
 			yield return empire.DoPasses("GameServerState_Bailiff");
 			empire.Refresh(false);
 		}
-		foreach (Empire empire2 in base.GameServer.Game.Empires)
+		foreach (Empire empire in base.GameServer.Game.Empires)
 		{
-			yield return empire2.DoPasses("GameServerState_Turn_End");
-			empire2.Refresh(false);
+			yield return empire.DoPasses("GameServerState_Turn_End");
+			empire.Refresh(false);
 		}
 		// Waits so that orders posted by the passes drain before clients are told to end the turn.
 		yield return Coroutine.WaitForNumberOfFrames(4u);
