@@ -362,17 +362,17 @@ return Mathf.RoundToInt(currentInjuredValue / injuredRecoveryPerTurn);
 /// </summary>
 public bool IsCaptured(Empire owner)
 {
-IGameService service = Services.GetService<IGameService>();
-IPlayerControllerRepositoryService service2 = ((Cyrotor.Unity.Framework.IServiceProvider)service.Game.Services).GetService<IPlayerControllerRepositoryService>();
+IGameService gameService = Services.GetService<IGameService>();
+IPlayerControllerRepositoryService playerControllerRepositoryService = ((Cyrotor.Unity.Framework.IServiceProvider)gameService.Game.Services).GetService<IPlayerControllerRepositoryService>();
 // The casts to object make this a reference comparison between empires.
-return DepartmentOfEducation.IsCaptured(this.Unit) && (object)service2.ActivePlayerController.Empire == (object)owner;
+return DepartmentOfEducation.IsCaptured(this.Unit) && (object)playerControllerRepositoryService.ActivePlayerController.Empire == (object)owner;
 }
 
 public bool IsPrisoner(Empire owner)
 {
-IGameService service = Services.GetService<IGameService>();
-IPlayerControllerRepositoryService service2 = ((Cyrotor.Unity.Framework.IServiceProvider)service.Game.Services).GetService<IPlayerControllerRepositoryService>();
-return DepartmentOfEducation.IsCaptured(this.Unit) && (object)service2.ActivePlayerController.Empire != (object)owner;
+IGameService gameService = Services.GetService<IGameService>();
+IPlayerControllerRepositoryService playerControllerRepositoryService = ((Cyrotor.Unity.Framework.IServiceProvider)gameService.Game.Services).GetService<IPlayerControllerRepositoryService>();
+return DepartmentOfEducation.IsCaptured(this.Unit) && (object)playerControllerRepositoryService.ActivePlayerController.Empire != (object)owner;
 }
 
 /// <summary>
