@@ -86,50 +86,50 @@ public class HxDecalClipper : IDecalClipper
 		Vector3 position = worldPatch.RootedTransform.position;
 		// Translation by minus the rooted transform position, applied before the projection, so
 		// the planes are expressed in the same frame as the offset vertices.
-		Vector4 vector = new Vector4(-position.x, -position.y, -position.z, 1f);
-		Matrix4x4 identity = Matrix4x4.identity;
-		identity.SetColumn(3, vector);
-		Matrix4x4 localMatrix = identity * projectionMatrix;
+		Vector4 translationColumn = new Vector4(-position.x, -position.y, -position.z, 1f);
+		Matrix4x4 translationMatrix = Matrix4x4.identity;
+		translationMatrix.SetColumn(3, translationColumn);
+		Matrix4x4 localMatrix = translationMatrix * projectionMatrix;
 		this.CalculatePlanes(localMatrix);
 		Hx.Geometry.Vector3 hxDecalBinormal = new Hx.Geometry.Vector3(this.decalBinormal.x, this.decalBinormal.y, this.decalBinormal.z);
-		Hx.Geometry.Vector3 a = new Hx.Geometry.Vector3(this.decalTangent.x, this.decalTangent.y, this.decalTangent.z);
-		Hx.Geometry.Vector3 vector2 = Hx.Geometry.Vector3.Normalize(a);
+		Hx.Geometry.Vector3 hxDecalTangent = new Hx.Geometry.Vector3(this.decalTangent.x, this.decalTangent.y, this.decalTangent.z);
+		Hx.Geometry.Vector3 hxDecalTangentNormalized = Hx.Geometry.Vector3.Normalize(hxDecalTangent);
 		// W of -1 sets the tangent handedness. Every source vertex gets this same tangent, and
 		// clipping only interpolates it.
-		Hx.Geometry.Vector4 hxTangentA = new Hx.Geometry.Vector4(vector2.X, vector2.Y, vector2.Z, -1f);
-		Hx.Geometry.Vector2 bboxPositionMin = hxWorldPosition2D.XZ();
-		Hx.Geometry.Vector2 bboxPositionMin2 = this.bboxMin.XZ();
+		Hx.Geometry.Vector4 hxTangentA = new Hx.Geometry.Vector4(hxDecalTangentNormalized.X, hxDecalTangentNormalized.Y, hxDecalTangentNormalized.Z, -1f);
+		Hx.Geometry.Vector2 hxWorldPositionXZ = hxWorldPosition2D.XZ();
+		Hx.Geometry.Vector2 bboxPositionMin = this.bboxMin.XZ();
 		Hx.Geometry.Vector2 bboxPositionMax = this.bboxMax.XZ();
 		// Decal bounds relative to the patch position, in the XZ space used by the subpart grid.
-		Hx.Geometry.Vector2 pt = bboxPositionMin2 - bboxPositionMin;
-		Hx.Geometry.Vector2 pt2 = bboxPositionMax - bboxPositionMin;
-		Hx.Geometry.Vector3 zero = Hx.Geometry.Vector3.Zero;
+		Hx.Geometry.Vector2 relativeBBoxMin = bboxPositionMin - hxWorldPositionXZ;
+		Hx.Geometry.Vector2 relativeBBoxMax = bboxPositionMax - hxWorldPositionXZ;
+		Hx.Geometry.Vector3 upNormal = Hx.Geometry.Vector3.Zero;
 		// Fallback normal pointing straight up, used when a mesh has no normals.
-		zero.Y = 1f;
+		upNormal.Y = 1f;
 		List<HxDecalClipper.Polygon> polygons = this.polygonListCache;
 		Cyrotor.Diagnostics.Assert(polygons.Count == 0);
 		// Converts degrees to radians. A triangle is kept only if its normal's cosine to the decal
 		// binormal exceeds this value; for example, 60 degrees gives 0.5.
-		float num = Mathf.Cos(maximumAngle * 0.0174532924f);
+		float minimumCosine = Mathf.Cos(maximumAngle * 0.0174532924f);
 		HxDecalClipper.Polygon polygon;
-		Hx.Geometry.Vector2 vector5 = (pt - worldData.PosToSubPartBBoxMin) / worldData.PosToSubPartCellSize;
-		Hx.Geometry.Vector2 vector6 = (pt2 - worldData.PosToSubPartBBoxMin) / worldData.PosToSubPartCellSize;
+		Hx.Geometry.Vector2 minCellPosition = (relativeBBoxMin - worldData.PosToSubPartBBoxMin) / worldData.PosToSubPartCellSize;
+		Hx.Geometry.Vector2 maxCellPosition = (relativeBBoxMax - worldData.PosToSubPartBBoxMin) / worldData.PosToSubPartCellSize;
 		// Grid cell range covered by the bounds, clamped to the grid. A box fully outside yields
 		// an empty range and no loop runs.
-		int num6 = Math.Max(0, (int)Math.Floor(vector5.X));
-		int num7 = Math.Max(0, (int)Math.Floor(vector5.Y));
-		int val = Math.Min(worldData.SubPartCountWidth - 1, (int)Math.Floor(vector6.X));
-		int num8 = Math.Min(worldData.SubPartCountHeight - 1, (int)Math.Floor(vector6.Y));
-		for (int j = num7; j <= num8; j++)
+		int minCellX = Math.Max(0, (int)Math.Floor(minCellPosition.X));
+		int minCellY = Math.Max(0, (int)Math.Floor(minCellPosition.Y));
+		int maxCellX = Math.Min(worldData.SubPartCountWidth - 1, (int)Math.Floor(maxCellPosition.X));
+		int maxCellY = Math.Min(worldData.SubPartCountHeight - 1, (int)Math.Floor(maxCellPosition.Y));
+		for (int j = minCellY; j <= maxCellY; j++)
 		{
-			for (int k = num6; k <= val; k++)
+			for (int k = minCellX; k <= maxCellX; k++)
 			{
-				int num9 = k + j * worldData.SubPartCountWidth;
+				int cellIndex = k + j * worldData.SubPartCountWidth;
 				// The index table holds start offsets per cell, and the next entry ends the range,
 				// so it needs one more entry than there are cells.
-				int num10 = (int)worldData.PosToSubPartDataIndex[num9];
-				int num11 = (int)worldData.PosToSubPartDataIndex[num9 + 1];
-				for (int l = num10; l < num11; l++)
+				int firstSubPartDataIndex = (int)worldData.PosToSubPartDataIndex[cellIndex];
+				int endSubPartDataIndex = (int)worldData.PosToSubPartDataIndex[cellIndex + 1];
+				for (int l = firstSubPartDataIndex; l < endSubPartDataIndex; l++)
 				{
 					Hx.Geometry.WorldData.SubPartData subPartData = worldData.PosToSubPartDatas[l];
 					Hx.Geometry.Mesh mesh = worldMesh.MeshList[(int)subPartData.MeshIndex];
@@ -141,99 +141,96 @@ public class HxDecalClipper : IDecalClipper
 						Hx.Geometry.Mesh.SubMesh subMesh = mesh.SubMeshes[(int)subPartData.SubMeshIndex];
 						if ((subMesh.PickMask & pickMask) != 0)
 						{
-							Hx.Geometry.Vector2 vector7 = subMesh.SubPartBBox[(int)(subPartData.SubMeshPartIndex * 2)].XZ();
-							Hx.Geometry.Vector2 vector8 = subMesh.SubPartBBox[(int)(subPartData.SubMeshPartIndex * 2) + 1].XZ();
-							bool flag = Hx.Geometry.Vector2.BBoxTouch(pt, pt2, vector7, vector8);
-							if (flag)
+							Hx.Geometry.Vector2 subPartBBoxMin = subMesh.SubPartBBox[(int)(subPartData.SubMeshPartIndex * 2)].XZ();
+							Hx.Geometry.Vector2 subPartBBoxMax = subMesh.SubPartBBox[(int)(subPartData.SubMeshPartIndex * 2) + 1].XZ();
+							bool subPartTouchesDecal = Hx.Geometry.Vector2.BBoxTouch(relativeBBoxMin, relativeBBoxMax, subPartBBoxMin, subPartBBoxMax);
+							if (subPartTouchesDecal)
 							{
 								// A subpart can be listed in several grid cells. Without this
 								// check, its triangles would be emitted twice and produce
 								// overlapping decal geometry.
-								bool flag2 = false;
+								bool alreadyClipped = false;
 								for (int m = 0; m < this.alreadyClippedSubPartData.Count; m++)
 								{
 									if (subPartData == this.alreadyClippedSubPartData[m])
 									{
-										flag2 = true;
+										alreadyClipped = true;
 										break;
 									}
 								}
-								if (!flag2)
+								if (!alreadyClipped)
 								{
 									this.alreadyClippedSubPartData.Add(subPartData);
 									for (int n = (int)subMesh.SubPartTriangleIndices[(int)subPartData.SubMeshPartIndex]; n < (int)subMesh.SubPartTriangleIndices[(int)(subPartData.SubMeshPartIndex + 1L)]; n++)
 									{
-										int a2 = (int)subMesh.Indices[n * 3];
-										int num12 = (int)subMesh.Indices[n * 3 + 1];
-										int num13 = (int)subMesh.Indices[n * 3 + 2];
-										Hx.Geometry.Vector3 vector9 = vertices[a2] + hxWorldPosition2D;
-										Hx.Geometry.Vector3 vector10 = vertices[num12] + hxWorldPosition2D;
-										Hx.Geometry.Vector3 vector11 = vertices[num13] + hxWorldPosition2D;
-										Hx.Geometry.Vector3 min = Hx.Geometry.Vector3.Min(vector9, Hx.Geometry.Vector3.Min(vector10, vector11));
-										Hx.Geometry.Vector3 max = Hx.Geometry.Vector3.Max(vector9, Hx.Geometry.Vector3.Max(vector10, vector11));
+										int vertexIndexA = (int)subMesh.Indices[n * 3];
+										int vertexIndexB = (int)subMesh.Indices[n * 3 + 1];
+										int vertexIndexC = (int)subMesh.Indices[n * 3 + 2];
+										Hx.Geometry.Vector3 vertexA = vertices[vertexIndexA] + hxWorldPosition2D;
+										Hx.Geometry.Vector3 vertexB = vertices[vertexIndexB] + hxWorldPosition2D;
+										Hx.Geometry.Vector3 vertexC = vertices[vertexIndexC] + hxWorldPosition2D;
+										Hx.Geometry.Vector3 min = Hx.Geometry.Vector3.Min(vertexA, Hx.Geometry.Vector3.Min(vertexB, vertexC));
+										Hx.Geometry.Vector3 max = Hx.Geometry.Vector3.Max(vertexA, Hx.Geometry.Vector3.Max(vertexB, vertexC));
 										// Per-triangle XZ rejection done before the more costly
 										// plane clipping.
-										bool flag3 = Hx.Geometry.Vector2.BBoxTouch(min.XZ(), max.XZ(), bboxPositionMin2, bboxPositionMax);
-										if (flag3)
+										bool triangleTouchesDecal = Hx.Geometry.Vector2.BBoxTouch(min.XZ(), max.XZ(), bboxPositionMin, bboxPositionMax);
+										if (triangleTouchesDecal)
 										{
 											Hx.Geometry.Vector3 hxNormalA;
-											Hx.Geometry.Vector3 hxNormalA2;
-											Hx.Geometry.Vector3 hxNormalA3;
+											Hx.Geometry.Vector3 hxNormalB;
+											Hx.Geometry.Vector3 hxNormalC;
 											if (normals != null)
 											{
-												hxNormalA = normals[a2];
-												hxNormalA2 = normals[num12];
-												hxNormalA3 = normals[num13];
+												hxNormalA = normals[vertexIndexA];
+												hxNormalB = normals[vertexIndexB];
+												hxNormalC = normals[vertexIndexC];
 											}
 											else
 											{
-												hxNormalA = zero;
-												hxNormalA2 = zero;
-												hxNormalA3 = zero;
+												hxNormalA = upNormal;
+												hxNormalB = upNormal;
+												hxNormalC = upNormal;
 											}
 											// Only the first vertex normal is tested, so the whole
 											// triangle is accepted or rejected by that one vertex.
-											float num14 = Hx.Geometry.Vector3.Dot(hxNormalA, hxDecalBinormal);
-											if (num14 > num)
+											float normalCosine = Hx.Geometry.Vector3.Dot(hxNormalA, hxDecalBinormal);
+											if (normalCosine > minimumCosine)
 											{
-												Hx.Geometry.Vector4 vector12 = hxTangentA;
-												Hx.Geometry.Vector4 vector13 = vector12;
-												Hx.Geometry.Vector4 vector14 = vector12;
-												Hx.Geometry.Vector4 value;
-												Hx.Geometry.Vector4 value2;
-												Hx.Geometry.Vector4 value3;
+												Hx.Geometry.Vector4 colorA;
+												Hx.Geometry.Vector4 colorB;
+												Hx.Geometry.Vector4 colorC;
 												if (colors != null)
 												{
-													Hx.Geometry.Byte4 byte2 = colors[a2];
+													Hx.Geometry.Byte4 byteColor = colors[vertexIndexA];
 													// Colours stay in 0..255 float range through
 													// interpolation and are rounded and clamped back to
 													// bytes in FillMeshCache.
-													value = new Hx.Geometry.Vector4((float)byte2.X, (float)byte2.Y, (float)byte2.Z, (float)byte2.W);
-													byte2 = colors[num12];
-													value2 = new Hx.Geometry.Vector4((float)byte2.X, (float)byte2.Y, (float)byte2.Z, (float)byte2.W);
-													byte2 = colors[num13];
-													value3 = new Hx.Geometry.Vector4((float)byte2.X, (float)byte2.Y, (float)byte2.Z, (float)byte2.W);
+													colorA = new Hx.Geometry.Vector4(byteColor.X, byteColor.Y, byteColor.Z, byteColor.W);
+													byteColor = colors[vertexIndexB];
+													colorB = new Hx.Geometry.Vector4(byteColor.X, byteColor.Y, byteColor.Z, byteColor.W);
+													byteColor = colors[vertexIndexC];
+													colorC = new Hx.Geometry.Vector4(byteColor.X, byteColor.Y, byteColor.Z, byteColor.W);
 												}
 												else
 												{
-													value = Hx.Geometry.Vector4.Zero;
-													value2 = Hx.Geometry.Vector4.Zero;
-													value3 = Hx.Geometry.Vector4.Zero;
+													colorA = Hx.Geometry.Vector4.Zero;
+													colorB = Hx.Geometry.Vector4.Zero;
+													colorC = Hx.Geometry.Vector4.Zero;
 												}
 												polygon = this.polygonPool.GetOrCreatePolygon();
 												polygon.NumberOfVertices = 3;
-												polygon.Vertices[0] = vector9;
-												polygon.Vertices[1] = vector10;
-												polygon.Vertices[2] = vector11;
+												polygon.Vertices[0] = vertexA;
+												polygon.Vertices[1] = vertexB;
+												polygon.Vertices[2] = vertexC;
 												polygon.Normals[0] = hxNormalA;
-												polygon.Normals[1] = hxNormalA2;
-												polygon.Normals[2] = hxNormalA3;
-												polygon.Tangents[0] = vector12;
-												polygon.Tangents[1] = vector13;
-												polygon.Tangents[2] = vector14;
-												polygon.Colors[0] = value;
-												polygon.Colors[1] = value2;
-												polygon.Colors[2] = value3;
+												polygon.Normals[1] = hxNormalB;
+												polygon.Normals[2] = hxNormalC;
+												polygon.Tangents[0] = hxTangentA;
+												polygon.Tangents[1] = hxTangentA;
+												polygon.Tangents[2] = hxTangentA;
+												polygon.Colors[0] = colorA;
+												polygon.Colors[1] = colorB;
+												polygon.Colors[2] = colorC;
 												polygons.Add(polygon);
 											}
 										}
@@ -268,48 +265,48 @@ public class HxDecalClipper : IDecalClipper
 		this.decalBinormal = localMatrix.MultiplyVector(new Vector3(0f, 1f, 0f));
 		this.decalNormal = localMatrix.MultiplyVector(new Vector3(0f, 0f, 1f));
 		this.decalCenter = localMatrix.MultiplyPoint(new Vector3(0f, 0f, 0f));
-		float magnitude = this.decalTangent.magnitude;
+		float tangentLength = this.decalTangent.magnitude;
 		this.decalTangent = this.decalTangent.normalized;
-		float magnitude2 = this.decalBinormal.magnitude;
+		float binormalLength = this.decalBinormal.magnitude;
 		this.decalBinormal = this.decalBinormal.normalized;
-		float magnitude3 = this.decalNormal.magnitude;
+		float normalLength = this.decalNormal.magnitude;
 		this.decalNormal = this.decalNormal.normalized;
-		this.decalSize = new Vector3(magnitude, magnitude2, magnitude3);
-		Vector4 vector = new Vector4(-this.decalBinormal.x, -this.decalBinormal.y, -this.decalBinormal.z, this.decalSize.y * 0.5f + Vector3.Dot(this.decalCenter, this.decalBinormal));
-		Vector4 vector2 = new Vector4(this.decalBinormal.x, this.decalBinormal.y, this.decalBinormal.z, this.decalSize.y * 0.5f - Vector3.Dot(this.decalCenter, this.decalBinormal));
-		Vector4 vector3 = new Vector4(-this.decalTangent.x, -this.decalTangent.y, -this.decalTangent.z, this.decalSize.x * 0.5f + Vector3.Dot(this.decalCenter, this.decalTangent));
-		Vector4 vector4 = new Vector4(this.decalTangent.x, this.decalTangent.y, this.decalTangent.z, this.decalSize.x * 0.5f - Vector3.Dot(this.decalCenter, this.decalTangent));
-		Vector4 vector5 = new Vector4(-this.decalNormal.x, -this.decalNormal.y, -this.decalNormal.z, this.decalSize.z * 0.5f + Vector3.Dot(this.decalCenter, this.decalNormal));
-		Vector4 vector6 = new Vector4(this.decalNormal.x, this.decalNormal.y, this.decalNormal.z, this.decalSize.z * 0.5f - Vector3.Dot(this.decalCenter, this.decalNormal));
-		Vector3 vector7 = -0.5f * (this.decalTangent * this.decalSize.x + this.decalBinormal * this.decalSize.y + this.decalNormal * this.decalSize.z);
-		Vector3 vector8 = vector7;
-		Vector3 vector9 = vector8;
+		this.decalSize = new Vector3(tangentLength, binormalLength, normalLength);
+		Vector4 binormalMaxPlane = new Vector4(-this.decalBinormal.x, -this.decalBinormal.y, -this.decalBinormal.z, this.decalSize.y * 0.5f + Vector3.Dot(this.decalCenter, this.decalBinormal));
+		Vector4 binormalMinPlane = new Vector4(this.decalBinormal.x, this.decalBinormal.y, this.decalBinormal.z, this.decalSize.y * 0.5f - Vector3.Dot(this.decalCenter, this.decalBinormal));
+		Vector4 tangentMaxPlane = new Vector4(-this.decalTangent.x, -this.decalTangent.y, -this.decalTangent.z, this.decalSize.x * 0.5f + Vector3.Dot(this.decalCenter, this.decalTangent));
+		Vector4 tangentMinPlane = new Vector4(this.decalTangent.x, this.decalTangent.y, this.decalTangent.z, this.decalSize.x * 0.5f - Vector3.Dot(this.decalCenter, this.decalTangent));
+		Vector4 normalMaxPlane = new Vector4(-this.decalNormal.x, -this.decalNormal.y, -this.decalNormal.z, this.decalSize.z * 0.5f + Vector3.Dot(this.decalCenter, this.decalNormal));
+		Vector4 normalMinPlane = new Vector4(this.decalNormal.x, this.decalNormal.y, this.decalNormal.z, this.decalSize.z * 0.5f - Vector3.Dot(this.decalCenter, this.decalNormal));
+		Vector3 minCornerOffset = -0.5f * (this.decalTangent * this.decalSize.x + this.decalBinormal * this.decalSize.y + this.decalNormal * this.decalSize.z);
+		Vector3 bboxMinCorner = minCornerOffset;
+		Vector3 bboxMaxCorner = bboxMinCorner;
 		// Steps 0 then size, visiting the two extremes of each axis. A zero size on an axis would
 		// never advance this loop.
-		for (float num = 0f; num <= this.decalSize.x; num += this.decalSize.x)
+		for (float tangentStep = 0f; tangentStep <= this.decalSize.x; tangentStep += this.decalSize.x)
 		{
-			for (float num2 = 0f; num2 <= this.decalSize.y; num2 += this.decalSize.y)
+			for (float binormalStep = 0f; binormalStep <= this.decalSize.y; binormalStep += this.decalSize.y)
 			{
-				for (float num3 = 0f; num3 <= this.decalSize.z; num3 += this.decalSize.z)
+				for (float normalStep = 0f; normalStep <= this.decalSize.z; normalStep += this.decalSize.z)
 				{
-					Vector3 vector10 = vector7 + num * this.decalTangent + num2 * this.decalBinormal + num3 * this.decalNormal;
-					vector8 = Vector3.Min(vector8, vector10);
-					vector9 = Vector3.Max(vector9, vector10);
+					Vector3 corner = minCornerOffset + tangentStep * this.decalTangent + binormalStep * this.decalBinormal + normalStep * this.decalNormal;
+					bboxMinCorner = Vector3.Min(bboxMinCorner, corner);
+					bboxMaxCorner = Vector3.Max(bboxMaxCorner, corner);
 				}
 			}
 		}
-		vector8 += this.decalCenter;
-		vector9 += this.decalCenter;
-		this.bboxMin = new Hx.Geometry.Vector3(vector8.x, vector8.y, vector8.z);
-		this.bboxMax = new Hx.Geometry.Vector3(vector9.x, vector9.y, vector9.z);
-		this.planes[0] = vector;
-		this.planes[1] = vector2;
-		this.planes[2] = vector3;
-		this.planes[3] = vector4;
+		bboxMinCorner += this.decalCenter;
+		bboxMaxCorner += this.decalCenter;
+		this.bboxMin = new Hx.Geometry.Vector3(bboxMinCorner.x, bboxMinCorner.y, bboxMinCorner.z);
+		this.bboxMax = new Hx.Geometry.Vector3(bboxMaxCorner.x, bboxMaxCorner.y, bboxMaxCorner.z);
+		this.planes[0] = binormalMaxPlane;
+		this.planes[1] = binormalMinPlane;
+		this.planes[2] = tangentMaxPlane;
+		this.planes[3] = tangentMinPlane;
 		// Normal planes are stored in reverse order. All six are applied, so order only affects
 		// the intermediate polygons.
-		this.planes[4] = vector6;
-		this.planes[5] = vector5;
+		this.planes[4] = normalMinPlane;
+		this.planes[5] = normalMaxPlane;
 	}
 
 	/// <summary>
@@ -320,7 +317,7 @@ public class HxDecalClipper : IDecalClipper
 	{
 		Cyrotor.Diagnostics.Assert(clippedPolygons != null);
 		Cyrotor.Diagnostics.Assert(clippedPolygons.Count == 0);
-		int num = 0;
+		int vertexCount = 0;
 		float[] dots = this.negativesCache;
 		for (int i = 0; i < polygons.Count; i++)
 		{
@@ -337,64 +334,64 @@ public class HxDecalClipper : IDecalClipper
 			if (polygon != null)
 			{
 				clippedPolygons.Add(polygon);
-				num += polygon.NumberOfVertices;
+				vertexCount += polygon.NumberOfVertices;
 			}
 		}
-		return num;
+		return vertexCount;
 	}
 
 	private void FillMeshCache(List<HxDecalClipper.Polygon> clippedPolygons, Matrix4x4 localMatrix, Vector2 uvTiling, Vector2 uvOffset, int options)
 	{
-		Matrix4x4 inverse = localMatrix.inverse;
-		int count = this.verticesCache.Count;
-		bool flag = (options & IDecalClipperOptions.OptionAddColorFromCollidableMesh) != 0;
+		Matrix4x4 inverseLocalMatrix = localMatrix.inverse;
+		int vertexIndex = this.verticesCache.Count;
+		bool addCollidableMeshColor = (options & IDecalClipperOptions.OptionAddColorFromCollidableMesh) != 0;
 		for (int i = 0; i < clippedPolygons.Count; i++)
 		{
 			HxDecalClipper.Polygon polygon = clippedPolygons[i];
-			int num = count;
+			int firstVertexIndex = vertexIndex;
 			for (int j = 0; j < polygon.NumberOfVertices; j++)
 			{
-				Hx.Geometry.Vector3 vector = polygon.Vertices[j];
-				Hx.Geometry.Vector3 vector2 = polygon.Normals[j];
-				Hx.Geometry.Vector4 vector3 = polygon.Tangents[j];
-				Vector3 item = new Vector3(vector.X, vector.Y, vector.Z);
-				Vector3 item2 = new Vector3(vector2.X, vector2.Y, vector2.Z);
-				Vector4 item3 = new Vector4(vector3.X, vector3.Y, vector3.Z, vector3.W);
-				this.verticesCache.Add(item);
-				this.normalsCache.Add(item2);
-				this.tangentsCache.Add(item3);
-				if (flag)
+				Hx.Geometry.Vector3 hxVertex = polygon.Vertices[j];
+				Hx.Geometry.Vector3 hxNormal = polygon.Normals[j];
+				Hx.Geometry.Vector4 hxTangent = polygon.Tangents[j];
+				Vector3 vertex = new Vector3(hxVertex.X, hxVertex.Y, hxVertex.Z);
+				Vector3 normal = new Vector3(hxNormal.X, hxNormal.Y, hxNormal.Z);
+				Vector4 tangent = new Vector4(hxTangent.X, hxTangent.Y, hxTangent.Z, hxTangent.W);
+				this.verticesCache.Add(vertex);
+				this.normalsCache.Add(normal);
+				this.tangentsCache.Add(tangent);
+				if (addCollidableMeshColor)
 				{
-					Hx.Geometry.Vector4 vector4 = polygon.Colors[j];
-					byte r = (byte)Math.Max(0, Math.Min(255, (int)Math.Round(vector4.X)));
-					byte g = (byte)Math.Max(0, Math.Min(255, (int)Math.Round(vector4.Y)));
-					byte b = (byte)Math.Max(0, Math.Min(255, (int)Math.Round(vector4.Z)));
-					byte a = (byte)Math.Max(0, Math.Min(255, (int)Math.Round(vector4.W)));
+					Hx.Geometry.Vector4 color = polygon.Colors[j];
+					byte r = (byte)Math.Max(0, Math.Min(255, (int)Math.Round(color.X)));
+					byte g = (byte)Math.Max(0, Math.Min(255, (int)Math.Round(color.Y)));
+					byte b = (byte)Math.Max(0, Math.Min(255, (int)Math.Round(color.Z)));
+					byte a = (byte)Math.Max(0, Math.Min(255, (int)Math.Round(color.W)));
 					this.colorCache.Add(new Color32(r, g, b, a));
 				}
 				// Back into decal space, where the box spans -0.5..0.5, so x and z map to 0..1
-				// UVs. For example, v.x = 0.25 gives u = 0.75 before tiling and offset.
-				Vector3 v = inverse.MultiplyPoint(item);
-				float num2 = 0.5f + v.x;
-				float num3 = 0.5f + v.z;
-				Cyrotor.Diagnostics.Assert(num2 >= -0.01f);
-				Cyrotor.Diagnostics.Assert(num2 <= 1.01f);
-				Cyrotor.Diagnostics.Assert(num3 >= -0.01f);
-				Cyrotor.Diagnostics.Assert(num3 <= 1.01f);
-				num2 *= uvTiling.x;
-				num3 *= uvTiling.y;
-				num2 += uvOffset.x;
-				num3 += uvOffset.y;
-				this.uvsCache.Add(new Vector2(num2, num3));
+				// UVs. For example, decalSpacePosition.x = 0.25 gives u = 0.75 before tiling and offset.
+				Vector3 decalSpacePosition = inverseLocalMatrix.MultiplyPoint(vertex);
+				float u = 0.5f + decalSpacePosition.x;
+				float v = 0.5f + decalSpacePosition.z;
+				Cyrotor.Diagnostics.Assert(u >= -0.01f);
+				Cyrotor.Diagnostics.Assert(u <= 1.01f);
+				Cyrotor.Diagnostics.Assert(v >= -0.01f);
+				Cyrotor.Diagnostics.Assert(v <= 1.01f);
+				u *= uvTiling.x;
+				v *= uvTiling.y;
+				u += uvOffset.x;
+				v += uvOffset.y;
+				this.uvsCache.Add(new Vector2(u, v));
 				// Fan triangulation around the polygon's first vertex. A polygon with n vertices
-				// gives n - 2 triangles, for example (num, num+1, num+2).
+				// gives n - 2 triangles, for example (firstVertexIndex, firstVertexIndex+1, firstVertexIndex+2).
 				if (j < polygon.NumberOfVertices - 2)
 				{
-					this.indicesCache.Add(num);
-					this.indicesCache.Add(count + 1);
-					this.indicesCache.Add(count + 2);
+					this.indicesCache.Add(firstVertexIndex);
+					this.indicesCache.Add(vertexIndex + 1);
+					this.indicesCache.Add(vertexIndex + 2);
 				}
-				count++;
+				vertexIndex++;
 			}
 		}
 	}
@@ -532,60 +529,60 @@ public class HxDecalClipper : IDecalClipper
 			Cyrotor.Diagnostics.Assert(dots != null);
 			// dots must hold at least nine entries, one per possible vertex.
 			Cyrotor.Diagnostics.Assert(dots.Length == 10);
-			Hx.Geometry.Vector3 hxNormalA = new Hx.Geometry.Vector3(plane.x, plane.y, plane.z);
-			int num = 0;
+			Hx.Geometry.Vector3 planeNormal = new Hx.Geometry.Vector3(plane.x, plane.y, plane.z);
+			int negativeCount = 0;
 			for (int i = 0; i < polygon.NumberOfVertices; i++)
 			{
-				dots[i] = Hx.Geometry.Vector3.Dot(polygon.Vertices[i], hxNormalA) + plane.w;
+				dots[i] = Hx.Geometry.Vector3.Dot(polygon.Vertices[i], planeNormal) + plane.w;
 				if (dots[i] < 0f)
 				{
-					num++;
+					negativeCount++;
 				}
 			}
 			bool result;
-			if (num == polygon.NumberOfVertices)
+			if (negativeCount == polygon.NumberOfVertices)
 			{
 				polygon = null;
 				result = false;
 			}
-			else if (num == 0)
+			else if (negativeCount == 0)
 			{
 				result = true;
 			}
 			else
 			{
-				HxDecalClipper.Polygon orCreatePolygon = pool.GetOrCreatePolygon();
-				orCreatePolygon.NumberOfVertices = 0;
+				HxDecalClipper.Polygon clippedPolygon = pool.GetOrCreatePolygon();
+				clippedPolygon.NumberOfVertices = 0;
 				for (int j = 0; j < polygon.NumberOfVertices; j++)
 				{
-					int num2 = (j != 0) ? (j - 1) : (polygon.NumberOfVertices - 1);
-					if ((dots[j] < 0f) != (dots[num2] < 0f))
+					int previousIndex = (j != 0) ? (j - 1) : (polygon.NumberOfVertices - 1);
+					if ((dots[j] < 0f) != (dots[previousIndex] < 0f))
 					{
-						float num3 = dots[j];
-						float num4 = dots[num2];
+						float currentDot = dots[j];
+						float previousDot = dots[previousIndex];
 						// Fraction from vertex j toward the previous vertex where the signed
 						// distance is zero. For example, distances 2 and -2 give 0.5.
-						float num5 = num3 / (num3 - num4);
-						Cyrotor.Diagnostics.Assert(num5 >= 0f);
-						Cyrotor.Diagnostics.Assert(num5 <= 1.001f);
-						orCreatePolygon.Vertices[orCreatePolygon.NumberOfVertices] = Hx.Geometry.Vector3.Lerp(polygon.Vertices[j], polygon.Vertices[num2], num5);
-						orCreatePolygon.Tangents[orCreatePolygon.NumberOfVertices] = Hx.Geometry.Vector4.Lerp(polygon.Tangents[j], polygon.Tangents[num2], num5);
+						float fraction = currentDot / (currentDot - previousDot);
+						Cyrotor.Diagnostics.Assert(fraction >= 0f);
+						Cyrotor.Diagnostics.Assert(fraction <= 1.001f);
+						clippedPolygon.Vertices[clippedPolygon.NumberOfVertices] = Hx.Geometry.Vector3.Lerp(polygon.Vertices[j], polygon.Vertices[previousIndex], fraction);
+						clippedPolygon.Tangents[clippedPolygon.NumberOfVertices] = Hx.Geometry.Vector4.Lerp(polygon.Tangents[j], polygon.Tangents[previousIndex], fraction);
 						// Renormalized because interpolating between two unit normals shortens the
 						// result.
-						orCreatePolygon.Normals[orCreatePolygon.NumberOfVertices] = Hx.Geometry.Vector3.Lerp(polygon.Normals[j], polygon.Normals[num2], num5).Normalized();
-						orCreatePolygon.Colors[orCreatePolygon.NumberOfVertices] = Hx.Geometry.Vector4.Lerp(polygon.Colors[j], polygon.Colors[num2], num5);
-						orCreatePolygon.NumberOfVertices++;
+						clippedPolygon.Normals[clippedPolygon.NumberOfVertices] = Hx.Geometry.Vector3.Lerp(polygon.Normals[j], polygon.Normals[previousIndex], fraction).Normalized();
+						clippedPolygon.Colors[clippedPolygon.NumberOfVertices] = Hx.Geometry.Vector4.Lerp(polygon.Colors[j], polygon.Colors[previousIndex], fraction);
+						clippedPolygon.NumberOfVertices++;
 					}
 					if (dots[j] >= 0f)
 					{
-						orCreatePolygon.Tangents[orCreatePolygon.NumberOfVertices] = polygon.Tangents[j];
-						orCreatePolygon.Vertices[orCreatePolygon.NumberOfVertices] = polygon.Vertices[j];
-						orCreatePolygon.Normals[orCreatePolygon.NumberOfVertices] = polygon.Normals[j];
-						orCreatePolygon.Colors[orCreatePolygon.NumberOfVertices] = polygon.Colors[j];
-						orCreatePolygon.NumberOfVertices++;
+						clippedPolygon.Tangents[clippedPolygon.NumberOfVertices] = polygon.Tangents[j];
+						clippedPolygon.Vertices[clippedPolygon.NumberOfVertices] = polygon.Vertices[j];
+						clippedPolygon.Normals[clippedPolygon.NumberOfVertices] = polygon.Normals[j];
+						clippedPolygon.Colors[clippedPolygon.NumberOfVertices] = polygon.Colors[j];
+						clippedPolygon.NumberOfVertices++;
 					}
 				}
-				polygon = orCreatePolygon;
+				polygon = clippedPolygon;
 				result = true;
 			}
 			return result;
