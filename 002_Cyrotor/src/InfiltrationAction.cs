@@ -69,8 +69,8 @@ public abstract class InfiltrationAction : ConstructibleElement
 		if ((service != null) && (service.Game != null))
 		{
 			IGameEntity entity;
-			IGameEntityRepositoryService service2 = ((Cyrotor.Unity.Framework.IServiceProvider)service.Game.Services).GetService<IGameEntityRepositoryService>();
-			if ((service2 != null) && service2.TryGetValue(infiltratedCityGUID, out entity))
+			IGameEntityRepositoryService gameEntityRepositoryService = ((Cyrotor.Unity.Framework.IServiceProvider)service.Game.Services).GetService<IGameEntityRepositoryService>();
+			if ((gameEntityRepositoryService != null) && gameEntityRepositoryService.TryGetValue(infiltratedCityGUID, out entity))
 			{
 				Unit spyHero;
 				InfiltrationProcessus.InfiltrationState infiltrationState;
@@ -140,13 +140,13 @@ public abstract class InfiltrationAction : ConstructibleElement
 	            // Only the acting empire gets notified.
                 if (actingEmpire.Index == notifiedEmpire.Index)
 	            {
-                    IEventService eventService4 = Services.GetService<IEventService>();
-                    if (eventService4 == null)
+                    IEventService actingEmpireEventService = Services.GetService<IEventService>();
+                    if (actingEmpireEventService == null)
                     {
                         return false;
                     }
 
-                    infiltrationAction.Notify(eventService4, notifiedEmpire, actingEmpire, order);
+                    infiltrationAction.Notify(actingEmpireEventService, notifiedEmpire, actingEmpire, order);
 	                return true;
 	            }
 
@@ -156,13 +156,13 @@ public abstract class InfiltrationAction : ConstructibleElement
 	    }
 
 	    // Notify actor AND target. (Default)
-        IEventService eventService1 = Services.GetService<IEventService>();
-	    if (eventService1 == null)
+        IEventService eventService = Services.GetService<IEventService>();
+	    if (eventService == null)
 	    {
 	        return false;
 	    }
 
-	    infiltrationAction.Notify(eventService1, notifiedEmpire, actingEmpire, order);
+	    infiltrationAction.Notify(eventService, notifiedEmpire, actingEmpire, order);
 	    return true;
 	}
 
@@ -171,10 +171,10 @@ public abstract class InfiltrationAction : ConstructibleElement
 		DepartmentOfIntelligence agency = empire.GetAgency<DepartmentOfIntelligence>();
 		if (agency != null)
 		{
-			float num;
-			if (agency.TryGetInfiltrationStockValue(order.InfiltratedCityGUID, out num))
+			float infiltrationStock;
+			if (agency.TryGetInfiltrationStockValue(order.InfiltratedCityGUID, out infiltrationStock))
 			{
-				return agency.TryTransferInfiltrationStock(order.InfiltratedCityGUID, -num);
+				return agency.TryTransferInfiltrationStock(order.InfiltratedCityGUID, -infiltrationStock);
 			}
 		}
 		return false;
@@ -195,15 +195,15 @@ public abstract class InfiltrationAction : ConstructibleElement
 		{
 			InterpreterContext context = null;
 			context = CreateContext(empire, order.InfiltratedCityGUID);
-			bool flag = true;
+			bool allTransferred = true;
 			for (int i = 0; i < order.InfiltrationCosts.Length; i++)
 			{
 				if (order.InfiltrationCosts[i] != null)
 				{
-					flag &= agency.TryTransferResources(context.SimulationObject, order.InfiltrationCosts[i].ResourceName, -order.InfiltrationCosts[i].Value);
+					allTransferred &= agency.TryTransferResources(context.SimulationObject, order.InfiltrationCosts[i].ResourceName, -order.InfiltrationCosts[i].Value);
 				}
 			}
-			return flag;
+			return allTransferred;
 		}
 		return true;
 	}
@@ -214,8 +214,8 @@ public abstract class InfiltrationAction : ConstructibleElement
 		IDatabase<InfiltrationAction> database = Databases.GetDatabase<InfiltrationAction>(false);
 		if ((database != null) && database.TryGetValue(order.InfiltrationActionName, out action))
 		{
-			float oxp = action.ExperienceReward;
-			if (oxp > 0)
+			float experienceReward = action.ExperienceReward;
+			if (experienceReward > 0)
 			{
 				Unit unit;
 				InfiltrationProcessus.InfiltrationState spyState;
@@ -224,15 +224,15 @@ public abstract class InfiltrationAction : ConstructibleElement
 				{
 					if (agency.TryGetSpyOnGarrison(order.InfiltratedCityGUID, out unit, out spyState))
 					{
-						unit.GainXp(oxp, false, true);
+						unit.GainXp(experienceReward, false, true);
 					}
 					for (int i = 0; i < agency.SpiedGarrisons.Count; i++)
 					{
 						if (agency.SpiedGarrisons[i].GUID == order.InfiltratedCityGUID)
 						{
-							float propertyValue = agency.SpiedGarrisons[i].GetPropertyValue(SimulationProperties.Seniority);
-							float num6 = DepartmentOfIntelligence.ComputeInfiltrationActionSeniority(empire, unit, action);
-							agency.SpiedGarrisons[i].SetPropertyBaseValue(SimulationProperties.Seniority, propertyValue + num6);
+							float seniority = agency.SpiedGarrisons[i].GetPropertyValue(SimulationProperties.Seniority);
+							float actionSeniority = DepartmentOfIntelligence.ComputeInfiltrationActionSeniority(empire, unit, action);
+							agency.SpiedGarrisons[i].SetPropertyBaseValue(SimulationProperties.Seniority, seniority + actionSeniority);
 							agency.SpiedGarrisons[i].Refresh(false);
 							break;
 						}
@@ -323,7 +323,7 @@ public abstract class InfiltrationAction : ConstructibleElement
 		{
 			return true;
 		}
-		bool flag = true;
+		bool prerequisitesMet = true;
 		for (int i = 0; i < this.Prerequisites.Length; i++)
 		{
 			if (!this.Prerequisites[i].Check(context))
@@ -335,10 +335,10 @@ public abstract class InfiltrationAction : ConstructibleElement
 						failureFlags.AddOnce(this.Prerequisites[i].Flags[j]);
 					}
 				}
-				flag = false;
+				prerequisitesMet = false;
 			}
 		}
-		return flag;
+		return prerequisitesMet;
 	}
 
 	protected virtual bool CheckCosts(Cyrotor.Unity.Simulation.Advanced.InterpreterContext context)
@@ -356,14 +356,14 @@ public abstract class InfiltrationAction : ConstructibleElement
 		IDatabase<ResourceDefinition> database = Databases.GetDatabase<ResourceDefinition>(false);
 		for (int i = 0; i < InfiltrationAction.Context.ConstructionCosts.Length; i++)
 		{
-			float value = InfiltrationAction.Context.ConstructionCosts[i].GetValue();
+			float costValue = InfiltrationAction.Context.ConstructionCosts[i].GetValue();
 			StaticString resourceName = InfiltrationAction.Context.ConstructionCosts[i].ResourceName;
 			ResourceDefinition resource;
 			ResourceLocationDefinition locationDefinition;
 			if (((database.TryGetValue(resourceName, out resource) && (resource.ResourceLocationDefinitions != null)) && (resource.ResourceLocationDefinitions.Length > 0)))
 			{
 				SimulationObject objectForWhichResourcesAreTransfered = null;
-				SimulationObject simulationObject2 = null;
+				SimulationObject singleLocationObject = null;
 				StaticString resourceStockPropertyName = StaticString.Empty;
 				for (int j = 0; j < resource.ResourceLocationDefinitions.Length; j++)
 				{
@@ -375,22 +375,22 @@ public abstract class InfiltrationAction : ConstructibleElement
 						{
 							contextObject = contextObject.Parent;
 						}
-						SimulationObject[] array = locationDefinition.LocationPath.GetValidatedObjects(contextObject, PathNavigatorSemantic.Default);
-						if ((array == null) || (array.Length == 0))
+						SimulationObject[] locationObjects = locationDefinition.LocationPath.GetValidatedObjects(contextObject, PathNavigatorSemantic.Default);
+						if ((locationObjects == null) || (locationObjects.Length == 0))
 						{
 							continue;
 						}
-						if ((array.Length == 1) && (simulationObject2 == null))
+						if ((locationObjects.Length == 1) && (singleLocationObject == null))
 						{
-							simulationObject2 = array[0];
+							singleLocationObject = locationObjects[0];
 							resourceStockPropertyName = locationDefinition.ResourceStockPropertyName;
-							if (simulationObject2 == context.SimulationObject)
+							if (singleLocationObject == context.SimulationObject)
 							{
 								objectForWhichResourcesAreTransfered = context.SimulationObject;
 								break;
 							}
 						}
-						else if (Enumerable.Contains<SimulationObject>(array, context.SimulationObject))
+						else if (Enumerable.Contains<SimulationObject>(locationObjects, context.SimulationObject))
 						{
 							objectForWhichResourcesAreTransfered = context.SimulationObject;
 							resourceStockPropertyName = locationDefinition.ResourceStockPropertyName;
@@ -398,14 +398,14 @@ public abstract class InfiltrationAction : ConstructibleElement
 						}
 					}
 				}
-				if ((objectForWhichResourcesAreTransfered == null) && (simulationObject2 != null))
+				if ((objectForWhichResourcesAreTransfered == null) && (singleLocationObject != null))
 				{
-					objectForWhichResourcesAreTransfered = simulationObject2;
+					objectForWhichResourcesAreTransfered = singleLocationObject;
 				}
 				if ((objectForWhichResourcesAreTransfered != null) && !StaticString.IsNullOrEmpty(resourceStockPropertyName))
 				{
-					float propertyValue = objectForWhichResourcesAreTransfered.GetPropertyValue(resourceStockPropertyName);
-					if (propertyValue < value)
+					float resourceStock = objectForWhichResourcesAreTransfered.GetPropertyValue(resourceStockPropertyName);
+					if (resourceStock < costValue)
 					{
 						return false;
 					}
