@@ -143,11 +143,11 @@ public class MenuScoreScreen : GuiMenuScreen
 							allAllied = false;
 							break;
 						}
-						foreach (EmpireInfo empireInfo2 in this.winners)
+						foreach (EmpireInfo otherWinner in this.winners)
 						{
-							if (empireInfo2.EmpireIndex != empireInfo.EmpireIndex)
+							if (otherWinner.EmpireIndex != empireInfo.EmpireIndex)
 							{
-								if (!empireInfo.AlliedIndexList.Contains(empireInfo2.EmpireIndex))
+								if (!empireInfo.AlliedIndexList.Contains(otherWinner.EmpireIndex))
 								{
 									allAllied = false;
 									break;
@@ -332,7 +332,7 @@ public class MenuScoreScreen : GuiMenuScreen
 	/// </summary>
 	private void RefreshWinnerLine(AgeTransform tableitem, EmpireInfo winnerInfo, int index)
 	{
-		WinnerLine component = tableitem.GetComponent<WinnerLine>();
+		WinnerLine winnerLine = tableitem.GetComponent<WinnerLine>();
 		GuiElement element;
 		string conditions = string.Empty;
 		for (int i = 0; i < winnerInfo.VictoryConditions.Length; i++)
@@ -347,12 +347,12 @@ public class MenuScoreScreen : GuiMenuScreen
 			}
 		}
 		GuiFaction guiFaction = new GuiFaction(winnerInfo.Faction);
-		component.WinnerLogo.Image = guiFaction.GetImageTexture(GuiPanel.IconSize.LogoLarge, true);
-		component.WinnerLogoNackground.TintColor = winnerInfo.FactionColor;
-		component.WinnerPortrait.Image = guiFaction.GetImageTexture(GuiPanel.IconSize.Leader, true);
-		component.WinnerName.Text = winnerInfo.LocalizedName;
-		component.WinnerFaction.Text = winnerInfo.Faction.LocalizedName;
-		component.WinnerCondition.Text = conditions;
+		winnerLine.WinnerLogo.Image = guiFaction.GetImageTexture(GuiPanel.IconSize.LogoLarge, true);
+		winnerLine.WinnerLogoNackground.TintColor = winnerInfo.FactionColor;
+		winnerLine.WinnerPortrait.Image = guiFaction.GetImageTexture(GuiPanel.IconSize.Leader, true);
+		winnerLine.WinnerName.Text = winnerInfo.LocalizedName;
+		winnerLine.WinnerFaction.Text = winnerInfo.Faction.LocalizedName;
+		winnerLine.WinnerCondition.Text = conditions;
 	}
 
 	public static readonly StaticString EndGameMusicName = "EndGameMusic";
