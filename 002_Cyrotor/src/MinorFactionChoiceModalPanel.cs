@@ -265,16 +265,16 @@ public class MinorFactionChoiceModalPanel : GuiPlayerControllerModalPanel
 
         // A swap is posted as one order with two instructions: release the slot's current faction,
         // then assimilate the selected one.
-        var item1 = new OrderAssimilateFaction.AssimilationInstruction
+        var dismissInstruction = new OrderAssimilateFaction.AssimilationInstruction
                         {
                             AssimilationState = false, FactionName = this.CurrentlyAssimilatedInSlot.Name
                         };
-        var item2 = new OrderAssimilateFaction.AssimilationInstruction
+        var assimilateInstruction = new OrderAssimilateFaction.AssimilationInstruction
                         {
                             AssimilationState = true, FactionName = this.SelectedMinorFaction.Name
                         };
 
-        var order = new OrderAssimilateFaction(this.Empire.Index, new[] { item1, item2 });
+        var order = new OrderAssimilateFaction(this.Empire.Index, new[] { dismissInstruction, assimilateInstruction });
 
         this.PlayerController.PostOrder(order);
 
