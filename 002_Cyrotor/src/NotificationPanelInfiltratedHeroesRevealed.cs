@@ -38,43 +38,43 @@ public class NotificationPanelInfiltratedHeroesRevealed : NotificationPanelBase
 		if (this.guiNotification != null && this.notificationItem != null)
 		{
 			this.SetHeader();
-			GuiNotificationInfiltratedHeroesRevealed guiNotificationInfiltratedHeroesRevealed = this.guiNotification as GuiNotificationInfiltratedHeroesRevealed;
-			if (guiNotificationInfiltratedHeroesRevealed != null)
+			GuiNotificationInfiltratedHeroesRevealed heroesRevealedNotification = this.guiNotification as GuiNotificationInfiltratedHeroesRevealed;
+			if (heroesRevealedNotification != null)
 			{
-				EventInfiltratedHeroesRevealed eventInfiltratedHeroesRevealed = guiNotificationInfiltratedHeroesRevealed.RaisedEvent as EventInfiltratedHeroesRevealed;
-				if (eventInfiltratedHeroesRevealed != null)
+				EventInfiltratedHeroesRevealed heroesRevealedEvent = heroesRevealedNotification.RaisedEvent as EventInfiltratedHeroesRevealed;
+				if (heroesRevealedEvent != null)
 				{
-					this.revealedEmpire = eventInfiltratedHeroesRevealed.RevealedEmpire;
+					this.revealedEmpire = heroesRevealedEvent.RevealedEmpire;
 					// Stays 0 for a null or empty GUID array. That selects the "none" text and
 					// hides the table.
-					int num = 0;
-					if (eventInfiltratedHeroesRevealed.UnitGUIDs != null && eventInfiltratedHeroesRevealed.UnitGUIDs.Length > 0)
+					int revealedHeroCount = 0;
+					if (heroesRevealedEvent.UnitGUIDs != null && heroesRevealedEvent.UnitGUIDs.Length > 0)
 					{
-						num = eventInfiltratedHeroesRevealed.UnitGUIDs.Length;
+						revealedHeroCount = heroesRevealedEvent.UnitGUIDs.Length;
 					}
-					GuiEmpire guiEmpire = new GuiEmpire(eventInfiltratedHeroesRevealed.RevealedEmpire);
+					GuiEmpire guiEmpire = new GuiEmpire(heroesRevealedEvent.RevealedEmpire);
 					// The base height is the content margins plus the table's top margin. The
 					// table's height and bottom margin are added only when the table is shown.
 					this.MainPanel.Height = this.ContentPanel.PixelMarginTop + this.RevealedHeroesTable.PixelMarginTop + this.ContentPanel.PixelMarginBottom;
-					if (num > 0)
+					if (revealedHeroCount > 0)
 					{
 						this.RevealedHeroesTable.Visible = true;
 						// Reset before the rows are rebuilt and arranged. The height read
 						// afterwards is what gets added to the panel.
 						this.RevealedHeroesTable.Height = 0f;
-						this.RevealedHeroesTable.ReserveChildren(eventInfiltratedHeroesRevealed.UnitGUIDs.Length, this.RevealedHeroPrefab, "Item");
-						this.RevealedHeroesTable.RefreshChildrenArray<GameEntityGUID>(eventInfiltratedHeroesRevealed.UnitGUIDs, new AgeTransform.RefreshTableItem<GameEntityGUID>(this.RefreshRevealedHero), true, false);
+						this.RevealedHeroesTable.ReserveChildren(heroesRevealedEvent.UnitGUIDs.Length, this.RevealedHeroPrefab, "Item");
+						this.RevealedHeroesTable.RefreshChildrenArray<GameEntityGUID>(heroesRevealedEvent.UnitGUIDs, new AgeTransform.RefreshTableItem<GameEntityGUID>(this.RefreshRevealedHero), true, false);
 						this.RevealedHeroesTable.ArrangeChildren();
 						// A value of -1 selects the full-reveal texts; any other value gives the
 						// partial text.
-						bool flag = eventInfiltratedHeroesRevealed.NumberOfSpiesToReveal == -1;
-						if (flag)
+						bool isFullReveal = heroesRevealedEvent.NumberOfSpiesToReveal == -1;
+						if (isFullReveal)
 						{
 							// The plural text also receives the count as its second format
 							// argument, so 3 units pass "3".
-							if (num > 1)
+							if (revealedHeroCount > 1)
 							{
-								this.ResultTitle.Text = string.Format(AgeLocalizer.Instance.LocalizeString("%NotificationInfiltratedHeroesRevealFullPlural"), guiEmpire.GetColorizedLocalizedNameAndFaction(this.playerControllerRepository.ActivePlayerController.Empire as Empire, false), num.ToString());
+								this.ResultTitle.Text = string.Format(AgeLocalizer.Instance.LocalizeString("%NotificationInfiltratedHeroesRevealFullPlural"), guiEmpire.GetColorizedLocalizedNameAndFaction(this.playerControllerRepository.ActivePlayerController.Empire as Empire, false), revealedHeroCount.ToString());
 							}
 							else
 							{
@@ -146,7 +146,7 @@ public class NotificationPanelInfiltratedHeroesRevealed : NotificationPanelBase
 
 	private void RefreshRevealedHero(AgeTransform tableitem, GameEntityGUID unitGUID, int index)
 	{
-		RevealedHeroLine component = tableitem.GetComponent<RevealedHeroLine>();
+		RevealedHeroLine revealedHeroLine = tableitem.GetComponent<RevealedHeroLine>();
 		IGameEntity gameEntity = null;
 		// A GUID missing from the repository, or an entity that is not a Unit, leaves its row
 		// unrefreshed.
@@ -155,7 +155,7 @@ public class NotificationPanelInfiltratedHeroesRevealed : NotificationPanelBase
 			Unit spy = gameEntity as Unit;
 			if (spy != null)
 			{
-				component.RefreshContent(this.playerControllerRepository.ActivePlayerController.Empire as Empire, this.revealedEmpire, spy);
+				revealedHeroLine.RefreshContent(this.playerControllerRepository.ActivePlayerController.Empire as Empire, this.revealedEmpire, spy);
 			}
 		}
 	}
