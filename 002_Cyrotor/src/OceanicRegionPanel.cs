@@ -163,8 +163,8 @@ public class OceanicRegionPanel : GuiPanel
 	{
 		for (int i = 0; i < this.FortressesTable.GetChildren().Count; i++)
 		{
-			FortressLine component = this.FortressesTable.GetChildren()[i].GetComponent<FortressLine>();
-			component.SelectionToggle.State = (component.Fortress == MetaPanelFortress.CurrentFortress);
+			FortressLine fortressLine = this.FortressesTable.GetChildren()[i].GetComponent<FortressLine>();
+			fortressLine.SelectionToggle.State = (fortressLine.Fortress == MetaPanelFortress.CurrentFortress);
 		}
 	}
 
@@ -303,14 +303,14 @@ public class OceanicRegionPanel : GuiPanel
 	private void UpdateFortress(AgeTransform tableitem, Fortress fortress, int index)
 	{
 		tableitem.StartNewMesh = true;
-		FortressLine component = tableitem.GetComponent<FortressLine>();
-		component.Bind(fortress, this.Empire, base.gameObject, false);
-		component.AgeTransform.Enable = true;
-		if (component.GarrisonShortcutButton != null)
+		FortressLine fortressLine = tableitem.GetComponent<FortressLine>();
+		fortressLine.Bind(fortress, this.Empire, base.gameObject, false);
+		fortressLine.AgeTransform.Enable = true;
+		if (fortressLine.GarrisonShortcutButton != null)
 		{
-			component.GarrisonShortcutButton.AgeTransform.Visible = true;
+			fortressLine.GarrisonShortcutButton.AgeTransform.Visible = true;
 		}
-		component.RefreshContent();
+		fortressLine.RefreshContent();
 	}
 
 	private void Fortress_Refreshed(object sender)
@@ -338,10 +338,10 @@ public class OceanicRegionPanel : GuiPanel
 		{
 			IPlayerControllerRepositoryService service = base.Game.Services.GetService<IPlayerControllerRepositoryService>();
 			global::Cyrotor.Diagnostics.Assert(service != null);
-			bool flag = service.ActivePlayerController.CanSendOrders();
-			if (this.interactionsAllowed != flag)
+			bool canSendOrders = service.ActivePlayerController.CanSendOrders();
+			if (this.interactionsAllowed != canSendOrders)
 			{
-				this.interactionsAllowed = flag;
+				this.interactionsAllowed = canSendOrders;
 				base.NeedRefresh = true;
 				if (!this.interactionsAllowed && MessagePanel.Instance.IsVisible)
 				{
