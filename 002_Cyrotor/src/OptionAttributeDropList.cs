@@ -18,36 +18,36 @@ public class OptionAttributeDropList : OptionAttributeItem
 		base.Initialize(option, parent);
 		this.optionTypeDropListAttribute = (base.Option.OptionTypeAttribute as Cyrotor.Unity.Options.OptionTypeDropListAttribute);
 		Cyrotor.Diagnostics.Assert(this.optionTypeDropListAttribute != null);
-		List<string> list = new List<string>();
-		List<string> list2 = new List<string>();
+		List<string> itemTable = new List<string>();
+		List<string> tooltipTable = new List<string>();
 		// With no declared items, the current value is the sole entry and selection changes are
 		// ignored.
 		if (this.optionTypeDropListAttribute.Items.Length == 0)
 		{
-			list.Add(option.GetValue().ToString());
-			list2.Add(option.GetValue().ToString());
+			itemTable.Add(option.GetValue().ToString());
+			tooltipTable.Add(option.GetValue().ToString());
 		}
 		else
 		{
 			for (int i = 0; i < this.optionTypeDropListAttribute.Items.Length; i++)
 			{
-				string text = this.optionTypeDropListAttribute.Items[i];
+				string item = this.optionTypeDropListAttribute.Items[i];
 				// Resolution items are shown verbatim; others become localization keys built from
 				// title and item.
 				if (this.optionTypeDropListAttribute.Title == "Resolution")
 				{
-					list.Add(text);
-					list2.Add(text);
+					itemTable.Add(item);
+					tooltipTable.Add(item);
 				}
 				else
 				{
-					list.Add("%" + this.optionTypeDropListAttribute.Title + text + "Title");
-					list2.Add("%" + this.optionTypeDropListAttribute.Title + text + "Description");
+					itemTable.Add("%" + this.optionTypeDropListAttribute.Title + item + "Title");
+					tooltipTable.Add("%" + this.optionTypeDropListAttribute.Title + item + "Description");
 				}
 			}
 		}
-		this.DropList.ItemTable = list.ToArray();
-		this.DropList.TooltipTable = list2.ToArray();
+		this.DropList.ItemTable = itemTable.ToArray();
+		this.DropList.TooltipTable = tooltipTable.ToArray();
 	}
 
 	public override void RefreshContent()
