@@ -119,10 +119,9 @@ public class OrderChangeUnitsTargetingAndStrategy : Order
 		for (int i = 0; i < this.UnitStrategies.Length; i++)
 		{
 			OrderChangeUnitsTargetingAndStrategy.UnitTargetingData[] unitStrategies = this.UnitStrategies;
-			int num = i;
 			GameEntityGUID guid = (GameEntityGUID)reader.ReadUInt64();
-			string value = reader.ReadString();
-			unitStrategies[num] = new OrderChangeUnitsTargetingAndStrategy.UnitTargetingData(guid, value);
+			string strategy = reader.ReadString();
+			unitStrategies[i] = new OrderChangeUnitsTargetingAndStrategy.UnitTargetingData(guid, strategy);
 		}
 	}
 
