@@ -30,13 +30,13 @@ public class OrderHealUnits : Order
 	/// </summary>
 	public OrderHealUnits(int empireIndex, IEnumerable<Unit> units) : base(empireIndex)
 	{
-		int num = units.Count<Unit>();
-		this.UnitGUIDs = new GameEntityGUID[num];
-		int num2 = 0;
-		foreach (Unit current in units)
+		int unitCount = units.Count<Unit>();
+		this.UnitGUIDs = new GameEntityGUID[unitCount];
+		int index = 0;
+		foreach (Unit unit in units)
 		{
-			this.UnitGUIDs[num2] = current.GUID;
-			num2++;
+			this.UnitGUIDs[index] = unit.GUID;
+			index++;
 		}
 	}
 
@@ -57,11 +57,11 @@ public class OrderHealUnits : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
-		int num = reader.ReadInt32();
+		int unitCount = reader.ReadInt32();
 		// Each GUID is 8 bytes. A count larger than remaining bytes / 8 throws before allocation.
-		OrderHealUnits.CheckCount(reader, num, 8);
-		this.UnitGUIDs = new GameEntityGUID[num];
-		for (int i = 0; i < num; i++)
+		OrderHealUnits.CheckCount(reader, unitCount, 8);
+		this.UnitGUIDs = new GameEntityGUID[unitCount];
+		for (int i = 0; i < unitCount; i++)
 		{
 			this.UnitGUIDs[i] = reader.ReadUInt64();
 		}
