@@ -136,9 +136,9 @@ public class OrderInteractWith : Cyrotor.Unity.Game.Orders.Order
 		this.Rewarding = reader.ReadBoolean();
 		if (this.Rewarding)
 		{
-			int num = reader.ReadInt32();
-			this.QuestRewards = new QuestReward[num];
-			for (int i = 0; i < num; i++)
+			int questRewardCount = reader.ReadInt32();
+			this.QuestRewards = new QuestReward[questRewardCount];
+			for (int i = 0; i < questRewardCount; i++)
 			{
 				this.QuestRewards[i] = new QuestReward();
 				this.QuestRewards[i].Deserialize(reader);
