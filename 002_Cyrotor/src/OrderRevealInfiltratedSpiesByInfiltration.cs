@@ -63,11 +63,11 @@ public class OrderRevealInfiltratedSpiesByInfiltration : Order, IOrderByInfiltra
 		IOrderByInfiltrationExtension.Unpack(this, reader);
 		Damage = reader.ReadSingle();
 		NumberOfSpiesToReveal = reader.ReadInt32();
-		int num = reader.ReadInt32();
-		if (num > 0)
+		int infiltratedHeroCount = reader.ReadInt32();
+		if (infiltratedHeroCount > 0)
 		{
-			InfiltratedHeroGUIDs = new GameEntityGUID[num];
-			for (int i = 0; i < num; i++)
+			InfiltratedHeroGUIDs = new GameEntityGUID[infiltratedHeroCount];
+			for (int i = 0; i < infiltratedHeroCount; i++)
 			{
 				InfiltratedHeroGUIDs[i] = (GameEntityGUID)reader.ReadUInt64();
 			}
