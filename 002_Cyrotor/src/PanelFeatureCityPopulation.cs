@@ -25,11 +25,11 @@ public class PanelFeatureCityPopulation : PanelFeatureEffects
 		if (propertyEffectFeatureProvider != null)
 		{
 			SimulationObject simulationObject = propertyEffectFeatureProvider.GetSimulationObject();
-			float propertyValue = simulationObject.GetPropertyValue(SimulationProperties.Population);
-			string item = string.Format(AgeLocalizer.Instance.LocalizeString("%FeaturePopulationWorkersFromPopulation"), GuiFormater.FormatGui(propertyValue, false, true, false, 1));
-			float propertyValue2 = simulationObject.GetPropertyValue(SimulationProperties.PopulationBonus);
-			float num = 0f;
-			float num2 = 0f;
+			float population = simulationObject.GetPropertyValue(SimulationProperties.Population);
+			string populationWorkersText = string.Format(AgeLocalizer.Instance.LocalizeString("%FeaturePopulationWorkersFromPopulation"), GuiFormater.FormatGui(population, false, true, false, 1));
+			float populationBonus = simulationObject.GetPropertyValue(SimulationProperties.PopulationBonus);
+			float villageWorkers = 0f;
+			float improvementWorkers = 0f;
 			// The city is read from the second show parameter, not from the context, so
 			// improvements are counted only when that parameter is present.
 			if (parameters.Length > 1 && parameters[1] != null && parameters[1] is SimulationPropertyTooltipData)
@@ -43,16 +43,16 @@ public class PanelFeatureCityPopulation : PanelFeatureEffects
 						IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
 						if (database.ContainsKey(Camp.SimulationDescriptorDistricTypeCamp))
 						{
-							SimulationDescriptor value = database.GetValue(Camp.SimulationDescriptorDistricTypeCamp);
-							if (value != null && value.SimulationModifierDescriptors.Length > 0)
+							SimulationDescriptor campDescriptor = database.GetValue(Camp.SimulationDescriptorDistricTypeCamp);
+							if (campDescriptor != null && campDescriptor.SimulationModifierDescriptors.Length > 0)
 							{
-								for (int i = 0; i < value.SimulationModifierDescriptors.Length; i++)
+								for (int i = 0; i < campDescriptor.SimulationModifierDescriptors.Length; i++)
 								{
 									// Counts one worker per camp modifier that targets
 									// PopulationBonus, whatever that modifier's value is.
-									if (value.SimulationModifierDescriptors[i].TargetPropertyName == SimulationProperties.PopulationBonus)
+									if (campDescriptor.SimulationModifierDescriptors[i].TargetPropertyName == SimulationProperties.PopulationBonus)
 									{
-										num2 += 1f;
+										improvementWorkers += 1f;
 									}
 								}
 							}
@@ -62,16 +62,16 @@ public class PanelFeatureCityPopulation : PanelFeatureEffects
 			}
 			// Pacified villages are what is left of the bonus after improvements, so a bonus of 3
 			// with two camp modifiers gives 1 village worker and 2 improvement workers.
-			num = propertyValue2 - num2;
-			string item2 = string.Format(AgeLocalizer.Instance.LocalizeString("%FeaturePopulationWorkersFromPacifiedVillages"), GuiFormater.FormatGui(num, false, true, false, 1));
+			villageWorkers = populationBonus - improvementWorkers;
+			string villageWorkersText = string.Format(AgeLocalizer.Instance.LocalizeString("%FeaturePopulationWorkersFromPacifiedVillages"), GuiFormater.FormatGui(villageWorkers, false, true, false, 1));
 			List<Cyrotor.Unity.Gui.SimulationEffect.EffectDescription> list = new List<Cyrotor.Unity.Gui.SimulationEffect.EffectDescription>();
-			list.Add(new Cyrotor.Unity.Gui.SimulationEffect.EffectDescription(item));
-			list.Add(new Cyrotor.Unity.Gui.SimulationEffect.EffectDescription(item2));
+			list.Add(new Cyrotor.Unity.Gui.SimulationEffect.EffectDescription(populationWorkersText));
+			list.Add(new Cyrotor.Unity.Gui.SimulationEffect.EffectDescription(villageWorkersText));
 			// The improvements line is added only when at least one camp modifier was counted.
-			if (num2 > 0f)
+			if (improvementWorkers > 0f)
 			{
-				string item3 = string.Format(AgeLocalizer.Instance.LocalizeString("%FeaturePopulationWorkersFromImprovements"), GuiFormater.FormatGui(num2, false, true, false, 1));
-				list.Add(new Cyrotor.Unity.Gui.SimulationEffect.EffectDescription(item3));
+				string improvementWorkersText = string.Format(AgeLocalizer.Instance.LocalizeString("%FeaturePopulationWorkersFromImprovements"), GuiFormater.FormatGui(improvementWorkers, false, true, false, 1));
+				list.Add(new Cyrotor.Unity.Gui.SimulationEffect.EffectDescription(improvementWorkersText));
 			}
 			this.EffectMapper.LoadEffects(list, true);
 			string format = "#####0.#";
