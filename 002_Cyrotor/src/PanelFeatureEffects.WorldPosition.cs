@@ -80,8 +80,8 @@ public class PanelFeatureEffects_WorldPosition : PanelFeatureEffects
     {
         byte type = this.worldPositionningService.GetTerrainType(worldPosition);
         StaticString terrainTypeName = this.worldPositionningService.GetTerrainTypeMappingName(type);
-        byte type2 = this.worldPositionningService.GetBiomeType(worldPosition);
-        StaticString biomeTypeMappingName = this.worldPositionningService.GetBiomeTypeMappingName(type2);
+        byte biomeType = this.worldPositionningService.GetBiomeType(worldPosition);
+        StaticString biomeTypeMappingName = this.worldPositionningService.GetBiomeTypeMappingName(biomeType);
         {
             TerrainTypeMapping terrainTypeMapping;
             if (this.TerrainTypeMappingDatabase.TryGetValue(terrainTypeName, out terrainTypeMapping))
