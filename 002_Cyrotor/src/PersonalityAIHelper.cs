@@ -29,18 +29,18 @@ public class PersonalityAIHelper : AIHelper, IPersonalityAIHelper, IXmlSerializa
 	public override void ReadXml(XmlReader reader)
 	{
 		Diagnostics.Assert(reader != null);
-		int num = reader.ReadVersionAttribute();
+		int version = reader.ReadVersionAttribute();
 		base.ReadXml(reader);
 		// Saves older than version 2 hold no personalities. The slots then keep the fresh objects
 		// from Initialize, and the load flag stays false, so AddRandomPersonality can still roll.
-		if (num >= 2)
+		if (version >= 2)
 		{
-			int attribute = reader.GetAttribute<int>("Count");
+			int personalityCount = reader.GetAttribute<int>("Count");
 			reader.ReadStartElement("Personalities");
 			Diagnostics.Assert(this.personalitiesByEmpireIndex != null);
 			// The loop count comes from the saved Count attribute, not the array length. The saved
 			// indices must fit the current array.
-			for (int i = 0; i < attribute; i++)
+			for (int i = 0; i < personalityCount; i++)
 			{
 				Personality personality = new Personality(null);
 				reader.ReadElementSerializable<Personality>(ref personality);
@@ -61,9 +61,9 @@ public class PersonalityAIHelper : AIHelper, IPersonalityAIHelper, IXmlSerializa
 	public override void WriteXml(XmlWriter writer)
 	{
 		Diagnostics.Assert(writer != null);
-		int num = writer.WriteVersionAttribute(2);
+		int version = writer.WriteVersionAttribute(2);
 		base.WriteXml(writer);
-		if (num >= 2)
+		if (version >= 2)
 		{
 			writer.WriteStartElement("Personalities");
 			Diagnostics.Assert(this.personalitiesByEmpireIndex != null);
@@ -72,8 +72,8 @@ public class PersonalityAIHelper : AIHelper, IPersonalityAIHelper, IXmlSerializa
 			writer.WriteAttributeString<int>("Count", this.personalitiesByEmpireIndex.Length);
 			for (int i = 0; i < this.personalitiesByEmpireIndex.Length; i++)
 			{
-				IXmlSerializable value = this.personalitiesByEmpireIndex[i];
-				writer.WriteElementSerializable<IXmlSerializable>(ref value);
+				IXmlSerializable personality = this.personalitiesByEmpireIndex[i];
+				writer.WriteElementSerializable<IXmlSerializable>(ref personality);
 			}
 			writer.WriteEndElement();
 		}
@@ -86,10 +86,10 @@ public class PersonalityAIHelper : AIHelper, IPersonalityAIHelper, IXmlSerializa
 			throw new ArgumentNullException("empire");
 		}
 		Diagnostics.Assert(this.personalitiesByEmpireIndex != null && this.personalitiesByEmpireIndex.Length > empire.Index);
-		AIPersonalityDefinition value;
+		AIPersonalityDefinition personalityDefinition;
 		// An unknown reference logs a warning and leaves the personality unchanged instead of
 		// throwing.
-		if (!this.aiPersonalityDatabase.TryGetValue(personalityDefinitionReference, out value))
+		if (!this.aiPersonalityDatabase.TryGetValue(personalityDefinitionReference, out personalityDefinition))
 		{
 			Diagnostics.LogWarning("Can't retrieve the personality definition {0}.", new object[]
 			{
@@ -99,7 +99,7 @@ public class PersonalityAIHelper : AIHelper, IPersonalityAIHelper, IXmlSerializa
 		}
 		Personality personality = this.personalitiesByEmpireIndex[empire.Index];
 		Diagnostics.Assert(personality != null);
-		personality.AddPersonality(value);
+		personality.AddPersonality(personalityDefinition);
 	}
 
 	public void AddRandomPersonality(Empire empire)
@@ -119,51 +119,51 @@ public class PersonalityAIHelper : AIHelper, IPersonalityAIHelper, IXmlSerializa
 		Diagnostics.Assert(this.personalitiesByEmpireIndex != null);
 		Personality personality = this.personalitiesByEmpireIndex[empire.Index];
 		Diagnostics.Assert(personality != null);
-		float num = 0f;
+		float totalWeight = 0f;
 		Diagnostics.Assert(this.aiRandomPersonalityDescriptorDatabase != null);
 		using (IEnumerator<AIRandomPersonalityDescriptor> enumerator = this.aiRandomPersonalityDescriptorDatabase.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
-				AIRandomPersonalityDescriptor current = enumerator.Current;
-				Diagnostics.Assert(current != null);
-				bool flag = true;
+				AIRandomPersonalityDescriptor descriptor = enumerator.Current;
+				Diagnostics.Assert(descriptor != null);
+				bool isEligible = true;
 				// A null array means no conditions. The first failing prerequisite excludes the
 				// descriptor.
-				if (current.Prerequisites != null)
+				if (descriptor.Prerequisites != null)
 				{
-					for (int i = 0; i < current.Prerequisites.Length; i++)
+					for (int i = 0; i < descriptor.Prerequisites.Length; i++)
 					{
-						Prerequisite prerequisite = current.Prerequisites[i];
+						Prerequisite prerequisite = descriptor.Prerequisites[i];
 						Diagnostics.Assert(prerequisite != null);
 						if (!prerequisite.Check(empire.SimulationObject))
 						{
-							flag = false;
+							isEligible = false;
 							break;
 						}
 					}
 				}
-				if (flag)
+				if (isEligible)
 				{
 					// Checked against the empire's current personality, so earlier AddPersonality
 					// calls change which descriptors qualify.
-					if (current.PersonalityPrerequisites != null)
+					if (descriptor.PersonalityPrerequisites != null)
 					{
-						for (int j = 0; j < current.PersonalityPrerequisites.Length; j++)
+						for (int j = 0; j < descriptor.PersonalityPrerequisites.Length; j++)
 						{
-							PersonalityPrerequisite personalityPrerequisite = current.PersonalityPrerequisites[j];
+							PersonalityPrerequisite personalityPrerequisite = descriptor.PersonalityPrerequisites[j];
 							Diagnostics.Assert(personalityPrerequisite != null);
 							if (!personalityPrerequisite.Check(personality))
 							{
-								flag = false;
+								isEligible = false;
 								break;
 							}
 						}
 					}
-					if (flag)
+					if (isEligible)
 					{
-						num += current.Weight;
-						this.randomPersonalityDescriptorsCache.Add(current);
+						totalWeight += descriptor.Weight;
+						this.randomPersonalityDescriptorsCache.Add(descriptor);
 					}
 				}
 			}
@@ -172,24 +172,24 @@ public class PersonalityAIHelper : AIHelper, IPersonalityAIHelper, IXmlSerializa
 		// Weighted pick. With eligible weights 2, 3 and 5 the total is 10. A roll of 4 passes the
 		// first (4 > 2, leaving 2), then picks the second (2 <= 3). If nothing qualifies the total
 		// is 0 and nothing is added.
-		float num2 = this.randomNumberGeneratorAIHelper.Range(0f, num);
+		float roll = this.randomNumberGeneratorAIHelper.Range(0f, totalWeight);
 		for (int k = 0; k < this.randomPersonalityDescriptorsCache.Count; k++)
 		{
-			AIRandomPersonalityDescriptor aIRandomPersonalityDescriptor = this.randomPersonalityDescriptorsCache[k];
-			Diagnostics.Assert(aIRandomPersonalityDescriptor != null);
-			if (num2 > aIRandomPersonalityDescriptor.Weight)
+			AIRandomPersonalityDescriptor candidateDescriptor = this.randomPersonalityDescriptorsCache[k];
+			Diagnostics.Assert(candidateDescriptor != null);
+			if (roll > candidateDescriptor.Weight)
 			{
-				num2 -= aIRandomPersonalityDescriptor.Weight;
+				roll -= candidateDescriptor.Weight;
 			}
 			else
 			{
 				// Every reference of the chosen descriptor is added. A null list adds nothing but
 				// still ends the pick.
-				if (aIRandomPersonalityDescriptor.PersonalityReferences != null)
+				if (candidateDescriptor.PersonalityReferences != null)
 				{
-					for (int l = 0; l < aIRandomPersonalityDescriptor.PersonalityReferences.Length; l++)
+					for (int l = 0; l < candidateDescriptor.PersonalityReferences.Length; l++)
 					{
-						StaticString personalityDefinitionReference = aIRandomPersonalityDescriptor.PersonalityReferences[l];
+						StaticString personalityDefinitionReference = candidateDescriptor.PersonalityReferences[l];
 						this.AddPersonality(empire, personalityDefinitionReference);
 					}
 				}
@@ -215,21 +215,21 @@ public class PersonalityAIHelper : AIHelper, IPersonalityAIHelper, IXmlSerializa
 
 	public object GetRegistryValue(Type valueType, Empire empire, string regitryPath, object defaultValue = null)
 	{
-		object obj = defaultValue;
+		object baseValue = defaultValue;
 		// An empty or missing registry string keeps defaultValue. Otherwise Convert.ChangeType
 		// runs and throws if the string cannot convert to valueType.
-		string value = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue(regitryPath);
-		if (!string.IsNullOrEmpty(value))
+		string registryString = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue(regitryPath);
+		if (!string.IsNullOrEmpty(registryString))
 		{
-			obj = Convert.ChangeType(value, valueType, System.Globalization.CultureInfo.InvariantCulture);
+			baseValue = Convert.ChangeType(registryString, valueType, System.Globalization.CultureInfo.InvariantCulture);
 		}
-		return this.GetValue<object>(empire, regitryPath, obj);
+		return this.GetValue<object>(empire, regitryPath, baseValue);
 	}
 
 	public T GetRegistryValue<T>(Empire empire, string regitryPath, T defaultValue = default(T))
 	{
-		T value = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<T>(regitryPath, defaultValue);
-		return this.GetValue<T>(empire, regitryPath, value);
+		T registryValue = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<T>(regitryPath, defaultValue);
+		return this.GetValue<T>(empire, regitryPath, registryValue);
 	}
 
 	public T GetValue<T>(Empire empire, string path, T baseValue)
@@ -241,26 +241,26 @@ public class PersonalityAIHelper : AIHelper, IPersonalityAIHelper, IXmlSerializa
 		Diagnostics.Assert(this.personalitiesByEmpireIndex != null && this.personalitiesByEmpireIndex.Length > empire.Index);
 		Personality personality = this.personalitiesByEmpireIndex[empire.Index];
 		Diagnostics.Assert(personality != null);
-		T t = baseValue;
+		T modifiedValue = baseValue;
 		// The runtime type of baseValue picks the modifier, even through GetValue<object>. Types
 		// other than float, int, bool and string, and a null baseValue, are returned unchanged.
 		if (baseValue is float)
 		{
-			t = (T)((object)this.ApplyModifier(personality, (float)((object)t), path));
+			modifiedValue = (T)((object)this.ApplyModifier(personality, (float)((object)modifiedValue), path));
 		}
 		else if (baseValue is int)
 		{
-			t = (T)((object)this.ApplyModifier(personality, (int)((object)t), path));
+			modifiedValue = (T)((object)this.ApplyModifier(personality, (int)((object)modifiedValue), path));
 		}
 		else if (baseValue is bool)
 		{
-			t = (T)((object)this.ApplyModifier(personality, (bool)((object)t), path));
+			modifiedValue = (T)((object)this.ApplyModifier(personality, (bool)((object)modifiedValue), path));
 		}
 		else if (baseValue is string)
 		{
-			t = (T)((object)this.ApplyModifier(personality, (string)((object)t), path));
+			modifiedValue = (T)((object)this.ApplyModifier(personality, (string)((object)modifiedValue), path));
 		}
-		return t;
+		return modifiedValue;
 	}
 
 	public override IEnumerator Initialize(IServiceContainer serviceContainer, Game game)
@@ -303,8 +303,8 @@ public class PersonalityAIHelper : AIHelper, IPersonalityAIHelper, IXmlSerializa
 			throw new ArgumentNullException("empire");
 		}
 		Diagnostics.Assert(this.personalitiesByEmpireIndex != null && this.personalitiesByEmpireIndex.Length > empire.Index);
-		AIPersonalityDefinition value;
-		if (!this.aiPersonalityDatabase.TryGetValue(personalityDefinitionReference, out value))
+		AIPersonalityDefinition personalityDefinition;
+		if (!this.aiPersonalityDatabase.TryGetValue(personalityDefinitionReference, out personalityDefinition))
 		{
 			Diagnostics.LogWarning("Can't retrieve the personality definition {0}.", new object[]
 			{
@@ -314,7 +314,7 @@ public class PersonalityAIHelper : AIHelper, IPersonalityAIHelper, IXmlSerializa
 		}
 		Personality personality = this.personalitiesByEmpireIndex[empire.Index];
 		Diagnostics.Assert(personality != null);
-		personality.RemovePersonality(value);
+		personality.RemovePersonality(personalityDefinition);
 	}
 
 	private float ApplyModifier(Personality personality, float value, StaticString path)
