@@ -52,16 +52,16 @@ public class PointOfInterestTemplate : IDatatableElement
 		{
 			// Builds a new array on each get, so edits to the returned pairs leave Properties
 			// unchanged.
-			StringObjectPair[] array = new StringObjectPair[properties.Count];
-			int num = 0;
+			StringObjectPair[] pairs = new StringObjectPair[properties.Count];
+			int index = 0;
 			foreach (KeyValuePair<StaticString, string> property in properties)
 			{
-				array[num] = new StringObjectPair();
-				array[num].Key = property.Key;
-				array[num].Value = property.Value;
-				num++;
+				pairs[index] = new StringObjectPair();
+				pairs[index].Key = property.Key;
+				pairs[index].Value = property.Value;
+				index++;
 			}
-			return array;
+			return pairs;
 		}
 		set
 		{
