@@ -90,7 +90,7 @@ public class QuestBehavior_SeaMonsterRoaming : QuestBehavior
             hasValidMainTargetCondition,
             waitAction
         });
-        Selector<QuestArmy> selector2 = new Selector<QuestArmy>(new BehaviorNode<QuestArmy>[]
+        Selector<QuestArmy> mainTargetSelector = new Selector<QuestArmy>(new BehaviorNode<QuestArmy>[]
         {
             attackMain,
             moveToMain,
@@ -99,7 +99,7 @@ public class QuestBehavior_SeaMonsterRoaming : QuestBehavior
         Sequence<QuestArmy> seaMonsterThere = new Sequence<QuestArmy>(new BehaviorNode<QuestArmy>[]
         {
             selectTarget,
-            selector2
+            mainTargetSelector
         });
         Sequence<QuestArmy> normalStuff = new Sequence<QuestArmy>(new BehaviorNode<QuestArmy>[]
         {
