@@ -36,10 +36,10 @@ public class QuestBehaviourTreeNode_ConditionCheck_HasResourceAmount : QuestBeha
 			DepartmentOfTheTreasury agency = gameEvent.Empire.GetAgency<DepartmentOfTheTreasury>();
 			if (agency != null)
 			{
-				float num;
+				float resourceStock;
 				// The float stock is compared with the int target. A stock of 9.5 against a target
 				// of 10 fails; 10.0 succeeds.
-				if (agency.TryGetResourceStockValue(gameEvent.Empire.SimulationObject, this.ResourceName, out num, false) && num >= this.WantedAmount)
+				if (agency.TryGetResourceStockValue(gameEvent.Empire.SimulationObject, this.ResourceName, out resourceStock, false) && resourceStock >= this.WantedAmount)
 				{
 					return Cyrotor.Unity.AI.BehaviourTree.State.Success;
 				}
@@ -97,7 +97,7 @@ public class QuestBehaviourTreeNode_ConditionCheck_HasResourceAmount : QuestBeha
 		if (this.WantedAmount == -1)
 		{
 			QuestRegisterVariable questRegisterVariable;
-			IDroppable droppable2;
+			IDroppable droppable;
 			// A register variable wins over a drop-list DroppableInteger with the same name.
 			if (questBehaviour.TryGetQuestVariableValueByName(this.WantedAmountVarName, out questRegisterVariable))
 			{
@@ -111,9 +111,9 @@ public class QuestBehaviourTreeNode_ConditionCheck_HasResourceAmount : QuestBeha
 				}
 				this.WantedAmount = questRegisterVariable.Value;
 			}
-			else if (questBehaviour.TryGetQuestVariableValueByName(this.WantedAmountVarName, out droppable2))
+			else if (questBehaviour.TryGetQuestVariableValueByName(this.WantedAmountVarName, out droppable))
 			{
-				if (droppable2 == null)
+				if (droppable == null)
 				{
 					Diagnostics.LogError("QuestDropListVariableDefinition is null, quest variable (varname: '{0}')", new object[]
 					{
@@ -121,7 +121,7 @@ public class QuestBehaviourTreeNode_ConditionCheck_HasResourceAmount : QuestBeha
 					});
 					return false;
 				}
-				DroppableInteger droppableInteger = droppable2 as DroppableInteger;
+				DroppableInteger droppableInteger = droppable as DroppableInteger;
 				if (droppableInteger == null)
 				{
 					Diagnostics.LogError("QuestDropListVariableDefinition does not contains a DroppableInteger (varname: '{0}')", new object[]
