@@ -26,10 +26,10 @@ public class QuestTargetWorldPosition : QuestTarget
         {
             return false;
         }
-        var other2 = other as QuestTargetWorldPosition;
+        var otherTarget = other as QuestTargetWorldPosition;
         // Both Row and Column must match. A target at the same row but another column is not
         // equal.
-        return this.Row == other2.Row && this.Column == other2.Column;
+        return this.Row == otherTarget.Row && this.Column == otherTarget.Column;
     }
 
     public override void ReadXml(XmlReader reader)
