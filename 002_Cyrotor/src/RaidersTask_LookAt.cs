@@ -132,14 +132,14 @@ public class RaidersTask_LookAt : RaidersTask
                 // Time boost: (turns since start - 10) / 10, clamped to [-1, 1], then halved. For
                 // example, 5 turns gives -0.25 and 30 turns gives 0.5, so the range is -0.5 to
                 // 0.5.
-                HeuristicValue heuristicValue2 = new HeuristicValue(0f);
-                heuristicValue2.Add((float)this.endturnService.Turn, "Current turn");
-                heuristicValue2.Subtract((float)this.StartingTurn, "Starting turn");
-                heuristicValue2.Subtract(10f, "constant for reduce when less than 10 and increase when more than 10");
-                heuristicValue2.Divide(10f, "Normalize");
-                heuristicValue2.Clamp(-1f, 1f);
-                heuristicValue2.Multiply(0.5f, "how much should it influence the priority");
-                navyTaskEvaluation.Fitness.Boost(heuristicValue2, "Based on how much time since the last time");
+                HeuristicValue timeBoost = new HeuristicValue(0f);
+                timeBoost.Add((float)this.endturnService.Turn, "Current turn");
+                timeBoost.Subtract((float)this.StartingTurn, "Starting turn");
+                timeBoost.Subtract(10f, "constant for reduce when less than 10 and increase when more than 10");
+                timeBoost.Divide(10f, "Normalize");
+                timeBoost.Clamp(-1f, 1f);
+                timeBoost.Multiply(0.5f, "how much should it influence the priority");
+                navyTaskEvaluation.Fitness.Boost(timeBoost, "Based on how much time since the last time");
 
                 navyTaskEvaluation.Fitness.Multiply(this.ComputeDistanceFitness(distanceValue, navyGarrison.Role), "Distance");
             }
