@@ -36,14 +36,14 @@ public class ResearchAgreementTermAgent : DiplomaticTermAgent
 	protected override void ComputeValue()
 	{
 		base.ComputeValue();
-		float num = this.ComputeHeuristicBaseValue();
+		float termValue = this.ComputeHeuristicBaseValue();
 		// Until an agreement is active, past research disruptions lower the score by 0.2 per chaos
 		// point.
 		if (!base.DiplomaticRelation.HasActiveAbility(DiplomaticAbilityDefinition.ResearchAgreement))
 		{
-			num -= 0.2f * base.DiplomaticRelation.ResearchChaosScore;
+			termValue -= 0.2f * base.DiplomaticRelation.ResearchChaosScore;
 		}
-		this.Value = Mathf.Clamp01(num);
+		this.Value = Mathf.Clamp01(termValue);
 	}
 
 	/// <summary>
@@ -60,12 +60,12 @@ public class ResearchAgreementTermAgent : DiplomaticTermAgent
 		{
 			return 0f;
 		}
-		float num = this.GetValueFromAttitude();
+		float score = this.GetValueFromAttitude();
 		float ourResearch = base.Empire.GetPropertyValue(SimulationProperties.NetEmpireResearch);
 		float theirResearch = base.EmpireWhichReceives.GetPropertyValue(SimulationProperties.NetEmpireResearch);
 		float lead = Mathf.Max(1f, theirResearch) / Mathf.Max(1f, ourResearch) - 1f;
-		num += this.researchLeadBonus * Mathf.Clamp(lead, -1f, 1f);
-		num *= this.multiplier;
-		return num / 100f;
+		score += this.researchLeadBonus * Mathf.Clamp(lead, -1f, 1f);
+		score *= this.multiplier;
+		return score / 100f;
 	}
 }
