@@ -78,12 +78,12 @@ public class RoundUnitReport
 			{
 				if (this.criticalInstructions[i] is SimulationPropertyChangeInstruction)
 				{
-					SimulationPropertyChangeInstruction simulationPropertyChangeInstruction2 = this.criticalInstructions[i] as SimulationPropertyChangeInstruction;
-					if (simulationPropertyChangeInstruction.PropertyName == simulationPropertyChangeInstruction2.PropertyName)
+					SimulationPropertyChangeInstruction storedPropertyChangeInstruction = this.criticalInstructions[i] as SimulationPropertyChangeInstruction;
+					if (simulationPropertyChangeInstruction.PropertyName == storedPropertyChangeInstruction.PropertyName)
 					{
 						// The stored instruction is mutated in place, so anyone still holding it
 						// sees the new value.
-						simulationPropertyChangeInstruction2.Value = simulationPropertyChangeInstruction.Value;
+						storedPropertyChangeInstruction.Value = simulationPropertyChangeInstruction.Value;
 						return;
 					}
 				}
@@ -143,64 +143,64 @@ public class RoundUnitReport
 	public override string ToString()
 	{
 		string text = string.Format("        RoundUnitReport {0} > {1}\n", this.UnitGUID, this.UnitRoundRank);
-		System.Collections.Generic.List<IUnitReportInstruction>.Enumerator enumerator = this.instructions.GetEnumerator();
+		System.Collections.Generic.List<IUnitReportInstruction>.Enumerator instructionEnumerator = this.instructions.GetEnumerator();
 		try
 		{
-			while (enumerator.MoveNext())
+			while (instructionEnumerator.MoveNext())
 			{
-				IUnitReportInstruction current = enumerator.Current;
-				text += string.Format("            {0}\n", current);
+				IUnitReportInstruction instruction = instructionEnumerator.Current;
+				text += string.Format("            {0}\n", instruction);
 			}
 		}
 		finally
 		{
-			((System.IDisposable)enumerator).Dispose();
+			((System.IDisposable)instructionEnumerator).Dispose();
 		}
-		System.Collections.Generic.List<RoundUnitStateReport>.Enumerator enumerator2 = this.roundUnitStateReports.GetEnumerator();
+		System.Collections.Generic.List<RoundUnitStateReport>.Enumerator stateReportEnumerator = this.roundUnitStateReports.GetEnumerator();
 		try
 		{
-			while (enumerator2.MoveNext())
+			while (stateReportEnumerator.MoveNext())
 			{
-				RoundUnitStateReport current2 = enumerator2.Current;
-				text += current2.ToString();
+				RoundUnitStateReport stateReport = stateReportEnumerator.Current;
+				text += stateReport.ToString();
 			}
 		}
 		finally
 		{
-			((System.IDisposable)enumerator2).Dispose();
+			((System.IDisposable)stateReportEnumerator).Dispose();
 		}
 		if (this.postRoundInstructions.Count > 0)
 		{
 			text += "            Post round instructions:\n";
-			System.Collections.Generic.List<IUnitReportInstruction>.Enumerator enumerator3 = this.postRoundInstructions.GetEnumerator();
+			System.Collections.Generic.List<IUnitReportInstruction>.Enumerator postRoundEnumerator = this.postRoundInstructions.GetEnumerator();
 			try
 			{
-				while (enumerator3.MoveNext())
+				while (postRoundEnumerator.MoveNext())
 				{
-					IUnitReportInstruction current3 = enumerator3.Current;
-					text += string.Format("                {0}\n", current3);
+					IUnitReportInstruction postRoundInstruction = postRoundEnumerator.Current;
+					text += string.Format("                {0}\n", postRoundInstruction);
 				}
 			}
 			finally
 			{
-				((System.IDisposable)enumerator3).Dispose();
+				((System.IDisposable)postRoundEnumerator).Dispose();
 			}
 		}
 		if (this.criticalInstructions.Count > 0)
 		{
 			text += "            Critical instructions:\n";
-			System.Collections.Generic.List<IUnitReportInstruction>.Enumerator enumerator4 = this.criticalInstructions.GetEnumerator();
+			System.Collections.Generic.List<IUnitReportInstruction>.Enumerator criticalEnumerator = this.criticalInstructions.GetEnumerator();
 			try
 			{
-				while (enumerator4.MoveNext())
+				while (criticalEnumerator.MoveNext())
 				{
-					IUnitReportInstruction current4 = enumerator4.Current;
-					text += string.Format("                {0}\n", current4);
+					IUnitReportInstruction criticalInstruction = criticalEnumerator.Current;
+					text += string.Format("                {0}\n", criticalInstruction);
 				}
 			}
 			finally
 			{
-				((System.IDisposable)enumerator4).Dispose();
+				((System.IDisposable)criticalEnumerator).Dispose();
 			}
 		}
 		return text;
@@ -254,8 +254,8 @@ public class RoundUnitReport
 		}
 		this.UnitGUID = (GameEntityGUID)reader.ReadUInt64();
 		this.UnitRoundRank = reader.ReadInt32();
-		int num = reader.ReadInt32();
-		for (int i = 0; i < num; i++)
+		int instructionCount = reader.ReadInt32();
+		for (int i = 0; i < instructionCount; i++)
 		{
 			string typeName = reader.ReadString();
 			IUnitReportInstruction unitReportInstruction = null;
@@ -286,71 +286,71 @@ public class RoundUnitReport
 				throw;
 			}
 		}
-		int num2 = reader.ReadInt32();
-		for (int j = 0; j < num2; j++)
+		int stateReportCount = reader.ReadInt32();
+		for (int j = 0; j < stateReportCount; j++)
 		{
 			// Placeholder values; the state report's Unpack replaces them.
-			RoundUnitStateReport item = new RoundUnitStateReport(-1, null, false);
-			item.Unpack(reader);
-			this.roundUnitStateReports.Add(item);
+			RoundUnitStateReport stateReport = new RoundUnitStateReport(-1, null, false);
+			stateReport.Unpack(reader);
+			this.roundUnitStateReports.Add(stateReport);
 		}
-		int num3 = reader.ReadInt32();
-		for (int k = 0; k < num3; k++)
+		int postRoundInstructionCount = reader.ReadInt32();
+		for (int k = 0; k < postRoundInstructionCount; k++)
 		{
-			string typeName2 = reader.ReadString();
-			IUnitReportInstruction unitReportInstruction2 = null;
+			string postRoundTypeName = reader.ReadString();
+			IUnitReportInstruction postRoundInstruction = null;
 			try
 			{
-				System.Type type2 = System.Type.GetType(typeName2);
-				if (type2 == null)
+				System.Type postRoundType = System.Type.GetType(postRoundTypeName);
+				if (postRoundType == null)
 				{
-					throw new System.Exception("Can't get instruction type " + typeName2);
+					throw new System.Exception("Can't get instruction type " + postRoundTypeName);
 				}
-				if (type2.IsAbstract || !typeof(IUnitReportInstruction).IsAssignableFrom(type2))
+				if (postRoundType.IsAbstract || !typeof(IUnitReportInstruction).IsAssignableFrom(postRoundType))
 				{
-					throw new System.Exception("Can't create instance of type " + typeName2);
+					throw new System.Exception("Can't create instance of type " + postRoundTypeName);
 				}
-				unitReportInstruction2 = (FormatterServices.GetUninitializedObject(type2) as IUnitReportInstruction);
-				if (unitReportInstruction2 == null)
+				postRoundInstruction = (FormatterServices.GetUninitializedObject(postRoundType) as IUnitReportInstruction);
+				if (postRoundInstruction == null)
 				{
-					throw new System.Exception("Can't create instance of type " + typeName2);
+					throw new System.Exception("Can't create instance of type " + postRoundTypeName);
 				}
-				unitReportInstruction2.Unpack(reader);
-				this.postRoundInstructions.Add(unitReportInstruction2);
+				postRoundInstruction.Unpack(reader);
+				this.postRoundInstructions.Add(postRoundInstruction);
 			}
-			catch (System.Exception ex2)
+			catch (System.Exception postRoundException)
 			{
-				Diagnostics.Log(ex2.Message);
+				Diagnostics.Log(postRoundException.Message);
 				throw;
 			}
 		}
-		int num4 = reader.ReadInt32();
-		for (int l = 0; l < num4; l++)
+		int criticalInstructionCount = reader.ReadInt32();
+		for (int l = 0; l < criticalInstructionCount; l++)
 		{
-			string typeName3 = reader.ReadString();
-			IUnitReportInstruction unitReportInstruction3 = null;
+			string criticalTypeName = reader.ReadString();
+			IUnitReportInstruction criticalInstruction = null;
 			try
 			{
-				System.Type type3 = System.Type.GetType(typeName3);
-				if (type3 == null)
+				System.Type criticalType = System.Type.GetType(criticalTypeName);
+				if (criticalType == null)
 				{
-					throw new System.Exception("Can't get instruction type " + typeName3);
+					throw new System.Exception("Can't get instruction type " + criticalTypeName);
 				}
-				if (type3.IsAbstract || !typeof(IUnitReportInstruction).IsAssignableFrom(type3))
+				if (criticalType.IsAbstract || !typeof(IUnitReportInstruction).IsAssignableFrom(criticalType))
 				{
-					throw new System.Exception("Can't create instance of type " + typeName3);
+					throw new System.Exception("Can't create instance of type " + criticalTypeName);
 				}
-				unitReportInstruction3 = (FormatterServices.GetUninitializedObject(type3) as IUnitReportInstruction);
-				if (unitReportInstruction3 == null)
+				criticalInstruction = (FormatterServices.GetUninitializedObject(criticalType) as IUnitReportInstruction);
+				if (criticalInstruction == null)
 				{
-					throw new System.Exception("Can't create instance of type " + typeName3);
+					throw new System.Exception("Can't create instance of type " + criticalTypeName);
 				}
-				unitReportInstruction3.Unpack(reader);
-				this.criticalInstructions.Add(unitReportInstruction3);
+				criticalInstruction.Unpack(reader);
+				this.criticalInstructions.Add(criticalInstruction);
 			}
-			catch (System.Exception ex3)
+			catch (System.Exception criticalException)
 			{
-				Diagnostics.Log(ex3.Message);
+				Diagnostics.Log(criticalException.Message);
 				throw;
 			}
 		}
