@@ -49,8 +49,8 @@ public class SessionState_Synchronizing : SessionState
 		// depends on the synchronized time.
 		if (this.timeSyncService.PartiallySynchronized)
 		{
-			object obj = this.Session.GetLobbyData("_Ready");
-			var gameReadyState = (obj as Session.LobbyReadyState) ?? Session.LobbyReadyState.Parse(obj as string);
+			object readyLobbyData = this.Session.GetLobbyData("_Ready");
+			var gameReadyState = (readyLobbyData as Session.LobbyReadyState) ?? Session.LobbyReadyState.Parse(readyLobbyData as string);
 			if (gameReadyState.IsReady)
 			{
 				this.Session.PostStateChange(typeof(SessionState_OpenedAndCounting), new object[0]);
