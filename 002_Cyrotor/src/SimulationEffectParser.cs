@@ -119,23 +119,23 @@ public class SimulationEffectParser : Cyrotor.Unity.Gui.SimulationEffect.Simulat
 			EffectDescription effectDescription = new EffectDescription();
 			bool percent = false;
 			string format = string.Empty;
-			string text = string.Empty;
-			float operation = base.ComputeOperationTypeToken(SimulationModifierDescriptor.ModifierOperation.Add, ref text, ref format, ref percent);
+			string operatorText = string.Empty;
+			float operation = base.ComputeOperationTypeToken(SimulationModifierDescriptor.ModifierOperation.Add, ref operatorText, ref format, ref percent);
 			if (forcePercent)
 			{
 				format = "#####0%";
 			}
-			float num = property.BaseValue;
+			float baseValue = property.BaseValue;
 			if (invertOperation)
 			{
-				num = -property.BaseValue;
+				baseValue = -property.BaseValue;
 			}
-			effectDescription.Value = base.ComputeReadableFloat(num, percent, format, operation);
-			effectDescription.ValueFloat = num;
-			effectDescription.Operator = text;
+			effectDescription.Value = base.ComputeReadableFloat(baseValue, percent, format, operation);
+			effectDescription.ValueFloat = baseValue;
+			effectDescription.Operator = operatorText;
 			// Negative values drop the operator, since the formatted number already carries its
 			// sign.
-			if (num < 0f)
+			if (baseValue < 0f)
 			{
 				effectDescription.Operator = string.Empty;
 			}
@@ -156,15 +156,15 @@ public class SimulationEffectParser : Cyrotor.Unity.Gui.SimulationEffect.Simulat
 			{
 				if (property.PropertyDescriptor.Composition == SimulationPropertyComposition.Add)
 				{
-					string text2 = child.GetDescriptorNameFromType("Class");
-					if (valueByClasses.ContainsKey(text2))
+					string childClass = child.GetDescriptorNameFromType("Class");
+					if (valueByClasses.ContainsKey(childClass))
 					{
-						SimulationEffectParser.TemporaryModifierData temporaryModifierData = valueByClasses[text2];
+						SimulationEffectParser.TemporaryModifierData temporaryModifierData = valueByClasses[childClass];
 						temporaryModifierData.Value += intermediateValue;
 					}
 					else
 					{
-						valueByClasses.Add(text2, new SimulationEffectParser.TemporaryModifierData(text2, intermediateValue, 0f));
+						valueByClasses.Add(childClass, new SimulationEffectParser.TemporaryModifierData(childClass, intermediateValue, 0f));
 					}
 				}
 			};
@@ -178,9 +178,9 @@ public class SimulationEffectParser : Cyrotor.Unity.Gui.SimulationEffect.Simulat
 			{
 				return;
 			}
-			string text2 = provider.DescriptorHolder.Descriptor.Type;
-			string text3 = provider.DescriptorHolder.Descriptor.Name;
-			float num2 = 0f;
+			string classKey = provider.DescriptorHolder.Descriptor.Type;
+			string sourceName = provider.DescriptorHolder.Descriptor.Name;
+			float remainingTime = 0f;
 			// Modifiers on the property's own object, or not bound to their source, are grouped by
 			// descriptor type, or by a precomputed string value when there is one. The others come
 			// from a remote holder, and only a timed bonus there records its remaining turns.
@@ -201,8 +201,8 @@ public class SimulationEffectParser : Cyrotor.Unity.Gui.SimulationEffect.Simulat
 					SingleSimulationModifierDescriptor singleSimulationModifierDescriptor = provider.ModifierDescriptor as SingleSimulationModifierDescriptor;
 					if (singleSimulationModifierDescriptor.PrecomputedValue is StaticString)
 					{
-						text2 = (singleSimulationModifierDescriptor.PrecomputedValue as StaticString);
-						text3 = text2;
+						classKey = (singleSimulationModifierDescriptor.PrecomputedValue as StaticString);
+						sourceName = classKey;
 					}
 				}
 				else if (provider.ModifierDescriptor is BinarySimulationModifierDescriptor)
@@ -210,8 +210,8 @@ public class SimulationEffectParser : Cyrotor.Unity.Gui.SimulationEffect.Simulat
 					BinarySimulationModifierDescriptor binarySimulationModifierDescriptor = provider.ModifierDescriptor as BinarySimulationModifierDescriptor;
 					if (binarySimulationModifierDescriptor.LeftPrecomputedValue is StaticString)
 					{
-						text2 = (binarySimulationModifierDescriptor.LeftPrecomputedValue as StaticString);
-						text3 = text2;
+						classKey = (binarySimulationModifierDescriptor.LeftPrecomputedValue as StaticString);
+						sourceName = classKey;
 					}
 				}
 			}
@@ -220,29 +220,29 @@ public class SimulationEffectParser : Cyrotor.Unity.Gui.SimulationEffect.Simulat
 				StaticString descriptorNameFromType = provider.DescriptorHolder.Context.GetDescriptorNameFromType("ClassTimed");
 				if (descriptorNameFromType == "ClassTimedBonus")
 				{
-					num2 = provider.DescriptorHolder.Context.GetPropertyValue(SimulationProperties.RemainingTime);
+					remainingTime = provider.DescriptorHolder.Context.GetPropertyValue(SimulationProperties.RemainingTime);
 				}
 			}
 			// Faction traits are keyed per trait name, so two traits are not merged into one line.
-			if (text2 == "FactionTrait")
+			if (classKey == "FactionTrait")
 			{
-				text2 = "FactionTrait" + text3;
+				classKey = "FactionTrait" + sourceName;
 			}
 			// When a second source with another name joins a class, the line's source becomes the
 			// class name. The timer takes the most recent modifier's value.
-			if (valueByClasses.ContainsKey(text2))
+			if (valueByClasses.ContainsKey(classKey))
 			{
-				SimulationEffectParser.TemporaryModifierData temporaryModifierData = valueByClasses[text2];
+				SimulationEffectParser.TemporaryModifierData temporaryModifierData = valueByClasses[classKey];
 				temporaryModifierData.Value += intermediateValue;
-				if (text3 != valueByClasses[text2].Source)
+				if (sourceName != valueByClasses[classKey].Source)
 				{
-					valueByClasses[text2].Source = text2;
+					valueByClasses[classKey].Source = classKey;
 				}
-				valueByClasses[text2].Timer = num2;
+				valueByClasses[classKey].Timer = remainingTime;
 			}
 			else
 			{
-				valueByClasses.Add(text2, new SimulationEffectParser.TemporaryModifierData(text3, intermediateValue, num2));
+				valueByClasses.Add(classKey, new SimulationEffectParser.TemporaryModifierData(sourceName, intermediateValue, remainingTime));
 			}
 		};
 		context.Process(property, propertySource, false, providerCallback);
@@ -251,31 +251,31 @@ public class SimulationEffectParser : Cyrotor.Unity.Gui.SimulationEffect.Simulat
 
 	public void ParseWorldEffectDefinition(WorldEffectDefinition worldEffectDefinition, List<EffectDescription> effectDescriptions, StaticString defaultClass)
 	{
-		WorldEffectDefinition_FIDSModifier worldEffectDefinition_FIDSModifier = worldEffectDefinition as WorldEffectDefinition_FIDSModifier;
-		if (worldEffectDefinition_FIDSModifier != null)
+		WorldEffectDefinition_FIDSModifier fidsModifierDefinition = worldEffectDefinition as WorldEffectDefinition_FIDSModifier;
+		if (fidsModifierDefinition != null)
 		{
-			for (int i = 0; i < worldEffectDefinition_FIDSModifier.SimulationDescriptors.Length; i++)
+			for (int i = 0; i < fidsModifierDefinition.SimulationDescriptors.Length; i++)
 			{
-				SimulationDescriptor descriptor = worldEffectDefinition_FIDSModifier.SimulationDescriptors[i];
+				SimulationDescriptor descriptor = fidsModifierDefinition.SimulationDescriptors[i];
 				base.ParseSimulationDescriptor(descriptor, effectDescriptions, defaultClass, false, null, true, false, false);
 			}
 		}
-		WorldEffectDefinition_MovementCostModifier worldEffectDefinition_MovementCostModifier = worldEffectDefinition as WorldEffectDefinition_MovementCostModifier;
-		if (worldEffectDefinition_MovementCostModifier != null)
+		WorldEffectDefinition_MovementCostModifier movementCostModifierDefinition = worldEffectDefinition as WorldEffectDefinition_MovementCostModifier;
+		if (movementCostModifierDefinition != null)
 		{
 			EffectDescription effectDescription = new EffectDescription();
 			bool percent = false;
 			string format = string.Empty;
-			string text = string.Empty;
-			float operation = base.ComputeOperationTypeToken(SimulationModifierDescriptor.ModifierOperation.Percent, ref text, ref format, ref percent);
-			effectDescription.Operator = text;
-			float num = worldEffectDefinition_MovementCostModifier.MovementCostModifier;
-			effectDescription.Value = base.ComputeReadableFloat(num, percent, format, operation);
+			string operatorText = string.Empty;
+			float operation = base.ComputeOperationTypeToken(SimulationModifierDescriptor.ModifierOperation.Percent, ref operatorText, ref format, ref percent);
+			effectDescription.Operator = operatorText;
+			float movementCostModifier = movementCostModifierDefinition.MovementCostModifier;
+			effectDescription.Value = base.ComputeReadableFloat(movementCostModifier, percent, format, operation);
 			if (string.IsNullOrEmpty(effectDescription.Value))
 			{
 				return;
 			}
-			if (num < 0f)
+			if (movementCostModifier < 0f)
 			{
 				effectDescription.Operator = string.Empty;
 			}
@@ -283,11 +283,11 @@ public class SimulationEffectParser : Cyrotor.Unity.Gui.SimulationEffect.Simulat
 			effectDescription.On = base.ComputeReadableString("ClassUnit", true);
 			effectDescriptions.Add(effectDescription);
 			int j = 0;
-			int num2 = worldEffectDefinition_MovementCostModifier.SimulationDescriptors.Length;
-			while (j < num2)
+			int descriptorCount = movementCostModifierDefinition.SimulationDescriptors.Length;
+			while (j < descriptorCount)
 			{
-				SimulationDescriptor descriptor2 = worldEffectDefinition_MovementCostModifier.SimulationDescriptors[j];
-				base.ParseSimulationDescriptor(descriptor2, effectDescriptions, defaultClass, false, null, true, false, false);
+				SimulationDescriptor movementCostDescriptor = movementCostModifierDefinition.SimulationDescriptors[j];
+				base.ParseSimulationDescriptor(movementCostDescriptor, effectDescriptions, defaultClass, false, null, true, false, false);
 				j++;
 			}
 		}
@@ -339,10 +339,10 @@ public class SimulationEffectParser : Cyrotor.Unity.Gui.SimulationEffect.Simulat
 			StaticString descriptorNameFromType = source.GetDescriptorNameFromType("ClassTimed");
 			if (descriptorNameFromType == "ClassTimedBonus")
 			{
-				float propertyValue = source.GetPropertyValue(SimulationProperties.RemainingTime);
-				if (propertyValue > 0f)
+				float remainingTime = source.GetPropertyValue(SimulationProperties.RemainingTime);
+				if (remainingTime > 0f)
 				{
-					effectMapperElementDescription.TurnDuration = base.ComputeReadableFloat(propertyValue, true, "#####0.#", 0f);
+					effectMapperElementDescription.TurnDuration = base.ComputeReadableFloat(remainingTime, true, "#####0.#", 0f);
 				}
 			}
 		}
@@ -377,22 +377,22 @@ public class SimulationEffectParser : Cyrotor.Unity.Gui.SimulationEffect.Simulat
 			EffectDescription effectDescription = new EffectDescription();
 			bool percent = false;
 			string format = string.Empty;
-			string text = string.Empty;
-			float operation = base.ComputeOperationTypeToken(SimulationModifierDescriptor.ModifierOperation.Add, ref text, ref format, ref percent);
-			effectDescription.Operator = text;
-			float num = keyValuePair.Value.Value;
+			string operatorText = string.Empty;
+			float operation = base.ComputeOperationTypeToken(SimulationModifierDescriptor.ModifierOperation.Add, ref operatorText, ref format, ref percent);
+			effectDescription.Operator = operatorText;
+			float modifierValue = keyValuePair.Value.Value;
 			if (invertOperation)
 			{
-				num = -keyValuePair.Value.Value;
+				modifierValue = -keyValuePair.Value.Value;
 			}
 			if (forcePercent)
 			{
 				format = "#####0%";
 			}
-			effectDescription.Value = base.ComputeReadableFloat(num, percent, format, operation);
-			effectDescription.ValueFloat = num;
-			effectDescription.Operator = text;
-			if (num < 0f)
+			effectDescription.Value = base.ComputeReadableFloat(modifierValue, percent, format, operation);
+			effectDescription.ValueFloat = modifierValue;
+			effectDescription.Operator = operatorText;
+			if (modifierValue < 0f)
 			{
 				effectDescription.Operator = string.Empty;
 			}
