@@ -163,8 +163,8 @@ public class TradableUnitLine : TradableLine
 	{
 		// The unit counts as exclusive when its exclusion bits equal the complement of this
 		// empire's bits, meaning every empire except this one is excluded.
-		bool flag = this.TradableUnit.EmpireExclusionBits == ~this.empire.Bits;
-		if (flag)
+		bool isExclusive = this.TradableUnit.EmpireExclusionBits == ~this.empire.Bits;
+		if (isExclusive)
 		{
 			this.PriceLevelGroup.Visible = false;
 			this.ExclusiveGroup.Visible = true;
@@ -172,14 +172,14 @@ public class TradableUnitLine : TradableLine
 			// Remaining turns are the exclusivity duration minus the turns elapsed, rounded up.
 			// With a duration of 5, a unit placed on turn 10 and the current turn 12, this gives
 			// 3.
-			float num = game.Turn - this.TradableUnit.TurnWhenFirstPlacedOnMarket;
-			float propertyValue = this.empire.GetPropertyValue(SimulationProperties.DurationOfHeroesExclusivity);
-			int num2 = Mathf.CeilToInt(propertyValue - num);
-			this.ExclusiveTurnsLabel.Text = GuiFormater.FormatGui(num2);
+			float elapsedTurns = game.Turn - this.TradableUnit.TurnWhenFirstPlacedOnMarket;
+			float exclusivityDuration = this.empire.GetPropertyValue(SimulationProperties.DurationOfHeroesExclusivity);
+			int remainingExclusiveTurns = Mathf.CeilToInt(exclusivityDuration - elapsedTurns);
+			this.ExclusiveTurnsLabel.Text = GuiFormater.FormatGui(remainingExclusiveTurns);
 			AgeTooltip ageTooltip = this.ExclusiveGroup.GetComponent<AgeTransform>().AgeTooltip;
 			if (ageTooltip != null)
 			{
-				ageTooltip.Content = AgeLocalizer.Instance.LocalizeString("%MarketplaceTradableHeroExclusiveDescription").Replace("$ExclusiveTurns", GuiFormater.FormatGui(num2));
+				ageTooltip.Content = AgeLocalizer.Instance.LocalizeString("%MarketplaceTradableHeroExclusiveDescription").Replace("$ExclusiveTurns", GuiFormater.FormatGui(remainingExclusiveTurns));
 			}
 			// Negative infinity compares below any finite trend, so exclusive rows order after all
 			// priced ones.
@@ -216,18 +216,18 @@ public class TradableUnitLine : TradableLine
 		TradableHero tradableHero = this.TradableUnit as TradableHero;
 		if (tradableHero != null)
 		{
-			Texture2D image;
-			if (this.guiPanelHelper.TryGetTextureFromIcon(this.heroGuiElement, GuiPanel.IconSize.Small, out image))
+			Texture2D heroImage;
+			if (this.guiPanelHelper.TryGetTextureFromIcon(this.heroGuiElement, GuiPanel.IconSize.Small, out heroImage))
 			{
-				this.UnitImage.Image = image;
+				this.UnitImage.Image = heroImage;
 			}
 		}
 		else
 		{
-			Texture2D image2;
-			if (this.guiPanelHelper.TryGetTextureFromIcon(this.unitGuiElement, GuiPanel.IconSize.Small, out image2))
+			Texture2D unitImage;
+			if (this.guiPanelHelper.TryGetTextureFromIcon(this.unitGuiElement, GuiPanel.IconSize.Small, out unitImage))
 			{
-				this.UnitImage.Image = image2;
+				this.UnitImage.Image = unitImage;
 			}
 		}
 	}
@@ -274,8 +274,8 @@ public class TradableUnitLine : TradableLine
 		TradableHero tradableHero = this.TradableUnit as TradableHero;
 		if (tradableHero != null)
 		{
-			IGuiService service = Services.GetService<IGuiService>();
-			service.Show(typeof(HeroInspectionModalPanel), new object[]
+			IGuiService guiService = Services.GetService<IGuiService>();
+			guiService.Show(typeof(HeroInspectionModalPanel), new object[]
 			{
 				this.unit,
 				"readonly"
@@ -283,8 +283,8 @@ public class TradableUnitLine : TradableLine
 		}
 		else
 		{
-			IGuiService service2 = Services.GetService<IGuiService>();
-			service2.Show(typeof(UnitDesignModalPanel), new object[]
+			IGuiService guiService = Services.GetService<IGuiService>();
+			guiService.Show(typeof(UnitDesignModalPanel), new object[]
 			{
 				this.unit,
 				"readonly"
