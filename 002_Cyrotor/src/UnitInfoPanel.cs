@@ -142,10 +142,10 @@ public class UnitInfoPanel : GuiPanel
 
 	private bool IsDesignNameAlreadyUsed()
 	{
-        string text = this.UnitName.Text.Trim().ToLower();
+        string enteredName = this.UnitName.Text.Trim().ToLower();
         // The localized placeholder counts as a used name, so leaving the prompt text unedited
         // never passes validation.
-        if (text == AgeLocalizer.Instance.LocalizeString("%UnitDesignEnterName").ToLower())
+        if (enteredName == AgeLocalizer.Instance.LocalizeString("%UnitDesignEnterName").ToLower())
         {
             return true;
         }
@@ -161,19 +161,19 @@ public class UnitInfoPanel : GuiPanel
                 {
                     // A name clashes if it matches another design's internal name, its localized
                     // name or its localized title, all compared in lower case after trimming.
-                    if (unitDesign.Name.ToString().ToLower() == text)
+                    if (unitDesign.Name.ToString().ToLower() == enteredName)
                     {
                         return true;
                     }
-                    if (unitDesign.LocalizedName.ToLower() == text)
+                    if (unitDesign.LocalizedName.ToLower() == enteredName)
                     {
                         return true;
                     }
                     GuiElement guiElement;
                     if (base.GuiService.GuiPanelHelper.TryGetGuiElement(unitDesign.Name, out guiElement))
                     {
-                        string text2 = AgeLocalizer.Instance.LocalizeString(guiElement.Title);
-                        if (text2.ToLower() == text.ToLower())
+                        string localizedTitle = AgeLocalizer.Instance.LocalizeString(guiElement.Title);
+                        if (localizedTitle.ToLower() == enteredName.ToLower())
                         {
                             return true;
                         }
@@ -258,21 +258,21 @@ public class UnitInfoPanel : GuiPanel
             this.parent.SetNameValid(true);
 			return true;
 		}
-		bool flag = true;
+		bool isNameValid = true;
 		if (this.UnitName.Text.Trim().Length == 0)
 		{
-			flag = false;
+			isNameValid = false;
 			this.UnitNameTooltip.Content = "%UnitDesignNameCannotBeEmptyDescription";
 		}
 		else
 		{
 			if (this.IsDesignNameAlreadyUsed())
 			{
-				flag = false;
+				isNameValid = false;
 				this.UnitNameTooltip.Content = "%UnitDesignNameAlreadyExistsDescription";
 			}
 		}
-		if (flag)
+		if (isNameValid)
 		{
 			this.UnitName.TintColor = Color.white;
 			this.UnitNameSelectionFrame.TintColor = Color.white;
@@ -285,7 +285,7 @@ public class UnitInfoPanel : GuiPanel
 			this.UnitNameSelectionFrame.TintColor = Color.red;
 			this.parent.SetNameValid(false);
 		}
-		return flag;
+		return isNameValid;
 	}
 
 	public AgeControlTextField UnitNameTF;
