@@ -104,13 +104,13 @@ public class UnitInspectionModalPanel : GuiPlayerControllerModalPanel
 		StaticString[] itemSlots = null;
 		// This name and index text is built but never read; only the boolean result leaves the
 		// method.
-		string text = ((string)item.Name) + DepartmentOfDefense.ItemSeparators[0];
+		string itemSlotName = ((string)item.Name) + DepartmentOfDefense.ItemSeparators[0];
 		for (int i = 0; i < item.Slots.Length; i++)
 		{
 			if (item.Slots[i].SlotType == mainSlotType)
 			{
 				itemSlots = item.Slots[i].SlotTypes;
-				text += i;
+				itemSlotName += i;
 				break;
 			}
 		}
@@ -118,7 +118,7 @@ public class UnitInspectionModalPanel : GuiPlayerControllerModalPanel
 		{
 			return false;
 		}
-		bool flag = false;
+		bool slotFound = false;
 		UnitEquipmentSet.Slot[] slots = unitDesign.UnitEquipmentSet.Slots;
 		for (int j = 0; j < slots.Length; j++)
 		{
@@ -129,12 +129,12 @@ public class UnitInspectionModalPanel : GuiPlayerControllerModalPanel
 			{
 				if (slot.SlotType == mainSlotType)
 				{
-					flag = true;
+					slotFound = true;
 				}
 				break;
 			}
 		}
-		if (!flag)
+		if (!slotFound)
 		{
 			return false;
 		}
@@ -144,18 +144,18 @@ public class UnitInspectionModalPanel : GuiPlayerControllerModalPanel
 			// index 1 on are checked.
 			for (int k = 1; k < itemSlots.Length; k++)
 			{
-				flag = false;
+				slotFound = false;
 				slots = unitDesign.UnitEquipmentSet.Slots;
 				for (int l = 0; l < slots.Length; l++)
 				{
-					UnitEquipmentSet.Slot slot2 = slots[l];
-					if (slot2.SlotType == itemSlots[k])
+					UnitEquipmentSet.Slot extraSlot = slots[l];
+					if (extraSlot.SlotType == itemSlots[k])
 					{
-						flag = true;
+						slotFound = true;
 						break;
 					}
 				}
-				if (!flag)
+				if (!slotFound)
 				{
 					return false;
 				}
@@ -387,10 +387,10 @@ public class UnitInspectionModalPanel : GuiPlayerControllerModalPanel
 	{
 		if (base.IsVisible && base.PlayerController != null)
 		{
-			bool flag = base.PlayerController.CanSendOrders();
-			if (this.interactionsAllowed != flag)
+			bool canSendOrders = base.PlayerController.CanSendOrders();
+			if (this.interactionsAllowed != canSendOrders)
 			{
-				this.interactionsAllowed = flag;
+				this.interactionsAllowed = canSendOrders;
 				this.RefreshButtons();
 				// When orders become impossible, an open message panel, such as a cancel
 				// confirmation, is closed so it cannot be answered.
@@ -480,11 +480,11 @@ public class UnitInspectionModalPanel : GuiPlayerControllerModalPanel
 		// Health is stored as a fraction of maximum before the change and restored afterwards,
 		// e.g. 30/60 = 0.5, so a new maximum of 80 gives 40. A maximum of zero or less keeps the
 		// fraction at 0.
-		float num = 0f;
-		float propertyValue = this.temporaryUnit.GetPropertyValue(SimulationProperties.MaximumHealth);
-		if (propertyValue > 0f)
+		float healthRatio = 0f;
+		float maximumHealth = this.temporaryUnit.GetPropertyValue(SimulationProperties.MaximumHealth);
+		if (maximumHealth > 0f)
 		{
-			num = this.temporaryUnit.GetPropertyValue(SimulationProperties.Health) / propertyValue;
+			healthRatio = this.temporaryUnit.GetPropertyValue(SimulationProperties.Health) / maximumHealth;
 		}
 		// An empty item name means unequip: every slot holding the same item name is cleared,
 		// which covers items that span several slots.
@@ -494,13 +494,13 @@ public class UnitInspectionModalPanel : GuiPlayerControllerModalPanel
 			{
 				if (this.EditableUnitDesign.UnitEquipmentSet.Slots[i].Name == e.SlotName)
 				{
-					string text = (string)this.EditableUnitDesign.UnitEquipmentSet.Slots[i].ItemName;
-					if (!string.IsNullOrEmpty(text))
+					string removedItemName = (string)this.EditableUnitDesign.UnitEquipmentSet.Slots[i].ItemName;
+					if (!string.IsNullOrEmpty(removedItemName))
 					{
 						DepartmentOfDefense.RemoveEquipmentSet(this.temporaryUnit);
 						for (int j = 0; j < this.EditableUnitDesign.UnitEquipmentSet.Slots.Length; j++)
 						{
-							if (this.EditableUnitDesign.UnitEquipmentSet.Slots[j].ItemName == new StaticString(text))
+							if (this.EditableUnitDesign.UnitEquipmentSet.Slots[j].ItemName == new StaticString(removedItemName))
 							{
 								this.EditableUnitDesign.UnitEquipmentSet.Slots[j].ItemName = StaticString.Empty;
 							}
@@ -516,15 +516,15 @@ public class UnitInspectionModalPanel : GuiPlayerControllerModalPanel
 			{
 				return;
 			}
-			ItemDefinition value = this.itemDefinitionDatabase.GetValue(e.ItemName);
-			if (!UnitInspectionModalPanel.ValidateItemAtSlot(this.EditableUnitDesign, value, e.SlotName, e.SlotType))
+			ItemDefinition itemDefinition = this.itemDefinitionDatabase.GetValue(e.ItemName);
+			if (!UnitInspectionModalPanel.ValidateItemAtSlot(this.EditableUnitDesign, itemDefinition, e.SlotName, e.SlotType))
 			{
 				return;
 			}
-			StaticString[] itemSlots = this.GetItemSlots(value, e.SlotType);
-			string text2 = ((string)value.Name) + DepartmentOfDefense.ItemSeparators[0];
-			List<StaticString> list = new List<StaticString>();
-			bool flag = false;
+			StaticString[] itemSlots = this.GetItemSlots(itemDefinition, e.SlotType);
+			string itemSlotName = ((string)itemDefinition.Name) + DepartmentOfDefense.ItemSeparators[0];
+			List<StaticString> evictedItemNames = new List<StaticString>();
+			bool slotFound = false;
 			for (int k = 0; k < this.EditableUnitDesign.UnitEquipmentSet.Slots.Length; k++)
 			{
 				if (this.EditableUnitDesign.UnitEquipmentSet.Slots[k].Name == e.SlotName)
@@ -532,35 +532,35 @@ public class UnitInspectionModalPanel : GuiPlayerControllerModalPanel
 					// The stored name uses the slot index plus one, e.g. slot 2 gives the name,
 					// separator, then 3; ValidateItemAtSlot builds its text with the unshifted
 					// entry index instead.
-					text2 += (k + 1);
-					flag = true;
+					itemSlotName += (k + 1);
+					slotFound = true;
 					if (!StaticString.IsNullOrEmpty(this.EditableUnitDesign.UnitEquipmentSet.Slots[k].ItemName))
 					{
 						// Dropping the same item onto its own slot changes nothing and skips the
 						// refresh.
-						if ((StaticString)text2 == this.EditableUnitDesign.UnitEquipmentSet.Slots[k].ItemName)
+						if ((StaticString)itemSlotName == this.EditableUnitDesign.UnitEquipmentSet.Slots[k].ItemName)
 						{
 							return;
 						}
-						list.Add(this.EditableUnitDesign.UnitEquipmentSet.Slots[k].ItemName);
+						evictedItemNames.Add(this.EditableUnitDesign.UnitEquipmentSet.Slots[k].ItemName);
 					}
 					DepartmentOfDefense.RemoveEquipmentSet(this.temporaryUnit);
-					this.EditableUnitDesign.UnitEquipmentSet.Slots[k].ItemName = (StaticString)text2;
+					this.EditableUnitDesign.UnitEquipmentSet.Slots[k].ItemName = (StaticString)itemSlotName;
 					break;
 				}
 			}
 			if (itemSlots.Length > 1)
 			{
-				int num2 = -1;
+				int extraSlotIndex = -1;
 				for (int l = 1; l < itemSlots.Length; l++)
 				{
-					flag = false;
+					slotFound = false;
 					for (int m = 0; m < this.EditableUnitDesign.UnitEquipmentSet.Slots.Length; m++)
 					{
 						if (this.EditableUnitDesign.UnitEquipmentSet.Slots[m].SlotType == itemSlots[l])
 						{
-							flag = true;
-							num2 = m;
+							slotFound = true;
+							extraSlotIndex = m;
 							// An empty slot of the extra type is preferred; if none is empty, the
 							// last matching slot is taken and its item is evicted.
 							if (StaticString.IsNullOrEmpty(this.EditableUnitDesign.UnitEquipmentSet.Slots[m].ItemName))
@@ -569,13 +569,13 @@ public class UnitInspectionModalPanel : GuiPlayerControllerModalPanel
 							}
 						}
 					}
-					if (flag)
+					if (slotFound)
 					{
-						if (!StaticString.IsNullOrEmpty(this.EditableUnitDesign.UnitEquipmentSet.Slots[num2].ItemName))
+						if (!StaticString.IsNullOrEmpty(this.EditableUnitDesign.UnitEquipmentSet.Slots[extraSlotIndex].ItemName))
 						{
-							list.Add(this.EditableUnitDesign.UnitEquipmentSet.Slots[num2].ItemName);
+							evictedItemNames.Add(this.EditableUnitDesign.UnitEquipmentSet.Slots[extraSlotIndex].ItemName);
 						}
-						this.EditableUnitDesign.UnitEquipmentSet.Slots[num2].ItemName = (StaticString)text2;
+						this.EditableUnitDesign.UnitEquipmentSet.Slots[extraSlotIndex].ItemName = (StaticString)itemSlotName;
 					}
 				}
 			}
@@ -583,7 +583,7 @@ public class UnitInspectionModalPanel : GuiPlayerControllerModalPanel
 			// item stays behind.
 			for (int n = 0; n < this.EditableUnitDesign.UnitEquipmentSet.Slots.Length; n++)
 			{
-				if (list.Contains(this.EditableUnitDesign.UnitEquipmentSet.Slots[n].ItemName))
+				if (evictedItemNames.Contains(this.EditableUnitDesign.UnitEquipmentSet.Slots[n].ItemName))
 				{
 					this.EditableUnitDesign.UnitEquipmentSet.Slots[n].ItemName = StaticString.Empty;
 				}
@@ -594,7 +594,7 @@ public class UnitInspectionModalPanel : GuiPlayerControllerModalPanel
 		this.departmentOfDefense.GenerateUnitEquipmentDefault(this.EditableUnitDesign.DefaultUnitEquipmentSet, this.EditableUnitDesign.UnitEquipmentSet);
 		DepartmentOfDefense.ApplyEquipmentSet(this.temporaryUnit);
 		this.temporaryUnit.Refresh(true);
-		this.temporaryUnit.SetPropertyBaseValue(SimulationProperties.Health, num * this.temporaryUnit.GetPropertyValue(SimulationProperties.MaximumHealth));
+		this.temporaryUnit.SetPropertyBaseValue(SimulationProperties.Health, healthRatio * this.temporaryUnit.GetPropertyValue(SimulationProperties.MaximumHealth));
 		this.temporaryUnit.UnitDesign.ResetCaches();
 		this.temporaryUnit.Refresh(false);
 		this.DesignAltered = true;
