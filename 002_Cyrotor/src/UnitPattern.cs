@@ -31,18 +31,18 @@ public class UnitPattern : IXmlSerializable
 
 	public void ReadXml(XmlReader reader)
 	{
-		int num = reader.ReadVersionAttribute();
-		if (num >= 3)
+		int version = reader.ReadVersionAttribute();
+		if (version >= 3)
 		{
 			WantedUnitPatternCategory = (string)reader.GetAttribute("UnitPatternDefinition");
 		}
-		GameEntityGUID attribute = (GameEntityGUID)reader.GetAttribute<ulong>("UnitGuid");
+		GameEntityGUID unitGUID = (GameEntityGUID)reader.GetAttribute<ulong>("UnitGuid");
 		// The unit is looked up when reading. If the lookup fails, UnitData stays null.
-		if (attribute.IsValid)
+		if (unitGUID.IsValid)
 		{
 			IAIDataRepositoryAIHelper service = AIScheduler.Services.GetService<IAIDataRepositoryAIHelper>();
 			AIData_Unit aIData_Unit;
-			if (service.TryGetAIData(attribute, out aIData_Unit))
+			if (service.TryGetAIData(unitGUID, out aIData_Unit))
 			{
 				UnitData = aIData_Unit;
 			}
