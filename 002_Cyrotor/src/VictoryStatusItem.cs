@@ -55,28 +55,28 @@ public class VictoryStatusItem : MonoBehaviour, IComparer<AgeTransform>
     /// </summary>
     public int Compare(AgeTransform x, AgeTransform y)
     {
-        CompetitorVictoryItem component = x.GetComponent<CompetitorVictoryItem>();
-        CompetitorVictoryItem component2 = y.GetComponent<CompetitorVictoryItem>();
-        if ((component == null && component2 == null) || ((!x.Visible || !(x.Alpha > 0f)) && (!y.Visible || !(y.Alpha > 0f))))
+        CompetitorVictoryItem xItem = x.GetComponent<CompetitorVictoryItem>();
+        CompetitorVictoryItem yItem = y.GetComponent<CompetitorVictoryItem>();
+        if ((xItem == null && yItem == null) || ((!x.Visible || !(x.Alpha > 0f)) && (!y.Visible || !(y.Alpha > 0f))))
         {
             return 0;
         }
-        if (component == null || !x.Visible || !(x.Alpha > 0f))
+        if (xItem == null || !x.Visible || !(x.Alpha > 0f))
         {
             return -1;
         }
-        if (component2 == null || !y.Visible || !(y.Alpha > 0f))
+        if (yItem == null || !y.Visible || !(y.Alpha > 0f))
         {
             return 1;
         }
         // String comparables sort ascending, any other kind descending, so the highest values come
         // first.
-        int num = 1;
-        if (!(component.Comparable is string))
+        int sortDirection = 1;
+        if (!(xItem.Comparable is string))
         {
-            num = -1;
+            sortDirection = -1;
         }
-        return num * component.Comparable.CompareTo(component2.Comparable);
+        return sortDirection * xItem.Comparable.CompareTo(yItem.Comparable);
     }
 
     public void SetContent(VictoryCondition victoryCondition, IGuiPanelHelper helper, PlayerController playerController, int rank)
@@ -132,7 +132,7 @@ public class VictoryStatusItem : MonoBehaviour, IComparer<AgeTransform>
 
     private void RefreshCompetitorVictoryItem(AgeTransform item, MajorEmpire empire, int index)
     {
-        CompetitorVictoryItem component = item.GetComponent<CompetitorVictoryItem>();
-        component.SetContent(empire, this.VictoryCondition, this.PlayerController, this.VictoryRank);
+        CompetitorVictoryItem competitorVictoryItem = item.GetComponent<CompetitorVictoryItem>();
+        competitorVictoryItem.SetContent(empire, this.VictoryCondition, this.PlayerController, this.VictoryRank);
     }
 }
