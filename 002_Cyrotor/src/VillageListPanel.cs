@@ -251,14 +251,14 @@ public class VillageListPanel : GuiPanel
     private void RefreshVillageLine(AgeTransform tableitem, Village village, int index)
     {
         tableitem.StartNewMesh = true;
-        VillageLine component = tableitem.GetComponent<VillageLine>();
+        VillageLine villageLine = tableitem.GetComponent<VillageLine>();
 
         // selectionClient is passed as is, so a panel shown with fewer than two parameters
         // binds its lines to no selection client.
-        component.Bind(village, selectionClient);
-        component.RefreshContent();
+        villageLine.Bind(village, selectionClient);
+        villageLine.RefreshContent();
 
-        component.AgeTransform.Enable = true;
+        villageLine.AgeTransform.Enable = true;
     }
 
     private void VillageListPanel_ConvertedVillagesCollectionChanged(object sender, CollectionChangeEventArgs e)
