@@ -36,13 +36,13 @@ public class VisionEmbargoTermAgent : DiplomaticTermAgent
 		base.ComputeValue();
 		// The map exchange score is capped at 0.1 before the vision and map exchange score is
 		// subtracted. Example: map 0.5 and combined -0.3 give 0.1 + 0.3 = 0.4.
-		float num = Mathf.Min(0.1f, this.mapExchangeTermAgent.GetValueBeforeClamp()) - this.visionAndMapExchangeTermAgent.GetValueBeforeClamp();
+		float termValue = Mathf.Min(0.1f, this.mapExchangeTermAgent.GetValueBeforeClamp()) - this.visionAndMapExchangeTermAgent.GetValueBeforeClamp();
 		if (base.DiplomaticRelation.HasActiveAbility(DiplomaticAbilityDefinition.VisionExchange))
 		{
 			// Only an active vision exchange, not a map exchange, adds the vision chaos penalty.
-			num -= 0.2f * base.DiplomaticRelation.VisionChaosScore;
+			termValue -= 0.2f * base.DiplomaticRelation.VisionChaosScore;
 		}
-		this.Value = Mathf.Clamp01(num);
+		this.Value = Mathf.Clamp01(termValue);
 	}
 
 	private MapExchangeTermAgent mapExchangeTermAgent;
