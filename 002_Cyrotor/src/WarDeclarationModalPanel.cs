@@ -40,22 +40,22 @@ public class WarDeclarationModalPanel : GuiPlayerControllerModalPanel {
             return;
         }
         Diagnostics.Assert(this.departmentOfForeignAffairs != null);
-        DiplomaticTermDiplomaticRelationStateDefinition diplomaticTermDiplomaticRelationStateDefinition = this.departmentOfForeignAffairs.GetDiplomaticTermDiplomaticRelationStateDefinition(this.diplomaticContract, DiplomaticRelationState.Names.War).FirstOrDefault<DiplomaticTermDiplomaticRelationStateDefinition>();
+        DiplomaticTermDiplomaticRelationStateDefinition warTermDefinition = this.departmentOfForeignAffairs.GetDiplomaticTermDiplomaticRelationStateDefinition(this.diplomaticContract, DiplomaticRelationState.Names.War).FirstOrDefault<DiplomaticTermDiplomaticRelationStateDefinition>();
         // No war term is available for this contract, so the cost is shown as infinite and the
         // button stays disabled.
-        if (diplomaticTermDiplomaticRelationStateDefinition == null) {
+        if (warTermDefinition == null) {
             this.DeclarationCostLabel.Text = GuiFormater.Infinite.ToString();
             this.DeclareButton.Enable = false;
             return;
         }
-        DiplomaticTermDiplomaticRelationState term = new DiplomaticTermDiplomaticRelationState(diplomaticTermDiplomaticRelationStateDefinition, this.Empire, this.Empire, this.otherEmpire);
-        float num = DepartmentOfForeignAffairs.GetEmpirePointCost(term, this.Empire);
+        DiplomaticTermDiplomaticRelationState term = new DiplomaticTermDiplomaticRelationState(warTermDefinition, this.Empire, this.Empire, this.otherEmpire);
+        float warCost = DepartmentOfForeignAffairs.GetEmpirePointCost(term, this.Empire);
         // The transfer check takes a signed amount, so a cost of 30 is tested as a transfer of
         // -30.
-        float num2 = -num;
+        float transferAmount = -warCost;
         Diagnostics.Assert(this.departmentOfTheTreasury != null);
-        this.DeclareButton.Enable = this.departmentOfTheTreasury.IsTransferOfResourcePossible(this.Empire, DepartmentOfTheTreasury.Resources.EmpirePoint, ref num2);
-        this.DeclarationCostLabel.Text = GuiFormater.FormatInstantCost(this.Empire, num, SimulationProperties.EmpirePoint, false, 0);
+        this.DeclareButton.Enable = this.departmentOfTheTreasury.IsTransferOfResourcePossible(this.Empire, DepartmentOfTheTreasury.Resources.EmpirePoint, ref transferAmount);
+        this.DeclarationCostLabel.Text = GuiFormater.FormatInstantCost(this.Empire, warCost, SimulationProperties.EmpirePoint, false, 0);
     }
 
     public override void Unbind() {
@@ -81,13 +81,13 @@ public class WarDeclarationModalPanel : GuiPlayerControllerModalPanel {
             this.otherEmpire = (parameters[0] as Empire);
         }
         if (parameters.Length > 1) {
-            string str = parameters[1] as string;
+            string keySuffix = parameters[1] as string;
             if (DepartmentOfTheInterior.CanNeverDeclareWar(this.Empire)) {
                 this.DeclarationTitle.Text = "%WarDeclarationModalPanelTitleImpossible";
-                this.DeclarationDescriptionLabel.Text = "%CannotDeclareWarTo" + str + "Description";
+                this.DeclarationDescriptionLabel.Text = "%CannotDeclareWarTo" + keySuffix + "Description";
             } else {
                 this.DeclarationTitle.Text = "%WarDeclarationModalPanelTitleNeeded";
-                this.DeclarationDescriptionLabel.Text = "%ConfirmDeclareWarTo" + str + "Description";
+                this.DeclarationDescriptionLabel.Text = "%ConfirmDeclareWarTo" + keySuffix + "Description";
             }
         }
         Diagnostics.Assert(this.otherEmpire != null);
@@ -131,10 +131,10 @@ public class WarDeclarationModalPanel : GuiPlayerControllerModalPanel {
     private void OnPreFillContractComplete(DiplomaticContract diplomaticContract) {
         // Same sign rule as in RefreshContent: the cost is negated before asking whether the
         // transfer is possible.
-        float num = -DepartmentOfForeignAffairs.GetEmpirePointCost(this.diplomaticContract, this.Empire);
-        if (!this.departmentOfTheTreasury.IsTransferOfResourcePossible(this.Empire, DepartmentOfTheTreasury.Resources.EmpirePoint, ref num)) {
+        float transferAmount = -DepartmentOfForeignAffairs.GetEmpirePointCost(this.diplomaticContract, this.Empire);
+        if (!this.departmentOfTheTreasury.IsTransferOfResourcePossible(this.Empire, DepartmentOfTheTreasury.Resources.EmpirePoint, ref transferAmount)) {
             Diagnostics.LogError("Can't transfert the empire point amount {0}", new object[] {
-                num
+                transferAmount
             });
             return;
         }
