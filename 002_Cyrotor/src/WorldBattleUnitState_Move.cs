@@ -65,16 +65,16 @@ public class WorldBattleUnitState_Move : WorldBattleUnitState
 	public override void Run()
 	{
 		base.Run();
-		bool flag = true;
+		bool allPawnsStopped = true;
 		for (int i = 0; i < this.BattleUnit.WorldPawns.Length; i++)
 		{
 			if (this.BattleUnit.WorldPawns[i].IsTracking)
 			{
-				flag = false;
+				allPawnsStopped = false;
 				break;
 			}
 		}
-		if (flag)
+		if (allPawnsStopped)
 		{
 			this.BattleUnit.PostStateChange(typeof(WorldBattleUnitState_Idle), new object[0]);
 		}
@@ -83,16 +83,16 @@ public class WorldBattleUnitState_Move : WorldBattleUnitState
 			// Submersible units notify every pawn once each time the barycenter enters a new path
 			// tile; tiles off the path are ignored.
 			WorldPosition worldPosition = this.BattleUnit.GlobalPositionningService.GetWorldPosition(this.BattleUnit.PawnBarycenterDummy.transform.position);
-			int num = Array.IndexOf<WorldPosition>(this.Path, worldPosition);
+			int pathIndex = Array.IndexOf<WorldPosition>(this.Path, worldPosition);
 			WorldPosition[] path = this.Path;
-			if (num != -1 && num != this.lastSubmersiblePositionIndex)
+			if (pathIndex != -1 && pathIndex != this.lastSubmersiblePositionIndex)
 			{
-				this.lastSubmersiblePositionIndex = num;
+				this.lastSubmersiblePositionIndex = pathIndex;
 				for (int j = 0; j < this.BattleUnit.WorldPawns.Length; j++)
 				{
 					this.BattleUnit.WorldPawns[j].AlterationController.NotifyEvent(Alteration.Events.UnitPositionChanged, new object[]
 					{
-						path[num]
+						path[pathIndex]
 					});
 				}
 			}
