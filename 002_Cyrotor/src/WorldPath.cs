@@ -89,23 +89,23 @@ public class WorldPath : IXmlSerializable
 	public void ReadXml(Cyrotor.Xml.XmlReader reader)
 	{
 		reader.ReadStartElement();
-		int attribute = reader.GetAttribute<int>("Length");
+		int elementCount = reader.GetAttribute<int>("Length");
 		reader.ReadStartElement("WorldPositions");
-		WorldPositions = new WorldPosition[attribute];
-		if (attribute > 0)
+		WorldPositions = new WorldPosition[elementCount];
+		if (elementCount > 0)
 		{
-			for (int i = 0; i < attribute; i++)
+			for (int i = 0; i < elementCount; i++)
 			{
 				reader.ReadElementSerializable<WorldPosition>("WorldPosition", ref WorldPositions[i]);
 			}
 		}
 		reader.ReadEndElement("WorldPositions");
-		attribute = reader.GetAttribute<int>("Length");
+		elementCount = reader.GetAttribute<int>("Length");
 		reader.ReadStartElement("ControlPoints");
-		ControlPoints = new ushort[attribute];
-		if (attribute > 0)
+		ControlPoints = new ushort[elementCount];
+		if (elementCount > 0)
 		{
-			for (int j = 0; j < attribute; j++)
+			for (int j = 0; j < elementCount; j++)
 			{
 				ControlPoints[j] = reader.ReadElementString<ushort>("ControlPoint");
 			}
@@ -133,27 +133,27 @@ public class WorldPath : IXmlSerializable
 
 	public void Rebuild(WorldPosition currentWorldPosition, IPathfindingContextProvider pathfindingContextProvider, float currentMovementRatio, int numberOfTurns, PathfindingFlags flags, bool infiniteMovement = false)
 	{
-		int num = -1;
+		int currentIndex = -1;
 		for (int i = 0; i < WorldPositions.Length; i++)
 		{
 			if (WorldPositions[i] == currentWorldPosition)
 			{
-				num = i;
+				currentIndex = i;
 				break;
 			}
 		}
-		if (num > 0 && WorldPositions.Length - num >= 2)
+		if (currentIndex > 0 && WorldPositions.Length - currentIndex >= 2)
 		{
-			int num2 = WorldPositions.Length - num;
-			WorldPosition[] array = new WorldPosition[num2];
-			Array.Copy(WorldPositions, num, array, 0, num2);
-			PathfindingResult pathfindingResult = new PathfindingResult(array, pathfindingContextProvider, flags);
+			int remainingLength = WorldPositions.Length - currentIndex;
+			WorldPosition[] remainingPositions = new WorldPosition[remainingLength];
+			Array.Copy(WorldPositions, currentIndex, remainingPositions, 0, remainingLength);
+			PathfindingResult pathfindingResult = new PathfindingResult(remainingPositions, pathfindingContextProvider, flags);
 			Build(pathfindingResult, currentMovementRatio, numberOfTurns, infiniteMovement);
 		}
 		else if (WorldPositions.Length > 1)
 		{
-			PathfindingResult pathfindingResult2 = new PathfindingResult(WorldPositions, pathfindingContextProvider, flags);
-			Build(pathfindingResult2, currentMovementRatio, numberOfTurns, infiniteMovement);
+			PathfindingResult fullPathfindingResult = new PathfindingResult(WorldPositions, pathfindingContextProvider, flags);
+			Build(fullPathfindingResult, currentMovementRatio, numberOfTurns, infiniteMovement);
 		}
 	}
 
@@ -215,31 +215,31 @@ public class WorldPath : IXmlSerializable
 		{
 			result.ControlPoints = new ushort[ControlPoints.Length - 1];
 			Array.Copy(ControlPoints, 1, result.ControlPoints, 0, ControlPoints.Length - 1);
-			int num = WorldPositions.Length - ControlPoints[0];
-			result.WorldPositions = new WorldPosition[num];
-			Array.Copy(WorldPositions, ControlPoints[0], result.WorldPositions, 0, num);
+			int remainingLength = WorldPositions.Length - ControlPoints[0];
+			result.WorldPositions = new WorldPosition[remainingLength];
+			Array.Copy(WorldPositions, ControlPoints[0], result.WorldPositions, 0, remainingLength);
 		}
 		return result;
 	}
 
 	public void Unpack(BinaryReader reader)
 	{
-		int num = ReadCount(reader, 4);
-		WorldPositions = new WorldPosition[num];
-		if (num > 0)
+		int elementCount = ReadCount(reader, 4);
+		WorldPositions = new WorldPosition[elementCount];
+		if (elementCount > 0)
 		{
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < elementCount; i++)
 			{
 				short atRow = reader.ReadInt16();
 				short atColumn = reader.ReadInt16();
 				WorldPositions[i] = new WorldPosition(atRow, atColumn);
 			}
 		}
-		num = ReadCount(reader, 2);
-		ControlPoints = new ushort[num];
-		if (num > 0)
+		elementCount = ReadCount(reader, 2);
+		ControlPoints = new ushort[elementCount];
+		if (elementCount > 0)
 		{
-			for (int j = 0; j < num; j++)
+			for (int j = 0; j < elementCount; j++)
 			{
 				ControlPoints[j] = reader.ReadUInt16();
 			}
@@ -248,17 +248,17 @@ public class WorldPath : IXmlSerializable
 
 	private static int ReadCount(BinaryReader reader, int elementSize)
 	{
-		int num = reader.ReadInt32();
-		if (num < 0)
+		int elementCount = reader.ReadInt32();
+		if (elementCount < 0)
 		{
-			throw new InvalidDataException("Invalid element count: " + num);
+			throw new InvalidDataException("Invalid element count: " + elementCount);
 		}
 		Stream baseStream = reader.BaseStream;
-		if (baseStream != null && baseStream.CanSeek && num > (baseStream.Length - baseStream.Position) / elementSize)
+		if (baseStream != null && baseStream.CanSeek && elementCount > (baseStream.Length - baseStream.Position) / elementSize)
 		{
-			throw new InvalidDataException("Element count exceeds the remaining data: " + num);
+			throw new InvalidDataException("Element count exceeds the remaining data: " + elementCount);
 		}
-		return num;
+		return elementCount;
 	}
 
 	public override string ToString()
