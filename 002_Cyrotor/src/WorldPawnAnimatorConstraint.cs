@@ -428,25 +428,25 @@ public class WorldPawnAnimatorConstraint : MonoBehaviour
     {
         AnimatorStateInfo currentAnimatorStateInfo = this.Animator.GetCurrentAnimatorStateInfo(0);
         AnimatorStateInfo nextAnimatorStateInfo = this.Animator.GetNextAnimatorStateInfo(0);
-        foreach (KeyValuePair<PropertyInfo, List<StaticString>> current in this.controls)
+        foreach (KeyValuePair<PropertyInfo, List<StaticString>> control in this.controls)
         {
             bool isInState = false;
-            for (int i = 0; i < current.Value.Count; i++)
+            for (int i = 0; i < control.Value.Count; i++)
             {
                 // Also checking the next state makes the property turn true at the start of a
                 // transition.
-                if (currentAnimatorStateInfo.IsName(current.Value[i]))
+                if (currentAnimatorStateInfo.IsName(control.Value[i]))
                 {
                     isInState = true;
                     break;
                 }
-                if (nextAnimatorStateInfo.IsName(current.Value[i]))
+                if (nextAnimatorStateInfo.IsName(control.Value[i]))
                 {
                     isInState = true;
                     break;
                 }
             }
-            current.Key.SetValue(this, isInState, null);
+            control.Key.SetValue(this, isInState, null);
         }
 
         this.ForwardFlagsToAnimator();
