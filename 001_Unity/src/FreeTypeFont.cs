@@ -79,9 +79,9 @@ public class FreeTypeFont
 
         private static void SwapVector2(ref Vector2 a, ref Vector2 b)
         {
-            Vector2 vector = b;
+            Vector2 temp = b;
             b = a;
-            a = vector;
+            a = temp;
         }
     }
 
@@ -192,12 +192,12 @@ public class FreeTypeFont
     /// </summary>
     public FreeTypeFont()
     {
-        int num = FreeType.FT_Init_FreeType(out this.library);
-        if (num != 0)
+        int error = FreeType.FT_Init_FreeType(out this.library);
+        if (error != 0)
         {
             Diagnostics.LogError("Failed to initialize the freetype library (error: {0}).", new object[]
             {
-                num
+                error
             });
         }
     }
@@ -226,13 +226,13 @@ public class FreeTypeFont
         }
         Diagnostics.Assert(stream != null);
         IntPtr face = IntPtr.Zero;
-        int num = FreeType.FT_New_Memory_Face(this.library, stream, stream.Length, 0, out face);
-        if (num != 0)
+        int error = FreeType.FT_New_Memory_Face(this.library, stream, stream.Length, 0, out face);
+        if (error != 0)
         {
             Diagnostics.LogError("Failed to load font '{0}' (error: {1}).", new object[]
             {
                 fontNameForDebug,
-                num
+                error
             });
             return false;
         }
@@ -242,9 +242,9 @@ public class FreeTypeFont
         this.currentFace = face;
         FreeType.FT_FaceRec ft_FaceRec = this.FaceRec(this.currentFace);
         this.emSize = ft_FaceRec.units_per_EM;
-        this.ascender = (int)ft_FaceRec.ascender;
-        this.descender = (int)ft_FaceRec.descender;
-        this.lineHeight = (int)ft_FaceRec.height;
+        this.ascender = ft_FaceRec.ascender;
+        this.descender = ft_FaceRec.descender;
+        this.lineHeight = ft_FaceRec.height;
         // Size 0 loads unscaled, so the heights below are in font units: x-height from 'x', cap
         // height from 'M', and accented cap height from U+0143.
         FreeTypeFont.GlyphPositioningInformation glyphPositioningInformation;
@@ -278,8 +278,8 @@ public class FreeTypeFont
     /// </summary>
     public float ConvertToPixel(float fontUnit, uint fontSize)
     {
-        float num = (float)fontSize / (float)this.EMSize;
-        return fontUnit * num;
+        float scale = (float)fontSize / (float)this.EMSize;
+        return fontUnit * scale;
     }
 
     public bool IsGlyphDefined(uint unicode)
@@ -299,8 +299,8 @@ public class FreeTypeFont
         this.CheckGlyphAvailability(unicode);
         // Load flag 1 is FT_LOAD_NO_SCALE, so the outline is in font units rather than 26.6
         // pixels.
-        int num = FreeType.FT_Load_Char(this.currentFace, unicode, 1);
-        if (num != 0)
+        int error = FreeType.FT_Load_Char(this.currentFace, unicode, 1);
+        if (error != 0)
         {
             Diagnostics.LogError("Failed to load glyph for '{0}'.", new object[]
             {
@@ -322,15 +322,15 @@ public class FreeTypeFont
         FreeType.FT_GlyphSlotRec ft_GlyphSlotRec = this.GlyphRec(ft_FaceRec.glyph);
         // The outline is copied into unmanaged memory, because FT_Outline_Decompose and
         // FT_Outline_Get_Orientation take a pointer to it.
-        IntPtr intPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf((object)ft_GlyphSlotRec.outline));
-        Marshal.StructureToPtr((object)ft_GlyphSlotRec.outline, intPtr, false);
+        IntPtr outlinePtr = Marshal.AllocCoTaskMem(Marshal.SizeOf((object)ft_GlyphSlotRec.outline));
+        Marshal.StructureToPtr((object)ft_GlyphSlotRec.outline, outlinePtr, false);
         // The callbacks append to currentGlyphShape, so it has to be reset before decomposing, and
         // this method is not reentrant.
         this.currentGlyphShape = new FreeTypeFont.GlyphShape();
-        num = FreeType.FT_Outline_Decompose(intPtr, ref ft_Outline_Funcs, IntPtr.Zero);
-        Diagnostics.Assert(num == 0);
-        FreeType.FT_Orientation orientation = FreeType.FT_Outline_Get_Orientation(intPtr);
-        Marshal.FreeCoTaskMem(intPtr);
+        error = FreeType.FT_Outline_Decompose(outlinePtr, ref ft_Outline_Funcs, IntPtr.Zero);
+        Diagnostics.Assert(error == 0);
+        FreeType.FT_Orientation orientation = FreeType.FT_Outline_Get_Orientation(outlinePtr);
+        Marshal.FreeCoTaskMem(outlinePtr);
         glyphShape = this.currentGlyphShape;
         // PostScript-oriented outlines are reversed so callers always get curves in the TrueType
         // winding order.
@@ -340,8 +340,8 @@ public class FreeTypeFont
             {
                 while (enumerator.MoveNext())
                 {
-                    FreeTypeFont.GlyphCurve current = enumerator.Current;
-                    current.Reverse();
+                    FreeTypeFont.GlyphCurve curve = enumerator.Current;
+                    curve.Reverse();
                 }
             }
         }
@@ -357,16 +357,16 @@ public class FreeTypeFont
         Diagnostics.Assert(this.currentFace != IntPtr.Zero);
         this.CheckGlyphAvailability(unicode);
         glyphPositioningInformation = new FreeTypeFont.GlyphPositioningInformation();
-        int num = 0;
-        bool flag = size == 0u;
-        if (!flag)
+        int error = 0;
+        bool unscaled = size == 0u;
+        if (!unscaled)
         {
             // Passing 0 for the width makes FreeType use the height for both.
-            num = FreeType.FT_Set_Pixel_Sizes(this.currentFace, 0u, size);
-            Diagnostics.Assert(num == 0);
+            error = FreeType.FT_Set_Pixel_Sizes(this.currentFace, 0u, size);
+            Diagnostics.Assert(error == 0);
         }
-        num = FreeType.FT_Load_Char(this.currentFace, unicode, flag ? 1 : 0);
-        if (num != 0)
+        error = FreeType.FT_Load_Char(this.currentFace, unicode, unscaled ? 1 : 0);
+        if (error != 0)
         {
             Diagnostics.LogError("Failed to load glyph for '{0}'.", new object[]
             {
@@ -376,12 +376,12 @@ public class FreeTypeFont
         }
         FreeType.FT_FaceRec ft_FaceRec = this.FaceRec(this.currentFace);
         FreeType.FT_GlyphSlotRec ft_GlyphSlotRec = this.GlyphRec(ft_FaceRec.glyph);
-        float num2 = (!flag) ? 0.015625f : 1f;
-        glyphPositioningInformation.Width = ft_GlyphSlotRec.metrics.width * num2;
-        glyphPositioningInformation.Height = ft_GlyphSlotRec.metrics.height * num2;
-        glyphPositioningInformation.BearingX = ft_GlyphSlotRec.metrics.horiBearingX * num2;
-        glyphPositioningInformation.BearingY = ft_GlyphSlotRec.metrics.horiBearingY * num2;
-        glyphPositioningInformation.Advance = ft_GlyphSlotRec.metrics.horiAdvance * num2;
+        float scale = (!unscaled) ? 0.015625f : 1f;
+        glyphPositioningInformation.Width = ft_GlyphSlotRec.metrics.width * scale;
+        glyphPositioningInformation.Height = ft_GlyphSlotRec.metrics.height * scale;
+        glyphPositioningInformation.BearingX = ft_GlyphSlotRec.metrics.horiBearingX * scale;
+        glyphPositioningInformation.BearingY = ft_GlyphSlotRec.metrics.horiBearingY * scale;
+        glyphPositioningInformation.Advance = ft_GlyphSlotRec.metrics.horiAdvance * scale;
         return true;
     }
 
@@ -392,12 +392,12 @@ public class FreeTypeFont
     public float ExtractKerning(uint leftCharUnicode, uint rightCharUnicode, uint size)
     {
         Diagnostics.Assert(this.currentFace != IntPtr.Zero);
-        int num = 0;
-        bool flag = size == 0u;
-        if (!flag)
+        int error = 0;
+        bool unscaled = size == 0u;
+        if (!unscaled)
         {
-            num = FreeType.FT_Set_Pixel_Sizes(this.currentFace, 0u, size);
-            Diagnostics.Assert(num == 0);
+            error = FreeType.FT_Set_Pixel_Sizes(this.currentFace, 0u, size);
+            Diagnostics.Assert(error == 0);
         }
         FreeType.FT_FaceRec ft_FaceRec = this.FaceRec(this.currentFace);
         // Flag 64 is FT_FACE_FLAG_KERNING.
@@ -406,23 +406,23 @@ public class FreeTypeFont
             return 0f;
         }
         Diagnostics.Assert(this.currentFace != IntPtr.Zero);
-        uint charIndex = FreeType.FT_Get_Char_Index(this.currentFace, leftCharUnicode);
-        uint charIndex2 = FreeType.FT_Get_Char_Index(this.currentFace, rightCharUnicode);
-        FreeType.FT_Load_Glyph(this.currentFace, charIndex, 1);
-        FreeType.FT_Kerning_Mode ft_Kerning_Mode = (!flag) ? FreeType.FT_Kerning_Mode.FT_KERNING_UNFITTED : FreeType.FT_Kerning_Mode.FT_KERNING_UNSCALED;
-        FreeType.FT_Vector ft_Vector = new FreeType.FT_Vector();
-        num = FreeType.FT_Get_Kerning(this.currentFace, charIndex, charIndex2, (uint)ft_Kerning_Mode, ref ft_Vector);
-        Diagnostics.Assert(num == 0);
-        if (num == 0 && ft_Vector.x != 0)
+        uint leftCharIndex = FreeType.FT_Get_Char_Index(this.currentFace, leftCharUnicode);
+        uint rightCharIndex = FreeType.FT_Get_Char_Index(this.currentFace, rightCharUnicode);
+        FreeType.FT_Load_Glyph(this.currentFace, leftCharIndex, 1);
+        FreeType.FT_Kerning_Mode ft_Kerning_Mode = (!unscaled) ? FreeType.FT_Kerning_Mode.FT_KERNING_UNFITTED : FreeType.FT_Kerning_Mode.FT_KERNING_UNSCALED;
+        FreeType.FT_Vector kerningVector = new FreeType.FT_Vector();
+        error = FreeType.FT_Get_Kerning(this.currentFace, leftCharIndex, rightCharIndex, (uint)ft_Kerning_Mode, ref kerningVector);
+        Diagnostics.Assert(error == 0);
+        if (error == 0 && kerningVector.x != 0)
         {
-            float num2 = ft_Vector.x;
-            if (!flag)
+            float kerning = kerningVector.x;
+            if (!unscaled)
             {
                 // Unfitted kerning is in 26.6 fixed point, so dividing by 64 gives pixels; for
                 // example, -128 becomes -2.
-                num2 /= 64f;
+                kerning /= 64f;
             }
-            return num2;
+            return kerning;
         }
         return 0f;
     }
@@ -436,10 +436,10 @@ public class FreeTypeFont
         Diagnostics.Assert(size != 0u);
         Diagnostics.Assert(this.currentFace != IntPtr.Zero);
         this.CheckGlyphAvailability(unicode);
-        int num = FreeType.FT_Set_Pixel_Sizes(this.currentFace, 0u, size);
-        Diagnostics.Assert(num == 0);
-        num = FreeType.FT_Load_Char(this.currentFace, unicode, 0);
-        if (num != 0)
+        int error = FreeType.FT_Set_Pixel_Sizes(this.currentFace, 0u, size);
+        Diagnostics.Assert(error == 0);
+        error = FreeType.FT_Load_Char(this.currentFace, unicode, 0);
+        if (error != 0)
         {
             Diagnostics.LogError("Failed to load glyph for '{0}'.", new object[]
             {
@@ -454,11 +454,11 @@ public class FreeTypeFont
         FreeType.FT_GlyphSlotRec ft_GlyphSlotRec = this.GlyphRec(ft_FaceRec.glyph);
         // ft_GlyphSlotRec is a managed copy of the slot, so the bitmap read below comes from this
         // copy after rendering.
-        num = FreeType.FT_Render_Glyph(ref ft_GlyphSlotRec, FreeType.FT_Render_Mode.FT_RENDER_MODE_NORMAL);
-        Diagnostics.Assert(num == 0);
-        int width2 = ft_GlyphSlotRec.bitmap.width;
+        error = FreeType.FT_Render_Glyph(ref ft_GlyphSlotRec, FreeType.FT_Render_Mode.FT_RENDER_MODE_NORMAL);
+        Diagnostics.Assert(error == 0);
+        int bitmapWidth = ft_GlyphSlotRec.bitmap.width;
         int rows = ft_GlyphSlotRec.bitmap.rows;
-        if (width2 > 0 && rows > 0)
+        if (bitmapWidth > 0 && rows > 0)
         {
             if (ft_GlyphSlotRec.bitmap.buffer == IntPtr.Zero)
             {
@@ -473,9 +473,9 @@ public class FreeTypeFont
             }
             // The copy assumes the rows are packed (pitch equals width), because the pitch is not
             // read.
-            buffer = new byte[width2 * rows];
+            buffer = new byte[bitmapWidth * rows];
             Marshal.Copy(ft_GlyphSlotRec.bitmap.buffer, buffer, 0, buffer.Length);
-            width = (uint)width2;
+            width = (uint)bitmapWidth;
             height = (uint)rows;
             return true;
         }
@@ -487,14 +487,12 @@ public class FreeTypeFont
 
     private FreeType.FT_FaceRec FaceRec(IntPtr face)
     {
-        FreeType.FT_FaceRec ft_FaceRec = (FreeType.FT_FaceRec)Marshal.PtrToStructure(face, typeof(FreeType.FT_FaceRec));
-        return ft_FaceRec;
+        return (FreeType.FT_FaceRec)Marshal.PtrToStructure(face, typeof(FreeType.FT_FaceRec));
     }
 
     private FreeType.FT_GlyphSlotRec GlyphRec(IntPtr glyph)
     {
-        FreeType.FT_GlyphSlotRec ft_GlyphSlotRec = (FreeType.FT_GlyphSlotRec)Marshal.PtrToStructure(glyph, typeof(FreeType.FT_GlyphSlotRec));
-        return ft_GlyphSlotRec;
+        return (FreeType.FT_GlyphSlotRec)Marshal.PtrToStructure(glyph, typeof(FreeType.FT_GlyphSlotRec));
     }
 
     /// <summary>
@@ -504,8 +502,8 @@ public class FreeTypeFont
     private int OutlineMoveTo(IntPtr to, IntPtr user)
     {
         FreeType.FT_Vector ft_Vector = (FreeType.FT_Vector)Marshal.PtrToStructure(to, typeof(FreeType.FT_Vector));
-        this.currentOutlinePoint.x = (float)ft_Vector.x;
-        this.currentOutlinePoint.y = (float)ft_Vector.y;
+        this.currentOutlinePoint.x = ft_Vector.x;
+        this.currentOutlinePoint.y = ft_Vector.y;
         return 0;
     }
 
@@ -513,8 +511,8 @@ public class FreeTypeFont
     {
         FreeType.FT_Vector ft_Vector = (FreeType.FT_Vector)Marshal.PtrToStructure(to, typeof(FreeType.FT_Vector));
         Vector2 vector;
-        vector.x = (float)ft_Vector.x;
-        vector.y = (float)ft_Vector.y;
+        vector.x = ft_Vector.x;
+        vector.y = ft_Vector.y;
         if (vector != this.currentOutlinePoint)
         {
             this.currentGlyphShape.Curves.Add(new FreeTypeFont.GlyphCurve(this.currentOutlinePoint, vector));
@@ -525,41 +523,41 @@ public class FreeTypeFont
 
     private int OutlineConicTo(IntPtr control, IntPtr to, IntPtr user)
     {
-        FreeType.FT_Vector ft_Vector = (FreeType.FT_Vector)Marshal.PtrToStructure(control, typeof(FreeType.FT_Vector));
-        FreeType.FT_Vector ft_Vector2 = (FreeType.FT_Vector)Marshal.PtrToStructure(to, typeof(FreeType.FT_Vector));
-        Vector2 vector;
-        vector.x = (float)ft_Vector2.x;
-        vector.y = (float)ft_Vector2.y;
-        if (vector != this.currentOutlinePoint)
+        FreeType.FT_Vector controlVector = (FreeType.FT_Vector)Marshal.PtrToStructure(control, typeof(FreeType.FT_Vector));
+        FreeType.FT_Vector toVector = (FreeType.FT_Vector)Marshal.PtrToStructure(to, typeof(FreeType.FT_Vector));
+        Vector2 endPoint;
+        endPoint.x = toVector.x;
+        endPoint.y = toVector.y;
+        if (endPoint != this.currentOutlinePoint)
         {
             Vector2 controlPoint;
-            controlPoint.x = (float)ft_Vector.x;
-            controlPoint.y = (float)ft_Vector.y;
-            this.currentGlyphShape.Curves.Add(new FreeTypeFont.GlyphCurve(this.currentOutlinePoint, controlPoint, vector));
+            controlPoint.x = controlVector.x;
+            controlPoint.y = controlVector.y;
+            this.currentGlyphShape.Curves.Add(new FreeTypeFont.GlyphCurve(this.currentOutlinePoint, controlPoint, endPoint));
         }
-        this.currentOutlinePoint = vector;
+        this.currentOutlinePoint = endPoint;
         return 0;
     }
 
     private int OutlineCubicTo(IntPtr control1, IntPtr control2, IntPtr to, IntPtr user)
     {
-        FreeType.FT_Vector ft_Vector = (FreeType.FT_Vector)Marshal.PtrToStructure(control1, typeof(FreeType.FT_Vector));
-        FreeType.FT_Vector ft_Vector2 = (FreeType.FT_Vector)Marshal.PtrToStructure(control2, typeof(FreeType.FT_Vector));
-        FreeType.FT_Vector ft_Vector3 = (FreeType.FT_Vector)Marshal.PtrToStructure(to, typeof(FreeType.FT_Vector));
-        Vector2 vector;
-        vector.x = (float)ft_Vector3.x;
-        vector.y = (float)ft_Vector3.y;
-        if (vector != this.currentOutlinePoint)
+        FreeType.FT_Vector control1Vector = (FreeType.FT_Vector)Marshal.PtrToStructure(control1, typeof(FreeType.FT_Vector));
+        FreeType.FT_Vector control2Vector = (FreeType.FT_Vector)Marshal.PtrToStructure(control2, typeof(FreeType.FT_Vector));
+        FreeType.FT_Vector toVector = (FreeType.FT_Vector)Marshal.PtrToStructure(to, typeof(FreeType.FT_Vector));
+        Vector2 endPoint;
+        endPoint.x = toVector.x;
+        endPoint.y = toVector.y;
+        if (endPoint != this.currentOutlinePoint)
         {
-            Vector2 b;
-            b.x = (float)ft_Vector.x;
-            b.y = (float)ft_Vector.y;
-            Vector2 vector2;
-            vector2.x = (float)ft_Vector2.x;
-            vector2.y = (float)ft_Vector2.y;
-            this.currentGlyphShape.Curves.Add(new FreeTypeFont.GlyphCurve(this.currentOutlinePoint, b, vector2, vector));
+            Vector2 control1Point;
+            control1Point.x = control1Vector.x;
+            control1Point.y = control1Vector.y;
+            Vector2 control2Point;
+            control2Point.x = control2Vector.x;
+            control2Point.y = control2Vector.y;
+            this.currentGlyphShape.Curves.Add(new FreeTypeFont.GlyphCurve(this.currentOutlinePoint, control1Point, control2Point, endPoint));
         }
-        this.currentOutlinePoint = vector;
+        this.currentOutlinePoint = endPoint;
         return 0;
     }
 
@@ -570,8 +568,8 @@ public class FreeTypeFont
     [Conditional("UNITY_EDITOR"), Conditional("ENABLE_DIAGNOSTICS")]
     private void CheckGlyphAvailability(uint unicode)
     {
-        bool flag = this.IsGlyphDefined(unicode);
-        if (!flag)
+        bool isDefined = this.IsGlyphDefined(unicode);
+        if (!isDefined)
         {
             Diagnostics.LogWarning("Character '{0}' 0x{1:X} is not available in font '{2}'", new object[]
             {
