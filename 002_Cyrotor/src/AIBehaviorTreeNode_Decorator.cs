@@ -42,11 +42,11 @@ public abstract class AIBehaviorTreeNode_Decorator : BehaviourTreeNode
 	/// </summary>
 	protected AIArmyMission.AIArmyMissionErrorCode GetArmyUnlessLocked(AIBehaviorTree aiBehaviorTree, string varName, out Army army)
 	{
-		object value;
+		object variable;
 		army = null;
-		if (aiBehaviorTree.Variables.TryGetValue(varName, out value))
+		if (aiBehaviorTree.Variables.TryGetValue(varName, out variable))
 		{
-			army = value as Army;
+			army = variable as Army;
 		}
 
 		if (army == null)
