@@ -46,33 +46,33 @@ public class AICityState_PlayerState : AIStateMachine_State<AICityState>
 		{
 			DepartmentOfTheTreasury agency = entityCity.Empire.GetAgency<DepartmentOfTheTreasury>();
 			Diagnostics.Assert(agency != null);
-			List<EvaluableMessage_PopulationBuyout> list = new List<EvaluableMessage_PopulationBuyout>(entityCity.Blackboard.GetMessages<EvaluableMessage_PopulationBuyout>(BlackboardLayerID.City, (EvaluableMessage_PopulationBuyout message) => message.CityGuid == entityCity.City.GUID));
+			List<EvaluableMessage_PopulationBuyout> buyoutMessages = new List<EvaluableMessage_PopulationBuyout>(entityCity.Blackboard.GetMessages<EvaluableMessage_PopulationBuyout>(BlackboardLayerID.City, (EvaluableMessage_PopulationBuyout message) => message.CityGuid == entityCity.City.GUID));
 			// With no buyout message for this city, there is nothing to buy.
-			if (list.Count == 0)
+			if (buyoutMessages.Count == 0)
 			{
 				return;
 			}
 
-			if (list.Count > 1)
+			if (buyoutMessages.Count > 1)
 			{
 				Diagnostics.LogWarning("There should not be several PopulationBuyout EvaluableMessages for the same city ({0})", entityCity.City);
 			}
 
 			// If duplicates exist, only the first is handled.
-			EvaluableMessage_PopulationBuyout message2 = list[0];
+			EvaluableMessage_PopulationBuyout buyoutMessage = buyoutMessages[0];
 			// Messages that are no longer pending are left untouched.
-			if (message2.EvaluationState != EvaluableMessage.EvaluableMessageState.Pending)
+			if (buyoutMessage.EvaluationState != EvaluableMessage.EvaluableMessageState.Pending)
 			{
 				return;
 			}
 
-			float value = 0f;
+			float empireMoney = 0f;
 			// Validates the purchase only when the empire's money covers the first evaluation's
 			// dust cost. For example, 120 in stock against a cost of 150 buys nothing.
-			if (agency.TryGetResourceStockValue(entityCity.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, out value, false) && message2.BuyEvaluations[0] != null && value >= message2.BuyEvaluations[0].DustCost)
+			if (agency.TryGetResourceStockValue(entityCity.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, out empireMoney, false) && buyoutMessage.BuyEvaluations[0] != null && empireMoney >= buyoutMessage.BuyEvaluations[0].DustCost)
 			{
-				BuyEvaluation buyEvaluation = message2.BuyEvaluations[0];
-				message2.ValidateBuyEvaluation(buyEvaluation);
+				BuyEvaluation buyEvaluation = buyoutMessage.BuyEvaluations[0];
+				buyoutMessage.ValidateBuyEvaluation(buyEvaluation);
 			}
 		}
 	}
