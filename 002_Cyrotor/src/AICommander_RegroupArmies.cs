@@ -73,11 +73,11 @@ public class AICommander_RegroupArmies : AICommander, IXmlSerializable
 		// before base.WriteXml runs; the two orders must match.
 		this.RequestUnitListMessageID = reader.GetAttribute<ulong>("RequestArmyMessageID");
 		base.ReadXml(reader);
-		int attribute = reader.GetAttribute<int>("Count");
-		this.Units = new GameEntityGUID[attribute];
+		int unitCount = reader.GetAttribute<int>("Count");
+		this.Units = new GameEntityGUID[unitCount];
 		// With a count of zero the Units element is skipped whole instead of being read as a start
 		// and end pair.
-		if (attribute > 0)
+		if (unitCount > 0)
 		{
 			reader.ReadStartElement("Units");
 			for (int i = 0; i < this.Units.Length; i++)
@@ -220,16 +220,16 @@ public class AICommander_RegroupArmies : AICommander, IXmlSerializable
 		// exists makes this false.
 		for (int i = 0; i < this.Units.Length; i++)
 		{
-			bool flag = false;
+			bool unitFound = false;
 			for (int j = 0; j < aIData.Army.StandardUnits.Count; j++)
 			{
 				if (aIData.Army.StandardUnits[j].GUID == this.Units[i])
 				{
-					flag = true;
+					unitFound = true;
 					break;
 				}
 			}
-			if (!flag)
+			if (!unitFound)
 			{
 				return false;
 			}
@@ -258,12 +258,12 @@ public class AICommander_RegroupArmies : AICommander, IXmlSerializable
 		{
 			while (enumerator.MoveNext())
 			{
-				KeyValuePair<IGarrison, AICommander_RegroupArmies.GarrisonInfos> current = enumerator.Current;
+				KeyValuePair<IGarrison, AICommander_RegroupArmies.GarrisonInfos> garrisonUnits = enumerator.Current;
 				// One mission per garrison, given the garrison GUID and the units taken from it.
 				base.PopulationFirstMissionFromCategory(tags, new object[]
 				{
-					current.Key.GUID,
-					current.Value.Units.ToArray()
+					garrisonUnits.Key.GUID,
+					garrisonUnits.Value.Units.ToArray()
 				});
 			}
 		}
@@ -276,18 +276,18 @@ public class AICommander_RegroupArmies : AICommander, IXmlSerializable
 		AICommanderMission masterMission = this.MasterMission;
 		if (masterMission != null)
 		{
-			bool flag = false;
+			bool hasMasterMission = false;
 			for (int i = 0; i < this.Missions.Count; i++)
 			{
 				if (this.Missions[i] == masterMission)
 				{
-					flag = true;
+					hasMasterMission = true;
 					break;
 				}
 			}
 			// This branch cancels every mission, the master included. Walking backwards keeps the
 			// indexes valid in case cancelling removes missions from the list.
-			if (!flag)
+			if (!hasMasterMission)
 			{
 				for (int j = this.Missions.Count - 1; j >= 0; j--)
 				{
