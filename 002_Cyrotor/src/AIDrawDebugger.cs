@@ -50,11 +50,11 @@ public class AIDrawDebugger : Behaviour
     /// </summary>
     public void Initialize(Game game, List<AIPlayer_MajorEmpire> aiPlayerMajorEmpires)
     {
-        for (int index1 = 0; index1 < aiPlayerMajorEmpires.Count; index1++)
+        for (int empireIndex = 0; empireIndex < aiPlayerMajorEmpires.Count; empireIndex++)
         {
-            for (int index2 = 0; index2 < aiPlayerMajorEmpires[index1].AIEntities.Count; index2++)
+            for (int entityIndex = 0; entityIndex < aiPlayerMajorEmpires[empireIndex].AIEntities.Count; entityIndex++)
             {
-                IAIDrawDebugger aiDrawDebugger = aiPlayerMajorEmpires[index1].AIEntities[index2] as IAIDrawDebugger;
+                IAIDrawDebugger aiDrawDebugger = aiPlayerMajorEmpires[empireIndex].AIEntities[entityIndex] as IAIDrawDebugger;
                 if (aiDrawDebugger != null)
                 {
                     this.aiDrawDebuggerList.Add(aiDrawDebugger);
