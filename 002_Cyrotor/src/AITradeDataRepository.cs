@@ -68,8 +68,8 @@ public class AITradeDataRepository : AIHelper, ITradeDataRepository, IService
 		{
 			while (enumerator.MoveNext())
 			{
-				AIData_Tradable current = enumerator.Current;
-				current.RunAIThread();
+				AIData_Tradable aiData = enumerator.Current;
+				aiData.RunAIThread();
 			}
 		}
 	}
@@ -95,26 +95,26 @@ public class AITradeDataRepository : AIHelper, ITradeDataRepository, IService
 	/// </summary>
 	private void ApplyAIDataType()
 	{
-		List<TradableCategoryDefinition> list;
-		List<ITradable> list2;
+		List<TradableCategoryDefinition> tradableCategories;
+		List<ITradable> tradables;
 
-		if (!this.tradeManagementService.TryGetTradableCategories(out list))
+		if (!this.tradeManagementService.TryGetTradableCategories(out tradableCategories))
 		{
 			return;
 		}
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < tradableCategories.Count; i++)
 		{
-			if (this.tradeManagementService.TryGetTradables(list[i].Name, out list2))
+			if (this.tradeManagementService.TryGetTradables(tradableCategories[i].Name, out tradables))
 			{
-				AIData_Tradable aIData_Tradable;
-				for (int j = 0; j < list2.Count; j++)
+				AIData_Tradable aiData;
+				for (int j = 0; j < tradables.Count; j++)
 				{
-					ITradable tradable = list2[j];
+					ITradable tradable = tradables[j];
 					if (!this.tradableDataRepository.ContainsKey((GameEntityGUID)tradable.UID))
 					{
-						if (this.TryInstanciateAIData(tradable, out aIData_Tradable))
+						if (this.TryInstanciateAIData(tradable, out aiData))
 						{
-							this.tradableDataRepository.Add((GameEntityGUID)tradable.UID, aIData_Tradable);
+							this.tradableDataRepository.Add((GameEntityGUID)tradable.UID, aiData);
 						}
 					}
 				}
@@ -141,9 +141,9 @@ public class AITradeDataRepository : AIHelper, ITradeDataRepository, IService
 			this.UpdateAllTradableStatus();
 			return;
 		}
-		foreach (ITradable current in ((TradableCollectionChangeEventArgs)e).Tradables)
+		foreach (ITradable tradable in e.Tradables)
 		{
-			this.UpdateTradableStatus(current);
+			this.UpdateTradableStatus(tradable);
 		}
 	}
 
@@ -175,19 +175,19 @@ public class AITradeDataRepository : AIHelper, ITradeDataRepository, IService
 
 	private void UpdateAllTradableStatus()
 	{
-		List<TradableCategoryDefinition> list;
-		List<ITradable> list2 = null;
-		if (!this.tradeManagementService.TryGetTradableCategories(out list))
+		List<TradableCategoryDefinition> tradableCategories;
+		List<ITradable> tradables = null;
+		if (!this.tradeManagementService.TryGetTradableCategories(out tradableCategories))
 		{
 			return;
 		}
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < tradableCategories.Count; i++)
 		{
-			if (this.tradeManagementService.TryGetTradables(list[i].Name, out list2))
+			if (this.tradeManagementService.TryGetTradables(tradableCategories[i].Name, out tradables))
 			{
-				for (int j = 0; j < list2.Count; j++)
+				for (int j = 0; j < tradables.Count; j++)
 				{
-					ITradable tradable = list2[j];
+					ITradable tradable = tradables[j];
 					if (!this.tradableDataRepository.ContainsKey((GameEntityGUID)tradable.UID))
 					{
 						this.UpdateTradableStatus(tradable);
@@ -195,27 +195,27 @@ public class AITradeDataRepository : AIHelper, ITradeDataRepository, IService
 				}
 			}
 		}
-		// list2 is reused as scratch for stale entries; it is null only when no category returned
+		// tradables is reused as scratch for stale entries; it is null only when no category returned
 		// a list.
-		if (list2 == null)
+		if (tradables == null)
 		{
-			list2 = new List<ITradable>();
+			tradables = new List<ITradable>();
 		}
-		list2.Clear();
+		tradables.Clear();
 		// Stale entries are collected first and removed afterwards, since removing while
 		// enumerating the dictionary would throw. Unlike UpdateTradableStatus, Release is not
 		// called on them.
-		foreach (AIData_Tradable current in this.tradableDataRepository.Values)
+		foreach (AIData_Tradable aiData in this.tradableDataRepository.Values)
 		{
-			ITradable tradable2;
-			if (!this.tradeManagementService.TryGetTradableByUID(current.Tradable.UID, out tradable2))
+			ITradable listedTradable;
+			if (!this.tradeManagementService.TryGetTradableByUID(aiData.Tradable.UID, out listedTradable))
 			{
-				list2.Add(current.Tradable);
+				tradables.Add(aiData.Tradable);
 			}
 		}
-		for (int k = 0; k < list2.Count; k++)
+		for (int k = 0; k < tradables.Count; k++)
 		{
-			this.tradableDataRepository.Remove((GameEntityGUID)list2[k].UID);
+			this.tradableDataRepository.Remove((GameEntityGUID)tradables[k].UID);
 		}
 	}
 	
