@@ -69,113 +69,113 @@ public class AIUnitDesignRepository : AIHelper, IAIUnitDesignDataRepository, ISe
             {
                 // Total counted units across all garrisons of this empire; the divisor for the
                 // wide and body ratios.
-                int num = 0;
-                DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
-                for (int index2 = 0; index2 < agency.Armies.Count; index2++)
+                int overallUnitCount = 0;
+                DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+                for (int armyIndex = 0; armyIndex < departmentOfDefense.Armies.Count; armyIndex++)
                 {
-                    this.UpdateUnitDesignRatio(agency.Armies[index2], ref num);
+                    this.UpdateUnitDesignRatio(departmentOfDefense.Armies[armyIndex], ref overallUnitCount);
                 }
-                DepartmentOfTheInterior agency2 = empire.GetAgency<DepartmentOfTheInterior>();
-                if (agency2 != null)
+                DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+                if (departmentOfTheInterior != null)
                 {
-                    for (int index3 = 0; index3 < agency2.Cities.Count; index3++)
+                    for (int cityIndex = 0; cityIndex < departmentOfTheInterior.Cities.Count; cityIndex++)
                     {
-                        this.UpdateUnitDesignRatio(agency2.Cities[index3], ref num);
+                        this.UpdateUnitDesignRatio(departmentOfTheInterior.Cities[cityIndex], ref overallUnitCount);
                     }
                 }
                 MajorEmpire majorEmpire = base.Game.Empires[index] as MajorEmpire;
                 if (majorEmpire != null)
                 {
-                    for (int index4 = 0; index4 < majorEmpire.ConvertedVillages.Count; index4++)
+                    for (int convertedVillageIndex = 0; convertedVillageIndex < majorEmpire.ConvertedVillages.Count; convertedVillageIndex++)
                     {
-                        this.UpdateUnitDesignRatio(majorEmpire.ConvertedVillages[index4], ref num);
+                        this.UpdateUnitDesignRatio(majorEmpire.ConvertedVillages[convertedVillageIndex], ref overallUnitCount);
                     }
                 }
-                BarbarianCouncil agency3 = empire.GetAgency<BarbarianCouncil>();
-                if (agency3 != null)
+                BarbarianCouncil barbarianCouncil = empire.GetAgency<BarbarianCouncil>();
+                if (barbarianCouncil != null)
                 {
-                    for (int index5 = 0; index5 < agency3.Villages.Count; index5++)
+                    for (int villageIndex = 0; villageIndex < barbarianCouncil.Villages.Count; villageIndex++)
                     {
                         // Only villages and fortresses whose owner is this empire count, so units
                         // held by another empire are not credited here.
-                        if (agency3.Villages[index5].Empire == empire)
+                        if (barbarianCouncil.Villages[villageIndex].Empire == empire)
                         {
-                            this.UpdateUnitDesignRatio(agency3.Villages[index5], ref num);
+                            this.UpdateUnitDesignRatio(barbarianCouncil.Villages[villageIndex], ref overallUnitCount);
                         }
                     }
                 }
-                PirateCouncil agency4 = empire.GetAgency<PirateCouncil>();
-                if (agency4 != null)
+                PirateCouncil pirateCouncil = empire.GetAgency<PirateCouncil>();
+                if (pirateCouncil != null)
                 {
-                    for (int index6 = 0; index6 < agency4.Fortresses.Count; index6++)
+                    for (int fortressIndex = 0; fortressIndex < pirateCouncil.Fortresses.Count; fortressIndex++)
                     {
-                        if (agency4.Fortresses[index6].Empire == empire)
+                        if (pirateCouncil.Fortresses[fortressIndex].Empire == empire)
                         {
-                            this.UpdateUnitDesignRatio(agency4.Fortresses[index6], ref num);
+                            this.UpdateUnitDesignRatio(pirateCouncil.Fortresses[fortressIndex], ref overallUnitCount);
                         }
                     }
                 }
                 // Highest production cost among this empire's designs. Only major empires get real
                 // costs; others keep the reset cost of 1, which then becomes 0 below because this
                 // stays 0.
-                float num2 = 0f;
+                float maxProductionCost = 0f;
                 if (majorEmpire != null)
                 {
-                    foreach (AIUnitDesignData aiunitDesignData2 in this.unitDesignDataRepositoryByEmpireIndex[index].Values)
+                    foreach (AIUnitDesignData aiunitDesignData in this.unitDesignDataRepositoryByEmpireIndex[index].Values)
                     {
                         UnitDesign unitDesign;
-                        if (agency.UnitDesignDatabase.TryGetValue(aiunitDesignData2.UnitDesignModel, out unitDesign, true))
+                        if (departmentOfDefense.UnitDesignDatabase.TryGetValue(aiunitDesignData.UnitDesignModel, out unitDesign, true))
                         {
-                            aiunitDesignData2.EmpireCostRatio = DepartmentOfTheTreasury.GetProductionCostWithBonus((SimulationObject)empire, (ConstructibleElement)unitDesign, DepartmentOfTheTreasury.Resources.Production);
-                            if (aiunitDesignData2.EmpireCostRatio > num2)
+                            aiunitDesignData.EmpireCostRatio = DepartmentOfTheTreasury.GetProductionCostWithBonus((SimulationObject)empire, (ConstructibleElement)unitDesign, DepartmentOfTheTreasury.Resources.Production);
+                            if (aiunitDesignData.EmpireCostRatio > maxProductionCost)
                             {
-                                num2 = aiunitDesignData2.EmpireCostRatio;
+                                maxProductionCost = aiunitDesignData.EmpireCostRatio;
                             }
                         }
                     }
                 }
-                foreach (AIUnitDesignData aiunitDesignData3 in this.unitDesignDataRepositoryByEmpireIndex[index].Values)
+                foreach (AIUnitDesignData aiunitDesignData in this.unitDesignDataRepositoryByEmpireIndex[index].Values)
                 {
-                    UnitDesign unitDesign2;
-                    if (agency.UnitDesignDatabase.TryGetValue(aiunitDesignData3.UnitDesignModel, out unitDesign2, true))
+                    UnitDesign unitDesign;
+                    if (departmentOfDefense.UnitDesignDatabase.TryGetValue(aiunitDesignData.UnitDesignModel, out unitDesign, true))
                     {
-                        if (num > 0)
+                        if (overallUnitCount > 0)
                         {
                             // Turns raw counts into shares, e.g. 3 of 12 units gives 0.25.
-                            aiunitDesignData3.EmpireWideRatio /= (float)num;
+                            aiunitDesignData.EmpireWideRatio /= (float)overallUnitCount;
                             // EmpireBodyRatio is divided here but never reset or incremented in
                             // this class, so it carries whatever value it held before.
-                            aiunitDesignData3.EmpireBodyCount = aiunitDesignData3.EmpireBodyCount;
-                            aiunitDesignData3.EmpireBodyRatio /= (float)num;
+                            aiunitDesignData.EmpireBodyCount = aiunitDesignData.EmpireBodyCount;
+                            aiunitDesignData.EmpireBodyRatio /= (float)overallUnitCount;
                         }
                         else
                         {
-                            aiunitDesignData3.EmpireWideRatio = 0f;
-                            aiunitDesignData3.EmpireBodyRatio = 0f;
+                            aiunitDesignData.EmpireWideRatio = 0f;
+                            aiunitDesignData.EmpireBodyRatio = 0f;
                         }
-                        if (num2 > 0f)
+                        if (maxProductionCost > 0f)
                         {
                             // Cost relative to the most expensive design, so the priciest one is 1
                             // and a design costing 30 against a top of 60 is 0.5.
-                            aiunitDesignData3.EmpireCostRatio /= num2;
+                            aiunitDesignData.EmpireCostRatio /= maxProductionCost;
                         }
                         else
                         {
-                            aiunitDesignData3.EmpireCostRatio = 0f;
+                            aiunitDesignData.EmpireCostRatio = 0f;
                         }
                         // Replicant-affinity empires get a flat -0.7 on minor-faction bodies.
-                        float num3 = 0f;
-                        if (((SimulationObjectWrapper)empire).SimulationObject.Tags.Contains("AffinityReplicants") && Array.Exists<SimulationDescriptor>(unitDesign2.UnitBodyDefinition.Descriptors, (SimulationDescriptor match) => match.Name == "UnitFactionTypeMinorFaction"))
+                        float minorFactionBodyModifier = 0f;
+                        if (((SimulationObjectWrapper)empire).SimulationObject.Tags.Contains("AffinityReplicants") && Array.Exists<SimulationDescriptor>(unitDesign.UnitBodyDefinition.Descriptors, (SimulationDescriptor match) => match.Name == "UnitFactionTypeMinorFaction"))
                         {
-                            num3 = -0.7f;
+                            minorFactionBodyModifier = -0.7f;
                         }
                         // Centred on 0.5: a share of 0 adds +0.4, 0.5 adds 0 and 1 adds -0.4,
                         // which favours designs that are fielded less.
-                        aiunitDesignData3.ChangeScoreModifier(0.4f * (0.5f - aiunitDesignData3.EmpireWideRatio) / 0.5f);
+                        aiunitDesignData.ChangeScoreModifier(0.4f * (0.5f - aiunitDesignData.EmpireWideRatio) / 0.5f);
                         // Same centring for cost with weight 0.2: the cheapest relative design
                         // gains up to +0.2 and the priciest loses 0.2.
-                        aiunitDesignData3.ChangeScoreModifier(0.2f * (0.5f - aiunitDesignData3.EmpireCostRatio) / 0.5f);
-                        aiunitDesignData3.ChangeScoreModifier(num3);
+                        aiunitDesignData.ChangeScoreModifier(0.2f * (0.5f - aiunitDesignData.EmpireCostRatio) / 0.5f);
+                        aiunitDesignData.ChangeScoreModifier(minorFactionBodyModifier);
                     }
                 }
             }
@@ -208,10 +208,10 @@ public class AIUnitDesignRepository : AIHelper, IAIUnitDesignDataRepository, ISe
         // its scores.
         if (!this.unitDesignDataRepositoryByEmpireIndex[ownerEmpireIndex].ContainsKey(unitDesign.Model))
         {
-            AIUnitDesignData value = new AIUnitDesignData(unitDesign.Model);
-            value.Tags = unitDesign.Tags;
-            value.BodyName = unitDesign.UnitBodyDefinition.Name;
-            this.unitDesignDataRepositoryByEmpireIndex[ownerEmpireIndex].Add(unitDesign.Model, value);
+            AIUnitDesignData aiUnitDesignData = new AIUnitDesignData(unitDesign.Model);
+            aiUnitDesignData.Tags = unitDesign.Tags;
+            aiUnitDesignData.BodyName = unitDesign.UnitBodyDefinition.Name;
+            this.unitDesignDataRepositoryByEmpireIndex[ownerEmpireIndex].Add(unitDesign.Model, aiUnitDesignData);
         }
     }
 
