@@ -26,9 +26,9 @@ public class AmasRegionData : IXmlSerializable
         {
             this.LocalEconomicStress = reader.ReadElementString<float>("LocalEconomicStress");
         }
-        int attribute = reader.GetAttribute<int>("Count");
+        int priorityCount = reader.GetAttribute<int>("Count");
         reader.ReadStartElement("LocalPriorityByObjective");
-        this.LocalPriorityByObjective = new AIScoring[attribute];
+        this.LocalPriorityByObjective = new AIScoring[priorityCount];
         for (int i = 0; i < this.LocalPriorityByObjective.Length; i++)
         {
             // Each objective is written as a Name element followed by a Value element, and the two
@@ -47,9 +47,9 @@ public class AmasRegionData : IXmlSerializable
         writer.WriteAttributeString<int>("RegionIndex", this.RegionIndex);
         writer.WriteElementString<float>("LocalEconomicStress", this.LocalEconomicStress);
         writer.WriteStartElement("LocalPriorityByObjective");
-        int num = (this.LocalPriorityByObjective == null) ? 0 : this.LocalPriorityByObjective.Length;
-        writer.WriteAttributeString<int>("Count", num);
-        for (int i = 0; i < num; i++)
+        int priorityCount = (this.LocalPriorityByObjective == null) ? 0 : this.LocalPriorityByObjective.Length;
+        writer.WriteAttributeString<int>("Count", priorityCount);
+        for (int i = 0; i < priorityCount; i++)
         {
             Cyrotor.Diagnostics.Assert(this.LocalPriorityByObjective != null);
             writer.WriteElementString<string>("Name", this.LocalPriorityByObjective[i].Name);
