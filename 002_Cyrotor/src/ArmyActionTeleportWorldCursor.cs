@@ -111,17 +111,17 @@ public class ArmyActionTeleportWorldCursor : ArmyActionWorldCursor, IWorldPlacem
 			WorldPosition worldPosition = gameEntityWithWorldPosition.WorldPosition;
 			if (worldPosition.IsValid)
 			{
-				GameObject gameObject = WorldEntityMappingService.Instantiate(null, TeleportCursorDestinationMapping);
-				if (gameObject != null)
+				GameObject destinationMarker = WorldEntityMappingService.Instantiate(null, TeleportCursorDestinationMapping);
+				if (destinationMarker != null)
 				{
 					WorldPatch worldPatch = GlobalPositionningService.GetWorldPatch(worldPosition);
-					gameObject.transform.parent = worldPatch.RootedTransform;
-					gameObject.transform.localPosition = Vector3.zero;
-					gameObject.transform.localRotation = Quaternion.identity;
+					destinationMarker.transform.parent = worldPatch.RootedTransform;
+					destinationMarker.transform.localPosition = Vector3.zero;
+					destinationMarker.transform.localRotation = Quaternion.identity;
 					// The position is set after parenting, with the world coordinates taken from
 					// the positioning service, which overrides the zeroed local position.
-					Vector3 position = (gameObject.transform.position = GlobalPositionningService.Get3DPosition(worldPosition));
-					gameObjects.Add(gameObject);
+					Vector3 position = (destinationMarker.transform.position = GlobalPositionningService.Get3DPosition(worldPosition));
+					gameObjects.Add(destinationMarker);
 				}
 			}
 		}
@@ -174,29 +174,29 @@ public class ArmyActionTeleportWorldCursor : ArmyActionWorldCursor, IWorldPlacem
 			return;
 		}
 		// Only a teleport action that allows transfer to a hero-led group reads parameters[2] as
-		// the units to move; it must be a Unit array, or array.Length throws. Their slot counts
+		// the units to move; it must be a Unit array, or units.Length throws. Their slot counts
 		// are summed once here and reused by the click and highlight checks.
 		if (base.ArmyAction is ArmyAction_Teleport && ((ArmyAction_Teleport)base.ArmyAction).AllowTransferToHeroLedArmy)
 		{
 			transferToHeroLedArmyAllowed = true;
 			captionText = "%ArmyTeleportCursorCaption2";
-			Unit[] array = parameters[2] as Unit[];
-			UnitsToTransferGuids = new GameEntityGUID[array.Length];
+			Unit[] units = parameters[2] as Unit[];
+			UnitsToTransferGuids = new GameEntityGUID[units.Length];
 			UnitsToTransferSlotCount = 0;
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < units.Length; i++)
 			{
-				UnitsToTransferGuids[i] = array[i].GUID;
-				UnitsToTransferSlotCount += (int)array[i].GetPropertyValue(SimulationProperties.UnitSlotCount);
+				UnitsToTransferGuids[i] = units[i].GUID;
+				UnitsToTransferSlotCount += (int)units[i].GetPropertyValue(SimulationProperties.UnitSlotCount);
 			}
 		}
 		SourcePosition = Army.WorldPosition;
 		CreateHighlights();
 		if (Cursor == null)
 		{
-			GameObject gameObject = WorldEntityMappingService.Instantiate(null, TeleportCursorOriginMapping);
-			if (gameObject != null)
+			GameObject cursorObject = WorldEntityMappingService.Instantiate(null, TeleportCursorOriginMapping);
+			if (cursorObject != null)
 			{
-				Cursor = gameObject;
+				Cursor = cursorObject;
 			}
 		}
 		if (Cursor != null)
@@ -207,18 +207,18 @@ public class ArmyActionTeleportWorldCursor : ArmyActionWorldCursor, IWorldPlacem
 			Cursor.transform.parent = worldPatch.RootedTransform.parent.transform;
 			Cursor.transform.localPosition = Vector3.zero;
 			Cursor.transform.localRotation = Quaternion.identity;
-			Vector3 vector = (Cursor.transform.position = GlobalPositionningService.Get3DPosition(SourcePosition));
-			BattleArrowRenderer component = Cursor.GetComponent<BattleArrowRenderer>();
-			if (component != null)
+			Vector3 sourcePosition3D = (Cursor.transform.position = GlobalPositionningService.Get3DPosition(SourcePosition));
+			BattleArrowRenderer arrowRenderer = Cursor.GetComponent<BattleArrowRenderer>();
+			if (arrowRenderer != null)
 			{
-				component.StartPos = vector;
+				arrowRenderer.StartPos = sourcePosition3D;
 				// The empire colour is applied to both arrow ends while the prefab's own alpha is
 				// kept.
-				Color color = (component.StartColor = (component.EndColor = new Color(Army.Empire.Color.r, Army.Empire.Color.g, Army.Empire.Color.b, component.StartColor.a)));
+				Color color = (arrowRenderer.StartColor = (arrowRenderer.EndColor = new Color(Army.Empire.Color.r, Army.Empire.Color.g, Army.Empire.Color.b, arrowRenderer.StartColor.a)));
 				// The arrow stays hidden until a target is highlighted. It then deactivates its
 				// object itself when its end animation finishes.
-				component.Hide = true;
-				component.AutoDeactivateGameObjectAtEndOfAnimation = true;
+				arrowRenderer.Hide = true;
+				arrowRenderer.AutoDeactivateGameObjectAtEndOfAnimation = true;
 			}
 			else
 			{
@@ -245,8 +245,8 @@ public class ArmyActionTeleportWorldCursor : ArmyActionWorldCursor, IWorldPlacem
 				}
 				break;
 			}
-			IPlayerControllerRepositoryService service = GameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
-			if (service != null)
+			IPlayerControllerRepositoryService playerControllerRepositoryService = GameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+			if (playerControllerRepositoryService != null)
 			{
 				WorldPosition worldPosition = GlobalPositionningService.GetWorldPosition(HighlightedCursorTarget.transform.position);
 				if (worldPosition.IsValid)
@@ -256,7 +256,7 @@ public class ArmyActionTeleportWorldCursor : ArmyActionWorldCursor, IWorldPlacem
 					IGameEntity gameEntity = targets.FirstOrDefault((IGameEntity iterator) => ((IGameEntityWithWorldPosition)iterator).WorldPosition == worldPosition);
 					if (gameEntity is City)
 					{
-						base.ArmyAction.Execute(Army, service.ActivePlayerController, out var _, null, gameEntity);
+						base.ArmyAction.Execute(Army, playerControllerRepositoryService.ActivePlayerController, out var _, null, gameEntity);
 					}
 					else if (gameEntity is Army)
 					{
@@ -270,7 +270,7 @@ public class ArmyActionTeleportWorldCursor : ArmyActionWorldCursor, IWorldPlacem
 							break;
 						}
 						object[] parameters = new object[2] { gameEntity, UnitsToTransferGuids };
-						base.ArmyAction.Execute(Army, service.ActivePlayerController, out var _, null, parameters);
+						base.ArmyAction.Execute(Army, playerControllerRepositoryService.ActivePlayerController, out var _, null, parameters);
 					}
 				}
 			}
@@ -299,21 +299,21 @@ public class ArmyActionTeleportWorldCursor : ArmyActionWorldCursor, IWorldPlacem
 	{
 		base.OnHighlightChanged(cursorTargets, highlightedCursorTarget);
 		HighlightedCursorTarget = null;
-		bool flag = false;
+		bool hasHighlightedTarget = false;
 		for (int i = 0; i < cursorTargets.Length; i++)
 		{
 			if (cursorTargets[i].Highlighted)
 			{
-				flag = true;
+				hasHighlightedTarget = true;
 				if (Cursor != null)
 				{
 					Vector3 startPos = GlobalPositionningService.Get3DPosition(SourcePosition);
-					BattleArrowRenderer component = Cursor.GetComponent<BattleArrowRenderer>();
-					if (component != null)
+					BattleArrowRenderer arrowRenderer = Cursor.GetComponent<BattleArrowRenderer>();
+					if (arrowRenderer != null)
 					{
-						component.StartPos = startPos;
-						component.EndPos = cursorTargets[i].transform.position;
-						component.Hide = false;
+						arrowRenderer.StartPos = startPos;
+						arrowRenderer.EndPos = cursorTargets[i].transform.position;
+						arrowRenderer.Hide = false;
 					}
 					Cursor.transform.position = startPos;
 					Cursor.SetActive(true);
@@ -324,12 +324,12 @@ public class ArmyActionTeleportWorldCursor : ArmyActionWorldCursor, IWorldPlacem
 				break;
 			}
 		}
-		if (!flag && Cursor != null)
+		if (!hasHighlightedTarget && Cursor != null)
 		{
-			BattleArrowRenderer component2 = Cursor.GetComponent<BattleArrowRenderer>();
-			if (component2 != null)
+			BattleArrowRenderer arrowRenderer = Cursor.GetComponent<BattleArrowRenderer>();
+			if (arrowRenderer != null)
 			{
-				component2.Hide = true;
+				arrowRenderer.Hide = true;
 			}
 			if (transferToHeroLedArmyAllowed)
 			{
