@@ -39,22 +39,22 @@ public class ArmyAction_Bribe : ArmyAction_BaseVillage, IArmyActionWithTargetSel
 			return false;
 		}
 
-		IGameService service = Services.GetService<IGameService>();
-		if (service == null)
+		IGameService gameService = Services.GetService<IGameService>();
+		if (gameService == null)
 		{
 			failureFlags.Add(ArmyAction.NoCanDoWhileSystemError);
 			return false;
 		}
 
-		Game game = service.Game as Game;
+		Game game = gameService.Game as Game;
 		if (game == null)
 		{
 			failureFlags.Add(ArmyAction.NoCanDoWhileSystemError);
 			return false;
 		}
 
-		IWorldPositionningService service2 = service.Game.Services.GetService<IWorldPositionningService>();
-		if (service2 == null)
+		IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
+		if (worldPositionningService == null)
 		{
 			failureFlags.Add(ArmyAction.NoCanDoWhileSystemError);
 			return false;
@@ -75,8 +75,8 @@ public class ArmyAction_Bribe : ArmyAction_BaseVillage, IArmyActionWithTargetSel
 			failureFlags.Add(ArmyAction.NoCanDoWhileHidden);
 			return false;
 		}
-		DepartmentOfScience agency = army.Empire.GetAgency<DepartmentOfScience>();
-		if (!agency.CanBribe())
+		DepartmentOfScience departmentOfScience = army.Empire.GetAgency<DepartmentOfScience>();
+		if (!departmentOfScience.CanBribe())
 		{
 			failureFlags.Add(ArmyAction.NoCanDoWhileHidden);
 			return false;
@@ -106,7 +106,7 @@ public class ArmyAction_Bribe : ArmyAction_BaseVillage, IArmyActionWithTargetSel
 			}
 			else if (parameters[i] is List<IGameEntity>)
 			{
-				List<IGameEntity> list = parameters[i] as List<IGameEntity>;
+				List<IGameEntity> gameEntities = parameters[i] as List<IGameEntity>;
 				if (army.IsInEncounter)
 				{
 					failureFlags.Add(ArmyAction.NoCanDoWhileLockedInBattle);
@@ -114,11 +114,11 @@ public class ArmyAction_Bribe : ArmyAction_BaseVillage, IArmyActionWithTargetSel
 				}
 				// The first bribeable entity wins. Failure flags from entries checked before it
 				// stay in the list.
-				for (int j = 0; j < list.Count; j++)
+				for (int j = 0; j < gameEntities.Count; j++)
 				{
-					if (list[j] is Village)
+					if (gameEntities[j] is Village)
 					{
-						if (CanBribe(army, list[j] as Village, ref shouldDisplayAction, failureFlags))
+						if (CanBribe(army, gameEntities[j] as Village, ref shouldDisplayAction, failureFlags))
 						{
 							if (!CheckActionPointsPrerequisites(army))
 							{
@@ -128,7 +128,7 @@ public class ArmyAction_Bribe : ArmyAction_BaseVillage, IArmyActionWithTargetSel
 							return true;
 						}
 					}
-					else if (list[j] is PointOfInterest && CanBribe(army, list[j] as PointOfInterest, service2, ref shouldDisplayAction, failureFlags))
+					else if (gameEntities[j] is PointOfInterest && CanBribe(army, gameEntities[j] as PointOfInterest, worldPositionningService, ref shouldDisplayAction, failureFlags))
 					{
 						if (!CheckActionPointsPrerequisites(army))
 						{
@@ -182,22 +182,22 @@ public class ArmyAction_Bribe : ArmyAction_BaseVillage, IArmyActionWithTargetSel
 
 	public void FillTargets(Army army, List<IGameEntity> gameEntities, ref List<StaticString> failureFlags)
 	{
-		IGameService service = Cyrotor.Unity.Framework.Services.GetService<IGameService>();
-		if (service == null)
+		IGameService gameService = Cyrotor.Unity.Framework.Services.GetService<IGameService>();
+		if (gameService == null)
 		{
 			return;
 		}
-		IWorldPositionningService service2 = service.Game.Services.GetService<IWorldPositionningService>();
-		Cyrotor.Diagnostics.Assert(service2 != null);
+		IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
+		Cyrotor.Diagnostics.Assert(worldPositionningService != null);
 		// Adds each adjacent village that is bribeable, or is added once CanBribe has marked the
 		// action as displayable. The flag is shared across iterations.
 		base.ListNearbyPointsOfInterestOfType(army, "Village");
-		bool flag = false;
+		bool shouldDisplayAction = false;
 		for (int i = 0; i < this.PointsOfInterest.Count; i++)
 		{
 			PointOfInterest target = this.PointsOfInterest[i];
-			bool flag2 = CanBribe(army, this.PointsOfInterest[i], service2, ref flag, failureFlags);
-			if (flag2 || flag)
+			bool canBribe = CanBribe(army, this.PointsOfInterest[i], worldPositionningService, ref shouldDisplayAction, failureFlags);
+			if (canBribe || shouldDisplayAction)
 			{
 				gameEntities.Add(target);
 			}
@@ -215,13 +215,13 @@ public class ArmyAction_Bribe : ArmyAction_BaseVillage, IArmyActionWithTargetSel
 		{
 			return null;
 		}
-		float propertyValue = village.GetPropertyValue(SimulationProperties.BribeCost);
-		float a = DepartmentOfTheTreasury.ConvertCostsTo(DepartmentOfTheTreasury.Resources.EmpireMoney, "Bribe", propertyValue, army.Empire);
-		a *= 1f - army.GetPropertyValue("BribeCostReduction");
-		a = Mathf.Floor(a);
+		float bribeCost = village.GetPropertyValue(SimulationProperties.BribeCost);
+		float convertedBribeCost = DepartmentOfTheTreasury.ConvertCostsTo(DepartmentOfTheTreasury.Resources.EmpireMoney, "Bribe", bribeCost, army.Empire);
+		convertedBribeCost *= 1f - army.GetPropertyValue("BribeCostReduction");
+		convertedBribeCost = Mathf.Floor(convertedBribeCost);
 		return new ConstructionCost[]
 		{
-			new ConstructionCost(DepartmentOfTheTreasury.Resources.EmpireMoney, a, true, false)
+			new ConstructionCost(DepartmentOfTheTreasury.Resources.EmpireMoney, convertedBribeCost, true, false)
 		};
 	}
 
@@ -234,8 +234,8 @@ public class ArmyAction_Bribe : ArmyAction_BaseVillage, IArmyActionWithTargetSel
 	{
 		DepartmentOfScience agency = army.Empire.GetAgency<DepartmentOfScience>();
 		// A missing science agency counts as unable to bribe.
-		bool flag = agency != null && agency.CanBribe();
-		return base.MayExecuteSomewhereLater(army) && flag;
+		bool canBribe = agency != null && agency.CanBribe();
+		return base.MayExecuteSomewhereLater(army) && canBribe;
 	}
 
 	public override string FormatDescription(string description)
