@@ -37,16 +37,16 @@ public class ArmyControlPanel : GuiPanel
 				this.army.WorldPositionChange -= this.Army_WorldPositionChange;
 				this.army.Army_OnMoveStop -= this.Army_OnMoveStop;
 				this.army.SailsChange -= this.Army_SailsChange;
-				DepartmentOfDefense agency = this.army.Empire.GetAgency<DepartmentOfDefense>();
-				if (agency != null)
+				DepartmentOfDefense departmentOfDefense = this.army.Empire.GetAgency<DepartmentOfDefense>();
+				if (departmentOfDefense != null)
 				{
-					agency.ArmyActionStateChange -= this.DepartmentOfDefense_ArmyActionStateChange;
+					departmentOfDefense.ArmyActionStateChange -= this.DepartmentOfDefense_ArmyActionStateChange;
 				}
-				DepartmentOfIntelligence agency2 = this.army.Empire.GetAgency<DepartmentOfIntelligence>();
-				if (agency2 != null)
+				DepartmentOfIntelligence departmentOfIntelligence = this.army.Empire.GetAgency<DepartmentOfIntelligence>();
+				if (departmentOfIntelligence != null)
 				{
-					agency2.InfiltrationStateChange -= this.DepartmentOfIntelligence_InfiltrationStateChange;
-					agency2.InfiltrationProcessCollectionChange -= this.DepartmentOfIntelligence_InfiltrationProcessCollectionChange;
+					departmentOfIntelligence.InfiltrationStateChange -= this.DepartmentOfIntelligence_InfiltrationStateChange;
+					departmentOfIntelligence.InfiltrationProcessCollectionChange -= this.DepartmentOfIntelligence_InfiltrationProcessCollectionChange;
 				}
 			}
 			this.army = value;
@@ -58,16 +58,16 @@ public class ArmyControlPanel : GuiPanel
 				this.army.WorldPositionChange += this.Army_WorldPositionChange;
 				this.army.Army_OnMoveStop += this.Army_OnMoveStop;
 				this.army.SailsChange += this.Army_SailsChange;
-				DepartmentOfDefense agency3 = this.army.Empire.GetAgency<DepartmentOfDefense>();
-				if (agency3 != null)
+				DepartmentOfDefense departmentOfDefense = this.army.Empire.GetAgency<DepartmentOfDefense>();
+				if (departmentOfDefense != null)
 				{
-					agency3.ArmyActionStateChange += this.DepartmentOfDefense_ArmyActionStateChange;
+					departmentOfDefense.ArmyActionStateChange += this.DepartmentOfDefense_ArmyActionStateChange;
 				}
-				DepartmentOfIntelligence agency4 = this.army.Empire.GetAgency<DepartmentOfIntelligence>();
-				if (agency4 != null)
+				DepartmentOfIntelligence departmentOfIntelligence = this.army.Empire.GetAgency<DepartmentOfIntelligence>();
+				if (departmentOfIntelligence != null)
 				{
-					agency4.InfiltrationStateChange += this.DepartmentOfIntelligence_InfiltrationStateChange;
-					agency4.InfiltrationProcessCollectionChange += this.DepartmentOfIntelligence_InfiltrationProcessCollectionChange;
+					departmentOfIntelligence.InfiltrationStateChange += this.DepartmentOfIntelligence_InfiltrationStateChange;
+					departmentOfIntelligence.InfiltrationProcessCollectionChange += this.DepartmentOfIntelligence_InfiltrationProcessCollectionChange;
 				}
 			}
 		}
@@ -190,7 +190,7 @@ public class ArmyControlPanel : GuiPanel
 		}
 		for (int i = 0; i < this.allArmyActions.Count; i++)
 		{
-			bool flag = false;
+			bool canExecute = false;
 			// Failures are reused per action, so they must be cleared before each test or one
 			// action's reasons would leak into the next.
 			this.failures.Clear();
@@ -200,7 +200,7 @@ public class ArmyControlPanel : GuiPanel
 			{
 				this.armyActionTargets.Clear();
 				(this.allArmyActions[i] as IArmyActionWithTargetSelection).FillTargets(this.Army, this.armyActionTargets, ref this.failures);
-				flag = this.allArmyActions[i].CanExecute(this.Army, ref this.failures, new object[]
+				canExecute = this.allArmyActions[i].CanExecute(this.Army, ref this.failures, new object[]
 				{
 					this.UnitListPanel.SelectUnits,
 					this.armyActionTargets
@@ -210,28 +210,28 @@ public class ArmyControlPanel : GuiPanel
 			{
 				this.armyActionTargets.Clear();
 				(this.allArmyActions[i] as IArmyActionWithTargetSelection).FillTargets(this.Army, this.armyActionTargets, ref this.failures);
-				flag = this.allArmyActions[i].CanExecute(this.Army, ref this.failures, new object[]
+				canExecute = this.allArmyActions[i].CanExecute(this.Army, ref this.failures, new object[]
 				{
 					this.armyActionTargets
 				});
 			}
 			else if (this.allArmyActions[i] is IArmyActionWithUnitSelection)
 			{
-				flag = this.allArmyActions[i].CanExecute(this.Army, ref this.failures, new object[]
+				canExecute = this.allArmyActions[i].CanExecute(this.Army, ref this.failures, new object[]
 				{
 					this.UnitListPanel.SelectUnits
 				});
 			}
 			else
 			{
-				flag = this.allArmyActions[i].CanExecute(this.Army, ref this.failures, new object[0]);
+				canExecute = this.allArmyActions[i].CanExecute(this.Army, ref this.failures, new object[0]);
 			}
 			// Moving or tutorial restrictions make an action unusable even when CanExecute
 			// reported success.
-			flag &= (!this.failures.Contains(ArmyAction.NoCanDoWhileMoving) && !this.failures.Contains(ArmyAction.NoCanDoWhileTutorial));
+			canExecute &= (!this.failures.Contains(ArmyAction.NoCanDoWhileMoving) && !this.failures.Contains(ArmyAction.NoCanDoWhileTutorial));
 			// Actions that fail are still listed, disabled, unless the failure is that the action
 			// is hidden, in which case they are left out entirely.
-			if (!flag)
+			if (!canExecute)
 			{
 				if (!this.failures.Contains(ArmyAction.NoCanDoWhileHidden))
 				{
@@ -248,11 +248,11 @@ public class ArmyControlPanel : GuiPanel
 		// The table is re-enabled only according to whether the active player can currently send
 		// orders.
 		this.ActionsTable.Enable = this.interactionsAllowed;
-		float propertyValue = this.Army.GetPropertyValue(SimulationProperties.MaximumNumberOfActionPoints);
+		float maximumActionPoints = this.Army.GetPropertyValue(SimulationProperties.MaximumNumberOfActionPoints);
 		// Remaining points are maximum minus spent, for example 3 maximum and 1 spent shows 2,
 		// with one decimal for remaining and none for the maximum.
-		float num = propertyValue - this.Army.GetPropertyValue(SimulationProperties.ActionPointsSpent);
-		this.ActionPointsLabel.Text = string.Format(AgeLocalizer.Instance.LocalizeString("%ArmyActionPointFormat"), GuiFormater.FormatGui(num, false, false, false, 1), GuiFormater.FormatGui(propertyValue, false, false, false, 0));
+		float remainingActionPoints = maximumActionPoints - this.Army.GetPropertyValue(SimulationProperties.ActionPointsSpent);
+		this.ActionPointsLabel.Text = string.Format(AgeLocalizer.Instance.LocalizeString("%ArmyActionPointFormat"), GuiFormater.FormatGui(remainingActionPoints, false, false, false, 1), GuiFormater.FormatGui(maximumActionPoints, false, false, false, 0));
 	}
 
 	protected override IEnumerator OnShow(params object[] parameters)
@@ -414,12 +414,12 @@ public class ArmyControlPanel : GuiPanel
 	{
 		if (base.IsVisible && this.playerControllerRepositoryService != null && this.playerControllerRepositoryService.ActivePlayerController != null)
 		{
-			bool flag = this.playerControllerRepositoryService.ActivePlayerController.CanSendOrders();
+			bool canSendOrders = this.playerControllerRepositoryService.ActivePlayerController.CanSendOrders();
 			// Only a change in permission updates the table, and losing permission also closes any
 			// open message panel.
-			if (this.interactionsAllowed != flag)
+			if (this.interactionsAllowed != canSendOrders)
 			{
-				this.interactionsAllowed = flag;
+				this.interactionsAllowed = canSendOrders;
 				this.ActionsTable.Enable = this.interactionsAllowed;
 				if (!this.interactionsAllowed && MessagePanel.Instance.IsVisible)
 				{
