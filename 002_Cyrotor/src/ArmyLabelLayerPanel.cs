@@ -43,22 +43,22 @@ public class ArmyLabelLayerPanel : LabelLayerPanel<ArmyLabelLayer>
 	protected override void RefreshWorldEntityBinding(AgeTransform tableitem, IWorldEntityWithCulling worldEntity, int index)
 	{
 		WorldArmy worldArmy = worldEntity as WorldArmy;
-		ArmyLabel component = tableitem.GetComponent<ArmyLabel>();
+		ArmyLabel armyLabel = tableitem.GetComponent<ArmyLabel>();
 		// Labels are hidden and unbound while the city meta panel is open.
 		if (base.GuiService.GetGuiPanel<GameWorldScreen>().CurrentMetaPanel is MetaPanelCity)
 		{
-			if (component.GuiGarrison != null)
+			if (armyLabel.GuiGarrison != null)
 			{
-				component.Unbind();
+				armyLabel.Unbind();
 			}
 			tableitem.Visible = false;
 			return;
 		}
 		if (!this.VisibilityService.IsWorldPositionVisibleFor(worldEntity.WorldPosition, this.Empire))
 		{
-			if (component.GuiGarrison != null)
+			if (armyLabel.GuiGarrison != null)
 			{
-				component.Unbind();
+				armyLabel.Unbind();
 			}
 			tableitem.Visible = false;
 			return;
@@ -66,33 +66,33 @@ public class ArmyLabelLayerPanel : LabelLayerPanel<ArmyLabelLayer>
 		// A camouflaged army stays hidden where its tile is visible but not detected.
 		if (worldArmy.Army.IsCamouflaged && !this.VisibilityService.IsWorldPositionDetectedFor(worldArmy.WorldPosition, this.Empire))
 		{
-			if (component.GuiGarrison != null)
+			if (armyLabel.GuiGarrison != null)
 			{
-				component.Unbind();
+				armyLabel.Unbind();
 			}
 			tableitem.Visible = false;
 			return;
 		}
 		// Content is refreshed only every tenth counter tick, or right away after a new bind; the
 		// position is updated every call.
-		bool flag = this.Counter % 10 == 0;
+		bool needsRefresh = this.Counter % 10 == 0;
 		// An owner change on the same army forces an unbind so the next check rebinds it with the
 		// new empire's colours.
-		if (component.GuiGarrison != null && component.GuiGarrison.GuiEmpire != null && component.GuiGarrison.GuiEmpire.Index != worldArmy.Army.Empire.Index)
+		if (armyLabel.GuiGarrison != null && armyLabel.GuiGarrison.GuiEmpire != null && armyLabel.GuiGarrison.GuiEmpire.Index != worldArmy.Army.Empire.Index)
 		{
-			component.Unbind();
+			armyLabel.Unbind();
 		}
-		if (component.GuiGarrison == null || component.GuiGarrison.Army != worldArmy.Army)
+		if (armyLabel.GuiGarrison == null || armyLabel.GuiGarrison.Army != worldArmy.Army)
 		{
-			component.Bind(worldArmy.Army, base.GuiService.GuiPanelHelper, base.GuiService);
+			armyLabel.Bind(worldArmy.Army, base.GuiService.GuiPanelHelper, base.GuiService);
 			tableitem.Visible = true;
-			flag = true;
+			needsRefresh = true;
 		}
 		Vector3 anchorPosition = worldArmy.AnchorPosition;
-		Vector3 vector = this.cameraController.Camera.WorldToScreenPoint(anchorPosition);
+		Vector3 anchorScreenPosition = this.cameraController.Camera.WorldToScreenPoint(anchorPosition);
 		// Screen Y is flipped from Unity's bottom-up coordinates, and the label is centred
 		// horizontally above the anchor.
-		Vector2 vector2 = new Vector3(vector.x - component.Width * 0.5f, (float)Screen.height - vector.y - component.Height);
+		Vector2 labelPosition = new Vector3(anchorScreenPosition.x - armyLabel.Width * 0.5f, (float)Screen.height - anchorScreenPosition.y - armyLabel.Height);
 		if (this.WorldPositionningService != null)
 		{
 			Region region = this.WorldPositionningService.GetRegion(worldArmy.WorldPosition);
@@ -100,27 +100,27 @@ public class ArmyLabelLayerPanel : LabelLayerPanel<ArmyLabelLayer>
 			{
 				// Shifts the label one width left when the army stands on the city tile, so it
 				// clears the city label.
-				vector2.x -= component.AgeTransform.Width;
+				labelPosition.x -= armyLabel.AgeTransform.Width;
 			}
 		}
-		ITerraformDeviceService service = base.Game.Services.GetService<ITerraformDeviceService>();
-		ILayerService service2 = this.WorldViewTechnique.GetService<ILayerService>();
-		if (service != null && service2 != null)
+		ITerraformDeviceService terraformDeviceService = base.Game.Services.GetService<ITerraformDeviceService>();
+		ILayerService layerService = this.WorldViewTechnique.GetService<ILayerService>();
+		if (terraformDeviceService != null && layerService != null)
 		{
-			TerraformDevice deviceAtPosition = service.GetDeviceAtPosition(worldArmy.WorldPosition);
-			Layer layer = service2.GetLayer<DeviceLabelLayer>();
+			TerraformDevice deviceAtPosition = terraformDeviceService.GetDeviceAtPosition(worldArmy.WorldPosition);
+			Layer layer = layerService.GetLayer<DeviceLabelLayer>();
 			if (deviceAtPosition != null && layer != null)
 			{
 				// Shift scales with the device label layer's opacity, so a half-faded layer moves
 				// the label half a width.
-				vector2.x -= component.AgeTransform.Width * layer.Opacity;
+				labelPosition.x -= armyLabel.AgeTransform.Width * layer.Opacity;
 			}
 		}
-		component.AgeTransform.X = vector2.x;
-		component.AgeTransform.Y = vector2.y;
-		if (flag)
+		armyLabel.AgeTransform.X = labelPosition.x;
+		armyLabel.AgeTransform.Y = labelPosition.y;
+		if (needsRefresh)
 		{
-			component.RefreshContent();
+			armyLabel.RefreshContent();
 		}
 	}
 
