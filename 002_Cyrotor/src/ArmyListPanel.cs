@@ -81,12 +81,12 @@ public class ArmyListPanel : GuiPanel
 			{
 				// Moves one line down and stops on the last line rather than wrapping. If the
 				// current army has no line, IndexOf gives -1 so the first line is chosen.
-				int num = children.IndexOf(this.FindArmyLineOfArmy(ArmyLine.CurrentArmy)) + 1;
-				if (num > children.Count - 1)
+				int nextLineIndex = children.IndexOf(this.FindArmyLineOfArmy(ArmyLine.CurrentArmy)) + 1;
+				if (nextLineIndex > children.Count - 1)
 				{
-					num = children.Count - 1;
+					nextLineIndex = children.Count - 1;
 				}
-				armyLine = children[num];
+				armyLine = children[nextLineIndex];
 			}
 			if (armyLine.Army != ArmyLine.CurrentArmy)
 			{
@@ -110,12 +110,12 @@ public class ArmyListPanel : GuiPanel
 			else
 			{
 				// Moves one line up and stops on the first line rather than wrapping.
-				int num = children.IndexOf(this.FindArmyLineOfArmy(ArmyLine.CurrentArmy)) - 1;
-				if (num < 0)
+				int previousLineIndex = children.IndexOf(this.FindArmyLineOfArmy(ArmyLine.CurrentArmy)) - 1;
+				if (previousLineIndex < 0)
 				{
-					num = 0;
+					previousLineIndex = 0;
 				}
-				armyLine = children[num];
+				armyLine = children[previousLineIndex];
 			}
 			if (armyLine.Army != ArmyLine.CurrentArmy)
 			{
@@ -168,10 +168,10 @@ public class ArmyListPanel : GuiPanel
 			ReadOnlyCollection<Army> armies = this.departmentOfDefense.Armies;
 			this.ArmiesTable.ReserveChildren(armies.Count, this.ArmyLinePrefab, "ArmyLine");
 			this.ArmiesTable.RefreshChildrenIList(armies, this.refreshArmyLineDelegate, true, true);
-			SortedLinesTable component = this.ArmiesTable.GetComponent<SortedLinesTable>();
-			if (component != null)
+			SortedLinesTable sortedLinesTable = this.ArmiesTable.GetComponent<SortedLinesTable>();
+			if (sortedLinesTable != null)
 			{
-				component.SortLines();
+				sortedLinesTable.SortLines();
 			}
 			this.EnforceRadio();
 		}
@@ -180,11 +180,11 @@ public class ArmyListPanel : GuiPanel
 		{
 			return;
 		}
-		float propertyValue = this.Empire.GetPropertyValue(SimulationProperties.MaximumNumberOfColossi);
-		float propertyValue2 = this.Empire.GetPropertyValue(SimulationProperties.NumberOfColossi);
+		float maximumNumberOfColossi = this.Empire.GetPropertyValue(SimulationProperties.MaximumNumberOfColossi);
+		float numberOfColossi = this.Empire.GetPropertyValue(SimulationProperties.NumberOfColossi);
 		if (this.ColossusCap != null)
 		{
-			this.ColossusCap.Text = propertyValue2.ToString() + "/" + propertyValue.ToString();
+			this.ColossusCap.Text = numberOfColossi.ToString() + "/" + maximumNumberOfColossi.ToString();
 		}
 	}
 
@@ -268,35 +268,35 @@ public class ArmyListPanel : GuiPanel
 	private void RefreshArmyLine(AgeTransform tableitem, Army army, int index)
 	{
 		tableitem.StartNewMesh = true;
-		ArmyLine component = tableitem.GetComponent<ArmyLine>();
-		component.Bind(army, this, this.Empire);
-		component.ReadOnly = this.ReadOnly;
-		component.RefreshContent();
+		ArmyLine armyLine = tableitem.GetComponent<ArmyLine>();
+		armyLine.Bind(army, this, this.Empire);
+		armyLine.ReadOnly = this.ReadOnly;
+		armyLine.RefreshContent();
 		// Each enabled filter may disable the line independently, so several conditions can apply
 		// to one army.
 		if (this.DisableCatspawedArmies)
 		{
-			component.DisableIfHasCatspaw();
+			armyLine.DisableIfHasCatspaw();
 		}
 		if (this.DisableArmiesWithoutSlotLeft)
 		{
-			component.DisableIfNoSlotLeft();
+			armyLine.DisableIfNoSlotLeft();
 		}
 		if (this.DisableArmiesWithLockedHeroAssigned)
 		{
-			component.DisableIfLockedHeroAssigned();
+			armyLine.DisableIfLockedHeroAssigned();
 		}
 		if (this.DisableArmiesThatDoNotAcceptHeroAssignments)
 		{
-			component.DisableIfDoesNotAcceptHeroAssignments();
+			armyLine.DisableIfDoesNotAcceptHeroAssignments();
 		}
 		if (this.DisableArmiesInEncounter)
 		{
-			component.DisableIfGarrisonIsInEncounter();
+			armyLine.DisableIfGarrisonIsInEncounter();
 		}
 		if (this.DisableArmiesBeingBesieged)
 		{
-			component.DisableIfArmyisBeingBesieged();
+			armyLine.DisableIfArmyisBeingBesieged();
 		}
 	}
 
