@@ -145,27 +145,27 @@ public class BattleEffectUpdateInstruction : IInstructionContainer, IReportInstr
 		this.RealizationForcedDuration = reader.ReadSingle();
 		// Guards against corrupt or misaligned data before the nested instructions are built by
 		// reflection.
-		int num = reader.ReadInt32();
-		if (num < 0)
+		int instructionCount = reader.ReadInt32();
+		if (instructionCount < 0)
 		{
-			throw new InvalidDataException("Invalid instruction count " + num);
+			throw new InvalidDataException("Invalid instruction count " + instructionCount);
 		}
 		this.ReportInstructions = new List<IUnitReportInstruction>();
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < instructionCount; i++)
 		{
-			string text = reader.ReadString();
+			string typeName = reader.ReadString();
 			IUnitReportInstruction unitReportInstruction = null;
 			try
 			{
-				Type type = Type.GetType(text);
+				Type type = Type.GetType(typeName);
 				if (type == null)
 				{
-					throw new Exception("Can't get instruction type " + text);
+					throw new Exception("Can't get instruction type " + typeName);
 				}
 				unitReportInstruction = (FormatterServices.GetUninitializedObject(type) as IUnitReportInstruction);
 				if (unitReportInstruction == null)
 				{
-					throw new Exception("Can't create instance of type " + text);
+					throw new Exception("Can't create instance of type " + typeName);
 				}
 				unitReportInstruction.Unpack(reader);
 				this.ReportInstructions.Add(unitReportInstruction);
