@@ -51,47 +51,47 @@ public class CampLabelLayerPanel : LabelLayerPanel<CampLabelLayer>
 			tableitem.Visible = false;
 			return;
 		}
-		CampLabel component = tableitem.GetComponent<CampLabel>();
+		CampLabel campLabel = tableitem.GetComponent<CampLabel>();
 		if (base.GuiService.GetGuiPanel<GameWorldScreen>().CurrentMetaPanel is MetaPanelCity)
 		{
-			if (component.Camp != null)
+			if (campLabel.Camp != null)
 			{
-				component.Unbind();
+				campLabel.Unbind();
 			}
 			tableitem.Visible = false;
 			return;
 		}
 		if (this.VisibilityService != null && !this.VisibilityService.IsWorldPositionVisibleFor(worldDistrict.District.WorldPosition, this.Empire))
 		{
-			if (component.Camp != null)
+			if (campLabel.Camp != null)
 			{
-				component.Unbind();
+				campLabel.Unbind();
 			}
 			tableitem.Visible = false;
 			return;
 		}
 		// Content is refreshed every tenth counter tick, or right away when the camp binding
 		// changes.
-		bool flag = this.Counter % 10 == 0;
-		if (component.Camp != worldDistrict.District.City.Camp)
+		bool needsRefresh = this.Counter % 10 == 0;
+		if (campLabel.Camp != worldDistrict.District.City.Camp)
 		{
-			component.Bind(worldDistrict.District.City.Camp, base.GuiService.GuiPanelHelper);
+			campLabel.Bind(worldDistrict.District.City.Camp, base.GuiService.GuiPanelHelper);
 			tableitem.Visible = true;
-			flag = true;
+			needsRefresh = true;
 		}
 		Vector3 anchorPosition = worldDistrict.AnchorPosition;
-		Vector3 vector = this.cameraController.Camera.WorldToScreenPoint(anchorPosition);
-		Vector3 vector2 = this.cameraController.Camera.WorldToScreenPoint(worldDistrict.Transform.position);
+		Vector3 anchorScreenPosition = this.cameraController.Camera.WorldToScreenPoint(anchorPosition);
+		Vector3 districtScreenPosition = this.cameraController.Camera.WorldToScreenPoint(worldDistrict.Transform.position);
 		// LeftOffset aligns the pin line, not the label centre, with the anchor.
-		Vector2 vector3 = new Vector3(vector.x - component.LeftOffset, (float)Screen.height - vector.y - component.Height);
-		component.AgeTransform.X = vector3.x;
-		component.AgeTransform.Y = vector3.y;
+		Vector2 labelPosition = new Vector3(anchorScreenPosition.x - campLabel.LeftOffset, (float)Screen.height - anchorScreenPosition.y - campLabel.Height);
+		campLabel.AgeTransform.X = labelPosition.x;
+		campLabel.AgeTransform.Y = labelPosition.y;
 		// Pin height is the screen-space distance from the anchor down to the district's
 		// transform.
-		component.PinLine.AgeTransform.Height = vector.y - vector2.y;
-		if (flag)
+		campLabel.PinLine.AgeTransform.Height = anchorScreenPosition.y - districtScreenPosition.y;
+		if (needsRefresh)
 		{
-			component.RefreshContent();
+			campLabel.RefreshContent();
 		}
 	}
 
