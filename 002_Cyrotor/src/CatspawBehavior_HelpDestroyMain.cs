@@ -14,90 +14,90 @@ public class CatspawBehavior_HelpDestroyMain : CatspawBehavior
     }
     protected override BehaviorNode<CatspawArmy> InitializeRoot()
     {
-        Condition<CatspawArmy> cond = new Condition<CatspawArmy>(IsCloseEnoughToAttackMain);
-        Condition<CatspawArmy> cond2 = new Condition<CatspawArmy>(IsCloseEnoughToAttackSecondary);
-        Condition<CatspawArmy> cond3 = new Condition<CatspawArmy>(HasEnoughActionPoint);
-        Condition<CatspawArmy> cond4 = new Condition<CatspawArmy>(HasMovementLeft);
-        Condition<CatspawArmy> cond5 = new Condition<CatspawArmy>(IsSecondaryValid);
-        Action<CatspawArmy> action = new Action<CatspawArmy>(WaitForNextTurn);
-        Action<CatspawArmy> move = new Action<CatspawArmy>(ComputePathToMain);
-        Action<CatspawArmy> node = new Action<CatspawArmy>(ComputePathToSecondary);
-        Action<CatspawArmy> action2 = new Action<CatspawArmy>(ChooseSecondaryAttackableTarget);
-        OrderAction<CatspawArmy> orderAction = new OrderAction<CatspawArmy>(Attack);
-        OrderAction<CatspawArmy> orderAction2 = new OrderAction<CatspawArmy>(MoveMain);
-        OrderAction<CatspawArmy> orderAction3 = new OrderAction<CatspawArmy>(AttackSecondary);
-        OrderAction<CatspawArmy> orderAction4 = new OrderAction<CatspawArmy>(MoveSecondary);
-        Selector<CatspawArmy> node2 = new Selector<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
+        Condition<CatspawArmy> isCloseEnoughToAttackMain = new Condition<CatspawArmy>(IsCloseEnoughToAttackMain);
+        Condition<CatspawArmy> isCloseEnoughToAttackSecondary = new Condition<CatspawArmy>(IsCloseEnoughToAttackSecondary);
+        Condition<CatspawArmy> hasEnoughActionPoint = new Condition<CatspawArmy>(HasEnoughActionPoint);
+        Condition<CatspawArmy> hasMovementLeft = new Condition<CatspawArmy>(HasMovementLeft);
+        Condition<CatspawArmy> isSecondaryValid = new Condition<CatspawArmy>(IsSecondaryValid);
+        Action<CatspawArmy> waitForNextTurn = new Action<CatspawArmy>(WaitForNextTurn);
+        Action<CatspawArmy> computePathToMain = new Action<CatspawArmy>(ComputePathToMain);
+        Action<CatspawArmy> computePathToSecondary = new Action<CatspawArmy>(ComputePathToSecondary);
+        Action<CatspawArmy> chooseSecondaryAttackableTarget = new Action<CatspawArmy>(ChooseSecondaryAttackableTarget);
+        OrderAction<CatspawArmy> attackOrder = new OrderAction<CatspawArmy>(Attack);
+        OrderAction<CatspawArmy> moveMainOrder = new OrderAction<CatspawArmy>(MoveMain);
+        OrderAction<CatspawArmy> attackSecondary = new OrderAction<CatspawArmy>(AttackSecondary);
+        OrderAction<CatspawArmy> moveSecondary = new OrderAction<CatspawArmy>(MoveSecondary);
+        Selector<CatspawArmy> findSecondary = new Selector<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
         {
-            cond5,
-            action2
+            isSecondaryValid,
+            chooseSecondaryAttackableTarget
         });
-        Sequence<CatspawArmy> node3 = new Sequence<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
+        Sequence<CatspawArmy> attackSecondarySequence = new Sequence<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
         {
-            cond3,
-            orderAction3
+            hasEnoughActionPoint,
+            attackSecondary
         });
         // With too few action points the army waits here instead of falling through to a movement
         // branch.
-        Selector<CatspawArmy> node4 = new Selector<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
+        Selector<CatspawArmy> attackSecondaryOrWait = new Selector<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
         {
-            node3,
-            action
+            attackSecondarySequence,
+            waitForNextTurn
         });
-        Sequence<CatspawArmy> node5 = new Sequence<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
+        Sequence<CatspawArmy> secondaryInRange = new Sequence<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
         {
-            cond2,
-            node4
+            isCloseEnoughToAttackSecondary,
+            attackSecondaryOrWait
         });
-        Sequence<CatspawArmy> node6 = new Sequence<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
+        Sequence<CatspawArmy> moveToSecondary = new Sequence<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
         {
-            cond4,
-            node,
-            orderAction4
+            hasMovementLeft,
+            computePathToSecondary,
+            moveSecondary
         });
-        Selector<CatspawArmy> node7 = new Selector<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
+        Selector<CatspawArmy> attackOrMoveToSecondary = new Selector<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
         {
-            node5,
-            node6
+            secondaryInRange,
+            moveToSecondary
         });
-        Sequence<CatspawArmy> node8 = new Sequence<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
+        Sequence<CatspawArmy> handleSecondary = new Sequence<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
         {
-            node2,
-            node7
+            findSecondary,
+            attackOrMoveToSecondary
         });
         // Reached only when the secondary branch fails and the main target is not within attack
         // range.
-        Sequence<CatspawArmy> node9 = new Sequence<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
+        Sequence<CatspawArmy> moveToMain = new Sequence<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
         {
-            cond4,
-            move,
-            orderAction2
+            hasMovementLeft,
+            computePathToMain,
+            moveMainOrder
         });
-        Sequence<CatspawArmy> node10 = new Sequence<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
+        Sequence<CatspawArmy> attackMain = new Sequence<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
         {
-            cond3,
-            orderAction
+            hasEnoughActionPoint,
+            attackOrder
         });
-        Selector<CatspawArmy> node11 = new Selector<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
+        Selector<CatspawArmy> attackMainOrWait = new Selector<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
         {
-            node10,
-            action
+            attackMain,
+            waitForNextTurn
         });
-        Sequence<CatspawArmy> node12 = new Sequence<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
+        Sequence<CatspawArmy> mainInRange = new Sequence<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
         {
-            cond,
-            node11
+            isCloseEnoughToAttackMain,
+            attackMainOrWait
         });
         // Priority is secondary target, then attacking the main target, then moving toward it.
-        // While movement is left the selector stops at cond4, so the final wait runs only after
+        // While movement is left the selector stops at hasMovementLeft, so the final wait runs only after
         // movement is used up.
         return new Selector<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
         {
-            node8,
-            node12,
-            node9,
-            cond4,
-            action
+            handleSecondary,
+            mainInRange,
+            moveToMain,
+            hasMovementLeft,
+            waitForNextTurn
         });
     }
 }
