@@ -77,7 +77,7 @@ public class CityLabelLayerPanel : LabelLayerPanel<CityLabelLayer>
 		IWorldEntityCullingService service = (base.WorldViewTechnique != null) ? base.WorldViewTechnique.GetService<IWorldEntityCullingService>() : null;
 		if (service != null)
 		{
-			int num = 0;
+			int visibleLabelCount = 0;
 			ReadOnlyCollection<IWorldEntityWithCulling> readOnlyCollection;
 			if (service.TryGetVisibleEntities<global::WorldDistrict>(out readOnlyCollection))
 			{
@@ -88,11 +88,11 @@ public class CityLabelLayerPanel : LabelLayerPanel<CityLabelLayer>
 				select entity).ToList<IWorldEntityWithCulling>();
 				base.LabelsTable.ReserveChildren(source.Count, this.LabelPrefab, "CityLabel");
 				base.LabelsTable.RefreshChildrenIList<IWorldEntityWithCulling>(source, this.refreshWorldEntityBinding, true, false);
-				num = source.Count;
+				visibleLabelCount = source.Count;
 			}
-			// Everything from num onward is released. When no visible list is returned, num stays
+			// Everything from visibleLabelCount onward is released. When no visible list is returned, visibleLabelCount stays
 			// 0 and every label is hidden.
-			this.UnbindAndHideLabels(num);
+			this.UnbindAndHideLabels(visibleLabelCount);
 		}
 		if (this.LabelLayer != null)
 		{
@@ -134,24 +134,24 @@ public class CityLabelLayerPanel : LabelLayerPanel<CityLabelLayer>
 		}
 		// Content refreshes on every tenth tick or on a rebind; e.g. Counter 20 refreshes, while
 		// 21 only repositions.
-		bool flag = this.Counter % 10 == 0;
+		bool needsRefresh = this.Counter % 10 == 0;
 		if (labelBehaviour.City != worldDistrict.District.City)
 		{
 			labelBehaviour.Bind(worldDistrict.District.City, base.GuiService.GuiPanelHelper);
 			tableitem.Visible = true;
-			flag = true;
+			needsRefresh = true;
 		}
 		Vector3 position = ((IWorldEntityWithInterfaceConstraintCulling)worldDistrict).AnchorPosition;
-		Vector3 vector = this.cameraController.Camera.WorldToScreenPoint(position);
-		Vector3 vector2 = this.cameraController.Camera.WorldToScreenPoint(worldDistrict.Transform.position);
+		Vector3 anchorScreenPosition = this.cameraController.Camera.WorldToScreenPoint(position);
+		Vector3 districtScreenPosition = this.cameraController.Camera.WorldToScreenPoint(worldDistrict.Transform.position);
 		// Screen y runs bottom-up, so it is flipped and the label is raised by its height: screen
 		// 1080, anchor y 700 and label height 40 give Y 340.
-		Vector2 vector3 = new Vector3(vector.x - labelBehaviour.LeftOffset, (float)Screen.height - vector.y - labelBehaviour.Height);
-		labelBehaviour.AgeTransform.X = vector3.x;
-		labelBehaviour.AgeTransform.Y = vector3.y;
+		Vector2 labelPosition = new Vector3(anchorScreenPosition.x - labelBehaviour.LeftOffset, (float)Screen.height - anchorScreenPosition.y - labelBehaviour.Height);
+		labelBehaviour.AgeTransform.X = labelPosition.x;
+		labelBehaviour.AgeTransform.Y = labelPosition.y;
 		// The pin line spans from the anchor down to the district's own screen point.
-		labelBehaviour.PinLine.AgeTransform.Height = vector.y - vector2.y;
-		if (flag)
+		labelBehaviour.PinLine.AgeTransform.Height = anchorScreenPosition.y - districtScreenPosition.y;
+		if (needsRefresh)
 		{
 			labelBehaviour.RefreshContent();
 		}
