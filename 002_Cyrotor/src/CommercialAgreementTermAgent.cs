@@ -56,14 +56,14 @@ public class CommercialAgreementTermAgent : DiplomaticTermAgent
 	protected override void ComputeValue()
 	{
 		base.ComputeValue();
-		float num = this.ComputeHeuristicBaseValue();
+		float value = this.ComputeHeuristicBaseValue();
 		// Until an agreement is active, past commercial disruptions lower the score by 0.2 per
 		// chaos point.
 		if (!base.DiplomaticRelation.HasActiveAbility(DiplomaticAbilityDefinition.CommercialAgreement))
 		{
-			num -= 0.2f * base.DiplomaticRelation.CommercialChaosScore;
+			value -= 0.2f * base.DiplomaticRelation.CommercialChaosScore;
 		}
-		this.Value = Mathf.Clamp01(num);
+		this.Value = Mathf.Clamp01(value);
 	}
 
 	/// <summary>
@@ -79,11 +79,11 @@ public class CommercialAgreementTermAgent : DiplomaticTermAgent
 		{
 			return 0f;
 		}
-		float num = this.GetValueFromAttitude();
+		float value = this.GetValueFromAttitude();
 		float technologies = CommercialAgreementTermAgent.CountTradeTechnologies(this.myEmpireDepartmentOfScience) + CommercialAgreementTermAgent.CountTradeTechnologies(this.theirEmpireDepartmentOfScience);
-		num += technologies / 4f * this.tradeTechnologyBonus;
-		num *= this.multiplier;
-		return num / 100f;
+		value += technologies / 4f * this.tradeTechnologyBonus;
+		value *= this.multiplier;
+		return value / 100f;
 	}
 
 	private static float CountTradeTechnologies(DepartmentOfScience departmentOfScience)
