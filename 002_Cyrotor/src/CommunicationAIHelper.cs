@@ -48,13 +48,13 @@ public class CommunicationAIHelper : AIHelper, ICommunicationAIHelper, ITickable
 		{
 			IGameService gameService = Services.GetService<IGameService>();
 			Game game = gameService.Game as Game;
-			int attribute = reader.GetAttribute<int>("ReferenceEmpire");
-			this.ReferenceEmpire = game.Empires[attribute] as MajorEmpire;
+			int referenceEmpireIndex = reader.GetAttribute<int>("ReferenceEmpire");
+			this.ReferenceEmpire = game.Empires[referenceEmpireIndex] as MajorEmpire;
 			reader.ReadStartElement();
-			int attribute2 = reader.GetAttribute<int>("Count");
+			int modifierDataCount = reader.GetAttribute<int>("Count");
 			Diagnostics.Assert(this.ModifierDataArray != null);
 			reader.ReadStartElement("ModifierDataArray");
-			for (int i = 0; i < attribute2; i++)
+			for (int i = 0; i < modifierDataCount; i++)
 			{
 				ModifierData item = new ModifierData();
 				reader.ReadElementSerializable("ModifierData", ref item);
@@ -132,13 +132,13 @@ public class CommunicationAIHelper : AIHelper, ICommunicationAIHelper, ITickable
 			int version = reader.ReadVersionAttribute();
 			IGameService gameService = Services.GetService<IGameService>();
 			Game game = gameService.Game as Game;
-			int attribute = reader.GetAttribute<int>("TargetEmpireIndex");
-			this.TargetEmpire = game.Empires[attribute];
+			int targetEmpireIndex = reader.GetAttribute<int>("TargetEmpireIndex");
+			this.TargetEmpire = game.Empires[targetEmpireIndex];
 			reader.ReadStartElement();
-			int attribute2 = reader.GetAttribute<int>("Count");
+			int count = reader.GetAttribute<int>("Count");
 			// The array was already sized from the current empire list in Initialize. Saved data
 			// must have the same empire count, and is read into the existing objects in place.
-			Diagnostics.Assert(this.AttitudeModifierDataFromEmpire != null && this.AttitudeModifierDataFromEmpire.Length == attribute2);
+			Diagnostics.Assert(this.AttitudeModifierDataFromEmpire != null && this.AttitudeModifierDataFromEmpire.Length == count);
 			reader.ReadStartElement("AttitudeModifierDataFromEmpireArray");
 			for (int i = 0; i < this.AttitudeModifierDataFromEmpire.Length; i++)
 			{
@@ -150,22 +150,22 @@ public class CommunicationAIHelper : AIHelper, ICommunicationAIHelper, ITickable
 			// diplomacy agent update.
 			if (version >= 2)
 			{
-				attribute2 = reader.GetAttribute<int>("Count");
-				Diagnostics.Assert(this.ContextDataByEmpire != null && this.ContextDataByEmpire.Length == attribute2);
+				count = reader.GetAttribute<int>("Count");
+				Diagnostics.Assert(this.ContextDataByEmpire != null && this.ContextDataByEmpire.Length == count);
 				reader.ReadStartElement("ContextDataByEmpireArray");
 				for (int j = 0; j < this.ContextDataByEmpire.Length; j++)
 				{
 					Dictionary<StaticString, float> dictionary = this.ContextDataByEmpire[j];
 					Diagnostics.Assert(dictionary != null);
 					dictionary.Clear();
-					attribute2 = reader.GetAttribute<int>("Count");
+					count = reader.GetAttribute<int>("Count");
 					reader.ReadStartElement("ContextData");
-					for (int k = 0; k < attribute2; k++)
+					for (int k = 0; k < count; k++)
 					{
 						StaticString staticString = (StaticString)reader.GetAttribute<string>("Key");
-						float attribute3 = reader.GetAttribute<float>("Value");
+						float contextValue = reader.GetAttribute<float>("Value");
 						Diagnostics.Assert(!StaticString.IsNullOrEmpty(staticString) && !dictionary.ContainsKey(staticString));
-						dictionary.Add(staticString, attribute3);
+						dictionary.Add(staticString, contextValue);
 						// Key and Value are attributes of the KeyValuePair element, so the element
 						// is read and then skipped.
 						reader.Skip("KeyValuePair");
@@ -463,36 +463,36 @@ public class CommunicationAIHelper : AIHelper, ICommunicationAIHelper, ITickable
 
 	private float ComputeProbabilityToSendFeedback(Feedback feedback)
 	{
-		int num = 0;
-		int num2 = 0;
-		int num3 = 0;
+		int lastFeedbackTurn = 0;
+		int lastSameDefinitionTurn = 0;
+		int lastSameEmpireTurn = 0;
 		Diagnostics.Assert(this.feedbacksHistoric != null);
 		for (int i = 0; i < this.feedbacksHistoric.Count; i++)
 		{
 			Feedback feedback2 = this.feedbacksHistoric[i];
-			num = Mathf.Max(num, feedback2.Turn);
+			lastFeedbackTurn = Mathf.Max(lastFeedbackTurn, feedback2.Turn);
 			if (feedback2.Definition.Name == feedback.Definition.Name)
 			{
-				num2 = Mathf.Max(num2, feedback2.Turn);
+				lastSameDefinitionTurn = Mathf.Max(lastSameDefinitionTurn, feedback2.Turn);
 			}
 			if (feedback2.ReferenceEmpire.Index == feedback.ReferenceEmpire.Index)
 			{
-				num3 = Mathf.Max(num3, feedback2.Turn);
+				lastSameEmpireTurn = Mathf.Max(lastSameEmpireTurn, feedback2.Turn);
 			}
 		}
 		int turn = this.Game.Turn;
 		// A feedback of this definition already sent this turn gets probability 0, so the same
 		// message is never sent twice in one turn. The three counters stay 0 when the history is
 		// empty, so the formula then sees the full current turn number as the gap.
-		if (turn == num2)
+		if (turn == lastSameDefinitionTurn)
 		{
 			return 0f;
 		}
 		// These names are the variables the registry formula may use. Renaming one makes the
 		// formula lose that input.
-		this.interpreterContext.Register("TurnCountSinceLastFeedback", (float)(turn - num));
-		this.interpreterContext.Register("TurnCountSinceLastFeedbackOfTheSameType", (float)(turn - num2));
-		this.interpreterContext.Register("TurnCountSinceLastFeedbackOfThisEmpire", (float)(turn - num3));
+		this.interpreterContext.Register("TurnCountSinceLastFeedback", (float)(turn - lastFeedbackTurn));
+		this.interpreterContext.Register("TurnCountSinceLastFeedbackOfTheSameType", (float)(turn - lastSameDefinitionTurn));
+		this.interpreterContext.Register("TurnCountSinceLastFeedbackOfThisEmpire", (float)(turn - lastSameEmpireTurn));
 		this.interpreterContext.Register("ProbabilityBonus", feedback.Definition.ProbabilityBonus);
 		// The formula defaults to "0" when the registry key is absent. Any result that is not a
 		// float is logged and treated as 0, which blocks sending.
@@ -529,18 +529,18 @@ public class CommunicationAIHelper : AIHelper, ICommunicationAIHelper, ITickable
 		{
 			AttitudeFeedbackDefinition attitudeFeedbackDefinition = this.attitudeFeedbackDefinitions[i];
 			Diagnostics.Assert(attitudeFeedbackDefinition != null);
-			bool flag = true;
+			bool prerequisitesMet = true;
 			if (attitudeFeedbackDefinition.DiplomaticPrerequisites != null)
 			{
 				for (int j = 0; j < attitudeFeedbackDefinition.DiplomaticPrerequisites.Length; j++)
 				{
 					IDiplomaticRelationPrerequisite diplomaticRelationPrerequisite = (IDiplomaticRelationPrerequisite)attitudeFeedbackDefinition.DiplomaticPrerequisites[j];
-					flag &= diplomaticRelationPrerequisite.Check(referenceEmpire, targetEmpire);
+					prerequisitesMet &= diplomaticRelationPrerequisite.Check(referenceEmpire, targetEmpire);
 				}
 			}
-			if (flag)
+			if (prerequisitesMet)
 			{
-				bool flag2 = true;
+				bool triggersMet = true;
 				if (attitudeFeedbackDefinition.ValueRangeTriggers != null)
 				{
 					for (int k = 0; k < attitudeFeedbackDefinition.ValueRangeTriggers.Length; k++)
@@ -549,42 +549,42 @@ public class CommunicationAIHelper : AIHelper, ICommunicationAIHelper, ITickable
 						ModifierData modifierData = attitudeModifierDataFromEmpire.ModifierDataArray.FirstOrDefault((ModifierData match) => match.Definition.Name == trigger.ModifierName);
 						// A trigger whose modifier never appeared fails, so a definition with that
 						// trigger is skipped instead of matched against 0.
-						flag2 &= (modifierData != null && trigger.Check(modifierData.Value));
+						triggersMet &= (modifierData != null && trigger.Check(modifierData.Value));
 					}
 				}
-				if (flag2)
+				if (triggersMet)
 				{
 					if (attitudeFeedbackDefinition.TrendRangeTriggers != null)
 					{
 						for (int l = 0; l < attitudeFeedbackDefinition.TrendRangeTriggers.Length; l++)
 						{
 							AttitudeFeedbackDefinition.AttitudeRangeTrigger trigger = attitudeFeedbackDefinition.TrendRangeTriggers[l];
-							ModifierData modifierData2 = attitudeModifierDataFromEmpire.ModifierDataArray.FirstOrDefault((ModifierData match) => match.Definition.Name == trigger.ModifierName);
-							flag2 &= (modifierData2 != null && trigger.Check(modifierData2.Diff));
+							ModifierData trendModifierData = attitudeModifierDataFromEmpire.ModifierDataArray.FirstOrDefault((ModifierData match) => match.Definition.Name == trigger.ModifierName);
+							triggersMet &= (trendModifierData != null && trigger.Check(trendModifierData.Diff));
 						}
 					}
-					if (flag2)
+					if (triggersMet)
 					{
 						if (attitudeFeedbackDefinition.CategoryValueRangeTriggers != null)
 						{
 							for (int m = 0; m < attitudeFeedbackDefinition.CategoryValueRangeTriggers.Length; m++)
 							{
 								AttitudeFeedbackDefinition.AttitudeRangeTrigger trigger = attitudeFeedbackDefinition.CategoryValueRangeTriggers[m];
-								ModifierData modifierData3 = attitudeModifierDataFromEmpire.ModifierDataArray.FirstOrDefault((ModifierData match) => match.Definition.Name == trigger.ModifierName);
-								flag2 &= (modifierData3 != null && trigger.Check(modifierData3.CategoryValue));
+								ModifierData categoryModifierData = attitudeModifierDataFromEmpire.ModifierDataArray.FirstOrDefault((ModifierData match) => match.Definition.Name == trigger.ModifierName);
+								triggersMet &= (categoryModifierData != null && trigger.Check(categoryModifierData.CategoryValue));
 							}
 						}
-						if (flag2)
+						if (triggersMet)
 						{
 							if (attitudeFeedbackDefinition.ContextValueRangeTriggers != null)
 							{
 								for (int n = 0; n < attitudeFeedbackDefinition.ContextValueRangeTriggers.Length; n++)
 								{
 									AttitudeFeedbackDefinition.ContextRangeTrigger contextRangeTrigger = attitudeFeedbackDefinition.ContextValueRangeTriggers[n];
-									float num;
+									float contextValue;
 									// A missing context variable only logs a warning and leaves
-									// flag2 untouched, so the trigger is treated as passed.
-									if (!empireCommunicationData.TryGetContextValue(referenceEmpire as MajorEmpire, contextRangeTrigger.VariableName, out num))
+									// triggersMet untouched, so the trigger is treated as passed.
+									if (!empireCommunicationData.TryGetContextValue(referenceEmpire as MajorEmpire, contextRangeTrigger.VariableName, out contextValue))
 									{
 										Cyrotor.Diagnostics.LogWarning("Can't check the trigger because context variable {0} doesn't exists. TargetEmpire = {1}, ReferenceEmpire = {2}.", new object[]
 										{
@@ -595,19 +595,19 @@ public class CommunicationAIHelper : AIHelper, ICommunicationAIHelper, ITickable
 									}
 									else
 									{
-										flag2 &= contextRangeTrigger.Check(num);
+										triggersMet &= contextRangeTrigger.Check(contextValue);
 									}
 								}
 							}
 							Diagnostics.Assert(this.availableFeedbacks != null);
-							if (flag2)
+							if (triggersMet)
 							{
 								// The same definition can be added again on each tick while it
 								// still qualifies. Duplicates are limited by the same-turn zero
 								// probability and the category cap.
-								Feedback item = new Feedback(attitudeFeedbackDefinition, targetEmpire, referenceEmpire);
-								item.Turn = this.Game.Turn;
-								this.availableFeedbacks.Add(item);
+								Feedback feedback = new Feedback(attitudeFeedbackDefinition, targetEmpire, referenceEmpire);
+								feedback.Turn = this.Game.Turn;
+								this.availableFeedbacks.Add(feedback);
 								continue;
 							}
 						}
@@ -657,8 +657,8 @@ public class CommunicationAIHelper : AIHelper, ICommunicationAIHelper, ITickable
 			stringBuilder.Append(text);
 			Diagnostics.Assert(this.feedbacksHistoric != null);
 			// The highest turn over the whole history, not per target.
-			int num = this.feedbacksHistoric.Aggregate(0, (int current, Feedback oldFeedback) => Mathf.Max(current, oldFeedback.Turn));
-			text = string.Format("| Last feedback turn: {0}", num).PadRight(122, ' ');
+			int lastFeedbackTurn = this.feedbacksHistoric.Aggregate(0, (int current, Feedback oldFeedback) => Mathf.Max(current, oldFeedback.Turn));
+			text = string.Format("| Last feedback turn: {0}", lastFeedbackTurn).PadRight(122, ' ');
 			stringBuilder.Append(text);
 			stringBuilder.Append("|\n");
 			stringBuilder.Append("|------------------|-----------------------------------------------------|---------|---------|---------|---------------------------|---------|\n");
@@ -682,8 +682,8 @@ public class CommunicationAIHelper : AIHelper, ICommunicationAIHelper, ITickable
 					stringBuilder.Append(text);
 					text = string.Format("| {0}", feedback.Definition.Category).PadRight(28, ' ');
 					stringBuilder.Append(text);
-					int num2 = this.feedbacksHistoric.Count((Feedback match) => match.TargetEmpire == targetEmpire && match.Definition.Category == feedback.Definition.Category);
-					text = string.Format("| {0}/{1}", num2, feedback.Definition.MaximumOccurrenceCount).PadRight(10, ' ');
+					int categoryCount = this.feedbacksHistoric.Count((Feedback match) => match.TargetEmpire == targetEmpire && match.Definition.Category == feedback.Definition.Category);
+					text = string.Format("| {0}/{1}", categoryCount, feedback.Definition.MaximumOccurrenceCount).PadRight(10, ' ');
 					stringBuilder.Append(text);
 					stringBuilder.Append("|\n");
 				}
@@ -720,23 +720,23 @@ public class CommunicationAIHelper : AIHelper, ICommunicationAIHelper, ITickable
 							// to this target, not ones with the same definition name. Once
 							// MaximumOccurrenceCount is reached, that category stays silent for
 							// this target.
-							int num = this.feedbacksHistoric.Count((Feedback match) => match.TargetEmpire == targetEmpire && match.Definition.Category == feedback.Definition.Category);
-							if (num < feedback.Definition.MaximumOccurrenceCount)
+							int sentCategoryCount = this.feedbacksHistoric.Count((Feedback match) => match.TargetEmpire == targetEmpire && match.Definition.Category == feedback.Definition.Category);
+							if (sentCategoryCount < feedback.Definition.MaximumOccurrenceCount)
 							{
-								float num2 = this.ComputeProbabilityToSendFeedback(feedback);
-								float num3 = (float)this.random.NextDouble() * 100f;
-								// A roll in [0, 100) against a percentage. Example: with num2 = 30
-								// the feedback is sent when num3 >= 70, which is about 30% of
+								float probability = this.ComputeProbabilityToSendFeedback(feedback);
+								float roll = (float)this.random.NextDouble() * 100f;
+								// A roll in [0, 100) against a percentage. Example: with probability = 30
+								// the feedback is sent when roll >= 70, which is about 30% of
 								// rolls. A probability of 0 or less never sends, and 100 or more
 								// always sends.
-								if (num3 >= 100f - num2)
+								if (roll >= 100f - probability)
 								{
 									feedback.Turn = this.Game.Turn;
 									this.feedbacksHistoric.Add(feedback);
-									// num is the count before this send, so the first send uses
+									// sentCategoryCount is the count before this send, so the first send uses
 									// "_Occurrence1". Example: with MaximumOccurrenceCount = 3 and
-									// num = 2, the key is "Name_Occurrence3".
-									OrderSendAIAttitudeFeedback order = new OrderSendAIAttitudeFeedback(feedback.ReferenceEmpire.Index, feedback.TargetEmpire.Index, (StaticString)feedback.GenerateLocalisationKey(num));
+									// sentCategoryCount = 2, the key is "Name_Occurrence3".
+									OrderSendAIAttitudeFeedback order = new OrderSendAIAttitudeFeedback(feedback.ReferenceEmpire.Index, feedback.TargetEmpire.Index, (StaticString)feedback.GenerateLocalisationKey(sentCategoryCount));
 									this.PlayerController.PostOrder(order);
 									Cyrotor.Diagnostics.Log("[AI] Send feedback {0}", new object[]
 									{
@@ -761,22 +761,22 @@ public class CommunicationAIHelper : AIHelper, ICommunicationAIHelper, ITickable
 		base.ReadXml(reader);
 		if (version >= 2)
 		{
-			int attribute = reader.GetAttribute<int>("Count");
+			int count = reader.GetAttribute<int>("Count");
 			reader.ReadStartElement("EmpireCommunicationDataByEmpire");
 			// The empire arrays must already exist from Initialize, because loading fills them in
 			// place and does not create them.
 			Diagnostics.Assert(this.empireCommunicationDataByEmpire != null);
-			Diagnostics.Assert(this.empireCommunicationDataByEmpire.Length == attribute);
-			for (int i = 0; i < attribute; i++)
+			Diagnostics.Assert(this.empireCommunicationDataByEmpire.Length == count);
+			for (int i = 0; i < count; i++)
 			{
 				EmpireCommunicationData empireCommunicationData = this.empireCommunicationDataByEmpire[i];
 				reader.ReadElementSerializable(ref empireCommunicationData);
 			}
 			reader.ReadEndElement("EmpireCommunicationDataByEmpire");
-			attribute = reader.GetAttribute<int>("Count");
+			count = reader.GetAttribute<int>("Count");
 			reader.ReadStartElement("FeedbacksHistoric");
 			Diagnostics.Assert(this.feedbacksHistoric != null);
-			for (int j = 0; j < attribute; j++)
+			for (int j = 0; j < count; j++)
 			{
 				Feedback feedback = new Feedback();
 				reader.ReadElementSerializable(ref feedback);
