@@ -79,25 +79,25 @@ public class CustomConstructionCost : IConstructionCost, IBinarySerializable
 		// Without a context, the formula runs against an empty simulation object.
 		SimulationObject context = new SimulationObject(StaticString.Empty);
 		InterpreterContext interpreterContext = new InterpreterContext(context);
-		object obj = Interpreter.Execute(this.interpreterTokens, interpreterContext);
-		float num;
+		object result = Interpreter.Execute(this.interpreterTokens, interpreterContext);
+		float parsedValue;
 		// Numeric strings are parsed with the invariant culture, independent of locale.
-		if (obj is string && float.TryParse((string)obj, NumberStyles.Any, CultureInfo.InvariantCulture, out num))
+		if (result is string && float.TryParse((string)result, NumberStyles.Any, CultureInfo.InvariantCulture, out parsedValue))
 		{
-			obj = num;
+			result = parsedValue;
 		}
 		// Unlike the curve-based cost, an invalid result is only a warning here; the cost falls
 		// back to 0.
-		if (obj == null || !(obj is float))
+		if (result == null || !(result is float))
 		{
 			Diagnostics.LogWarning("The interpreter has returned an invalid value ({1}), initial value was ({0}).", new object[]
 			{
 				this.initialValue,
-				(obj == null) ? "null" : obj.ToString()
+				(result == null) ? "null" : result.ToString()
 			});
 			return 0f;
 		}
-		return (float)obj;
+		return (float)result;
 	}
 
 	/// <summary>
@@ -110,22 +110,22 @@ public class CustomConstructionCost : IConstructionCost, IBinarySerializable
 			throw new ArgumentNullException("simulationObject");
 		}
 		InterpreterContext context = new InterpreterContext(simulationObject);
-		object obj = Interpreter.Execute(this.interpreterTokens, context);
-		float num;
-		if (obj is string && float.TryParse((string)obj, NumberStyles.Any, CultureInfo.InvariantCulture, out num))
+		object result = Interpreter.Execute(this.interpreterTokens, context);
+		float parsedValue;
+		if (result is string && float.TryParse((string)result, NumberStyles.Any, CultureInfo.InvariantCulture, out parsedValue))
 		{
-			obj = num;
+			result = parsedValue;
 		}
-		if (obj == null || !(obj is float))
+		if (result == null || !(result is float))
 		{
 			Diagnostics.LogWarning("The interpreter has returned an invalid value ({1}), initial value was ({0}).", new object[]
 			{
 				this.initialValue,
-				(obj == null) ? "null" : obj.ToString()
+				(result == null) ? "null" : result.ToString()
 			});
 			return 0f;
 		}
-		return (float)obj;
+		return (float)result;
 	}
 
 	public float GetValue(InterpreterContext context)
@@ -134,22 +134,22 @@ public class CustomConstructionCost : IConstructionCost, IBinarySerializable
 		{
 			throw new ArgumentNullException("context");
 		}
-		object obj = Interpreter.Execute(this.interpreterTokens, context);
-		float num;
-		if (obj is string && float.TryParse((string)obj, NumberStyles.Any, CultureInfo.InvariantCulture, out num))
+		object result = Interpreter.Execute(this.interpreterTokens, context);
+		float parsedValue;
+		if (result is string && float.TryParse((string)result, NumberStyles.Any, CultureInfo.InvariantCulture, out parsedValue))
 		{
-			obj = num;
+			result = parsedValue;
 		}
-		if (obj == null || !(obj is float))
+		if (result == null || !(result is float))
 		{
 			Diagnostics.LogWarning("The interpreter has returned an invalid value ({1}), initial value was ({0}).", new object[]
 			{
 				this.initialValue,
-				(obj == null) ? "null" : obj.ToString()
+				(result == null) ? "null" : result.ToString()
 			});
 			return 0f;
 		}
-		return (float)obj;
+		return (float)result;
 	}
 
 	/// <summary>
