@@ -74,11 +74,11 @@ public class DeviceLayerPanel : LabelLayerPanel<DeviceLabelLayer>
 		}
 
 		Vector3 position = ((IWorldEntityWithInterfaceConstraintCulling)worldTerraformDevice).AnchorPosition;
-		Vector3 vector2 = cameraController.Camera.WorldToScreenPoint(position);
+		Vector3 screenPosition = cameraController.Camera.WorldToScreenPoint(position);
 		// WorldToScreenPoint counts y from the bottom while the GUI counts from the top, so y is
 		// flipped. The label is centred horizontally and sits above the anchor. Example: screen
 		// height 1080, point y 300, label height 40 gives Y 740.
-		Vector2 labelPosition = new Vector3((vector2.x - (label.Width * 0.5f)), ((Screen.height - vector2.y) - label.Height));
+		Vector2 labelPosition = new Vector3((screenPosition.x - (label.Width * 0.5f)), ((Screen.height - screenPosition.y) - label.Height));
 
 		labelPosition += label.PositionOffset;
 
