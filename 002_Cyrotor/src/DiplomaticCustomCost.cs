@@ -111,25 +111,25 @@ public class DiplomaticCustomCost : IBinarySerializable, IDiplomaticCost
         this.interpreterContext.Register("IsColdWar", (diplomaticRelation != null) ? ((!(diplomaticRelation.State.Name == DiplomaticRelationState.Names.ColdWar)) ? 0f : 1f) : 0f);
         this.interpreterContext.Register("IsPeace", (diplomaticRelation != null) ? ((!(diplomaticRelation.State.Name == DiplomaticRelationState.Names.Peace)) ? 0f : 1f) : 0f);
         this.interpreterContext.Register("IsAlliance", (diplomaticRelation != null) ? ((!(diplomaticRelation.State.Name == DiplomaticRelationState.Names.Alliance)) ? 0f : 1f) : 0f);
-        object obj = Interpreter.Execute(this.interpreterTokens, this.interpreterContext);
-        float num;
+        object result = Interpreter.Execute(this.interpreterTokens, this.interpreterContext);
+        float parsedValue;
         // A string result is parsed with the invariant culture, so "1.5" reads the same on every
         // locale.
-        if (obj is string && float.TryParse((string)obj, NumberStyles.Any, CultureInfo.InvariantCulture, out num))
+        if (result is string && float.TryParse((string)result, NumberStyles.Any, CultureInfo.InvariantCulture, out parsedValue))
         {
-            obj = num;
+            result = parsedValue;
         }
         // Any result that is still not a float, including null, is logged and costs 0.
-        if (obj == null || !(obj is float))
+        if (result == null || !(result is float))
         {
             Diagnostics.LogWarning("The interpreter has returned an invalid value ({1}), initial value was ({0}).", new object[]
             {
                 this.initialValue,
-                (obj != null) ? obj.ToString() : "null"
+                (result != null) ? result.ToString() : "null"
             });
             return 0f;
         }
-        return (float)obj;
+        return (float)result;
     }
 
     public float GetValueFor(Empire referenceEmpire, DiplomaticTerm diplomaticTerm)
@@ -142,13 +142,13 @@ public class DiplomaticCustomCost : IBinarySerializable, IDiplomaticCost
         {
             throw new ArgumentNullException("diplomaticTerm");
         }
-        DepartmentOfScience agency = referenceEmpire.GetAgency<DepartmentOfScience>();
-        Diagnostics.Assert(agency != null);
+        DepartmentOfScience departmentOfScience = referenceEmpire.GetAgency<DepartmentOfScience>();
+        Diagnostics.Assert(departmentOfScience != null);
         Diagnostics.Assert(this.interpreterContext != null);
         // The formula is evaluated against the reference empire's simulation object, with its
         // current technology era registered.
         this.interpreterContext.SimulationObject = referenceEmpire.SimulationObject;
-        this.interpreterContext.Register("TechnologyEraNumber", (float)agency.CurrentTechnologyEraNumber);
+        this.interpreterContext.Register("TechnologyEraNumber", (float)departmentOfScience.CurrentTechnologyEraNumber);
         DiplomaticTermResourceExchange diplomaticTermResourceExchange = diplomaticTerm as DiplomaticTermResourceExchange;
         // ResourceAmount is registered only for resource exchange terms.
         if (diplomaticTermResourceExchange != null)
@@ -156,28 +156,28 @@ public class DiplomaticCustomCost : IBinarySerializable, IDiplomaticCost
             this.interpreterContext.Register("ResourceAmount", diplomaticTermResourceExchange.Amount);
         }
         Diagnostics.Assert(diplomaticTerm.EmpireWhichProposes != null && diplomaticTerm.EmpireWhichProvides != null && diplomaticTerm.EmpireWhichReceives != null);
-        DepartmentOfForeignAffairs agency2 = referenceEmpire.GetAgency<DepartmentOfForeignAffairs>();
-        Diagnostics.Assert(agency2 != null);
+        DepartmentOfForeignAffairs departmentOfForeignAffairs = referenceEmpire.GetAgency<DepartmentOfForeignAffairs>();
+        Diagnostics.Assert(departmentOfForeignAffairs != null);
         // The counterpart is chosen as in DiplomaticCost: the receiver when the reference empire
         // provides, otherwise the provider.
-        Empire empire = (referenceEmpire.Index == diplomaticTerm.EmpireWhichProvides.Index) ? diplomaticTerm.EmpireWhichReceives : diplomaticTerm.EmpireWhichProvides;
-        DiplomaticRelation diplomaticRelation = agency2.GetDiplomaticRelation(empire);
-        float num = 0f;
+        Empire counterpartEmpire = (referenceEmpire.Index == diplomaticTerm.EmpireWhichProvides.Index) ? diplomaticTerm.EmpireWhichReceives : diplomaticTerm.EmpireWhichProvides;
+        DiplomaticRelation diplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation(counterpartEmpire);
+        float cost = 0f;
         // Only the side named by Responsible runs the formula; the others get 0.
         if ((this.Responsible == DiplomaticCostResponsible.EmpireWhichProposes && referenceEmpire.Index == diplomaticTerm.EmpireWhichProposes.Index) || (this.Responsible == DiplomaticCostResponsible.EmpireWhichProvides && referenceEmpire.Index == diplomaticTerm.EmpireWhichProvides.Index) || (this.Responsible == DiplomaticCostResponsible.EmpireWhichReceives && referenceEmpire.Index == diplomaticTerm.EmpireWhichReceives.Index))
         {
-            num = this.GetValue(diplomaticRelation);
+            cost = this.GetValue(diplomaticRelation);
         }
         // The counterpart's reduction property scales a positive cost. For example, 20 with -0.25
         // gives 15.
-        if (num > 0f)
+        if (cost > 0f)
         {
-            StaticString f = DepartmentOfForeignAffairs.DiplomaticCostReductionFromEmpirePropertyNames[empire.Index];
-            float d = num * referenceEmpire.GetPropertyValue(f);
-            num += d;
+            StaticString reductionPropertyName = DepartmentOfForeignAffairs.DiplomaticCostReductionFromEmpirePropertyNames[counterpartEmpire.Index];
+            float reduction = cost * referenceEmpire.GetPropertyValue(reductionPropertyName);
+            cost += reduction;
         }
         // A reduction below -1 or a negative formula result is clamped to 0.
-        return Math.Max(0f, num);
+        return Math.Max(0f, cost);
     }
 
     public void Serialize(BinaryWriter writer)
