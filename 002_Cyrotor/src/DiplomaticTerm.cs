@@ -99,9 +99,9 @@ public class DiplomaticTerm : IXmlSerializable, IDiplomaticTermManagement, IEqua
 		}
 		for (int i = 0; i < diplomaticContract.Terms.Count; i++)
 		{
-			DiplomaticTerm item = diplomaticContract.Terms[i];
-			Diagnostics.Assert(item != null);
-			if (item.Index != this.Index && item.Equals(this))
+			DiplomaticTerm term = diplomaticContract.Terms[i];
+			Diagnostics.Assert(term != null);
+			if (term.Index != this.Index && term.Equals(this))
 			{
 				return false;
 			}
@@ -131,7 +131,7 @@ public class DiplomaticTerm : IXmlSerializable, IDiplomaticTermManagement, IEqua
 		Diagnostics.Assert(this.Definition != null);
 		if (this.Definition.DiplomaticAbilityChanges != null)
 		{
-			for (int i = 0; i < (int)this.Definition.DiplomaticAbilityChanges.Length; i++)
+			for (int i = 0; i < this.Definition.DiplomaticAbilityChanges.Length; i++)
 			{
 				DiplomaticAbilityChange diplomaticAbilityChange = this.Definition.DiplomaticAbilityChanges[i];
 				DiplomaticTerm.ApplicationMethod applicationMethodOverride = (diplomaticAbilityChange.ApplicationMethodOverride == DiplomaticTerm.ApplicationMethod.None ? this.Definition.ApplicationMethod : diplomaticAbilityChange.ApplicationMethodOverride);
@@ -251,12 +251,12 @@ public class DiplomaticTerm : IXmlSerializable, IDiplomaticTermManagement, IEqua
 		Diagnostics.Assert(game != null);
 		Empire[] empires = game.Empires;
 		Diagnostics.Assert(empires != null);
-		int num = reader.ReadElementString<int>("EmpireWhichProposesIndex");
-		int num1 = reader.ReadElementString<int>("EmpireWhichProvidesIndex");
-		int num2 = reader.ReadElementString<int>("EmpireWhichReceivesIndex");
-		this.EmpireWhichProposes = empires[num];
-		this.EmpireWhichProvides = empires[num1];
-		this.EmpireWhichReceives = empires[num2];
+		int empireWhichProposesIndex = reader.ReadElementString<int>("EmpireWhichProposesIndex");
+		int empireWhichProvidesIndex = reader.ReadElementString<int>("EmpireWhichProvidesIndex");
+		int empireWhichReceivesIndex = reader.ReadElementString<int>("EmpireWhichReceivesIndex");
+		this.EmpireWhichProposes = empires[empireWhichProposesIndex];
+		this.EmpireWhichProvides = empires[empireWhichProvidesIndex];
+		this.EmpireWhichReceives = empires[empireWhichReceivesIndex];
 	}
 
 	public override string ToString()
@@ -276,40 +276,40 @@ public class DiplomaticTerm : IXmlSerializable, IDiplomaticTermManagement, IEqua
 		{
 			throw new ArgumentNullException("reader");
 		}
-		StaticString staticString = (StaticString)reader.ReadString();
+		StaticString definitionName = (StaticString)reader.ReadString();
 		IDatabase<DepartmentOfForeignAffairs.ConstructibleElement> database = Databases.GetDatabase<DepartmentOfForeignAffairs.ConstructibleElement>(false);
 		Diagnostics.Assert(database != null);
 		DepartmentOfForeignAffairs.ConstructibleElement constructibleElement;
-		if (!database.TryGetValue(staticString, out constructibleElement))
+		if (!database.TryGetValue(definitionName, out constructibleElement))
 		{
-			Diagnostics.LogError("Can't retrieve diplomatic term definition {0} in database.", new object[] { staticString });
+			Diagnostics.LogError("Can't retrieve diplomatic term definition {0} in database.", new object[] { definitionName });
 		}
 		this.Definition = constructibleElement as DiplomaticTermDefinition;
 		Diagnostics.Assert(this.Definition != null);
-		int networkOrder = IPAddress.NetworkToHostOrder(reader.ReadInt32());
-		int num = IPAddress.NetworkToHostOrder(reader.ReadInt32());
-		int num1 = IPAddress.NetworkToHostOrder(reader.ReadInt32());
+		int empireWhichProposesIndex = IPAddress.NetworkToHostOrder(reader.ReadInt32());
+		int empireWhichProvidesIndex = IPAddress.NetworkToHostOrder(reader.ReadInt32());
+		int empireWhichReceivesIndex = IPAddress.NetworkToHostOrder(reader.ReadInt32());
 		IGameService service = Services.GetService<IGameService>();
 		Game game = service.Game as Game;
 		Empire[] empires = game.Empires;
-		Diagnostics.Assert(networkOrder >= 0 && networkOrder < (int)empires.Length);
-		if (networkOrder < 0 || networkOrder >= (int)empires.Length)
+		Diagnostics.Assert(empireWhichProposesIndex >= 0 && empireWhichProposesIndex < empires.Length);
+		if (empireWhichProposesIndex < 0 || empireWhichProposesIndex >= empires.Length)
 		{
 			throw new ArgumentOutOfRangeException("EmpireWhichProposes");
 		}
-		this.EmpireWhichProposes = empires[networkOrder];
-		Diagnostics.Assert(num >= 0 && num < (int)empires.Length);
-		if (num < 0 || num >= (int)empires.Length)
+		this.EmpireWhichProposes = empires[empireWhichProposesIndex];
+		Diagnostics.Assert(empireWhichProvidesIndex >= 0 && empireWhichProvidesIndex < empires.Length);
+		if (empireWhichProvidesIndex < 0 || empireWhichProvidesIndex >= empires.Length)
 		{
 			throw new ArgumentOutOfRangeException("EmpireWhichProvides");
 		}
-		this.EmpireWhichProvides = empires[num];
-		Diagnostics.Assert(num1 >= 0 && num1 < (int)empires.Length);
-		if (num1 < 0 || num1 >= (int)empires.Length)
+		this.EmpireWhichProvides = empires[empireWhichProvidesIndex];
+		Diagnostics.Assert(empireWhichReceivesIndex >= 0 && empireWhichReceivesIndex < empires.Length);
+		if (empireWhichReceivesIndex < 0 || empireWhichReceivesIndex >= empires.Length)
 		{
 			throw new ArgumentOutOfRangeException("EmpireWhichReceives");
 		}
-		this.EmpireWhichReceives = empires[num1];
+		this.EmpireWhichReceives = empires[empireWhichReceivesIndex];
 		this.Index = IPAddress.NetworkToHostOrder(reader.ReadInt32());
 		this.hashCode = reader.ReadInt32();
 	}
