@@ -19,11 +19,11 @@ public class DiplomaticTermDiplomaticRelationState : DiplomaticTerm, IDiplomatic
 		DiplomaticTermDiplomaticRelationStateDefinition diplomaticTermDiplomaticRelationStateDefinition = this.Definition as DiplomaticTermDiplomaticRelationStateDefinition;
 		Diagnostics.Assert(diplomaticTermDiplomaticRelationStateDefinition != null);
 		Diagnostics.Assert(this.EmpireWhichProvides != null && this.EmpireWhichReceives != null);
-		IForeignAffairsManagment agency = this.EmpireWhichProvides.GetAgency<DepartmentOfForeignAffairs>();
-		IForeignAffairsManagment agency2 = this.EmpireWhichReceives.GetAgency<DepartmentOfForeignAffairs>();
-		Diagnostics.Assert(agency != null && agency2 != null);
-		agency.SetDiplomaticRelationState(this.EmpireWhichReceives, diplomaticTermDiplomaticRelationStateDefinition.DiplomaticRelationStateReference, true);
-		agency2.SetDiplomaticRelationState(this.EmpireWhichProvides, diplomaticTermDiplomaticRelationStateDefinition.DiplomaticRelationStateReference, true);
+		IForeignAffairsManagment providerForeignAffairs = this.EmpireWhichProvides.GetAgency<DepartmentOfForeignAffairs>();
+		IForeignAffairsManagment receiverForeignAffairs = this.EmpireWhichReceives.GetAgency<DepartmentOfForeignAffairs>();
+		Diagnostics.Assert(providerForeignAffairs != null && receiverForeignAffairs != null);
+		providerForeignAffairs.SetDiplomaticRelationState(this.EmpireWhichReceives, diplomaticTermDiplomaticRelationStateDefinition.DiplomaticRelationStateReference, true);
+		receiverForeignAffairs.SetDiplomaticRelationState(this.EmpireWhichProvides, diplomaticTermDiplomaticRelationStateDefinition.DiplomaticRelationStateReference, true);
 	}
 
 	public override bool CanApply(IDiplomaticContract diplomaticContract, params string[] flags)
