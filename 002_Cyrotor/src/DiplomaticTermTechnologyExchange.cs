@@ -29,20 +29,20 @@ public class DiplomaticTermTechnologyExchange : DiplomaticTerm, IDiplomaticTermM
 		DiplomaticTermTechnologyExchangeDefinition diplomaticTermTechnologyExchangeDefinition = base.Definition as DiplomaticTermTechnologyExchangeDefinition;
 		Diagnostics.Assert(diplomaticTermTechnologyExchangeDefinition != null);
 		Diagnostics.Assert(base.EmpireWhichProvides != null && base.EmpireWhichReceives != null);
-		DepartmentOfScience agency = base.EmpireWhichProvides.GetAgency<DepartmentOfScience>();
-		DepartmentOfScience agency2 = base.EmpireWhichReceives.GetAgency<DepartmentOfScience>();
-		Diagnostics.Assert(agency != null && agency2 != null);
+		DepartmentOfScience providerScience = base.EmpireWhichProvides.GetAgency<DepartmentOfScience>();
+		DepartmentOfScience receiverScience = base.EmpireWhichReceives.GetAgency<DepartmentOfScience>();
+		Diagnostics.Assert(providerScience != null && receiverScience != null);
 		if (TechnologyDefinition == null)
 		{
 			Diagnostics.LogError("DiplomaticTermTechnologyExchange.ApplyEffect failed, the technology definition is null.");
 		}
-		else if (agency.GetTechnologyState(TechnologyDefinition) != DepartmentOfScience.ConstructibleElement.State.Researched)
+		else if (providerScience.GetTechnologyState(TechnologyDefinition) != DepartmentOfScience.ConstructibleElement.State.Researched)
 		{
 			Diagnostics.LogError("DiplomaticTermTechnologyExchange.ApplyEffect failed, the technology {0} has not been researched by the empire which provides ({1}).", TechnologyDefinition.Name, base.EmpireWhichProvides);
 		}
 		else
 		{
-			agency2.UnlockTechnology(TechnologyDefinition, true);
+			receiverScience.UnlockTechnology(TechnologyDefinition, true);
 		}
 	}
 
@@ -94,16 +94,16 @@ public class DiplomaticTermTechnologyExchange : DiplomaticTerm, IDiplomaticTermM
 		string name = reader.ReadElementString<string>("TechnologyDefinitionReference");
 		IDatabase<ConstructibleElement> database = Databases.GetDatabase<ConstructibleElement>();
 		Diagnostics.Assert(database != null);
-		ConstructibleElement value = null;
+		ConstructibleElement constructibleElement = null;
 		// A missing entry is only a warning here, while Unpack logs it as an error. Either way the
 		// definition is left unchanged.
-		if (!database.TryGetValue(name, out value))
+		if (!database.TryGetValue(name, out constructibleElement))
 		{
 			Diagnostics.LogWarning("Can't retrieve constructible element {0}.", name);
 			return;
 		}
 		// An entry that exists but is not a technology yields null.
-		this.TechnologyDefinition = (value as TechnologyDefinition);
+		this.TechnologyDefinition = (constructibleElement as TechnologyDefinition);
 		if (this.TechnologyDefinition == null)
 		{
 			Diagnostics.LogError("Can't retrieve technology definition {0}.", name);
@@ -121,12 +121,12 @@ public class DiplomaticTermTechnologyExchange : DiplomaticTerm, IDiplomaticTermM
 		string name = reader.ReadString();
 		IDatabase<ConstructibleElement> database = Databases.GetDatabase<ConstructibleElement>();
 		Diagnostics.Assert(database != null);
-		if (!database.TryGetValue(name, out ConstructibleElement value))
+		if (!database.TryGetValue(name, out ConstructibleElement constructibleElement))
 		{
 			Diagnostics.LogError("Can't retrieve constructible element {0}.", name);
 			return;
 		}
-		this.TechnologyDefinition = (value as TechnologyDefinition);
+		this.TechnologyDefinition = (constructibleElement as TechnologyDefinition);
 		if (this.TechnologyDefinition == null)
 		{
 			Diagnostics.LogError("Can't retrieve technology definition {0}.", name);
