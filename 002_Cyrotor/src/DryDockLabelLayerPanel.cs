@@ -217,9 +217,9 @@ public class DryDockLabelLayerPanel : LabelLayerPanel<DryDockLabelLayer>
 			districtAnchorPosition += forwardA * (dotThreshold - dotKamara);
 		}
 
-		Vector3 vector2 = cameraController.Camera.WorldToScreenPoint(districtAnchorPosition);
+		Vector3 districtScreenPosition = cameraController.Camera.WorldToScreenPoint(districtAnchorPosition);
 		// The flipped y is made relative to the table by subtracting LabelsTable.Y.
-		Vector2 labelPosition = new Vector3(vector2.x + -0.5f * label.Width, ((Screen.height - vector2.y) - LabelsTable.Y - label.Height));
+		Vector2 labelPosition = new Vector3(districtScreenPosition.x + -0.5f * label.Width, ((Screen.height - districtScreenPosition.y) - LabelsTable.Y - label.Height));
 
 		// The label is clamped inside the table, and TiltAngle marks the edge it is pinned to:
 		// left 270, right 90, top 0, bottom 180. Inside the table it stays at 180. The vertical
@@ -298,10 +298,10 @@ public class DryDockLabelLayerPanel : LabelLayerPanel<DryDockLabelLayer>
 	{
 		if (this.IsVisible && this.PlayerController != null)
 		{
-			bool flag = this.PlayerController.CanSendOrders();
-			if (this.interactionsAllowed != flag)
+			bool canSendOrders = this.PlayerController.CanSendOrders();
+			if (this.interactionsAllowed != canSendOrders)
 			{
-				this.interactionsAllowed = flag;
+				this.interactionsAllowed = canSendOrders;
 				this.LabelsTable.Enable = this.interactionsAllowed;
 				// When orders stop being allowed, any open message panel is closed as well.
 				if (!this.interactionsAllowed && MessagePanel.Instance.IsVisible)
