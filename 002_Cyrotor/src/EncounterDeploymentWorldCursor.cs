@@ -200,9 +200,9 @@ public class EncounterDeploymentWorldCursor : EncounterWorldCursor
                     var order = new OrderChangeUnitDeployment(this.Encounter.GUID, this.Contender.GUID, this.Selection.WorldBattleUnit.Unit.GUID, this.WorldPath.Destination);
                     this.PlayerControllerRepositoryService.ActivePlayerController.PostOrder(order);
                 }
-                IAudioEventService service = Services.GetService<IAudioEventService>();
-                Diagnostics.Assert(service != null);
-                service.Play2DEvent("Gui/Interface/InGame/OrderAttack");
+                IAudioEventService audioEventService = Services.GetService<IAudioEventService>();
+                Diagnostics.Assert(audioEventService != null);
+                audioEventService.Play2DEvent("Gui/Interface/InGame/OrderAttack");
             }
             // The drawn path and hovered tile are cleared on every right release that had a path,
             // whether or not an order was posted.
