@@ -41,7 +41,7 @@ public class EspionageActionItem : MonoBehaviour
             // Affordability comes from the interpreter context, while each cost's red tint comes
             // from the treasury, so a cost can show red while the button stays enabled, or the
             // reverse.
-            bool flag = group.CurrentAction.CanAfford(interpreterContext);
+            bool canAfford = group.CurrentAction.CanAfford(interpreterContext);
             if (departmentOfTheTreasury != null)
             {
                 // Costs are read from the shared InfiltrationAction.Context, not from this group's
@@ -61,10 +61,10 @@ public class EspionageActionItem : MonoBehaviour
                         costList.Add(construction_text);
                     }
                     this.ActionCost.Text = string.Join(" ", costList.ToArray());
-                    this.ActivateButton.AgeTransform.Enable = flag;
+                    this.ActivateButton.AgeTransform.Enable = canAfford;
                     // "CannotAfford" is added only when the list is empty, so an earlier failure
                     // keeps first place and repeated refreshes never add it twice.
-                    if (!flag && group.FailuresFlags.Count == 0)
+                    if (!canAfford && group.FailuresFlags.Count == 0)
                     {
                         group.FailuresFlags.Add("CannotAfford");
                     }
