@@ -77,12 +77,12 @@ public class FortressWorldCursor : WorldCursor
     {
         // The selected region is cleared only when the base class accepted the cancel, so a
         // refused cancel keeps the current selection.
-        bool flag = base.HandleCancelRequest();
-        if (flag)
+        bool isCancelled = base.HandleCancelRequest();
+        if (isCancelled)
         {
             WorldCursor.SelectedRegion = null;
         }
-        return flag;
+        return isCancelled;
     }
 	#region IService
 
@@ -108,11 +108,11 @@ public class FortressWorldCursor : WorldCursor
                 // The mesh is detached before being destroyed so the filter never points at a
                 // destroyed mesh; passing true to DestroyImmediate also allows destroying asset
                 // data.
-                UnityEngine.MeshFilter component = this.fortressBoundaryObject.GetComponent<UnityEngine.MeshFilter>();
-                if (component != null)
+                UnityEngine.MeshFilter meshFilter = this.fortressBoundaryObject.GetComponent<UnityEngine.MeshFilter>();
+                if (meshFilter != null)
                 {
-                    UnityEngine.Mesh mesh = component.mesh;
-                    component.mesh = null;
+                    UnityEngine.Mesh mesh = meshFilter.mesh;
+                    meshFilter.mesh = null;
                     UnityEngine.Object.DestroyImmediate(mesh, true);
                 }
                 UnityEngine.Object.DestroyImmediate(this.fortressBoundaryObject);
@@ -214,11 +214,11 @@ public class FortressWorldCursor : WorldCursor
             // markers and the area, so the next activation starts empty.
             if (this.fortressBoundaryObject != null)
             {
-                UnityEngine.MeshFilter component = this.fortressBoundaryObject.GetComponent<UnityEngine.MeshFilter>();
-                if (component != null)
+                UnityEngine.MeshFilter meshFilter = this.fortressBoundaryObject.GetComponent<UnityEngine.MeshFilter>();
+                if (meshFilter != null)
                 {
-                    UnityEngine.Mesh mesh = component.mesh;
-                    component.mesh = null;
+                    UnityEngine.Mesh mesh = meshFilter.mesh;
+                    meshFilter.mesh = null;
                     UnityEngine.Object.DestroyImmediate(mesh, true);
                 }
                 UnityEngine.Object.DestroyImmediate(this.fortressBoundaryObject);
@@ -282,30 +282,30 @@ public class FortressWorldCursor : WorldCursor
                 {
                     Diagnostics.Assert(GlobalPositionningService != null);
                     Diagnostics.Assert(WorldPositionningService != null);
-                    UnityEngine.GameObject gameObject = null;
+                    UnityEngine.GameObject pointOfInterestObject = null;
                     // The outline is parented to the fortress's point-of-interest entity, so it
                     // follows that object and is removed with it; without the entity the outline
                     // is left unparented.
-                    if (WorldEntityFactoryService.TryGetValue(Fortress.PointOfInterest.GUID, out gameObject))
+                    if (WorldEntityFactoryService.TryGetValue(Fortress.PointOfInterest.GUID, out pointOfInterestObject))
                     {
-                        fortressBoundaryObject.transform.parent = gameObject.transform;
+                        fortressBoundaryObject.transform.parent = pointOfInterestObject.transform;
                         // The small 0.03 lift keeps the outline just above the terrain surface.
                         fortressBoundaryObject.transform.localPosition = new UnityEngine.Vector3(0f, 0.03f, 0f);
-                        WorldAreaHexagonRenderer component = fortressBoundaryObject.GetComponent<WorldAreaHexagonRenderer>();
-                        Diagnostics.Assert(component != null);
-                        if (component == null)
+                        WorldAreaHexagonRenderer hexagonRenderer = fortressBoundaryObject.GetComponent<WorldAreaHexagonRenderer>();
+                        Diagnostics.Assert(hexagonRenderer != null);
+                        if (hexagonRenderer == null)
                         {
                             return;
                         }
                         // Grey is used when there is no occupant, otherwise the occupant empire's
                         // color.
                         UnityEngine.Color color = (this.Fortress.Occupant == null) ? UnityEngine.Color.grey : this.Fortress.Occupant.Color;
-                        component.SetColor(color);
-                        component.SetWorldArea(WorldArea.WorldPositions, Fortress.WorldPosition, GlobalPositionningService);
-                        component.SetMaterialSelectionStatus(false, true, true);
+                        hexagonRenderer.SetColor(color);
+                        hexagonRenderer.SetWorldArea(WorldArea.WorldPositions, Fortress.WorldPosition, GlobalPositionningService);
+                        hexagonRenderer.SetMaterialSelectionStatus(false, true, true);
                         // The 0.5 argument sets the autokill animation length used when the
                         // outline is destroyed.
-                        component.SetOnDestroyLaunchAutokillAnimation(0.5f);
+                        hexagonRenderer.SetOnDestroyLaunchAutokillAnimation(0.5f);
                     }
                 }
             }
@@ -332,15 +332,15 @@ public class FortressWorldCursor : WorldCursor
             return;
         }
         
-        UnityEngine.GameObject gameObject = null;
-        if (!WorldEntityFactoryService.TryGetValue(Fortress.PointOfInterest.GUID, out gameObject))
+        UnityEngine.GameObject pointOfInterestObject = null;
+        if (!WorldEntityFactoryService.TryGetValue(Fortress.PointOfInterest.GUID, out pointOfInterestObject))
         {
             return;
         }
         WorldPatch worldPatch = null;
         // The search starts at the entity's parent and climbs until the first WorldPatch ancestor
         // is found.
-        for (UnityEngine.Transform transform = gameObject.transform.parent; worldPatch == null && transform != null; transform = transform.parent)
+        for (UnityEngine.Transform transform = pointOfInterestObject.transform.parent; worldPatch == null && transform != null; transform = transform.parent)
         {
             worldPatch = transform.GetComponent<WorldPatch>();
         }
