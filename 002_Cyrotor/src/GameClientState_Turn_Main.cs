@@ -29,19 +29,19 @@ public class GameClientState_Turn_Main : GameClientState
 		if (SessionState_OpenedAndLaunching.MasterVolumeRestorationNeeded)
 		{
 			SessionState_OpenedAndLaunching.MasterVolumeRestorationNeeded = false;
-			IAudioService service = Services.GetService<IAudioService>();
-			service.SetCategoryVolume("master", SessionState_OpenedAndLaunching.MasterVolumeBeforeManualMute, 0.5f);
+			IAudioService audioService = Services.GetService<IAudioService>();
+			audioService.SetCategoryVolume("master", SessionState_OpenedAndLaunching.MasterVolumeBeforeManualMute, 0.5f);
 		}
-		IGameService service2 = Services.GetService<IGameService>();
-		Diagnostics.Assert(service2 != null);
-		Game game = service2.Game as Game;
+		IGameService gameService = Services.GetService<IGameService>();
+		Diagnostics.Assert(gameService != null);
+		Game game = gameService.Game as Game;
 		// New-game music starts only on turn 0, and only when the game service holds a Game.
 		if (game != null && game.Turn == 0)
 		{
-			IAudioLayeredMusicService service3 = Services.GetService<IAudioLayeredMusicService>();
-			if (service3 != null)
+			IAudioLayeredMusicService layeredMusicService = Services.GetService<IAudioLayeredMusicService>();
+			if (layeredMusicService != null)
 			{
-				service3.StartNewGameMusic();
+				layeredMusicService.StartNewGameMusic();
 			}
 		}
 	}
