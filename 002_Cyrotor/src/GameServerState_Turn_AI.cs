@@ -24,8 +24,8 @@ public class GameServerState_Turn_AI : GameServerState
     public override void Run()
     {
         base.Run();
-        bool flag = !this.coroutine.IsFinished;
-        if (flag)
+        bool isCoroutineRunning = !this.coroutine.IsFinished;
+        if (isCoroutineRunning)
         {
             this.coroutine.Run();
         }
@@ -34,8 +34,8 @@ public class GameServerState_Turn_AI : GameServerState
             Diagnostics.Assert(this.GameServer != null);
             // The next state waits until the coroutine has finished and the scheduler has stopped
             // processing, or there is no scheduler.
-            bool flag2 = this.GameServer.AIScheduler == null || !this.GameServer.AIScheduler.IsProcessing;
-            if (flag2)
+            bool canLeaveState = this.GameServer.AIScheduler == null || !this.GameServer.AIScheduler.IsProcessing;
+            if (canLeaveState)
             {
                 this.GameServer.PostStateChange(typeof(GameServerState_Turn_Main), new object[0]);
             }
@@ -45,33 +45,33 @@ public class GameServerState_Turn_AI : GameServerState
     private IEnumerator RunAsync()
     {
         Diagnostics.Assert(this.GameServer != null);
-        bool flag = this.GameServer.AIScheduler == null;
-        if (!flag)
+        bool hasNoScheduler = this.GameServer.AIScheduler == null;
+        if (!hasNoScheduler)
         {
-            bool flag2 = !this.GameServer.AIScheduler.Initialized;
-            if (flag2)
+            bool isNotInitialized = !this.GameServer.AIScheduler.Initialized;
+            if (isNotInitialized)
             {
                 // The scheduler must load the game before it can report or change empire states.
                 yield return this.GameServer.AIScheduler.LoadGame(this.GameServer.Game);
             }
             Diagnostics.Assert(this.GameServer != null);
             Diagnostics.Assert(this.GameServer.Session != null);
-            bool flag3 = this.GameServer.AIScheduler != null;
-            if (flag3)
+            bool hasScheduler = this.GameServer.AIScheduler != null;
+            if (hasScheduler)
             {
                 for (int i = 0; i < this.GameServer.Game.Empires.Length; i++)
                 {
                     MajorEmpire majorEmpire = this.GameServer.Game.Empires[i] as MajorEmpire;
-                    bool flag4 = majorEmpire == null;
-                    if (flag4)
+                    bool isNotMajorEmpire = majorEmpire == null;
+                    if (isNotMajorEmpire)
                     {
                         // Major empires come first in Empires, so the first non-major one ends the
                         // scan.
                         break;
                     }
                     AIPlayer.PlayerState playerState;
-                    bool flag5 = !this.GameServer.AIScheduler.TryGetMajorEmpireAIState(majorEmpire, out playerState);
-                    if (flag5)
+                    bool hasNoAIState = !this.GameServer.AIScheduler.TryGetMajorEmpireAIState(majorEmpire, out playerState);
+                    if (hasNoAIState)
                     {
                         Diagnostics.LogWarning("Cannot retrieve ai state for empire (index: {0}).", new object[]
                         {
@@ -80,28 +80,27 @@ public class GameServerState_Turn_AI : GameServerState
                     }
                     else
                     {
-                        string key = string.Format("Empire{0}", majorEmpire.Index);
-                        string lobbyData = this.GameServer.Session.GetLobbyData<string>(key, null);
+                        string lobbyDataKey = string.Format("Empire{0}", majorEmpire.Index);
+                        string lobbyData = this.GameServer.Session.GetLobbyData<string>(lobbyDataKey, null);
                         // An empire is AI-controlled when its lobby entry starts with "AI", when
                         // the preference forces AI on empire 0, or when its first player is an AI.
-                        bool flag6 = (lobbyData != null && lobbyData.StartsWith("AI")) || (Application.FantasyPreferences.EnableAIOnEmpire0 && i == 0) || majorEmpire.Players[0].Type == PlayerType.AI;
-                        bool flag7 = string.IsNullOrEmpty(lobbyData);
+                        bool isAIControlled = (lobbyData != null && lobbyData.StartsWith("AI")) || (Application.FantasyPreferences.EnableAIOnEmpire0 && i == 0) || majorEmpire.Players[0].Type == PlayerType.AI;
+                        bool hasNoLobbyData = string.IsNullOrEmpty(lobbyData);
                         // With no lobby entry the empire's control is left unchanged rather than
                         // guessed.
-                        if (flag7)
+                        if (hasNoLobbyData)
                         {
                             Diagnostics.LogError("Lobby data is null for 'keyLobbyDataEmpire' (keyLobbyDataEmpire: '{0}').", new object[]
                             {
-                                key
+                                lobbyDataKey
                             });
                         }
                         else
                         {
-                            bool flag8 = flag6;
-                            if (flag8)
+                            if (isAIControlled)
                             {
-                                bool flag9 = playerState != AIPlayer.PlayerState.EmpireControlledByAI;
-                                if (flag9)
+                                bool isNotAIControlled = playerState != AIPlayer.PlayerState.EmpireControlledByAI;
+                                if (isNotAIControlled)
                                 {
                                     Diagnostics.Log("Changing ai state of empire (index: {0}, from: '{1}', to: '{2}').", new object[]
                                     {
@@ -114,8 +113,8 @@ public class GameServerState_Turn_AI : GameServerState
                             }
                             else
                             {
-                                bool flag10 = playerState != AIPlayer.PlayerState.EmpireControlledByHuman;
-                                if (flag10)
+                                bool isNotHumanControlled = playerState != AIPlayer.PlayerState.EmpireControlledByHuman;
+                                if (isNotHumanControlled)
                                 {
                                     Diagnostics.Log("Changing ai state of empire (index: {0}, from: '{1}', to: '{2}').", new object[]
                                     {
