@@ -434,22 +434,22 @@ public class GuiFactionTrait : System.IComparable, System.IComparable<GuiFaction
 			}
 			else if (type == FactionTraitTooltipOverride.OverrideType.Technology)
 			{
-				Cyrotor.Unity.Framework.IDatabase<DepartmentOfScience.ConstructibleElement> database2 = Cyrotor.Unity.Framework.Databases.GetDatabase<DepartmentOfScience.ConstructibleElement>(false);
-				DepartmentOfScience.ConstructibleElement constructibleElement2;
-				if (database2.TryGetValue(this.FactionTrait.TooltipOverride.OverrideName, out constructibleElement2))
+				Cyrotor.Unity.Framework.IDatabase<DepartmentOfScience.ConstructibleElement> technologyDatabase = Cyrotor.Unity.Framework.Databases.GetDatabase<DepartmentOfScience.ConstructibleElement>(false);
+				DepartmentOfScience.ConstructibleElement technologyElement;
+				if (technologyDatabase.TryGetValue(this.FactionTrait.TooltipOverride.OverrideName, out technologyElement))
 				{
-					DepartmentOfScience.BuildTechnologyTooltipWithAffinity(constructibleElement2 as TechnologyDefinition, relatedAffinity, ageTooltip, MultipleConstructibleTooltipData.TechnologyState.AccessGranted);
+					DepartmentOfScience.BuildTechnologyTooltipWithAffinity(technologyElement as TechnologyDefinition, relatedAffinity, ageTooltip, MultipleConstructibleTooltipData.TechnologyState.AccessGranted);
 				}
 			}
 		}
 		else if (this.FactionTrait.Commands != null && this.FactionTrait.Commands.Length > 0 && this.FactionTrait.Commands[0].Name == "UnlockTechnology")
 		{
-			Cyrotor.Unity.Framework.IDatabase<DepartmentOfScience.ConstructibleElement> database3 = Cyrotor.Unity.Framework.Databases.GetDatabase<DepartmentOfScience.ConstructibleElement>(false);
-			DepartmentOfScience.ConstructibleElement constructibleElement3;
+			Cyrotor.Unity.Framework.IDatabase<DepartmentOfScience.ConstructibleElement> technologyDatabase = Cyrotor.Unity.Framework.Databases.GetDatabase<DepartmentOfScience.ConstructibleElement>(false);
+			DepartmentOfScience.ConstructibleElement technologyElement;
 			// Takes the first argument of the first command as the technology name.
-			if (database3.TryGetValue(this.FactionTrait.Commands[0].Arguments[0], out constructibleElement3))
+			if (technologyDatabase.TryGetValue(this.FactionTrait.Commands[0].Arguments[0], out technologyElement))
 			{
-				DepartmentOfScience.BuildTechnologyTooltipWithAffinity(constructibleElement3 as TechnologyDefinition, relatedAffinity, ageTooltip, MultipleConstructibleTooltipData.TechnologyState.Unlocked);
+				DepartmentOfScience.BuildTechnologyTooltipWithAffinity(technologyElement as TechnologyDefinition, relatedAffinity, ageTooltip, MultipleConstructibleTooltipData.TechnologyState.Unlocked);
 			}
 		}
 	}
