@@ -91,16 +91,16 @@ public class GuiNotificationCitySiegeUpdate : GuiNotification
 	/// </summary>
 	private void CitiesCollectionChanged(object sender, CollectionChangeEventArgs e)
 	{
-		bool flag = false;
+		bool cityStillOwned = false;
 		for (int i = 0; i < this.departmentOfTheInterior.Cities.Count; i++)
 		{
 			if (this.departmentOfTheInterior.Cities[i].GUID == this.CityGuid)
 			{
-				flag = true;
+				cityStillOwned = true;
 				break;
 			}
 		}
-		if (!flag)
+		if (!cityStillOwned)
 		{
 			base.GuiNotificationService.DestroyNotification(this);
 		}
