@@ -1650,8 +1650,8 @@ public class GuiNotificationManager : Cyrotor.Unity.Gui.GuiNotificationManager, 
 	{
 		// These states are matched by name string, so renaming a client state type silently stops
 		// this handler from acting on it.
-		string text = e.GameClientStateType.Name;
-		switch (text)
+		string stateName = e.GameClientStateType.Name;
+		switch (stateName)
 		{
 		// Once the turn is finished and locked, every notice is cleared outright instead of being
 		// dismissed one by one.
@@ -1674,10 +1674,10 @@ public class GuiNotificationManager : Cyrotor.Unity.Gui.GuiNotificationManager, 
 				// Arguments are compared as b against a, so higher priority sorts first. For
 				// example, priorities [1, 3, 1] at positions [0, 1, 2] come out as [3 at 1, 1 at
 				// 0, 1 at 2].
-				int num2 = b.Priority.CompareTo(a.Priority);
-				if (num2 != 0)
+				int priorityComparison = b.Priority.CompareTo(a.Priority);
+				if (priorityComparison != 0)
 				{
-					return num2;
+					return priorityComparison;
 				}
 				// Reached only on equal priority. The lower original position goes first, which
 				// keeps the existing order.
