@@ -45,9 +45,9 @@ public class GuiNotificationMinorFactionAssimilable : GuiNotification
 		Empire empire = playerControllerRepositoryService.ActivePlayerController.Empire as Empire;
 		// The slot count is a float simulation property, rounded to an int; for example, 2.0 slots
 		// with 1 assimilated faction leaves one slot free.
-		int num = Mathf.RoundToInt(empire.GetPropertyValue(SimulationProperties.MinorFactionSlotCount));
+		int minorFactionSlotCount = Mathf.RoundToInt(empire.GetPropertyValue(SimulationProperties.MinorFactionSlotCount));
 		ReadOnlyCollection<Faction> assimilatedFactions = empire.GetAgency<DepartmentOfTheInterior>().AssimilatedFactions;
-		if (num > assimilatedFactions.Count)
+		if (minorFactionSlotCount > assimilatedFactions.Count)
 		{
 			MinorFactionChoiceModalPanel guiPanel = base.GuiService.GetGuiPanel<MinorFactionChoiceModalPanel>();
 			// The next free slot index equals the number of factions already assimilated, so a
