@@ -32,24 +32,24 @@ public class HeroEquipmentCostPanel : GuiPanel
 	public override void RefreshContent()
 	{
 		StringBuilder stringBuilder = new StringBuilder();
-		DepartmentOfTheTreasury agency = this.Empire.GetAgency<DepartmentOfTheTreasury>();
-		DepartmentOfDefense agency2 = this.Empire.GetAgency<DepartmentOfDefense>();
-		ConstructionCost[] retrofitCosts = agency2.GetRetrofitCosts(this.Hero, this.NewDesign);
+		DepartmentOfTheTreasury departmentOfTheTreasury = this.Empire.GetAgency<DepartmentOfTheTreasury>();
+		DepartmentOfDefense departmentOfDefense = this.Empire.GetAgency<DepartmentOfDefense>();
+		ConstructionCost[] retrofitCosts = departmentOfDefense.GetRetrofitCosts(this.Hero, this.NewDesign);
 		for (int i = 0; i < retrofitCosts.Length; i++)
 		{
 			// A cost whose stock cannot be read is left out of the text entirely.
-			if (agency.TryGetResourceStockValue(this.Empire.SimulationObject, retrofitCosts[i].ResourceName, out float num, true))
+			if (departmentOfTheTreasury.TryGetResourceStockValue(this.Empire.SimulationObject, retrofitCosts[i].ResourceName, out float stockValue, true))
 			{
 				// Red only when the cost is strictly greater than the stock. Equal stock is not
 				// marked.
-				if (retrofitCosts[i].Value > num)
+				if (retrofitCosts[i].Value > stockValue)
 				{
 					stringBuilder.Append("#FF0000#");
 				}
 				// Each entry is the value, then the resource symbol, then a space.
 				stringBuilder.Append(GuiFormater.FormatGui(retrofitCosts[i].Value, false, true, false, 1));
 				stringBuilder.Append(base.GuiService.FormatSymbol(retrofitCosts[i].ResourceName));
-				if (retrofitCosts[i].Value > num)
+				if (retrofitCosts[i].Value > stockValue)
 				{
 					stringBuilder.Append("#REVERT#");
 				}
