@@ -31,9 +31,9 @@ public class InfiltrationActionsSummaryModalPanel : GuiPlayerControllerModalPane
 	{
 		// Rows without an EspionageCityLine, or hidden or fully transparent, always sort before
 		// real visible rows, and two such rows count as equal.
-		EspionageCityLine component = x.GetComponent<EspionageCityLine>();
-		EspionageCityLine component2 = y.GetComponent<EspionageCityLine>();
-		if (component == null && component2 == null)
+		EspionageCityLine lineX = x.GetComponent<EspionageCityLine>();
+		EspionageCityLine lineY = y.GetComponent<EspionageCityLine>();
+		if (lineX == null && lineY == null)
 		{
 			return 0;
 		}
@@ -41,29 +41,29 @@ public class InfiltrationActionsSummaryModalPanel : GuiPlayerControllerModalPane
 		{
 			return 0;
 		}
-		if (component == null || !x.Visible || x.Alpha <= 0f)
+		if (lineX == null || !x.Visible || x.Alpha <= 0f)
 		{
 			return -1;
 		}
-		if (component2 == null || !y.Visible || y.Alpha <= 0f)
+		if (lineY == null || !y.Visible || y.Alpha <= 0f)
 		{
 			return 1;
 		}
 		// Strings and numbers sort in opposite directions. With descendingSorting true, names run
 		// A to Z and numbers run largest first. For populations 7 and 3 the result is -1 *
 		// CompareTo(7, 3) = -1, so 7 comes first.
-		int num = 1;
-		if (!(component.Comparable is string))
+		int sortDirection = 1;
+		if (!(lineX.Comparable is string))
 		{
-			num = -1;
+			sortDirection = -1;
 		}
 		if (this.descendingSorting)
 		{
 			// Every line must hold the same Comparable type here, because a string compared with a
 			// float does not order. SortTableBy sets all lines from one column before sorting.
-			return num * component.Comparable.CompareTo(component2.Comparable);
+			return sortDirection * lineX.Comparable.CompareTo(lineY.Comparable);
 		}
-		return num * -1 * component.Comparable.CompareTo(component2.Comparable);
+		return sortDirection * -1 * lineX.Comparable.CompareTo(lineY.Comparable);
 	}
 
 	// Token: 0x06004B4D RID: 19277 RVA: 0x0037CB5C File Offset: 0x0037AD5C
@@ -72,7 +72,7 @@ public class InfiltrationActionsSummaryModalPanel : GuiPlayerControllerModalPane
 		// Only the line whose city equals the static EspionageCityLine.CurrentCity stays toggled
 		// on. If that city is no longer listed, the selection is cleared so it does not point at a
 		// hidden row.
-		bool flag = false;
+		bool isCurrentCityListed = false;
 		for (int i = 0; i < this.InfiltratedCitiesTable.GetChildren().Count; i++)
 		{
 			AgeTransform ageTransform = this.InfiltratedCitiesTable.GetChildren()[i];
@@ -80,10 +80,10 @@ public class InfiltrationActionsSummaryModalPanel : GuiPlayerControllerModalPane
 			component.SelectionToggle.State = (component.City == EspionageCityLine.CurrentCity);
 			if (component.SelectionToggle.State)
 			{
-				flag = true;
+				isCurrentCityListed = true;
 			}
 		}
-		if (!flag)
+		if (!isCurrentCityListed)
 		{
 			EspionageCityLine.CurrentCity = null;
 		}
