@@ -161,12 +161,12 @@ public class MenuModScreen : GuiMenuScreen
     /// </summary>
     private void OnBrowseWebsiteCB(GameObject obj)
     {
-        AgeControlButton component = obj.GetComponent<AgeControlButton>();
-        if (component.OnActivateData != null)
+        AgeControlButton button = obj.GetComponent<AgeControlButton>();
+        if (button.OnActivateData != null)
         {
             try
             {
-                Uri uri = new Uri(component.OnActivateData);
+                Uri uri = new Uri(button.OnActivateData);
                 if (uri.Scheme == Uri.UriSchemeHttp)
                 {
                     System.Diagnostics.Process.Start(uri.ToString());
@@ -230,8 +230,8 @@ public class MenuModScreen : GuiMenuScreen
             {
                 // Shows only the first author entry that is not empty; if every entry is empty,
                 // the label stays blank.
-                string text = this.Selection.Authors.FirstOrDefault(item => !string.IsNullOrEmpty(item));
-                this.ModAuthor.Text = (text ?? string.Empty);
+                string author = this.Selection.Authors.FirstOrDefault(item => !string.IsNullOrEmpty(item));
+                this.ModAuthor.Text = (author ?? string.Empty);
             }
 
             this.ModVersion.Text = this.Selection.Version.ToString("V{0}.{1}.{2}");
@@ -329,8 +329,8 @@ public class MenuModScreen : GuiMenuScreen
  
     private void SetupModLine(AgeTransform tableItem, RuntimeModule runtimeModule, int index)
     {
-        ModLine component = tableItem.GetComponent<ModLine>();
-        component.RefreshContent(runtimeModule, base.gameObject, runtimeModule == this.Current, runtimeModule == this.Selection);
+        ModLine modLine = tableItem.GetComponent<ModLine>();
+        modLine.RefreshContent(runtimeModule, base.gameObject, runtimeModule == this.Current, runtimeModule == this.Selection);
     }
  
     private void SteamUGCService_SteamUGCItemCreated(object sender, SteamUGCCreateItemEventArgs e)
@@ -346,29 +346,29 @@ public class MenuModScreen : GuiMenuScreen
             // handle.
             ulong updateHandle = this.SteamUGCService.SteamUGC.StartItemUpdate(appId, publishedFileId);
 
-            bool success_1 = this.SteamUGCService.SteamUGC.SetItemTitle(updateHandle, "test.title");
-            Diagnostics.Log("steamUGC.SetItemTitle() returned {0}", new object[] { success_1 });
+            bool titleSet = this.SteamUGCService.SteamUGC.SetItemTitle(updateHandle, "test.title");
+            Diagnostics.Log("steamUGC.SetItemTitle() returned {0}", new object[] { titleSet });
 
-            bool success_2 = this.SteamUGCService.SteamUGC.SetItemDescription(updateHandle, "test.description");
-            Diagnostics.Log("steamUGC.SetItemDescription() returned {0}", new object[] { success_2 });
+            bool descriptionSet = this.SteamUGCService.SteamUGC.SetItemDescription(updateHandle, "test.description");
+            Diagnostics.Log("steamUGC.SetItemDescription() returned {0}", new object[] { descriptionSet });
 
-            bool success_3 = this.SteamUGCService.SteamUGC.SetItemMetadata(updateHandle, "test.metadata");
-            Diagnostics.Log("steamUGC.SetItemMetadata() returned {0}", new object[] { success_3 });
+            bool metadataSet = this.SteamUGCService.SteamUGC.SetItemMetadata(updateHandle, "test.metadata");
+            Diagnostics.Log("steamUGC.SetItemMetadata() returned {0}", new object[] { metadataSet });
 
-            bool success_4 = this.SteamUGCService.SteamUGC.SetItemVisibility(updateHandle, Cyrotor.Interop.Steamworks.SteamRemoteStorage.ERemoteStoragePublishedFileVisibility.Public);
-            Diagnostics.Log("steamUGC.SetItemVisibility() returned {0}", new object[] { success_4 });
+            bool visibilitySet = this.SteamUGCService.SteamUGC.SetItemVisibility(updateHandle, Cyrotor.Interop.Steamworks.SteamRemoteStorage.ERemoteStoragePublishedFileVisibility.Public);
+            Diagnostics.Log("steamUGC.SetItemVisibility() returned {0}", new object[] { visibilitySet });
 
-            bool success_5 = this.SteamUGCService.SteamUGC.SetItemTags(updateHandle, new string[] { "test", "tag", "ea" });
-            Diagnostics.Log("steamUGC.SetItemTags() returned {0}", new object[] { success_5 });
+            bool tagsSet = this.SteamUGCService.SteamUGC.SetItemTags(updateHandle, new string[] { "test", "tag", "ea" });
+            Diagnostics.Log("steamUGC.SetItemTags() returned {0}", new object[] { tagsSet });
 
             var folder = "NewFaction";
             // The uploaded content is the Community/NewFaction folder under the game directory.
             var contentPath = Path.Combine(Cyrotor.Unity.Framework.Application.GameDirectory, "Community/" + folder);
-            bool success_6 = this.SteamUGCService.SteamUGC.SetItemContent(updateHandle, contentPath);
-            Diagnostics.Log("steamUGC.SetItemContent() returned {0}", new object[] { success_6 });
+            bool contentSet = this.SteamUGCService.SteamUGC.SetItemContent(updateHandle, contentPath);
+            Diagnostics.Log("steamUGC.SetItemContent() returned {0}", new object[] { contentSet });
 
-            string text = "test.changenote";
-            ulong callHandle = this.SteamUGCService.SubmitItemUpdate(updateHandle, text);
+            string changeNote = "test.changenote";
+            ulong callHandle = this.SteamUGCService.SubmitItemUpdate(updateHandle, changeNote);
             // A zero call handle means the submit was not issued, so no progress tracking is
             // started.
             if (callHandle != 0UL)
@@ -391,16 +391,16 @@ public class MenuModScreen : GuiMenuScreen
         {
             // Byte counters are reset on every poll; when both come back zero the log line leaves
             // out the "processed/total" pair.
-            ulong num = 1UL;
-            ulong num2 = 0UL;
-            EItemUpdateStatus itemUpdateProgress = this.SteamUGCService.SteamUGC.GetItemUpdateProgress(handle, ref num, ref num2);
-            if (num != 0UL || num2 != 0UL)
+            ulong bytesProcessed = 1UL;
+            ulong bytesTotal = 0UL;
+            EItemUpdateStatus itemUpdateProgress = this.SteamUGCService.SteamUGC.GetItemUpdateProgress(handle, ref bytesProcessed, ref bytesTotal);
+            if (bytesProcessed != 0UL || bytesTotal != 0UL)
             {
                 Diagnostics.Log("SubmitItemUpdate() in progress ({0}), {1}/{2}...", new object[]
                 {
                     itemUpdateProgress.ToString(),
-                    num,
-                    num2
+                    bytesProcessed,
+                    bytesTotal
                 });
             }
             else
