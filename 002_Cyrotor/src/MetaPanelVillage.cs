@@ -276,8 +276,8 @@ public class MetaPanelVillage : MetaPanel
 					}
 					if (isConfirmationNeeded)
 					{
-						string text = string.Format(AgeLocalizer.Instance.LocalizeString("%ConfirmDissentOnOwnOrAlliedVillage"), new object[0]);
-						MessagePanel.Instance.Show(text, string.Empty, MessagePanelButtons.YesNo, new MessagePanel.EventHandler(this.ConfirmDissent), MessagePanelType.IMPORTANT, new MessagePanelButton[0]);
+						string message = string.Format(AgeLocalizer.Instance.LocalizeString("%ConfirmDissentOnOwnOrAlliedVillage"), new object[0]);
+						MessagePanel.Instance.Show(message, string.Empty, MessagePanelButtons.YesNo, new MessagePanel.EventHandler(this.ConfirmDissent), MessagePanelType.IMPORTANT, new MessagePanelButton[0]);
 					}
 					else
 					{
@@ -330,20 +330,20 @@ public class MetaPanelVillage : MetaPanel
 	private void Village_Refreshed(object sender)
 	{
 		this.RefreshContent();
-		bool flag = true;
+		bool resetCursor = true;
 		if (this.Village != null)
 		{
 			IPlayerControllerRepositoryService playerControllerRepository = base.Game.Services.GetService<IPlayerControllerRepositoryService>();
 			if (this.Village.HasBeenPacified && playerControllerRepository != null && playerControllerRepository.ActivePlayerController != null && playerControllerRepository.ActivePlayerController.Empire.SimulationObject.Tags.Contains(DownloadableContent16.FactionTraitDissent))
 			{
-				flag = false;
+				resetCursor = false;
 			}
 			else if (this.village.HasBeenConverted && playerControllerRepository != null && playerControllerRepository.ActivePlayerController != null && this.village.Converter == playerControllerRepository.ActivePlayerController.Empire)
 			{
-				flag = false;
+				resetCursor = false;
 			}
 		}
-		if (flag)
+		if (resetCursor)
 		{
 			ICursorService service = Services.GetService<ICursorService>();
 			if (service != null)
