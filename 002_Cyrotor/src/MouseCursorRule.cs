@@ -60,15 +60,15 @@ public class MouseCursorRule : DatatableElement {
                 MouseCursorRule.accessibilityNames = Enum.GetNames(typeof(Accessibility));
                 MouseCursorRule.accessibilityValues = (Accessibility[])Enum.GetValues(typeof(Accessibility));
             }
-            bool flag = false;
+            bool accessLevelFound = false;
             for (int i = 0; i < MouseCursorRule.accessibilityNames.Length; i++) {
                 if (this.AccessLevel == MouseCursorRule.accessibilityNames[i]) {
                     this.accessibility = MouseCursorRule.accessibilityValues[i];
-                    flag = true;
+                    accessLevelFound = true;
                     break;
                 }
             }
-            if (!flag) {
+            if (!accessLevelFound) {
                 Diagnostics.LogError("Unable to find accessibility [{0}] of MouseCursorRule [{1}]", new object[] {
                     this.AccessLevel,
                     this.Name
