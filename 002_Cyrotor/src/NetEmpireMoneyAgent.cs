@@ -57,36 +57,36 @@ public class NetEmpireMoneyAgent : SimulationNormalizedAgent
 	{
 		base.ComputeInitValue();
 		Diagnostics.Assert(this.netMoneyAgents != null);
-		float propertyValue = this.empire.GetPropertyValue(SimulationProperties.NetEmpireMoney);
-		float num = 0f;
-		float num2 = 0f;
-		float num3 = 0f;
+		float netEmpireMoney = this.empire.GetPropertyValue(SimulationProperties.NetEmpireMoney);
+		float minimumMoney = 0f;
+		float citiesNetMoney = 0f;
+		float maximumMoney = 0f;
 		for (int i = 0; i < this.netMoneyAgents.Length; i++)
 		{
 			SimulationNormalizedAgent simulationNormalizedAgent = this.netMoneyAgents[i];
 			City city = simulationNormalizedAgent.ContextObject as City;
 			Diagnostics.Assert(city != null);
-			float propertyValue2 = city.GetPropertyValue(SimulationProperties.NetCityMoney);
-			float propertyValue3 = city.GetPropertyValue(SimulationProperties.DustPopulation);
-			float propertyValue4 = city.GetPropertyValue(SimulationProperties.BaseDustPerPopulation);
-			float propertyValue5 = city.GetPropertyValue(SimulationProperties.Workers);
+			float netCityMoney = city.GetPropertyValue(SimulationProperties.NetCityMoney);
+			float dustPopulation = city.GetPropertyValue(SimulationProperties.DustPopulation);
+			float baseDustPerPopulation = city.GetPropertyValue(SimulationProperties.BaseDustPerPopulation);
+			float workers = city.GetPropertyValue(SimulationProperties.Workers);
 			// Lowest bound: each city loses all the money its dust workers produce, e.g. net 20
 			// with 3 dust workers at 2 each gives 14.
-			num += propertyValue2 - propertyValue3 * propertyValue4;
-			num2 += propertyValue2;
+			minimumMoney += netCityMoney - dustPopulation * baseDustPerPopulation;
+			citiesNetMoney += netCityMoney;
 			// Highest bound: every worker moved to dust, e.g. net 20, 5 workers, 3 on dust, 2 per
 			// worker gives 20 + 2 * 2 = 24.
-			num3 += propertyValue2 + (propertyValue5 - propertyValue3) * propertyValue4;
+			maximumMoney += netCityMoney + (workers - dustPopulation) * baseDustPerPopulation;
 		}
 		// Empire income not explained by city income (upkeep, empire-level bonuses) is added to
 		// both bounds unchanged.
-		float num4 = propertyValue - num2;
-		base.MinimumValue = num + num4;
-		base.MaximumValue = num3 + num4;
-		float num5 = base.MaximumValue - base.MinimumValue;
+		float nonCityMoney = netEmpireMoney - citiesNetMoney;
+		base.MinimumValue = minimumMoney + nonCityMoney;
+		base.MaximumValue = maximumMoney + nonCityMoney;
+		float valueRange = base.MaximumValue - base.MinimumValue;
 		// With a zero range the init value is left untouched, and ComputeValue would divide by
 		// zero, which its assert flags.
-		if (Math.Abs(num5) <= 1.401298E-45f)
+		if (Math.Abs(valueRange) <= 1.401298E-45f)
 		{
 			Diagnostics.LogWarning("The agent property range value need to be positive for agent {0} (simulation object {1}).", new object[]
 			{
@@ -95,40 +95,40 @@ public class NetEmpireMoneyAgent : SimulationNormalizedAgent
 			});
 			return;
 		}
-		float num6 = (propertyValue - base.MinimumValue) / num5;
-		if (num6 < base.ValueMin || num6 > base.ValueMax)
+		float initValue = (netEmpireMoney - base.MinimumValue) / valueRange;
+		if (initValue < base.ValueMin || initValue > base.ValueMax)
 		{
 			Diagnostics.LogWarning("The agent {3} init value is out of agent range {0} not in [{1},{2}]. it will be clamped.", new object[]
 			{
-				num6,
+				initValue,
 				base.ValueMin,
 				base.ValueMax,
 				base.definition.Name
 			});
 		}
-		base.ValueInit = Mathf.Clamp(num6, base.ValueMin, base.ValueMax);
+		base.ValueInit = Mathf.Clamp(initValue, base.ValueMin, base.ValueMax);
 	}
  
 	protected override void ComputeValue()
 	{
 		base.ComputeValue();
 		Diagnostics.Assert(this.netMoneyAgents != null);
-		float num = 0f;
+		float proposedMoneyDelta = 0f;
 		for (int i = 0; i < this.netMoneyAgents.Length; i++)
 		{
 			SimulationNormalizedAgent simulationNormalizedAgent = this.netMoneyAgents[i];
 			Diagnostics.Assert(simulationNormalizedAgent != null);
 			City city = simulationNormalizedAgent.ContextObject as City;
 			Diagnostics.Assert(city != null);
-			float propertyValue = city.GetPropertyValue(SimulationProperties.NetCityMoney);
+			float netCityMoney = city.GetPropertyValue(SimulationProperties.NetCityMoney);
 			// Only the change each city agent proposes against its current net money is applied,
 			// so empire-level income stays as it is.
-			num += simulationNormalizedAgent.UnnormalizedValue - propertyValue;
+			proposedMoneyDelta += simulationNormalizedAgent.UnnormalizedValue - netCityMoney;
 		}
-		float propertyValue2 = this.empire.GetPropertyValue(SimulationProperties.NetEmpireMoney);
-		float num2 = propertyValue2 + num;
-		float num3 = base.MaximumValue - base.MinimumValue;
-		Diagnostics.Assert(Math.Abs(num3) > 1.401298E-45f);
-		base.Value = Mathf.Clamp((num2 - base.MinimumValue) / num3, base.ValueMin, base.ValueMax);
+		float netEmpireMoney = this.empire.GetPropertyValue(SimulationProperties.NetEmpireMoney);
+		float projectedNetEmpireMoney = netEmpireMoney + proposedMoneyDelta;
+		float valueRange = base.MaximumValue - base.MinimumValue;
+		Diagnostics.Assert(Math.Abs(valueRange) > 1.401298E-45f);
+		base.Value = Mathf.Clamp((projectedNetEmpireMoney - base.MinimumValue) / valueRange, base.ValueMin, base.ValueMax);
 	}
 }
