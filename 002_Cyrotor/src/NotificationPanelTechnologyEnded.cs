@@ -44,8 +44,8 @@ public class NotificationPanelTechnologyEnded : NotificationPanelBase
 			// Peek returns the next queued construction; null means nothing is queued and the
 			// "nothing next" label is shown instead.
 			Construction construction = agency.ResearchQueue.Peek();
-			bool flag = construction != null;
-			if (flag)
+			bool hasNextResearch = construction != null;
+			if (hasNextResearch)
 			{
 				TechnologyDefinition technologyDefinition = construction.ConstructibleElement as TechnologyDefinition;
 				if (technologyDefinition != null)
@@ -134,11 +134,11 @@ public class NotificationPanelTechnologyEnded : NotificationPanelBase
 	private void OnNextTechnologyClickCB(GameObject obj)
 	{
 		Hide();
-		AgeControlButton component = obj.GetComponent<AgeControlButton>();
+		AgeControlButton button = obj.GetComponent<AgeControlButton>();
 		GameResearchScreen guiPanel = base.GuiService.GetGuiPanel<GameResearchScreen>();
-		if (!string.IsNullOrEmpty(component.OnActivateData))
+		if (!string.IsNullOrEmpty(button.OnActivateData))
 		{
-			guiPanel.ShowOrRefresh(component.OnActivateData);
+			guiPanel.ShowOrRefresh(button.OnActivateData);
 		}
 		else
 		{
