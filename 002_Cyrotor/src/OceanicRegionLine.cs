@@ -160,8 +160,8 @@ public class OceanicRegionLine : SortedLine
 	{
 		if (this.OceanicRegion != null)
 		{
-			IGuiService service = Services.GetService<IGuiService>();
-			Cyrotor.Unity.Gui.IGuiPanelHelper guiPanelHelper = service.GuiPanelHelper;
+			IGuiService guiService = Services.GetService<IGuiService>();
+			Cyrotor.Unity.Gui.IGuiPanelHelper guiPanelHelper = guiService.GuiPanelHelper;
 			Cyrotor.Diagnostics.Assert(guiPanelHelper != null, "Unable to access GuiPanelHelper");
 			this.RegionTitle.Text = this.OceanicRegion.LocalizedName;
 			// Defaults to the no-owner look; only an owned region replaces it, and only the
@@ -181,9 +181,9 @@ public class OceanicRegionLine : SortedLine
 				}
 			}
 			this.OwnerBackground.TintColor = this.RegionBackground.TintColor;
-			IDownloadableContentService service2 = Services.GetService<IDownloadableContentService>();
+			IDownloadableContentService downloadableContentService = Services.GetService<IDownloadableContentService>();
 			// Fortresses are listed only when the required downloadable content is shared.
-			if (service2.IsShared(DownloadableContent16.ReadOnlyName))
+			if (downloadableContentService.IsShared(DownloadableContent16.ReadOnlyName))
 			{
 				PirateCouncil agency = this.OceanicRegion.NavalEmpire.GetAgency<PirateCouncil>();
 				if (agency != null)
@@ -205,23 +205,23 @@ public class OceanicRegionLine : SortedLine
 	private void UpdateFortress(AgeTransform tableitem, Fortress fortress, int index)
 	{
 		tableitem.StartNewMesh = true;
-		FortressLine component = tableitem.GetComponent<FortressLine>();
-		component.Bind(fortress, this.Empire, this.selectionClient, true);
-		component.AgeTransform.Enable = true;
+		FortressLine fortressLine = tableitem.GetComponent<FortressLine>();
+		fortressLine.Bind(fortress, this.Empire, this.selectionClient, true);
+		fortressLine.AgeTransform.Enable = true;
 		// Row height of 32 is scaled by the high-definition factor when that mode is on.
-		component.AgeTransform.Height = ((!AgeUtils.HighDefinition) ? 32f : (32f * AgeUtils.HighDefinitionFactor));
-		if (component.Backdrop != null)
+		fortressLine.AgeTransform.Height = ((!AgeUtils.HighDefinition) ? 32f : (32f * AgeUtils.HighDefinitionFactor));
+		if (fortressLine.Backdrop != null)
 		{
-			component.Backdrop.AgeTransform.Visible = true;
+			fortressLine.Backdrop.AgeTransform.Visible = true;
 			if (fortress.Occupant != null)
 			{
-				component.Backdrop.TintColor = fortress.Occupant.Color;
+				fortressLine.Backdrop.TintColor = fortress.Occupant.Color;
 			}
 		}
-		if (component.GarrisonShortcutButton != null)
+		if (fortressLine.GarrisonShortcutButton != null)
 		{
-			component.GarrisonShortcutButton.AgeTransform.Visible = true;
+			fortressLine.GarrisonShortcutButton.AgeTransform.Visible = true;
 		}
-		component.RefreshContent();
+		fortressLine.RefreshContent();
 	}
 }
