@@ -86,16 +86,16 @@ public class OptionsModalPanel : GuiModalPanel
         dictionary.Add("Notifications", typeof(IGuiNotificationSettingsService));
         // Counts only the categories that received a tab, so toggle names and indices stay
         // contiguous when a provider type is null.
-        int num = 0;
+        int categoryIndex = 0;
         foreach (KeyValuePair<string, Type> keyValuePair in dictionary)
         {
-            string key = keyValuePair.Key;
-            Type value = keyValuePair.Value;
-            if (value == null)
+            string categoryName = keyValuePair.Key;
+            Type settingsProviderType = keyValuePair.Value;
+            if (settingsProviderType == null)
             {
                 Diagnostics.LogWarning("Settings provider type is null for category (name: '{0}').", new object[]
                 {
-                    key
+                    categoryName
                 });
             }
             else
@@ -104,12 +104,12 @@ public class OptionsModalPanel : GuiModalPanel
                 // leave it unchanged.
                 if (string.IsNullOrEmpty(this.CurrentApplicationSettingsCategory))
                 {
-                    this.CurrentApplicationSettingsCategory = key;
+                    this.CurrentApplicationSettingsCategory = categoryName;
                 }
                 // The full dictionary count is passed as the column count, so a skipped category
                 // still reserves a toggle slot in the width calculation.
-                this.AddCategoryToggleAndPanel(num, key, value, dictionary.Count);
-                num++;
+                this.AddCategoryToggleAndPanel(categoryIndex, categoryName, settingsProviderType, dictionary.Count);
+                categoryIndex++;
             }
         }
     }
@@ -221,39 +221,39 @@ public class OptionsModalPanel : GuiModalPanel
     {
         // Splits the table width evenly after the spacing gaps. For example, width 600, spacing 10
         // and 6 tabs gives floor((600 - 50) / 6) = 91.
-        float num = Mathf.Floor((this.TabTogglesTable.Width - this.TabTogglesTable.HorizontalSpacing * (float)(numberOfCategories - 1)) /
+        float toggleWidth = Mathf.Floor((this.TabTogglesTable.Width - this.TabTogglesTable.HorizontalSpacing * (float)(numberOfCategories - 1)) /
             (float)numberOfCategories);
         // The index prefix keeps child object names unique per category.
-        string text = index + "TabToggle";
-        AgeTransform ageTransform = this.TabTogglesTable.InstanciateChild(this.OptionsTabTogglePrefab, text);
-        Diagnostics.Assert(ageTransform != null, "Failed to instanciate the {0} with prefab {1}", new object[]
+        string toggleName = index + "TabToggle";
+        AgeTransform toggleTransform = this.TabTogglesTable.InstanciateChild(this.OptionsTabTogglePrefab, toggleName);
+        Diagnostics.Assert(toggleTransform != null, "Failed to instanciate the {0} with prefab {1}", new object[]
         {
-            text,
+            toggleName,
             this.OptionsTabTogglePrefab.name
         });
-        OptionsTabToggle component = ageTransform.GetComponent<OptionsTabToggle>();
-        Diagnostics.Assert(component != null, "The {0} does not contain a OptionsTabToggle component", new object[]
+        OptionsTabToggle tabToggle = toggleTransform.GetComponent<OptionsTabToggle>();
+        Diagnostics.Assert(tabToggle != null, "The {0} does not contain a OptionsTabToggle component", new object[]
         {
             this.OptionsTabTogglePrefab.name
         });
-        component.Initialize(categoryName, this);
-        this.tabToggles.Add(categoryName, component);
-        ageTransform.Width = num;
-        string text2 = index + "TabPanel";
-        AgeTransform ageTransform2 = this.TabPanelsContainer.InstanciateChild(this.OptionsTabPanelPrefab, text2);
-        Diagnostics.Assert(ageTransform2 != null, "Failed to instanciate the {0} with prefab {1}", new object[]
+        tabToggle.Initialize(categoryName, this);
+        this.tabToggles.Add(categoryName, tabToggle);
+        toggleTransform.Width = toggleWidth;
+        string panelName = index + "TabPanel";
+        AgeTransform panelTransform = this.TabPanelsContainer.InstanciateChild(this.OptionsTabPanelPrefab, panelName);
+        Diagnostics.Assert(panelTransform != null, "Failed to instanciate the {0} with prefab {1}", new object[]
         {
-            text2,
+            panelName,
             this.OptionsTabPanelPrefab.name
         });
-        OptionsTabPanel component2 = ageTransform2.GetComponent<OptionsTabPanel>();
-        Diagnostics.Assert(component2 != null, "The {0} does not contain a OptionsTabPanel component", new object[]
+        OptionsTabPanel tabPanel = panelTransform.GetComponent<OptionsTabPanel>();
+        Diagnostics.Assert(tabPanel != null, "The {0} does not contain a OptionsTabPanel component", new object[]
         {
             this.OptionsTabPanelPrefab.name
         });
-        component2.Initialize(typeOfServiceProvider, this);
-        component2.Load();
-        this.tabPanels.Add(categoryName, component2);
+        tabPanel.Initialize(typeOfServiceProvider, this);
+        tabPanel.Load();
+        this.tabPanels.Add(categoryName, tabPanel);
     }
 
     /// <summary>
@@ -321,22 +321,22 @@ public class OptionsModalPanel : GuiModalPanel
         this.ConfirmationRequired = false;
         if (this.CurrentApplicationSettingsCategory == "Controls")
         {
-            Cyrotor.Unity.Input.IKeyMappingService service =
+            Cyrotor.Unity.Input.IKeyMappingService keyMappingService =
                 Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Input.IKeyMappingService>();
-            service.ApplyBindings();
+            keyMappingService.ApplyBindings();
         }
         // Every tab is committed, not only the visible one. Any tab reporting a change requires
         // the timed confirmation, and the Video tab also pushes display settings immediately.
         foreach (KeyValuePair<string, OptionsTabPanel> keyValuePair in this.tabPanels)
         {
-            bool flag = keyValuePair.Value.CommitSettings();
-            if (flag)
+            bool hasChanged = keyValuePair.Value.CommitSettings();
+            if (hasChanged)
             {
                 this.ConfirmationRequired = true;
                 if (keyValuePair.Key == "Video")
                 {
-                    IVideoSettingsService service2 = Cyrotor.Unity.Framework.Services.GetService<IVideoSettingsService>();
-                    service2.ChangeDisplaySettings();
+                    IVideoSettingsService videoSettingsService = Cyrotor.Unity.Framework.Services.GetService<IVideoSettingsService>();
+                    videoSettingsService.ChangeDisplaySettings();
                 }
             }
         }
@@ -345,11 +345,11 @@ public class OptionsModalPanel : GuiModalPanel
             // The flag is cleared before the dialog opens, so it lives only for the duration of
             // this method.
             this.ConfirmationRequired = false;
-            string text = AgeLocalizer.Instance.LocalizeString("%YouHaveNSecondsToValidate");
+            string message = AgeLocalizer.Instance.LocalizeString("%YouHaveNSecondsToValidate");
             // Ten-second timeout. Cancel reverts the settings, and the timeout presumably ends up
             // on the Cancel path too.
             MessagePanel.Instance.ShowWithTimeout(
-                text,
+                message,
                 "%Confirmation",
                 MessagePanelButtons.OkCancel,
                 new MessagePanel.EventHandler(this.OnValidateConfirmation),
@@ -374,11 +374,11 @@ public class OptionsModalPanel : GuiModalPanel
             this.RestoreSettings();
             foreach (KeyValuePair<string, OptionsTabPanel> keyValuePair in this.tabPanels)
             {
-                bool flag = keyValuePair.Value.CommitSettings();
-                if (flag && keyValuePair.Key == "Video")
+                bool hasChanged = keyValuePair.Value.CommitSettings();
+                if (hasChanged && keyValuePair.Key == "Video")
                 {
-                    IVideoSettingsService service = Cyrotor.Unity.Framework.Services.GetService<IVideoSettingsService>();
-                    service.ChangeDisplaySettings();
+                    IVideoSettingsService videoSettingsService = Cyrotor.Unity.Framework.Services.GetService<IVideoSettingsService>();
+                    videoSettingsService.ChangeDisplaySettings();
                 }
             }
             this.RefreshContent();
@@ -389,9 +389,9 @@ public class OptionsModalPanel : GuiModalPanel
             // OnValidateCB.
             if (this.CurrentApplicationSettingsCategory == "Controls")
             {
-                Cyrotor.Unity.Input.IKeyMappingService service2 =
+                Cyrotor.Unity.Input.IKeyMappingService keyMappingService =
                     Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Input.IKeyMappingService>();
-                service2.ApplyBindings();
+                keyMappingService.ApplyBindings();
             }
             base.Hide(false);
         }
