@@ -54,7 +54,7 @@ public class OrderContinueGoToInstruction : Order
         writer.Write(this.WorldPath != null);
         if (this.WorldPath != null)
             this.WorldPath.Pack(writer);
-        writer.Write((double)this.EstimatedTimeOfArrival);
+        writer.Write(this.EstimatedTimeOfArrival);
     }
 
     public override string ToString()
@@ -68,12 +68,12 @@ public class OrderContinueGoToInstruction : Order
     {
         base.Unpack(reader);
         this.GameEntityGUID = (GameEntityGUID)reader.ReadUInt64();
-        bool flag = reader.ReadBoolean();
-        if (flag)
+        bool hasWorldPath = reader.ReadBoolean();
+        if (hasWorldPath)
         {
             this.WorldPath = new WorldPath();
             this.WorldPath.Unpack(reader);
         }
-        this.EstimatedTimeOfArrival = (double)reader.ReadDouble();
+        this.EstimatedTimeOfArrival = reader.ReadDouble();
     }
 }
