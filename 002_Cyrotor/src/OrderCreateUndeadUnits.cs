@@ -68,17 +68,16 @@ public class OrderCreateUndeadUnits : Order
 		base.Unpack(reader);
 		this.GarrisonGUID = (GameEntityGUID)reader.ReadUInt64();
 		this.EncounterGUID = (GameEntityGUID)reader.ReadUInt64();
-		int num = (int)reader.ReadByte();
+		int guidCount = reader.ReadByte();
 		// A count of 0 leaves the array null, matching what a null array was packed as.
-		if (num > 0)
+		if (guidCount > 0)
 		{
-			this.GameEntityGUIDs = new GameEntityGUID[num];
-			for (int i = 0; i < num; i++)
+			this.GameEntityGUIDs = new GameEntityGUID[guidCount];
+			for (int i = 0; i < guidCount; i++)
 			{
 				GameEntityGUID[] gameEntityGUIDs = this.GameEntityGUIDs;
-				int num2 = i;
 				GameEntityGUID gameEntityGUID = (GameEntityGUID)reader.ReadUInt64();
-				gameEntityGUIDs[num2] = gameEntityGUID;
+				gameEntityGUIDs[i] = gameEntityGUID;
 			}
 		}
 	}
