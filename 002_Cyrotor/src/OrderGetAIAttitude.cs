@@ -60,8 +60,8 @@ public class OrderGetAIAttitude : Order
 		// A null state is sent as the empty string, so after Unpack it is never null.
 		writer.Write((!(this.AttitudeStateReference != null)) ? StaticString.Empty.ToString() : this.AttitudeStateReference.ToString());
 		// A null list is sent as count 0 and comes back as an empty array.
-		int num = (this.MainAttitudeCategoryModifiers != null) ? this.MainAttitudeCategoryModifiers.Length : 0;
-		writer.Write(num);
+		int modifierCount = (this.MainAttitudeCategoryModifiers != null) ? this.MainAttitudeCategoryModifiers.Length : 0;
+		writer.Write(modifierCount);
 		if (this.MainAttitudeCategoryModifiers != null)
 		{
 			foreach (OrderGetAIAttitude.AttitudeModifierData attitudeModifierData in this.MainAttitudeCategoryModifiers)
@@ -110,9 +110,9 @@ public class OrderGetAIAttitude : Order
 		this.AttitudeStateReference = reader.ReadString();
 		// Each modifier needs at least 5 bytes: a one-byte string length prefix and a 4-byte
 		// float.
-		int num = OrderGetAIAttitude.CheckElementCount(reader, reader.ReadInt32(), 5L);
-		this.MainAttitudeCategoryModifiers = new OrderGetAIAttitude.AttitudeModifierData[num];
-		for (int i = 0; i < num; i++)
+		int modifierCount = OrderGetAIAttitude.CheckElementCount(reader, reader.ReadInt32(), 5L);
+		this.MainAttitudeCategoryModifiers = new OrderGetAIAttitude.AttitudeModifierData[modifierCount];
+		for (int i = 0; i < modifierCount; i++)
 		{
 			StaticString name = reader.ReadString();
 			float value = reader.ReadSingle();
