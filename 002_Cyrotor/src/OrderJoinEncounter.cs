@@ -56,21 +56,21 @@ public class OrderJoinEncounter : Order
 
         ContenderInfos = new List<ContenderInfo>();
 
-        ContenderInfo i = default(ContenderInfo);
-        i.Group = group;
-        i.IsReinforcement = isReinforcement;
-        i.IsTakingPartInBattle = true;
-        i.ReinforcementRanking = reinforcementRanking;
+        ContenderInfo contenderInfo = default(ContenderInfo);
+        contenderInfo.Group = group;
+        contenderInfo.IsReinforcement = isReinforcement;
+        contenderInfo.IsTakingPartInBattle = true;
+        contenderInfo.ReinforcementRanking = reinforcementRanking;
 
-        i.Deployment = new Deployment();
+        contenderInfo.Deployment = new Deployment();
 
-        i.ContenderGUID = contender.GUID;
-        i.IsValid = true;
-        i.IsCity = false;
-        i.IsCamp = false;
-        i.IsVillage = false;
+        contenderInfo.ContenderGUID = contender.GUID;
+        contenderInfo.IsValid = true;
+        contenderInfo.IsCity = false;
+        contenderInfo.IsCamp = false;
+        contenderInfo.IsVillage = false;
 
-        ContenderInfos.Add(i);
+        ContenderInfos.Add(contenderInfo);
     }
 
     public OrderJoinEncounter(GameEntityGUID encounterGuid, byte group, GameEntityGUID contenderGuid, bool isReinforcement = false, int reinforcementRanking = -1)
@@ -79,21 +79,21 @@ public class OrderJoinEncounter : Order
 
         ContenderInfos = new List<ContenderInfo>();
 
-        ContenderInfo i = default(ContenderInfo);
-        i.Group = group;
-        i.IsReinforcement = isReinforcement;
-        i.ReinforcementRanking = reinforcementRanking;
-        i.IsTakingPartInBattle = true;
+        ContenderInfo contenderInfo = default(ContenderInfo);
+        contenderInfo.Group = group;
+        contenderInfo.IsReinforcement = isReinforcement;
+        contenderInfo.ReinforcementRanking = reinforcementRanking;
+        contenderInfo.IsTakingPartInBattle = true;
 
-        i.Deployment = new Deployment();
+        contenderInfo.Deployment = new Deployment();
 
-        i.ContenderGUID = contenderGuid;
-        i.IsValid = true;
-        i.IsCity = false;
-        i.IsCamp = false;
-        i.IsVillage = false;
+        contenderInfo.ContenderGUID = contenderGuid;
+        contenderInfo.IsValid = true;
+        contenderInfo.IsCity = false;
+        contenderInfo.IsCamp = false;
+        contenderInfo.IsVillage = false;
 
-        ContenderInfos.Add(i);
+        ContenderInfos.Add(contenderInfo);
     }
 
     public override void Pack(BinaryWriter writer)
@@ -105,17 +105,17 @@ public class OrderJoinEncounter : Order
 
         for (int index = 0; index < ContenderInfos.Count; index++)
         {
-            ContenderInfo i = ContenderInfos[index];
-            writer.Write((ulong)i.ContenderGUID);
-            writer.Write(i.Group);
-            writer.Write(i.IsReinforcement);
-            writer.Write(i.IsTakingPartInBattle);
-            writer.Write(i.ReinforcementRanking);
-            writer.Write(i.IsValid);
-            i.Deployment.Pack(writer);
-            writer.Write(i.IsCity);
-            writer.Write(i.IsCamp);
-            writer.Write(i.IsVillage);
+            ContenderInfo contenderInfo = ContenderInfos[index];
+            writer.Write((ulong)contenderInfo.ContenderGUID);
+            writer.Write(contenderInfo.Group);
+            writer.Write(contenderInfo.IsReinforcement);
+            writer.Write(contenderInfo.IsTakingPartInBattle);
+            writer.Write(contenderInfo.ReinforcementRanking);
+            writer.Write(contenderInfo.IsValid);
+            contenderInfo.Deployment.Pack(writer);
+            writer.Write(contenderInfo.IsCity);
+            writer.Write(contenderInfo.IsCamp);
+            writer.Write(contenderInfo.IsVillage);
         }
     }
 
@@ -137,27 +137,27 @@ public class OrderJoinEncounter : Order
 
         EncounterGUID = (GameEntityGUID)reader.ReadUInt64();
 
-        int num = reader.ReadInt32();
+        int contenderCount = reader.ReadInt32();
         ContenderInfos = new List<ContenderInfo>();
 
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < contenderCount; i++)
         {
-            ContenderInfo i2 = default(ContenderInfo);
-            i2.ContenderGUID = (GameEntityGUID)reader.ReadUInt64();
-            i2.Group = reader.ReadByte();
-            i2.IsReinforcement = reader.ReadBoolean();
-            i2.IsTakingPartInBattle = reader.ReadBoolean();
-            i2.ReinforcementRanking = reader.ReadInt32();
-            i2.IsValid = reader.ReadBoolean();
+            ContenderInfo contenderInfo = default(ContenderInfo);
+            contenderInfo.ContenderGUID = (GameEntityGUID)reader.ReadUInt64();
+            contenderInfo.Group = reader.ReadByte();
+            contenderInfo.IsReinforcement = reader.ReadBoolean();
+            contenderInfo.IsTakingPartInBattle = reader.ReadBoolean();
+            contenderInfo.ReinforcementRanking = reader.ReadInt32();
+            contenderInfo.IsValid = reader.ReadBoolean();
 
-            i2.Deployment = new Deployment();
-            i2.Deployment.Unpack(reader);
+            contenderInfo.Deployment = new Deployment();
+            contenderInfo.Deployment.Unpack(reader);
 
-            i2.IsCity = reader.ReadBoolean();
-            i2.IsCamp = reader.ReadBoolean();
-            i2.IsVillage = reader.ReadBoolean();
+            contenderInfo.IsCity = reader.ReadBoolean();
+            contenderInfo.IsCamp = reader.ReadBoolean();
+            contenderInfo.IsVillage = reader.ReadBoolean();
 
-            ContenderInfos.Add(i2);
+            ContenderInfos.Add(contenderInfo);
         }
     }
 }
