@@ -29,9 +29,9 @@ public class OrderSellUnits : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
-		int num = reader.ReadInt32();
-		UnitGUIDs = new GameEntityGUID[num];
-		for (int i = 0; i < num; i++)
+		int unitCount = reader.ReadInt32();
+		UnitGUIDs = new GameEntityGUID[unitCount];
+		for (int i = 0; i < unitCount; i++)
 		{
 			UnitGUIDs[i] = (GameEntityGUID)reader.ReadUInt64();
 		}
