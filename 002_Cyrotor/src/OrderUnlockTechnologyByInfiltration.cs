@@ -92,9 +92,9 @@ public class OrderUnlockTechnologyByInfiltration : Order, IOrderByInfiltration
 		base.Unpack(reader);
 		// A packed string has a length prefix of at least one byte, so 1 byte is the lower bound
 		// for each name.
-		int num = OrderUnlockTechnologyByInfiltration.ReadCount(reader, 1);
-		this.TechnologyDefinitionNames = new StaticString[num];
-		for (int i = 0; i < num; i++)
+		int technologyCount = OrderUnlockTechnologyByInfiltration.ReadCount(reader, 1);
+		this.TechnologyDefinitionNames = new StaticString[technologyCount];
+		for (int i = 0; i < technologyCount; i++)
 		{
 			this.TechnologyDefinitionNames[i] = reader.ReadString();
 		}
