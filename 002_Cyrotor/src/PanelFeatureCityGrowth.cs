@@ -25,15 +25,15 @@ public class PanelFeatureCityGrowth : PanelFeatureEffects
 			Cyrotor.Unity.Simulation.SimulationObject simulationObject = propertyEffectFeatureProvider.GetSimulationObject();
 			List<Cyrotor.Unity.Gui.SimulationEffect.EffectDescription> list = new List<Cyrotor.Unity.Gui.SimulationEffect.EffectDescription>();
 			this.Title.Text = "City growth limits";
-			float propertyValue = simulationObject.GetPropertyValue(SimulationProperties.CityGrowthStock);
-			float propertyValue2 = simulationObject.GetPropertyValue(SimulationProperties.Population);
+			float growthStock = simulationObject.GetPropertyValue(SimulationProperties.CityGrowthStock);
+			float population = simulationObject.GetPropertyValue(SimulationProperties.Population);
 			// The upper limit is the growth limit for the next population point; the lower limit
 			// below is the one for the current population.
-			float value = DepartmentOfTheInterior.ComputeGrowthLimit(simulationObject, propertyValue2 + 1f);
-			float value2 = DepartmentOfTheInterior.ComputeGrowthLimit(simulationObject, propertyValue2);
-			list.Add(new Cyrotor.Unity.Gui.SimulationEffect.EffectDescription(string.Format(AgeLocalizer.Instance.LocalizeString("%PanelFeatureCityGrowthStockFormat"), GuiFormater.FormatGui(propertyValue, false, true, false, 1))));
-			list.Add(new Cyrotor.Unity.Gui.SimulationEffect.EffectDescription(string.Format(AgeLocalizer.Instance.LocalizeString("%PanelFeatureCityGrowthUpperLimitFormat"), GuiFormater.FormatGui(value, false, true, false, 1))));
-			list.Add(new Cyrotor.Unity.Gui.SimulationEffect.EffectDescription(string.Format(AgeLocalizer.Instance.LocalizeString("%PanelFeatureCityGrowthLowerLimitFormat"), GuiFormater.FormatGui(value2, false, true, false, 1))));
+			float upperGrowthLimit = DepartmentOfTheInterior.ComputeGrowthLimit(simulationObject, population + 1f);
+			float lowerGrowthLimit = DepartmentOfTheInterior.ComputeGrowthLimit(simulationObject, population);
+			list.Add(new Cyrotor.Unity.Gui.SimulationEffect.EffectDescription(string.Format(AgeLocalizer.Instance.LocalizeString("%PanelFeatureCityGrowthStockFormat"), GuiFormater.FormatGui(growthStock, false, true, false, 1))));
+			list.Add(new Cyrotor.Unity.Gui.SimulationEffect.EffectDescription(string.Format(AgeLocalizer.Instance.LocalizeString("%PanelFeatureCityGrowthUpperLimitFormat"), GuiFormater.FormatGui(upperGrowthLimit, false, true, false, 1))));
+			list.Add(new Cyrotor.Unity.Gui.SimulationEffect.EffectDescription(string.Format(AgeLocalizer.Instance.LocalizeString("%PanelFeatureCityGrowthLowerLimitFormat"), GuiFormater.FormatGui(lowerGrowthLimit, false, true, false, 1))));
 			this.EffectMapper.LoadEffects(list, true);
 			// At most one decimal digit is shown, so 12.34 gives "12.3" and 5 gives "5".
 			string format = "#####0.#";
