@@ -53,9 +53,9 @@ public class PanelFeatureRelationScore : GuiPanelFeature
             IEnumerable<DiplomaticRelationScore.ModifiersData> mofifiersDatas = relationScoreProvider.MofifiersDatas;
             if (mofifiersDatas != null)
             {
-                foreach (DiplomaticRelationScore.ModifiersData current in mofifiersDatas)
+                foreach (DiplomaticRelationScore.ModifiersData modifiersData in mofifiersDatas)
                 {
-                    this.modifiersDatasReferences.Add(current);
+                    this.modifiersDatasReferences.Add(modifiersData);
                 }
             }
         }
@@ -101,14 +101,14 @@ public class PanelFeatureRelationScore : GuiPanelFeature
     /// </summary>
     private void RefreshModifiersDataReference(AgeTransform tableitem, DiplomaticRelationScore.ModifiersData modifiersData, int index)
     {
-        FeatureItemRelationScoreModifier component = tableitem.GetComponent<FeatureItemRelationScoreModifier>();
-        component.SetContent(modifiersData, base.GuiService.GuiPanelHelper);
-        component.GetComponent<AgeTransform>().Y = this.height;
-        this.height += component.Title.AgeTransform.Height;
+        FeatureItemRelationScoreModifier modifierItem = tableitem.GetComponent<FeatureItemRelationScoreModifier>();
+        modifierItem.SetContent(modifiersData, base.GuiService.GuiPanelHelper);
+        modifierItem.GetComponent<AgeTransform>().Y = this.height;
+        this.height += modifierItem.Title.AgeTransform.Height;
         // An odd title height gets one extra pixel, e.g. 15 gives floor(7.5)=7 and 7*2=14, not 15,
         // so the next row starts at 16; an even 14 adds nothing.
-        float num = Mathf.Floor(component.Title.AgeTransform.Height * 0.5f);
-        if (num * 2f != component.Title.AgeTransform.Height)
+        float halfTitleHeight = Mathf.Floor(modifierItem.Title.AgeTransform.Height * 0.5f);
+        if (halfTitleHeight * 2f != modifierItem.Title.AgeTransform.Height)
         {
             this.height += 1.0f;
         }
