@@ -272,13 +272,13 @@ public class PlanAreaPanel : GuiPanel
 		this.PlanHistogram.Values = this.histogramValues.ToArray();
 		// Costs are read from the first class only and applied to every class by level. This
 		// assumes every class charges the same empire points at the same level.
-		StaticString key = (this.empirePlanClasses == null || this.empirePlanClasses.Count <= 0) ? StaticString.Empty : this.empirePlanClasses[0];
+		StaticString firstEmpirePlanClass = (this.empirePlanClasses == null || this.empirePlanClasses.Count <= 0) ? StaticString.Empty : this.empirePlanClasses[0];
 		this.rankCosts.Clear();
-		if (!StaticString.IsNullOrEmpty(key))
+		if (!StaticString.IsNullOrEmpty(firstEmpirePlanClass))
 		{
 			for (int planIndex = 0; planIndex < this.planDepth; planIndex++)
 			{
-				EmpirePlanDefinition empirePlanDefinition = this.departmentOfPlanificationAndDevelopment.GetEmpirePlanDefinition(key, planIndex);
+				EmpirePlanDefinition empirePlanDefinition = this.departmentOfPlanificationAndDevelopment.GetEmpirePlanDefinition(firstEmpirePlanClass, planIndex);
 				// A level with no definition adds no entry, so rankCosts can be shorter than
 				// planDepth. Any lookup of that level by slider value would then fall outside the
 				// list.
@@ -286,16 +286,16 @@ public class PlanAreaPanel : GuiPanel
 				{
 					// A level with no empire point cost is listed as 0, so its index still lines
 					// up with the slider value.
-					float item = 0f;
+					float empirePointCost = 0f;
 					if (empirePlanDefinition.Costs != null)
 					{
 						IConstructionCost constructionCost = Array.Find(empirePlanDefinition.Costs, (IConstructionCost cost) => cost.ResourceName == DepartmentOfTheTreasury.Resources.EmpirePoint);
 						if (constructionCost != null)
 						{
-							item = DepartmentOfTheTreasury.GetProductionCostWithBonus(this.Empire.SimulationObject, empirePlanDefinition, constructionCost, false);
+							empirePointCost = DepartmentOfTheTreasury.GetProductionCostWithBonus(this.Empire.SimulationObject, empirePlanDefinition, constructionCost, false);
 						}
 					}
-					this.rankCosts.Add(item);
+					this.rankCosts.Add(empirePointCost);
 				}
 			}
 		}
@@ -402,9 +402,9 @@ public class PlanAreaPanel : GuiPanel
 		{
 			throw new ArgumentNullException("empirePlanDefinition");
 		}
-		IGuiService service = Services.GetService<IGuiService>();
-		Diagnostics.Assert(service != null && service.GuiSimulationParser != null);
-		service.GuiSimulationParser.ParseSimulationDescriptor(empirePlanDefinition, effectDescriptions, null, false, false);
+		IGuiService guiService = Services.GetService<IGuiService>();
+		Diagnostics.Assert(guiService != null && guiService.GuiSimulationParser != null);
+		guiService.GuiSimulationParser.ParseSimulationDescriptor(empirePlanDefinition, effectDescriptions, null, false, false);
 		EmpirePlanDefinition[] empirePlanDefinitionUnlocks = empirePlanDefinition.EmpirePlanDefinitionUnlocks;
 		if (empirePlanDefinitionUnlocks == null)
 		{
@@ -412,25 +412,25 @@ public class PlanAreaPanel : GuiPanel
 		}
 		for (int i = 0; i < empirePlanDefinitionUnlocks.Length; i++)
 		{
-			EmpirePlanDefinition empirePlanDefinition2 = empirePlanDefinitionUnlocks[i];
-			AddEmpirePlanDescriptor(empirePlanDefinition2, ref effectDescriptions);
+			EmpirePlanDefinition unlockedEmpirePlanDefinition = empirePlanDefinitionUnlocks[i];
+			AddEmpirePlanDescriptor(unlockedEmpirePlanDefinition, ref effectDescriptions);
 		}
 	}
 
 	private void ComputePlanCost()
 	{
-		float num = 0f;
+		float totalCost = 0f;
 		for (int classIndex = 0; classIndex < this.numberOfEmpirePlanClasses; classIndex++)
 		{
 			// The slider value is rounded because the slider moves in steps of 1, and it is then
 			// used as the level index into rankCosts.
-			int num2 = Mathf.RoundToInt(this.SlidersContainer.GetChildren()[classIndex].GetComponent<AgeControlSliderRadial>().CurrentValue);
-			num += this.rankCosts[num2];
+			int level = Mathf.RoundToInt(this.SlidersContainer.GetChildren()[classIndex].GetComponent<AgeControlSliderRadial>().CurrentValue);
+			totalCost += this.rankCosts[level];
 		}
 		// The total is rounded up for display only. EmpirePlanCost keeps the exact sum.
-		this.EmpirePointsValue.Text = Mathf.CeilToInt(num).ToString();
-		float num3;
-		if (!this.departmentOfTheTreasury.TryGetResourceStockValue(this.Empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpirePoint, out num3, false))
+		this.EmpirePointsValue.Text = Mathf.CeilToInt(totalCost).ToString();
+		float availableEmpirePoints;
+		if (!this.departmentOfTheTreasury.TryGetResourceStockValue(this.Empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpirePoint, out availableEmpirePoints, false))
 		{
 			Diagnostics.LogError("Can't get resource stock value {0} on simulation object {1}.", new object[]
 			{
@@ -438,15 +438,15 @@ public class PlanAreaPanel : GuiPanel
 				this.Empire.SimulationObject
 			});
 		}
-		DepartmentOfPlanificationAndDevelopment agency = this.Empire.GetAgency<DepartmentOfPlanificationAndDevelopment>();
+		DepartmentOfPlanificationAndDevelopment departmentOfPlanification = this.Empire.GetAgency<DepartmentOfPlanificationAndDevelopment>();
 		// Points already committed to the current plan are added back, so keeping the current plan
-		// does not count as unaffordable. If the stock read fails, num3 still carries the value
+		// does not count as unaffordable. If the stock read fails, availableEmpirePoints still carries the value
 		// that call wrote into it.
-		num3 += agency.GetCurrentEmpirePlanInvestment(DepartmentOfTheTreasury.Resources.EmpirePoint, null);
+		availableEmpirePoints += departmentOfPlanification.GetCurrentEmpirePlanInvestment(DepartmentOfTheTreasury.Resources.EmpirePoint, null);
 		// The total is shown in red only when it exceeds the stock plus the current investment.
 		// Equal counts as affordable.
-		this.EmpirePointsValue.TintColor = ((num <= num3) ? this.planCostColor : this.planCostToExpensiveColor);
-		this.EmpirePlanCost = num;
+		this.EmpirePointsValue.TintColor = ((totalCost <= availableEmpirePoints) ? this.planCostColor : this.planCostToExpensiveColor);
+		this.EmpirePlanCost = totalCost;
 	}
 
 	private void OnClickBreakdownLine(PlanEffectBreakdownMapper mapper)
@@ -460,7 +460,7 @@ public class PlanAreaPanel : GuiPanel
 		}
 		else
 		{
-			ageControlSliderRadial.CurrentValue = (float)mapper.SelectedRank;
+			ageControlSliderRadial.CurrentValue = mapper.SelectedRank;
 		}
 		// The drag handler runs first so the clamp, histogram and cost are updated. The release
 		// handler then submits the level.
@@ -470,52 +470,52 @@ public class PlanAreaPanel : GuiPanel
 
 	private void OnClickSliderLineCB(GameObject obj)
 	{
-		AgeControlSliderLineRadial component = obj.GetComponent<AgeControlSliderLineRadial>();
-		int num = int.Parse(component.OnLineClickData);
-		Diagnostics.Assert(this.empirePlanClasses != null && this.empirePlanClasses.Count > num);
-		AgeControlSliderRadial ageControlSliderRadial = this.sliders[num];
+		AgeControlSliderLineRadial sliderLine = obj.GetComponent<AgeControlSliderLineRadial>();
+		int classIndex = int.Parse(sliderLine.OnLineClickData);
+		Diagnostics.Assert(this.empirePlanClasses != null && this.empirePlanClasses.Count > classIndex);
+		AgeControlSliderRadial slider = this.sliders[classIndex];
 		// The clicked radius is mapped linearly onto the slider's value range. With radii 0.3 to 1
 		// and values 0 to 3, a click at 0.65 gives 1.5, which rounds to level 2 further on.
-		ageControlSliderRadial.CurrentValue = ageControlSliderRadial.MinValue + (component.ClickedRadius - component.MinRadius) / (component.MaxRadius - component.MinRadius) * (ageControlSliderRadial.MaxValue - ageControlSliderRadial.MinValue);
-		this.OnDragSliderCB(ageControlSliderRadial.gameObject);
-		this.OnReleaseSliderCB(ageControlSliderRadial.gameObject);
+		slider.CurrentValue = slider.MinValue + (sliderLine.ClickedRadius - sliderLine.MinRadius) / (sliderLine.MaxRadius - sliderLine.MinRadius) * (slider.MaxValue - slider.MinValue);
+		this.OnDragSliderCB(slider.gameObject);
+		this.OnReleaseSliderCB(slider.gameObject);
 	}
 
 	private void OnDragSliderCB(GameObject obj)
 	{
-		AgeControlSliderRadial component = obj.GetComponent<AgeControlSliderRadial>();
+		AgeControlSliderRadial slider = obj.GetComponent<AgeControlSliderRadial>();
 		// The class index comes from the string that SetupPlanSlider stored in OnDragData.
-		int num = int.Parse(component.OnDragData);
-		Diagnostics.Assert(this.empirePlanClasses != null && this.empirePlanClasses.Count > num);
-		StaticString staticString = this.empirePlanClasses[num];
-		int empirePlanAvailableLevel = this.departmentOfPlanificationAndDevelopment.GetEmpirePlanAvailableLevel(staticString);
+		int classIndex = int.Parse(slider.OnDragData);
+		Diagnostics.Assert(this.empirePlanClasses != null && this.empirePlanClasses.Count > classIndex);
+		StaticString empirePlanClass = this.empirePlanClasses[classIndex];
+		int empirePlanAvailableLevel = this.departmentOfPlanificationAndDevelopment.GetEmpirePlanAvailableLevel(empirePlanClass);
 		// The slider cannot move past the highest level unlocked for this class, even though its
 		// range goes up to planDepth - 1.
-		if (component.CurrentValue > (float)empirePlanAvailableLevel)
+		if (slider.CurrentValue > (float)empirePlanAvailableLevel)
 		{
-			component.CurrentValue = (float)empirePlanAvailableLevel;
+			slider.CurrentValue = empirePlanAvailableLevel;
 		}
 		// The value's fraction of its range is mapped onto the slider's radius span. With value 2
 		// in 0..3 over radii 0.3..1, the wedge reaches 0.767.
-		this.histogramValues[num] = component.MinRadius + (component.MaxRadius - component.MinRadius) * ((component.CurrentValue - component.MinValue) / (component.MaxValue - component.MinValue));
+		this.histogramValues[classIndex] = slider.MinRadius + (slider.MaxRadius - slider.MinRadius) * ((slider.CurrentValue - slider.MinValue) / (slider.MaxValue - slider.MinValue));
 		this.PlanHistogram.Values = this.histogramValues.ToArray();
-		for (int childIndex = 0; childIndex < component.AgeTransform.GetChildren().Count; childIndex++)
+		for (int childIndex = 0; childIndex < slider.AgeTransform.GetChildren().Count; childIndex++)
 		{
-			component.AgeTransform.GetChildren()[childIndex].gameObject.SendMessage("OnApplyText", Mathf.CeilToInt(this.rankCosts[Mathf.RoundToInt(component.CurrentValue)]).ToString(), SendMessageOptions.DontRequireReceiver);
+			slider.AgeTransform.GetChildren()[childIndex].gameObject.SendMessage("OnApplyText", Mathf.CeilToInt(this.rankCosts[Mathf.RoundToInt(slider.CurrentValue)]).ToString(), SendMessageOptions.DontRequireReceiver);
 		}
 		this.ComputePlanCost();
-		int num2 = Mathf.RoundToInt(component.CurrentValue);
+		int level = Mathf.RoundToInt(slider.CurrentValue);
 		// The breakdown mapper is updated only when the rounded level or the class changes, not on
 		// every drag event that stays within the same step.
-		if (this.lastEmpirePlanClassDrag == staticString && this.lastEmpirePlanLevelDrag == num2)
+		if (this.lastEmpirePlanClassDrag == empirePlanClass && this.lastEmpirePlanLevelDrag == level)
 		{
 			return;
 		}
-		this.lastEmpirePlanClassDrag = staticString;
-		this.lastEmpirePlanLevelDrag = num2;
-		if (this.planEffectMappers != null && num < this.planEffectMappers.Count)
+		this.lastEmpirePlanClassDrag = empirePlanClass;
+		this.lastEmpirePlanLevelDrag = level;
+		if (this.planEffectMappers != null && classIndex < this.planEffectMappers.Count)
 		{
-			this.planEffectMappers[num].ForceCurrentLevel(num2);
+			this.planEffectMappers[classIndex].ForceCurrentLevel(level);
 		}
 	}
 
@@ -526,24 +526,24 @@ public class PlanAreaPanel : GuiPanel
 
 	private void OnReleaseSliderCB(GameObject obj)
 	{
-		AgeControlSliderRadial component = obj.GetComponent<AgeControlSliderRadial>();
+		AgeControlSliderRadial slider = obj.GetComponent<AgeControlSliderRadial>();
 		// OnReleaseData holds the same index, but OnDragData is read here.
-		int num = int.Parse(component.OnDragData);
-		Diagnostics.Assert(this.empirePlanClasses != null && this.empirePlanClasses.Count > num);
-		StaticString staticString = this.empirePlanClasses[num];
+		int classIndex = int.Parse(slider.OnDragData);
+		Diagnostics.Assert(this.empirePlanClasses != null && this.empirePlanClasses.Count > classIndex);
+		StaticString empirePlanClass = this.empirePlanClasses[classIndex];
 		// The same clamp is applied again on release, so a click path that never dragged still
 		// cannot submit a level that is not unlocked.
-		int empirePlanAvailableLevel = this.departmentOfPlanificationAndDevelopment.GetEmpirePlanAvailableLevel(staticString);
-		if (component.CurrentValue > (float)empirePlanAvailableLevel)
+		int empirePlanAvailableLevel = this.departmentOfPlanificationAndDevelopment.GetEmpirePlanAvailableLevel(empirePlanClass);
+		if (slider.CurrentValue > (float)empirePlanAvailableLevel)
 		{
-			component.CurrentValue = (float)empirePlanAvailableLevel;
+			slider.CurrentValue = empirePlanAvailableLevel;
 		}
-		int num2 = Mathf.RoundToInt(component.CurrentValue);
-		for (int childIndex = 0; childIndex < component.AgeTransform.GetChildren().Count; childIndex++)
+		int level = Mathf.RoundToInt(slider.CurrentValue);
+		for (int childIndex = 0; childIndex < slider.AgeTransform.GetChildren().Count; childIndex++)
 		{
-			component.AgeTransform.GetChildren()[childIndex].gameObject.SendMessage("OnApplyText", Mathf.CeilToInt(this.rankCosts[Mathf.RoundToInt(component.CurrentValue)]).ToString(), SendMessageOptions.DontRequireReceiver);
+			slider.AgeTransform.GetChildren()[childIndex].gameObject.SendMessage("OnApplyText", Mathf.CeilToInt(this.rankCosts[Mathf.RoundToInt(slider.CurrentValue)]).ToString(), SendMessageOptions.DontRequireReceiver);
 		}
-		EmpirePlanDefinition empirePlanDefinition = this.departmentOfPlanificationAndDevelopment.GetEmpirePlanDefinition(staticString, num2);
+		EmpirePlanDefinition empirePlanDefinition = this.departmentOfPlanificationAndDevelopment.GetEmpirePlanDefinition(empirePlanClass, level);
 		// Only the release submits to the provider. Dragging changes the preview and the cost
 		// alone.
 		this.empirePlanProvider.SubmitPlan(empirePlanDefinition);
@@ -569,7 +569,7 @@ public class PlanAreaPanel : GuiPanel
 		{
 			return;
 		}
-		AgeControlSliderRadial ageControlSliderRadial = null;
+		AgeControlSliderRadial slider = null;
 		Diagnostics.Assert(!(this.sliders == null));
 		for (int i = 0; i < this.sliders.Count; i++)
 		{
@@ -577,24 +577,24 @@ public class PlanAreaPanel : GuiPanel
 			// slider wins.
 			if (!(this.empirePlanClasses[i] != currentEmpirePlanDefinition.EmpirePlanClass))
 			{
-				ageControlSliderRadial = this.sliders[i];
+				slider = this.sliders[i];
 			}
 		}
-		if (ageControlSliderRadial == null)
+		if (slider == null)
 		{
 			return;
 		}
 		// The slider's index comes from its own drag data rather than from the loop index, which
 		// keeps the histogram slot in step with the slider.
-		int num = int.Parse(ageControlSliderRadial.OnDragData);
+		int sliderIndex = int.Parse(slider.OnDragData);
 		// When forceToZero is set, the slider is placed at level 0 whatever level the definition
 		// holds.
-		ageControlSliderRadial.CurrentValue = (float)((!forceToZero) ? currentEmpirePlanDefinition.EmpirePlanLevel : 0);
-		this.histogramValues[num] = ageControlSliderRadial.MinRadius + (ageControlSliderRadial.MaxRadius - ageControlSliderRadial.MinRadius) * ((ageControlSliderRadial.CurrentValue - ageControlSliderRadial.MinValue) / (ageControlSliderRadial.MaxValue - ageControlSliderRadial.MinValue));
+		slider.CurrentValue = (!forceToZero) ? currentEmpirePlanDefinition.EmpirePlanLevel : 0;
+		this.histogramValues[sliderIndex] = slider.MinRadius + (slider.MaxRadius - slider.MinRadius) * ((slider.CurrentValue - slider.MinValue) / (slider.MaxValue - slider.MinValue));
 		this.PlanHistogram.Values = this.histogramValues.ToArray();
-		for (int childIndex = 0; childIndex < ageControlSliderRadial.AgeTransform.GetChildren().Count; childIndex++)
+		for (int childIndex = 0; childIndex < slider.AgeTransform.GetChildren().Count; childIndex++)
 		{
-			ageControlSliderRadial.AgeTransform.GetChildren()[childIndex].gameObject.SendMessage("OnApplyText", Mathf.CeilToInt(this.rankCosts[Mathf.RoundToInt(ageControlSliderRadial.CurrentValue)]).ToString(), SendMessageOptions.DontRequireReceiver);
+			slider.AgeTransform.GetChildren()[childIndex].gameObject.SendMessage("OnApplyText", Mathf.CeilToInt(this.rankCosts[Mathf.RoundToInt(slider.CurrentValue)]).ToString(), SendMessageOptions.DontRequireReceiver);
 		}
 		this.ComputePlanCost();
 	}
@@ -611,14 +611,14 @@ public class PlanAreaPanel : GuiPanel
 				tableitem.GetChildren()[0].GetComponent<AgePrimitiveImage>().Image = image;
 			}
 		}
-		float num = this.startAngle + this.angleIncrement * (float)index;
-		float num2 = 0.5f * base.AgeTransform.Width;
-		float num3 = tableitem.Width * 0.5f + 2f * AgeUtils.HighDefinitionFactor;
+		float angle = this.startAngle + this.angleIncrement * (float)index;
+		float halfWidth = 0.5f * base.AgeTransform.Width;
+		float labelOffset = tableitem.Width * 0.5f + 2f * AgeUtils.HighDefinitionFactor;
 		// The label centre is placed just outside the ring: half the panel width plus half the
 		// item width plus a two-unit margin. Screen Y grows downward, so the sine is subtracted.
 		// The angle is measured clockwise from the top.
-		tableitem.X = num2 + (num2 + num3) * Mathf.Cos(0.0174532924f * (90f - num)) - tableitem.Width * 0.5f;
-		tableitem.Y = num2 - (num2 + num3) * Mathf.Sin(0.0174532924f * (90f - num)) - tableitem.Height * 0.5f;
+		tableitem.X = halfWidth + (halfWidth + labelOffset) * Mathf.Cos(0.0174532924f * (90f - angle)) - tableitem.Width * 0.5f;
+		tableitem.Y = halfWidth - (halfWidth + labelOffset) * Mathf.Sin(0.0174532924f * (90f - angle)) - tableitem.Height * 0.5f;
 	}
 
 	private void SetupPlanCircle(AgeTransform tableitem, float radius, int index)
@@ -628,13 +628,13 @@ public class PlanAreaPanel : GuiPanel
 
 	private void SetupPlanEffectBreakdown(AgeTransform tableitem, float angle, int index)
 	{
-		float num = 0.5f * this.PlanEffectBreakdownContainer.Width;
+		float halfWidth = 0.5f * this.PlanEffectBreakdownContainer.Width;
 		// The vertical offset grows with the cosine term, so breakdowns near the left and right
 		// sides are pushed further out than those at the top and bottom.
-		float num2 = tableitem.Height * 0.8f + Mathf.Abs(tableitem.Height * 0.8f * Mathf.Cos(0.0174532924f * (90f - angle)));
-		float num3 = tableitem.Height * 0.65f + Mathf.Abs(tableitem.Height * 0.6f * Mathf.Cos(0.0174532924f * (90f - angle)));
-		tableitem.X = num + (num + num2) * Mathf.Cos(0.0174532924f * (90f - angle)) - tableitem.Width * 0.5f;
-		tableitem.Y = num - (num + num3) * Mathf.Sin(0.0174532924f * (90f - angle)) - tableitem.Height * 0.5f;
+		float horizontalOffset = tableitem.Height * 0.8f + Mathf.Abs(tableitem.Height * 0.8f * Mathf.Cos(0.0174532924f * (90f - angle)));
+		float verticalOffset = tableitem.Height * 0.65f + Mathf.Abs(tableitem.Height * 0.6f * Mathf.Cos(0.0174532924f * (90f - angle)));
+		tableitem.X = halfWidth + (halfWidth + horizontalOffset) * Mathf.Cos(0.0174532924f * (90f - angle)) - tableitem.Width * 0.5f;
+		tableitem.Y = halfWidth - (halfWidth + verticalOffset) * Mathf.Sin(0.0174532924f * (90f - angle)) - tableitem.Height * 0.5f;
 		PlanEffectBreakdownMapper component = tableitem.GetComponent<PlanEffectBreakdownMapper>();
 		// Mappers are added in child order, so planEffectMappers[i] belongs to class i, the same
 		// index that OnDragSliderCB uses.
@@ -659,7 +659,7 @@ public class PlanAreaPanel : GuiPanel
 		component.MinValue = 0f;
 		// The slider range covers every level from 0 to the deepest level, and unlocked levels are
 		// enforced later in the drag and release handlers.
-		component.MaxValue = (float)(this.planDepth - 1);
+		component.MaxValue = this.planDepth - 1;
 		component.CurrentValue = component.MinValue;
 		component.Increment = 1f;
 		for (int childrenIndex = 0; childrenIndex < component.AgeTransform.GetChildren().Count; childrenIndex++)
