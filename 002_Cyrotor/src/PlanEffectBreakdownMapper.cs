@@ -153,17 +153,17 @@ public class PlanEffectBreakdownMapper : GuiEffectMapper
 
     protected void RefreshEffectMapperElement(AgeTransform tableitem, EffectDescriptionHolder elementDescription, int index)
     {
-        GuiEffectClickableItem component = tableitem.gameObject.GetComponent<GuiEffectClickableItem>();
-        component.Value.WordWrap = false;
+        GuiEffectClickableItem clickableItem = tableitem.gameObject.GetComponent<GuiEffectClickableItem>();
+        clickableItem.Value.WordWrap = false;
         // A locked level: its button is disabled and its text is replaced by the era in which it
         // unlocks.
         if (elementDescription.FailureTags != null && elementDescription.FailureTags.Length > 0)
         {
-            component.Button.AgeTransform.Enable = false;
-            component.Button.OnActivateObject = null;
+            clickableItem.Button.AgeTransform.Enable = false;
+            clickableItem.Button.OnActivateObject = null;
             tableitem.Alpha = 0.5f;
-            component.Value.DontFormatSymbols = true;
-            component.Value.TintColor = Color.red;
+            clickableItem.Value.DontFormatSymbols = true;
+            clickableItem.Value.TintColor = Color.red;
             // The base refresh runs first so the era text below overwrites the effect text it
             // sets.
             base.RefreshEffectMapperElement(tableitem, elementDescription.EffectDescription, index);
@@ -174,17 +174,17 @@ public class PlanEffectBreakdownMapper : GuiEffectMapper
                 return;
             }
 
-            int num = (int)Empire.GetPropertyValue(SimulationProperties.EmpirePlanLevelUnlocked);
-            string text = (string)elementDescription.FailureTags[0];
+            int unlockedPlanLevel = (int)Empire.GetPropertyValue(SimulationProperties.EmpirePlanLevelUnlocked);
+            string failureTag = (string)elementDescription.FailureTags[0];
             // Only the last character of the first failure tag is read, as a single digit.
             // Example: tag digit 3, unlocked level 1, current era 2 gives era 3 - 1 + 2 = 4, shown
             // as IV.
-            int num2 = int.Parse(text.Substring(text.Length - 1, 1)) - num + agency.CurrentTechnologyEraNumber;
-            component.Value.Text = string.Format(AgeLocalizer.Instance.LocalizeString("%EmpirePlanEraUnlockFormat"), AgeUtils.ToRoman(num2));
-            AgeTooltip component2 = component.GetComponent<AgeTooltip>();
-            if (component2 != null)
+            int unlockEra = int.Parse(failureTag.Substring(failureTag.Length - 1, 1)) - unlockedPlanLevel + agency.CurrentTechnologyEraNumber;
+            clickableItem.Value.Text = string.Format(AgeLocalizer.Instance.LocalizeString("%EmpirePlanEraUnlockFormat"), AgeUtils.ToRoman(unlockEra));
+            AgeTooltip tooltip = clickableItem.GetComponent<AgeTooltip>();
+            if (tooltip != null)
             {
-                component2.Content = component.Value.Text;
+                tooltip.Content = clickableItem.Value.Text;
             }
 
             // The width is reset because word wrap is off and the longer era text could otherwise
@@ -193,13 +193,13 @@ public class PlanEffectBreakdownMapper : GuiEffectMapper
         }
         else
         {
-            component.Button.AgeTransform.Enable = true;
-            component.Button.OnActivateMethod = "OnClickLine";
-            component.Button.OnActivateObject = base.gameObject;
+            clickableItem.Button.AgeTransform.Enable = true;
+            clickableItem.Button.OnActivateMethod = "OnClickLine";
+            clickableItem.Button.OnActivateObject = base.gameObject;
             // The rank is 1-based and comes back as text to OnClickLine.
-            component.Button.OnActivateData = (index + 1).ToString();
-            component.Value.DontFormatSymbols = false;
-            component.Value.TintColor = Color.white;
+            clickableItem.Button.OnActivateData = (index + 1).ToString();
+            clickableItem.Value.DontFormatSymbols = false;
+            clickableItem.Value.TintColor = Color.white;
             base.RefreshEffectMapperElement(tableitem, elementDescription.EffectDescription, index);
             if (elementDescription.Activated)
             {
