@@ -90,24 +90,24 @@ public class PointOfInterestImprovementWorldPlacementCursor : WorldPlacementCurs
                                 continue;
                             }
                         }
-                        GameObject gameObject = base.WorldEntityMappingService.Instantiate(pointOfInterest, "PlacementCursor.Ghost", this.InterpreterContext);
-                        if (gameObject != null)
+                        GameObject ghost = base.WorldEntityMappingService.Instantiate(pointOfInterest, "PlacementCursor.Ghost", this.InterpreterContext);
+                        if (ghost != null)
                         {
                             WorldPatch worldPatch = this.GlobalPositionningService.GetWorldPatch(pointOfInterest.WorldPosition);
                             // Parented to the world patch so the ghost follows that patch; the
                             // world position is then set from the tile's 3D position.
-                            gameObject.transform.parent = worldPatch.RootedTransform;
-                            gameObject.transform.localPosition = Vector3.zero;
-                            gameObject.transform.localRotation = Quaternion.identity;
+                            ghost.transform.parent = worldPatch.RootedTransform;
+                            ghost.transform.localPosition = Vector3.zero;
+                            ghost.transform.localRotation = Quaternion.identity;
                             Vector3 position = this.GlobalPositionningService.Get3DPosition(pointOfInterest.WorldPosition);
-                            gameObject.transform.position = position;
-                            StartWithTransformation component = gameObject.GetComponent<StartWithTransformation>();
-                            if (component != null)
+                            ghost.transform.position = position;
+                            StartWithTransformation startWithTransformation = ghost.GetComponent<StartWithTransformation>();
+                            if (startWithTransformation != null)
                             {
-                                component.ApplyTransformation(pointOfInterest.WorldPosition);
+                                startWithTransformation.ApplyTransformation(pointOfInterest.WorldPosition);
                             }
                             // Registered with the base list so the base can clean up these ghosts.
-                            base.gameObjects.Add(gameObject);
+                            base.gameObjects.Add(ghost);
                         }
                     }
                 }
@@ -160,10 +160,10 @@ public class PointOfInterestImprovementWorldPlacementCursor : WorldPlacementCurs
         {
             UnityEngine.Object.Destroy(this.Cursor);
         }
-        GameObject gameObject = base.WorldEntityMappingService.Instantiate(null, "PlacementCursor", this.InterpreterContext);
-        if (gameObject != null)
+        GameObject cursorObject = base.WorldEntityMappingService.Instantiate(null, "PlacementCursor", this.InterpreterContext);
+        if (cursorObject != null)
         {
-            this.Cursor = gameObject;
+            this.Cursor = cursorObject;
             if (this.Cursor != null)
             {
                 this.Cursor.SetActive(false);
@@ -181,8 +181,8 @@ public class PointOfInterestImprovementWorldPlacementCursor : WorldPlacementCurs
                 {
                     if (this.HighlightedCursorTarget != null)
                     {
-                        IPlayerControllerRepositoryService service = GameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
-                        if (service != null)
+                        IPlayerControllerRepositoryService playerControllerRepositoryService = GameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+                        if (playerControllerRepositoryService != null)
                         {
                             WorldPosition worldPosition = this.GlobalPositionningService.GetWorldPosition(this.HighlightedCursorTarget.transform.position);
                             Game game = GameService.Game as Game;
@@ -195,10 +195,10 @@ public class PointOfInterestImprovementWorldPlacementCursor : WorldPlacementCurs
                                 break;
                             }
                             OrderQueueConstruction order = new OrderQueueConstruction(this.City.Empire.Index, this.City.GUID, (DepartmentOfIndustry.ConstructibleElement)this.ConstructibleElement, worldPosition, string.Empty);
-                            service.ActivePlayerController.PostOrder(order);
-                            IAudioEventService service2 = Cyrotor.Unity.Framework.Services.GetService<IAudioEventService>();
-                            Cyrotor.Diagnostics.Assert(service2 != null);
-                            service2.Play2DEvent("Gui/Interface/InGame/DistrictImprovementConstruction");
+                            playerControllerRepositoryService.ActivePlayerController.PostOrder(order);
+                            IAudioEventService audioEventService = Cyrotor.Unity.Framework.Services.GetService<IAudioEventService>();
+                            Cyrotor.Diagnostics.Assert(audioEventService != null);
+                            audioEventService.Play2DEvent("Gui/Interface/InGame/DistrictImprovementConstruction");
                         }
                         // The cursor closes even if no player controller service was found.
                         this.Back();
