@@ -96,21 +96,21 @@ public class PopulationReferenceTurnCountAgent : SimulationAgent
 		this.currentFoodpopulation = base.contextSimulationObject.GetPropertyValue(SimulationProperties.FoodPopulation);
 		this.baseFoodPerPop = base.contextSimulationObject.GetPropertyValue(SimulationProperties.BaseFoodPerPopulation);
 		this.netCityGrowth = base.contextSimulationObject.GetPropertyValue(SimulationProperties.NetCityGrowth);
-		float num;
-		float num2;
+		float increaseGrowthLimit;
+		float decreaseGrowthLimit;
 		// The limits bound the current population step; their difference is the growth still
 		// needed for the next one.
-		this.departmentOfTheInterior.GetGrowthLimits(this.city.GetPropertyValue(SimulationProperties.Population), out num2, out num);
-		this.growthAmountToReachNextPopulation = num - num2;
+		this.departmentOfTheInterior.GetGrowthLimits(this.city.GetPropertyValue(SimulationProperties.Population), out decreaseGrowthLimit, out increaseGrowthLimit);
+		this.growthAmountToReachNextPopulation = increaseGrowthLimit - decreaseGrowthLimit;
 		// Zero or negative growth counts as never growing, a huge turn count that clamps to
 		// ValueMax.
-		float num3 = (this.netCityGrowth <= 0f) ? 2.14748365E+09f : (this.growthAmountToReachNextPopulation / this.netCityGrowth);
+		float turnsToReachNextPopulation = (this.netCityGrowth <= 0f) ? 2.14748365E+09f : (this.growthAmountToReachNextPopulation / this.netCityGrowth);
 		// An empty or non-float script yields 0, which makes the divisor below zero.
 		this.idealNumberOfTurnToReachNextPopulation = this.ComputeSimulationValue(this.interpreterContext, (base.AgentDefinition as PopulationReferenceTurnCountAgentDefinition));
-		float num4 = this.rangeRatio * this.idealNumberOfTurnToReachNextPopulation;
+		float valueRange = this.rangeRatio * this.idealNumberOfTurnToReachNextPopulation;
 		// Example: 12 turns against an ideal of 8 with ratio 1 gives (12 - 8) / 8 = 0.5.
-		float num5 = (num3 - this.idealNumberOfTurnToReachNextPopulation) / num4;
-		base.ValueInit = Mathf.Clamp(num5, base.ValueMin, base.ValueMax);
+		float normalizedValue = (turnsToReachNextPopulation - this.idealNumberOfTurnToReachNextPopulation) / valueRange;
+		base.ValueInit = Mathf.Clamp(normalizedValue, base.ValueMin, base.ValueMax);
 	}
  
 	protected override void ComputeValue()
@@ -121,13 +121,13 @@ public class PopulationReferenceTurnCountAgent : SimulationAgent
 		float unnormalizedValue = this.foodPopulationAgent.UnnormalizedValue;
 		// Figures cached at init are reused here; only the proposed food worker count changes the
 		// growth.
-		float num = unnormalizedValue - this.currentFoodpopulation;
+		float foodWorkerDelta = unnormalizedValue - this.currentFoodpopulation;
 		// Each extra food worker adds its base food, e.g. growth 5 plus 2 workers at 3 gives 11.
-		float num2 = this.netCityGrowth + num * this.baseFoodPerPop;
-		float num3 = (num2 <= 0f) ? 3.40282347E+38f : (this.growthAmountToReachNextPopulation / num2);
-		float num4 = this.rangeRatio * this.idealNumberOfTurnToReachNextPopulation;
-		float num5 = (num3 - this.idealNumberOfTurnToReachNextPopulation) / num4;
-		base.Value = Mathf.Clamp(num5, base.ValueMin, base.ValueMax);
+		float projectedGrowth = this.netCityGrowth + foodWorkerDelta * this.baseFoodPerPop;
+		float turnsToReachNextPopulation = (projectedGrowth <= 0f) ? 3.40282347E+38f : (this.growthAmountToReachNextPopulation / projectedGrowth);
+		float valueRange = this.rangeRatio * this.idealNumberOfTurnToReachNextPopulation;
+		float normalizedValue = (turnsToReachNextPopulation - this.idealNumberOfTurnToReachNextPopulation) / valueRange;
+		base.Value = Mathf.Clamp(normalizedValue, base.ValueMin, base.ValueMax);
 	}
  
 	private float ComputeSimulationValue(InterpreterContext context, PopulationReferenceTurnCountAgentDefinition simulationInterpreterValueDefinition)
@@ -139,8 +139,8 @@ public class PopulationReferenceTurnCountAgent : SimulationAgent
 			return 0f;
 		}
 		Diagnostics.Assert(context != null);
-		object obj = Interpreter.Execute(simulationInterpreterValueDefinition.InterpreterTokensValue, context);
-		if (obj == null || !(obj is float))
+		object result = Interpreter.Execute(simulationInterpreterValueDefinition.InterpreterTokensValue, context);
+		if (result == null || !(result is float))
 		{
 			Diagnostics.LogWarning("The interpreter has return an incorrect value. InitialValue={0}.", new object[]
 			{
@@ -148,6 +148,6 @@ public class PopulationReferenceTurnCountAgent : SimulationAgent
 			});
 			return 0f;
 		}
-		return (float)obj;
+		return (float)result;
 	}
 }
