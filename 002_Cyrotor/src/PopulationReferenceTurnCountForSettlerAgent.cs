@@ -77,32 +77,32 @@ public class PopulationReferenceTurnCountForSettlerAgent : SimulationAgent
 		base.ComputeInitValue();
 		Diagnostics.Assert(this.departmentOfTheInterior != null);
 		Diagnostics.Assert(base.contextSimulationObject != null);
-		float propertyValue = base.contextSimulationObject.GetPropertyValue(SimulationProperties.NetCityGrowth);
+		float netCityGrowth = base.contextSimulationObject.GetPropertyValue(SimulationProperties.NetCityGrowth);
 		// At init only the current growth is checked: shrinking cities start at ValueMax.
-		base.ValueInit = ((propertyValue < 0f) ? base.ValueMax : 0f);
+		base.ValueInit = ((netCityGrowth < 0f) ? base.ValueMax : 0f);
 	}
  
 	protected override void ComputeValue()
 	{
 		base.ComputeValue();
-		float propertyValue = base.contextSimulationObject.GetPropertyValue(SimulationProperties.NetCityGrowth);
+		float netCityGrowth = base.contextSimulationObject.GetPropertyValue(SimulationProperties.NetCityGrowth);
 		// Zero growth returns 0 before the script runs, even though zero is not a shrinking case.
-		if (propertyValue == 0f)
+		if (netCityGrowth == 0f)
 		{
 			base.Value = 0f;
 			return;
 		}
-		float num = this.ComputeSimulationValue(this.interpreterContext, (base.AgentDefinition as PopulationReferenceTurnCountForSettlerAgentDefinition));
+		float scriptValue = this.ComputeSimulationValue(this.interpreterContext, (base.AgentDefinition as PopulationReferenceTurnCountForSettlerAgentDefinition));
 		// This uses the normalized food value times the script result as a worker count, unlike
 		// the sibling agent which uses the raw value.
-		float num2 = this.foodPopulationAgent.Value * num;
-		float propertyValue2 = base.contextSimulationObject.GetPropertyValue(SimulationProperties.FoodPopulation);
-		float num3 = num2 - propertyValue2;
-		float propertyValue3 = base.contextSimulationObject.GetPropertyValue(SimulationProperties.BaseFoodPerPopulation);
+		float proposedFoodWorkers = this.foodPopulationAgent.Value * scriptValue;
+		float foodPopulation = base.contextSimulationObject.GetPropertyValue(SimulationProperties.FoodPopulation);
+		float foodWorkerDelta = proposedFoodWorkers - foodPopulation;
+		float baseFoodPerPopulation = base.contextSimulationObject.GetPropertyValue(SimulationProperties.BaseFoodPerPopulation);
 		// Growth adjusted for the worker change, e.g. -1 + (2 - 1) * 3 = 2, which is positive and
 		// so scores 0.
-		float num4 = propertyValue + num3 * propertyValue3;
-		base.Value = ((num4 < 0f) ? base.ValueMax : 0f);
+		float adjustedGrowth = netCityGrowth + foodWorkerDelta * baseFoodPerPopulation;
+		base.Value = ((adjustedGrowth < 0f) ? base.ValueMax : 0f);
 	}
  
 	private float ComputeSimulationValue(InterpreterContext context, PopulationReferenceTurnCountForSettlerAgentDefinition simulationInterpreterValueDefinition)
@@ -114,8 +114,8 @@ public class PopulationReferenceTurnCountForSettlerAgent : SimulationAgent
 			return 0f;
 		}
 		Diagnostics.Assert(context != null);
-		object obj = Cyrotor.Unity.Simulation.Advanced.Interpreter.Execute(simulationInterpreterValueDefinition.InterpreterTokensValue, context);
-		if (obj == null || !(obj is float))
+		object result = Cyrotor.Unity.Simulation.Advanced.Interpreter.Execute(simulationInterpreterValueDefinition.InterpreterTokensValue, context);
+		if (result == null || !(result is float))
 		{
 			Diagnostics.LogWarning("The interpreter has return an incorrect value. InitialValue={0}.", new object[]
 			{
@@ -123,6 +123,6 @@ public class PopulationReferenceTurnCountForSettlerAgent : SimulationAgent
 			});
 			return 0f;
 		}
-		return (float)obj;
+		return (float)result;
 	}
 }
