@@ -127,14 +127,14 @@ public class QuestBehaviourTreeNode_Decorator_OccupyFortress : QuestBehaviourTre
         // replaced.
         if ((ulong)this.TargetFortressGUID != (ulong)GameEntityGUID.Zero && !questBehaviour.QuestVariables.Exists((QuestVariable match) => match.Name == this.Output_OccupiedFortressVarName))
         {
-            IGameService service = Services.GetService<IGameService>();
-            if (service == null)
+            IGameService gameService = Services.GetService<IGameService>();
+            if (gameService == null)
             {
                 Diagnostics.LogError("Unable to retrieve the game service.");
                 return false;
             }
-            IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
-            if (service2 == null)
+            IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
+            if (gameEntityRepositoryService == null)
             {
                 Diagnostics.LogError("Unable to retrieve the game entity repository service.");
                 return false;
@@ -142,7 +142,7 @@ public class QuestBehaviourTreeNode_Decorator_OccupyFortress : QuestBehaviourTre
             IGameEntity gameEntity;
             // A GUID that no longer resolves, or that resolves to something other than a point of
             // interest, is skipped without error.
-            if (service2.TryGetValue((GameEntityGUID)this.TargetFortressGUID, out gameEntity))
+            if (gameEntityRepositoryService.TryGetValue((GameEntityGUID)this.TargetFortressGUID, out gameEntity))
             {
                 PointOfInterest fortress = gameEntity as PointOfInterest;
                 if (fortress != null)
