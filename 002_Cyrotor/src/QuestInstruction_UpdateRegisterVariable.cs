@@ -27,13 +27,13 @@ public class QuestInstruction_UpdateRegisterVariable : QuestInstruction
     public override bool Execute(Quest quest)
     {
         Diagnostics.Assert(quest != null);
-        QuestRegisterVariable obj;
-        if (!quest.QuestVariables.TryGetValue(this.VarName, out obj))
+        QuestRegisterVariable registerVariable;
+        if (!quest.QuestVariables.TryGetValue(this.VarName, out registerVariable))
         {
-            obj = new QuestRegisterVariable(0);
-            quest.QuestVariables.Add(this.VarName, obj);
+            registerVariable = new QuestRegisterVariable(0);
+            quest.QuestVariables.Add(this.VarName, registerVariable);
         }
-        obj.Value = this.Value;
+        registerVariable.Value = this.Value;
 
 		QuestStep step = quest.QuestDefinition.Steps.FirstOrDefault(match => match.Name == VarName);
 		if (step != null)
