@@ -50,11 +50,11 @@ public class SessionState_Opened : SessionState
             }
             else
             {
-                object obj2 = this.Session.GetLobbyData("_Ready");
+                object readyData = this.Session.GetLobbyData("_Ready");
                 // The data may hold a LobbyReadyState object or its string form, and both are
                 // read.
-                Session.LobbyReadyState state = (obj2 as Session.LobbyReadyState) ??
-                                                Session.LobbyReadyState.Parse(obj2 as string);
+                Session.LobbyReadyState state = (readyData as Session.LobbyReadyState) ??
+                                                Session.LobbyReadyState.Parse(readyData as string);
                 if (state.IsReady)
                 {
                     this.Session.PostStateChange(typeof (SessionState_OpenedAndCounting), new object[0]);
