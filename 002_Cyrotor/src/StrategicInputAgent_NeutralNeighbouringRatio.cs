@@ -16,8 +16,8 @@ public class StrategicInputAgent_NeutralNeighbouringRatio : StrategicInputAgent
 	public override void ComputeInitialValue()
 	{
 		base.ComputeInitialValue();
-		float num = 0f;
-		float num2 = 0f;
+		float freeRegionCount = 0f;
+		float neighbourRegionCount = 0f;
 		for (int i = 0; i < departmentOfTheInterior.Cities.Count; i++)
 		{
 			City city = departmentOfTheInterior.Cities[i];
@@ -32,24 +32,24 @@ public class StrategicInputAgent_NeutralNeighbouringRatio : StrategicInputAgent
 				// 3 free and 1 foreign give 3 / 4 = 0.75.
 				if (region.City == null)
 				{
-					num += 1f;
-					num2 += 1f;
+					freeRegionCount += 1f;
+					neighbourRegionCount += 1f;
 				}
 				else if (region.City.Empire != empire)
 				{
-					num2 += 1f;
+					neighbourRegionCount += 1f;
 				}
 			}
 		}
 		// No cities, or only ocean, wasteland or own neighbours, gives 0 instead of dividing by
 		// zero.
-		if (num2 == 0f)
+		if (neighbourRegionCount == 0f)
 		{
 			base.InitialValue = 0f;
 		}
 		else
 		{
-			base.InitialValue = num / num2;
+			base.InitialValue = freeRegionCount / neighbourRegionCount;
 		}
 	}
 
