@@ -29,17 +29,17 @@ public class ThreadingTest : Cyrotor.Unity.Framework.Behaviour
     {
         if (this.threads != null)
         {
-            bool flag = false;
+            bool anyThreadAlive = false;
             for (int i = 0; i < this.threads.Length; i++)
             {
                 Cyrotor.Threading.Thread thread = this.threads[i];
                 if (thread.IsAlive)
                 {
-                    flag = true;
+                    anyThreadAlive = true;
                     break;
                 }
             }
-            if (!flag)
+            if (!anyThreadAlive)
             {
                 Diagnostics.Log("End of test threading.");
             }
