@@ -145,10 +145,10 @@ public class TradablesListPanel : CategorySubPanel
 		// while RefreshChildrenIList runs.
 		this.TradablesTable.ReserveChildren(this.tradables.Count, this.tradableLinePrefab, "TradableLine");
 		this.TradablesTable.RefreshChildrenIList(this.tradables, this.refreshTradableLineDelegate, true, false);
-		SortedLinesTable component = this.TradablesTable.GetComponent<SortedLinesTable>();
-		if (component != null)
+		SortedLinesTable sortedLinesTable = this.TradablesTable.GetComponent<SortedLinesTable>();
+		if (sortedLinesTable != null)
 		{
-			component.SortLines();
+			sortedLinesTable.SortLines();
 		}
 		List<TradableLine> children = this.TradablesTable.GetChildren<TradableLine>(true);
 		this.TradablesTable.Height = 0f;
@@ -157,8 +157,8 @@ public class TradablesListPanel : CategorySubPanel
 			// The first line stands for every row, so all lines must share one height. For
 			// example, a 30 high row with 2 margin and 4 spacing across 10 tradables gives a
 			// height of 360.
-			float num = children[0].AgeTransform.Height + this.TradablesTable.VerticalMargin + this.TradablesTable.VerticalSpacing;
-			this.TradablesTable.Height = num * this.tradables.Count;
+			float lineHeight = children[0].AgeTransform.Height + this.TradablesTable.VerticalMargin + this.TradablesTable.VerticalSpacing;
+			this.TradablesTable.Height = lineHeight * this.tradables.Count;
 		}
 		this.TradablesTable.ArrangeChildren();
 		this.TradablesTableScrollView.OnPositionRecomputed();
@@ -241,8 +241,8 @@ public class TradablesListPanel : CategorySubPanel
 	{
 		for (int i = 0; i < this.TradablesTable.GetChildren().Count; i++)
 		{
-			TradableLine component = this.TradablesTable.GetChildren()[i].GetComponent<TradableLine>();
-			component.SelectionToggle.State = (component.Tradable == this.SelectedTradable);
+			TradableLine tradableLine = this.TradablesTable.GetChildren()[i].GetComponent<TradableLine>();
+			tradableLine.SelectionToggle.State = (tradableLine.Tradable == this.SelectedTradable);
 		}
 	}
 
@@ -290,8 +290,8 @@ public class TradablesListPanel : CategorySubPanel
 
 	private void RefreshTradableLine(AgeTransform tableitem, ITradable tradable, int index)
 	{
-		TradableLine component = tableitem.GetComponent<TradableLine>();
-		if (component == null)
+		TradableLine tradableLine = tableitem.GetComponent<TradableLine>();
+		if (tradableLine == null)
 		{
 			Diagnostics.LogError("In the TradableListPanel {0}, trying to refresh a table item that is not a TradableLine", new object[]
 			{
@@ -299,8 +299,8 @@ public class TradablesListPanel : CategorySubPanel
 			});
 			return;
 		}
-		component.Bind(tradable, this.empire, this);
-		component.RefreshContent();
+		tradableLine.Bind(tradable, this.empire, this);
+		tradableLine.RefreshContent();
 	}
 
 	private void TryReselectTradableLine()
@@ -355,12 +355,12 @@ public class TradablesListPanel : CategorySubPanel
 	{
 		// Bit n of EmpireExclusionBits hides a line from the empire with index n. For example,
 		// index 3 gives mask 8.
-		int num = 1 << this.empire.Index;
+		int empireBit = 1 << this.empire.Index;
 		// The list is walked backwards so that RemoveAt does not shift entries that have not been
 		// visited yet.
 		for (int i = this.tradables.Count - 1; i >= 0; i--)
 		{
-			if ((this.tradables[i].EmpireExclusionBits & num) != 0)
+			if ((this.tradables[i].EmpireExclusionBits & empireBit) != 0)
 			{
 				this.tradables.RemoveAt(i);
 			}
