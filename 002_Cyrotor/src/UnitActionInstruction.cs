@@ -66,8 +66,8 @@ public abstract class UnitActionInstruction : IReportInstruction, IUnitReportIns
 
 		public void Unpack(BinaryReader reader)
 		{
-			bool flag = reader.ReadBoolean();
-			if (flag)
+			bool hasBattleAction = reader.ReadBoolean();
+			if (hasBattleAction)
 			{
 				StaticString battleActionName = new StaticString(reader.ReadString());
 				IDatabase<BattleAction> database = Databases.GetDatabase<BattleAction>(false);
@@ -85,25 +85,25 @@ public abstract class UnitActionInstruction : IReportInstruction, IUnitReportIns
 			{
 				this.BattleAction = null;
 			}
-			int num = UnitActionInstruction.ReadCount(reader, 1);
-			this.ReportInstructions = new IUnitReportInstruction[num];
-			for (int i = 0; i < num; i++)
+			int reportInstructionCount = UnitActionInstruction.ReadCount(reader, 1);
+			this.ReportInstructions = new IUnitReportInstruction[reportInstructionCount];
+			for (int i = 0; i < reportInstructionCount; i++)
 			{
-				string text = reader.ReadString();
+				string typeName = reader.ReadString();
 				try
 				{
 					// Type.GetType with a bare full name resolves only types from the calling
 					// assembly or mscorlib.
-					Type type = System.Type.GetType(text);
+					Type type = System.Type.GetType(typeName);
 					if (type == null)
 					{
-						throw new Exception("Can't get instruction type " + text);
+						throw new Exception("Can't get instruction type " + typeName);
 					}
 					// Only concrete types implementing IUnitReportInstruction are accepted before
 					// an instance is created.
 					if (type.IsAbstract || type.IsInterface || !typeof(IUnitReportInstruction).IsAssignableFrom(type))
 					{
-						throw new Exception("Can't create instance of type " + text);
+						throw new Exception("Can't create instance of type " + typeName);
 					}
 					// The constructor is skipped, so the instance holds only what its own Unpack
 					// reads back.
@@ -111,7 +111,7 @@ public abstract class UnitActionInstruction : IReportInstruction, IUnitReportIns
 					IUnitReportInstruction unitReportInstruction = uninitializedObject as IUnitReportInstruction;
 					if (unitReportInstruction == null)
 					{
-						throw new Exception("Can't create instance of type " + text);
+						throw new Exception("Can't create instance of type " + typeName);
 					}
 					unitReportInstruction.Unpack(reader);
 					this.ReportInstructions[i] = unitReportInstruction;
@@ -226,21 +226,21 @@ public abstract class UnitActionInstruction : IReportInstruction, IUnitReportIns
 		this.Type = (UnitActionInstruction.UnitActionType)reader.ReadByte();
 		// A minimum element size of 5 matches the smallest group, a one-byte flag plus a four-byte
 		// count.
-		int num = UnitActionInstruction.ReadCount(reader, 5);
-		this.UnitActionsInstructions = new List<UnitActionInstruction.UnitActionInstructions>(num);
-		for (int i = 0; i < num; i++)
+		int instructionCount = UnitActionInstruction.ReadCount(reader, 5);
+		this.UnitActionsInstructions = new List<UnitActionInstruction.UnitActionInstructions>(instructionCount);
+		for (int i = 0; i < instructionCount; i++)
 		{
-			UnitActionInstruction.UnitActionInstructions item = default(UnitActionInstruction.UnitActionInstructions);
-			item.Unpack(reader);
-			this.UnitActionsInstructions.Add(item);
+			UnitActionInstruction.UnitActionInstructions unitActionInstructions = default(UnitActionInstruction.UnitActionInstructions);
+			unitActionInstructions.Unpack(reader);
+			this.UnitActionsInstructions.Add(unitActionInstructions);
 		}
-		num = UnitActionInstruction.ReadCount(reader, 5);
-		this.PostUnitActionsInstructions = new List<UnitActionInstruction.UnitActionInstructions>(num);
-		for (int j = 0; j < num; j++)
+		instructionCount = UnitActionInstruction.ReadCount(reader, 5);
+		this.PostUnitActionsInstructions = new List<UnitActionInstruction.UnitActionInstructions>(instructionCount);
+		for (int j = 0; j < instructionCount; j++)
 		{
-			UnitActionInstruction.UnitActionInstructions item2 = default(UnitActionInstruction.UnitActionInstructions);
-			item2.Unpack(reader);
-			this.PostUnitActionsInstructions.Add(item2);
+			UnitActionInstruction.UnitActionInstructions unitActionInstructions = default(UnitActionInstruction.UnitActionInstructions);
+			unitActionInstructions.Unpack(reader);
+			this.PostUnitActionsInstructions.Add(unitActionInstructions);
 		}
 	}
 
@@ -252,11 +252,11 @@ public abstract class UnitActionInstruction : IReportInstruction, IUnitReportIns
 		string text = string.Empty;
 		for (int i = 0; i < instructionList.Count; i++)
 		{
-			int num = 0;
-			while (num < instructionList[i].ReportInstructions.Length)
+			int reportIndex = 0;
+			while (reportIndex < instructionList[i].ReportInstructions.Length)
 			{
-				IUnitReportInstruction unitReportInstruction = instructionList[i].ReportInstructions[num];
-				if (num < instructionList[i].ReportInstructions.Length - 1)
+				IUnitReportInstruction unitReportInstruction = instructionList[i].ReportInstructions[reportIndex];
+				if (reportIndex < instructionList[i].ReportInstructions.Length - 1)
 				{
 					text += string.Format("                        {0}\n", unitReportInstruction);
 				}
@@ -264,7 +264,7 @@ public abstract class UnitActionInstruction : IReportInstruction, IUnitReportIns
 				{
 					text += string.Format("                        {0}", unitReportInstruction);
 				}
-				num++;
+				reportIndex++;
 			}
 			if (i < instructionList.Count - 1)
 			{
