@@ -101,7 +101,7 @@ public class UnitEquipmentPanel : GuiPanel
 			return;
 		}
 		UnitEquipmentSet unitEquipmentSet = this.UnitDesign.UnitEquipmentSet;
-		float propertyValue = temporaryUnit.GetPropertyValue(SimulationProperties.AccessoriesSlotCount);
+		float accessoriesSlotCount = temporaryUnit.GetPropertyValue(SimulationProperties.AccessoriesSlotCount);
 		if (unitEquipmentSet.Slots != null)
 		{
 			for (int i = 0; i < EquipmentSlotTables.Length; i++)
@@ -109,26 +109,26 @@ public class UnitEquipmentPanel : GuiPanel
 				slotLists[i].Clear();
 			}
 			allSlots.Clear();
-			for (int num = 0; num < unitEquipmentSet.Slots.Length; num++)
+			for (int slotIndex = 0; slotIndex < unitEquipmentSet.Slots.Length; slotIndex++)
 			{
-				int num2 = 0;
+				int tableIndex = 0;
 				GuiElement element;
-				if (base.GuiService.GuiPanelHelper.TryGetGuiElement(unitEquipmentSet.Slots[num].SlotType, out element) && element is ExtendedGuiElement extendedGuiElement)
+				if (base.GuiService.GuiPanelHelper.TryGetGuiElement(unitEquipmentSet.Slots[slotIndex].SlotType, out element) && element is ExtendedGuiElement extendedGuiElement)
 				{
 					// The first character of the slot type's symbol string is read as a digit
 					// selecting the table, e.g. "2..." maps to slotLists[2]; slot types without an
 					// extended element fall into table 0. A symbol whose first character is not a
 					// digit below EquipmentSlotTables.Length would index outside slotLists.
-					num2 = extendedGuiElement.SymbolString[0] - 48;
+					tableIndex = extendedGuiElement.SymbolString[0] - 48;
 				}
 				// Empty accessory slots are shown only up to the unit's AccessoriesSlotCount
 				// property; filled accessory slots are always listed, so a table can exceed that
 				// count when items are already equipped.
-				if (unitEquipmentSet.Slots[num].SlotType == UnitEquipmentSet.AccessoryType && StaticString.IsNullOrEmpty(unitEquipmentSet.Slots[num].ItemName) && (float)slotLists[num2].Count >= propertyValue)
+				if (unitEquipmentSet.Slots[slotIndex].SlotType == UnitEquipmentSet.AccessoryType && StaticString.IsNullOrEmpty(unitEquipmentSet.Slots[slotIndex].ItemName) && (float)slotLists[tableIndex].Count >= accessoriesSlotCount)
 				{
 					continue;
 				}
-				slotLists[num2].Add(num);
+				slotLists[tableIndex].Add(slotIndex);
 			}
 			for (int j = 0; j < EquipmentSlotTables.Length; j++)
 			{
@@ -283,11 +283,11 @@ public class UnitEquipmentPanel : GuiPanel
 				WorldViewTechniqueChange(worldView.CurrentWorldViewTechnique);
 			}
 		}
-		AgeControlMouseCaptureArea component = UnitViewport.GetComponent<AgeControlMouseCaptureArea>();
-		if (component != null)
+		AgeControlMouseCaptureArea mouseCaptureArea = UnitViewport.GetComponent<AgeControlMouseCaptureArea>();
+		if (mouseCaptureArea != null)
 		{
-			component.OnDragMovedMethod = "OnViewportDragMoved";
-			component.OnDragMovedObject = base.gameObject;
+			mouseCaptureArea.OnDragMovedMethod = "OnViewportDragMoved";
+			mouseCaptureArea.OnDragMovedObject = base.gameObject;
 		}
 		// The land and ship backdrops share one parent so a single rotation turns whichever one is
 		// active.
@@ -309,22 +309,22 @@ public class UnitEquipmentPanel : GuiPanel
 			unitBackground.transform.forward = -Vector3.forward;
 			unitBackground.SetLayerRecursively(ViewPortLayer);
 			Water[] componentsInChildren = unitBackground.GetComponentsInChildren<Water>(true);
-			int num = ((componentsInChildren != null) ? componentsInChildren.Length : 0);
-			int num2 = LayerMask.NameToLayer(ViewPortLayer);
-			Diagnostics.Assert(num2 >= 0);
-			for (int i = 0; i < num; i++)
+			int waterCount = ((componentsInChildren != null) ? componentsInChildren.Length : 0);
+			int viewportLayer = LayerMask.NameToLayer(ViewPortLayer);
+			Diagnostics.Assert(viewportLayer >= 0);
+			for (int i = 0; i < waterCount; i++)
 			{
 				Water water = componentsInChildren[i];
 				// Water reflects and refracts only the viewport layer, so the world scene never
 				// appears in the preview water.
-				water.m_ReflectLayers = 1 << num2;
-				water.m_RefractLayers = 1 << num2;
+				water.m_ReflectLayers = 1 << viewportLayer;
+				water.m_RefractLayers = 1 << viewportLayer;
 			}
 		}
-		AgePrimitiveViewport component2 = UnitViewport.GetComponent<AgePrimitiveViewport>();
+		AgePrimitiveViewport viewport = UnitViewport.GetComponent<AgePrimitiveViewport>();
 		// The viewport camera renders only its own layer, isolating the preview from the main
 		// scene.
-		component2.ViewportCamera.cullingMask = 1 << LayerMask.NameToLayer(ViewPortLayer);
+		viewport.ViewportCamera.cullingMask = 1 << LayerMask.NameToLayer(ViewPortLayer);
 		ViewportForeground.Image = AgeManager.Instance.FindDynamicTexture("GUI/DynamicBitmaps/Backdrop/UnitViewportMask", _keepReferenceOnTexture: false);
 	}
 
@@ -355,8 +355,8 @@ public class UnitEquipmentPanel : GuiPanel
 	/// </summary>
 	private void OnAutoAssignItem(ItemDefinition itemDefinition)
 	{
-		int num = -1;
-		int num2 = -1;
+		int firstMatchingSlotIndex = -1;
+		int emptySlotIndex = -1;
 		for (int i = 0; i < itemDefinition.Slots.Length; i++)
 		{
 			for (int j = 0; j < allSlots.Count; j++)
@@ -364,14 +364,14 @@ public class UnitEquipmentPanel : GuiPanel
 				UnitEquipmentSet.Slot equipementSlot = allSlots[j].EquipementSlot;
 				if (equipementSlot.SlotType == itemDefinition.Slots[i].SlotType)
 				{
-					if (num < 0)
+					if (firstMatchingSlotIndex < 0)
 					{
-						num = j;
+						firstMatchingSlotIndex = j;
 					}
 					equipementSlot = allSlots[j].EquipementSlot;
 					if (equipementSlot.ItemName == string.Empty)
 					{
-						num2 = j;
+						emptySlotIndex = j;
 						// Setting both loop counters past their ends breaks out of both loops at
 						// once.
 						j = allSlots.Count;
@@ -380,13 +380,13 @@ public class UnitEquipmentPanel : GuiPanel
 				}
 			}
 		}
-		if (num2 >= 0)
+		if (emptySlotIndex >= 0)
 		{
-			OnItemChange(itemDefinition, allSlots[num2].EquipementSlot.Name, allSlots[num2].EquipementSlot.SlotType);
+			OnItemChange(itemDefinition, allSlots[emptySlotIndex].EquipementSlot.Name, allSlots[emptySlotIndex].EquipementSlot.SlotType);
 		}
-		else if (num >= 0)
+		else if (firstMatchingSlotIndex >= 0)
 		{
-			OnItemChange(itemDefinition, allSlots[num].EquipementSlot.Name, allSlots[num].EquipementSlot.SlotType);
+			OnItemChange(itemDefinition, allSlots[firstMatchingSlotIndex].EquipementSlot.Name, allSlots[firstMatchingSlotIndex].EquipementSlot.SlotType);
 		}
 	}
 
@@ -413,32 +413,32 @@ public class UnitEquipmentPanel : GuiPanel
 			if (!string.IsNullOrEmpty(equipementSlot.ItemName))
 			{
 				ImageDragPanel guiPanel = base.GuiService.GetGuiPanel<ImageDragPanel>();
-				UnitEquipmentSet.Slot equipementSlot2 = component.EquipementSlot;
+				UnitEquipmentSet.Slot draggedSlot = component.EquipementSlot;
 				// Stored item names may carry extra data after a separator; only the part before
 				// it names the definition.
-				ItemDefinition value = itemDefinitionDatabase.GetValue(equipementSlot2.ItemName.ToString().Split(DepartmentOfDefense.ItemSeparators)[0]);
-				if (value == null)
+				ItemDefinition itemDefinition = itemDefinitionDatabase.GetValue(draggedSlot.ItemName.ToString().Split(DepartmentOfDefense.ItemSeparators)[0]);
+				if (itemDefinition == null)
 				{
 					return;
 				}
-				guiPanel.Show(value);
-				AgeTransform component2 = guiPanel.GetComponent<AgeTransform>();
-				component2.X = AgeManager.Instance.Cursor.x - 0.5f * component2.Width;
-				component2.Y = AgeManager.Instance.Cursor.y - 0.5f * component2.Height;
+				guiPanel.Show(itemDefinition);
+				AgeTransform dragPanelTransform = guiPanel.GetComponent<AgeTransform>();
+				dragPanelTransform.X = AgeManager.Instance.Cursor.x - 0.5f * dragPanelTransform.Width;
+				dragPanelTransform.Y = AgeManager.Instance.Cursor.y - 0.5f * dragPanelTransform.Height;
 				if (DragReceiver != null)
 				{
 					DragReceiver.SendMessage("OnEquipmentDragStartedCB");
 				}
 				// Only slots the dragged item fits stay enabled and highlighted; the drop handler
 				// accepts only enabled slots.
-				for (int i = 0; i < value.Slots.Length; i++)
+				for (int i = 0; i < itemDefinition.Slots.Length; i++)
 				{
 					for (int j = 0; j < allSlots.Count; j++)
 					{
-						UnitEquipmentSet.Slot equipementSlot3 = allSlots[j].EquipementSlot;
-						bool flag = equipementSlot3.SlotType == value.Slots[i].SlotType || (i > 0 && allSlots[j].AgeTransform.Enable);
-						allSlots[j].DropHighlight.Visible = flag;
-						allSlots[j].AgeTransform.Enable = flag;
+						UnitEquipmentSet.Slot candidateSlot = allSlots[j].EquipementSlot;
+						bool fitsItem = candidateSlot.SlotType == itemDefinition.Slots[i].SlotType || (i > 0 && allSlots[j].AgeTransform.Enable);
+						allSlots[j].DropHighlight.Visible = fitsItem;
+						allSlots[j].AgeTransform.Enable = fitsItem;
 					}
 				}
 				// The item leaves its slot as soon as the drag starts; dropping elsewhere
@@ -541,7 +541,7 @@ public class UnitEquipmentPanel : GuiPanel
 		// The name is the sort key for the table's Sort call, so symbol-prefixed names keep slots
 		// grouped by type.
 		component.name = slotIndex.ToString();
-		if (base.GuiService.GuiPanelHelper.TryGetGuiElement(UnitDesign.UnitEquipmentSet.Slots[slotIndex].SlotType, out var element2) && element2 is ExtendedGuiElement extendedGuiElement)
+		if (base.GuiService.GuiPanelHelper.TryGetGuiElement(UnitDesign.UnitEquipmentSet.Slots[slotIndex].SlotType, out var element) && element is ExtendedGuiElement extendedGuiElement)
 		{
 			component.name = extendedGuiElement.SymbolString + slotIndex;
 		}
@@ -551,12 +551,12 @@ public class UnitEquipmentPanel : GuiPanel
 
 	private void UpdateViewport()
 	{
-		AgePrimitiveViewport component = UnitViewport.GetComponent<AgePrimitiveViewport>();
-		component.ViewportCamera.enabled = temporaryUnit != null;
+		AgePrimitiveViewport viewport = UnitViewport.GetComponent<AgePrimitiveViewport>();
+		viewport.ViewportCamera.enabled = temporaryUnit != null;
 		Quaternion localRotation = Quaternion.identity;
 		// Seafaring bodies get the tilted ship backdrop and a different default facing.
-		bool flag = UnitDesign != null && UnitDesign.UnitBodyDefinition != null && UnitDesign.UnitBodyDefinition.Tags.Contains(DownloadableContent16.TagSeafaring);
-		if (flag)
+		bool isSeafaring = UnitDesign != null && UnitDesign.UnitBodyDefinition != null && UnitDesign.UnitBodyDefinition.Tags.Contains(DownloadableContent16.TagSeafaring);
+		if (isSeafaring)
 		{
 			float angle = NavalWaterRotationAngle;
 			Quaternion quaternion = Quaternion.AngleAxis(angle, new Vector3(1f, 0f, 0f));
@@ -592,18 +592,18 @@ public class UnitEquipmentPanel : GuiPanel
 				{
 					worldPawn = unitGameObject.AddComponent<WorldPawn>();
 				}
-				WorldPawnInterfaceConstraint component2 = unitGameObject.GetComponent<WorldPawnInterfaceConstraint>();
+				WorldPawnInterfaceConstraint interfaceConstraint = unitGameObject.GetComponent<WorldPawnInterfaceConstraint>();
 				// Half the vertical field of view in radians (0.017453292 is pi/180).
-				float num = 0.017453292f * component.ViewportCamera.fieldOfView / 2f;
-				float selectorFXHeight = component2.SelectorFXHeight;
+				float halfFieldOfView = 0.017453292f * viewport.ViewportCamera.fieldOfView / 2f;
+				float selectorFXHeight = interfaceConstraint.SelectorFXHeight;
 				// Camera distance so the pawn height plus 20% margin fits in view; e.g. height 2
 				// and a 60 degree FOV give 1.2*2*0.5/atan(0.5236) about 2.5.
-				float num2 = 1.2f * selectorFXHeight * 0.5f / Mathf.Atan(num);
+				float cameraDistance = 1.2f * selectorFXHeight * 0.5f / Mathf.Atan(halfFieldOfView);
 				unitGameObject.transform.parent = UnitViewport.transform;
 				unitGameObject.transform.localRotation = localRotation;
 				// Ships sit higher (a quarter height below centre) than land units (half height)
 				// against their backdrop.
-				unitGameObject.transform.localPosition = new Vector3(0f, (!flag) ? ((0f - selectorFXHeight) * 0.5f) : ((0f - selectorFXHeight) * 0.25f), num2);
+				unitGameObject.transform.localPosition = new Vector3(0f, (!isSeafaring) ? ((0f - selectorFXHeight) * 0.5f) : ((0f - selectorFXHeight) * 0.25f), cameraDistance);
 				unitGameObject.SetLayerRecursively(ViewPortLayer);
 				UnityCoroutine.StartCoroutine(this, worldPawn.Ignite(temporaryUnit, 0, true, worldView.CurrentWorldViewTechnique.Services), null);
 				if (unitBackground != null)
@@ -616,73 +616,73 @@ public class UnitEquipmentPanel : GuiPanel
 			{
 				// Only the first accessory whose definition is a pet is shown; the loop breaks
 				// after it or if its instantiation fails.
-				UnitEquipmentSet.Slot[] array = temporaryUnit.UnitDesign.UnitEquipmentSet.Slots.Where((UnitEquipmentSet.Slot slot) => slot.SlotType == UnitEquipmentSet.AccessoryType).ToArray();
-				for (int i = 0; i < array.Length; i++)
+				UnitEquipmentSet.Slot[] accessorySlots = temporaryUnit.UnitDesign.UnitEquipmentSet.Slots.Where((UnitEquipmentSet.Slot slot) => slot.SlotType == UnitEquipmentSet.AccessoryType).ToArray();
+				for (int i = 0; i < accessorySlots.Length; i++)
 				{
-					string text = array[i].ItemName.ToString().Split(DepartmentOfDefense.ItemSeparators)[0];
-					ItemDefinition value = itemDefinitionDatabase.GetValue(text);
-					if (value == null || value.SubCategory.ToString() != "SubCategoryPet")
+					string itemName = accessorySlots[i].ItemName.ToString().Split(DepartmentOfDefense.ItemSeparators)[0];
+					ItemDefinition itemDefinition = itemDefinitionDatabase.GetValue(itemName);
+					if (itemDefinition == null || itemDefinition.SubCategory.ToString() != "SubCategoryPet")
 					{
 						continue;
 					}
-					interpreterContext.Register("ItemName", text);
-					GameObject gameObject = worldEntityMappingService.Instantiate("Item.Pet", null, interpreterContext);
-					if (!(gameObject != null))
+					interpreterContext.Register("ItemName", itemName);
+					GameObject petGameObject = worldEntityMappingService.Instantiate("Item.Pet", null, interpreterContext);
+					if (!(petGameObject != null))
 					{
 						break;
 					}
-					gameObject.SetLayerRecursively(ViewPortLayer);
+					petGameObject.SetLayerRecursively(ViewPortLayer);
 					// A pivot takes the pawn's place so the unit and pet rotate together about a
 					// shared centre.
-					GameObject gameObject2 = new GameObject("_pivot");
-					gameObject2.transform.rotation = Quaternion.identity;
-					gameObject2.transform.position = Vector3.zero;
-					gameObject2.transform.parent = UnitViewport.transform;
-					gameObject2.transform.localRotation = unitGameObject.transform.localRotation;
-					gameObject2.transform.localPosition = unitGameObject.transform.localPosition;
-					float num3 = 0f;
-					Renderer componentInChildren = unitGameObject.GetComponentInChildren<Renderer>();
-					if (componentInChildren != null)
+					GameObject pivot = new GameObject("_pivot");
+					pivot.transform.rotation = Quaternion.identity;
+					pivot.transform.position = Vector3.zero;
+					pivot.transform.parent = UnitViewport.transform;
+					pivot.transform.localRotation = unitGameObject.transform.localRotation;
+					pivot.transform.localPosition = unitGameObject.transform.localPosition;
+					float unitHalfWidth = 0f;
+					Renderer unitRenderer = unitGameObject.GetComponentInChildren<Renderer>();
+					if (unitRenderer != null)
 					{
-						if (componentInChildren is SkinnedMeshRenderer skinnedMeshRenderer)
+						if (unitRenderer is SkinnedMeshRenderer unitSkinnedMeshRenderer)
 						{
-							num3 = skinnedMeshRenderer.sharedMesh.bounds.size.x * 0.5f;
+							unitHalfWidth = unitSkinnedMeshRenderer.sharedMesh.bounds.size.x * 0.5f;
 						}
-						else if (componentInChildren is MeshRenderer)
+						else if (unitRenderer is MeshRenderer)
 						{
-							MeshFilter componentInChildren2 = unitGameObject.GetComponentInChildren<MeshFilter>();
-							num3 = componentInChildren2.mesh.bounds.size.x * 0.5f;
+							MeshFilter unitMeshFilter = unitGameObject.GetComponentInChildren<MeshFilter>();
+							unitHalfWidth = unitMeshFilter.mesh.bounds.size.x * 0.5f;
 						}
 					}
-					float num4 = 0f;
-					Renderer componentInChildren3 = gameObject.GetComponentInChildren<Renderer>();
-					if (componentInChildren3 != null)
+					float petHalfWidth = 0f;
+					Renderer petRenderer = petGameObject.GetComponentInChildren<Renderer>();
+					if (petRenderer != null)
 					{
-						if (componentInChildren3 is SkinnedMeshRenderer skinnedMeshRenderer2)
+						if (petRenderer is SkinnedMeshRenderer petSkinnedMeshRenderer)
 						{
-							num4 = skinnedMeshRenderer2.sharedMesh.bounds.size.x * 0.5f;
+							petHalfWidth = petSkinnedMeshRenderer.sharedMesh.bounds.size.x * 0.5f;
 						}
-						else if (componentInChildren3 is MeshRenderer)
+						else if (petRenderer is MeshRenderer)
 						{
-							MeshFilter componentInChildren4 = gameObject.GetComponentInChildren<MeshFilter>();
-							num4 = componentInChildren4.mesh.bounds.size.x * 0.5f;
+							MeshFilter petMeshFilter = petGameObject.GetComponentInChildren<MeshFilter>();
+							petHalfWidth = petMeshFilter.mesh.bounds.size.x * 0.5f;
 						}
 					}
-					unitGameObject.transform.parent = gameObject2.transform;
+					unitGameObject.transform.parent = pivot.transform;
 					unitGameObject.transform.localRotation = Quaternion.identity;
 					// Unit and pet are set side by side, each offset by 1.125 times the other's
 					// half-width so they do not overlap.
-					unitGameObject.transform.localPosition = -Vector3.right * unitGameObject.transform.localScale.x * num4 * 1.125f;
-					gameObject.transform.parent = gameObject2.transform;
-					gameObject.transform.localRotation = Quaternion.identity;
-					gameObject.transform.localPosition = Vector3.right * gameObject.transform.localScale.x * num3 * 1.125f;
+					unitGameObject.transform.localPosition = -Vector3.right * unitGameObject.transform.localScale.x * petHalfWidth * 1.125f;
+					petGameObject.transform.parent = pivot.transform;
+					petGameObject.transform.localRotation = Quaternion.identity;
+					petGameObject.transform.localPosition = Vector3.right * petGameObject.transform.localScale.x * unitHalfWidth * 1.125f;
 					// The pivot replaces unitGameObject so rotation and later destruction act on
 					// the pair.
-					unitGameObject = gameObject2;
-					WorldPawn component3 = gameObject.GetComponent<WorldPawn>();
-					if (component3 != null)
+					unitGameObject = pivot;
+					WorldPawn petPawn = petGameObject.GetComponent<WorldPawn>();
+					if (petPawn != null)
 					{
-						UnityCoroutine.StartCoroutine(this, component3.Ignite(temporaryUnit, 0, true, worldView.CurrentWorldViewTechnique.Services), null);
+						UnityCoroutine.StartCoroutine(this, petPawn.Ignite(temporaryUnit, 0, true, worldView.CurrentWorldViewTechnique.Services), null);
 					}
 					break;
 				}
@@ -691,7 +691,7 @@ public class UnitEquipmentPanel : GuiPanel
 		if (unitBackground != null && unitBackgrounds != null)
 		{
 			// Index 0 is the land backdrop, 1 the ship backdrop.
-			unitBackgrounds[((!flag) ? 0 : 1)].SetActive(value: true);
+			unitBackgrounds[((!isSeafaring) ? 0 : 1)].SetActive(value: true);
 		}
 	}
 
