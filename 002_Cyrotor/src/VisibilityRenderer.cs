@@ -330,25 +330,25 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
         {
             Diagnostics.Assert(renderTexture0 == null);
             Diagnostics.Assert(renderTexture1 == null);
-            string renderTextureName = "rt0_" + renderTextureShaderName;
+            string renderTexture0Name = "rt0_" + renderTextureShaderName;
             // Falls back to the default format when ARGB32 creation fails.
-            renderTexture0 = CreateARenderTextureIFP(renderTextureWidth, renderTextureHeight, RenderTextureFormat.ARGB32, renderTextureName);
+            renderTexture0 = CreateARenderTextureIFP(renderTextureWidth, renderTextureHeight, RenderTextureFormat.ARGB32, renderTexture0Name);
             if (renderTexture0 == null)
             {
-                renderTexture0 = CreateARenderTextureIFP(renderTextureWidth, renderTextureHeight, RenderTextureFormat.Default, renderTextureName);
+                renderTexture0 = CreateARenderTextureIFP(renderTextureWidth, renderTextureHeight, RenderTextureFormat.Default, renderTexture0Name);
             }
-            bool flag = renderTexture0 != null;
+            bool created = renderTexture0 != null;
             if (doubleBufferRenderTexture)
             {
-                string renderTextureName2 = "rt1_" + renderTextureShaderName;
-                renderTexture1 = CreateARenderTextureIFP(renderTextureWidth, renderTextureHeight, RenderTextureFormat.ARGB32, renderTextureName2);
+                string renderTexture1Name = "rt1_" + renderTextureShaderName;
+                renderTexture1 = CreateARenderTextureIFP(renderTextureWidth, renderTextureHeight, RenderTextureFormat.ARGB32, renderTexture1Name);
                 if (renderTexture1 == null)
                 {
-                    renderTexture1 = CreateARenderTextureIFP(renderTextureWidth, renderTextureHeight, RenderTextureFormat.Default, renderTextureName2);
+                    renderTexture1 = CreateARenderTextureIFP(renderTextureWidth, renderTextureHeight, RenderTextureFormat.Default, renderTexture1Name);
                 }
-                flag &= (renderTexture1 != null);
+                created &= (renderTexture1 != null);
             }
-            if (flag)
+            if (created)
             {
                 Shader.SetGlobalTexture(renderTextureShaderName, renderTexture0);
                 updateRenderTextureMaterial = (Resources.Load(updateRenderTextureMaterialName, typeof(Material)) as Material);
@@ -361,7 +361,7 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
                 updateRenderTextureMaterial = new Material(updateRenderTextureMaterial);
                 materialIsCopied = true;
             }
-            return flag;
+            return created;
         }
     }
 
@@ -1219,9 +1219,9 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
                 Color32 second = new Color32
                 {
                     r = (byte)(!territorial ? 0 : 255),
-                    g = (byte)(waterStateValue),
+                    g = waterStateValue,
                     b = (byte)(!fidsEnhanceVisibility ? 0 : 255),
-                    a = (byte)(detected)
+                    a = detected
                 };
                 secondColorBuffer[pixelIndex] = second;
 
