@@ -64,11 +64,11 @@ public class WorldBattleUnitCursorTarget : CursorTarget
             // cursor key.
             if (this.WorldBattleUnit != null && this.WorldBattleUnit.EncounterUnit != null && this.WorldBattleUnit.EncounterUnit.Empire != null && !base.Selected)
             {
-                Cyrotor.Unity.Game.IGameService service = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
-                Cyrotor.Diagnostics.Assert(service != null);
-                IPlayerControllerRepositoryService service2 = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
-                Cyrotor.Diagnostics.Assert(service2 != null);
-                Empire empire = service2.ActivePlayerController.Empire as Empire;
+                Cyrotor.Unity.Game.IGameService gameService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
+                Cyrotor.Diagnostics.Assert(gameService != null);
+                IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+                Cyrotor.Diagnostics.Assert(playerControllerRepositoryService != null);
+                Empire empire = playerControllerRepositoryService.ActivePlayerController.Empire as Empire;
                 // The active player's own units use the player key and everyone else's use the
                 // other-player key; removal happens when highlighting ends.
                 if (this.WorldBattleUnit.EncounterUnit.Empire.Index == empire.Index)
