@@ -49,16 +49,16 @@ public class WorldBattleUnitState_Defense : WorldBattleUnitState
 		{
 			this.BattleUnit.TargetCurrent = this.Attacker;
 		}
-		bool flag = this.BattleUnit.Unit.UnitDesign.Tags.Contains("BattleSideUnit");
+		bool isBattleSideUnit = this.BattleUnit.Unit.UnitDesign.Tags.Contains("BattleSideUnit");
 		WorldOrientation orientation = this.worldPositionningService.GetOrientation(this.BattleUnit.WorldPosition, this.Attacker.WorldPosition);
 		// A side-attacking unit that does not strike back keeps its current facing.
-		if (flag && !this.counterAttack)
+		if (isBattleSideUnit && !this.counterAttack)
 		{
 			orientation = this.BattleUnit.WorldOrientation;
 		}
 		WorldFormation worldFormation = WorldFormation.GetFormation(orientation, this.BattleUnit.WorldPawns.Length, WorldFormation.WorldFormationType.Defense);
-		bool flag2 = this.BattleUnit.EncounterUnit.UnitDuplicatedSimulationObject.Tags.Contains(DownloadableContent16.UnitAbilitySubmersible);
-		bool flag3 = flag2 && this.BattleUnit.EncounterUnit.UnitDuplicatedSimulationObject.Tags.Contains(DownloadableContent16.UnitActionAbilitySubmerged);
+		bool isSubmersible = this.BattleUnit.EncounterUnit.UnitDuplicatedSimulationObject.Tags.Contains(DownloadableContent16.UnitAbilitySubmersible);
+		bool isSubmerged = isSubmersible && this.BattleUnit.EncounterUnit.UnitDuplicatedSimulationObject.Tags.Contains(DownloadableContent16.UnitActionAbilitySubmerged);
 		if (this.BattleUnit.WorldFormation != worldFormation && Mathf.RoundToInt(this.BattleUnit.EncounterUnit.GetPropertyValue(SimulationProperties.CanUpdateFormation)) > 0)
 		{
 			this.BattleUnit.WorldFormation = worldFormation;
@@ -68,16 +68,16 @@ public class WorldBattleUnitState_Defense : WorldBattleUnitState
 			{
 				if (this.BattleUnit.WorldPawns[i].IsAlive)
 				{
-					float num = WorldBattleEventWarMove.DefaultDuration;
+					float moveDuration = WorldBattleEventWarMove.DefaultDuration;
 					if (this.BattleUnit.SpeedScaleFactor > 0f)
 					{
-						num /= this.BattleUnit.SpeedScaleFactor;
+						moveDuration /= this.BattleUnit.SpeedScaleFactor;
 					}
 					// Side pawns are only turned when they will strike back.
-					if (flag && this.counterAttack)
+					if (isBattleSideUnit && this.counterAttack)
 					{
-						float num2 = (int)this.BattleUnit.WorldOrientation + this.BattleUnit.WorldPawns[i].OrientationOffset / 60;
-						if (Mathf.Abs(num2 - ((int)orientation + 1.5f)) < Mathf.Abs(num2 - ((int)orientation - 1.5f)))
+						float pawnOrientation = (int)this.BattleUnit.WorldOrientation + this.BattleUnit.WorldPawns[i].OrientationOffset / 60;
+						if (Mathf.Abs(pawnOrientation - ((int)orientation + 1.5f)) < Mathf.Abs(pawnOrientation - ((int)orientation - 1.5f)))
 						{
 							this.BattleUnit.WorldPawns[i].OrientationOffset = 90;
 							this.BattleUnit.WorldPawns[i].Animator.SetBool("AttackSideLeft", false);
@@ -88,11 +88,11 @@ public class WorldBattleUnitState_Defense : WorldBattleUnitState
 							this.BattleUnit.WorldPawns[i].Animator.SetBool("AttackSideLeft", true);
 						}
 					}
-					if (flag2 && !flag3 && this.BattleUnit.WorldPawns[i].Animator != null)
+					if (isSubmersible && !isSubmerged && this.BattleUnit.WorldPawns[i].Animator != null)
 					{
-						this.BattleUnit.WorldPawns[i].Animator.SetBool("Sub", flag3);
+						this.BattleUnit.WorldPawns[i].Animator.SetBool("Sub", isSubmerged);
 					}
-					WorldBattleEventWarMove battleEvent = new WorldBattleEventWarMove(this.BattleUnit.WorldPawns[i], this.BattleUnit.WorldFormation.WorldFormationPositions[this.BattleUnit.WorldPawns[i].FormationIndex], orientation, num, this.BattleUnit.SpeedScaleFactor);
+					WorldBattleEventWarMove battleEvent = new WorldBattleEventWarMove(this.BattleUnit.WorldPawns[i], this.BattleUnit.WorldFormation.WorldFormationPositions[this.BattleUnit.WorldPawns[i].FormationIndex], orientation, moveDuration, this.BattleUnit.SpeedScaleFactor);
 					this.BattleUnit.WorldPawns[i].Enqueue(battleEvent);
 				}
 			}
@@ -103,15 +103,15 @@ public class WorldBattleUnitState_Defense : WorldBattleUnitState
 			{
 				if (this.BattleUnit.WorldPawns[j].IsAlive)
 				{
-					float num3 = WorldBattleEventWarMove.DefaultDuration;
+					float moveDuration = WorldBattleEventWarMove.DefaultDuration;
 					if (this.BattleUnit.SpeedScaleFactor > 0f)
 					{
-						num3 /= this.BattleUnit.SpeedScaleFactor;
+						moveDuration /= this.BattleUnit.SpeedScaleFactor;
 					}
-					if (flag && this.counterAttack)
+					if (isBattleSideUnit && this.counterAttack)
 					{
-						float num4 = (int)this.BattleUnit.WorldOrientation + this.BattleUnit.WorldPawns[j].OrientationOffset / 60;
-						if (Mathf.Abs(num4 - ((int)orientation + 1.5f)) < Mathf.Abs(num4 - ((int)orientation - 1.5f)))
+						float pawnOrientation = (int)this.BattleUnit.WorldOrientation + this.BattleUnit.WorldPawns[j].OrientationOffset / 60;
+						if (Mathf.Abs(pawnOrientation - ((int)orientation + 1.5f)) < Mathf.Abs(pawnOrientation - ((int)orientation - 1.5f)))
 						{
 							this.BattleUnit.WorldPawns[j].OrientationOffset = 90;
 							this.BattleUnit.WorldPawns[j].Animator.SetBool("AttackSideLeft", false);
@@ -122,25 +122,25 @@ public class WorldBattleUnitState_Defense : WorldBattleUnitState
 							this.BattleUnit.WorldPawns[j].Animator.SetBool("AttackSideLeft", true);
 						}
 					}
-					if (flag2 && !flag3 && this.BattleUnit.WorldPawns[j].Animator != null)
+					if (isSubmersible && !isSubmerged && this.BattleUnit.WorldPawns[j].Animator != null)
 					{
-						this.BattleUnit.WorldPawns[j].Animator.SetBool("Sub", flag3);
+						this.BattleUnit.WorldPawns[j].Animator.SetBool("Sub", isSubmerged);
 					}
-					WorldBattleEventWarMove battleEvent2 = new WorldBattleEventWarMove(this.BattleUnit.WorldPawns[j], this.BattleUnit.WorldFormation.WorldFormationPositions[this.BattleUnit.WorldPawns[j].FormationIndex], orientation, num3, this.BattleUnit.SpeedScaleFactor);
-					this.BattleUnit.WorldPawns[j].Enqueue(battleEvent2);
+					WorldBattleEventWarMove battleEvent = new WorldBattleEventWarMove(this.BattleUnit.WorldPawns[j], this.BattleUnit.WorldFormation.WorldFormationPositions[this.BattleUnit.WorldPawns[j].FormationIndex], orientation, moveDuration, this.BattleUnit.SpeedScaleFactor);
+					this.BattleUnit.WorldPawns[j].Enqueue(battleEvent);
 				}
 			}
 		}
 		this.BattleUnit.WorldOrientation = orientation;
-		float propertyValue = this.BattleUnit.Unit.GetPropertyValue(SimulationProperties.BattleRange);
-		bool flag4 = false;
+		float battleRange = this.BattleUnit.Unit.GetPropertyValue(SimulationProperties.BattleRange);
+		bool isRangedStrikeBack = false;
 		if (this.counterAttack)
 		{
 			// Projectiles come only from the first strike back, filtered to close range.
-			flag4 = this.DefenseInstruction.StrikeBacks[0].IsRanged;
+			isRangedStrikeBack = this.DefenseInstruction.StrikeBacks[0].IsRanged;
 		}
 		List<BattleActionData_Projectile> list = new List<BattleActionData_Projectile>();
-		if (flag4 && this.DefenseInstruction.StrikeBacks[0].UnitActionsInstructions != null && this.DefenseInstruction.StrikeBacks[0].UnitActionsInstructions.Count > 0)
+		if (isRangedStrikeBack && this.DefenseInstruction.StrikeBacks[0].UnitActionsInstructions != null && this.DefenseInstruction.StrikeBacks[0].UnitActionsInstructions.Count > 0)
 		{
 			for (int k = 0; k < this.DefenseInstruction.StrikeBacks[0].UnitActionsInstructions.Count; k++)
 			{
@@ -168,37 +168,37 @@ public class WorldBattleUnitState_Defense : WorldBattleUnitState
 		}
 		// The Reserve pose is taken only against an attacker from another group, or against a
 		// friendly one that is mind controlled.
-		bool flag5 = this.Attacker.EncounterUnit.Contender.Group != this.BattleUnit.EncounterUnit.Contender.Group;
+		bool takesReservePose = this.Attacker.EncounterUnit.Contender.Group != this.BattleUnit.EncounterUnit.Contender.Group;
 		if (this.Attacker.EncounterUnit.GetPropertyValue(SimulationProperties.MindControlCounter) > 0f)
 		{
-			flag5 = !flag5;
+			takesReservePose = !takesReservePose;
 		}
 		for (int l = 0; l < this.BattleUnit.WorldPawns.Length; l++)
 		{
 			if (this.BattleUnit.WorldPawns[l].IsAlive)
 			{
-				if (flag4)
+				if (isRangedStrikeBack)
 				{
 					this.BattleUnit.WorldPawns[l].OnRangedAttackStart(list);
 				}
 				// A counterattack needs a positive BattleRange, and only front-row pawns take
 				// part.
-				if (this.counterAttack && propertyValue > 0f)
+				if (this.counterAttack && battleRange > 0f)
 				{
 					if (this.BattleUnit.WorldFormation.WorldFormationPositions[this.BattleUnit.WorldPawns[l].FormationIndex].IsFront)
 					{
 						float delay = UnityEngine.Random.Range(0f, 0.2f);
-						WorldBattleEventPawnFlags battleEvent3 = new WorldBattleEventPawnFlags(this.BattleUnit.WorldPawns[l], WorldPawnAnimatorConstraint.PawnFlags.Attack, delay);
-						this.BattleUnit.WorldPawns[l].Enqueue(battleEvent3);
+						WorldBattleEventPawnFlags attackEvent = new WorldBattleEventPawnFlags(this.BattleUnit.WorldPawns[l], WorldPawnAnimatorConstraint.PawnFlags.Attack, delay);
+						this.BattleUnit.WorldPawns[l].Enqueue(attackEvent);
 						this.attackingPawnsCount++;
 						this.BattleUnit.WorldPawns[l].ActionsFinished += this.WorldBattlePawn_ActionsFinished;
 						continue;
 					}
 				}
-				if (flag5)
+				if (takesReservePose)
 				{
-					WorldBattleEventPawnFlags battleEvent4 = new WorldBattleEventPawnFlags(this.BattleUnit.WorldPawns[l], WorldPawnAnimatorConstraint.PawnFlags.Reserve | WorldPawnAnimatorConstraint.PawnFlags.AirDefense, 0f);
-					this.BattleUnit.WorldPawns[l].Enqueue(battleEvent4);
+					WorldBattleEventPawnFlags reserveEvent = new WorldBattleEventPawnFlags(this.BattleUnit.WorldPawns[l], WorldPawnAnimatorConstraint.PawnFlags.Reserve | WorldPawnAnimatorConstraint.PawnFlags.AirDefense, 0f);
+					this.BattleUnit.WorldPawns[l].Enqueue(reserveEvent);
 				}
 			}
 		}
@@ -228,8 +228,8 @@ public class WorldBattleUnitState_Defense : WorldBattleUnitState
 	{
 		base.Run();
 		double time = Game.Time;
-		double num = time - this.startTime;
-		if (num >= (double)this.Duration)
+		double elapsedTime = time - this.startTime;
+		if (elapsedTime >= (double)this.Duration)
 		{
 			// Removing a handler that was never added has no effect, so this is harmless when
 			// pawns counterattacked.
