@@ -163,28 +163,28 @@ public class WorldTerraformDevice : WorldEntity, IWorldEntityWithCulling, IWorld
 			if (componentsInChildren != null && componentsInChildren.Length > 0)
 			{
 				// An early return here also skips the icon and tooltip setup further down.
-				IGameService service = global::Cyrotor.Unity.Framework.Services.GetService<IGameService>();
-				if (service == null)
+				IGameService gameService = global::Cyrotor.Unity.Framework.Services.GetService<IGameService>();
+				if (gameService == null)
 				{
 					global::Cyrotor.Diagnostics.LogError("Unable to retrieve gameService");
 					return;
 				}
-				IWorldPositionningService service2 = service.Game.Services.GetService<IWorldPositionningService>();
-				if (service2 == null)
+				IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
+				if (worldPositionningService == null)
 				{
 					global::Cyrotor.Diagnostics.LogError("Unable to retrieve worldPositionningService");
 					return;
 				}
-				World world = ((Game)service.Game).World;
-				List<WorldPosition> list = new List<WorldPosition>(this.terraformDevice.GetTilesInRange());
+				World world = ((Game)gameService.Game).World;
+				List<WorldPosition> tilesInRange = new List<WorldPosition>(this.terraformDevice.GetTilesInRange());
 				// The loop walks backwards so RemoveAt never shifts an entry that is still
 				// unvisited. Only tiles with a terraform mapping are kept.
-				for (int i = list.Count - 1; i >= 0; i--)
+				for (int i = tilesInRange.Count - 1; i >= 0; i--)
 				{
 					TerrainTypeMapping terrainTypeMapping = null;
-					if (!world.TryGetTerraformMapping(list[i], out terrainTypeMapping))
+					if (!world.TryGetTerraformMapping(tilesInRange[i], out terrainTypeMapping))
 					{
-						list.RemoveAt(i);
+						tilesInRange.RemoveAt(i);
 					}
 				}
 				for (int j = 0; j < componentsInChildren.Length; j++)
@@ -192,11 +192,11 @@ public class WorldTerraformDevice : WorldEntity, IWorldEntityWithCulling, IWorld
 					WorldAreaHexagonRenderer worldAreaHexagonRenderer = componentsInChildren[j];
 					// If no tile in range has a mapping, the renderers get no area, colour or
 					// autokill animation.
-					if (list.Count > 0)
+					if (tilesInRange.Count > 0)
 					{
 						worldAreaHexagonRenderer.MainColor = mainColor;
 						worldAreaHexagonRenderer.AddOrReplaceAdditionalMaterialColorProperty(WorldTerraformDevice.factionColorShaderParamId, mainColor);
-						worldAreaHexagonRenderer.SetWorldArea(list.ToArray(), base.WorldPosition, this.GlobalPositionningService);
+						worldAreaHexagonRenderer.SetWorldArea(tilesInRange.ToArray(), base.WorldPosition, this.GlobalPositionningService);
 						worldAreaHexagonRenderer.SetMaterialSelectionStatus(true, true, true);
 						worldAreaHexagonRenderer.SetOnDestroyLaunchAutokillAnimation(2f);
 					}
