@@ -236,12 +236,12 @@ namespace Cyrotor.Unity.AI.Evaluation
 
                     float finalInterest = this.ComputeFinalInterest(element, evaluationData);
 
-                    DecisionResult item = new DecisionResult(element, null, finalInterest);
+                    DecisionResult decisionResult = new DecisionResult(element, null, finalInterest);
 
-                    int index = result.BinarySearch(item, DecisionResult.InverseComparer);
+                    int index = result.BinarySearch(decisionResult, DecisionResult.InverseComparer);
                     index = ((index >= 0) ? index : ~index);
 
-                    result.Insert(index, item);
+                    result.Insert(index, decisionResult);
                 }
             }
         }
@@ -380,19 +380,19 @@ namespace Cyrotor.Unity.AI.Evaluation
                 {
                     Cyrotor.Diagnostics.Assert(aiParameterConverter != null);
 
-                    OutputInfo outputInfo2 = this.outputInfos.Find((OutputInfo match) => match.IsActive && match.OutputAIParameterName == aiParameterConverter.OutputAIParameterName);
-                    if (outputInfo2 == null)
+                    OutputInfo convertedOutputInfo = this.outputInfos.Find((OutputInfo match) => match.IsActive && match.OutputAIParameterName == aiParameterConverter.OutputAIParameterName);
+                    if (convertedOutputInfo == null)
                     {
                         continue;
                     }
 
-                    if (this.IsOutputValidDelegate != null && !this.IsOutputValidDelegate(element, outputInfo2.OutputAIParameterName))
+                    if (this.IsOutputValidDelegate != null && !this.IsOutputValidDelegate(element, convertedOutputInfo.OutputAIParameterName))
                     {
                         continue;
                     }
 
                     float convertedOutputRawValue = aiParameterConverter.GetValue(this.Context);
-                    outputInfo2.RawValue += convertedOutputRawValue;
+                    convertedOutputInfo.RawValue += convertedOutputRawValue;
                 }
             }
 
