@@ -111,47 +111,47 @@ public class GlyphAtlas
 
 	public Rect GetOrCreateGlyph(uint charUnicode, AgeFont font, uint fontSize)
 	{
-		GlyphSlot value = null;
+		GlyphSlot slot = null;
 		GlyphKey key = new GlyphKey(charUnicode, font, fontSize);
-		if (!glyphSlots.TryGetValue(key, out value))
+		if (!glyphSlots.TryGetValue(key, out slot))
 		{
 			statistics.MissCount++;
-			Vector2 vector = glyphRenderer.GlyphSlotSizeInPixels(charUnicode, font, fontSize);
-			Diagnostics.Assert(vector.x >= 0f);
-			Diagnostics.Assert(vector.y >= 0f);
+			Vector2 glyphSize = glyphRenderer.GlyphSlotSizeInPixels(charUnicode, font, fontSize);
+			Diagnostics.Assert(glyphSize.x >= 0f);
+			Diagnostics.Assert(glyphSize.y >= 0f);
 			// Each slot is padded by the border on every side so that filtering does not bleed in
 			// neighbouring glyphs; a 10x12 glyph with border 1 takes a 12x14 slot.
-			value = new GlyphSlot((uint)Mathf.CeilToInt(vector.x) + 2 * slotBorderTickness, (uint)Mathf.CeilToInt(vector.y) + 2 * slotBorderTickness, charUnicode, font, fontSize);
-			bool flag = binPacker.Add(value);
-			if (flag)
+			slot = new GlyphSlot((uint)Mathf.CeilToInt(glyphSize.x) + 2 * slotBorderTickness, (uint)Mathf.CeilToInt(glyphSize.y) + 2 * slotBorderTickness, charUnicode, font, fontSize);
+			bool isAdded = binPacker.Add(slot);
+			if (isAdded)
 			{
-				glyphsToUpdate.Add(new GlyphRenderInfo(charUnicode, GlyphTexCoords(value), SlotTexCoords(value), font, fontSize));
-				glyphSlots.Add(key, value);
+				glyphsToUpdate.Add(new GlyphRenderInfo(charUnicode, GlyphTexCoords(slot), SlotTexCoords(slot), font, fontSize));
+				glyphSlots.Add(key, slot);
 			}
 			else
 			{
 				// The key is added before growing and is removed again when no size up to the
 				// limit can fit it.
-				glyphSlots.Add(key, value);
-				uint num2 = width;
-				uint num3 = height;
+				glyphSlots.Add(key, slot);
+				uint newWidth = width;
+				uint newHeight = height;
 				// The shorter side is doubled each step, for example 512x512 to 1024x512 to
 				// 1024x1024, until a side exceeds 4096.
-				while (num2 <= 4096 && num3 <= 4096)
+				while (newWidth <= 4096 && newHeight <= 4096)
 				{
-					if (num3 < num2)
+					if (newHeight < newWidth)
 					{
-						num3 *= 2;
+						newHeight *= 2;
 					}
 					else
 					{
-						num2 *= 2;
+						newWidth *= 2;
 					}
-					binPacker.Grow(num2, num3);
-					flag = binPacker.Add(value);
-					if (flag)
+					binPacker.Grow(newWidth, newHeight);
+					isAdded = binPacker.Add(slot);
+					if (isAdded)
 					{
-						Diagnostics.Log("Resizing atlas [{0}] from {1}x{2} to {3}x{4}x{5}", texture.name, texture.width, texture.height, num2, num3, texture.format);
+						Diagnostics.Log("Resizing atlas [{0}] from {1}x{2} to {3}x{4}x{5}", texture.name, texture.width, texture.height, newWidth, newHeight, texture.format);
 						RenderTextureFormat format = texture.format;
 						Diagnostics.Assert(texture != null);
 						if (texture.IsCreated())
@@ -159,8 +159,8 @@ public class GlyphAtlas
 							texture.Release();
 						}
 						clearTexture = true;
-						width = num2;
-						height = num3;
+						width = newWidth;
+						height = newHeight;
 						// Every existing glyph is queued for redraw, because texture coordinates
 						// are relative to the new size.
 						glyphsToUpdate.Clear();
@@ -168,28 +168,28 @@ public class GlyphAtlas
 						{
 							glyphsToUpdate.Add(new GlyphRenderInfo(glyphSlot.Value.CharUnicode, GlyphTexCoords(glyphSlot.Value), SlotTexCoords(glyphSlot.Value), glyphSlot.Value.Font, glyphSlot.Value.FontSize));
 						}
-						texture.width = (int)num2;
-						texture.height = (int)num3;
+						texture.width = (int)newWidth;
+						texture.height = (int)newHeight;
 						texture.Create();
 						break;
 					}
-					Diagnostics.Log("Failed resizing atlas [{0}] from {1}x{2} to {3}x{4}x{5}", texture.name, texture.width, texture.height, num2, num3, texture.format);
+					Diagnostics.Log("Failed resizing atlas [{0}] from {1}x{2} to {3}x{4}x{5}", texture.name, texture.width, texture.height, newWidth, newHeight, texture.format);
 				}
-				if (!flag)
+				if (!isAdded)
 				{
 					glyphSlots.Remove(key);
 				}
 				// Growing leaves a fragmented layout, so a repack is flagged even after success.
 				isRepackNeeded = true;
-				Diagnostics.Assert(flag);
+				Diagnostics.Assert(isAdded);
 			}
 		}
 		else
 		{
 			statistics.HitCount++;
 		}
-		Diagnostics.Assert(value != null);
-		return GlyphPixelCoords(value);
+		Diagnostics.Assert(slot != null);
+		return GlyphPixelCoords(slot);
 	}
 
 	public void Clear()
@@ -205,42 +205,42 @@ public class GlyphAtlas
 
 	internal void RenderRequestedGlyphs(bool alwaysRedraw)
 	{
-		bool flag = alwaysRedraw;
+		bool redrawAll = alwaysRedraw;
 		if (!texture.IsCreated())
 		{
 			texture.Create();
-			flag = true;
+			redrawAll = true;
 		}
-		List<GlyphRenderInfo> list = null;
-		RenderTexture active = RenderTexture.active;
+		List<GlyphRenderInfo> glyphsToRender = null;
+		RenderTexture previousActiveTexture = RenderTexture.active;
 		// RenderTexture.active is restored only on this path, since only it sets the render target
 		// here.
-		if (flag || clearTexture)
+		if (redrawAll || clearTexture)
 		{
 			Graphics.SetRenderTarget(Texture);
 			GL.Clear(clearDepth: false, clearColor: true, Color.black);
 		}
 		// A lost texture or a forced redraw draws every slot, not just the pending queue.
-		if (flag)
+		if (redrawAll)
 		{
-			list = new List<GlyphRenderInfo>(glyphSlots.Count);
+			glyphsToRender = new List<GlyphRenderInfo>(glyphSlots.Count);
 			foreach (KeyValuePair<GlyphKey, GlyphSlot> glyphSlot in glyphSlots)
 			{
-				list.Add(new GlyphRenderInfo(glyphSlot.Value.CharUnicode, GlyphTexCoords(glyphSlot.Value), SlotTexCoords(glyphSlot.Value), glyphSlot.Value.Font, glyphSlot.Value.FontSize));
+				glyphsToRender.Add(new GlyphRenderInfo(glyphSlot.Value.CharUnicode, GlyphTexCoords(glyphSlot.Value), SlotTexCoords(glyphSlot.Value), glyphSlot.Value.Font, glyphSlot.Value.FontSize));
 			}
 		}
 		else
 		{
-			list = glyphsToUpdate;
+			glyphsToRender = glyphsToUpdate;
 		}
-		glyphRenderer.RenderGlyphs(list, Texture);
-		if (!flag)
+		glyphRenderer.RenderGlyphs(glyphsToRender, Texture);
+		if (!redrawAll)
 		{
 			glyphsToUpdate.Clear();
 		}
-		if (flag || clearTexture)
+		if (redrawAll || clearTexture)
 		{
-			RenderTexture.active = active;
+			RenderTexture.active = previousActiveTexture;
 			clearTexture = false;
 		}
 	}
@@ -254,20 +254,20 @@ public class GlyphAtlas
 		if (isRepackNeeded || force)
 		{
 			binPacker = new BinPacker<GlyphSlot>(width, height);
-			int num = glyphSlots.Count;
-			GlyphSlot[] array = new GlyphSlot[num];
-			glyphSlots.Values.CopyTo(array, 0);
-			float[] array2 = new float[num];
-			for (int i = 0; i < num; i++)
+			int slotCount = glyphSlots.Count;
+			GlyphSlot[] slots = new GlyphSlot[slotCount];
+			glyphSlots.Values.CopyTo(slots, 0);
+			float[] inverseAreas = new float[slotCount];
+			for (int i = 0; i < slotCount; i++)
 			{
-				array2[i] = 1f / (float)(array[i].Width * array[i].Height);
+				inverseAreas[i] = 1f / (float)(slots[i].Width * slots[i].Height);
 			}
-			Array.Sort(array2, array);
-			binPacker.AddRange(array);
+			Array.Sort(inverseAreas, slots);
+			binPacker.AddRange(slots);
 			glyphsToUpdate.Clear();
-			for (int j = 0; j < num; j++)
+			for (int j = 0; j < slotCount; j++)
 			{
-				GlyphSlot glyphSlot = array[j];
+				GlyphSlot glyphSlot = slots[j];
 				glyphsToUpdate.Add(new GlyphRenderInfo(glyphSlot.CharUnicode, GlyphTexCoords(glyphSlot), SlotTexCoords(glyphSlot), glyphSlot.Font, glyphSlot.FontSize));
 			}
 			clearTexture = true;
@@ -279,26 +279,26 @@ public class GlyphAtlas
 
 	internal Statistics GetStatistics()
 	{
-		float num = 0f;
+		float usedArea = 0f;
 		foreach (GlyphSlot value in glyphSlots.Values)
 		{
-			num += (float)(value.Width * value.Height);
+			usedArea += (float)(value.Width * value.Height);
 		}
-		statistics.FillRatio = num / (float)(width * height);
+		statistics.FillRatio = usedArea / (float)(width * height);
 		statistics.GlyphCount = (uint)glyphSlots.Count;
 		return statistics;
 	}
 
 	private Vector2 EstimateNoFailureWidthHeight()
 	{
-		float num = 0f;
+		float usedArea = 0f;
 		foreach (GlyphSlot value in glyphSlots.Values)
 		{
-			num += (float)(value.Width * value.Height);
+			usedArea += (float)(value.Width * value.Height);
 		}
-		float num2 = 0.95f;
-		float num3 = Mathf.Sqrt(num / num2);
-		return new Vector2(num3, num3);
+		float targetFillRatio = 0.95f;
+		float side = Mathf.Sqrt(usedArea / targetFillRatio);
+		return new Vector2(side, side);
 	}
 
 	private Rect GlyphTexCoords(GlyphSlot slot)
@@ -311,9 +311,9 @@ public class GlyphAtlas
 	private Rect GlyphPixelCoords(GlyphSlot slot)
 	{
 		Diagnostics.Assert(slot != null);
-		uint num = 2 * slotBorderTickness;
+		uint totalBorderThickness = 2 * slotBorderTickness;
 		// The inner glyph rectangle in pixels, inside the border.
-		return new Rect(slot.InternalLeft + slotBorderTickness, slot.InternalTop + slotBorderTickness, slot.InternalWidth - num, slot.InternalHeight - num);
+		return new Rect(slot.InternalLeft + slotBorderTickness, slot.InternalTop + slotBorderTickness, slot.InternalWidth - totalBorderThickness, slot.InternalHeight - totalBorderThickness);
 	}
 
 	private Rect SlotTexCoords(GlyphSlot slot)
