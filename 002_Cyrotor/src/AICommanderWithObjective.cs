@@ -69,13 +69,13 @@ public abstract class AICommanderWithObjective : AICommander
 
     public override float GetPillageModifier(AICommanderMission mission)
     {
-        float num = 0f;
+        float pillageBoost = 0f;
         if (mission != null)
         {
-            num = mission.PillageBoost;
+            pillageBoost = mission.PillageBoost;
         }
         // With no mission the boost is 0, and only the global pillage modifier is passed to Boost.
-        return AILayer.Boost(this.GlobalPillageModifier, num);
+        return AILayer.Boost(this.GlobalPillageModifier, pillageBoost);
     }
 
     public override bool IsMissionFinished(bool forceStop)
