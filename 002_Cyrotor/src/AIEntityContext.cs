@@ -32,8 +32,7 @@ public class AIEntityContext
 	/// </summary>
 	public float GetMaximalValue(StaticString modifierName)
 	{
-		float num = Runtime.Registry.GetValue<float>(RegistryPath + modifierName, 0f);
-		return num;
+		return Runtime.Registry.GetValue<float>(RegistryPath + modifierName, 0f);
 	}
 
 	/// <summary>
