@@ -103,8 +103,8 @@ public abstract class AILayer_BaseNavy : AILayer
             writer.WriteAttributeString<int>("RegionCount", this.NavyRegions.Count);
             for (int i = 0; i < this.NavyRegions.Count; i++)
             {
-                BaseNavyRegionData aiRegionData2 = this.NavyRegions[i];
-                writer.WriteElementSerializable<BaseNavyRegionData>("Region", ref aiRegionData2);
+                BaseNavyRegionData regionData = this.NavyRegions[i];
+                writer.WriteElementSerializable<BaseNavyRegionData>("Region", ref regionData);
             }
             writer.WriteEndElement();
         }
@@ -115,8 +115,8 @@ public abstract class AILayer_BaseNavy : AILayer
             writer.WriteAttributeString<int>("ArmyCount", this.armies.Count);
             for (int i = 0; i < this.armies.Count; i++)
             {
-                BaseNavyArmy aiNavyArmy2 = this.armies[i];
-                writer.WriteElementSerializable<BaseNavyArmy>("Army", ref aiNavyArmy2);
+                BaseNavyArmy navyArmy = this.armies[i];
+                writer.WriteElementSerializable<BaseNavyArmy>("Army", ref navyArmy);
             }
             writer.WriteEndElement();
         }
@@ -485,14 +485,14 @@ public abstract class AILayer_BaseNavy : AILayer
         }
         else if (e.Action == CollectionChangeAction.Remove)
         {
-            Army element = e.Element as Army;
-            if (element == null)
+            Army removedArmy = e.Element as Army;
+            if (removedArmy == null)
             {
                 return;
             }
 
             // Only the entry whose garrison matches the removed army is released.
-            BaseNavyArmy army = this.armies.Find(match => match.Garrison.GUID == element.GUID);
+            BaseNavyArmy army = this.armies.Find(match => match.Garrison.GUID == removedArmy.GUID);
             if (army != null)
             {
                 army.Release();
