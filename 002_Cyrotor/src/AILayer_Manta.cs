@@ -69,23 +69,23 @@ public class AILayer_Manta : AILayerCommanderController
 		base.ReadXml(reader);
 		// Attributes must be read before ReadStartElement, which moves past the element and its
 		// attributes.
-		int attribute = reader.GetAttribute<int>("ZoneCount");
+		int zoneCount = reader.GetAttribute<int>("ZoneCount");
 		reader.ReadStartElement("MantaZones");
 		this.mantaZones.Clear();
-		for (int i = 0; i < attribute; i++)
+		for (int i = 0; i < zoneCount; i++)
 		{
 			MantaZone mantaZone = new MantaZone(this.AIEntity.Empire);
 			// A missing ArmyGuid reads as 0 because WriteXml omits it for zones with no army. The
 			// lookup then fails and the zone stays unassigned.
-			GameEntityGUID orStore = (GameEntityGUID)reader.GetAttribute<ulong>("ArmyGuid", 0uL);
+			GameEntityGUID armyGuid = (GameEntityGUID)reader.GetAttribute<ulong>("ArmyGuid", 0uL);
 			AIData_Army army = null;
-			if (this.aiDataRepositoryHelper.TryGetAIData<AIData_Army>(orStore, out army))
+			if (this.aiDataRepositoryHelper.TryGetAIData<AIData_Army>(armyGuid, out army))
 			{
 				mantaZone.AssignArmy(army);
 			}
-			int attribute2 = reader.GetAttribute<int>("RegionCount");
+			int regionCount = reader.GetAttribute<int>("RegionCount");
 			reader.ReadStartElement("MantaZone");
-			for (int j = 0; j < attribute2; j++)
+			for (int j = 0; j < regionCount; j++)
 			{
 				int index = reader.ReadElementString<int>("RegionIndex");
 				mantaZone.AddRegion(this.worldAtlasAIHelper.GetRegionData(this.AIEntity.Empire.Index, index));
@@ -122,24 +122,24 @@ public class AILayer_Manta : AILayerCommanderController
 
 	private void InitializeZone()
 	{
-		List<int> list = new List<int>();
-		List<AIRegionData> list2 = new List<AIRegionData>();
+		List<int> seededRegionIndices = new List<int>();
+		List<AIRegionData> regionsToSort = new List<AIRegionData>();
 		for (int i = 0; i < this.worldPositionningService.World.Continents.Length; i++)
 		{
 			Continent continent = this.worldPositionningService.World.Continents[i];
 			if (!continent.IsOcean && !continent.IsWasteland)
 			{
-				this.FillRegionToSort(continent, ref list2);
+				this.FillRegionToSort(continent, ref regionsToSort);
 				MantaZone mantaZone = null;
-				for (int j = 0; j < list2.Count; j++)
+				for (int j = 0; j < regionsToSort.Count; j++)
 				{
-					AIRegionData aIRegionData = list2[j];
+					AIRegionData regionData = regionsToSort[j];
 					// Each region seeds or joins a zone at most once per call.
-					if (!list.Contains(aIRegionData.RegionIndex) && !this.usedRegion.Contains(aIRegionData.RegionIndex))
+					if (!seededRegionIndices.Contains(regionData.RegionIndex) && !this.usedRegion.Contains(regionData.RegionIndex))
 					{
-						list.Add(aIRegionData.RegionIndex);
-						this.usedRegion.Add(aIRegionData.RegionIndex);
-						if (aIRegionData.Region.IsLand)
+						seededRegionIndices.Add(regionData.RegionIndex);
+						this.usedRegion.Add(regionData.RegionIndex);
+						if (regionData.Region.IsLand)
 						{
 							// A new zone starts when there is none yet or the current one has
 							// reached limitRegionPerZone.
@@ -148,18 +148,18 @@ public class AILayer_Manta : AILayerCommanderController
 								mantaZone = new MantaZone(this.AIEntity.Empire);
 								this.mantaZones.Add(mantaZone);
 							}
-							mantaZone.AddRegion(aIRegionData);
-							int num = 0;
+							mantaZone.AddRegion(regionData);
+							int nextRegionToGrow = 0;
 							// The zone grows by expanding its regions in order from the first. The
 							// loop ends when the zone is full or every region in it has been
 							// expanded.
-							while (num < mantaZone.Regions.Count)
+							while (nextRegionToGrow < mantaZone.Regions.Count)
 							{
 								if (mantaZone.Regions.Count >= this.limitRegionPerZone)
 								{
 									break;
 								}
-								this.GrowZone(mantaZone, ref num);
+								this.GrowZone(mantaZone, ref nextRegionToGrow);
 							}
 						}
 					}
@@ -170,10 +170,10 @@ public class AILayer_Manta : AILayerCommanderController
 
 	private void GrowZone(MantaZone mantaZone, ref int nextRegionToGrow)
 	{
-		AIRegionData aIRegionData = mantaZone.Regions[nextRegionToGrow];
-		for (int i = 0; i < aIRegionData.Region.Borders.Length; i++)
+		AIRegionData grownRegionData = mantaZone.Regions[nextRegionToGrow];
+		for (int i = 0; i < grownRegionData.Region.Borders.Length; i++)
 		{
-			int neighbourRegionIndex = aIRegionData.Region.Borders[i].NeighbourRegionIndex;
+			int neighbourRegionIndex = grownRegionData.Region.Borders[i].NeighbourRegionIndex;
 			// usedRegion spans all zones, so each neighbour is considered only once during
 			// initialization.
 			if (!this.usedRegion.Contains(neighbourRegionIndex))
@@ -197,17 +197,17 @@ public class AILayer_Manta : AILayerCommanderController
 
     private void UpdateZones()
     {
-        int x;
+        int zoneIndex;
 
-        for (x = 0; x < this.mantaZones.Count; x++)
+        for (zoneIndex = 0; zoneIndex < this.mantaZones.Count; zoneIndex++)
 		{
 			// A zone is freed when its army has no game entity or no commander, so another army
 			// can take it.
-			if (this.mantaZones[x].Manta != null && (this.mantaZones[x].Manta.GameEntity == null || this.GetMantaCommander(this.mantaZones[x].Manta) == null))
+			if (this.mantaZones[zoneIndex].Manta != null && (this.mantaZones[zoneIndex].Manta.GameEntity == null || this.GetMantaCommander(this.mantaZones[zoneIndex].Manta) == null))
 			{
-				this.mantaZones[x].AssignArmy(null);
+				this.mantaZones[zoneIndex].AssignArmy(null);
 			}
-			this.mantaZones[x].UpdateScore();
+			this.mantaZones[zoneIndex].UpdateScore();
 		}
 
         // Negating the comparison sorts zones by descending MantaZoneScore.
@@ -239,13 +239,13 @@ public class AILayer_Manta : AILayerCommanderController
 		this.worldAtlasAIHelper = AIScheduler.Services.GetService<IWorldAtlasAIHelper>();
 		this.solitaryTags = new Tags();
 		this.solitaryTags.AddTag(DownloadableContent9.TagSolitary);
-		IGameService service = Services.GetService<IGameService>();
-		this.worldPositionningService = service.Game.Services.GetService<IWorldPositionningService>();
+		IGameService gameService = Services.GetService<IGameService>();
+		this.worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
 		this.endTurnService = Services.GetService<IEndTurnService>();
-		IDownloadableContentService service2 = Services.GetService<IDownloadableContentService>();
+		IDownloadableContentService downloadableContentService = Services.GetService<IDownloadableContentService>();
 		// Both passes are registered only when this content is shared. Without them, objectives
 		// and needs are never run for this layer.
-		if (service2.IsShared(DownloadableContent13.ReadOnlyName))
+		if (downloadableContentService.IsShared(DownloadableContent13.ReadOnlyName))
 		{
 			this.AIEntity.RegisterPass(AIEntity.Passes.RefreshObjectives.ToString(), "AILayer_Manta_RefreshObjectives", new AIEntity.AIAction(this.RefreshObjectives), this, new StaticString[0]);
 			this.AIEntity.RegisterPass(AIEntity.Passes.ExecuteNeeds.ToString(), "AILayer_Manta_ExecuteNeeds", new AIEntity.AIAction(this.ExecuteNeeds), this, new StaticString[0]);
@@ -311,9 +311,9 @@ public class AILayer_Manta : AILayerCommanderController
 		base.RefreshObjectives(context, pass);
 		this.mantaConstructionMessages.Clear();
 		this.GatherMantaArmies();
-		float num = this.ComputeWantedMantaNumber();
+		float wantedMantaCount = this.ComputeWantedMantaNumber();
 		// Messages are refreshed or posted only while there are fewer manta armies than wanted.
-		if ((float)this.mantaArmies.Count < num)
+		if ((float)this.mantaArmies.Count < wantedMantaCount)
 		{
 			UnitDesign bestMantaUnitDesign = this.GetBestMantaUnitDesign();
 			if (bestMantaUnitDesign != null)
@@ -327,23 +327,23 @@ public class AILayer_Manta : AILayerCommanderController
 				});
 				float globalPriority = this.GlobalMantaConstructionPriority();
 				float localPriority = this.LocalMantaConstructionPriority();
-				EvaluableMessage_SolitaryUnit evaluableMessage_SolitaryUnit = null;
+				EvaluableMessage_SolitaryUnit constructionMessage = null;
 				// The int index is compared with a float, so the loop runs from the army count up
-				// to ceil(num). For example, num 2.5 with one army runs it twice. Live messages are
+				// to ceil(wantedMantaCount). For example, wantedMantaCount 2.5 with one army runs it twice. Live messages are
 				// reused first, and new ones are posted only when those run out.
-				for (int i = this.mantaArmies.Count; i < num; i++)
+				for (int i = this.mantaArmies.Count; i < wantedMantaCount; i++)
 				{
 					if (this.mantaConstructionMessages.Count > 0)
 					{
-						evaluableMessage_SolitaryUnit = this.mantaConstructionMessages[0];
+						constructionMessage = this.mantaConstructionMessages[0];
 						this.mantaConstructionMessages.RemoveAt(0);
 					}
 					else
 					{
-						evaluableMessage_SolitaryUnit = new EvaluableMessage_SolitaryUnit(new HeuristicValue(0f), new HeuristicValue(0f), bestMantaUnitDesign, -1, 1, AILayer_AccountManager.MilitaryAccountName);
-						this.AIEntity.AIPlayer.Blackboard.AddMessage(evaluableMessage_SolitaryUnit);
+						constructionMessage = new EvaluableMessage_SolitaryUnit(new HeuristicValue(0f), new HeuristicValue(0f), bestMantaUnitDesign, -1, 1, AILayer_AccountManager.MilitaryAccountName);
+						this.AIEntity.AIPlayer.Blackboard.AddMessage(constructionMessage);
 					}
-					evaluableMessage_SolitaryUnit.Refresh(globalPriority, localPriority);
+					constructionMessage.Refresh(globalPriority, localPriority);
 				}
 			}
 		}
@@ -355,27 +355,27 @@ public class AILayer_Manta : AILayerCommanderController
 		this.mantaArmies.Clear();
 		for (int i = 0; i < this.departmentOfDefense.Armies.Count; i++)
 		{
-			AIData_Army aIData = this.aiDataRepositoryHelper.GetAIData<AIData_Army>(this.departmentOfDefense.Armies[i].GUID);
-			if (aIData != null && aIData.IsManta)
+			AIData_Army armyData = this.aiDataRepositoryHelper.GetAIData<AIData_Army>(this.departmentOfDefense.Armies[i].GUID);
+			if (armyData != null && armyData.IsManta)
 			{
-				this.mantaArmies.Add(aIData);
+				this.mantaArmies.Add(armyData);
 			}
 		}
 	}
 
 	private float ComputeWantedMantaNumber()
 	{
-		float num = 0f;
+		float wantedCount = 0f;
 		if (this.maxMantaCountCurve != null)
 		{
 			// The turn is divided by a float, so the curve input is a fraction of
 			// maxMantaTurnCount. For example, turn 150 with the default 300 gives 0.5.
-			num = this.maxMantaCountCurve.Evaluate(this.endTurnService.Turn / this.maxMantaTurnCount);
+			wantedCount = this.maxMantaCountCurve.Evaluate(this.endTurnService.Turn / this.maxMantaTurnCount);
 		}
-		// Without a curve, num stays 0 and Mathf.Max raises it to 1. With a curve value of 0.6 and
+		// Without a curve, wantedCount stays 0 and Mathf.Max raises it to 1. With a curve value of 0.6 and
 		// maxMantaCount 5, the result is 3.
-		num *= this.maxMantaCount;
-		return Mathf.Max(num, 1f);
+		wantedCount *= this.maxMantaCount;
+		return Mathf.Max(wantedCount, 1f);
 	}
 
 	private float GlobalMantaConstructionPriority()
@@ -392,45 +392,45 @@ public class AILayer_Manta : AILayerCommanderController
 	{
 		this.mantaUnitDesignData.Clear();
 		this.unitDesignDataRepository.FillUnitDesignByTags(this.AIEntity.Empire.Index, ref this.mantaUnitDesignData, this.solitaryTags);
-		UnitDesign result = null;
+		UnitDesign unitDesign = null;
 		// The list is walked backwards so that RemoveAt(i) does not skip the next entry.
 		for (int i = this.mantaUnitDesignData.Count - 1; i >= 0; i--)
 		{
 			// Designs missing from the database are kept here. The scoring loop skips them.
-			if (this.departmentOfDefense.UnitDesignDatabase.TryGetValue(this.mantaUnitDesignData[i].UnitDesignModel, out result, false))
+			if (this.departmentOfDefense.UnitDesignDatabase.TryGetValue(this.mantaUnitDesignData[i].UnitDesignModel, out unitDesign, false))
 			{
-				if (result.Hidden)
+				if (unitDesign.Hidden)
 				{
 					this.mantaUnitDesignData.RemoveAt(i);
 				}
-				else if (!result.CheckAgainstTag(DownloadableContent13.UnitTypeManta))
+				else if (!unitDesign.CheckAgainstTag(DownloadableContent13.UnitTypeManta))
 				{
 					this.mantaUnitDesignData.RemoveAt(i);
 				}
 				else
 				{
-					this.missingResources = this.departmentOfTheTreasury.GetConstructibleMissingRessources(this.AIEntity.Empire, result);
+					this.missingResources = this.departmentOfTheTreasury.GetConstructibleMissingRessources(this.AIEntity.Empire, unitDesign);
 					if (this.missingResources != null && this.missingResources.Count > 0)
 					{
-						float num = 0f;
+						float missingResourceRatio = 0f;
 						for (int j = 0; j < this.missingResources.Count; j++)
 						{
 							// The sum of missing fractions is divided by the number of instant
 							// costs. For example, two instant costs missing 30 of 100 and 50 of
 							// 100 give (0.3 + 0.5) / 2 = 0.4. That reaches the 0.4 limit, so the
 							// design is dropped.
-							num += this.missingResources[j].MissingResourceValue / this.missingResources[j].AskedResourceValue;
+							missingResourceRatio += this.missingResources[j].MissingResourceValue / this.missingResources[j].AskedResourceValue;
 						}
-						float num2 = 0f;
-						for (int k = 0; k < result.Costs.Length; k++)
+						float instantCostCount = 0f;
+						for (int k = 0; k < unitDesign.Costs.Length; k++)
 						{
-							if (result.Costs[k].Instant)
+							if (unitDesign.Costs[k].Instant)
 							{
-								num2 += 1f;
+								instantCostCount += 1f;
 							}
 						}
-						num /= num2;
-						if (num >= 0.4f)
+						missingResourceRatio /= instantCostCount;
+						if (missingResourceRatio >= 0.4f)
 						{
 							this.mantaUnitDesignData.RemoveAt(i);
 						}
@@ -442,24 +442,24 @@ public class AILayer_Manta : AILayerCommanderController
 		{
 			return null;
 		}
-		float num3 = 0f;
-		UnitDesign result2 = null;
+		float bestScore = 0f;
+		UnitDesign bestUnitDesign = null;
 		for (int l = 0; l < this.mantaUnitDesignData.Count; l++)
 		{
-			if (this.departmentOfDefense.UnitDesignDatabase.TryGetValue(this.mantaUnitDesignData[l].UnitDesignModel, out result, false))
+			if (this.departmentOfDefense.UnitDesignDatabase.TryGetValue(this.mantaUnitDesignData[l].UnitDesignModel, out unitDesign, false))
 			{
-				float num4 = this.ComputeMantaDesignScore(this.mantaUnitDesignData[l], result);
+				float score = this.ComputeMantaDesignScore(this.mantaUnitDesignData[l], unitDesign);
 				// The comparison is strict and the best value starts at zero. A design with
 				// military power of zero or less is never chosen, so null can be returned even
 				// when the list is not empty.
-				if (num4 > num3)
+				if (score > bestScore)
 				{
-					num3 = num4;
-					result2 = result;
+					bestScore = score;
+					bestUnitDesign = unitDesign;
 				}
 			}
 		}
-		return result2;
+		return bestUnitDesign;
 	}
 
 	private float ComputeMantaDesignScore(AIUnitDesignData unitDesignData, UnitDesign unitDesign)
@@ -471,12 +471,12 @@ public class AILayer_Manta : AILayerCommanderController
 	{
 		this.UpdateZones();
 
-        bool flag = true;
+        bool assignmentChanged = true;
         // Passes repeat until one whole pass changes no assignment. Moving one army frees or takes
         // a zone, and that shifts the boosts the other armies see.
-        while (flag)
+        while (assignmentChanged)
         {
-            flag = false;
+            assignmentChanged = false;
             for (int i = 0; i < this.mantaArmies.Count; i++)
             {
                 AICommander_Manta mantaCommander = this.GetMantaCommander(this.mantaArmies[i]);
@@ -492,11 +492,11 @@ public class AILayer_Manta : AILayerCommanderController
                 this.GoThroughZone(this.mantaArmies[i], out mantaZone);
                 if (mantaZone != mantaCommander.MantaZone)
                 {
-                    flag = true;
+                    assignmentChanged = true;
                     if (mantaZone != null && mantaZone.Manta != null)
                     {
-                        AICommander_Manta mantaCommander2 = this.GetMantaCommander(mantaZone.Manta);
-                        mantaCommander2.ChangeMantaMission(AILayer_Manta.MantaMission.Explore, null);
+                        AICommander_Manta zoneHolderCommander = this.GetMantaCommander(mantaZone.Manta);
+                        zoneHolderCommander.ChangeMantaMission(AILayer_Manta.MantaMission.Explore, null);
                     }
                     // The old zone is released before the mission changes. The new zone then
                     // records this army.
@@ -535,24 +535,24 @@ public class AILayer_Manta : AILayerCommanderController
 	private void GoThroughZone(AIData_Army army, out MantaZone nextZone)
 	{
 		nextZone = null;
-		float propertyValue = army.Army.GetPropertyValue(SimulationProperties.MaximumMovement);
-		float num = 0f;
+		float maximumMovement = army.Army.GetPropertyValue(SimulationProperties.MaximumMovement);
+		float bestScore = 0f;
 		for (int i = 0; i < this.mantaZones.Count; i++)
 		{
-			float num2 = this.mantaZones[i].MantaZoneScore;
-			float num3 = 0f;
+			float zoneScore = this.mantaZones[i].MantaZoneScore;
+			float nearestDistance = 0f;
 			for (int j = 0; j < this.mantaZones[i].Regions.Count; j++)
 			{
 				float distance = this.worldPositionningService.GetDistance(army.Army.WorldPosition, this.mantaZones[i].Regions[j].Region.Barycenter);
-				if (j == 0 || distance < num3)
+				if (j == 0 || distance < nearestDistance)
 				{
-					num3 = distance;
+					nearestDistance = distance;
 				}
 			}
 			// Zone score is divided by one plus the distance to the nearest region in units of the
 			// army's maximum movement. For example, score 10, nearest barycenter 12 away and
 			// movement 4 give 10 / (1 + 3) = 2.5.
-			num2 /= 1f + num3 / propertyValue;
+			zoneScore /= 1f + nearestDistance / maximumMovement;
 			// A held zone is adjusted through AILayer.Boost: by 0.3 when this army holds it, by
 			// -0.2 when another army does. This makes an army tend to keep its own zone and to
 			// pass over zones already taken.
@@ -560,19 +560,19 @@ public class AILayer_Manta : AILayerCommanderController
 			{
 				if (this.mantaZones[i].Manta == army)
 				{
-					num2 = AILayer.Boost(num2, 0.3f);
+					zoneScore = AILayer.Boost(zoneScore, 0.3f);
 				}
 				else
 				{
-					num2 = AILayer.Boost(num2, -0.2f);
+					zoneScore = AILayer.Boost(zoneScore, -0.2f);
 				}
 			}
 			// The comparison is strict and the best value starts at zero, so a zone scoring zero
 			// or less is never picked. If no zone scores above zero, nextZone stays null. On a tie
 			// the earlier zone in the sorted list wins.
-			if (num < num2)
+			if (bestScore < zoneScore)
 			{
-				num = num2;
+				bestScore = zoneScore;
 				nextZone = this.mantaZones[i];
 			}
 		}
