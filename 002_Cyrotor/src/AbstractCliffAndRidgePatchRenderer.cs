@@ -98,10 +98,10 @@ public class AbstractCliffAndRidgePatchRenderer : DefaultBatchedPrimitivePatchRe
         Diagnostics.Assert(WorldViewTechnique.WorldController.World != null);
 
         Diagnostics.Assert(WorldViewTechnique.WorldController.WorldAtlas != null);
-        GridMap<bool> cliffmap = WorldViewTechnique.WorldController.WorldAtlas.GetMap(WorldAtlas.Maps.Ridges) as GridMap<bool>;
-        Diagnostics.Assert(cliffmap != null);
+        GridMap<bool> ridgeMap = WorldViewTechnique.WorldController.WorldAtlas.GetMap(WorldAtlas.Maps.Ridges) as GridMap<bool>;
+        Diagnostics.Assert(ridgeMap != null);
         // A version of 0 is treated as a ridge map that was never generated.
-        Diagnostics.Assert(cliffmap.Version > 0);
+        Diagnostics.Assert(ridgeMap.Version > 0);
 
         GridMap<byte> terrainmap = WorldViewTechnique.WorldController.WorldAtlas.GetMap(WorldAtlas.Maps.Terrain) as GridMap<byte>;
         Diagnostics.Assert(terrainmap != null);
@@ -121,7 +121,7 @@ public class AbstractCliffAndRidgePatchRenderer : DefaultBatchedPrimitivePatchRe
 
                 WorldPosition worldPositionRidge = new WorldPosition(globalRow, globalColumn);
 
-                bool isThereRidge = cliffmap.GetValue(worldPositionRidge);
+                bool isThereRidge = ridgeMap.GetValue(worldPositionRidge);
                 if (isThereRidge)
                 {
                     short terrainType = terrainmap.GetValue(worldPositionRidge.Row, worldPositionRidge.Column);
@@ -199,11 +199,11 @@ public class AbstractCliffAndRidgePatchRenderer : DefaultBatchedPrimitivePatchRe
 
         int localSeed = seed;
 
-        float localCliffLength2 = selectedSmallParts * SmallCliffSizeX + selectedDefaultParts * DefaultCliffSizeX;
+        float selectedCliffLength = selectedSmallParts * SmallCliffSizeX + selectedDefaultParts * DefaultCliffSizeX;
 
         // Scales X and Z of every piece by this factor so the chosen pieces end exactly at
         // cliffEnd.
-        float localfactor = cliffLength / localCliffLength2;
+        float localfactor = cliffLength / selectedCliffLength;
 
         int prefabCount = selectedSmallParts + selectedDefaultParts;
 
@@ -217,34 +217,34 @@ public class AbstractCliffAndRidgePatchRenderer : DefaultBatchedPrimitivePatchRe
             // A small piece is placed only while more small pieces than default pieces remain.
             // With 1 small and 1 default, both defaults come first.
             bool smallCliffSize = currentSmallPartsTodraw > currentDefaultPartsTodraw;
-            Vector3 localOffset2 = Vector3.zero;
-            float cliffHeight2 = cliffHeight + CliffHeightMargin;
+            Vector3 sinkOffset = Vector3.zero;
+            float paddedCliffHeight = cliffHeight + CliffHeightMargin;
             
             // Sinks a cliff shorter than one unit by the missing height, so that its top sits at
-            // cliffHeight2. Example: with height 0.6 the offset is -0.4.
-            localOffset2.y = Math.Min(cliffHeight2 - DefaultCliffSizeY, 0.0f);                    
+            // paddedCliffHeight. Example: with height 0.6 the offset is -0.4.
+            sinkOffset.y = Math.Min(paddedCliffHeight - DefaultCliffSizeY, 0.0f);                    
 
             // Pieces are never scaled below 1 in height. Taller cliffs stretch so that Y equals
-            // cliffHeight2.
-            Vector3 scaleRelative = new Vector3(localfactor, Math.Max(1.0f, cliffHeight2 / DefaultCliffSizeY), localfactor);
+            // paddedCliffHeight.
+            Vector3 scaleRelative = new Vector3(localfactor, Math.Max(1.0f, paddedCliffHeight / DefaultCliffSizeY), localfactor);
 
             if (smallCliffSize)
             {
                 Diagnostics.Assert(currentSmallPartsTodraw > 0);
                 // The position is taken along the segment as a fraction of the unscaled total
                 // length. Because of this, the pieces tile the scaled segment with no gaps.
-                SpawnCliffPrefab(defaultWorldViewTechnique, ref meshBlock, PrimitiveLayerMask.Cliff, false, cliffTerrainTypeId, Vector3.Lerp(cliffStart, cliffEnd, currentLength / localCliffLength2) + localOffset2, cliffDirection, scaleRelative, true, localSeed);
+                SpawnCliffPrefab(defaultWorldViewTechnique, ref meshBlock, PrimitiveLayerMask.Cliff, false, cliffTerrainTypeId, Vector3.Lerp(cliffStart, cliffEnd, currentLength / selectedCliffLength) + sinkOffset, cliffDirection, scaleRelative, true, localSeed);
                 // Each piece is also emitted on the Cliff2D layer, in its own block, with the same
                 // placement.
-                SpawnCliffPrefab(defaultWorldViewTechnique, ref meshBlock2D, PrimitiveLayerMask.Cliff2D, true, cliffTerrainTypeId, Vector3.Lerp(cliffStart, cliffEnd, currentLength / localCliffLength2) + localOffset2, cliffDirection, scaleRelative, true, localSeed);
+                SpawnCliffPrefab(defaultWorldViewTechnique, ref meshBlock2D, PrimitiveLayerMask.Cliff2D, true, cliffTerrainTypeId, Vector3.Lerp(cliffStart, cliffEnd, currentLength / selectedCliffLength) + sinkOffset, cliffDirection, scaleRelative, true, localSeed);
                 currentLength = currentLength + SmallCliffSizeX;
                 currentSmallPartsTodraw--;
             }
             else
             {
                 Diagnostics.Assert(currentDefaultPartsTodraw > 0);
-                SpawnCliffPrefab(defaultWorldViewTechnique, ref meshBlock, PrimitiveLayerMask.Cliff, false, cliffTerrainTypeId, Vector3.Lerp(cliffStart, cliffEnd, currentLength / localCliffLength2) + localOffset2, cliffDirection, scaleRelative, false, localSeed);
-                SpawnCliffPrefab(defaultWorldViewTechnique, ref meshBlock2D, PrimitiveLayerMask.Cliff2D, true, cliffTerrainTypeId, Vector3.Lerp(cliffStart, cliffEnd, currentLength / localCliffLength2) + localOffset2, cliffDirection, scaleRelative, false, localSeed);
+                SpawnCliffPrefab(defaultWorldViewTechnique, ref meshBlock, PrimitiveLayerMask.Cliff, false, cliffTerrainTypeId, Vector3.Lerp(cliffStart, cliffEnd, currentLength / selectedCliffLength) + sinkOffset, cliffDirection, scaleRelative, false, localSeed);
+                SpawnCliffPrefab(defaultWorldViewTechnique, ref meshBlock2D, PrimitiveLayerMask.Cliff2D, true, cliffTerrainTypeId, Vector3.Lerp(cliffStart, cliffEnd, currentLength / selectedCliffLength) + sinkOffset, cliffDirection, scaleRelative, false, localSeed);
                 currentLength = currentLength + DefaultCliffSizeX;
                 currentDefaultPartsTodraw--;
             }
@@ -306,8 +306,8 @@ public class AbstractCliffAndRidgePatchRenderer : DefaultBatchedPrimitivePatchRe
         }
         else
         {
-            GameObject gameObject = cliffPrefabData.GameObject;
-            if (gameObject == null)
+            GameObject cliffPrefab = cliffPrefabData.GameObject;
+            if (cliffPrefab == null)
             {
                 return;
             }
@@ -315,15 +315,15 @@ public class AbstractCliffAndRidgePatchRenderer : DefaultBatchedPrimitivePatchRe
             Vector3 localforward = Vector3.zero;
             localforward.x = 1.0f;
 
-            GameObject gameObject2 = (GameObject)UnityEngine.Object.Instantiate(gameObject);
-            gameObject2.transform.parent = WorldPatch.RootedTransform;
-            gameObject2.transform.position = Vector3.zero;
-            gameObject2.transform.localPosition = offsetPositionCliff;
-            gameObject2.transform.localScale = cliffLocalScale;
-            gameObject2.transform.localRotation = Quaternion.FromToRotation(localforward, -cliffDirection);
+            GameObject cliffInstance = (GameObject)UnityEngine.Object.Instantiate(cliffPrefab);
+            cliffInstance.transform.parent = WorldPatch.RootedTransform;
+            cliffInstance.transform.position = Vector3.zero;
+            cliffInstance.transform.localPosition = offsetPositionCliff;
+            cliffInstance.transform.localScale = cliffLocalScale;
+            cliffInstance.transform.localRotation = Quaternion.FromToRotation(localforward, -cliffDirection);
 
             // The row and column are -1 because a cliff piece is not registered to a single tile.
-            AddGameObject(-1, -1, gameObject2, true, layerMask);
+            AddGameObject(-1, -1, cliffInstance, true, layerMask);
         }
     }
 
@@ -394,36 +394,36 @@ public class AbstractCliffAndRidgePatchRenderer : DefaultBatchedPrimitivePatchRe
                 for (int n = 0; n < ridgePrefabData.InstancingIconInfos.Length; n++)
                 {
                     DecorationPrefabData.InstancingIconInfo instancingIconInfo = ridgePrefabData.InstancingIconInfos[n];
-                    Vector3 position2 = localScaleMatrix.MultiplyPoint(instancingIconInfo.Position);
+                    Vector3 iconPosition = localScaleMatrix.MultiplyPoint(instancingIconInfo.Position);
 
-                    InstanciedMeshHelpers.AddIconInstance(defaultWorldViewTechnique.HxTechniqueGraphicData.InstanciedMeshHolders, meshBlock, position2, textureDirection, instancingIconInfo.TexCoord, instancingIconInfo.WorldScale, instancingIconInfo.TextureScale, instancingIconInfo.MeshIndex);
+                    InstanciedMeshHelpers.AddIconInstance(defaultWorldViewTechnique.HxTechniqueGraphicData.InstanciedMeshHolders, meshBlock, iconPosition, textureDirection, instancingIconInfo.TexCoord, instancingIconInfo.WorldScale, instancingIconInfo.TextureScale, instancingIconInfo.MeshIndex);
                 }
             }
 
             // Adds whatever scene-object parts of the prefab are not covered by the instanced
             // meshes.
-            AddGameObjectWithoutMeshIFN((int)worldPosition.Row, (int)worldPosition.Column, ridgePrefabData, ridgePosition, PrimitiveLayerMask.Ridge);
+            AddGameObjectWithoutMeshIFN(worldPosition.Row, worldPosition.Column, ridgePrefabData, ridgePosition, PrimitiveLayerMask.Ridge);
         }
         else
         {
             DecorationPrefabData ridgePrefabData = oneTerrainTypeGraphicData.GetRidgePrefabData(randomValue);
 
-            GameObject gameObject = ridgePrefabData.GameObject;
-            if (gameObject == null)
+            GameObject ridgePrefab = ridgePrefabData.GameObject;
+            if (ridgePrefab == null)
             {
                 return;
             }
 
-            GameObject gameObject2 = (GameObject)UnityEngine.Object.Instantiate(gameObject);
-            gameObject2.transform.parent = WorldPatch.RootedTransform;
-            gameObject2.transform.position = Vector3.zero;
-            gameObject2.transform.localPosition = ridgePosition;
-            gameObject2.transform.localScale = localScale;
+            GameObject ridgeInstance = (GameObject)UnityEngine.Object.Instantiate(ridgePrefab);
+            ridgeInstance.transform.parent = WorldPatch.RootedTransform;
+            ridgeInstance.transform.position = Vector3.zero;
+            ridgeInstance.transform.localPosition = ridgePosition;
+            ridgeInstance.transform.localScale = localScale;
             // Setting forward here rotates +Z toward the ridge direction, while the instanced path
             // rotates +X.
-            gameObject2.transform.forward = ridgeDirection;
+            ridgeInstance.transform.forward = ridgeDirection;
 
-            AddGameObject(worldPosition.Row, worldPosition.Column, gameObject2, true, PrimitiveLayerMask.Ridge);
+            AddGameObject(worldPosition.Row, worldPosition.Column, ridgeInstance, true, PrimitiveLayerMask.Ridge);
         }
     }
 }
