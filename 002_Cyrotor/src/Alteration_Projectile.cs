@@ -139,55 +139,55 @@ public class Alteration_Projectile : Alteration
 
     private void LaunchProjectile()
     {
-        WorldBattleUnit worldBattleUnit = this.sourceBattleUnit;
-        WorldBattleUnit worldBattleUnit2 = this.targetBattleUnit;
-        WorldBattlePawn worldBattlePawn = this.sourceBattlePawn;
-        WorldBattlePawn worldBattlePawn2 = this.targetBattlePawn;
-        BattleActionData_Projectile battleActionData_Projectile = this.projectileData;
-        if (battleActionData_Projectile == null || worldBattleUnit2 == null)
+        WorldBattleUnit sourceUnit = this.sourceBattleUnit;
+        WorldBattleUnit targetUnit = this.targetBattleUnit;
+        WorldBattlePawn sourcePawn = this.sourceBattlePawn;
+        WorldBattlePawn targetPawn = this.targetBattlePawn;
+        BattleActionData_Projectile launchData = this.projectileData;
+        if (launchData == null || targetUnit == null)
         {
             return;
         }
 
         Transform startingTransform;
-        if (!this.bindedOnUnits && worldBattlePawn != null)
+        if (!this.bindedOnUnits && sourcePawn != null)
         {
             // The origin bone is searched by name. If it is missing, the pawn's own transform is
             // used.
-            startingTransform = worldBattlePawn.transform.Search(battleActionData_Projectile.OriginBoneName);
+            startingTransform = sourcePawn.transform.Search(launchData.OriginBoneName);
             if (startingTransform == null)
             {
-                startingTransform = worldBattlePawn.transform;
+                startingTransform = sourcePawn.transform;
             }
         }
         else
         {
-            startingTransform = worldBattleUnit.PawnBarycenterDummy.transform;
+            startingTransform = sourceUnit.PawnBarycenterDummy.transform;
         }
         // The offset is expressed in the start transform's local frame and is rotated with it.
-        Vector3 position = startingTransform.position + startingTransform.rotation * battleActionData_Projectile.LocalOriginOffset;
+        Vector3 startPosition = startingTransform.position + startingTransform.rotation * launchData.LocalOriginOffset;
 
-        Transform targetTransform = worldBattleUnit2.PawnBarycenterDummy.transform;
-        if (!this.bindedOnUnits && worldBattlePawn2 != null)
+        Transform targetTransform = targetUnit.PawnBarycenterDummy.transform;
+        if (!this.bindedOnUnits && targetPawn != null)
         {
-            targetTransform = worldBattlePawn2.transform.Search(battleActionData_Projectile.TargetBoneName);
+            targetTransform = targetPawn.transform.Search(launchData.TargetBoneName);
             if (targetTransform == null)
             {
-                targetTransform = worldBattlePawn2.transform;
+                targetTransform = targetPawn.transform;
             }
         }
-        Vector3 vector = targetTransform.position + targetTransform.rotation * battleActionData_Projectile.LocalTargetOffset;
+        Vector3 targetPosition = targetTransform.position + targetTransform.rotation * launchData.LocalTargetOffset;
         // Up to 0.2 units of random jitter so several shots at the same target do not land on one
         // point.
-        vector += UnityEngine.Random.insideUnitSphere * 0.2f;
-        BezierPathDetailed bezierPathDetailed = this.BuildProjectileMotionSpline(position, vector, battleActionData_Projectile);
-        UnityEngine.Object original = Resources.Load(battleActionData_Projectile.AssetPath);
+        targetPosition += UnityEngine.Random.insideUnitSphere * 0.2f;
+        BezierPathDetailed bezierPathDetailed = this.BuildProjectileMotionSpline(startPosition, targetPosition, launchData);
+        UnityEngine.Object original = Resources.Load(launchData.AssetPath);
         if (original != null)
         {
-            GameObject gameObject = UnityEngine.Object.Instantiate(original) as GameObject;
-            if (gameObject != null)
+            GameObject projectileObject = UnityEngine.Object.Instantiate(original) as GameObject;
+            if (projectileObject != null)
             {
-                gameObject.transform.position = position;
+                projectileObject.transform.position = startPosition;
                 // The projectile points along the first arc of the path. It falls back to the
                 // source orientation when there is no path.
                 Quaternion rotation = startingTransform.rotation;
@@ -199,11 +199,11 @@ public class Alteration_Projectile : Alteration
                         rotation = arcByIndex.Rotation;
                     }
                 }
-                gameObject.transform.rotation = rotation;
-                WorldBattleProjectile worldBattleProjectile = gameObject.GetComponent<WorldBattleProjectile>();
+                projectileObject.transform.rotation = rotation;
+                WorldBattleProjectile worldBattleProjectile = projectileObject.GetComponent<WorldBattleProjectile>();
                 if (worldBattleProjectile == null)
                 {
-                    worldBattleProjectile = gameObject.AddComponent<WorldBattleProjectile>();
+                    worldBattleProjectile = projectileObject.AddComponent<WorldBattleProjectile>();
                 }
                 if (worldBattleProjectile != null)
                 {
@@ -220,7 +220,7 @@ public class Alteration_Projectile : Alteration
                     }
                     // Speed is scaled here and the scale is also passed on. A speed of 10 at scale
                     // 2 gives 20.
-                    worldBattleProjectile.Init(bezierPathDetailed, battleActionData_Projectile.Speed * animatorScale, this.projectileData.ProgressionRatioBeforeFadeOut, animatorScale);
+                    worldBattleProjectile.Init(bezierPathDetailed, launchData.Speed * animatorScale, this.projectileData.ProgressionRatioBeforeFadeOut, animatorScale);
                     worldBattleProjectile.ProjectileHit += new EventHandler(this.WorldBattleProjectile_ProjectileHit);
                     if (this.WorldBattlePawn != null)
                     {
@@ -230,9 +230,9 @@ public class Alteration_Projectile : Alteration
                     this.runningProjectiles.Add(worldBattleProjectile);
                     this.launchInfos[worldBattleProjectile] = new ProjectileLaunchInfo
                     {
-                        ProjectileData = battleActionData_Projectile,
-                        TargetBattlePawn = worldBattlePawn2,
-                        TargetBattleUnit = worldBattleUnit2
+                        ProjectileData = launchData,
+                        TargetBattlePawn = targetPawn,
+                        TargetBattleUnit = targetUnit
                     };
                 }
             }
@@ -247,32 +247,32 @@ public class Alteration_Projectile : Alteration
     {
         if (this.sourceBattlePawn == null && this.sourceBattleUnit != null)
         {
-            List<WorldBattlePawn> list = new List<WorldBattlePawn>(this.sourceBattleUnit.WorldPawns.Length);
+            List<WorldBattlePawn> livingSourcePawns = new List<WorldBattlePawn>(this.sourceBattleUnit.WorldPawns.Length);
             for (int i = 0; i < this.sourceBattleUnit.WorldPawns.Length; i++)
             {
                 if (this.sourceBattleUnit.WorldPawns[i].IsAlive)
                 {
-                    list.Add(this.sourceBattleUnit.WorldPawns[i]);
+                    livingSourcePawns.Add(this.sourceBattleUnit.WorldPawns[i]);
                 }
             }
-            if (list.Count > 0)
+            if (livingSourcePawns.Count > 0)
             {
-                int index = UnityEngine.Random.Range(0, list.Count);
-                this.sourceBattlePawn = list[index];
+                int sourcePawnIndex = UnityEngine.Random.Range(0, livingSourcePawns.Count);
+                this.sourceBattlePawn = livingSourcePawns[sourcePawnIndex];
             }
         }
-        List<WorldBattlePawn> list2 = new List<WorldBattlePawn>(this.targetBattleUnit.WorldPawns.Length);
+        List<WorldBattlePawn> livingTargetPawns = new List<WorldBattlePawn>(this.targetBattleUnit.WorldPawns.Length);
         for (int j = 0; j < this.targetBattleUnit.WorldPawns.Length; j++)
         {
             if (this.targetBattleUnit.WorldPawns[j].IsAlive)
             {
-                list2.Add(this.targetBattleUnit.WorldPawns[j]);
+                livingTargetPawns.Add(this.targetBattleUnit.WorldPawns[j]);
             }
         }
-        if (list2.Count > 0)
+        if (livingTargetPawns.Count > 0)
         {
-            int index2 = UnityEngine.Random.Range(0, list2.Count);
-            this.targetBattlePawn = list2[index2];
+            int targetPawnIndex = UnityEngine.Random.Range(0, livingTargetPawns.Count);
+            this.targetBattlePawn = livingTargetPawns[targetPawnIndex];
         }
     }
 
@@ -282,11 +282,11 @@ public class Alteration_Projectile : Alteration
     /// </summary>
     private BezierPathDetailed BuildProjectileMotionSpline(Vector3 startingPosition, Vector3 targetPosition, BattleActionData_Projectile projectileData)
     {
-        Vector3[] array = null;
+        Vector3[] controlPoints = null;
         float angle = projectileData.Angle;
         if (projectileData.Trajectory == BattleActionData_Projectile.TrajectoryType.linear)
         {
-            array = new Vector3[]
+            controlPoints = new Vector3[]
             {
                 startingPosition,
                 targetPosition
@@ -294,23 +294,22 @@ public class Alteration_Projectile : Alteration
         }
         else
         {
-            array = new Vector3[3];
-            Vector3 vector = targetPosition - startingPosition;
-            float magnitude = vector.magnitude;
-            // Converts degrees to radians.
-            float num = angle * 0.0174532924f;
+            controlPoints = new Vector3[3];
+            Vector3 startToTarget = targetPosition - startingPosition;
+            float distance = startToTarget.magnitude;
+            float angleInRadians = angle * Mathf.Deg2Rad;
             // Arc height is tan(angle) times half the distance. At 45 degrees over 10 units the
             // control point is 5 units above the midpoint.
-            float num2 = Mathf.Tan(num) * magnitude * 0.5f;
-            Vector3 voverride = startingPosition + Vector3.up * num2 + vector * 0.5f;
-            array[0] = startingPosition;
-            array[1] = voverride;
-            array[2] = targetPosition;
+            float arcHeight = Mathf.Tan(angleInRadians) * distance * 0.5f;
+            Vector3 arcControlPoint = startingPosition + Vector3.up * arcHeight + startToTarget * 0.5f;
+            controlPoints[0] = startingPosition;
+            controlPoints[1] = arcControlPoint;
+            controlPoints[2] = targetPosition;
         }
-        Diagnostics.Assert(array != null);
+        Diagnostics.Assert(controlPoints != null);
         // Path built with fixed 0.05 resolution, plus speed reduction and accel/brake distances
         // from the data.
-        BezierPathDetailed bezierPathDetailed = new BezierPathDetailed(array, 0.05f, 0f, projectileData.SpeedReductionFactorMax, projectileData.AccelerationDistance, projectileData.BrakingDistance);
+        BezierPathDetailed bezierPathDetailed = new BezierPathDetailed(controlPoints, 0.05f, 0f, projectileData.SpeedReductionFactorMax, projectileData.AccelerationDistance, projectileData.BrakingDistance);
         bezierPathDetailed.BuildCurve();
         // Start and target points must differ, or the curve has zero length.
         Diagnostics.Assert(bezierPathDetailed.CurveLength > 0.0001f);
