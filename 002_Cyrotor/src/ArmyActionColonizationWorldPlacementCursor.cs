@@ -151,28 +151,28 @@ public class ArmyActionColonizationWorldPlacementCursor : ArmyActionWorldCursor,
         {
             InterpreterContext interpreterContext = new InterpreterContext(this.Army.Empire);
             interpreterContext.Register("PlacementCursorClass", base.GetType().ToString());
-            string text = "AffinityMapping";
-            string text2 = this.Army.Empire.Faction.AffinityMapping.Name;
+            string affinityMappingPrefix = "AffinityMapping";
+            string affinityMappingName = this.Army.Empire.Faction.AffinityMapping.Name;
             // Strips the "AffinityMapping" prefix, so a name like "AffinityMappingFoo" is
             // registered as "Foo".
-            if (text2.StartsWith(text))
+            if (affinityMappingName.StartsWith(affinityMappingPrefix))
             {
-                text2 = text2.Substring(text.Length);
+                affinityMappingName = affinityMappingName.Substring(affinityMappingPrefix.Length);
             }
-            interpreterContext.Register(text, text2);
+            interpreterContext.Register(affinityMappingPrefix, affinityMappingName);
             if (this.DistrictTypeCityCenterCursor == null)
             {
-                GameObject gameObject = this.WorldEntityMappingService.Instantiate(null, "PlacementCursor", interpreterContext);
-                if (gameObject != null)
+                GameObject cityCenterCursorTemplate = this.WorldEntityMappingService.Instantiate(null, "PlacementCursor", interpreterContext);
+                if (cityCenterCursorTemplate != null)
                 {
                     // The mapped object is only a template: a copy is kept and the template is
                     // destroyed right after.
-                    this.DistrictTypeCityCenterCursor = UnityEngine.Object.Instantiate<GameObject>(gameObject);
+                    this.DistrictTypeCityCenterCursor = UnityEngine.Object.Instantiate<GameObject>(cityCenterCursorTemplate);
                     if (this.DistrictTypeCityCenterCursor != null)
                     {
                         this.DistrictTypeCityCenterCursor.SetActive(false);
                     }
-                    UnityEngine.Object.Destroy(gameObject);
+                    UnityEngine.Object.Destroy(cityCenterCursorTemplate);
                 }
             }
             if (this.DistrictTypeExploitationCursors == null)
@@ -180,21 +180,21 @@ public class ArmyActionColonizationWorldPlacementCursor : ArmyActionWorldCursor,
                 // Re-registering the class key with the "_Exploitation" suffix makes the mapping
                 // return the neighbour-tile cursor instead of the center one.
                 interpreterContext.Register("PlacementCursorClass", base.GetType().ToString() + "_Exploitation");
-                GameObject gameObject2 = this.WorldEntityMappingService.Instantiate(null, "PlacementCursor", interpreterContext);
-                if (gameObject2 != null)
+                GameObject exploitationCursorTemplate = this.WorldEntityMappingService.Instantiate(null, "PlacementCursor", interpreterContext);
+                if (exploitationCursorTemplate != null)
                 {
                     // Six copies, one per hex neighbour direction; the loops below index them with
                     // 0 to 5 as WorldOrientation.
                     this.DistrictTypeExploitationCursors = new GameObject[6];
                     for (int i = 0; i < 6; i++)
                     {
-                        this.DistrictTypeExploitationCursors[i] = UnityEngine.Object.Instantiate<GameObject>(gameObject2);
+                        this.DistrictTypeExploitationCursors[i] = UnityEngine.Object.Instantiate<GameObject>(exploitationCursorTemplate);
                         if (this.DistrictTypeExploitationCursors[i] != null)
                         {
                             this.DistrictTypeExploitationCursors[i].SetActive(false);
                         }
                     }
-                    UnityEngine.Object.Destroy(gameObject2);
+                    UnityEngine.Object.Destroy(exploitationCursorTemplate);
                 }
             }
         }
@@ -254,8 +254,7 @@ public class ArmyActionColonizationWorldPlacementCursor : ArmyActionWorldCursor,
     protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
     {
         base.OnCursorClick(mouseButton, cursorTargets);
-        MouseButton mouseButton2 = mouseButton;
-        if (mouseButton2 != MouseButton.Left)
+        if (mouseButton != MouseButton.Left)
         {
             return;
         }
@@ -315,13 +314,13 @@ public class ArmyActionColonizationWorldPlacementCursor : ArmyActionWorldCursor,
         }
         Region region = this.WorldPositionningService.GetRegion(e.WorldPosition);
         this.ResourceRendererService.SetHighlightRegion(region.Index);
-        bool flag = false;
-        bool flag2 = false;
-        bool flag3 = false;
-        flag = this.AcceptDistrictTypeCenter(e.WorldPosition, out flag2, out flag3);
+        bool isCenterAccepted = false;
+        bool isCenterConstructible = false;
+        bool isCenterExplored = false;
+        isCenterAccepted = this.AcceptDistrictTypeCenter(e.WorldPosition, out isCenterConstructible, out isCenterExplored);
         // The center must be explored to be accepted; constructibility only changes its tint.
-        flag &= flag3;
-        if (flag)
+        isCenterAccepted &= isCenterExplored;
+        if (isCenterAccepted)
         {
             this.ResourceRendererService.Add(e.WorldPosition);
         }
@@ -344,23 +343,23 @@ public class ArmyActionColonizationWorldPlacementCursor : ArmyActionWorldCursor,
             this.DistrictTypeCityCenterCursor.SetActive(true);
             this.DistrictTypeCityCenterCursor.transform.parent = worldPatch.RootedTransform;
             this.DistrictTypeCityCenterCursor.transform.position = this.GlobalPositionningService.Get3DPosition(WorldCursor.HighlightedWorldPosition);
-            Renderer[] componentsInChildren = this.DistrictTypeCityCenterCursor.GetComponentsInChildren<Renderer>();
-            for (int i = 0; i < componentsInChildren.Length; i++)
+            Renderer[] cityCenterCursorRenderers = this.DistrictTypeCityCenterCursor.GetComponentsInChildren<Renderer>();
+            for (int i = 0; i < cityCenterCursorRenderers.Length; i++)
             {
                 // Tint 0 marks a constructible center, tint 1 a blocked one, copied into the
                 // shared "_TintColor" property.
-                if (flag2)
+                if (isCenterConstructible)
                 {
-                    if (componentsInChildren[i].material.HasProperty("_TintColor0"))
+                    if (cityCenterCursorRenderers[i].material.HasProperty("_TintColor0"))
                     {
-                        Color color = componentsInChildren[i].material.GetColor("_TintColor0");
-                        componentsInChildren[i].material.SetColor("_TintColor", color);
+                        Color constructibleTint = cityCenterCursorRenderers[i].material.GetColor("_TintColor0");
+                        cityCenterCursorRenderers[i].material.SetColor("_TintColor", constructibleTint);
                     }
                 }
-                else if (componentsInChildren[i].material.HasProperty("_TintColor1"))
+                else if (cityCenterCursorRenderers[i].material.HasProperty("_TintColor1"))
                 {
-                    Color color2 = componentsInChildren[i].material.GetColor("_TintColor1");
-                    componentsInChildren[i].material.SetColor("_TintColor", color2);
+                    Color blockedTint = cityCenterCursorRenderers[i].material.GetColor("_TintColor1");
+                    cityCenterCursorRenderers[i].material.SetColor("_TintColor", blockedTint);
                 }
             }
         }
@@ -370,44 +369,44 @@ public class ArmyActionColonizationWorldPlacementCursor : ArmyActionWorldCursor,
             {
                 if (!(this.DistrictTypeExploitationCursors[j] == null))
                 {
-                    bool flag4 = false;
-                    bool flag5 = false;
-                    bool flag6 = false;
+                    bool isNeighbourShown = false;
+                    bool isNeighbourExploitable = false;
+                    bool isNeighbourExplored = false;
                     // The loop index is cast straight to WorldOrientation, so directions 0 to 5
                     // map to the six neighbours in order.
                     WorldPosition neighbourTile = this.WorldPositionningService.GetNeighbourTile(e.WorldPosition, (WorldOrientation)j, 1);
                     if (neighbourTile.IsValid)
                     {
-                        flag4 = this.AcceptDistrictTypeExploitation(neighbourTile, e.WorldPosition, out flag5, out flag6);
-                        flag4 &= flag6;
-                        flag4 &= flag5;
+                        isNeighbourShown = this.AcceptDistrictTypeExploitation(neighbourTile, e.WorldPosition, out isNeighbourExploitable, out isNeighbourExplored);
+                        isNeighbourShown &= isNeighbourExplored;
+                        isNeighbourShown &= isNeighbourExploitable;
                         // A neighbour is shown only when it is explored, exploitable, in the same
                         // region, and the center itself is constructible.
-                        flag4 &= flag2;
+                        isNeighbourShown &= isCenterConstructible;
                     }
                     // An invalid neighbour still reaches this point; it is placed only if it has a
-                    // world patch, and then stays hidden since flag4 is false.
-                    WorldPatch worldPatch2 = this.GlobalPositionningService.GetWorldPatch(neighbourTile);
-                    if (worldPatch2 != null)
+                    // world patch, and then stays hidden since isNeighbourShown is false.
+                    WorldPatch neighbourWorldPatch = this.GlobalPositionningService.GetWorldPatch(neighbourTile);
+                    if (neighbourWorldPatch != null)
                     {
-                        this.DistrictTypeExploitationCursors[j].SetActive(flag4);
-                        this.DistrictTypeExploitationCursors[j].transform.parent = worldPatch2.RootedTransform;
+                        this.DistrictTypeExploitationCursors[j].SetActive(isNeighbourShown);
+                        this.DistrictTypeExploitationCursors[j].transform.parent = neighbourWorldPatch.RootedTransform;
                         this.DistrictTypeExploitationCursors[j].transform.position = this.GlobalPositionningService.Get3DPosition(neighbourTile);
-                        Renderer[] componentsInChildren2 = this.DistrictTypeExploitationCursors[j].GetComponentsInChildren<Renderer>();
-                        for (int k = 0; k < componentsInChildren2.Length; k++)
+                        Renderer[] exploitationCursorRenderers = this.DistrictTypeExploitationCursors[j].GetComponentsInChildren<Renderer>();
+                        for (int k = 0; k < exploitationCursorRenderers.Length; k++)
                         {
-                            if (flag5)
+                            if (isNeighbourExploitable)
                             {
-                                if (componentsInChildren2[k].material.HasProperty("_TintColor0"))
+                                if (exploitationCursorRenderers[k].material.HasProperty("_TintColor0"))
                                 {
-                                    Color color3 = componentsInChildren2[k].material.GetColor("_TintColor0");
-                                    componentsInChildren2[k].material.SetColor("_TintColor", color3);
+                                    Color exploitableTint = exploitationCursorRenderers[k].material.GetColor("_TintColor0");
+                                    exploitationCursorRenderers[k].material.SetColor("_TintColor", exploitableTint);
                                 }
                             }
-                            else if (componentsInChildren2[k].material.HasProperty("_TintColor1"))
+                            else if (exploitationCursorRenderers[k].material.HasProperty("_TintColor1"))
                             {
-                                Color color4 = componentsInChildren2[k].material.GetColor("_TintColor1");
-                                componentsInChildren2[k].material.SetColor("_TintColor", color4);
+                                Color unexploitableTint = exploitationCursorRenderers[k].material.GetColor("_TintColor1");
+                                exploitationCursorRenderers[k].material.SetColor("_TintColor", unexploitableTint);
                             }
                         }
                     }
@@ -475,21 +474,21 @@ public class ArmyActionColonizationWorldPlacementCursor : ArmyActionWorldCursor,
     {
         IAudioEventService service = Cyrotor.Unity.Framework.Services.GetService<IAudioEventService>();
         Diagnostics.Assert(service != null);
-        bool flag = false;
-        bool flag2 = false;
-        bool flag3 = false;
-        flag = this.AcceptDistrictTypeCenter(WorldCursor.HighlightedWorldPosition, out flag2, out flag3);
-        flag &= flag3;
-        flag &= this.departmentOfTheInterior.CanColonizeRegion(WorldCursor.HighlightedWorldPosition, this.ArmyAction, true);
+        bool canColonize = false;
+        bool isConstructible = false;
+        bool isExplored = false;
+        canColonize = this.AcceptDistrictTypeCenter(WorldCursor.HighlightedWorldPosition, out isConstructible, out isExplored);
+        canColonize &= isExplored;
+        canColonize &= this.departmentOfTheInterior.CanColonizeRegion(WorldCursor.HighlightedWorldPosition, this.ArmyAction, true);
         if (this.TemporaryWorldPath != null)
         {
-            if (this.TemporaryWorldPath.Length > 1 && flag)
+            if (this.TemporaryWorldPath.Length > 1 && canColonize)
             {
                 OrderGoToAndColonize order = new OrderGoToAndColonize(this.Army.Empire.Index, this.Army.GUID, this.ArmyAction.Name, this.TemporaryWorldPath);
                 this.PlayerControllerRepositoryService.ActivePlayerController.PostOrder(order);
                 service.Play2DEvent("Gui/Interface/InGame/OrderColonize");
             }
-            else if (flag)
+            else if (canColonize)
             {
                 OrderColonize order = new OrderColonize(this.Army.Empire.Index, this.Army.GUID, this.ArmyAction.Name);
                 this.PlayerControllerRepositoryService.ActivePlayerController.PostOrder(order);
@@ -499,7 +498,7 @@ public class ArmyActionColonizationWorldPlacementCursor : ArmyActionWorldCursor,
             // Invalid forces the next hover to be treated as a new position.
             this.LastHighlightedWorldPosition = WorldPosition.Invalid;
         }
-        else if (flag)
+        else if (canColonize)
         {
             OrderColonize order = new OrderColonize(this.Army.Empire.Index, this.Army.GUID, this.ArmyAction.Name);
             this.PlayerControllerRepositoryService.ActivePlayerController.PostOrder(order);
@@ -521,8 +520,8 @@ public class ArmyActionColonizationWorldPlacementCursor : ArmyActionWorldCursor,
         if (this.WorldPositionningService != null)
         {
             int regionIndex = this.WorldPositionningService.GetRegionIndex(worldPosition);
-            int regionIndex2 = this.WorldPositionningService.GetRegionIndex(WorldCursor.HighlightedWorldPosition);
-            if (regionIndex != regionIndex2)
+            int highlightedRegionIndex = this.WorldPositionningService.GetRegionIndex(WorldCursor.HighlightedWorldPosition);
+            if (regionIndex != highlightedRegionIndex)
             {
                 return false;
             }
@@ -558,8 +557,8 @@ public class ArmyActionColonizationWorldPlacementCursor : ArmyActionWorldCursor,
         if (this.WorldPositionningService != null)
         {
             int regionIndex = this.WorldPositionningService.GetRegionIndex(districtTypeExploitationPosition);
-            int regionIndex2 = this.WorldPositionningService.GetRegionIndex(districtTypeCenterPosition);
-            if (regionIndex != regionIndex2)
+            int centerRegionIndex = this.WorldPositionningService.GetRegionIndex(districtTypeCenterPosition);
+            if (regionIndex != centerRegionIndex)
             {
                 return false;
             }
@@ -644,7 +643,7 @@ public class ArmyActionColonizationWorldPlacementCursor : ArmyActionWorldCursor,
                 break;
             }
         }
-        this.TemporaryWorldPath.Build(pathfindingResult, this.Army.GetPropertyValue(SimulationProperties.MovementRatio), 2147483647, false);
+        this.TemporaryWorldPath.Build(pathfindingResult, this.Army.GetPropertyValue(SimulationProperties.MovementRatio), int.MaxValue, false);
         this.PathRendererService.RenderPath(this.TemporaryWorldPath, this.Army.WorldPosition);
     }
 
