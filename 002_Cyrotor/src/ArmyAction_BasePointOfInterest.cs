@@ -34,28 +34,28 @@ public abstract class ArmyAction_BasePointOfInterest : ArmyAction
 
 		this.PointsOfInterest.Clear();
 
-		IGameService service = Services.GetService<IGameService>();
-		if (service == null)
+		IGameService gameService = Services.GetService<IGameService>();
+		if (gameService == null)
 		{
 			return 0;
 		}
 
-		Game game = service.Game as Game;
+		Game game = gameService.Game as Game;
 		if (game == null)
 		{
 			return 0;
 		}
 
-		IPathfindingService pathfindingService = service.Game.Services.GetService<IPathfindingService>();
-		IWorldPositionningService service2 = service.Game.Services.GetService<IWorldPositionningService>();
-		Cyrotor.Diagnostics.Assert(service2 != null);
+		IPathfindingService pathfindingService = gameService.Game.Services.GetService<IPathfindingService>();
+		IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
+		Cyrotor.Diagnostics.Assert(worldPositionningService != null);
 
 		// Each neighbour tile is matched against the points of interest of its own region, so a
 		// neighbour in another region is still found.
 		List<WorldPosition> neighbours = army.WorldPosition.GetNeighbours(game.World.WorldParameters);
 		for (int i = 0; i < neighbours.Count; i++)
 		{
-			Region region = service2.GetRegion(neighbours[i]);
+			Region region = worldPositionningService.GetRegion(neighbours[i]);
 			for (int j = 0; j < region.PointOfInterests.Length; j++)
 			{
 				PointOfInterest pointOfInterest = region.PointOfInterests[j];
@@ -86,8 +86,8 @@ public abstract class ArmyAction_BasePointOfInterest : ArmyAction
 					}
 					else
 					{
-						string value;
-						if (pointOfInterest.PointOfInterestDefinition.TryGetValue("Type", out value) && value == type)
+						string pointOfInterestType;
+						if (pointOfInterest.PointOfInterestDefinition.TryGetValue("Type", out pointOfInterestType) && pointOfInterestType == type)
 						{
 							this.PointsOfInterest.Add(pointOfInterest);
 						}
@@ -110,19 +110,19 @@ public abstract class ArmyAction_BasePointOfInterest : ArmyAction
 		{
 			throw new ArgumentNullException("army");
 		}
-		IGameService service = Services.GetService<IGameService>();
-		if (service == null)
+		IGameService gameService = Services.GetService<IGameService>();
+		if (gameService == null)
 		{
 			return null;
 		}
-		Game game = service.Game as Game;
+		Game game = gameService.Game as Game;
 		if (game == null)
 		{
 			return null;
 		}
-		IWorldPositionningService service2 = service.Game.Services.GetService<IWorldPositionningService>();
-		Cyrotor.Diagnostics.Assert(service2 != null);
-		Region region = service2.GetRegion(army.WorldPosition);
+		IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
+		Cyrotor.Diagnostics.Assert(worldPositionningService != null);
+		Region region = worldPositionningService.GetRegion(army.WorldPosition);
 		for (int i = 0; i < region.PointOfInterests.Length; i++)
 		{
 			PointOfInterest pointOfInterest = region.PointOfInterests[i];
@@ -137,8 +137,8 @@ public abstract class ArmyAction_BasePointOfInterest : ArmyAction
 				{
 					return pointOfInterest;
 				}
-				string value;
-				if (pointOfInterest.PointOfInterestDefinition.TryGetValue("Type", out value) && value == type)
+				string pointOfInterestType;
+				if (pointOfInterest.PointOfInterestDefinition.TryGetValue("Type", out pointOfInterestType) && pointOfInterestType == type)
 				{
 					return pointOfInterest;
 				}
