@@ -208,12 +208,12 @@ public class ArmyAction_ToggleInfiltration : ArmyAction, IArmyActionWithToggle
 
 	private bool IsToggledInRegion(Army army, Region region)
 	{
-		DepartmentOfIntelligence agency = army.Empire.GetAgency<DepartmentOfIntelligence>();
-		if (agency == null)
+		DepartmentOfIntelligence departmentOfIntelligence = army.Empire.GetAgency<DepartmentOfIntelligence>();
+		if (departmentOfIntelligence == null)
 		{
 			return false;
 		}
-		// Toggled means the agency accepts a stop for this hero in the region's city.
-		return agency.IsStopInfiltrationValid(army.Hero, region.City);
+		// Toggled means the intelligence department accepts a stop for this hero in the region's city.
+		return departmentOfIntelligence.IsStopInfiltrationValid(army.Hero, region.City);
 	}
 }
