@@ -44,25 +44,25 @@ public class ArmyPattern : IXmlSerializable
 	/// </summary>
 	public void ReadXml(XmlReader reader)
 	{
-		int num = reader.ReadVersionAttribute();
+		int version = reader.ReadVersionAttribute();
 		Power = reader.GetAttribute<float>("Power");
 		AvailabilityTime = reader.GetAttribute<int>("AvailabilityTime");
 		// MaxPower and PerUnitTest exist only from version 4; older saves keep the constructor
 		// defaults of false.
-		if (num >= 4)
+		if (version >= 4)
 		{
 			MaxPower = reader.GetAttribute<bool>("MaxPower");
 			PerUnitTest = reader.GetAttribute<bool>("PerUnitTest");
 		}
 		reader.ReadStartElement();
-		int attribute = reader.GetAttribute<int>("Count");
-		if (attribute > 0)
+		int unitPatternCount = reader.GetAttribute<int>("Count");
+		if (unitPatternCount > 0)
 		{
 			reader.ReadStartElement("UnitPatterns");
-			for (int i = 0; i < attribute; i++)
+			for (int i = 0; i < unitPatternCount; i++)
 			{
-				UnitPattern o = new UnitPattern();
-				reader.ReadElementSerializable(ref o);
+				UnitPattern unitPattern = new UnitPattern();
+				reader.ReadElementSerializable(ref unitPattern);
 			}
 			reader.ReadEndElement();
 		}
@@ -71,32 +71,32 @@ public class ArmyPattern : IXmlSerializable
 			reader.Skip("UnitPatterns");
 		}
 		// Version 2 saves hold one extra element here, which is skipped.
-		if (num == 2)
+		if (version == 2)
 		{
 			reader.Skip();
 		}
-		if (num >= 3)
+		if (version >= 3)
 		{
-			int attribute2 = reader.GetAttribute<int>("Count");
-			if (attribute2 > 0)
+			int categoryCount = reader.GetAttribute<int>("Count");
+			if (categoryCount > 0)
 			{
 				reader.ReadStartElement("UnitPatternCategoryList");
-				for (int j = 0; j < attribute2; j++)
+				for (int j = 0; j < categoryCount; j++)
 				{
 					UnitPatternCategory unitPatternCategory = new UnitPatternCategory();
-					StaticString staticString = (StaticString)reader.ReadElementString("Category");
-					if (!StaticString.IsNullOrEmpty(staticString))
+					StaticString category = (StaticString)reader.ReadElementString("Category");
+					if (!StaticString.IsNullOrEmpty(category))
 					{
-						unitPatternCategory.Category = staticString;
+						unitPatternCategory.Category = category;
 					}
 					// Tokens exist only from version 5. An empty string leaves Tokens null.
-					if (num >= 5)
+					if (version >= 5)
 					{
-						StaticString staticString2 = (StaticString)reader.ReadElementString("Tokens");
-						if (!StaticString.IsNullOrEmpty(staticString2))
+						StaticString tokens = (StaticString)reader.ReadElementString("Tokens");
+						if (!StaticString.IsNullOrEmpty(tokens))
 						{
 							unitPatternCategory.Tokens = new PathTokens();
-							unitPatternCategory.Tokens.Parse((string)staticString2);
+							unitPatternCategory.Tokens.Parse((string)tokens);
 						}
 					}
 					UnitPatternCategoryList.Add(unitPatternCategory);
