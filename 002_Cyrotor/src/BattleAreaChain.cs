@@ -29,29 +29,29 @@ public class BattleAreaChain : IPathfindingArea, IWorldArea
         {
             return;
         }
-        WorldPosition worldPosition = startPosition;
+        WorldPosition chainTail = startPosition;
         // Working copy, so the caller's sequence is untouched and each candidate can join at most
         // once.
         List<WorldPosition> worldPositions = new List<WorldPosition>(interactivePositions);
-        bool flag = true;
-        int num = 0;
+        bool foundAdjacent = true;
+        int jumpsDone = 0;
         // Ends when a scan finds no adjacent candidate or the jump limit is reached.
-        while (flag && num < this.jumpCount)
+        while (foundAdjacent && jumpsDone < this.jumpCount)
         {
-            flag = false;
+            foundAdjacent = false;
             for (int i = 0; i < worldPositions.Count; i++)
             {
-                WorldPosition worldPosition2 = worldPositions[i];
+                WorldPosition candidate = worldPositions[i];
                 // Takes the first candidate, in list order, within one tile of the chain's tail.
                 // Copies of the start tile never join. On a cyclic world the distance wraps across
                 // the column edge.
-                if (!(worldPosition2 == startPosition) && WorldPosition.GetDistance(worldPosition, worldPosition2, worldParameters.IsCyclicWorld, worldParameters.Columns) <= 1L)
+                if (!(candidate == startPosition) && WorldPosition.GetDistance(chainTail, candidate, worldParameters.IsCyclicWorld, worldParameters.Columns) <= PropagationDistance)
                 {
-                    this.positions.Add(worldPosition2);
+                    this.positions.Add(candidate);
                     worldPositions.RemoveAt(i);
-                    worldPosition = worldPosition2;
-                    num++;
-                    flag = true;
+                    chainTail = candidate;
+                    jumpsDone++;
+                    foundAdjacent = true;
                     // Rescans from the new tail. RemoveAt just shifted the list, so continuing the
                     // scan would skip an element.
                     break;
