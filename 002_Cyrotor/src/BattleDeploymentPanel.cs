@@ -70,8 +70,8 @@ public class BattleDeploymentPanel : GuiPlayerControllerPanel
 		}
 		// Every control is enabled only while the player is still deploying; once ready, the
 		// launch label switches to waiting for the others.
-		bool flag = Encounter.IsPlayerInPhase(ContenderState.Deployment);
-		if (flag)
+		bool isDeploying = Encounter.IsPlayerInPhase(ContenderState.Deployment);
+		if (isDeploying)
 		{
 			LaunchButtonLabel.Text = AgeLocalizer.Instance.LocalizeString("%BattleDeploymentReadyTitle");
 			LaunchButton.AgeTransform.AgeTooltip.Content = AgeLocalizer.Instance.LocalizeString("%BattleDeploymentReadyDescription");
@@ -81,25 +81,25 @@ public class BattleDeploymentPanel : GuiPlayerControllerPanel
 			LaunchButtonLabel.Text = AgeLocalizer.Instance.LocalizeString("%BattleLaunchWaitingForOtherTitle");
 			LaunchButton.AgeTransform.AgeTooltip.Content = AgeLocalizer.Instance.LocalizeString("%BattleLaunchWaitingForOtherDescription");
 		}
-		LaunchButton.AgeTransform.Enable = flag;
-		ForwardButton.AgeTransform.Enable = flag;
-		BackwardButton.AgeTransform.Enable = flag;
-		ResetButton.AgeTransform.Enable = flag;
+		LaunchButton.AgeTransform.Enable = isDeploying;
+		ForwardButton.AgeTransform.Enable = isDeploying;
+		BackwardButton.AgeTransform.Enable = isDeploying;
+		ResetButton.AgeTransform.Enable = isDeploying;
 		if (TutorialManager.IsActivated)
 		{
-			Cyrotor.Unity.Game.IGameService service = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
-			if (service != null && service.Game != null)
+			Cyrotor.Unity.Game.IGameService gameService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
+			if (gameService != null && gameService.Game != null)
 			{
 				Game game;
-				if ((game = (service.Game as Game)) != null)
+				if ((game = (gameService.Game as Game)) != null)
 				{
-					ITutorialService service2 = game.Services.GetService<ITutorialService>();
-					if (service2 != null)
+					ITutorialService tutorialService = game.Services.GetService<ITutorialService>();
+					if (tutorialService != null)
 					{
 						// The tutorial can only narrow the launch button's state, never enable it
 						// when the phase check has disabled it; the default of true leaves it
 						// unchanged.
-						LaunchButton.AgeTransform.Enable &= service2.GetValue(TutorialManager.EnableDeploymentButtonKey, true);
+						LaunchButton.AgeTransform.Enable &= tutorialService.GetValue(TutorialManager.EnableDeploymentButtonKey, true);
 					}
 				}
 			}
