@@ -26,8 +26,8 @@ public class BattleEffect_TakeControl : BattleEffect_UnitBehavior
 		}
 		base.ApplyEffect(battleEffectContext, instructionContainer);
 		battleEffectContext.Target.Unit.Refresh(false);
-		bool flag = battleEffectContext.Simulation.SwitchSides(battleEffectContext.Target.Unit, battleEffectContext.Initiator, instructionContainer.ReportInstructions);
-		if (flag)
+		bool hasSwitchedSides = battleEffectContext.Simulation.SwitchSides(battleEffectContext.Target.Unit, battleEffectContext.Initiator, instructionContainer.ReportInstructions);
+		if (hasSwitchedSides)
 		{
 			// Contender is read after the switch, and the intention is cleared only when
 			// SwitchSides reports success.
