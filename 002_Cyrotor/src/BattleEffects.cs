@@ -75,37 +75,36 @@ public class BattleEffects
 		{
 			throw new ArgumentNullException("availableTargets");
 		}
-		List<BattleSimulationTarget> list = new List<BattleSimulationTarget>();
+		List<BattleSimulationTarget> filteredTargets = new List<BattleSimulationTarget>();
 		if (currentTargets != null)
 		{
 			// Current targets are kept first: entries without a unit (plain positions) always,
 			// units only when they match.
 			for (int i = 0; i < currentTargets.Length; i++)
 			{
-				BattleSimulationTarget battleSimulationTarget = currentTargets[i];
-				if (battleSimulationTarget.Unit == null)
+				BattleSimulationTarget currentTarget = currentTargets[i];
+				if (currentTarget.Unit == null)
 				{
-					list.Add(battleSimulationTarget.Duplicate());
+					filteredTargets.Add(currentTarget.Duplicate());
 				}
-				else if ((battleSimulationTarget.Unit.GetUnitFlags(referenceUnit, currentTargets) & targetsFilter) == targetsFilter)
+				else if ((currentTarget.Unit.GetUnitFlags(referenceUnit, currentTargets) & targetsFilter) == targetsFilter)
 				{
-					list.Add(battleSimulationTarget.Duplicate());
+					filteredTargets.Add(currentTarget.Duplicate());
 				}
 			}
-			foreach (BattleSimulationTarget battleSimulationTarget2 in availableTargets)
+			foreach (BattleSimulationTarget target in availableTargets)
 			{
-				BattleSimulationTarget target = battleSimulationTarget2;
 				if (target.DynamicPosition.IsValid)
 				{
 					// Available targets are added only at a valid position not already in the
 					// list, and only with a matching unit.
-					if (list.Find((BattleSimulationTarget match) => match.DynamicPosition == target.DynamicPosition) == null)
+					if (filteredTargets.Find((BattleSimulationTarget match) => match.DynamicPosition == target.DynamicPosition) == null)
 					{
 						if (target.Unit != null)
 						{
 							if ((target.Unit.GetUnitFlags(referenceUnit, currentTargets) & targetsFilter) == targetsFilter)
 							{
-								list.Add(target.Duplicate());
+								filteredTargets.Add(target.Duplicate());
 							}
 						}
 					}
@@ -116,16 +115,15 @@ public class BattleEffects
 		{
 			// Without current targets, only available targets carrying a matching unit are
 			// returned.
-			foreach (BattleSimulationTarget battleSimulationTarget3 in availableTargets)
+			foreach (BattleSimulationTarget target in availableTargets)
 			{
-				BattleSimulationTarget target = battleSimulationTarget3;
 				if ((target.DynamicPosition.IsValid && currentTargets != null && currentTargets.Any((BattleSimulationTarget currentTarget) => currentTarget.DynamicPosition == target.DynamicPosition && currentTarget.Unit == null)) || (target.Unit != null && (target.Unit.GetUnitFlags(referenceUnit, currentTargets) & targetsFilter) == targetsFilter))
 				{
-					list.Add(target.Duplicate());
+					filteredTargets.Add(target.Duplicate());
 				}
 			}
 		}
-		return list.ToArray();
+		return filteredTargets.ToArray();
 	}
 
 	public float GetProbability(BattleSimulationUnit initiator)
