@@ -32,10 +32,10 @@ public class BoosterEndedLine : MonoBehaviour
 		{
 			return true;
 		}
-		DepartmentOfPlanificationAndDevelopment agency = empire.GetAgency<DepartmentOfPlanificationAndDevelopment>();
+		DepartmentOfPlanificationAndDevelopment departmentOfPlanificationAndDevelopment = empire.GetAgency<DepartmentOfPlanificationAndDevelopment>();
 		if (checkActive)
 		{
-			Booster[] activeBoosters = agency.GetActiveBoosters();
+			Booster[] activeBoosters = departmentOfPlanificationAndDevelopment.GetActiveBoosters();
 			if (activeBoosters == null)
 			{
 				return true;
@@ -45,7 +45,7 @@ public class BoosterEndedLine : MonoBehaviour
 				return true;
 			}
 		}
-		return !agency.IsThereSomeActiveStrategicResourceBooster();
+		return !departmentOfPlanificationAndDevelopment.IsThereSomeActiveStrategicResourceBooster();
 	}
 	/// <summary>
 	/// Refreshes the shared content, then sets the button again from the same three checks:
@@ -85,13 +85,13 @@ public class BoosterEndedLine : MonoBehaviour
 		this.BoosterDefinition = boosterDefinition;
 		// Costs must hold at least one entry. The first cost's resource drives the icon, title and
 		// tooltip.
-		StaticString staticString = this.BoosterDefinition.Costs[0].ResourceName;
-		IGuiService service = Services.GetService<IGuiService>();
-		IGuiPanelHelper guiPanelHelper = service.GuiPanelHelper;
+		StaticString costResourceName = this.BoosterDefinition.Costs[0].ResourceName;
+		IGuiService guiService = Services.GetService<IGuiService>();
+		IGuiPanelHelper guiPanelHelper = guiService.GuiPanelHelper;
 		GuiElement guiElement;
 		// Without a GUI element for the resource, the icon, label and tooltip keep their previous
 		// values.
-		if (guiPanelHelper.TryGetGuiElement(staticString, out guiElement))
+		if (guiPanelHelper.TryGetGuiElement(costResourceName, out guiElement))
 		{
 			Texture2D image;
 			if (guiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Large, out image))
@@ -109,21 +109,21 @@ public class BoosterEndedLine : MonoBehaviour
 			if (this.AgeTransform.AgeTooltip != null)
 			{
 				IDatabase<ResourceDefinition> database = Databases.GetDatabase<ResourceDefinition>(false);
-				ResourceDefinition element;
-				if (database.TryGetValue(staticString, out element))
+				ResourceDefinition resourceDefinition;
+				if (database.TryGetValue(costResourceName, out resourceDefinition))
 				{
-					ResourceTooltipData resourceTooltipData = new ResourceTooltipData(element, empire);
-					IDatabase<BoosterDefinition> database2 = Databases.GetDatabase<BoosterDefinition>(false);
+					ResourceTooltipData resourceTooltipData = new ResourceTooltipData(resourceDefinition, empire);
+					IDatabase<BoosterDefinition> boosterDatabase = Databases.GetDatabase<BoosterDefinition>(false);
 					// The booster name is the resource name with a prefix: a cost in resource R
 					// looks up "BoosterR". Without a match, the tooltip shows the resource alone.
-					DepartmentOfPlanificationAndDevelopment.ConstructibleElement value = database2.GetValue(new StaticString("Booster" + staticString));
-					if (value != null)
+					DepartmentOfPlanificationAndDevelopment.ConstructibleElement booster = boosterDatabase.GetValue(new StaticString("Booster" + costResourceName));
+					if (booster != null)
 					{
-						resourceTooltipData.Constructible = value;
+						resourceTooltipData.Constructible = booster;
 						resourceTooltipData.ShowBoosterState = true;
 					}
 					this.AgeTransform.AgeTooltip.Class = resourceTooltipData.TooltipClass;
-					this.AgeTransform.AgeTooltip.Content = element.Name;
+					this.AgeTransform.AgeTooltip.Content = resourceDefinition.Name;
 					this.AgeTransform.AgeTooltip.ClientData = resourceTooltipData;
 				}
 			}
