@@ -51,16 +51,16 @@ public class CampGarrisonPanel : UnitListPanel
 		{
 			base.SelectAll();
 		}
-		int num = this.Camp.CurrentUnitSlot;
+		int currentUnitSlot = this.Camp.CurrentUnitSlot;
 		int maximumUnitSlot = this.Camp.MaximumUnitSlot;
 		// A count of 0 or 1 uses the singular format, e.g. 1 of 4 slots.
-		if (num > 1)
+		if (currentUnitSlot > 1)
 		{
-			this.Title.Text = AgeLocalizer.Instance.LocalizeString("%GarrisonUnitsFormatPlural").Replace("$Number", num.ToString()).Replace("$Max", maximumUnitSlot.ToString());
+			this.Title.Text = AgeLocalizer.Instance.LocalizeString("%GarrisonUnitsFormatPlural").Replace("$Number", currentUnitSlot.ToString()).Replace("$Max", maximumUnitSlot.ToString());
 		}
 		else
 		{
-			this.Title.Text = AgeLocalizer.Instance.LocalizeString("%GarrisonUnitsFormatSingle").Replace("$Number", num.ToString()).Replace("$Max", maximumUnitSlot.ToString());
+			this.Title.Text = AgeLocalizer.Instance.LocalizeString("%GarrisonUnitsFormatSingle").Replace("$Number", currentUnitSlot.ToString()).Replace("$Max", maximumUnitSlot.ToString());
 		}
 	}
 
