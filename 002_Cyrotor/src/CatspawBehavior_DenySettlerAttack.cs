@@ -14,79 +14,79 @@ public class CatspawBehavior_DenySettlerAttack : CatspawBehavior
     }
     protected override BehaviorNode<CatspawArmy> InitializeRoot()
     {
-        Condition<CatspawArmy> cond = new Condition<CatspawArmy>(IsCloseEnoughToAttackSecondary);
-        Condition<CatspawArmy> cond2 = new Condition<CatspawArmy>(HasEnoughActionPoint);
-        Condition<CatspawArmy> cond3 = new Condition<CatspawArmy>(HasMovementLeft);
-        Condition<CatspawArmy> cond4 = new Condition<CatspawArmy>(IsSecondaryValid);
-        Condition<CatspawArmy> cond5 = new Condition<CatspawArmy>(IsRoamingValid);
-        Action<CatspawArmy> action = new Action<CatspawArmy>(WaitForNextTurn);
-        Action<CatspawArmy> node = new Action<CatspawArmy>(ComputePathToSecondary);
-        Action<CatspawArmy> move = new Action<CatspawArmy>(ComputePathToRoaming);
-        Action<CatspawArmy> action2 = new Action<CatspawArmy>(ChooseSecondaryAttackableTarget);
-        Action<CatspawArmy> action3 = new Action<CatspawArmy>(ChoosePositionAwayFromMain);
-        OrderAction<CatspawArmy> orderAction = new OrderAction<CatspawArmy>(AttackSecondary);
-        OrderAction<CatspawArmy> orderAction2 = new OrderAction<CatspawArmy>(MoveSecondary);
-        OrderAction<CatspawArmy> orderAction3 = new OrderAction<CatspawArmy>(MoveRoaming);
+        Condition<CatspawArmy> isCloseEnoughToAttackSecondary = new Condition<CatspawArmy>(IsCloseEnoughToAttackSecondary);
+        Condition<CatspawArmy> hasEnoughActionPoint = new Condition<CatspawArmy>(HasEnoughActionPoint);
+        Condition<CatspawArmy> hasMovementLeft = new Condition<CatspawArmy>(HasMovementLeft);
+        Condition<CatspawArmy> isSecondaryValid = new Condition<CatspawArmy>(IsSecondaryValid);
+        Condition<CatspawArmy> isRoamingValid = new Condition<CatspawArmy>(IsRoamingValid);
+        Action<CatspawArmy> waitForNextTurn = new Action<CatspawArmy>(WaitForNextTurn);
+        Action<CatspawArmy> computePathToSecondary = new Action<CatspawArmy>(ComputePathToSecondary);
+        Action<CatspawArmy> computePathToRoaming = new Action<CatspawArmy>(ComputePathToRoaming);
+        Action<CatspawArmy> chooseSecondaryAttackableTarget = new Action<CatspawArmy>(ChooseSecondaryAttackableTarget);
+        Action<CatspawArmy> choosePositionAwayFromMain = new Action<CatspawArmy>(ChoosePositionAwayFromMain);
+        OrderAction<CatspawArmy> attackSecondary = new OrderAction<CatspawArmy>(AttackSecondary);
+        OrderAction<CatspawArmy> moveSecondary = new OrderAction<CatspawArmy>(MoveSecondary);
+        OrderAction<CatspawArmy> moveRoaming = new OrderAction<CatspawArmy>(MoveRoaming);
         // Keeps the current secondary target if it is still valid, or else tries to choose a new
         // one. If both fail, the whole attack branch is skipped.
-        Selector<CatspawArmy> node2 = new Selector<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
+        Selector<CatspawArmy> ensureSecondaryTarget = new Selector<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
         {
-            cond4,
-            action2
+            isSecondaryValid,
+            chooseSecondaryAttackableTarget
         });
-        Sequence<CatspawArmy> node3 = new Sequence<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
+        Sequence<CatspawArmy> attackIfEnoughActionPoints = new Sequence<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
         {
-            cond2,
-            orderAction
+            hasEnoughActionPoint,
+            attackSecondary
         });
-        Selector<CatspawArmy> node4 = new Selector<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
+        Selector<CatspawArmy> attackOrWait = new Selector<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
         {
-            node3,
-            action
+            attackIfEnoughActionPoints,
+            waitForNextTurn
         });
         // Once in range, the army either attacks or waits and never moves closer. Too few action
         // points therefore cost the turn, not a step.
-        Sequence<CatspawArmy> node5 = new Sequence<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
+        Sequence<CatspawArmy> attackWhenInRange = new Sequence<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
         {
-            cond,
-            node4
+            isCloseEnoughToAttackSecondary,
+            attackOrWait
         });
-        Sequence<CatspawArmy> node6 = new Sequence<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
+        Sequence<CatspawArmy> moveTowardSecondary = new Sequence<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
         {
-            cond3,
-            node,
-            orderAction2
+            hasMovementLeft,
+            computePathToSecondary,
+            moveSecondary
         });
-        Selector<CatspawArmy> node7 = new Selector<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
+        Selector<CatspawArmy> attackOrApproach = new Selector<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
         {
-            node5,
-            node6
+            attackWhenInRange,
+            moveTowardSecondary
         });
-        Sequence<CatspawArmy> node8 = new Sequence<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
+        Sequence<CatspawArmy> secondaryTargetBranch = new Sequence<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
         {
-            node2,
-            node7
+            ensureSecondaryTarget,
+            attackOrApproach
         });
-        Selector<CatspawArmy> node10 = new Selector<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
+        Selector<CatspawArmy> ensureRoamingPosition = new Selector<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
         {
-            cond5,
-            action3
+            isRoamingValid,
+            choosePositionAwayFromMain
         });
-        Sequence<CatspawArmy> node11 = new Sequence<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
+        Sequence<CatspawArmy> roamingBranch = new Sequence<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
         {
-            cond3,
-            node10,
-            move,
-            orderAction3
+            hasMovementLeft,
+            ensureRoamingPosition,
+            computePathToRoaming,
+            moveRoaming
         });
-        // Attacking comes before roaming. While movement is left, this selector stops at cond3, so
+        // Attacking comes before roaming. While movement is left, this selector stops at hasMovementLeft, so
         // the final wait runs only once movement is spent.
         return new Selector<CatspawArmy>(new BehaviorNode<CatspawArmy>[]
         {
-            node8,
-            node11,
-            cond3,
-            action
+            secondaryTargetBranch,
+            roamingBranch,
+            hasMovementLeft,
+            waitForNextTurn
         });
     }
 }
