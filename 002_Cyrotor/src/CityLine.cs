@@ -130,9 +130,9 @@ public class CityLine : SortedLine
 	{
 		get
 		{
-			int value;
-			if (int.TryParse(this.ConstructionTurns.Text, out value))
-				return value;
+			int constructionTurns;
+			if (int.TryParse(this.ConstructionTurns.Text, out constructionTurns))
+				return constructionTurns;
 			return 0;
 		}
 	}
@@ -194,8 +194,8 @@ public class CityLine : SortedLine
     // when it is already visible.
     CityInfoPanel.ShowHidePopulationBuyoutButton(this.PlayerController.Empire, this.City, this.PopulationBuyoutButton.AgeTransform, null, this.PopulationTurnsValue.AgeTransform, this.PopulationTurnsHourglass, this.GaugePopulationTooltip);
 
-    DepartmentOfIndustry agency = this.City.Empire.GetAgency<DepartmentOfIndustry>();
-		this.ConstructionQueue = agency.GetConstructionQueue(this.City);
+    DepartmentOfIndustry departmentOfIndustry = this.City.Empire.GetAgency<DepartmentOfIndustry>();
+		this.ConstructionQueue = departmentOfIndustry.GetConstructionQueue(this.City);
 		if (this.ConstructionQueue != null)
 			this.ConstructionQueue.CollectionChanged += ConstructionQueue_CollectionChanged;
 		if (this.HeroCard != null)
@@ -429,8 +429,8 @@ public class CityLine : SortedLine
 
   public void DisableIfNoSeafaringArmySpawnLocation()
   {
-    List<WorldPosition> source = DepartmentOfDefense.GetAvailablePositionsForSeafaringArmyCreation(this.City);
-    if (source == null || source.Count == 0)
+    List<WorldPosition> creationPositions = DepartmentOfDefense.GetAvailablePositionsForSeafaringArmyCreation(this.City);
+    if (creationPositions == null || creationPositions.Count == 0)
     {
       this.AgeTransform.Enable = false;
       this.AgeTransform.StopSearchingForTooltips = true;
@@ -440,22 +440,22 @@ public class CityLine : SortedLine
 
   public void DisableIfHeroAssignmentImpossible()
   {
-    // component is checked for null once and then again in the else-if, so the second check is
+    // citySelectionModalPanel is checked for null once and then again in the else-if, so the second check is
     // always true there.
-    CitySelectionModalPanel component = this.selectionClient.GetComponent<CitySelectionModalPanel>();
-    if (component != null)
+    CitySelectionModalPanel citySelectionModalPanel = this.selectionClient.GetComponent<CitySelectionModalPanel>();
+    if (citySelectionModalPanel != null)
     {
-      int num = 0;
+      int lockedRemainingTurns = 0;
       if (this.City.Hero != null)
-        num = DepartmentOfEducation.LockedRemainingTurns(this.City.Hero);
-      if (num > 0)
+        lockedRemainingTurns = DepartmentOfEducation.LockedRemainingTurns(this.City.Hero);
+      if (lockedRemainingTurns > 0)
       {
         this.AgeTransform.Enable = false;
         this.AgeTransform.StopSearchingForTooltips = true;
-        this.AgeTransform.AgeTooltip.Content = AgeLocalizer.Instance.LocalizeString("%HeroAssignmentLockedTurnsDescription").Replace("$NumberOfTurns", num.ToString());
+        this.AgeTransform.AgeTooltip.Content = AgeLocalizer.Instance.LocalizeString("%HeroAssignmentLockedTurnsDescription").Replace("$NumberOfTurns", lockedRemainingTurns.ToString());
         this.HeroCard.HeroPortrait.TintColor = new Color(1f, 0.5f, 0.5f, 1f);
       }
-      else if (component != null && component.HeroToAssign != null && DepartmentOfEducation.CheckGarrisonAgainstSiege(component.HeroToAssign, this.City))
+      else if (citySelectionModalPanel != null && citySelectionModalPanel.HeroToAssign != null && DepartmentOfEducation.CheckGarrisonAgainstSiege(citySelectionModalPanel.HeroToAssign, this.City))
       {
         this.AgeTransform.Enable = false;
         this.AgeTransform.StopSearchingForTooltips = true;
@@ -481,9 +481,9 @@ public class CityLine : SortedLine
 			IGuiPanelHelper guiPanelHelper = guiService.GuiPanelHelper;
 			Diagnostics.Assert(guiPanelHelper != null, "Unable to access GuiPanelHelper");
       Region region = this.City.Region;
-      DepartmentOfTheInterior agency = this.City.Empire.GetAgency<DepartmentOfTheInterior>();
+      DepartmentOfTheInterior departmentOfTheInterior = this.City.Empire.GetAgency<DepartmentOfTheInterior>();
       this.CityTitle.Text = region.LocalizedName;
-      if (agency != null && agency.MainCityGUID == this.City.GUID)
+      if (departmentOfTheInterior != null && departmentOfTheInterior.MainCityGUID == this.City.GUID)
         this.CityTitle.Text = AgeLocalizer.Instance.LocalizeString("%MainCitySymbol") + this.CityTitle.Text;
       if (this.City.BesiegingEmpire != null)
       {
@@ -496,26 +496,26 @@ public class CityLine : SortedLine
         this.CityTitle.AgeTransform.AgeTooltip.Content = string.Empty;
       }
       RefreshPopulationCount();
-      float num1 = this.City.GetPropertyValue(SimulationProperties.Population);
-      float num2 = this.City.GetPropertyValue(SimulationProperties.CityGrowthStock);
-      float num3 = this.City.GetPropertyValue(SimulationProperties.NetCityGrowth);
+      float population = this.City.GetPropertyValue(SimulationProperties.Population);
+      float growthStock = this.City.GetPropertyValue(SimulationProperties.CityGrowthStock);
+      float netGrowth = this.City.GetPropertyValue(SimulationProperties.NetCityGrowth);
       float max;
       float min;
-      // agency is used here without the null check applied before it for the main city test.
-      agency.GetGrowthLimits(num1, out min, out max);
+      // departmentOfTheInterior is used here without the null check applied before it for the main city test.
+      departmentOfTheInterior.GetGrowthLimits(population, out min, out max);
       // Exactly one of the gain, loss and stable images is opaque: growth above zero, below zero,
       // or exactly zero.
-      this.PopulationGainImage.Alpha = (double) num3 <= 0.0 ? 0.0f : 1f;
-      this.PopulationLossImage.Alpha = (double) num3 < 0.0 ? 1f : 0.0f;
-      this.PopulationStableImage.Alpha = (double) num3 != 0.0 ? 0.0f : 1f;
+      this.PopulationGainImage.Alpha = (double) netGrowth <= 0.0 ? 0.0f : 1f;
+      this.PopulationLossImage.Alpha = (double) netGrowth < 0.0 ? 1f : 0.0f;
+      this.PopulationStableImage.Alpha = (double) netGrowth != 0.0 ? 0.0f : 1f;
 
       // Turns until the next population change. With max 120, stock 90 and growth 7, this is
       // ceil(30 / 7) = 5 turns; with falling growth of -4, stock 90 and min 80, it is ceil(10 / 4)
       // = 3 turns.
-      if (num3 > 0f)
-        this.PopulationTurnsValue.Text = GuiFormater.FormatGui(Mathf.CeilToInt((max - num2) / num3));
-      else if ((double) num3 < 0.0)
-        this.PopulationTurnsValue.Text = GuiFormater.FormatGui(Mathf.CeilToInt((num2 - min) / -num3));
+      if (netGrowth > 0f)
+        this.PopulationTurnsValue.Text = GuiFormater.FormatGui(Mathf.CeilToInt((max - growthStock) / netGrowth));
+      else if ((double) netGrowth < 0.0)
+        this.PopulationTurnsValue.Text = GuiFormater.FormatGui(Mathf.CeilToInt((growthStock - min) / -netGrowth));
       else
         this.PopulationTurnsValue.Text = "-";
 
@@ -524,11 +524,11 @@ public class CityLine : SortedLine
 
 			// approval
 			this.ApprovalGauge.PercentRight = this.City.GetPropertyValue(SimulationProperties.NetCityApproval);
-			GuiElement guiElement1;
-			if (guiPanelHelper.TryGetGuiElement(this.City.GetDescriptorNameFromType((StaticString)"ApprovalStatus"), out guiElement1))
+			GuiElement approvalStatusElement;
+			if (guiPanelHelper.TryGetGuiElement(this.City.GetDescriptorNameFromType((StaticString)"ApprovalStatus"), out approvalStatusElement))
 			{
-				this.ApprovalState.Text = guiElement1.Title;
-				ExtendedGuiElement extendedGuiElement = guiElement1 as ExtendedGuiElement;
+				this.ApprovalState.Text = approvalStatusElement.Title;
+				ExtendedGuiElement extendedGuiElement = approvalStatusElement as ExtendedGuiElement;
 				// Assumes the approval status element is an ExtendedGuiElement; any other element
 				// type makes extendedGuiElement null here.
 				this.ApprovalGauge.GetComponent<AgePrimitiveImage>().TintColor = extendedGuiElement.Color;
@@ -558,21 +558,21 @@ public class CityLine : SortedLine
 			this.ShowResources();
 
 			Construction construction = null;
-			DepartmentOfIndustry agency1 = this.City.Empire.GetAgency<DepartmentOfIndustry>();
-			ConstructionQueue constructionQueue = agency1.GetConstructionQueue(this.City);
+			DepartmentOfIndustry departmentOfIndustry = this.City.Empire.GetAgency<DepartmentOfIndustry>();
+			ConstructionQueue constructionQueue = departmentOfIndustry.GetConstructionQueue(this.City);
 			if (constructionQueue != null)
 				construction = constructionQueue.Peek();
 			if (construction != null)
 			{
 				this.ConstructionTurnIcon.AgeTransform.Alpha = 1f;
-				UnitDesign constructibleElement = construction.ConstructibleElement as UnitDesign;
-				if (constructibleElement != null)
+				UnitDesign unitDesign = construction.ConstructibleElement as UnitDesign;
+				if (unitDesign != null)
 				{
-					this.ConstructionName.Text = GuiUnitDesign.GetTruncatedTitle(constructibleElement, this.ConstructionName);
+					this.ConstructionName.Text = GuiUnitDesign.GetTruncatedTitle(unitDesign, this.ConstructionName);
 					this.ConstructionImage.Image = null;
-					GuiElement guiElement2;
+					GuiElement unitBodyElement;
 					Texture2D texture2D;
-					if (guiPanelHelper.TryGetGuiElement((StaticString)constructibleElement.UnitBodyDefinitionReference, out guiElement2) && guiPanelHelper.TryGetTextureFromIcon(guiElement2, GuiPanel.IconSize.Small, out texture2D))
+					if (guiPanelHelper.TryGetGuiElement((StaticString)unitDesign.UnitBodyDefinitionReference, out unitBodyElement) && guiPanelHelper.TryGetTextureFromIcon(unitBodyElement, GuiPanel.IconSize.Small, out texture2D))
 					{
 						this.ConstructionImage.AgeTransform.Alpha = 1f;
 						this.ConstructionImage.Image = texture2D;
@@ -605,18 +605,18 @@ public class CityLine : SortedLine
 				this.ConstructionImage.AgeTransform.AgeTooltip.Class = construction.ConstructibleElement.TooltipClass;
 				this.ConstructionImage.AgeTransform.AgeTooltip.Content = construction.ConstructibleElement.Name;
 				this.ConstructionImage.AgeTransform.AgeTooltip.ClientData = new ConstructibleTooltipData(this.City.Empire, this.City, construction.ConstructibleElement);
-				int num4 = -1;
+				int turnCount = -1;
 				float productionPercent;
 				float productionStock;
 				bool buyoutMaintenanceSupported;
 				// Shared static list cleared before every call, so rows never see each other's
 				// stocks; it is not safe to use from more than one thread.
 				CityLine.emptyList.Clear();
-				QueueGuiItem.GetConstructionTurnInfos(this.City, construction, CityLine.emptyList, out num4, out productionPercent, out productionStock, out buyoutMaintenanceSupported);
+				QueueGuiItem.GetConstructionTurnInfos(this.City, construction, CityLine.emptyList, out turnCount, out productionPercent, out productionStock, out buyoutMaintenanceSupported);
 				// Turn text shows at least 1, even when the reported turn count is zero or
 				// negative.
-				int num5 = Mathf.Max(1, num4);
-				this.ConstructionTurns.Text = QueueGuiItem.FormatNumberOfTurns(num5);
+				int displayedTurnCount = Mathf.Max(1, turnCount);
+				this.ConstructionTurns.Text = QueueGuiItem.FormatNumberOfTurns(displayedTurnCount);
 				this.BuyoutIcon.Visible = true;
 				this.BuyoutButton.OnActivateMethod = "OnBuyoutCurrentCB";
 				this.BuyoutButton.OnActivateObject = this.gameObject;
@@ -624,9 +624,9 @@ public class CityLine : SortedLine
 				int turns = 0;
 				// Negative or int.MaxValue turn counts are treated as 0 for the buyout refresh,
 				// while the raw count is still passed separately.
-				if (num4 >= 0 && num4 != int.MaxValue)
-					turns += num4;
-				QueueGuiItem.RefreshBuyout(this.BuyoutIcon, this.BuyoutButton, this.City, construction, turns, guiService, num4, buyoutMaintenanceSupported);
+				if (turnCount >= 0 && turnCount != int.MaxValue)
+					turns += turnCount;
+				QueueGuiItem.RefreshBuyout(this.BuyoutIcon, this.BuyoutButton, this.City, construction, turns, guiService, turnCount, buyoutMaintenanceSupported);
 			}
 			else
 			{
@@ -641,12 +641,12 @@ public class CityLine : SortedLine
 			this.GarrisonSize.Text = GuiFormater.FormatGui(this.City.CurrentUnitSlot) + "/" + GuiFormater.FormatGui(this.City.MaximumUnitSlot);
 
 			// Anti Spy Gauge
-			float aps = 0f;
+			float antiSpyRatio = 0f;
 			// CityAntiSpy is scaled by 0.01 for the label; a property of 45 gives 0.45, shown as a
 			// percentage, and a gauge fill of 45.
-			aps = this.City.GetPropertyValue(SimulationProperties.CityAntiSpy) * 0.01f;
-			this.AntiSpyValue.Text = GuiFormater.FormatGui(aps, true, true, false, 0);
-			this.AntiSpyGauge.PercentRight = 100.0f * aps;
+			antiSpyRatio = this.City.GetPropertyValue(SimulationProperties.CityAntiSpy) * 0.01f;
+			this.AntiSpyValue.Text = GuiFormater.FormatGui(antiSpyRatio, true, true, false, 0);
+			this.AntiSpyGauge.PercentRight = 100.0f * antiSpyRatio;
 			if (this.antiSpyData != null)
 			{
 				this.antiSpyData.Context = this.City;
@@ -685,7 +685,7 @@ public class CityLine : SortedLine
 	private List<PointOfInterest> GetVisibleResources()
 	{
 		var visibleResources = new List<PointOfInterest>();
-		DepartmentOfScience agency = this.City.Empire.GetAgency<DepartmentOfScience>();
+		DepartmentOfScience departmentOfScience = this.City.Empire.GetAgency<DepartmentOfScience>();
 		ReadOnlyCollection<PointOfInterest> resources = GuiSimulation.Instance.FilterRegionResources(this.City.Region);
 		for (int i = 0; i < resources.Count; i++)
 		{
@@ -693,7 +693,7 @@ public class CityLine : SortedLine
 			// Resources with no VisibilityTechnology entry are never shown; those that have one
 			// are shown only once that technology is researched.
 			if (resources[i].PointOfInterestDefinition.TryGetValue((StaticString)"VisibilityTechnology", out visibilityTechnology))
-				if (agency.GetTechnologyState(visibilityTechnology) == DepartmentOfScience.ConstructibleElement.State.Researched)
+				if (departmentOfScience.GetTechnologyState(visibilityTechnology) == DepartmentOfScience.ConstructibleElement.State.Researched)
 					visibleResources.Add(resources[i]);
 		}
 		return visibleResources;
@@ -734,19 +734,19 @@ public class CityLine : SortedLine
 	}
   private void OnBuyoutCurrentCB(GameObject obj)
   {
-    AgeControlButton component = obj.GetComponent<AgeControlButton>();
-    Construction onActivateDataObject = component.OnActivateDataObject as Construction;
-    DepartmentOfTheTreasury agency = this.City.Empire.GetAgency<DepartmentOfTheTreasury>();
+    AgeControlButton button = obj.GetComponent<AgeControlButton>();
+    Construction construction = button.OnActivateDataObject as Construction;
+    DepartmentOfTheTreasury treasury = this.City.Empire.GetAgency<DepartmentOfTheTreasury>();
     // The cost is made negative because the transfer check takes a withdrawal; the check may
     // adjust the amount through ref.
-    float resourceAmount = -DepartmentOfTheTreasury.GetBuyoutCostWithBonus(this.City, onActivateDataObject);
+    float resourceAmount = -DepartmentOfTheTreasury.GetBuyoutCostWithBonus(this.City, construction);
     // The cost and affordability are computed before the null check on the construction, so a null
     // construction reaches them first.
-    if (!agency.IsTransferOfResourcePossible(this.City.Empire, DepartmentOfTheTreasury.Resources.Buyout, ref resourceAmount))
+    if (!treasury.IsTransferOfResourcePossible(this.City.Empire, DepartmentOfTheTreasury.Resources.Buyout, ref resourceAmount))
       return;
-    if (onActivateDataObject != null)
+    if (construction != null)
     {
-      OrderBuyoutConstruction order = new OrderBuyoutConstruction(this.City.Empire.Index, this.City.GUID, onActivateDataObject.GUID);
+      OrderBuyoutConstruction order = new OrderBuyoutConstruction(this.City.Empire.Index, this.City.GUID, construction.GUID);
       // The row stays disabled until OnOrderResponse re-enables it, which blocks a second buyout
       // while the order is pending.
       this.AgeTransform.Enable = false;
@@ -819,10 +819,10 @@ public class CityLine : SortedLine
 	}
 	private void RefreshPopulationCount()
 	{
-    float networkValue = this.City.GetPropertyValue(SimulationProperties.Population);
+    float population = this.City.GetPropertyValue(SimulationProperties.Population);
     float bonus = this.City.GetPropertyValue(SimulationProperties.PopulationBonus);
 
-    this.PopulationValue.Text = GuiFormater.FormatGui(networkValue, false, true, false, 1) + " + " + GuiFormater.FormatGui(bonus, false, true, false, 1);
+    this.PopulationValue.Text = GuiFormater.FormatGui(population, false, true, false, 1) + " + " + GuiFormater.FormatGui(bonus, false, true, false, 1);
 
     if (this.PopulationSubGroup != null && this.PopulationSubGroup.AgeTooltip != null)
     {
@@ -859,15 +859,15 @@ public class CityLine : SortedLine
 		{
 			// The faction is named only if the player has explored at least one of its villages;
 			// otherwise the unknown faction entry is shown.
-			bool flag = false;
-			var x = this.City.Region.MinorEmpire.GetAgency<global::BarbarianCouncil>();
-			for (int i = 0; i < x.Villages.Count; i++)
-				if ((this.WorldPositionningService.GetExplorationBits(x.Villages[i].WorldPosition) & this.PlayerController.Empire.Bits) > 0)
+			bool isAnyVillageExplored = false;
+			var barbarianCouncil = this.City.Region.MinorEmpire.GetAgency<global::BarbarianCouncil>();
+			for (int i = 0; i < barbarianCouncil.Villages.Count; i++)
+				if ((this.WorldPositionningService.GetExplorationBits(barbarianCouncil.Villages[i].WorldPosition) & this.PlayerController.Empire.Bits) > 0)
 				{
-					flag = true;
+					isAnyVillageExplored = true;
 					break;
 				}
-			if (flag)
+			if (isAnyVillageExplored)
 			{
 				if (this.City.Region.MinorEmpire.Faction != null)
 					this.RefreshMinorFaction(this.City.Region.MinorEmpire.Faction.Name);
@@ -893,11 +893,11 @@ public class CityLine : SortedLine
 	}
 	private void UpdateResource(AgeTransform tableitem, PointOfInterest resourcePoint, int index)
 	{
-		ResourceOccurence component = tableitem.GetComponent<ResourceOccurence>();
-		if (component != null)
+		ResourceOccurence resourceOccurence = tableitem.GetComponent<ResourceOccurence>();
+		if (resourceOccurence != null)
 		{
-			component.RefreshContent(resourcePoint, resourcePoint.PointOfInterestImprovement != null, this.City.Empire);
-			component.AgeTransform.AgeTooltip.Anchor = this.ResourcesGroup;
+			resourceOccurence.RefreshContent(resourcePoint, resourcePoint.PointOfInterestImprovement != null, this.City.Empire);
+			resourceOccurence.AgeTransform.AgeTooltip.Anchor = this.ResourcesGroup;
 		}
 	}
 	private void ValidateHeroChoice(Unit hero)
