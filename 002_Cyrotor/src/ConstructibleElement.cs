@@ -477,10 +477,10 @@ public abstract class ConstructibleElement : DatatableElement, IDatatableElement
             return null;
         }
 
-        var value = (property.GetValue(this, null) as System.Collections.IEnumerable)?.Cast<T>().ToArray();
-        if (value != null)
+        var values = (property.GetValue(this, null) as System.Collections.IEnumerable)?.Cast<T>().ToArray();
+        if (values != null)
         {
-            costList.AddRange(value);
+            costList.AddRange(values);
         }
 
         property = elementType.GetProperty(parentPropertyName);
@@ -519,13 +519,13 @@ public abstract class ConstructibleElement : DatatableElement, IDatatableElement
                     // Reading the parent's public property, such as Costs, makes the parent
                     // resolve its own parents first. Inheritance therefore chains through several
                     // levels, with nearer entries first.
-                    value = property.GetValue(constructibleElement, null) as T[];
-                    if (value == null)
+                    values = property.GetValue(constructibleElement, null) as T[];
+                    if (values == null)
                     {
                         continue;
                     }
 
-                    costList.AddRange(value);
+                    costList.AddRange(values);
                 }
             }
         }
@@ -730,16 +730,16 @@ public class Construction : Cyrotor.Unity.Simulation.SimulationObjectWrapper, Cy
                 string prefix = "AffinityMapping";
                 // The AffinityMapping prefix is removed before registering. For example
                 // AffinityMappingXyz is registered under AffinityMapping as Xyz.
-                string value = this.AffinityMappingName;
+                string affinityName = this.AffinityMappingName;
 
                 // StartsWith is called on a string converted from AffinityMappingName, which the
                 // constructors and ReadXml set.
-                if (value.StartsWith(prefix))
+                if (affinityName.StartsWith(prefix))
                 {
-                    value = value.Substring(prefix.Length);
+                    affinityName = affinityName.Substring(prefix.Length);
                 }
 
-                context.Register(prefix, value);
+                context.Register(prefix, affinityName);
 
                 if (this.ConstructibleElement is PointOfInterestImprovementDefinition)
                 {
@@ -824,13 +824,13 @@ public class Construction : Cyrotor.Unity.Simulation.SimulationObjectWrapper, Cy
             for (int index = 0; index < count; index++)
             {
                 var propertyName = reader.GetAttribute("PropertyName");
-                var value = reader.GetAttribute<float>("Value");
+                var stockValue = reader.GetAttribute<float>("Value");
                 reader.ReadStartElement("Stock");
                 reader.ReadEndElement("Stock");
                 // Loaded stock slots get no simulation context and are rebuilt from the saved
                 // names only, not from the element's current Costs.
                 this.CurrentConstructionStock[index] = new ConstructionResourceStock(propertyName, null);
-                this.CurrentConstructionStock[index].Stock = value;
+                this.CurrentConstructionStock[index].Stock = stockValue;
             }
         }
         reader.ReadEndElement("Resources");
