@@ -125,46 +125,46 @@ public class ContenderActionInstruction : IContenderReportInstruction, IReportIn
 		}
 		this.ContenderGUID = (GameEntityGUID)reader.ReadUInt64();
 		this.ActionID = reader.ReadInt32();
-		string text = reader.ReadString();
+		string actionName = reader.ReadString();
 		// Empty means the name was null when packed, so the property is left unset.
-		if (!string.IsNullOrEmpty(text))
+		if (!string.IsNullOrEmpty(actionName))
 		{
-			this.ActionName = new StaticString(text);
+			this.ActionName = new StaticString(actionName);
 		}
 		this.ReferenceUnitGUID = (GameEntityGUID)reader.ReadUInt64();
 		// Row then Column, both Int16, matching the write order in Pack.
 		this.EffectAreaCenter = new WorldPosition(reader.ReadInt16(), reader.ReadInt16());
-		int num = reader.ReadInt32();
-		if (num < 0)
+		int effectAreaCount = reader.ReadInt32();
+		if (effectAreaCount < 0)
 		{
-			throw new InvalidDataException("Invalid effect area count " + num);
+			throw new InvalidDataException("Invalid effect area count " + effectAreaCount);
 		}
 		this.EffectArea = new List<WorldPosition>();
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < effectAreaCount; i++)
 		{
 			this.EffectArea.Add(new WorldPosition(reader.ReadInt16(), reader.ReadInt16()));
 		}
-		int num2 = reader.ReadInt32();
-		if (num2 < 0)
+		int instructionCount = reader.ReadInt32();
+		if (instructionCount < 0)
 		{
-			throw new InvalidDataException("Invalid instruction count " + num2);
+			throw new InvalidDataException("Invalid instruction count " + instructionCount);
 		}
 		this.ReportInstructions = new List<IReportInstruction>();
-		for (int j = 0; j < num2; j++)
+		for (int j = 0; j < instructionCount; j++)
 		{
-			string text2 = reader.ReadString();
+			string typeName = reader.ReadString();
 			IReportInstruction reportInstruction = null;
 			try
 			{
-				Type type = Type.GetType(text2);
+				Type type = Type.GetType(typeName);
 				if (type == null)
 				{
-					throw new Exception("Can't get instruction type " + text2);
+					throw new Exception("Can't get instruction type " + typeName);
 				}
 				reportInstruction = (FormatterServices.GetUninitializedObject(type) as IReportInstruction);
 				if (reportInstruction == null)
 				{
-					throw new Exception("Can't create instance of type " + text2);
+					throw new Exception("Can't create instance of type " + typeName);
 				}
 				reportInstruction.Unpack(reader);
 				this.ReportInstructions.Add(reportInstruction);
