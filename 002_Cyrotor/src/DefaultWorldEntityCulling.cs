@@ -106,18 +106,18 @@ public class DefaultWorldEntityCulling : WorldViewTechniqueAncillary, IService, 
 		{
 			while (enumerator.MoveNext())
 			{
-				KeyValuePair<WorldPatch, List<IWorldEntityWithCulling>> current = enumerator.Current;
-				current.Value.Clear();
+				KeyValuePair<WorldPatch, List<IWorldEntityWithCulling>> patchEntry = enumerator.Current;
+				patchEntry.Value.Clear();
 			}
 		}
 		@set.Clear();
 		@set = null;
-		using (Dictionary<Type, List<IWorldEntityWithCulling>>.Enumerator enumerator2 = visibleSet.GetEnumerator())
+		using (Dictionary<Type, List<IWorldEntityWithCulling>>.Enumerator visibleSetEnumerator = visibleSet.GetEnumerator())
 		{
-			while (enumerator2.MoveNext())
+			while (visibleSetEnumerator.MoveNext())
 			{
-				KeyValuePair<Type, List<IWorldEntityWithCulling>> current2 = enumerator2.Current;
-				current2.Value.Clear();
+				KeyValuePair<Type, List<IWorldEntityWithCulling>> visibleEntry = visibleSetEnumerator.Current;
+				visibleEntry.Value.Clear();
 			}
 		}
 		visibleSet.Clear();
@@ -140,54 +140,54 @@ public class DefaultWorldEntityCulling : WorldViewTechniqueAncillary, IService, 
 		{
 			while (enumerator.MoveNext())
 			{
-				List<IWorldEntityWithCulling> current = enumerator.Current;
-				current.Clear();
+				List<IWorldEntityWithCulling> visibleEntities = enumerator.Current;
+				visibleEntities.Clear();
 			}
 		}
-		using (Dictionary<WorldPatch, List<IWorldEntityWithCulling>>.Enumerator enumerator2 = @set.GetEnumerator())
+		using (Dictionary<WorldPatch, List<IWorldEntityWithCulling>>.Enumerator patchEnumerator = @set.GetEnumerator())
 		{
-			while (enumerator2.MoveNext())
+			while (patchEnumerator.MoveNext())
 			{
-				KeyValuePair<WorldPatch, List<IWorldEntityWithCulling>> current2 = enumerator2.Current;
-				WorldPatch key = current2.Key;
+				KeyValuePair<WorldPatch, List<IWorldEntityWithCulling>> patchEntry = patchEnumerator.Current;
+				WorldPatch worldPatch = patchEntry.Key;
 				// A patch not visible last frame hides all of its entities without a per-entity
 				// camera test.
-				if (!key.LastFrameVisibility)
+				if (!worldPatch.LastFrameVisibility)
 				{
-					for (int i = 0; i < current2.Value.Count; i++)
+					for (int i = 0; i < patchEntry.Value.Count; i++)
 					{
-						IWorldEntityWithCulling worldEntityWithCulling = current2.Value[i];
+						IWorldEntityWithCulling worldEntityWithCulling = patchEntry.Value[i];
 						worldEntityWithCulling.Visible = false;
 					}
 					continue;
 				}
-				for (int j = 0; j < current2.Value.Count; j++)
+				for (int j = 0; j < patchEntry.Value.Count; j++)
 				{
-					IWorldEntityWithCulling worldEntityWithCulling2 = current2.Value[j];
-					Transform transform = worldEntityWithCulling2.Transform;
+					IWorldEntityWithCulling entity = patchEntry.Value[j];
+					Transform transform = entity.Transform;
 					// Entities whose transform is gone are skipped and keep their previous Visible
 					// value.
 					if (!(transform == null))
 					{
-						Vector3 vector = CameraService.Camera.WorldToViewportPoint(transform.position);
+						Vector3 viewportPoint = CameraService.Camera.WorldToViewportPoint(transform.position);
 						// z below zero means the point is behind the camera, where x and y would
 						// otherwise mirror back into range.
-						if (vector.z < 0f || vector.x < ViewportBounds.min.x || vector.x > ViewportBounds.max.x || vector.y < ViewportBounds.min.y || vector.y > ViewportBounds.max.y)
+						if (viewportPoint.z < 0f || viewportPoint.x < ViewportBounds.min.x || viewportPoint.x > ViewportBounds.max.x || viewportPoint.y < ViewportBounds.min.y || viewportPoint.y > ViewportBounds.max.y)
 						{
-							worldEntityWithCulling2.Visible = false;
+							entity.Visible = false;
 							continue;
 						}
-						worldEntityWithCulling2.Visible = true;
+						entity.Visible = true;
 						// Grouped by the exact runtime type, so TryGetVisibleEntities<T> only
 						// finds entities whose concrete type is T, not subclasses.
-						Type type = worldEntityWithCulling2.GetType();
-						List<IWorldEntityWithCulling> value;
-						if (!visibleSet.TryGetValue(type, out value))
+						Type type = entity.GetType();
+						List<IWorldEntityWithCulling> entitiesOfType;
+						if (!visibleSet.TryGetValue(type, out entitiesOfType))
 						{
-							value = new List<IWorldEntityWithCulling>();
-							visibleSet.Add(type, value);
+							entitiesOfType = new List<IWorldEntityWithCulling>();
+							visibleSet.Add(type, entitiesOfType);
 						}
-						value.Add(worldEntityWithCulling2);
+						entitiesOfType.Add(entity);
 					}
 				}
 			}
@@ -210,15 +210,15 @@ public class DefaultWorldEntityCulling : WorldViewTechniqueAncillary, IService, 
 		WorldPatch worldPatch = GlobalPositionningService.GetWorldPatch(worldEntity.WorldPosition);
 		if (worldPatch != null)
 		{
-			List<IWorldEntityWithCulling> value;
-			if (!@set.TryGetValue(worldPatch, out value))
+			List<IWorldEntityWithCulling> patchEntities;
+			if (!@set.TryGetValue(worldPatch, out patchEntities))
 			{
-				value = new List<IWorldEntityWithCulling>();
-				@set.Add(worldPatch, value);
+				patchEntities = new List<IWorldEntityWithCulling>();
+				@set.Add(worldPatch, patchEntities);
 			}
-			if (!value.Contains(worldEntity))
+			if (!patchEntities.Contains(worldEntity))
 			{
-				value.Add(worldEntity);
+				patchEntities.Add(worldEntity);
 			}
 		}
 	}
@@ -238,18 +238,18 @@ public class DefaultWorldEntityCulling : WorldViewTechniqueAncillary, IService, 
 		{
 			return;
 		}
-		List<IWorldEntityWithCulling> value;
-		if (@set.TryGetValue(worldPatch, out value))
+		List<IWorldEntityWithCulling> patchEntities;
+		if (@set.TryGetValue(worldPatch, out patchEntities))
 		{
-			if (value.Contains(worldEntity))
+			if (patchEntities.Contains(worldEntity))
 			{
 				return;
 			}
 		}
 		else
 		{
-			value = new List<IWorldEntityWithCulling>();
-			@set.Add(worldPatch, value);
+			patchEntities = new List<IWorldEntityWithCulling>();
+			@set.Add(worldPatch, patchEntities);
 		}
 		// Removes the entity from its old bucket, stopping at the first match since an entity is
 		// kept in one bucket only.
@@ -257,24 +257,24 @@ public class DefaultWorldEntityCulling : WorldViewTechniqueAncillary, IService, 
 		{
 			while (enumerator.MoveNext())
 			{
-				KeyValuePair<WorldPatch, List<IWorldEntityWithCulling>> current = enumerator.Current;
-				int num = current.Value.IndexOf(worldEntity);
-				if (num != -1)
+				KeyValuePair<WorldPatch, List<IWorldEntityWithCulling>> patchEntry = enumerator.Current;
+				int entityIndex = patchEntry.Value.IndexOf(worldEntity);
+				if (entityIndex != -1)
 				{
-					current.Value.RemoveAt(num);
+					patchEntry.Value.RemoveAt(entityIndex);
 					break;
 				}
 			}
 		}
-		value.Add(worldEntity);
+		patchEntities.Add(worldEntity);
 	}
 
 	bool IWorldEntityCullingService.TryGetVisibleEntities<T>(out ReadOnlyCollection<IWorldEntityWithCulling> collection)
 	{
-		List<IWorldEntityWithCulling> value;
-		if (visibleSet.TryGetValue(typeof(T), out value))
+		List<IWorldEntityWithCulling> visibleEntities;
+		if (visibleSet.TryGetValue(typeof(T), out visibleEntities))
 		{
-			collection = value.AsReadOnly();
+			collection = visibleEntities.AsReadOnly();
 			return true;
 		}
 		collection = null;
@@ -291,11 +291,11 @@ public class DefaultWorldEntityCulling : WorldViewTechniqueAncillary, IService, 
 		{
 			while (enumerator.MoveNext())
 			{
-				KeyValuePair<WorldPatch, List<IWorldEntityWithCulling>> current = enumerator.Current;
-				int num = current.Value.IndexOf(worldEntity);
-				if (num != -1)
+				KeyValuePair<WorldPatch, List<IWorldEntityWithCulling>> patchEntry = enumerator.Current;
+				int entityIndex = patchEntry.Value.IndexOf(worldEntity);
+				if (entityIndex != -1)
 				{
-					current.Value.RemoveAt(num);
+					patchEntry.Value.RemoveAt(entityIndex);
 					break;
 				}
 			}
