@@ -354,8 +354,8 @@ public class DiplomaticNegotiationViewport : MonoBehaviour
 	{
 		// Both statuses are currently the same clamped alpha. They are kept separate so the
 		// background and the diplomat can be driven independently.
-		float mainStatus = (float)Math.Max(0f, Math.Min(1f, this.currentAlphaStatus));
-		float diplomatStatus = (float)Math.Max(0f, Math.Min(1f, this.currentAlphaStatus));
+		float mainStatus = Math.Max(0f, Math.Min(1f, this.currentAlphaStatus));
+		float diplomatStatus = Math.Max(0f, Math.Min(1f, this.currentAlphaStatus));
 
 		// Background material must fade
 		if (this.backgroundObject != null)
