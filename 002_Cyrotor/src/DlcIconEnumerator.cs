@@ -54,29 +54,29 @@ public class DlcIconEnumerator : MonoBehaviour
 	{
 		this.DlcIconTable.Width = 0f;
 		this.filteredDownloadableContents.Clear();
-		foreach (DownloadableContent current in this.downloadableContents)
+		foreach (DownloadableContent downloadableContent in this.downloadableContents)
 		{
-			if (current.Type != DownloadableContentType.Addon)
+			if (downloadableContent.Type != DownloadableContentType.Addon)
 			{
 				// The first matching branch wins, so each content is added at most once. A
 				// server-shared content that is also activated falls under ShowServerShared; if
 				// that is off it drops through to the later tests. The last branch takes every
 				// remaining content, not only unsubscribed ones.
-				if ((current.Accessibility & DownloadableContentAccessibility.Shared) == DownloadableContentAccessibility.Shared && current.Sharing == DownloadableContentSharing.SharedByServer && this.ShowServerShared)
+				if ((downloadableContent.Accessibility & DownloadableContentAccessibility.Shared) == DownloadableContentAccessibility.Shared && downloadableContent.Sharing == DownloadableContentSharing.SharedByServer && this.ShowServerShared)
 				{
-					this.filteredDownloadableContents.Add(current);
+					this.filteredDownloadableContents.Add(downloadableContent);
 				}
-				else if ((current.Accessibility & DownloadableContentAccessibility.Activated) == DownloadableContentAccessibility.Activated && (current.Accessibility & DownloadableContentAccessibility.Subscribed) == DownloadableContentAccessibility.Subscribed && this.ShowActivated)
+				else if ((downloadableContent.Accessibility & DownloadableContentAccessibility.Activated) == DownloadableContentAccessibility.Activated && (downloadableContent.Accessibility & DownloadableContentAccessibility.Subscribed) == DownloadableContentAccessibility.Subscribed && this.ShowActivated)
 				{
-					this.filteredDownloadableContents.Add(current);
+					this.filteredDownloadableContents.Add(downloadableContent);
 				}
-				else if ((current.Accessibility & DownloadableContentAccessibility.Activated) != DownloadableContentAccessibility.Activated && (current.Accessibility & DownloadableContentAccessibility.Subscribed) == DownloadableContentAccessibility.Subscribed && this.ShowNotActivated)
+				else if ((downloadableContent.Accessibility & DownloadableContentAccessibility.Activated) != DownloadableContentAccessibility.Activated && (downloadableContent.Accessibility & DownloadableContentAccessibility.Subscribed) == DownloadableContentAccessibility.Subscribed && this.ShowNotActivated)
 				{
-					this.filteredDownloadableContents.Add(current);
+					this.filteredDownloadableContents.Add(downloadableContent);
 				}
 				else if (this.ShowNotSubscribed)
 				{
-					this.filteredDownloadableContents.Add(current);
+					this.filteredDownloadableContents.Add(downloadableContent);
 				}
 			}
 		}
@@ -93,18 +93,18 @@ public class DlcIconEnumerator : MonoBehaviour
 		if (lobbyData != 0u)
 		{
 			this.filteredDownloadableContents.Clear();
-			foreach (DownloadableContent current in downloadableContentService.OrderBy((DownloadableContent selector) => selector.ReleaseDate))
+			foreach (DownloadableContent downloadableContent in downloadableContentService.OrderBy((DownloadableContent selector) => selector.ReleaseDate))
 			{
 				// A uint shift uses only the low five bits of the count, so Number 3 gives 8 and
 				// Number 32 wraps to bit 0.
-				uint num = 1u << (int)current.Number;
-				if ((lobbyData & num) != 0u)
+				uint contentBit = 1u << (int)downloadableContent.Number;
+				if ((lobbyData & contentBit) != 0u)
 				{
-					if (current.Type == DownloadableContentType.Exclusive || current.Type == DownloadableContentType.Personal)
+					if (downloadableContent.Type == DownloadableContentType.Exclusive || downloadableContent.Type == DownloadableContentType.Personal)
 					{
-						this.filteredDownloadableContents.Add(current);
+						this.filteredDownloadableContents.Add(downloadableContent);
 						IDatabase<GuiElement> database = Databases.GetDatabase<GuiElement>(true);
-						ExtendedGuiElement extendedGuiElement = database.GetValue(current.Name) as ExtendedGuiElement;
+						ExtendedGuiElement extendedGuiElement = database.GetValue(downloadableContent.Name) as ExtendedGuiElement;
 						if (extendedGuiElement != null && !string.IsNullOrEmpty(extendedGuiElement.SymbolString))
 						{
 							if (!string.IsNullOrEmpty(downloadablecontentSharedByServer))
@@ -116,7 +116,7 @@ public class DlcIconEnumerator : MonoBehaviour
 					}
 					// The bit is cleared whatever the content type, so the loop can stop once
 					// every set bit has been matched.
-					lobbyData &= ~num;
+					lobbyData &= ~contentBit;
 					if (lobbyData == 0u)
 					{
 						break;
@@ -143,29 +143,29 @@ public class DlcIconEnumerator : MonoBehaviour
 
 	private void SetupDownloadableContentIcon(AgeTransform tableitem, DownloadableContent downloadableContent, int index)
 	{
-		DlcIcon component = tableitem.GetComponent<DlcIcon>();
-		if (component != null)
+		DlcIcon dlcIcon = tableitem.GetComponent<DlcIcon>();
+		if (dlcIcon != null)
 		{
 			bool accessibility = (downloadableContent.Accessibility & this.AccessibilityMask) != DownloadableContentAccessibility.Unsubscribed;
 			bool subscription = (downloadableContent.Accessibility & this.SubscriptionMask) != DownloadableContentAccessibility.Unsubscribed;
-			component.RefreshContent(downloadableContent, accessibility, subscription);
+			dlcIcon.RefreshContent(downloadableContent, accessibility, subscription);
 		}
 	}
 
 	private void SetupDownloadableContentIconSaveLine(AgeTransform tableitem, DownloadableContent downloadableContent, int index)
 	{
-		DlcIcon component = tableitem.GetComponent<DlcIcon>();
-		if (component != null)
+		DlcIcon dlcIcon = tableitem.GetComponent<DlcIcon>();
+		if (dlcIcon != null)
 		{
 			if (this.filteredDownloadableContents.Count > 6 && index == 5)
 			{
-				component.RefreshContent((from selector in this.filteredDownloadableContents.Skip(5)
+				dlcIcon.RefreshContent((from selector in this.filteredDownloadableContents.Skip(5)
 				select selector).ToArray<DownloadableContent>());
 			}
 			else
 			{
 				// Contents recorded in a save are always drawn as accessible and subscribed.
-				component.RefreshContent(downloadableContent, true, true);
+				dlcIcon.RefreshContent(downloadableContent, true, true);
 			}
 		}
 	}
