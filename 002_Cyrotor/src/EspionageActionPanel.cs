@@ -79,12 +79,12 @@ public class EspionageActionPanel : GuiPanel
             this.departmentOfTheTreasury = this.Observer.GetAgency<DepartmentOfTheTreasury>();
             this.departmentOfTheTreasury.ResourcePropertyChange += this.DepartmentOfTheTreasury_ResourcePropertyChange;
             this.InterpreterContext = InfiltrationAction.CreateContext(Observer, TargetedCity.GUID);
-            DepartmentOfIntelligence agency = Observer.GetAgency<DepartmentOfIntelligence>();
-            if (agency != null)
+            DepartmentOfIntelligence departmentOfIntelligence = Observer.GetAgency<DepartmentOfIntelligence>();
+            if (departmentOfIntelligence != null)
             {
                 // Only a garrison that is already spied at bind time gets a refresh handler. A
                 // garrison spied later will not trigger refreshes through this path.
-                SpiedGarrison spiedGarrison = agency.SpiedGarrisons.FirstOrDefault((SpiedGarrison garrison) => garrison.GUID == this.TargetedCity.GUID);
+                SpiedGarrison spiedGarrison = departmentOfIntelligence.SpiedGarrisons.FirstOrDefault((SpiedGarrison garrison) => garrison.GUID == this.TargetedCity.GUID);
                 if (spiedGarrison != null)
                 {
                     spiedGarrison.Refreshed += this.OnSpiedGarrisonRefreshed;
@@ -127,15 +127,15 @@ public class EspionageActionPanel : GuiPanel
     public override void RefreshContent()
     {
         base.RefreshContent();
-        // The flag ends up true on both branches, so the tables are always rebuilt and the no-spy
+        // refreshTables ends up true on both branches, so the tables are always rebuilt and the no-spy
         // dimming set above is always overridden.
-        bool flag = false;
+        bool refreshTables = false;
         if (this.ActiveSpy == null)
         {
             base.AgeTransform.Alpha = 0.5f;
             this.EmpireNoSpySelected.AgeTransform.Visible = true;
             this.CityNoSpySelected.AgeTransform.Visible = true;
-            flag = true;
+            refreshTables = true;
             // Without a spy, borrows the active player's empire as observer just for this refresh,
             // so costs can still be evaluated. It is cleared again at the end.
             if (this.Observer == null && this.playerControllerRepository != null && this.playerControllerRepository.ActivePlayerController != null && this.playerControllerRepository.ActivePlayerController.Empire != null)
@@ -149,9 +149,9 @@ public class EspionageActionPanel : GuiPanel
         }
         else
         {
-            flag = true;
+            refreshTables = true;
         }
-        if (flag)
+        if (refreshTables)
         {
             base.AgeTransform.Alpha = 1f;
             this.EmpireNoSpySelected.AgeTransform.Visible = false;
@@ -159,22 +159,22 @@ public class EspionageActionPanel : GuiPanel
             IDatabase<InfiltrationAction> database = Databases.GetDatabase<InfiltrationAction>(false);
             if (database != null)
             {
-                int num = 0;
+                int infiltrationLevel = 0;
                 if (this.Observer != null && this.TargetedCity != null)
                 {
-                    DepartmentOfIntelligence agency = this.Observer.GetAgency<DepartmentOfIntelligence>();
-                    if (agency != null)
+                    DepartmentOfIntelligence departmentOfIntelligence = this.Observer.GetAgency<DepartmentOfIntelligence>();
+                    if (departmentOfIntelligence != null)
                     {
-                        SpiedGarrison spiedGarrison = agency.SpiedGarrisons.FirstOrDefault((SpiedGarrison garrison) => garrison.GUID == this.TargetedCity.GUID);
+                        SpiedGarrison spiedGarrison = departmentOfIntelligence.SpiedGarrisons.FirstOrDefault((SpiedGarrison garrison) => garrison.GUID == this.TargetedCity.GUID);
                         if (spiedGarrison != null)
                         {
                             // The infiltration property is floored to a whole level. For example,
                             // 2.7 gives level 2, and 0 is used when no spied garrison is found.
-                            num = (int)Math.Floor((double)spiedGarrison.GetPropertyValue(SimulationProperties.InfiltrateLevel));
+                            infiltrationLevel = (int)Math.Floor(spiedGarrison.GetPropertyValue(SimulationProperties.InfiltrateLevel));
                         }
                     }
                 }
-                this.UpdateCanExecuteOnGroups(this.empireInfiltrationActionGroups, num, this.InterpreterContext);
+                this.UpdateCanExecuteOnGroups(this.empireInfiltrationActionGroups, infiltrationLevel, this.InterpreterContext);
                 // The height is reset before the children are arranged, so the table resizes to
                 // the current number of groups.
                 this.EmpireActionsTable.Height = 0f;
@@ -182,7 +182,7 @@ public class EspionageActionPanel : GuiPanel
                 this.EmpireActionsTable.RefreshChildrenIList(this.empireInfiltrationActionGroups, new AgeTransform.RefreshTableItem<GuiInfiltrationActionGroup>(this.RefreshChild), true, false);
                 this.EmpireActionsTable.ArrangeChildren();
                 this.EmpireActionsScrollview.ResetUp();
-                this.UpdateCanExecuteOnGroups(this.cityInfiltrationActionGroups, num, this.InterpreterContext);
+                this.UpdateCanExecuteOnGroups(this.cityInfiltrationActionGroups, infiltrationLevel, this.InterpreterContext);
                 this.CityActionsTable.Height = 0f;
                 this.CityActionsTable.ReserveChildren(this.cityInfiltrationActionGroups.Count, this.EspionageActionItemPrefab, "Action");
                 this.CityActionsTable.RefreshChildrenIList(this.cityInfiltrationActionGroups, new AgeTransform.RefreshTableItem<GuiInfiltrationActionGroup>(this.RefreshChild), true, false);
@@ -205,10 +205,10 @@ public class EspionageActionPanel : GuiPanel
     {
         if (this.Observer != null)
         {
-            DepartmentOfIntelligence agency = this.Observer.GetAgency<DepartmentOfIntelligence>();
-            if (agency != null)
+            DepartmentOfIntelligence departmentOfIntelligence = this.Observer.GetAgency<DepartmentOfIntelligence>();
+            if (departmentOfIntelligence != null)
             {
-                SpiedGarrison spiedGarrison = agency.SpiedGarrisons.FirstOrDefault((SpiedGarrison garrison) => garrison.GUID == this.TargetedCity.GUID);
+                SpiedGarrison spiedGarrison = departmentOfIntelligence.SpiedGarrisons.FirstOrDefault((SpiedGarrison garrison) => garrison.GUID == this.TargetedCity.GUID);
                 if (spiedGarrison != null)
                 {
                     spiedGarrison.Refreshed -= this.OnSpiedGarrisonRefreshed;
@@ -287,18 +287,18 @@ public class EspionageActionPanel : GuiPanel
         {
             return;
         }
-        AgeControlButton component = obj.GetComponent<AgeControlButton>();
-        if (component != null && component.OnActivateDataObject != null)
+        AgeControlButton button = obj.GetComponent<AgeControlButton>();
+        if (button != null && button.OnActivateDataObject != null)
         {
-            this.infiltrationAction = (component.OnActivateDataObject as InfiltrationAction);
+            this.infiltrationAction = (button.OnActivateDataObject as InfiltrationAction);
             if (this.infiltrationAction != null)
             {
-                EspionageActionItem component2 = component.AgeTransform.GetParent().GetComponent<EspionageActionItem>();
-                if (component2 != null)
+                EspionageActionItem espionageActionItem = button.AgeTransform.GetParent().GetComponent<EspionageActionItem>();
+                if (espionageActionItem != null)
                 {
                     // The confirmation text combines the localized action title and the cost text
                     // as it is currently shown on the item.
-                    this.temp = string.Format(AgeLocalizer.Instance.LocalizeString("%EspionageActionConfirmActivation"), AgeLocalizer.Instance.LocalizeString(component2.ActionTitle.Text), component2.ActionCost.Text);
+                    this.temp = string.Format(AgeLocalizer.Instance.LocalizeString("%EspionageActionConfirmActivation"), AgeLocalizer.Instance.LocalizeString(espionageActionItem.ActionTitle.Text), espionageActionItem.ActionCost.Text);
                     MessagePanel.Instance.Show(this.temp, "%Confirmation", MessagePanelButtons.YesNo, OnConfirmAction);
                 }
             }
@@ -348,14 +348,14 @@ public class EspionageActionPanel : GuiPanel
 
     void RefreshChild(AgeTransform tableItem, GuiInfiltrationActionGroup group, int index)
     {
-        EspionageActionItem component = tableItem.GetComponent<EspionageActionItem>();
-        if (component != null)
+        EspionageActionItem espionageActionItem = tableItem.GetComponent<EspionageActionItem>();
+        if (espionageActionItem != null)
         {
-            component.AgeTransform.AgeTooltip.Anchor = component.AgeTransform;
-            component.AgeTransform.AgeTooltip.AnchorMode = AgeTooltipAnchorMode.MouseIsUnderAnchor | AgeTooltipAnchorMode.InheritedTransform;
-            component.RefreshContent(this.Observer, group, this.InterpreterContext, this.gameObject, this.departmentOfTheTreasury, this.ActiveSpy);
-            component.AgeTransform.Enable = true;
-            AgeTooltip ageTooltip = component.AgeTransform.AgeTooltip;
+            espionageActionItem.AgeTransform.AgeTooltip.Anchor = espionageActionItem.AgeTransform;
+            espionageActionItem.AgeTransform.AgeTooltip.AnchorMode = AgeTooltipAnchorMode.MouseIsUnderAnchor | AgeTooltipAnchorMode.InheritedTransform;
+            espionageActionItem.RefreshContent(this.Observer, group, this.InterpreterContext, this.gameObject, this.departmentOfTheTreasury, this.ActiveSpy);
+            espionageActionItem.AgeTransform.Enable = true;
+            AgeTooltip ageTooltip = espionageActionItem.AgeTransform.AgeTooltip;
             if (ageTooltip != null)
             {
                 ageTooltip.Class = "InfiltrationActionResume";
@@ -367,15 +367,15 @@ public class EspionageActionPanel : GuiPanel
             // failures, the item stays enabled from the earlier assignment.
             if (group.FailuresFlags != null && group.FailuresFlags.Count > 0)
             {
-                component.AgeTransform.Enable = false;
+                espionageActionItem.AgeTransform.Enable = false;
             }
             else if (this.pendingExecution != null)
             {
-                component.AgeTransform.Enable = false;
+                espionageActionItem.AgeTransform.Enable = false;
             }
             else if (this.InterpreterContext != null)
             {
-                component.AgeTransform.Enable = true;
+                espionageActionItem.AgeTransform.Enable = true;
             }
         }
     }
