@@ -65,10 +65,10 @@ public class ExchangeTurnItem : MonoBehaviour
     private void SetupTradableTransaction(AgeTransform tableItem, TradableTransaction transaction, int index)
     {
         string transactionEmpire = this.GetTransactionEmpire(transaction);
-        string arg = this.GetTransactionQuantity(transaction) + this.GetTransactionTradabableName(transaction);
+        string quantityAndName = this.GetTransactionQuantity(transaction) + this.GetTransactionTradabableName(transaction);
         // The price is shown as an absolute value; buy versus sell is told apart by the message,
         // not by the sign.
-        string arg2 = GuiFormater.FormatInstantCost(game.Empires[(int)transaction.EmpireIndex], Mathf.Abs(transaction.Price), SimulationProperties.EmpireMoney, true, 1);
+        string priceText = GuiFormater.FormatInstantCost(game.Empires[(int)transaction.EmpireIndex], Mathf.Abs(transaction.Price), SimulationProperties.EmpireMoney, true, 1);
         string message = string.Empty;
         // Any other transaction type leaves the message empty, so that line is shown blank.
         if (transaction.Type == TradableTransactionType.Buyout)
@@ -87,30 +87,30 @@ public class ExchangeTurnItem : MonoBehaviour
         {
             message = AgeLocalizer.Instance.LocalizeString("%MarketplaceExchangeInfoUnbanLine");
         }
-        AgePrimitiveLabel component = tableItem.GetComponent<AgePrimitiveLabel>();
-        component.Text = string.Format(message, transactionEmpire, arg, arg2);
-        component.AgeTransform.Y = this.ExchangeLinesContainer.Height;
-        this.ExchangeLinesContainer.Height += component.AgeTransform.Height;
+        AgePrimitiveLabel lineLabel = tableItem.GetComponent<AgePrimitiveLabel>();
+        lineLabel.Text = string.Format(message, transactionEmpire, quantityAndName, priceText);
+        lineLabel.AgeTransform.Y = this.ExchangeLinesContainer.Height;
+        this.ExchangeLinesContainer.Height += lineLabel.AgeTransform.Height;
     }
 
     private string GetTransactionEmpire(TradableTransaction transaction)
     {
-        string str = string.Empty;
+        string empireLabel = string.Empty;
         Empire empire = null;
         // The player's own transactions are labeled with the literal "You", not a localized
         // string.
         if (transaction.EmpireIndex == (long)this.PlayerEmpire.Index)
         {
             empire = this.PlayerEmpire;
-            str = "You";
+            empireLabel = "You";
         }
         else
         {
             empire = this.game.Empires[(int)transaction.EmpireIndex];
-            str = empire.LocalizedName;
+            empireLabel = empire.LocalizedName;
         }
-        str = GuiEmpire.GetFactionSymbolString(empire, this.PlayerEmpire) + " " + str;
-        return GuiEmpire.Colorize(empire, str);
+        empireLabel = GuiEmpire.GetFactionSymbolString(empire, this.PlayerEmpire) + " " + empireLabel;
+        return GuiEmpire.Colorize(empire, empireLabel);
     }
 
     private string GetTransactionQuantity(TradableTransaction transaction)
@@ -126,23 +126,23 @@ public class ExchangeTurnItem : MonoBehaviour
 
     private string GetTransactionTradabableName(TradableTransaction transaction)
     {
-        string text = transaction.ReferenceName;
+        string tradableName = transaction.ReferenceName;
         GuiElement guiElement;
         if (this.guiPanelHelper.TryGetGuiElement(transaction.ReferenceName, out guiElement))
         {
-            text = AgeLocalizer.Instance.LocalizeString(guiElement.Title);
+            tradableName = AgeLocalizer.Instance.LocalizeString(guiElement.Title);
         }
         else
         {
             // As a fallback, the "%"-prefixed key is tried; if the localizer returns the key
             // itself, the raw reference name is kept.
-            string text2 = AgeLocalizer.Instance.LocalizeString("%" + transaction.ReferenceName);
-            if (text2 != "%" + transaction.ReferenceName)
+            string localizedName = AgeLocalizer.Instance.LocalizeString("%" + transaction.ReferenceName);
+            if (localizedName != "%" + transaction.ReferenceName)
             {
-                text = text2;
+                tradableName = localizedName;
             }
         }
-        return text;
+        return tradableName;
     }
 
     public Transform ExchangeLinePrefab;
