@@ -174,16 +174,16 @@ public class FactionTrait : IDatatableElement, ICategoryProvider, IDescriptorEff
 	{
 		if (factionTraits == null)
 			throw new ArgumentNullException("factionTraits");
-		var list = new List<FactionTrait>(factionTraits);
+		var allTraits = new List<FactionTrait>(factionTraits);
 		int index = 0;
 		var buffer = new List<FactionTrait>();
 		do
 		{
 			buffer.Clear();
 			// Index is not reset, so each pass only expands traits appended by the previous pass.
-			for (; index < list.Count; index++)
+			for (; index < allTraits.Count; index++)
 			{
-				FactionTrait trait = list[index];
+				FactionTrait trait = allTraits[index];
 				if (trait == null)
 				{
 					continue;
@@ -197,9 +197,9 @@ public class FactionTrait : IDatatableElement, ICategoryProvider, IDescriptorEff
 			buffer = buffer.Distinct().ToList();
 			// Only traits not yet in the list are appended, which ends the loop on cyclic
 			// sub-trait references: a pass that finds nothing new leaves the buffer empty.
-			list.AddRange(buffer.Except(list));
+			allTraits.AddRange(buffer.Except(allTraits));
 		} while (buffer.Count != 0);
-		return list;
+		return allTraits;
 	}
 
 	public IEnumerable<SimulationDescriptor> GetDescriptors()
