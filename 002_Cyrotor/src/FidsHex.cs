@@ -33,9 +33,9 @@ public class FidsHex : AgePrimitive
         // Values are clamped to 0..9 and rounded, so 3.6 shows as 4 and 12 shows as 9. The alpha
         // is that number, so any non-zero value is fully opaque and zero hides the slot
         // background.
-        int num = Mathf.RoundToInt(Mathf.Clamp(source.GetPropertyValue(FidsHex.PropertyNames[index]), 0.0f, 9f));
-        this.ValueBackgrounds[index].Alpha = (float) num;
-        this.ValueLabels[index].Text = num.ToString();
+        int roundedValue = Mathf.RoundToInt(Mathf.Clamp(source.GetPropertyValue(FidsHex.PropertyNames[index]), 0.0f, 9f));
+        this.ValueBackgrounds[index].Alpha = roundedValue;
+        this.ValueLabels[index].Text = roundedValue.ToString();
         this.ValueLabels[index].TintColor = FidsHex.PropertyColors[index];
       }
       // Slots beyond the property list are always hidden.
