@@ -45,10 +45,10 @@ public class FilterToggle : MonoBehaviour
     Diagnostics.Assert(guiPanelHelper != null, "Unable to access GuiPanelHelper");
     // The GuiElement looked up is the prefix plus "Filter" plus the category. If it is missing,
     // the toggle keeps no label, icon or tooltip.
-    string text = guiElementPrefix + "Filter" + (string) this.Category;
-    if (!guiPanelHelper.TryGetGuiElement((StaticString) text, out this.filterGuiElement))
+    string guiElementName = guiElementPrefix + "Filter" + (string) this.Category;
+    if (!guiPanelHelper.TryGetGuiElement((StaticString) guiElementName, out this.filterGuiElement))
     {
-      Diagnostics.LogError("Please add a GuiElement {0} to show the new category tab!", (object) text);
+      Diagnostics.LogError("Please add a GuiElement {0} to show the new category tab!", (object) guiElementName);
     }
     else
     {
