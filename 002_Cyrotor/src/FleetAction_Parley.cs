@@ -59,20 +59,20 @@ public class FleetAction_Parley : FleetAction_BaseFortress, IArmyActionWithTarge
 			}
 			else if (parameters[i] is List<IGameEntity>)
 			{
-				var list = parameters[i] as List<IGameEntity>;
+				var targetEntities = parameters[i] as List<IGameEntity>;
 				// An empty target list is a failure in its own right, before any filtering.
-				if (list.Count == 0)
+				if (targetEntities.Count == 0)
 				{
 					failureFlags.Add(ArmyAction.NoCanDoWhileHidden);
 					return false;
 				}
 
-				for (int j = 0; j < list.Count; j++)
+				for (int j = 0; j < targetEntities.Count; j++)
 				{
-					PointOfInterest pointOfInterest = list[j] as PointOfInterest;
+					PointOfInterest pointOfInterest = targetEntities[j] as PointOfInterest;
 					if (pointOfInterest != null)
 					{
-						PointsOfInterest.Add(list[j] as PointOfInterest);
+						PointsOfInterest.Add(targetEntities[j] as PointOfInterest);
 					}
 				}
 			}
@@ -112,8 +112,8 @@ public class FleetAction_Parley : FleetAction_BaseFortress, IArmyActionWithTarge
 	public override bool MayExecuteSomewhereLater(Army army)
 	{
 		DepartmentOfScience departmentOfScience = army.Empire.GetAgency<DepartmentOfScience>();
-		bool flag = departmentOfScience != null && departmentOfScience.CanParley();
-		return base.MayExecuteSomewhereLater(army) && flag;
+		bool canParley = departmentOfScience != null && departmentOfScience.CanParley();
+		return base.MayExecuteSomewhereLater(army) && canParley;
 	}
 
 	public override void Execute(Army army, PlayerController playerController, out Ticket ticket, EventHandler<TicketRaisedEventArgs> ticketRaisedEventHandler, params object[] parameters)
@@ -135,10 +135,10 @@ public class FleetAction_Parley : FleetAction_BaseFortress, IArmyActionWithTarge
 		// the fortress and not the facility tile.
 		if (pointOfInterest != null && pointOfInterest.Type == Fortress.Facility)
 		{
-			Fortress fortressAt = pointOfInterest.Region.NavalEmpire.GetAgency<PirateCouncil>().GetFortressAt(pointOfInterest.WorldPosition);
-			if (fortressAt != null)
+			Fortress fortress = pointOfInterest.Region.NavalEmpire.GetAgency<PirateCouncil>().GetFortressAt(pointOfInterest.WorldPosition);
+			if (fortress != null)
 			{
-				pointOfInterest = fortressAt.PointOfInterest;
+				pointOfInterest = fortress.PointOfInterest;
 			}
 		}
 
@@ -238,7 +238,7 @@ public class FleetAction_Parley : FleetAction_BaseFortress, IArmyActionWithTarge
 		Cyrotor.Diagnostics.Assert(!(questManagementService == null));
 
 		Region region = null;
-		Fortress fortressAt = null;
+		Fortress fortress = null;
 		PirateCouncil pirateCouncil = null;
 
 		for (int i = PointsOfInterest.Count - 1; i >= 0; i--)
@@ -261,12 +261,12 @@ public class FleetAction_Parley : FleetAction_BaseFortress, IArmyActionWithTarge
 				}
 				if (pirateCouncil != null)
 				{
-					fortressAt = pirateCouncil.GetFortressAt(PointsOfInterest[i].WorldPosition);
+					fortress = pirateCouncil.GetFortressAt(PointsOfInterest[i].WorldPosition);
 
-					if (fortressAt != null)
+					if (fortress != null)
 					{
 						Quest quest;
-						var markersByBoundTargetGUID = questManagementService.GetMarkersByBoundTargetGUID(fortressAt.PointOfInterest.GUID);
+						var markersByBoundTargetGUID = questManagementService.GetMarkersByBoundTargetGUID(fortress.PointOfInterest.GUID);
 						bool hasContacted = false;
 						bool hasQuest = false;
 
@@ -291,20 +291,20 @@ public class FleetAction_Parley : FleetAction_BaseFortress, IArmyActionWithTarge
 						if (hasQuest)
 							continue; // ignore fortress
 
-						if (fortressAt.IsOccupied && !hasContacted)
+						if (fortress.IsOccupied && !hasContacted)
 						{
 							failureFlags.Add(FleetAction_BaseFortress.NoCanDoWhileFortressOccupied);
 
 							// A fortress this empire occupies is dropped. One occupied by someone
 							// else stays listed but raises the occupied flag.
-							if (fortressAt.Occupant.Index == army.Empire.Index)
+							if (fortress.Occupant.Index == army.Empire.Index)
 							{
 								PointsOfInterest.RemoveAt(i);
 							}
 							continue;
 						}
 
-						if (fortressAt.PointOfInterest.Interaction.IsLocked(army.Empire.Index, Name))
+						if (fortress.PointOfInterest.Interaction.IsLocked(army.Empire.Index, Name))
 						{
 							if (!failureFlags.Contains(FleetAction_BaseFortress.OneFortressOrManyLocked))
 							{
@@ -315,7 +315,7 @@ public class FleetAction_Parley : FleetAction_BaseFortress, IArmyActionWithTarge
 
 						// Kept when the empire's bit is absent from the interaction bits, meaning
 						// it has not interacted there yet.
-						if ((PointsOfInterest[i].Interaction.Bits & army.Empire.Bits) == 0u && !fortressAt.IsOccupied)
+						if ((PointsOfInterest[i].Interaction.Bits & army.Empire.Bits) == 0u && !fortress.IsOccupied)
 						{
 							continue;
 						}
