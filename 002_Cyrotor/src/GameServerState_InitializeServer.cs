@@ -34,8 +34,8 @@ public class GameServerState_InitializeServer : GameServerState
         this.connected = false;
         // A single-player session needs no Steam game server, so it reports the server as created
         // and moves on at once.
-        bool flag = this.GameServer.Session.SessionMode == SessionMode.Single;
-        if (flag)
+        bool isSinglePlayer = this.GameServer.Session.SessionMode == SessionMode.Single;
+        if (isSinglePlayer)
         {
             this.GameServer.OnSteamGameServerCreated();
             this.GameServer.PostStateChange(typeof(GameServerState_LaunchGame), new object[0]);
@@ -68,8 +68,8 @@ public class GameServerState_InitializeServer : GameServerState
     public override void Run()
     {
         base.Run();
-        bool flag = this.connected;
-        if (flag)
+        bool isConnected = this.connected;
+        if (isConnected)
         {
             Diagnostics.Log("----- READY TO LAUNCH -----");
             this.GameServer.PostStateChange(typeof(GameServerState_LaunchGame), new object[0]);
@@ -80,8 +80,8 @@ public class GameServerState_InitializeServer : GameServerState
     {
         // An earlier Steam game server is still alive, so it is disconnected before Init is called
         // again.
-        bool flag = SteamAPI.SteamGameServer != null;
-        if (flag)
+        bool isServerAlreadyRunning = SteamAPI.SteamGameServer != null;
+        if (isServerAlreadyRunning)
         {
             this.GameServer.Disconnect();
         }
@@ -92,11 +92,11 @@ public class GameServerState_InitializeServer : GameServerState
         this.serversService.ServerSteamServerConnectFailure += this.ISteamServerService_SteamServerConnectFailure;
         this.serversService.ServerSteamServersDisconnected += this.ISteamServerService_SteamServersDisconnected;
         this.bond = true;
-        EServerMode eServerMode = EServerMode.eServerModeAuthenticationAndSecure;
+        EServerMode serverMode = EServerMode.eServerModeAuthenticationAndSecure;
         // On failure nothing sets connected, so Run keeps polling and this state never leaves
         // without another event.
-        bool flag2 = !SteamGameServer.Init(0u, Runtime.SteamPort, Runtime.GamePort, Runtime.QueryPort, eServerMode, Runtime.Version);
-        if (flag2)
+        bool initFailed = !SteamGameServer.Init(0u, Runtime.SteamPort, Runtime.GamePort, Runtime.QueryPort, serverMode, Runtime.Version);
+        if (initFailed)
         {
             Diagnostics.LogError("SteamGameServer Initialization Failed.");
             SteamGameServer.Shutdown();
