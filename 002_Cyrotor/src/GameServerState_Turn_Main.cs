@@ -48,7 +48,7 @@ public class GameServerState_Turn_Main : GameServerState<GameServerState_Turn_Ma
 			// Zero means no timer is armed this turn. The last-player check relies on this.
 			this.endTurnTimerEnd = 0.0;
 			// Starts at 1, so the per-city bonus counts at least one city.
-			int num = 1;
+			int maxCityCount = 1;
 			if (this.additionalTimePerCity > 0f)
 			{
 				for (int i = 0; i < base.GameServer.Game.Empires.Length && this.additionalTimePerCity > 0f; i++)
@@ -59,19 +59,19 @@ public class GameServerState_Turn_Main : GameServerState<GameServerState_Turn_Ma
 						continue;
 					}
 					// Uses the largest city count of any major empire, not the total.
-					if (majorEmpire.GetAgency<DepartmentOfTheInterior>().Cities.Count > num)
+					if (majorEmpire.GetAgency<DepartmentOfTheInterior>().Cities.Count > maxCityCount)
 					{
-						num = majorEmpire.GetAgency<DepartmentOfTheInterior>().Cities.Count;
+						maxCityCount = majorEmpire.GetAgency<DepartmentOfTheInterior>().Cities.Count;
 					}
 				}
 			}
 			this.checkLastPlayer = (this.lastPlayerTimerDuration > 0f);
 			// For example, 60 + 10 × 5 cities = 110 s. If the result is 0 or less, no timer starts
 			// and endTurnTimerEnd stays 0.
-			float num2 = this.endTurnTimerDuration + this.additionalTimePerCity * (float)num;
-			if (num2 > 0f)
+			float timerDuration = this.endTurnTimerDuration + this.additionalTimePerCity * (float)maxCityCount;
+			if (timerDuration > 0f)
 			{
-				this.endTurnTimerCoroutine = Coroutine.StartCoroutine(this.RunEndTurnTimerAsync((double)num2), null);
+				this.endTurnTimerCoroutine = Coroutine.StartCoroutine(this.RunEndTurnTimerAsync(timerDuration), null);
 			}
 		}
 	}
@@ -129,42 +129,42 @@ public class GameServerState_Turn_Main : GameServerState<GameServerState_Turn_Ma
 		}
 		if (this.checkLastPlayer)
 		{
-			double num = (double)this.lastPlayerTimerDuration;
-			if (num > 0.0)
+			double lastPlayerDuration = this.lastPlayerTimerDuration;
+			if (lastPlayerDuration > 0.0)
 			{
-				int num2 = 0;
-				int num3 = 0;
-				int num4 = 0;
+				int connectedCount = 0;
+				int playingCount = 0;
+				int finishedCount = 0;
 				for (int i = 0; i < base.GameServer.GameClientConnections.Values.Count; i++)
 				{
 					GameClientConnection gameClientConnection = base.GameServer.GameClientConnections.Values.ElementAt(i);
 					if (gameClientConnection.GameClientConnectionState != GameClientConnectionState.DisconnectedFromServer)
 					{
-						num2++;
+						connectedCount++;
 						Type type = Type.GetType(gameClientConnection.GameClientState);
 						if (type == typeof(GameClientState_Turn_Main))
 						{
-							num3++;
+							playingCount++;
 						}
 						else if (type == typeof(GameClientState_Turn_Finished))
 						{
-							num4++;
+							finishedCount++;
 						}
 					}
 				}
 				// Fires when exactly one connected client is still in Main, at least one has
 				// finished, and none is in any other state. For example: 4 connected, 3 finished,
 				// 1 playing.
-				if (num3 == 1 && num4 > 0 && num3 + num4 == num2)
+				if (playingCount == 1 && finishedCount > 0 && playingCount + finishedCount == connectedCount)
 				{
 					// Arms the shorter timer if none is armed, or if it ends sooner than the one
 					// running. With 90 s left and a 30 s last-player timer, the timer is replaced;
 					// with 20 s left, it is kept. A replaced coroutine is no longer run.
-					if (Math.Abs(this.endTurnTimerEnd) < 4.9406564584124654E-324 || num < this.endTurnTimerEnd - Session.Time)
+					if (Math.Abs(this.endTurnTimerEnd) < double.Epsilon || lastPlayerDuration < this.endTurnTimerEnd - Session.Time)
 					{
-						if (num > 0.0)
+						if (lastPlayerDuration > 0.0)
 						{
-							this.endTurnTimerCoroutine = Coroutine.StartCoroutine(this.RunEndTurnTimerAsync(num), null);
+							this.endTurnTimerCoroutine = Coroutine.StartCoroutine(this.RunEndTurnTimerAsync(lastPlayerDuration), null);
 							this.lastPlayerTimerRunning = true;
 						}
 					}
@@ -225,9 +225,9 @@ public class GameServerState_Turn_Main : GameServerState<GameServerState_Turn_Ma
 						{
 							// The lobby slot index must match the empire index. A client matches
 							// when the slot text contains its SteamID.
-							string lobbyData = string.Format("Empire{0}", i);
-							string lobbyData2 = base.GameServer.Session.GetLobbyData<string>(lobbyData, null);
-							if (!string.IsNullOrEmpty(lobbyData2) && lobbyData2.Contains(gameClientConnection.SteamIDRemote.ToString()))
+							string empireSlotKey = string.Format("Empire{0}", i);
+							string empireSlotData = base.GameServer.Session.GetLobbyData<string>(empireSlotKey, null);
+							if (!string.IsNullOrEmpty(empireSlotData) && empireSlotData.Contains(gameClientConnection.SteamIDRemote.ToString()))
 							{
 								Type gameClientState = Type.GetType(gameClientConnection.GameClientState);
 								if (gameClientState == typeof(GameClientState_Turn_Main))
