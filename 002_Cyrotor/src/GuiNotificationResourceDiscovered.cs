@@ -37,19 +37,19 @@ public class GuiNotificationResourceDiscovered : GuiStackableNotification
 		{
 			EventResourceDiscovered eventResourceDiscovered = notification as EventResourceDiscovered;
 			ReadOnlyCollection<City> cities = eventResourceDiscovered.Empire.GetAgency<DepartmentOfTheInterior>().Cities;
-			IGameService service = Services.GetService<IGameService>();
-			IWorldPositionningService service2 = service.Game.Services.GetService<IWorldPositionningService>();
+			IGameService gameService = Services.GetService<IGameService>();
+			IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
 			for (int i = 0; i < cities.Count; i++)
 			{
 				for (int j = 0; j < cities[i].Region.PointOfInterests.Length; j++)
 				{
 					PointOfInterest pointOfInterest = cities[i].Region.PointOfInterests[j];
-					string text;
+					string pointOfInterestType;
 					string resourceName;
 					// A deposit counts only if the empire has explored its tile, its definition is
 					// of type ResourceDeposit, and its ResourceName matches the discovered
 					// resource.
-					if ((service2.GetExplorationBits(pointOfInterest.WorldPosition) & eventResourceDiscovered.Empire.Bits) > 0u && pointOfInterest.PointOfInterestDefinition.TryGetValue("Type", out text) && text == "ResourceDeposit" && pointOfInterest.PointOfInterestDefinition.TryGetValue("ResourceName", out resourceName) && (StaticString)resourceName == eventResourceDiscovered.ResourceDefinition.Name)
+					if ((worldPositionningService.GetExplorationBits(pointOfInterest.WorldPosition) & eventResourceDiscovered.Empire.Bits) > 0u && pointOfInterest.PointOfInterestDefinition.TryGetValue("Type", out pointOfInterestType) && pointOfInterestType == "ResourceDeposit" && pointOfInterest.PointOfInterestDefinition.TryGetValue("ResourceName", out resourceName) && (StaticString)resourceName == eventResourceDiscovered.ResourceDefinition.Name)
 					{
 						if (this.resourcesByContext.ContainsKey(cities[i].GUID))
 						{
@@ -57,9 +57,9 @@ public class GuiNotificationResourceDiscovered : GuiStackableNotification
 						}
 						else
 						{
-							List<PointOfInterest> list = new List<PointOfInterest>();
-							list.Add(pointOfInterest);
-							this.resourcesByContext.Add(cities[i].GUID, list);
+							List<PointOfInterest> cityResources = new List<PointOfInterest>();
+							cityResources.Add(pointOfInterest);
+							this.resourcesByContext.Add(cities[i].GUID, cityResources);
 						}
 					}
 				}
