@@ -15,10 +15,10 @@ public class GuiNotificationRoundUpEndBase : GuiNotification
 		EventRoundUpEndBase eventRoundUpEndBase = notification as EventRoundUpEndBase;
 		if (eventRoundUpEndBase != null && base.LoadEvent(notification))
 		{
-			IGameService service = Services.GetService<IGameService>();
-			IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
+			IGameService gameService = Services.GetService<IGameService>();
+			IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
 			IGameEntity gameEntity = null;
-			if (service2.TryGetValue(eventRoundUpEndBase.TargetedCity, out gameEntity))
+			if (gameEntityRepositoryService.TryGetValue(eventRoundUpEndBase.TargetedCity, out gameEntity))
 			{
 				City city = gameEntity as City;
 				if (city != null)
@@ -36,10 +36,10 @@ public class GuiNotificationRoundUpEndBase : GuiNotification
 		EventRoundUpEndBase eventRoundUpEndBase = base.RaisedEvent as EventRoundUpEndBase;
 		if (eventRoundUpEndBase != null)
 		{
-			IGameService service = Services.GetService<IGameService>();
-			IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
+			IGameService gameService = Services.GetService<IGameService>();
+			IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
 			IGameEntity gameEntity = null;
-			if (service2.TryGetValue(eventRoundUpEndBase.TargetedCity, out gameEntity))
+			if (gameEntityRepositoryService.TryGetValue(eventRoundUpEndBase.TargetedCity, out gameEntity))
 			{
 				City city = gameEntity as City;
 				if (city != null)
