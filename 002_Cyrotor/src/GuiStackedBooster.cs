@@ -17,10 +17,10 @@ public class GuiStackedBooster : ICategoryProvider, IDescriptorEffectProvider
 	{
 		this.BoosterDefinition = boosterDefinition;
 		this.vaultBoosters = new List<VaultItem>();
-		string text = this.BoosterDefinition.Name.ToString();
+		string boosterName = this.BoosterDefinition.Name.ToString();
 		// Boosters whose definition name contains "Food" or "Industry" default to the city class;
 		// all others default to the empire class.
-		if (text.Contains("Food") || text.Contains("Industry"))
+		if (boosterName.Contains("Food") || boosterName.Contains("Industry"))
 		{
 			this.defaultClass = "ClassCity";
 			return;
@@ -58,21 +58,21 @@ public class GuiStackedBooster : ICategoryProvider, IDescriptorEffectProvider
 	/// </summary>
 	IEnumerable<SimulationDescriptor> IDescriptorEffectProvider.GetDescriptors()
 	{
-		IGameService service = Services.GetService<IGameService>();
-		Diagnostics.Assert(service != null);
-		IPlayerControllerRepositoryService service2 = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
-		Diagnostics.Assert(service2 != null);
-		Empire empire = service2.ActivePlayerController.Empire as Empire;
-		List<SimulationDescriptor> list = new List<SimulationDescriptor>();
+		IGameService gameService = Services.GetService<IGameService>();
+		Diagnostics.Assert(gameService != null);
+		IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+		Diagnostics.Assert(playerControllerRepositoryService != null);
+		Empire empire = playerControllerRepositoryService.ActivePlayerController.Empire as Empire;
+		List<SimulationDescriptor> descriptors = new List<SimulationDescriptor>();
 		for (int i = 0; i < this.BoosterDefinition.Effects.Length; i++)
 		{
 			BoosterEffect boosterEffect = this.BoosterDefinition.Effects[i];
 			if (Booster.CheckPrerequisites(boosterEffect, empire))
 			{
-				list.AddRange(boosterEffect.SimulationDescriptors);
+				descriptors.AddRange(boosterEffect.SimulationDescriptors);
 			}
 		}
-		return list;
+		return descriptors;
 	}
 
 	public BoosterDefinition BoosterDefinition { get; private set; }
