@@ -77,8 +77,8 @@ public class HexagonGraphicsHelpers {
             int startIndex = vertices.Count;
 
             // Every vertex of a tile takes the altitude at its centre, so each tile is flat.
-            Vector3 v = new Vector3(localPosition.X, altitude, localPosition.Y) + positionOffset;
-            vertices.Add(v);
+            Vector3 centerVertex = new Vector3(localPosition.X, altitude, localPosition.Y) + positionOffset;
+            vertices.Add(centerVertex);
             uv.Add(new UnityEngine.Vector2(centerUV.X, centerUV.Y));
             colors.Add(Color.white);
 
@@ -91,8 +91,8 @@ public class HexagonGraphicsHelpers {
                 // mapped around (0.5, 0.5).
                 Vector2 tmpUV = centerUV + ((0.5f) * tmpUnit);
 
-                Vector3 a = new Vector3(tmpLocalPosition.X, altitude, tmpLocalPosition.Y) + positionOffset;
-                vertices.Add(a);
+                Vector3 cornerVertex = new Vector3(tmpLocalPosition.X, altitude, tmpLocalPosition.Y) + positionOffset;
+                vertices.Add(cornerVertex);
                 uv.Add(new UnityEngine.Vector2(tmpUV.X, tmpUV.Y));
                 colors.Add(Color.white);
 
