@@ -67,8 +67,8 @@ public class HxTerrainPatchRenderer : AbstractTerrainPatchRenderer
 
                 var currentMouseRay = camera.ScreenPointToRay(Input.mousePosition);
                 var startPoint = new Hx.Geometry.Vector3(currentMouseRay.origin.x, currentMouseRay.origin.y, currentMouseRay.origin.z);
-                var vector = currentMouseRay.direction;
-                var direction = new Hx.Geometry.Vector3(vector.x, vector.y, vector.z);
+                var rayDirection = currentMouseRay.direction;
+                var direction = new Hx.Geometry.Vector3(rayDirection.x, rayDirection.y, rayDirection.z);
 
                 var offset = new Hx.Geometry.Vector3(worldPos.x, worldPos.y, worldPos.z);
                 var localStartPoint = startPoint - offset;
@@ -458,11 +458,11 @@ public class HxTerrainPatchRenderer : AbstractTerrainPatchRenderer
         }
         else
         {
-            GameObject obj = UnityEngine.Object.Instantiate(prefabData.GameObject) as GameObject;
-            obj.transform.parent = WorldPatch.RootedTransform;
-            obj.transform.localPosition = offsetFromPatch2D;
-            obj.transform.localRotation = orientation;
-            AddGameObject(-1, -1, obj, true, PrimitiveLayerMask.EdgesOfTheWorld);
+            GameObject edgeObject = UnityEngine.Object.Instantiate(prefabData.GameObject) as GameObject;
+            edgeObject.transform.parent = WorldPatch.RootedTransform;
+            edgeObject.transform.localPosition = offsetFromPatch2D;
+            edgeObject.transform.localRotation = orientation;
+            AddGameObject(-1, -1, edgeObject, true, PrimitiveLayerMask.EdgesOfTheWorld);
         }
     }
 }
