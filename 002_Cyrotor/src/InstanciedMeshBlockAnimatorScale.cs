@@ -80,7 +80,7 @@ public class InstanciedMeshBlockAnimatorScale : InstanciedMeshBlockAnimator
 
         for (int i = 0; i < maxInstances; ++i)
         {
-            Color32 c0 = instanciedMeshBlock.MeshColors[i * instanciedMeshBlock.PixelsPerInstance + IndexOfPixelThatContainsWorldScale];
+            Color32 scalePixel = instanciedMeshBlock.MeshColors[i * instanciedMeshBlock.PixelsPerInstance + IndexOfPixelThatContainsWorldScale];
 
             float startFloat = this.startEndWorldScale[i * 2];
             float endFloat = this.startEndWorldScale[i * 2 + 1];
@@ -93,9 +93,9 @@ public class InstanciedMeshBlockAnimatorScale : InstanciedMeshBlockAnimator
             int y = animationVal & lowBitsMask;
             int yHighBits = ((animationVal & highBitsMask) >> 8);
 
-            c0.r = (byte)y;
-            c0.g = (byte)yHighBits;
-            instanciedMeshBlock.MeshColors[i * instanciedMeshBlock.PixelsPerInstance + IndexOfPixelThatContainsWorldScale] = c0;
+            scalePixel.r = (byte)y;
+            scalePixel.g = (byte)yHighBits;
+            instanciedMeshBlock.MeshColors[i * instanciedMeshBlock.PixelsPerInstance + IndexOfPixelThatContainsWorldScale] = scalePixel;
         }
 
         return result;
@@ -154,10 +154,10 @@ public class InstanciedMeshBlockAnimatorScale : InstanciedMeshBlockAnimator
                 lastPartIndex++;
             }
 
-            Color32 c0 = instanciedMeshBlock.MeshColors[instanceIndex * instanciedMeshBlock.PixelsPerInstance + IndexOfPixelThatContainsWorldScale];
+            Color32 scalePixel = instanciedMeshBlock.MeshColors[instanceIndex * instanciedMeshBlock.PixelsPerInstance + IndexOfPixelThatContainsWorldScale];
 
-            int encodedY = (int)c0.r;
-            int zeroIsLowBitsOneIsHighBits = (int)c0.g;
+            int encodedY = scalePixel.r;
+            int zeroIsLowBitsOneIsHighBits = scalePixel.g;
             int end = (zeroIsLowBitsOneIsHighBits << 8) + encodedY;
 
             int dieAnimationAsInt = this.dieAnimation ? 1 : 0;
