@@ -53,10 +53,10 @@ public class MarketBanTermAgent : DiplomaticTermAgent
     protected override void ComputeValue()
     {
         base.ComputeValue();
-        float num = this.ComputeHeuristicBaseValue();
+        float heuristicValue = this.ComputeHeuristicBaseValue();
         // Past market ban disruptions lower the score by 0.2 per chaos point before the clamp.
-        num -= 0.2f * this.DiplomaticRelation.MarketBanChaosScore;
-        base.Value = Mathf.Clamp01(num);
+        heuristicValue -= 0.2f * this.DiplomaticRelation.MarketBanChaosScore;
+        base.Value = Mathf.Clamp01(heuristicValue);
     }
 
     private float ComputeHeuristicBaseValue()
@@ -72,20 +72,20 @@ public class MarketBanTermAgent : DiplomaticTermAgent
         {
             return 0f;
         }
-        float num = base.GetValueFromAttitude();
+        float score = base.GetValueFromAttitude();
         if (this.DiplomaticRelation.State.Name == DiplomaticRelationState.Names.Peace)
         {
             // Being at peace makes a ban less attractive by a fixed number of points.
-            num -= this.peacePenalty;
+            score -= this.peacePenalty;
         }
-        float num2 = 0f;
-        num2 += ((this.theirEmpireDepartmentOfScience.GetTechnologyState(TechnologyDefinition.Names.MarketplaceMercenaries) != DepartmentOfScience.ConstructibleElement.State.Researched) ? 0f : 1f);
-        num2 += ((this.theirEmpireDepartmentOfScience.GetTechnologyState(TechnologyDefinition.Names.MarketplaceResources) != DepartmentOfScience.ConstructibleElement.State.Researched) ? 0f : 1f);
+        float researchedMarketTechnologyCount = 0f;
+        researchedMarketTechnologyCount += ((this.theirEmpireDepartmentOfScience.GetTechnologyState(TechnologyDefinition.Names.MarketplaceMercenaries) != DepartmentOfScience.ConstructibleElement.State.Researched) ? 0f : 1f);
+        researchedMarketTechnologyCount += ((this.theirEmpireDepartmentOfScience.GetTechnologyState(TechnologyDefinition.Names.MarketplaceResources) != DepartmentOfScience.ConstructibleElement.State.Researched) ? 0f : 1f);
         // Scales by the share of their marketplace technologies researched: 0, 0.5 or 1. With none
         // researched the result is 0 whatever the attitude. At peace with attitude 50 and one
         // technology: (50 - 30) * 0.5 / 100 = 0.1. A negative sum stays negative and clamps to 0.
-        num *= num2 / 2f;
-        num *= this.multiplier;
-        return num / 100f;
+        score *= researchedMarketTechnologyCount / 2f;
+        score *= this.multiplier;
+        return score / 100f;
     }
 }
