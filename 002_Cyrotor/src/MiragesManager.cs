@@ -226,10 +226,10 @@ public class MiragesManager : GameAncillary, IXmlSerializable, IService, IMirage
 		List<Army> list = new List<Army>();
 		// Mirage armies are searched only among the lesser empire's armies.
 		Empire lesserEmpire = wildlingService.GetLesserEmpire();
-		DepartmentOfDefense agency = lesserEmpire.GetAgency<DepartmentOfDefense>();
-		for (int i = 0; i < agency.Armies.Count; i++)
+		DepartmentOfDefense departmentOfDefense = lesserEmpire.GetAgency<DepartmentOfDefense>();
+		for (int i = 0; i < departmentOfDefense.Armies.Count; i++)
 		{
-			Army army = agency.Armies[i];
+			Army army = departmentOfDefense.Armies[i];
 			if (IsMirageArmy(army))
 			{
 				list.Add(army);
@@ -244,7 +244,7 @@ public class MiragesManager : GameAncillary, IXmlSerializable, IService, IMirage
 	/// </summary>
 	private float GetGenerationNoiseThresholMultiplier(MirageDefinition.GenerationSettings generationSettings)
 	{
-		float num = generationSettings.Threshold;
+		float threshold = generationSettings.Threshold;
 		MirageDefinition.GenerationSettings.GenerationOverrides[] overrides = generationSettings.Overrides;
 		if (overrides != null && overrides.Length > 0)
 		{
@@ -256,35 +256,35 @@ public class MiragesManager : GameAncillary, IXmlSerializable, IService, IMirage
 					string overrideKey = overrides[i].OverrideKey;
 					if (!string.IsNullOrEmpty(overrideKey) && overrideKey.Equals(seasonIntensityName))
 					{
-						return num * overrides[i].ThresholdMultiplier;
+						return threshold * overrides[i].ThresholdMultiplier;
 					}
 				}
 			}
 		}
-		return num;
+		return threshold;
 	}
 
 	private bool GetTerrainCompatibility(MirageDefinition mirageDefinition, WorldPosition worldPosition)
 	{
 		Region region = worldPositionService.GetRegion(worldPosition);
-		bool flag = false;
+		bool isTerrainAllowed = false;
 		switch (mirageDefinition.AllowedTerrain)
 		{
 		case MirageDefinition.TerrainType.Any:
 			// Any terrain only excludes wasteland regions; water and land tiles both qualify.
-			flag = !region.IsWasteland;
+			isTerrainAllowed = !region.IsWasteland;
 			break;
 		case MirageDefinition.TerrainType.Land:
-			flag = region.IsLand && !worldPositionService.IsWaterTile(worldPosition);
+			isTerrainAllowed = region.IsLand && !worldPositionService.IsWaterTile(worldPosition);
 			break;
 		case MirageDefinition.TerrainType.Ocean:
-			flag = region.IsOcean && worldPositionService.IsWaterTile(worldPosition);
+			isTerrainAllowed = region.IsOcean && worldPositionService.IsWaterTile(worldPosition);
 			break;
 		default:
-			flag = false;
+			isTerrainAllowed = false;
 			break;
 		}
-		if (!flag)
+		if (!isTerrainAllowed)
 		{
 			return false;
 		}
@@ -320,61 +320,61 @@ public class MiragesManager : GameAncillary, IXmlSerializable, IService, IMirage
 			// The offset is applied to a local copy of the struct, leaving the stored settings
 			// unchanged.
 			NoiseHelper.ApplyRandomOffsetToBufferGenerationData(seed, ref bufferGenerationData);
-			Vector2 vector = new Vector2(this.Game.World.WorldParameters.Columns, game.World.WorldParameters.Rows);
-			float[,] array = new float[(int)vector.x, (int)vector.y];
-			float num = float.MaxValue;
-			float num2 = float.MinValue;
-			for (int i = 0; (float)i < vector.y; i++)
+			Vector2 mapSize = new Vector2(this.Game.World.WorldParameters.Columns, game.World.WorldParameters.Rows);
+			float[,] noiseMap = new float[(int)mapSize.x, (int)mapSize.y];
+			float minNoise = float.MaxValue;
+			float maxNoise = float.MinValue;
+			for (int i = 0; (float)i < mapSize.y; i++)
 			{
-				for (int j = 0; (float)j < vector.x; j++)
+				for (int j = 0; (float)j < mapSize.x; j++)
 				{
 					// Coordinates are normalised to 0..1 per axis; e.g. column 10 of 40 gives x
 					// 0.25.
-					Vector2 input = new Vector2((float)j / vector.x, (float)i / vector.y);
-					float noiseCyclicMap = NoiseHelper.GetNoiseCyclicMap(input, bufferGenerationData, vector);
-					if (noiseCyclicMap < num)
+					Vector2 input = new Vector2((float)j / mapSize.x, (float)i / mapSize.y);
+					float noiseCyclicMap = NoiseHelper.GetNoiseCyclicMap(input, bufferGenerationData, mapSize);
+					if (noiseCyclicMap < minNoise)
 					{
-						num = noiseCyclicMap;
+						minNoise = noiseCyclicMap;
 					}
-					if (noiseCyclicMap > num2)
+					if (noiseCyclicMap > maxNoise)
 					{
-						num2 = noiseCyclicMap;
+						maxNoise = noiseCyclicMap;
 					}
 					// The array is indexed [column, row].
-					array[j, i] = noiseCyclicMap;
+					noiseMap[j, i] = noiseCyclicMap;
 				}
 			}
-			List<WorldPosition> list = new List<WorldPosition>();
-			List<StaticString> list2 = new List<StaticString>();
-			list2.Add(MirageArmyTag);
-			list2.Add(mirageDefinition.Name);
-			List<StaticString> list3 = new List<StaticString>();
-			list3.Add(MirageUnitTag);
-			list3.Add(mirageDefinition.Name);
-			for (int k = 0; k < vector.y; k++)
+			List<WorldPosition> spawnPositions = new List<WorldPosition>();
+			List<StaticString> armyTags = new List<StaticString>();
+			armyTags.Add(MirageArmyTag);
+			armyTags.Add(mirageDefinition.Name);
+			List<StaticString> unitTags = new List<StaticString>();
+			unitTags.Add(MirageUnitTag);
+			unitTags.Add(mirageDefinition.Name);
+			for (int k = 0; k < mapSize.y; k++)
 			{
-				for (int l = 0; l < vector.x; l++)
+				for (int l = 0; l < mapSize.x; l++)
 				{
 					// Normalises against this map's min and max; if all values are equal,
 					// InverseLerp returns 0, so only a threshold of 0 or less selects tiles.
-					float t = Mathf.InverseLerp(num, num2, array[l, k]);
-					if (!(t < generationNoiseThresholMultiplier))
+					float normalizedNoise = Mathf.InverseLerp(minNoise, maxNoise, noiseMap[l, k]);
+					if (!(normalizedNoise < generationNoiseThresholMultiplier))
 					{
 						// WorldPosition takes row first, then column.
 						WorldPosition worldPosition = new WorldPosition(k, l);
 						// Region ownership is checked before the more costly tile checks.
 						if (worldPosition.IsValid && GetRegionCompatibility(mirageDefinition, worldPosition) && GetTerrainCompatibility(mirageDefinition, worldPosition))
 						{
-							list.Add(worldPosition);
+							spawnPositions.Add(worldPosition);
 						}
 					}
 				}
 			}
-			if (list.Count > 0)
+			if (spawnPositions.Count > 0)
 			{
 				// Every selected tile is passed in one call, tagged so later lookups can identify
 				// the army, its units and their definition.
-				wildlingService.SpawnArmies(list.ToArray(), mirageDefinition.UnitDesigns, list2, list3, mirageDefinition.ArmyLevel, mirageDefinition.ArmyBehaviour);
+				wildlingService.SpawnArmies(spawnPositions.ToArray(), mirageDefinition.UnitDesigns, armyTags, unitTags, mirageDefinition.ArmyLevel, mirageDefinition.ArmyBehaviour);
 			}
 		}
 	}
