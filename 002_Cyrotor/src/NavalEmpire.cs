@@ -84,11 +84,11 @@ public class NavalEmpire : Empire, IXmlSerializable
 
 	public override void ReadXml(XmlReader reader)
 	{
-		int num = reader.ReadVersionAttribute();
-		IGameService service = Services.GetService<IGameService>();
-		Diagnostics.Assert(service != null);
-		Diagnostics.Assert(service.Game != null);
-		Game game = service.Game as Game;
+		int version = reader.ReadVersionAttribute();
+		IGameService gameService = Services.GetService<IGameService>();
+		Diagnostics.Assert(gameService != null);
+		Diagnostics.Assert(gameService.Game != null);
+		Game game = gameService.Game as Game;
 		Diagnostics.Assert(game != null);
 		Diagnostics.Assert(game.World != null);
 		Diagnostics.Assert(game.World.Regions != null);
@@ -98,20 +98,20 @@ public class NavalEmpire : Empire, IXmlSerializable
 		base.ReadXml(reader);
 		// RegionCount sits on the Regions element, so it is read before ReadStartElement enters
 		// it.
-		int attribute = reader.GetAttribute<int>("RegionCount");
+		int regionCount = reader.GetAttribute<int>("RegionCount");
 		this.Regions = new List<Region>();
 		reader.ReadStartElement("Regions");
-		for (int i = 0; i < attribute; i++)
+		for (int i = 0; i < regionCount; i++)
 		{
-			int index = reader.ReadElementString<int>("RegionIndex");
+			int regionIndex = reader.ReadElementString<int>("RegionIndex");
 			// Each saved index points into the world's region list, so the world must be loaded
 			// first; this also sets the region's back-reference to this empire.
-			game.World.Regions[index].NavalEmpire = this;
-			this.Regions.Add(game.World.Regions[index]);
+			game.World.Regions[regionIndex].NavalEmpire = this;
+			this.Regions.Add(game.World.Regions[regionIndex]);
 		}
 		reader.ReadEndElement("Regions");
 		// For saves below version 2, the color index is checked after the regions are restored.
-		if (num < 2)
+		if (version < 2)
 		{
 			this.CheckNavalColorIndex();
 		}
@@ -154,11 +154,11 @@ public class NavalEmpire : Empire, IXmlSerializable
 		}
 		// Units per fortress, 2 when the registry has no entry, so three fortresses give six
 		// units.
-		int value = Runtime.Registry.GetValue<int>("Gameplay/NavalEmpire/GarrisonInitialSize", 2);
+		int unitsPerFortress = Runtime.Registry.GetValue<int>("Gameplay/NavalEmpire/GarrisonInitialSize", 2);
 		for (int i = 0; i < this.pirateCouncil.Fortresses.Count; i++)
 		{
 			this.pirateCouncil.Fortresses[i].MaximumNumberOfUnitsInGarrison = 8;
-			this.GenerateUnits(value, this.pirateCouncil.Fortresses[i], true);
+			this.GenerateUnits(unitsPerFortress, this.pirateCouncil.Fortresses[i], true);
 		}
 	}
 
@@ -213,14 +213,14 @@ public class NavalEmpire : Empire, IXmlSerializable
 		IEnumerable<UnitDesign> availableUnitDesignsAsEnumerable = ((IUnitDesignDatabase)this.defense).GetAvailableUnitDesignsAsEnumerable();
 		// Takes the first design that passes the "Naval" check; with none, unitDesign keeps its
 		// old value.
-		foreach (UnitDesign current in availableUnitDesignsAsEnumerable)
+		foreach (UnitDesign availableUnitDesign in availableUnitDesignsAsEnumerable)
 		{
-			if (DepartmentOfTheTreasury.CheckConstructiblePrerequisites(this, current, new string[]
+			if (DepartmentOfTheTreasury.CheckConstructiblePrerequisites(this, availableUnitDesign, new string[]
 			{
 				"Naval"
 			}))
 			{
-				this.unitDesign = current;
+				this.unitDesign = availableUnitDesign;
 				break;
 			}
 		}
@@ -233,11 +233,11 @@ public class NavalEmpire : Empire, IXmlSerializable
 			return;
 		}
 		// A negative count throws, and zero sends an empty list.
-		StaticString[] array = new StaticString[unitNumber];
+		StaticString[] unitDesignNames = new StaticString[unitNumber];
 		for (int i = 0; i < unitNumber; i++)
 		{
-			array[i] = this.unitDesign.Name;
+			unitDesignNames[i] = this.unitDesign.Name;
 		}
-		this.defense.CreateUnitInGarrison(array, garrison);
+		this.defense.CreateUnitInGarrison(unitDesignNames, garrison);
 	}
 }
