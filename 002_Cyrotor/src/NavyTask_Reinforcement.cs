@@ -94,12 +94,12 @@ public class NavyTask_Reinforcement : NavyTask
 				heuristicValue.Boost(-0.4f, "constant avoid reinforce while task force.");
 				// Size penalty. Example: 3 slots needed, candidate of 5 subtracts |3 - 5| / 5 =
 				// 0.4.
-				float num = navyGarrison.Garrison.CurrentUnitSlot;
-				float num2 = Math.Abs((float)ReinforcementSlots - num);
-				HeuristicValue heuristicValue2 = new HeuristicValue(0f);
-				heuristicValue2.Add(num2, "ABS(TaskSlotNeeded - armySize)");
-				heuristicValue2.Divide(num, "Army size");
-				heuristicValue.Subtract(heuristicValue2, "Size ratio");
+				float armySize = navyGarrison.Garrison.CurrentUnitSlot;
+				float slotGap = Math.Abs((float)ReinforcementSlots - armySize);
+				HeuristicValue sizeRatio = new HeuristicValue(0f);
+				sizeRatio.Add(slotGap, "ABS(TaskSlotNeeded - armySize)");
+				sizeRatio.Divide(armySize, "Army size");
+				heuristicValue.Subtract(sizeRatio, "Size ratio");
 			}
 			float distance = worldPositionService.GetDistance(navyGarrison.Garrison.WorldPosition, NavyArmy.Garrison.WorldPosition);
 			// Distance in units of the candidate's maximum movement. Example: 12 at movement 6
