@@ -17,13 +17,13 @@ public class NetEmpirePrestigeAgent : SimulationNormalizedAgent
 	public override void Initialize(AgentDefinition agentDefinition, AgentGroup parentGroup)
 	{
 	    base.Initialize(agentDefinition, parentGroup);
-        AIPlayer_MajorEmpire aIPlayer_MajorEmpire = base.ContextObject as AIPlayer_MajorEmpire;
-		if (aIPlayer_MajorEmpire == null)
+        AIPlayer_MajorEmpire aiPlayer = base.ContextObject as AIPlayer_MajorEmpire;
+		if (aiPlayer == null)
 		{
 			Diagnostics.LogError("The agent context object is not an ai player.");
 			return;
 		}
-		this.empire = aIPlayer_MajorEmpire.MajorEmpire;
+		this.empire = aiPlayer.MajorEmpire;
 		if (this.empire == null)
 		{
 			Diagnostics.LogError("Can't retrieve the empire.");
@@ -57,34 +57,34 @@ public class NetEmpirePrestigeAgent : SimulationNormalizedAgent
 	{
 		base.ComputeInitValue();
 		Diagnostics.Assert(this.netEmpirePointAgents != null);
-		float propertyValue = this.empire.GetPropertyValue(SimulationProperties.NetEmpirePoint);
-		float num = 0f;
-		float num2 = 0f;
-		float num3 = 0f;
+		float netEmpirePoint = this.empire.GetPropertyValue(SimulationProperties.NetEmpirePoint);
+		float lowestBound = 0f;
+		float currentCitiesPrestige = 0f;
+		float highestBound = 0f;
 		for (int i = 0; i < this.netEmpirePointAgents.Length; i++)
 		{
-			SimulationNormalizedAgent simulationNormalizedAgent = this.netEmpirePointAgents[i];
-			City city = simulationNormalizedAgent.ContextObject as City;
+			SimulationNormalizedAgent cityAgent = this.netEmpirePointAgents[i];
+			City city = cityAgent.ContextObject as City;
 			Diagnostics.Assert(city != null);
-			float propertyValue2 = city.GetPropertyValue(SimulationProperties.NetCityEmpirePoint);
-			float propertyValue3 = city.GetPropertyValue(SimulationProperties.CityPointPopulation);
-			float propertyValue4 = city.GetPropertyValue(SimulationProperties.BaseCityPointPerPopulation);
-			float propertyValue5 = city.GetPropertyValue(SimulationProperties.Workers);
+			float netCityEmpirePoint = city.GetPropertyValue(SimulationProperties.NetCityEmpirePoint);
+			float cityPointPopulation = city.GetPropertyValue(SimulationProperties.CityPointPopulation);
+			float pointPerPopulation = city.GetPropertyValue(SimulationProperties.BaseCityPointPerPopulation);
+			float workers = city.GetPropertyValue(SimulationProperties.Workers);
 			// Lowest bound drops all prestige from workers on that resource, e.g. 10 - 2 * 3 = 4.
-			num += propertyValue2 - propertyValue3 * propertyValue4;
-			num2 += propertyValue2;
+			lowestBound += netCityEmpirePoint - cityPointPopulation * pointPerPopulation;
+			currentCitiesPrestige += netCityEmpirePoint;
 			// Highest bound puts every worker on prestige, e.g. 10 + (5 - 2) * 3 = 19.
-			num3 += propertyValue2 + (propertyValue5 - propertyValue3) * propertyValue4;
+			highestBound += netCityEmpirePoint + (workers - cityPointPopulation) * pointPerPopulation;
 		}
 		// Prestige from outside the listed cities shifts both bounds by the same amount, so the
 		// range width comes from workers only.
-		float num4 = propertyValue - num2;
-		base.MinimumValue = num + num4;
-		base.MaximumValue = num3 + num4;
-		float num5 = base.MaximumValue - base.MinimumValue;
+		float outsidePrestige = netEmpirePoint - currentCitiesPrestige;
+		base.MinimumValue = lowestBound + outsidePrestige;
+		base.MaximumValue = highestBound + outsidePrestige;
+		float range = base.MaximumValue - base.MinimumValue;
 		// Below this threshold the range counts as zero; init is skipped to avoid the division on
 		// the next line.
-		if (Math.Abs(num5) <= 1.401298E-45f)
+		if (Math.Abs(range) <= float.Epsilon)
 		{
 			Diagnostics.LogWarning("The agent property range value need to be positive for agent {0} (simulation object {1}).", new object[]
 			{
@@ -93,39 +93,39 @@ public class NetEmpirePrestigeAgent : SimulationNormalizedAgent
 			});
 			return;
 		}
-		float num6 = (propertyValue - base.MinimumValue) / num5;
-		if (num6 < base.ValueMin || num6 > base.ValueMax)
+		float initValue = (netEmpirePoint - base.MinimumValue) / range;
+		if (initValue < base.ValueMin || initValue > base.ValueMax)
 		{
 			Diagnostics.LogWarning("The agent {3} init value is out of agent range {0} not in [{1},{2}]. it will be clamped.", new object[]
 			{
-				num6,
+				initValue,
 				base.ValueMin,
 				base.ValueMax,
 				base.definition.Name
 			});
 		}
-		base.ValueInit = Mathf.Clamp(num6, base.ValueMin, base.ValueMax);
+		base.ValueInit = Mathf.Clamp(initValue, base.ValueMin, base.ValueMax);
 	}
  
 	protected override void ComputeValue()
 	{
 		base.ComputeValue();
 		Diagnostics.Assert(this.netEmpirePointAgents != null);
-		float num = 0f;
+		float proposedChange = 0f;
 		for (int i = 0; i < this.netEmpirePointAgents.Length; i++)
 		{
-			SimulationNormalizedAgent simulationNormalizedAgent = this.netEmpirePointAgents[i];
-			Diagnostics.Assert(simulationNormalizedAgent != null);
-			City city = simulationNormalizedAgent.ContextObject as City;
+			SimulationNormalizedAgent cityAgent = this.netEmpirePointAgents[i];
+			Diagnostics.Assert(cityAgent != null);
+			City city = cityAgent.ContextObject as City;
 			Diagnostics.Assert(city != null);
-			float propertyValue = city.GetPropertyValue(SimulationProperties.NetCityEmpirePoint);
+			float netCityEmpirePoint = city.GetPropertyValue(SimulationProperties.NetCityEmpirePoint);
 			// Sum of proposed per-city changes; a city agent at its current value adds nothing.
-			num += simulationNormalizedAgent.UnnormalizedValue - propertyValue;
+			proposedChange += cityAgent.UnnormalizedValue - netCityEmpirePoint;
 		}
-		float propertyValue2 = this.empire.GetPropertyValue(SimulationProperties.NetEmpirePoint);
-		float num2 = propertyValue2 + num;
-		float num3 = base.MaximumValue - base.MinimumValue;
-		Diagnostics.Assert(Math.Abs(num3) > 1.401298E-45f);
-		base.Value = Mathf.Clamp((num2 - base.MinimumValue) / num3, base.ValueMin, base.ValueMax);
+		float netEmpirePoint = this.empire.GetPropertyValue(SimulationProperties.NetEmpirePoint);
+		float proposedNetEmpirePoint = netEmpirePoint + proposedChange;
+		float range = base.MaximumValue - base.MinimumValue;
+		Diagnostics.Assert(Math.Abs(range) > float.Epsilon);
+		base.Value = Mathf.Clamp((proposedNetEmpirePoint - base.MinimumValue) / range, base.ValueMin, base.ValueMax);
 	}
 }
