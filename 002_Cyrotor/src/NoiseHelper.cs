@@ -47,7 +47,7 @@ public class NoiseHelper
 	/// </summary>
 	public static float Frac(float x)
 	{
-		return x - (float)Math.Floor((double)x);
+		return x - (float)Math.Floor(x);
 	}
 
 	public static Vector2 Frac(Vector2 x)
@@ -71,23 +71,23 @@ public class NoiseHelper
 	/// </summary>
 	public static Vector2 Mod289(Vector2 x)
 	{
-		Vector2 vector = x * 0.0034602077f;
-		Vector2 vector2 = new Vector2((float)Math.Floor(vector.x), (float)Math.Floor(vector.y));
-		return x - vector2 * 289f;
+		Vector2 scaled = x * 0.0034602077f;
+		Vector2 floored = new Vector2((float)Math.Floor(scaled.x), (float)Math.Floor(scaled.y));
+		return x - floored * 289f;
 	}
 
 	public static Vector3 Mod289(Vector3 x)
 	{
-		Vector3 vector = x * 0.0034602077f;
-		Vector3 vector2 = new Vector3((float)Math.Floor(vector.x), (float)Math.Floor(vector.y), (float)Math.Floor(vector.z));
-		return x - vector2 * 289f;
+		Vector3 scaled = x * 0.0034602077f;
+		Vector3 floored = new Vector3((float)Math.Floor(scaled.x), (float)Math.Floor(scaled.y), (float)Math.Floor(scaled.z));
+		return x - floored * 289f;
 	}
 
 	public static Vector4 Mod289(Vector4 x)
 	{
-		Vector4 vector = x * 0.0034602077f;
-		Vector4 vector2 = new Vector4((float)Math.Floor(vector.x), (float)Math.Floor(vector.y), (float)Math.Floor(vector.z), (float)Math.Floor(vector.w));
-		return x - vector2 * 289f;
+		Vector4 scaled = x * 0.0034602077f;
+		Vector4 floored = new Vector4((float)Math.Floor(scaled.x), (float)Math.Floor(scaled.y), (float)Math.Floor(scaled.z), (float)Math.Floor(scaled.w));
+		return x - floored * 289f;
 	}
 
 	/// <summary>
@@ -95,20 +95,20 @@ public class NoiseHelper
 	/// </summary>
 	public static Vector2 Permute(Vector2 x)
 	{
-		Vector2 vector = x * 34f + Vector2.one;
-		return Mod289(new Vector2(vector.x * x.x, vector.y * x.y));
+		Vector2 factor = x * 34f + Vector2.one;
+		return Mod289(new Vector2(factor.x * x.x, factor.y * x.y));
 	}
 
 	public static Vector3 Permute(Vector3 x)
 	{
-		Vector3 vector = x * 34f + Vector3.one;
-		return Mod289(new Vector3(vector.x * x.x, vector.y * x.y, vector.z * x.z));
+		Vector3 factor = x * 34f + Vector3.one;
+		return Mod289(new Vector3(factor.x * x.x, factor.y * x.y, factor.z * x.z));
 	}
 
 	public static Vector4 Permute(Vector4 x)
 	{
-		Vector4 vector = x * 34f + Vector4.one;
-		return Mod289(new Vector4(vector.x * x.x, vector.y * x.y, vector.z * x.z, vector.w * x.w));
+		Vector4 factor = x * 34f + Vector4.one;
+		return Mod289(new Vector4(factor.x * x.x, factor.y * x.y, factor.z * x.z, factor.w * x.w));
 	}
 
 	/// <summary>
@@ -117,51 +117,51 @@ public class NoiseHelper
 	/// </summary>
 	public static float SNoise(Vector2 v)
 	{
-		Vector4 vector = new Vector4(0.21132487f, 0.36602542f, -0.57735026f, 0.024390243f);
-		float num = Vector2.Dot(v, new Vector2(vector.y, vector.y));
+		Vector4 constants = new Vector4(0.21132487f, 0.36602542f, -0.57735026f, 0.024390243f);
+		float skew = Vector2.Dot(v, new Vector2(constants.y, constants.y));
 		// Skews the input so the simplex grid becomes square cells, then takes the cell corner.
-		Vector2 vector2 = new Vector2((float)Math.Floor(v.x + num), (float)Math.Floor(v.y + num));
-		float num2 = Vector2.Dot(vector2, new Vector2(vector.x, vector.x));
-		Vector2 vector3 = v - vector2 + new Vector2(num2, num2);
+		Vector2 cellCorner = new Vector2((float)Math.Floor(v.x + skew), (float)Math.Floor(v.y + skew));
+		float unskew = Vector2.Dot(cellCorner, new Vector2(constants.x, constants.x));
+		Vector2 cornerOffset0 = v - cellCorner + new Vector2(unskew, unskew);
 		// Picks the middle corner of the triangle: lower triangle when x > y, upper otherwise.
-		Vector2 vector4 = ((!(vector3.x > vector3.y)) ? new Vector2(0f, 1f) : new Vector2(1f, 0f));
-		Vector4 vector5 = new Vector4(vector3.x, vector3.y, vector3.x, vector3.y) + new Vector4(vector.x, vector.x, vector.z, vector.z);
-		vector5.x -= vector4.x;
-		vector5.y -= vector4.y;
+		Vector2 middleCorner = ((!(cornerOffset0.x > cornerOffset0.y)) ? new Vector2(0f, 1f) : new Vector2(1f, 0f));
+		Vector4 cornerOffsets12 = new Vector4(cornerOffset0.x, cornerOffset0.y, cornerOffset0.x, cornerOffset0.y) + new Vector4(constants.x, constants.x, constants.z, constants.z);
+		cornerOffsets12.x -= middleCorner.x;
+		cornerOffsets12.y -= middleCorner.y;
 		// Wraps the cell index before hashing so Permute stays in its exact float range.
-		vector2 = Mod289(vector2);
-		Vector3 x = Vector3.one * vector2.y + new Vector3(0f, vector4.y, 1f);
-		Vector3 x2 = Vector3.one * vector2.x + new Vector3(0f, vector4.x, 1f);
-		Vector3 vector6 = Permute(Permute(x) + x2);
-		float sqrMagnitude = vector3.sqrMagnitude;
-		float sqrMagnitude2 = new Vector2(vector5.x, vector5.y).sqrMagnitude;
-		float sqrMagnitude3 = new Vector2(vector5.z, vector5.w).sqrMagnitude;
+		cellCorner = Mod289(cellCorner);
+		Vector3 cornerRows = Vector3.one * cellCorner.y + new Vector3(0f, middleCorner.y, 1f);
+		Vector3 cornerColumns = Vector3.one * cellCorner.x + new Vector3(0f, middleCorner.x, 1f);
+		Vector3 cornerHashes = Permute(Permute(cornerRows) + cornerColumns);
+		float distanceSquared0 = cornerOffset0.sqrMagnitude;
+		float distanceSquared1 = new Vector2(cornerOffsets12.x, cornerOffsets12.y).sqrMagnitude;
+		float distanceSquared2 = new Vector2(cornerOffsets12.z, cornerOffsets12.w).sqrMagnitude;
 		// Radial falloff (0.5 - d^2), clamped at 0 and raised to the fourth power, so each corner
 		// only contributes within its radius.
-		Vector3 vector7 = Vector3.one * 0.5f - new Vector3(sqrMagnitude, sqrMagnitude2, sqrMagnitude3);
-		Vector3 vector8 = new Vector3(Math.Max(vector7.x, 0f), Math.Max(vector7.y, 0f), Math.Max(vector7.z, 0f));
-		vector8.x *= vector8.x;
-		vector8.y *= vector8.y;
-		vector8.z *= vector8.z;
-		vector8.x *= vector8.x;
-		vector8.y *= vector8.y;
-		vector8.z *= vector8.z;
-		Vector3 x3 = vector6 * vector.w;
+		Vector3 falloffBase = Vector3.one * 0.5f - new Vector3(distanceSquared0, distanceSquared1, distanceSquared2);
+		Vector3 falloff = new Vector3(Math.Max(falloffBase.x, 0f), Math.Max(falloffBase.y, 0f), Math.Max(falloffBase.z, 0f));
+		falloff.x *= falloff.x;
+		falloff.y *= falloff.y;
+		falloff.z *= falloff.z;
+		falloff.x *= falloff.x;
+		falloff.y *= falloff.y;
+		falloff.z *= falloff.z;
+		Vector3 scaledHashes = cornerHashes * constants.w;
 		// Maps each hash to a gradient on a 41-point ring across [-1, 1].
-		Vector3 vector9 = Frac(x3) * 2f - Vector3.one;
-		Vector3 a = new Vector3(Math.Abs(vector9.x), Math.Abs(vector9.y), Math.Abs(vector9.z)) - Vector3.one * 0.5f;
-		Vector3 vector10 = new Vector3((float)Math.Floor(vector9.x + 0.5), (float)Math.Floor(vector9.y + 0.5), (float)Math.Floor(vector9.z + 0.5));
-		Vector3 vector11 = vector9 - vector10;
-		Vector3 vector12 = new Vector3(vector11.x * vector11.x, vector11.y * vector11.y, vector11.z * vector11.z) + new Vector3(a.x * a.x, a.y * a.y, a.z * a.z);
+		Vector3 ringPosition = Frac(scaledHashes) * 2f - Vector3.one;
+		Vector3 gradientY = new Vector3(Math.Abs(ringPosition.x), Math.Abs(ringPosition.y), Math.Abs(ringPosition.z)) - Vector3.one * 0.5f;
+		Vector3 roundedRingPosition = new Vector3((float)Math.Floor(ringPosition.x + 0.5), (float)Math.Floor(ringPosition.y + 0.5), (float)Math.Floor(ringPosition.z + 0.5));
+		Vector3 gradientX = ringPosition - roundedRingPosition;
+		Vector3 gradientLengthSquared = new Vector3(gradientX.x * gradientX.x, gradientX.y * gradientX.y, gradientX.z * gradientX.z) + new Vector3(gradientY.x * gradientY.x, gradientY.y * gradientY.y, gradientY.z * gradientY.z);
 		// Approximates 1/sqrt of the gradient's squared length to normalize it without a square
 		// root.
-		Vector3 x4 = Vector3.one * 1.7928429f - vector12 * 0.85373473f;
-		vector8.x *= x4.x;
-		vector8.y *= x4.y;
-		vector8.z *= x4.z;
-		Vector3 p = new Vector3(vector11.x * vector3.x + a.x * vector3.y, vector11.y * vector5.x + a.y * vector5.y, vector11.z * vector5.z + a.z * vector5.w);
+		Vector3 inverseGradientLength = Vector3.one * 1.7928429f - gradientLengthSquared * 0.85373473f;
+		falloff.x *= inverseGradientLength.x;
+		falloff.y *= inverseGradientLength.y;
+		falloff.z *= inverseGradientLength.z;
+		Vector3 gradientDots = new Vector3(gradientX.x * cornerOffset0.x + gradientY.x * cornerOffset0.y, gradientX.y * cornerOffsets12.x + gradientY.y * cornerOffsets12.y, gradientX.z * cornerOffsets12.z + gradientY.z * cornerOffsets12.w);
 		// 130 scales the summed contributions to about [-1, 1].
-		return 130f * Vector3.Dot(vector8, p);
+		return 130f * Vector3.Dot(falloff, gradientDots);
 	}
 
 	/// <summary>
@@ -170,17 +170,17 @@ public class NoiseHelper
 	/// </summary>
 	private Vector2 GetHexaCenterIn01(Vector2 hexaTexCoord, Vector2 hexaLookupTexelSize, bool compensateDemiColumn)
 	{
-		Vector2 vector = new Vector2(hexaTexCoord.x / hexaLookupTexelSize.x, hexaTexCoord.y / hexaLookupTexelSize.y);
+		Vector2 hexCoord = new Vector2(hexaTexCoord.x / hexaLookupTexelSize.x, hexaTexCoord.y / hexaLookupTexelSize.y);
 		if (compensateDemiColumn)
 		{
-			float num = (float)Math.Floor(vector.y * 0.5f);
-			vector.x -= num;
+			float rowShift = (float)Math.Floor(hexCoord.y * 0.5f);
+			hexCoord.x -= rowShift;
 		}
-		vector -= Vector2.one * 0.5f;
-		Vector2 vector2 = new Vector2(0.5f, 0.8660254f);
-		float num2 = vector.y + 0.6666667f;
-		float num3 = vector.x + num2 * vector2.x + 0.25f;
-		return new Vector2(num3, num2);
+		hexCoord -= Vector2.one * 0.5f;
+		Vector2 hexBasis = new Vector2(0.5f, 0.8660254f);
+		float centerY = hexCoord.y + 0.6666667f;
+		float centerX = hexCoord.x + centerY * hexBasis.x + 0.25f;
+		return new Vector2(centerX, centerY);
 	}
 
 	/// <summary>
@@ -190,21 +190,21 @@ public class NoiseHelper
 	public static void ApplyRandomOffsetToBufferGenerationData(int seed, ref BufferGenerationData buffer)
 	{
 		System.Random random = new System.Random(seed);
-		float num = random.Next(minOffset, maxOffset);
-		float num2 = random.Next(minOffset, maxOffset);
-		buffer.F0Settings = new Vector4(num, num2, buffer.F0Settings.z, buffer.F0Settings.w);
-		buffer.F1Settings = new Vector4(num, num2, buffer.F1Settings.z, buffer.F1Settings.w);
-		buffer.F2Settings = new Vector4(num, num2, buffer.F2Settings.z, buffer.F2Settings.w);
-		buffer.F3Settings = new Vector4(num, num2, buffer.F3Settings.z, buffer.F3Settings.w);
+		float offsetX = random.Next(minOffset, maxOffset);
+		float offsetY = random.Next(minOffset, maxOffset);
+		buffer.F0Settings = new Vector4(offsetX, offsetY, buffer.F0Settings.z, buffer.F0Settings.w);
+		buffer.F1Settings = new Vector4(offsetX, offsetY, buffer.F1Settings.z, buffer.F1Settings.w);
+		buffer.F2Settings = new Vector4(offsetX, offsetY, buffer.F2Settings.z, buffer.F2Settings.w);
+		buffer.F3Settings = new Vector4(offsetX, offsetY, buffer.F3Settings.z, buffer.F3Settings.w);
 	}
 
 	public static float GetOneNoise(Vector2 uv, Vector4 settings, Vector2 mapSize)
 	{
-		float z = settings.z;
+		float frequency = settings.z;
 		// Scales uv to map units, then by 0.01, so one noise unit spans 100 map units at frequency
 		// 1.
-		Vector2 vector = new Vector2(uv.x * mapSize.x, uv.y * mapSize.y) * 0.01f;
-		return settings.w * NoiseHelper.SNoise(z * vector + new Vector2(settings.x, settings.y) * 0.01f);
+		Vector2 mapPosition = new Vector2(uv.x * mapSize.x, uv.y * mapSize.y) * 0.01f;
+		return settings.w * NoiseHelper.SNoise(frequency * mapPosition + new Vector2(settings.x, settings.y) * 0.01f);
 	}
 
 	/// <summary>
@@ -222,23 +222,23 @@ public class NoiseHelper
 	public static float GetNoiseCyclicMap(Vector2 uv, BufferGenerationData bufferGenerationData, Vector2 mapSize)
 	{
 		float noise = NoiseHelper.GetNoise(uv, bufferGenerationData, mapSize);
-		float f = Math.Min(uv.x, 1f - uv.x);
-		float t = 0.1f;
+		float edgeDistance = Math.Min(uv.x, 1f - uv.x);
+		float blendWidth = 0.1f;
 		// Weight is 1 at an edge and falls to 0 at 10% of the width in; for example uv.x = 0.05
 		// gives 0.5.
-		float num = 1f - NoiseHelper.Saturate(f / t);
+		float edgeWeight = 1f - NoiseHelper.Saturate(edgeDistance / blendWidth);
 		float result = noise;
-		if (num > 0f)
+		if (edgeWeight > 0f)
 		{
 			// Samples the point past the opposite edge: uv.x = 0.95 samples at -0.05, just left of
 			// the left edge.
-			int num2 = ((!((double)uv.x > 0.5)) ? (-1) : 1);
-			Vector2 uv2 = new Vector2(uv.x - (float)num2, uv.y);
-			float noise2 = NoiseHelper.GetNoise(uv2, bufferGenerationData, mapSize);
+			int wrapDirection = ((!((double)uv.x > 0.5)) ? (-1) : 1);
+			Vector2 wrappedUv = new Vector2(uv.x - (float)wrapDirection, uv.y);
+			float wrappedNoise = NoiseHelper.GetNoise(wrappedUv, bufferGenerationData, mapSize);
 			// Blending is capped at 50/50, so at uv.x = 0 and uv.x = 1 both sides give the same
 			// mix.
-			float num3 = 0.5f * num;
-			result = (1f - num3) * noise + num3 * noise2;
+			float blendFactor = 0.5f * edgeWeight;
+			result = (1f - blendFactor) * noise + blendFactor * wrappedNoise;
 		}
 		return result;
 	}
