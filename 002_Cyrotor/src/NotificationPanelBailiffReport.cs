@@ -45,15 +45,15 @@ public class NotificationPanelBailiffReport : NotificationPanelBase
 				if (base.GuiService.GuiPanelHelper.TryGetGuiElement(guiNotificationBailiffReport.RaisedEvent.EventName, out guiElement))
 				{
 					Title.Text = guiElement.Description;
-					string text = AgeLocalizer.Instance.LocalizeString("%NotificationBailiffReportLongDescription");
+					string descriptionText = AgeLocalizer.Instance.LocalizeString("%NotificationBailiffReportLongDescription");
 					// With no instructions the description is only the localized header; each
 					// instruction adds one line after a newline.
-					for (int num = 0; num < guiNotificationBailiffReport.Instructions.Count; num++)
+					for (int instructionIndex = 0; instructionIndex < guiNotificationBailiffReport.Instructions.Count; instructionIndex++)
 					{
-						AuctionInstruction instruction = guiNotificationBailiffReport.Instructions[num];
-						text = text + "\n" + BuildString(instruction, base.GuiService);
+						AuctionInstruction instruction = guiNotificationBailiffReport.Instructions[instructionIndex];
+						descriptionText = descriptionText + "\n" + BuildString(instruction, base.GuiService);
 					}
-					Description.Text = text;
+					Description.Text = descriptionText;
 					// The label is at least the viewport height and grows to fit its text; ResetUp
 					// then scrolls the view back to the top for the new content.
 					Description.AgeTransform.Height = Mathf.Max(DescriptionSW.Viewport.Height, Description.Font.LineHeight * (float)Description.TextLines.Count);
