@@ -146,36 +146,36 @@ public class NotificationPanelBase : GuiPanel
 		// prefixes on the child names set their order among siblings.
 		if (dismissButton == null)
 		{
-			GameObject gameObject = Resources.Load("Gui/PanelFeatures/Notifications/DismissButtonPrefab") as GameObject;
-			AgeTransform ageTransform = MainPanel.InstanciateChild(gameObject.transform, "4DismissButton");
-			ageTransform.Init();
-			dismissButton = ageTransform.GetComponent<AgeControlButton>();
+			GameObject dismissButtonPrefab = Resources.Load("Gui/PanelFeatures/Notifications/DismissButtonPrefab") as GameObject;
+			AgeTransform dismissButtonTransform = MainPanel.InstanciateChild(dismissButtonPrefab.transform, "4DismissButton");
+			dismissButtonTransform.Init();
+			dismissButton = dismissButtonTransform.GetComponent<AgeControlButton>();
 			dismissButton.OnActivateObject = base.gameObject;
 		}
 		if (minimizeButton == null)
 		{
-			GameObject gameObject2 = Resources.Load("Gui/PanelFeatures/Notifications/MinimizeButtonPrefab") as GameObject;
-			AgeTransform ageTransform2 = MainPanel.InstanciateChild(gameObject2.transform, "5MinimizeButton");
-			ageTransform2.Init();
-			minimizeButton = ageTransform2.GetComponent<AgeControlButton>();
+			GameObject minimizeButtonPrefab = Resources.Load("Gui/PanelFeatures/Notifications/MinimizeButtonPrefab") as GameObject;
+			AgeTransform minimizeButtonTransform = MainPanel.InstanciateChild(minimizeButtonPrefab.transform, "5MinimizeButton");
+			minimizeButtonTransform.Init();
+			minimizeButton = minimizeButtonTransform.GetComponent<AgeControlButton>();
 			minimizeButton.OnActivateObject = base.gameObject;
 		}
 		if (autoPopupToggle == null)
 		{
-			GameObject gameObject3 = Resources.Load("Gui/PanelFeatures/Notifications/AutoPopupTogglePrefab") as GameObject;
-			AgeTransform ageTransform3 = Title.AgeTransform.GetParent().InstanciateChild(gameObject3.transform, "3AutoPopupToggle");
-			ageTransform3.Init();
+			GameObject autoPopupTogglePrefab = Resources.Load("Gui/PanelFeatures/Notifications/AutoPopupTogglePrefab") as GameObject;
+			AgeTransform autoPopupToggleTransform = Title.AgeTransform.GetParent().InstanciateChild(autoPopupTogglePrefab.transform, "3AutoPopupToggle");
+			autoPopupToggleTransform.Init();
 			// The title's parent is enabled here so that the toggle placed under it shows.
 			Title.AgeTransform.GetParent().Enable = true;
-			autoPopupToggle = ageTransform3.GetComponent<AgeControlToggle>();
+			autoPopupToggle = autoPopupToggleTransform.GetComponent<AgeControlToggle>();
 			autoPopupToggle.OnSwitchObject = base.gameObject;
 		}
 		// Buttons are aligned only after all three controls exist, so the added ones are placed
 		// too.
-		ButtonAligner[] componentsInChildren = GetComponentsInChildren<ButtonAligner>();
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		ButtonAligner[] buttonAligners = GetComponentsInChildren<ButtonAligner>();
+		for (int i = 0; i < buttonAligners.Length; i++)
 		{
-			componentsInChildren[i].Align();
+			buttonAligners[i].Align();
 		}
 	}
 
