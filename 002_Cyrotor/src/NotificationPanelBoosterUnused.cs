@@ -42,46 +42,45 @@ public class NotificationPanelBoosterUnused : NotificationPanelBase
 			{
 				this.Description.Text = guiElement.Description;
 			}
-			GuiNotificationBoosterUnused raisedEvent = this.guiNotification as GuiNotificationBoosterUnused;
-			GameEvent gameEvent = raisedEvent.RaisedEvent as GameEvent;
+			GuiNotificationBoosterUnused boosterUnusedNotification = this.guiNotification as GuiNotificationBoosterUnused;
+			GameEvent gameEvent = boosterUnusedNotification.RaisedEvent as GameEvent;
 			Empire empire = gameEvent.Empire as Empire;
-			DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
+			DepartmentOfTheTreasury departmentOfTheTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
 			DepartmentOfPlanificationAndDevelopment departmentOfPlanificationAndDevelopment = empire.GetAgency<DepartmentOfPlanificationAndDevelopment>();
 			Booster[] activeBoosters = departmentOfPlanificationAndDevelopment.GetActiveBoosters();
 			// Cleared first so repeated refreshes never accumulate duplicate entries.
 			this.unusedBoosters.Clear();
-			for (int i = 0; i < (int)this.boosterDefinitions.Length; i++)
+			for (int i = 0; i < this.boosterDefinitions.Length; i++)
 			{
 				BoosterDefinition boosterDefinition = this.boosterDefinitions[i];
 				// Skipped: boosters with no cost, those not flagged for this notification, and any
 				// strategic booster while one strategic resource booster is already active.
-				if (boosterDefinition.Costs == null || (int)boosterDefinition.Costs.Length == 0 || !boosterDefinition.NotifyUnused || boosterDefinition.XmlSerializableName.Contains("Strategic") && departmentOfPlanificationAndDevelopment.IsThereSomeActiveStrategicResourceBooster())
+				if (boosterDefinition.Costs == null || boosterDefinition.Costs.Length == 0 || !boosterDefinition.NotifyUnused || boosterDefinition.XmlSerializableName.Contains("Strategic") && departmentOfPlanificationAndDevelopment.IsThereSomeActiveStrategicResourceBooster())
 				{
 					continue;
 				}
-				bool flag = true;
+				bool isUnused = true;
 				// An already active booster of the same definition removes it from the list; the
 				// scan keeps going after a match, so duplicates change nothing.
 				if (gameEvent != null && gameEvent.Empire != null)
 				{
-					Booster[] boosterArray = activeBoosters;
-					int num = 0;
-					while (num < (int)boosterArray.Length)
+					int activeBoosterIndex = 0;
+					while (activeBoosterIndex < activeBoosters.Length)
 					{
-						if (boosterArray[num].BoosterDefinition == boosterDefinition)
+						if (activeBoosters[activeBoosterIndex].BoosterDefinition == boosterDefinition)
 						{
-							flag = false;
+							isUnused = false;
 						}
-						num++;
+						activeBoosterIndex++;
 					}
 				}
 				// Only boosters that can be activated and whose instant costs the treasury can
 				// cover right now stay listed.
-				if (flag && (!Booster.CanActivate(boosterDefinition, empire) || !agency.CheckConstructibleInstantCosts(empire, boosterDefinition)))
+				if (isUnused && (!Booster.CanActivate(boosterDefinition, empire) || !departmentOfTheTreasury.CheckConstructibleInstantCosts(empire, boosterDefinition)))
 				{
-					flag = false;
+					isUnused = false;
 				}
-				if (!flag)
+				if (!isUnused)
 				{
 					continue;
 				}
@@ -99,12 +98,12 @@ public class NotificationPanelBoosterUnused : NotificationPanelBase
 			this.BoosterUnusedTable.RefreshChildrenIList<BoosterDefinition>(this.unusedBoosters, new AgeTransform.RefreshTableItem<BoosterDefinition>(this.RefreshUnusedBooster), true, false);
 			// Rows beyond the current count are kept for reuse but hidden, and their definition is
 			// cleared so the activate callback ignores them.
-			int num1 = this.unusedBoosters.Count;
-			while (num1 < this.BoosterUnusedTable.GetChildren().Count)
+			int rowIndex = this.unusedBoosters.Count;
+			while (rowIndex < this.BoosterUnusedTable.GetChildren().Count)
 			{
-				this.BoosterUnusedTable.GetChildren()[num1].Alpha = 0f;
-				this.BoosterUnusedTable.GetChildren()[num1].GetComponent<BoosterEndedLine>().BoosterDefinition = null;
-				num1++;
+				this.BoosterUnusedTable.GetChildren()[rowIndex].Alpha = 0f;
+				this.BoosterUnusedTable.GetChildren()[rowIndex].GetComponent<BoosterEndedLine>().BoosterDefinition = null;
+				rowIndex++;
 			}
 			this.ContentScrollView.ResetUp();
 		}
@@ -165,8 +164,8 @@ public class NotificationPanelBoosterUnused : NotificationPanelBase
 	private void RefreshUnusedBooster(AgeTransform tableitem, BoosterDefinition boosterDefinition, int index)
 	{
 		tableitem.Alpha = 1f;
-		BoosterEndedLine component = tableitem.GetComponent<BoosterEndedLine>();
-		component.RefreshContentUnused(this.playerControllerRepository.ActivePlayerController.Empire as Empire, boosterDefinition, base.gameObject, index);
+		BoosterEndedLine boosterLine = tableitem.GetComponent<BoosterEndedLine>();
+		boosterLine.RefreshContentUnused(this.playerControllerRepository.ActivePlayerController.Empire as Empire, boosterDefinition, base.gameObject, index);
 	}
 
 	/// <summary>
@@ -204,14 +203,14 @@ public class NotificationPanelBoosterUnused : NotificationPanelBase
 	/// </summary>
 	private void OnActivateBoosterCB(GameObject obj)
 	{
-		int num;
-		AgeControlButton component = obj.GetComponent<AgeControlButton>();
-		if (!int.TryParse(component.OnActivateData, out num))
+		int rowIndex;
+		AgeControlButton button = obj.GetComponent<AgeControlButton>();
+		if (!int.TryParse(button.OnActivateData, out rowIndex))
 		{
 			return;
 		}
 		List<BoosterEndedLine> children = this.BoosterUnusedTable.GetChildren<BoosterEndedLine>(true);
-		if (num >= children.Count || children[num].BoosterDefinition == null)
+		if (rowIndex >= children.Count || children[rowIndex].BoosterDefinition == null)
 		{
 			return;
 		}
@@ -221,7 +220,7 @@ public class NotificationPanelBoosterUnused : NotificationPanelBase
 			return;
 		}
 		// Posts a single order that buys the booster out and activates it for the active empire.
-		OrderBuyoutAndActivateBooster orderBuyoutAndActivateBooster = new OrderBuyoutAndActivateBooster(this.playerControllerRepository.ActivePlayerController.Empire.Index, children[num].BoosterDefinition.Name, (ulong)0, false);
+		OrderBuyoutAndActivateBooster orderBuyoutAndActivateBooster = new OrderBuyoutAndActivateBooster(this.playerControllerRepository.ActivePlayerController.Empire.Index, children[rowIndex].BoosterDefinition.Name, (ulong)0, false);
 		this.playerControllerRepository.ActivePlayerController.PostOrder(orderBuyoutAndActivateBooster);
 	}
 }
