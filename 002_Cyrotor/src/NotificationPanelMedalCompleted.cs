@@ -50,12 +50,12 @@ public class NotificationPanelMedalCompleted : NotificationPanelMedal
     {
         // A completed medal shows its last step; the index is the step count minus one, e.g. 2 for
         // three steps.
-        int num = this.MedalQuest.QuestDefinition.Steps.Length - 1;
-        QuestStep stepDefinition = this.MedalQuest.QuestDefinition.Steps[num];
+        int lastStepIndex = this.MedalQuest.QuestDefinition.Steps.Length - 1;
+        QuestStep stepDefinition = this.MedalQuest.QuestDefinition.Steps[lastStepIndex];
         IGameService gameService = Services.GetService<IGameService>();
         IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
         Empire playerEmpire = playerControllerRepositoryService.ActivePlayerController.Empire as Empire;
-        this.MedalStepItem.Show(this.MedalQuest, stepDefinition, num, playerEmpire);
+        this.MedalStepItem.Show(this.MedalQuest, stepDefinition, lastStepIndex, playerEmpire);
     }
 
     protected override void LoadSummary()
