@@ -45,17 +45,17 @@ public class NotificationPanelVictoryConditionAlert : NotificationPanelBase
 				// Index selects which alert of the condition raised this event; it must be within
 				// the Alerts range.
 				VictoryCondition.Alert alert = guiNotificationVictoryConditionAlert.EventVictoryConditionAlert.VictoryCondition.Alerts[guiNotificationVictoryConditionAlert.EventVictoryConditionAlert.Index];
-				string text;
+				string imagePath;
 				if (!string.IsNullOrEmpty(alert.ImagePath))
 				{
-					text = alert.ImagePath;
+					imagePath = alert.ImagePath;
 				}
 				else
 				{
 					// Without an explicit image path, the path is built from the faction's
 					// affinity name with the "AffinityMapping" part removed, plus the condition
 					// name.
-					text = string.Concat(new object[4]
+					imagePath = string.Concat(new object[4]
 					{
 						"Gui/DynamicBitmaps/Factions/majorFaction",
 						guiNotificationVictoryConditionAlert.GuiEmpire.GuiFaction.Faction.AffinityMapping.Name.ToString().Replace("AffinityMapping", string.Empty),
@@ -63,7 +63,7 @@ public class NotificationPanelVictoryConditionAlert : NotificationPanelBase
 						guiNotificationVictoryConditionAlert.EventVictoryConditionAlert.VictoryCondition.Name
 					});
 				}
-				ImmersiveImage.Image = AgeManager.Instance.FindDynamicTexture(text);
+				ImmersiveImage.Image = AgeManager.Instance.FindDynamicTexture(imagePath);
 				// When no texture exists at that path, the faction's generic MoodVictory image is
 				// used.
 				if (ImmersiveImage.Image == null)
