@@ -107,11 +107,11 @@ public class OceanicRegionListPanel : GuiPanel
 	{
 		for (int i = 0; i < this.OceanicRegionsTable.GetChildren().Count; i++)
 		{
-			OceanicRegionLine component = this.OceanicRegionsTable.GetChildren()[i].GetComponent<OceanicRegionLine>();
-			for (int j = 0; j < component.FortressesTable.GetChildren().Count; j++)
+			OceanicRegionLine oceanicRegionLine = this.OceanicRegionsTable.GetChildren()[i].GetComponent<OceanicRegionLine>();
+			for (int j = 0; j < oceanicRegionLine.FortressesTable.GetChildren().Count; j++)
 			{
-				FortressLine component2 = component.FortressesTable.GetChildren()[j].GetComponent<FortressLine>();
-				component2.SelectionToggle.State = (component2.Fortress == FortressLine.CurrentFortress);
+				FortressLine fortressLine = oceanicRegionLine.FortressesTable.GetChildren()[j].GetComponent<FortressLine>();
+				fortressLine.SelectionToggle.State = (fortressLine.Fortress == FortressLine.CurrentFortress);
 			}
 		}
 	}
@@ -144,10 +144,10 @@ public class OceanicRegionListPanel : GuiPanel
 			this.OceanicRegionsTable.RefreshChildrenIList(this.FilteredOceanicRegions, this.refreshOceanicRegionLineDelegate, true, false);
 			this.OceanicRegionsTable.ArrangeChildren();
 			// Sorting runs after the lines are bound so that the sort keys reflect current data.
-			SortedLinesTable component = this.OceanicRegionsTable.GetComponent<SortedLinesTable>();
-			if (component != null)
+			SortedLinesTable sortedLinesTable = this.OceanicRegionsTable.GetComponent<SortedLinesTable>();
+			if (sortedLinesTable != null)
 			{
-				component.SortLines();
+				sortedLinesTable.SortLines();
 			}
 		}
 	}
@@ -229,11 +229,11 @@ public class OceanicRegionListPanel : GuiPanel
 	private void RefreshOceanicRegionLine(AgeTransform tableitem, Region oceanicRegion, int index)
 	{
 		tableitem.StartNewMesh = true;
-		OceanicRegionLine component = tableitem.GetComponent<OceanicRegionLine>();
+		OceanicRegionLine oceanicRegionLine = tableitem.GetComponent<OceanicRegionLine>();
 		// selectionClient is only set when OnShow received a second parameter.
-		component.Bind(this.Empire, oceanicRegion, this.selectionClient);
-		component.RefreshContent();
-		component.AgeTransform.Enable = true;
+		oceanicRegionLine.Bind(this.Empire, oceanicRegion, this.selectionClient);
+		oceanicRegionLine.RefreshContent();
+		oceanicRegionLine.AgeTransform.Enable = true;
 	}
 
 	private OceanicRegionLine FindOceanicRegionLineOfOceanicRegion(Region oceanicRegion)
@@ -265,7 +265,7 @@ public class OceanicRegionListPanel : GuiPanel
 
 	private void UpdateListOfOccupiedOceanicRegions()
 	{
-		List<Region> list = new List<Region>();
+		List<Region> occupiedRegions = new List<Region>();
 		// The map exists only between OnLoad and OnUnload; outside that window the filtered list
 		// is left untouched.
 		if (this.regionsByFortresses == null)
@@ -284,7 +284,7 @@ public class OceanicRegionListPanel : GuiPanel
 				this.regionsByFortresses.Add(region, fortress);
 			}
 		}
-		list = this.regionsByFortresses.Keys.ToList<Region>();
-		this.FilteredOceanicRegions = new ReadOnlyCollection<Region>(list);
+		occupiedRegions = this.regionsByFortresses.Keys.ToList<Region>();
+		this.FilteredOceanicRegions = new ReadOnlyCollection<Region>(occupiedRegions);
 	}
 }
