@@ -83,23 +83,22 @@ public class OpenBordersTermAgent : DiplomaticTermAgent
         {
             return 0f;
         }
-        float num = base.GetValueFromAttitude();
+        float score = base.GetValueFromAttitude();
         // The trade bonus applies only when trade routes are not yet possible, the relation is
         // peace, and the empires share a frontier, shown by a positive common frontier attitude
         // score.
         if (!this.AreTradeRoutesPossibleWithEmpire() && this.DiplomaticRelation.State.Name == DiplomaticRelationState.Names.Peace && base.GetAbsAttitudeScoreByName(AILayer_Attitude.AttitudeScoreDefinitionReferences.CommonFrontier) > 0f)
         {
-            // num2 counts our LandTrade and SeaTrade technologies and num3 counts theirs, each
-            // from 0 to 2.
-            float num2 = ((this.myEmpireDepartmentOfScience.GetTechnologyState(TechnologyDefinition.Names.LandTrade) != DepartmentOfScience.ConstructibleElement.State.Researched) ? 0f : 1f) + ((this.myEmpireDepartmentOfScience.GetTechnologyState(TechnologyDefinition.Names.SeaTrade) != DepartmentOfScience.ConstructibleElement.State.Researched) ? 0f : 1f);
-            float num3 = ((this.theirEmpireDepartmentOfScience.GetTechnologyState(TechnologyDefinition.Names.LandTrade) != DepartmentOfScience.ConstructibleElement.State.Researched) ? 0f : 1f) + ((this.theirEmpireDepartmentOfScience.GetTechnologyState(TechnologyDefinition.Names.SeaTrade) != DepartmentOfScience.ConstructibleElement.State.Researched) ? 0f : 1f);
+            // Each side counts its LandTrade and SeaTrade technologies, from 0 to 2.
+            float ourTradeTechnologyCount = ((this.myEmpireDepartmentOfScience.GetTechnologyState(TechnologyDefinition.Names.LandTrade) != DepartmentOfScience.ConstructibleElement.State.Researched) ? 0f : 1f) + ((this.myEmpireDepartmentOfScience.GetTechnologyState(TechnologyDefinition.Names.SeaTrade) != DepartmentOfScience.ConstructibleElement.State.Researched) ? 0f : 1f);
+            float theirTradeTechnologyCount = ((this.theirEmpireDepartmentOfScience.GetTechnologyState(TechnologyDefinition.Names.LandTrade) != DepartmentOfScience.ConstructibleElement.State.Researched) ? 0f : 1f) + ((this.theirEmpireDepartmentOfScience.GetTechnologyState(TechnologyDefinition.Names.SeaTrade) != DepartmentOfScience.ConstructibleElement.State.Researched) ? 0f : 1f);
             // The four flags out of 4 give the share of the bonus. With both ours and one of
             // theirs researched: 3 / 4 * 40 = 30 points.
-            num += (num2 + num3) / 4f * this.openedTradeBonus;
+            score += (ourTradeTechnologyCount + theirTradeTechnologyCount) / 4f * this.openedTradeBonus;
         }
         // The multiplier scales the attitude and the trade bonus together. Attitude 20 plus a 30
         // bonus gives 50 / 100 = 0.5.
-        num *= this.multiplier;
-        return num / 100f;
+        score *= this.multiplier;
+        return score / 100f;
     }
 }
