@@ -106,9 +106,9 @@ public class OrderClaimDiplomacyPoints : Order
 		this.ArmyActionName = reader.ReadString();
 		// Each reward is assumed to take at least one byte, the weakest bound that still limits
 		// the count by the bytes remaining.
-		int num = OrderClaimDiplomacyPoints.CheckElementCount(reader, reader.ReadInt32(), 1L);
-		this.QuestRewards = new QuestReward[num];
-		for (int i = 0; i < num; i++)
+		int rewardCount = OrderClaimDiplomacyPoints.CheckElementCount(reader, reader.ReadInt32(), 1L);
+		this.QuestRewards = new QuestReward[rewardCount];
+		for (int i = 0; i < rewardCount; i++)
 		{
 			this.QuestRewards[i] = new QuestReward();
 			this.QuestRewards[i].Deserialize(reader);
