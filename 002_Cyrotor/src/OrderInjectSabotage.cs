@@ -63,18 +63,18 @@ public static class IOrderByInfiltrationExtension
         order.InfiltratedCityGUID = (GameEntityGUID)reader.ReadUInt64();
         order.AntiSpyResult = (DepartmentOfIntelligence.AntiSpyResult)reader.ReadInt32();
         order.AntiSpyParameter = reader.ReadSingle();
-        int num = reader.ReadInt32();
-        if (num > 0)
+        int costCount = reader.ReadInt32();
+        if (costCount > 0)
         {
             List<ConstructionCost> costs = new List<ConstructionCost>();
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < costCount; i++)
             {
                 ConstructionCost cost = null;
-                float num2 = reader.ReadSingle();
-                if (num2 > 0)
+                float costValue = reader.ReadSingle();
+                if (costValue > 0)
                 {
-                    var rnResourceName = reader.ReadString();
-                    cost = new ConstructionCost(rnResourceName, num2, true, false);
+                    var resourceName = reader.ReadString();
+                    cost = new ConstructionCost(resourceName, costValue, true, false);
                 }
 
                 costs.Add(cost);
