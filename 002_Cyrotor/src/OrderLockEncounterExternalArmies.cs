@@ -47,14 +47,14 @@ public class OrderLockEncounterExternalArmies : Order
         EncounterGUID = (GameEntityGUID)reader.ReadUInt64();
         Locked = reader.ReadBoolean();
 
-        int num = reader.ReadInt32();
-        if (num < 0 || (reader.BaseStream.CanSeek && num > (reader.BaseStream.Length - reader.BaseStream.Position) / sizeof(ulong)))
+        int armyCount = reader.ReadInt32();
+        if (armyCount < 0 || (reader.BaseStream.CanSeek && armyCount > (reader.BaseStream.Length - reader.BaseStream.Position) / sizeof(ulong)))
         {
-            throw new InvalidDataException("Invalid armies count: " + num);
+            throw new InvalidDataException("Invalid armies count: " + armyCount);
         }
 
-        ArmyGuids = new List<GameEntityGUID>(num);
-        for (int index = 0; index < num; index++)
+        ArmyGuids = new List<GameEntityGUID>(armyCount);
+        for (int index = 0; index < armyCount; index++)
         {
             ArmyGuids.Add((GameEntityGUID)reader.ReadUInt64());
         }
