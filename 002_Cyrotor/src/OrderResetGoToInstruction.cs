@@ -49,8 +49,8 @@ public class OrderResetGoToInstruction : Order
 	{
 		base.Unpack(reader);
 		GameEntityGUID = (GameEntityGUID)reader.ReadUInt64();
-		bool flag = reader.ReadBoolean();
-		if (flag)
+		bool hasWorldPath = reader.ReadBoolean();
+		if (hasWorldPath)
 		{
 			WorldPath = new WorldPath();
 			WorldPath.Unpack(reader);
