@@ -48,9 +48,9 @@ public abstract class OrderSelloutTradable : Order
 		Quantity = reader.ReadSingle();
 		Price = reader.ReadSingle();
 		UpdatedTradableCategoryTendency = reader.ReadSingle();
-		int num = reader.ReadInt32();
-		Tradables = new ITradable[num];
-		for (int i = 0; i < num; i++)
+		int tradableCount = reader.ReadInt32();
+		Tradables = new ITradable[tradableCount];
+		for (int i = 0; i < tradableCount; i++)
 		{
 			string typeName = reader.ReadString();
 			try
