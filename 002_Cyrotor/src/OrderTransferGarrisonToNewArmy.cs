@@ -98,8 +98,8 @@ public class OrderTransferGarrisonToNewArmy : Order
 		this.GarrisonGuid = (GameEntityGUID)reader.ReadUInt64();
 		this.GenerateArmyLeader = reader.ReadBoolean();
 		// Each GUID was written as a ulong, so 8 bytes is the smallest size one element can take.
-		int i = OrderTransferGarrisonToNewArmy.ReadCount(reader, 8);
-		this.TransferedUnitGUIDs = new GameEntityGUID[i];
+		int unitCount = OrderTransferGarrisonToNewArmy.ReadCount(reader, 8);
+		this.TransferedUnitGUIDs = new GameEntityGUID[unitCount];
 		for (int j = 0; j < this.TransferedUnitGUIDs.Length; j++)
 		{
 			this.TransferedUnitGUIDs[j] = (GameEntityGUID)reader.ReadUInt64();
