@@ -56,9 +56,9 @@ public class OrderUpdateMilitia : Order
 		base.Unpack(reader);
 		this.CityGuid = (GameEntityGUID)reader.ReadUInt64();
 		// Each militia GUID takes 8 bytes, which bounds the count.
-		int num = OrderUpdateMilitia.ReadCount(reader, 8);
-		this.MilitiaUnitGuid = new GameEntityGUID[num];
-		for (int i = 0; i < num; i++)
+		int guidCount = OrderUpdateMilitia.ReadCount(reader, 8);
+		this.MilitiaUnitGuid = new GameEntityGUID[guidCount];
+		for (int i = 0; i < guidCount; i++)
 		{
 			this.MilitiaUnitGuid[i] = (GameEntityGUID)reader.ReadUInt64();
 		}
