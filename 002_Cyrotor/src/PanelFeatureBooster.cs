@@ -92,11 +92,11 @@ public class PanelFeatureBooster : PanelFeatureEffects
 			this.EffectsGroup.Height += EffectMapper.EffectsList.PixelOffsetTop;
 			this.EffectsGroup.Height += EffectMapper.EffectsList.PixelMarginBottom;
 			this.EffectsGroup.Height += EffectMapper.EffectsList.PixelOffsetBottom;
-			int num = 0;
+			int duration = 0;
 			// A duration that does not parse counts as 0.
-			int.TryParse(boosterDefinition.XmlSerializableDuration, out num);
+			int.TryParse(boosterDefinition.XmlSerializableDuration, out duration);
 			// An instant booster with no duration has no state row or turn count.
-			if (num == 0 && boosterDefinition.BoosterType == BoosterDefinition.Type.Instant)
+			if (duration == 0 && boosterDefinition.BoosterType == BoosterDefinition.Type.Instant)
 			{
 				showBoosterState = false;
 				TurnDuration = 0;
@@ -184,12 +184,12 @@ public class PanelFeatureBooster : PanelFeatureEffects
 		{
 			string format = string.Empty;
 			// Remaining time is rounded up, so 0.2 turns left shows as 1.
-			int num = Mathf.CeilToInt(booster.GetPropertyValue(SimulationProperties.RemainingTime));
-			if (num < 2)
+			int remainingTurns = Mathf.CeilToInt(booster.GetPropertyValue(SimulationProperties.RemainingTime));
+			if (remainingTurns < 2)
 			{
 				format = AgeLocalizer.Instance.LocalizeString("%BoosterStateActiveSingle");
 			}
-			else if (num % 10 == 0)
+			else if (remainingTurns % 10 == 0)
 			{
 				format = AgeLocalizer.Instance.LocalizeString("%BoosterStateActiveTen");
 			}
@@ -197,7 +197,7 @@ public class PanelFeatureBooster : PanelFeatureEffects
 			{
 				format = AgeLocalizer.Instance.LocalizeString("%BoosterStateActivePlural");
 			}
-			this.StateTitle.Text = format.Replace("$(Input)", num.ToString());
+			this.StateTitle.Text = format.Replace("$(Input)", remainingTurns.ToString());
 		}
 		else
 		{
@@ -207,10 +207,10 @@ public class PanelFeatureBooster : PanelFeatureEffects
 
 	private void RefreshCost(BoosterDefinition boosterDefinition, Empire empire)
 	{
-		int num;
-		string text;
-		PanelFeatureCost.ComputeCostAndTurn(base.GuiService, boosterDefinition, empire.GetAgency<DepartmentOfTheTreasury>(), empire, out text, out num);
-		this.CostValue.Text = text;
+		int turnCount;
+		string costText;
+		PanelFeatureCost.ComputeCostAndTurn(base.GuiService, boosterDefinition, empire.GetAgency<DepartmentOfTheTreasury>(), empire, out costText, out turnCount);
+		this.CostValue.Text = costText;
 		// When value and title share a top margin they sit on one line, so the value is shifted
 		// past the title's text width plus twice its left margin.
 		if (this.CostValue.AgeTransform.PixelMarginTop == this.CostTitle.AgeTransform.PixelMarginTop)
@@ -223,20 +223,20 @@ public class PanelFeatureBooster : PanelFeatureEffects
 	{
 		// The format call has no arguments, so the key is localized unchanged.
 		this.LavapoolStockTitle.Text = AgeLocalizer.Instance.LocalizeString(string.Format("%FeatureBoosterLavapoolStockTitle", new object[0]));
-		DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
-		if (agency == null)
+		DepartmentOfTheTreasury departmentOfTheTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
+		if (departmentOfTheTreasury == null)
 		{
 			return;
 		}
-		float value = 0f;
+		float lavapoolStock = 0f;
 		// If the stock or its GUI element is not found, the label keeps its earlier text.
-		if (agency.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.Lavapool, out value, false))
+		if (departmentOfTheTreasury.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.Lavapool, out lavapoolStock, false))
 		{
 			IGuiPanelHelper guiPanelHelper = Services.GetService<IGuiService>().GuiPanelHelper;
 			GuiElement guiElement;
 			if (guiPanelHelper.TryGetGuiElement(DepartmentOfTheTreasury.Resources.Lavapool, out guiElement))
 			{
-				this.LavapoolStockValue.Text = string.Format("{0}{1}", value, ((ExtendedGuiElement)guiElement).SymbolString);
+				this.LavapoolStockValue.Text = string.Format("{0}{1}", lavapoolStock, ((ExtendedGuiElement)guiElement).SymbolString);
 			}
 		}
 		if (this.LavapoolStockValue.AgeTransform.PixelMarginTop == this.LavapoolStockTitle.AgeTransform.PixelMarginTop)
@@ -255,7 +255,7 @@ public class PanelFeatureBooster : PanelFeatureEffects
 		{
 			return false;
 		}
-		bool flag = false;
+		bool showLavapool = false;
 		if (boosterDefinition.Effects != null)
 		{
 			for (int i = 0; i < boosterDefinition.Effects.Length; i++)
@@ -268,7 +268,7 @@ public class PanelFeatureBooster : PanelFeatureEffects
 						BoosterEffect.TransferResource transferResource = boosterEffect.Transfer[j];
 						if (transferResource != null && !string.IsNullOrEmpty(transferResource.ResourceName) && transferResource.ResourceName.Equals(DepartmentOfTheTreasury.Resources.Lavapool))
 						{
-							flag = true;
+							showLavapool = true;
 							// Pushing i past the end stops the outer loop once a match is found.
 							i += boosterDefinition.Effects.Length;
 							break;
@@ -277,10 +277,10 @@ public class PanelFeatureBooster : PanelFeatureEffects
 				}
 			}
 		}
-		flag &= Services.GetService<IDownloadableContentService>().IsShared(DownloadableContent19.ReadOnlyName);
-		flag &= empire.SimulationObject.Tags.Contains("FactionTraitFlames1");
-		flag &= !empire.SimulationObject.Tags.Contains("AffinityVaulters");
-		return flag & !empire.SimulationObject.Tags.Contains("AffinityMezari");
+		showLavapool &= Services.GetService<IDownloadableContentService>().IsShared(DownloadableContent19.ReadOnlyName);
+		showLavapool &= empire.SimulationObject.Tags.Contains("FactionTraitFlames1");
+		showLavapool &= !empire.SimulationObject.Tags.Contains("AffinityVaulters");
+		return showLavapool & !empire.SimulationObject.Tags.Contains("AffinityMezari");
 	}
 
 	public AgePrimitiveLabel StateTitle;
