@@ -42,12 +42,12 @@ public class QuestBehaviourTreeNode_ConditionCheck_Infiltrate : QuestBehaviourTr
 			departmentOfIntelligence = questBehaviour.Initiator.GetAgency<DepartmentOfIntelligence>();
 		}
 		Diagnostics.Assert(departmentOfIntelligence != null);
-		int num;
-		int num2;
+		int infiltrationLevel;
+		int infiltrationIncrement;
 		if (this.city != null)
 		{
-			departmentOfIntelligence.ComputeCurrentInfiltrationLevel(this.city.GUID, out num, out num2);
-			if (this.RequiredLevel <= num)
+			departmentOfIntelligence.ComputeCurrentInfiltrationLevel(this.city.GUID, out infiltrationLevel, out infiltrationIncrement);
+			if (this.RequiredLevel <= infiltrationLevel)
 			{
 				return Cyrotor.Unity.AI.BehaviourTree.State.Success;
 			}
@@ -57,8 +57,8 @@ public class QuestBehaviourTreeNode_ConditionCheck_Infiltrate : QuestBehaviourTr
 			// With no spied garrisons this loop is skipped and the check fails.
 			for (int i = 0; i < departmentOfIntelligence.SpiedGarrisons.Count; i++)
 			{
-				departmentOfIntelligence.ComputeCurrentInfiltrationLevel(departmentOfIntelligence.SpiedGarrisons[i].GUID, out num, out num2);
-				if (this.RequiredLevel <= num)
+				departmentOfIntelligence.ComputeCurrentInfiltrationLevel(departmentOfIntelligence.SpiedGarrisons[i].GUID, out infiltrationLevel, out infiltrationIncrement);
+				if (this.RequiredLevel <= infiltrationLevel)
 				{
 					return Cyrotor.Unity.AI.BehaviourTree.State.Success;
 				}
@@ -81,13 +81,13 @@ public class QuestBehaviourTreeNode_ConditionCheck_Infiltrate : QuestBehaviourTr
 		{
 			return;
 		}
-		IGameService service = Services.GetService<IGameService>();
-		if (service == null)
+		IGameService gameService = Services.GetService<IGameService>();
+		if (gameService == null)
 		{
 			Diagnostics.LogError("Failed to retrieve the game service.");
 		}
-		IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
-		if (service2 == null)
+		IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
+		if (gameEntityRepositoryService == null)
 		{
 			Diagnostics.LogError("Failed to retrieve the game entity repository service.");
 		}
