@@ -29,15 +29,15 @@ public class QuestBehaviourTreeNode_Decorator_SpyAction : QuestBehaviourTreeNode
 
     protected override Cyrotor.Unity.AI.BehaviourTree.State Execute(QuestBehaviour questBehaviour, EventInfiltrationActionResult e, params object[] parameters)
     {
-        IGameService service = Services.GetService<IGameService>();
+        IGameService gameService = Services.GetService<IGameService>();
         City city = null;
-        if (service != null)
+        if (gameService != null)
         {
-            IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
+            IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
             IGameEntity gameEntity = null;
-            if (service2 != null)
+            if (gameEntityRepositoryService != null)
             {
-                service2.TryGetValue((GameEntityGUID)this.cityGUID, out gameEntity);
+                gameEntityRepositoryService.TryGetValue((GameEntityGUID)this.cityGUID, out gameEntity);
             }
             city = (gameEntity as City);
         }
@@ -47,9 +47,9 @@ public class QuestBehaviourTreeNode_Decorator_SpyAction : QuestBehaviourTreeNode
         {
             return Cyrotor.Unity.AI.BehaviourTree.State.Failure;
         }
-        DepartmentOfTheInterior agency = e.Empire.GetAgency<DepartmentOfTheInterior>();
+        DepartmentOfTheInterior departmentOfTheInterior = e.Empire.GetAgency<DepartmentOfTheInterior>();
         // Actions against the acting empire's own cities are ignored.
-        if (agency != null && agency.Cities.FirstOrDefault((c) => c.GUID == e.InfiltratedCityGUID) != null) return Cyrotor.Unity.AI.BehaviourTree.State.Running;
+        if (departmentOfTheInterior != null && departmentOfTheInterior.Cities.FirstOrDefault((c) => c.GUID == e.InfiltratedCityGUID) != null) return Cyrotor.Unity.AI.BehaviourTree.State.Running;
         // A zero GUID means any city is accepted.
         if (this.cityGUID != (ulong)GameEntityGUID.Zero && (ulong)e.InfiltratedCityGUID != this.cityGUID) return Cyrotor.Unity.AI.BehaviourTree.State.Running;
 
