@@ -27,13 +27,13 @@ public class QuestInstruction_UpdateVariable : QuestInstruction
     public override bool Execute(Quest quest)
     {
         Diagnostics.Assert(quest != null);
-        QuestRegisterVariable obj;
-        if (!quest.QuestVariables.TryGetValue(this.VarName, out obj))
+        QuestRegisterVariable variable;
+        if (!quest.QuestVariables.TryGetValue(this.VarName, out variable))
         {
-            obj = new QuestRegisterVariable(0);
-            quest.QuestVariables.Add(this.VarName, obj);
+            variable = new QuestRegisterVariable(0);
+            quest.QuestVariables.Add(this.VarName, variable);
         }
-        obj.Value = this.Value;
+        variable.Value = this.Value;
 
 		QuestStep step = quest.QuestDefinition.Steps.FirstOrDefault(match => match.Name == VarName);
 		if (step != null)
