@@ -58,8 +58,8 @@ public class Region : IXmlSerializable, IBinarySerializable
         void IBinarySerializable.Deserialize(BinaryReader reader)
         {
             this.NeighbourRegionIndex = reader.ReadInt16();
-            int num = reader.ReadInt32();
-            this.WorldPositions = new WorldPosition[num];
+            int positionCount = reader.ReadInt32();
+            this.WorldPositions = new WorldPosition[positionCount];
             for (int i = 0; i < this.WorldPositions.Length; i++)
             {
                 int row = reader.ReadInt32();
@@ -308,24 +308,23 @@ public class Region : IXmlSerializable, IBinarySerializable
         // A region with no fortress yields false and skips the city check.
         if (this.IsOcean && this.NavalEmpire != null)
         {
-            PirateCouncil agency = this.NavalEmpire.GetAgency<PirateCouncil>();
-            if (agency != null)
+            PirateCouncil pirateCouncil = this.NavalEmpire.GetAgency<PirateCouncil>();
+            if (pirateCouncil != null)
             {
-                int num = 0;
-                for (int i = 0; i < agency.Fortresses.Count; i++)
+                int fortressCount = 0;
+                for (int i = 0; i < pirateCouncil.Fortresses.Count; i++)
                 {
-                    if (agency.Fortresses[i].Region.Index == this.Index)
+                    if (pirateCouncil.Fortresses[i].Region.Index == this.Index)
                     {
-                        num++;
-                        if (!agency.Fortresses[i].IsOccupied || empireIndex != agency.Fortresses[i].Occupant.Index)
+                        fortressCount++;
+                        if (!pirateCouncil.Fortresses[i].IsOccupied || empireIndex != pirateCouncil.Fortresses[i].Occupant.Index)
                         {
                             return false;
                         }
                     }
                 }
-                // num counts this region's fortresses, so an ocean region with none is not owned
-                // by anyone.
-                return num != 0;
+                // An ocean region with no fortress is not owned by anyone.
+                return fortressCount != 0;
             }
         }
         return this.City != null && this.City.Empire != null && this.City.Empire.Index == empireIndex;
@@ -333,17 +332,17 @@ public class Region : IXmlSerializable, IBinarySerializable
 
     void IBinarySerializable.Deserialize(BinaryReader reader)
     {
-        this.Index = (int)reader.ReadInt16();
+        this.Index = reader.ReadInt16();
         this.Name = reader.ReadString();
         this.MinorEmpireFactionName = (Cyrotor.StaticString)reader.ReadString();
         this.Flags = (RegionFlags)reader.ReadUInt32();
-        uint num = reader.ReadUInt32();
+        uint marker = reader.ReadUInt32();
         // The marker gates the continent byte and visual centre. Serialize always writes them, so
         // only data without the marker skips them, leaving ContinentID at 0 and VisualCenter at
         // its default.
-        if (Region.MagicNumber == num)
+        if (Region.MagicNumber == marker)
         {
-            this.ContinentID = (int)reader.ReadByte();
+            this.ContinentID = reader.ReadByte();
             this.VisualCenter = new WorldPosition(reader.ReadInt16(), reader.ReadInt16());
         }
         else
@@ -352,8 +351,8 @@ public class Region : IXmlSerializable, IBinarySerializable
             // read again as the border count.
             reader.BaseStream.Position -= 4L;
         }
-        int num2 = reader.ReadInt32();
-        this.Borders = new Region.Border[num2];
+        int borderCount = reader.ReadInt32();
+        this.Borders = new Region.Border[borderCount];
         for (int i = 0; i < this.Borders.Length; i++)
         {
             this.Borders[i] = new Region.Border();
@@ -361,12 +360,12 @@ public class Region : IXmlSerializable, IBinarySerializable
         }
         // This block is read and discarded: each entry is a short, a count, then three floats per
         // item. Serialize writes a count of 0, so the block is empty in data it produces.
-        int num3 = reader.ReadInt32();
-        for (int j = 0; j < num3; j++)
+        int discardedEntryCount = reader.ReadInt32();
+        for (int j = 0; j < discardedEntryCount; j++)
         {
             reader.ReadInt16();
-            int num4 = reader.ReadInt32();
-            for (int k = 0; k < num4; k++)
+            int discardedValueCount = reader.ReadInt32();
+            for (int k = 0; k < discardedValueCount; k++)
             {
                 reader.ReadSingle();
                 reader.ReadSingle();
@@ -409,18 +408,18 @@ public class Region : IXmlSerializable, IBinarySerializable
 
     public virtual void ReadXml(XmlReader reader)
     {
-        IGameService service = Cyrotor.Unity.Framework.Services.GetService<IGameService>();
+        IGameService gameService = Cyrotor.Unity.Framework.Services.GetService<IGameService>();
         // Every loaded point of interest is registered as a game entity, so the game service and
         // its repository must already exist before the load.
-        IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
+        IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
         // The attribute is read before ReadStartElement moves past the element. It is assigned to
         // the field directly, so UserDefinedNameChange does not fire on load.
         this.userDefinedName = reader.GetAttribute("UserDefinedName");
         reader.ReadStartElement();
-        int attribute = reader.GetAttribute<int>("Count");
+        int pointOfInterestCount = reader.GetAttribute<int>("Count");
         reader.ReadStartElement("PointsOfInterest");
-        List<PointOfInterest> list = new List<PointOfInterest>();
-        for (int i = 0; i < attribute; i++)
+        List<PointOfInterest> pointsOfInterest = new List<PointOfInterest>();
+        for (int i = 0; i < pointOfInterestCount; i++)
         {
             PointOfInterest pointOfInterest = reader.ReadElementSerializable<PointOfInterest>();
             if (pointOfInterest != null)
@@ -429,11 +428,11 @@ public class Region : IXmlSerializable, IBinarySerializable
                 // it refreshes.
                 pointOfInterest.Region = this;
                 pointOfInterest.Refresh(true);
-                list.Add(pointOfInterest);
-                service2.Register(pointOfInterest);
+                pointsOfInterest.Add(pointOfInterest);
+                gameEntityRepositoryService.Register(pointOfInterest);
             }
         }
-        this.PointOfInterests = list.ToArray();
+        this.PointOfInterests = pointsOfInterest.ToArray();
         reader.ReadEndElement("PointsOfInterest");
         this.EmpireBitsForNeighbourhood = reader.ReadElementString<int>("EmpireBitsForNeighbourhood");
     }
