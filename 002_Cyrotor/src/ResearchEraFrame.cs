@@ -148,30 +148,30 @@ public class ResearchEraFrame : MonoBehaviour
 
 	        {
 		        TechnologyEra era = Era;
-		        int num = era.EraNumber;
+		        int planLevel = era.EraNumber;
 		        // Empire plan levels run up to 4. The Drakkens trait shifts the shown level up by
 		        // one, so era 4 with the trait gives level 5 and adds no line.
-		        int num2 = 4;
+		        int maxPlanLevel = 4;
 		        if (this.Empire.SimulationObject.Tags.Contains("FactionTraitDrakkens8"))
 		        {
-			        num++;
+			        planLevel++;
 		        }
-		        if (num <= num2)
+		        if (planLevel <= maxPlanLevel)
 		        {
-			        AgeTooltip age = this.EraDisk.AgeTransform.AgeTooltip;
-			        age.Content += "\n \n";
-			        age.Content += AgeLocalizer.Instance.LocalizeString("%AvailabilityEmpirePlanLevel"+num);
+			        AgeTooltip eraTooltip = this.EraDisk.AgeTransform.AgeTooltip;
+			        eraTooltip.Content += "\n \n";
+			        eraTooltip.Content += AgeLocalizer.Instance.LocalizeString("%AvailabilityEmpirePlanLevel"+planLevel);
 		        }
 		        IDownloadableContentService service = Services.GetService<IDownloadableContentService>();
 		        if (service != null && service.IsShared(DownloadableContent9.ReadOnlyName))
 		        {
-			        TechnologyEra era2 = this.Era;
+			        TechnologyEra medalEra = this.Era;
 			        // The medal line is added only for eras 1 to 5.
-			        if (era2.EraNumber < 6)
+			        if (medalEra.EraNumber < 6)
 			        {
-				        AgeTooltip age = this.EraDisk.AgeTransform.AgeTooltip;
-				        age.Content += "\n \n";
-				        age.Content += AgeLocalizer.Instance.LocalizeString("%MedalUnlockedByEra");
+				        AgeTooltip eraTooltip = this.EraDisk.AgeTransform.AgeTooltip;
+				        eraTooltip.Content += "\n \n";
+				        eraTooltip.Content += AgeLocalizer.Instance.LocalizeString("%MedalUnlockedByEra");
 			        }
 		        }
 	        }
@@ -215,9 +215,9 @@ public class ResearchEraFrame : MonoBehaviour
                 {
                     if (i < unlockedPrerequisites)
                     {
-                        var athlontic = this.EraUnlockContainer.GetChildren()[i].GetComponent<AgePrimitiveSector>();
-                        athlontic.MinAngle = (unlockSpreadAngle * i) + unlockSpreadPadding;
-                        athlontic.MaxAngle = (unlockSpreadAngle * (i + 1)) - unlockSpreadPadding;
+                        var unlockSector = this.EraUnlockContainer.GetChildren()[i].GetComponent<AgePrimitiveSector>();
+                        unlockSector.MinAngle = (unlockSpreadAngle * i) + unlockSpreadPadding;
+                        unlockSector.MaxAngle = (unlockSpreadAngle * (i + 1)) - unlockSpreadPadding;
                         this.EraUnlockContainer.GetChildren()[i].Visible = true;
                         this.EraUnlockContainer.StartAllModifiers(true, true);
                     }
@@ -387,11 +387,11 @@ public class ResearchEraFrame : MonoBehaviour
             {
                 continue;
             }
-            if (!guiPanelHelper.TryGetGuiElement(technologyDefinition.Name, out GuiElement guiElement2))
+            if (!guiPanelHelper.TryGetGuiElement(technologyDefinition.Name, out GuiElement guiElement))
             {
                 continue;
             }
-            TechnologyGuiElement technologyGuiElement = (guiElement2 as TechnologyGuiElement);
+            TechnologyGuiElement technologyGuiElement = (guiElement as TechnologyGuiElement);
             // Only technologies whose GUI element names this era are kept. The GUI element decides
             // membership, not the definition.
             if (technologyGuiElement == null || technologyGuiElement.TechnologyEraReference != era.Definition.Name)
