@@ -227,44 +227,44 @@ public class RoundContenderReport
 	public override string ToString()
 	{
 		string text = string.Format("    ContenderReport {0}\n", this.ContenderGUID);
-		System.Collections.Generic.List<IContenderReportInstruction>.Enumerator enumerator = this.instructions.GetEnumerator();
+		System.Collections.Generic.List<IContenderReportInstruction>.Enumerator instructionEnumerator = this.instructions.GetEnumerator();
 		try
 		{
-			while (enumerator.MoveNext())
+			while (instructionEnumerator.MoveNext())
 			{
-				IContenderReportInstruction current = enumerator.Current;
-				text += string.Format("        {0}\n", current);
+				IContenderReportInstruction instruction = instructionEnumerator.Current;
+				text += string.Format("        {0}\n", instruction);
 			}
 		}
 		finally
 		{
-			((System.IDisposable)enumerator).Dispose();
+			((System.IDisposable)instructionEnumerator).Dispose();
 		}
-		System.Collections.Generic.List<RoundContenderActionReport>.Enumerator enumerator2 = this.roundContenderActionReports.GetEnumerator();
+		System.Collections.Generic.List<RoundContenderActionReport>.Enumerator actionReportEnumerator = this.roundContenderActionReports.GetEnumerator();
 		try
 		{
-			while (enumerator2.MoveNext())
+			while (actionReportEnumerator.MoveNext())
 			{
-				RoundContenderActionReport current2 = enumerator2.Current;
-				text += current2.ToString();
+				RoundContenderActionReport actionReport = actionReportEnumerator.Current;
+				text += actionReport.ToString();
 			}
 		}
 		finally
 		{
-			((System.IDisposable)enumerator2).Dispose();
+			((System.IDisposable)actionReportEnumerator).Dispose();
 		}
-		System.Collections.Generic.List<RoundUnitReport>.Enumerator enumerator3 = this.roundUnitReports.GetEnumerator();
+		System.Collections.Generic.List<RoundUnitReport>.Enumerator unitReportEnumerator = this.roundUnitReports.GetEnumerator();
 		try
 		{
-			while (enumerator3.MoveNext())
+			while (unitReportEnumerator.MoveNext())
 			{
-				RoundUnitReport current3 = enumerator3.Current;
-				text += current3.ToString();
+				RoundUnitReport unitReport = unitReportEnumerator.Current;
+				text += unitReport.ToString();
 			}
 		}
 		finally
 		{
-			((System.IDisposable)enumerator3).Dispose();
+			((System.IDisposable)unitReportEnumerator).Dispose();
 		}
 		return text;
 	}
@@ -279,23 +279,23 @@ public class RoundContenderReport
 			throw new System.ArgumentNullException("reader");
 		}
 		this.ContenderGUID = (GameEntityGUID)reader.ReadUInt64();
-		int num = reader.ReadInt32();
-		for (int i = 0; i < num; i++)
+		int actionReportCount = reader.ReadInt32();
+		for (int i = 0; i < actionReportCount; i++)
 		{
 			// -1 is only a placeholder; the action report's own Unpack supplies the real ID.
-			RoundContenderActionReport item = new RoundContenderActionReport(-1);
-			item.Unpack(reader);
-			this.roundContenderActionReports.Add(item);
+			RoundContenderActionReport actionReport = new RoundContenderActionReport(-1);
+			actionReport.Unpack(reader);
+			this.roundContenderActionReports.Add(actionReport);
 		}
-		int num2 = reader.ReadInt32();
-		for (int j = 0; j < num2; j++)
+		int unitReportCount = reader.ReadInt32();
+		for (int j = 0; j < unitReportCount; j++)
 		{
-			RoundUnitReport item2 = new RoundUnitReport(GameEntityGUID.Zero, -1);
-			item2.Unpack(reader);
-			this.roundUnitReports.Add(item2);
+			RoundUnitReport unitReport = new RoundUnitReport(GameEntityGUID.Zero, -1);
+			unitReport.Unpack(reader);
+			this.roundUnitReports.Add(unitReport);
 		}
-		int num3 = reader.ReadInt32();
-		for (int k = 0; k < num3; k++)
+		int instructionCount = reader.ReadInt32();
+		for (int k = 0; k < instructionCount; k++)
 		{
 			// The type name comes from the stream; only non-abstract types implementing the
 			// contender instruction interface are instantiated.
