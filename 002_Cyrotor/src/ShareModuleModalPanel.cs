@@ -109,25 +109,25 @@ public class ShareModuleModalPanel : GuiPlayerControllerModalPanel
                 this.NoPortraitLabel.Visible = true;
             }
             this.ModuleTagsLabel.Text = string.Empty;
-            List<string> list = new List<string>();
+            List<string> tagLabels = new List<string>();
             int i = 0;
-            int num = this.ModuleLine.GuiModule.Module.Tags.Length;
-            while (i < num)
+            int tagCount = this.ModuleLine.GuiModule.Module.Tags.Length;
+            while (i < tagCount)
             {
-                string text = (string)this.ModuleLine.GuiModule.Module.Tags[i];
+                string tagName = (string)this.ModuleLine.GuiModule.Module.Tags[i];
                 // Tags that are not names of RuntimeModuleTags are kept but wrapped in red color
                 // markup.
-                if (Enum.IsDefined(typeof(RuntimeModuleTags), text))
+                if (Enum.IsDefined(typeof(RuntimeModuleTags), tagName))
                 {
-                    list.Add((string)this.ModuleLine.GuiModule.Module.Tags[i]);
+                    tagLabels.Add((string)this.ModuleLine.GuiModule.Module.Tags[i]);
                 }
                 else
                 {
-                    list.Add("#FF0000#" + text + "#REVERT#");
+                    tagLabels.Add("#FF0000#" + tagName + "#REVERT#");
                 }
                 i++;
             }
-            this.ModuleTagsLabel.Text = (this.ModuleTagsLabel.AgeTransform.AgeTooltip.Content = string.Join(", ", list.ToArray()));
+            this.ModuleTagsLabel.Text = (this.ModuleTagsLabel.AgeTransform.AgeTooltip.Content = string.Join(", ", tagLabels.ToArray()));
         }
         else
         {
