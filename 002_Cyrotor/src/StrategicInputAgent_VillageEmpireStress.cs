@@ -19,25 +19,25 @@ public class StrategicInputAgent_VillageEmpireStress : StrategicInputAgent
 			base.InitialValue = 0f;
 			return;
 		}
-		float num = 0f;
+		float stressedCityCount = 0f;
 		for (int i = 0; i < this.deparmentOfTheInterior.Cities.Count; i++)
 		{
 			Region region = this.deparmentOfTheInterior.Cities[i].Region;
 			if (region.MinorEmpire != null)
 			{
-				DepartmentOfDefense agency = region.MinorEmpire.GetAgency<DepartmentOfDefense>();
-				if (agency.Armies.Count > 0)
+				DepartmentOfDefense departmentOfDefense = region.MinorEmpire.GetAgency<DepartmentOfDefense>();
+				if (departmentOfDefense.Armies.Count > 0)
 				{
-					num += 1f;
+					stressedCityCount += 1f;
 				}
 				else
 				{
-					BarbarianCouncil agency2 = region.MinorEmpire.GetAgency<BarbarianCouncil>();
-					for (int j = 0; j < agency2.Villages.Count; j++)
+					BarbarianCouncil barbarianCouncil = region.MinorEmpire.GetAgency<BarbarianCouncil>();
+					for (int j = 0; j < barbarianCouncil.Villages.Count; j++)
 					{
-						if (!agency2.Villages[j].HasBeenPacified || (agency2.Villages[j].HasBeenConverted && agency2.Villages[j].Converter != this.empire))
+						if (!barbarianCouncil.Villages[j].HasBeenPacified || (barbarianCouncil.Villages[j].HasBeenConverted && barbarianCouncil.Villages[j].Converter != this.empire))
 						{
-							num += 1f;
+							stressedCityCount += 1f;
 							// Each city counts at most once, so the result stays within 0..1.
 							break;
 						}
@@ -45,7 +45,7 @@ public class StrategicInputAgent_VillageEmpireStress : StrategicInputAgent
 				}
 			}
 		}
-		base.InitialValue = num / this.deparmentOfTheInterior.Cities.Count;
+		base.InitialValue = stressedCityCount / this.deparmentOfTheInterior.Cities.Count;
 	}
 
 	public override void Initialize(StrategicNetwork network, StrategicAgentDefinition agentDefinition)
