@@ -82,9 +82,9 @@ public class TradableBoosterLine : TradableLine
 		// Science boosters for an empire with the Replicants1 trait, and food boosters (next line)
 		// with BrokenLords2, are treated as inconsistent and never refreshed. The match is a
 		// substring test on the definition name.
-		bool flag = this.boosterDefinition != null && this.empire.SimulationObject.Tags.Contains(FactionTrait.FactionTraitReplicants1) && this.boosterDefinition.Name.ToString().Contains("Science");
-		bool flag2 = this.boosterDefinition != null && this.empire.SimulationObject.Tags.Contains(FactionTrait.FactionTraitBrokenLords2) && this.boosterDefinition.Name.ToString().Contains("Food");
-		if (this.boosterDefinition == null || this.guiStackedBooster == null || flag || flag2)
+		bool isUnusableScienceBooster = this.boosterDefinition != null && this.empire.SimulationObject.Tags.Contains(FactionTrait.FactionTraitReplicants1) && this.boosterDefinition.Name.ToString().Contains("Science");
+		bool isUnusableFoodBooster = this.boosterDefinition != null && this.empire.SimulationObject.Tags.Contains(FactionTrait.FactionTraitBrokenLords2) && this.boosterDefinition.Name.ToString().Contains("Food");
+		if (this.boosterDefinition == null || this.guiStackedBooster == null || isUnusableScienceBooster || isUnusableFoodBooster)
 		{
 			Diagnostics.LogWarning("Skipping refresh of {0} as it doesn't look consistent", new object[]
 			{
