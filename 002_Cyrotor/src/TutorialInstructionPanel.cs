@@ -232,8 +232,8 @@ public class TutorialInstructionPanel : GuiPanel
         base.RefreshContent();
         // The content block height includes its top and bottom pixel margins. The frame then
         // stacks the content group's top margin, this block, and the action row.
-        float height2 = this.ContentLabel.AgeTransform.PixelMarginTop + this.ContentLabel.AgeTransform.Height + this.ContentLabel.AgeTransform.PixelMarginBottom;
-        this.PanelFrame.Height = this.ContentGroup.PixelMarginTop + height2 + this.ActionGroup.Height;
+        float contentHeight = this.ContentLabel.AgeTransform.PixelMarginTop + this.ContentLabel.AgeTransform.Height + this.ContentLabel.AgeTransform.PixelMarginBottom;
+        this.PanelFrame.Height = this.ContentGroup.PixelMarginTop + contentHeight + this.ActionGroup.Height;
         if (this.Placement == TutorialInstructionPlacement.TOP)
         {
             // Centred horizontally, and 40 px from the top (5 × the 8 px margin).
