@@ -48,13 +48,13 @@ public class UnitActionDefendInstruction : UnitActionInstruction
 		text += base.ToString();
 		if (this.StrikeBacks != null && this.StrikeBacks.Length > 0)
 		{
-			string text2 = string.Empty;
+			string strikeBacksText = string.Empty;
 			for (int i = 0; i < this.StrikeBacks.Length; i++)
 			{
-				UnitActionAttackInstruction unitActionAttackInstruction = this.StrikeBacks[i];
-				text2 += string.Format("\n                  ## Strikeback:\n  {0}\n                  ## End Strikeback", unitActionAttackInstruction);
+				UnitActionAttackInstruction strikeBack = this.StrikeBacks[i];
+				strikeBacksText += string.Format("\n                  ## Strikeback:\n  {0}\n                  ## End Strikeback", strikeBack);
 			}
-			text += text2;
+			text += strikeBacksText;
 		}
 		return text;
 	}
@@ -65,13 +65,13 @@ public class UnitActionDefendInstruction : UnitActionInstruction
 		this.AttackerGUID = reader.ReadUInt64();
 		// A minimum element size of 1 only rejects counts that plainly exceed the bytes left in
 		// the stream.
-		int num = UnitActionDefendInstruction.ReadCount(reader, 1);
-		this.StrikeBacks = new UnitActionAttackInstruction[num];
-		for (int i = 0; i < num; i++)
+		int strikeBackCount = UnitActionDefendInstruction.ReadCount(reader, 1);
+		this.StrikeBacks = new UnitActionAttackInstruction[strikeBackCount];
+		for (int i = 0; i < strikeBackCount; i++)
 		{
-			UnitActionAttackInstruction unitActionAttackInstruction = new UnitActionAttackInstruction(GameEntityGUID.Zero);
-			unitActionAttackInstruction.Unpack(reader);
-			this.StrikeBacks[i] = unitActionAttackInstruction;
+			UnitActionAttackInstruction strikeBack = new UnitActionAttackInstruction(GameEntityGUID.Zero);
+			strikeBack.Unpack(reader);
+			this.StrikeBacks[i] = strikeBack;
 		}
 	}
 
