@@ -322,7 +322,7 @@ public class UnitDesign : DepartmentOfIndustry.ConstructibleElement, ICloneable,
             {
                 continue;
             }
-            float value = unitDesign.Costs[index].GetValue();
+            float costValue = unitDesign.Costs[index].GetValue();
             ResourceConverterDefinition converterDefinition;
             if (converterDatabase.TryGetValue(unitDesign.Costs[index].ResourceName, out converterDefinition))
             {
@@ -330,12 +330,12 @@ public class UnitDesign : DepartmentOfIndustry.ConstructibleElement, ICloneable,
                 {
                     if (converterDefinition.ToConverters[converterIndex].To == DepartmentOfTheTreasury.Resources.EmpireMoney && converterDefinition.ToConverters[converterIndex].Modifier != null)
                     {
-                        value *= converterDefinition.ToConverters[converterIndex].Modifier.Value;
+                        costValue *= converterDefinition.ToConverters[converterIndex].Modifier.Value;
                         break;
                     }
                 }
             }
-            unitPrice += value;
+            unitPrice += costValue;
         }
         // True even when no cost contributed, so a price of zero is a valid result.
         return true;
