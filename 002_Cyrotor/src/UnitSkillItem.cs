@@ -82,11 +82,11 @@ public class UnitSkillItem : MonoBehaviour
 		this.hero = hero;
         this.heroClone = heroClone;
         this.Skill = skill;
-        AgeTooltip component = base.GetComponent<AgeTransform>().AgeTooltip;
-        if (component != null)
+        AgeTooltip tooltip = base.GetComponent<AgeTransform>().AgeTooltip;
+        if (tooltip != null)
         {
-            component.Content = (string)this.Skill.Name;
-            component.ClientData = new UnitSkillTooltipData(this.Skill, this.hero);
+            tooltip.Content = (string)this.Skill.Name;
+            tooltip.ClientData = new UnitSkillTooltipData(this.Skill, this.hero);
         }
     }
 
@@ -112,10 +112,10 @@ public class UnitSkillItem : MonoBehaviour
 				this.SkillImage.TintColor = (Color)unitSkillGuiElement.Color;
 			}
 		}
-        bool flag = DepartmentOfEducation.IsUnitSkillUnlockable(this.heroClone, this.Skill.Name);
+        bool isUnlockable = DepartmentOfEducation.IsUnitSkillUnlockable(this.heroClone, this.Skill.Name);
         // Order matters: UpdateUnlockedState replaces the frame's RGB but keeps the alpha set by
         // UpdateClickableState.
-        UpdateClickableState(heroHasPointsLeft, flag);
+        UpdateClickableState(heroHasPointsLeft, isUnlockable);
         UpdateUnlockedState();
     }
 
@@ -125,10 +125,10 @@ public class UnitSkillItem : MonoBehaviour
         this.heroClone = null;
         this.hero = null;
         this.parent = null;
-        AgeTooltip component = base.GetComponent<AgeTransform>().AgeTooltip;
-        if (component != null)
+        AgeTooltip tooltip = base.GetComponent<AgeTransform>().AgeTooltip;
+        if (tooltip != null)
         {
-            component.ClientData = null;
+            tooltip.ClientData = null;
         }
     }
 
@@ -162,19 +162,19 @@ public class UnitSkillItem : MonoBehaviour
         {
             this.SkillLevelUpButton.Enable = true;
             this.ButtonCircularFrame.Enable = true;
-            Color tintColor2 = this.SkillImage.TintColor;
-            this.SkillImage.TintColor = new Color(tintColor2.r, tintColor2.g, tintColor2.b, 1f);
-            tintColor2 = this.SelectedCircularFrame.TintColor;
-            this.SelectedCircularFrame.TintColor = new Color(tintColor2.r, tintColor2.g, tintColor2.b, 1f);
+            Color tintColor = this.SkillImage.TintColor;
+            this.SkillImage.TintColor = new Color(tintColor.r, tintColor.g, tintColor.b, 1f);
+            tintColor = this.SelectedCircularFrame.TintColor;
+            this.SelectedCircularFrame.TintColor = new Color(tintColor.r, tintColor.g, tintColor.b, 1f);
         }
         else
         {
             this.SkillLevelUpButton.Enable = false;
             this.ButtonCircularFrame.Enable = false;
-            Color tintColor3 = this.SkillImage.TintColor;
-            this.SkillImage.TintColor = new Color(tintColor3.r, tintColor3.g, tintColor3.b, 0.75f);
-            tintColor3 = this.SelectedCircularFrame.TintColor;
-            this.SelectedCircularFrame.TintColor = new Color(tintColor3.r, tintColor3.g, tintColor3.b, 0.75f);
+            Color tintColor = this.SkillImage.TintColor;
+            this.SkillImage.TintColor = new Color(tintColor.r, tintColor.g, tintColor.b, 0.75f);
+            tintColor = this.SelectedCircularFrame.TintColor;
+            this.SelectedCircularFrame.TintColor = new Color(tintColor.r, tintColor.g, tintColor.b, 0.75f);
         }
     }
 
@@ -189,7 +189,7 @@ public class UnitSkillItem : MonoBehaviour
         {
             // Centres the arcs on zero: 3 ranks start at -67.5, giving -67.5..-22.5, -22.5..22.5
             // and 22.5..67.5.
-            this.startAngle = (float)(-(float)this.Skill.UnitSkillLevels.Length) * 45f * 0.5f;
+            this.startAngle = -(float)this.Skill.UnitSkillLevels.Length * UnitSkillItem.RankSpread * 0.5f;
             this.SkillRankContainer.ReserveChildren(this.Skill.UnitSkillLevels.Length, this.SkillRankPrefab, "Item");
             UnitSkillItem.visibilityFlags.Clear();
             for (int i = 0; i < this.Skill.UnitSkillLevels.Length; i++)
@@ -220,9 +220,9 @@ public class UnitSkillItem : MonoBehaviour
     /// </summary>
     private void RefreshRank(AgeTransform tableitem, bool unlocked, int index)
     {
-        AgePrimitiveArc component = tableitem.GetComponent<AgePrimitiveArc>();
-        component.MinAngle = this.startAngle + 4f;
-        component.MaxAngle = this.startAngle + 45f - 4f;
+        AgePrimitiveArc arc = tableitem.GetComponent<AgePrimitiveArc>();
+        arc.MinAngle = this.startAngle + UnitSkillItem.RankJitter;
+        arc.MaxAngle = this.startAngle + UnitSkillItem.RankSpread - UnitSkillItem.RankJitter;
         if (unlocked)
         {
             tableitem.AgePrimitive.TintColor = this.UnlockedRankColor;
@@ -231,6 +231,6 @@ public class UnitSkillItem : MonoBehaviour
         {
             tableitem.AgePrimitive.TintColor = this.LockedRankColor;
         }
-        this.startAngle += 45f;
+        this.startAngle += UnitSkillItem.RankSpread;
     }
 }
