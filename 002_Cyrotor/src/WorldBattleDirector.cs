@@ -319,12 +319,12 @@ public class WorldBattleDirector
 				worldBattleUnit.UnitRoundRank = unitReport.UnitRoundRank;
 				for (int k = 0; k < unitReport.Instructions.Count; k++)
 				{
-					IReportInstruction instruction2 = unitReport.Instructions[k];
-					this.ParseInstruction(worldBattleUnit, instruction2);
+					IReportInstruction unitInstruction = unitReport.Instructions[k];
+					this.ParseInstruction(worldBattleUnit, unitInstruction);
 				}
 				// Holds the last state ID a wait was enqueued for. It is reset for each unit, so
 				// duplicate collapsing never crosses from one unit to another.
-				int num = BattleSimulation.UnitStateInvalidID;
+				int lastSyncedStateID = BattleSimulation.UnitStateInvalidID;
 				for (int l = 0; l < unitReport.RoundUnitStateReports.Count; l++)
 				{
 					RoundUnitStateReport stateReport = unitReport.RoundUnitStateReports[l];
@@ -336,28 +336,28 @@ public class WorldBattleDirector
 							// Consecutive synchronizations that name the same state ID produce a
 							// single wait event. Only adjacent repeats are collapsed: IDs 4, 4, 7,
 							// 4 enqueue waits for 4, 7 and 4.
-							if (stateSynchronization.StateIDToSyncWith != num)
+							if (stateSynchronization.StateIDToSyncWith != lastSyncedStateID)
 							{
-								WorldBattleEventWaitForUnitState instruction3 = new WorldBattleEventWaitForUnitState(worldBattleUnit, stateReport.StateSynchronizations[m].StateIDToSyncWith, stateReport.StateSynchronizations[m].SyncMode, this);
-								worldBattleUnit.Enqueue(instruction3);
-								num = stateReport.StateSynchronizations[m].StateIDToSyncWith;
+								WorldBattleEventWaitForUnitState waitForUnitStateEvent = new WorldBattleEventWaitForUnitState(worldBattleUnit, stateReport.StateSynchronizations[m].StateIDToSyncWith, stateReport.StateSynchronizations[m].SyncMode, this);
+								worldBattleUnit.Enqueue(waitForUnitStateEvent);
+								lastSyncedStateID = stateReport.StateSynchronizations[m].StateIDToSyncWith;
 							}
 						}
 					}
 					else if (worldBattleUnit.MainStatesToPlayThisRoundCount <= 0)
 					{
-						WorldBattleEventWaitForMyTurn instruction4 = new WorldBattleEventWaitForMyTurn(worldBattleUnit, this);
-						worldBattleUnit.Enqueue(instruction4);
+						WorldBattleEventWaitForMyTurn waitForMyTurnEvent = new WorldBattleEventWaitForMyTurn(worldBattleUnit, this);
+						worldBattleUnit.Enqueue(waitForMyTurnEvent);
 					}
 					// The death wait comes before the state begins, so the state's own events play
 					// only after the death has been resolved.
 					if (stateReport.WaitingForDeath)
 					{
-						WorldBattleEventWaitForDeath instruction5 = new WorldBattleEventWaitForDeath(worldBattleUnit);
-						worldBattleUnit.Enqueue(instruction5);
+						WorldBattleEventWaitForDeath waitForDeathEvent = new WorldBattleEventWaitForDeath(worldBattleUnit);
+						worldBattleUnit.Enqueue(waitForDeathEvent);
 					}
-					WorldBattleEventBeginUnitState instruction6 = new WorldBattleEventBeginUnitState(worldBattleUnit, stateReport.StateID, stateReport.IsMainState, this);
-					worldBattleUnit.Enqueue(instruction6);
+					WorldBattleEventBeginUnitState beginUnitStateEvent = new WorldBattleEventBeginUnitState(worldBattleUnit, stateReport.StateID, stateReport.IsMainState, this);
+					worldBattleUnit.Enqueue(beginUnitStateEvent);
 					if (stateReport.IsMainState)
 					{
 						// This counter must be raised only after the first state's wait has been
@@ -367,11 +367,11 @@ public class WorldBattleDirector
 					}
 					for (int n = 0; n < stateReport.Instructions.Count; n++)
 					{
-						IReportInstruction instruction7 = stateReport.Instructions[n];
-						this.ParseInstruction(worldBattleUnit, instruction7);
+						IReportInstruction stateInstruction = stateReport.Instructions[n];
+						this.ParseInstruction(worldBattleUnit, stateInstruction);
 					}
-					WorldBattleEventEndUnitState instruction8 = new WorldBattleEventEndUnitState(worldBattleUnit, stateReport.StateID, stateReport.IsMainState, this);
-					worldBattleUnit.Enqueue(instruction8);
+					WorldBattleEventEndUnitState endUnitStateEvent = new WorldBattleEventEndUnitState(worldBattleUnit, stateReport.StateID, stateReport.IsMainState, this);
+					worldBattleUnit.Enqueue(endUnitStateEvent);
 				}
 				if (worldBattleUnit.MainStatesToPlayThisRoundCount > 0)
 				{
@@ -389,12 +389,12 @@ public class WorldBattleDirector
 				// instructions play only once that wait releases.
 				if (unitReport.PostRoundInstructions.Count > 0)
 				{
-					WorldBattleEventWaitForEndRound instruction9 = new WorldBattleEventWaitForEndRound(worldBattleUnit, this);
-					worldBattleUnit.Enqueue(instruction9);
+					WorldBattleEventWaitForEndRound waitForEndRoundEvent = new WorldBattleEventWaitForEndRound(worldBattleUnit, this);
+					worldBattleUnit.Enqueue(waitForEndRoundEvent);
 					for (int k = 0; k < unitReport.PostRoundInstructions.Count; k++)
 					{
-						IReportInstruction instruction10 = unitReport.PostRoundInstructions[k];
-						this.ParseInstruction(worldBattleUnit, instruction10);
+						IReportInstruction postRoundInstruction = unitReport.PostRoundInstructions[k];
+						this.ParseInstruction(worldBattleUnit, postRoundInstruction);
 					}
 				}
 			}
@@ -675,8 +675,8 @@ public class WorldBattleDirector
 		{
 			if (worldBattleUnit.WorldPawns[i].IsAlive)
 			{
-				WorldBattleEventPawnFlags instruction2 = new WorldBattleEventPawnFlags(worldBattleUnit.WorldPawns[i], WorldPawnAnimatorConstraint.PawnFlags.Idle, 0f);
-				worldBattleUnit.WorldPawns[i].Enqueue(instruction2);
+				WorldBattleEventPawnFlags pawnIdleEvent = new WorldBattleEventPawnFlags(worldBattleUnit.WorldPawns[i], WorldPawnAnimatorConstraint.PawnFlags.Idle, 0f);
+				worldBattleUnit.WorldPawns[i].Enqueue(pawnIdleEvent);
 			}
 		}
 	}
@@ -693,24 +693,24 @@ public class WorldBattleDirector
 	{
 		UnitActionAttackInstruction attackInstruction = reportInstruction as UnitActionAttackInstruction;
 		Diagnostics.Assert(attackInstruction != null, "The instruction is not a attack instruction.");
-		WorldBattleUnit worldBattleUnit2 = null;
+		WorldBattleUnit targetUnit = null;
 		for (int i = 0; i < this.worldEncounter.WorldContenders.Count; i++)
 		{
-			worldBattleUnit2 = this.worldEncounter.WorldContenders[i].WorldBattleUnits.Find((WorldBattleUnit match) => match.Unit.GUID == attackInstruction.TargetUnitGUID);
-			if (worldBattleUnit2 != null)
+			targetUnit = this.worldEncounter.WorldContenders[i].WorldBattleUnits.Find((WorldBattleUnit match) => match.Unit.GUID == attackInstruction.TargetUnitGUID);
+			if (targetUnit != null)
 			{
 				break;
 			}
 		}
-		if (worldBattleUnit2 == null)
+		if (targetUnit == null)
 		{
 			return;
 		}
 		// If the target cannot be found, the attack is dropped completely, with no pre or post
 		// instructions and no change of target.
-		worldBattleUnit.TargetCurrent = worldBattleUnit2;
+		worldBattleUnit.TargetCurrent = targetUnit;
 		this.ParseActionInstructions(worldBattleUnit, attackInstruction.UnitActionsInstructions, null);
-		WorldBattleEventAttack instruction = new WorldBattleEventAttack(worldBattleUnit, worldBattleUnit2, attackInstruction);
+		WorldBattleEventAttack instruction = new WorldBattleEventAttack(worldBattleUnit, targetUnit, attackInstruction);
 		worldBattleUnit.Enqueue(instruction);
 		this.ParseActionInstructions(worldBattleUnit, attackInstruction.PostUnitActionsInstructions, null);
 	}
@@ -756,18 +756,18 @@ public class WorldBattleDirector
 	{
 		UnitActionDefendInstruction unitActionDefendInstruction = reportInstruction as UnitActionDefendInstruction;
 		Diagnostics.Assert(unitActionDefendInstruction != null, "The instruction is not a defense instruction.");
-		WorldBattleUnit worldBattleUnit2 = null;
+		WorldBattleUnit attackerUnit = null;
 		for (int i = 0; i < this.worldEncounter.WorldContenders.Count; i++)
 		{
-			worldBattleUnit2 = this.worldEncounter.WorldContenders[i].WorldBattleUnits.Find((WorldBattleUnit match) => match.Unit.GUID == unitActionDefendInstruction.AttackerGUID);
-			if (worldBattleUnit2 != null)
+			attackerUnit = this.worldEncounter.WorldContenders[i].WorldBattleUnits.Find((WorldBattleUnit match) => match.Unit.GUID == unitActionDefendInstruction.AttackerGUID);
+			if (attackerUnit != null)
 			{
 				break;
 			}
 		}
-		Diagnostics.Assert(worldBattleUnit2 != null, "Invalid null main attacker unit.");
-		Diagnostics.Assert(worldBattleUnit.WorldPosition != worldBattleUnit2.WorldPosition, "The defender can't strike back to himself.");
-		worldBattleUnit.TargetCurrent = worldBattleUnit2;
+		Diagnostics.Assert(attackerUnit != null, "Invalid null main attacker unit.");
+		Diagnostics.Assert(worldBattleUnit.WorldPosition != attackerUnit.WorldPosition, "The defender can't strike back to himself.");
+		worldBattleUnit.TargetCurrent = attackerUnit;
 		this.ParseActionInstructions(worldBattleUnit, unitActionDefendInstruction.UnitActionsInstructions, null);
 		// Only the first strike-back is parsed. Its pre-instructions come before the defense event
 		// and its post-instructions after it.
@@ -775,7 +775,7 @@ public class WorldBattleDirector
 		{
 			this.ParseActionInstructions(worldBattleUnit, unitActionDefendInstruction.StrikeBacks[0].UnitActionsInstructions, null);
 		}
-		WorldBattleEventDefense instruction = new WorldBattleEventDefense(worldBattleUnit, worldBattleUnit2, unitActionDefendInstruction);
+		WorldBattleEventDefense instruction = new WorldBattleEventDefense(worldBattleUnit, attackerUnit, unitActionDefendInstruction);
 		worldBattleUnit.Enqueue(instruction);
 		if (unitActionDefendInstruction.StrikeBacks.Length > 0)
 		{
@@ -811,20 +811,20 @@ public class WorldBattleDirector
 		// including its nested instructions.
 		if (battleEffectUpdateInstruction.TargetGUID.IsValid)
 		{
-			WorldBattleUnit worldBattleUnit2 = null;
+			WorldBattleUnit targetUnit = null;
 			for (int iContender = 0; iContender < this.worldEncounter.WorldContenders.Count; iContender++)
 			{
-				worldBattleUnit2 = this.worldEncounter.WorldContenders[iContender].WorldBattleUnits.Find((WorldBattleUnit match) => match.Unit.GUID == battleEffectUpdateInstruction.TargetGUID);
-				if (worldBattleUnit2 != null)
+				targetUnit = this.worldEncounter.WorldContenders[iContender].WorldBattleUnits.Find((WorldBattleUnit match) => match.Unit.GUID == battleEffectUpdateInstruction.TargetGUID);
+				if (targetUnit != null)
 				{
 					break;
 				}
 			}
-			if (worldBattleUnit2 == null)
+			if (targetUnit == null)
 			{
 				return;
 			}
-			WorldBattleEventBattleEffect instruction = new WorldBattleEventBattleEffect(worldBattleUnit, worldBattleUnit2, battleEffectUpdateInstruction, this);
+			WorldBattleEventBattleEffect instruction = new WorldBattleEventBattleEffect(worldBattleUnit, targetUnit, battleEffectUpdateInstruction, this);
 			worldBattleUnit.Enqueue(instruction);
 
             if (battleEffectUpdateInstruction.ReportInstructions != null)
@@ -844,10 +844,10 @@ public class WorldBattleDirector
 			{
 				for (int j = 0; j < battleEffectUpdateInstruction.ReportInstructions.Count; j++)
 				{
-					IReportInstruction reportInstruction2 = battleEffectUpdateInstruction.ReportInstructions[j];
-					if (!(reportInstruction2 is BattleEffectUpdateInstruction))
+					IReportInstruction nestedInstruction = battleEffectUpdateInstruction.ReportInstructions[j];
+					if (!(nestedInstruction is BattleEffectUpdateInstruction))
 					{
-						this.ParseInstruction(worldBattleUnit, reportInstruction2);
+						this.ParseInstruction(worldBattleUnit, nestedInstruction);
 					}
 				}
 			}
@@ -856,11 +856,11 @@ public class WorldBattleDirector
 			// zero or less adds nothing.
 			if (battleEffectUpdateInstruction.RealizationForcedDuration > 0f)
 			{
-				WorldBattleEventWait instruction2 = new WorldBattleEventWait(worldBattleUnit)
+				WorldBattleEventWait waitEvent = new WorldBattleEventWait(worldBattleUnit)
 				{
 					Duration = battleEffectUpdateInstruction.RealizationForcedDuration
 				};
-				worldBattleUnit.Enqueue(instruction2);
+				worldBattleUnit.Enqueue(waitEvent);
 			}
 		}
 	}
@@ -891,19 +891,19 @@ public class WorldBattleDirector
 	{
 		UnitTargetChangeInstruction unitTargetChangeInstruction = instruction as UnitTargetChangeInstruction;
 		Diagnostics.Assert(unitTargetChangeInstruction != null);
-		WorldBattleUnit worldBattleUnit2 = null;
+		WorldBattleUnit targetUnit = null;
 		for (int i = 0; i < this.worldEncounter.WorldContenders.Count; i++)
 		{
-			worldBattleUnit2 = this.worldEncounter.WorldContenders[i].WorldBattleUnits.Find((WorldBattleUnit match) => match.Unit.GUID == unitTargetChangeInstruction.TargetUnitGUID);
-			if (worldBattleUnit2 != null)
+			targetUnit = this.worldEncounter.WorldContenders[i].WorldBattleUnits.Find((WorldBattleUnit match) => match.Unit.GUID == unitTargetChangeInstruction.TargetUnitGUID);
+			if (targetUnit != null)
 			{
 				break;
 			}
 		}
 		// The target can be null here when the GUID is not found. It is passed on as null instead
 		// of dropping the instruction.
-		WorldBattleEventSetTarget instruction2 = new WorldBattleEventSetTarget(worldBattleUnit, worldBattleUnit2);
-		worldBattleUnit.Enqueue(instruction2);
+		WorldBattleEventSetTarget setTargetEvent = new WorldBattleEventSetTarget(worldBattleUnit, targetUnit);
+		worldBattleUnit.Enqueue(setTargetEvent);
 	}
 
 	private void ParseSimulationPropertyChangeInstruction(WorldBattleUnit worldBattleUnit, IReportInstruction instruction)
@@ -911,8 +911,8 @@ public class WorldBattleDirector
 		SimulationPropertyChangeInstruction simulationPropertyChangeInstruction = instruction as SimulationPropertyChangeInstruction;
 		Diagnostics.Assert(simulationPropertyChangeInstruction != null);
 		WorldBattleUnit targetUnit = this.worldEncounter.GetWorldBattleUnitByGUID(simulationPropertyChangeInstruction.UnitGUID);
-		WorldBattleEventSimulationPropertyChange instruction2 = new WorldBattleEventSimulationPropertyChange(worldBattleUnit, simulationPropertyChangeInstruction, targetUnit);
-		worldBattleUnit.Enqueue(instruction2);
+		WorldBattleEventSimulationPropertyChange propertyChangeEvent = new WorldBattleEventSimulationPropertyChange(worldBattleUnit, simulationPropertyChangeInstruction, targetUnit);
+		worldBattleUnit.Enqueue(propertyChangeEvent);
 	}
 
 	private void ParseSimulationDescriptorChangeInstruction(WorldBattleUnit worldBattleUnit, IReportInstruction instruction)
@@ -920,8 +920,8 @@ public class WorldBattleDirector
 		SimulationDescriptorChangeInstruction simulationDescriptorChangeInstruction = instruction as SimulationDescriptorChangeInstruction;
 		Diagnostics.Assert(simulationDescriptorChangeInstruction != null);
 		WorldBattleUnit targetUnit = this.worldEncounter.GetWorldBattleUnitByGUID(simulationDescriptorChangeInstruction.UnitGUID);
-		WorldBattleEventSimulationDescriptorChange instruction2 = new WorldBattleEventSimulationDescriptorChange(worldBattleUnit, simulationDescriptorChangeInstruction, targetUnit);
-		worldBattleUnit.Enqueue(instruction2);
+		WorldBattleEventSimulationDescriptorChange descriptorChangeEvent = new WorldBattleEventSimulationDescriptorChange(worldBattleUnit, simulationDescriptorChangeInstruction, targetUnit);
+		worldBattleUnit.Enqueue(descriptorChangeEvent);
 	}
 
 	private void ParseAddAvailableTargetInstruction(WorldBattleUnit worldBattleUnit, IReportInstruction instruction)
@@ -944,13 +944,13 @@ public class WorldBattleDirector
 		Diagnostics.Assert(unitPerformDeathInstruction != null);
 		Unit murderer = null;
 		// An unknown killer leaves murderer null, and the death event is still queued.
-		WorldBattleUnit worldBattleUnitByGUID = this.worldEncounter.GetWorldBattleUnitByGUID(unitPerformDeathInstruction.KillerUnitGUID);
-		if (worldBattleUnitByGUID != null)
+		WorldBattleUnit killerUnit = this.worldEncounter.GetWorldBattleUnitByGUID(unitPerformDeathInstruction.KillerUnitGUID);
+		if (killerUnit != null)
 		{
-			murderer = worldBattleUnitByGUID.Unit;
+			murderer = killerUnit.Unit;
 		}
-		WorldBattleEventPerformDeath instruction2 = new WorldBattleEventPerformDeath(worldBattleUnit, murderer);
-		worldBattleUnit.Enqueue(instruction2);
+		WorldBattleEventPerformDeath performDeathEvent = new WorldBattleEventPerformDeath(worldBattleUnit, murderer);
+		worldBattleUnit.Enqueue(performDeathEvent);
 	}
 
 	/// <summary>
@@ -974,20 +974,20 @@ public class WorldBattleDirector
 			});
 			return;
 		}
-		WorldBattleEventWaitForContenderAction instruction2 = new WorldBattleEventWaitForContenderAction(worldBattleUnit, this);
-		worldBattleUnit.Enqueue(instruction2);
-		WorldBattleEventBeginContenderAction instruction3 = new WorldBattleEventBeginContenderAction(worldBattleUnit, contenderActionInstruction, this);
-		worldBattleUnit.Enqueue(instruction3);
-		WorldBattleEventBeginUnitState instruction4 = new WorldBattleEventBeginUnitState(worldBattleUnit, contenderActionInstruction.ActionID, false, this);
-		worldBattleUnit.Enqueue(instruction4);
+		WorldBattleEventWaitForContenderAction waitForContenderActionEvent = new WorldBattleEventWaitForContenderAction(worldBattleUnit, this);
+		worldBattleUnit.Enqueue(waitForContenderActionEvent);
+		WorldBattleEventBeginContenderAction beginContenderActionEvent = new WorldBattleEventBeginContenderAction(worldBattleUnit, contenderActionInstruction, this);
+		worldBattleUnit.Enqueue(beginContenderActionEvent);
+		WorldBattleEventBeginUnitState beginUnitStateEvent = new WorldBattleEventBeginUnitState(worldBattleUnit, contenderActionInstruction.ActionID, false, this);
+		worldBattleUnit.Enqueue(beginUnitStateEvent);
 		for (int i = 0; i < contenderActionInstruction.ReportInstructions.Count; i++)
 		{
 			this.ParseInstruction(worldBattleUnit, contenderActionInstruction.ReportInstructions[i]);
 		}
-		WorldBattleEventEndUnitState instruction5 = new WorldBattleEventEndUnitState(worldBattleUnit, contenderActionInstruction.ActionID, false, this);
-		worldBattleUnit.Enqueue(instruction5);
-		WorldBattleEventEndContenderAction instruction6 = new WorldBattleEventEndContenderAction(worldBattleUnit, this);
-		worldBattleUnit.Enqueue(instruction6);
+		WorldBattleEventEndUnitState endUnitStateEvent = new WorldBattleEventEndUnitState(worldBattleUnit, contenderActionInstruction.ActionID, false, this);
+		worldBattleUnit.Enqueue(endUnitStateEvent);
+		WorldBattleEventEndContenderAction endContenderActionEvent = new WorldBattleEventEndContenderAction(worldBattleUnit, this);
+		worldBattleUnit.Enqueue(endContenderActionEvent);
 		// A unit with several contender actions is added once for each action, but only the last
 		// ActionID is kept and used for sorting.
 		worldBattleUnit.LinkedContenderActionID = contenderActionInstruction.ActionID;
