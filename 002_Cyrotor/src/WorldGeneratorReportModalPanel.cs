@@ -69,9 +69,9 @@ public class WorldGeneratorReportModalPanel : GuiModalPanel {
     private void RefreshErrorLine(AgeTransform tableitem, string error, int index) {
         // Each row starts its own mesh so rows with different text are batched separately.
         tableitem.StartNewMesh = true;
-        WorldGeneratorReportLine component = tableitem.GetComponent<WorldGeneratorReportLine>();
-        component.Label.Text = error;
-        component.AgeTransform.Enable = true;
+        WorldGeneratorReportLine reportLine = tableitem.GetComponent<WorldGeneratorReportLine>();
+        reportLine.Label.Text = error;
+        reportLine.AgeTransform.Enable = true;
     }
 
     private void OnContinueCB(GameObject obj) {
