@@ -190,7 +190,7 @@ public class WorldPointOfInterest : WorldEntity, IWorldEntityWithCulling, IWorld
         {
             return;
         }
-        string text = WorldEntityMappingService.LastInstanciedObjectAssetPath();
+        string assetPath = WorldEntityMappingService.LastInstanciedObjectAssetPath();
         pointOfInterestIconObject.transform.parent = base.transform;
         pointOfInterestIconObject.transform.localPosition = Vector3.zero;
         if (worldEntityHelperContentIcon == null)
@@ -199,8 +199,8 @@ public class WorldPointOfInterest : WorldEntity, IWorldEntityWithCulling, IWorld
         }
         // An empty asset path falls back to the template name plus the icon object's name, so the
         // key is never empty.
-        string text2 = (!(text == string.Empty)) ? text : ((string)PointOfInterest.PointOfInterestDefinition.PointOfInterestTemplateName + pointOfInterestIconObject.name);
-        WorldEntityHelper.CombinesMeshOrInstanciateIFP(text2, pointOfInterestIconObject, WorldPosition, 256, PrimitiveLayerMask.POIIcon, PrimitiveLayerMask.POIFx, worldEntityHelperContentIcon);
+        string instancingKey = (!(assetPath == string.Empty)) ? assetPath : ((string)PointOfInterest.PointOfInterestDefinition.PointOfInterestTemplateName + pointOfInterestIconObject.name);
+        WorldEntityHelper.CombinesMeshOrInstanciateIFP(instancingKey, pointOfInterestIconObject, WorldPosition, 256, PrimitiveLayerMask.POIIcon, PrimitiveLayerMask.POIFx, worldEntityHelperContentIcon);
         worldEntityHelperContentIcon.SetVisible(isBasicPointOfInterestVisible);
     }
 
@@ -234,22 +234,22 @@ public class WorldPointOfInterest : WorldEntity, IWorldEntityWithCulling, IWorld
         // gets the right SetVisible value. When a site first becomes visible, this also plays the
         // apparition effect.
         UpdatePointOfInterestVisibility();
-        GameObject gameObject = null;
+        GameObject prefab = null;
         if (PointOfInterest.PointOfInterestImprovement != null)
         {
-            gameObject = WorldEntityMappingService.GetPrefab(PointOfInterest, "PointOfInterest.Improvement");
+            prefab = WorldEntityMappingService.GetPrefab(PointOfInterest, "PointOfInterest.Improvement");
         }
         else
         {
-            gameObject = WorldEntityMappingService.GetPrefab(PointOfInterest, "PointOfInterest.NoImprovement");
+            prefab = WorldEntityMappingService.GetPrefab(PointOfInterest, "PointOfInterest.NoImprovement");
         }
         // The asset path is read right after GetPrefab, because LastInstanciedObjectAssetPath
         // reports the most recent lookup. Moving another mapping call between the two would return
         // the wrong path.
-        string value = WorldEntityMappingService.LastInstanciedObjectAssetPath();
+        string assetPath = WorldEntityMappingService.LastInstanciedObjectAssetPath();
         // When the chosen prefab has not changed, nothing is rebuilt. A descriptor change that
         // keeps the same prefab therefore leaves the existing type object in place.
-        if (gameObject == pointOfInterestTypePrefab)
+        if (prefab == pointOfInterestTypePrefab)
         {
             return;
         }
@@ -259,14 +259,14 @@ public class WorldPointOfInterest : WorldEntity, IWorldEntityWithCulling, IWorld
             Diagnostics.Assert(pointOfInterestTypeObject == null);
             Diagnostics.Assert(pointOfInterestTypePrefab == null);
         }
-        if (gameObject == null)
+        if (prefab == null)
         {
             return;
         }
-        pointOfInterestTypePrefab = gameObject;
+        pointOfInterestTypePrefab = prefab;
         pointOfInterestTypeObject = UnityEngine.Object.Instantiate(pointOfInterestTypePrefab);
         Diagnostics.Assert(pointOfInterestTypeObject != null);
-        Diagnostics.Assert(!string.IsNullOrEmpty(value));
+        Diagnostics.Assert(!string.IsNullOrEmpty(assetPath));
         pointOfInterestTypeObject.name = WorldEntityMappingService.LastInstanciedObjectAssetName();
         pointOfInterestTypeObject.transform.parent = base.transform;
         pointOfInterestTypeObject.transform.localPosition = Vector3.zero;
@@ -285,9 +285,9 @@ public class WorldPointOfInterest : WorldEntity, IWorldEntityWithCulling, IWorld
                 // An empty asset path is replaced by a key built from the affinity, template and
                 // object name. The affinity prefix keeps each faction's variant of the same
                 // template under its own key.
-                string text = (PointOfInterest.Empire == null) ? string.Empty : ((string)PointOfInterest.Empire.Faction.Affinity.Name + "/");
-                string text2 = (!(value == string.Empty)) ? value : (text + (string)PointOfInterest.PointOfInterestDefinition.PointOfInterestTemplateName + pointOfInterestTypeObject.name);
-                WorldEntityHelper.CombinesMeshOrInstanciateIFP(text2, pointOfInterestTypeObject, WorldPosition, maxInstancingCount, PrimitiveLayerMask.POI, PrimitiveLayerMask.POIFx, worldEntityHelperContentPOIType);
+                string affinityPrefix = (PointOfInterest.Empire == null) ? string.Empty : ((string)PointOfInterest.Empire.Faction.Affinity.Name + "/");
+                string instancingKey = (!(assetPath == string.Empty)) ? assetPath : (affinityPrefix + (string)PointOfInterest.PointOfInterestDefinition.PointOfInterestTemplateName + pointOfInterestTypeObject.name);
+                WorldEntityHelper.CombinesMeshOrInstanciateIFP(instancingKey, pointOfInterestTypeObject, WorldPosition, maxInstancingCount, PrimitiveLayerMask.POI, PrimitiveLayerMask.POIFx, worldEntityHelperContentPOIType);
             }
             else
             {
@@ -350,12 +350,12 @@ public class WorldPointOfInterest : WorldEntity, IWorldEntityWithCulling, IWorld
         }
         // Destroying the type model also wipes the tooltip. Every caller therefore has to run
         // UpdateTooltipContent afterwards, as the descriptor handler does.
-        CursorTarget component = GetComponent<CursorTarget>();
-        if (component != null)
+        CursorTarget cursorTarget = GetComponent<CursorTarget>();
+        if (cursorTarget != null)
         {
-            component.EditableTooltipClass = string.Empty;
-            component.EditableTooltipContent = string.Empty;
-            component.EditableTooltipContext = null;
+            cursorTarget.EditableTooltipClass = string.Empty;
+            cursorTarget.EditableTooltipContent = string.Empty;
+            cursorTarget.EditableTooltipContext = null;
         }
     }
 
@@ -382,7 +382,7 @@ public class WorldPointOfInterest : WorldEntity, IWorldEntityWithCulling, IWorld
         // A site is hidden only while it has no improvement, its definition names a
         // "VisibilityTechnology", and the active empire has not researched that technology.
         // Anything else shows it, including a definition without that key.
-        if (PointOfInterest.PointOfInterestImprovement == null && !flag && PointOfInterest.PointOfInterestDefinition.TryGetValue("VisibilityTechnology", out string value) && (departmentOfScience == null || departmentOfScience.GetTechnologyState(value) != DepartmentOfScience.ConstructibleElement.State.Researched))
+        if (PointOfInterest.PointOfInterestImprovement == null && !flag && PointOfInterest.PointOfInterestDefinition.TryGetValue("VisibilityTechnology", out string visibilityTechnology) && (departmentOfScience == null || departmentOfScience.GetTechnologyState(visibilityTechnology) != DepartmentOfScience.ConstructibleElement.State.Researched))
         {
             HideBasicPointOfInterest();
         }
@@ -505,51 +505,50 @@ public class WorldPointOfInterest : WorldEntity, IWorldEntityWithCulling, IWorld
 
     private void UpdateTooltipContent()
     {
-        CursorTarget component = GetComponent<CursorTarget>();
-        if (component != null)
+        CursorTarget cursorTarget = GetComponent<CursorTarget>();
+        if (cursorTarget != null)
         {
             if (PointOfInterest.PointOfInterestImprovement != null)
             {
-                component.EditableTooltipClass = "PointOfInterest";
-                component.EditableTooltipContent = (string)PointOfInterest.PointOfInterestImprovement.Name;
-                component.EditableTooltipContext = PointOfInterest;
+                cursorTarget.EditableTooltipClass = "PointOfInterest";
+                cursorTarget.EditableTooltipContent = (string)PointOfInterest.PointOfInterestImprovement.Name;
+                cursorTarget.EditableTooltipContext = PointOfInterest;
                 // A village in the region's minor empire that has not been pacified switches the
                 // tooltip to the garrison class, with the village as its context.
                 if (PointOfInterest.Region.MinorEmpire != null)
                 {
-                    BarbarianCouncil agency = PointOfInterest.Region.MinorEmpire.GetAgency<BarbarianCouncil>();
-                    Village villageAt = agency.GetVillageAt(PointOfInterest.WorldPosition);
-                    if (villageAt != null && !villageAt.HasBeenPacified)
+                    BarbarianCouncil barbarianCouncil = PointOfInterest.Region.MinorEmpire.GetAgency<BarbarianCouncil>();
+                    Village village = barbarianCouncil.GetVillageAt(PointOfInterest.WorldPosition);
+                    if (village != null && !village.HasBeenPacified)
                     {
-                        component.EditableTooltipClass = "PointOfInterest.Garrison";
-                        component.EditableTooltipContent = (string)PointOfInterest.PointOfInterestImprovement.Name;
-                        component.EditableTooltipContext = villageAt;
+                        cursorTarget.EditableTooltipClass = "PointOfInterest.Garrison";
+                        cursorTarget.EditableTooltipContent = (string)PointOfInterest.PointOfInterestImprovement.Name;
+                        cursorTarget.EditableTooltipContext = village;
                     }
                 }
             }
             else if (isBasicPointOfInterestVisible)
             {
-                string value = string.Empty;
-                if (PointOfInterest.PointOfInterestDefinition.PointOfInterestTemplate.Properties.TryGetValue("TooltipClass", out value))
+                string tooltipClass = string.Empty;
+                if (PointOfInterest.PointOfInterestDefinition.PointOfInterestTemplate.Properties.TryGetValue("TooltipClass", out tooltipClass))
                 {
-                    component.EditableTooltipClass = value;
+                    cursorTarget.EditableTooltipClass = tooltipClass;
                 }
                 else
                 {
-                    component.EditableTooltipClass = "PointOfInterest";
+                    cursorTarget.EditableTooltipClass = "PointOfInterest";
                 }
-                component.EditableTooltipContent = (string)PointOfInterest.PointOfInterestDefinition.PointOfInterestTemplateName;
-                component.EditableTooltipContext = PointOfInterest;
+                cursorTarget.EditableTooltipContent = (string)PointOfInterest.PointOfInterestDefinition.PointOfInterestTemplateName;
+                cursorTarget.EditableTooltipContext = PointOfInterest;
             }
             else
             {
-                component.EditableTooltipClass = string.Empty;
+                cursorTarget.EditableTooltipClass = string.Empty;
             }
             // The "_DustDeposit" suffix is appended after the class is chosen, so it applies in
             // every branch, including a hidden site's empty class.
             if (PointOfInterest.UntappedDustDeposits)
             {
-                CursorTarget cursorTarget = component;
                 cursorTarget.EditableTooltipContent += "_DustDeposit";
             }
         }
