@@ -299,28 +299,28 @@
 				}
 			}
 
-			Vector2 a = Vector2.zero;
+			Vector2 fromCenter = Vector2.zero;
 			// Tile centre. Odd rows are shifted by one apothem, half a tile width, to match the
 			// offset layout.
-			a.x = a.x + (float)worldPosition.Column * Hexagon.One.Apothem * 2f + Hexagon.One.Apothem;
-			a.y = a.y + (float)worldPosition.Row * Hexagon.One.Side + Hexagon.One.Radius;
+			fromCenter.x = fromCenter.x + (float)worldPosition.Column * Hexagon.One.Apothem * 2f + Hexagon.One.Apothem;
+			fromCenter.y = fromCenter.y + (float)worldPosition.Row * Hexagon.One.Side + Hexagon.One.Radius;
 
 			if (worldPosition.Row % 2 != 0)
 			{
-				a.x += Hexagon.One.Apothem;
+				fromCenter.x += Hexagon.One.Apothem;
 			}
 
-			Vector2 b = Vector2.zero;
-			b.x = b.x + (float)lookAtWorldPosition.Column * Hexagon.One.Apothem * 2f + Hexagon.One.Apothem;
-			b.y = b.y + (float)lookAtWorldPosition.Row * Hexagon.One.Side + Hexagon.One.Radius;
+			Vector2 toCenter = Vector2.zero;
+			toCenter.x = toCenter.x + (float)lookAtWorldPosition.Column * Hexagon.One.Apothem * 2f + Hexagon.One.Apothem;
+			toCenter.y = toCenter.y + (float)lookAtWorldPosition.Row * Hexagon.One.Side + Hexagon.One.Radius;
 
 			if (lookAtWorldPosition.Row % 2 != 0)
 			{
-				b.x += Hexagon.One.Apothem;
+				toCenter.x += Hexagon.One.Apothem;
 			}
 
 			// If both positions are the same tile, Unity returns the zero vector.
-			return (b - a).normalized;
+			return (toCenter - fromCenter).normalized;
 		}
 
 		// 60° resolution (the doc takes a few seconds to explain that, don't worry)
@@ -338,10 +338,10 @@
 		public static float GetRealAngleBetween(WorldPosition referencePosition, WorldPosition position)
 		{
 			// There is no cyclic parameter, so raw columns are used even across the seam.
-			Vector2 referencePosition2 = Hexagon.GetGeometryPosition(referencePosition.Row, referencePosition.Column);
-			Vector2 position2 = Hexagon.GetGeometryPosition(position.Row, position.Column);
-			Vector2 vector = position2 - referencePosition2;
-			return Helper.GetPositiveAngle(Mathf.Atan2(vector.y, vector.x));
+			Vector2 referenceGeometryPosition = Hexagon.GetGeometryPosition(referencePosition.Row, referencePosition.Column);
+			Vector2 geometryPosition = Hexagon.GetGeometryPosition(position.Row, position.Column);
+			Vector2 offset = geometryPosition - referenceGeometryPosition;
+			return Helper.GetPositiveAngle(Mathf.Atan2(offset.y, offset.x));
 		}
 
 		/// <summary>
@@ -492,18 +492,18 @@
 
 		public System.Collections.Generic.List<WorldPosition> GetNeighbours(WorldParameters worldParameters)
 		{
-			System.Collections.Generic.List<WorldPosition> list = new System.Collections.Generic.List<WorldPosition>();
+			System.Collections.Generic.List<WorldPosition> neighbours = new System.Collections.Generic.List<WorldPosition>();
 			for (int i = 0; i < 6; i++)
 			{
 				// The cast assumes enum values 0 to 5 are the six directions. Off-map tiles are
 				// dropped, leaving up to six in enum order.
-				WorldPosition item = WorldPosition.GetValidPosition(WorldPosition.GetNeighbourTile(this, (WorldOrientation)i), worldParameters);
-				if (item.IsValid)
+				WorldPosition neighbour = WorldPosition.GetValidPosition(WorldPosition.GetNeighbourTile(this, (WorldOrientation)i), worldParameters);
+				if (neighbour.IsValid)
 				{
-					list.Add(item);
+					neighbours.Add(neighbour);
 				}
 			}
-			return list;
+			return neighbours;
 		}
 
 		public void Serialize(BinaryWriter writer)
