@@ -282,15 +282,15 @@ public class AgePrimitiveViewport : AgePrimitive
 
 		if ((this.AgeMesh.DirtyFlags & 8) != 0)
 		{
-			Vector2 v2 = Vector2.zero;
-			v2.Set(textureCoords.xMin, textureCoords.yMin);
-			uvList.Add(v2);
-			v2.Set(textureCoords.xMin, textureCoords.yMax);
-			uvList.Add(v2);
-			v2.Set(textureCoords.xMax, textureCoords.yMax);
-			uvList.Add(v2);
-			v2.Set(textureCoords.xMax, textureCoords.yMin);
-			uvList.Add(v2);
+			Vector2 uv = Vector2.zero;
+			uv.Set(textureCoords.xMin, textureCoords.yMin);
+			uvList.Add(uv);
+			uv.Set(textureCoords.xMin, textureCoords.yMax);
+			uvList.Add(uv);
+			uv.Set(textureCoords.xMax, textureCoords.yMax);
+			uvList.Add(uv);
+			uv.Set(textureCoords.xMax, textureCoords.yMin);
+			uvList.Add(uv);
 		}
 
 		if ((this.AgeMesh.DirtyFlags & 2) != 0)
