@@ -202,9 +202,9 @@ namespace Cyrotor.Unity.Simulation
                     }
                 }
             }
-            byte[] array = memoryStream.ToArray();
+            byte[] bytes = memoryStream.ToArray();
             memoryStream.Close();
-            return array;
+            return bytes;
         }
 
         /// <summary>
@@ -1588,16 +1588,16 @@ namespace Cyrotor.Unity.Simulation
             }
             // Several holders can carry the same descriptor name. The tag is withdrawn only when
             // the last of them goes.
-            bool found1 = false;
+            bool descriptorNameStillHeld = false;
             for (int j = 0; j < this.DescriptorHolders.Count; j++)
             {
                 if (this.DescriptorHolders[j].Descriptor.Name == descriptorHolder.Descriptor.Name)
                 {
-                    found1 = true;
+                    descriptorNameStillHeld = true;
                     break;
                 }
             }
-            if (!found1)
+            if (!descriptorNameStillHeld)
             {
                 this.CheckProvidersAgainstRemovingTag(descriptorHolder.Descriptor.Name);
                 this.Tags.RemoveTag(descriptorHolder.Descriptor.Name);
@@ -1899,8 +1899,8 @@ namespace Cyrotor.Unity.Simulation
             }
             for (int i = orderedProperties.Count, j = 0; j < i; j++)
             {
-                ushort propertyIndex1 = (ushort)this.Unsafe_GetPropertyIndex(this.orderedProperties.Data[j].InternalPropertyName);
-                this.orderedPropertyIndexes[j] = propertyIndex1;
+                ushort sortedPropertyIndex = (ushort)this.Unsafe_GetPropertyIndex(this.orderedProperties.Data[j].InternalPropertyName);
+                this.orderedPropertyIndexes[j] = sortedPropertyIndex;
             }
             // Once the order changes, every property is recomputed, since values worked out under
             // the old order may have read stale operands.
