@@ -66,14 +66,14 @@ public class AIDropList : MonoBehaviour
             administrationSpecializationImages = new List<Texture2D>();
             administrationSpecializationTooltips = new List<string>();
         }
-        AICityState[] array = database.GetValues();
-        IGuiPanelHelper guiPanelHelper1 = ((IGuiService)Services.GetService<IGuiService>()).GuiPanelHelper;
-        GuiElement guiElement1;
-        if (guiPanelHelper1.TryGetGuiElement((StaticString)"AdministrationSpecialization_None", out guiElement1))
+        AICityState[] cityStates = database.GetValues();
+        IGuiPanelHelper guiPanelHelper = Services.GetService<IGuiService>().GuiPanelHelper;
+        GuiElement noneGuiElement;
+        if (guiPanelHelper.TryGetGuiElement((StaticString)"AdministrationSpecialization_None", out noneGuiElement))
         {
-            administrationSpecializationTooltips.Add(guiElement1.Description);
+            administrationSpecializationTooltips.Add(noneGuiElement.Description);
             Texture2D texture;
-            if (guiPanelHelper1.TryGetTextureFromIcon(guiElement1, GuiPanel.IconSize.Small, out texture))
+            if (guiPanelHelper.TryGetTextureFromIcon(noneGuiElement, GuiPanel.IconSize.Small, out texture))
             {
                 administrationSpecializationImages.Add(texture);
                 // StaticString.Empty stands for the "None" entry. It is first in the list when its
@@ -81,36 +81,36 @@ public class AIDropList : MonoBehaviour
                 administrationSpecialization.Add(StaticString.Empty);
             }
         }
-        for (int index1 = 0; index1 < array.Length; ++index1)
+        for (int stateIndex = 0; stateIndex < cityStates.Length; ++stateIndex)
         {
             // A state is listed only if it is GUI compliant, enabled for the city's empire and
             // passes every prerequisite.
-            if (array[index1].IsGuiCompliant && array[index1].IsEnable(city.Empire))
+            if (cityStates[stateIndex].IsGuiCompliant && cityStates[stateIndex].IsEnable(city.Empire))
             {
-                if (array[index1].Prerequisites != null)
+                if (cityStates[stateIndex].Prerequisites != null)
                 {
-                    bool flag = true;
+                    bool prerequisitesMet = true;
                     // The first failing prerequisite skips this state.
-                    for (int index2 = 0; index2 < array[index1].Prerequisites.Length; ++index2)
+                    for (int prerequisiteIndex = 0; prerequisiteIndex < cityStates[stateIndex].Prerequisites.Length; ++prerequisiteIndex)
                     {
-                        if (!array[index1].Prerequisites[index2].Check(this.City.Empire))
+                        if (!cityStates[stateIndex].Prerequisites[prerequisiteIndex].Check(this.City.Empire))
                         {
-                            flag = false;
+                            prerequisitesMet = false;
                             break;
                         }
                     }
-                    if (!flag)
+                    if (!prerequisitesMet)
                         continue;
                 }
-                GuiElement guiElement2;
-                if (guiPanelHelper1.TryGetGuiElement(array[index1].Name, out guiElement2))
+                GuiElement guiElement;
+                if (guiPanelHelper.TryGetGuiElement(cityStates[stateIndex].Name, out guiElement))
                 {
-                    this.administrationSpecializationTooltips.Add(guiElement2.Description);
+                    this.administrationSpecializationTooltips.Add(guiElement.Description);
                     Texture2D texture;
-                    if (guiPanelHelper1.TryGetTextureFromIcon(guiElement2, GuiPanel.IconSize.Small, out texture))
+                    if (guiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Small, out texture))
                     {
                         this.administrationSpecializationImages.Add(texture);
-                        this.administrationSpecialization.Add(array[index1].Name);
+                        this.administrationSpecialization.Add(cityStates[stateIndex].Name);
                     }
                 }
             }
@@ -129,10 +129,10 @@ public class AIDropList : MonoBehaviour
             AItype.SelectedItem = 0;
             if (!StaticString.IsNullOrEmpty(this.City.AdministrationSpeciality))
             {
-                int num = this.administrationSpecialization.FindIndex(match => { return match == this.City.AdministrationSpeciality; });
-                if (num >= 0)
+                int specializationIndex = this.administrationSpecialization.FindIndex(match => { return match == this.City.AdministrationSpeciality; });
+                if (specializationIndex >= 0)
                 {
-                    AItype.SelectedItem = num;
+                    AItype.SelectedItem = specializationIndex;
                     // The tooltip is pushed only when the table has an entry for the selection. A
                     // missing receiver is ignored.
                     if (AItype.TooltipTable != null && AItype.TooltipTable.Length > AItype.SelectedItem)
@@ -176,8 +176,8 @@ public class AIDropList : MonoBehaviour
         {
             OrderChangeAdministrationSpeciality order = new OrderChangeAdministrationSpeciality(City.GUID, administrationSpecialization[selectedItem]);
 
-            IGameService service = Services.GetService<IGameService>();
-            IPlayerControllerRepositoryService repositoryService = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
+            IGameService gameService = Services.GetService<IGameService>();
+            IPlayerControllerRepositoryService repositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
             // The order is posted only when the repository service exists. Its response is not
             // acted on.
             if (repositoryService != null)
