@@ -107,10 +107,10 @@ public class AIItemDataRepository : AIHelper, IAIItemDataRepository, IService, I
 		for (int i = 0; i < itemDefinition.ConstructibleElementReferencesToInheritFrom.Length; i++)
 		{
 			this.AddAIParameters(itemDefinition.ConstructibleElementReferencesToInheritFrom[i].Name, ref aiParameters);
-			ItemDefinition value = this.itemDefinitionDatabase.GetValue(itemDefinition.ConstructibleElementReferencesToInheritFrom[i].Name);
-			if (value != null)
+			ItemDefinition parentItemDefinition = this.itemDefinitionDatabase.GetValue(itemDefinition.ConstructibleElementReferencesToInheritFrom[i].Name);
+			if (parentItemDefinition != null)
 			{
-				this.AddAIParametersFromParent(value, ref aiParameters);
+				this.AddAIParametersFromParent(parentItemDefinition, ref aiParameters);
 			}
 		}
 	}
@@ -125,18 +125,18 @@ public class AIItemDataRepository : AIHelper, IAIItemDataRepository, IService, I
 		{
 			return;
 		}
-		string text = string.Empty;
+		string attributeName = string.Empty;
 		for (int i = 0; i < itemDefinition.Descriptors.Length; i++)
 		{
 			if (itemDefinition.Descriptors[i].Type == "ItemAttributes")
 			{
-				text = (string)itemDefinition.Descriptors[i].Name;
-				int num = text.LastIndexOf("Tier");
-				if (num > 0)
+				attributeName = (string)itemDefinition.Descriptors[i].Name;
+				int tierIndex = attributeName.LastIndexOf("Tier");
+				if (tierIndex > 0)
 				{
-					text = text.Remove(num);
+					attributeName = attributeName.Remove(tierIndex);
 				}
-				this.AddAIParameters(text, ref aiParameters);
+				this.AddAIParameters(attributeName, ref aiParameters);
 			}
 		}
 	}
@@ -169,24 +169,24 @@ public class AIItemDataRepository : AIHelper, IAIItemDataRepository, IService, I
 	/// </summary>
 	private void LoadAIParameters(AIItemData itemData)
 	{
-		List<IAIParameter<InterpreterContext>> list = new List<IAIParameter<InterpreterContext>>();
-		this.AddAIParameters(itemData.ItemDefinition.Name, ref list);
-		this.AddAIParametersFromParent(itemData.ItemDefinition, ref list);
-		this.AddAIParametersFromStrategic(itemData.ItemDefinition, ref list);
+		List<IAIParameter<InterpreterContext>> aiParameters = new List<IAIParameter<InterpreterContext>>();
+		this.AddAIParameters(itemData.ItemDefinition.Name, ref aiParameters);
+		this.AddAIParametersFromParent(itemData.ItemDefinition, ref aiParameters);
+		this.AddAIParametersFromStrategic(itemData.ItemDefinition, ref aiParameters);
 		if (itemData.ItemDefinition.AbilityReferences != null)
 		{
 			for (int i = 0; i < itemData.ItemDefinition.AbilityReferences.Length; i++)
 			{
-				this.AddAIParameters(itemData.ItemDefinition.AbilityReferences[i].Name, ref list);
+				this.AddAIParameters(itemData.ItemDefinition.AbilityReferences[i].Name, ref aiParameters);
 			}
 		}
-		itemData.AIParameters = list.ToArray();
+		itemData.AIParameters = aiParameters.ToArray();
 	}
 
 	private void CheckItemAgainstNavalEquipment(AIItemData itemData)
 	{
-		bool flag = itemData.ItemDefinition.Tags.Contains("NavalItem");
-		itemData.IsNaval = flag;
+		bool isNaval = itemData.ItemDefinition.Tags.Contains("NavalItem");
+		itemData.IsNaval = isNaval;
 	}
 	/// <summary>
 	/// Marks an item researched for an empire once its technology prerequisites pass, checked only
