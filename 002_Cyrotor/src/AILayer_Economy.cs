@@ -217,23 +217,23 @@ public class AILayer_Economy : AILayer, IXmlSerializable
 			if (resourceIndex >= 0)
 			{
 				float stock = this.resourceStockByName [ resourceIndex ];
-				float value = 0.0f;
+				float costValue = 0.0f;
 				if (constructibleElement != null)
 				{
 					// With a constructible element, empire production bonuses adjust the cost;
 					// without one, the raw cost value is used.
-					value = DepartmentOfTheTreasury.GetProductionCostWithBonus ( this.AIEntity.Empire.SimulationObject, constructibleElement, cost, false );
+					costValue = DepartmentOfTheTreasury.GetProductionCostWithBonus ( this.AIEntity.Empire.SimulationObject, constructibleElement, cost, false );
 				}
 				else
 				{
-					value = cost.GetValue ( this.AIEntity.Empire.SimulationObject );
+					costValue = cost.GetValue ( this.AIEntity.Empire.SimulationObject );
 				}
 
-				if (this.resourceStockByName [ resourceIndex ] < value)
-					missingsResources.Add ( new MissingResource ( ) { ResourceName = this.resourceNames [ resourceIndex ], MissingResourceValue = ( value - stock ), AskedResourceValue = value } );
+				if (this.resourceStockByName [ resourceIndex ] < costValue)
+					missingsResources.Add ( new MissingResource ( ) { ResourceName = this.resourceNames [ resourceIndex ], MissingResourceValue = ( costValue - stock ), AskedResourceValue = costValue } );
 
-				this.resourceStockByName [ resourceIndex ] = Mathf.Max ( 0.0f, this.resourceStockByName [ resourceIndex ] - value );
-				this.resourcePromisedByName [ resourceIndex ] += value;
+				this.resourceStockByName [ resourceIndex ] = Mathf.Max ( 0.0f, this.resourceStockByName [ resourceIndex ] - costValue );
+				this.resourcePromisedByName [ resourceIndex ] += costValue;
 			}
 		}
 	}
@@ -345,17 +345,17 @@ public class AILayer_Economy : AILayer, IXmlSerializable
 	/// </summary>
 	public float GetAvailableResourceStock ( Cyrotor.StaticString resourceName )
 	{
-		float num;
-		if (!this.departmentOfTheTreasury.TryGetResourceStockValue ( this.AIEntity.Empire, resourceName, out num, false ))
+		float availableStock;
+		if (!this.departmentOfTheTreasury.TryGetResourceStockValue ( this.AIEntity.Empire, resourceName, out availableStock, false ))
 		{
-			num = 0.0f;
+			availableStock = 0.0f;
 		}
 		int resourceIndex = this.GetResourceIndex ( resourceName );
 		if (resourceIndex >= 0)
 		{
-			num -= this.resourcePromisedByName [ resourceIndex ];
+			availableStock -= this.resourcePromisedByName [ resourceIndex ];
 		}
-		return num;
+		return availableStock;
 	}
 
 	public float GetOverallResourceNeed ( Cyrotor.StaticString resourceName )
@@ -471,10 +471,10 @@ public class AILayer_Economy : AILayer, IXmlSerializable
 	
 		for (int i = 0; i < this.resourceNames.Length; i++)
 		{
-			float value;
-			if (!this.departmentOfTheTreasury.TryGetResourceStockValue ( this.AIEntity.Empire, this.resourceNames [ i ], out value, false ))
+			float stock;
+			if (!this.departmentOfTheTreasury.TryGetResourceStockValue ( this.AIEntity.Empire, this.resourceNames [ i ], out stock, false ))
 			{
-				value = 0f;
+				stock = 0f;
 			}
 
 			if ((affinityStrategicResource != null) && (this.resourceNames [ i ] == affinityStrategicResource.Name))
@@ -482,7 +482,7 @@ public class AILayer_Economy : AILayer, IXmlSerializable
 				this.affinityStrategicResourceIndex = i;
 			}
 
-			this.resourceStockByName [ i ] = value;
+			this.resourceStockByName [ i ] = stock;
 			this.resourcePromisedByName [ i ] = 0f;
 		}
 	}
@@ -544,12 +544,12 @@ public class AILayer_Economy : AILayer, IXmlSerializable
 
 			evaluableMessage.ProductionEvaluations.Sort ( delegate ( ProductionEvaluation left, ProductionEvaluation right )
 			{
-				int num = -1 * left.ProductionFinalScore.CompareTo ( right.ProductionFinalScore );
-				if (num == 0)
+				int comparison = -1 * left.ProductionFinalScore.CompareTo ( right.ProductionFinalScore );
+				if (comparison == 0)
 				{
-					num = left.ProductionDurationInTurn.CompareTo ( right.ProductionDurationInTurn );
+					comparison = left.ProductionDurationInTurn.CompareTo ( right.ProductionDurationInTurn );
 				}
-				return num;
+				return comparison;
 			} );
 
 			float interest = Boost ( evaluableMessage.Interest, this.GlobalMilitaryStressPondered - 0.5f );
@@ -559,9 +559,9 @@ public class AILayer_Economy : AILayer, IXmlSerializable
 				selectedBestProduction = evaluableMessage.ProductionEvaluations[j];
 				if (( selectedBestProduction != null ) && (selectedBestProduction.LayerTag == "Production"))
 				{
-					float val2 = selectedBestProduction.CityEconomicalStress;
-					float num5 = Boost ( evaluableMessage.Interest, this.GlobalMilitaryStressPondered - 0.5f );
-					if (val2 > num5)
+					float cityEconomicalStress = selectedBestProduction.CityEconomicalStress;
+					float boostedInterest = Boost ( evaluableMessage.Interest, this.GlobalMilitaryStressPondered - 0.5f );
+					if (cityEconomicalStress > boostedInterest)
 					{
 						continue;
 					}
