@@ -285,48 +285,48 @@ public class AILayer_HealUnits : AILayer
 	protected override void CreateLocalNeeds(StaticString context, StaticString pass)
 	{
 		base.CreateLocalNeeds(context, pass);
-		DepartmentOfEducation agency = this.AIEntity.Empire.GetAgency<DepartmentOfEducation>();
-		if (agency != null)
+		DepartmentOfEducation departmentOfEducation = this.AIEntity.Empire.GetAgency<DepartmentOfEducation>();
+		if (departmentOfEducation != null)
 		{
-			for (int i = 0; i < agency.Heroes.Count; i++)
+			for (int i = 0; i < departmentOfEducation.Heroes.Count; i++)
 			{
 				float localPriority = this.unassignedHeroesLocalPriority;
 				// Only heroes outside any garrison are handled here. Garrisoned heroes are reached
 				// through their city, army or village below.
-				if (agency.Heroes[i].Garrison == null)
+				if (departmentOfEducation.Heroes[i].Garrison == null)
 				{
-					this.GenerateEvaluableMessage(agency.Heroes[i], localPriority);
+					this.GenerateEvaluableMessage(departmentOfEducation.Heroes[i], localPriority);
 				}
 			}
 		}
-		DepartmentOfTheInterior agency2 = this.AIEntity.Empire.GetAgency<DepartmentOfTheInterior>();
-		if (agency2 != null)
+		DepartmentOfTheInterior departmentOfTheInterior = this.AIEntity.Empire.GetAgency<DepartmentOfTheInterior>();
+		if (departmentOfTheInterior != null)
 		{
-			for (int j = 0; j < agency2.Cities.Count; j++)
+			for (int j = 0; j < departmentOfTheInterior.Cities.Count; j++)
 			{
-				float localPriority2 = this.citiesUnitsLocalPriority;
+				float localPriority = this.citiesUnitsLocalPriority;
 				AIData_City aidata;
-				if (this.aiDataRepository.TryGetAIData<AIData_City>(agency2.Cities[j].GUID, out aidata) && aidata.CommanderMission != null && aidata.CommanderMission.Commander != null)
+				if (this.aiDataRepository.TryGetAIData<AIData_City>(departmentOfTheInterior.Cities[j].GUID, out aidata) && aidata.CommanderMission != null && aidata.CommanderMission.Commander != null)
 				{
-					localPriority2 = aidata.CommanderMission.Commander.GetPriority(aidata.CommanderMission);
+					localPriority = aidata.CommanderMission.Commander.GetPriority(aidata.CommanderMission);
 				}
-				this.GenerateEvaluableMessage(agency2.Cities[j], localPriority2);
+				this.GenerateEvaluableMessage(departmentOfTheInterior.Cities[j], localPriority);
 			}
 		}
-		DepartmentOfDefense agency3 = this.AIEntity.Empire.GetAgency<DepartmentOfDefense>();
-		if (agency3 != null)
+		DepartmentOfDefense departmentOfDefense = this.AIEntity.Empire.GetAgency<DepartmentOfDefense>();
+		if (departmentOfDefense != null)
 		{
-			for (int k = 0; k < agency3.Armies.Count; k++)
+			for (int k = 0; k < departmentOfDefense.Armies.Count; k++)
 			{
 				// Armies start at 0 rather than a registry value. They only gain priority from the
 				// commander that owns their mission.
-				float localPriority3 = 0f;
-				AIData_Army aidata2;
-				if (this.aiDataRepository.TryGetAIData<AIData_Army>(agency3.Armies[k].GUID, out aidata2) && aidata2.CommanderMission != null && aidata2.CommanderMission.Commander != null)
+				float localPriority = 0f;
+				AIData_Army aidata;
+				if (this.aiDataRepository.TryGetAIData<AIData_Army>(departmentOfDefense.Armies[k].GUID, out aidata) && aidata.CommanderMission != null && aidata.CommanderMission.Commander != null)
 				{
-					localPriority3 = aidata2.CommanderMission.Commander.GetPriority(aidata2.CommanderMission);
+					localPriority = aidata.CommanderMission.Commander.GetPriority(aidata.CommanderMission);
 				}
-				this.GenerateEvaluableMessage(agency3.Armies[k], localPriority3);
+				this.GenerateEvaluableMessage(departmentOfDefense.Armies[k], localPriority);
 			}
 		}
 		MajorEmpire majorEmpire = this.AIEntity.Empire as MajorEmpire;
@@ -334,8 +334,8 @@ public class AILayer_HealUnits : AILayer
 		{
 			for (int l = 0; l < majorEmpire.ConvertedVillages.Count; l++)
 			{
-				float localPriority4 = this.convertedVillageUnitsLocalPriority;
-				this.GenerateEvaluableMessage(majorEmpire.ConvertedVillages[l], localPriority4);
+				float localPriority = this.convertedVillageUnitsLocalPriority;
+				this.GenerateEvaluableMessage(majorEmpire.ConvertedVillages[l], localPriority);
 			}
 		}
 	}
@@ -387,17 +387,17 @@ public class AILayer_HealUnits : AILayer
 		{
 			return;
 		}
-		float num = unitToHeal.GetPropertyValue(SimulationProperties.Health);
-		float num2 = unitToHeal.GetPropertyValue(SimulationProperties.MaximumHealth);
+		float health = unitToHeal.GetPropertyValue(SimulationProperties.Health);
+		float maximumHealth = unitToHeal.GetPropertyValue(SimulationProperties.MaximumHealth);
 		// A zero maximum health gives NaN or infinity here. Both fail the comparison below, so no
 		// message is made for that unit.
-		float num3 = num / num2;
-		if (num3 < this.minimalHealthRatio)
+		float healthRatio = health / maximumHealth;
+		if (healthRatio < this.minimalHealthRatio)
 		{
 			float globalPriority = this.healUnitsGlobalPriority;
 			// The boost grows as health falls. At 30 of 100 health the ratio is 0.3, below the
 			// 0.66 default, so the boost amount is (1 - 0.3) * 0.2 = 0.14.
-			localPriority = AILayer.Boost(localPriority, (1f - num3) * this.healthRatioBoost);
+			localPriority = AILayer.Boost(localPriority, (1f - healthRatio) * this.healthRatioBoost);
 			ConstructionCost unitHealCost = this.departmentOfTreasuary.GetUnitHealCost(unitToHeal);
 			// Only one pending message is kept per unit. An existing one is refreshed with the new
 			// priorities and cost instead of adding a duplicate.
