@@ -99,11 +99,11 @@ public class AIParameterGridRule_Altitude : AIParameterGridRule
         IGameService service = Services.GetService<IGameService>();
         Diagnostics.Assert(service != null);
 
-        IWorldPositionningService service2 = service.Game.Services.GetService<IWorldPositionningService>();
-        Diagnostics.Assert(service2 != null);
+        IWorldPositionningService worldPositionningService = service.Game.Services.GetService<IWorldPositionningService>();
+        Diagnostics.Assert(worldPositionningService != null);
 
         // Height is stored as signed bytes, so altitudes may be negative.
-        GridMap<sbyte> map = service2.World.Atlas.GetMap(WorldAtlas.Maps.Height) as GridMap<sbyte>;
+        GridMap<sbyte> map = worldPositionningService.World.Atlas.GetMap(WorldAtlas.Maps.Height) as GridMap<sbyte>;
 
         // Height 4 gives 4 / 8 = 0.5 of InitialValue. Heights above 8 give more than InitialValue,
         // and negative heights give a negative value.
