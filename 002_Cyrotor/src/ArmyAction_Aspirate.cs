@@ -32,8 +32,8 @@ public class ArmyAction_Aspirate : ArmyAction_BasePointOfInterest, IArmyActionWi
 			return false;
 		}
 		// This action takes no parameters; passing any marks it hidden.
-		int num = parameters.Length;
-		if (num != 0)
+		int parameterCount = parameters.Length;
+		if (parameterCount != 0)
 		{
 			failureFlags.Add(ArmyAction.NoCanDoWhileHidden);
 			return false;
@@ -154,27 +154,27 @@ public class ArmyAction_Aspirate : ArmyAction_BasePointOfInterest, IArmyActionWi
 
 	private bool IsAResourceDeposit(PointOfInterest pointOfInterest)
 	{
-		string text;
+		string poiType;
 		// A definition without a Type entry is not treated as a deposit.
-		if (!pointOfInterest.PointOfInterestDefinition.TryGetValue("Type", out text))
+		if (!pointOfInterest.PointOfInterestDefinition.TryGetValue("Type", out poiType))
 		{
 			return false;
 		}
-		return text == "ResourceDeposit";
+		return poiType == "ResourceDeposit";
 	}
 
 	private bool CanSeeResourceDeposit(Army army, PointOfInterest pointOfInterest)
 	{
 		string visibilityTechnology;
-		DepartmentOfScience agency = army.Empire.GetAgency<DepartmentOfScience>();
-		if (agency == null)
+		DepartmentOfScience departmentOfScience = army.Empire.GetAgency<DepartmentOfScience>();
+		if (departmentOfScience == null)
 		{
 			Diagnostics.LogError("DepartmentOfScience can't be null.");
 			return false;
 		}
-		bool flag = pointOfInterest.PointOfInterestDefinition.TryGetValue("VisibilityTechnology", out visibilityTechnology);
+		bool hasVisibilityTechnology = pointOfInterest.PointOfInterestDefinition.TryGetValue("VisibilityTechnology", out visibilityTechnology);
 		// A deposit without a VisibilityTechnology entry is never visible; otherwise that
 		// technology must be researched.
-		return flag && agency.GetTechnologyState(visibilityTechnology) == DepartmentOfScience.ConstructibleElement.State.Researched;
+		return hasVisibilityTechnology && departmentOfScience.GetTechnologyState(visibilityTechnology) == DepartmentOfScience.ConstructibleElement.State.Researched;
 	}
 }
