@@ -60,13 +60,13 @@ using UnityEngine;
           }
         }
       }
-      bool flag = false;
-      // flag turns true once any candidate is valid or gave a specific reason. The generic hidden
+      bool available = false;
+      // available turns true once any candidate is valid or gave a specific reason. The generic hidden
       // flag is added only when none did, so a specific reason is not buried.
-      this.FilterPointOfInterests(army, ref flag, ref failureFlags);
+      this.FilterPointOfInterests(army, ref available, ref failureFlags);
       if (this.PointsOfInterest.Count <= 0)
       {
-        if (!flag)
+        if (!available)
         {
           failureFlags.Add(ArmyAction.NoCanDoWhileHidden);
         }
@@ -161,13 +161,13 @@ using UnityEngine;
 
     private void FilterPointOfInterests(Army army, ref bool available, ref List<StaticString> failureFlags)
     {
-      IGameService service = Services.GetService<IGameService>();
-			if (service == null)
+      IGameService gameService = Services.GetService<IGameService>();
+			if (gameService == null)
 			{
 				return;
 			}
-      Game x = service.Game as Game;
-      if (x == null)
+      Game game = gameService.Game as Game;
+      if (game == null)
       {
         return;
       }
@@ -183,13 +183,13 @@ using UnityEngine;
 
     private bool CanSearch(Army army, PointOfInterest pointOfInterest, ref bool available, ref List<StaticString> failureFlags)
     {
-      IGameService service = Services.GetService<IGameService>();
-			if (service == null)
+      IGameService gameService = Services.GetService<IGameService>();
+			if (gameService == null)
 			{
 				return false;
 			}
-      Game x = service.Game as Game;
-      if (x == null)
+      Game game = gameService.Game as Game;
+      if (game == null)
       {
         return false;
       }
@@ -220,18 +220,18 @@ using UnityEngine;
         available = true;
         return false;
       }
-      IWorldPositionningService service2 = x.Services.GetService<IWorldPositionningService>();
-      if (service2 != null && service2.IsWaterTile(pointOfInterest.WorldPosition))
+      IWorldPositionningService worldPositionningService = game.Services.GetService<IWorldPositionningService>();
+      if (worldPositionningService != null && worldPositionningService.IsWaterTile(pointOfInterest.WorldPosition))
       {
         return false;
       }
       // Any army of any empire on the village tile blocks the claim, this army included.
-      foreach (Empire empire in x.Empires)
+      foreach (Empire empire in game.Empires)
       {
-        DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
-        foreach (Army army2 in agency.Armies)
+        DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+        foreach (Army armyOnTile in departmentOfDefense.Armies)
         {
-          if (army2.WorldPosition == pointOfInterest.WorldPosition)
+          if (armyOnTile.WorldPosition == pointOfInterest.WorldPosition)
           {
             return false;
           }
