@@ -119,13 +119,13 @@ public class AttackResultPanel : GuiPanel
 		Color empireColor = guiUnit.GetEmpireColor(playerControllerRepositoryService.ActivePlayerController.Empire as Empire);
 		empireColor.a = 0.5f;
 		AttackTitleBackground.TintColor = empireColor;
-		string text = "\\7776\\";
+		string damageSuffix = "\\7776\\";
 		interpreterContext.Register("Attacker", Attacker.EncounterUnit.UnitDuplicatedSimulationObject);
 		interpreterContext.Register("Defender", Defender.EncounterUnit.UnitDuplicatedSimulationObject);
 		// First pass finds the lowest and highest probability so the second pass can colour them;
 		// when all values are equal, every one gets the minimum colour.
-		float num = float.PositiveInfinity;
-		float num2 = float.NegativeInfinity;
+		float minProbability = float.PositiveInfinity;
+		float maxProbability = float.NegativeInfinity;
 		// Entries left null because their gui element could not be found are skipped in both
 		// passes.
 		for (int i = 0; i < hitInfoGuiElements.Length; i++)
@@ -134,29 +134,29 @@ public class AttackResultPanel : GuiPanel
 			if (!(hitInfoGuiElement == null))
 			{
 				float probabilityValue = hitInfoGuiElement.GetProbabilityValue(interpreterContext);
-				if (probabilityValue > num2)
+				if (probabilityValue > maxProbability)
 				{
-					num2 = probabilityValue;
+					maxProbability = probabilityValue;
 				}
-				if (probabilityValue < num)
+				if (probabilityValue < minProbability)
 				{
-					num = probabilityValue;
+					minProbability = probabilityValue;
 				}
 			}
 		}
 		for (int j = 0; j < hitInfoGuiElements.Length; j++)
 		{
-			HitInfoGuiElement hitInfoGuiElement2 = hitInfoGuiElements[j];
-			if (!(hitInfoGuiElement2 == null))
+			HitInfoGuiElement hitInfoGuiElement = hitInfoGuiElements[j];
+			if (!(hitInfoGuiElement == null))
 			{
-				float probabilityValue2 = hitInfoGuiElement2.GetProbabilityValue(interpreterContext);
-				float damageValue = hitInfoGuiElement2.GetDamageValue(interpreterContext);
-				HitInfoOdds[j].Text = GuiFormater.FormatGui(probabilityValue2, true, false, false, 0);
-				if (probabilityValue2 == num)
+				float probabilityValue = hitInfoGuiElement.GetProbabilityValue(interpreterContext);
+				float damageValue = hitInfoGuiElement.GetDamageValue(interpreterContext);
+				HitInfoOdds[j].Text = GuiFormater.FormatGui(probabilityValue, true, false, false, 0);
+				if (probabilityValue == minProbability)
 				{
 					HitInfoOdds[j].TintColor = minValueColor;
 				}
-				else if (probabilityValue2 == num2)
+				else if (probabilityValue == maxProbability)
 				{
 					HitInfoOdds[j].TintColor = maxValueColor;
 				}
@@ -164,7 +164,7 @@ public class AttackResultPanel : GuiPanel
 				{
 					HitInfoOdds[j].TintColor = normalValueColor;
 				}
-				HitInfoDamages[j].Text = string.Format("{0}{1}", GuiFormater.FormatGui(damageValue, false, false, false, 0), text);
+				HitInfoDamages[j].Text = string.Format("{0}{1}", GuiFormater.FormatGui(damageValue, false, false, false, 0), damageSuffix);
 				// Clears any hit animation left from a previous result before the new values are
 				// shown.
 				HitResultGroups[j].ResetAllModifiers(true, false);
@@ -253,10 +253,10 @@ public class AttackResultPanel : GuiPanel
 			// its element is missing.
 			yield break;
 		}
-		Cyrotor.Unity.Gui.ExtendedGuiElement extendedGuiElement2 = element as Cyrotor.Unity.Gui.ExtendedGuiElement;
-		if (extendedGuiElement2 != null)
+		Cyrotor.Unity.Gui.ExtendedGuiElement normalGuiElement = element as Cyrotor.Unity.Gui.ExtendedGuiElement;
+		if (normalGuiElement != null)
 		{
-			normalValueColor = extendedGuiElement2.Color;
+			normalValueColor = normalGuiElement.Color;
 		}
 	}
 
