@@ -18,10 +18,10 @@ public class Auction_Booster : Auction<AuctionItem_GameEntity>
 		{
 			return;
 		}
-		DepartmentOfEducation agency2 = empire.GetAgency<DepartmentOfEducation>();
-		for (int i = 0; i < agency2.VaultCount; i++)
+		DepartmentOfEducation departmentOfEducation = empire.GetAgency<DepartmentOfEducation>();
+		for (int i = 0; i < departmentOfEducation.VaultCount; i++)
 		{
-			VaultItem vaultItem = agency2[i];
+			VaultItem vaultItem = departmentOfEducation[i];
 			BoosterDefinition boosterDefinition = vaultItem.Constructible as BoosterDefinition;
 			if (boosterDefinition != null)
 			{
