@@ -137,7 +137,7 @@ public class BattleHealthStatus : Cyrotor.Unity.Framework.Behaviour
     {
         // Rounding the accumulated hit info gives the index into the number materials; it is
         // clamped to the array bounds when drawn.
-        int quality = (int)Math.Round((double)this.attackingHitInfo);
+        int quality = (int)Math.Round(this.attackingHitInfo);
         this.variationAnimations.Add(new HealthVariationAnimation(
             this.ageFont,
             this.healthVariationAnimation.CurrentValue,
@@ -193,7 +193,7 @@ public class BattleHealthStatus : Cyrotor.Unity.Framework.Behaviour
             maxValue = previousValue;
         }
 
-        int quality = (int)Math.Round((double)this.attackingHitInfo);
+        int quality = (int)Math.Round(this.attackingHitInfo);
         this.variationAnimations.Add(new HealthVariationAnimation(
             this.ageFont,
             previousValue,
@@ -410,7 +410,7 @@ public class BattleHealthStatus : Cyrotor.Unity.Framework.Behaviour
         float speedFactor = snappedPositionInMotionSpeedFactor;
         // This eases the ground and low icons toward the snapped position by exp(-8 * dt), so they
         // move smoothly between cells and do not depend on frame rate.
-        this.snappedPositionInMotion = Vector3.Lerp(this.snappedPosition, this.snappedPositionInMotion, (float)Math.Exp((double)(-speedFactor * deltaTime)));
+        this.snappedPositionInMotion = Vector3.Lerp(this.snappedPosition, this.snappedPositionInMotion, (float)Math.Exp(-speedFactor * deltaTime));
 
         if (healthChanged || armorChanged || this.currentShowStatus != this.showStatus)
         {
@@ -828,7 +828,7 @@ public class BattleHealthStatus : Cyrotor.Unity.Framework.Behaviour
         // column and a row; a block at 1030 with width 512 gives (6, 2).
         int blockX = this.allocatedBlock.X % this.allocatedBlock.Y;
         int blockY = this.allocatedBlock.X / this.allocatedBlock.Y;
-        this.materialPropertyBlock.SetVector(allocatedBlockInfoParamId, new Vector4((float)blockX, (float)blockY, 0f, 0f));
+        this.materialPropertyBlock.SetVector(allocatedBlockInfoParamId, new Vector4(blockX, blockY, 0f, 0f));
         this.materialPropertyBlock.SetVector(statusShaderParamId, new Vector4(
             this.healthVariationAnimation.CurrentDisplayedValue / this.healthVariationAnimation.MaxValue,
             this.healthVariationAnimation.CurrentValue / this.healthVariationAnimation.MaxValue,
@@ -1008,7 +1008,7 @@ public class BattleHealthStatus : Cyrotor.Unity.Framework.Behaviour
         // Morale is shown only as its rounded size, capped at 6; the sign picks the positive or
         // negative name set, and zero uses the negative set, whose 0 name is the same
         // "BattleMoral0".
-        int moralLevel = Math.Min(maxMoralLevel, (int)Math.Round((double)Math.Abs(moral)));
+        int moralLevel = Math.Min(maxMoralLevel, (int)Math.Round(Math.Abs(moral)));
         BattleFeedbackMapping mapping = null;
         if (moralStatusMappingName == null)
         {
@@ -1092,7 +1092,7 @@ public class BattleHealthStatus : Cyrotor.Unity.Framework.Behaviour
                 {
                     // The exponential decay alone would never reach zero, so the small linear term
                     // plus the clamp bring it to exactly 0 after a finite time.
-                    this.EnhanceVisibilityStatus = Math.Max(0f, this.EnhanceVisibilityStatus * (float)Math.Exp((double)(-BattleHealthStatus.enhanceVisibilityFadeOutSpeedFactor * dt)) - 0.005f * dt);
+                    this.EnhanceVisibilityStatus = Math.Max(0f, this.EnhanceVisibilityStatus * (float)Math.Exp(-BattleHealthStatus.enhanceVisibilityFadeOutSpeedFactor * dt) - 0.005f * dt);
                 }
 
                 // While the highlight is strong, the displayed value stays where it was, so the
@@ -1102,7 +1102,7 @@ public class BattleHealthStatus : Cyrotor.Unity.Framework.Behaviour
                     // The gap is scaled by MaxValue and shrinks by exp(-2 * dt) each frame, which
                     // does not depend on frame rate; half the gap closes in about 0.35 seconds.
                     float proportion = (this.CurrentDisplayedValue - this.CurrentValue) / this.MaxValue;
-                    float attenuatedProportion = proportion * (float)Math.Exp((double)(-BattleHealthStatus.healthProportionAnimationSpeedFactor * dt));
+                    float attenuatedProportion = proportion * (float)Math.Exp(-BattleHealthStatus.healthProportionAnimationSpeedFactor * dt);
                     this.CurrentDisplayedValue = this.CurrentValue + attenuatedProportion * this.MaxValue;
                 }
 
@@ -1178,11 +1178,11 @@ public class BattleHealthStatus : Cyrotor.Unity.Framework.Behaviour
             // The visibility curve runs on total elapsed time rather than per frame, so it starts
             // at 1 and falls; the value change and fade only begin once it drops below the 0.01
             // threshold.
-            this.enhanceVisibilityStatus = Math.Max(0f, (float)Math.Exp((double)(-BattleHealthStatus.enhanceVisibilityFadeOutSpeedFactor * this.currentTime))) - 0.005f * this.currentTime;
+            this.enhanceVisibilityStatus = Math.Max(0f, (float)Math.Exp(-BattleHealthStatus.enhanceVisibilityFadeOutSpeedFactor * this.currentTime)) - 0.005f * this.currentTime;
             if (this.enhanceVisibilityStatus < BattleHealthStatus.maxEnhanceVisibilityValueToStartHealthAnimation)
             {
                 float proportion = (this.displayedValue - this.nextValue) / this.maxHealth;
-                float attenuation = (float)Math.Exp((double)(-BattleHealthStatus.healthProportionAnimationSpeedFactor * dt));
+                float attenuation = (float)Math.Exp(-BattleHealthStatus.healthProportionAnimationSpeedFactor * dt);
                 float attenuatedProportion = proportion * attenuation;
                 this.displayedValue = this.nextValue + attenuatedProportion * this.maxHealth;
                 // Alpha uses the same per-frame factor as the value, so the number fades at the
@@ -1196,7 +1196,7 @@ public class BattleHealthStatus : Cyrotor.Unity.Framework.Behaviour
             // to close the gap instead of jumping.
             if (this.alpha < 0.15f)
             {
-                this.width *= (float)Math.Exp((double)(-BattleHealthStatus.enhanceVisibilityFadeOutSpeedFactor * dt));
+                this.width *= (float)Math.Exp(-BattleHealthStatus.enhanceVisibilityFadeOutSpeedFactor * dt);
             }
 
             // An animation is removed only when it is both nearly invisible (alpha under 0.01) and
