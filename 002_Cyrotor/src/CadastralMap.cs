@@ -19,19 +19,19 @@ public class CadastralMap : IXmlSerializable
 		reader.ReadStartElement();
 		// Roads stays null when Count is zero, so readers must handle null as well as a list.
 		this.Roads = null;
-		int attribute = reader.GetAttribute<int>("Count");
+		int roadCount = reader.GetAttribute<int>("Count");
 		reader.ReadStartElement("Roads");
 
-		if (attribute > 0)
+		if (roadCount > 0)
 		{
-			this.Roads = new List<ushort>(attribute);
-			for (int i = 0; i < attribute; i++)
+			this.Roads = new List<ushort>(roadCount);
+			for (int i = 0; i < roadCount; i++)
 			{
-				ushort attribute2 = reader.GetAttribute<ushort>("Index");
+				ushort roadIndex = reader.GetAttribute<ushort>("Index");
 				// Only the Index attribute of each Road is kept; the rest of the element is
 				// skipped.
 				reader.Skip("Road");
-				this.Roads.Add(attribute2);
+				this.Roads.Add(roadIndex);
 			}
 		}
 
