@@ -35,11 +35,11 @@ public class ConstructibleElementAIHelper : AIHelper, IConstructibleElementAIHel
             for (int i = 0; i < this.boosterGeneratorByBooster[boosterDefinitionName].Count; i++)
             {
                 this.failureFlags.Clear();
-                bool flag = DepartmentOfTheTreasury.CheckConstructiblePrerequisites(empire, this.boosterGeneratorByBooster[boosterDefinitionName][i], new string[]
+                bool prerequisitesMet = DepartmentOfTheTreasury.CheckConstructiblePrerequisites(empire, this.boosterGeneratorByBooster[boosterDefinitionName][i], new string[]
                 {
                     ConstructionFlags.Prerequisite
                 });
-                if (flag)
+                if (prerequisitesMet)
                 {
                     return this.boosterGeneratorByBooster[boosterDefinitionName][i];
                 }
@@ -59,11 +59,11 @@ public class ConstructibleElementAIHelper : AIHelper, IConstructibleElementAIHel
         {
             for (int i = 0; i < keyValuePair.Value.Count; i++)
             {
-                bool flag = DepartmentOfTheTreasury.CheckConstructiblePrerequisites(empire, keyValuePair.Value[i], new string[]
+                bool prerequisitesMet = DepartmentOfTheTreasury.CheckConstructiblePrerequisites(empire, keyValuePair.Value[i], new string[]
                 {
                     ConstructionFlags.Prerequisite
                 });
-                if (flag)
+                if (prerequisitesMet)
                 {
                     list.Add(keyValuePair.Value[i]);
                     // Stops at the first match so a booster is never listed twice.
