@@ -11,16 +11,16 @@ namespace Cyrotor.Extensions
 		public static GridMap<string> ToStringMap<T>(this GridMap<T> map, Func<T, string> stringifier, string defaultIfEmpty = "")
 		{
 			// The new map's ID is the source ID with ".ToString" appended.
-			GridMap<string> map2 = new GridMap<string>(map.ID + ".ToString");
+			GridMap<string> stringMap = new GridMap<string>(map.ID + ".ToString");
 			for (int i = 0; i < map.Height; i++)
 			{
 				for (int j = 0; j < map.Width; j++)
 				{
 					// Cells are addressed as row then column; defaultIfEmpty is not used here.
-					map2.SetValue(i, j, stringifier(map.GetValue(i, j)));
+					stringMap.SetValue(i, j, stringifier(map.GetValue(i, j)));
 				}
 			}
-			return map2;
+			return stringMap;
 		}
 
 		/// <summary>
@@ -42,17 +42,17 @@ namespace Cyrotor.Extensions
 		/// </summary>
 		public static GridMap<T> Clone<T>(this GridMap<T> map)
 		{
-			GridMap<T> map2 = new GridMap<T>(map.ID + "Clone");
+			GridMap<T> clonedMap = new GridMap<T>(map.ID + "Clone");
 			for (int i = 0; i < map.Height; i++)
 			{
 				for (int j = 0; j < map.Width; j++)
 				{
 					// Reference-type cells are copied as references, so source and copy share
 					// their objects.
-					map2.SetValue(i, j, map.GetValue(i, j));
+					clonedMap.SetValue(i, j, map.GetValue(i, j));
 				}
 			}
-			return map2;
+			return clonedMap;
 		}
 	}
 }
