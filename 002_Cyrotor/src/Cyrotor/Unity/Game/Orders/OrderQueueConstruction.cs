@@ -108,8 +108,8 @@ namespace Cyrotor.Unity.Game.Orders
 			this.ContextGUID = reader.ReadUInt64();
 			this.ConstructionGameEntityGUID = reader.ReadUInt64();
 			this.ConstructibleElementName = reader.ReadString();
-			int num = reader.ReadInt32();
-			this.ResourceStocks = new ConstructionResourceStock[num];
+			int resourceStockCount = reader.ReadInt32();
+			this.ResourceStocks = new ConstructionResourceStock[resourceStockCount];
 			for (int i = 0; i < this.ResourceStocks.Length; i++)
 			{
 				this.ResourceStocks[i] = new ConstructionResourceStock(reader.ReadString(), null)
