@@ -314,11 +314,11 @@ public partial class DefaultWorldPathRepresentation
 					bool isBothPositionExplored = pathfindingContext.Empire == null || (this.visibilityService.IsWorldPositionExploredFor(worldPosition, pathfindingContext.Empire) && this.visibilityService.IsWorldPositionExploredFor(nextPosition, pathfindingContext.Empire));
 
 					// Just a safeguard if all went wrong.
-					var movementCapacity1 = isBothPositionExplored ? this.pathfindingService.GetTileMovementCapacity(worldPosition) : PathfindingMovementCapacity.Ground;
-					var movementCapacity2 = isBothPositionExplored ? this.pathfindingService.GetTileMovementCapacity(nextPosition) : PathfindingMovementCapacity.Ground;
+					var currentMovementCapacity = isBothPositionExplored ? this.pathfindingService.GetTileMovementCapacity(worldPosition) : PathfindingMovementCapacity.Ground;
+					var nextMovementCapacity = isBothPositionExplored ? this.pathfindingService.GetTileMovementCapacity(nextPosition) : PathfindingMovementCapacity.Ground;
 
 					// Display the transitions between ground and water.
-					if ((movementCapacity1 == PathfindingMovementCapacity.Water) && (movementCapacity2 != PathfindingMovementCapacity.Water))
+					if ((currentMovementCapacity == PathfindingMovementCapacity.Water) && (nextMovementCapacity != PathfindingMovementCapacity.Water))
 					{
 						Vector3 offset;
 						Vector3 orientation;
@@ -326,7 +326,7 @@ public partial class DefaultWorldPathRepresentation
 						this.ComputeOffset(worldPosition, nextPosition, 0.5f, out offset, out orientation);
 						this.SpawnPoint(PathPointInstance.PathPointType.TransitionFromWaterToGround, worldPosition, offset, orientation, interPositionState, nextControlPointIndex);
 					}
-					else if ((movementCapacity2 == PathfindingMovementCapacity.Water) && (movementCapacity1 != PathfindingMovementCapacity.Water))
+					else if ((nextMovementCapacity == PathfindingMovementCapacity.Water) && (currentMovementCapacity != PathfindingMovementCapacity.Water))
 					{
 						Vector3 offset;
 						Vector3 orientation;
