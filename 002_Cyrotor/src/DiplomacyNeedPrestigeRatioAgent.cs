@@ -28,27 +28,27 @@ public class DiplomacyNeedPrestigeRatioAgent : SimulationAgent
         base.ComputeInitValue();
         // The shortfall is the prestige still missing from the diplomacy account. A zero or
         // negative shortfall means the goal is already covered, so the need is 0.
-        float num = this.wantedPrestige - this.diplomacyAccountCredit;
-        if (num <= 0f)
+        float prestigeShortfall = this.wantedPrestige - this.diplomacyAccountCredit;
+        if (prestigeShortfall <= 0f)
         {
             base.ValueInit = 0f;
         }
         else
         {
-            float num2 = this.empire.GetPropertyValue(SimulationProperties.NetEmpirePoint) * this.diplomacyAccountRatio;
+            float prestigeIncome = this.empire.GetPropertyValue(SimulationProperties.NetEmpirePoint) * this.diplomacyAccountRatio;
             // Example: wanted 100, credit 40, income 20 at ratio 0.5, 10 turns gives 60 / (10 *
             // 10) = 0.6. With no positive income, division is avoided and the need is set to 1
             // before clamping.
-            float num3 = !(num2 > float.Epsilon) ? 1f : (num / (this.numberOfTurnToReachObjective * num2));
-            base.ValueInit = Mathf.Clamp(num3, base.ValueMin, base.ValueMax);
+            float prestigeNeedRatio = !(prestigeIncome > float.Epsilon) ? 1f : (prestigeShortfall / (this.numberOfTurnToReachObjective * prestigeIncome));
+            base.ValueInit = Mathf.Clamp(prestigeNeedRatio, base.ValueMin, base.ValueMax);
         }
     }
 
     protected override void ComputeValue()
     {
         base.ComputeValue();
-        float num = this.wantedPrestige - this.diplomacyAccountCredit;
-        if (num <= 0f)
+        float prestigeShortfall = this.wantedPrestige - this.diplomacyAccountCredit;
+        if (prestigeShortfall <= 0f)
         {
             base.Value = 0f;
         }
@@ -56,9 +56,9 @@ public class DiplomacyNeedPrestigeRatioAgent : SimulationAgent
         {
             // Later turns read income from the NetEmpirePrestige agent instead of the empire
             // property used at init.
-            float num2 = this.netEmpirePrestigeAgent.UnnormalizedValue * this.diplomacyAccountRatio;
-            float num3 = !(num2 > float.Epsilon) ? 1f : (num / (this.numberOfTurnToReachObjective * num2));
-            base.Value = Mathf.Clamp(num3, base.ValueMin, base.ValueMax);
+            float prestigeIncome = this.netEmpirePrestigeAgent.UnnormalizedValue * this.diplomacyAccountRatio;
+            float prestigeNeedRatio = !(prestigeIncome > float.Epsilon) ? 1f : (prestigeShortfall / (this.numberOfTurnToReachObjective * prestigeIncome));
+            base.Value = Mathf.Clamp(prestigeNeedRatio, base.ValueMin, base.ValueMax);
         }
     }
 
@@ -127,7 +127,7 @@ public class DiplomacyNeedPrestigeRatioAgent : SimulationAgent
                 {
                     // base.Reset runs only after the credit, ratio and wanted prestige are loaded.
                     // Any failure above disables the agent and skips it.
-                    this.wantedPrestige = (float)this.aiLayerDiplomacy.WantedPrestigePoint;
+                    this.wantedPrestige = this.aiLayerDiplomacy.WantedPrestigePoint;
                     base.Reset();
                 }
             }
