@@ -37,14 +37,14 @@ public class DiplomaticMetaPrerequisite : DiplomaticPrerequisite
 
 	public override bool Check(IDiplomaticContract diplomaticContract, Empire empireWhichProvides, Empire empireWhichReceives)
 	{
-		Diagnostics.Assert(this.Prerequisites != null && (int)this.Prerequisites.Length > 0);
-		int num = 0;
+		Diagnostics.Assert(this.Prerequisites != null && this.Prerequisites.Length > 0);
+		int passedCount = 0;
 		DiplomaticPrerequisite[] prerequisites = this.Prerequisites;
-		for (int i = 0; i < (int)prerequisites.Length; i++)
+		for (int i = 0; i < prerequisites.Length; i++)
 		{
 			if (prerequisites[i].Check(diplomaticContract, empireWhichProvides, empireWhichReceives))
 			{
-				num++;
+				passedCount++;
 			}
 		}
 		bool result = false;
@@ -52,27 +52,27 @@ public class DiplomaticMetaPrerequisite : DiplomaticPrerequisite
 		{
 			case OperatorType.OR:
 			{
-				result = num > 0;
+				result = passedCount > 0;
 				break;
 			}
 			case OperatorType.XOR:
 			{
-				result = num == 1;
+				result = passedCount == 1;
 				break;
 			}
 			case OperatorType.NOR:
 			{
-				result = num == 0;
+				result = passedCount == 0;
 				break;
 			}
 			case OperatorType.AND:
 			{
-				result = num == (int)this.Prerequisites.Length;
+				result = passedCount == this.Prerequisites.Length;
 				break;
 			}
 			case OperatorType.NAND:
 			{
-				result = num < (int)this.Prerequisites.Length;
+				result = passedCount < this.Prerequisites.Length;
 				break;
 			}
 			default:
