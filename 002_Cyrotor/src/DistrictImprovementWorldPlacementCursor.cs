@@ -79,7 +79,7 @@ public class DistrictImprovementWorldPlacementCursor : WorldPlacementCursor, IWo
 			{
 				continue;
 			}
-			if (this.ConstructibleElement is DistrictImprovementDefinition districtImprovementDefinition2 && districtImprovementDefinition2.WorldPlacementTags != null && !districtImprovementDefinition2.WorldPlacementTags.IsNullOrEmpty && !districtImprovementDefinition2.WorldPlacementTags.Check(this.City.Districts[iDistrict].SimulationObject.Tags))
+			if (this.ConstructibleElement is DistrictImprovementDefinition districtImprovementDefinition && districtImprovementDefinition.WorldPlacementTags != null && !districtImprovementDefinition.WorldPlacementTags.IsNullOrEmpty && !districtImprovementDefinition.WorldPlacementTags.Check(this.City.Districts[iDistrict].SimulationObject.Tags))
 			{
 				continue;
 			}
@@ -124,7 +124,7 @@ public class DistrictImprovementWorldPlacementCursor : WorldPlacementCursor, IWo
 			{
 				canBereplacedByDistrict = false;
 			}
-			if (this.ConstructibleElement is DistrictImprovementDefinition districtImprovementDefinition2 && districtImprovementDefinition2.WorldPlacementTags != null && !districtImprovementDefinition2.WorldPlacementTags.IsNullOrEmpty && !districtImprovementDefinition2.WorldPlacementTags.Check(this.City.Camp.MainDistrict.SimulationObject.Tags))
+			if (this.ConstructibleElement is DistrictImprovementDefinition districtImprovementDefinition && districtImprovementDefinition.WorldPlacementTags != null && !districtImprovementDefinition.WorldPlacementTags.IsNullOrEmpty && !districtImprovementDefinition.WorldPlacementTags.Check(this.City.Camp.MainDistrict.SimulationObject.Tags))
 			{
 				canBereplacedByDistrict = false;
 			}
