@@ -21,19 +21,19 @@ public class DlcAdPanel : GuiCollapsingPanel
 	{
 		IDownloadableContentService service = Services.GetService<IDownloadableContentService>();
 		// Content of undefined type is dropped before filtering.
-		DownloadableContent[] array = (from downloadableContent in service
+		DownloadableContent[] downloadableContents = (from downloadableContent in service
 		where downloadableContent.Type != DownloadableContentType.Undefined
 		select downloadableContent).ToArray<DownloadableContent>();
 		// Cleared each call so repeated Bind calls do not duplicate lines.
 		this.filteredDownloadableContents.Clear();
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < downloadableContents.Length; i++)
 		{
-			DownloadableContent downloadableContent2 = array[i];
-			if (downloadableContent2.Type == DownloadableContentType.Exclusive)
+			DownloadableContent content = downloadableContents[i];
+			if (content.Type == DownloadableContentType.Exclusive)
 			{
-				if (service.IsShared(downloadableContent2.Name) && !downloadableContent2.IsInstalled && !downloadableContent2.IsSubscribed)
+				if (service.IsShared(content.Name) && !content.IsInstalled && !content.IsSubscribed)
 				{
-					this.filteredDownloadableContents.Add(array[i]);
+					this.filteredDownloadableContents.Add(downloadableContents[i]);
 				}
 			}
 		}
@@ -81,8 +81,8 @@ public class DlcAdPanel : GuiCollapsingPanel
 	}
 	private void BindDlcAdLine(AgeTransform tableItem, DownloadableContent downloadableContent, int index)
 	{
-		DlcAdLine component = tableItem.GetComponent<DlcAdLine>();
-		component.Bind(downloadableContent, base.gameObject);
+		DlcAdLine dlcAdLine = tableItem.GetComponent<DlcAdLine>();
+		dlcAdLine.Bind(downloadableContent, base.gameObject);
 	}
 	private void OnOpenStore(uint steamAppId)
 	{
