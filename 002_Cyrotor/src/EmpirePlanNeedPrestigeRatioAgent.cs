@@ -34,16 +34,16 @@ public class EmpirePlanNeedPrestigeRatioAgent : SimulationAgent
         else
         {
             // Remaining turns are kept within 0..EmpirePlanPeriod.
-            float num = Mathf.Clamp((float)this.departmentOfPlanification.EmpirePlanChoiceRemainingTurn, 0f, this.empirePlanPeriod);
+            float remainingTurns = Mathf.Clamp((float)this.departmentOfPlanification.EmpirePlanChoiceRemainingTurn, 0f, this.empirePlanPeriod);
             // Only remaining - 1 turns of income are counted, so a remaining count of 0 subtracts
             // one turn's income. Example: credit 50, 4 turns left, income 10 at ratio 0.5 gives 50
             // + 3 * 5 = 65.
-            float num2 = this.empirePlanAccountCredit + (num - 1f) * (this.empire.GetPropertyValue(SimulationProperties.NetEmpirePoint) * this.empirePlanAccountRatio);
+            float projectedPrestige = this.empirePlanAccountCredit + (remainingTurns - 1f) * (this.empire.GetPropertyValue(SimulationProperties.NetEmpirePoint) * this.empirePlanAccountRatio);
             // Continuing the example, wanted 100 gives (100 - 65) / 100 = 0.35. A projection above
             // the wanted amount goes negative until clamped. The check above keeps wantedPrestige
             // from being zero here.
-            float num3 = (this.wantedPrestige - num2) / this.wantedPrestige;
-            base.ValueInit = Mathf.Clamp(num3, base.ValueMin, base.ValueMax);
+            float prestigeNeedRatio = (this.wantedPrestige - projectedPrestige) / this.wantedPrestige;
+            base.ValueInit = Mathf.Clamp(prestigeNeedRatio, base.ValueMin, base.ValueMax);
         }
     }
 
@@ -56,10 +56,10 @@ public class EmpirePlanNeedPrestigeRatioAgent : SimulationAgent
         }
         else
         {
-            float num = Mathf.Clamp((float)this.departmentOfPlanification.EmpirePlanChoiceRemainingTurn, 0f, this.empirePlanPeriod);
-            float num2 = this.empirePlanAccountCredit + (num - 1f) * (this.netEmpirePrestigeAgent.UnnormalizedValue * this.empirePlanAccountRatio);
-            float num3 = (this.wantedPrestige - num2) / this.wantedPrestige;
-            base.Value = Mathf.Clamp(num3, base.ValueMin, base.ValueMax);
+            float remainingTurns = Mathf.Clamp((float)this.departmentOfPlanification.EmpirePlanChoiceRemainingTurn, 0f, this.empirePlanPeriod);
+            float projectedPrestige = this.empirePlanAccountCredit + (remainingTurns - 1f) * (this.netEmpirePrestigeAgent.UnnormalizedValue * this.empirePlanAccountRatio);
+            float prestigeNeedRatio = (this.wantedPrestige - projectedPrestige) / this.wantedPrestige;
+            base.Value = Mathf.Clamp(prestigeNeedRatio, base.ValueMin, base.ValueMax);
         }
     }
 
@@ -112,8 +112,8 @@ public class EmpirePlanNeedPrestigeRatioAgent : SimulationAgent
         }
         else
         {
-            AILayer_EmpirePlan layer2 = this.aiEntityEmpire.GetLayer<AILayer_EmpirePlan>();
-            if (layer2 == null)
+            AILayer_EmpirePlan empirePlanLayer = this.aiEntityEmpire.GetLayer<AILayer_EmpirePlan>();
+            if (empirePlanLayer == null)
             {
                 base.Enable = false;
             }
@@ -125,17 +125,17 @@ public class EmpirePlanNeedPrestigeRatioAgent : SimulationAgent
                 {
                     Diagnostics.LogError("Can't get resource account credit.");
                 }
-                float num = 0f;
+                float totalEmpirePlanCost = 0f;
                 // Sums the bonus-adjusted prestige cost of every empire plan message on the empire
                 // blackboard layer. With no messages the wanted prestige is 0, and the need is 0.
-                foreach (EvaluableMessage_EmpirePlan current in this.aiEntityEmpire.AIPlayer.Blackboard.GetMessages<EvaluableMessage_EmpirePlan>(BlackboardLayerID.Empire))
+                foreach (EvaluableMessage_EmpirePlan empirePlanMessage in this.aiEntityEmpire.AIPlayer.Blackboard.GetMessages<EvaluableMessage_EmpirePlan>(BlackboardLayerID.Empire))
                 {
-                    EmpirePlanDefinition empirePlanDefinition = this.departmentOfPlanification.GetEmpirePlanDefinition(current.EmpirePlanClass, current.EmpirePlanLevel);
-                    num += DepartmentOfTheTreasury.GetProductionCostWithBonus(this.empire.SimulationObject, empirePlanDefinition, DepartmentOfTheTreasury.Resources.EmpirePoint);
+                    EmpirePlanDefinition empirePlanDefinition = this.departmentOfPlanification.GetEmpirePlanDefinition(empirePlanMessage.EmpirePlanClass, empirePlanMessage.EmpirePlanLevel);
+                    totalEmpirePlanCost += DepartmentOfTheTreasury.GetProductionCostWithBonus(this.empire.SimulationObject, empirePlanDefinition, DepartmentOfTheTreasury.Resources.EmpirePoint);
                 }
                 // The personality ratio scales the total cost. The default of 1 asks for the full
                 // cost.
-                this.wantedPrestige = this.wantedEmpirePlanCostRatio * num;
+                this.wantedPrestige = this.wantedEmpirePlanCostRatio * totalEmpirePlanCost;
                 base.Reset();
             }
         }
