@@ -193,8 +193,8 @@ public class EmpireTradeRoutesLine : SortedLine
 			this.CooperationAgreementLabel.Text = string.Empty;
 			// Reset only on partner lines; the intermediate line keeps its previous count.
 			this.AgreementsCount = 0;
-			DepartmentOfForeignAffairs agency = this.PlayerEmpire.GetAgency<DepartmentOfForeignAffairs>();
-			DiplomaticRelation diplomaticRelation = agency.GetDiplomaticRelation(this.OtherEmpire);
+			DepartmentOfForeignAffairs departmentOfForeignAffairs = this.PlayerEmpire.GetAgency<DepartmentOfForeignAffairs>();
+			DiplomaticRelation diplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation(this.OtherEmpire);
 			if (diplomaticRelation.HasActiveAbility(DiplomaticAbilityDefinition.CommercialAgreement))
 			{
 				GuiElement guiElement;
@@ -208,15 +208,15 @@ public class EmpireTradeRoutesLine : SortedLine
 			}
 			if (diplomaticRelation.HasActiveAbility(DiplomaticAbilityDefinition.ResearchAgreement))
 			{
-				GuiElement guiElement2;
-				if (guiPanelHelper.TryGetGuiElement("TradeRoute" + DiplomaticAbilityDefinition.ResearchAgreement, out guiElement2))
+				GuiElement guiElement;
+				if (guiPanelHelper.TryGetGuiElement("TradeRoute" + DiplomaticAbilityDefinition.ResearchAgreement, out guiElement))
 				{
 					// Adds a comma only between names, e.g. "A, B".
 					if (!string.IsNullOrEmpty(this.CooperationAgreementLabel.Text))
 					{
 						this.CooperationAgreementLabel.Text += ", ";
 					}
-					this.CooperationAgreementLabel.Text += AgeLocalizer.Instance.LocalizeString(guiElement2.Title);
+					this.CooperationAgreementLabel.Text += AgeLocalizer.Instance.LocalizeString(guiElement.Title);
 				}
 				this.AgreementsCount++;
 			}
