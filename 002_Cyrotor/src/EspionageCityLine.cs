@@ -20,12 +20,12 @@ public class EspionageCityLine : SortedLine
     {
         get
         {
-            AgeTransform component = base.GetComponent<AgeTransform>();
-            if (component == null)
+            AgeTransform ageTransform = base.GetComponent<AgeTransform>();
+            if (ageTransform == null)
             {
-                Diagnostics.Assert(component != null, "The CityLine does not contain a AgeTransform component");
+                Diagnostics.Assert(ageTransform != null, "The CityLine does not contain a AgeTransform component");
             }
-            return component;
+            return ageTransform;
         }
     }
 
@@ -354,11 +354,11 @@ public class EspionageCityLine : SortedLine
             return;
         }
         this.NeedRefresh = false;
-        float num = 0f;
+        float infiltrationCost = 0f;
         this.failures.Clear();
         // ReadOnly takes the result of CanBeInfiltrate, and the failures list gets the reasons;
         // this needs a bound observer, since departmentOfIntelligence is dereferenced directly.
-        ReadOnly = this.departmentOfIntelligence.CanBeInfiltrate(this.City, out num, this.failures);
+        ReadOnly = this.departmentOfIntelligence.CanBeInfiltrate(this.City, out infiltrationCost, this.failures);
         this.AgeTransform.Enable = true;
         this.AgeTransform.StopSearchingForTooltips = false;
         this.AgeTransform.AgeTooltip.Content = string.Empty;
@@ -372,13 +372,13 @@ public class EspionageCityLine : SortedLine
             IGuiPanelHelper guiPanelHelper = Services.GetService<IGuiService>().GuiPanelHelper;
             Diagnostics.Assert(guiPanelHelper != null, "Unable to access GuiPanelHelper");
             Region region = this.City.Region;
-            DepartmentOfTheInterior agency = this.City.Empire.GetAgency<DepartmentOfTheInterior>();
-            float num2 = 0f;
+            DepartmentOfTheInterior departmentOfTheInterior = this.City.Empire.GetAgency<DepartmentOfTheInterior>();
+            float antiSpyRatio = 0f;
             // Gross anti-spy is scaled by 0.01 to a fraction: 45 becomes 0.45, shown as a
             // percentage and filling the gauge to PercentRight 45.
-            num2 = this.City.GetPropertyValue(SimulationProperties.CityAntiSpy) * 0.01f;
-            this.AntiSpyLevelLabel.Text = GuiFormater.FormatGui(num2, true, true, false, 0);
-            this.AntiSpyLevelGauge.AgeTransform.PercentRight = 100f * num2;
+            antiSpyRatio = this.City.GetPropertyValue(SimulationProperties.CityAntiSpy) * 0.01f;
+            this.AntiSpyLevelLabel.Text = GuiFormater.FormatGui(antiSpyRatio, true, true, false, 0);
+            this.AntiSpyLevelGauge.AgeTransform.PercentRight = 100f * antiSpyRatio;
             if (antiSpyData != null)
             {
                 antiSpyData.Context = City;
@@ -387,8 +387,8 @@ public class EspionageCityLine : SortedLine
             this.OwnerLabel.Text = guiFaction.Icon + " " + this.City.Empire.LocalizedName;
             this.OwnerLabel.TintColor = this.City.Empire.Color;
             this.OwnerBackground.TintColor = this.City.Empire.Color;
-            IGuiPanelHelper guiPanelHelper2 = Services.GetService<IGuiService>().GuiPanelHelper;
-            Diagnostics.Assert(guiPanelHelper2 != null, "Unable to access GuiPanelHelper");
+            IGuiPanelHelper relationGuiPanelHelper = Services.GetService<IGuiService>().GuiPanelHelper;
+            Diagnostics.Assert(relationGuiPanelHelper != null, "Unable to access GuiPanelHelper");
             DiplomaticRelation diplomaticRelation = DepartmentOfForeignAffairs.GetDiplomaticRelation(this.City.Empire);
             // With no diplomatic relation or state, or no gui element for it, the title,
             // population, cards, garrison and fortification are left unchanged, and those labels
@@ -398,7 +398,7 @@ public class EspionageCityLine : SortedLine
                 return;
             }
             GuiElement guiElement;
-            if (!guiPanelHelper2.TryGetGuiElement(diplomaticRelation.State.Name, out guiElement))
+            if (!relationGuiPanelHelper.TryGetGuiElement(diplomaticRelation.State.Name, out guiElement))
             {
                 Diagnostics.LogWarning("Cannot find a GuiElement for the diplomatic relation state {0}", new object[]
                 {
@@ -409,16 +409,16 @@ public class EspionageCityLine : SortedLine
             }
             this.DiplomaticStatusNameLabel.Text = guiElement.Title;
             this.CityTitle.Text = region.LocalizedName;
-            if (agency != null && agency.MainCityGUID == this.City.GUID)
+            if (departmentOfTheInterior != null && departmentOfTheInterior.MainCityGUID == this.City.GUID)
             {
                 this.CityTitle.Text = AgeLocalizer.Instance.LocalizeString("%MainCitySymbol") + this.CityTitle.Text;
             }
             this.RefreshPopulationCount();
-            float propertyValue = this.City.GetPropertyValue(SimulationProperties.Population);
+            float population = this.City.GetPropertyValue(SimulationProperties.Population);
             // These growth limits are computed but not used below.
-            float num3;
-            float num4;
-            agency.GetGrowthLimits(propertyValue, out num4, out num3);
+            float increaseGrowthLimit;
+            float decreaseGrowthLimit;
+            departmentOfTheInterior.GetGrowthLimits(population, out decreaseGrowthLimit, out increaseGrowthLimit);
             this.HeroCard.RefreshContent(false);
             this.SpyCard.RefreshContent(false);
             this.GarrisonSize.Text = GuiFormater.FormatGui(this.City.CurrentUnitSlot + this.City.Militia.CurrentUnitSlot) + "/" + GuiFormater.FormatGui(this.City.MaximumUnitSlot + this.City.Militia.MaximumUnitSlot);
@@ -478,9 +478,9 @@ public class EspionageCityLine : SortedLine
 
     private void RefreshPopulationCount()
     {
-        float propertyValue = this.City.GetPropertyValue(SimulationProperties.Population);
-        float propertyValue2 = this.City.GetPropertyValue(SimulationProperties.PopulationBonus);
-        this.PopulationValue.Text = GuiFormater.FormatGui(propertyValue, false, true, false, 1) + " + " + GuiFormater.FormatGui(propertyValue2, false, true, false, 1);
+        float population = this.City.GetPropertyValue(SimulationProperties.Population);
+        float populationBonus = this.City.GetPropertyValue(SimulationProperties.PopulationBonus);
+        this.PopulationValue.Text = GuiFormater.FormatGui(population, false, true, false, 1) + " + " + GuiFormater.FormatGui(populationBonus, false, true, false, 1);
     }
 
     private void Simulation_Refreshed(object sender)
