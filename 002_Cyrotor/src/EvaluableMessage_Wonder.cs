@@ -22,7 +22,7 @@ public class EvaluableMessage_Wonder : EvaluableMessage
     {
         // The version is read only to move past the version attribute; every version is parsed the
         // same way.
-        int num = reader.ReadVersionAttribute();
+        int version = reader.ReadVersionAttribute();
         this.ConstructibleElementName = reader.GetAttribute("ConstructibleElementName");
         base.ReadXml(reader);
     }
