@@ -16,30 +16,30 @@ public abstract class FactionRandomizer
 	public FactionRandomizer(Session session)
 	{
 		IDatabase<Faction> database = Databases.GetDatabase<Faction>(true);
-		List<Faction> list = database.Where((Faction faction) => faction.IsStandard && !faction.IsHidden && !faction.HasToBeRandomized).ToList();
-		IDownloadableContentService service = Services.GetService<IDownloadableContentService>();
-		if (service != null)
+		List<Faction> availableFactions = database.Where((Faction faction) => faction.IsStandard && !faction.IsHidden && !faction.HasToBeRandomized).ToList();
+		IDownloadableContentService downloadableContentService = Services.GetService<IDownloadableContentService>();
+		if (downloadableContentService != null)
 		{
 			bool result = false;
 			// A faction is dropped only when the restriction check succeeds and reports it not
 			// allowed; a failed check keeps it.
-			list.RemoveAll((Faction faction) => service.TryCheckAgainstRestrictions(DownloadableContentRestrictionCategory.Faction, faction.Name, out result) && !result);
+			availableFactions.RemoveAll((Faction faction) => downloadableContentService.TryCheckAgainstRestrictions(DownloadableContentRestrictionCategory.Faction, faction.Name, out result) && !result);
 			// Factions without an affinity skip the affinity restriction check.
-			list.RemoveAll((Faction faction) => faction.Affinity != null && service.TryCheckAgainstRestrictions(DownloadableContentRestrictionCategory.FactionAffinity, faction.Affinity, out result) && !result);
+			availableFactions.RemoveAll((Faction faction) => faction.Affinity != null && downloadableContentService.TryCheckAgainstRestrictions(DownloadableContentRestrictionCategory.FactionAffinity, faction.Affinity, out result) && !result);
 		}
 		if (session != null)
 		{
 			// Walks backward so RemoveAt does not shift entries still to be visited.
-			for (int num = list.Count - 1; num >= 0; num--)
+			for (int index = availableFactions.Count - 1; index >= 0; index--)
 			{
-				Faction faction2 = list[num];
-				if (Faction.IsOptionDefinitionConstrained(faction2, session))
+				Faction faction = availableFactions[index];
+				if (Faction.IsOptionDefinitionConstrained(faction, session))
 				{
-					list.RemoveAt(num);
+					availableFactions.RemoveAt(index);
 				}
 			}
 		}
-		factions = list.ToArray();
+		factions = availableFactions.ToArray();
 	}
 
 	internal virtual void AddRef(Faction faction)
