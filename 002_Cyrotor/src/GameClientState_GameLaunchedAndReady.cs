@@ -14,10 +14,10 @@ public class GameClientState_GameLaunchedAndReady : GameClientState
 	{
 		base.Begin(parameters);
 
-		IMouseCursorService service = Cyrotor.Unity.Framework.Services.GetService<IMouseCursorService>();
-		if (service != null)
+		IMouseCursorService mouseCursorService = Cyrotor.Unity.Framework.Services.GetService<IMouseCursorService>();
+		if (mouseCursorService != null)
 		{
-			service.AddKey("Loading");
+			mouseCursorService.AddKey("Loading");
 		}
 
 		Cyrotor.Diagnostics.Log("GameClientState_GameLaunchedAndReady.");
@@ -65,10 +65,10 @@ public class GameClientState_GameLaunchedAndReady : GameClientState
 	{
 		base.End(abort);
 
-		IMouseCursorService service = Cyrotor.Unity.Framework.Services.GetService<IMouseCursorService>();
-		if (service != null)
+		IMouseCursorService mouseCursorService = Cyrotor.Unity.Framework.Services.GetService<IMouseCursorService>();
+		if (mouseCursorService != null)
 		{
-			service.RemoveKey("Loading");
+			mouseCursorService.RemoveKey("Loading");
 		}
 	}
 }
