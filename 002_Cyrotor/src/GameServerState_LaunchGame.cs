@@ -51,20 +51,20 @@ public class GameServerState_LaunchGame : GameServerState
         bool cancelled = e.Cancelled;
         if (cancelled)
         {
-            IRuntimeService service = Services.GetService<IRuntimeService>();
-            bool flag = service != null && service.Runtime != null;
-            if (flag)
+            IRuntimeService runtimeService = Services.GetService<IRuntimeService>();
+            bool hasRuntime = runtimeService != null && runtimeService.Runtime != null;
+            if (hasRuntime)
             {
-                service.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame), new object[0]);
+                runtimeService.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame), new object[0]);
             }
         }
         else
         {
-            bool flag2 = e.Exception != null;
-            if (flag2)
+            bool hasException = e.Exception != null;
+            if (hasException)
             {
-                bool flag3 = e.Exception.InnerException != null;
-                if (flag3)
+                bool hasInnerException = e.Exception.InnerException != null;
+                if (hasInnerException)
                 {
                     Diagnostics.LogWarning("Exception caught: (Inner) {0}\n{1}", new object[]
                     {
@@ -74,58 +74,58 @@ public class GameServerState_LaunchGame : GameServerState
                 }
                 // A tmx import failure skips the message panel but still returns to the
                 // out-of-game state.
-                bool flag4 = MessagePanel.Instance != null && !(e.Exception.InnerException is WorldGeneratorTmxImportException);
-                if (flag4)
+                bool showMessagePanel = MessagePanel.Instance != null && !(e.Exception.InnerException is WorldGeneratorTmxImportException);
+                if (showMessagePanel)
                 {
-                    string text = "%GameCreationException";
-                    bool flag5 = e.Exception.InnerException is WorldGeneratorException;
-                    if (flag5)
+                    string message = "%GameCreationException";
+                    bool isWorldGeneratorException = e.Exception.InnerException is WorldGeneratorException;
+                    if (isWorldGeneratorException)
                     {
-                        text = "%WorldGeneratorException";
+                        message = "%WorldGeneratorException";
                     }
-                    bool flag6 = e.Exception.InnerException != null && !string.IsNullOrEmpty(e.Exception.InnerException.Message);
-                    if (flag6)
+                    bool hasInnerMessage = e.Exception.InnerException != null && !string.IsNullOrEmpty(e.Exception.InnerException.Message);
+                    if (hasInnerMessage)
                     {
-                        ILocalizationService service = Services.GetService<ILocalizationService>();
-                        bool flag7 = service != null;
-                        if (flag7)
+                        ILocalizationService localizationService = Services.GetService<ILocalizationService>();
+                        bool hasLocalizationService = localizationService != null;
+                        if (hasLocalizationService)
                         {
                             // Looks up a localized variant with a "$Message" placeholder, for
                             // example "%WorldGeneratorExceptionInnerMessage", and fills in the
                             // inner exception text. Without the placeholder the plain key is
                             // shown.
-                            string arg = text + "InnerMessage";
-                            arg = (string)service.Localize(arg, arg);
-                            bool flag8 = arg.Contains("$Message");
-                            if (flag8)
+                            string innerMessageText = message + "InnerMessage";
+                            innerMessageText = localizationService.Localize(innerMessageText, innerMessageText);
+                            bool hasMessagePlaceholder = innerMessageText.Contains("$Message");
+                            if (hasMessagePlaceholder)
                             {
-                                text = arg.Replace("$Message", e.Exception.InnerException.Message);
+                                message = innerMessageText.Replace("$Message", e.Exception.InnerException.Message);
                             }
                         }
                     }
-                    MessagePanel.Instance.Show(text, string.Empty, MessagePanelButtons.Ok, null, MessagePanelType.IMPORTANT, new MessagePanelButton[0]);
+                    MessagePanel.Instance.Show(message, string.Empty, MessagePanelButtons.Ok, null, MessagePanelType.IMPORTANT, new MessagePanelButton[0]);
                 }
-                IRuntimeService service2 = Services.GetService<IRuntimeService>();
-                bool flag9 = service2 != null && service2.Runtime != null;
-                if (flag9)
+                IRuntimeService runtimeService = Services.GetService<IRuntimeService>();
+                bool hasRuntime = runtimeService != null && runtimeService.Runtime != null;
+                if (hasRuntime)
                 {
-                    service2.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame), new object[0]);
+                    runtimeService.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame), new object[0]);
                 }
             }
             else
             {
-                bool flag10 = e.Game != null;
-                if (flag10)
+                bool gameCreated = e.Game != null;
+                if (gameCreated)
                 {
                     this.GameServer.PostStateChange(typeof(GameServerState_GameLaunchedAndReady), new object[0]);
                 }
                 else
                 {
-                    IRuntimeService service3 = Services.GetService<IRuntimeService>();
-                    bool flag11 = service3 != null && service3.Runtime != null;
-                    if (flag11)
+                    IRuntimeService runtimeService = Services.GetService<IRuntimeService>();
+                    bool hasRuntime = runtimeService != null && runtimeService.Runtime != null;
+                    if (hasRuntime)
                     {
-                        service3.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame), new object[0]);
+                        runtimeService.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame), new object[0]);
                     }
                     // This is thrown after the runtime switch was posted, so the caller of the
                     // completion event sees it.
@@ -145,54 +145,54 @@ public class GameServerState_LaunchGame : GameServerState
     /// </summary>
     private void RandomizeFactions()
     {
-        FactionRandomizer graph = null;
-        string lobbyData = this.GameServer.Session.GetLobbyData<string>("FactionRandomizationMode", null);
+        FactionRandomizer factionRandomizer = null;
+        string randomizationMode = this.GameServer.Session.GetLobbyData<string>("FactionRandomizationMode", null);
         // Any value other than "Weighted", including a missing key, selects the decked randomizer.
-        bool flag = lobbyData == "Weighted";
-        if (flag)
+        bool isWeighted = randomizationMode == "Weighted";
+        if (isWeighted)
         {
-            graph = new WeightedFactionRandomizer(this.GameServer.Session);
+            factionRandomizer = new WeightedFactionRandomizer(this.GameServer.Session);
         }
         else
         {
-            graph = new DeckedFactionRandomizer(this.GameServer.Session);
+            factionRandomizer = new DeckedFactionRandomizer(this.GameServer.Session);
         }
         // A missing count reads as zero, and then no factions are added or resolved.
-        int num = this.GameServer.Session.GetLobbyData<int>("NumberOfMajorFactions", 0);
-        for (int i = 0; i < num; i++)
+        int majorFactionCount = this.GameServer.Session.GetLobbyData<int>("NumberOfMajorFactions", 0);
+        for (int i = 0; i < majorFactionCount; i++)
         {
-            string key = string.Format("Faction{0}", i);
-            string lobbyData2 = this.GameServer.Session.GetLobbyData<string>(key, null);
-            Faction faction = Faction.Decode(lobbyData2);
-            graph.AddRef(faction);
+            string factionKey = string.Format("Faction{0}", i);
+            string factionDescriptor = this.GameServer.Session.GetLobbyData<string>(factionKey, null);
+            Faction faction = Faction.Decode(factionDescriptor);
+            factionRandomizer.AddRef(faction);
         }
-        for (int j = 0; j < num; j++)
+        for (int j = 0; j < majorFactionCount; j++)
         {
-            string text = string.Format("Faction{0}", j);
-            string text2 = this.GameServer.Session.GetLobbyData<string>(text, null);
-            Faction faction2 = Faction.Decode(text2);
-            bool flag2 = faction2 == null;
-            if (flag2)
+            string factionKey = string.Format("Faction{0}", j);
+            string factionDescriptor = this.GameServer.Session.GetLobbyData<string>(factionKey, null);
+            Faction faction = Faction.Decode(factionDescriptor);
+            bool decodeFailed = faction == null;
+            if (decodeFailed)
             {
-                throw new GameException(string.Format("Unable to decode faction from decsriptor (descriptor: '{0}')", text2));
+                throw new GameException(string.Format("Unable to decode faction from decsriptor (descriptor: '{0}')", factionDescriptor));
             }
-            bool hasToBeRandomized = faction2.HasToBeRandomized;
+            bool hasToBeRandomized = faction.HasToBeRandomized;
             if (hasToBeRandomized)
             {
-                Faction faction3 = graph.Next();
-                bool flag3 = faction3 == null;
-                if (flag3)
+                Faction randomFaction = factionRandomizer.Next();
+                bool noRandomFaction = randomFaction == null;
+                if (noRandomFaction)
                 {
                     throw new GameException(string.Format("Unable to resolve some random faction.", new object[0]));
                 }
                 // A clone is stored so the randomizer's own Faction stays unmodified. IsRandom
                 // records that the slot was rolled.
-                faction2 = (Faction)faction3.Clone();
-                faction2.IsRandom = true;
-                text2 = Faction.Encode(faction2);
+                faction = (Faction)randomFaction.Clone();
+                faction.IsRandom = true;
+                factionDescriptor = Faction.Encode(faction);
                 // The slot's lobby entry is overwritten with the drawn faction, so later readers
                 // see a concrete faction.
-                this.GameServer.Session.SetLobbyData(text, text2, true);
+                this.GameServer.Session.SetLobbyData(factionKey, factionDescriptor, true);
             }
         }
     }
