@@ -16,28 +16,27 @@ public class GameServerState_Transition : GameServerState
     public override void Begin(params object[] parameters)
     {
         base.Begin(parameters);
-        bool flag = false;
+        bool anyPendingConnection = false;
         // Each pending connection gets a system chat notice, and the lobby is flagged while a
         // player is joining.
         foreach (KeyValuePair<ulong, GameClientConnection> keyValuePair in this.GameServer.GameClientConnections)
         {
-            bool flag2 = (keyValuePair.Value.GameClientConnectionFlags & GameClientConnectionFlags.PendingConnection) > GameClientConnectionFlags.None;
-            if (flag2)
+            bool isPending = (keyValuePair.Value.GameClientConnectionFlags & GameClientConnectionFlags.PendingConnection) > GameClientConnectionFlags.None;
+            if (isPending)
             {
-                string text = string.Empty;
+                string playerName = string.Empty;
                 bool isSteamRunning = SteamAPI.IsSteamRunning;
                 if (isSteamRunning)
                 {
-                    text = SteamAPI.SteamFriends.GetFriendPersonaName(keyValuePair.Value.SteamIDRemote);
+                    playerName = SteamAPI.SteamFriends.GetFriendPersonaName(keyValuePair.Value.SteamIDRemote);
                 }
-                string message = AgeLocalizer.Instance.LocalizeString("%PlayerInTransition").Replace("$Name", text);
-                Message message2 = new GameServerChatMessage(ChatMessageType.System, global::Session.Time, this.GameServer.SteamIDUser, null, message);
-                this.GameServer.SendMessageToClients(ref message2);
-                flag = true;
+                string chatText = AgeLocalizer.Instance.LocalizeString("%PlayerInTransition").Replace("$Name", playerName);
+                Message chatMessage = new GameServerChatMessage(ChatMessageType.System, global::Session.Time, this.GameServer.SteamIDUser, null, chatText);
+                this.GameServer.SendMessageToClients(ref chatMessage);
+                anyPendingConnection = true;
             }
         }
-        bool flag3 = flag;
-        if (flag3)
+        if (anyPendingConnection)
         {
             this.GameServer.Session.SetLobbyData("_PlayerIsTransition", true, true);
         }
@@ -48,8 +47,8 @@ public class GameServerState_Transition : GameServerState
         // Pending joins are finished on the way out, after Run has seen all clients synced.
         foreach (GameClientConnection gameClientConnection in this.GameServer.GameClientConnections.Values)
         {
-            bool flag = (gameClientConnection.GameClientConnectionFlags & GameClientConnectionFlags.PendingConnection) > GameClientConnectionFlags.None;
-            if (flag)
+            bool isPending = (gameClientConnection.GameClientConnectionFlags & GameClientConnectionFlags.PendingConnection) > GameClientConnectionFlags.None;
+            if (isPending)
             {
                 this.ProcessPendingConnection(gameClientConnection);
             }
@@ -61,8 +60,8 @@ public class GameServerState_Transition : GameServerState
     {
         base.Run();
         this.RespondToDownloadGameRequests();
-        bool flag = this.CheckClientsSync();
-        if (flag)
+        bool clientsSynced = this.CheckClientsSync();
+        if (clientsSynced)
         {
             Cyrotor.Diagnostics.Log("[Net] Transition is synced.");
             this.GameServer.PostStateChange(typeof(GameServerState_Turn_CheckForGameEndingConditions), new object[]
@@ -93,21 +92,21 @@ public class GameServerState_Transition : GameServerState
             }
             else
             {
-                bool flag = gameClientConnection.GameClientState.StartsWith("GameClientState_Turn_Dump_Finished");
-                if (!flag)
+                bool dumpFinished = gameClientConnection.GameClientState.StartsWith("GameClientState_Turn_Dump_Finished");
+                if (!dumpFinished)
                 {
-                    bool flag2 = gameClientConnection.GameClientState.StartsWith("GameClientState_GameLaunchedAndReady");
-                    if (!flag2)
+                    bool launchedAndReady = gameClientConnection.GameClientState.StartsWith("GameClientState_GameLaunchedAndReady");
+                    if (!launchedAndReady)
                     {
                         // For a pending client that did not match the checks above, the following
                         // check always fails, so the result is false either way.
-                        bool flag3 = (gameClientConnection.GameClientConnectionFlags & GameClientConnectionFlags.PendingConnection) > GameClientConnectionFlags.None;
-                        if (!flag3)
+                        bool isPending = (gameClientConnection.GameClientConnectionFlags & GameClientConnectionFlags.PendingConnection) > GameClientConnectionFlags.None;
+                        if (!isPending)
                         {
                             return false;
                         }
-                        bool flag4 = !gameClientConnection.GameClientState.StartsWith("GameClientState_GameLaunchedAndReady");
-                        if (flag4)
+                        bool notLaunchedAndReady = !gameClientConnection.GameClientState.StartsWith("GameClientState_GameLaunchedAndReady");
+                        if (notLaunchedAndReady)
                         {
                             return false;
                         }
@@ -122,28 +121,28 @@ public class GameServerState_Transition : GameServerState
     {
         IPlayerRepositoryService service = this.GameServer.Game.GetService<IPlayerRepositoryService>();
         Cyrotor.Diagnostics.Assert(service != null);
-        int num = 0;
+        int empireIndex = 0;
         // Scans "Empire0", "Empire1" and so on until a key is empty. The lobby index is assumed to
         // equal the index in Game.Empires.
         for (;;)
         {
-            string key = string.Format("Empire{0}", num);
-            string lobbyData = this.GameServer.Session.GetLobbyData<string>(key, null);
-            if (string.IsNullOrEmpty(lobbyData))
+            string lobbyKey = string.Format("Empire{0}", empireIndex);
+            string empireDescriptor = this.GameServer.Session.GetLobbyData<string>(lobbyKey, null);
+            if (string.IsNullOrEmpty(empireDescriptor))
             {
                 break;
             }
             // This is a substring match on the Steam ID text inside the empire descriptor.
-            bool flag = lobbyData.Contains(gameClientConnection.SteamIDRemote.ToString());
-            if (flag)
+            bool isClientEmpire = empireDescriptor.Contains(gameClientConnection.SteamIDRemote.ToString());
+            if (isClientEmpire)
             {
-                MajorEmpire majorEmpire = this.GameServer.Game.Empires[num] as MajorEmpire;
+                MajorEmpire majorEmpire = this.GameServer.Game.Empires[empireIndex] as MajorEmpire;
                 Cyrotor.Diagnostics.Assert(majorEmpire != null);
-                string text = string.Empty;
+                string playerName = string.Empty;
                 bool isSteamRunning = SteamAPI.IsSteamRunning;
                 if (isSteamRunning)
                 {
-                    text = SteamAPI.SteamFriends.GetFriendPersonaName(gameClientConnection.SteamIDRemote);
+                    playerName = SteamAPI.SteamFriends.GetFriendPersonaName(gameClientConnection.SteamIDRemote);
                 }
                 // The AI scheduler state switches only if the scheduler already tracks the empire.
                 // The human flag is set either way.
@@ -161,18 +160,18 @@ public class GameServerState_Transition : GameServerState
                 }
                 GameServerPlayerUpdateMessage gameServerPlayerUpdateMessage = new GameServerPlayerUpdateMessage(gameClientConnection.SteamIDRemote, GameServerPlayerUpdateMessage.PlayerAction.Transition);
                 gameServerPlayerUpdateMessage.EmpireIndex = majorEmpire.Index;
-                gameServerPlayerUpdateMessage.Name = text;
-                Message message = gameServerPlayerUpdateMessage;
-                this.GameServer.SendMessageToClients(ref message);
-                string message2 = AgeLocalizer.Instance.LocalizeString("%PlayerJoinedGameInProgress").Replace("$EmpireColor", majorEmpire.Color.GetAgeCompatibleColorCode(false)).Replace("$PlayerName", text);
-                Message message3 = new GameServerChatMessage(ChatMessageType.System, global::Session.Time, this.GameServer.SteamIDUser, gameClientConnection.SteamIDRemote, message2);
-                this.GameServer.SendMessageToClients(ref message3);
+                gameServerPlayerUpdateMessage.Name = playerName;
+                Message playerUpdateMessage = gameServerPlayerUpdateMessage;
+                this.GameServer.SendMessageToClients(ref playerUpdateMessage);
+                string chatText = AgeLocalizer.Instance.LocalizeString("%PlayerJoinedGameInProgress").Replace("$EmpireColor", majorEmpire.Color.GetAgeCompatibleColorCode(false)).Replace("$PlayerName", playerName);
+                Message chatMessage = new GameServerChatMessage(ChatMessageType.System, global::Session.Time, this.GameServer.SteamIDUser, gameClientConnection.SteamIDRemote, chatText);
+                this.GameServer.SendMessageToClients(ref chatMessage);
                 // Clients are told to drop their order history once the empire has changed hands.
-                Message message4 = new GameServerClearOrderHistoryMessage();
-                this.GameServer.SendMessageToClients(ref message4);
+                Message clearOrderHistoryMessage = new GameServerClearOrderHistoryMessage();
+                this.GameServer.SendMessageToClients(ref clearOrderHistoryMessage);
                 break;
             }
-            num++;
+            empireIndex++;
         }
         // The XOR clears the flag because this is called only for connections that have it set.
         // The flag is cleared even when no empire matched.
