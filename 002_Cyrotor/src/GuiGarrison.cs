@@ -136,8 +136,8 @@ public class GuiGarrison
 			}
 			// This is the remaining action points. For example, maximum 3 minus 3 spent is 0,
 			// which gives false.
-			float num = garrison.GetPropertyValue(SimulationProperties.MaximumNumberOfActionPoints) - garrison.GetPropertyValue(SimulationProperties.ActionPointsSpent);
-			return num > 0f;
+			float remainingActionPoints = garrison.GetPropertyValue(SimulationProperties.MaximumNumberOfActionPoints) - garrison.GetPropertyValue(SimulationProperties.ActionPointsSpent);
+			return remainingActionPoints > 0f;
 		}
 	}
 
@@ -263,7 +263,7 @@ public class GuiGarrison
 	public GuiGarrison(Contender contender)
 	{
 		int i;
-		List<UnitSnapShot> list;
+		List<UnitSnapShot> unitSnapShots;
 		int j;
 
 		this.Garrison = null;
@@ -274,11 +274,11 @@ public class GuiGarrison
 		// the snapshot count.
 		for (i = 0; i < this.ContenderSnapShot.UnitSnapShots.Count; i++)
 		{
-			list = new List<UnitSnapShot>();
+			unitSnapShots = new List<UnitSnapShot>();
 			GameEntityGUID unitGUID = this.ContenderSnapShot.UnitSnapShots[i].UnitGUID;
 			for (j = 0; j < this.Contender.ContenderSnapShots.Count; j++)
 			{
-				list.Add(this.Contender.ContenderSnapShots[j].UnitSnapShots.Find((UnitSnapShot candidateUnitSnapshot) =>
+				unitSnapShots.Add(this.Contender.ContenderSnapShots[j].UnitSnapShots.Find((UnitSnapShot candidateUnitSnapshot) =>
 				{
 					return candidateUnitSnapshot.UnitGUID == unitGUID;
 				}));
@@ -289,16 +289,16 @@ public class GuiGarrison
 			{
 				if (this.IsMainContender)
 				{
-					this.GuiHero = new GuiHero(list);
+					this.GuiHero = new GuiHero(unitSnapShots);
 				}
 				else
 				{
-					this.GuiUnits.Add(new GuiHero(list));
+					this.GuiUnits.Add(new GuiHero(unitSnapShots));
 				}
 			}
 			else
 			{
-				this.GuiUnits.Add(new GuiUnit(list));
+				this.GuiUnits.Add(new GuiUnit(unitSnapShots));
 			}
 		}
 		// A negative or out-of-range empire index leaves GuiEmpire null.
@@ -339,30 +339,30 @@ public class GuiGarrison
 
 	public string GetLocalizedNameAndFaction(Empire empireLooking, bool colored = false)
 	{
-		string text = string.Empty;
+		string localizedNameAndFaction = string.Empty;
 		if (this.GuiEmpire.Empire is MajorEmpire)
 		{
 			if (this.IsSeenAsPrivateers(empireLooking))
 			{
-				text = AgeLocalizer.Instance.LocalizeString("%RoamingArmyTitle");
+				localizedNameAndFaction = AgeLocalizer.Instance.LocalizeString("%RoamingArmyTitle");
 			}
 			else
 			{
-				text = this.LocalizedName + " (" + this.GuiEmpire.GuiFaction.LocalizedName + ")";
+				localizedNameAndFaction = this.LocalizedName + " (" + this.GuiEmpire.GuiFaction.LocalizedName + ")";
 			}
 		}
 		else
 		{
-			text = this.LocalizedName;
+			localizedNameAndFaction = this.LocalizedName;
 		}
 		if (colored)
 		{
-			string value;
-			AgeUtils.ColorToHexaKey(this.GetEmpireColor(empireLooking), out value);
+			string colorKey;
+			AgeUtils.ColorToHexaKey(this.GetEmpireColor(empireLooking), out colorKey);
 			// The colour key opens a coloured span, and "#REVERT#" closes it.
-			text = value + text + "#REVERT#";
+			localizedNameAndFaction = colorKey + localizedNameAndFaction + "#REVERT#";
 		}
-		return text;
+		return localizedNameAndFaction;
 	}
 
 	public Texture2D GetFactionIcon(StaticString size, Empire empireLooking)
