@@ -83,7 +83,7 @@ public class HeuristicValue
   {
     // Computed in double and cast back to float. Value 4 with operand 0.5 gives 2. A negative
     // Value with a fractional operand gives NaN.
-    Value = (float)Math.Pow((double)Value, (double)operand);
+    Value = (float)Math.Pow(Value, operand);
     LogOperation(AIHeuristicAnalyser.Scope.ScopeOperation.Power, operand, format, parameters);
   }
 
@@ -123,7 +123,7 @@ public class HeuristicValue
 
   public void Power(HeuristicValue operand, string format, params object[] parameters)
   {
-    Value = (float)Math.Pow((double)Value, (double)operand.Value);
+    Value = (float)Math.Pow(Value, operand.Value);
     LogOperation(AIHeuristicAnalyser.Scope.ScopeOperation.Power, operand, string.Format(format, parameters));
   }
 
@@ -235,9 +235,9 @@ public class HeuristicValue
       Log("Curve 'null', do nothing", new object[0]);
       return;
     }
-    float num = curve.Evaluate(Value);
-    Log("Curve '{0}', {1}->{2}", new object[] { curve.Name, Value, num });
-    Value = num;
+    float curveValue = curve.Evaluate(Value);
+    Log("Curve '{0}', {1}->{2}", new object[] { curve.Name, Value, curveValue });
+    Value = curveValue;
   }
 
   /// <summary>
@@ -284,10 +284,10 @@ public class HeuristicValue
     // instead of the root, which removes one wrapper level.
     if (scope.Data != null && scope.Data.Count == 1)
     {
-      AIHeuristicAnalyser.Scope scope2 = scope.Data[0] as AIHeuristicAnalyser.Scope;
-      if (scope2 != null && scope2.Operation == AIHeuristicAnalyser.Scope.ScopeOperation.Maximum)
+      AIHeuristicAnalyser.Scope childScope = scope.Data[0] as AIHeuristicAnalyser.Scope;
+      if (childScope != null && childScope.Operation == AIHeuristicAnalyser.Scope.ScopeOperation.Maximum)
       {
-        scope = scope2;
+        scope = childScope;
       }
     }
     DumpContextFrom(scope);
