@@ -47,10 +47,10 @@ public class InsideFramePostProcess : WorldViewTechniqueAncillary
         {
             // i % 2 and i / 2 give the corners (0,0), (1,0), (0,1), (1,1). Vertices span -1..1 at
             // z = 1 and the UVs span 0..1.
-            float num = i % 2;
-            float num2 = i / 2;
-            vertices[i] = new Vector3((2f * num) - 1f, (2f * num2) - 1f, 1f);
-            meshuvs[i] = new Vector2(num, num2);
+            float cornerX = i % 2;
+            float cornerY = i / 2;
+            vertices[i] = new Vector3((2f * cornerX) - 1f, (2f * cornerY) - 1f, 1f);
+            meshuvs[i] = new Vector2(cornerX, cornerY);
         }
         if (UnityGraphicObjectPool.Singleton == null)
         {
@@ -65,10 +65,10 @@ public class InsideFramePostProcess : WorldViewTechniqueAncillary
         this.mesh.SetIndices(triangles, MeshTopology.Triangles, 0);
         // Large bounds keep culling from rejecting the quad wherever the camera looks.
         this.mesh.bounds = new Bounds(Vector3.zero, new Vector3(1000f, 1000f, 1000f));
-        ICameraService service = Services.GetService<ICameraService>();
-        Diagnostics.Assert(service != null);
-        Diagnostics.Assert(service.Camera != null);
-        this.gameCamera = service.Camera;
+        ICameraService cameraService = Services.GetService<ICameraService>();
+        Diagnostics.Assert(cameraService != null);
+        Diagnostics.Assert(cameraService.Camera != null);
+        this.gameCamera = cameraService.Camera;
         this.advancedVideoSettingsService = Services.GetService<IAdvancedVideoSettingsService>();
         this.loaded = true;
     }
@@ -98,12 +98,12 @@ public class InsideFramePostProcess : WorldViewTechniqueAncillary
         {
             float aspect = this.gameCamera.aspect;
             // Placed one unit past the near plane so the quad is not clipped.
-            float num2 = this.gameCamera.nearClipPlane + 1f;
+            float quadDistance = this.gameCamera.nearClipPlane + 1f;
             // Tangent of half the vertical field of view. At 60 degrees it is about 0.577, so at
             // distance 1.3 the half-height is about 0.75 and the quad exactly fills the view.
-            float num3 = (float)System.Math.Tan(((System.Math.PI * this.gameCamera.fieldOfView) * 0.5) / 180.0);
-            float num4 = num3 * aspect;
-            Matrix4x4 matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(num4 * num2, num3 * num2, 1f * num2));
+            float tanHalfFieldOfView = (float)System.Math.Tan(((System.Math.PI * this.gameCamera.fieldOfView) * 0.5) / 180.0);
+            float halfWidthRatio = tanHalfFieldOfView * aspect;
+            Matrix4x4 matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(halfWidthRatio * quadDistance, tanHalfFieldOfView * quadDistance, 1f * quadDistance));
             // Drawn only for the game camera, without casting or receiving shadows.
             Graphics.DrawMesh(this.mesh, this.gameCamera.transform.localToWorldMatrix * matrix, this.material, 0, this.gameCamera, 0, null, false, false);
         }
