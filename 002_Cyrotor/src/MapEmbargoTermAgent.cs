@@ -38,13 +38,13 @@ public class MapEmbargoTermAgent : DiplomaticTermAgent
         base.ComputeValue();
         // Mirrors the map exchange score before its clamp: an exchange value of -0.5 gives 0.5
         // here, and any positive exchange value clamps to 0.
-        float num = -this.mapExchangeTermAgent.GetValueBeforeClamp();
+        float heuristicValue = -this.mapExchangeTermAgent.GetValueBeforeClamp();
         if (this.DiplomaticRelation.HasActiveAbility(DiplomaticAbilityDefinition.MapExchange))
         {
             // Only while map exchange is active do past vision disruptions lower this score, by
             // 0.2 per chaos point.
-            num -= 0.2f * this.DiplomaticRelation.VisionChaosScore;
+            heuristicValue -= 0.2f * this.DiplomaticRelation.VisionChaosScore;
         }
-        base.Value = Mathf.Clamp01(num);
+        base.Value = Mathf.Clamp01(heuristicValue);
     }
 }
