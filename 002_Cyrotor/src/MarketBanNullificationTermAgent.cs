@@ -53,11 +53,11 @@ public class MarketBanNullificationTermAgent : DiplomaticTermAgent
     protected override void ComputeValue()
     {
         base.ComputeValue();
-        float num = this.ComputeHeuristicBaseValue();
+        float heuristicValue = this.ComputeHeuristicBaseValue();
         // Each point of past market ban disruption removes 0.2 before the clamp, so a chaos score
         // of 5 or more cancels even a full 1.0.
-        num -= 0.2f * this.DiplomaticRelation.MarketBanChaosScore;
-        base.Value = Mathf.Clamp01(num);
+        heuristicValue -= 0.2f * this.DiplomaticRelation.MarketBanChaosScore;
+        base.Value = Mathf.Clamp01(heuristicValue);
     }
 
     private float ComputeHeuristicBaseValue()
@@ -70,12 +70,12 @@ public class MarketBanNullificationTermAgent : DiplomaticTermAgent
             return 0f;
         }
         float result = 0f;
-        float num = 0f;
+        float researchedMarketplaceTechnologyCount = 0f;
         // Counts our own researched marketplace technologies, 0 to 2. With both researched and the
         // default 45, the result is 90 / 100 = 0.9.
-        num += ((this.myEmpireDepartmentOfScience.GetTechnologyState(TechnologyDefinition.Names.MarketplaceMercenaries) != DepartmentOfScience.ConstructibleElement.State.Researched) ? 0f : 1f);
-        num += ((this.myEmpireDepartmentOfScience.GetTechnologyState(TechnologyDefinition.Names.MarketplaceResources) != DepartmentOfScience.ConstructibleElement.State.Researched) ? 0f : 1f);
-        result += num * this.bonusPerMarketplaceTechnology;
+        researchedMarketplaceTechnologyCount += ((this.myEmpireDepartmentOfScience.GetTechnologyState(TechnologyDefinition.Names.MarketplaceMercenaries) != DepartmentOfScience.ConstructibleElement.State.Researched) ? 0f : 1f);
+        researchedMarketplaceTechnologyCount += ((this.myEmpireDepartmentOfScience.GetTechnologyState(TechnologyDefinition.Names.MarketplaceResources) != DepartmentOfScience.ConstructibleElement.State.Researched) ? 0f : 1f);
+        result += researchedMarketplaceTechnologyCount * this.bonusPerMarketplaceTechnology;
         return result / 100f;
     }
 }
