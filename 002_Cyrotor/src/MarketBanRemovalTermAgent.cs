@@ -61,9 +61,9 @@ public class MarketBanRemovalTermAgent : DiplomaticTermAgent
         }
         // Attitude plus base, scaled by the multiplier: an attitude of 10 gives (10 + 75) * 1 /
         // 100 = 0.85. Results above 1 are clamped by the callers.
-        float num = base.GetValueFromAttitude();
-        num += this.baseValue;
-        num *= this.multiplier;
-        return num / 100f;
+        float heuristicValue = base.GetValueFromAttitude();
+        heuristicValue += this.baseValue;
+        heuristicValue *= this.multiplier;
+        return heuristicValue / 100f;
     }
 }
