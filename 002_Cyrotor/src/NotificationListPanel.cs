@@ -77,49 +77,49 @@ public class NotificationListPanel : GuiPanel
                 {
                     // The last child is taken as the newest entry; its key toggles that entry's
                     // panel.
-                    List<NotificationItem> list = this.NotificationTable.GetChildren<NotificationItem>(true);
-                    if (list.Count > 0)
+                    List<NotificationItem> notificationItems = this.NotificationTable.GetChildren<NotificationItem>(true);
+                    if (notificationItems.Count > 0)
                     {
-                        NotificationItem item = list[list.Count - 1];
-                        if (item.GuiNotification.Open)
+                        NotificationItem newestItem = notificationItems[notificationItems.Count - 1];
+                        if (newestItem.GuiNotification.Open)
                         {
-                            base.GuiService.Hide(item.GuiNotification.GuiNotificationPanelType);
+                            base.GuiService.Hide(newestItem.GuiNotification.GuiNotificationPanelType);
                         }
                         else
                         {
                             // Only the first open entry is hidden before opening the newest, on
                             // the expectation that at most one is open at a time.
-                            for (int j = 0; j < list.Count; j++)
+                            for (int j = 0; j < notificationItems.Count; j++)
                             {
-                                NotificationItem item2 = list[j];
-                                if (item2.GuiNotification.Open)
+                                NotificationItem openItem = notificationItems[j];
+                                if (openItem.GuiNotification.Open)
                                 {
-                                    base.GuiService.Hide(item2.GuiNotification.GuiNotificationPanelType);
+                                    base.GuiService.Hide(openItem.GuiNotification.GuiNotificationPanelType);
                                     break;
                                 }
                             }
-                            item.GuiNotification.Open = true;
-                            item.SendMessage("OnToggleEventCB", item.Toggle.gameObject, SendMessageOptions.DontRequireReceiver);
+                            newestItem.GuiNotification.Open = true;
+                            newestItem.SendMessage("OnToggleEventCB", newestItem.Toggle.gameObject, SendMessageOptions.DontRequireReceiver);
                         }
                     }
                 }
                 else if (this.keyMapperService.GetKeyDown(KeyAction.ControlBindingsAcceptNotification))
                 {
-                    List<NotificationItem> list2 = this.NotificationTable.GetChildren<NotificationItem>(true);
-                    if (list2.Count > 0)
+                    List<NotificationItem> notificationItems = this.NotificationTable.GetChildren<NotificationItem>(true);
+                    if (notificationItems.Count > 0)
                     {
-                        for (int i = 0; i < list2.Count; i++)
+                        for (int i = 0; i < notificationItems.Count; i++)
                         {
-                            NotificationItem item3 = list2[i];
-                            if (item3.GuiNotification.Open)
+                            NotificationItem notificationItem = notificationItems[i];
+                            if (notificationItem.GuiNotification.Open)
                             {
                                 GuiPanel[] guiPanelArray;
-                                if ((base.GuiService.TryGetGuiPanelByType(item3.GuiNotification.GuiNotificationPanelType, out guiPanelArray) && (guiPanelArray != null)) && (guiPanelArray.Length > 0))
+                                if ((base.GuiService.TryGetGuiPanelByType(notificationItem.GuiNotification.GuiNotificationPanelType, out guiPanelArray) && (guiPanelArray != null)) && (guiPanelArray.Length > 0))
                                 {
-                                    NotificationPanelBase base2 = guiPanelArray[0] as NotificationPanelBase;
-                                    if (base2 != null)
+                                    NotificationPanelBase notificationPanel = guiPanelArray[0] as NotificationPanelBase;
+                                    if (notificationPanel != null)
                                     {
-                                        AgeControlButton defaultAcceptationButton = base2.DefaultAcceptationButton;
+                                        AgeControlButton defaultAcceptationButton = notificationPanel.DefaultAcceptationButton;
                                         if (((defaultAcceptationButton != null) && (((AgeControl)defaultAcceptationButton).AgeTransform != null)) && ((((AgeControl)defaultAcceptationButton).AgeTransform.Enable && ((AgeControl)defaultAcceptationButton).AgeTransform.Visible) && (!string.IsNullOrEmpty(defaultAcceptationButton.OnActivateMethod) && (defaultAcceptationButton.OnActivateObject != null))))
                                         {
                                             defaultAcceptationButton.OnActivateObject.SendMessage(defaultAcceptationButton.OnActivateMethod, defaultAcceptationButton.gameObject);
@@ -189,7 +189,7 @@ public class NotificationListPanel : GuiPanel
     /// </summary>
     public bool HandleRightClick()
     {
-        bool flag = false;
+        bool dismissed = false;
         Rect rect = new Rect();
         List<NotificationItem> list = this.NotificationTable.GetChildren<NotificationItem>(true);
         for (int i = 0; i < list.Count; i++)
@@ -198,10 +198,10 @@ public class NotificationListPanel : GuiPanel
             if (rect.Contains(AgeManager.Instance.Cursor))
             {
                 list[i].SendMessage("OnDismissItemCB", list[i].gameObject);
-                flag = true;
+                dismissed = true;
             }
         }
-        return flag;
+        return dismissed;
     }
 
     public override void RefreshContent()
@@ -393,12 +393,12 @@ public class NotificationListPanel : GuiPanel
 
     private void OnToggleExpandCB(GameObject obj)
     {
-        AgeControlToggle component = obj.GetComponent<AgeControlToggle>();
-        base.AgeTransform.StartAllModifiers(component.State, false);
+        AgeControlToggle toggle = obj.GetComponent<AgeControlToggle>();
+        base.AgeTransform.StartAllModifiers(toggle.State, false);
         List<NotificationItem> list = this.NotificationTable.GetChildren<NotificationItem>(true);
         for (int i = 0; i < list.Count; i++)
         {
-            list[i].AnimateExpand(component.State);
+            list[i].AnimateExpand(toggle.State);
         }
     }
 
@@ -420,11 +420,11 @@ public class NotificationListPanel : GuiPanel
                             GuiElement element;
                             if (base.GuiService.GuiPanelHelper.TryGetGuiElement(list[i].GuiNotification.RaisedEvent.EventName, out element))
                             {
-                                ExtendedGuiElement element2 = element as ExtendedGuiElement;
+                                ExtendedGuiElement extendedElement = element as ExtendedGuiElement;
                                 // An empty sound name plays nothing.
-                                if (((element2 != null) && (element2.Sounds != null)) && (element2.Sounds[GuiNotification.OnLoadEvent] != string.Empty))
+                                if (((extendedElement != null) && (extendedElement.Sounds != null)) && (extendedElement.Sounds[GuiNotification.OnLoadEvent] != string.Empty))
                                 {
-                                    AgeAudio.AgeAudioInterface.PlaySound(element2.Sounds[GuiNotification.OnLoadEvent]);
+                                    AgeAudio.AgeAudioInterface.PlaySound(extendedElement.Sounds[GuiNotification.OnLoadEvent]);
                                 }
                             }
                         }
@@ -433,14 +433,14 @@ public class NotificationListPanel : GuiPanel
                 }
             case CollectionChangeAction.Remove:
                 {
-                    List<NotificationItem> list2 = this.NotificationTable.GetChildren<NotificationItem>(true);
-                    for (int j = 0; j < list2.Count; j++)
+                    List<NotificationItem> list = this.NotificationTable.GetChildren<NotificationItem>(true);
+                    for (int j = 0; j < list.Count; j++)
                     {
-                        if (list2[j].GuiNotification == e.Element)
+                        if (list[j].GuiNotification == e.Element)
                         {
                             // Removed items only slide out here; the table is rebuilt after the
                             // animation by DoRefresh.
-                            list2[j].AnimateHorizontal(false);
+                            list[j].AnimateHorizontal(false);
                         }
                     }
                     break;
@@ -456,8 +456,8 @@ public class NotificationListPanel : GuiPanel
 
     private void SetupEvent(AgeTransform eventItem, GuiNotification guiEvent, int index)
     {
-        NotificationItem component = eventItem.GetComponent<NotificationItem>();
-        component.InitContent(guiEvent, base.gameObject, this.ExpandToggle.State);
+        NotificationItem notificationItem = eventItem.GetComponent<NotificationItem>();
+        notificationItem.InitContent(guiEvent, base.gameObject, this.ExpandToggle.State);
         // Hidden notifications keep a slot in the table but are disabled and fully transparent.
         eventItem.Enable = guiEvent.Visible;
         if (!guiEvent.Visible)
