@@ -25,8 +25,8 @@ public class NotificationPanelConstructionStopped : NotificationPanelConstructio
 	/// </summary>
 	protected override void SetLine(City city, ConstructibleElement constructibleElement, GuiNotificationConstructionStatus constructionNofitication, int rank, AgeTransform lineTransform)
 	{
-		ConstructionStoppedLine component = lineTransform.GetComponent<ConstructionStoppedLine>();
-		if (component == null)
+		ConstructionStoppedLine constructionStoppedLine = lineTransform.GetComponent<ConstructionStoppedLine>();
+		if (constructionStoppedLine == null)
 		{
 			return;
 		}
@@ -37,6 +37,6 @@ public class NotificationPanelConstructionStopped : NotificationPanelConstructio
 		{
 			cause = causes[rank];
 		}
-		component.RefreshContent(city, constructibleElement, cause, base.gameObject);
+		constructionStoppedLine.RefreshContent(city, constructibleElement, cause, base.gameObject);
 	}
 }
