@@ -82,9 +82,9 @@ public class NotificationPanelDiplomaticRelationStateChange : NotificationPanelB
 						NewRelationTitle.Text = element.Title;
 						NewRelationTitle.AgeTransform.AgeTooltip.Content = element.Description;
 						NewRelationIcon.AgeTransform.AgeTooltip.Copy(NewRelationTitle.AgeTransform.AgeTooltip);
-						if (GuiService.GuiPanelHelper.TryGetTextureFromIcon(element, GuiPanel.IconSize.Small, out var texture2))
+						if (GuiService.GuiPanelHelper.TryGetTextureFromIcon(element, GuiPanel.IconSize.Small, out var texture))
 						{
-							NewRelationIcon.Image = texture2;
+							NewRelationIcon.Image = texture;
 						}
 					}
 				}
