@@ -45,30 +45,30 @@ public class NotificationPanelEncounterBase : NotificationPanelBase
 		// any check fails the panel logs the reason and hides at once.
 		if (guiNotification != null && notificationItem != null)
 		{
-			string arg = null;
+			string shutdownReason = null;
 			if (Encounter == null)
 			{
-				arg = "this.Encounter == null";
+				shutdownReason = "this.Encounter == null";
 			}
 			else if (Encounter.Contenders == null)
 			{
-				arg = "this.Encounter.Contenders == null";
+				shutdownReason = "this.Encounter.Contenders == null";
 			}
 			else if (base.Game == null)
 			{
-				arg = "this.Game == null";
+				shutdownReason = "this.Game == null";
 			}
 			else
 			{
 				IEncounterRepositoryService service = base.Game.Services.GetService<IEncounterRepositoryService>();
 				if (service == null || !service.Contains(Encounter.GUID))
 				{
-					arg = "encounterRepositoryService == null || !encounterRepositoryService.Contains(this.Encounter.GUID)";
+					shutdownReason = "encounterRepositoryService == null || !encounterRepositoryService.Contains(this.Encounter.GUID)";
 				}
 			}
-			if (!string.IsNullOrEmpty(arg))
+			if (!string.IsNullOrEmpty(shutdownReason))
 			{
-				Diagnostics.LogWarning("Emergency shutdown: \"{0}\".", arg);
+				Diagnostics.LogWarning("Emergency shutdown: \"{0}\".", shutdownReason);
 				// Hiding instantly avoids drawing content from an encounter that no longer exists.
 				Hide(instant: true);
 				return;
@@ -190,7 +190,7 @@ public class NotificationPanelEncounterBase : NotificationPanelBase
 	/// </summary>
 	private float GetContendersMilitaryPower(IEnumerable<Contender> oneSideContenders, Empire playerEmpire)
 	{
-		float num = 0f;
+		float totalMilitaryPower = 0f;
 		foreach (Contender oneSideContender in oneSideContenders)
 		{
 			// The player's own contenders count only while taking part in battle; other empires'
@@ -204,14 +204,14 @@ public class NotificationPanelEncounterBase : NotificationPanelBase
 			}
 			else if (base.Game != null)
 			{
-				IGameEntityRepositoryService service = base.Game.Services.GetService<IGameEntityRepositoryService>();
-				if (service != null && service.TryGetValue(oneSideContender.GUID, out var value))
+				IGameEntityRepositoryService gameEntityRepositoryService = base.Game.Services.GetService<IGameEntityRepositoryService>();
+				if (gameEntityRepositoryService != null && gameEntityRepositoryService.TryGetValue(oneSideContender.GUID, out var gameEntity))
 				{
-					Army army = value as Army;
+					Army army = gameEntity as Army;
 					if (army != null && army.IsCamouflaged)
 					{
-						IVisibilityService service2 = base.Game.Services.GetService<IVisibilityService>();
-						if (service2 != null && !service2.IsWorldPositionDetectedFor(army.WorldPosition, playerEmpire))
+						IVisibilityService visibilityService = base.Game.Services.GetService<IVisibilityService>();
+						if (visibilityService != null && !visibilityService.IsWorldPositionDetectedFor(army.WorldPosition, playerEmpire))
 						{
 							continue;
 						}
@@ -225,26 +225,26 @@ public class NotificationPanelEncounterBase : NotificationPanelBase
 			// Only the most recent snapshot counts, so a contender must have at least one
 			// snapshot.
 			ContenderSnapShot contenderSnapShot = oneSideContender.ContenderSnapShots[oneSideContender.ContenderSnapShots.Count - 1];
-			float num2 = 0f;
+			float contenderMilitaryPower = 0f;
 			// Units with zero health add nothing, and a contender with no living units is skipped.
-			List<UnitSnapShot> list = contenderSnapShot.UnitSnapShots.FindAll((UnitSnapShot unitSnapshot) => unitSnapshot.GetPropertyValue(SimulationProperties.Health) > 0f);
-			if (list.Count == 0)
+			List<UnitSnapShot> livingUnitSnapShots = contenderSnapShot.UnitSnapShots.FindAll((UnitSnapShot unitSnapshot) => unitSnapshot.GetPropertyValue(SimulationProperties.Health) > 0f);
+			if (livingUnitSnapShots.Count == 0)
 			{
 				continue;
 			}
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < livingUnitSnapShots.Count; i++)
 			{
-				num2 += list[i].GetPropertyValue(SimulationProperties.MilitaryPower);
+				contenderMilitaryPower += livingUnitSnapShots[i].GetPropertyValue(SimulationProperties.MilitaryPower);
 			}
 			// When the first snapshot's first unit is a reinforcement, the sum becomes an average;
 			// for example three living units of 10, 20 and 30 give 20 instead of 60.
 			if (oneSideContender.ContenderSnapShots.Count > 0 && oneSideContender.ContenderSnapShots[0].UnitSnapShots != null && oneSideContender.ContenderSnapShots[0].UnitSnapShots.Count > 0 && oneSideContender.ContenderSnapShots[0].UnitSnapShots[0].IsReinforcement)
 			{
-				num2 /= (float)list.Count;
+				contenderMilitaryPower /= (float)livingUnitSnapShots.Count;
 			}
-			num += num2;
+			totalMilitaryPower += contenderMilitaryPower;
 		}
-		return num;
+		return totalMilitaryPower;
 	}
 
 	private void OverrideTitle()
@@ -258,15 +258,15 @@ public class NotificationPanelEncounterBase : NotificationPanelBase
 	private void RefreshMilitaryPower()
 	{
 		// Both sides must have a main contender garrison, or First throws.
-		GuiGarrison guiGarrison = AlliedGuiGarrisons.First((GuiGarrison guiGarrison) => guiGarrison.IsMainContender);
-		GuiGarrison guiGarrison2 = EnemyGuiGarrisons.First((GuiGarrison guiGarrison) => guiGarrison.IsMainContender);
-		PlayerStrengthSector.TintColor = guiGarrison.GetEmpireColor(playerEmpire);
-		EnemyStrengthSector.TintColor = guiGarrison2.GetEmpireColor(playerEmpire);
-		float contendersMilitaryPower = GetContendersMilitaryPower(Encounter.GetAlliedContendersFromEmpire(playerEmpire), playerEmpire);
-		float contendersMilitaryPower2 = GetContendersMilitaryPower(Encounter.GetEnemiesContenderFromEmpire(playerEmpire), playerEmpire);
+		GuiGarrison alliedGuiGarrison = AlliedGuiGarrisons.First((GuiGarrison guiGarrison) => guiGarrison.IsMainContender);
+		GuiGarrison enemyGuiGarrison = EnemyGuiGarrisons.First((GuiGarrison guiGarrison) => guiGarrison.IsMainContender);
+		PlayerStrengthSector.TintColor = alliedGuiGarrison.GetEmpireColor(playerEmpire);
+		EnemyStrengthSector.TintColor = enemyGuiGarrison.GetEmpireColor(playerEmpire);
+		float alliedMilitaryPower = GetContendersMilitaryPower(Encounter.GetAlliedContendersFromEmpire(playerEmpire), playerEmpire);
+		float enemyMilitaryPower = GetContendersMilitaryPower(Encounter.GetEnemiesContenderFromEmpire(playerEmpire), playerEmpire);
 		// With no power on either side the circle splits evenly at 180 degrees, which also avoids
 		// dividing by zero.
-		if (contendersMilitaryPower + contendersMilitaryPower2 <= 0f)
+		if (alliedMilitaryPower + enemyMilitaryPower <= 0f)
 		{
 			PlayerStrengthSector.MinAngle = 180f;
 			EnemyStrengthSector.MaxAngle = PlayerStrengthSector.MinAngle;
@@ -275,7 +275,7 @@ public class NotificationPanelEncounterBase : NotificationPanelBase
 		{
 			// The player's share is rounded up in degrees; for example 30 against 70 gives 360
 			// minus 108, so 252, and both sectors meet there.
-			PlayerStrengthSector.MinAngle = 360f - Mathf.Ceil(360f * contendersMilitaryPower / (contendersMilitaryPower + contendersMilitaryPower2));
+			PlayerStrengthSector.MinAngle = 360f - Mathf.Ceil(360f * alliedMilitaryPower / (alliedMilitaryPower + enemyMilitaryPower));
 			EnemyStrengthSector.MaxAngle = PlayerStrengthSector.MinAngle;
 		}
 	}
