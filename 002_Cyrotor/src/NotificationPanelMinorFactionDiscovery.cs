@@ -75,11 +75,11 @@ public class NotificationPanelMinorFactionDiscovery : NotificationPanelBase
 			// The label is at least the scroll view's viewport height, and grows to fit its text.
 			Description.AgeTransform.Height = Mathf.Max(DescriptionSW.Viewport.Height, Description.Font.LineHeight * (float)Description.TextLines.Count);
 		}
-		IPlayerControllerRepositoryService service = base.Game.Services.GetService<IPlayerControllerRepositoryService>();
+		IPlayerControllerRepositoryService playerControllerRepositoryService = base.Game.Services.GetService<IPlayerControllerRepositoryService>();
 		// Without a player-controller service the faction slot is not set up.
-		if (service != null)
+		if (playerControllerRepositoryService != null)
 		{
-			MinorFactionSlot.SetupFactionSlot(eventMinorFactionDiscovery.MinorFaction, 0, null, service.ActivePlayerController.Empire as Empire);
+			MinorFactionSlot.SetupFactionSlot(eventMinorFactionDiscovery.MinorFaction, 0, null, playerControllerRepositoryService.ActivePlayerController.Empire as Empire);
 		}
 	}
 
@@ -91,8 +91,8 @@ public class NotificationPanelMinorFactionDiscovery : NotificationPanelBase
 	{
 		if (eventMinorFactionDiscovery != null)
 		{
-			IViewService service = Services.GetService<IViewService>();
-			service.SelectAndCenter(eventMinorFactionDiscovery.DiscoveryPosition);
+			IViewService viewService = Services.GetService<IViewService>();
+			viewService.SelectAndCenter(eventMinorFactionDiscovery.DiscoveryPosition);
 			Hide(instant: false);
 		}
 	}
