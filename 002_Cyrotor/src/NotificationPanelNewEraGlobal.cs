@@ -63,17 +63,17 @@ public class NotificationPanelNewEraGlobal : NotificationPanelBase
 	/// </summary>
 	private void SetupNewEraGlobalUnlock(AgeTransform tableitem, GuiNotificationNewEraGlobal.Unlock unlock, int index)
 	{
-		NewEraGlobalUnlockLine component = tableitem.GetComponent<NewEraGlobalUnlockLine>();
+		NewEraGlobalUnlockLine unlockLine = tableitem.GetComponent<NewEraGlobalUnlockLine>();
 		if (base.GuiService.GuiPanelHelper.TryGetGuiElement(unlock.Definition, out GuiElement element))
 		{
-			component.UnlockName.Text = element.Title;
-			component.UnlockName.AgeTransform.AgeTooltip.Content = (string)element.Name;
-			component.UnlockName.AgeTransform.AgeTooltip.Class = unlock.Category;
-			component.UnlockName.AgeTransform.AgeTooltip.ClientData = unlock.Quest;
+			unlockLine.UnlockName.Text = element.Title;
+			unlockLine.UnlockName.AgeTransform.AgeTooltip.Content = (string)element.Name;
+			unlockLine.UnlockName.AgeTransform.AgeTooltip.Class = unlock.Category;
+			unlockLine.UnlockName.AgeTransform.AgeTooltip.ClientData = unlock.Quest;
 			if (base.GuiService.GuiPanelHelper.TryGetTextureFromIcon(element, GuiPanel.IconSize.Small, out Texture2D texture2D))
 			{
-				component.UnlockIcon.Image = texture2D;
-				component.UnlockIcon.AgeTransform.AgeTooltip.Copy(component.UnlockName.AgeTransform.AgeTooltip);
+				unlockLine.UnlockIcon.Image = texture2D;
+				unlockLine.UnlockIcon.AgeTransform.AgeTooltip.Copy(unlockLine.UnlockName.AgeTransform.AgeTooltip);
 			}
 		}
 	}
