@@ -79,8 +79,8 @@ public class NotificationPanelResourceDiscovered : NotificationPanelBase
 						AgeTransform ageTransform = this.ResourceDiscoveredTable.GetChildren()[i];
 						ageTransform.Alpha = 1f;
 						ageTransform.Enable = true;
-						ResourceDiscoveredLine component = ageTransform.GetComponent<ResourceDiscoveredLine>();
-						component.RefreshContent(city, guiNotificationResourceDiscovered.ResourcesByContext[city.GUID][l], base.gameObject, this.resourceDefinitionDatabase);
+						ResourceDiscoveredLine resourceDiscoveredLine = ageTransform.GetComponent<ResourceDiscoveredLine>();
+						resourceDiscoveredLine.RefreshContent(city, guiNotificationResourceDiscovered.ResourcesByContext[city.GUID][l], base.gameObject, this.resourceDefinitionDatabase);
 						i++;
 					}
 				}
@@ -148,14 +148,14 @@ public class NotificationPanelResourceDiscovered : NotificationPanelBase
 
 	private void OnSelectCB(GameObject obj)
 	{
-		AgeControlButton component = obj.GetComponent<AgeControlButton>();
-		PointOfInterest pointOfInterest = component.OnActivateDataObject as PointOfInterest;
-		IViewService service = Services.GetService<IViewService>();
-		if (service != null)
+		AgeControlButton button = obj.GetComponent<AgeControlButton>();
+		PointOfInterest pointOfInterest = button.OnActivateDataObject as PointOfInterest;
+		IViewService viewService = Services.GetService<IViewService>();
+		if (viewService != null)
 		{
 			// Centres on the point of interest attached to the clicked row's button, then closes
 			// the notification.
-			service.SelectAndCenter(pointOfInterest, true);
+			viewService.SelectAndCenter(pointOfInterest, true);
 		}
 		if (this.guiNotification != null)
 		{
