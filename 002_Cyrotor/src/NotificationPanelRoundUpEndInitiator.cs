@@ -63,14 +63,14 @@ public class NotificationPanelRoundUpEndInitiator : NotificationPanelRoundUpEndB
 					if (unit != null && eventRoundUpEndInitiator.AntiSpyResults[i] != DepartmentOfIntelligence.AntiSpyResult.None)
 					{
 						this.detectedSpies.Add(unit);
-						DepartmentOfIntelligence.AntiSpyResult item = eventRoundUpEndInitiator.AntiSpyResults[i];
+						DepartmentOfIntelligence.AntiSpyResult antiSpyResult = eventRoundUpEndInitiator.AntiSpyResults[i];
 						// Wounded is shown as Injured once the unit's injured value equals its
 						// maximum.
-						if (item == DepartmentOfIntelligence.AntiSpyResult.Wounded && unit.GetPropertyValue(SimulationProperties.CurrentInjuredValue) == unit.GetPropertyValue(SimulationProperties.MaximumInjuredValue))
+						if (antiSpyResult == DepartmentOfIntelligence.AntiSpyResult.Wounded && unit.GetPropertyValue(SimulationProperties.CurrentInjuredValue) == unit.GetPropertyValue(SimulationProperties.MaximumInjuredValue))
 						{
-							item = DepartmentOfIntelligence.AntiSpyResult.Injured;
+							antiSpyResult = DepartmentOfIntelligence.AntiSpyResult.Injured;
 						}
-						this.results.Add(item);
+						this.results.Add(antiSpyResult);
 					}
 				}
 			}
@@ -116,10 +116,10 @@ public class NotificationPanelRoundUpEndInitiator : NotificationPanelRoundUpEndB
 
 	private void RefreshRoundUpLine(AgeTransform tableitem, Unit spy, int index)
 	{
-		RoundUpResultLine component = tableitem.GetComponent<RoundUpResultLine>();
+		RoundUpResultLine roundUpResultLine = tableitem.GetComponent<RoundUpResultLine>();
 		// The row index matches the results list because rows are built from detectedSpies in the
 		// same order.
-		component.RefreshContent(spy, "%NotificationRoundUpInitiatorAntiSpyFormat", this.results[index], base.GuiService.GuiPanelHelper);
+		roundUpResultLine.RefreshContent(spy, "%NotificationRoundUpInitiatorAntiSpyFormat", this.results[index], base.GuiService.GuiPanelHelper);
 	}
 
 	private void OnShowLocationCB(GameObject obj)
@@ -130,14 +130,14 @@ public class NotificationPanelRoundUpEndInitiator : NotificationPanelRoundUpEndB
 			EventRoundUpEndInitiator eventRoundUpEndInitiator = guiNotificationRoundUpEndInitiator.RaisedEvent as EventRoundUpEndInitiator;
 			if (eventRoundUpEndInitiator != null)
 			{
-				IGameEntityRepositoryService service = base.Game.Services.GetService<IGameEntityRepositoryService>();
+				IGameEntityRepositoryService gameEntityRepositoryService = base.Game.Services.GetService<IGameEntityRepositoryService>();
 				IGameEntity gameEntity = null;
-				if (service.TryGetValue(eventRoundUpEndInitiator.TargetedCity, out gameEntity))
+				if (gameEntityRepositoryService.TryGetValue(eventRoundUpEndInitiator.TargetedCity, out gameEntity))
 				{
-					IViewService service2 = Services.GetService<IViewService>();
-					if (service2 != null && gameEntity is City)
+					IViewService viewService = Services.GetService<IViewService>();
+					if (viewService != null && gameEntity is City)
 					{
-						service2.SelectAndCenter(gameEntity as City, true);
+						viewService.SelectAndCenter(gameEntity as City, true);
 						// The panel hides only after centring on a resolved City.
 						this.Hide(false);
 					}
