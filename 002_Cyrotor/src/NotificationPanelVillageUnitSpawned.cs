@@ -129,11 +129,11 @@ public class NotificationPanelVillageUnitSpawned : NotificationPanelBase
 
   private void OnVillageUnitSpawnedClickCB(GameObject obj)
   {
-    // A button whose data does not parse leaves num at 0, which builds GUID 0 and simply fails the
+    // A button whose data does not parse leaves guidValue at 0, which builds GUID 0 and simply fails the
     // lookup below.
-    int num = 0;
-    int.TryParse(obj.GetComponent<AgeControlButton>().OnActivateData, out num);
-    GameEntityGUID key = new GameEntityGUID((ulong) num);
+    int guidValue = 0;
+    int.TryParse(obj.GetComponent<AgeControlButton>().OnActivateData, out guidValue);
+    GameEntityGUID key = new GameEntityGUID((ulong) guidValue);
     IGameEntity entity;
     if (this.GameEntityRepositoryService.TryGetValue(key, out entity) && entity is Unit)
     {
@@ -159,7 +159,7 @@ public class NotificationPanelVillageUnitSpawned : NotificationPanelBase
 
   private void RefreshVillageUnitSpawned(AgeTransform tableitem, Unit unit, int index)
   {
-    VillageUnitSpawnedLine component = tableitem.GetComponent<VillageUnitSpawnedLine>();
-    component.RefreshContent(unit, this.gameObject);
+    VillageUnitSpawnedLine villageUnitSpawnedLine = tableitem.GetComponent<VillageUnitSpawnedLine>();
+    villageUnitSpawnedLine.RefreshContent(unit, this.gameObject);
   }
 }
