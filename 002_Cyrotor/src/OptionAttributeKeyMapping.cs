@@ -231,13 +231,13 @@ public class OptionAttributeKeyMapping : OptionAttributeItem
 		int keyIndex = this.keyMappingService.GetKeyIndex(this.tempKeyConfig);
 		// int.MaxValue means no other action uses this config; any other value is the conflicting
 		// KeyAction, and the user is asked before it is overridden.
-		if (keyIndex != 2147483647)
+		if (keyIndex != int.MaxValue)
 		{
 			this.LeftKeyMapField.KeyMapStartTime = int.MaxValue;
 			this.RightKeyMapField.KeyMapStartTime = int.MaxValue;
-			string arg = this.tempKeyConfig.ToString();
-			string arg2 = AgeLocalizer.Instance.LocalizeString("%Option" + ((KeyAction)keyIndex).ToString() + "Title");
-			string message = string.Format(AgeLocalizer.Instance.LocalizeString("%SameBindingConfirmMessage"), arg, arg2);
+			string keyConfigText = this.tempKeyConfig.ToString();
+			string conflictingActionTitle = AgeLocalizer.Instance.LocalizeString("%Option" + ((KeyAction)keyIndex).ToString() + "Title");
+			string message = string.Format(AgeLocalizer.Instance.LocalizeString("%SameBindingConfirmMessage"), keyConfigText, conflictingActionTitle);
 			MessagePanel.Instance.Show(message, string.Empty, MessagePanelButtons.YesNo, new MessagePanel.EventHandler(this.OnOverrideKey), MessagePanelType.IMPORTANT, new MessagePanelButton[0]);
 		}
 		else
