@@ -98,13 +98,13 @@ public class OrderAllocateEncounterDroppableTo : Order
             this.EmpireIndexes[i] = reader.ReadInt32();
         }
 
-		int length2 = reader.ReadInt32();
-		this.DroppableByEmpireIndex = new IDroppable[length2][];
+		int empireCount = reader.ReadInt32();
+		this.DroppableByEmpireIndex = new IDroppable[empireCount][];
 
         for (int i = 0; i < this.DroppableByEmpireIndex.Length; i++)
 		{
-			int length3 = reader.ReadInt32();
-			this.DroppableByEmpireIndex[i] = new IDroppable[length3];
+			int droppableCount = reader.ReadInt32();
+			this.DroppableByEmpireIndex[i] = new IDroppable[droppableCount];
 
 			for (int j = 0; j < this.DroppableByEmpireIndex[i].Length; j++)
 			{
