@@ -164,8 +164,8 @@ public class OrderChangeSeason : Cyrotor.Unity.Game.Orders.Order
         this.NewSeasonName = reader.ReadString();
         this.OldSeasonName = reader.ReadString();
         this.CurrentSeasonIntensityName = reader.ReadString();
-        int num = reader.ReadInt32();
-        this.Seasons = new OrderChangeSeason.PackedSeason[num];
+        int seasonCount = reader.ReadInt32();
+        this.Seasons = new OrderChangeSeason.PackedSeason[seasonCount];
         for (int i = 0; i < this.Seasons.Length; i++)
         {
             this.Seasons[i].Name = reader.ReadString();
@@ -175,12 +175,12 @@ public class OrderChangeSeason : Cyrotor.Unity.Game.Orders.Order
             this.Seasons[i].EndTurn = reader.ReadInt32();
         }
         this.PickedSeasonEffectName = reader.ReadString();
-        byte b = reader.ReadByte();
+        byte count = reader.ReadByte();
         // A count of 0 unpacks as null, not an empty array. This matches the null the constructor
         // leaves when there is no list.
-        if (b > 0)
+        if (count > 0)
         {
-            this.PreselectedSeasonEffectNames = new string[(int)b];
+            this.PreselectedSeasonEffectNames = new string[count];
             for (int j = 0; j < this.PreselectedSeasonEffectNames.Length; j++)
             {
                 this.PreselectedSeasonEffectNames[j] = reader.ReadString();
@@ -192,10 +192,10 @@ public class OrderChangeSeason : Cyrotor.Unity.Game.Orders.Order
         }
         // The votes list has its own count, even though it is normally the same length as the
         // names list.
-        b = reader.ReadByte();
-        if (b > 0)
+        count = reader.ReadByte();
+        if (count > 0)
         {
-            this.PreselectedSeasonEffectBaseVotes = new int[(int)b];
+            this.PreselectedSeasonEffectBaseVotes = new int[count];
             for (int k = 0; k < this.PreselectedSeasonEffectBaseVotes.Length; k++)
             {
                 this.PreselectedSeasonEffectBaseVotes[k] = reader.ReadInt32();
