@@ -51,11 +51,11 @@ public class OrderImmolateUnits : Order
 	public override void Unpack(System.IO.BinaryReader reader)
 	{
 		base.Unpack(reader);
-		int num = System.Net.IPAddress.NetworkToHostOrder(reader.ReadInt32());
+		int unitCount = System.Net.IPAddress.NetworkToHostOrder(reader.ReadInt32());
 		// 8 bytes per GUID. A count above remaining bytes / 8 throws before the array is
 		// allocated.
-		OrderImmolateUnits.CheckCount(reader, num, 8);
-		this.ImmolateUnitGuids = new GameEntityGUID[num];
+		OrderImmolateUnits.CheckCount(reader, unitCount, 8);
+		this.ImmolateUnitGuids = new GameEntityGUID[unitCount];
 		for (int i = 0; i < this.ImmolateUnitGuids.Length; i++)
 		{
 			this.ImmolateUnitGuids[i] = reader.ReadUInt64();
