@@ -143,8 +143,8 @@ public class PanelFeatureDiplomaticTermPriceModifiers : Cyrotor.Unity.Gui.GuiPan
 		this.ModifiersContainer.Height = this.ModifiersContainer.Height + (tableItem.Height + this.ModifiersContainer.VerticalSpacing);
 		// An odd row height adds one extra pixel to the container. For example, a height of 15
 		// floors to 7, and 7 * 2 = 14 is not 15, so the container grows by 16 + spacing.
-		float num = Mathf.Floor(tableItem.Height * 0.5f);
-		if (num * 2f != tableItem.Height)
+		float halfHeight = Mathf.Floor(tableItem.Height * 0.5f);
+		if (halfHeight * 2f != tableItem.Height)
 		{
 			this.ModifiersContainer.Height = this.ModifiersContainer.Height + 1f;
 		}
