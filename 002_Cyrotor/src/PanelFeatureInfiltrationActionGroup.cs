@@ -105,16 +105,16 @@ public class PanelFeatureInfiltrationActionGroup : GuiPanelFeature
 
 	protected virtual void RefreshInfiltrationActionTableItem(AgeTransform tableItem, InfiltrationAction tooltipData, int index)
 	{
-		InfiltrationActionItem component = tableItem.GetComponent<InfiltrationActionItem>();
-		if (component == null)
+		InfiltrationActionItem infiltrationActionItem = tableItem.GetComponent<InfiltrationActionItem>();
+		if (infiltrationActionItem == null)
 		{
 			return;
 		}
-		component.Initialize(base.GuiService);
+		infiltrationActionItem.Initialize(base.GuiService);
 		// Items stack: each one starts at the table's running height, which then grows by its
 		// height, spacing and both margins.
-		component.AgeTransform.Y = InfiltrationActionTable.Height;
-		component.Show(activePlayerEmpire, tooltipData, infiltrationActionGroup, index);
-		InfiltrationActionTable.Height += component.AgeTransform.Height + InfiltrationActionTable.VerticalSpacing + InfiltrationActionTable.VerticalMargin * 2f;
+		infiltrationActionItem.AgeTransform.Y = InfiltrationActionTable.Height;
+		infiltrationActionItem.Show(activePlayerEmpire, tooltipData, infiltrationActionGroup, index);
+		InfiltrationActionTable.Height += infiltrationActionItem.AgeTransform.Height + InfiltrationActionTable.VerticalSpacing + InfiltrationActionTable.VerticalMargin * 2f;
 	}
 }
