@@ -78,8 +78,8 @@ public class PingManager : GameAncillary, IPingService, IPingServiceManager
     {
         // Half of one frame time is taken out as local processing delay. For example, with a delta
         // time of 0.02 s, 0.01 s is subtracted.
-        double num = UnityEngine.Mathf.Max(UnityEngine.Time.fixedDeltaTime, UnityEngine.Time.deltaTime) * 0.5f;
-        double latency = Session.Time - serverPingMessage.SessionTime - num - serverPingMessage.HalvedServerDelta;
+        double halvedClientDelta = UnityEngine.Mathf.Max(UnityEngine.Time.fixedDeltaTime, UnityEngine.Time.deltaTime) * 0.5f;
+        double latency = Session.Time - serverPingMessage.SessionTime - halvedClientDelta - serverPingMessage.HalvedServerDelta;
         // Clamped at zero, because the subtracted delays can exceed the measured round trip.
         latency = (latency < 0.0) ? 0.0 : latency;
         this.latencySamples.Enqueue(latency);
@@ -88,7 +88,7 @@ public class PingManager : GameAncillary, IPingService, IPingServiceManager
             AverageLatency = this.latencySamples.Average(),
             SentSessionTime = serverPingMessage.SessionTime,
             ReceivedSessionTime = Session.Time,
-            HalvedClientDelta = num,
+            HalvedClientDelta = halvedClientDelta,
             HalvedServerDelta = serverPingMessage.HalvedServerDelta,
             SamplesUsedInAverage = this.latencySamples.Count
         };
