@@ -67,17 +67,17 @@ public class PirateCouncil : Agency, IXmlSerializable
 			{
 				Empire = Empire as global::Empire
 			};
-			Fortress value = fortress;
-			reader.ReadElementSerializable(ref value);
-			if (value != null)
+			Fortress loadedFortress = fortress;
+			reader.ReadElementSerializable(ref loadedFortress);
+			if (loadedFortress != null)
 			{
-				for (int k = 0; k < value.Facilities.Count; k++)
+				for (int k = 0; k < loadedFortress.Facilities.Count; k++)
 				{
 					// Facilities are rebound to this empire after deserialisation; AttachFortress
 					// does the same, but only when the fortress passes its empire check.
-					value.Facilities[k].Empire = Empire as global::Empire;
+					loadedFortress.Facilities[k].Empire = Empire as global::Empire;
 				}
-				AttachFortress(value);
+				AttachFortress(loadedFortress);
 			}
 		}
 
@@ -239,9 +239,9 @@ public class PirateCouncil : Agency, IXmlSerializable
 
 	public List<Fortress> GetRegionFortresses(Region region)
 	{
-		List<Fortress> list = new List<Fortress>();
-		FillRegionFortresses(region, list);
-		return list;
+		List<Fortress> regionFortresses = new List<Fortress>();
+		FillRegionFortresses(region, regionFortresses);
+		return regionFortresses;
 	}
 
 	public void FillRegionFortresses(Region region, List<Fortress> regionFortresses)
@@ -264,13 +264,13 @@ public class PirateCouncil : Agency, IXmlSerializable
 		if (!facility.SimulationObject.Tags.Contains(Fortress.RevealedFacility)) return false;
 
 		PointOfInterestTemplate pointOfInterestTemplate = facility.PointOfInterestDefinition.PointOfInterestTemplate;
-		string value;
-		if (!pointOfInterestTemplate.Properties.TryGetValue("FacilityImprovement", out value))
+		string facilityImprovement;
+		if (!pointOfInterestTemplate.Properties.TryGetValue("FacilityImprovement", out facilityImprovement))
 		{
 			return false;
 		}
 
-		return value == "FacilityUnique4" || value == "FacilityUnique5" || value == "FacilityUnique6";
+		return facilityImprovement == "FacilityUnique4" || facilityImprovement == "FacilityUnique5" || facilityImprovement == "FacilityUnique6";
 	}
 
 	public void LoadFortresses(List<Region> regions)
@@ -278,17 +278,17 @@ public class PirateCouncil : Agency, IXmlSerializable
 		GameEntityGUID guid = GameEntityRepositoryService.GenerateGUID();
 		SimulationDescriptor valueClass = null;
 		SimulationDescriptorDatabase.TryGetValue("ClassFortress", out valueClass);
-		SimulationDescriptor value = null;
-		SimulationDescriptorDatabase.TryGetValue("NavalEmpireGarrison", out value);
-		DepartmentOfIndustry agency = Empire.GetAgency<DepartmentOfIndustry>();
-		string value2;
+		SimulationDescriptor garrisonDescriptor = null;
+		SimulationDescriptorDatabase.TryGetValue("NavalEmpireGarrison", out garrisonDescriptor);
+		DepartmentOfIndustry departmentOfIndustry = Empire.GetAgency<DepartmentOfIndustry>();
+		string poiType;
 		SimulationDescriptor valueDefinition = SimulationDescriptorDatabase.GetValue("NavalEmpireFortress");
 		for (int i = 0; i < regions.Count; i++)
 		{
 			for (int j = 0; j < regions[i].PointOfInterests.Length; j++)
 			{
 				// Only points of interest whose Type is Citadel become fortresses.
-				if (!regions[i].PointOfInterests[j].PointOfInterestDefinition.TryGetValue("Type", out value2) || !(value2 == "Citadel"))
+				if (!regions[i].PointOfInterests[j].PointOfInterestDefinition.TryGetValue("Type", out poiType) || !(poiType == "Citadel"))
 				{
 					continue;
 				}
@@ -300,16 +300,16 @@ public class PirateCouncil : Agency, IXmlSerializable
 					PointOfInterest = regions[i].PointOfInterests[j],
 					WorldPosition = regions[i].PointOfInterests[j].WorldPosition
 				};
-				Fortress fortress2 = fortress;
-				fortress2.AddDescriptor(valueClass, false);
-				fortress2.AddDescriptor(value, false);
-				fortress2.AddDescriptor(valueDefinition, false);
-				AddCitadelAndFacilitiesToFortress(ref fortress2);
+				Fortress attachedFortress = fortress;
+				attachedFortress.AddDescriptor(valueClass, false);
+				attachedFortress.AddDescriptor(garrisonDescriptor, false);
+				attachedFortress.AddDescriptor(valueDefinition, false);
+				AddCitadelAndFacilitiesToFortress(ref attachedFortress);
 				
-				AttachFortress(fortress2);
-				if (agency != null)
+				AttachFortress(attachedFortress);
+				if (departmentOfIndustry != null)
 				{
-					agency.AddQueueTo(fortress2);
+					departmentOfIndustry.AddQueueTo(attachedFortress);
 				}
 			}
 		}
@@ -376,10 +376,10 @@ public class PirateCouncil : Agency, IXmlSerializable
 		if (fortress != null)
 		{
 			// The list is kept sorted by GUID so BinarySearch works; a negative result is the
-			// bitwise complement of the insertion index, so ~num keeps the order. A duplicate GUID
+			// bitwise complement of the insertion index, so ~index keeps the order. A duplicate GUID
 			// is logged and not inserted.
-			int num = fortresses.BinarySearch((Fortress match) => match.GUID.CompareTo(fortress.GUID));
-			if (num >= 0)
+			int index = fortresses.BinarySearch((Fortress match) => match.GUID.CompareTo(fortress.GUID));
+			if (index >= 0)
 			{
 				Diagnostics.LogWarning("The pirate council was asked to add a fortress (guid #{0}) but it is already present in its list of fortresses.", new object[]
 				{
@@ -388,7 +388,7 @@ public class PirateCouncil : Agency, IXmlSerializable
 			}
 			else
 			{
-				fortresses.Insert(~num, fortress);
+				fortresses.Insert(~index, fortress);
 			}
 		}
 	}
@@ -397,20 +397,20 @@ public class PirateCouncil : Agency, IXmlSerializable
 	{
 		// Relies on the same GUID ordering as RegisterFortress; a fortress not in the list is
 		// ignored and nothing is unregistered or detached.
-		int num = fortresses.BinarySearch((Fortress match) => match.GUID.CompareTo(fortress.GUID));
-		if (num < 0)
+		int index = fortresses.BinarySearch((Fortress match) => match.GUID.CompareTo(fortress.GUID));
+		if (index < 0)
 		{
 			return;
 		}
 		fortress.Region = null;
-		fortresses.RemoveAt(num);
+		fortresses.RemoveAt(index);
 		GameEntityRepositoryService.Unregister(fortress);
 		Empire.RemoveChild(fortress);
 		
-		DepartmentOfIndustry agency = Empire.GetAgency<DepartmentOfIndustry>();
-		if (agency != null)
+		DepartmentOfIndustry departmentOfIndustry = Empire.GetAgency<DepartmentOfIndustry>();
+		if (departmentOfIndustry != null)
 		{
-			agency.RemoveQueueFrom(fortress);
+			departmentOfIndustry.RemoveQueueFrom(fortress);
 		}
 	}
 	protected override IEnumerator OnInitialize()
@@ -481,8 +481,8 @@ public class PirateCouncil : Agency, IXmlSerializable
 		if (stockpilesInterpreterContext == null)
 		{
 			stockpilesInterpreterContext = new InterpreterContext(null);
-			string value = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<string>("Gameplay/Agencies/PirateCouncil/Facilities/StockpileCooldownFormula");
-			stockpilesFormulaTokens = Interpreter.InfixTransform(value);
+			string formula = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<string>("Gameplay/Agencies/PirateCouncil/Facilities/StockpileCooldownFormula");
+			stockpilesFormulaTokens = Interpreter.InfixTransform(formula);
 		}
 
 		if (facility.Empire == null)
@@ -491,11 +491,11 @@ public class PirateCouncil : Agency, IXmlSerializable
 		}
 
 		stockpilesInterpreterContext.SimulationObject = facility.Empire.SimulationObject;
-		float num = (float)Interpreter.Execute(stockpilesFormulaTokens, stockpilesInterpreterContext);
+		float cooldown = (float)Interpreter.Execute(stockpilesFormulaTokens, stockpilesInterpreterContext);
 
 		// The formula result is truncated and clamped to at least 1, e.g. 0.7 becomes 1, so a
 		// stockpile always needs at least one tick.
-		return Mathf.Max(1, (int)num);
+		return Mathf.Max(1, (int)cooldown);
 	}
 
 	private void AttachFortress(Fortress fortress)
@@ -628,17 +628,17 @@ public class PirateCouncil : Agency, IXmlSerializable
 
                 if (!dict.ContainsKey(fortress.Orientation))
                 {
-                    var value = new List<Fortress>();
-                    value.Add(fortress);
-                    dict.Add(fortress.Orientation, value);
+                    var orientationFortresses = new List<Fortress>();
+                    orientationFortresses.Add(fortress);
+                    dict.Add(fortress.Orientation, orientationFortresses);
                 }
                 else
                 {
-                    List<Fortress> value;
-                    if (dict.TryGetValue(fortress.Orientation, out value))
+                    List<Fortress> orientationFortresses;
+                    if (dict.TryGetValue(fortress.Orientation, out orientationFortresses))
                     {
-                        value.Add(fortress);
-                        dict[fortress.Orientation] = value;
+                        orientationFortresses.Add(fortress);
+                        dict[fortress.Orientation] = orientationFortresses;
                     }
                 }
             }
@@ -911,12 +911,12 @@ public class PirateCouncil : Agency, IXmlSerializable
 	private void UpdateFacilityMalus(PointOfInterest facility, string facilityName, string propertyBaseName)
 	{
 		PointOfInterestTemplate template = facility.PointOfInterestDefinition.PointOfInterestTemplate;
-		string value;
-		if (!template.Properties.TryGetValue("FacilityImprovement", out value))
+		string facilityImprovement;
+		if (!template.Properties.TryGetValue("FacilityImprovement", out facilityImprovement))
 		{
 			return;
 		}
-		if (value != facilityName)
+		if (facilityImprovement != facilityName)
 		{
 			return;
 		}
@@ -942,36 +942,36 @@ public class PirateCouncil : Agency, IXmlSerializable
 			}
 		}
 
-		float b = facility.GetPropertyValue(propertyBaseName + "Bonus");
-		float b2 = facility.GetPropertyValue(propertyBaseName + "FlatBonus");
+		float bonus = facility.GetPropertyValue(propertyBaseName + "Bonus");
+		float flatBonus = facility.GetPropertyValue(propertyBaseName + "FlatBonus");
 		// The malus is the facility's bonus times the count, negated, e.g. bonus 2 with 3
 		// fortresses gives -6 for every other major empire.
-		float value2 = b * fortressOccupiedCount * -1f;
-		float value3 = b2;
+		float malus = bonus * fortressOccupiedCount * -1f;
+		float flatMalus = flatBonus;
 		var game = GameService.Game as Game;
 		for (int i = 0; i < game.Empires.Length; i++)
 		{
 			var empire = game.Empires[i];
 			if (!(empire is MajorEmpire)) continue;
 			
-			float value4;
-			float value5;
+			float empireMalus;
+			float empireFlatMalus;
 
 			// The owning empire gets zero malus; every other major empire gets the full malus and
 			// flat malus.
 			if (empire != facility.Empire)
 			{
-				value4 = value2;
-				value5 = value3;
+				empireMalus = malus;
+				empireFlatMalus = flatMalus;
 			}
 			else
 			{
-				value4 = 0f;
-				value5 = 0f;
+				empireMalus = 0f;
+				empireFlatMalus = 0f;
 			}
 
-			empire.SetPropertyBaseValue(propertyBaseName + "Malus", value4);
-			empire.SetPropertyBaseValue(propertyBaseName + "FlatMalus", value5);
+			empire.SetPropertyBaseValue(propertyBaseName + "Malus", empireMalus);
+			empire.SetPropertyBaseValue(propertyBaseName + "FlatMalus", empireFlatMalus);
 			empire.Refresh();
 		}
 	}
@@ -1006,14 +1006,14 @@ public class PirateCouncil : Agency, IXmlSerializable
 					continue;
 				}
 				PointOfInterestTemplate pointOfInterestTemplate = Fortresses[i].Facilities[j].PointOfInterestDefinition.PointOfInterestTemplate;
-				string value;
+				string eraRequired;
 
-				if (!pointOfInterestTemplate.Properties.TryGetValue("EraRequired", out value))
+				if (!pointOfInterestTemplate.Properties.TryGetValue("EraRequired", out eraRequired))
 				{
 					continue;
 				}
 
-				if (int.Parse(value) <= era)
+				if (int.Parse(eraRequired) <= era)
 				{
 					UnlockFacility(Fortresses[i].Facilities[j]);
 
@@ -1037,10 +1037,10 @@ public class PirateCouncil : Agency, IXmlSerializable
 
 	private float ComputeFortressRegenModifier(Fortress fortress)
 	{
-		float num = fortress.Empire.GetPropertyValue(SimulationProperties.InOwnedRegionUnitRegenModifier);
+		float regenModifier = fortress.Empire.GetPropertyValue(SimulationProperties.InOwnedRegionUnitRegenModifier);
 		float propertyValue = fortress.GetPropertyValue(SimulationProperties.InGarrisonRegenModifier);
-		num += propertyValue;
-		return num;
+		regenModifier += propertyValue;
+		return regenModifier;
 	}
 
 	private IEnumerator GameClientState_Turn_Begin_UpdateFortressesState(string context, string name)
