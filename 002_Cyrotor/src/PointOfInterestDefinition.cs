@@ -36,8 +36,8 @@ public class PointOfInterestDefinition : IBinarySerializable
 		// Clearing first lets a reload replace earlier overrides. Add throws if the stream repeats
 		// a key.
 		overrides.Clear();
-		int num = reader.ReadInt32();
-		for (int i = 0; i < num; i++)
+		int overrideCount = reader.ReadInt32();
+		for (int i = 0; i < overrideCount; i++)
 		{
 			string key = reader.ReadString();
 			string value = reader.ReadString();
@@ -85,11 +85,11 @@ public class PointOfInterestDefinition : IBinarySerializable
 		}
 		if (this.PointOfInterestTemplate != null)
 		{
-			foreach (KeyValuePair<StaticString, string> kvp2 in this.PointOfInterestTemplate.Properties)
+			foreach (KeyValuePair<StaticString, string> templateProperty in this.PointOfInterestTemplate.Properties)
 			{
-				if (!overrides.ContainsKey(kvp2.Key))
+				if (!overrides.ContainsKey(templateProperty.Key))
 				{
-					yield return kvp2;
+					yield return templateProperty;
 				}
 			}
 		}
