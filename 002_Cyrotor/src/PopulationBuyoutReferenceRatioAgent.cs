@@ -62,13 +62,13 @@ public class PopulationBuyoutReferenceRatioAgent : SimulationAgent
 	protected override void ComputeInitValue()
 	{
 		base.ComputeInitValue();
-		float propertyValue = this.city.GetPropertyValue(SimulationProperties.NetCityMoney);
+		float netCityMoney = this.city.GetPropertyValue(SimulationProperties.NetCityMoney);
 		float populationBuyOutCost = DepartmentOfTheTreasury.GetPopulationBuyOutCost(this.city);
-		float num = this.moneyIncomeBuyoutPercent * populationBuyOutCost;
+		float referenceIncome = this.moneyIncomeBuyoutPercent * populationBuyOutCost;
 		// Zero or negative income scores 0, e.g. income 10 against cost 90 * 0.33 = 29.7 gives
 		// about 0.34.
-		float num2 = (propertyValue <= 0f) ? 0f : (propertyValue / num);
-		base.ValueInit = Math.Max(base.ValueMin, Math.Min(num2, base.ValueMax));
+		float incomeRatio = (netCityMoney <= 0f) ? 0f : (netCityMoney / referenceIncome);
+		base.ValueInit = Math.Max(base.ValueMin, Math.Min(incomeRatio, base.ValueMax));
 	}
  
 	protected override void ComputeValue()
@@ -78,10 +78,10 @@ public class PopulationBuyoutReferenceRatioAgent : SimulationAgent
 		Diagnostics.Assert(this.netCityMoneyAgent != null);
 		float unnormalizedValue = this.netCityMoneyAgent.UnnormalizedValue;
 		float populationBuyOutCost = DepartmentOfTheTreasury.GetPopulationBuyOutCost(this.city);
-		float num = this.moneyIncomeBuyoutPercent * populationBuyOutCost;
+		float referenceIncome = this.moneyIncomeBuyoutPercent * populationBuyOutCost;
 		// A zero buyout cost makes the divisor zero for positive income, so the ratio is then only
 		// bounded by the clamp.
-		float num2 = (unnormalizedValue <= 0f) ? 0f : (unnormalizedValue / num);
-		base.Value = Math.Max(base.ValueMin, Math.Min(num2, base.ValueMax));
+		float incomeRatio = (unnormalizedValue <= 0f) ? 0f : (unnormalizedValue / referenceIncome);
+		base.Value = Math.Max(base.ValueMin, Math.Min(incomeRatio, base.ValueMax));
 	}
 }
