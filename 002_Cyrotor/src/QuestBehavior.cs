@@ -107,8 +107,8 @@ public abstract class QuestBehavior : ArmyBehavior
             return BehaviorNodeReturnCode.Failure;
         }
         // Choose best
-        float num = float.MaxValue;
-        IGarrisonWithPosition garrisonWithPosition = null;
+        float closestDistance = float.MaxValue;
+        IGarrisonWithPosition closestTarget = null;
         for (int i = 0; i < army.TargetAround.Count; i++)
         {
             // Null entries and armies without an empire are skipped, so a non-empty list can still
@@ -118,17 +118,17 @@ public abstract class QuestBehavior : ArmyBehavior
                 continue;
             }
             float distance = worldPositionService.GetDistance(army.Garrison.WorldPosition, army.TargetAround[i].WorldPosition);
-            if (distance < num)
+            if (distance < closestDistance)
             {
-                num = distance;
-                garrisonWithPosition = army.TargetAround[i];
+                closestDistance = distance;
+                closestTarget = army.TargetAround[i];
             }
         }
-        if (garrisonWithPosition == null)
+        if (closestTarget == null)
         {
             return BehaviorNodeReturnCode.Failure;
         }
-        army.MainAttackableTarget = garrisonWithPosition;
+        army.MainAttackableTarget = closestTarget;
         // Clearing the roaming point makes the army pick a fresh one after it drops this target.
         army.RoamingNextPosition = WorldPosition.Invalid;
         return BehaviorNodeReturnCode.Success;
@@ -136,14 +136,14 @@ public abstract class QuestBehavior : ArmyBehavior
 
     public BehaviorNodeReturnCode ChooseNewRoamingRegion(QuestArmy army)
     {
-        float num = float.MaxValue;
-        Region region = null;
+        float closestDistance = float.MaxValue;
+        Region closestRegion = null;
         // Only neighbours of the current region are candidates; if none qualify the region stays
         // the same and the node still succeeds.
-        Region region2 = worldPositionService.GetRegion(army.CurrentRoamingRegionIndex);
-        for (int i = 0; i < region2.Borders.Length; i++)
+        Region currentRegion = worldPositionService.GetRegion(army.CurrentRoamingRegionIndex);
+        for (int i = 0; i < currentRegion.Borders.Length; i++)
         {
-            Region.Border border = region2.Borders[i];
+            Region.Border border = currentRegion.Borders[i];
             Region neighbourRegion = worldPositionService.GetRegion(border.NeighbourRegionIndex);
             // Not going and wasteland
             if (neighbourRegion.IsWasteland)
@@ -152,22 +152,22 @@ public abstract class QuestBehavior : ArmyBehavior
             }
 
             // Stay on the right continent (sea or land)
-            if (neighbourRegion.IsLand != region2.IsLand)
+            if (neighbourRegion.IsLand != currentRegion.IsLand)
             {
                 continue;
             }
 
             // keep the closest for the AI army only
             float distance = worldPositionService.GetDistance(army.Army.WorldPosition, neighbourRegion.Barycenter);
-            if ((distance < num))
+            if ((distance < closestDistance))
             {
-                num = distance;
-                region = neighbourRegion;
+                closestDistance = distance;
+                closestRegion = neighbourRegion;
             }
         }
-        if (region != null)
+        if (closestRegion != null)
         {
-            army.CurrentRoamingRegionIndex = region.Index;
+            army.CurrentRoamingRegionIndex = closestRegion.Index;
         }
         return BehaviorNodeReturnCode.Success;
     }
@@ -199,26 +199,26 @@ public abstract class QuestBehavior : ArmyBehavior
         DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
         for (int i = 0; i < agency.Armies.Count; i++)
         {
-            Army army2 = agency.Armies[i];
-            int regionIndex = worldPositionService.GetRegionIndex(army2.WorldPosition);
+            Army otherArmy = agency.Armies[i];
+            int regionIndex = worldPositionService.GetRegionIndex(otherArmy.WorldPosition);
             // Only armies in the current roaming region count, not everything within vision.
             if (regionOnly && regionIndex != army.CurrentRoamingRegionIndex)
             {
                 continue;
             }
-            if (navalOnly && !army2.IsNaval)
+            if (navalOnly && !otherArmy.IsNaval)
             {
                 continue;
             }
-            if (!IsTargetVisible(army, army2))
+            if (!IsTargetVisible(army, otherArmy))
             {
                 continue;
             }
-            if (army2.IsPrivateers)
+            if (otherArmy.IsPrivateers)
             {
                 continue;
             }
-            army.TargetAround.Add(army2);
+            army.TargetAround.Add(otherArmy);
         }
     }
 
@@ -308,7 +308,7 @@ public abstract class QuestBehavior : ArmyBehavior
     /// </summary>
     private WorldPosition GetRandomRoamingPosition(QuestArmy army, Func<WorldPosition, bool> whiteFilter = null)
     {
-        int num = 0;
+        int farthestDistance = 0;
         WorldPosition result = WorldPosition.Invalid;
         int seed = (int)(ulong)army.Garrison.GUID;
         System.Random random = new System.Random(seed + army.CurrentRoamingRegionIndex);
@@ -324,11 +324,11 @@ public abstract class QuestBehavior : ArmyBehavior
                 {
                     continue;
                 }
-                int num2 = worldPositionService.GetDistance(army.Garrison.WorldPosition, border.WorldPositions[j]);
-                // num starts at 0, so a tile at distance 0 is never chosen.
-                if (num < num2)
+                int distance = worldPositionService.GetDistance(army.Garrison.WorldPosition, border.WorldPositions[j]);
+                // farthestDistance starts at 0, so a tile at distance 0 is never chosen.
+                if (farthestDistance < distance)
                 {
-                    num = num2;
+                    farthestDistance = distance;
                     result = border.WorldPositions[j];
                 }
             }
@@ -345,15 +345,15 @@ public abstract class QuestBehavior : ArmyBehavior
 
     private bool IsTargetVisible(QuestArmy army, IGarrisonWithPosition target)
     {
-        int num = worldPositionService.GetDistance(army.Army.WorldPosition, target.WorldPosition);
+        int distance = worldPositionService.GetDistance(army.Army.WorldPosition, target.WorldPosition);
         int lineOfSightVisionRange = army.Army.LineOfSightVisionRange;
-        if (num > lineOfSightVisionRange)
+        if (distance > lineOfSightVisionRange)
         {
             return false;
         }
-        Army army2 = target as Army;
+        Army targetArmy = target as Army;
         // Camouflaged armies also have to be within detection range, not just vision range.
-        if (army2 != null && army2.IsCamouflaged && num > army.Army.LineOfSightDetectionRange)
+        if (targetArmy != null && targetArmy.IsCamouflaged && distance > army.Army.LineOfSightDetectionRange)
         {
             return false;
         }
