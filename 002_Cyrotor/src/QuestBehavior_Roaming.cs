@@ -81,7 +81,7 @@ public class QuestBehavior_Roaming : QuestBehavior
             hasValidMainTargetCondition,
             waitAction
         });
-        Selector<QuestArmy> selector2 = new Selector<QuestArmy>(new BehaviorNode<QuestArmy>[]
+        Selector<QuestArmy> engageTarget = new Selector<QuestArmy>(new BehaviorNode<QuestArmy>[]
         {
             attackMain,
             moveToMain,
@@ -90,7 +90,7 @@ public class QuestBehavior_Roaming : QuestBehavior
         Sequence<QuestArmy> seaMonsterThere = new Sequence<QuestArmy>(new BehaviorNode<QuestArmy>[]
         {
             selectTarget,
-            selector2
+            engageTarget
         });
         Sequence<QuestArmy> normalStuff = new Sequence<QuestArmy>(new BehaviorNode<QuestArmy>[]
         {
