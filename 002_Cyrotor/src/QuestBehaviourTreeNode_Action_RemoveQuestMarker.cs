@@ -23,25 +23,25 @@ public class QuestBehaviourTreeNode_Action_RemoveQuestMarker : QuestBehaviourTre
 
 	protected override State Execute(QuestBehaviour questBehaviour, params object[] parameters)
 	{
-		IGameService service = Services.GetService<IGameService>();
-		if (service == null)
+		IGameService gameService = Services.GetService<IGameService>();
+		if (gameService == null)
 		{
 			Diagnostics.LogError("Unable to retrieve the game service.");
 			return State.Failure;
 		}
-		IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
-		if (service2 == null)
+		IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
+		if (gameEntityRepositoryService == null)
 		{
 			Diagnostics.LogError("Unable to retrieve the game entity repository service.");
 			return State.Failure;
 		}
-		IQuestManagementService service3 = service.Game.Services.GetService<IQuestManagementService>();
-		if (service3 == null)
+		IQuestManagementService questManagementService = gameService.Game.Services.GetService<IQuestManagementService>();
+		if (questManagementService == null)
 		{
 			Diagnostics.LogError("Unable to retrieve the quest management service.");
 			return State.Failure;
 		}
-		QuestMarker[] array = null;
+		QuestMarker[] questMarkers = null;
 		// A marker variable takes precedence. The entity variable is only read when
 		// TargetQuestMarkerVarName is empty.
 		if (!string.IsNullOrEmpty(this.TargetQuestMarkerVarName))
@@ -68,21 +68,21 @@ public class QuestBehaviourTreeNode_Action_RemoveQuestMarker : QuestBehaviourTre
 				});
 				return State.Failure;
 			}
-			QuestMarker item;
-			if (!service3.TryGetMarkerByGUID(guid, out item))
+			QuestMarker targetMarker;
+			if (!questManagementService.TryGetMarkerByGUID(guid, out targetMarker))
 			{
 				// A marker that no longer exists counts as already removed.
 				return State.Success;
 			}
-			array = new QuestMarker[]
+			questMarkers = new QuestMarker[]
 			{
-				item
+				targetMarker
 			};
 		}
 		else if (!string.IsNullOrEmpty(this.TargetEntityVarName))
 		{
-			QuestVariable questVariableByName2 = questBehaviour.GetQuestVariableByName(this.TargetEntityVarName);
-			if (questVariableByName2 == null)
+			QuestVariable questVariableByName = questBehaviour.GetQuestVariableByName(this.TargetEntityVarName);
+			if (questVariableByName == null)
 			{
 				Diagnostics.LogError("Unable to retrieve the TargetEntityVarName '{0}' in quest {1}.", new object[]
 				{
@@ -91,7 +91,7 @@ public class QuestBehaviourTreeNode_Action_RemoveQuestMarker : QuestBehaviourTre
 				});
 				return State.Failure;
 			}
-			IGameEntity gameEntity = questVariableByName2.Object as IGameEntity;
+			IGameEntity gameEntity = questVariableByName.Object as IGameEntity;
 			if (gameEntity == null)
 			{
 				Diagnostics.LogError("TargetEntityVarName ('{0}') is not a game entity in quest {1}.", new object[]
@@ -103,10 +103,10 @@ public class QuestBehaviourTreeNode_Action_RemoveQuestMarker : QuestBehaviourTre
 			}
 			// An entity with no bound markers gives an empty array, so the node succeeds without
 			// pushing anything.
-			array = service3.GetMarkersByBoundTargetGUID(gameEntity.GUID).ToArray<QuestMarker>();
+			questMarkers = questManagementService.GetMarkersByBoundTargetGUID(gameEntity.GUID).ToArray<QuestMarker>();
 		}
 		// Only reached when both variable names are empty.
-		if (array == null)
+		if (questMarkers == null)
 		{
 			Diagnostics.LogError("Action_RemoveQuestMarker: could not find any quest markers");
 			return State.Failure;
@@ -114,14 +114,13 @@ public class QuestBehaviourTreeNode_Action_RemoveQuestMarker : QuestBehaviourTre
 		if (this.OnlyNonInteractible)
 		{
 			// Keeps only markers that ignore interaction.
-			array = (from marker in array
+			questMarkers = (from marker in questMarkers
 			where marker.IgnoreInteraction
 			select marker).ToArray<QuestMarker>();
 		}
-		QuestMarker[] array2 = array;
-		for (int i = 0; i < array2.Length; i++)
+		for (int i = 0; i < questMarkers.Length; i++)
 		{
-			QuestMarker questMarker = array2[i];
+			QuestMarker questMarker = questMarkers[i];
 			QuestInstruction_UpdateQuestMarker instruction = new QuestInstruction_UpdateQuestMarker
 			{
 				BoundTargetGUID = questMarker.BoundTargetGUID,
