@@ -52,9 +52,9 @@ public class QuestBehaviourTreeNode_ConditionCheck_IsArmyOnWeatherTile : QuestBe
 			// An initiator with no armies gives Failure.
 			for (int i = 0; i < agency.Armies.Count; i++)
 			{
-				Army army2 = agency.Armies[i];
-				WeatherDefinition weatherDefinitionAtPosition2 = this.weatherService.GetWeatherDefinitionAtPosition(army2.WorldPosition);
-				if (weatherDefinitionAtPosition2 != null && weatherDefinitionAtPosition2.Name == this.WeatherName)
+				Army army = agency.Armies[i];
+				WeatherDefinition weatherDefinitionAtPosition = this.weatherService.GetWeatherDefinitionAtPosition(army.WorldPosition);
+				if (weatherDefinitionAtPosition != null && weatherDefinitionAtPosition.Name == this.WeatherName)
 				{
 					return Cyrotor.Unity.AI.BehaviourTree.State.Success;
 				}
@@ -65,9 +65,9 @@ public class QuestBehaviourTreeNode_ConditionCheck_IsArmyOnWeatherTile : QuestBe
 
 	public override bool Initialize(QuestBehaviour questBehaviour)
 	{
-		IGameService service = Services.GetService<IGameService>();
-		Diagnostics.Assert(service != null);
-		Game game = service.Game as Game;
+		IGameService gameService = Services.GetService<IGameService>();
+		Diagnostics.Assert(gameService != null);
+		Game game = gameService.Game as Game;
 		// These failures return false without logging anything.
 		if (game == null)
 		{
@@ -88,15 +88,15 @@ public class QuestBehaviourTreeNode_ConditionCheck_IsArmyOnWeatherTile : QuestBe
 		// armies are checked.
 		if (this.ArmyGUID == GameEntityGUID.Zero && !string.IsNullOrEmpty(this.ArmyGUIDVarName))
 		{
-			ulong num;
-			if (questBehaviour.TryGetQuestVariableValueByName(this.ArmyGUIDVarName, out num))
+			ulong armyGuid;
+			if (questBehaviour.TryGetQuestVariableValueByName(this.ArmyGUIDVarName, out armyGuid))
 			{
-				if (num == 0uL)
+				if (armyGuid == 0uL)
 				{
 					Diagnostics.LogError("QuestBehaviourTreeNode_ConditionCheck_IsArmyAlive : Army guid is invalid");
 					return false;
 				}
-				this.ArmyGUID = num;
+				this.ArmyGUID = armyGuid;
 			}
 			else
 			{
