@@ -24,8 +24,8 @@ public class QuestTargetRegion : QuestTarget
         {
             return false;
         }
-        var other2 = other as QuestTargetRegion;
-        return this.RegionIndex == other2.RegionIndex;
+        var otherRegion = other as QuestTargetRegion;
+        return this.RegionIndex == otherRegion.RegionIndex;
     }
 
     public override void ReadXml(XmlReader reader)
