@@ -106,7 +106,7 @@ public class QueueGuiItem : MonoBehaviour
 						currentStock += construction.CurrentConstructionStock[j].Stock;
 					}
 				}
-				float value = 0f;
+				float carriedStock = 0f;
 				ConstructionResourceStock constructionResourceStock = null;
 				// The surplus list carries each resource's leftover from earlier queue rows. The
 				// first time a resource appears, the city's stock seeds it and an entry is added,
@@ -116,11 +116,11 @@ public class QueueGuiItem : MonoBehaviour
 					constructionResourceStock = previousConstructionSurplus.Find((ConstructionResourceStock match) => match.PropertyName == construction.ConstructibleElement.Costs[i].ResourceName);
 					if (constructionResourceStock != null)
 					{
-						value = constructionResourceStock.Stock;
+						carriedStock = constructionResourceStock.Stock;
 					}
 					else
 					{
-						if (!agency.TryGetResourceStockValue(city.SimulationObject, construction.ConstructibleElement.Costs[i].ResourceName, out value))
+						if (!agency.TryGetResourceStockValue(city.SimulationObject, construction.ConstructibleElement.Costs[i].ResourceName, out carriedStock))
 						{
 							Cyrotor.Diagnostics.LogError("Can't get resource stock value (resource name: '{0}') on simulation object (name: '{1}').", construction.ConstructibleElement.Costs[i].ResourceName, city.SimulationObject.Name);
 						}
@@ -130,7 +130,7 @@ public class QueueGuiItem : MonoBehaviour
 				}
 				int numberOfTurns = 0;
 				// Example: cost 100, stock 30, carried 20 gives 50 still needed.
-				float remainingCost = productionCostWithBonus - currentStock - value;
+				float remainingCost = productionCostWithBonus - currentStock - carriedStock;
 				if (remainingCost <= 0f)
 				{
 					numberOfTurns = 0;
@@ -179,12 +179,12 @@ public class QueueGuiItem : MonoBehaviour
 			}
 			for (int k = 0; k < construction.ConstructibleElement.Costs.Length; k++)
 			{
-				IConstructionCost constructionCost2 = construction.ConstructibleElement.Costs[k];
-				if (constructionCost2.InstantOnCompletion)
+				IConstructionCost constructionCost = construction.ConstructibleElement.Costs[k];
+				if (constructionCost.InstantOnCompletion)
 				{
 					// Negative because the check is for a withdrawal of that amount.
-					float instantCost = -DepartmentOfTheTreasury.GetProductionCostWithBonus(city.SimulationObject, construction.ConstructibleElement, constructionCost2);
-					if (!agency.IsTransferOfResourcePossible(city, constructionCost2.ResourceName, ref instantCost))
+					float instantCost = -DepartmentOfTheTreasury.GetProductionCostWithBonus(city.SimulationObject, construction.ConstructibleElement, constructionCost);
+					if (!agency.IsTransferOfResourcePossible(city, constructionCost.ResourceName, ref instantCost))
 					{
 						worstNumberOfTurn = int.MaxValue;
 						break;
@@ -293,9 +293,9 @@ public class QueueGuiItem : MonoBehaviour
 			if (guiService.GuiPanelHelper.TryGetGuiElement(construction.ConstructibleElement.Name, out var element))
 			{
 				ItemName.Text = element.Title;
-				if (guiService.GuiPanelHelper.TryGetTextureFromIcon(element, GuiPanel.IconSize.Small, out var image2))
+				if (guiService.GuiPanelHelper.TryGetTextureFromIcon(element, GuiPanel.IconSize.Small, out var image))
 				{
-					ItemImage.Image = image2;
+					ItemImage.Image = image;
 				}
 			}
 		}
@@ -366,8 +366,8 @@ public class QueueGuiItem : MonoBehaviour
 		}
 		else
 		{
-			int displayedTurns2 = Mathf.Max(1, alreadyPassedTurns);
-			TurnValue.Text = FormatNumberOfTurns(displayedTurns2);
+			int displayedTurns = Mathf.Max(1, alreadyPassedTurns);
+			TurnValue.Text = FormatNumberOfTurns(displayedTurns);
 		}
 		// Rows whose prerequisites fail are dimmed.
 		AgeTransform.Alpha = ((!checkPrerequisites) ? 0.666f : 1f);
