@@ -33,14 +33,14 @@ public class ResearchEmbargoTermAgent : DiplomaticTermAgent
 		base.ComputeValue();
 		// Negates the research agreement score, so the embargo only scores above zero when that
 		// score is negative.
-		float num = -this.researchAgreementTermAgent.GetValueBeforeClamp();
+		float heuristicValue = -this.researchAgreementTermAgent.GetValueBeforeClamp();
 		if (base.DiplomaticRelation.HasActiveAbility(DiplomaticAbilityDefinition.ResearchAgreement))
 		{
 			// An active agreement lowers the embargo further by a fifth of the research chaos
 			// score.
-			num -= 0.2f * base.DiplomaticRelation.ResearchChaosScore;
+			heuristicValue -= 0.2f * base.DiplomaticRelation.ResearchChaosScore;
 		}
-		this.Value = Mathf.Clamp01(num);
+		this.Value = Mathf.Clamp01(heuristicValue);
 	}
 
 	private ResearchAgreementTermAgent researchAgreementTermAgent;
