@@ -185,8 +185,8 @@ public class RoundReport
 		{
 			while (enumerator.MoveNext())
 			{
-				RoundContenderReport current = enumerator.Current;
-				text += current.ToString();
+				RoundContenderReport contenderReport = enumerator.Current;
+				text += contenderReport.ToString();
 			}
 		}
 		finally
@@ -225,8 +225,8 @@ public class RoundReport
 		}
 		this.PhaseIndex = reader.ReadInt32();
 		this.RoundIndex = reader.ReadInt32();
-		int num = reader.ReadInt32();
-		for (int i = 0; i < num; i++)
+		int contenderReportCount = reader.ReadInt32();
+		for (int i = 0; i < contenderReportCount; i++)
 		{
 			// Zero is overwritten by the contender report's Unpack.
 			RoundContenderReport roundContenderReport = new RoundContenderReport(GameEntityGUID.Zero);
