@@ -73,28 +73,28 @@ public class SeasonDefinition : DatatableElement
         }
         // Without a context simulation object, prerequisites are not checked, and every entry that
         // has references is included.
-        bool flag = context != null && context.SimulationObject != null;
+        bool checkPrerequisites = context != null && context.SimulationObject != null;
         for (int i = 0; i < this.SimulationDatas.Length; i++)
         {
             SimulationData simulationData = this.SimulationDatas[i];
             if (simulationData.SimulationDescriptorReferences != null)
             {
-                bool flag2 = true;
+                bool prerequisitesMet = true;
                 if (simulationData.Prerequisites != null)
                 {
-                    if (flag)
+                    if (checkPrerequisites)
                     {
                         for (int j = 0; j < simulationData.Prerequisites.Length; j++)
                         {
                             if (!simulationData.Prerequisites[j].Check(context.SimulationObject))
                             {
-                                flag2 = false;
+                                prerequisitesMet = false;
                                 break;
                             }
                         }
                     }
                 }
-                if (flag2)
+                if (prerequisitesMet)
                 {
                     simulationDescriptorReferences.AddRange(simulationData.SimulationDescriptorReferences);
                 }
