@@ -61,9 +61,9 @@ public class SortedLinesTable : MonoBehaviour
 
 		public int Compare(AgeTransform left, AgeTransform right)
 		{
-			SortedLine component = left.GetComponent<SortedLine>();
-			SortedLine component2 = right.GetComponent<SortedLine>();
-			return component.CompareTo(component2, this.fields, this.orders);
+			SortedLine leftLine = left.GetComponent<SortedLine>();
+			SortedLine rightLine = right.GetComponent<SortedLine>();
+			return leftLine.CompareTo(rightLine, this.fields, this.orders);
 		}
 
 		/// <summary>
@@ -79,19 +79,19 @@ public class SortedLinesTable : MonoBehaviour
 				this.orders[0] = -this.orders[0];
 				return;
 			}
-			List<string> range = this.fields;
-			List<int> range2 = this.orders;
-			if (range.Contains(field))
+			List<string> previousFields = this.fields;
+			List<int> previousOrders = this.orders;
+			if (previousFields.Contains(field))
 			{
-				this.orders.RemoveAt(range.IndexOf(field));
-				range.Remove(field);
+				this.orders.RemoveAt(previousFields.IndexOf(field));
+				previousFields.Remove(field);
 			}
 			this.fields = new List<string>();
 			this.orders = new List<int>();
 			this.fields.Add(field);
-			this.fields.AddRange(range);
+			this.fields.AddRange(previousFields);
 			this.orders.Add(1);
-			this.orders.AddRange(range2);
+			this.orders.AddRange(previousOrders);
 		}
 	}
 }
