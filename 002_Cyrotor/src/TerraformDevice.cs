@@ -309,7 +309,7 @@ public class TerraformDevice : SimulationObjectWrapper, ILineOfSightEntity, IGam
         get { return (int)Math.Ceiling(this.GetPropertyValue(SimulationProperties.DeviceRange)); }
         set
         {
-            this.SimulationObject.GetProperty(SimulationProperties.DeviceRange).Value = (float)value;
+            this.SimulationObject.GetProperty(SimulationProperties.DeviceRange).Value = value;
             this.Refresh(false);
         }
     }
