@@ -84,28 +84,28 @@ public class TerrainCursorTarget : CursorTarget, IWorldPositionable, ICategoryPr
     {
         if (selected)
         {
-            Cyrotor.Unity.Game.IGameService service = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
-            if (service != null && service.Game != null)
+            Cyrotor.Unity.Game.IGameService gameService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
+            if (gameService != null && gameService.Game != null)
             {
-                IWorldPositionningService service2 = service.Game.Services.GetService<IWorldPositionningService>();
-                if (service2 != null)
+                IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
+                if (worldPositionningService != null)
                 {
-                    District district = service2.GetDistrict(this.WorldPosition);
+                    District district = worldPositionningService.GetDistrict(this.WorldPosition);
                     if (district != null)
                     {
-                        IPlayerControllerRepositoryService service3 = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
-                        if (service3 != null)
+                        IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+                        if (playerControllerRepositoryService != null)
                         {
-                            Cyrotor.Diagnostics.Assert(service3.ActivePlayerController != null);
-                            Cyrotor.Diagnostics.Assert(service3.ActivePlayerController.Empire != null);
+                            Cyrotor.Diagnostics.Assert(playerControllerRepositoryService.ActivePlayerController != null);
+                            Cyrotor.Diagnostics.Assert(playerControllerRepositoryService.ActivePlayerController.Empire != null);
                             // The district cursor opens only for the active player's own
                             // districts; other districts leave the cursor unchanged.
-                            if (service3.ActivePlayerController.Empire.Index == district.Empire.Index)
+                            if (playerControllerRepositoryService.ActivePlayerController.Empire.Index == district.Empire.Index)
                             {
-                                Cyrotor.Unity.View.ICursorService service4 = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.View.ICursorService>();
-                                if (service4 != null)
+                                Cyrotor.Unity.View.ICursorService cursorService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.View.ICursorService>();
+                                if (cursorService != null)
                                 {
-                                    service4.ChangeCursor(typeof(DistrictWorldCursor), new object[] { this, district, district.City });
+                                    cursorService.ChangeCursor(typeof(DistrictWorldCursor), new object[] { this, district, district.City });
                                 }
                             }
                         }
