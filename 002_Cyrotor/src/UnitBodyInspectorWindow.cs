@@ -318,8 +318,8 @@ public class UnitBodyInspectorWindow : MonoBehaviour
         {
             // Animates zero to nine dots, one more every tenth of a second, cycling each second.
             // At Time.time 2.35, 23 % 10 gives 3 dots.
-            int value = (int)(Time.time * 10f) % 10;
-            GUILayout.Label("The cache is being constructed, please wait" + new string('.', value));
+            int dotCount = (int)(Time.time * 10f) % 10;
+            GUILayout.Label("The cache is being constructed, please wait" + new string('.', dotCount));
         }
 
         GUI.DragWindow();
