@@ -73,12 +73,12 @@ public class UnitListPanel : GuiPanel
 		if (this.Garrison != null)
 		{
 			this.Garrison.StandardUnitCollectionChange += this.Garrison_StandardUnitCollectionChange;
-			IPlayerControllerRepositoryService service = (base.Game != null) ? base.Game.Services.GetService<IPlayerControllerRepositoryService>() : null;
-			if (service != null && service.ActivePlayerController != null)
+			IPlayerControllerRepositoryService playerControllerRepositoryService = (base.Game != null) ? base.Game.Services.GetService<IPlayerControllerRepositoryService>() : null;
+			if (playerControllerRepositoryService != null && playerControllerRepositoryService.ActivePlayerController != null)
 			{
-				this.IsOtherEmpire = (service.ActivePlayerController.Empire != this.Garrison.Empire);
+				this.IsOtherEmpire = (playerControllerRepositoryService.ActivePlayerController.Empire != this.Garrison.Empire);
 			}
-			this.interactionsAllowed = (service != null && service.ActivePlayerController != null && service.ActivePlayerController.CanSendOrders());
+			this.interactionsAllowed = (playerControllerRepositoryService != null && playerControllerRepositoryService.ActivePlayerController != null && playerControllerRepositoryService.ActivePlayerController.CanSendOrders());
 		}
 		if (this.Militia != null)
 		{
