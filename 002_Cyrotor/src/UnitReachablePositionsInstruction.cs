@@ -62,13 +62,13 @@ public class UnitReachablePositionsInstruction : IReportInstruction, IUnitReport
 			throw new ArgumentNullException("reader");
 		}
 		this.UnitGUID = reader.ReadUInt64();
-		bool flag = reader.ReadBoolean();
-		if (flag)
+		bool hasReachablePositions = reader.ReadBoolean();
+		if (hasReachablePositions)
 		{
 			// Each position is two Int16 values, hence a minimum element size of 4.
-			int num = UnitReachablePositionsInstruction.ReadCount(reader, 4);
-			this.ReachablePositions = new List<WorldPosition>(num);
-			for (int i = 0; i < num; i++)
+			int reachablePositionCount = UnitReachablePositionsInstruction.ReadCount(reader, 4);
+			this.ReachablePositions = new List<WorldPosition>(reachablePositionCount);
+			for (int i = 0; i < reachablePositionCount; i++)
 			{
 				this.ReachablePositions.Add(new WorldPosition(reader.ReadInt16(), reader.ReadInt16()));
 			}
