@@ -115,15 +115,15 @@ public class ViewEffectsModalPanel : GuiPlayerControllerModalPanel
 		this.IsCityView = (bool)parameters[1];
 		if (this.IsCityView)
 		{
-			CityLabel component = sender.GetComponent<CityLabel>();
-			CityEspionagePanel component2 = sender.GetComponent<CityEspionagePanel>();
-			if (component != null)
+			CityLabel cityLabel = sender.GetComponent<CityLabel>();
+			CityEspionagePanel cityEspionagePanel = sender.GetComponent<CityEspionagePanel>();
+			if (cityLabel != null)
 			{
-				this.CitySelected = component.City;
+				this.CitySelected = cityLabel.City;
 			}
-			else if (component2 != null)
+			else if (cityEspionagePanel != null)
 			{
-				this.CitySelected = component2.City;
+				this.CitySelected = cityEspionagePanel.City;
 			}
 			else
 			{
@@ -135,8 +135,8 @@ public class ViewEffectsModalPanel : GuiPlayerControllerModalPanel
 		}
 		else
 		{
-			AmbassadorInteractionPanel component3 = sender.GetComponent<AmbassadorInteractionPanel>();
-			this.EmpireSelected = component3.AmbassadorEmpire;
+			AmbassadorInteractionPanel ambassadorInteractionPanel = sender.GetComponent<AmbassadorInteractionPanel>();
+			this.EmpireSelected = ambassadorInteractionPanel.AmbassadorEmpire;
 		}
 		this.RefreshContent();
 		yield break;
@@ -184,28 +184,28 @@ public class ViewEffectsModalPanel : GuiPlayerControllerModalPanel
 	/// </summary>
 	private List<EffectDescription> FilterEffectDescriptions(List<EffectDescription> rawList)
 	{
-		List<EffectDescription> list = new List<EffectDescription>();
+		List<EffectDescription> filteredList = new List<EffectDescription>();
 		int i = 0;
 		for (int count = rawList.Count; i < count; i++)
 		{
-			bool flag = true;
-			for (int j = 0; j < list.Count; j++)
+			bool isNew = true;
+			for (int j = 0; j < filteredList.Count; j++)
 			{
-				if (list[j].ToString() == rawList[i].ToString())
+				if (filteredList[j].ToString() == rawList[i].ToString())
 				{
 					Diagnostics.Log("The Effect Description \"{0}\" is already displayed.", new object[]
 					{
 						rawList[i].ToString()
 					});
-					flag = false;
+					isNew = false;
 					break;
 				}
 			}
-			if (flag)
+			if (isNew)
 			{
-				list.Add(rawList[i]);
+				filteredList.Add(rawList[i]);
 			}
 		}
-		return list;
+		return filteredList;
 	}
 }
