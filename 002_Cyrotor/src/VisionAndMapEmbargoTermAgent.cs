@@ -33,14 +33,14 @@ public class VisionAndMapEmbargoTermAgent : DiplomaticTermAgent
 		base.ComputeValue();
 		// Negates the vision and map exchange score, so the embargo only scores above zero when
 		// exchanging is rated negative.
-		float num = -this.visionAndMapExchangeTermAgent.GetValueBeforeClamp();
+		float heuristicValue = -this.visionAndMapExchangeTermAgent.GetValueBeforeClamp();
 		// Either an active map or vision exchange lowers it further by a fifth of the vision chaos
 		// score.
 		if (base.DiplomaticRelation.HasActiveAbility(DiplomaticAbilityDefinition.MapExchange) || base.DiplomaticRelation.HasActiveAbility(DiplomaticAbilityDefinition.VisionExchange))
 		{
-			num -= 0.2f * base.DiplomaticRelation.VisionChaosScore;
+			heuristicValue -= 0.2f * base.DiplomaticRelation.VisionChaosScore;
 		}
-		this.Value = Mathf.Clamp01(num);
+		this.Value = Mathf.Clamp01(heuristicValue);
 	}
 
 	private VisionAndMapExchangeTermAgent visionAndMapExchangeTermAgent;
