@@ -41,18 +41,18 @@ public class WeatherPatchRenderer : DefaultBatchedPrimitivePatchRenderer
             Vector3 globalPosition = AbstractGlobalPositionning.GetAbsoluteWorldPosition2D(worldPosition.Row, worldPosition.Column);
             Vector3 localPosition = globalPosition - patchAbsoluteWorldPosition2D;
             float localAltitude = globalPositionningService.GetAltitudeFromAbsoluteWorldPosition(globalPosition);
-            Vector3 localPosition3 = new Vector3(localPosition.x, localAltitude, localPosition.z);
-            centerLocalPos = localPosition3;
+            Vector3 centerPosition = new Vector3(localPosition.x, localAltitude, localPosition.z);
+            centerLocalPos = centerPosition;
 
             neighbourAndCenterInWaterPosition = new Vector3[this.neighbourAndCenterInWater.Length];
             for (int index = 0; index < this.neighbourAndCenterInWater.Length; ++index)
             {
                 WorldPosition otherWorldPosition = this.neighbourAndCenterInWater[index];
-                Vector3 globalPosition2 = AbstractGlobalPositionning.GetAbsoluteWorldPosition2D(otherWorldPosition.Row, otherWorldPosition.Column);
-                Vector3 localPosition2 = globalPosition2 - patchAbsoluteWorldPosition2D;
-                float localAltitude2 = globalPositionningService.GetAltitudeFromAbsoluteWorldPosition(globalPosition2);
-                Vector3 localPosition4 = new Vector3(localPosition2.x, localAltitude2, localPosition2.z);
-                neighbourAndCenterInWaterPosition[index] = localPosition4;
+                Vector3 otherGlobalPosition = AbstractGlobalPositionning.GetAbsoluteWorldPosition2D(otherWorldPosition.Row, otherWorldPosition.Column);
+                Vector3 otherLocalPosition = otherGlobalPosition - patchAbsoluteWorldPosition2D;
+                float otherLocalAltitude = globalPositionningService.GetAltitudeFromAbsoluteWorldPosition(otherGlobalPosition);
+                Vector3 otherPosition = new Vector3(otherLocalPosition.x, otherLocalAltitude, otherLocalPosition.z);
+                neighbourAndCenterInWaterPosition[index] = otherPosition;
             }
         }
 
