@@ -215,10 +215,10 @@ public class WorldCursor : Cyrotor.Unity.View.Cursor
 			if (!worldViewCameraController.IsFocusing)
 			{
 				Vector3 position = this.GlobalPositionningService.Get3DPosition(this.TrackedWorldPositionable.WorldPosition);
-				Vector3 vector = worldViewCameraController.Camera.WorldToViewportPoint(position);
+				Vector3 viewportPoint = worldViewCameraController.Camera.WorldToViewportPoint(position);
 				// z <= 0 means the point is behind the camera. A point outside the camera rect has
 				// scrolled off view. Either one returns to the default cursor.
-				if (vector.z <= 0f || !worldViewCameraController.Camera.rect.Contains(vector))
+				if (viewportPoint.z <= 0f || !worldViewCameraController.Camera.rect.Contains(viewportPoint))
 				{
 					this.Back();
 				}
@@ -251,16 +251,16 @@ public class WorldCursor : Cyrotor.Unity.View.Cursor
 				// detection on top of exploration.
 				if ((cursorTarget as AbstractEntityWorldCursorTarget).HighlightRequiresVisibility)
 				{
-					bool flag = this.VisibilityService.IsWorldPositionVisible(worldPosition, this.EmpireBits);
-					if (!flag)
+					bool isVisible = this.VisibilityService.IsWorldPositionVisible(worldPosition, this.EmpireBits);
+					if (!isVisible)
 					{
 						return false;
 					}
 				}
 				if ((cursorTarget as AbstractEntityWorldCursorTarget).HighlightRequiresDetection)
 				{
-					bool flag2 = this.VisibilityService.IsWorldPositionDetected(worldPosition, this.EmpireBits);
-					if (!flag2)
+					bool isDetected = this.VisibilityService.IsWorldPositionDetected(worldPosition, this.EmpireBits);
+					if (!isDetected)
 					{
 						return false;
 					}
@@ -278,8 +278,8 @@ public class WorldCursor : Cyrotor.Unity.View.Cursor
 			// Selection always needs the tile to be visible to the active empire. Highlighting
 			// only needs it to be explored, so selection is the stricter check.
 			Diagnostics.Assert(this.VisibilityService != null);
-			bool flag = this.VisibilityService.IsWorldPositionVisible(worldPosition, this.EmpireBits);
-			if (!flag)
+			bool isVisible = this.VisibilityService.IsWorldPositionVisible(worldPosition, this.EmpireBits);
+			if (!isVisible)
 			{
 				return false;
 			}
@@ -287,8 +287,8 @@ public class WorldCursor : Cyrotor.Unity.View.Cursor
 			{
 				if ((cursorTarget as AbstractEntityWorldCursorTarget).SelectionRequiresDetection)
 				{
-					bool flag2 = this.VisibilityService.IsWorldPositionDetected(worldPosition, this.EmpireBits);
-					if (!flag2)
+					bool isDetected = this.VisibilityService.IsWorldPositionDetected(worldPosition, this.EmpireBits);
+					if (!isDetected)
 					{
 						return false;
 					}
@@ -318,10 +318,10 @@ public class WorldCursor : Cyrotor.Unity.View.Cursor
 		{
 			// Removes a single occurrence, matching one AddMouseCursorKey call. A key this cursor
 			// never added is left alone.
-			int num = this.addedMouseCursorKeys.IndexOf(key);
-			if (num >= 0)
+			int index = this.addedMouseCursorKeys.IndexOf(key);
+			if (index >= 0)
 			{
-				this.addedMouseCursorKeys.RemoveAt(num);
+				this.addedMouseCursorKeys.RemoveAt(index);
 				this.mouseCursorService.RemoveKey(key);
 			}
 		}
@@ -333,8 +333,8 @@ public class WorldCursor : Cyrotor.Unity.View.Cursor
 	/// </summary>
 	protected void SetMouseCursorKeyStatus(StaticString key, bool added)
 	{
-		bool flag = this.addedMouseCursorKeys.IndexOf(key) >= 0;
-		if (added != flag)
+		bool isAdded = this.addedMouseCursorKeys.IndexOf(key) >= 0;
+		if (added != isAdded)
 		{
 			if (added)
 			{
@@ -667,19 +667,19 @@ public class WorldCursor : Cyrotor.Unity.View.Cursor
 	{
 		// The encounter mouse key is on only while the hovered tile holds an encounter whose
 		// battle has not ended.
-		bool flag = false;
+		bool inEncounter = false;
 		if (this.EncounterRepositoryService != null && this.EncounterRepositoryService.Count > 0)
 		{
 			Game game = this.GameService.Game as Game;
 			GridMap<Encounter> gridMap = game.World.Atlas.GetMap(WorldAtlas.Maps.Encounters) as GridMap<Encounter>;
-			Encounter value = WorldPositionExtension.GetValue<Encounter>(gridMap, WorldCursor.HighlightedWorldPosition);
-			if (value != null)
+			Encounter encounter = WorldPositionExtension.GetValue<Encounter>(gridMap, WorldCursor.HighlightedWorldPosition);
+			if (encounter != null)
 			{
-				Diagnostics.Assert(value.BattleZone.Contains(WorldCursor.HighlightedWorldPosition));
-				flag = (value.EncounterState != EncounterState.BattleHasEnded);
+				Diagnostics.Assert(encounter.BattleZone.Contains(WorldCursor.HighlightedWorldPosition));
+				inEncounter = (encounter.EncounterState != EncounterState.BattleHasEnded);
 			}
 		}
-		this.SetMouseCursorKeyStatus(WorldCursor.InEncounterMouseCursorKey, flag);
+		this.SetMouseCursorKeyStatus(WorldCursor.InEncounterMouseCursorKey, inEncounter);
 	}
 
 	protected virtual void ShowTooltip(WorldPosition worldPosition)
