@@ -184,18 +184,18 @@ public class WorldDistrict : WorldEntity, IWorldEntityWithCulling, IWorldEntityW
         WorldPatch worldPatch = this.GlobalPositionningService.GetWorldPatch(this.WorldPosition);
         if (worldPatch != null)
         {
-            ulong num = 0uL;
+            ulong invalidationFlags = 0uL;
             if (for3D)
             {
                 // Flags 3 and 4 are set for 3D content and flag 25 for the other content; the
                 // meaning of each bit is defined by WorldPatch.
-                num |= (1uL << 3 | 1uL << 4);
+                invalidationFlags |= (1uL << 3 | 1uL << 4);
             }
             if (forFids)
             {
-                num |= 1uL << 25;
+                invalidationFlags |= 1uL << 25;
             }
-            worldPatch.Invalidate(num);
+            worldPatch.Invalidate(invalidationFlags);
         }
     }
 
@@ -258,11 +258,11 @@ public class WorldDistrict : WorldEntity, IWorldEntityWithCulling, IWorldEntityW
         }
         if (this.cityBoundaryObject)
         {
-            MeshFilter component = this.cityBoundaryObject.GetComponent<MeshFilter>();
+            MeshFilter meshFilter = this.cityBoundaryObject.GetComponent<MeshFilter>();
             // The mesh is read out and destroyed explicitly, because the filter's mesh instance is
             // not freed with the boundary object.
-            Mesh mesh = component.mesh;
-            component.mesh = null;
+            Mesh mesh = meshFilter.mesh;
+            meshFilter.mesh = null;
             UnityEngine.Object.DestroyImmediate(mesh, true);
             this.cityBoundaryObject = null;
             Cyrotor.Diagnostics.Assert(!(this.city == null));
@@ -367,8 +367,8 @@ public class WorldDistrict : WorldEntity, IWorldEntityWithCulling, IWorldEntityW
                 }
                 else
                 {
-                    bool doesARoadPassInDistrictTo2 = DoesARoadPassInDistrictTo(district, neighbourPosition);
-                    districtSeparations[i] = ((!doesARoadPassInDistrictTo2) ? DistrictSeparationType.Battlement : DistrictSeparationType.None);
+                    bool doesARoadPassInDistrictTo = DoesARoadPassInDistrictTo(district, neighbourPosition);
+                    districtSeparations[i] = ((!doesARoadPassInDistrictTo) ? DistrictSeparationType.Battlement : DistrictSeparationType.None);
                 }
             }
             else
@@ -424,8 +424,8 @@ public class WorldDistrict : WorldEntity, IWorldEntityWithCulling, IWorldEntityW
                     }
                     if (isDistrictSeparation)
                     {
-                        bool doesARoadPassInDistrictTo2 = DoesARoadPassInDistrictTo(district, neighbourPosition);
-                        districtSeparations[i] = (doesARoadPassInDistrictTo2 ? DistrictSeparationType.None : DistrictSeparationType.Battlement);
+                        bool doesARoadPassInDistrictTo = DoesARoadPassInDistrictTo(district, neighbourPosition);
+                        districtSeparations[i] = (doesARoadPassInDistrictTo ? DistrictSeparationType.None : DistrictSeparationType.Battlement);
                     }
                     else
                     {
@@ -474,10 +474,10 @@ public class WorldDistrict : WorldEntity, IWorldEntityWithCulling, IWorldEntityW
                         for (int si = 0; si + 1 < count; si++)
                         {
                             WorldPosition worldPosition = road.WorldPositions[si];
-                            WorldPosition worldPosition2 = road.WorldPositions[si + 1];
+                            WorldPosition nextWorldPosition = road.WorldPositions[si + 1];
                             // The segment matches in either direction between this district and
                             // the neighbour.
-                            if ((worldPosition == district.WorldPosition && worldPosition2 == neighbourPosition) || (worldPosition2 == district.WorldPosition && worldPosition == neighbourPosition))
+                            if ((worldPosition == district.WorldPosition && nextWorldPosition == neighbourPosition) || (nextWorldPosition == district.WorldPosition && worldPosition == neighbourPosition))
                             {
                                 return true;
                             }
@@ -490,8 +490,8 @@ public class WorldDistrict : WorldEntity, IWorldEntityWithCulling, IWorldEntityW
                         for (int si = 0; si + 1 < count; si++)
                         {
                             WorldPosition worldPosition = road.WorldPositions[lastIndex - si];
-                            WorldPosition worldPosition2 = road.WorldPositions[lastIndex - si - 1];
-                            if ((worldPosition == district.WorldPosition && worldPosition2 == neighbourPosition) || (worldPosition2 == district.WorldPosition && worldPosition == neighbourPosition))
+                            WorldPosition nextWorldPosition = road.WorldPositions[lastIndex - si - 1];
+                            if ((worldPosition == district.WorldPosition && nextWorldPosition == neighbourPosition) || (nextWorldPosition == district.WorldPosition && worldPosition == neighbourPosition))
                             {
                                 return true;
                             }
@@ -772,11 +772,11 @@ public class WorldDistrict : WorldEntity, IWorldEntityWithCulling, IWorldEntityW
                     // gives 5 and side 3 gives 2.
                     int previousIndex = (i + 5) % 6;
                     WorldPosition neighbourTile = worldPositionningService.GetNeighbourTile(this.district.WorldPosition, (WorldOrientation)i, 1);
-                    WorldPosition neighbourTile2 = worldPositionningService.GetNeighbourTile(this.district.WorldPosition, (WorldOrientation)previousIndex, 1);
+                    WorldPosition previousNeighbourTile = worldPositionningService.GetNeighbourTile(this.district.WorldPosition, (WorldOrientation)previousIndex, 1);
                     UnityEngine.Vector3 position = base.transform.position;
                     float y = position.y;
-                    float altitudeFromAbsoluteWorldPosition = this.GlobalPositionningService.GetAltitudeFromAbsoluteWorldPosition(this.GlobalPositionningService.GetAbsoluteWorldPosition2D(neighbourTile));
-                    float altitudeFromAbsoluteWorldPosition2 = this.GlobalPositionningService.GetAltitudeFromAbsoluteWorldPosition(this.GlobalPositionningService.GetAbsoluteWorldPosition2D(neighbourTile2));
+                    float neighbourAltitude = this.GlobalPositionningService.GetAltitudeFromAbsoluteWorldPosition(this.GlobalPositionningService.GetAbsoluteWorldPosition2D(neighbourTile));
+                    float previousNeighbourAltitude = this.GlobalPositionningService.GetAltitudeFromAbsoluteWorldPosition(this.GlobalPositionningService.GetAbsoluteWorldPosition2D(previousNeighbourTile));
                     UnityEngine.GameObject siegeObject = new UnityEngine.GameObject("WorldDistrict.Siege");
                     UnityEngine.GameObject firstSiegeFence = null;
                     UnityEngine.GameObject secondSiegeFence = null;
@@ -795,7 +795,7 @@ public class WorldDistrict : WorldEntity, IWorldEntityWithCulling, IWorldEntityW
                     }
                     siegeObject.transform.parent = base.transform;
                     siegeObject.transform.localPosition = UnityEngine.Vector3.zero;
-                    siegeObject.transform.rotation = UnityEngine.Quaternion.AngleAxis((float)(-60 * i), UnityEngine.Vector3.up);
+                    siegeObject.transform.rotation = UnityEngine.Quaternion.AngleAxis(-60 * i, UnityEngine.Vector3.up);
                     // Unit vector at -120 degrees scaled to the hexagon side length, so 0.25 and
                     // 0.75 along it place the two fences a quarter and three quarters along the
                     // edge.
@@ -808,13 +808,13 @@ public class WorldDistrict : WorldEntity, IWorldEntityWithCulling, IWorldEntityW
                         firstSiegeFence.transform.parent = siegeObject.transform;
                         // Height is the neighbour tile altitude minus this district's altitude,
                         // because the fence is parented under this district's transform.
-                        firstSiegeFence.transform.localPosition = edgeOffset + edgeDirection * 0.25f + new UnityEngine.Vector3(0f, altitudeFromAbsoluteWorldPosition - y, 0f);
+                        firstSiegeFence.transform.localPosition = edgeOffset + edgeDirection * 0.25f + new UnityEngine.Vector3(0f, neighbourAltitude - y, 0f);
                         firstSiegeFence.transform.localRotation = UnityEngine.Quaternion.AngleAxis(30f, UnityEngine.Vector3.up);
                     }
                     if (secondSiegeFence != null)
                     {
                         secondSiegeFence.transform.parent = siegeObject.transform;
-                        secondSiegeFence.transform.localPosition = edgeOffset + edgeDirection * 0.75f + new UnityEngine.Vector3(0f, altitudeFromAbsoluteWorldPosition2 - y, 0f);
+                        secondSiegeFence.transform.localPosition = edgeOffset + edgeDirection * 0.75f + new UnityEngine.Vector3(0f, previousNeighbourAltitude - y, 0f);
                         secondSiegeFence.transform.localRotation = UnityEngine.Quaternion.AngleAxis(30f, UnityEngine.Vector3.up);
                     }
                     if (banner != null)
@@ -851,13 +851,13 @@ public class WorldDistrict : WorldEntity, IWorldEntityWithCulling, IWorldEntityW
                 }
                 // Value 0 is DistrictSeparationType.None here, so a side with no separation is
                 // left cleared.
-                if (this.currentDistrictSeparationType[i] != 0)
+                if (this.currentDistrictSeparationType[i] != DistrictSeparationType.None)
                 {
                     if (this.worldEntityHelperContentBattlement[i] == null)
                     {
                         this.worldEntityHelperContentBattlement[i] = new WorldEntityHelper.WorldEntityHelperContent();
                     }
-                    WorldEntityHelper.WorldEntityHelperContent worldEntityHelperContent2 = this.worldEntityHelperContentBattlement[i];
+                    WorldEntityHelper.WorldEntityHelperContent worldEntityHelperContent = this.worldEntityHelperContentBattlement[i];
                     UnityEngine.GameObject separationObject = null;
                     // The side's type is registered in the context so the mapping service can pick
                     // the wall, door or cliff model for it.
@@ -871,12 +871,12 @@ public class WorldDistrict : WorldEntity, IWorldEntityWithCulling, IWorldEntityW
                         Cyrotor.Diagnostics.Assert(objectAssetPath != null && objectAssetPath != string.Empty);
                         separationObject.transform.parent = base.transform;
                         separationObject.transform.localPosition = UnityEngine.Vector3.zero;
-                        separationObject.transform.rotation = UnityEngine.Quaternion.AngleAxis((float)(-60 * i), UnityEngine.Vector3.up);
+                        separationObject.transform.rotation = UnityEngine.Quaternion.AngleAxis(-60 * i, UnityEngine.Vector3.up);
                         string name = (!(objectAssetPath == string.Empty)) ? objectAssetPath : ((string)this.District.Empire.Faction.Affinity.Name + "/" + separationObject.name);
                         // Up to 16 instances are precomputed per separation, the same budget used
                         // for exploitation districts.
-                        WorldEntityHelper.CombinesMeshOrInstanciateIFP(name, separationObject, this.WorldPosition, 16, PrimitiveLayerMask.WorldDistrict, PrimitiveLayerMask.WorldDistrictFx, worldEntityHelperContent2);
-                        worldEntityHelperContent2.LaunchAnimationGOTEffectIFN(animationTime, false, base.transform.position.y);
+                        WorldEntityHelper.CombinesMeshOrInstanciateIFP(name, separationObject, this.WorldPosition, 16, PrimitiveLayerMask.WorldDistrict, PrimitiveLayerMask.WorldDistrictFx, worldEntityHelperContent);
+                        worldEntityHelperContent.LaunchAnimationGOTEffectIFN(animationTime, false, base.transform.position.y);
                     }
                 }
             }
@@ -886,24 +886,24 @@ public class WorldDistrict : WorldEntity, IWorldEntityWithCulling, IWorldEntityW
     private void RegenerateCityBoundary()
     {
         Cyrotor.Diagnostics.Assert(this.cityBoundaryObject != null);
-        WorldAreaHexagonRenderer component = this.cityBoundaryObject.GetComponent<WorldAreaHexagonRenderer>();
-        Cyrotor.Diagnostics.Assert(component != null);
-        if (component == null)
+        WorldAreaHexagonRenderer hexagonRenderer = this.cityBoundaryObject.GetComponent<WorldAreaHexagonRenderer>();
+        Cyrotor.Diagnostics.Assert(hexagonRenderer != null);
+        if (hexagonRenderer == null)
         {
             return;
         }
         Cyrotor.Diagnostics.Assert(this.city != null && this.city == this.District.City);
         UnityEngine.Color color = this.city.Empire.Color;
-        List<WorldPosition> list = new List<WorldPosition>();
-        foreach (District current in this.city.Districts)
+        List<WorldPosition> districtPositions = new List<WorldPosition>();
+        foreach (District cityDistrict in this.city.Districts)
         {
-            list.Add(current.WorldPosition);
+            districtPositions.Add(cityDistrict.WorldPosition);
         }
-        component.SetColor(color);
-        component.SetWorldArea(list, this.city.WorldPosition, this.GlobalPositionningService);
-        component.SetMaterialSelectionStatus(false, true, true);
+        hexagonRenderer.SetColor(color);
+        hexagonRenderer.SetWorldArea(districtPositions, this.city.WorldPosition, this.GlobalPositionningService);
+        hexagonRenderer.SetMaterialSelectionStatus(false, true, true);
         // On destruction the boundary plays a half-second fade out.
-        component.SetOnDestroyLaunchAutokillAnimation(0.5f);
+        hexagonRenderer.SetOnDestroyLaunchAutokillAnimation(0.5f);
     }
 
     private void WorldDistrict_BoosterCollectionChange(object sender, BoosterCollectionChangeEventArgs e)
