@@ -342,26 +342,26 @@ public static class WorldEntityHelper
 			{
 				if (InstanciedMeshBlock3 != null)
 				{
-					int num = InstanciedMeshHelpers.ConvertAbsoluteWorldPosYToEncodingValues(InstanciedMeshHolders, floorHeight);
+					int floorEncodingValue = InstanciedMeshHelpers.ConvertAbsoluteWorldPosYToEncodingValues(InstanciedMeshHolders, floorHeight);
 					if (!dieAnimation)
 					{
-						InstanciedMeshBlock3.SetAnimator(new InstanciedMeshBlockAnimatorGOT(InstanciedMeshHolders, duration, num, dieAnimation), Time.time, true);
+						InstanciedMeshBlock3.SetAnimator(new InstanciedMeshBlockAnimatorGOT(InstanciedMeshHolders, duration, floorEncodingValue, dieAnimation), Time.time, true);
 					}
 					else
 					{
-						AddAnimatorToInstanciedMeshBlockAndForgetIt(InstanciedMeshBlock3, new InstanciedMeshBlockAnimatorGOT(InstanciedMeshHolders, duration, num, dieAnimation), Time.time, false);
+						AddAnimatorToInstanciedMeshBlockAndForgetIt(InstanciedMeshBlock3, new InstanciedMeshBlockAnimatorGOT(InstanciedMeshHolders, duration, floorEncodingValue, dieAnimation), Time.time, false);
 					}
 				}
 				if (InstanciedMeshBlock4 != null)
 				{
-					int num2 = InstanciedMeshHelpers.ConvertAbsoluteWorldPosYToEncodingValues(InstanciedMeshHolders, floorHeight);
+					int floorEncodingValue = InstanciedMeshHelpers.ConvertAbsoluteWorldPosYToEncodingValues(InstanciedMeshHolders, floorHeight);
 					if (!dieAnimation)
 					{
-						InstanciedMeshBlock4.SetAnimator(new InstanciedMeshBlockAnimatorGOT(InstanciedMeshHolders, duration, num2, dieAnimation), Time.time, true);
+						InstanciedMeshBlock4.SetAnimator(new InstanciedMeshBlockAnimatorGOT(InstanciedMeshHolders, duration, floorEncodingValue, dieAnimation), Time.time, true);
 					}
 					else
 					{
-						AddAnimatorToInstanciedMeshBlockAndForgetIt(InstanciedMeshBlock4, new InstanciedMeshBlockAnimatorGOT(InstanciedMeshHolders, duration, num2, dieAnimation), Time.time, false);
+						AddAnimatorToInstanciedMeshBlockAndForgetIt(InstanciedMeshBlock4, new InstanciedMeshBlockAnimatorGOT(InstanciedMeshHolders, duration, floorEncodingValue, dieAnimation), Time.time, false);
 					}
 				}
 			}
@@ -514,114 +514,113 @@ public static class WorldEntityHelper
 			{
 				break;
 			}
-			Matrix4x4 rhs = Matrix4x4.TRS(transform.localPosition, transform.localRotation, transform.localScale);
-			ownerMatrix = rhs * ownerMatrix;
+			Matrix4x4 localMatrix = Matrix4x4.TRS(transform.localPosition, transform.localRotation, transform.localScale);
+			ownerMatrix = localMatrix * ownerMatrix;
 		}
 	}
 
 	private static void InternalCombinesMeshOrInstanciateIFP(string idName, Component component, GameObject gameObject, WorldPosition worldPosition, int maxInstancingCount, PrimitiveLayerMask batchedPartLayerMask, PrimitiveLayerMask notBatchedPartLayerMask, WorldEntityHelperContent contentHolder)
 	{
-		MeshFilter[] componentsInChildren = (!(component != null)) ? gameObject.GetComponentsInChildren<MeshFilter>(includeInactive: true) : component.GetComponentsInChildren<MeshFilter>(includeInactive: true);
+		MeshFilter[] meshFilters = (!(component != null)) ? gameObject.GetComponentsInChildren<MeshFilter>(includeInactive: true) : component.GetComponentsInChildren<MeshFilter>(includeInactive: true);
 		Transform transform = (!(component != null)) ? gameObject.transform : component.transform;
-		string text = idName;
-		int num = 0;
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		int nullEntryCount = 0;
+		for (int i = 0; i < meshFilters.Length; i++)
 		{
-			MeshFilter meshFilter = componentsInChildren[i];
+			MeshFilter meshFilter = meshFilters[i];
 			if (meshFilter == null)
 			{
-				num++;
+				nullEntryCount++;
 				continue;
 			}
 			if (meshFilter.sharedMesh == null)
 			{
-				componentsInChildren[i] = null;
-				num++;
+				meshFilters[i] = null;
+				nullEntryCount++;
 				continue;
 			}
-			SkinnedMeshRenderer component2 = meshFilter.transform.GetComponent<SkinnedMeshRenderer>();
-			if (component2 != null)
+			SkinnedMeshRenderer skinnedMeshRenderer = meshFilter.transform.GetComponent<SkinnedMeshRenderer>();
+			if (skinnedMeshRenderer != null)
 			{
-				componentsInChildren[i] = null;
-				num++;
+				meshFilters[i] = null;
+				nullEntryCount++;
 				continue;
 			}
-			Animation component3 = meshFilter.transform.GetComponent<Animation>();
-			if (component3 != null)
+			Animation animation = meshFilter.transform.GetComponent<Animation>();
+			if (animation != null)
 			{
-				componentsInChildren[i] = null;
-				num++;
+				meshFilters[i] = null;
+				nullEntryCount++;
 				continue;
 			}
-			Animator component4 = meshFilter.transform.GetComponent<Animator>();
-			if (component4 != null)
+			Animator animator = meshFilter.transform.GetComponent<Animator>();
+			if (animator != null)
 			{
-				componentsInChildren[i] = null;
-				num++;
+				meshFilters[i] = null;
+				nullEntryCount++;
 				continue;
 			}
-			int num2 = meshFilter.transform.GetComponents<WorldPatchDecal>().Length;
-			if (num2 > 0)
+			int decalCount = meshFilter.transform.GetComponents<WorldPatchDecal>().Length;
+			if (decalCount > 0)
 			{
-				componentsInChildren[i] = null;
-				num++;
+				meshFilters[i] = null;
+				nullEntryCount++;
 			}
 			UnityGraphicObjectPool.Singleton.AddExternalMeshIFN(meshFilter.sharedMesh);
 		}
 		// Nothing is left to merge, so the method returns before building matrices or touching the
 		// hierarchy.
-		if (componentsInChildren.Length - num <= 0)
+		if (meshFilters.Length - nullEntryCount <= 0)
 		{
 			return;
 		}
 		Matrix4x4 worldToLocalMatrix = transform.worldToLocalMatrix;
 		Dictionary<Material, List<CombineInstance>> dictionary = new Dictionary<Material, List<CombineInstance>>();
-		for (int j = 0; j < componentsInChildren.Length; j++)
+		for (int j = 0; j < meshFilters.Length; j++)
 		{
-			MeshFilter meshFilter2 = componentsInChildren[j];
-			if (meshFilter2 == null)
+			MeshFilter meshFilter = meshFilters[j];
+			if (meshFilter == null)
 			{
 				continue;
 			}
-			Diagnostics.Assert(meshFilter2 != null);
-			Diagnostics.Assert(meshFilter2.sharedMesh != null);
-			Transform transform2 = meshFilter2.transform;
-			MeshRenderer component5 = transform2.GetComponent<MeshRenderer>();
-			Diagnostics.Assert(component5 != null);
-			int subMeshCount = meshFilter2.sharedMesh.subMeshCount;
-			if (component5.sharedMaterials.Length != subMeshCount)
+			Diagnostics.Assert(meshFilter != null);
+			Diagnostics.Assert(meshFilter.sharedMesh != null);
+			Transform meshTransform = meshFilter.transform;
+			MeshRenderer meshRenderer = meshTransform.GetComponent<MeshRenderer>();
+			Diagnostics.Assert(meshRenderer != null);
+			int subMeshCount = meshFilter.sharedMesh.subMeshCount;
+			if (meshRenderer.sharedMaterials.Length != subMeshCount)
 			{
-				string arg = ((!(gameObject != null)) ? component.name : gameObject.name);
-				Diagnostics.LogError("Incoherent Material Count ({0}) with SubMeshCount ({1}) in GameObject ({2}). Son of ({3})", component5.sharedMaterials.Length, subMeshCount, meshFilter2.gameObject.name, arg);
-				for (int k = 0; k < component5.sharedMaterials.Length; k++)
+				string ownerName = ((!(gameObject != null)) ? component.name : gameObject.name);
+				Diagnostics.LogError("Incoherent Material Count ({0}) with SubMeshCount ({1}) in GameObject ({2}). Son of ({3})", meshRenderer.sharedMaterials.Length, subMeshCount, meshFilter.gameObject.name, ownerName);
+				for (int k = 0; k < meshRenderer.sharedMaterials.Length; k++)
 				{
-					Diagnostics.Log("Material Name {0} = {1}", k, component5.sharedMaterials[k].name);
+					Diagnostics.Log("Material Name {0} = {1}", k, meshRenderer.sharedMaterials[k].name);
 				}
 				// A renderer with fewer materials than sub-meshes only merges the sub-meshes that
 				// have a material; the rest are dropped.
-				subMeshCount = Math.Min(subMeshCount, component5.sharedMaterials.Length);
+				subMeshCount = Math.Min(subMeshCount, meshRenderer.sharedMaterials.Length);
 			}
 			for (int l = 0; l < subMeshCount; l++)
 			{
-				CombineInstance item = default(CombineInstance);
-				item.mesh = meshFilter2.sharedMesh;
-				item.subMeshIndex = l;
+				CombineInstance combineInstance = default(CombineInstance);
+				combineInstance.mesh = meshFilter.sharedMesh;
+				combineInstance.subMeshIndex = l;
 				// Places each sub-mesh in the space of the root transform, so the merged mesh is
 				// local to the root and the owner matrix is applied later.
-				item.transform = worldToLocalMatrix * transform2.localToWorldMatrix;
-				if (component5.sharedMaterials[l] == null)
+				combineInstance.transform = worldToLocalMatrix * meshTransform.localToWorldMatrix;
+				if (meshRenderer.sharedMaterials[l] == null)
 				{
-					Diagnostics.LogWarning("[CombineMesh] Invalid null material (index: {0}) in mesh renderer (name: '{1}') of prefab (name: '{2}').", l, component5.name, idName);
+					Diagnostics.LogWarning("[CombineMesh] Invalid null material (index: {0}) in mesh renderer (name: '{1}') of prefab (name: '{2}').", l, meshRenderer.name, idName);
 					// Sub-meshes with a null material are left out of every group, so they are
 					// neither merged nor instanced.
 					continue;
 				}
-				if (!dictionary.TryGetValue(component5.sharedMaterials[l], out var value))
+				if (!dictionary.TryGetValue(meshRenderer.sharedMaterials[l], out var combineInstances))
 				{
-					value = new List<CombineInstance>();
-					dictionary.Add(component5.sharedMaterials[l], value);
+					combineInstances = new List<CombineInstance>();
+					dictionary.Add(meshRenderer.sharedMaterials[l], combineInstances);
 				}
-				value.Add(item);
+				combineInstances.Add(combineInstance);
 			}
 		}
 		FindWorldPatch(transform, out var worldPatch, out var ownerMatrix);
@@ -629,7 +628,7 @@ public static class WorldEntityHelper
 		// turned off in the graphics settings; otherwise the meshes are merged per material.
 		if (maxInstancingCount > 0 && !GameManager.Preferences.GameGraphicSettings.DisableInstancing)
 		{
-			AddMeshInInstanciedMeshBlock(text, worldPatch, ownerMatrix, transform, worldPosition, dictionary, maxInstancingCount, batchedPartLayerMask, contentHolder);
+			AddMeshInInstanciedMeshBlock(idName, worldPatch, ownerMatrix, transform, worldPosition, dictionary, maxInstancingCount, batchedPartLayerMask, contentHolder);
 		}
 		else
 		{
@@ -637,83 +636,83 @@ public static class WorldEntityHelper
 		}
 		// Repeats until no pass removes anything: destroying a leaf child can leave its parent
 		// with no children, so the parent may qualify on the next pass.
-		int num3;
+		int passDestroyedCount;
 		do
 		{
-			num3 = 0;
-			for (int m = 0; m < componentsInChildren.Length; m++)
+			passDestroyedCount = 0;
+			for (int m = 0; m < meshFilters.Length; m++)
 			{
-				MeshFilter meshFilter3 = componentsInChildren[m];
-				if (componentsInChildren[m] == null)
+				MeshFilter meshFilter = meshFilters[m];
+				if (meshFilters[m] == null)
 				{
 					continue;
 				}
-				int num4 = meshFilter3.transform.GetComponents<Component>().Length;
-				MeshRenderer component6 = meshFilter3.transform.GetComponent<MeshRenderer>();
+				int componentCount = meshFilter.transform.GetComponents<Component>().Length;
+				MeshRenderer meshRenderer = meshFilter.transform.GetComponent<MeshRenderer>();
 				// Threshold of components a stripped node may keep and still count as empty:
 				// Transform plus MeshFilter, plus MeshRenderer when present. For example, a node
 				// holding Transform, MeshFilter and MeshRenderer has 3 components, meets the
 				// threshold of 3, and is destroyed if it has no children.
-				int num5 = ((component6 != null) ? 3 : 2);
-				int childCount = meshFilter3.transform.childCount;
-				if (num4 <= num5 && childCount == 0)
+				int maxComponentCount = ((meshRenderer != null) ? 3 : 2);
+				int childCount = meshFilter.transform.childCount;
+				if (componentCount <= maxComponentCount && childCount == 0)
 				{
-					componentsInChildren[m] = null;
+					meshFilters[m] = null;
 					// DestroyImmediate, not Destroy, so the child count of the parent drops in
 					// this same pass and the next pass of the loop sees it.
-					UnityEngine.Object.DestroyImmediate(meshFilter3.gameObject);
-					num3++;
+					UnityEngine.Object.DestroyImmediate(meshFilter.gameObject);
+					passDestroyedCount++;
 				}
 			}
-			// num already counts the filters skipped in the first loop, so once it reaches the
+			// nullEntryCount already counts the filters skipped in the first loop, so once it reaches the
 			// array length every entry is null and the cleanup below is skipped.
-			num += num3;
+			nullEntryCount += passDestroyedCount;
 		}
-		while (num3 > 0);
-		if (num >= componentsInChildren.Length)
+		while (passDestroyedCount > 0);
+		if (nullEntryCount >= meshFilters.Length)
 		{
 			return;
 		}
 		// Survivors carry extra components or children, so the node is kept and only its
 		// now-merged mesh parts are removed. Destroy is deferred to the end of the frame here,
 		// unlike the immediate pass above.
-		for (int n = 0; n < componentsInChildren.Length; n++)
+		for (int n = 0; n < meshFilters.Length; n++)
 		{
-			MeshFilter meshFilter4 = componentsInChildren[n];
-			if (componentsInChildren[n] != null)
+			MeshFilter meshFilter = meshFilters[n];
+			if (meshFilters[n] != null)
 			{
-				MeshRenderer component7 = meshFilter4.transform.GetComponent<MeshRenderer>();
-				if (component7 != null)
+				MeshRenderer meshRenderer = meshFilter.transform.GetComponent<MeshRenderer>();
+				if (meshRenderer != null)
 				{
-					UnityEngine.Object.Destroy(component7);
+					UnityEngine.Object.Destroy(meshRenderer);
 				}
-				UnityEngine.Object.Destroy(meshFilter4);
+				UnityEngine.Object.Destroy(meshFilter);
 			}
 		}
 	}
 
 	private static void InternalInstanciateIconsIFP(string idName, Component component, GameObject gameObject, WorldPosition worldPosition, int maxInstancingCount, PrimitiveLayerMask batchedPartLayerMask, PrimitiveLayerMask notBatchedPartLayerMask, WorldEntityHelperContent contentHolder)
 	{
-		WorldPatch2DViewIcon[] array = ((!(component != null)) ? gameObject.GetComponentsInChildren<WorldPatch2DViewIcon>(includeInactive: true) : component.GetComponentsInChildren<WorldPatch2DViewIcon>(includeInactive: true));
-		if (array == null || array.Length == 0)
+		WorldPatch2DViewIcon[] icons = ((!(component != null)) ? gameObject.GetComponentsInChildren<WorldPatch2DViewIcon>(includeInactive: true) : component.GetComponentsInChildren<WorldPatch2DViewIcon>(includeInactive: true));
+		if (icons == null || icons.Length == 0)
 		{
 			return;
 		}
 		Transform transform = ((!(component != null)) ? gameObject.transform : component.transform);
 		Matrix4x4 worldToLocalMatrix = transform.worldToLocalMatrix;
 		FindWorldPatch(transform, out var worldPatch, out var outOwnerMatrix);
-		AddIconInInstanciedMeshBlock(worldPatch, outOwnerMatrix, worldToLocalMatrix, transform, worldPosition, array, batchedPartLayerMask, contentHolder);
-		int num = 0;
+		AddIconInInstanciedMeshBlock(worldPatch, outOwnerMatrix, worldToLocalMatrix, transform, worldPosition, icons, batchedPartLayerMask, contentHolder);
+		int destroyedCount = 0;
 		// Same repeated leaf pruning as for meshes, so parents that become empty are removed on
 		// later passes.
-		int num2;
+		int passDestroyedCount;
 		do
 		{
-			num2 = 0;
-			for (int i = 0; i < array.Length; i++)
+			passDestroyedCount = 0;
+			for (int i = 0; i < icons.Length; i++)
 			{
-				WorldPatch2DViewIcon worldPatch2DViewIcon = array[i];
-				if (array[i] == null)
+				WorldPatch2DViewIcon worldPatch2DViewIcon = icons[i];
+				if (icons[i] == null)
 				{
 					continue;
 				}
@@ -722,36 +721,36 @@ public static class WorldEntityHelper
 				// children.
 				if (childCount == 0 && worldPatch2DViewIcon.gameObject != gameObject)
 				{
-					array[i] = null;
+					icons[i] = null;
 					UnityEngine.Object.DestroyImmediate(worldPatch2DViewIcon.gameObject);
-					num2++;
+					passDestroyedCount++;
 				}
 			}
-			num += num2;
+			destroyedCount += passDestroyedCount;
 		}
-		while (num2 > 0);
-		// num counts only destroyed icons, so any icon that survives is stripped of its renderer,
+		while (passDestroyedCount > 0);
+		// destroyedCount counts only destroyed icons, so any icon that survives is stripped of its renderer,
 		// filter and icon component instead.
-		if (num >= array.Length)
+		if (destroyedCount >= icons.Length)
 		{
 			return;
 		}
-		for (int j = 0; j < array.Length; j++)
+		for (int j = 0; j < icons.Length; j++)
 		{
-			WorldPatch2DViewIcon worldPatch2DViewIcon2 = array[j];
-			if (worldPatch2DViewIcon2 != null)
+			WorldPatch2DViewIcon worldPatch2DViewIcon = icons[j];
+			if (worldPatch2DViewIcon != null)
 			{
-				MeshRenderer component2 = worldPatch2DViewIcon2.transform.GetComponent<MeshRenderer>();
-				if (component2 != null)
+				MeshRenderer meshRenderer = worldPatch2DViewIcon.transform.GetComponent<MeshRenderer>();
+				if (meshRenderer != null)
 				{
-					UnityEngine.Object.Destroy(component2);
+					UnityEngine.Object.Destroy(meshRenderer);
 				}
-				MeshFilter component3 = worldPatch2DViewIcon2.transform.GetComponent<MeshFilter>();
-				if (component3 != null)
+				MeshFilter meshFilter = worldPatch2DViewIcon.transform.GetComponent<MeshFilter>();
+				if (meshFilter != null)
 				{
-					UnityEngine.Object.Destroy(component3);
+					UnityEngine.Object.Destroy(meshFilter);
 				}
-				UnityEngine.Object.Destroy(worldPatch2DViewIcon2);
+				UnityEngine.Object.Destroy(worldPatch2DViewIcon);
 			}
 		}
 	}
@@ -807,20 +806,20 @@ public static class WorldEntityHelper
 		foreach (KeyValuePair<Material, List<CombineInstance>> item in listOfCombineInstancesPerMaterial)
 		{
 			Mesh mesh = null;
-			Matrix4x4 matrix4x = Matrix4x4.identity;
-			bool flag = false;
-			int num = 0;
+			Matrix4x4 primitiveMatrix = Matrix4x4.identity;
+			bool sharesSourceMesh = false;
+			int subMeshIndex = 0;
 			// A single instance is used as is: the source mesh keeps its sub-mesh index and its
 			// transform goes into the primitive matrix, so nothing is copied. The flag passed to
 			// Primitive records this shared-mesh case.
 			if (item.Value.Count == 1)
 			{
 				CombineInstance combineInstance = item.Value[0];
-				matrix4x = combineInstance.transform;
+				primitiveMatrix = combineInstance.transform;
 				combineInstance = item.Value[0];
 				mesh = combineInstance.mesh;
-				flag = true;
-				num = item.Value[0].subMeshIndex;
+				sharesSourceMesh = true;
+				subMeshIndex = item.Value[0].subMeshIndex;
 			}
 			else
 			{
@@ -829,14 +828,14 @@ public static class WorldEntityHelper
 				mesh = UnityGraphicObjectPool.Singleton.GetOrCreateMesh(layerMask);
 				mesh.CombineMeshes(item.Value.ToArray());
 			}
-			Primitive primitive = new Primitive(layerMask, mesh, flag);
-			primitive.SubMeshIndex = num;
+			Primitive primitive = new Primitive(layerMask, mesh, sharesSourceMesh);
+			primitive.SubMeshIndex = subMeshIndex;
 			primitive.PrimitiveMaterial = item.Key;
 			primitive.CastShadows = true;
 			primitive.NotClearable = true;
 			// The owner matrix holds the transforms from the root up to the WorldPatch, which
 			// moves root-local geometry into patch space.
-			primitive.PrimitiveMatrix = ownerMatrix * matrix4x;
+			primitive.PrimitiveMatrix = ownerMatrix * primitiveMatrix;
 			// With no content holder, the primitive goes straight to the renderer and is never
 			// tracked for Show, Hide or Clear.
 			if (contentHolder != null)
@@ -862,57 +861,57 @@ public static class WorldEntityHelper
 		Diagnostics.Assert(renderer != null);
 		DefaultWorldViewTechnique defaultWorldViewTechnique = renderer.WorldViewTechnique as DefaultWorldViewTechnique;
 		InstanciedMeshHolders instanciedMeshHolders = defaultWorldViewTechnique.HxTechniqueGraphicData.InstanciedMeshHolders;
-		InstanciedMeshBlock orCreateInstanciedMeshBlock = contentHolder.GetOrCreateInstanciedMeshBlock(instanciedMeshHolders, layerMask, InstanciedMeshHelpers.PositionForwardScaleZPixelsPerInstance);
+		InstanciedMeshBlock instanciedMeshBlock = contentHolder.GetOrCreateInstanciedMeshBlock(instanciedMeshHolders, layerMask, InstanciedMeshHelpers.PositionForwardScaleZPixelsPerInstance);
 		Vector3 absoluteWorldPosition2D = worldPatch.AbsoluteWorldPosition2D;
 		// Adds the absolute 2D position of the patch, so instance positions are in absolute world
 		// space, not patch-local.
-		Matrix4x4 lhs = Matrix4x4.TRS(absoluteWorldPosition2D, Quaternion.identity, Vector3.one) * ownerMatrix;
-		Vector3 vector = new Vector3(1f, 0f, 0f);
-		Vector3 vector2 = new Vector3(0f, 1f, 0f);
+		Matrix4x4 rootToWorldMatrix = Matrix4x4.TRS(absoluteWorldPosition2D, Quaternion.identity, Vector3.one) * ownerMatrix;
+		Vector3 xAxis = new Vector3(1f, 0f, 0f);
+		Vector3 yAxis = new Vector3(0f, 1f, 0f);
 		foreach (KeyValuePair<Material, List<CombineInstance>> item in listOfCombineInstancesPerMaterial)
 		{
 			Diagnostics.Assert(item.Value.Count > 0);
 			// The key includes the part count, so the same prefab split into a different number of
 			// parts gets its own mesh entry. For example, "Tree" with 2 parts becomes "Tree-2".
 			string objectIdentifier = $"{idName}-{item.Value.Count}";
-			int num = instanciedMeshHolders.RetrieveMeshIndex(objectIdentifier, InstanciedMeshHelpers.PositionForwardScaleZPixelsPerInstance, Matrix4x4.identity, item.Key, maxInstanciedMeshCount);
-			if (num == -1)
+			int meshIndex = instanciedMeshHolders.RetrieveMeshIndex(objectIdentifier, InstanciedMeshHelpers.PositionForwardScaleZPixelsPerInstance, Matrix4x4.identity, item.Key, maxInstanciedMeshCount);
+			if (meshIndex == -1)
 			{
-				List<InstanciedMeshHolders.MeshAndSubMeshIndex> list = new List<InstanciedMeshHolders.MeshAndSubMeshIndex>();
-				List<Matrix4x4> list2 = new List<Matrix4x4>();
+				List<InstanciedMeshHolders.MeshAndSubMeshIndex> meshes = new List<InstanciedMeshHolders.MeshAndSubMeshIndex>();
+				List<Matrix4x4> meshMatrices = new List<Matrix4x4>();
 				for (int i = 0; i < item.Value.Count; i++)
 				{
-					list.Add(new InstanciedMeshHolders.MeshAndSubMeshIndex(item.Value[i].mesh, item.Value[i].subMeshIndex));
-					Matrix4x4 transform = item.Value[i].transform;
+					meshes.Add(new InstanciedMeshHolders.MeshAndSubMeshIndex(item.Value[i].mesh, item.Value[i].subMeshIndex));
+					Matrix4x4 partMatrix = item.Value[i].transform;
 					// The translation column is cleared, so the stored shape keeps only rotation
 					// and scale and the per-instance position supplies the placement.
-					transform.SetColumn(3, new Vector4(0f, 0f, 0f, 1f));
-					list2.Add(transform);
+					partMatrix.SetColumn(3, new Vector4(0f, 0f, 0f, 1f));
+					meshMatrices.Add(partMatrix);
 				}
-				num = instanciedMeshHolders.AddSmallMeshes(objectIdentifier, list, InstanciedMeshHelpers.PositionForwardScaleZPixelsPerInstance, Matrix4x4.identity, list2, item.Key, maxInstanciedMeshCount);
-				int objectInfosMeshCount = instanciedMeshHolders.GetObjectInfosMeshCount(num);
-				Diagnostics.Assert(instanciedMeshHolders.RetrieveMeshIndex(objectIdentifier, InstanciedMeshHelpers.PositionForwardScaleZPixelsPerInstance, Matrix4x4.identity, item.Key, maxInstanciedMeshCount) == num);
+				meshIndex = instanciedMeshHolders.AddSmallMeshes(objectIdentifier, meshes, InstanciedMeshHelpers.PositionForwardScaleZPixelsPerInstance, Matrix4x4.identity, meshMatrices, item.Key, maxInstanciedMeshCount);
+				int objectInfosMeshCount = instanciedMeshHolders.GetObjectInfosMeshCount(meshIndex);
+				Diagnostics.Assert(instanciedMeshHolders.RetrieveMeshIndex(objectIdentifier, InstanciedMeshHelpers.PositionForwardScaleZPixelsPerInstance, Matrix4x4.identity, item.Key, maxInstanciedMeshCount) == meshIndex);
 				Diagnostics.Assert(objectInfosMeshCount == item.Value.Count);
 			}
-			int objectInfosMeshCount2 = instanciedMeshHolders.GetObjectInfosMeshCount(num);
-			Diagnostics.Assert(objectInfosMeshCount2 == item.Value.Count);
+			int meshCount = instanciedMeshHolders.GetObjectInfosMeshCount(meshIndex);
+			Diagnostics.Assert(meshCount == item.Value.Count);
 			Matrix4x4 inverseTransformation = Matrix4x4.identity;
 			List<Matrix4x4> meshInverseTransformationMatrixList = null;
-			instanciedMeshHolders.GetMeshInverseTransformation(num, out inverseTransformation, out meshInverseTransformationMatrixList);
+			instanciedMeshHolders.GetMeshInverseTransformation(meshIndex, out inverseTransformation, out meshInverseTransformationMatrixList);
 			Diagnostics.Assert(meshInverseTransformationMatrixList != null);
 			for (int j = 0; j < item.Value.Count; j++)
 			{
-				Matrix4x4 transform2 = item.Value[j].transform;
-				Matrix4x4 matrix4x = meshInverseTransformationMatrixList[j];
+				Matrix4x4 partTransform = item.Value[j].transform;
+				Matrix4x4 inverseMeshMatrix = meshInverseTransformationMatrixList[j];
 				// Patch origin, then owner chain, then part transform, then the stored inverse of
 				// that shape. The result is what the instance itself must carry.
-				Matrix4x4 matrix4x2 = lhs * transform2 * matrix4x;
-				Vector3 position = matrix4x2.MultiplyPoint(Vector3.zero);
-				Vector3 vector3 = matrix4x2.MultiplyVector(vector);
-				Vector3 vector4 = matrix4x2.MultiplyVector(vector2);
+				Matrix4x4 instanceMatrix = rootToWorldMatrix * partTransform * inverseMeshMatrix;
+				Vector3 position = instanceMatrix.MultiplyPoint(Vector3.zero);
+				Vector3 transformedXAxis = instanceMatrix.MultiplyVector(xAxis);
+				Vector3 transformedYAxis = instanceMatrix.MultiplyVector(yAxis);
 				// Only the position, the XZ of the transformed X axis (facing and width) and the Y
 				// scale are encoded, so tilt around X or Z is not kept.
-				InstanciedMeshHelpers.AddInstance(instanciedMeshHolders, orCreateInstanciedMeshBlock, position, new Vector2(vector3.x, vector3.z), vector4.y, num);
+				InstanciedMeshHelpers.AddInstance(instanciedMeshHolders, instanciedMeshBlock, position, new Vector2(transformedXAxis.x, transformedXAxis.z), transformedYAxis.y, meshIndex);
 			}
 		}
 	}
@@ -928,28 +927,28 @@ public static class WorldEntityHelper
 		Diagnostics.Assert(renderer != null);
 		DefaultWorldViewTechnique defaultWorldViewTechnique = renderer.WorldViewTechnique as DefaultWorldViewTechnique;
 		InstanciedMeshHolders instanciedMeshHolders = defaultWorldViewTechnique.HxTechniqueGraphicData.InstanciedMeshHolders;
-		InstanciedMeshBlock orCreateInstanciedMeshBlock = contentHolder.GetOrCreateInstanciedMeshBlock(instanciedMeshHolders, layerMask, InstanciedMeshHelpers.PositionTexCoordWorldScaleTextureScalePixelsPerInstance);
+		InstanciedMeshBlock instanciedMeshBlock = contentHolder.GetOrCreateInstanciedMeshBlock(instanciedMeshHolders, layerMask, InstanciedMeshHelpers.PositionTexCoordWorldScaleTextureScalePixelsPerInstance);
 		Vector3 absoluteWorldPosition2D = worldPatch.AbsoluteWorldPosition2D;
-		Matrix4x4 lhs = Matrix4x4.TRS(absoluteWorldPosition2D, Quaternion.identity, Vector3.one) * ownerMatrix;
-		Vector3 vector = new Vector3(1f, 0f, 0f);
+		Matrix4x4 rootToWorldMatrix = Matrix4x4.TRS(absoluteWorldPosition2D, Quaternion.identity, Vector3.one) * ownerMatrix;
+		Vector3 xAxis = new Vector3(1f, 0f, 0f);
 		Vector2 texCoord = Vector2.right;
 		for (int i = 0; i < worldPatch2DViewIcons.Length; i++)
 		{
 			WorldPatch2DViewIcon worldPatch2DViewIcon = worldPatch2DViewIcons[i];
 			// Only uniform tiling is supported; only Tiling.x is passed on.
 			Diagnostics.Assert(worldPatch2DViewIcon.Tiling.x == worldPatch2DViewIcon.Tiling.y);
-			MeshRenderer component = worldPatch2DViewIcon.GetComponent<MeshRenderer>();
-			Diagnostics.Assert(component != null);
-			Diagnostics.Assert(component.sharedMaterial.name != string.Empty);
-			int orCreateMeshIndex = WorldPatch2DViewIcon.GetOrCreateMeshIndex(component, instanciedMeshHolders);
+			MeshRenderer meshRenderer = worldPatch2DViewIcon.GetComponent<MeshRenderer>();
+			Diagnostics.Assert(meshRenderer != null);
+			Diagnostics.Assert(meshRenderer.sharedMaterial.name != string.Empty);
+			int meshIndex = WorldPatch2DViewIcon.GetOrCreateMeshIndex(meshRenderer, instanciedMeshHolders);
 			// The inverse root matrix brings the icon into root-local space; the owner chain then
 			// places it like the meshes. The length of the transformed X axis gives the icon
 			// scale.
-			Matrix4x4 rhs = inverseOwnerMatrix * worldPatch2DViewIcon.transform.localToWorldMatrix;
-			Matrix4x4 matrix4x = lhs * rhs;
-			Vector3 position = matrix4x.MultiplyPoint(Vector3.zero);
-			Vector3 vector2 = matrix4x.MultiplyVector(vector);
-			InstanciedMeshHelpers.AddIconInstance(instanciedMeshHolders, orCreateInstanciedMeshBlock, position, texCoord, worldPatch2DViewIcon.Offset, vector2.magnitude, worldPatch2DViewIcon.Tiling.x, orCreateMeshIndex, 0, 0);
+			Matrix4x4 iconToRootMatrix = inverseOwnerMatrix * worldPatch2DViewIcon.transform.localToWorldMatrix;
+			Matrix4x4 iconToWorldMatrix = rootToWorldMatrix * iconToRootMatrix;
+			Vector3 position = iconToWorldMatrix.MultiplyPoint(Vector3.zero);
+			Vector3 transformedXAxis = iconToWorldMatrix.MultiplyVector(xAxis);
+			InstanciedMeshHelpers.AddIconInstance(instanciedMeshHolders, instanciedMeshBlock, position, texCoord, worldPatch2DViewIcon.Offset, transformedXAxis.magnitude, worldPatch2DViewIcon.Tiling.x, meshIndex, 0, 0);
 		}
 	}
 
@@ -984,11 +983,11 @@ public static class WorldEntityHelper
 
 	private static void CallStartWithTransformationIFN(Component component, GameObject gameObject, WorldPosition worldPosition)
 	{
-		GameObject gameObject2 = ((!(gameObject != null)) ? component.gameObject : gameObject);
-		StartWithTransformation component2 = gameObject2.GetComponent<StartWithTransformation>();
-		if (component2 != null)
+		GameObject targetGameObject = ((!(gameObject != null)) ? component.gameObject : gameObject);
+		StartWithTransformation startWithTransformation = targetGameObject.GetComponent<StartWithTransformation>();
+		if (startWithTransformation != null)
 		{
-			component2.ApplyTransformation(worldPosition);
+			startWithTransformation.ApplyTransformation(worldPosition);
 		}
 	}
 }
