@@ -167,30 +167,30 @@ public class WorldGlobalAmbienceController : WorldViewTechniqueAncillary
 		/// </summary>
 		public override int GetHashCode()
 		{
-			int num = AmbientColor.GetHashCode();
-			num = num * 23 + SunColor.GetHashCode();
-			num = num * 23 + SunIntensity.GetHashCode();
-			num = num * 23 + SunRotation.GetHashCode();
-			num = num * 23 + BacklightColor.GetHashCode();
-			num = num * 23 + BacklightIntensity.GetHashCode();
-			num = num * 23 + BacklightRotation.GetHashCode();
-			num = num * 23 + CameraLightColor.GetHashCode();
-			num = num * 23 + CameraLightIntensity.GetHashCode();
-			num = num * 23 + CameraLightRange.GetHashCode();
-			num = num * 23 + CameraLightPosition.GetHashCode();
-			num = num * 23 + GlobalFogColor.GetHashCode();
-			num = num * 23 + GlobalFogParameter.GetHashCode();
-			num = num * 23 + BloomParameter.GetHashCode();
-			return num * 23 + WinterShaderParameter.GetHashCode();
+			int hashCode = AmbientColor.GetHashCode();
+			hashCode = hashCode * 23 + SunColor.GetHashCode();
+			hashCode = hashCode * 23 + SunIntensity.GetHashCode();
+			hashCode = hashCode * 23 + SunRotation.GetHashCode();
+			hashCode = hashCode * 23 + BacklightColor.GetHashCode();
+			hashCode = hashCode * 23 + BacklightIntensity.GetHashCode();
+			hashCode = hashCode * 23 + BacklightRotation.GetHashCode();
+			hashCode = hashCode * 23 + CameraLightColor.GetHashCode();
+			hashCode = hashCode * 23 + CameraLightIntensity.GetHashCode();
+			hashCode = hashCode * 23 + CameraLightRange.GetHashCode();
+			hashCode = hashCode * 23 + CameraLightPosition.GetHashCode();
+			hashCode = hashCode * 23 + GlobalFogColor.GetHashCode();
+			hashCode = hashCode * 23 + GlobalFogParameter.GetHashCode();
+			hashCode = hashCode * 23 + BloomParameter.GetHashCode();
+			return hashCode * 23 + WinterShaderParameter.GetHashCode();
 		}
 
 		public void ApplyToMaterial(Material material, ref int errorMask)
 		{
-			AmbienceState lhs = new AmbienceState(material, ref errorMask);
+			AmbienceState materialState = new AmbienceState(material, ref errorMask);
 			// Reads the material's current values first and returns early when they all match this
 			// state, so an unchanged state causes no property writes. The match uses exact float
 			// equality, so any tiny difference still triggers a full rewrite.
-			if (!(lhs != this))
+			if (!(materialState != this))
 			{
 				return;
 			}
@@ -238,8 +238,8 @@ public class WorldGlobalAmbienceController : WorldViewTechniqueAncillary
 		{
 			Quaternion quaternion = Quaternion.Euler(new Vector3(a.x, a.y, a.z));
 			Quaternion to = Quaternion.Euler(new Vector3(b.x, b.y, b.z));
-			Quaternion quaternion2 = Quaternion.Lerp(quaternion, to, l);
-			Vector3 eulerAngles = quaternion2.eulerAngles;
+			Quaternion blendedRotation = Quaternion.Lerp(quaternion, to, l);
+			Vector3 eulerAngles = blendedRotation.eulerAngles;
 			float w = Lerp(a.w, b.w, l);
 			return new Vector4(eulerAngles.x, eulerAngles.y, eulerAngles.z, w);
 		}
@@ -345,13 +345,12 @@ public class WorldGlobalAmbienceController : WorldViewTechniqueAncillary
 		oneInstance = true;
 		Diagnostics.Assert(worldView != null);
 		Diagnostics.Assert(worldView.transform != null);
-		Light[] componentsInChildren = worldView.transform.GetComponentsInChildren<Light>();
+		Light[] lights = worldView.transform.GetComponentsInChildren<Light>();
 		if (Verbose)
 		{
-			Diagnostics.Log("WorldGlobalAmbienceController Found {0} lights", componentsInChildren.Length);
+			Diagnostics.Log("WorldGlobalAmbienceController Found {0} lights", lights.Length);
 		}
-		Light[] array = componentsInChildren;
-		foreach (Light light in array)
+		foreach (Light light in lights)
 		{
 			string name = light.transform.gameObject.name;
 			if (name == "Directional Backlight")
@@ -379,18 +378,17 @@ public class WorldGlobalAmbienceController : WorldViewTechniqueAncillary
 		if (cameraService != null)
 		{
 			mainCamera = cameraService.Camera;
-			Light[] componentsInChildren2 = mainCamera.transform.GetComponentsInChildren<Light>();
+			Light[] cameraLights = mainCamera.transform.GetComponentsInChildren<Light>();
 			if (Verbose)
 			{
-				Diagnostics.Log("WorldGlobalAmbienceController Found {0} camera Lights", componentsInChildren2.Length);
+				Diagnostics.Log("WorldGlobalAmbienceController Found {0} camera Lights", cameraLights.Length);
 			}
-			Light[] array2 = componentsInChildren2;
-			foreach (Light light2 in array2)
+			foreach (Light cameraLight in cameraLights)
 			{
-				string name2 = light2.transform.gameObject.name;
-				if (name2 == "Point light")
+				string cameraLightName = cameraLight.transform.gameObject.name;
+				if (cameraLightName == "Point light")
 				{
-					cameraPointLight = light2;
+					cameraPointLight = cameraLight;
 					if (Verbose)
 					{
 						Diagnostics.Log("WorldGlobalAmbienceController Found Camera {0}", "Point light");
@@ -398,7 +396,7 @@ public class WorldGlobalAmbienceController : WorldViewTechniqueAncillary
 				}
 				else if (Verbose)
 				{
-					Diagnostics.Log("WorldGlobalAmbienceController Unknown camera Light [{0}]", name2);
+					Diagnostics.Log("WorldGlobalAmbienceController Unknown camera Light [{0}]", cameraLightName);
 				}
 			}
 			cameraGlobalFog = mainCamera.transform.GetComponent<CyrotorGlobalFog>();
@@ -540,16 +538,16 @@ public class WorldGlobalAmbienceController : WorldViewTechniqueAncillary
 		// makes a held key count once. The index stays within 0 to Materials.Length - 1.
 		if (Cyrotor.Unity.Framework.Application.Version.Accessibility <= Cyrotor.Unity.Framework.Accessibility.PlayTest && AllowDebugRunTimeModification)
 		{
-			bool key = Input.GetKey(KeyCode.KeypadPlus);
-			bool key2 = Input.GetKey(KeyCode.KeypadMinus);
-			bool flag = key || key2;
-			if (!inputDown && flag)
+			bool plusKeyDown = Input.GetKey(KeyCode.KeypadPlus);
+			bool minusKeyDown = Input.GetKey(KeyCode.KeypadMinus);
+			bool keyDown = plusKeyDown || minusKeyDown;
+			if (!inputDown && keyDown)
 			{
-				if (key && MaterialIndex + 1 < Materials.Length)
+				if (plusKeyDown && MaterialIndex + 1 < Materials.Length)
 				{
 					MaterialIndex++;
 				}
-				if (key2 && MaterialIndex - 1 >= 0)
+				if (minusKeyDown && MaterialIndex - 1 >= 0)
 				{
 					MaterialIndex--;
 				}
@@ -559,7 +557,7 @@ public class WorldGlobalAmbienceController : WorldViewTechniqueAncillary
 					Diagnostics.Log("Switching global ambient settings : {0}", (!(material != null)) ? "null" : material.name);
 				}
 			}
-			inputDown = flag;
+			inputDown = keyDown;
 		}
 		currentTime += Time.deltaTime;
 		// While a capture material is assigned, the live scene lighting is copied into it and no
@@ -594,10 +592,10 @@ public class WorldGlobalAmbienceController : WorldViewTechniqueAncillary
 				}
 				toAmbianceStateMaterialIndex = MaterialIndex;
 			}
-			Material material2 = Materials[toAmbianceStateMaterialIndex];
+			Material targetMaterial = Materials[toAmbianceStateMaterialIndex];
 			// The target is re-read from the material every frame, so edits to the material show
 			// up while the game runs.
-			toAmbienceState = new AmbienceState(material2, ref reportingErrorMask);
+			toAmbienceState = new AmbienceState(targetMaterial, ref reportingErrorMask);
 			AmbienceState ambienceState = new AmbienceState(0);
 			// Once the fade time has passed, the target is shown exactly, with no lerp rounding.
 			if (currentTime > toTime)
@@ -713,20 +711,20 @@ public class WorldGlobalAmbienceController : WorldViewTechniqueAncillary
 	{
 		if (currentPrefabIndex != MaterialIndex)
 		{
-			bool flag = true;
-			bool flag2 = true;
+			bool recreateGroundFx = true;
+			bool recreateCameraFx = true;
 			// When both indices use the same ground prefab, the running instance is kept, so its
 			// particles do not restart.
 			if (MaterialIndex >= 0 && MaterialIndex < OnGroundPrefabs.Length && currentPrefabIndex >= 0 && currentPrefabIndex < OnGroundPrefabs.Length && OnGroundPrefabs[MaterialIndex] == OnGroundPrefabs[currentPrefabIndex])
 			{
-				flag = false;
+				recreateGroundFx = false;
 			}
 			// Same rule for the camera prefab.
 			if (MaterialIndex >= 0 && MaterialIndex < OnCameraPrefabs.Length && currentPrefabIndex >= 0 && currentPrefabIndex < OnCameraPrefabs.Length && OnCameraPrefabs[MaterialIndex] == OnCameraPrefabs[currentPrefabIndex])
 			{
-				flag2 = false;
+				recreateCameraFx = false;
 			}
-			if (flag)
+			if (recreateGroundFx)
 			{
 				StopParticulesOfCurrentPrefabAndRecreateItIfNecessary(MaterialIndex, ref onGroundCurrentFx, OnGroundPrefabs);
 				if (onGroundCurrentFx != null)
@@ -734,7 +732,7 @@ public class WorldGlobalAmbienceController : WorldViewTechniqueAncillary
 					onGroundCurrentFx.transform.parent = base.transform;
 				}
 			}
-			if (flag2)
+			if (recreateCameraFx)
 			{
 				StopParticulesOfCurrentPrefabAndRecreateItIfNecessary(MaterialIndex, ref onCameraCurrentFx, OnCameraPrefabs);
 				if (onCameraCurrentFx != null)
@@ -805,7 +803,7 @@ public class WorldGlobalAmbienceController : WorldViewTechniqueAncillary
 	{
 		// The incoming mad season selects preset 6, the same value as
 		// MadSeasonPredictionMaterialIndex.
-		MaterialIndex = 6;
+		MaterialIndex = MadSeasonPredictionMaterialIndex;
 	}
 
 	/// <summary>
@@ -816,8 +814,8 @@ public class WorldGlobalAmbienceController : WorldViewTechniqueAncillary
 	{
 		if (currentPrefab != null)
 		{
-			ParticleSystem[] componentsInChildren = currentPrefab.GetComponentsInChildren<ParticleSystem>(true);
-			foreach (ParticleSystem particleSystem in componentsInChildren)
+			ParticleSystem[] particleSystems = currentPrefab.GetComponentsInChildren<ParticleSystem>(true);
+			foreach (ParticleSystem particleSystem in particleSystems)
 			{
 				particleSystem.Stop();
 			}
@@ -836,41 +834,41 @@ public class WorldGlobalAmbienceController : WorldViewTechniqueAncillary
 	{
 		// The loop walks backwards so that RemoveAt does not shift entries that have not been
 		// visited yet.
-		for (int num = previousPrefabs.Count - 1; num >= 0; num--)
+		for (int index = previousPrefabs.Count - 1; index >= 0; index--)
 		{
-			bool flag = false;
-			if (previousPrefabs[num].IsAlive)
+			bool removeEntry = false;
+			if (previousPrefabs[index].IsAlive)
 			{
-				GameObject gameObject = previousPrefabs[num].Target as GameObject;
+				GameObject gameObject = previousPrefabs[index].Target as GameObject;
 				// An old effect is destroyed only when every particle system in it has a particle
 				// count of zero. An effect with no particle systems is destroyed on its first
 				// check. Entries whose target is gone are dropped from the list.
-				ParticleSystem[] componentsInChildren = gameObject.GetComponentsInChildren<ParticleSystem>();
-				bool flag2 = true;
-				int num2 = 0;
-				while (num2 < componentsInChildren.Length)
+				ParticleSystem[] particleSystems = gameObject.GetComponentsInChildren<ParticleSystem>();
+				bool allParticlesDone = true;
+				int particleSystemIndex = 0;
+				while (particleSystemIndex < particleSystems.Length)
 				{
-					if (componentsInChildren[num2].particleCount <= 0)
+					if (particleSystems[particleSystemIndex].particleCount <= 0)
 					{
-						num2++;
+						particleSystemIndex++;
 						continue;
 					}
-					flag2 = false;
+					allParticlesDone = false;
 					break;
 				}
-				if (flag2)
+				if (allParticlesDone)
 				{
 					UnityEngine.Object.Destroy(gameObject);
-					flag = true;
+					removeEntry = true;
 				}
 			}
 			else
 			{
-				flag = true;
+				removeEntry = true;
 			}
-			if (flag)
+			if (removeEntry)
 			{
-				previousPrefabs.RemoveAt(num);
+				previousPrefabs.RemoveAt(index);
 			}
 		}
 	}
