@@ -27,10 +27,10 @@ public class WorldPatch2DViewIcon : WorldPatchDependantBehaviour
     public static Mesh CreateMesh(Vector2 tiling, Vector2 offset, float scale)
     {
         Mesh mesh = (UnityGraphicObjectPool.Singleton != null) ? UnityGraphicObjectPool.Singleton.GetOrCreateMesh(PrimitiveLayerMask.Icons) : new Mesh();
-        Vector3[] array = new Vector3[4];
-        Vector2[] array2 = new Vector2[4];
-        Vector2[] array3 = new Vector2[4];
-        Vector3[] array4 = new Vector3[4];
+        Vector3[] vertices = new Vector3[4];
+        Vector2[] uvs = new Vector2[4];
+        Vector2[] cornerOffsets = new Vector2[4];
+        Vector3[] normals = new Vector3[4];
         // Two triangles over corners laid out as 0 (0,0), 1 (1,0), 2 (0,1), 3 (1,1).
         int[] indices = new int[]
         {
@@ -41,19 +41,19 @@ public class WorldPatch2DViewIcon : WorldPatchDependantBehaviour
             2,
             3
         };
-        for (int i = 0; i < array.Length; i++)
+        for (int i = 0; i < vertices.Length; i++)
         {
-            float num = (float)(i % 2);
-            float num2 = (float)(i / 2);
-            array[i] = new Vector3(0f, 0f, 0f);
-            array2[i] = new Vector2(num * tiling.x, num2 * tiling.y) + offset;
-            array3[i] = new Vector2((num - 0.5f) * scale, (num2 - 0.5f) * scale);
-            array4[i] = new Vector3(0f, 1f, 0f);
+            float cornerX = i % 2;
+            float cornerY = i / 2;
+            vertices[i] = new Vector3(0f, 0f, 0f);
+            uvs[i] = new Vector2(cornerX * tiling.x, cornerY * tiling.y) + offset;
+            cornerOffsets[i] = new Vector2((cornerX - 0.5f) * scale, (cornerY - 0.5f) * scale);
+            normals[i] = new Vector3(0f, 1f, 0f);
         }
-        mesh.vertices = array;
-        mesh.normals = array4;
-        mesh.uv = array2;
-        mesh.uv2 = array3;
+        mesh.vertices = vertices;
+        mesh.normals = normals;
+        mesh.uv = uvs;
+        mesh.uv2 = cornerOffsets;
         mesh.SetIndices(indices, MeshTopology.Triangles, 0);
         return mesh;
     }
@@ -64,16 +64,16 @@ public class WorldPatch2DViewIcon : WorldPatchDependantBehaviour
     /// </summary>
     public static int GetOrCreateMeshIndex(Renderer meshRenderer, InstanciedMeshHolders instanciedMeshHolders)
     {
-        string text = string.Format("ICON_{0}", meshRenderer.sharedMaterial.name);
-        int num = instanciedMeshHolders.RetrieveMeshIndex(text, InstanciedMeshHelpers.PositionTexCoordWorldScaleTextureScalePixelsPerInstance, Matrix4x4.identity, meshRenderer.sharedMaterial, instanciedMeshHolders.MaxPerBigLineInstance(InstanciedMeshHelpers.PositionTexCoordWorldScaleTextureScalePixelsPerInstance));
-        if (num == -1)
+        string meshName = string.Format("ICON_{0}", meshRenderer.sharedMaterial.name);
+        int meshIndex = instanciedMeshHolders.RetrieveMeshIndex(meshName, InstanciedMeshHelpers.PositionTexCoordWorldScaleTextureScalePixelsPerInstance, Matrix4x4.identity, meshRenderer.sharedMaterial, instanciedMeshHolders.MaxPerBigLineInstance(InstanciedMeshHelpers.PositionTexCoordWorldScaleTextureScalePixelsPerInstance));
+        if (meshIndex == -1)
         {
             Mesh mesh = WorldPatch2DViewIcon.CreateMesh(Vector2.one, Vector2.zero, 1f);
-            mesh.name = text;
-            num = instanciedMeshHolders.AddSmallMesh(new InstanciedMeshHolders.MeshAndSubMeshIndex(mesh, 0), InstanciedMeshHelpers.PositionTexCoordWorldScaleTextureScalePixelsPerInstance, Matrix4x4.identity, meshRenderer.sharedMaterial, instanciedMeshHolders.MaxPerBigLineInstance(InstanciedMeshHelpers.PositionTexCoordWorldScaleTextureScalePixelsPerInstance));
-            Diagnostics.Assert(instanciedMeshHolders.RetrieveMeshIndex(text, InstanciedMeshHelpers.PositionTexCoordWorldScaleTextureScalePixelsPerInstance, Matrix4x4.identity, meshRenderer.sharedMaterial, instanciedMeshHolders.MaxPerBigLineInstance(InstanciedMeshHelpers.PositionTexCoordWorldScaleTextureScalePixelsPerInstance)) == num);
+            mesh.name = meshName;
+            meshIndex = instanciedMeshHolders.AddSmallMesh(new InstanciedMeshHolders.MeshAndSubMeshIndex(mesh, 0), InstanciedMeshHelpers.PositionTexCoordWorldScaleTextureScalePixelsPerInstance, Matrix4x4.identity, meshRenderer.sharedMaterial, instanciedMeshHolders.MaxPerBigLineInstance(InstanciedMeshHelpers.PositionTexCoordWorldScaleTextureScalePixelsPerInstance));
+            Diagnostics.Assert(instanciedMeshHolders.RetrieveMeshIndex(meshName, InstanciedMeshHelpers.PositionTexCoordWorldScaleTextureScalePixelsPerInstance, Matrix4x4.identity, meshRenderer.sharedMaterial, instanciedMeshHolders.MaxPerBigLineInstance(InstanciedMeshHelpers.PositionTexCoordWorldScaleTextureScalePixelsPerInstance)) == meshIndex);
         }
-        return num;
+        return meshIndex;
     }
 
     public override void ClearContentASAP()
@@ -161,13 +161,13 @@ public class WorldPatch2DViewIcon : WorldPatchDependantBehaviour
         }
         if (this.instanciedMeshBlock != null)
         {
-            AbstractTerrainPatchRenderer abstractTerrainPatchRenderer2 = null;
-            if (!this.WorldPatch.TryGetPatchRenderer<AbstractTerrainPatchRenderer>(out abstractTerrainPatchRenderer2))
+            AbstractTerrainPatchRenderer abstractTerrainPatchRenderer = null;
+            if (!this.WorldPatch.TryGetPatchRenderer<AbstractTerrainPatchRenderer>(out abstractTerrainPatchRenderer))
             {
                 Diagnostics.LogWarning("Could not find the terrain patch renderer in the parent world patch.");
                 return;
             }
-            abstractTerrainPatchRenderer2.RemoveInstanciedMeshBlock(this.instanciedMeshBlock, false);
+            abstractTerrainPatchRenderer.RemoveInstanciedMeshBlock(this.instanciedMeshBlock, false);
             this.instanciedMeshBlock = null;
         }
     }
