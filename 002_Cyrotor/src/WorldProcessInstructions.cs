@@ -40,12 +40,12 @@ public class ArmyGoToAndAttackInstruction : ArmyGoToInstruction, Cyrotor.Xml.Ser
 		{
 			if (this.attackTarget == null)
 			{
-				Cyrotor.Unity.Game.IGameService service = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
-				Cyrotor.Diagnostics.Assert(service != null);
-				IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
-				Cyrotor.Diagnostics.Assert(service2 != null);
+				Cyrotor.Unity.Game.IGameService gameService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
+				Cyrotor.Diagnostics.Assert(gameService != null);
+				IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
+				Cyrotor.Diagnostics.Assert(gameEntityRepositoryService != null);
 				IGameEntity gameEntity;
-				if (service2.TryGetValue(this.AttackTargetGUID, out gameEntity))
+				if (gameEntityRepositoryService.TryGetValue(this.AttackTargetGUID, out gameEntity))
 				{
 					Cyrotor.Diagnostics.Assert(gameEntity is IGameEntityWithWorldPosition);
 					this.attackTarget = (gameEntity as IGameEntityWithWorldPosition);
@@ -130,23 +130,23 @@ public class ArmyGoToAndAttackInstruction : ArmyGoToInstruction, Cyrotor.Xml.Ser
 		{
 			if (this.Army.SimulationObject != null)
 			{
-				bool flag = true;
+				bool canAttackTarget = true;
 				// A naval army attacks only a naval army and a land army only a land army;
 				// non-army targets are always tried.
 				if (this.AttackTarget is Army)
 				{
 					Army army = this.AttackTarget as Army;
-					flag = (this.Army.IsNaval == army.IsNaval);
+					canAttackTarget = (this.Army.IsNaval == army.IsNaval);
 				}
-				if (flag)
+				if (canAttackTarget)
 				{
-					Cyrotor.Unity.Game.IGameService service = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
-					IPathfindingService service2 = service.Game.Services.GetService<IPathfindingService>();
-					Cyrotor.Diagnostics.Assert(service2 != null);
+					Cyrotor.Unity.Game.IGameService gameService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
+					IPathfindingService pathfindingService = gameService.Game.Services.GetService<IPathfindingService>();
+					Cyrotor.Diagnostics.Assert(pathfindingService != null);
 					PathfindingContext pathfindingContext = this.Army.GenerateContext();
 					pathfindingContext.Goal = this.AttackTarget.WorldPosition;
 					PathfindingFlags flags = PathfindingFlags.IgnoreArmies | PathfindingFlags.IgnoreOtherEmpireDistrict | PathfindingFlags.IgnoreDiplomacy | PathfindingFlags.IgnoreFogOfWar | PathfindingFlags.IgnorePOI | PathfindingFlags.IgnoreSieges;
-					float transitionCost = service2.GetTransitionCost(this.Army.WorldPosition, this.AttackTarget.WorldPosition, pathfindingContext, flags, null);
+					float transitionCost = pathfindingService.GetTransitionCost(this.Army.WorldPosition, this.AttackTarget.WorldPosition, pathfindingContext, flags, null);
 					if (!float.IsInfinity(transitionCost))
 					{
 						Cyrotor.Diagnostics.Log("ArmyGoToAndAttackInstruction: Attack target: {0}", new object[]
@@ -167,9 +167,9 @@ public class ArmyGoToAndAttackInstruction : ArmyGoToInstruction, Cyrotor.Xml.Ser
 				{
 					this.AttackTargetGUID
 				});
-				OrderLockTarget order2 = new OrderLockTarget(this.Empire.Index, this.ArmyGUID, this.AttackTargetGUID, false);
+				OrderLockTarget unlockOrder = new OrderLockTarget(this.Empire.Index, this.ArmyGUID, this.AttackTargetGUID, false);
 				Cyrotor.Diagnostics.Assert(this.Empire.PlayerControllers.Server != null, "Empire player controller (server) is null.");
-				this.Empire.PlayerControllers.Server.PostOrder(order2);
+				this.Empire.PlayerControllers.Server.PostOrder(unlockOrder);
 				this.attackTargetLocked = false;
 			}
 		}
@@ -220,12 +220,12 @@ public class ArmyGoToAndColonizeInstruction : ArmyGoToInstruction, Cyrotor.Xml.S
 		{
 			return;
 		}
-		Cyrotor.Unity.Game.IGameService service = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
-		Cyrotor.Diagnostics.Assert(service != null);
-		IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
-		Cyrotor.Diagnostics.Assert(service2 != null);
+		Cyrotor.Unity.Game.IGameService gameService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
+		Cyrotor.Diagnostics.Assert(gameService != null);
+		IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
+		Cyrotor.Diagnostics.Assert(gameEntityRepositoryService != null);
 		IGameEntity gameEntity;
-		if (service2.TryGetValue(this.ArmyGUID, out gameEntity))
+		if (gameEntityRepositoryService.TryGetValue(this.ArmyGUID, out gameEntity))
 		{
 			Army army = gameEntity as Army;
 			Cyrotor.Diagnostics.Assert(gameEntity != null);
@@ -294,12 +294,12 @@ public class ArmyGoToAndExecuteInstruction : ArmyGoToInstruction, Cyrotor.Xml.Se
 		{
 			if (this.actionTarget == null)
 			{
-				Cyrotor.Unity.Game.IGameService service = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
-				Cyrotor.Diagnostics.Assert(service != null);
-				IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
-				Cyrotor.Diagnostics.Assert(service2 != null);
+				Cyrotor.Unity.Game.IGameService gameService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
+				Cyrotor.Diagnostics.Assert(gameService != null);
+				IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
+				Cyrotor.Diagnostics.Assert(gameEntityRepositoryService != null);
 				IGameEntity gameEntity;
-				if (service2.TryGetValue(this.ActionTargetGUID, out gameEntity))
+				if (gameEntityRepositoryService.TryGetValue(this.ActionTargetGUID, out gameEntity))
 				{
 					Cyrotor.Diagnostics.Assert(gameEntity is IGameEntityWithWorldPosition);
 					this.actionTarget = (gameEntity as IGameEntityWithWorldPosition);
@@ -317,31 +317,31 @@ public class ArmyGoToAndExecuteInstruction : ArmyGoToInstruction, Cyrotor.Xml.Se
 			Cyrotor.Unity.Framework.IDatabase<ArmyAction> database = Cyrotor.Unity.Framework.Databases.GetDatabase<ArmyAction>(false);
 			if (database != null && this.ArmyActionName != null)
 			{
-				ArmyAction value = database.GetValue(this.ArmyActionName);
-				if (value != null)
+				ArmyAction armyAction = database.GetValue(this.ArmyActionName);
+				if (armyAction != null)
 				{
 					// The army's move is stopped before CanExecute, so the action sees a
 					// stationary army.
 					this.Army.OnMoveStop();
-					List<Cyrotor.StaticString> list = new List<Cyrotor.StaticString>();
+					List<Cyrotor.StaticString> failureFlags = new List<Cyrotor.StaticString>();
 					if (this.ActionTargetGUID.IsValid)
 					{
-						if (value.CanExecute(this.Army, ref list, new object[]
+						if (armyAction.CanExecute(this.Army, ref failureFlags, new object[]
 						{
 							this.ActionTarget
 						}))
 						{
 							// Passes the cached field, which CanExecute filled through the
 							// ActionTarget property just above.
-							value.Execute(this.Army, this.Empire.PlayerControllers.Server, new object[]
+							armyAction.Execute(this.Army, this.Empire.PlayerControllers.Server, new object[]
 							{
 								this.actionTarget
 							});
 						}
 					}
-					else if (value.CanExecute(this.Army, ref list, new object[0]))
+					else if (armyAction.CanExecute(this.Army, ref failureFlags, new object[0]))
 					{
-						value.Execute(this.Army, this.Empire.PlayerControllers.Server, new object[0]);
+						armyAction.Execute(this.Army, this.Empire.PlayerControllers.Server, new object[0]);
 					}
 				}
 			}
@@ -386,12 +386,12 @@ public class ArmyGoToAndMergeInstruction : ArmyGoToInstruction, Cyrotor.Xml.Seri
 		{
 			if (this.mergeTarget == null)
 			{
-				Cyrotor.Unity.Game.IGameService service = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
-				Cyrotor.Diagnostics.Assert(service != null);
-				IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
-				Cyrotor.Diagnostics.Assert(service2 != null);
+				Cyrotor.Unity.Game.IGameService gameService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
+				Cyrotor.Diagnostics.Assert(gameService != null);
+				IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
+				Cyrotor.Diagnostics.Assert(gameEntityRepositoryService != null);
 				IGameEntity gameEntity;
-				if (service2.TryGetValue(this.MergeTargetGUID, out gameEntity))
+				if (gameEntityRepositoryService.TryGetValue(this.MergeTargetGUID, out gameEntity))
 				{
 					Cyrotor.Diagnostics.Assert(gameEntity is IGameEntityWithWorldPosition);
 					this.mergeTarget = (gameEntity as IGameEntityWithWorldPosition);
@@ -463,13 +463,13 @@ public class ArmyGoToAndMergeInstruction : ArmyGoToInstruction, Cyrotor.Xml.Seri
 		{
 			if (this.Army.SimulationObject != null)
 			{
-				Cyrotor.Unity.Game.IGameService service = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
-				IPathfindingService service2 = service.Game.Services.GetService<IPathfindingService>();
-				Cyrotor.Diagnostics.Assert(service2 != null);
+				Cyrotor.Unity.Game.IGameService gameService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
+				IPathfindingService pathfindingService = gameService.Game.Services.GetService<IPathfindingService>();
+				Cyrotor.Diagnostics.Assert(pathfindingService != null);
 				PathfindingContext pathfindingContext = this.Army.GenerateContext();
 				pathfindingContext.Goal = this.MergeTarget.WorldPosition;
 				PathfindingFlags flags = PathfindingFlags.IgnoreArmies | PathfindingFlags.IgnoreOtherEmpireDistrict | PathfindingFlags.IgnoreDiplomacy | PathfindingFlags.IgnoreFogOfWar | PathfindingFlags.IgnorePOI | PathfindingFlags.IgnoreSieges;
-				float transitionCost = service2.GetTransitionCost(this.Army.WorldPosition, this.MergeTarget.WorldPosition, pathfindingContext, flags, null);
+				float transitionCost = pathfindingService.GetTransitionCost(this.Army.WorldPosition, this.MergeTarget.WorldPosition, pathfindingContext, flags, null);
 				// Every unit is transferred, leaving the moving army empty; the order is sent only
 				// when the target is reachable from the current tile.
 				if (!float.IsInfinity(transitionCost))
@@ -482,9 +482,9 @@ public class ArmyGoToAndMergeInstruction : ArmyGoToInstruction, Cyrotor.Xml.Seri
 			}
 			if (this.mergeTargetLocked && this.Empire != null)
 			{
-				OrderLockTarget order2 = new OrderLockTarget(this.Empire.Index, this.ArmyGUID, this.MergeTargetGUID, false);
+				OrderLockTarget unlockOrder = new OrderLockTarget(this.Empire.Index, this.ArmyGUID, this.MergeTargetGUID, false);
 				Cyrotor.Diagnostics.Assert(this.Empire.PlayerControllers.Server != null, "Empire player controller (server) is null.");
-				this.Empire.PlayerControllers.Server.PostOrder(order2);
+				this.Empire.PlayerControllers.Server.PostOrder(unlockOrder);
 				this.mergeTargetLocked = false;
 			}
 		}
@@ -522,12 +522,12 @@ public class ArmyGoToAndResettleInstruction : ArmyGoToInstruction
 		{
 			return;
 		}
-		Cyrotor.Unity.Game.IGameService service = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
-		Cyrotor.Diagnostics.Assert(service != null);
-		IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
-		Cyrotor.Diagnostics.Assert(service2 != null);
+		Cyrotor.Unity.Game.IGameService gameService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
+		Cyrotor.Diagnostics.Assert(gameService != null);
+		IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
+		Cyrotor.Diagnostics.Assert(gameEntityRepositoryService != null);
 		IGameEntity gameEntity;
-		if (service2.TryGetValue(this.ArmyGUID, out gameEntity))
+		if (gameEntityRepositoryService.TryGetValue(this.ArmyGUID, out gameEntity))
 		{
 			Army army = gameEntity as Army;
 			Cyrotor.Diagnostics.Assert(gameEntity != null);
