@@ -30,22 +30,22 @@ namespace Cyrotor.Unity.Simulation
 				return 0f;
 			}
 
-			string text = value.Trim();
-			if (text.StartsWith("$(") && text.EndsWith(")"))
+			string trimmedValue = value.Trim();
+			if (trimmedValue.StartsWith("$(") && trimmedValue.EndsWith(")"))
 			{
-				return new StaticString(text.Substring(2, text.Length - 3).Trim());
+				return new StaticString(trimmedValue.Substring(2, trimmedValue.Length - 3).Trim());
 			}
 
 			float number;
-			if (float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
+			if (float.TryParse(trimmedValue, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
 			{
 				return number;
 			}
 
-			bool flag;
-			if (bool.TryParse(text, out flag))
+			bool booleanValue;
+			if (bool.TryParse(trimmedValue, out booleanValue))
 			{
-				return flag ? 1f : 0f;
+				return booleanValue ? 1f : 0f;
 			}
 
 			Diagnostics.LogWarning("Cannot evaluate the simulation operand '{0}'; it counts as 0.", value);
