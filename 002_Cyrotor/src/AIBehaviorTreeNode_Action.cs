@@ -41,11 +41,11 @@ public abstract class AIBehaviorTreeNode_Action : BehaviourTreeNode
 	/// </summary>
 	protected AIArmyMission.AIArmyMissionErrorCode GetArmyUnlessLocked(AIBehaviorTree aiBehaviorTree, string varName, out Army army)
 	{
-		object value;
+		object variableValue;
 		army = null;
-		if (aiBehaviorTree.Variables.TryGetValue(varName, out value))
+		if (aiBehaviorTree.Variables.TryGetValue(varName, out variableValue))
 		{
-			army = value as Army;
+			army = variableValue as Army;
 		}
 
 		if (army == null)
