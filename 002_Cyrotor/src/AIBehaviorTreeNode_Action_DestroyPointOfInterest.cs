@@ -98,12 +98,12 @@ public class AIBehaviorTreeNode_Action_DestroyPointOfInterest : AIBehaviorTreeNo
         }
 
 
-        var agency = army.Empire.GetAgency<DepartmentOfForeignAffairs>();
+        var departmentOfForeignAffairs = army.Empire.GetAgency<DepartmentOfForeignAffairs>();
         // A site in a region with no city skips the hostility check; with a city, its owner must
         // be an enemy.
         if (targetPointOfInterest.Region.City != null)
         {
-            if (!agency.IsEnnemy(targetPointOfInterest.Region.City.Empire))
+            if (!departmentOfForeignAffairs.IsEnnemy(targetPointOfInterest.Region.City.Empire))
             {
                 return Cyrotor.Unity.AI.BehaviourTree.State.Failure;
             }
