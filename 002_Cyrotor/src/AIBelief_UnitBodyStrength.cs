@@ -74,10 +74,10 @@ public class AIBelief_UnitBodyStrength : AIBelief
 		writer.WriteStartElement("Strengths");
 		writer.WriteAttributeString("Count", strengthPerBody.Count);
 		// Each pair is written name first, then value, which is the order ReadXml expects.
-		foreach (KeyValuePair<StaticString, float> item in strengthPerBody)
+		foreach (KeyValuePair<StaticString, float> strengthEntry in strengthPerBody)
 		{
-			writer.WriteElementString("UnitBodyDefinitionName", item.Key);
-			writer.WriteElementString("Value", item.Value);
+			writer.WriteElementString("UnitBodyDefinitionName", strengthEntry.Key);
+			writer.WriteElementString("Value", strengthEntry.Value);
 		}
 		writer.WriteEndElement();
 	}
