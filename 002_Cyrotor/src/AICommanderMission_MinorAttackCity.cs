@@ -20,15 +20,15 @@ public class AICommanderMission_MinorAttackCity : AICommanderMission_MinorEmpire
 	{
 		// Zero marks "no target" in the save, so no lookup is made. An invalid GUID leaves
 		// TargetCity null, and TryGetArmyData then fails the mission.
-		GameEntityGUID attribute = (GameEntityGUID)reader.GetAttribute<ulong>("TargetGUID");
-		if (attribute.IsValid)
+		GameEntityGUID targetGUID = (GameEntityGUID)reader.GetAttribute<ulong>("TargetGUID");
+		if (targetGUID.IsValid)
 		{
-			IGameService service = Services.GetService<IGameService>();
-			Diagnostics.Assert(service != null);
-			IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
-			Diagnostics.Assert(service2 != null);
+			IGameService gameService = Services.GetService<IGameService>();
+			Diagnostics.Assert(gameService != null);
+			IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
+			Diagnostics.Assert(gameEntityRepositoryService != null);
 			IGameEntity target;
-			if (service2.TryGetValue(attribute, out target))
+			if (gameEntityRepositoryService.TryGetValue(targetGUID, out target))
 			{
 				this.TargetCity = (target as City);
 				Diagnostics.Assert(this.TargetCity != null);
@@ -87,14 +87,14 @@ public class AICommanderMission_MinorAttackCity : AICommanderMission_MinorEmpire
 			this.Completion = AICommanderMission.AICommanderMissionCompletion.Interrupted;
 			return;
 		}
-		IGameService service = Services.GetService<IGameService>();
-		Diagnostics.Assert(service != null);
-		IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
-		Diagnostics.Assert(service2 != null);
+		IGameService gameService = Services.GetService<IGameService>();
+		Diagnostics.Assert(gameService != null);
+		IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
+		Diagnostics.Assert(gameEntityRepositoryService != null);
 		IGameEntity gameEntity;
 		// A target that has left the entity repository counts as success, for example when the
 		// city was destroyed. Running assumes TargetCity is not null here.
-		if (!service2.TryGetValue(this.TargetCity.GUID, out gameEntity))
+		if (!gameEntityRepositoryService.TryGetValue(this.TargetCity.GUID, out gameEntity))
 		{
 			this.Completion = AICommanderMission.AICommanderMissionCompletion.Success;
 			return;
@@ -159,10 +159,10 @@ public class AICommanderMission_MinorAttackCity : AICommanderMission_MinorEmpire
 		{
 			return false;
 		}
-		List<Object> list = new List<Object>();
-		list.Add(this.TargetCity);
-		Boolean flag = base.TryCreateArmyMission("AttackCity", list);
-		if (flag)
+		List<Object> missionParameters = new List<Object>();
+		missionParameters.Add(this.TargetCity);
+		Boolean missionCreated = base.TryCreateArmyMission("AttackCity", missionParameters);
+		if (missionCreated)
 		{
 			return true;
 		}
