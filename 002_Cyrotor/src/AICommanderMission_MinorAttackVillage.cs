@@ -18,15 +18,15 @@ public class AICommanderMission_MinorAttackVillage : AICommanderMission_MinorEmp
 	
 	public override void ReadXml(XmlReader reader)
 	{
-		GameEntityGUID attribute = (GameEntityGUID)reader.GetAttribute<ulong>("TargetGUID");
-		if (attribute.IsValid)
+		GameEntityGUID targetGUID = (GameEntityGUID)reader.GetAttribute<ulong>("TargetGUID");
+		if (targetGUID.IsValid)
 		{
-			IGameService service = Services.GetService<IGameService>();
-			Diagnostics.Assert(service != null);
-			IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
-			Diagnostics.Assert(service2 != null);
+			IGameService gameService = Services.GetService<IGameService>();
+			Diagnostics.Assert(gameService != null);
+			IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
+			Diagnostics.Assert(gameEntityRepositoryService != null);
 			IGameEntity gameEntity;
-			service2.TryGetValue(attribute, out gameEntity);
+			gameEntityRepositoryService.TryGetValue(targetGUID, out gameEntity);
 			this.TargetVillage = (gameEntity as Village);
 			Diagnostics.Assert(this.TargetVillage != null);
 		}
@@ -98,14 +98,14 @@ public class AICommanderMission_MinorAttackVillage : AICommanderMission_MinorEmp
 			this.Completion = AICommanderMission.AICommanderMissionCompletion.Interrupted;
 			return;
 		}
-		IGameService service = Services.GetService<IGameService>();
-		Diagnostics.Assert(service != null);
-		IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
-		Diagnostics.Assert(service2 != null);
+		IGameService gameService = Services.GetService<IGameService>();
+		Diagnostics.Assert(gameService != null);
+		IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
+		Diagnostics.Assert(gameEntityRepositoryService != null);
 		IGameEntity gameEntity;
 		// A village gone from the repository, one that was never converted, or one already
 		// pacified counts as done. Only a converted, unpacified village keeps the mission going.
-		if (!service2.TryGetValue(this.TargetVillage.GUID, out gameEntity))
+		if (!gameEntityRepositoryService.TryGetValue(this.TargetVillage.GUID, out gameEntity))
 		{
 			this.Completion = AICommanderMission.AICommanderMissionCompletion.Success;
 			return;
@@ -162,16 +162,16 @@ public class AICommanderMission_MinorAttackVillage : AICommanderMission_MinorEmp
 		{
 			return false;
 		}
-		IGameService service = Services.GetService<IGameService>();
-		Diagnostics.Assert(service != null);
-		IWorldPositionningService service2 = service.Game.Services.GetService<IWorldPositionningService>();
-		List<Object> arg = new List<Object>
+		IGameService gameService = Services.GetService<IGameService>();
+		Diagnostics.Assert(gameService != null);
+		IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
+		List<Object> missionParameters = new List<Object>
 		{
 			this.TargetVillage,
-			this.StayInRegion ? service2.GetRegionIndex(this.TargetVillage.WorldPosition) : -1
+			this.StayInRegion ? worldPositionningService.GetRegionIndex(this.TargetVillage.WorldPosition) : -1
 		};
-		Boolean flag = base.TryCreateArmyMission("DestroyVillage", arg);
-		if (flag)
+		Boolean missionCreated = base.TryCreateArmyMission("DestroyVillage", missionParameters);
+		if (missionCreated)
 		{
 			return true;
 		}
