@@ -16,15 +16,15 @@ public class AICommanderMission_MinorBesiegeCity : AICommanderMission_MinorEmpir
 	
 	public override void ReadXml(XmlReader reader)
 	{
-		GameEntityGUID attribute = (GameEntityGUID)reader.GetAttribute<ulong>("TargetGUID");
-		if (attribute.IsValid)
+		GameEntityGUID targetGUID = (GameEntityGUID)reader.GetAttribute<ulong>("TargetGUID");
+		if (targetGUID.IsValid)
 		{
-			IGameService service = Services.GetService<IGameService>();
-			Diagnostics.Assert(service != null);
-			IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
-			Diagnostics.Assert(service2 != null);
+			IGameService gameService = Services.GetService<IGameService>();
+			Diagnostics.Assert(gameService != null);
+			IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
+			Diagnostics.Assert(gameEntityRepositoryService != null);
 			IGameEntity gameEntity;
-			service2.TryGetValue(attribute, out gameEntity);
+			gameEntityRepositoryService.TryGetValue(targetGUID, out gameEntity);
 			this.TargetCity = (gameEntity as City);
 		}
 		base.ReadXml(reader);
@@ -134,10 +134,10 @@ public class AICommanderMission_MinorBesiegeCity : AICommanderMission_MinorEmpir
 		{
 			return false;
 		}
-		List<Object> list = new List<Object>();
-		list.Add(this.TargetCity);
-		Boolean flag = base.TryCreateArmyMission("MinorOnlyBesiegeCity", list);
-		if (flag)
+		List<Object> missionParameters = new List<Object>();
+		missionParameters.Add(this.TargetCity);
+		Boolean missionCreated = base.TryCreateArmyMission("MinorOnlyBesiegeCity", missionParameters);
+		if (missionCreated)
 		{
 			return true;
 		}
