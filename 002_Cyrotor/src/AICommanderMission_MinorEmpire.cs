@@ -25,44 +25,44 @@ public abstract class AICommanderMission_MinorEmpire : AICommanderMission
 		{
 			return true;
 		}
-		IGameService service = Services.GetService<IGameService>();
-		Diagnostics.Assert(service != null);
-		IWorldPositionningService service2 = service.Game.Services.GetService<IWorldPositionningService>();
-		DepartmentOfDefense agency = this.Commander.Empire.GetAgency<DepartmentOfDefense>();
+		IGameService gameService = Services.GetService<IGameService>();
+		Diagnostics.Assert(gameService != null);
+		IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
+		DepartmentOfDefense departmentOfDefense = this.Commander.Empire.GetAgency<DepartmentOfDefense>();
 		// Starts at float.MaxValue so the first free army measured always becomes the best so far.
-		Single num = 3.40282347E+38f;
-		GameEntityGUID zero = GameEntityGUID.Zero;
-		AIData_Army aidata_Army2 = null;
-		for (Int32 i = 0; i < agency.Armies.Count; i++)
+		Single bestDistance = 3.40282347E+38f;
+		GameEntityGUID bestArmyGUID = GameEntityGUID.Zero;
+		AIData_Army bestArmyData = null;
+		for (Int32 i = 0; i < departmentOfDefense.Armies.Count; i++)
 		{
 			AIData_Army aidata_Army;
-			if (this.aiDataRepository.TryGetAIData<AIData_Army>(agency.Armies[i].GUID, out aidata_Army) && aidata_Army.CommanderMission == null)
+			if (this.aiDataRepository.TryGetAIData<AIData_Army>(departmentOfDefense.Armies[i].GUID, out aidata_Army) && aidata_Army.CommanderMission == null)
 			{
 				// With a valid target, the nearest free army wins. With no target, as in roaming,
 				// the first free army is taken.
 				if (this.TargetPosition.IsValid)
 				{
-					Single distance = service2.GetDistance(agency.Armies[i].WorldPosition, this.TargetPosition);
-					if (distance < num)
+					Single distance = worldPositionningService.GetDistance(departmentOfDefense.Armies[i].WorldPosition, this.TargetPosition);
+					if (distance < bestDistance)
 					{
-						num = distance;
-						zero = agency.Armies[i].GUID;
-						aidata_Army2 = aidata_Army;
+						bestDistance = distance;
+						bestArmyGUID = departmentOfDefense.Armies[i].GUID;
+						bestArmyData = aidata_Army;
 					}
 				}
 				else
 				{
-					zero = agency.Armies[i].GUID;
-					aidata_Army2 = aidata_Army;
+					bestArmyGUID = departmentOfDefense.Armies[i].GUID;
+					bestArmyData = aidata_Army;
 					break;
 				}
 			}
 		}
 		// Zero means no free army was found, and the mission stays without an army.
-		if (zero != GameEntityGUID.Zero)
+		if (bestArmyGUID != GameEntityGUID.Zero)
 		{
-			aidata_Army2.AssignCommanderMission(this);
-			this.AIDataArmyGUID = zero;
+			bestArmyData.AssignCommanderMission(this);
+			this.AIDataArmyGUID = bestArmyGUID;
 			return true;
 		}
 		return false;
