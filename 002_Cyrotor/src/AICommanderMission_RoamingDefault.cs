@@ -28,15 +28,15 @@ public class AICommanderMission_RoamingDefault : AICommanderMission_MinorEmpire,
 	public override void ReadXml(XmlReader reader)
 	{
 		// -1 marks "no region" in the save. Any other value indexes world.Regions directly.
-		Int32 attribute = reader.GetAttribute<Int32>("RegionTargetIndex");
+		Int32 regionTargetIndex = reader.GetAttribute<Int32>("RegionTargetIndex");
 		this.RegionTarget = null;
-		if (attribute > -1)
+		if (regionTargetIndex > -1)
 		{
-			IGameService service = Services.GetService<IGameService>();
-			Diagnostics.Assert(service != null);
-			Game game = service.Game as Game;
+			IGameService gameService = Services.GetService<IGameService>();
+			Diagnostics.Assert(gameService != null);
+			Game game = gameService.Game as Game;
 			World world = game.World;
-			this.RegionTarget = world.Regions[attribute];
+			this.RegionTarget = world.Regions[regionTargetIndex];
 			Diagnostics.Assert(this.RegionTarget != null);
 		}
 		this.StayInRegion = reader.GetAttribute<Boolean>("StayInRegion");
@@ -70,14 +70,14 @@ public class AICommanderMission_RoamingDefault : AICommanderMission_MinorEmpire,
 		{
 			Diagnostics.LogError("Failed to retrieve the end turn service.");
 		}
-		IGameService service = Services.GetService<IGameService>();
-		Diagnostics.Assert(service != null);
-		this.worldPositionningService = service.Game.Services.GetService<IWorldPositionningService>();
+		IGameService gameService = Services.GetService<IGameService>();
+		Diagnostics.Assert(gameService != null);
+		this.worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
 		Diagnostics.Assert(this.worldPositionningService != null);
 		Diagnostics.Assert(AIScheduler.Services != null);
 		this.worldPositionHelper = AIScheduler.Services.GetService<IWorldPositionEvaluationAIHelper>();
 		Diagnostics.Assert(this.worldPositionHelper != null);
-		this.pathfindingService = service.Game.Services.GetService<IPathfindingService>();
+		this.pathfindingService = gameService.Game.Services.GetService<IPathfindingService>();
 	}
 	
 	public override void Release()
@@ -178,19 +178,19 @@ public class AICommanderMission_RoamingDefault : AICommanderMission_MinorEmpire,
 		}
 		WorldPosition worldPosition = aidata_Army.Army.WorldPosition;
 		Int32 lineOfSightVisionRange = aidata_Army.Army.LineOfSightVisionRange;
-		WorldPosition worldPosition2;
+		WorldPosition patrolPosition;
 		// Outside a region it roams within line-of-sight range of the army. Inside a region it
 		// heads for the region's farthest tile.
-		Boolean flag = !this.StayInRegion ? this.TryGetNextPatrolingInRange(worldPosition, lineOfSightVisionRange, out worldPosition2) : this.TryGetNextPatrolingPositionInRegion(worldPosition, out worldPosition2);
-		if (flag)
+		Boolean foundPatrolPosition = !this.StayInRegion ? this.TryGetNextPatrolingInRange(worldPosition, lineOfSightVisionRange, out patrolPosition) : this.TryGetNextPatrolingPositionInRegion(worldPosition, out patrolPosition);
+		if (foundPatrolPosition)
 		{
-			List<Object> list = new List<Object>();
-			list.Add(worldPosition2);
+			List<Object> missionParameters = new List<Object>();
+			missionParameters.Add(patrolPosition);
 			// -1 lets the roaming army mission leave the region, and any other value is the region
 			// it stays in.
-			list.Add((!this.StayInRegion) ? -1 : this.RegionTarget.Index);
-			Boolean flag2 = base.TryCreateArmyMission("MinorFactionRoaming", list);
-			if (flag2)
+			missionParameters.Add((!this.StayInRegion) ? -1 : this.RegionTarget.Index);
+			Boolean missionCreated = base.TryCreateArmyMission("MinorFactionRoaming", missionParameters);
+			if (missionCreated)
 			{
 				return true;
 			}
@@ -211,23 +211,23 @@ public class AICommanderMission_RoamingDefault : AICommanderMission_MinorEmpire,
 	protected Boolean TryGetNextPatrolingInRange(WorldPosition initialPosition, Int32 range, out WorldPosition toReach)
 	{
 		WorldCircle worldCircle = new WorldCircle(initialPosition, range);
-		List<WorldPosition> list = new List<WorldPosition>(worldCircle.GetWorldPositions(this.worldPositionningService.World.WorldParameters));
+		List<WorldPosition> candidatePositions = new List<WorldPosition>(worldCircle.GetWorldPositions(this.worldPositionningService.World.WorldParameters));
 		// Keeps only the tiles a ground unit can stop on and pass through.
-		list.RemoveAll((WorldPosition match) => !this.pathfindingService.IsTileStopableAndPassable(match, PathfindingMovementCapacity.Ground, PathfindingFlags.None));
+		candidatePositions.RemoveAll((WorldPosition match) => !this.pathfindingService.IsTileStopableAndPassable(match, PathfindingMovementCapacity.Ground, PathfindingFlags.None));
 		// When no tile inside the vision circle is usable, this falls back to the first usable
 		// tile of any region bordering the current one. The regions and tiles are scanned in array
 		// order, not by distance.
-		if (list.Count == 0)
+		if (candidatePositions.Count == 0)
 		{
 			Region region = this.worldPositionningService.GetRegion(initialPosition);
 			for (Int32 i = 0; i < region.Borders.Length; i++)
 			{
-				Region region2 = this.worldPositionningService.GetRegion(region.Borders[i].NeighbourRegionIndex);
-				for (Int32 j = 0; j < region2.WorldPositions.Length; j++)
+				Region neighbourRegion = this.worldPositionningService.GetRegion(region.Borders[i].NeighbourRegionIndex);
+				for (Int32 j = 0; j < neighbourRegion.WorldPositions.Length; j++)
 				{
-					if (this.pathfindingService.IsTileStopableAndPassable(region2.WorldPositions[j], PathfindingMovementCapacity.Ground, PathfindingFlags.None))
+					if (this.pathfindingService.IsTileStopableAndPassable(neighbourRegion.WorldPositions[j], PathfindingMovementCapacity.Ground, PathfindingFlags.None))
 					{
-						toReach = region2.WorldPositions[j];
+						toReach = neighbourRegion.WorldPositions[j];
 						return true;
 					}
 				}
@@ -238,7 +238,7 @@ public class AICommanderMission_RoamingDefault : AICommanderMission_MinorEmpire,
 		// Picks one of the usable tiles at random. A new System.Random is seeded from the clock on
 		// each call, so calls made close together may pick the same tile.
 		System.Random random = new System.Random();
-		WorldPosition worldPosition = list[random.Next(list.Count)];
+		WorldPosition worldPosition = candidatePositions[random.Next(candidatePositions.Count)];
 		toReach = worldPosition;
 		// Reports failure when the chosen tile is the one the army already stands on, so no
 		// mission is created to move it zero tiles.
@@ -287,12 +287,12 @@ public class AICommanderMission_RoamingDefault : AICommanderMission_MinorEmpire,
 			// Sorts nearest first. GetDistance is subtracted, so the comparison result can go
 			// negative; a target 3 tiles away sorts ahead of one 7 tiles away because 3 - 7 < 0.
 			this.targetList.Sort((IWorldPositionable left, IWorldPositionable right) => this.worldPositionningService.GetDistance(left.WorldPosition, army.WorldPosition) - this.worldPositionningService.GetDistance(right.WorldPosition, army.WorldPosition));
-			Boolean flag = army.HasSeafaringUnits();
+			Boolean hasSeafaringUnits = army.HasSeafaringUnits();
 			for (Int32 i = 0; i < this.targetList.Count; i++)
 			{
 				// An army with seafaring units may take a target on water. Otherwise the nearest
 				// target on land is returned, even when a nearer one sits on water.
-				if (flag || !this.worldPositionningService.IsWaterTile(this.targetList[i].WorldPosition))
+				if (hasSeafaringUnits || !this.worldPositionningService.IsWaterTile(this.targetList[i].WorldPosition))
 				{
 					// Only Army and City entries survive the filters above, and both are cast to
 					// Garrison here to read the GUID.
