@@ -26,12 +26,12 @@ public abstract class AIEntity : IXmlSerializable
         reader.ReadStartElement();
         // The count is read from the Layers element's attributes before stepping inside it,
         // because its attributes are out of reach once it has been entered.
-        int num3 = reader.GetAttribute<int>("Count");
+        int layerCount = reader.GetAttribute<int>("Count");
         reader.ReadStartElement("Layers");
-        int num2 = 0;
-        while (num2 < num3)
+        int readCount = 0;
+        while (readCount < layerCount)
         {
-            bool flag = false;
+            bool layerFound = false;
             int index = 0;
             while ((index < this.layers.Count))
             {
@@ -40,20 +40,20 @@ public abstract class AIEntity : IXmlSerializable
                 // of that type receives the data.
                 if ((((layer != null) && reader.IsStartElement(layer.GetType().ToString())) && (reader.IsStartElement() && (reader.LocalName == layer.GetType().ToString()))))
                 {
-                    flag = true;
+                    layerFound = true;
                     // The data is read into the existing layer instance in place.
                     reader.ReadElementSerializable<AILayer>(ref layer);
                     break;
                 }
                 index += 1;
             }
-            if (!flag)
+            if (!layerFound)
             {
                 // An element with no matching layer is skipped, so saved data for a layer that is
                 // no longer registered does not stop the load.
                 reader.Skip();
             }
-            num2 += 1;
+            readCount += 1;
         }
         reader.ReadEndElement();
         this.HasBeenDeserialized = true;
@@ -69,8 +69,8 @@ public abstract class AIEntity : IXmlSerializable
         int index = 0;
         while ((index < this.layers.Count))
         {
-            IXmlSerializable layeri = this.layers[index];
-            writer.WriteElementSerializable<IXmlSerializable>(ref layeri);
+            IXmlSerializable layer = this.layers[index];
+            writer.WriteElementSerializable<IXmlSerializable>(ref layer);
             index += 1;
         }
         writer.WriteEndElement();
@@ -97,16 +97,16 @@ public abstract class AIEntity : IXmlSerializable
  
     public void RegisterPass(StaticString context, StaticString name, AIAction action, AILayer layer, params StaticString[] dependencies)
     {
-        TopologicalSortedList<Pass, StaticString> list = null;
+        TopologicalSortedList<Pass, StaticString> passes = null;
         // A context's list is created the first time a pass registers for it.
-        if (!this.passesByContext.TryGetValue(context, out list))
+        if (!this.passesByContext.TryGetValue(context, out passes))
         {
-            list = new TopologicalSortedList<Pass, StaticString>();
-            this.passesByContext.Add(context, list);
+            passes = new TopologicalSortedList<Pass, StaticString>();
+            this.passesByContext.Add(context, passes);
         }
         // The pass name is its key for the topological sort, and dependencies name other passes in
         // the same context.
-        list.Add(new Pass((string)name, action, layer, dependencies));
+        passes.Add(new Pass((string)name, action, layer, dependencies));
     }
 
     protected StaticString GetPassTitle(int index)
@@ -126,20 +126,20 @@ public abstract class AIEntity : IXmlSerializable
         {
             if (this.passesByContext.ContainsKey(context))
             {
-                TopologicalSortedList<Pass, StaticString> list = this.passesByContext[context];
+                TopologicalSortedList<Pass, StaticString> passes = this.passesByContext[context];
                 // The list is sorted again on every call, so passes registered later still take
                 // their place in the order.
-                list.Sort<Pass.TopologicalMapper>();
-                for (int index = 0; (index < list.Count); index++)
+                passes.Sort<Pass.TopologicalMapper>();
+                for (int index = 0; (index < passes.Count); index++)
                 {
                     // Passes of an inactive layer are skipped for this turn but stay registered.
-                    if (list[index].Layer.IsActive())
+                    if (passes[index].Layer.IsActive())
                     {
                         // A failing pass is logged and the remaining passes of the stage still
                         // run.
                         try
                         {
-                            list[index].Action(context, list[index].Name);
+                            passes[index].Action(context, passes[index].Name);
                         }
                         catch (Exception exception)
                         {
@@ -149,9 +149,9 @@ public abstract class AIEntity : IXmlSerializable
                 }
             }
         }
-        catch (Exception exception2)
+        catch (Exception exception)
         {
-            Diagnostics.LogError("AIEntity error. {0}", new object[] { exception2.ToString() });
+            Diagnostics.LogError("AIEntity error. {0}", new object[] { exception.ToString() });
         }
     }
 
