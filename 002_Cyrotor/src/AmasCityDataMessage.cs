@@ -55,18 +55,18 @@ public class AmasCityDataMessage : BlackboardMessage
 		writer.WriteAttributeString<ulong>("CityGuid", (ulong)this.CityGuid);
 		writer.WriteStartElement("PopulationRepartitions");
 		// A null array is written with Count 0 and so reads back as an empty array.
-		int num = (this.PopulationRepartitions == null) ? 0 : this.PopulationRepartitions.Length;
-		writer.WriteAttributeString<int>("Count", num);
-		for (int index = 0; index < num; index = index + 1)
+		int count = (this.PopulationRepartitions == null) ? 0 : this.PopulationRepartitions.Length;
+		writer.WriteAttributeString<int>("Count", count);
+		for (int index = 0; index < count; index = index + 1)
 		{
 			Diagnostics.Assert(this.PopulationRepartitions != null);
 			writer.WriteElementString<float>("Value", this.PopulationRepartitions[index]);
 		}
 		writer.WriteEndElement();
 		writer.WriteStartElement("ProductionWeights");
-		num = ((this.ProductionWeights == null) ? 0 : this.ProductionWeights.Length);
-		writer.WriteAttributeString<int>("Count", num);
-		for (int index = 0; index < num; index = index + 1)
+		count = ((this.ProductionWeights == null) ? 0 : this.ProductionWeights.Length);
+		writer.WriteAttributeString<int>("Count", count);
+		for (int index = 0; index < count; index = index + 1)
 		{
 			Diagnostics.Assert(this.ProductionWeights != null);
 			writer.WriteElementString<float>("Value", this.ProductionWeights[index]);
