@@ -85,9 +85,9 @@ public class AmasEmpireDataMessage : BlackboardMessage
         int version = writer.WriteVersionAttribute(6);
         base.WriteXml(writer);
         writer.WriteStartElement("ResearchWeights");
-        int num = (this.ResearchWeights == null) ? 0 : this.ResearchWeights.Length;
-        writer.WriteAttributeString<int>("Count", num);
-        for (int index = 0; index < num; index = index + 1)
+        int count = (this.ResearchWeights == null) ? 0 : this.ResearchWeights.Length;
+        writer.WriteAttributeString<int>("Count", count);
+        for (int index = 0; index < count; index = index + 1)
         {
             Diagnostics.Assert(this.ResearchWeights != null);
             writer.WriteElementString<float>("Value", this.ResearchWeights[index]);
