@@ -51,32 +51,32 @@ public class Army : Garrison, IXmlSerializable, IPathfindingContextProvider, ILi
 	{
 		get
 		{
-			int num = 0;
+			int infiltrationBits = 0;
 			if (this.Empire is MajorEmpire)
 			{
-				num = ((MajorEmpire)this.Empire).ArmiesInfiltrationBits;
+				infiltrationBits = ((MajorEmpire)this.Empire).ArmiesInfiltrationBits;
 			}
 			if (this.IsAspirating)
 			{
-				IGameService service = Services.GetService<IGameService>();
-				Diagnostics.Assert(service != null);
-				IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
-				Diagnostics.Assert(service2 != null);
-				IGameEntity value = null;
-				if (service2.TryGetValue(this.AspirateTarget, out value))
+				IGameService gameService = Services.GetService<IGameService>();
+				Diagnostics.Assert(gameService != null);
+				IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
+				Diagnostics.Assert(gameEntityRepositoryService != null);
+				IGameEntity aspirateTargetEntity = null;
+				if (gameEntityRepositoryService.TryGetValue(this.AspirateTarget, out aspirateTargetEntity))
 				{
-					PointOfInterest pointOfInterest = value as PointOfInterest;
+					PointOfInterest pointOfInterest = aspirateTargetEntity as PointOfInterest;
 					if (pointOfInterest.Region.City != null && pointOfInterest.Region.City.Empire != null)
 					{
 						int bits = pointOfInterest.Region.City.Empire.Bits;
 						if (bits != this.Empire.Bits)
 						{
-							num |= bits;
+							infiltrationBits |= bits;
 						}
 					}
 				}
 			}
-			return num;
+			return infiltrationBits;
 		}
 	}
 
@@ -319,16 +319,16 @@ public class Army : Garrison, IXmlSerializable, IPathfindingContextProvider, ILi
 			}
 			// Ice walking is granted only if every unit has the ice walker tag. An army with no
 			// units passes this check.
-			bool flag = true;
-			foreach (Unit current in this.Units)
+			bool allUnitsWalkOnIce = true;
+			foreach (Unit unit in this.Units)
 			{
-				if (!current.SimulationObject.Tags.Contains(DownloadableContent13.MovementCapacityIceWalker))
+				if (!unit.SimulationObject.Tags.Contains(DownloadableContent13.MovementCapacityIceWalker))
 				{
-					flag = false;
+					allUnitsWalkOnIce = false;
 					break;
 				}
 			}
-			if (flag)
+			if (allUnitsWalkOnIce)
 			{
 				this.pathfindingContext.AddMovementCapacity(PathfindingMovementCapacity.FrozenRiverSurfer);
 				this.pathfindingContext.AddMovementCapacity(PathfindingMovementCapacity.IceWalker);
@@ -363,9 +363,9 @@ public class Army : Garrison, IXmlSerializable, IPathfindingContextProvider, ILi
 		// than its maximum.
 		if (cost > 0f)
 		{
-			float propertyValue = base.GetPropertyValue(SimulationProperties.MaximumNumberOfActionPoints);
-			float propertyValue2 = base.GetPropertyValue(SimulationProperties.ActionPointsSpent);
-			if (cost > propertyValue - propertyValue2)
+			float maximumActionPoints = base.GetPropertyValue(SimulationProperties.MaximumNumberOfActionPoints);
+			float actionPointsSpent = base.GetPropertyValue(SimulationProperties.ActionPointsSpent);
+			if (cost > maximumActionPoints - actionPointsSpent)
 			{
 				Diagnostics.LogWarning("Not enough action points.");
 				return false;
@@ -383,8 +383,8 @@ public class Army : Garrison, IXmlSerializable, IPathfindingContextProvider, ILi
 		}
 		if (this.IsNaval)
 		{
-			DepartmentOfScience agency = this.Empire.GetAgency<DepartmentOfScience>();
-			if (agency != null && !agency.HaveResearchedShipTechnology())
+			DepartmentOfScience departmentOfScience = this.Empire.GetAgency<DepartmentOfScience>();
+			if (departmentOfScience != null && !departmentOfScience.HaveResearchedShipTechnology())
 			{
 				reason = Garrison.IsAcceptingHeroAssignmentReasonsEnum.NoTechnologyShip;
 				return false;
@@ -461,10 +461,10 @@ public class Army : Garrison, IXmlSerializable, IPathfindingContextProvider, ILi
 		if (this.Hero != null && this.IsPrivateers)
 		{
 			Diagnostics.Assert(this.Empire != null);
-			DepartmentOfDefense agency = this.Empire.GetAgency<DepartmentOfDefense>();
-			if (agency != null)
+			DepartmentOfDefense departmentOfDefense = this.Empire.GetAgency<DepartmentOfDefense>();
+			if (departmentOfDefense != null)
 			{
-				agency.TogglePrivateers(this, false);
+				departmentOfDefense.TogglePrivateers(this, false);
 			}
 		}
 		// A hero can carry map boosts, so the army's boost list is rebuilt after any hero change.
@@ -614,7 +614,7 @@ public class Army : Garrison, IXmlSerializable, IPathfindingContextProvider, ILi
 	{
 		if (this.worldPosition != worldPosition)
 		{
-			WorldPosition worldPosition2 = this.WorldPosition;
+			WorldPosition previousWorldPosition = this.WorldPosition;
 			this.worldPosition = worldPosition;
 			// A teleport sets the arrival one time unit ahead, so IsMoving is true until then. Any
 			// pending path is dropped.
@@ -623,7 +623,7 @@ public class Army : Garrison, IXmlSerializable, IPathfindingContextProvider, ILi
 			{
 				this.WorldPath = null;
 			}
-			this.OnWorldPositionChange(worldPosition2, this.worldPosition);
+			this.OnWorldPositionChange(previousWorldPosition, this.worldPosition);
 			if (this.WorldPositionChange != null)
 			{
 				// The true flag marks this change as a teleport for listeners. The WorldPosition
@@ -640,18 +640,18 @@ public class Army : Garrison, IXmlSerializable, IPathfindingContextProvider, ILi
 		{
 			return;
 		}
-		IGameService service = Services.GetService<IGameService>();
-		IWorldPositionningService service2 = service.Game.Services.GetService<IWorldPositionningService>();
-		Diagnostics.Assert(service2 != null);
-		IVisibilityService service3 = service.Game.Services.GetService<IVisibilityService>();
-		Diagnostics.Assert(service3 != null);
+		IGameService gameService = Services.GetService<IGameService>();
+		IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
+		Diagnostics.Assert(worldPositionningService != null);
+		IVisibilityService visibilityService = gameService.Game.Services.GetService<IVisibilityService>();
+		Diagnostics.Assert(visibilityService != null);
 		// This only acts when a city is founded in the region the army stands in.
-		Region region = service2.GetRegion(this.worldPosition);
+		Region region = worldPositionningService.GetRegion(this.worldPosition);
 		if (region == null || eventColonize.City.Region != region)
 		{
 			return;
 		}
-		service3.NotifyVisibilityHasChanged(eventColonize.City.Empire);
+		visibilityService.NotifyVisibilityHasChanged(eventColonize.City.Empire);
 		IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
 		if (database == null)
 		{
@@ -739,12 +739,12 @@ public class Army : Garrison, IXmlSerializable, IPathfindingContextProvider, ILi
 		this.HasBeenHitByTower = false;
 		this.HasBeenHealedByTower = false;
 		this.LineOfSightDirty = true;
-		IGameService service2 = Services.GetService<IGameService>();
-		Diagnostics.Assert(service2 != null && service2.Game != null);
-		IWeatherService service3 = service2.Game.Services.GetService<IWeatherService>();
-		if (service3 != null)
+		IGameService gameService = Services.GetService<IGameService>();
+		Diagnostics.Assert(gameService != null && gameService.Game != null);
+		IWeatherService weatherService = gameService.Game.Services.GetService<IWeatherService>();
+		if (weatherService != null)
 		{
-			service3.UpdateWeatherEffectsOnArmyWorldPositionChange(this, lastPosition, newPosition);
+			weatherService.UpdateWeatherEffectsOnArmyWorldPositionChange(this, lastPosition, newPosition);
 		}
 	}
 
@@ -778,46 +778,46 @@ public class Army : Garrison, IXmlSerializable, IPathfindingContextProvider, ILi
 		// events, and names no longer on any unit raise Remove events. For example, if the army
 		// has {A,B} and the units now have {B,C}, the result is C added, A removed, and the list
 		// becomes {B,C}.
-		List<string> list = new List<string>();
+		List<string> unitBoostNames = new List<string>();
 		foreach (Unit unit in this.Units)
 		{
 			if (unit.HasMapBoost)
 			{
 				for (int i = 0; i < unit.AppliedBoosts.Count; i++)
 				{
-					if (!list.Contains((string)unit.AppliedBoosts[i]))
+					if (!unitBoostNames.Contains((string)unit.AppliedBoosts[i]))
 					{
-						list.Add((string)unit.AppliedBoosts[i]);
+						unitBoostNames.Add((string)unit.AppliedBoosts[i]);
 					}
 				}
 				unit.Refresh(false);
 			}
 		}
-		for (int j = 0; j < list.Count; j++)
+		for (int j = 0; j < unitBoostNames.Count; j++)
 		{
-			if (!this.MapBoostsOnArmy.Contains(list[j]))
+			if (!this.MapBoostsOnArmy.Contains(unitBoostNames[j]))
 			{
-				MapBoostInfo mapBoostInfo = new MapBoostInfo(list[j], MapBoostChangeAction.Add);
+				MapBoostInfo mapBoostInfo = new MapBoostInfo(unitBoostNames[j], MapBoostChangeAction.Add);
 				if (this.MapBoostChange != null)
 				{
 					this.MapBoostChange(this, new ArmyMapBoostChangeEventArgs(this, mapBoostInfo));
 				}
-				this.MapBoostsOnArmy.Add(list[j]);
+				this.MapBoostsOnArmy.Add(unitBoostNames[j]);
 			}
 		}
 		// Removals can only be needed when the army list is longer than the union, because every
 		// union name is now on the army. The list is walked backwards so removals do not skip
 		// entries.
-		if (this.MapBoostsOnArmy.Count > list.Count)
+		if (this.MapBoostsOnArmy.Count > unitBoostNames.Count)
 		{
 			for (int k = this.MapBoostsOnArmy.Count - 1; k >= 0; k--)
 			{
-				if (!list.Contains(this.MapBoostsOnArmy[k]))
+				if (!unitBoostNames.Contains(this.MapBoostsOnArmy[k]))
 				{
-					MapBoostInfo mapBoostInfo2 = new MapBoostInfo(this.MapBoostsOnArmy[k], MapBoostChangeAction.Remove);
+					MapBoostInfo mapBoostInfo = new MapBoostInfo(this.MapBoostsOnArmy[k], MapBoostChangeAction.Remove);
 					if (this.MapBoostChange != null)
 					{
-						this.MapBoostChange(this, new ArmyMapBoostChangeEventArgs(this, mapBoostInfo2));
+						this.MapBoostChange(this, new ArmyMapBoostChangeEventArgs(this, mapBoostInfo));
 					}
 					this.MapBoostsOnArmy.Remove(this.MapBoostsOnArmy[k]);
 				}
@@ -951,9 +951,9 @@ public class Army : Garrison, IXmlSerializable, IPathfindingContextProvider, ILi
 	{
 		get
 		{
-			IGameService service = Services.GetService<IGameService>();
-			ITerraformDeviceRepositoryService service2 = service.Game.Services.GetService<ITerraformDeviceRepositoryService>();
-			return this.DismantlingDeviceTarget.IsValid && service2[this.DismantlingDeviceTarget] != null;
+			IGameService gameService = Services.GetService<IGameService>();
+			ITerraformDeviceRepositoryService terraformDeviceRepositoryService = gameService.Game.Services.GetService<ITerraformDeviceRepositoryService>();
+			return this.DismantlingDeviceTarget.IsValid && terraformDeviceRepositoryService[this.DismantlingDeviceTarget] != null;
 		}
 	}
 
@@ -1070,16 +1070,16 @@ public class Army : Garrison, IXmlSerializable, IPathfindingContextProvider, ILi
 		{
 			// An army with no units is not naval. Every unit must be either seafaring or a
 			// transport ship.
-			int num = 0;
-			foreach (Unit current in this.Units)
+			int unitCount = 0;
+			foreach (Unit unit in this.Units)
 			{
-				if (!current.SimulationObject.Tags.Contains(DownloadableContent16.SeafaringUnit) && !current.SimulationObject.Tags.Contains(DownloadableContent16.TransportShipUnit))
+				if (!unit.SimulationObject.Tags.Contains(DownloadableContent16.SeafaringUnit) && !unit.SimulationObject.Tags.Contains(DownloadableContent16.TransportShipUnit))
 				{
 					return false;
 				}
-				num++;
+				unitCount++;
 			}
-			return num > 0;
+			return unitCount > 0;
 		}
 	}
 
@@ -1087,9 +1087,9 @@ public class Army : Garrison, IXmlSerializable, IPathfindingContextProvider, ILi
 	{
 		get
 		{
-			foreach (Unit current in this.Units)
+			foreach (Unit unit in this.Units)
 			{
-				if (current.SimulationObject.Tags.Contains(DownloadableContent16.SeafaringUnit) || current.SimulationObject.Tags.Contains(DownloadableContent16.TransportShipUnit))
+				if (unit.SimulationObject.Tags.Contains(DownloadableContent16.SeafaringUnit) || unit.SimulationObject.Tags.Contains(DownloadableContent16.TransportShipUnit))
 				{
 					return true;
 				}
@@ -1104,9 +1104,9 @@ public class Army : Garrison, IXmlSerializable, IPathfindingContextProvider, ILi
 		{
 			// Transport ships do not count as seafaring here. An army with no units counts as
 			// seafaring.
-			foreach (Unit current in this.Units)
+			foreach (Unit unit in this.Units)
 			{
-				if (!current.SimulationObject.Tags.Contains(DownloadableContent16.SeafaringUnit))
+				if (!unit.SimulationObject.Tags.Contains(DownloadableContent16.SeafaringUnit))
 				{
 					return false;
 				}
