@@ -17,34 +17,34 @@ public class ArmyActionResettleWorldPlacementCursor : ArmyActionColonizationWorl
 
 	protected override void ValidatePath()
 	{
-		bool flag = false;
-		bool flag2 = false;
-		bool flag3 = false;
-		flag = this.AcceptDistrictTypeCenter(WorldCursor.HighlightedWorldPosition, out flag2, out flag3);
-		flag &= flag3;
-		flag &= this.departmentOfTheInterior.CanColonizeRegion(WorldCursor.HighlightedWorldPosition, this.ArmyAction, true);
+		bool canResettle = false;
+		bool isConstructible = false;
+		bool hasBeenExplored = false;
+		canResettle = this.AcceptDistrictTypeCenter(WorldCursor.HighlightedWorldPosition, out isConstructible, out hasBeenExplored);
+		canResettle &= hasBeenExplored;
+		canResettle &= this.departmentOfTheInterior.CanColonizeRegion(WorldCursor.HighlightedWorldPosition, this.ArmyAction, true);
 		if (this.TemporaryWorldPath != null)
 		{
 			// More than one step means the army must travel first; otherwise it resettles where it
 			// stands.
-			if (this.TemporaryWorldPath.Length > 1 && flag)
+			if (this.TemporaryWorldPath.Length > 1 && canResettle)
 			{
 				OrderGoToAndResettle order = new OrderGoToAndResettle(this.Army.Empire.Index, this.Army.GUID, this.ArmyAction.Name, this.TemporaryWorldPath);
 				this.PlayerControllerRepositoryService.ActivePlayerController.PostOrder(order);
 			}
-			else if (flag)
+			else if (canResettle)
 			{
-				OrderResettle order2 = new OrderResettle(this.Army.Empire.Index, this.Army.GUID, this.ArmyAction.Name);
-				this.PlayerControllerRepositoryService.ActivePlayerController.PostOrder(order2);
+				OrderResettle order = new OrderResettle(this.Army.Empire.Index, this.Army.GUID, this.ArmyAction.Name);
+				this.PlayerControllerRepositoryService.ActivePlayerController.PostOrder(order);
 			}
 			this.PathRendererService.RemovePath(this.TemporaryWorldPath);
 			this.LastHighlightedWorldPosition = WorldPosition.Invalid;
 			return;
 		}
-		if (flag)
+		if (canResettle)
 		{
-			OrderResettle order3 = new OrderResettle(this.Army.Empire.Index, this.Army.GUID, this.ArmyAction.Name);
-			this.PlayerControllerRepositoryService.ActivePlayerController.PostOrder(order3);
+			OrderResettle order = new OrderResettle(this.Army.Empire.Index, this.Army.GUID, this.ArmyAction.Name);
+			this.PlayerControllerRepositoryService.ActivePlayerController.PostOrder(order);
 		}
 	}
 }
