@@ -122,10 +122,10 @@ public class ArmyActionTeleportInRangeWorldCursor : ArmyActionWorldCursor, IWorl
 		this.CreateHighlights();
 		if (this.SourceCursor == null)
 		{
-			GameObject gameObject = this.WorldEntityMappingService.Instantiate(null, ArmyActionTeleportInRangeWorldCursor.TeleportCursorOriginMapping, null);
-			if (gameObject != null)
+			GameObject sourceCursorObject = this.WorldEntityMappingService.Instantiate(null, ArmyActionTeleportInRangeWorldCursor.TeleportCursorOriginMapping, null);
+			if (sourceCursorObject != null)
 			{
-				this.SourceCursor = gameObject;
+				this.SourceCursor = sourceCursorObject;
 			}
 		}
 		if (this.SourceCursor != null)
@@ -136,12 +136,12 @@ public class ArmyActionTeleportInRangeWorldCursor : ArmyActionWorldCursor, IWorl
 			this.SourceCursor.transform.parent = worldPatch.RootedTransform.parent.transform;
 			this.SourceCursor.transform.localPosition = Vector3.zero;
 			this.SourceCursor.transform.localRotation = Quaternion.identity;
-			Vector3 vector = this.GlobalPositionningService.Get3DPosition(this.SourcePosition);
-			this.SourceCursor.transform.position = vector;
+			Vector3 sourcePosition3D = this.GlobalPositionningService.Get3DPosition(this.SourcePosition);
+			this.SourceCursor.transform.position = sourcePosition3D;
 			BattleArrowRenderer battleArrowRenderer = this.SourceCursor.GetComponent<BattleArrowRenderer>();
 			if (battleArrowRenderer != null)
 			{
-				battleArrowRenderer.StartPos = vector;
+				battleArrowRenderer.StartPos = sourcePosition3D;
 				// The arrow takes the empire's RGB color but keeps the prefab's own alpha; the end
 				// color uses StartColor's alpha too.
 				battleArrowRenderer.StartColor = new Color(this.Army.Empire.Color.r, this.Army.Empire.Color.g, this.Army.Empire.Color.b, battleArrowRenderer.StartColor.a);
@@ -168,10 +168,10 @@ public class ArmyActionTeleportInRangeWorldCursor : ArmyActionWorldCursor, IWorl
 		}
 		if (this.DestinationCursor == null)
 		{
-			GameObject gameObject2 = this.WorldEntityMappingService.Instantiate(null, ArmyActionTeleportInRangeWorldCursor.TeleportCursorDestinationMapping, null);
-			if (gameObject2 != null)
+			GameObject destinationCursorObject = this.WorldEntityMappingService.Instantiate(null, ArmyActionTeleportInRangeWorldCursor.TeleportCursorDestinationMapping, null);
+			if (destinationCursorObject != null)
 			{
-				this.DestinationCursor = gameObject2;
+				this.DestinationCursor = destinationCursorObject;
 				this.DestinationCursor.SetActive(false);
 			}
 		}
@@ -190,8 +190,8 @@ public class ArmyActionTeleportInRangeWorldCursor : ArmyActionWorldCursor, IWorl
 			{
 				// Range is checked again at click time, because the hovered tile may have changed
 				// after the last hover event. An out-of-range click still closes the cursor.
-				bool flag = this.CanTeleportTo(WorldCursor.HighlightedWorldPosition);
-				if (flag && this.PlayerControllerRepositoryService != null)
+				bool canTeleport = this.CanTeleportTo(WorldCursor.HighlightedWorldPosition);
+				if (canTeleport && this.PlayerControllerRepositoryService != null)
 				{
 					Ticket ticket;
 					this.ArmyAction.Execute(this.Army, this.PlayerControllerRepositoryService.ActivePlayerController, out ticket, null, new object[]
@@ -258,8 +258,8 @@ public class ArmyActionTeleportInRangeWorldCursor : ArmyActionWorldCursor, IWorl
 	/// </summary>
 	private void WorldCursor_HighlightedWorldPositionChange(object sender, HighlightedWorldPositionChangeEventArgs e)
 	{
-		bool flag = this.CanTeleportTo(WorldCursor.HighlightedWorldPosition);
-		if (!flag)
+		bool canTeleport = this.CanTeleportTo(WorldCursor.HighlightedWorldPosition);
+		if (!canTeleport)
 		{
 			// SourceCursor is used here without a null check, unlike the code further down.
 			BattleArrowRenderer battleArrowRenderer = this.SourceCursor.GetComponent<BattleArrowRenderer>();
@@ -271,8 +271,8 @@ public class ArmyActionTeleportInRangeWorldCursor : ArmyActionWorldCursor, IWorl
 			{
 				ParticleSystem[] componentsInChildren = this.DestinationCursor.GetComponentsInChildren<ParticleSystem>();
 				int i = 0;
-				int num = componentsInChildren.Length;
-				while (i < num)
+				int particleSystemCount = componentsInChildren.Length;
+				while (i < particleSystemCount)
 				{
 					ParticleSystem particleSystem = componentsInChildren[i];
 					ParticleSystem.EmissionModule emission = particleSystem.emission;
@@ -286,21 +286,21 @@ public class ArmyActionTeleportInRangeWorldCursor : ArmyActionWorldCursor, IWorl
 		{
 			// Both ends are taken from world positions, not from transforms, so the arrow matches
 			// the heights of the tiles.
-			Vector3 vector = this.GlobalPositionningService.Get3DPosition(this.SourcePosition);
-			Vector3 vector2 = this.GlobalPositionningService.Get3DPosition(WorldCursor.HighlightedWorldPosition);
-			BattleArrowRenderer battleArrowRenderer2 = this.SourceCursor.GetComponent<BattleArrowRenderer>();
-			if (battleArrowRenderer2 != null)
+			Vector3 sourcePosition3D = this.GlobalPositionningService.Get3DPosition(this.SourcePosition);
+			Vector3 destinationPosition3D = this.GlobalPositionningService.Get3DPosition(WorldCursor.HighlightedWorldPosition);
+			BattleArrowRenderer battleArrowRenderer = this.SourceCursor.GetComponent<BattleArrowRenderer>();
+			if (battleArrowRenderer != null)
 			{
-				battleArrowRenderer2.StartPos = vector;
-				battleArrowRenderer2.EndPos = vector2;
-				if (battleArrowRenderer2.Hide)
+				battleArrowRenderer.StartPos = sourcePosition3D;
+				battleArrowRenderer.EndPos = destinationPosition3D;
+				if (battleArrowRenderer.Hide)
 				{
-					battleArrowRenderer2.Hide = false;
+					battleArrowRenderer.Hide = false;
 				}
 			}
-			this.SourceCursor.transform.position = vector;
+			this.SourceCursor.transform.position = sourcePosition3D;
 			this.SourceCursor.SetActive(true);
-			Vector3 normalized = (vector2 - vector).normalized;
+			Vector3 normalized = (destinationPosition3D - sourcePosition3D).normalized;
 			this.SourceCursor.transform.forward = normalized;
 		}
 		if (this.DestinationCursor != null)
@@ -309,14 +309,14 @@ public class ArmyActionTeleportInRangeWorldCursor : ArmyActionWorldCursor, IWorl
 			if (worldPatch != null)
 			{
 				this.DestinationCursor.SetActive(true);
-				ParticleSystem[] componentsInChildren2 = this.DestinationCursor.GetComponentsInChildren<ParticleSystem>();
+				ParticleSystem[] componentsInChildren = this.DestinationCursor.GetComponentsInChildren<ParticleSystem>();
 				int j = 0;
-				int num2 = componentsInChildren2.Length;
-				while (j < num2)
+				int particleSystemCount = componentsInChildren.Length;
+				while (j < particleSystemCount)
 				{
-					ParticleSystem particleSystem2 = componentsInChildren2[j];
-					ParticleSystem.EmissionModule emission2 = particleSystem2.emission;
-					emission2.enabled = true;
+					ParticleSystem particleSystem = componentsInChildren[j];
+					ParticleSystem.EmissionModule emission = particleSystem.emission;
+					emission.enabled = true;
 					j++;
 				}
 				this.DestinationCursor.transform.parent = worldPatch.RootedTransform;
