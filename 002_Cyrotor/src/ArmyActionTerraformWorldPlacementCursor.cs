@@ -251,15 +251,15 @@ public class ArmyActionTerraformWorldPlacementCursor : ArmyActionWorldCursor, IW
 
 	protected void WorldCursor_HighlightedWorldPositionChange(object sender, HighlightedWorldPositionChangeEventArgs e)
 	{
-		bool flag = false;
+		bool isValidPlacement = false;
 		if (!e.WorldPosition.IsValid)
 		{
 			// Leaving the map clears the route and hides the ghost.
 			this.InvalidPath(true);
 			return;
 		}
-		flag = this.AcceptDevicePosition(e.WorldPosition);
-		base.SetMouseCursorKeyStatus(ArmyActionTerraformWorldPlacementCursor.ValidPlacementMouseCursorKey, flag);
+		isValidPlacement = this.AcceptDevicePosition(e.WorldPosition);
+		base.SetMouseCursorKeyStatus(ArmyActionTerraformWorldPlacementCursor.ValidPlacementMouseCursorKey, isValidPlacement);
 		this.GeneratePath();
 		if (this.VolcanoformCursor != null)
 		{
@@ -279,29 +279,29 @@ public class ArmyActionTerraformWorldPlacementCursor : ArmyActionWorldCursor, IW
 			this.VolcanoformCursor.transform.parent = worldPatch.RootedTransform;
 			this.VolcanoformCursor.transform.position = GlobalPositionningService.Get3DPosition(WorldCursor.HighlightedWorldPosition);
 			Renderer[] componentsInChildren = this.VolcanoformCursor.GetComponentsInChildren<Renderer>();
-			for (int i = 0; i < (int)componentsInChildren.Length; i++)
+			for (int i = 0; i < componentsInChildren.Length; i++)
 			{
 				// Valid tiles copy the material's _TintColor0 into _TintColor, invalid ones copy
 				// _TintColor1; materials without the source property keep their tint.
-				if (flag)
+				if (isValidPlacement)
 				{
-					for (int j = 0; j < (int)componentsInChildren[i].materials.Length; j++)
+					for (int j = 0; j < componentsInChildren[i].materials.Length; j++)
 					{
 						if (componentsInChildren[i].materials[j].HasProperty("_TintColor0"))
 						{
-							Color color = componentsInChildren[i].materials[j].GetColor("_TintColor0");
-							componentsInChildren[i].materials[j].SetColor("_TintColor", color);
+							Color tintColor0 = componentsInChildren[i].materials[j].GetColor("_TintColor0");
+							componentsInChildren[i].materials[j].SetColor("_TintColor", tintColor0);
 						}
 					}
 				}
 				else
 				{
-					for (int k = 0; k < (int)componentsInChildren[i].materials.Length; k++)
+					for (int k = 0; k < componentsInChildren[i].materials.Length; k++)
 					{
 						if (componentsInChildren[i].materials[k].HasProperty("_TintColor1"))
 						{
-							Color color1 = componentsInChildren[i].materials[k].GetColor("_TintColor1");
-							componentsInChildren[i].materials[k].SetColor("_TintColor", color1);
+							Color tintColor1 = componentsInChildren[i].materials[k].GetColor("_TintColor1");
+							componentsInChildren[i].materials[k].SetColor("_TintColor", tintColor1);
 						}
 					}
 				}
@@ -310,42 +310,42 @@ public class ArmyActionTerraformWorldPlacementCursor : ArmyActionWorldCursor, IW
 		int rangeForDeviceDefinition = this.terraformDeviceService.GetRangeForDeviceDefinition(this.TerraformDeviceDefinitionName);
 		Empire empire = this.PlayerControllerRepositoryService.ActivePlayerController.Empire as Empire;
 		Diagnostics.Assert(empire != null);
-		Color color2 = empire.Color;
-		bool flag1 = true;
+		Color empireColor = empire.Color;
+		bool resetVisibilityTimer = true;
 		// Reached even when the ghost is null; there are then no renderers and the overlay is
 		// skipped.
 		WorldAreaHexagonRenderer[] worldAreaHexagonRendererArray = (this.VolcanoformCursor != null) ? this.VolcanoformCursor.GetComponentsInChildren<WorldAreaHexagonRenderer>(true) : null;
-		if (worldAreaHexagonRendererArray != null && (int)worldAreaHexagonRendererArray.Length > 0)
+		if (worldAreaHexagonRendererArray != null && worldAreaHexagonRendererArray.Length > 0)
 		{
 			World world = ((Game)GameService.Game).World;
 			WorldCircle worldCircle = new WorldCircle(WorldCursor.HighlightedWorldPosition, rangeForDeviceDefinition);
 			WorldPosition[] worldPositions = worldCircle.GetWorldPositions(this.WorldPositionningService.World.WorldParameters);
-			List<WorldPosition> worldPositions1 = new List<WorldPosition>(worldPositions);
+			List<WorldPosition> mappedWorldPositions = new List<WorldPosition>(worldPositions);
 			// Walks backwards so RemoveAt does not shift tiles still to be checked. Tiles with no
 			// terraform mapping are dropped, e.g. a range-2 circle of 19 tiles with 4 unmappable
 			// leaves 15 to draw.
-			for (int l = worldPositions1.Count - 1; l >= 0; l--)
+			for (int l = mappedWorldPositions.Count - 1; l >= 0; l--)
 			{
 				TerrainTypeMapping terrainTypeMapping = null;
 				if (!world.TryGetTerraformMapping(worldPositions[l], out terrainTypeMapping))
 				{
-					worldPositions1.RemoveAt(l);
+					mappedWorldPositions.RemoveAt(l);
 				}
 			}
-			for (int m = 0; m < (int)worldAreaHexagonRendererArray.Length; m++)
+			for (int m = 0; m < worldAreaHexagonRendererArray.Length; m++)
 			{
 				WorldAreaHexagonRenderer worldAreaHexagonRenderer = worldAreaHexagonRendererArray[m];
 				// Each renderer is cleared even when no tile remains, so an empty area shows
 				// nothing instead of the last one.
 				worldAreaHexagonRenderer.ClearContentASAP();
-				if (worldPositions1.Count > 0)
+				if (mappedWorldPositions.Count > 0)
 				{
-					worldAreaHexagonRenderer.SetWorldArea(worldPositions1.ToArray(), WorldCursor.HighlightedWorldPosition, this.GlobalPositionningService);
-					worldAreaHexagonRenderer.SetMaterialSelectionStatus(true, true, flag1);
+					worldAreaHexagonRenderer.SetWorldArea(mappedWorldPositions.ToArray(), WorldCursor.HighlightedWorldPosition, this.GlobalPositionningService);
+					worldAreaHexagonRenderer.SetMaterialSelectionStatus(true, true, resetVisibilityTimer);
 					worldAreaHexagonRenderer.SetOnDestroyLaunchAutokillAnimation(2f);
 				}
 			}
-			flag1 = false;
+			resetVisibilityTimer = false;
 		}
 	}
 
@@ -497,19 +497,19 @@ public class ArmyActionTerraformWorldPlacementCursor : ArmyActionWorldCursor, IW
 	/// </summary>
 	protected virtual void ValidatePath()
 	{
-		IAudioEventService service = Cyrotor.Unity.Framework.Services.GetService<IAudioEventService>();
-		Diagnostics.Assert(service != null);
-		bool flag = this.AcceptDevicePosition(WorldCursor.HighlightedWorldPosition);
+		IAudioEventService audioEventService = Cyrotor.Unity.Framework.Services.GetService<IAudioEventService>();
+		Diagnostics.Assert(audioEventService != null);
+		bool isValidPlacement = this.AcceptDevicePosition(WorldCursor.HighlightedWorldPosition);
 		if (this.TemporaryWorldPath != null)
 		{
 			// A path of more than one step means the army must travel first; a shorter path means
 			// it is already on the tile, so the device is bought and placed in place.
-			if (this.TemporaryWorldPath.Length > 1 && flag)
+			if (this.TemporaryWorldPath.Length > 1 && isValidPlacement)
 			{
 				OrderGoToAndTerraform orderGoToAndTerraform = new OrderGoToAndTerraform(this.Army.Empire.Index, this.Army.GUID, this.ArmyAction.Name, this.TemporaryWorldPath, this.TerraformDeviceDefinitionName);
 				this.PlayerControllerRepositoryService.ActivePlayerController.PostOrder(orderGoToAndTerraform);
 			}
-			else if (flag)
+			else if (isValidPlacement)
 			{
 				OrderBuyoutAndPlaceTerraformationDevice orderBuyoutAndPlaceTerraformationDevice = new OrderBuyoutAndPlaceTerraformationDevice(this.Army.Empire.Index, this.Army.GUID, this.ArmyAction.Name, this.TerraformDeviceDefinitionName);
 				this.PlayerControllerRepositoryService.ActivePlayerController.PostOrder(orderBuyoutAndPlaceTerraformationDevice);
@@ -519,10 +519,10 @@ public class ArmyActionTerraformWorldPlacementCursor : ArmyActionWorldCursor, IW
 			this.LastHighlightedWorldPosition = WorldPosition.Invalid;
 			return;
 		}
-		if (flag)
+		if (isValidPlacement)
 		{
-			OrderBuyoutAndPlaceTerraformationDevice orderBuyoutAndPlaceTerraformationDevice1 = new OrderBuyoutAndPlaceTerraformationDevice(this.Army.Empire.Index, this.Army.GUID, this.ArmyAction.Name, this.TerraformDeviceDefinitionName);
-			this.PlayerControllerRepositoryService.ActivePlayerController.PostOrder(orderBuyoutAndPlaceTerraformationDevice1);
+			OrderBuyoutAndPlaceTerraformationDevice orderBuyoutAndPlaceTerraformationDevice = new OrderBuyoutAndPlaceTerraformationDevice(this.Army.Empire.Index, this.Army.GUID, this.ArmyAction.Name, this.TerraformDeviceDefinitionName);
+			this.PlayerControllerRepositoryService.ActivePlayerController.PostOrder(orderBuyoutAndPlaceTerraformationDevice);
 		}
 	}
 }
