@@ -111,8 +111,8 @@ using UnityEngine;
       orderToggle.NumberOfActionPointsToSpend = this.GetCostInActionPoints();
       Diagnostics.Assert(playerController != null);
       {
-        bool flag = ticketRaisedEventHandler != null;
-        if (flag)
+        bool hasTicketHandler = ticketRaisedEventHandler != null;
+        if (hasTicketHandler)
         {
           playerController.PostOrder(orderToggle, out ticket, ticketRaisedEventHandler);
         }
