@@ -13,22 +13,22 @@ public class Auction_PointOfInterestImprovement : Auction<AuctionItem_GameEntity
 	public override void GatherAuctionItems(Empire empire)
 	{
 		base.GatherAuctionItems(empire);
-		DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-		for (int i = 0; i < agency.Cities.Count; i++)
+		DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+		for (int i = 0; i < departmentOfTheInterior.Cities.Count; i++)
 		{
-			float propertyValue = agency.Cities[i].GetPropertyValue(SimulationProperties.CityMoneyUpkeep);
-			if (propertyValue != 0f)
+			float cityMoneyUpkeep = departmentOfTheInterior.Cities[i].GetPropertyValue(SimulationProperties.CityMoneyUpkeep);
+			if (cityMoneyUpkeep != 0f)
 			{
-				for (int j = 0; j < agency.Cities[i].Region.PointOfInterests.Length; j++)
+				for (int j = 0; j < departmentOfTheInterior.Cities[i].Region.PointOfInterests.Length; j++)
 				{
-					if (agency.Cities[i].Region.PointOfInterests[j].PointOfInterestImprovement != null)
+					if (departmentOfTheInterior.Cities[i].Region.PointOfInterests[j].PointOfInterestImprovement != null)
 					{
 						// Same share-of-upkeep score as city improvements, e.g. 4 of 16 gives
 						// 0.75.
-						float num = this.PointOfInterestImprovementScore(agency.Cities[i].Region.PointOfInterests[j], propertyValue);
-						if (num != 1f)
+						float score = this.PointOfInterestImprovementScore(departmentOfTheInterior.Cities[i].Region.PointOfInterests[j], cityMoneyUpkeep);
+						if (score != 1f)
 						{
-							base.AuctionItems.Add(new AuctionItem_GameEntity(agency.Cities[i].Region.PointOfInterests[j], num));
+							base.AuctionItems.Add(new AuctionItem_GameEntity(departmentOfTheInterior.Cities[i].Region.PointOfInterests[j], score));
 						}
 					}
 				}
