@@ -49,24 +49,24 @@ public class BattleActionAOEInstruction : IReportInstruction, IUnitReportInstruc
 	public override string ToString()
 	{
 		// Children go on separate lines, indented, with no trailing newline after the last one.
-		string text = string.Format("{0}: {1}", base.GetType(), this.RealizationVisualEffectName);
+		string description = string.Format("{0}: {1}", base.GetType(), this.RealizationVisualEffectName);
 		if (this.ReportInstructions.Count > 0)
 		{
-			text += '\n';
+			description += '\n';
 		}
 		for (int i = 0; i < this.ReportInstructions.Count; i++)
 		{
 			IUnitReportInstruction unitReportInstruction = this.ReportInstructions[i];
 			if (i < this.ReportInstructions.Count - 1)
 			{
-				text += string.Format("                          {0}\n", unitReportInstruction);
+				description += string.Format("                          {0}\n", unitReportInstruction);
 			}
 			else
 			{
-				text += string.Format("                          {0}", unitReportInstruction);
+				description += string.Format("                          {0}", unitReportInstruction);
 			}
 		}
-		return text;
+		return description;
 	}
 
 	public void Unpack(BinaryReader reader)
@@ -77,29 +77,29 @@ public class BattleActionAOEInstruction : IReportInstruction, IUnitReportInstruc
 		this.RealizationApplicationData = reader.ReadString();
 		// A negative count means the stream is corrupt or misaligned, so reading stops here
 		// instead of reading garbage.
-		int num = reader.ReadInt32();
-		if (num < 0)
+		int instructionCount = reader.ReadInt32();
+		if (instructionCount < 0)
 		{
-			throw new InvalidDataException("Invalid instruction count " + num);
+			throw new InvalidDataException("Invalid instruction count " + instructionCount);
 		}
 		this.ReportInstructions = new List<IUnitReportInstruction>();
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < instructionCount; i++)
 		{
-			string text = reader.ReadString();
+			string instructionTypeName = reader.ReadString();
 			IUnitReportInstruction unitReportInstruction = null;
 			try
 			{
-				Type type = Type.GetType(text);
+				Type type = Type.GetType(instructionTypeName);
 				if (type == null)
 				{
-					throw new Exception("Can't get instruction type " + text);
+					throw new Exception("Can't get instruction type " + instructionTypeName);
 				}
 				// The child is made without running a constructor, so Unpack must set every field
 				// the object needs.
 				unitReportInstruction = (FormatterServices.GetUninitializedObject(type) as IUnitReportInstruction);
 				if (unitReportInstruction == null)
 				{
-					throw new Exception("Can't create instance of type " + text);
+					throw new Exception("Can't create instance of type " + instructionTypeName);
 				}
 				unitReportInstruction.Unpack(reader);
 				this.ReportInstructions.Add(unitReportInstruction);
