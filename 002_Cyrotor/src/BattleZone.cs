@@ -155,10 +155,10 @@ public abstract class BattleZone : IPathfindingArea, IBattleZone, IWorldArea
         }
         origin = WorldPosition.GetNeighbourTile(origin, orientation, Mathf.Abs((int)relativePosition.Column));
 
-        int value = 1;
+        int rotationSign = 1;
         if (relativePosition.Row < 0)
         {
-            value = -1;
+            rotationSign = -1;
         }
         for (int i = 0; i < Mathf.Abs((int)relativePosition.Row); i++)
         {
@@ -166,11 +166,11 @@ public abstract class BattleZone : IPathfindingArea, IBattleZone, IWorldArea
             // Forward.
             if (i % 2 == 0)
             {
-                origin = WorldPosition.GetNeighbourTile(origin, this.Forward.Rotate(2 * value), 1);
+                origin = WorldPosition.GetNeighbourTile(origin, this.Forward.Rotate(2 * rotationSign), 1);
             }
             else
             {
-                origin = WorldPosition.GetNeighbourTile(origin, this.Forward.Rotate(value), 1);
+                origin = WorldPosition.GetNeighbourTile(origin, this.Forward.Rotate(rotationSign), 1);
             }
         }
 
@@ -189,40 +189,40 @@ public abstract class BattleZone : IPathfindingArea, IBattleZone, IWorldArea
     public WorldPosition ConvertFromWorldToRelativePosition(WorldPosition worldPosition)
     {
         WorldTransform transform = new WorldTransform(this.CenterWorldPosition, this.Forward);
-        WorldPosition position1;
-        WorldPosition position2 = worldPosition;
+        WorldPosition relativePosition;
+        WorldPosition unwrappedPosition = worldPosition;
         // On a wrapping map the column is shifted by one map width toward the center first, so a
         // tile just across the seam is treated as near rather than a whole world away.
         if (this.worldParameters.IsCyclicWorld)
         {
-            int num = worldPosition.Column - this.CenterWorldPosition.Column;
-            if (num > (this.worldParameters.Columns / 2))
+            int columnOffset = worldPosition.Column - this.CenterWorldPosition.Column;
+            if (columnOffset > (this.worldParameters.Columns / 2))
             {
-                position2.Column = (short)(worldPosition.Column - this.worldParameters.Columns);
+                unwrappedPosition.Column = (short)(worldPosition.Column - this.worldParameters.Columns);
             }
-            else if (num < (-this.worldParameters.Columns / 2))
+            else if (columnOffset < (-this.worldParameters.Columns / 2))
             {
-                position2.Column = (short)(worldPosition.Column + this.worldParameters.Columns);
+                unwrappedPosition.Column = (short)(worldPosition.Column + this.worldParameters.Columns);
             }
         }
-        position1 = transform.WorldToLocal(position2);
-        WorldPosition worldPosition1 = this.ConvertFromRelativeToWorldPosition(position1);
-        if (worldPosition1 == worldPosition)
+        relativePosition = transform.WorldToLocal(unwrappedPosition);
+        WorldPosition roundTripPosition = this.ConvertFromRelativeToWorldPosition(relativePosition);
+        if (roundTripPosition == worldPosition)
         {
-            return position1;
+            return relativePosition;
         }
 
         // Hex row parity can leave the transform one column off, so the columns on each side are
         // tried too.
-        worldPosition1 = this.ConvertFromRelativeToWorldPosition(new WorldPosition((int)position1.Row, position1.Column - 1));
-        if (worldPosition1 == worldPosition)
+        roundTripPosition = this.ConvertFromRelativeToWorldPosition(new WorldPosition((int)relativePosition.Row, relativePosition.Column - 1));
+        if (roundTripPosition == worldPosition)
         {
-            return new WorldPosition((int)position1.Row, position1.Column - 1);
+            return new WorldPosition((int)relativePosition.Row, relativePosition.Column - 1);
         }
-        worldPosition1 = this.ConvertFromRelativeToWorldPosition(new WorldPosition((int)position1.Row, position1.Column + 1));
-        if (worldPosition1 == worldPosition)
+        roundTripPosition = this.ConvertFromRelativeToWorldPosition(new WorldPosition((int)relativePosition.Row, relativePosition.Column + 1));
+        if (roundTripPosition == worldPosition)
         {
-            return new WorldPosition((int)position1.Row, position1.Column + 1);
+            return new WorldPosition((int)relativePosition.Row, relativePosition.Column + 1);
         }
         return WorldPosition.Invalid;
     }
@@ -293,8 +293,8 @@ public abstract class BattleZone : IPathfindingArea, IBattleZone, IWorldArea
 
         short row;
         short column;
-        int num = reader.ReadInt32();
-        for (int i = 0; i < num; i++)
+        int tileCount = reader.ReadInt32();
+        for (int i = 0; i < tileCount; i++)
         {
             row = reader.ReadInt16();
             column = reader.ReadInt16();
