@@ -15,9 +15,9 @@ public class CatspawTask_HelpVillage : CatspawTask
         {
             if (this.village == null)
             {
-                IGameService service = Services.GetService<IGameService>();
-                IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
-                service2.TryGetValue<Village>(this.TargetGuid, out this.village);
+                IGameService gameService = Services.GetService<IGameService>();
+                IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
+                gameEntityRepositoryService.TryGetValue<Village>(this.TargetGuid, out this.village);
             }
             return this.village;
         }
