@@ -38,22 +38,22 @@ public class CityGarrisonPanel : UnitListPanel
 		}
 		int currentUnitSlot = this.City.CurrentUnitSlot;
 		int maximumUnitSlot = this.City.MaximumUnitSlot;
-		int currentUnitSlot2 = this.City.Militia.CurrentUnitSlot;
-		int maximumUnitSlot2 = this.City.Militia.MaximumUnitSlot;
+		int currentMilitiaSlot = this.City.Militia.CurrentUnitSlot;
+		int maximumMilitiaSlot = this.City.Militia.MaximumUnitSlot;
 		if (currentUnitSlot > 1)
 		{
-			this.Title.Text = this.GenerateTitle("%GarrisonUnitsFormatPlural", currentUnitSlot, maximumUnitSlot, currentUnitSlot2, maximumUnitSlot2);
+			this.Title.Text = this.GenerateTitle("%GarrisonUnitsFormatPlural", currentUnitSlot, maximumUnitSlot, currentMilitiaSlot, maximumMilitiaSlot);
 		}
 		else
 		{
-			this.Title.Text = this.GenerateTitle("%GarrisonUnitsFormatSingle", currentUnitSlot, maximumUnitSlot, currentUnitSlot2, maximumUnitSlot2);
+			this.Title.Text = this.GenerateTitle("%GarrisonUnitsFormatSingle", currentUnitSlot, maximumUnitSlot, currentMilitiaSlot, maximumMilitiaSlot);
 		}
 		this.Title.AgeTransform.AgeTooltip.Content = AgeLocalizer.Instance.LocalizeString("%CityGarrisonHeaderDescription");
 		// The militia line is added to the tooltip only when the city can hold militia at all.
-		if (maximumUnitSlot2 > 0)
+		if (maximumMilitiaSlot > 0)
 		{
 			AgeTooltip ageTooltip = this.Title.AgeTransform.AgeTooltip;
-			ageTooltip.Content = ageTooltip.Content + "\n \n" + AgeLocalizer.Instance.LocalizeString("%CityGarrisonHeaderMilitiaFormat").Replace("$Value", currentUnitSlot2.ToString()).Replace("$MaxValue", maximumUnitSlot2.ToString());
+			ageTooltip.Content = ageTooltip.Content + "\n \n" + AgeLocalizer.Instance.LocalizeString("%CityGarrisonHeaderMilitiaFormat").Replace("$Value", currentMilitiaSlot.ToString()).Replace("$MaxValue", maximumMilitiaSlot.ToString());
 		}
 	}
 
@@ -203,7 +203,7 @@ public class CityGarrisonPanel : UnitListPanel
 
 	private string GenerateTitle(string localizationString, int unitNumber, int unitNumberMax, int militiaNumber, int militiaNumberMax)
 	{
-		string text = AgeLocalizer.Instance.LocalizeString(localizationString).Replace("$Number", unitNumber.ToString()).Replace("$Max", unitNumberMax.ToString());
-		return text.Replace("$MilitiaNumber", militiaNumber.ToString()).Replace("$MilitiaMax", militiaNumberMax.ToString());
+		string title = AgeLocalizer.Instance.LocalizeString(localizationString).Replace("$Number", unitNumber.ToString()).Replace("$Max", unitNumberMax.ToString());
+		return title.Replace("$MilitiaNumber", militiaNumber.ToString()).Replace("$MilitiaMax", militiaNumberMax.ToString());
 	}
 }
