@@ -161,7 +161,7 @@ public class CursorManager : Cyrotor.Unity.View.CursorManager, IService, IMouseC
 	/// </summary>
 	private void ResolveMouseCursor()
 	{
-		int num = int.MinValue;
+		int bestPriority = int.MinValue;
 		MouseCursorRule mouseCursorRule = null;
 
 		if (this.mouseCursorRules != null)
@@ -169,10 +169,10 @@ public class CursorManager : Cyrotor.Unity.View.CursorManager, IService, IMouseC
 			// Find rule
 			for (int i = 0; i < this.mouseCursorRules.Length; i++)
 			{
-				if (this.mouseCursorRules[i].Priority > num && this.mouseCursorRules[i].Valid(this.keys))
+				if (this.mouseCursorRules[i].Priority > bestPriority && this.mouseCursorRules[i].Valid(this.keys))
 				{
 					mouseCursorRule = this.mouseCursorRules[i];
-					num = mouseCursorRule.Priority;
+					bestPriority = mouseCursorRule.Priority;
 				}
 			}
 
