@@ -102,31 +102,31 @@ public class CurveCustomConstructionCost : IConstructionCost, IBinarySerializabl
 		// lookups find nothing.
 		SimulationObject context = new SimulationObject(StaticString.Empty);
 		InterpreterContext interpreterContext = new InterpreterContext(context);
-		object obj = Interpreter.Execute(this.interpreterTokens, interpreterContext);
-		float num;
+		object interpretedValue = Interpreter.Execute(this.interpreterTokens, interpreterContext);
+		float parsedValue;
 		// A numeric string result is parsed with the invariant culture, so "2.5" reads as 2.5 in
 		// any locale.
-		if (obj is string && float.TryParse((string)obj, NumberStyles.Any, CultureInfo.InvariantCulture, out num))
+		if (interpretedValue is string && float.TryParse((string)interpretedValue, NumberStyles.Any, CultureInfo.InvariantCulture, out parsedValue))
 		{
-			obj = num;
+			interpretedValue = parsedValue;
 		}
 		// Any other non-float result, a boxed int or null included, is logged as an error and
 		// costs 0.
-		if (obj == null || !(obj is float))
+		if (interpretedValue == null || !(interpretedValue is float))
 		{
 			Diagnostics.LogError("The interpreter has returned an invalid value ({1}), initial value was ({0}).", new object[]
 			{
 				this.initialValue,
-				(obj == null) ? "null" : obj.ToString()
+				(interpretedValue == null) ? "null" : interpretedValue.ToString()
 			});
 			return 0f;
 		}
 		AnimationCurve animationCurve = this.GetAnimationCurve();
-		float time = (float)obj;
+		float time = (float)interpretedValue;
 		// A missing curve yields the default 0; GetAnimationCurve has already logged why.
-		float num2 = this.EvaluateCurve(animationCurve, time, 0f);
+		float curveValue = this.EvaluateCurve(animationCurve, time, 0f);
 		// For example, a curve value of 12.2 becomes 13 when Ceil is set.
-		return (!this.Ceil) ? num2 : ((float)Math.Ceiling((double)num2));
+		return (!this.Ceil) ? curveValue : ((float)Math.Ceiling((double)curveValue));
 	}
 
 	/// <summary>
@@ -139,25 +139,25 @@ public class CurveCustomConstructionCost : IConstructionCost, IBinarySerializabl
 			throw new ArgumentNullException("simulationObject");
 		}
 		InterpreterContext interpreterContext = new InterpreterContext(simulationObject);
-		object obj = Interpreter.Execute(this.interpreterTokens, interpreterContext);
-		float num;
-		if (obj is string && float.TryParse((string)obj, NumberStyles.Any, CultureInfo.InvariantCulture, out num))
+		object interpretedValue = Interpreter.Execute(this.interpreterTokens, interpreterContext);
+		float parsedValue;
+		if (interpretedValue is string && float.TryParse((string)interpretedValue, NumberStyles.Any, CultureInfo.InvariantCulture, out parsedValue))
 		{
-			obj = num;
+			interpretedValue = parsedValue;
 		}
-		if (obj == null || !(obj is float))
+		if (interpretedValue == null || !(interpretedValue is float))
 		{
 			Diagnostics.LogError("The interpreter has returned an invalid value ({1}), initial value was ({0}).", new object[]
 			{
 				this.initialValue,
-				(obj == null) ? "null" : obj.ToString()
+				(interpretedValue == null) ? "null" : interpretedValue.ToString()
 			});
 			return 0f;
 		}
 		AnimationCurve animationCurve = this.GetAnimationCurve();
-		float time = (float)obj;
-		float num2 = this.EvaluateCurve(animationCurve, time, 0f);
-		return (!this.Ceil) ? num2 : ((float)Math.Ceiling((double)num2));
+		float time = (float)interpretedValue;
+		float curveValue = this.EvaluateCurve(animationCurve, time, 0f);
+		return (!this.Ceil) ? curveValue : ((float)Math.Ceiling((double)curveValue));
 	}
 
 	/// <summary>
@@ -169,25 +169,25 @@ public class CurveCustomConstructionCost : IConstructionCost, IBinarySerializabl
 		{
 			throw new ArgumentNullException("context");
 		}
-		object obj = Interpreter.Execute(this.interpreterTokens, context);
-		float num;
-		if (obj is string && float.TryParse((string)obj, NumberStyles.Any, CultureInfo.InvariantCulture, out num))
+		object interpretedValue = Interpreter.Execute(this.interpreterTokens, context);
+		float parsedValue;
+		if (interpretedValue is string && float.TryParse((string)interpretedValue, NumberStyles.Any, CultureInfo.InvariantCulture, out parsedValue))
 		{
-			obj = num;
+			interpretedValue = parsedValue;
 		}
-		if (obj == null || !(obj is float))
+		if (interpretedValue == null || !(interpretedValue is float))
 		{
 			Diagnostics.LogError("The interpreter has returned an invalid value ({1}), initial value was ({0}).", new object[]
 			{
 				this.initialValue,
-				(obj == null) ? "null" : obj.ToString()
+				(interpretedValue == null) ? "null" : interpretedValue.ToString()
 			});
 			return 0f;
 		}
 		AnimationCurve animationCurve = this.GetAnimationCurve();
-		float time = (float)obj;
-		float num2 = this.EvaluateCurve(animationCurve, time, 0f);
-		return (!this.Ceil) ? num2 : ((float)Math.Ceiling((double)num2));
+		float time = (float)interpretedValue;
+		float curveValue = this.EvaluateCurve(animationCurve, time, 0f);
+		return (!this.Ceil) ? curveValue : ((float)Math.Ceiling((double)curveValue));
 	}
 
 	/// <summary>
