@@ -233,24 +233,24 @@ public class DefaultResourceRenderer : global::WorldViewTechniqueAncillary, ISer
 				for (int k = 0; k < tradeRoute.IntermediateRegions.Count; k++)
 				{
 					short nextRegionIndex = tradeRoute.IntermediateRegions[k];
-					global::Region region2 = this.WorldViewTechnique.WorldController.World.Regions[(int)((ushort)nextRegionIndex)];
-					if (region2 == null || region2.City == null)
+					global::Region nextRegion = this.WorldViewTechnique.WorldController.World.Regions[(int)((ushort)nextRegionIndex)];
+					if (nextRegion == null || nextRegion.City == null)
 					{
 						isBroken = true;
 						break;
 					}
-					this.AddTradeRouteRoad(previousRegionIndex, (int)nextRegionIndex);
-					previousRegionIndex = (int)nextRegionIndex;
+					this.AddTradeRouteRoad(previousRegionIndex, nextRegionIndex);
+					previousRegionIndex = nextRegionIndex;
 				}
-				global::Region region3 = this.WorldViewTechnique.WorldController.World.Regions[(int)tradeRoute.ToRegionIndex];
-				global::Cyrotor.Diagnostics.Assert(region3 != null);
-				global::Cyrotor.Diagnostics.Assert(region3.City != null);
+				global::Region destinationRegion = this.WorldViewTechnique.WorldController.World.Regions[(int)tradeRoute.ToRegionIndex];
+				global::Cyrotor.Diagnostics.Assert(destinationRegion != null);
+				global::Cyrotor.Diagnostics.Assert(destinationRegion.City != null);
 				// The assert is backed by a real check, so a missing destination city skips the
 				// dot and the income icons.
-				if (region3 != null && region3.City != null)
+				if (destinationRegion != null && destinationRegion.City != null)
 				{
-					this.DrawOneCityDot(region3.City.WorldPosition, false, ref this.tradeRouteMeshInstanciedMeshBlock, ref this.tradeRouteIconInstanciedMeshBlock, defaultWorldViewTechnique, worldPatch.AbsoluteWorldPosition2D);
-					this.DrawOneTradeRouteIncome(region3.City.WorldPosition, tradeRoute, ref this.tradeRouteMeshInstanciedMeshBlock, ref this.tradeRouteIconInstanciedMeshBlock, defaultWorldViewTechnique, worldPatch.AbsoluteWorldPosition2D);
+					this.DrawOneCityDot(destinationRegion.City.WorldPosition, false, ref this.tradeRouteMeshInstanciedMeshBlock, ref this.tradeRouteIconInstanciedMeshBlock, defaultWorldViewTechnique, worldPatch.AbsoluteWorldPosition2D);
+					this.DrawOneTradeRouteIncome(destinationRegion.City.WorldPosition, tradeRoute, ref this.tradeRouteMeshInstanciedMeshBlock, ref this.tradeRouteIconInstanciedMeshBlock, defaultWorldViewTechnique, worldPatch.AbsoluteWorldPosition2D);
 				}
 				global::Cyrotor.Diagnostics.Assert((ushort)previousRegionIndex == tradeRoute.ToRegionIndex);
 			}
@@ -357,29 +357,29 @@ public class DefaultResourceRenderer : global::WorldViewTechniqueAncillary, ISer
 			meshInstanciedMeshBlock = defaultWorldViewTechnique.HxTechniqueGraphicData.InstanciedMeshHolders.GetOrCreateInstanciedMeshBlock(0, 4294967296uL, global::InstanciedMeshHelpers.PositionForwardScaleZPixelsPerInstance);
 		}
 		// Road.WorldPositions must be non-empty. A road with a single point draws nothing.
-		global::WorldPosition worldPosition = road.WorldPositions[0];
-		Vector3 vector = this.globalPositionningService.GetAbsoluteWorldPosition3D(worldPosition);
+		global::WorldPosition previousWorldPosition = road.WorldPositions[0];
+		Vector3 previousPosition3D = this.globalPositionningService.GetAbsoluteWorldPosition3D(previousWorldPosition);
 		for (int i = 0; i + 1 < road.WorldPositions.Length; i++)
 		{
-			global::WorldPosition worldPosition2 = road.WorldPositions[i + 1];
-			Vector3 absoluteWorldPosition3D = this.globalPositionningService.GetAbsoluteWorldPosition3D(worldPosition2);
+			global::WorldPosition nextWorldPosition = road.WorldPositions[i + 1];
+			Vector3 nextPosition3D = this.globalPositionningService.GetAbsoluteWorldPosition3D(nextWorldPosition);
 			// Each dot sits midway between two adjacent hexes, at the higher of their two heights
 			// so it stays above the terrain. For example, heights 1.0 and 1.4 put the dot at 1.4.
-			Vector3 position = new Vector3(0.5f * (vector.x + absoluteWorldPosition3D.x), Math.Max(vector.y, absoluteWorldPosition3D.y), 0.5f * (vector.z + absoluteWorldPosition3D.z));
-			global::WorldPosition worldPosition3 = (!reverse) ? worldPosition : worldPosition2;
-			global::WorldPosition worldPosition4 = (!reverse) ? worldPosition2 : worldPosition;
+			Vector3 position = new Vector3(0.5f * (previousPosition3D.x + nextPosition3D.x), Math.Max(previousPosition3D.y, nextPosition3D.y), 0.5f * (previousPosition3D.z + nextPosition3D.z));
+			global::WorldPosition segmentStart = (!reverse) ? previousWorldPosition : nextWorldPosition;
+			global::WorldPosition segmentEnd = (!reverse) ? nextWorldPosition : previousWorldPosition;
 			// Segments are keyed by their traversal order, so a segment already drawn in the same
 			// direction during this selection is not drawn again.
-			KeyValuePair<global::WorldPosition, global::WorldPosition> item = new KeyValuePair<global::WorldPosition, global::WorldPosition>(worldPosition3, worldPosition4);
-			vector = absoluteWorldPosition3D;
-			worldPosition = worldPosition2;
-			if (!this.roadPassage.Contains(item))
+			KeyValuePair<global::WorldPosition, global::WorldPosition> segment = new KeyValuePair<global::WorldPosition, global::WorldPosition>(segmentStart, segmentEnd);
+			previousPosition3D = nextPosition3D;
+			previousWorldPosition = nextWorldPosition;
+			if (!this.roadPassage.Contains(segment))
 			{
-				this.roadPassage.Add(item);
+				this.roadPassage.Add(segment);
 				Vector2 direction;
 				// The direction points from the midpoint toward the next hex, which is the same as
 				// the segment direction. It is flipped when the road is walked backwards.
-				Vector2 delta = new Vector2(absoluteWorldPosition3D.x - position.x, absoluteWorldPosition3D.z - position.z);
+				Vector2 delta = new Vector2(nextPosition3D.x - position.x, nextPosition3D.z - position.z);
 				direction = delta.normalized;
 				if (reverse)
 				{
@@ -413,10 +413,10 @@ public class DefaultResourceRenderer : global::WorldViewTechniqueAncillary, ISer
 		Vector3 absoluteWorldPosition3D = this.globalPositionningService.GetAbsoluteWorldPosition3D(worldPosition);
 		for (int i = 0; i < tradeRouteGraphicDatas.TradeRouteIncomePropertyNames.Length; i++)
 		{
-			float propertyValue = tradeRoute.SimulationObject.GetPropertyValue(tradeRouteGraphicDatas.TradeRouteIncomePropertyNames[i]);
+			float incomePropertyValue = tradeRoute.SimulationObject.GetPropertyValue(tradeRouteGraphicDatas.TradeRouteIncomePropertyNames[i]);
 			// The property value is truncated toward zero, so incomes between -1 and 1 round to 0
 			// and draw no icon.
-			int income = (int)propertyValue;
+			int income = (int)incomePropertyValue;
 			if (income != 0)
 			{
 				// Income is shifted by 99 and clamped at zero before being split into two bytes,
@@ -424,13 +424,13 @@ public class DefaultResourceRenderer : global::WorldViewTechniqueAncillary, ISer
 				// 104, high byte 0), 300 becomes 399 (low byte 143, high byte 1), and any income
 				// at or below -99 becomes 0.
 				int encodedIncome = Math.Max(0, income + 99);
-				byte customData = (byte)(encodedIncome & 255);
+				byte incomeLowByte = (byte)(encodedIncome & 255);
 				// Only bits 8 to 15 are kept, so values above 65535 after the shift lose their
 				// upper bits.
-				byte customData2 = (byte)((encodedIncome & 65280) >> 8);
+				byte incomeHighByte = (byte)((encodedIncome & 65280) >> 8);
 				// The sign of the income picks between the positive and negative prefab arrays, so
 				// both arrays must be at least as long as TradeRouteIncomePropertyNames.
-				this.DrawOnePrefab(absoluteWorldPosition3D, (income > 0) ? tradeRouteGraphicDatas.FidsIncomePrefabData[i] : tradeRouteGraphicDatas.NegativeFidsIncomePrefabData[i], new Vector2(-1f, 0f), new Vector2(1f, 0f), ref meshInstanciedMeshBlock, ref iconsInstanciedMeshBlock, defaultWorldViewTechnique, worldPatchAbsoluteWorldPosition2D, customData, customData2);
+				this.DrawOnePrefab(absoluteWorldPosition3D, (income > 0) ? tradeRouteGraphicDatas.FidsIncomePrefabData[i] : tradeRouteGraphicDatas.NegativeFidsIncomePrefabData[i], new Vector2(-1f, 0f), new Vector2(1f, 0f), ref meshInstanciedMeshBlock, ref iconsInstanciedMeshBlock, defaultWorldViewTechnique, worldPatchAbsoluteWorldPosition2D, incomeLowByte, incomeHighByte);
 			}
 		}
 	}
@@ -464,9 +464,9 @@ public class DefaultResourceRenderer : global::WorldViewTechniqueAncillary, ISer
 			for (int j = 0; j < prefabData.InstancingIconInfos.Length; j++)
 			{
 				global::DecorationPrefabData.InstancingIconInfo instancingIconInfo = prefabData.InstancingIconInfos[j];
-				Vector3 position2 = position3D;
-				position2 += instancingIconInfo.Position;
-				global::InstanciedMeshHelpers.AddIconInstance(defaultWorldViewTechnique.HxTechniqueGraphicData.InstanciedMeshHolders, iconsInstanciedMeshBlock, position2, iconDirection, instancingIconInfo.TexCoord, instancingIconInfo.WorldScale, instancingIconInfo.TextureScale, instancingIconInfo.MeshIndex, customData0, customData1);
+				Vector3 position = position3D;
+				position += instancingIconInfo.Position;
+				global::InstanciedMeshHelpers.AddIconInstance(defaultWorldViewTechnique.HxTechniqueGraphicData.InstanciedMeshHolders, iconsInstanciedMeshBlock, position, iconDirection, instancingIconInfo.TexCoord, instancingIconInfo.WorldScale, instancingIconInfo.TextureScale, instancingIconInfo.MeshIndex, customData0, customData1);
 			}
 		}
 	}
