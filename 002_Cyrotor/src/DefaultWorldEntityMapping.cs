@@ -97,13 +97,13 @@ public class DefaultWorldEntityMapping : WorldViewTechniqueAncillary, IService, 
 	/// </summary>
 	public GameObject Instantiate(string mappingName, SimulationObject simulationObject = null, InterpreterContext context = null)
 	{
-		XmlMapping value = null;
+		XmlMapping xmlMapping = null;
 		lastInstanciedAssetPath = string.Empty;
 		lastInstanciedAssetName = string.Empty;
-		if (xmlMappingDatabase.TryGetValue(mappingName, out value))
+		if (xmlMappingDatabase.TryGetValue(mappingName, out xmlMapping))
 		{
 			traversal.SimulationObject = simulationObject;
-			traversal.Traverse(value.Nodes, context);
+			traversal.Traverse(xmlMapping.Nodes, context);
 			if (traversal.GameObject != null)
 			{
 				return traversal.GameObject;
@@ -167,20 +167,20 @@ public class DefaultWorldEntityMapping : WorldViewTechniqueAncillary, IService, 
 				mappingName = descriptorFromType.Name;
 			}
 		}
-		XmlMapping value = null;
-		if (xmlMappingDatabase.TryGetValue(mappingName, out value))
+		XmlMapping xmlMapping = null;
+		if (xmlMappingDatabase.TryGetValue(mappingName, out xmlMapping))
 		{
 			traversal.SimulationObject = simulationObject;
-			traversal.Traverse(value.Nodes, context);
+			traversal.Traverse(xmlMapping.Nodes, context);
 			if (traversal.GameObject != null)
 			{
 				if (!string.IsNullOrEmpty(lastPreHookOriginalAssetPath))
 				{
 					IDatabase<RemappingDefinition> database = Databases.GetDatabase<RemappingDefinition>(false);
-					RemappingDefinition value2;
-					if (database != null && database.TryGetValue(lastPreHookOriginalAssetPath, out value2))
+					RemappingDefinition remappingDefinition;
+					if (database != null && database.TryGetValue(lastPreHookOriginalAssetPath, out remappingDefinition))
 					{
-						if (value2.MaterialData != null && value2.MaterialData.Length > 0)
+						if (remappingDefinition.MaterialData != null && remappingDefinition.MaterialData.Length > 0)
 						{
 							SkinnedMeshRenderer[] componentsInChildren = traversal.GameObject.GetComponentsInChildren<SkinnedMeshRenderer>(includeInactive: true);
 							if (componentsInChildren != null)
@@ -193,64 +193,64 @@ public class DefaultWorldEntityMapping : WorldViewTechniqueAncillary, IService, 
 										// first matching entry handles the material and the loop
 										// stops.
 										string name = componentsInChildren[i].sharedMaterials[j].name;
-										for (int k = 0; k < value2.MaterialData.Length; k++)
+										for (int k = 0; k < remappingDefinition.MaterialData.Length; k++)
 										{
-											if (!(name == value2.MaterialData[k].Name))
+											if (!(name == remappingDefinition.MaterialData[k].Name))
 											{
 												continue;
 											}
-											if (value2.MaterialData[k].MaterialProperties == null || value2.MaterialData[k].MaterialProperties.Length == 0)
+											if (remappingDefinition.MaterialData[k].MaterialProperties == null || remappingDefinition.MaterialData[k].MaterialProperties.Length == 0)
 											{
 												break;
 											}
-											for (int l = 0; l < value2.MaterialData[k].MaterialProperties.Length; l++)
+											for (int l = 0; l < remappingDefinition.MaterialData[k].MaterialProperties.Length; l++)
 											{
-												string text = value2.MaterialData[k].MaterialProperties[l].Name;
+												string propertyName = remappingDefinition.MaterialData[k].MaterialProperties[l].Name;
 												// Accessing materials creates per-renderer
 												// instances, so changed textures do not affect other
 												// objects that share the material.
-												if (!componentsInChildren[i].materials[j].HasProperty(text))
+												if (!componentsInChildren[i].materials[j].HasProperty(propertyName))
 												{
-													Diagnostics.LogWarning("Material (name: '{0}') has no property (name: '{1}').", componentsInChildren[i].materials[j].name, text);
+													Diagnostics.LogWarning("Material (name: '{0}') has no property (name: '{1}').", componentsInChildren[i].materials[j].name, propertyName);
 													continue;
 												}
-												string textureFileName = value2.MaterialData[k].MaterialProperties[l].TextureFileName;
+												string textureFileName = remappingDefinition.MaterialData[k].MaterialProperties[l].TextureFileName;
 												if (string.IsNullOrEmpty(textureFileName))
 												{
 													continue;
 												}
-												IRuntimeService service = Services.GetService<IRuntimeService>();
-												if (service != null && service.Runtime != null && service.Runtime.RuntimeModules != null)
+												IRuntimeService runtimeService = Services.GetService<IRuntimeService>();
+												if (runtimeService != null && runtimeService.Runtime != null && runtimeService.Runtime.RuntimeModules != null)
 												{
 													// Walks runtime modules from last to first, so the
 													// texture file in the last loaded module that has it
 													// wins.
-													for (int num = service.Runtime.RuntimeModules.Count - 1; num >= 0; num--)
+													for (int moduleIndex = runtimeService.Runtime.RuntimeModules.Count - 1; moduleIndex >= 0; moduleIndex--)
 													{
 														string path = textureFileName;
-														path = ((service.Runtime.RuntimeModules[num].ResourcesFolder != null) ? System.IO.Path.Combine(service.Runtime.RuntimeModules[num].ResourcesFolder.FullName, textureFileName) : Cyrotor.Unity.Framework.Path.GetFullPath(textureFileName));
+														path = ((runtimeService.Runtime.RuntimeModules[moduleIndex].ResourcesFolder != null) ? System.IO.Path.Combine(runtimeService.Runtime.RuntimeModules[moduleIndex].ResourcesFolder.FullName, textureFileName) : Cyrotor.Unity.Framework.Path.GetFullPath(textureFileName));
 														if (!File.Exists(path))
 														{
 															continue;
 														}
 														Uri uri = new Uri(path);
-														WWW wWW = new WWW(uri.AbsoluteUri);
+														WWW textureRequest = new WWW(uri.AbsoluteUri);
 														// Blocks until the local file has loaded, so the
 														// texture is set before the object is returned.
-														while (!wWW.isDone)
+														while (!textureRequest.isDone)
 														{
 															Thread.Sleep(0);
 														}
-														if (!string.IsNullOrEmpty(wWW.error))
+														if (!string.IsNullOrEmpty(textureRequest.error))
 														{
 															Diagnostics.LogWarning("Failed to load texture asset from file '{0}'.", uri);
-															Diagnostics.LogWarning(wWW.error);
+															Diagnostics.LogWarning(textureRequest.error);
 														}
 														else
 														{
-															if (wWW.texture != null)
+															if (textureRequest.texture != null)
 															{
-																componentsInChildren[i].materials[j].SetTexture(text, wWW.texture);
+																componentsInChildren[i].materials[j].SetTexture(propertyName, textureRequest.texture);
 															}
 															// Stops after the first readable file, even when it
 															// held no texture.
