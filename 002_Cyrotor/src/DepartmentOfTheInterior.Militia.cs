@@ -27,11 +27,11 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
 	private IEnumerator UpdateMilitia()
 	{
 	    {
-	        IGameService service = Services.GetService<IGameService>();
-	        Diagnostics.Assert(service != null);
-	        Diagnostics.Assert(service.Game != null);
+	        IGameService gameService = Services.GetService<IGameService>();
+	        Diagnostics.Assert(gameService != null);
+	        Diagnostics.Assert(gameService.Game != null);
 	        Game game;
-	        game = (service.Game as Game);
+	        game = (gameService.Game as Game);
 	        if (base.Empire is MajorEmpire && game != null)
 	        {
 	            if (this.TurnWhenMilitiaWasLastUpdated < game.Turn)
@@ -52,45 +52,45 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
 	                    }
 	                    // Target fraction of militia slots, 1 when no curve is set, so the city
 	                    // keeps its full slot count.
-	                    float value = 1f;
+	                    float militiaRatio = 1f;
 	                    if (DepartmentOfTheInterior.MilitiaRecoverByOwnershipCurve != null)
 	                    {
-	                        value = DepartmentOfTheInterior.MilitiaRecoverByOwnershipCurve.Evaluate(this.cities[i].Ownership[base.Empire.Index]);
+	                        militiaRatio = DepartmentOfTheInterior.MilitiaRecoverByOwnershipCurve.Evaluate(this.cities[i].Ownership[base.Empire.Index]);
 	                    }
 	                    int unitsCount = this.cities[i].Militia.UnitsCount;
-	                    int num = (int)this.cities[i].Militia.GetPropertyValue(SimulationProperties.MaximumUnitSlotCount);
+	                    int maximumUnitSlotCount = (int)this.cities[i].Militia.GetPropertyValue(SimulationProperties.MaximumUnitSlotCount);
 	                    // Truncates toward zero, e.g. 7 slots at 0.5 gives a target of 3 units.
-	                    int num2 = (int)((float)num * value);
-	                    if (unitsCount < num2)
+	                    int targetUnitsCount = (int)((float)maximumUnitSlotCount * militiaRatio);
+	                    if (unitsCount < targetUnitsCount)
 	                    {
 	                        // At most 10 units are requested per city per turn, so a large gap is
 	                        // closed over several turns.
-	                        int num3 = Math.Min(num2 - unitsCount, 10);
-	                        GameEntityGUID[] array = new GameEntityGUID[num3];
-	                        for (int j = 0; j < array.Length; j++)
+	                        int unitsToCreateCount = Math.Min(targetUnitsCount - unitsCount, 10);
+	                        GameEntityGUID[] newUnitGUIDs = new GameEntityGUID[unitsToCreateCount];
+	                        for (int j = 0; j < newUnitGUIDs.Length; j++)
 	                        {
-	                            array[j] = this.GameEntityRepositoryService.GenerateGUID();
+	                            newUnitGUIDs[j] = this.GameEntityRepositoryService.GenerateGUID();
 	                        }
 	                        OrderCreateMilitiaUnits order = new OrderCreateMilitiaUnits(base.Empire.Index);
 	                        order.CityGameEntityGUID = this.cities[i].GUID;
-	                        order.GameEntityGUIDs = array;
+	                        order.GameEntityGUIDs = newUnitGUIDs;
 	                        ((MajorEmpire)base.Empire).PlayerControllers.Server.PostOrder(order);
 	                    }
-	                    if (num2 < unitsCount)
+	                    if (targetUnitsCount < unitsCount)
 	                    {
 	                        // Trims from the end of the standard unit array, never more than that
 	                        // array holds.
 	                        Unit[] standardUnitsAsArray = this.cities[i].Militia.StandardUnitsAsArray;
-	                        int num4 = Math.Min(unitsCount - num2, standardUnitsAsArray.Length);
-	                        GameEntityGUID[] array2 = new GameEntityGUID[num4];
-	                        for (int k = 0; k < array2.Length; k++)
+	                        int unitsToDestroyCount = Math.Min(unitsCount - targetUnitsCount, standardUnitsAsArray.Length);
+	                        GameEntityGUID[] destroyedUnitGUIDs = new GameEntityGUID[unitsToDestroyCount];
+	                        for (int k = 0; k < destroyedUnitGUIDs.Length; k++)
 	                        {
-	                            array2[k] = standardUnitsAsArray[standardUnitsAsArray.Length - k - 1].GUID;
+	                            destroyedUnitGUIDs[k] = standardUnitsAsArray[standardUnitsAsArray.Length - k - 1].GUID;
 	                        }
-	                        OrderDestroyMilitiaUnits order2 = new OrderDestroyMilitiaUnits(base.Empire.Index);
-	                        order2.CityGameEntityGUID = this.cities[i].GUID;
-	                        order2.GameEntityGUIDs = array2;
-	                        ((MajorEmpire)base.Empire).PlayerControllers.Server.PostOrder(order2);
+	                        OrderDestroyMilitiaUnits order = new OrderDestroyMilitiaUnits(base.Empire.Index);
+	                        order.CityGameEntityGUID = this.cities[i].GUID;
+	                        order.GameEntityGUIDs = destroyedUnitGUIDs;
+	                        ((MajorEmpire)base.Empire).PlayerControllers.Server.PostOrder(order);
 	                    }
 	                }
 	                // Stamped even if some cities were skipped, so they wait until next turn.
