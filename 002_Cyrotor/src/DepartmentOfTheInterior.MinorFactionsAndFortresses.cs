@@ -70,10 +70,10 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable {
 		int convertedVillagesCount = 0;
 		
 		// count the number of pacified village bound to the city ; also unbind-it
-		BarbarianCouncil agency = minorEmpire.GetAgency<BarbarianCouncil>();
-		for (int i = 0; i < agency.Villages.Count; i++)
+		BarbarianCouncil minorEmpireCouncil = minorEmpire.GetAgency<BarbarianCouncil>();
+		for (int i = 0; i < minorEmpireCouncil.Villages.Count; i++)
 		{
-			Village village = agency.Villages[i];
+			Village village = minorEmpireCouncil.Villages[i];
 			
 			if (village == null)
             {
@@ -687,7 +687,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable {
             return false;
         }
 
-        City city2 = city as City;
+        City targetCity = city as City;
 
         // Check amount
         float referenceAmount = 0.0f;
@@ -705,7 +705,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable {
                 return false;
             }
 
-            referenceAmount += city2.GetPropertyValue(order.PopulationNames[popIndex]);
+            referenceAmount += targetCity.GetPropertyValue(order.PopulationNames[popIndex]);
             orderAmount += order.PopulationValues[popIndex];
         }
 
