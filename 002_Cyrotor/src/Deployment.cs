@@ -19,12 +19,12 @@ public class Deployment
 	/// </summary>
 	public Deployment()
 	{
-		IGameService service = Services.GetService<IGameService>();
-		Diagnostics.Assert(service != null);
-		Diagnostics.Assert(service.Game != null);
-		this.pathFindingService = ((Cyrotor.Unity.Framework.IServiceProvider)service.Game.Services).GetService<IPathfindingService>();
+		IGameService gameService = Services.GetService<IGameService>();
+		Diagnostics.Assert(gameService != null);
+		Diagnostics.Assert(gameService.Game != null);
+		this.pathFindingService = ((Cyrotor.Unity.Framework.IServiceProvider)gameService.Game.Services).GetService<IPathfindingService>();
 		Diagnostics.Assert(this.pathFindingService != null);
-		this.gameEntityRepositoryService = ((Cyrotor.Unity.Framework.IServiceProvider)service.Game.Services).GetService<IGameEntityRepositoryService>();
+		this.gameEntityRepositoryService = ((Cyrotor.Unity.Framework.IServiceProvider)gameService.Game.Services).GetService<IGameEntityRepositoryService>();
 		Diagnostics.Assert(this.gameEntityRepositoryService != null);
 	}
 
@@ -39,9 +39,9 @@ public class Deployment
 	{
 		for (int i = this.DeploymentArea.MinRow; i <= this.DeploymentArea.MaxRow; i++)
 		{
-			// num is 1 only right after an empty cell, so a unit moves at most one column per
+			// columnShift is 1 only right after an empty cell, so a unit moves at most one column per
 			// call.
-			int num = 0;
+			int columnShift = 0;
 			for (int j = this.DeploymentArea.MinColumn; j <= this.DeploymentArea.MaxColumn; j++)
 			{
 				// Loop indices are relative coordinates, converted to world positions here.
@@ -54,16 +54,16 @@ public class Deployment
 					{
 						// Units not found in the repository stay put and block shifting behind
 						// them.
-						num = 0;
+						columnShift = 0;
 						continue;
 					}
-					WorldPosition worldPosition = this.DeploymentArea.RelativePositionToWorldPosition(new WorldPosition(i, j - num));
+					WorldPosition worldPosition = this.DeploymentArea.RelativePositionToWorldPosition(new WorldPosition(i, j - columnShift));
 					PathfindingResult pathfindingResult = this.pathFindingService.FindPath(unit, deployment.WorldPosition, worldPosition, PathfindingManager.RequestMode.Default, new PathfindingWorldContext(this.DeploymentArea, null), PathfindingFlags.IgnoreArmies | PathfindingFlags.IgnoreOtherEmpireDistrict | PathfindingFlags.IgnoreDiplomacy | PathfindingFlags.IgnoreEncounterAreas | PathfindingFlags.IgnoreFogOfWar | PathfindingFlags.IgnorePOI | PathfindingFlags.IgnoreSieges, null);
 					// No path: the unit stays, and the next unit cannot move into an occupied
 					// cell.
 					if (pathfindingResult == null)
 					{
-						num = 0;
+						columnShift = 0;
 					}
 					else
 					{
@@ -72,7 +72,7 @@ public class Deployment
 				}
 				else
 				{
-					num = 1;
+					columnShift = 1;
 				}
 			}
 		}
@@ -85,7 +85,7 @@ public class Deployment
 	{
 		for (int i = this.DeploymentArea.MinRow; i <= this.DeploymentArea.MaxRow; i++)
 		{
-			int num = 0;
+			int columnShift = 0;
 			for (int j = this.DeploymentArea.MaxColumn; j >= this.DeploymentArea.MinColumn; j--)
 			{
 				WorldPosition position = this.DeploymentArea.RelativePositionToWorldPosition(new WorldPosition(i, j));
@@ -95,16 +95,16 @@ public class Deployment
 					Unit unit = this.gameEntityRepositoryService[deployment.UnitGUID] as Unit;
 					if (unit == null)
 					{
-						num = 0;
+						columnShift = 0;
 						continue;
 					}
-					// Example: a gap at j+1 moves the unit at j there; with num 0 the target is
+					// Example: a gap at j+1 moves the unit at j there; with columnShift 0 the target is
 					// its own cell.
-					WorldPosition worldPosition = this.DeploymentArea.RelativePositionToWorldPosition(new WorldPosition(i, j + num));
+					WorldPosition worldPosition = this.DeploymentArea.RelativePositionToWorldPosition(new WorldPosition(i, j + columnShift));
 					PathfindingResult pathfindingResult = this.pathFindingService.FindPath(unit, deployment.WorldPosition, worldPosition, PathfindingManager.RequestMode.Default, new PathfindingWorldContext(this.DeploymentArea, null), PathfindingFlags.IgnoreArmies | PathfindingFlags.IgnoreOtherEmpireDistrict | PathfindingFlags.IgnoreDiplomacy | PathfindingFlags.IgnoreEncounterAreas | PathfindingFlags.IgnoreFogOfWar | PathfindingFlags.IgnorePOI | PathfindingFlags.IgnoreSieges, null);
 					if (pathfindingResult == null)
 					{
-						num = 0;
+						columnShift = 0;
 					}
 					else
 					{
@@ -113,7 +113,7 @@ public class Deployment
 				}
 				else
 				{
-					num = 1;
+					columnShift = 1;
 				}
 			}
 		}
@@ -125,9 +125,9 @@ public class Deployment
 	/// </summary>
 	public void Pack(BinaryWriter writer)
 	{
-		bool flag = this.DeploymentArea != null;
-		writer.Write(flag);
-		if (flag)
+		bool hasDeploymentArea = this.DeploymentArea != null;
+		writer.Write(hasDeploymentArea);
+		if (hasDeploymentArea)
 		{
 			writer.Write(this.DeploymentArea.Center.Row);
 			writer.Write(this.DeploymentArea.Center.Column);
@@ -167,16 +167,16 @@ public class Deployment
 	{
 		short row = 0;
 		short column = 0;
-		bool flag = reader.ReadBoolean();
-		if (flag)
+		bool hasDeploymentArea = reader.ReadBoolean();
+		if (hasDeploymentArea)
 		{
 			row = reader.ReadInt16();
 			column = reader.ReadInt16();
 			WorldPosition worldPosition = new WorldPosition(row, column);
 			WorldOrientation orientation = (WorldOrientation)reader.ReadInt32();
-			IGameService service = Services.GetService<IGameService>();
-			IWorldPositionningService service2 = ((Cyrotor.Unity.Framework.IServiceProvider)service.Game.Services).GetService<IWorldPositionningService>();
-			WorldParameters worldParameters = service2.World.WorldParameters;
+			IGameService gameService = Services.GetService<IGameService>();
+			IWorldPositionningService worldPositionningService = ((Cyrotor.Unity.Framework.IServiceProvider)gameService.Game.Services).GetService<IWorldPositionningService>();
+			WorldParameters worldParameters = worldPositionningService.World.WorldParameters;
 			// Area is rebuilt from center and orientation before its own data is read.
 			this.DeploymentArea = new DeploymentArea(worldPosition, orientation, worldParameters);
 			this.DeploymentArea.Unpack(reader);
@@ -186,15 +186,15 @@ public class Deployment
 			this.BattleZone.Unpack(reader);
 		}
 
-		int num = reader.ReadInt32();
+		int count = reader.ReadInt32();
 		// Negative counts mean corrupt data and abort the read.
-		if (num < 0)
+		if (count < 0)
 		{
 			throw new InvalidDataException("Invalid unit deployment count.");
 		}
 
 		List<UnitDeployment> unitDeployments = new List<UnitDeployment>();
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < count; i++)
 		{
 			GameEntityGUID unitGUID = (GameEntityGUID)reader.ReadUInt64();
 			row = reader.ReadInt16();
@@ -204,14 +204,14 @@ public class Deployment
 
 		this.UnitDeployment = unitDeployments.ToArray();
 
-		num = reader.ReadInt32();
-		if (num < 0)
+		count = reader.ReadInt32();
+		if (count < 0)
 		{
 			throw new InvalidDataException("Invalid reinforcement point count.");
 		}
 
 		List<WorldPosition> reinforcementPoints = new List<WorldPosition>();
-		for (int j = 0; j < num; j++)
+		for (int j = 0; j < count; j++)
 		{
 			row = reader.ReadInt16();
 			column = reader.ReadInt16();
