@@ -46,9 +46,9 @@ public class DiplomaticAbilityPrerequisite : DiplomaticPrerequisite, IDiplomatic
 		
 		if (this.TargetRelation == DiplomaticAbilityPrerequisite.PrerequisiteTargetRelation.ProviderToReceiver)
 		{
-			DepartmentOfForeignAffairs agency = empireWhichProvides.GetAgency<DepartmentOfForeignAffairs>();
-			Diagnostics.Assert(agency != null);
-			DiplomaticRelation diplomaticRelation = agency.GetDiplomaticRelation(empireWhichReceives);
+			DepartmentOfForeignAffairs departmentOfForeignAffairs = empireWhichProvides.GetAgency<DepartmentOfForeignAffairs>();
+			Diagnostics.Assert(departmentOfForeignAffairs != null);
+			DiplomaticRelation diplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation(empireWhichReceives);
 			Diagnostics.Assert(diplomaticRelation != null && 
 			                   diplomaticRelation.OwnerEmpireIndex == empireWhichProvides.Index &&
 			                   diplomaticRelation.OtherEmpireIndex == empireWhichReceives.Index);
@@ -56,9 +56,9 @@ public class DiplomaticAbilityPrerequisite : DiplomaticPrerequisite, IDiplomatic
 		}
 		else if (this.TargetRelation == DiplomaticAbilityPrerequisite.PrerequisiteTargetRelation.ReceiverToProvider)
 		{
-			DepartmentOfForeignAffairs agency = empireWhichReceives.GetAgency<DepartmentOfForeignAffairs>();
-			Diagnostics.Assert(agency != null);
-			DiplomaticRelation diplomaticRelation = agency.GetDiplomaticRelation(empireWhichProvides);
+			DepartmentOfForeignAffairs departmentOfForeignAffairs = empireWhichReceives.GetAgency<DepartmentOfForeignAffairs>();
+			Diagnostics.Assert(departmentOfForeignAffairs != null);
+			DiplomaticRelation diplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation(empireWhichProvides);
 			Diagnostics.Assert(diplomaticRelation != null && 
 			                   diplomaticRelation.OwnerEmpireIndex == empireWhichReceives.Index &&
 			                   diplomaticRelation.OtherEmpireIndex == empireWhichProvides.Index);
@@ -66,18 +66,18 @@ public class DiplomaticAbilityPrerequisite : DiplomaticPrerequisite, IDiplomatic
 		}
 		else if (this.TargetRelation == DiplomaticAbilityPrerequisite.PrerequisiteTargetRelation.Any)
 		{
-			DepartmentOfForeignAffairs agency2 = empireWhichReceives.GetAgency<DepartmentOfForeignAffairs>();
-			Diagnostics.Assert(agency2 != null);
-			DiplomaticRelation diplomaticRelation = agency2.GetDiplomaticRelation(empireWhichProvides);
+			DepartmentOfForeignAffairs departmentOfForeignAffairs = empireWhichReceives.GetAgency<DepartmentOfForeignAffairs>();
+			Diagnostics.Assert(departmentOfForeignAffairs != null);
+			DiplomaticRelation diplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation(empireWhichProvides);
 			Diagnostics.Assert(diplomaticRelation != null && 
 			                   diplomaticRelation.OwnerEmpireIndex == empireWhichReceives.Index &&
 			                   diplomaticRelation.OtherEmpireIndex == empireWhichProvides.Index);
 			// Any passes if either empire's relation toward the other has the ability.
 			res |= diplomaticRelation.HasAbility(this.DiplomaticAbilityName);
 
-			agency2 = empireWhichProvides.GetAgency<DepartmentOfForeignAffairs>();
-			Diagnostics.Assert(agency2 != null);
-			diplomaticRelation = agency2.GetDiplomaticRelation(empireWhichReceives);
+			departmentOfForeignAffairs = empireWhichProvides.GetAgency<DepartmentOfForeignAffairs>();
+			Diagnostics.Assert(departmentOfForeignAffairs != null);
+			diplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation(empireWhichReceives);
 			Diagnostics.Assert(diplomaticRelation != null && 
 			                   diplomaticRelation.OwnerEmpireIndex == empireWhichProvides.Index &&
 			                   diplomaticRelation.OtherEmpireIndex == empireWhichReceives.Index);
