@@ -34,12 +34,12 @@ public class DiplomaticTermPrisonerExchange : DiplomaticTerm, IDiplomaticTermMan
 		}
 		Diagnostics.Assert(this.EmpireWhichProvides != null && this.EmpireWhichReceives != null);
 		Diagnostics.Assert(this.EmpireWhichProvides.Index != this.EmpireWhichReceives.Index);
-		DepartmentOfEducation agency = this.EmpireWhichProvides.GetAgency<DepartmentOfEducation>();
-		DepartmentOfEducation agency2 = this.EmpireWhichReceives.GetAgency<DepartmentOfEducation>();
-		Diagnostics.Assert(agency != null && agency2 != null);
+		DepartmentOfEducation providerEducation = this.EmpireWhichProvides.GetAgency<DepartmentOfEducation>();
+		DepartmentOfEducation receiverEducation = this.EmpireWhichReceives.GetAgency<DepartmentOfEducation>();
+		Diagnostics.Assert(providerEducation != null && receiverEducation != null);
 		// Applies only while both hold. Once the hero is released or gone from either list, the
 		// term can no longer apply.
-		return agency.Prisoners.Exists((Prisoner match) => match.UnitGuid == this.HeroGuid) && agency2.Heroes.Any((Unit match) => match.GUID == this.HeroGuid);
+		return providerEducation.Prisoners.Exists((Prisoner match) => match.UnitGuid == this.HeroGuid) && receiverEducation.Heroes.Any((Unit match) => match.GUID == this.HeroGuid);
 	}
 
 	public override bool Equals(DiplomaticTerm other)
