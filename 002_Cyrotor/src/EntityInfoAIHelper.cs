@@ -179,12 +179,12 @@ public class EntityInfoAIHelper : AIHelper, IEntityInfoAIHelper
         {
             return 0f;
         }
-        BarbarianCouncil agency = region.MinorEmpire.GetAgency<BarbarianCouncil>();
-        float curNumberOfVils = agency.Villages.Count;
+        BarbarianCouncil barbarianCouncil = region.MinorEmpire.GetAgency<BarbarianCouncil>();
+        float curNumberOfVils = barbarianCouncil.Villages.Count;
         float curNumberOfConvertedVils = 0;
-        for (int j = 0; j < agency.Villages.Count; j++)
+        for (int j = 0; j < barbarianCouncil.Villages.Count; j++)
         {
-            if (agency.Villages[j].Converter == empire)
+            if (barbarianCouncil.Villages[j].Converter == empire)
             {
                 curNumberOfConvertedVils++;
             }
@@ -196,20 +196,20 @@ public class EntityInfoAIHelper : AIHelper, IEntityInfoAIHelper
     /// Collects non-exploitation districts exactly one tile from the position; returns whether any
     /// were found, with list never null.
     /// </summary>
-    public bool GetListOfDistrictToInteractWith(WorldPosition position, City city, out List<GameEntityGUID> list)
+    public bool GetListOfDistrictToInteractWith(WorldPosition position, City city, out List<GameEntityGUID> districtGUIDs)
     {
         Diagnostics.Assert(AIScheduler.Services != null);
         IWorldPositionningService worldpositionningService = this.game.Services.GetService<IWorldPositionningService>();
 
-        list = new List<GameEntityGUID>();
+        districtGUIDs = new List<GameEntityGUID>();
         for (int i = 0; i < city.Districts.Count; i++)
         {
             if (city.Districts[i].Type != DistrictType.Exploitation && worldpositionningService.GetDistance(position, city.Districts[i].WorldPosition) == 1)
             {
-                list.Add(city.Districts[i].GUID);
+                districtGUIDs.Add(city.Districts[i].GUID);
             }
         }
-        if (list.Count > 0)
+        if (districtGUIDs.Count > 0)
         {
             return true;
         }
@@ -300,9 +300,9 @@ public class EntityInfoAIHelper : AIHelper, IEntityInfoAIHelper
     /// </summary>
     public bool IsCityInApprovalStatus(Empire empire, City city, Cyrotor.StaticString status)
     {
-        DepartmentOfHealth agency = empire.GetAgency<DepartmentOfHealth>();
-        Diagnostics.Assert(agency != null);
-        ApprovalStatus approvalStatusFor = agency.GetApprovalStatusFor(city);
+        DepartmentOfHealth departmentOfHealth = empire.GetAgency<DepartmentOfHealth>();
+        Diagnostics.Assert(departmentOfHealth != null);
+        ApprovalStatus approvalStatusFor = departmentOfHealth.GetApprovalStatusFor(city);
         Diagnostics.Assert(approvalStatusFor != null);
 
         for (int j = 0; j < approvalStatusFor.SimulationDescriptorReferences.Length; j++)
@@ -327,11 +327,11 @@ public class EntityInfoAIHelper : AIHelper, IEntityInfoAIHelper
     public bool IsEmpireInApprovalStatus(Empire empire, Cyrotor.StaticString status)
     {
         
-        DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-        Diagnostics.Assert(agency != null);
-        for (int i = 0; i < agency.Cities.Count; i++)
+        DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+        Diagnostics.Assert(departmentOfTheInterior != null);
+        for (int i = 0; i < departmentOfTheInterior.Cities.Count; i++)
         {
-            if (this.IsCityInApprovalStatus(empire, agency.Cities[i], status))
+            if (this.IsCityInApprovalStatus(empire, departmentOfTheInterior.Cities[i], status))
             {
                 return true;
             }
@@ -543,7 +543,7 @@ public class EntityInfoAIHelper : AIHelper, IEntityInfoAIHelper
                             continue;
                         }
                         float cost = DepartmentOfTheTreasury.GetProductionCostWithBonus(this.game.Empires[i], constructibleElement, DepartmentOfTheTreasury.Resources.Production);
-                        bool flag = true;
+                        bool recordHighestCost = true;
                         // Unique-per-empire improvements are left out of both the count and the
                         // cost totals.
                         if (constructibleElement.Descriptors.Any((SimulationDescriptor match) => match.Name == "OnlyOneConstructionPerEmpire" || match.Name == "OnlyOnePerEmpire"))
@@ -555,7 +555,7 @@ public class EntityInfoAIHelper : AIHelper, IEntityInfoAIHelper
                         {
                             // The highest cost is recorded for every city whether or not it built
                             // the improvement.
-                            if (flag && cost > econonicHigherCostBuildingForACity[j])
+                            if (recordHighestCost && cost > econonicHigherCostBuildingForACity[j])
                             {
                                 econonicHigherCostBuildingForACity[j] = cost;
                             }
