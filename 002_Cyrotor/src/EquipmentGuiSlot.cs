@@ -72,10 +72,10 @@ public class EquipmentGuiSlot : MonoBehaviour
 				IDatabase<ItemDefinition> database = Databases.GetDatabase<ItemDefinition>(false);
 				Texture2D image;
 				ItemDefinition itemDefinition;
-				GuiElement guiElement2;
+				GuiElement itemGuiElement;
 				if (database.TryGetValue(itemName, out itemDefinition))
 				{
-					if (guiPanelHelper.TryGetGuiElement(itemName, out guiElement2) && guiPanelHelper.TryGetTextureFromIcon(guiElement2, GuiPanel.IconSize.Small, out image))
+					if (guiPanelHelper.TryGetGuiElement(itemName, out itemGuiElement) && guiPanelHelper.TryGetTextureFromIcon(itemGuiElement, GuiPanel.IconSize.Small, out image))
 					{
 						this.ItemImage.Image = image;
 					}
@@ -92,10 +92,10 @@ public class EquipmentGuiSlot : MonoBehaviour
 					this.ItemTierName.Text = string.Empty;
 					for (int j = 0; j < itemDefinition.Descriptors.Length; j++)
 					{
-						GuiElement guiElement3;
-						if (itemDefinition.Descriptors[j].Type == "ItemTier" && guiPanelHelper.TryGetGuiElement(itemDefinition.Descriptors[j].Name, out guiElement3))
+						GuiElement tierGuiElement;
+						if (itemDefinition.Descriptors[j].Type == "ItemTier" && guiPanelHelper.TryGetGuiElement(itemDefinition.Descriptors[j].Name, out tierGuiElement))
 						{
-							this.ItemTierName.Text = AgeLocalizer.Instance.LocalizeString(guiElement3.Title);
+							this.ItemTierName.Text = AgeLocalizer.Instance.LocalizeString(tierGuiElement.Title);
 							break;
 						}
 					}
@@ -112,10 +112,10 @@ public class EquipmentGuiSlot : MonoBehaviour
 				this.ItemGroup.Visible = false;
 				this.ItemImage.Image = null;
 				this.SlotImage.AgeTransform.Visible = true;
-				Texture2D image2;
-				if (guiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Small, out image2))
+				Texture2D slotImage;
+				if (guiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Small, out slotImage))
 				{
-					this.SlotImage.Image = image2;
+					this.SlotImage.Image = slotImage;
 				}
 				if (this.AgeTransform.AgeTooltip != null)
 				{
