@@ -199,23 +199,23 @@ public class FortressGarrisonPanel : UnitListPanel
 				for (int i = 0; i < availablePositionsForArmyCreation.Count; i++)
 				{
 					WorldPosition worldPosition = availablePositionsForArmyCreation[i];
-					bool flag = true;
+					bool isReachable = true;
 					for (int j = 0; j < this.selectedUnits.Count; j++)
 					{
-						Unit pathfindingContextProvider = this.selectedUnits[j];
-						float transitionCost = service.GetTransitionCost(this.Fortress.WorldPosition, worldPosition, pathfindingContextProvider, PathfindingFlags.IgnoreFogOfWar, null);
-						float num = pathfindingContextProvider.GetPropertyValue(SimulationProperties.Movement);
-						if (num < transitionCost)
+						Unit selectedUnit = this.selectedUnits[j];
+						float transitionCost = service.GetTransitionCost(this.Fortress.WorldPosition, worldPosition, selectedUnit, PathfindingFlags.IgnoreFogOfWar, null);
+						float remainingMovement = selectedUnit.GetPropertyValue(SimulationProperties.Movement);
+						if (remainingMovement < transitionCost)
 						{
-							flag = false;
+							isReachable = false;
 							break;
 						}
 					}
 					if (!service.IsTileStopable(worldPosition, PathfindingMovementCapacity.Ground | PathfindingMovementCapacity.Water, PathfindingFlags.IgnoreFogOfWar))
 					{
-						flag = false;
+						isReachable = false;
 					}
-					if (flag)
+					if (isReachable)
 					{
 						// The panel stays disabled until OnCreateResponse re-enables it, which
 						// blocks a second order while this one is pending.
