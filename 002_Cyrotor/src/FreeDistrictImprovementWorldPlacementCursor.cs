@@ -42,29 +42,29 @@ using UnityEngine;
                     if (HighlightedCursorTarget != null)
                     {
 
-                        IGameService service = Cyrotor.Unity.Framework.Services.GetService<IGameService>();
+                        IGameService gameService = Cyrotor.Unity.Framework.Services.GetService<IGameService>();
 
-                        Diagnostics.Assert(service != null);
-                        IPlayerControllerRepositoryService service2 = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
-                        if (service2 != null)
+                        Diagnostics.Assert(gameService != null);
+                        IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+                        if (playerControllerRepositoryService != null)
                         {
                             // The order targets the tile under the highlighted marker, found from
                             // its transform position.
                             WorldPosition worldPosition = GlobalPositionningService.GetWorldPosition(HighlightedCursorTarget.transform.position);
                             OrderQueueConstruction order = new OrderQueueConstruction(this.City.Empire.Index, this.City.GUID, (DepartmentOfIndustry.ConstructibleElement)this.ConstructibleElement, worldPosition, StaticString.Empty);
-                            service2.ActivePlayerController.PostOrder(order);
-                            IAudioEventService service3 = Cyrotor.Unity.Framework.Services.GetService<IAudioEventService>();
-                            Diagnostics.Assert(service3 != null);
-                            service3.Play2DEvent("Gui/Interface/InGame/DistrictImprovementConstruction");
+                            playerControllerRepositoryService.ActivePlayerController.PostOrder(order);
+                            IAudioEventService audioEventService = Cyrotor.Unity.Framework.Services.GetService<IAudioEventService>();
+                            Diagnostics.Assert(audioEventService != null);
+                            audioEventService.Play2DEvent("Gui/Interface/InGame/DistrictImprovementConstruction");
                         }
-                        DepartmentOfTheTreasury agency2 = this.City.Empire.GetAgency<DepartmentOfTheTreasury>();
-                        float num;
-                        if (agency2 != null && this.ConstructibleElement != null && agency2.TryGetResourceStockValue(this.City, DepartmentOfTheTreasury.Resources.QueuedFreeBorough, out num, false))
+                        DepartmentOfTheTreasury departmentOfTheTreasury = this.City.Empire.GetAgency<DepartmentOfTheTreasury>();
+                        float queuedFreeBoroughCount;
+                        if (departmentOfTheTreasury != null && this.ConstructibleElement != null && departmentOfTheTreasury.TryGetResourceStockValue(this.City, DepartmentOfTheTreasury.Resources.QueuedFreeBorough, out queuedFreeBoroughCount, false))
                         {
                             DepartmentOfIndustry.ConstructibleElement constructibleElement = this.ConstructibleElement as DepartmentOfIndustry.ConstructibleElement;
                             // Closes when the queued free count read here is exactly 1 or when the
                             // element is unique, since no further placement of it is possible.
-                            if (num == 1f || (constructibleElement != null && constructibleElement.IsUnique))
+                            if (queuedFreeBoroughCount == 1f || (constructibleElement != null && constructibleElement.IsUnique))
                             {
                                 this.Back();
                             }
