@@ -257,7 +257,7 @@ public class GameAltarOfAurigaScreen : GuiPlayerControllerScreen
 		{
 			// CeilToInt rounds a fractional cost up. For example 4.2 becomes 5, so the player
 			// never pays less than the computed cost.
-			this.prayerCost = Mathf.CeilToInt((float)this.seasonService.ComputePrayerOrbCost(this.Empire));
+			this.prayerCost = Mathf.CeilToInt(this.seasonService.ComputePrayerOrbCost(this.Empire));
 			this.RefreshCandidatesSection(currentSeason);
 			this.RefreshAppliedEffectsSection(currentSeason);
 			this.RefreshImmunitySection(currentSeason);
@@ -295,7 +295,7 @@ public class GameAltarOfAurigaScreen : GuiPlayerControllerScreen
 		this.EndTurnService = Cyrotor.Unity.Framework.Services.GetService<IEndTurnService>();
 		this.SaveLayoutButton.AgeTransform.Visible = false;
 		this.newCandidates = true;
-		this.prayerCost = Mathf.CeilToInt((float)this.seasonService.ComputePrayerOrbCost(this.Empire));
+		this.prayerCost = Mathf.CeilToInt(this.seasonService.ComputePrayerOrbCost(this.Empire));
 		yield break;
 	}
 	protected override void OnUnloadGame(IGame game)
@@ -345,23 +345,23 @@ public class GameAltarOfAurigaScreen : GuiPlayerControllerScreen
 	{
 		if (e.Result == MessagePanelResult.Yes && this.PlayerController != null)
 		{
-			int num = GameAltarOfAurigaScreen.MinimumImmunityPrayerQuantity;
+			int bidQuantity = GameAltarOfAurigaScreen.MinimumImmunityPrayerQuantity;
 			if (this.Empire.Index == this.DepartmentOfPlanificationAndDevelopment.LocalWinterImmunityWinnerIndex)
 			{
 				// Integer division throws if PrayerCost is 0. RefreshContent's winter override and
 				// the ceiling both keep it positive only when ComputePrayerOrbCost returns a value
 				// above zero.
-				num = this.SeasonService.GetImmunityBid(this.Empire.Index) / this.PrayerCost + 1;
+				bidQuantity = this.SeasonService.GetImmunityBid(this.Empire.Index) / this.PrayerCost + 1;
 			}
 			else if (this.DepartmentOfPlanificationAndDevelopment.LocalWinterImmunityWinnerIndex >= 0)
 			{
-				num = this.SeasonService.GetImmunityBid(this.DepartmentOfPlanificationAndDevelopment.LocalWinterImmunityWinnerIndex) / this.PrayerCost + 1;
+				bidQuantity = this.SeasonService.GetImmunityBid(this.DepartmentOfPlanificationAndDevelopment.LocalWinterImmunityWinnerIndex) / this.PrayerCost + 1;
 			}
 			// The local winner and bid are written before the order is confirmed, so the screen
 			// shows the player leading right away. The next refresh trusts this local state.
 			this.DepartmentOfPlanificationAndDevelopment.LocalWinterImmunityWinnerIndex = this.Empire.Index;
-			this.DepartmentOfPlanificationAndDevelopment.LocalWinterImmunityWinnerBid = num;
-			OrderWinterImmunityBid order = new OrderWinterImmunityBid(this.Empire.Index, num * this.PrayerCost);
+			this.DepartmentOfPlanificationAndDevelopment.LocalWinterImmunityWinnerBid = bidQuantity;
+			OrderWinterImmunityBid order = new OrderWinterImmunityBid(this.Empire.Index, bidQuantity * this.PrayerCost);
 			this.PlayerController.PostOrder(order);
 			this.NeedRefresh = true;
 		}
@@ -372,11 +372,11 @@ public class GameAltarOfAurigaScreen : GuiPlayerControllerScreen
 		{
 			// When order sending becomes impossible, an open confirmation panel is closed, so an
 			// outbid cannot be confirmed after the turn state has changed.
-			bool flag = this.PlayerController.CanSendOrders();
-			if (this.interactionsAllowed != flag)
+			bool canSendOrders = this.PlayerController.CanSendOrders();
+			if (this.interactionsAllowed != canSendOrders)
 			{
-				this.interactionsAllowed = flag;
-				if (!flag && MessagePanel.Instance.IsVisible)
+				this.interactionsAllowed = canSendOrders;
+				if (!canSendOrders && MessagePanel.Instance.IsVisible)
 				{
 					MessagePanel.Instance.Hide(false);
 				}
@@ -395,8 +395,8 @@ public class GameAltarOfAurigaScreen : GuiPlayerControllerScreen
 	{
 		for (int i = 0; i < this.SeasonEffectCandidatesTable.GetChildren().Count; i++)
 		{
-			GuiSeasonEffectCandidateItem component = this.SeasonEffectCandidatesTable.GetChildren()[i].GetComponent<GuiSeasonEffectCandidateItem>();
-			component.SelectionToggle.State = (component.SeasonEffect == this.SelectedSeasonEffectCandidate);
+			GuiSeasonEffectCandidateItem candidateItem = this.SeasonEffectCandidatesTable.GetChildren()[i].GetComponent<GuiSeasonEffectCandidateItem>();
+			candidateItem.SelectionToggle.State = (candidateItem.SeasonEffect == this.SelectedSeasonEffectCandidate);
 		}
 	}
 	private void DepartmentOfScience_ResearchQueueChanged(object sender, ConstructionChangeEventArgs e)
@@ -464,9 +464,9 @@ public class GameAltarOfAurigaScreen : GuiPlayerControllerScreen
 		{
 			// The cost shown is one whole unit above the leader's bid, rounded down to units. For
 			// example, with a leader bid of 12 and a cost of 5: (2+1)*5 = 15.
-			int num = this.SeasonService.GetImmunityBid(this.DepartmentOfPlanificationAndDevelopment.LocalWinterImmunityWinnerIndex) / this.PrayerCost;
-			int num2 = (num + 1) * this.PrayerCost;
-			MessagePanel.Instance.Show(AgeLocalizer.Instance.LocalizeString("%ConfirmOutbidWinterImmunity").Replace("$Cost", num2.ToString()), string.Empty, MessagePanelButtons.YesNo, new MessagePanel.EventHandler(this.ApplyPrayImmunity), MessagePanelType.IMPORTANT, new MessagePanelButton[0]);
+			int leaderBidQuantity = this.SeasonService.GetImmunityBid(this.DepartmentOfPlanificationAndDevelopment.LocalWinterImmunityWinnerIndex) / this.PrayerCost;
+			int outbidCost = (leaderBidQuantity + 1) * this.PrayerCost;
+			MessagePanel.Instance.Show(AgeLocalizer.Instance.LocalizeString("%ConfirmOutbidWinterImmunity").Replace("$Cost", outbidCost.ToString()), string.Empty, MessagePanelButtons.YesNo, new MessagePanel.EventHandler(this.ApplyPrayImmunity), MessagePanelType.IMPORTANT, new MessagePanelButton[0]);
 			return;
 		}
 		this.ApplyPrayImmunity(this, new MessagePanelResultEventArgs(MessagePanelResult.Yes));
@@ -476,9 +476,9 @@ public class GameAltarOfAurigaScreen : GuiPlayerControllerScreen
 	}
 	private void OnSelectCandidateCB(GameObject obj)
 	{
-		AgeControlToggle component = obj.GetComponent<AgeControlToggle>();
-		GuiSeasonEffectCandidateItem guiSeasonEffectCandidateItem = component.OnSwitchDataObject as GuiSeasonEffectCandidateItem;
-		if (component.State)
+		AgeControlToggle toggle = obj.GetComponent<AgeControlToggle>();
+		GuiSeasonEffectCandidateItem guiSeasonEffectCandidateItem = toggle.OnSwitchDataObject as GuiSeasonEffectCandidateItem;
+		if (toggle.State)
 		{
 			this.SelectedSeasonEffectCandidate = guiSeasonEffectCandidateItem.SeasonEffect;
 		}
@@ -542,18 +542,18 @@ public class GameAltarOfAurigaScreen : GuiPlayerControllerScreen
 				// Effects parsed from the newest additional effect are assumed to be the tail of
 				// the full list, and that tail is highlighted. For example, 7 descriptions with 2
 				// from the last effect highlights indices 5 and 6.
-				SeasonEffect item = season.AdditionalSeasonEffects[season.AdditionalSeasonEffects.Count - 1];
-				List<SimulationEffect.EffectDescription> list = new List<SimulationEffect.EffectDescription>();
-				service.GuiSimulationParser.ParseSimulationDescriptor(item.SeasonEffectDefinition, list, null, false, false);
-				this.AppliedEffectsMapper.EffectDescriptionsToHighlight = this.effectDescriptions.GetRange(this.effectDescriptions.Count - list.Count, list.Count);
+				SeasonEffect lastAdditionalEffect = season.AdditionalSeasonEffects[season.AdditionalSeasonEffects.Count - 1];
+				List<SimulationEffect.EffectDescription> lastEffectDescriptions = new List<SimulationEffect.EffectDescription>();
+				service.GuiSimulationParser.ParseSimulationDescriptor(lastAdditionalEffect.SeasonEffectDefinition, lastEffectDescriptions, null, false, false);
+				this.AppliedEffectsMapper.EffectDescriptionsToHighlight = this.effectDescriptions.GetRange(this.effectDescriptions.Count - lastEffectDescriptions.Count, lastEffectDescriptions.Count);
 			}
 			else
 			{
 				this.AppliedEffectsMapper.EffectDescriptionsToHighlight = null;
 			}
 			this.AppliedEffectsMapper.LoadEffects(this.effectDescriptions, false);
-			AgeTransform component = this.AppliedEffectsMapper.GetComponent<AgeTransform>();
-			component.Height = this.AppliedEffectsMapper.EffectsList.Height;
+			AgeTransform mapperTransform = this.AppliedEffectsMapper.GetComponent<AgeTransform>();
+			mapperTransform.Height = this.AppliedEffectsMapper.EffectsList.Height;
 			this.AppliedEffectsScrollView.ResetDown();
 			return;
 		}
@@ -562,23 +562,23 @@ public class GameAltarOfAurigaScreen : GuiPlayerControllerScreen
 	}
 	private void RefreshCandidatesSection(Season season)
 	{
-		bool flag;
-		// flag: at least one winter has passed. Voting is hidden before the first winter.
+		bool hasPastWinter;
+		// Voting is hidden before the first winter.
 		if (this.Empire.GetPropertyValue("NumberOfPastWinters") < 1f)
 		{
-			flag = false;
+			hasPastWinter = false;
 		}
 		else
 		{
-			flag = true;
+			hasPastWinter = true;
 		}
 		this.NoAltarCandidatesGroup.Visible = false;
 		this.CandidatesGroup.Visible = false;
 		if (this.AltarIsBuilt)
 		{
-			bool flag2 = season.SeasonDefinition.SeasonType != Season.ReadOnlyWinter;
+			bool isNotWinter = season.SeasonDefinition.SeasonType != Season.ReadOnlyWinter;
 			this.CandidatesGroup.Visible = true;
-			if (!flag)
+			if (!hasPastWinter)
 			{
 				this.NoAltarCandidatesGroup.Visible = true;
 				this.CandidatesGroup.Visible = false;
@@ -589,7 +589,7 @@ public class GameAltarOfAurigaScreen : GuiPlayerControllerScreen
 			{
 				this.SelectedSeasonEffectCandidate = null;
 			}
-			this.VoteSeasonEffectCandidateButton.Enable = (this.SelectedSeasonEffectCandidate != null && this.OrbAccount >= (float)this.PrayerCost && flag2 && this.interactionsAllowed);
+			this.VoteSeasonEffectCandidateButton.Enable = (this.SelectedSeasonEffectCandidate != null && this.OrbAccount >= (float)this.PrayerCost && isNotWinter && this.interactionsAllowed);
 			this.VoteSeasonEffectCandidateButtonLabel.Text = AgeLocalizer.Instance.LocalizeString("%VoteSeasonEffectButtonFormat").Replace("$Value", this.PrayerCost.ToString());
 			string content = string.Empty;
 			GuiElement guiElement;
@@ -634,7 +634,7 @@ public class GameAltarOfAurigaScreen : GuiPlayerControllerScreen
 		}
 		this.SeasonEffectCandidatesTable.DestroyAllChildren();
 		this.NoAltarCandidatesGroup.Visible = true;
-		if (!flag)
+		if (!hasPastWinter)
 		{
 			this.NoAltarCandidatesLabel.Text = AgeLocalizer.Instance.LocalizeString("%AltarOfAurigaTopGroupNoAltarNoFirstWinterDescription");
 			return;
@@ -645,44 +645,44 @@ public class GameAltarOfAurigaScreen : GuiPlayerControllerScreen
 	{
 		this.ReadOnlyImmunityGroup.Visible = false;
 		this.BiddingImmunityGroup.Visible = false;
-		string text = AgeLocalizer.Instance.LocalizeString("%AltarOfAurigaImmunityWinnerNone");
+		string leaderText = AgeLocalizer.Instance.LocalizeString("%AltarOfAurigaImmunityWinnerNone");
 		if (this.DepartmentOfPlanificationAndDevelopment.LocalWinterImmunityWinnerIndex >= 0)
 		{
 			// The winner index is used directly as an index into Game.Empires. The colour key
 			// prefix and the REVERT suffix wrap the name in the empire's colour.
 			Empire empire = (base.Game as Game).Empires[this.DepartmentOfPlanificationAndDevelopment.LocalWinterImmunityWinnerIndex];
-			string text2;
-			AgeUtils.ColorToHexaKey(empire.Color, out text2);
-			text = text2 + empire.LocalizedName + "#REVERT#";
+			string colorKey;
+			AgeUtils.ColorToHexaKey(empire.Color, out colorKey);
+			leaderText = colorKey + empire.LocalizedName + "#REVERT#";
 		}
 		if (this.AltarIsBuilt)
 		{
 			if (season.SeasonDefinition.SeasonType == Season.ReadOnlyWinter)
 			{
 				this.ReadOnlyImmunityGroup.Visible = true;
-				this.ReadOnlyImmunityLeaderLabel.Text = text;
+				this.ReadOnlyImmunityLeaderLabel.Text = leaderText;
 				return;
 			}
 			this.BiddingImmunityGroup.Visible = true;
-			this.ImmunityLeaderLabel.Text = text;
-			int num = 0;
+			this.ImmunityLeaderLabel.Text = leaderText;
+			int bidQuantity = 0;
 			if (this.DepartmentOfPlanificationAndDevelopment.LocalWinterImmunityWinnerIndex >= 0)
 			{
-				num = this.SeasonService.GetImmunityBid(this.DepartmentOfPlanificationAndDevelopment.LocalWinterImmunityWinnerIndex) / this.PrayerCost;
+				bidQuantity = this.SeasonService.GetImmunityBid(this.DepartmentOfPlanificationAndDevelopment.LocalWinterImmunityWinnerIndex) / this.PrayerCost;
 			}
-			this.BidQuantityLabel.Text = num.ToString();
-			// num2 is the outbid price. A leader is shown only one prayer cost for a raise, yet
-			// the button's affordability is still checked against num2.
-			int num2 = (num + 1) * this.PrayerCost;
-			int num3 = num2;
+			this.BidQuantityLabel.Text = bidQuantity.ToString();
+			// A leader is shown only one prayer cost for a raise, yet
+			// the button's affordability is still checked against outbidCost.
+			int outbidCost = (bidQuantity + 1) * this.PrayerCost;
+			int displayedCost = outbidCost;
 			if (this.Empire.Index == this.DepartmentOfPlanificationAndDevelopment.LocalWinterImmunityWinnerIndex)
 			{
-				num3 = this.PrayerCost;
+				displayedCost = this.PrayerCost;
 			}
-			this.PrayImmunityButtonLabel.Text = AgeLocalizer.Instance.LocalizeString("%RaiseBidImmunityButtonFormat").Replace("$Value", num3.ToString());
-			this.PrayImmunityButton.Enable = (this.DepartmentOfTheTreasury.CanAfford((float)num2, DepartmentOfTheTreasury.Resources.Orb) && this.interactionsAllowed);
+			this.PrayImmunityButtonLabel.Text = AgeLocalizer.Instance.LocalizeString("%RaiseBidImmunityButtonFormat").Replace("$Value", displayedCost.ToString());
+			this.PrayImmunityButton.Enable = (this.DepartmentOfTheTreasury.CanAfford(outbidCost, DepartmentOfTheTreasury.Resources.Orb) && this.interactionsAllowed);
 			string title = string.Empty;
-			string text3 = string.Empty;
+			string description = string.Empty;
 			GuiElement guiElement;
 			string content = this.PrayImmunityButton.AgeTooltip.Content;
 			if (this.Empire.Index == this.DepartmentOfPlanificationAndDevelopment.LocalWinterImmunityWinnerIndex)
@@ -696,13 +696,13 @@ public class GameAltarOfAurigaScreen : GuiPlayerControllerScreen
 			if (base.GuiService.GuiPanelHelper.TryGetGuiElement(content, out guiElement))
 			{
 				title = AgeLocalizer.Instance.LocalizeString(guiElement.Title);
-				text3 = AgeLocalizer.Instance.LocalizeString(guiElement.Description).Replace("$Bidvalue", (num + 1).ToString()).Replace("$OrbCostValue", Mathf.CeilToInt((float)num2).ToString());
+				description = AgeLocalizer.Instance.LocalizeString(guiElement.Description).Replace("$Bidvalue", (bidQuantity + 1).ToString()).Replace("$OrbCostValue", Mathf.CeilToInt(outbidCost).ToString());
 			}
-			this.PrayImmunityButton.AgeTooltip.ClientData = new OrbCostTooltipData(this.PrayImmunityButton.AgeTooltip.Class, this.Empire, title, text3);
+			this.PrayImmunityButton.AgeTooltip.ClientData = new OrbCostTooltipData(this.PrayImmunityButton.AgeTooltip.Class, this.Empire, title, description);
 			return;
 		}
 		this.ReadOnlyImmunityGroup.Visible = true;
-		this.ReadOnlyImmunityLeaderLabel.Text = text;
+		this.ReadOnlyImmunityLeaderLabel.Text = leaderText;
 	}
 	private void RefreshOrbUnlocksSection()
 	{
@@ -721,48 +721,48 @@ public class GameAltarOfAurigaScreen : GuiPlayerControllerScreen
 		}
 		// A negative amount is passed so that the transfer check tests whether paying the cost is
 		// possible.
-		float num = -productionCostWithBonus;
-		string text3;
-		string text2 = GuiFormater.FormatInstantCost(this.Empire, productionCostWithBonus, DepartmentOfTheTreasury.Resources.Orb, true, 0);
-		bool flag;
+		float transferAmount = -productionCostWithBonus;
+		string tooltipContent;
+		string formattedCost = GuiFormater.FormatInstantCost(this.Empire, productionCostWithBonus, DepartmentOfTheTreasury.Resources.Orb, true, 0);
+		bool hasPastSeason;
 		// This uses past seasons, not past winters, to pick the tooltip for the first winter.
 		if (this.Empire.GetPropertyValue("NumberOfPastSeasons") < 1f)
 		{
-			flag = false;
+			hasPastSeason = false;
 		}
 		else
 		{
-			flag = true;
+			hasPastSeason = true;
 		}
 		if (this.AltarIsBuilt)
 		{
 			if (productionCostWithBonus != 3.40282347E+38f)
 			{
-				this.BuyoutCostLabel.Text = text2;
-				if (this.DepartmentOfTheTreasury.IsTransferOfResourcePossible(this.Empire, DepartmentOfTheTreasury.Resources.Orb, ref num))
+				this.BuyoutCostLabel.Text = formattedCost;
+				if (this.DepartmentOfTheTreasury.IsTransferOfResourcePossible(this.Empire, DepartmentOfTheTreasury.Resources.Orb, ref transferAmount))
 				{
 					this.BuyoutButton.AgeTransform.Enable = true;
 					this.BuyoutButton.AgeTransform.Alpha = 1f;
-					if (flag)
+					if (hasPastSeason)
 					{
-						text3 = AgeLocalizer.Instance.LocalizeString("%OrbUnlockBuyoutAvailableFormat").Replace("$Cost", text2);
+						tooltipContent = AgeLocalizer.Instance.LocalizeString("%OrbUnlockBuyoutAvailableFormat").Replace("$Cost", formattedCost);
 					}
 					else
 					{
-						text3 = AgeLocalizer.Instance.LocalizeString("%OrbUnlockBuyoutNoFirstWinterDescription");
+						tooltipContent = AgeLocalizer.Instance.LocalizeString("%OrbUnlockBuyoutNoFirstWinterDescription");
 					}
 				}
 				else
 				{
 					this.BuyoutButton.AgeTransform.Enable = false;
 					this.BuyoutButton.AgeTransform.Alpha = 0.5f;
-					if (flag)
+					if (hasPastSeason)
 					{
-						text3 = AgeLocalizer.Instance.LocalizeString("%OrbUnlockBuyoutUnavailableFormat").Replace("$Cost", text2);
+						tooltipContent = AgeLocalizer.Instance.LocalizeString("%OrbUnlockBuyoutUnavailableFormat").Replace("$Cost", formattedCost);
 					}
 					else
 					{
-						text3 = AgeLocalizer.Instance.LocalizeString("%OrbUnlockBuyoutNoFirstWinterDescription");
+						tooltipContent = AgeLocalizer.Instance.LocalizeString("%OrbUnlockBuyoutNoFirstWinterDescription");
 					}
 				}
 			}
@@ -771,13 +771,13 @@ public class GameAltarOfAurigaScreen : GuiPlayerControllerScreen
 				this.BuyoutButton.AgeTransform.Enable = false;
 				this.BuyoutButton.AgeTransform.Alpha = 0.5f;
 				this.BuyoutCostLabel.Text = "%ResearchVoidSymbol";
-				if (flag)
+				if (hasPastSeason)
 				{
-					text3 = AgeLocalizer.Instance.LocalizeString("%OrbUnlockBuyoutNoSelectionDescription");
+					tooltipContent = AgeLocalizer.Instance.LocalizeString("%OrbUnlockBuyoutNoSelectionDescription");
 				}
 				else
 				{
-					text3 = AgeLocalizer.Instance.LocalizeString("%OrbUnlockBuyoutNoFirstWinterDescription");
+					tooltipContent = AgeLocalizer.Instance.LocalizeString("%OrbUnlockBuyoutNoFirstWinterDescription");
 				}
 			}
 		}
@@ -785,17 +785,17 @@ public class GameAltarOfAurigaScreen : GuiPlayerControllerScreen
 		{
 			this.BuyoutButton.AgeTransform.Enable = false;
 			this.BuyoutButton.AgeTransform.Alpha = 0.5f;
-			if (flag)
+			if (hasPastSeason)
 			{
-				text3 = AgeLocalizer.Instance.LocalizeString("%OrbUnlockBuyoutNoAltarDescription");
+				tooltipContent = AgeLocalizer.Instance.LocalizeString("%OrbUnlockBuyoutNoAltarDescription");
 			}
 			else
 			{
-				text3 = AgeLocalizer.Instance.LocalizeString("%OrbUnlockBuyoutNoAltarNoFirstWinterDescription");
+				tooltipContent = AgeLocalizer.Instance.LocalizeString("%OrbUnlockBuyoutNoAltarNoFirstWinterDescription");
 			}
 			if (productionCostWithBonus != 3.40282347E+38f)
 			{
-				this.BuyoutCostLabel.Text = text2;
+				this.BuyoutCostLabel.Text = formattedCost;
 			}
 			else
 			{
@@ -808,13 +808,13 @@ public class GameAltarOfAurigaScreen : GuiPlayerControllerScreen
 			this.BuyoutIconDisabled.AgeTransform.Visible = false;
 			// Each refresh turns the background on to the next multiple of 30 degrees, wrapping
 			// past 330. For example, 45 goes to 60, and 340 wraps to 0 and then goes to 30.
-			float num2 = this.BuyoutBackgroundRotation.AgeTransform.TiltAngle;
-			if (num2 > 330f)
+			float startTiltAngle = this.BuyoutBackgroundRotation.AgeTransform.TiltAngle;
+			if (startTiltAngle > 330f)
 			{
-				num2 = 0f;
+				startTiltAngle = 0f;
 			}
-			float endTiltAngle = num2 + (30f - num2 % 30f);
-			this.BuyoutBackgroundRotation.StartTiltAngle = num2;
+			float endTiltAngle = startTiltAngle + (30f - startTiltAngle % 30f);
+			this.BuyoutBackgroundRotation.StartTiltAngle = startTiltAngle;
 			this.BuyoutBackgroundRotation.EndTiltAngle = endTiltAngle;
 			this.BuyoutBackgroundRotation.StartAnimation();
 		}
@@ -826,7 +826,7 @@ public class GameAltarOfAurigaScreen : GuiPlayerControllerScreen
 		AgeTooltip ageTooltip = this.BuyoutButton.AgeTransform.AgeTooltip;
 		if (ageTooltip != null)
 		{
-			this.BuyoutButton.AgeTransform.AgeTooltip.Content = text3;
+			this.BuyoutButton.AgeTransform.AgeTooltip.Content = tooltipContent;
 		}
 		this.YearCounterLabel.Text = AgeLocalizer.Instance.LocalizeString("%AltarOfAurigaYearCounterFormat").Replace("$Value", this.Empire.GetPropertyValue("NumberOfPastWinters").ToString());
 	}
@@ -843,61 +843,61 @@ public class GameAltarOfAurigaScreen : GuiPlayerControllerScreen
 	}
 	private void SetupSeasonEffectCandidate(AgeTransform tableItem, SeasonEffect seasonEffect, int index)
 	{
-		GuiSeasonEffectCandidateItem component = tableItem.GetComponent<GuiSeasonEffectCandidateItem>();
-		List<int> list = new List<int>();
+		GuiSeasonEffectCandidateItem candidateItem = tableItem.GetComponent<GuiSeasonEffectCandidateItem>();
+		List<int> scores = new List<int>();
 		Season currentSeason = this.SeasonService.GetCurrentSeason();
 		// Scores are gathered for all candidates to find the maximum and how many candidates share
 		// it. A tie is flagged when more than one share the top score.
 		foreach (SeasonEffect effect in this.seasonService.GetCandidateEffectsForSeasonType(Season.ReadOnlyWinter))
 		{
-			list.Add(this.seasonService.GetSeasonEffectDisplayedScoreForEmpire(this.Empire, effect));
+			scores.Add(this.seasonService.GetSeasonEffectDisplayedScoreForEmpire(this.Empire, effect));
 		}
 		bool isUsable = currentSeason.SeasonDefinition.SeasonType != Season.ReadOnlyWinter;
 		bool isWinner = false;
-		int num = 0;
-		int num2 = 0;
-		if (list.Count > 0)
+		int maxScore = 0;
+		int maxScoreCount = 0;
+		if (scores.Count > 0)
 		{
-			num = list.Max();
+			maxScore = scores.Max();
 		}
-		foreach (int num3 in list)
+		foreach (int score in scores)
 		{
-			if (num3 == num)
+			if (score == maxScore)
 			{
-				num2++;
+				maxScoreCount++;
 			}
 		}
-		if (this.seasonService.GetSeasonEffectDisplayedScoreForEmpire(this.Empire, seasonEffect) == num)
+		if (this.seasonService.GetSeasonEffectDisplayedScoreForEmpire(this.Empire, seasonEffect) == maxScore)
 		{
 			isWinner = true;
 		}
 		// Items beyond the score list are drawn as inert placeholders with no score.
-		if (index < list.Count)
+		if (index < scores.Count)
 		{
-			component.RefreshContent(base.gameObject, seasonEffect, list[index], this.OrbAccount, index, this.interactionsAllowed, isUsable, isWinner, num2 > 1);
+			candidateItem.RefreshContent(base.gameObject, seasonEffect, scores[index], this.OrbAccount, index, this.interactionsAllowed, isUsable, isWinner, maxScoreCount > 1);
 			return;
 		}
-		component.RefreshContent(base.gameObject, seasonEffect, 0, this.OrbAccount, index, false, false, false, false);
+		candidateItem.RefreshContent(base.gameObject, seasonEffect, 0, this.OrbAccount, index, false, false, false, false);
 	}
 	private void SetupSeasonEffectCandidateWinter(AgeTransform tableItem, SeasonEffect seasonEffect, int index)
 	{
-		GuiSeasonEffectCandidateItem component = tableItem.GetComponent<GuiSeasonEffectCandidateItem>();
+		GuiSeasonEffectCandidateItem candidateItem = tableItem.GetComponent<GuiSeasonEffectCandidateItem>();
 		if (seasonEffect != null)
 		{
 			bool isWinner = false;
-			List<int> list = new List<int>();
+			List<int> scores = new List<int>();
 			foreach (SeasonEffect effect in this.seasonService.GetLastEffectCandidates(Season.ReadOnlyWinter))
 			{
-				list.Add(this.seasonService.GetLastSeasonEffectDisplayedScoreForEmpire(this.Empire, effect));
+				scores.Add(this.seasonService.GetLastSeasonEffectDisplayedScoreForEmpire(this.Empire, effect));
 			}
 			// Max throws on an empty list. This only runs for non-null effects taken from the same
 			// candidate set, which keeps the list non-empty in that case.
-			int num = list.Max();
-			if (this.seasonService.GetLastSeasonEffectDisplayedScoreForEmpire(this.Empire, seasonEffect) == num)
+			int maxScore = scores.Max();
+			if (this.seasonService.GetLastSeasonEffectDisplayedScoreForEmpire(this.Empire, seasonEffect) == maxScore)
 			{
 				isWinner = true;
 			}
-			component.RefreshContent(base.gameObject, seasonEffect, this.seasonService.GetLastSeasonEffectDisplayedScoreForEmpire(this.Empire, seasonEffect), this.OrbAccount, index, false, false, isWinner, false);
+			candidateItem.RefreshContent(base.gameObject, seasonEffect, this.seasonService.GetLastSeasonEffectDisplayedScoreForEmpire(this.Empire, seasonEffect), this.OrbAccount, index, false, false, isWinner, false);
 		}
 	}
 	public static readonly int MinimumImmunityPrayerQuantity = 1;
