@@ -314,7 +314,7 @@ public class GameEspionageScreen : GuiPlayerControllerScreen
                 spyCard.HeroCard.HeroToggle.State = (spyCard.Spy == this.SelectedSpy);
             }
         }
-        bool flag = false;
+        bool canUnassignSpy = false;
         // Lock indicators and tooltip are reset on every pass before the state checks below set
         // them again.
         this.UnassignLockSymbol.AgeTransform.Visible = false;
@@ -330,7 +330,7 @@ public class GameEspionageScreen : GuiPlayerControllerScreen
             InfiltrationProcessus.InfiltrationState heroInfiltrationProcessusState = this.departmentOfIntelligence.GetHeroInfiltrationProcessusState(this.SelectedSpy.GUID);
             if (heroInfiltrationProcessusState == InfiltrationProcessus.InfiltrationState.Infiltrated)
             {
-                flag = true;
+                canUnassignSpy = true;
                 if (ageTooltip != null)
                 {
                     ageTooltip.Content = "%EspionageUnassignSpyDescription";
@@ -344,38 +344,38 @@ public class GameEspionageScreen : GuiPlayerControllerScreen
         // Checked only once recall is otherwise possible. A locked spy keeps the button disabled
         // and shows the remaining turns; the plural text is used only above 1, so 0 and 1 both
         // take the single form.
-        if (flag && DepartmentOfEducation.IsLocked(this.SelectedSpy))
+        if (canUnassignSpy && DepartmentOfEducation.IsLocked(this.SelectedSpy))
         {
             this.UnassignLockSymbol.AgeTransform.Visible = true;
             this.UnassignLockValue.AgeTransform.Visible = true;
-            int num = DepartmentOfEducation.LockedRemainingTurns(this.SelectedSpy);
-            this.UnassignLockValue.Text = GuiFormater.FormatGui(num);
+            int lockedRemainingTurns = DepartmentOfEducation.LockedRemainingTurns(this.SelectedSpy);
+            this.UnassignLockValue.Text = GuiFormater.FormatGui(lockedRemainingTurns);
             if (ageTooltip != null)
             {
-                if (num > 1)
+                if (lockedRemainingTurns > 1)
                 {
-                    ageTooltip.Content = string.Format(AgeLocalizer.Instance.LocalizeString("%EspionageUnassignSpyLockedPluralDescription"), num);
+                    ageTooltip.Content = string.Format(AgeLocalizer.Instance.LocalizeString("%EspionageUnassignSpyLockedPluralDescription"), lockedRemainingTurns);
                 }
                 else
                 {
-                    ageTooltip.Content = string.Format(AgeLocalizer.Instance.LocalizeString("%EspionageUnassignSpyLockedSingleDescription"), num);
+                    ageTooltip.Content = string.Format(AgeLocalizer.Instance.LocalizeString("%EspionageUnassignSpyLockedSingleDescription"), lockedRemainingTurns);
                 }
             }
-            flag = false;
+            canUnassignSpy = false;
         }
         // Runs after the lock check, so a locked spy keeps the lock tooltip rather than the siege
         // one.
-        if (flag && !this.departmentOfIntelligence.CanUnassignSpy(this.SelectedSpy))
+        if (canUnassignSpy && !this.departmentOfIntelligence.CanUnassignSpy(this.SelectedSpy))
         {
-            flag = false;
+            canUnassignSpy = false;
             if (ageTooltip != null)
             {
                 ageTooltip.Content = "%EspionageUnassignSpyWhileSiegedDescription";
             }
         }
-        this.UnassignSpyButton.AgeTransform.Enable = flag;
+        this.UnassignSpyButton.AgeTransform.Enable = canUnassignSpy;
 
-        var ep = this.GuiService.GetGuiPanel<EspionageActionPanel>();
+        var espionageActionPanel = this.GuiService.GetGuiPanel<EspionageActionPanel>();
         if (this.SelectedSpy != null)
         {
             IGarrison garrison;
@@ -385,17 +385,17 @@ public class GameEspionageScreen : GuiPlayerControllerScreen
             // garrison as a City; otherwise the panel is unbound.
             if (infiltrationState != 0)
             {
-                ep.Bind(garrison as City, this.SelectedSpy, this.Empire);
-                ep.RefreshContent();
+                espionageActionPanel.Bind(garrison as City, this.SelectedSpy, this.Empire);
+                espionageActionPanel.RefreshContent();
             }
             else
             {
-                ep.Unbind();
+                espionageActionPanel.Unbind();
             }
         }
         else
         {
-            ep.Unbind();
+            espionageActionPanel.Unbind();
         }
     }
 
@@ -421,15 +421,15 @@ public class GameEspionageScreen : GuiPlayerControllerScreen
 
     private void OnForeignCitySelected(City city)
     {
-        IGameService service = Services.GetService<IGameService>();
-        IPlayerControllerRepositoryService service2 = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
+        IGameService gameService = Services.GetService<IGameService>();
+        IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
         // The whole screen stays disabled until OnOrderResponse re-enables it.
         base.AgeTransform.Enable = false;
         Ticket ticket;
         // The order takes the hero's GUID now, so SelectedHero can be cleared right after posting;
         // it must be non-null when this runs.
         OrderToggleInfiltration order = new OrderToggleInfiltration(base.Empire.Index, this.SelectedHero.GUID, city.GUID, false, true);
-        service2.ActivePlayerController.PostOrder(order, out ticket, new EventHandler<TicketRaisedEventArgs>(OnOrderResponse));
+        playerControllerRepositoryService.ActivePlayerController.PostOrder(order, out ticket, new EventHandler<TicketRaisedEventArgs>(OnOrderResponse));
         this.SelectedHero = null;
     }
 
@@ -473,12 +473,12 @@ public class GameEspionageScreen : GuiPlayerControllerScreen
         // Only a Yes answer posts the recall; the screen is disabled until the response arrives.
         if (e.Result == MessagePanelResult.Yes)
         {
-            IGameService service = Services.GetService<IGameService>();
-            IPlayerControllerRepositoryService service2 = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
+            IGameService gameService = Services.GetService<IGameService>();
+            IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
             base.AgeTransform.Enable = false;
             Ticket ticket;
             OrderChangeHeroAssignment order = new OrderChangeHeroAssignment(base.Empire.Index, this.SelectedSpy.GUID, GameEntityGUID.Zero);
-            service2.ActivePlayerController.PostOrder(order, out ticket, new EventHandler<TicketRaisedEventArgs>(OnOrderResponse));
+            playerControllerRepositoryService.ActivePlayerController.PostOrder(order, out ticket, new EventHandler<TicketRaisedEventArgs>(OnOrderResponse));
         }
     }
 
