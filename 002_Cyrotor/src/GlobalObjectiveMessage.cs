@@ -78,7 +78,7 @@ public class GlobalObjectiveMessage : BlackboardMessage
 
     public override void ReadXml(Cyrotor.Xml.XmlReader reader)
     {
-        int num = reader.ReadVersionAttribute();
+        int version = reader.ReadVersionAttribute();
         this.RegionIndex = reader.GetAttribute<int>("RegionIndex");
         // This sets Value on the stored HeuristicValue rather than going through the setter, so
         // the NaN warning does not fire while loading.
@@ -86,7 +86,7 @@ public class GlobalObjectiveMessage : BlackboardMessage
         this.ObjectiveType = reader.GetAttribute("ObjectiveType");
         this.LocalPriority.Value = reader.GetAttribute<float>("LocalPriority");
         this.ObjectiveState = reader.GetAttribute("ObjectiveState");
-        if (num >= 2)
+        if (version >= 2)
         {
             // Saves older than version 2 keep the Zero sub-objective set in the constructor.
             this.SubObjectifGUID = reader.GetAttribute<ulong>("SubObjectifGUID");
