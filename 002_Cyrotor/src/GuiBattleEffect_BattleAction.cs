@@ -14,11 +14,11 @@ public class GuiBattleEffect_BattleAction : GuiBattleEffect
 	{
 		// Element names carry a level suffix starting at 1. Ability levels 0 and 1 both map to
 		// suffix 1, and level 2 maps to 3.
-		int num = 1;
+		int levelSuffix = 1;
 		if (this.BattleEffectInstruction.UnitAbilityLevel > 0)
 		{
-			num = this.BattleEffectInstruction.UnitAbilityLevel + 1;
+			levelSuffix = this.BattleEffectInstruction.UnitAbilityLevel + 1;
 		}
-		base.GenerateGuiElement(this.BattleEffectInstruction.BattleEffectName + num);
+		base.GenerateGuiElement(this.BattleEffectInstruction.BattleEffectName + levelSuffix);
 	}
 }
