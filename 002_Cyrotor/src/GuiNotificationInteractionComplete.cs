@@ -20,30 +20,30 @@ public class GuiNotificationInteractionComplete : GuiNotification
 	{
 		if (notification is EventInteractionComplete)
 		{
-			IDroppable[] array = null;
+			IDroppable[] droppables = null;
 			// Only success events carry droppables to check; any other EventInteractionComplete
 			// skips the filter and loads directly.
-			bool flag = false;
+			bool isSuccessEvent = false;
 			if (notification is EventInteractionSucceeded)
 			{
-				array = (notification as EventInteractionSucceeded).Droppables;
-				flag = true;
+				droppables = (notification as EventInteractionSucceeded).Droppables;
+				isSuccessEvent = true;
 			}
 			else if (notification is EventDiplomacyClaimSucceeded)
 			{
-				array = (notification as EventDiplomacyClaimSucceeded).Droppables;
-				flag = true;
+				droppables = (notification as EventDiplomacyClaimSucceeded).Droppables;
+				isSuccessEvent = true;
 			}
-			if (flag)
+			if (isSuccessEvent)
 			{
-				if (array == null || array.Length == 0)
+				if (droppables == null || droppables.Length == 0)
 				{
 					return false;
 				}
 				// Keeps only droppables that implement IDroppableWithRewardAllocation; for
 				// example, a drop of 3 items with 1 such item shows that 1, and 0 such items
 				// cancels the notification.
-				Droppables = array.Where((IDroppable iterator) => iterator is IDroppableWithRewardAllocation).ToArray();
+				Droppables = droppables.Where((IDroppable iterator) => iterator is IDroppableWithRewardAllocation).ToArray();
 				if (Droppables == null || Droppables.Length == 0)
 				{
 					return false;
