@@ -47,15 +47,15 @@ public class GuiNotificationNewEraGlobal : GuiNotification
 	{
 		if (base.GuiService.GuiPanelHelper.TryGetGuiElement(base.RaisedEvent.EventName, out var element))
 		{
-			string text = AgeLocalizer.Instance.LocalizeString(element.Description);
+			string description = AgeLocalizer.Instance.LocalizeString(element.Description);
 			if (NewEraEmpire != null)
 			{
 				// $Empire becomes "your empire" or "another empire" by comparing empire indices
 				// with the local player.
-				StaticString str = (StaticString)AgeLocalizer.Instance.LocalizeString((NewEraEmpire.Index != base.PlayerEmpire.Index) ? "%AnotherEmpire" : "%YourEmpire");
-				text = text.Replace("$Empire", str);
+				StaticString empireLabel = (StaticString)AgeLocalizer.Instance.LocalizeString((NewEraEmpire.Index != base.PlayerEmpire.Index) ? "%AnotherEmpire" : "%YourEmpire");
+				description = description.Replace("$Empire", empireLabel);
 			}
-			return text;
+			return description;
 		}
 		return base.FormatDescription(baseFormat, guiService);
 	}
@@ -76,26 +76,26 @@ public class GuiNotificationNewEraGlobal : GuiNotification
 				// Era quests are matched by subcategory name, so NewEraNumber 3 selects quests
 				// whose subcategory is "Era3".
 				StaticString eraName = (StaticString)("Era" + NewEraNumber);
-				DepartmentOfInternalAffairs agency = base.PlayerEmpire.GetAgency<DepartmentOfInternalAffairs>();
-				if (agency != null && agency.QuestJournal != null)
+				DepartmentOfInternalAffairs departmentOfInternalAffairs = base.PlayerEmpire.GetAgency<DepartmentOfInternalAffairs>();
+				if (departmentOfInternalAffairs != null && departmentOfInternalAffairs.QuestJournal != null)
 				{
-					List<Quest> list = new List<Quest>(agency.QuestJournal.Read(QuestState.InProgress));
+					List<Quest> inProgressQuests = new List<Quest>(departmentOfInternalAffairs.QuestJournal.Read(QuestState.InProgress));
 					// Only global, first-winner medals still in progress are listed, sorted by
 					// name in descending order so the order stays the same.
-					List<Quest> list2 = (from quest in list
+					List<Quest> eraMedalQuests = (from quest in inProgressQuests
 						where quest.QuestDefinition != null && quest.QuestDefinition.IsGlobal && quest.QuestDefinition.GlobalWinner == GlobalQuestWinner.First && quest.QuestDefinition.Category == QuestDefinition.CategoryMedal && quest.QuestDefinition.SubCategory == eraName
 						orderby quest.Name descending
 						select quest).ToList();
-					foreach (Quest item in list2)
+					foreach (Quest medalQuest in eraMedalQuests)
 					{
-						Unlocks.Add(new Unlock("Medal", item.QuestDefinition.Name, item));
+						Unlocks.Add(new Unlock("Medal", medalQuest.QuestDefinition.Name, medalQuest));
 					}
 					// At most one wonder medal is added, the first match in journal order, and it
 					// always comes after the plain medals.
-					Quest quest2 = list.FirstOrDefault((Quest quest) => quest.QuestDefinition != null && quest.QuestDefinition.IsGlobal && quest.QuestDefinition.GlobalWinner == GlobalQuestWinner.First && quest.QuestDefinition.Category == QuestDefinition.CategoryWonder && quest.QuestDefinition.SubCategory == eraName);
-					if (quest2 != null)
+					Quest wonderQuest = inProgressQuests.FirstOrDefault((Quest quest) => quest.QuestDefinition != null && quest.QuestDefinition.IsGlobal && quest.QuestDefinition.GlobalWinner == GlobalQuestWinner.First && quest.QuestDefinition.Category == QuestDefinition.CategoryWonder && quest.QuestDefinition.SubCategory == eraName);
+					if (wonderQuest != null)
 					{
-						Unlocks.Add(new Unlock("WonderMedal", quest2.QuestDefinition.Name, quest2));
+						Unlocks.Add(new Unlock("WonderMedal", wonderQuest.QuestDefinition.Name, wonderQuest));
 					}
 				}
 				// An era with nothing left to win is not announced. Without a player empire no
