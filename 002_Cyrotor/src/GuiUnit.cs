@@ -104,9 +104,9 @@ public class GuiUnit : IComparable, IUnitAbilityController, IUnitRankController,
 			}
 			else if (this.UnitSnapshot != null && this.UnitSnapshot.EmpireIndex >= 0)
 			{
-				IGameService service = Services.GetService<IGameService>();
-				Diagnostics.Assert(service != null);
-				Game game = service.Game as Game;
+				IGameService gameService = Services.GetService<IGameService>();
+				Diagnostics.Assert(gameService != null);
+				Game game = gameService.Game as Game;
 				Diagnostics.Assert(game != null);
 				// A snapshot empire index outside the game's empire array yields null instead of
 				// throwing.
@@ -131,8 +131,8 @@ public class GuiUnit : IComparable, IUnitAbilityController, IUnitRankController,
 			{
 				UnitDesign result;
 				// This relies on Empire being non-null whenever a snapshot exists.
-				IUnitDesignDatabase agency = this.Empire.GetAgency<DepartmentOfDefense>();
-				if (agency != null && agency.TryGetValue(this.UnitSnapshot.UnitDesignModel, this.UnitSnapshot.UnitDesignModelRevision, out result, true))
+				IUnitDesignDatabase unitDesignDatabase = this.Empire.GetAgency<DepartmentOfDefense>();
+				if (unitDesignDatabase != null && unitDesignDatabase.TryGetValue(this.UnitSnapshot.UnitDesignModel, this.UnitSnapshot.UnitDesignModelRevision, out result, true))
 				{
 					return result;
 				}
@@ -206,8 +206,8 @@ public class GuiUnit : IComparable, IUnitAbilityController, IUnitRankController,
 		get
 		{
 			// Values are rounded up, so 0.2 health still shows as 1; negative health shows as 0.
-			float a = Mathf.Ceil(this.GetPropertyValue(SimulationProperties.Health));
-			return Mathf.Max(a, 0f);
+			float health = Mathf.Ceil(this.GetPropertyValue(SimulationProperties.Health));
+			return Mathf.Max(health, 0f);
 		}
 	}
 
@@ -215,10 +215,10 @@ public class GuiUnit : IComparable, IUnitAbilityController, IUnitRankController,
 	{
 		get
 		{
-			float a = Mathf.Ceil(this.GetPropertyValue(SimulationProperties.MaximumHealth));
+			float maximumHealth = Mathf.Ceil(this.GetPropertyValue(SimulationProperties.MaximumHealth));
 			// The floor of 1 means HealthRatio never divides by zero, which leaves its zero check
 			// unreachable.
-			return Mathf.Max(a, 1f);
+			return Mathf.Max(maximumHealth, 1f);
 		}
 	}
 
@@ -277,8 +277,8 @@ public class GuiUnit : IComparable, IUnitAbilityController, IUnitRankController,
 	{
 		get
 		{
-			float a = Mathf.Ceil(this.GetPropertyValue(SimulationProperties.Armor));
-			return Mathf.Max(a, 0f);
+			float armor = Mathf.Ceil(this.GetPropertyValue(SimulationProperties.Armor));
+			return Mathf.Max(armor, 0f);
 		}
 	}
 
@@ -326,7 +326,7 @@ public class GuiUnit : IComparable, IUnitAbilityController, IUnitRankController,
 	{
 		get
 		{
-			float propertyValue = this.GetPropertyValue(SimulationProperties.MilitaryUpkeep);
+			float militaryUpkeep = this.GetPropertyValue(SimulationProperties.MilitaryUpkeep);
 			GuiElement guiElement;
 			if (this.guiPanelHelper.TryGetGuiElement(SimulationProperties.MilitaryUpkeep, out guiElement))
 			{
@@ -335,10 +335,10 @@ public class GuiUnit : IComparable, IUnitAbilityController, IUnitRankController,
 				{
 					// The military upkeep element supplies the symbol; without it, only the bare
 					// number is returned.
-					return string.Format("{0} {1} {2}", AgeLocalizer.Instance.LocalizeString("%UpkeepTitle"), GuiFormater.FormatGui(propertyValue, false, false, false, 1), extendedGuiElement.SymbolString);
+					return string.Format("{0} {1} {2}", AgeLocalizer.Instance.LocalizeString("%UpkeepTitle"), GuiFormater.FormatGui(militaryUpkeep, false, false, false, 1), extendedGuiElement.SymbolString);
 				}
 			}
-			return GuiFormater.FormatGui(propertyValue, false, false, false, 1);
+			return GuiFormater.FormatGui(militaryUpkeep, false, false, false, 1);
 		}
 	}
 
@@ -573,10 +573,10 @@ public class GuiUnit : IComparable, IUnitAbilityController, IUnitRankController,
 		}
 		// For snapshot-backed instances the live unit is found by GUID; it returns null once the
 		// unit no longer exists.
-		IGameService service = Services.GetService<IGameService>();
-		IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
+		IGameService gameService = Services.GetService<IGameService>();
+		IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
 		IGameEntity gameEntity;
-		if (service2.TryGetValue(this.GUID, out gameEntity))
+		if (gameEntityRepositoryService.TryGetValue(this.GUID, out gameEntity))
 		{
 			return gameEntity as Unit;
 		}
@@ -591,10 +591,10 @@ public class GuiUnit : IComparable, IUnitAbilityController, IUnitRankController,
 		}
 		if (this.UnitSnapshot != null)
 		{
-			IGameService service = Services.GetService<IGameService>();
-			IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
+			IGameService gameService = Services.GetService<IGameService>();
+			IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
 			IGameEntity gameEntity;
-			if (service2.TryGetValue(this.UnitSnapshot.GarrisonGUID, out gameEntity))
+			if (gameEntityRepositoryService.TryGetValue(this.UnitSnapshot.GarrisonGUID, out gameEntity))
 			{
 				return gameEntity as IGarrison;
 			}
@@ -658,12 +658,12 @@ public class GuiUnit : IComparable, IUnitAbilityController, IUnitRankController,
 
 	public Booster GetPoisonBooster()
 	{
-		IGameService service = Services.GetService<IGameService>();
-		IPlayerControllerRepositoryService service2 = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
-		DepartmentOfPlanificationAndDevelopment agency = service2.ActivePlayerController.Empire.GetAgency<DepartmentOfPlanificationAndDevelopment>();
+		IGameService gameService = Services.GetService<IGameService>();
+		IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+		DepartmentOfPlanificationAndDevelopment departmentOfPlanificationAndDevelopment = playerControllerRepositoryService.ActivePlayerController.Empire.GetAgency<DepartmentOfPlanificationAndDevelopment>();
 		// A unit counts as poisoned when the active player has a hero-targeted
 		// "BoosterDamageGovernor" booster whose context is this unit.
-		foreach (Booster booster in agency.GetActiveBoosters())
+		foreach (Booster booster in departmentOfPlanificationAndDevelopment.GetActiveBoosters())
 		{
 			BoosterDefinition boosterDefinition = booster.BoosterDefinition;
 			if (boosterDefinition.Target == BoosterDefinition.TargetType.Hero)
@@ -709,11 +709,11 @@ public class GuiUnit : IComparable, IUnitAbilityController, IUnitRankController,
 						template = this.healthPoisonedGuiElement.Description;
 						GuiUnit.poisonedDescriptionTemplates.Add(this.healthPoisonedGuiElement, template);
 					}
-					string text = AgeLocalizer.Instance.LocalizeString(template).Replace("$Duration", poisonBooster.RemainingTime.ToString());
+					string poisonedDescription = AgeLocalizer.Instance.LocalizeString(template).Replace("$Duration", poisonBooster.RemainingTime.ToString());
 					// This reads the live Unit directly, so the poisoned path needs a non-null
 					// Unit; the absolute value is shown.
-					text = text.Replace("$Value", GuiFormater.FormatGui(Math.Abs(this.Unit.GetPropertyValue(SimulationProperties.UnitPoison)), true, false, false, 1));
-					this.healthPoisonedGuiElement.Description = text;
+					poisonedDescription = poisonedDescription.Replace("$Value", GuiFormater.FormatGui(Math.Abs(this.Unit.GetPropertyValue(SimulationProperties.UnitPoison)), true, false, false, 1));
+					this.healthPoisonedGuiElement.Description = poisonedDescription;
 				}
 			}
 			return this.healthPoisonedGuiElement;
@@ -724,8 +724,8 @@ public class GuiUnit : IComparable, IUnitAbilityController, IUnitRankController,
 		{
 			if (this.healthFineGuiElement == null)
 			{
-				GuiElement guiElement2;
-				if (!this.guiPanelHelper.TryGetGuiElement(this.InternalName + "HealthFine", out guiElement2))
+				GuiElement healthGuiElement;
+				if (!this.guiPanelHelper.TryGetGuiElement(this.InternalName + "HealthFine", out healthGuiElement))
 				{
 					Diagnostics.LogWarning("Cannot find a GuiElement for the hero health {0}", new object[]
 					{
@@ -734,7 +734,7 @@ public class GuiUnit : IComparable, IUnitAbilityController, IUnitRankController,
 				}
 				else
 				{
-					this.healthFineGuiElement = (guiElement2 as ExtendedGuiElement);
+					this.healthFineGuiElement = (healthGuiElement as ExtendedGuiElement);
 				}
 			}
 			return this.healthFineGuiElement;
@@ -743,8 +743,8 @@ public class GuiUnit : IComparable, IUnitAbilityController, IUnitRankController,
 		{
 			if (this.healthWoundedGuiElement == null)
 			{
-				GuiElement guiElement3;
-				if (!this.guiPanelHelper.TryGetGuiElement(this.InternalName + "HealthWounded", out guiElement3))
+				GuiElement healthGuiElement;
+				if (!this.guiPanelHelper.TryGetGuiElement(this.InternalName + "HealthWounded", out healthGuiElement))
 				{
 					Diagnostics.LogWarning("Cannot find a GuiElement for the hero health {0}", new object[]
 					{
@@ -753,15 +753,15 @@ public class GuiUnit : IComparable, IUnitAbilityController, IUnitRankController,
 				}
 				else
 				{
-					this.healthWoundedGuiElement = (guiElement3 as ExtendedGuiElement);
+					this.healthWoundedGuiElement = (healthGuiElement as ExtendedGuiElement);
 				}
 			}
 			return this.healthWoundedGuiElement;
 		}
 		if (this.healthCriticalGuiElement == null)
 		{
-			GuiElement guiElement4;
-			if (!this.guiPanelHelper.TryGetGuiElement(this.InternalName + "HealthCritical", out guiElement4))
+			GuiElement healthGuiElement;
+			if (!this.guiPanelHelper.TryGetGuiElement(this.InternalName + "HealthCritical", out healthGuiElement))
 			{
 				Diagnostics.LogWarning("Cannot find a GuiElement for the hero health {0}", new object[]
 				{
@@ -770,7 +770,7 @@ public class GuiUnit : IComparable, IUnitAbilityController, IUnitRankController,
 			}
 			else
 			{
-				this.healthCriticalGuiElement = (guiElement4 as ExtendedGuiElement);
+				this.healthCriticalGuiElement = (healthGuiElement as ExtendedGuiElement);
 			}
 		}
 		return this.healthCriticalGuiElement;
@@ -782,12 +782,12 @@ public class GuiUnit : IComparable, IUnitAbilityController, IUnitRankController,
 		{
 			return this.Unit.Garrison as Garrison;
 		}
-		IGameService service = Services.GetService<IGameService>();
-		IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
+		IGameService gameService = Services.GetService<IGameService>();
+		IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
 		IGameEntity gameEntity;
 		// When there is no live unit, a snapshot is required, because UnitSnapshot is dereferenced
 		// without a check.
-		if (service2.TryGetValue(this.UnitSnapshot.GarrisonGUID, out gameEntity))
+		if (gameEntityRepositoryService.TryGetValue(this.UnitSnapshot.GarrisonGUID, out gameEntity))
 		{
 			return gameEntity as Garrison;
 		}
