@@ -815,18 +815,18 @@ public class InstanciedMeshBlock
     private bool CheckPerTypeIndicesCorrectness()
     {
         Cyrotor.Diagnostics.Assert((this.PerTypeIndices.Count % 2) == 0);
-        int index1 = 0;
-        for (int index2 = 0; ((index2 * 2) < this.PerTypeIndices.Count); index2++)
+        int rangeStart = 0;
+        for (int pairIndex = 0; ((pairIndex * 2) < this.PerTypeIndices.Count); pairIndex++)
         {
-            int meshIndex = this.PerTypeIndices[index2 * 2];
-            int index3 = this.PerTypeIndices[(index2 * 2) + 1];
+            int meshIndex = this.PerTypeIndices[pairIndex * 2];
+            int rangeEnd = this.PerTypeIndices[(pairIndex * 2) + 1];
             {
-                for (int index = index1; index < index3; index++)
+                for (int index = rangeStart; index < rangeEnd; index++)
                 {
                     Cyrotor.Diagnostics.Assert(this.MeshIndices[index] == meshIndex);
                 } // End - for.
             }
-            index1 = index3;
+            rangeStart = rangeEnd;
         } // End - for.
         return (true);
     }
