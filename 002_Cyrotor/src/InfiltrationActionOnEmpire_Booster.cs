@@ -63,7 +63,7 @@ public class InfiltrationActionOnEmpire_Booster : InfiltrationActionOnEmpire, II
             IDatabase<BoosterDefinition> database = Databases.GetDatabase<BoosterDefinition>(false);
             if (database != null)
             {
-                List<OrderBuyoutAndActivateBoosterByInfiltration.BoosterDeclaration> list = new List<OrderBuyoutAndActivateBoosterByInfiltration.BoosterDeclaration>();
+                List<OrderBuyoutAndActivateBoosterByInfiltration.BoosterDeclaration> boosterDeclarations = new List<OrderBuyoutAndActivateBoosterByInfiltration.BoosterDeclaration>();
                 // Names that are not found are skipped, so a partly valid list still posts an
                 // order for the boosters that resolve.
                 for (int i = 0; this.BoosterReferences != null && i < this.BoosterReferences.Length; i++)
@@ -71,13 +71,13 @@ public class InfiltrationActionOnEmpire_Booster : InfiltrationActionOnEmpire, II
                     BoosterDefinition boosterDefinition;
                     if (database.TryGetValue(this.BoosterReferences[i].Name, out boosterDefinition))
                     {
-                        list.Add(new OrderBuyoutAndActivateBoosterByInfiltration.BoosterDeclaration(boosterDefinition.Name, this.Duration));
+                        boosterDeclarations.Add(new OrderBuyoutAndActivateBoosterByInfiltration.BoosterDeclaration(boosterDefinition.Name, this.Duration));
                     }
                 }
                 // When no reference resolved, no order is posted and false is returned.
-                if (list.Count > 0)
+                if (boosterDeclarations.Count > 0)
                 {
-                    OrderBuyoutAndActivateBoosterByInfiltration order = new OrderBuyoutAndActivateBoosterByInfiltration(playerController.Empire.Index, this.Name, infiltratedCity.GUID, list.ToArray());
+                    OrderBuyoutAndActivateBoosterByInfiltration order = new OrderBuyoutAndActivateBoosterByInfiltration(playerController.Empire.Index, this.Name, infiltratedCity.GUID, boosterDeclarations.ToArray());
                     playerController.PostOrder(order, out ticket, ticketRaisedEventHandler);
                     return true;
                 }
