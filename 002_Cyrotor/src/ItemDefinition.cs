@@ -113,13 +113,13 @@ public class ItemDefinition : ConstructibleElement, IUnitAbilityController
 			{
 				// Several slot types can be listed in one Name attribute, joined again with ";" on
 				// write.
-				string[] array = value.Split(Cyrotor.String.Separators);
-				SlotTypes = new StaticString[array.Length];
-				if (array.Length > 0)
+				string[] slotTypeNames = value.Split(Cyrotor.String.Separators);
+				SlotTypes = new StaticString[slotTypeNames.Length];
+				if (slotTypeNames.Length > 0)
 				{
-					for (int i = 0; i < array.Length; i++)
+					for (int i = 0; i < slotTypeNames.Length; i++)
 					{
-						SlotTypes[i] = array[i];
+						SlotTypes[i] = slotTypeNames[i];
 					}
 				}
 			}
@@ -247,17 +247,17 @@ public class ItemDefinition : ConstructibleElement, IUnitAbilityController
 	/// Own slots first, then each parent in declaration order. A parent slot with the same first
 	/// slot type merges into the existing one; otherwise it is appended.
 	/// </summary>
-	private Slot[] GetInheritSlots(ref Slot[] array)
+	private Slot[] GetInheritSlots(ref Slot[] cachedSlots)
 	{
 		// A non-null cache is returned as is, so later database changes are not picked up.
-		if (array != null)
+		if (cachedSlots != null)
 		{
-			return array;
+			return cachedSlots;
 		}
-		List<Slot> list = new List<Slot>();
+		List<Slot> inheritedSlots = new List<Slot>();
 		if (XmlSerializableSlots != null)
 		{
-			list.AddRange(XmlSerializableSlots);
+			inheritedSlots.AddRange(XmlSerializableSlots);
 		}
 		if (ConstructibleElementReferencesToInheritFrom != null)
 		{
@@ -266,46 +266,45 @@ public class ItemDefinition : ConstructibleElement, IUnitAbilityController
 			for (int i = 0; i < ConstructibleElementReferencesToInheritFrom.Length; i++)
 			{
 				XmlNamedReference xmlNamedReference = ConstructibleElementReferencesToInheritFrom[i];
-				if (!database.TryGetValue(xmlNamedReference, out var value))
+				if (!database.TryGetValue(xmlNamedReference, out var parentDefinition))
 				{
 					Diagnostics.LogWarning("Can't found the item definition to inherit from ({0}) for the item definition {1}.", xmlNamedReference, Name);
 					continue;
 				}
 				// Only a direct two-way cycle is detected. It is logged and that parent is skipped,
-				// so reading value.Slots below does not recurse back into this definition.
-				if (value.ConstructibleElementReferencesToInheritFrom != null && Array.Find(value.ConstructibleElementReferencesToInheritFrom, (XmlNamedReference reference) => reference.Name == Name) != null)
+				// so reading parentDefinition.Slots below does not recurse back into this definition.
+				if (parentDefinition.ConstructibleElementReferencesToInheritFrom != null && Array.Find(parentDefinition.ConstructibleElementReferencesToInheritFrom, (XmlNamedReference reference) => reference.Name == Name) != null)
 				{
-					Diagnostics.LogError("You have a cyclic inheritance with constructible elements {0} and {1}.", Name, value.Name);
+					Diagnostics.LogError("You have a cyclic inheritance with constructible elements {0} and {1}.", Name, parentDefinition.Name);
 					continue;
 				}
-				Slot[] slots = value.Slots;
+				Slot[] slots = parentDefinition.Slots;
 				if (slots == null)
 				{
 					continue;
 				}
-				Slot[] array2 = slots;
-				foreach (Slot parentSlot in array2)
+				foreach (Slot parentSlot in slots)
 				{
 					// The lambda captures the foreach variable; this relies on C# 5 semantics,
 					// where each iteration gets a fresh variable.
-					int num = list.FindIndex((Slot slot) => slot.SlotType == parentSlot.SlotType);
-					if (num >= 0)
+					int existingIndex = inheritedSlots.FindIndex((Slot slot) => slot.SlotType == parentSlot.SlotType);
+					if (existingIndex >= 0)
 					{
-						Slot mergedSlot = list[num];
+						Slot mergedSlot = inheritedSlots[existingIndex];
 						mergedSlot.MergeSlot(parentSlot);
 						// Slot is a struct, so the merged copy must be written back into the list.
-						list[num] = mergedSlot;
+						inheritedSlots[existingIndex] = mergedSlot;
 					}
 					else
 					{
-						list.Add(parentSlot);
+						inheritedSlots.Add(parentSlot);
 					}
 				}
 			}
 		}
 		// Assigning through ref stores the result in the cache field, so this runs only once per
 		// definition.
-		array = list.ToArray();
-		return array;
+		cachedSlots = inheritedSlots.ToArray();
+		return cachedSlots;
 	}
 }
