@@ -73,8 +73,8 @@ public class LeechManager : GameAncillary, ILeechService, IXmlSerializable, ISer
     {
         writer.WriteAttributeString("AssemblyQualifiedName", base.GetType().AssemblyQualifiedName);
         writer.WriteStartElement("Leeches");
-        int num = this.activeLeeches.Count;
-        writer.WriteAttributeString<int>("Count", num);
+        int leechCount = this.activeLeeches.Count;
+        writer.WriteAttributeString<int>("Count", leechCount);
         for (ushort i = 0; i < this.activeLeeches.Count; ++i)
         {
             writer.WriteStartElement("Road");
@@ -282,37 +282,37 @@ public class LeechManager : GameAncillary, ILeechService, IXmlSerializable, ISer
             this.DestroyLeech(leech);
             return;
         }
-        int num = -1;
+        int remainingTurns = -1;
         // Only a definition with a positive Duration expires; otherwise RemainingTime stays at -1
         // and the leech lasts until it is removed.
         if (leech.LeechDefinition.Duration > 0)
         {
-            int num2 = this.endTurnService.Turn - leech.StartingTurn;
+            int elapsedTurns = this.endTurnService.Turn - leech.StartingTurn;
             // Strictly greater, so the leech is still active on its last counted turn. Example:
             // Duration 3 from turn 10 expires at turn 14, with 0 turns left at turn 13.
-            if (num2 > leech.Duration)
+            if (elapsedTurns > leech.Duration)
             {
                 this.DestroyLeech(leech);
                 return;
             }
-            num = leech.Duration - num2;
+            remainingTurns = leech.Duration - elapsedTurns;
         }
         if (leech.LeechedSimulationObject != null)
         {
             // The leeched side stores the percentage itself, while the leecher below stores the
             // value it takes.
             leech.LeechedSimulationObject.SetPropertyBaseValue(leech.LeechDefinition.LeechedObjectDefinition.PropertyName, leech.LeechDefinition.LeechPercentage);
-            leech.LeechedSimulationObject.SetPropertyBaseValue(SimulationProperties.RemainingTime, (float)num);
+            leech.LeechedSimulationObject.SetPropertyBaseValue(SimulationProperties.RemainingTime, remainingTurns);
         }
         if (leech.LeecherSimulationObject != null)
         {
             // The context is refreshed first so the share is computed from current values.
             // Example: 200 with LeechPercentage 0.25 gives 50.
             leech.LeechedContext.Refresh();
-            float propertyValue = leech.LeechedContext.GetPropertyValue(leech.LeechDefinition.LeechedPropertyName);
-            float value = propertyValue * leech.LeechDefinition.LeechPercentage;
-            leech.LeecherSimulationObject.SetPropertyBaseValue(leech.LeechDefinition.LeecherObjectDefinition.PropertyName, value);
-            leech.LeecherSimulationObject.SetPropertyBaseValue(SimulationProperties.RemainingTime, (float)num);
+            float leechedPropertyValue = leech.LeechedContext.GetPropertyValue(leech.LeechDefinition.LeechedPropertyName);
+            float leechedAmount = leechedPropertyValue * leech.LeechDefinition.LeechPercentage;
+            leech.LeecherSimulationObject.SetPropertyBaseValue(leech.LeechDefinition.LeecherObjectDefinition.PropertyName, leechedAmount);
+            leech.LeecherSimulationObject.SetPropertyBaseValue(SimulationProperties.RemainingTime, remainingTurns);
         }
         leech.LeechedContext.Refresh();
         leech.LeecherEmpire.Refresh(false);
@@ -352,10 +352,10 @@ public class LeechManager : GameAncillary, ILeechService, IXmlSerializable, ISer
         this.simulationDescriptorDatabase.TryGetValue("ClassTimedBonus", out descriptor);
         // Putting the empire index and leech GUID in the names gives each object its own name.
         leech.LeechedSimulationObject = new SimulationObject("LeechedBy" + leecher.Index + "#" + leech.GUID);
-        SimulationDescriptor descriptor2;
-        if (this.simulationDescriptorDatabase.TryGetValue(leechDefinition.LeechedObjectDefinition.DescriptorName, out descriptor2))
+        SimulationDescriptor objectDescriptor;
+        if (this.simulationDescriptorDatabase.TryGetValue(leechDefinition.LeechedObjectDefinition.DescriptorName, out objectDescriptor))
         {
-            leech.LeechedSimulationObject.AddDescriptor(descriptor2);
+            leech.LeechedSimulationObject.AddDescriptor(objectDescriptor);
         }
         if (descriptor != null)
         {
@@ -363,9 +363,9 @@ public class LeechManager : GameAncillary, ILeechService, IXmlSerializable, ISer
         }
         leech.LeechedContext.AddChild(leech.LeechedSimulationObject);
         leech.LeecherSimulationObject = new SimulationObject("LeechedFrom" + leechedEntity.GUID + "#" + leech.GUID);
-        if (this.simulationDescriptorDatabase.TryGetValue(leechDefinition.LeecherObjectDefinition.DescriptorName, out descriptor2))
+        if (this.simulationDescriptorDatabase.TryGetValue(leechDefinition.LeecherObjectDefinition.DescriptorName, out objectDescriptor))
         {
-            leech.LeecherSimulationObject.AddDescriptor(descriptor2);
+            leech.LeecherSimulationObject.AddDescriptor(objectDescriptor);
         }
         if (descriptor != null)
         {
