@@ -68,9 +68,9 @@ public class MedalGuiItem : MonoBehaviour
 		this.medalWinner = null;
 		this.medalInProgress = false;
 		this.unlocked = unlocked;
-		DepartmentOfInternalAffairs agency = this.empire.GetAgency<DepartmentOfInternalAffairs>();
-		Diagnostics.Assert(agency != null);
-		this.questJournal = agency.QuestJournal;
+		DepartmentOfInternalAffairs departmentOfInternalAffairs = this.empire.GetAgency<DepartmentOfInternalAffairs>();
+		Diagnostics.Assert(departmentOfInternalAffairs != null);
+		this.questJournal = departmentOfInternalAffairs.QuestJournal;
 		Diagnostics.Assert(this.questJournal != null);
 		// The journal change handler is never removed in the code shown, so binding the same item
 		// twice subscribes it twice.
@@ -81,9 +81,9 @@ public class MedalGuiItem : MonoBehaviour
 		this.guiPanelHelper = Services.GetService<IGuiService>().GuiPanelHelper;
 		// The era marker and "Alt" are removed from the quest name to get the shared category key,
 		// so every era and alternate variant maps to one category icon.
-		StaticString staticString = this.quest.Name.ToString().Replace(eraString, string.Empty).Replace("Alt", string.Empty);
+		StaticString medalCategoryKey = this.quest.Name.ToString().Replace(eraString, string.Empty).Replace("Alt", string.Empty);
 		GuiElement guiElement = null;
-		if (this.guiPanelHelper.TryGetGuiElement(staticString, out guiElement))
+		if (this.guiPanelHelper.TryGetGuiElement(medalCategoryKey, out guiElement))
 		{
 			ExtendedGuiElement extendedGuiElement = guiElement as ExtendedGuiElement;
 			Texture2D image;
@@ -98,18 +98,18 @@ public class MedalGuiItem : MonoBehaviour
 		{
 			Diagnostics.LogError("Can't find medal category {0} for quest {1}", new object[]
 			{
-				staticString,
+				medalCategoryKey,
 				this.quest.Name
 			});
 		}
 		this.PlaceIcon(this.MedalCategoryAngle, this.MedalCategoryImage.AgeTransform);
 		this.MedalImage.MinAngle = this.startAngle;
 		this.MedalImage.MaxAngle = this.startAngle + this.MedalAngleSpread;
-		GuiElement guiElement2;
-		Texture2D image2;
-		if (this.guiPanelHelper.TryGetGuiElement(this.quest.QuestDefinition.Name, out guiElement2) && this.guiPanelHelper.TryGetTextureFromIcon(guiElement2, GuiPanel.IconSize.Mood, out image2))
+		GuiElement medalGuiElement;
+		Texture2D medalImage;
+		if (this.guiPanelHelper.TryGetGuiElement(this.quest.QuestDefinition.Name, out medalGuiElement) && this.guiPanelHelper.TryGetTextureFromIcon(medalGuiElement, GuiPanel.IconSize.Mood, out medalImage))
 		{
-			this.MedalImage.Image = image2;
+			this.MedalImage.Image = medalImage;
 		}
 		this.TooltipDummy.MinAngle = this.MedalImage.MinAngle;
 		this.TooltipDummy.MaxAngle = this.MedalImage.MaxAngle;
@@ -126,7 +126,7 @@ public class MedalGuiItem : MonoBehaviour
 			this.Tooltip.Content = this.quest.Name;
 			this.Tooltip.ClientData = this.quest;
 		}
-		float num = 0f;
+		float progress = 0f;
 		// The result is kept: once a winner is found or the quest is known to be in progress, the
 		// lookups are skipped until a journal change resets medalInProgress.
 		if (this.medalWinner == null && !this.medalInProgress)
@@ -143,13 +143,13 @@ public class MedalGuiItem : MonoBehaviour
 				// The first empire in game order with the quest completed becomes the winner.
 				foreach (Empire empire in (this.gameService.Game as Game).Empires)
 				{
-					DepartmentOfInternalAffairs agency = empire.GetAgency<DepartmentOfInternalAffairs>();
-					if (agency != null && agency.QuestJournal != null)
+					DepartmentOfInternalAffairs departmentOfInternalAffairs = empire.GetAgency<DepartmentOfInternalAffairs>();
+					if (departmentOfInternalAffairs != null && departmentOfInternalAffairs.QuestJournal != null)
 					{
-						ReadOnlyCollection<Quest> readOnlyCollection = agency.QuestJournal.Read(QuestState.Completed);
-						if (readOnlyCollection != null)
+						ReadOnlyCollection<Quest> completedQuests = departmentOfInternalAffairs.QuestJournal.Read(QuestState.Completed);
+						if (completedQuests != null)
 						{
-							Quest completedQuest = (from quest in readOnlyCollection
+							Quest completedQuest = (from quest in completedQuests
 							where quest.Name == this.quest.Name
 							select quest).FirstOrDefault<Quest>();
 							if (completedQuest != null)
@@ -168,7 +168,7 @@ public class MedalGuiItem : MonoBehaviour
 			float endValue = this.quest.GetStepProgressionRangeByName(questStep.Name).EndValue;
 			// The ratio is clamped to 0..1. For example, a value of 3 with an end value of 4 gives
 			// 0.75; a value past the end still gives a full gauge.
-			num = Mathf.Clamp(stepProgressionValueByName / endValue, 0f, 1f);
+			progress = Mathf.Clamp(stepProgressionValueByName / endValue, 0f, 1f);
 			this.CompletionGauge.AgeTransform.Visible = true;
 			this.OwnerImage.AgeTransform.Visible = false;
 		}
@@ -195,7 +195,7 @@ public class MedalGuiItem : MonoBehaviour
 			this.CompletionGauge.MinAngle = this.startAngle + this.MedalGaugeStartAngle;
 			// The gauge fills the spread minus both margins, scaled by progress. With spread 30,
 			// start 2, end 3 and 0.5 progress it spans 12.5 degrees from startAngle+2.
-			this.CompletionGauge.MaxAngle = this.startAngle + this.MedalGaugeStartAngle + (this.MedalAngleSpread - this.MedalGaugeEndAngle - this.MedalGaugeStartAngle) * num;
+			this.CompletionGauge.MaxAngle = this.startAngle + this.MedalGaugeStartAngle + (this.MedalAngleSpread - this.MedalGaugeEndAngle - this.MedalGaugeStartAngle) * progress;
 			this.CompletionGauge.TintColor = this.MedalCategoryImage.TintColor;
 		}
 		if (unlocked)
@@ -230,16 +230,16 @@ public class MedalGuiItem : MonoBehaviour
 	/// </summary>
 	private void PlaceIcon(float iconAngle, AgeTransform iconTransform)
 	{
-		float num = this.AgeTransform.Width * 0.5f;
-		float num2 = this.AgeTransform.Height * 0.5f;
-		float num3 = (this.Backdrop.MinRadius + this.Backdrop.MaxRadius) * 0.5f * this.AgeTransform.Width * 0.5f;
-		float num4 = (this.Backdrop.MinRadius + this.Backdrop.MaxRadius) * 0.5f * this.AgeTransform.Height * 0.5f;
-		float num5 = this.startAngle + iconAngle;
+		float centerX = this.AgeTransform.Width * 0.5f;
+		float centerY = this.AgeTransform.Height * 0.5f;
+		float radiusX = (this.Backdrop.MinRadius + this.Backdrop.MaxRadius) * 0.5f * this.AgeTransform.Width * 0.5f;
+		float radiusY = (this.Backdrop.MinRadius + this.Backdrop.MaxRadius) * 0.5f * this.AgeTransform.Height * 0.5f;
+		float angle = this.startAngle + iconAngle;
 		// Cos(90-a) is sin(a), so 0 degrees lands at the top; Y is subtracted because screen Y
 		// grows downward.
-		float num6 = num + num3 * Mathf.Cos(0.0174532924f * (90f - num5));
-		float num7 = num2 - num4 * Mathf.Sin(0.0174532924f * (90f - num5));
-		iconTransform.X = num6 - 0.5f * iconTransform.Width;
-		iconTransform.Y = num7 - 0.5f * iconTransform.Height;
+		float iconCenterX = centerX + radiusX * Mathf.Cos(0.0174532924f * (90f - angle));
+		float iconCenterY = centerY - radiusY * Mathf.Sin(0.0174532924f * (90f - angle));
+		iconTransform.X = iconCenterX - 0.5f * iconTransform.Width;
+		iconTransform.Y = iconCenterY - 0.5f * iconTransform.Height;
 	}
 }
