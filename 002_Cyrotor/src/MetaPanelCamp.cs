@@ -183,9 +183,9 @@ public class MetaPanelCamp : MetaPanel {
         this.campGarrisonPanel.Show(parameters);
         this.RefreshContent();
 
-        IAudioEventService service2 = Services.GetService<IAudioEventService>();
-        Diagnostics.Assert(service2 != null);
-        service2.Play2DEvent("Gui/Interface/CitySelection");
+        IAudioEventService audioEventService = Services.GetService<IAudioEventService>();
+        Diagnostics.Assert(audioEventService != null);
+        audioEventService.Play2DEvent("Gui/Interface/CitySelection");
     }
 
     protected override void OnUnload() {
