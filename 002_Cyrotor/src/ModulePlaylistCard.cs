@@ -51,29 +51,29 @@ public class ModulePlaylistCard : MonoBehaviour
 		this.MissingModsWarningIcon.Visible = (this.GuiModulePlaylist.ModulePlaylist.MissingModules.Count > 0);
 		// Copied to an array so each entry can be rewritten into a localized line without touching
 		// the playlist's own list.
-		string[] array = this.GuiModulePlaylist.ModulePlaylist.MissingModules.ToArray();
-		for (int i = 0; i < array.Length; i++)
+		string[] missingModules = this.GuiModulePlaylist.ModulePlaylist.MissingModules.ToArray();
+		for (int i = 0; i < missingModules.Length; i++)
 		{
 			// The folder affix is stripped and replaced by a folder label; names with no known
 			// affix are labelled Community.
-			if (array[i].Contains(RuntimeManager.Folders.Workshop.Affix))
+			if (missingModules[i].Contains(RuntimeManager.Folders.Workshop.Affix))
 			{
-				string text = array[i].Replace(RuntimeManager.Folders.Workshop.Affix, string.Empty);
-				array[i] = AgeLocalizer.Instance.LocalizeString("%MissingModuleTitle").Replace("$ModuleFolder", "Workshop").Replace("$ModuleName", text);
+				string moduleName = missingModules[i].Replace(RuntimeManager.Folders.Workshop.Affix, string.Empty);
+				missingModules[i] = AgeLocalizer.Instance.LocalizeString("%MissingModuleTitle").Replace("$ModuleFolder", "Workshop").Replace("$ModuleName", moduleName);
 			}
-			else if (array[i].Contains(RuntimeManager.Folders.UGC.Affix))
+			else if (missingModules[i].Contains(RuntimeManager.Folders.UGC.Affix))
 			{
-				string text2 = array[i].Replace(RuntimeManager.Folders.UGC.Affix, string.Empty);
-				array[i] = AgeLocalizer.Instance.LocalizeString("%MissingModuleTitle").Replace("$ModuleFolder", "UGC").Replace("$ModuleName", text2);
+				string moduleName = missingModules[i].Replace(RuntimeManager.Folders.UGC.Affix, string.Empty);
+				missingModules[i] = AgeLocalizer.Instance.LocalizeString("%MissingModuleTitle").Replace("$ModuleFolder", "UGC").Replace("$ModuleName", moduleName);
 			}
 			else
 			{
-				array[i] = AgeLocalizer.Instance.LocalizeString("%MissingModuleTitle").Replace("$ModuleFolder", "Community").Replace("$ModuleName", array[i]);
+				missingModules[i] = AgeLocalizer.Instance.LocalizeString("%MissingModuleTitle").Replace("$ModuleFolder", "Community").Replace("$ModuleName", missingModules[i]);
 			}
 		}
 		// The join separator only goes between entries, so the first name carries no dash unless
 		// the localized text supplies one.
-		this.MissingModsWarningIcon.AgeTooltip.Content = AgeLocalizer.Instance.LocalizeString("%MissingModInPlaylistWarningDescription").Replace("$ModuleNames", string.Join("\n - ", array));
+		this.MissingModsWarningIcon.AgeTooltip.Content = AgeLocalizer.Instance.LocalizeString("%MissingModInPlaylistWarningDescription").Replace("$ModuleNames", string.Join("\n - ", missingModules));
 		this.CardSelect.OnSwitchObject = client;
 		this.CardSelect.OnSwitchDataObject = this;
 		this.DeletePlaylistButton.OnActivateObject = client;
