@@ -28,11 +28,11 @@ public class NotificationPanelArmyDrowned : NotificationPanelBase
             this.SetHeader();
             // Assumes the notification is an army drowned one; another type makes the cast null
             // and the next lines throw.
-            GuiNotificationArmyDrowned event2 = this.guiNotification as GuiNotificationArmyDrowned;
+            GuiNotificationArmyDrowned armyDrownedNotification = this.guiNotification as GuiNotificationArmyDrowned;
             // Height is reset so ArrangeChildren rebuilds it from the rows.
             this.ArmyDrownedTable.Height = (0f);
-            this.ArmyDrownedTable.ReserveChildren(event2.ArmyDrownedList.Count, this.DrownedArmyLinePrefab, "Item");
-            this.ArmyDrownedTable.RefreshChildrenIList<ArmyHitInfo>(event2.ArmyDrownedList, this.refreshArmyDrownedDelegate, true, false);
+            this.ArmyDrownedTable.ReserveChildren(armyDrownedNotification.ArmyDrownedList.Count, this.DrownedArmyLinePrefab, "Item");
+            this.ArmyDrownedTable.RefreshChildrenIList<ArmyHitInfo>(armyDrownedNotification.ArmyDrownedList, this.refreshArmyDrownedDelegate, true, false);
             this.ArmyDrownedTable.ArrangeChildren();
             // Scrolls back to the top for each new content.
             this.ContentScrollView.ResetUp();
