@@ -57,7 +57,7 @@ public class NotificationPanelPopulationModified : NotificationPanelBase
 			GuiNotificationPopulationModified guiNotificationPopulationModified = guiNotification as GuiNotificationPopulationModified;
 			validCities.Clear();
 			IGameEntityRepositoryService service = base.Game.Services.GetService<IGameEntityRepositoryService>();
-			IGameEntity value = null;
+			IGameEntity entity = null;
 			Dictionary<GameEntityGUID, GuiNotificationPopulationModified.PopulationEvolution>.Enumerator enumerator = guiNotificationPopulationModified.EvolutionByContext.GetEnumerator();
 			try
 			{
@@ -67,9 +67,9 @@ public class NotificationPanelPopulationModified : NotificationPanelBase
 					current = enumerator.Current;
 					// Entries whose entity is gone or is not a city, or whose old and new values
 					// are equal, are left out.
-					if (service.TryGetValue(current.Key, out value))
+					if (service.TryGetValue(current.Key, out entity))
 					{
-						City city = value as City;
+						City city = entity as City;
 						if (city != null && current.Value.NewValue != current.Value.OldValue)
 						{
 							validCities.Add(city);
@@ -87,8 +87,8 @@ public class NotificationPanelPopulationModified : NotificationPanelBase
 			{
 				AgeTransform ageTransform = PopulationModifiedTable.GetChildren()[i];
 				ageTransform.Alpha = 1f;
-				PopulationModifiedLine component = ageTransform.GetComponent<PopulationModifiedLine>();
-				component.RefreshContent(validCities[i], guiNotificationPopulationModified.EvolutionByContext[validCities[i].GUID].OldValue, guiNotificationPopulationModified.EvolutionByContext[validCities[i].GUID].NewValue, base.gameObject);
+				PopulationModifiedLine populationModifiedLine = ageTransform.GetComponent<PopulationModifiedLine>();
+				populationModifiedLine.RefreshContent(validCities[i], guiNotificationPopulationModified.EvolutionByContext[validCities[i].GUID].OldValue, guiNotificationPopulationModified.EvolutionByContext[validCities[i].GUID].NewValue, base.gameObject);
 			}
 			// Rows left over from an earlier, longer list are hidden with alpha 0 rather than
 			// removed.
