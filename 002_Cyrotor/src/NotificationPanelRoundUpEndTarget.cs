@@ -31,14 +31,14 @@ public class NotificationPanelRoundUpEndTarget : NotificationPanelRoundUpEndBase
 		EventRoundUpEndTarget eventRoundUpEndTarget = eventRoundUpEndBase as EventRoundUpEndTarget;
 		if (eventRoundUpEndTarget != null)
 		{
-			IGameService service = Services.GetService<IGameService>();
-			IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
-			IGameEntity value = null;
+			IGameService gameService = Services.GetService<IGameService>();
+			IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
+			IGameEntity heroEntity = null;
 			// If the hero is no longer in the repository, no result line is refreshed and the line
 			// keeps whatever it showed before.
-			if (service2.TryGetValue(eventRoundUpEndTarget.HeroGUID, out value))
+			if (gameEntityRepositoryService.TryGetValue(eventRoundUpEndTarget.HeroGUID, out heroEntity))
 			{
-				Unit unit = value as Unit;
+				Unit unit = heroEntity as Unit;
 				if (unit != null)
 				{
 					DepartmentOfIntelligence.AntiSpyResult antiSpyResult = eventRoundUpEndTarget.AntiSpyResult;
@@ -63,16 +63,16 @@ public class NotificationPanelRoundUpEndTarget : NotificationPanelRoundUpEndBase
 			EventRoundUpEndTarget eventRoundUpEndTarget = guiNotificationRoundUpEndTarget.RaisedEvent as EventRoundUpEndTarget;
 			if (eventRoundUpEndTarget != null)
 			{
-				IGameEntityRepositoryService service = base.Game.Services.GetService<IGameEntityRepositoryService>();
-				IGameEntity value = null;
-				if (service.TryGetValue(eventRoundUpEndTarget.TargetedCity, out value))
+				IGameEntityRepositoryService gameEntityRepositoryService = base.Game.Services.GetService<IGameEntityRepositoryService>();
+				IGameEntity targetedEntity = null;
+				if (gameEntityRepositoryService.TryGetValue(eventRoundUpEndTarget.TargetedCity, out targetedEntity))
 				{
-					IViewService service2 = Services.GetService<IViewService>();
+					IViewService viewService = Services.GetService<IViewService>();
 					// The view only centres and the popup only closes when the stored GUID still
 					// resolves to a City; otherwise the click does nothing.
-					if (service2 != null && value is City)
+					if (viewService != null && targetedEntity is City)
 					{
-						service2.SelectAndCenter(value as City);
+						viewService.SelectAndCenter(targetedEntity as City);
 						Hide();
 					}
 				}
