@@ -104,14 +104,14 @@ public class OrderChangeUnitTargeting : Order
 		this.EncounterGUID = (GameEntityGUID)reader.ReadUInt64();
 		this.ContenderGUID = (GameEntityGUID)reader.ReadUInt64();
 		this.UnitGUID = (GameEntityGUID)reader.ReadUInt64();
-		bool flag = reader.ReadBoolean();
-		if (flag)
+		bool isPresent = reader.ReadBoolean();
+		if (isPresent)
 		{
 			this.TargetingIntention = new UnitTargetingIntention();
 			this.TargetingIntention.Unpack(reader);
 		}
-		flag = reader.ReadBoolean();
-		if (flag)
+		isPresent = reader.ReadBoolean();
+		if (isPresent)
 		{
 			// Each GUID takes 8 bytes, so with 3 targets and 20 bytes left in a seekable stream,
 			// 24 > 20 and the read fails before allocating.
