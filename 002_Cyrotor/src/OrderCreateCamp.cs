@@ -57,15 +57,15 @@ public class OrderCreateCamp : OrderCreateConstructibleDistrict
     public override void Unpack(BinaryReader reader)
     {
         base.Unpack(reader);
-        short num1 = reader.ReadInt16();
-        this.DistrictsData = new OrderCreateCamp.DistrictData[(int)num1];
+        short districtCount = reader.ReadInt16();
+        this.DistrictsData = new OrderCreateCamp.DistrictData[(int)districtCount];
         for (int index = 0; index < this.DistrictsData.Length; ++index)
         {
             this.DistrictsData[index].GameEntityGUID = (GameEntityGUID)reader.ReadUInt64();
             this.DistrictsData[index].DistrictType = (DistrictType)reader.ReadInt16();
-            short num2 = reader.ReadInt16();
-            short num3 = reader.ReadInt16();
-            this.DistrictsData[index].WorldPosition = new WorldPosition(num2, num3);
+            short districtRow = reader.ReadInt16();
+            short districtColumn = reader.ReadInt16();
+            this.DistrictsData[index].WorldPosition = new WorldPosition(districtRow, districtColumn);
         }
         this.CampGUID = (GameEntityGUID)reader.ReadUInt64();
         this.CityGUID = (GameEntityGUID)reader.ReadUInt64();
