@@ -61,23 +61,23 @@ public class OrderGetAIDiplomaticTermEvaluation : Cyrotor.Unity.Game.Orders.Orde
 		}
 		writer.Write(this.ReferenceEmpireIndex);
 		writer.Write(this.TargetedEmpireIndex);
-		int num = (this.DiplomaticTerms != null) ? this.DiplomaticTerms.Length : 0;
-		writer.Write(num);
+		int termCount = (this.DiplomaticTerms != null) ? this.DiplomaticTerms.Length : 0;
+		writer.Write(termCount);
 		if (this.DiplomaticTerms != null)
 		{
 			for (int i = 0; i < this.DiplomaticTerms.Length; i++)
 			{
 				DiplomaticTerm diplomaticTerm = this.DiplomaticTerms[i];
-				string value = (diplomaticTerm != null) ? diplomaticTerm.GetType().FullName : string.Empty;
-				writer.Write(value);
+				string termTypeName = (diplomaticTerm != null) ? diplomaticTerm.GetType().FullName : string.Empty;
+				writer.Write(termTypeName);
 				if (diplomaticTerm != null)
 				{
 					diplomaticTerm.Pack(writer);
 				}
 			}
 		}
-		int num2 = (this.DiplomaticTermEvaluations != null) ? this.DiplomaticTermEvaluations.Length : 0;
-		writer.Write(num2);
+		int evaluationCount = (this.DiplomaticTermEvaluations != null) ? this.DiplomaticTermEvaluations.Length : 0;
+		writer.Write(evaluationCount);
 		if (this.DiplomaticTermEvaluations != null)
 		{
 			for (int j = 0; j < this.DiplomaticTermEvaluations.Length; j++)
@@ -89,28 +89,28 @@ public class OrderGetAIDiplomaticTermEvaluation : Cyrotor.Unity.Game.Orders.Orde
 
 	public override string ToString()
 	{
-		string text = string.Empty;
+		string termsDescription = string.Empty;
 		if (this.DiplomaticTerms != null)
 		{
 			for (int i = 0; i < this.DiplomaticTerms.Length; i++)
 			{
 				DiplomaticTerm diplomaticTerm = this.DiplomaticTerms[i];
-				text = text + " -" + diplomaticTerm.ToString() + ": ";
+				termsDescription = termsDescription + " -" + diplomaticTerm.ToString() + ": ";
 				if (this.DiplomaticTermEvaluations != null && i < this.DiplomaticTermEvaluations.Length)
 				{
-					text += this.DiplomaticTermEvaluations[i];
+					termsDescription += this.DiplomaticTermEvaluations[i];
 				}
 				else
 				{
-					text += "NaN";
+					termsDescription += "NaN";
 				}
 				if (i < this.DiplomaticTerms.Length - 1)
 				{
-					text += "\n";
+					termsDescription += "\n";
 				}
 			}
 		}
-		return $"{base.ToString()}, {((this.DiplomaticTerms != null) ? this.DiplomaticTerms.Length : 0)} terms, {((this.DiplomaticTermEvaluations != null) ? this.DiplomaticTermEvaluations.Length : 0)} evaluations\n{text}";
+		return $"{base.ToString()}, {((this.DiplomaticTerms != null) ? this.DiplomaticTerms.Length : 0)} terms, {((this.DiplomaticTermEvaluations != null) ? this.DiplomaticTermEvaluations.Length : 0)} evaluations\n{termsDescription}";
 	}
 
 	public override void Unpack(BinaryReader reader)
@@ -122,35 +122,35 @@ public class OrderGetAIDiplomaticTermEvaluation : Cyrotor.Unity.Game.Orders.Orde
 		}
 		this.ReferenceEmpireIndex = reader.ReadInt32();
 		this.TargetedEmpireIndex = reader.ReadInt32();
-		int num = OrderGetAIDiplomaticTermEvaluation.ReadCount(reader, 1);
-		this.DiplomaticTerms = new DiplomaticTerm[num];
+		int termCount = OrderGetAIDiplomaticTermEvaluation.ReadCount(reader, 1);
+		this.DiplomaticTerms = new DiplomaticTerm[termCount];
 		int i;
 		for (i = 0; i < this.DiplomaticTerms.Length; i++)
 		{
 			DiplomaticTerm diplomaticTerm = null;
-			string text = reader.ReadString();
-			if (!string.IsNullOrEmpty(text))
+			string termTypeName = reader.ReadString();
+			if (!string.IsNullOrEmpty(termTypeName))
 			{
-				Type type = Type.GetType(text);
+				Type type = Type.GetType(termTypeName);
 				if (type == null)
 				{
-					throw new Exception("Can't get diplomatic term type " + text);
+					throw new Exception("Can't get diplomatic term type " + termTypeName);
 				}
 				if (type.IsAbstract || !typeof(DiplomaticTerm).IsAssignableFrom(type))
 				{
-					throw new Exception("Can't create instance of type " + text);
+					throw new Exception("Can't create instance of type " + termTypeName);
 				}
 				diplomaticTerm = (System.Runtime.Serialization.FormatterServices.GetUninitializedObject(type) as DiplomaticTerm);
 				if (diplomaticTerm == null)
 				{
-					throw new Exception("Can't create instance of type " + text);
+					throw new Exception("Can't create instance of type " + termTypeName);
 				}
 				diplomaticTerm.Unpack(reader);
 			}
 			this.DiplomaticTerms[i] = diplomaticTerm;
 		}
-		int num2 = OrderGetAIDiplomaticTermEvaluation.ReadCount(reader, 4);
-		this.DiplomaticTermEvaluations = new float[num2];
+		int evaluationCount = OrderGetAIDiplomaticTermEvaluation.ReadCount(reader, 4);
+		this.DiplomaticTermEvaluations = new float[evaluationCount];
 		for (i = 0; i < this.DiplomaticTermEvaluations.Length; i++)
 		{
 			this.DiplomaticTermEvaluations[i] = reader.ReadSingle();
