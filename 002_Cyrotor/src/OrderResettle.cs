@@ -40,9 +40,9 @@ public class OrderResettle : OrderColonize
 	{
 		base.Unpack(reader);
 		FreeBoroughStock = reader.ReadSingle();
-		int num = reader.ReadInt32();
-		FreeResources = new float[num];
-		for (int i = 0; i < num; i++)
+		int freeResourceCount = reader.ReadInt32();
+		FreeResources = new float[freeResourceCount];
+		for (int i = 0; i < freeResourceCount; i++)
 		{
 			FreeResources[i] = reader.ReadSingle();
 		}
