@@ -64,11 +64,11 @@ public class OrderSpawnConvertedVillageUnit : Order
 		base.Unpack(reader);
 		this.VillageGUID = (GameEntityGUID)reader.ReadUInt64();
 		this.OutsideUnitsToCreateCount = reader.ReadInt32();
-		int num = reader.ReadByte();
-		if (num > 0)
+		int guidCount = reader.ReadByte();
+		if (guidCount > 0)
 		{
-			this.GameEntityGUIDs = new GameEntityGUID[num];
-			for (int i = 0; i < num; i++)
+			this.GameEntityGUIDs = new GameEntityGUID[guidCount];
+			for (int i = 0; i < guidCount; i++)
 			{
 				ref GameEntityGUID reference = ref this.GameEntityGUIDs[i];
 				reference = (GameEntityGUID)reader.ReadUInt64();
