@@ -27,11 +27,11 @@ public class PanelFeatureEffects_SimulationProperties : PanelFeatureEffects
         base.DeserializeFeatureDescription(featureDescription);
         if (featureDescription.Name == "DisplayValue")
         {
-            string b = featureDescription.GetAttribute("Value");
-            bool value = false;
-            if (!string.IsNullOrEmpty(b) && bool.TryParse(b, out value))
+            string attributeValue = featureDescription.GetAttribute("Value");
+            bool parsedValue = false;
+            if (!string.IsNullOrEmpty(attributeValue) && bool.TryParse(attributeValue, out parsedValue))
             {
-                displayValue = value;
+                displayValue = parsedValue;
             }
         }
     }
@@ -83,8 +83,8 @@ public class PanelFeatureEffects_SimulationProperties : PanelFeatureEffects
                         if (stockBonus != 0f)
                         {
                             AgePrimitiveLabel label = Value;
-                            string text = label.Text;
-                            label.Text = text + "#12CA00#(" + ((stockBonus <= 0f) ? "-" : "+") + stockBonus.ToString() + ")#REVERT#";
+                            string labelText = label.Text;
+                            label.Text = labelText + "#12CA00#(" + ((stockBonus <= 0f) ? "-" : "+") + stockBonus.ToString() + ")#REVERT#";
                         }
                     }
                 }
@@ -98,31 +98,31 @@ public class PanelFeatureEffects_SimulationProperties : PanelFeatureEffects
         }
         else if (context is ResourceTooltipData)
         {
-            ResourceTooltipData data2 = context as ResourceTooltipData;
+            ResourceTooltipData resourceTooltipData = context as ResourceTooltipData;
             Title.Text = AgeLocalizer.Instance.LocalizeString((string)this.defaultEffects);
             Value.Text = string.Empty;
             StaticString name = StaticString.Empty;
-            DepartmentOfTheTreasury agency = data2.Empire.GetAgency<DepartmentOfTheTreasury>();
-            if (agency.TryGetNetResourceName(data2.Empire, data2.ResourceName, out name, false))
+            DepartmentOfTheTreasury departmentOfTheTreasury = resourceTooltipData.Empire.GetAgency<DepartmentOfTheTreasury>();
+            if (departmentOfTheTreasury.TryGetNetResourceName(resourceTooltipData.Empire, resourceTooltipData.ResourceName, out name, false))
             {
                 string propertyName = null;
                 GuiService.TryFormatSymbol(name, ref propertyName, true);
-                Value.Text = data2.Empire.GetPropertyValue(name).ToString("#####0.#") + ' ' + propertyName;
-                this.simulationEffectParser.ParseSimulationPropertyModifiers(data2.Empire, name, effectDescriptions, false);
+                Value.Text = resourceTooltipData.Empire.GetPropertyValue(name).ToString("#####0.#") + ' ' + propertyName;
+                this.simulationEffectParser.ParseSimulationPropertyModifiers(resourceTooltipData.Empire, name, effectDescriptions, false);
             }
         }
         else if (context is GuiDiplomaticTerm)
         {
-            GuiDiplomaticTerm data3 = context as GuiDiplomaticTerm;
+            GuiDiplomaticTerm guiDiplomaticTerm = context as GuiDiplomaticTerm;
             Title.Text = AgeLocalizer.Instance.LocalizeString((string)this.defaultEffects);
             Value.Text = string.Empty;
-            Empire payingEmpire = data3.GetPayingEmpire();
+            Empire payingEmpire = guiDiplomaticTerm.GetPayingEmpire();
             Diagnostics.Assert(payingEmpire != null);
             // The other side of the term is whichever empire is not paying. Its index selects the
             // reduction property that is read from the paying empire.
-            Empire empire2 = (payingEmpire != data3.Term.EmpireWhichProvides) ? data3.Term.EmpireWhichProvides : data3.Term.EmpireWhichReceives;
-            Diagnostics.Assert(empire2 != null);
-            PropertyStaticString diplomaticCostReductionFromEmpirePropertyName = DepartmentOfForeignAffairs.DiplomaticCostReductionFromEmpirePropertyNames[empire2.Index];
+            Empire otherEmpire = (payingEmpire != guiDiplomaticTerm.Term.EmpireWhichProvides) ? guiDiplomaticTerm.Term.EmpireWhichProvides : guiDiplomaticTerm.Term.EmpireWhichReceives;
+            Diagnostics.Assert(otherEmpire != null);
+            PropertyStaticString diplomaticCostReductionFromEmpirePropertyName = DepartmentOfForeignAffairs.DiplomaticCostReductionFromEmpirePropertyNames[otherEmpire.Index];
             this.simulationEffectParser.ParseSimulationPropertyModifiers(payingEmpire, diplomaticCostReductionFromEmpirePropertyName, effectDescriptions, false);
         }
         // Runs for every context, so a context matching no branch loads an empty list.
