@@ -147,8 +147,8 @@ public class PanelFeaturePillage : GuiPanelFeature
 					PillageDefenseProgress.TintColor = RecoveryColor;
 					PillageStatusLabel.Text = AgeLocalizer.Instance.LocalizeString("%FeaturePillageRecoveryStateTitle");
 				}
-				AgePrimitiveLabel pillageStatusLabel2 = PillageStatusLabel;
-				pillageStatusLabel2.Text = pillageStatusLabel2.Text + " (" + turnCount + AgeLocalizer.Instance.LocalizeString("%TurnSymbol") + ")";
+				AgePrimitiveLabel statusLabel = PillageStatusLabel;
+				statusLabel.Text = statusLabel.Text + " (" + turnCount + AgeLocalizer.Instance.LocalizeString("%TurnSymbol") + ")";
 				PillageDefenseValue.Text = GuiFormater.FormatGui(defense, false, false, false, 1) + "/" + GuiFormater.FormatGui(maximumDefense, false, false, false, 1) + AgeLocalizer.Instance.LocalizeString("%CityFortificationSymbol") + " (" + GuiFormater.FormatGui(progress, false, false, false, 1) + ")";
 				// Every ratio is clamped to 0..1 so neither the gauge nor the band is drawn past
 				// the ends of the bar.
