@@ -42,11 +42,11 @@ public class PillarButton : MonoBehaviour
 		this.PillarDefinition = pillarDefinition;
 		this.Empire = empire;
 		this.client = client;
-		DepartmentOfTheTreasury agency = this.Empire.GetAgency<DepartmentOfTheTreasury>();
-		ConstructionResourceStock[] array;
+		DepartmentOfTheTreasury departmentOfTheTreasury = this.Empire.GetAgency<DepartmentOfTheTreasury>();
+		ConstructionResourceStock[] buyoutCost;
 		// The button is enabled only when the empire can afford the instant buyout; the cost array
 		// is not used.
-		bool enable = agency.GetInstantConstructionResourceCostForBuyout(empire, this.PillarDefinition, out array);
+		bool enable = departmentOfTheTreasury.GetInstantConstructionResourceCostForBuyout(empire, this.PillarDefinition, out buyoutCost);
 		this.AgeTransform.Enable = enable;
 		this.AgeTransform.AgeTooltip.Content = this.PillarDefinition.Name;
 		this.AgeTransform.AgeTooltip.Class = "PillarDefinition";
