@@ -171,11 +171,11 @@ public class PillarWorldPlacementCursor : WorldCursor, IWorldPlacementCursorWith
 		{
 		case Cyrotor.Unity.View.MouseButton.Left:
 			{
-				bool flag = false;
+				bool isValidPlacement = false;
 				// Validity is checked again at click time because the last highlight may have been
 				// computed before the game state changed.
-				flag = this.AcceptPillarPosition(WorldCursor.HighlightedWorldPosition);
-				if (flag)
+				isValidPlacement = this.AcceptPillarPosition(WorldCursor.HighlightedWorldPosition);
+				if (isValidPlacement)
 				{
 					OrderBuyoutAndActivatePillar order = new OrderBuyoutAndActivatePillar(this.PlayerControllerRepositoryService.ActivePlayerController.Empire.Index, this.pillarDefinitionName, WorldCursor.HighlightedWorldPosition);
 					this.PlayerControllerRepositoryService.ActivePlayerController.PostOrder(order);
@@ -269,14 +269,14 @@ public class PillarWorldPlacementCursor : WorldCursor, IWorldPlacementCursorWith
 			{
 				return;
 			}
-			bool flag = false;
+			bool isVisible = false;
 			if (this.VisibilityService != null)
 			{
-				flag = this.VisibilityService.IsWorldPositionVisibleFor(e.WorldPosition, this.PlayerControllerRepositoryService.ActivePlayerController.Empire as Empire);
+				isVisible = this.VisibilityService.IsWorldPositionVisibleFor(e.WorldPosition, this.PlayerControllerRepositoryService.ActivePlayerController.Empire as Empire);
 			}
 			// The ghost is hidden on tiles the player's empire cannot see, so it never reveals
 			// anything under fog of war.
-			this.PillarCursor.SetActive(flag);
+			this.PillarCursor.SetActive(isVisible);
 			this.PillarCursor.transform.parent = worldPatch.RootedTransform;
 			this.PillarCursor.transform.position = this.GlobalPositionningService.Get3DPosition(WorldCursor.HighlightedWorldPosition);
 			Renderer[] componentsInChildren = this.PillarCursor.GetComponentsInChildren<Renderer>();
@@ -290,8 +290,8 @@ public class PillarWorldPlacementCursor : WorldCursor, IWorldPlacementCursorWith
 					{
 						if (componentsInChildren[i].materials[j].HasProperty("_TintColor0"))
 						{
-							Color color = componentsInChildren[i].materials[j].GetColor("_TintColor0");
-							componentsInChildren[i].materials[j].SetColor("_TintColor", color);
+							Color tintColor0 = componentsInChildren[i].materials[j].GetColor("_TintColor0");
+							componentsInChildren[i].materials[j].SetColor("_TintColor", tintColor0);
 						}
 					}
 					continue;
@@ -300,8 +300,8 @@ public class PillarWorldPlacementCursor : WorldCursor, IWorldPlacementCursorWith
 				{
 					if (componentsInChildren[i].materials[k].HasProperty("_TintColor1"))
 					{
-						Color color2 = componentsInChildren[i].materials[k].GetColor("_TintColor1");
-						componentsInChildren[i].materials[k].SetColor("_TintColor", color2);
+						Color tintColor1 = componentsInChildren[i].materials[k].GetColor("_TintColor1");
+						componentsInChildren[i].materials[k].SetColor("_TintColor", tintColor1);
 					}
 				}
 			}
@@ -309,7 +309,7 @@ public class PillarWorldPlacementCursor : WorldCursor, IWorldPlacementCursorWith
 
 		// Active range of this pillar type for the player's empire, used as the radius of the area
 		// circle below.
-		int mh = this.pillarService.GetActiveRange(this.pillarDefinitionName, this.PlayerControllerRepositoryService.ActivePlayerController.Empire as Empire);
+		int activeRange = this.pillarService.GetActiveRange(this.pillarDefinitionName, this.PlayerControllerRepositoryService.ActivePlayerController.Empire as Empire);
 		
 		Empire playerEmpire = this.PlayerControllerRepositoryService.ActivePlayerController.Empire as Empire;
 		Cyrotor.Diagnostics.Assert(playerEmpire != null);
@@ -325,7 +325,7 @@ public class PillarWorldPlacementCursor : WorldCursor, IWorldPlacementCursorWith
 		WorldAreaHexagonRenderer[] areaRenderers = (this.PillarCursor != null) ? this.PillarCursor.GetComponentsInChildren<WorldAreaHexagonRenderer>(true) : null;
 		if (areaRenderers != null && areaRenderers.Length > 0)
 		{
-			WorldCircle circle = new WorldCircle(WorldCursor.HighlightedWorldPosition, mh);
+			WorldCircle circle = new WorldCircle(WorldCursor.HighlightedWorldPosition, activeRange);
 			WorldPosition[] positions = circle.GetWorldPositions(this.worldPositionningService.World.WorldParameters);
 			for (int areaIndex = 0; areaIndex < areaRenderers.Length; ++areaIndex)
 			{
