@@ -53,9 +53,9 @@ public class PointOfInterestCursorTarget : EntityWorldCursorTarget<WorldPointOfI
                     }
 
                     // A type not in the table falls back to the base visibility rule.
-                    if (typesNotRequiringVisibility.TryGetValue(key, out var num))
+                    if (typesNotRequiringVisibility.TryGetValue(key, out var visibilityCode))
                     {
-                        switch (num)
+                        switch (visibilityCode)
                         {
                             case 0:
                                 return false;
@@ -95,30 +95,30 @@ public class PointOfInterestCursorTarget : EntityWorldCursorTarget<WorldPointOfI
                 }
                 Cyrotor.Unity.Game.Empire empire = this.WorldPointOfInterest.PlayerControllerRepositoryService.ActivePlayerController.Empire;
                 int bits = empire.Bits;
-                int num;
+                int sharedBits;
                 if (this.WorldPointOfInterest.PointOfInterest != null)
                 {
                     // Empire.Bits is masked against the interaction bits, so any shared bit marks
                     // the point as interacted by the active empire. For example, 0b0100 & 0b0110
                     // gives nonzero.
-                    num = (this.WorldPointOfInterest.PointOfInterest.Interaction.Bits & bits);
-                    if (num != 0)
+                    sharedBits = (this.WorldPointOfInterest.PointOfInterest.Interaction.Bits & bits);
+                    if (sharedBits != 0)
                     {
                         this.AddMouseKey(PointOfInterestCursorTarget.Interacted);
                     }
                 }
-                IGameService service = Services.GetService<IGameService>();
-                IQuestManagementService service2 = service.Game.Services.GetService<IQuestManagementService>();
-                Diagnostics.Assert(service2 != null);
-                IQuestRepositoryService service3 = service.Game.Services.GetService<IQuestRepositoryService>();
-                Diagnostics.Assert(service2 != null);
+                IGameService gameService = Services.GetService<IGameService>();
+                IQuestManagementService questManagementService = gameService.Game.Services.GetService<IQuestManagementService>();
+                Diagnostics.Assert(questManagementService != null);
+                IQuestRepositoryService questRepositoryService = gameService.Game.Services.GetService<IQuestRepositoryService>();
+                Diagnostics.Assert(questManagementService != null);
                 // Only one quest marker key is added, even when several of the active empire's
                 // quests point here.
-                foreach (QuestMarker current in service2.GetMarkersByBoundTargetGUID(this.WorldPointOfInterest.PointOfInterest.GUID))
+                foreach (QuestMarker questMarker in questManagementService.GetMarkersByBoundTargetGUID(this.WorldPointOfInterest.PointOfInterest.GUID))
                 {
                     // The match needs EmpireBits to be exactly the active empire's bits, not just
                     // to overlap them.
-                    if (service3.TryGetValue(current.QuestGUID, out Quest quest) && quest.EmpireBits == bits)
+                    if (questRepositoryService.TryGetValue(questMarker.QuestGUID, out Quest quest) && quest.EmpireBits == bits)
                     {
                         this.AddMouseKey(PointOfInterestCursorTarget.QuestMarker);
                         break;
@@ -129,9 +129,9 @@ public class PointOfInterestCursorTarget : EntityWorldCursorTarget<WorldPointOfI
                 // key when the region's city belongs to the converter.
                 if (this.WorldPointOfInterest.PointOfInterest != null && this.WorldPointOfInterest.PointOfInterest.Region.MinorEmpire != null)
                 {
-                    BarbarianCouncil agency = this.WorldPointOfInterest.PointOfInterest.Region.MinorEmpire.GetAgency<BarbarianCouncil>();
+                    BarbarianCouncil barbarianCouncil = this.WorldPointOfInterest.PointOfInterest.Region.MinorEmpire.GetAgency<BarbarianCouncil>();
                     WorldPosition worldPosition = this.WorldPointOfInterest.PointOfInterest.WorldPosition;
-                    Village villageAt = agency.GetVillageAt(worldPosition);
+                    Village villageAt = barbarianCouncil.GetVillageAt(worldPosition);
                     if (villageAt != null && villageAt.HasBeenConvertedBy != null)
                     {
                         if (villageAt.HasBeenConvertedBy.Index == empire.Index)
@@ -141,18 +141,18 @@ public class PointOfInterestCursorTarget : EntityWorldCursorTarget<WorldPointOfI
                         else
                         {
                             this.AddMouseKey(PointOfInterestCursorTarget.OtherPlayerConverted);
-                            DepartmentOfForeignAffairs agency2 = empire.GetAgency<DepartmentOfForeignAffairs>();
-                            if (agency2 != null)
+                            DepartmentOfForeignAffairs departmentOfForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
+                            if (departmentOfForeignAffairs != null)
                             {
-                                DiplomaticRelation diplomaticRelation = agency2.GetDiplomaticRelation((Empire)villageAt.HasBeenConvertedBy);
+                                DiplomaticRelation diplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation((Empire)villageAt.HasBeenConvertedBy);
                                 if (diplomaticRelation != null)
                                 {
                                     this.AddMouseKey(diplomaticRelation.State.Name);
                                 }
                             }
-                            Game game = service.Game as Game;
-                            IWorldPositionningService service4 = service.Game.Services.GetService<IWorldPositionningService>();
-                            int regionIndex = service4.GetRegionIndex(worldPosition);
+                            Game game = gameService.Game as Game;
+                            IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
+                            int regionIndex = worldPositionningService.GetRegionIndex(worldPosition);
                             if (regionIndex >= 0)
                             {
                                 Region region = game.World.Regions[regionIndex];
@@ -168,12 +168,12 @@ public class PointOfInterestCursorTarget : EntityWorldCursorTarget<WorldPointOfI
                 }
                 // Fortress keys are checked only when the named downloadable content is shared,
                 // and they reuse the conversion keys for the occupant.
-                IDownloadableContentService service5 = Services.GetService<IDownloadableContentService>();
-                if (service5.IsShared(DownloadableContent16.ReadOnlyName) && this.WorldPointOfInterest.PointOfInterest != null && this.WorldPointOfInterest.PointOfInterest.Region.NavalEmpire != null)
+                IDownloadableContentService downloadableContentService = Services.GetService<IDownloadableContentService>();
+                if (downloadableContentService.IsShared(DownloadableContent16.ReadOnlyName) && this.WorldPointOfInterest.PointOfInterest != null && this.WorldPointOfInterest.PointOfInterest.Region.NavalEmpire != null)
                 {
-                    PirateCouncil agency3 = this.WorldPointOfInterest.PointOfInterest.Region.NavalEmpire.GetAgency<PirateCouncil>();
-                    WorldPosition worldPosition2 = this.WorldPointOfInterest.PointOfInterest.WorldPosition;
-                    Fortress fortressAt = agency3.GetFortressAt(worldPosition2);
+                    PirateCouncil pirateCouncil = this.WorldPointOfInterest.PointOfInterest.Region.NavalEmpire.GetAgency<PirateCouncil>();
+                    WorldPosition worldPosition = this.WorldPointOfInterest.PointOfInterest.WorldPosition;
+                    Fortress fortressAt = pirateCouncil.GetFortressAt(worldPosition);
                     if (fortressAt != null && fortressAt.Occupant != null)
                     {
                         if (fortressAt.Occupant.Index == empire.Index)
@@ -183,22 +183,22 @@ public class PointOfInterestCursorTarget : EntityWorldCursorTarget<WorldPointOfI
                         else
                         {
                             this.AddMouseKey(PointOfInterestCursorTarget.OtherPlayerConverted);
-                            DepartmentOfForeignAffairs agency4 = empire.GetAgency<DepartmentOfForeignAffairs>();
-                            if (agency4 != null)
+                            DepartmentOfForeignAffairs departmentOfForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
+                            if (departmentOfForeignAffairs != null)
                             {
-                                DiplomaticRelation diplomaticRelation2 = agency4.GetDiplomaticRelation((Empire)fortressAt.Occupant);
-                                if (diplomaticRelation2 != null)
+                                DiplomaticRelation diplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation((Empire)fortressAt.Occupant);
+                                if (diplomaticRelation != null)
                                 {
-                                    this.AddMouseKey(diplomaticRelation2.State.Name);
+                                    this.AddMouseKey(diplomaticRelation.State.Name);
                                 }
                             }
-                            Game game2 = service.Game as Game;
-                            IWorldPositionningService service6 = service.Game.Services.GetService<IWorldPositionningService>();
-                            int regionIndex2 = service6.GetRegionIndex(worldPosition2);
-                            if (regionIndex2 >= 0)
+                            Game game = gameService.Game as Game;
+                            IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
+                            int regionIndex = worldPositionningService.GetRegionIndex(worldPosition);
+                            if (regionIndex >= 0)
                             {
-                                Region region2 = game2.World.Regions[regionIndex2];
-                                if (region2.City != null && region2.City.Empire != null && region2.City.Empire.Index == fortressAt.Occupant.Index)
+                                Region region = game.World.Regions[regionIndex];
+                                if (region.City != null && region.City.Empire != null && region.City.Empire.Index == fortressAt.Occupant.Index)
                                 {
                                     this.AddMouseKey(PointOfInterestCursorTarget.InHisEmpireLandMouseCursorKey);
                                 }
@@ -227,30 +227,30 @@ public class PointOfInterestCursorTarget : EntityWorldCursorTarget<WorldPointOfI
         if (selected)
         {
             // The player controller service is fetched lazily and shared between the three checks.
-            IPlayerControllerRepositoryService service = null;
-            for (IGameService service2 = Services.GetService<IGameService>(); service2 != null && service2.Game != null; service2 = null)
+            IPlayerControllerRepositoryService playerControllerRepositoryService = null;
+            for (IGameService gameService = Services.GetService<IGameService>(); gameService != null && gameService.Game != null; gameService = null)
             {
-                IDownloadableContentService service3 = Services.GetService<IDownloadableContentService>();
-                if (service3.IsShared(DownloadableContent16.ReadOnlyName) && this.WorldPointOfInterest.PointOfInterest != null && this.WorldPointOfInterest.PointOfInterest.Region.NavalEmpire != null)
+                IDownloadableContentService downloadableContentService = Services.GetService<IDownloadableContentService>();
+                if (downloadableContentService.IsShared(DownloadableContent16.ReadOnlyName) && this.WorldPointOfInterest.PointOfInterest != null && this.WorldPointOfInterest.PointOfInterest.Region.NavalEmpire != null)
                 {
-                    PirateCouncil agency = this.WorldPointOfInterest.PointOfInterest.Region.NavalEmpire.GetAgency<PirateCouncil>();
-                    Fortress fortressAt = agency.GetFortressAt(this.WorldPointOfInterest.PointOfInterest.WorldPosition);
+                    PirateCouncil pirateCouncil = this.WorldPointOfInterest.PointOfInterest.Region.NavalEmpire.GetAgency<PirateCouncil>();
+                    Fortress fortressAt = pirateCouncil.GetFortressAt(this.WorldPointOfInterest.PointOfInterest.WorldPosition);
                     if (fortressAt != null)
                     {
-                        if (service == null)
+                        if (playerControllerRepositoryService == null)
                         {
-                            service = service2.Game.Services.GetService<IPlayerControllerRepositoryService>();
+                            playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
                         }
-                        if (service != null)
+                        if (playerControllerRepositoryService != null)
                         {
-                            Diagnostics.Assert(service.ActivePlayerController != null);
-                            Diagnostics.Assert(service.ActivePlayerController.Empire != null);
-                            if (FortressWorldCursor.CheckWhetherCanSelectOccupiedFortress((Empire)service.ActivePlayerController.Empire, fortressAt))
+                            Diagnostics.Assert(playerControllerRepositoryService.ActivePlayerController != null);
+                            Diagnostics.Assert(playerControllerRepositoryService.ActivePlayerController.Empire != null);
+                            if (FortressWorldCursor.CheckWhetherCanSelectOccupiedFortress((Empire)playerControllerRepositoryService.ActivePlayerController.Empire, fortressAt))
                             {
-                                ICursorService service4 = Services.GetService<ICursorService>();
-                                if (service4 != null)
+                                ICursorService cursorService = Services.GetService<ICursorService>();
+                                if (cursorService != null)
                                 {
-                                    service4.ChangeCursor(typeof(FortressWorldCursor), new object[]
+                                    cursorService.ChangeCursor(typeof(FortressWorldCursor), new object[]
                                     {
                                         this,
                                         this.WorldPointOfInterest,
@@ -264,24 +264,24 @@ public class PointOfInterestCursorTarget : EntityWorldCursorTarget<WorldPointOfI
                 }
                 if (this.WorldPointOfInterest.PointOfInterest != null && this.WorldPointOfInterest.PointOfInterest.Region.MinorEmpire != null)
                 {
-                    BarbarianCouncil agency2 = this.WorldPointOfInterest.PointOfInterest.Region.MinorEmpire.GetAgency<BarbarianCouncil>();
-                    Village villageAt = agency2.GetVillageAt(this.WorldPointOfInterest.PointOfInterest.WorldPosition);
+                    BarbarianCouncil barbarianCouncil = this.WorldPointOfInterest.PointOfInterest.Region.MinorEmpire.GetAgency<BarbarianCouncil>();
+                    Village villageAt = barbarianCouncil.GetVillageAt(this.WorldPointOfInterest.PointOfInterest.WorldPosition);
                     if (villageAt != null)
                     {
-                        if (service == null)
+                        if (playerControllerRepositoryService == null)
                         {
-                            service = service2.Game.Services.GetService<IPlayerControllerRepositoryService>();
+                            playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
                         }
-                        if (service != null)
+                        if (playerControllerRepositoryService != null)
                         {
-                            Diagnostics.Assert(service.ActivePlayerController != null);
-                            Diagnostics.Assert(service.ActivePlayerController.Empire != null);
-                            if (VillageWorldCursor.CheckWhetherCanSelectVillage((Empire)service.ActivePlayerController.Empire, villageAt))
+                            Diagnostics.Assert(playerControllerRepositoryService.ActivePlayerController != null);
+                            Diagnostics.Assert(playerControllerRepositoryService.ActivePlayerController.Empire != null);
+                            if (VillageWorldCursor.CheckWhetherCanSelectVillage((Empire)playerControllerRepositoryService.ActivePlayerController.Empire, villageAt))
                             {
-                                ICursorService service5 = Services.GetService<ICursorService>();
-                                if (service5 != null)
+                                ICursorService cursorService = Services.GetService<ICursorService>();
+                                if (cursorService != null)
                                 {
-                                    service5.ChangeCursor(typeof(VillageWorldCursor), new object[]
+                                    cursorService.ChangeCursor(typeof(VillageWorldCursor), new object[]
                                     {
                                         this,
                                         this.WorldPointOfInterest,
@@ -293,28 +293,28 @@ public class PointOfInterestCursorTarget : EntityWorldCursorTarget<WorldPointOfI
                         }
                     }
                     // District selection is only tried when the region has a minor empire.
-                    IWorldPositionningService service6 = service2.Game.Services.GetService<IWorldPositionningService>();
-                    if (service6 != null)
+                    IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
+                    if (worldPositionningService != null)
                     {
-                        District district = service6.GetDistrict(this.WorldPosition);
+                        District district = worldPositionningService.GetDistrict(this.WorldPosition);
                         if (district != null)
                         {
-                            if (service == null)
+                            if (playerControllerRepositoryService == null)
                             {
-                                service = service2.Game.Services.GetService<IPlayerControllerRepositoryService>();
+                                playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
                             }
-                            if (service != null)
+                            if (playerControllerRepositoryService != null)
                             {
-                                Diagnostics.Assert(service.ActivePlayerController != null);
-                                Diagnostics.Assert(service.ActivePlayerController.Empire != null);
+                                Diagnostics.Assert(playerControllerRepositoryService.ActivePlayerController != null);
+                                Diagnostics.Assert(playerControllerRepositoryService.ActivePlayerController.Empire != null);
                                 // Only districts owned by the active empire open the district
                                 // cursor from here.
-                                if (service.ActivePlayerController.Empire.Index == district.Empire.Index)
+                                if (playerControllerRepositoryService.ActivePlayerController.Empire.Index == district.Empire.Index)
                                 {
-                                    ICursorService service7 = Services.GetService<ICursorService>();
-                                    if (service7 != null)
+                                    ICursorService cursorService = Services.GetService<ICursorService>();
+                                    if (cursorService != null)
                                     {
-                                        service7.ChangeCursor(typeof(DistrictWorldCursor), new object[]
+                                        cursorService.ChangeCursor(typeof(DistrictWorldCursor), new object[]
                                         {
                                             this,
                                             district,
