@@ -44,12 +44,12 @@ public class PrisonerExchangeTermAgent : DiplomaticTermAgent
 		{
 			return 0f;
 		}
-		float num = 0f;
+		float termValue = 0f;
 		float valueFromAttitude = this.GetValueFromAttitude();
-		num += valueFromAttitude;
-		num += this.baseValue;
-		num *= this.multiplier;
-		return num /= 100f;
+		termValue += valueFromAttitude;
+		termValue += this.baseValue;
+		termValue *= this.multiplier;
+		return termValue /= 100f;
 	}
 
 	[InfluencedByPersonality]
