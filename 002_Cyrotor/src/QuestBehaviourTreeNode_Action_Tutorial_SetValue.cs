@@ -79,8 +79,8 @@ public class QuestBehaviourTreeNode_Action_Tutorial_SetValue : BehaviourTreeNode
                                     // invokes "RefreshActions" on every panel of the type, each
                                     // with a zero delay.
                                     var funcName = this.Key.StartsWith("ArmyAction_") ? RefreshActionFunctionName : RefreshContentFunctionName;
-                                    foreach (var guiPanels1 in guiPanels)
-                                        guiPanels1.Invoke(funcName, 0.0f);
+                                    foreach (var guiPanel in guiPanels)
+                                        guiPanel.Invoke(funcName, 0.0f);
                                 }
                                 else
                                     Diagnostics.LogWarning("Can't find panel of type {0} to refresh", this.RefreshPanelType);
