@@ -82,13 +82,13 @@ public class QuestBehaviourTreeNode_ConditionCheck_IsFortressOwnedByEmpire : Que
 		{
 			return;
 		}
-		IGameService service = Services.GetService<IGameService>();
-		if (service == null)
+		IGameService gameService = Services.GetService<IGameService>();
+		if (gameService == null)
 		{
 			Diagnostics.LogError("Failed to retrieve the game service.");
 		}
-		IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
-		if (service2 == null)
+		IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
+		if (gameEntityRepositoryService == null)
 		{
 			Diagnostics.LogError("Failed to retrieve the game entity repository service.");
 		}
@@ -100,7 +100,7 @@ public class QuestBehaviourTreeNode_ConditionCheck_IsFortressOwnedByEmpire : Que
 			this.FortressGUID = fortress.GUID;
 		}
 		IGameEntity gameEntity;
-		if (this.FortressGUID != GameEntityGUID.Zero && service2.TryGetValue(this.FortressGUID, out gameEntity))
+		if (this.FortressGUID != GameEntityGUID.Zero && gameEntityRepositoryService.TryGetValue(this.FortressGUID, out gameEntity))
 		{
 			// An entity that is not a Fortress leaves the cache null, so the lookup is tried again
 			// next time.
