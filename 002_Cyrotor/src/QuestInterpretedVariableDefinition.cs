@@ -49,30 +49,30 @@ public class QuestInterpretedVariableDefinition : QuestVariableDefinition
         }
         else
         {
-            IEnumerable<SimulationObjectWrapper> enumerable = null;
-            if (targets.TryGetValue(this.Target, out enumerable))
+            IEnumerable<SimulationObjectWrapper> targetObjects = null;
+            if (targets.TryGetValue(this.Target, out targetObjects))
             {
                 // Only float results are added to the sum. A target whose expression returns
                 // anything else adds nothing.
                 float value = 0f;
-                bool flag = false;
-                foreach (SimulationObjectWrapper current in enumerable)
+                bool hasFloatResult = false;
+                foreach (SimulationObjectWrapper target in targetObjects)
                 {
-                    InterpreterSession session = QuestVariableDefinition.CreateSession(current, variables);
+                    InterpreterSession session = QuestVariableDefinition.CreateSession(target, variables);
                     try
                     {
-                        object obj = Interpreter.Execute(this.interpreterTokens, session.Context);
-                        if (obj is float)
+                        object interpretedValue = Interpreter.Execute(this.interpreterTokens, session.Context);
+                        if (interpretedValue is float)
                         {
-                            value += (float)Convert.ChangeType(obj, typeof(float));
-                            flag = true;
+                            value += (float)Convert.ChangeType(interpretedValue, typeof(float));
+                            hasFloatResult = true;
                         }
                         else if (GameManager.Preferences.QuestVerboseMode)
                         {
                             Diagnostics.LogWarning("[Quest] InterpretedVar '{0}' didn't return a value on target {1}", new object[]
                             {
                                 this.Expression,
-                                current.Name
+                                target.Name
                             });
                         }
                     }
@@ -83,7 +83,7 @@ public class QuestInterpretedVariableDefinition : QuestVariableDefinition
                 }
                 // Null means no target gave a float, even if some targets were found. A sum of 0
                 // is returned as 0f, not as null.
-                if (flag)
+                if (hasFloatResult)
                 {
                     if (GameManager.Preferences.QuestVerboseMode)
                     {
