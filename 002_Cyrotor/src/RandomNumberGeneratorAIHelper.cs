@@ -27,9 +27,9 @@ public class RandomNumberGeneratorAIHelper : AIHelper, IRandomNumberGeneratorAIH
 				min,
 				max
 			});
-			float num = max;
+			float previousMax = max;
 			max = min;
-			min = num;
+			min = previousMax;
 		}
 		Diagnostics.Assert(this.randomNumberGenerator != null);
 		// NextDouble stays below 1, so the result lies in [min, max).
