@@ -40,55 +40,55 @@ public class RuntimeState_Bootstrapper : RuntimeState
 				return;
 			}
 			coroutine = null;
-			IRuntimeService service = Services.GetService<IRuntimeService>();
+			IRuntimeService runtimeService = Services.GetService<IRuntimeService>();
 			// A save named on the command line wins over a pending lobby and the trailer.
 			if (!string.IsNullOrEmpty(Application.CommandLineArguments.LoadGame))
 			{
-				string text = Application.CommandLineArguments.LoadGame;
+				string saveTitle = Application.CommandLineArguments.LoadGame;
 				// Strips one pair of surrounding quotes, e.g. "\"My Save\"" becomes "My Save".
-				if (text.StartsWith("\"") && text.EndsWith("\""))
+				if (saveTitle.StartsWith("\"") && saveTitle.EndsWith("\""))
 				{
-					text = text.Substring(1, text.Length - 2);
+					saveTitle = saveTitle.Substring(1, saveTitle.Length - 2);
 				}
 				// Cleared so the save loads only once, even if the bootstrapper runs again.
 				Application.CommandLineArguments.LoadGame = null;
-				IGameSerializationService service2 = Services.GetService<IGameSerializationService>();
-				if (service2 != null)
+				IGameSerializationService gameSerializationService = Services.GetService<IGameSerializationService>();
+				if (gameSerializationService != null)
 				{
 					// Matches the save by title, ignoring case; the first match wins. With no
 					// match, the lobby or menu path below runs.
-					GameSaveDescriptor gameSaveDescriptor = service2.GetListOfGameSaveDescritors(false).FirstOrDefault((GameSaveDescriptor iterator) => string.Compare(iterator.Title, text, ignoreCase: true) == 0);
+					GameSaveDescriptor gameSaveDescriptor = gameSerializationService.GetListOfGameSaveDescritors(false).FirstOrDefault((GameSaveDescriptor iterator) => string.Compare(iterator.Title, saveTitle, ignoreCase: true) == 0);
 					if (gameSaveDescriptor != null)
 					{
-						service.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_Lobby), gameSaveDescriptor);
+						runtimeService.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_Lobby), gameSaveDescriptor);
 						return;
 					}
 				}
 			}
 			if (RuntimeManager.LobbyData != null)
 			{
-				service.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_Lobby), RuntimeManager.LobbyData);
+				runtimeService.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_Lobby), RuntimeManager.LobbyData);
 				// Cleared after posting so the pending lobby is opened only once.
 				RuntimeManager.LobbyData = null;
 			}
 			else
 			{
-				IDownloadableContentService service4 = Services.GetService<IDownloadableContentService>();
+				IDownloadableContentService downloadableContentService = Services.GetService<IDownloadableContentService>();
 				bool playTrailer = false;
-				if (service4 != null)
+				if (downloadableContentService != null)
 				{
-					DownloadableContentAccessibility accessibility = service4.GetAccessibility(DownloadableContent12.ReadOnlyName);
+					DownloadableContentAccessibility accessibility = downloadableContentService.GetAccessibility(DownloadableContent12.ReadOnlyName);
 					// The trailer state is entered only when the content is activated; that state
 					// itself limits playback to once.
 					playTrailer = (accessibility & DownloadableContentAccessibility.Activated) == DownloadableContentAccessibility.Activated;
 				}
 				if (playTrailer)
 				{
-					service.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_DownloadableContent12Trailer));
+					runtimeService.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_DownloadableContent12Trailer));
 				}
 				else
 				{
-					service.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame));
+					runtimeService.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame));
 				}
 			}
 		}
