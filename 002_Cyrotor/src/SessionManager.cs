@@ -15,8 +15,7 @@ public class SessionManager : Cyrotor.Unity.Session.SessionManager
         static Preferences()
         {
             // Fixed at 0.2 seconds. No setter is shown, so every reader sees this value.
-            float num = 0.2f;
-            orderLagInSecond = num;
+            orderLagInSecond = 0.2f;
         }
 
         protected Preferences()
