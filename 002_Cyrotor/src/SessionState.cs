@@ -107,8 +107,8 @@ public class SessionState : FiniteState
         {
             this.LockLobbyGUI(false);
             // For example, Time 100 gives a launch at 110.
-            double num2 = Session.Time + CountDownDuration;
-            this.Session.SetLobbyData("_Ready", new Session.LobbyReadyState(true, num2), true);
+            double launchTime = Session.Time + CountDownDuration;
+            this.Session.SetLobbyData("_Ready", new Session.LobbyReadyState(true, launchTime), true);
         }
     }
 
@@ -120,8 +120,8 @@ public class SessionState : FiniteState
             this.LockLobbyGUI(false);
             // Same as StartCountdown but 30 seconds long. For example, Time 100 gives a launch at
             // 130.
-            double num2 = Session.Time + LongCountDownDuration;
-            this.Session.SetLobbyData("_Ready", new Session.LobbyReadyState(true, num2), true);
+            double launchTime = Session.Time + LongCountDownDuration;
+            this.Session.SetLobbyData("_Ready", new Session.LobbyReadyState(true, launchTime), true);
         }
     }
 
