@@ -98,22 +98,22 @@ public class SpecialActionsPanel : GuiPanel
         {
             if (this.Context is Village)
             {
-                bool flag = false;
-                IPlayerControllerRepositoryService service = base.Game.Services.GetService<IPlayerControllerRepositoryService>();
-                Diagnostics.Assert(service != null);
-                Diagnostics.Assert(service.ActivePlayerController != null);
-                Diagnostics.Assert(service.ActivePlayerController.Empire != null);
-                ConstructionCost[] array = null;
-                DepartmentOfTheTreasury agency = service.ActivePlayerController.Empire.GetAgency<DepartmentOfTheTreasury>();
-                if (agency != null)
+                bool canAfford = false;
+                IPlayerControllerRepositoryService playerControllerRepositoryService = base.Game.Services.GetService<IPlayerControllerRepositoryService>();
+                Diagnostics.Assert(playerControllerRepositoryService != null);
+                Diagnostics.Assert(playerControllerRepositoryService.ActivePlayerController != null);
+                Diagnostics.Assert(playerControllerRepositoryService.ActivePlayerController.Empire != null);
+                ConstructionCost[] dissentionCost = null;
+                DepartmentOfTheTreasury departmentOfTheTreasury = playerControllerRepositoryService.ActivePlayerController.Empire.GetAgency<DepartmentOfTheTreasury>();
+                if (departmentOfTheTreasury != null)
                 {
-                    array = DepartmentOfTheInterior.GetDissentionCost(service.ActivePlayerController.Empire, this.Context as Village);
-                    flag = agency.CanAfford(array);
+                    dissentionCost = DepartmentOfTheInterior.GetDissentionCost(playerControllerRepositoryService.ActivePlayerController.Empire, this.Context as Village);
+                    canAfford = departmentOfTheTreasury.CanAfford(dissentionCost);
                 }
                 // With no treasury agency the cost stays null, the button is disabled, and the
                 // tooltip shows CannotAfford with no cost.
-                this.SpecialActionTransform.Enable = flag;
-                if (flag)
+                this.SpecialActionTransform.Enable = canAfford;
+                if (canAfford)
                 {
                     this.ChangeTooltip("SpecialActionDissent", null);
                 }
@@ -121,37 +121,37 @@ public class SpecialActionsPanel : GuiPanel
                 {
                     this.ChangeTooltip("SpecialActionDissent", "CannotAfford");
                 }
-                if (array != null)
+                if (dissentionCost != null)
                 {
-                    string text = GuiFormater.FormatCost(service.ActivePlayerController.Empire, array, false, 0, null);
-                    if (!string.IsNullOrEmpty(text))
+                    string formattedCost = GuiFormater.FormatCost(playerControllerRepositoryService.ActivePlayerController.Empire, dissentionCost, false, 0, null);
+                    if (!string.IsNullOrEmpty(formattedCost))
                     {
                         // ChangeTooltip rebuilds the text on every refresh, so "$Value" is present
                         // again each time. If the formatted cost is empty, the placeholder is left
                         // as it is.
-                        this.SpecialActionTooltip.Content = this.SpecialActionTooltip.Content.Replace("$Value", text);
+                        this.SpecialActionTooltip.Content = this.SpecialActionTooltip.Content.Replace("$Value", formattedCost);
                     }
                 }
             }
             if (this.Context is Army)
             {
-                bool flag2 = false;
-                IPlayerControllerRepositoryService service2 = base.Game.Services.GetService<IPlayerControllerRepositoryService>();
-                Diagnostics.Assert(service2 != null);
-                Diagnostics.Assert(service2.ActivePlayerController != null);
-                Diagnostics.Assert(service2.ActivePlayerController.Empire != null);
-                ConstructionCost[] array2 = null;
-                DepartmentOfTheTreasury agency2 = service2.ActivePlayerController.Empire.GetAgency<DepartmentOfTheTreasury>();
-                if (agency2 != null)
+                bool canAfford = false;
+                IPlayerControllerRepositoryService playerControllerRepositoryService = base.Game.Services.GetService<IPlayerControllerRepositoryService>();
+                Diagnostics.Assert(playerControllerRepositoryService != null);
+                Diagnostics.Assert(playerControllerRepositoryService.ActivePlayerController != null);
+                Diagnostics.Assert(playerControllerRepositoryService.ActivePlayerController.Empire != null);
+                ConstructionCost[] catspawCost = null;
+                DepartmentOfTheTreasury departmentOfTheTreasury = playerControllerRepositoryService.ActivePlayerController.Empire.GetAgency<DepartmentOfTheTreasury>();
+                if (departmentOfTheTreasury != null)
                 {
-                    array2 = DepartmentOfDefense.GetCatspawCost(service2.ActivePlayerController.Empire, this.Context as Army);
-                    flag2 = agency2.CanAfford(array2);
+                    catspawCost = DepartmentOfDefense.GetCatspawCost(playerControllerRepositoryService.ActivePlayerController.Empire, this.Context as Army);
+                    canAfford = departmentOfTheTreasury.CanAfford(catspawCost);
                 }
                 bool isInEncounter = (this.Context as Army).IsInEncounter;
                 // An army in an encounter cannot act even when the cost is affordable. The battle
                 // message takes precedence over the cost message.
-                this.SpecialActionTransform.Enable = (flag2 && !isInEncounter);
-                if (flag2 && !isInEncounter)
+                this.SpecialActionTransform.Enable = (canAfford && !isInEncounter);
+                if (canAfford && !isInEncounter)
                 {
                     this.ChangeTooltip("SpecialActionCatspaw", null);
                 }
@@ -163,18 +163,18 @@ public class SpecialActionsPanel : GuiPanel
                     }
                     else
                     {
-                        if (!flag2)
+                        if (!canAfford)
                         {
                             this.ChangeTooltip("SpecialActionCatspaw", "CannotAfford");
                         }
                     }
                 }
-                if (array2 != null)
+                if (catspawCost != null)
                 {
-                    string text2 = GuiFormater.FormatCost(service2.ActivePlayerController.Empire, array2, false, 0, null);
-                    if (!string.IsNullOrEmpty(text2))
+                    string formattedCost = GuiFormater.FormatCost(playerControllerRepositoryService.ActivePlayerController.Empire, catspawCost, false, 0, null);
+                    if (!string.IsNullOrEmpty(formattedCost))
                     {
-                        this.SpecialActionTooltip.Content = this.SpecialActionTooltip.Content.Replace("$Value", text2);
+                        this.SpecialActionTooltip.Content = this.SpecialActionTooltip.Content.Replace("$Value", formattedCost);
                     }
                 }
             }
