@@ -58,12 +58,12 @@ public class TechnologyPrerequisite : Prerequisite
         }
         // Tests original values, so temporary modifiers do not change whether the technology
         // counts as held.
-        bool flag = this.simulationPath.IsSimulationObjectValid(simulationObject, PathNavigatorSemantic.OriginalValue);
+        bool isValid = this.simulationPath.IsSimulationObjectValid(simulationObject, PathNavigatorSemantic.OriginalValue);
         if (base.Inverted)
         {
-            return !flag;
+            return !isValid;
         }
-        return flag;
+        return isValid;
     }
 
     /// <summary>
