@@ -55,18 +55,18 @@ public class TradableResource : Tradable, Cyrotor.Xml.Serialization.IXmlSerializ
 		if (database.TryGetValue(key, out tradableCategoryDefinition))
 		{
 			float unitPrice = Tradable.GetUnitPrice(tradableCategoryDefinition, default(float));
-			float num = Tradable.ApplySalesTaxes(unitPrice * quantity, transactionType, empire);
+			float price = Tradable.ApplySalesTaxes(unitPrice * quantity, transactionType, empire);
 			// Chosen by substring; a name containing both words gets only the luxury multiplier. A
 			// null empire throws here.
 			if (resourceName.ToString().Contains("Luxury"))
 			{
-				num *= empire.GetPropertyValue(SimulationProperties.MarketplaceLuxuryCostMultiplier);
+				price *= empire.GetPropertyValue(SimulationProperties.MarketplaceLuxuryCostMultiplier);
 			}
 			else if (resourceName.ToString().Contains("Strategic"))
 			{
-				num *= empire.GetPropertyValue(SimulationProperties.MarketplaceStrategicCostMultiplier);
+				price *= empire.GetPropertyValue(SimulationProperties.MarketplaceStrategicCostMultiplier);
 			}
-			return num;
+			return price;
 		}
 		return 0f;
 	}
@@ -77,9 +77,9 @@ public class TradableResource : Tradable, Cyrotor.Xml.Serialization.IXmlSerializ
 		{
 			throw new NullReferenceException("empire");
 		}
-		DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
+		DepartmentOfTheTreasury departmentOfTheTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
 		// False when the empire has no treasury or the transfer fails.
-		return agency != null && agency.TryTransferResources(empire, this.ResourceName, quantity);
+		return departmentOfTheTreasury != null && departmentOfTheTreasury.TryTransferResources(empire, this.ResourceName, quantity);
 	}
 
 	public override bool TryGetReferenceName(Empire empire, out string referenceName)
