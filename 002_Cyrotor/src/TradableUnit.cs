@@ -117,14 +117,14 @@ public class TradableUnit : Tradable, IXmlSerializable, ITradableWithOrigin
     /// </summary>
     public static float GetValue(Unit unit)
     {
-        float num = 0f;
-        float num2 = 0f;
-        if (UnitDesign.TryGetUnitPrice(unit.UnitDesign, out num2))
+        float unitValue = 0f;
+        float unitPrice = 0f;
+        if (UnitDesign.TryGetUnitPrice(unit.UnitDesign, out unitPrice))
         {
-            num += num2;
+            unitValue += unitPrice;
         }
-        num *= 1f + (float)unit.Level * Tradable.UnitLevelMultiplier;
-        return num;
+        unitValue *= 1f + (float)unit.Level * Tradable.UnitLevelMultiplier;
+        return unitValue;
     }
 
     /// <summary>
@@ -138,24 +138,24 @@ public class TradableUnit : Tradable, IXmlSerializable, ITradableWithOrigin
         {
             throw new NullReferenceException("empire");
         }
-        DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-        if (agency != null)
+        DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+        if (departmentOfTheInterior != null)
         {
-            IGameService service = Services.GetService<IGameService>();
-            if (service != null && service.Game != null)
+            IGameService gameService = Services.GetService<IGameService>();
+            if (gameService != null && gameService.Game != null)
             {
-                ITradeManagementService service2 = service.Game.Services.GetService<ITradeManagementService>();
-                if (service2 == null)
+                ITradeManagementService tradeManagementService = gameService.Game.Services.GetService<ITradeManagementService>();
+                if (tradeManagementService == null)
                 {
                     return false;
                 }
                 UnitDesign unitDesign = null;
-                DepartmentOfDefense agency2 = empire.GetAgency<DepartmentOfDefense>();
-                if (agency2 != null)
+                DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+                if (departmentOfDefense != null)
                 {
                     // Reuse a mercenary copy of the design this empire already holds, so repeat
                     // purchases do not register the design again.
-                    unitDesign = (from iterator in agency2.UnitDesignDatabase.GetAvailableUnitDesignsAsEnumerable()
+                    unitDesign = (from iterator in departmentOfDefense.UnitDesignDatabase.GetAvailableUnitDesignsAsEnumerable()
                     where iterator.Barcode == this.Barcode && iterator.Tags.Contains(ReadOnlyMercenary)
                     select iterator).FirstOrDefault<UnitDesign>();
                 }
@@ -164,16 +164,16 @@ public class TradableUnit : Tradable, IXmlSerializable, ITradableWithOrigin
                     // The design is registered hidden and tagged as mercenary, so it stays out of
                     // the empire's normal design list while still matching the lookup above next
                     // time.
-                    service2.TryRetrieveUnitDesign(this.Barcode, out unitDesign);
+                    tradeManagementService.TryRetrieveUnitDesign(this.Barcode, out unitDesign);
                     if (unitDesign != null)
                     {
-                        unitDesign = agency2.RegisterUnitDesign(unitDesign, DepartmentOfDefense.UnitDesignState.Hidden);
+                        unitDesign = departmentOfDefense.RegisterUnitDesign(unitDesign, DepartmentOfDefense.UnitDesignState.Hidden);
                         unitDesign.Barcode = this.Barcode;
                         unitDesign.Tags.AddTag(ReadOnlyMercenary);
                     }
                 }
                 Unit unit;
-                if (unitDesign != null && service2.TryRetrieveUnit(this.GameEntityGUID, out unit))
+                if (unitDesign != null && tradeManagementService.TryRetrieveUnit(this.GameEntityGUID, out unit))
                 {
                     Diagnostics.Assert(unit.UnitDesign.Barcode == unitDesign.Barcode);
                     // The unit is switched to the empire's own registered copy of the design.
@@ -181,7 +181,7 @@ public class TradableUnit : Tradable, IXmlSerializable, ITradableWithOrigin
                     unit.SimulationObject.Tags.AddTag(ReadOnlyMercenary);
                     // Without parameters the unit goes to the main city, which may be null; in
                     // that case nothing is added and false is returned.
-                    IGarrison garrison = agency.MainCity;
+                    IGarrison garrison = departmentOfTheInterior.MainCity;
                     if (parameters != null && 0 < parameters.Length)
                     {
                         garrison = (parameters[0] as IGarrison);
@@ -194,11 +194,11 @@ public class TradableUnit : Tradable, IXmlSerializable, ITradableWithOrigin
                     {
                         WorldPosition worldPosition = (WorldPosition)parameters[1];
                         GameEntityGUID gameEntityGUID = (GameEntityGUID)parameters[2];
-                        if (worldPosition.IsValid && gameEntityGUID.IsValid && agency2.CreateArmy(gameEntityGUID, null, worldPosition, out army, false, true))
+                        if (worldPosition.IsValid && gameEntityGUID.IsValid && departmentOfDefense.CreateArmy(gameEntityGUID, null, worldPosition, out army, false, true))
                         {
                             garrison = army;
-                            IWorldPositionningService service3 = service.Game.Services.GetService<IWorldPositionningService>();
-                            if (service3 != null && service3.IsWaterTile(army.WorldPosition) && !service3.IsFrozenWaterTile(army.WorldPosition))
+                            IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
+                            if (worldPositionningService != null && worldPositionningService.IsWaterTile(army.WorldPosition) && !worldPositionningService.IsFrozenWaterTile(army.WorldPosition))
                             {
                                 unit.SwitchToEmbarkedUnit(true);
                                 army.SetSails();
@@ -212,21 +212,21 @@ public class TradableUnit : Tradable, IXmlSerializable, ITradableWithOrigin
                     {
                         if (2 < parameters.Length)
                         {
-                            WorldPosition worldPosition2 = (WorldPosition)parameters[1];
-                            GameEntityGUID gameEntityGUID2 = (GameEntityGUID)parameters[2];
-                            if (worldPosition2.IsValid)
+                            WorldPosition worldPosition = (WorldPosition)parameters[1];
+                            GameEntityGUID gameEntityGUID = (GameEntityGUID)parameters[2];
+                            if (worldPosition.IsValid)
                             {
-                                if (gameEntityGUID2.IsValid)
+                                if (gameEntityGUID.IsValid)
                                 {
-                                    if (agency2.CreateArmy(gameEntityGUID2, null, worldPosition2, out army, false, true))
+                                    if (departmentOfDefense.CreateArmy(gameEntityGUID, null, worldPosition, out army, false, true))
                                     {
                                         garrison = army;
                                     }
                                 }
                                 else
                                 {
-                                    IWorldPositionningService service4 = service.Game.Services.GetService<IWorldPositionningService>();
-                                    garrison = service4.GetArmyAtPosition(worldPosition2);
+                                    IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
+                                    garrison = worldPositionningService.GetArmyAtPosition(worldPosition);
                                 }
                             }
                         }
@@ -245,23 +245,23 @@ public class TradableUnit : Tradable, IXmlSerializable, ITradableWithOrigin
                         if (army != null)
                         {
                             // A newly created army is named only after the unit is inside it.
-                            army.ClientLocalizedName = agency2.GenerateArmyClientLocalizedName(army);
+                            army.ClientLocalizedName = departmentOfDefense.GenerateArmyClientLocalizedName(army);
                         }
                         // Only a non-seafaring, non-settler unit marks that a land unit was built
                         // or purchased.
-                        if (!unitDesign.UnitBodyDefinition.Tags.Contains(DownloadableContent16.TagSeafaring) && !unitDesign.UnitBodyDefinition.Tags.Contains("Settler") && agency2 != null)
+                        if (!unitDesign.UnitBodyDefinition.Tags.Contains(DownloadableContent16.TagSeafaring) && !unitDesign.UnitBodyDefinition.Tags.Contains("Settler") && departmentOfDefense != null)
                         {
-                            agency2.LandUnitBuildOrPurchased = true;
+                            departmentOfDefense.LandUnitBuildOrPurchased = true;
                         }
-                        IGameEntityRepositoryService service5 = service.Game.Services.GetService<IGameEntityRepositoryService>();
-                        if (service5 != null)
+                        IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
+                        if (gameEntityRepositoryService != null)
                         {
-                            service5.Register(unit);
+                            gameEntityRepositoryService.Register(unit);
                             // Only a newly created army is registered here; an existing one
                             // already is.
                             if (garrison is Army && garrison == army)
                             {
-                                service5.Register(garrison);
+                                gameEntityRepositoryService.Register(garrison);
                                 army.SetSails();
                             }
                             SimulationObjectWrapper simulationObjectWrapper = garrison as SimulationObjectWrapper;
@@ -313,18 +313,18 @@ public class TradableUnit : Tradable, IXmlSerializable, ITradableWithOrigin
     /// </summary>
     private bool TryGetUnitDesign(Empire empire, out UnitDesign unitDesign)
     {
-        IGameService service = Services.GetService<IGameService>();
-        if (service != null && service.Game != null)
+        IGameService gameService = Services.GetService<IGameService>();
+        if (gameService != null && gameService.Game != null)
         {
-            ITradeManagementService service2 = service.Game.Services.GetService<ITradeManagementService>();
-            if (service2 != null && service2.TryRetrieveUnitDesign(this.Barcode, out unitDesign))
+            ITradeManagementService tradeManagementService = gameService.Game.Services.GetService<ITradeManagementService>();
+            if (tradeManagementService != null && tradeManagementService.TryRetrieveUnitDesign(this.Barcode, out unitDesign))
             {
                 return true;
             }
-            DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
-            if (agency != null)
+            DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+            if (departmentOfDefense != null)
             {
-                unitDesign = (from iterator in agency.UnitDesignDatabase.GetRegisteredUnitDesignsAsEnumerable()
+                unitDesign = (from iterator in departmentOfDefense.UnitDesignDatabase.GetRegisteredUnitDesignsAsEnumerable()
                 where iterator.Barcode == this.Barcode
                 select iterator).FirstOrDefault<UnitDesign>();
                 if (unitDesign != null)
