@@ -298,8 +298,8 @@ public class TradeRoutesModalPanel : GuiPlayerControllerModalPanel
         IEnumerable<Empire> empires = ((Game)this.Game).Empires.Where((Empire empire) => empire is MajorEmpire);
         foreach (Empire empire in empires)
         {
-            DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-            foreach (City city in agency.Cities)
+            DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+            foreach (City city in departmentOfTheInterior.Cities)
             {
                 this.guiTradeRoutesByOriginCity.Add(city, new List<GuiTradeRoute>());
                 for (int i = 0; i < city.TradeRoutes.Count; i++)
