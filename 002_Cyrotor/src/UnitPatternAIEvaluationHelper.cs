@@ -45,20 +45,20 @@ public class UnitPatternAIEvaluationHelper : AIHelper, IUnitPatternAIHelper, ISe
             unitTestResult.State = Cyrotor.Test.UnitTestResult.UnitTestState.Failed;
             return;
         }
-        IUnitPatternAIHelper service = AIScheduler.Services.GetService<IUnitPatternAIHelper>();
-        if (service == null)
+        IUnitPatternAIHelper unitPatternAIHelper = AIScheduler.Services.GetService<IUnitPatternAIHelper>();
+        if (unitPatternAIHelper == null)
         {
             unitTestResult.State = Cyrotor.Test.UnitTestResult.UnitTestState.Failed;
             return;
         }
-        List<AIUnitAffinityDefinition> unitPatternDefinitions = service.GetUnitPatternDefinitions();
+        List<AIUnitAffinityDefinition> unitPatternDefinitions = unitPatternAIHelper.GetUnitPatternDefinitions();
         for (int i = 0; i < game.Empires.Length; i++)
         {
             Empire empire = game.Empires[i];
-            DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
-            for (int j = 0; j < agency.Armies.Count; j++)
+            DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+            for (int j = 0; j < departmentOfDefense.Armies.Count; j++)
             {
-                Army army = agency.Armies[j];
+                Army army = departmentOfDefense.Armies[j];
                 foreach (Unit unit in army.Units)
                 {
                     AIUnitPatternDefinition definition;
@@ -67,7 +67,7 @@ public class UnitPatternAIEvaluationHelper : AIHelper, IUnitPatternAIHelper, ISe
                         // The cast assumes every definition is an AIUnitPatternDefinition; any
                         // other type throws InvalidCastException.
                         definition = (AIUnitPatternDefinition) affinityDefinition;
-                        float unitAffinity = service.ComputeUnitAffinity(unit, definition);
+                        float unitAffinity = unitPatternAIHelper.ComputeUnitAffinity(unit, definition);
                         Diagnostics.Log("[AIUnitPatternEvaluation] {0} Affinity to {1} : {2}", new object[] { unit.Name, definition.Name, unitAffinity });
                     }
                 }
@@ -84,7 +84,7 @@ public class UnitPatternAIEvaluationHelper : AIHelper, IUnitPatternAIHelper, ISe
                         foreach (AIUnitAffinityDefinition cityAffinityDefinition in unitPatternDefinitions)
                         {
                             AIUnitPatternDefinition cityPatternDefinition = (AIUnitPatternDefinition) cityAffinityDefinition;
-                            float unitAffinity = service.ComputeUnitAffinity(cityUnit, cityPatternDefinition);
+                            float unitAffinity = unitPatternAIHelper.ComputeUnitAffinity(cityUnit, cityPatternDefinition);
                             Diagnostics.Log("[AIUnitPatternEvaluation] {0} Affinity to {1} : {2}", new object[] { cityUnit.Name, cityPatternDefinition.Name, unitAffinity });
                         }
                     }
@@ -487,20 +487,20 @@ public class UnitPatternAIEvaluationHelper : AIHelper, IUnitPatternAIHelper, ISe
         // Each attribute's upper bound is read once from the registry at initialization and
         // registered alongside the per-unit values, so scoring formulas can scale attributes
         // against it. Health has no bound of its own here.
-        float maxAttri1 = Runtime.Registry.GetValue<float>(registryPath + "AIUnitAttributeAttack_MaxValue");
-        this.unitPatternDecisionMaker.Context.Register("AIUnitAttributeAttack_MaxValue", maxAttri1);
-        float maxAttri2 = Runtime.Registry.GetValue<float>(registryPath + "AIUnitAttributeDamage_MaxValue");
-        this.unitPatternDecisionMaker.Context.Register("AIUnitAttributeDamage_MaxValue", maxAttri2);
-        float maxAttri3 = Runtime.Registry.GetValue<float>(registryPath + "AIUnitAttributeDefense_MaxValue");
-        this.unitPatternDecisionMaker.Context.Register("AIUnitAttributeDefense_MaxValue", maxAttri3);
-        float maxAttri4 = Runtime.Registry.GetValue<float>(registryPath + "AIUnitAttributeMaxHealth_MaxValue");
-        this.unitPatternDecisionMaker.Context.Register("AIUnitAttributeMaxHealth_MaxValue", maxAttri4);
-        float maxAttri5 = Runtime.Registry.GetValue<float>(registryPath + "AIUnitAttributeInitiative_MaxValue");
-        this.unitPatternDecisionMaker.Context.Register("AIUnitAttributeInitiative_MaxValue", maxAttri5);
-        float maxAttri6 = Runtime.Registry.GetValue<float>(registryPath + "AIUnitAttributeMovement_MaxValue");
-        this.unitPatternDecisionMaker.Context.Register("AIUnitAttributeMovement_MaxValue", maxAttri6);
-        float maxAttri7 = Runtime.Registry.GetValue<float>(registryPath + "AIUnitAttributeRange_MaxValue");
-        this.unitPatternDecisionMaker.Context.Register("AIUnitAttributeRange_MaxValue", maxAttri7);
+        float attackMaxValue = Runtime.Registry.GetValue<float>(registryPath + "AIUnitAttributeAttack_MaxValue");
+        this.unitPatternDecisionMaker.Context.Register("AIUnitAttributeAttack_MaxValue", attackMaxValue);
+        float damageMaxValue = Runtime.Registry.GetValue<float>(registryPath + "AIUnitAttributeDamage_MaxValue");
+        this.unitPatternDecisionMaker.Context.Register("AIUnitAttributeDamage_MaxValue", damageMaxValue);
+        float defenseMaxValue = Runtime.Registry.GetValue<float>(registryPath + "AIUnitAttributeDefense_MaxValue");
+        this.unitPatternDecisionMaker.Context.Register("AIUnitAttributeDefense_MaxValue", defenseMaxValue);
+        float maxHealthMaxValue = Runtime.Registry.GetValue<float>(registryPath + "AIUnitAttributeMaxHealth_MaxValue");
+        this.unitPatternDecisionMaker.Context.Register("AIUnitAttributeMaxHealth_MaxValue", maxHealthMaxValue);
+        float initiativeMaxValue = Runtime.Registry.GetValue<float>(registryPath + "AIUnitAttributeInitiative_MaxValue");
+        this.unitPatternDecisionMaker.Context.Register("AIUnitAttributeInitiative_MaxValue", initiativeMaxValue);
+        float movementMaxValue = Runtime.Registry.GetValue<float>(registryPath + "AIUnitAttributeMovement_MaxValue");
+        this.unitPatternDecisionMaker.Context.Register("AIUnitAttributeMovement_MaxValue", movementMaxValue);
+        float rangeMaxValue = Runtime.Registry.GetValue<float>(registryPath + "AIUnitAttributeRange_MaxValue");
+        this.unitPatternDecisionMaker.Context.Register("AIUnitAttributeRange_MaxValue", rangeMaxValue);
     }
 
     private void InitializeUnitPatternDefinitions()
