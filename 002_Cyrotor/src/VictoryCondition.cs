@@ -95,12 +95,12 @@ public abstract class VictoryCondition : DatatableElement {
             if (this.compiledExpression == null) {
                 return false;
             }
-            object result = Interpreter.Execute(this.compiledExpression, context);
-            bool result2;
+            object interpretedValue = Interpreter.Execute(this.compiledExpression, context);
+            bool result;
             try {
                 // Convert.ChangeType accepts any IConvertible result, so numeric results count as
                 // true when non-zero.
-                result2 = (bool)System.Convert.ChangeType(result, typeof(bool));
+                result = (bool)System.Convert.ChangeType(interpretedValue, typeof(bool));
             } catch (Exception) {
                 // A failed conversion on an empty expression returns false without logging, so
                 // blank alerts stay silent.
@@ -109,9 +109,9 @@ public abstract class VictoryCondition : DatatableElement {
                         this.expression
                     });
                 }
-                result2 = false;
+                result = false;
             }
-            return result2;
+            return result;
         }
     }
     public class Progress {
@@ -169,21 +169,21 @@ public abstract class VictoryCondition : DatatableElement {
                 if (this.compiledExpression == null) {
                     return 0f;
                 }
-                object result = Interpreter.Execute(this.compiledExpression, context);
-                float result2;
+                object interpretedValue = Interpreter.Execute(this.compiledExpression, context);
+                float result;
                 try {
                     // Converting rather than casting lets integer or double results from the
                     // interpreter be used; a direct unbox to float would throw on them.
-                    result2 = (float)System.Convert.ChangeType(result, typeof(float));
+                    result = (float)System.Convert.ChangeType(interpretedValue, typeof(float));
                 } catch (Exception) {
                     if (!string.IsNullOrEmpty(this.expression)) {
                         Diagnostics.LogError("Expression does not evaluate to a float value (expression: '{0}').", new object[] {
                             this.expression
                         });
                     }
-                    result2 = 0f;
+                    result = 0f;
                 }
-                return result2;
+                return result;
             }
         }
     }
