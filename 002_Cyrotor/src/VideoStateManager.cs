@@ -92,10 +92,10 @@ public class VideoStateManager : Manager, IVideoStateService
                 if (cameraService != null)
                 {
                     Diagnostics.Assert(cameraService.Camera != null);
-                    FullScreenPostProcessEffectWithFadeOff component = cameraService.Camera.GetComponent<FullScreenPostProcessEffectWithFadeOff>();
-                    if (component != null)
+                    FullScreenPostProcessEffectWithFadeOff fadeEffect = cameraService.Camera.GetComponent<FullScreenPostProcessEffectWithFadeOff>();
+                    if (fadeEffect != null)
                     {
-                        component.Activate();
+                        fadeEffect.Activate();
                     }
                 }
             }
@@ -109,10 +109,10 @@ public class VideoStateManager : Manager, IVideoStateService
                 if (cameraService != null)
                 {
                     Diagnostics.Assert(cameraService.Camera != null);
-                    FullScreenPostProcessEffectWithFadeOff component = cameraService.Camera.GetComponent<FullScreenPostProcessEffectWithFadeOff>();
-                    if (component != null)
+                    FullScreenPostProcessEffectWithFadeOff fadeEffect = cameraService.Camera.GetComponent<FullScreenPostProcessEffectWithFadeOff>();
+                    if (fadeEffect != null)
                     {
-                        component.DeactivateAndFade();
+                        fadeEffect.DeactivateAndFade();
                     }
                 }
             }
