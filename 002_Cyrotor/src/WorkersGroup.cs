@@ -58,7 +58,7 @@ public class WorkersGroup : MonoBehaviour
     {
         // Workers at an index at or above this rounded limit are drawn as critical. For example, a
         // limit of 3.6 rounds to 4, so the fifth worker and later ones are critical.
-        int num = Mathf.RoundToInt(city.GetPropertyValue(SimulationProperties.PopulationEfficiencyLimit));
+        int efficiencyLimit = Mathf.RoundToInt(city.GetPropertyValue(SimulationProperties.PopulationEfficiencyLimit));
         this.WorkerType = workerType;
         this.workersDragPanel = dragPanel;
         this.ActiveHighlight.Visible = this.workersDragPanel.DragMoved;
@@ -77,8 +77,8 @@ public class WorkersGroup : MonoBehaviour
                 ageTransform.Alpha = 1f;
                 // Symbols can't be clicked while a drag is in progress.
                 ageTransform.Enable = !this.workersDragPanel.DragInProgress;
-                bool critical2 = i >= num;
-                ageTransform.GetComponent<WorkerSymbol>().RefreshContent(critical2, this.WorkerType, 0, critical, this);
+                bool isCritical = i >= efficiencyLimit;
+                ageTransform.GetComponent<WorkerSymbol>().RefreshContent(isCritical, this.WorkerType, 0, critical, this);
                 critical--;
             }
             else
