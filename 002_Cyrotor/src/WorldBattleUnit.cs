@@ -329,8 +329,8 @@ public class WorldBattleUnit : BaseWorldUnit<WorldBattlePawn>, IWorldBattleEvent
 
 	public void BuildHitInformation(WorldBattleUnit target, BattleEffectUpdateInstruction battleEffectInstruction)
 	{
-		WorldBattleUnit.HitInformation item = new WorldBattleUnit.HitInformation(this, target, battleEffectInstruction);
-		this.HitInformationGiven.Add(item);
+		WorldBattleUnit.HitInformation hitInformation = new WorldBattleUnit.HitInformation(this, target, battleEffectInstruction);
+		this.HitInformationGiven.Add(hitInformation);
 	}
 
 	public void BuildHitInformation(BattleActionAOEInstruction battleActionAOEInstruction)
@@ -416,9 +416,9 @@ public class WorldBattleUnit : BaseWorldUnit<WorldBattlePawn>, IWorldBattleEvent
 	[ToutePourrite]
 	private void InitializeGUI()
 	{
-		ICameraService service = Services.GetService<ICameraService>();
-		Diagnostics.Assert(service != null);
-		this.camera = service.Camera;
+		ICameraService cameraService = Services.GetService<ICameraService>();
+		Diagnostics.Assert(cameraService != null);
+		this.camera = cameraService.Camera;
 		this.SetupFactionColor();
 		if (this.SoclePrefab != null)
 		{
@@ -495,21 +495,21 @@ public class WorldBattleUnit : BaseWorldUnit<WorldBattlePawn>, IWorldBattleEvent
 	{
 		for (int i = 0; i < this.damageTaken.Count; i++)
 		{
-			Vector3 vector = Vector3.zero;
+			Vector3 labelOffset = Vector3.zero;
 			if (this.damageTaken[i].WorldOrientation != WorldOrientation.Undefined)
 			{
 				Quaternion q = this.damageTaken[i].WorldOrientation.ToQuaternion();
-				vector = q * Vector3.forward;
-				vector.Normalize();
+				labelOffset = q * Vector3.forward;
+				labelOffset.Normalize();
 				// The damage label is offset toward the attacker by 0.8 of a hex radius, and by
 				// half that for ranged hits.
-				vector *= Hexagon.One.Radius * 0.8f;
+				labelOffset *= Hexagon.One.Radius * 0.8f;
 				if (this.damageTaken[i].Ranged)
 				{
-					vector *= 0.5f;
+					labelOffset *= 0.5f;
 				}
 			}
-			Vector3 vector2 = this.camera.WorldToScreenPoint(base.gameObject.transform.position + vector);
+			Vector3 screenPosition = this.camera.WorldToScreenPoint(base.gameObject.transform.position + labelOffset);
 			GUI.depth = 5;
 			GUI.color = this.damageTaken[i].AttackerColor;
 			GUI.backgroundColor = this.damageTaken[i].AttackerColor;
@@ -517,7 +517,7 @@ public class WorldBattleUnit : BaseWorldUnit<WorldBattlePawn>, IWorldBattleEvent
 			int fontSize = GUI.skin.label.fontSize;
 			// The label font is enlarged by 1.2 and then restored, since GUI.skin is shared state.
 			GUI.skin.label.fontSize = (int)((float)fontSize * 1.2f);
-			GUI.Label(new Rect(vector2.x, (float)Screen.height - vector2.y, 50f, 20f), this.damageTaken[i].Damage.ToString());
+			GUI.Label(new Rect(screenPosition.x, (float)Screen.height - screenPosition.y, 50f, 20f), this.damageTaken[i].Damage.ToString());
 			GUI.depth = 0;
 			GUI.skin.label.fontSize = fontSize;
 		}
@@ -655,8 +655,8 @@ public class WorldBattleUnit : BaseWorldUnit<WorldBattlePawn>, IWorldBattleEvent
 		if (instruction.InstructionAction == SimulationDescriptorChangeInstruction.Action.Add)
 		{
 			this.EncounterUnit.AddDescriptor(instruction.DescriptorReference.Name, instruction.SilentInstruction);
-			IEventService service = Services.GetService<IEventService>();
-			service.Notify(new EventOnApplySimulationDescriptorChange(this, instruction));
+			IEventService eventService = Services.GetService<IEventService>();
+			eventService.Notify(new EventOnApplySimulationDescriptorChange(this, instruction));
 			return;
 		}
 		this.EncounterUnit.RemoveDescriptor(instruction.DescriptorReference.Name, instruction.SilentInstruction);
@@ -783,8 +783,8 @@ public class WorldBattleUnit : BaseWorldUnit<WorldBattlePawn>, IWorldBattleEvent
 			if (base.WorldPawns[i].IsAlive)
 			{
 				float time = (float)i * UnityEngine.Random.Range(0.05f, 0.1f);
-				WorldBattleEventPawnTriggerFlags item = new WorldBattleEventPawnTriggerFlags(base.WorldPawns[i], WorldPawnAnimatorConstraint.PawnTriggerFlags.Dying, time);
-				base.WorldPawns[i].Enqueue(item);
+				WorldBattleEventPawnTriggerFlags dyingEvent = new WorldBattleEventPawnTriggerFlags(base.WorldPawns[i], WorldPawnAnimatorConstraint.PawnTriggerFlags.Dying, time);
+				base.WorldPawns[i].Enqueue(dyingEvent);
 				base.WorldPawns[i].AnimatorConstraint.Death = true;
 				base.WorldPawns[i].AlterationController.NotifyEvent(Alteration.Events.AlterationDeathStart, new object[0]);
 			}
@@ -794,8 +794,8 @@ public class WorldBattleUnit : BaseWorldUnit<WorldBattlePawn>, IWorldBattleEvent
 		// Dead is set after UnitDie is raised, so handlers still see the unit as alive.
 		this.Dead = true;
 		this.isPerformingDeathSequence = false;
-		IEventService service = Services.GetService<IEventService>();
-		service.Notify(new EventWorldBattleUnitPerformDeath(this.Unit, killerUnit));
+		IEventService eventService = Services.GetService<IEventService>();
+		eventService.Notify(new EventWorldBattleUnitPerformDeath(this.Unit, killerUnit));
 	}
 
 	public void PostStateChange(Type type, params object[] parameters)
@@ -930,11 +930,11 @@ public class WorldBattleUnit : BaseWorldUnit<WorldBattlePawn>, IWorldBattleEvent
 		this.ReachablePositions = null;
 		this.isPerformingTargetingPhase = true;
 		this.CanShowItsTarget = true;
-		IGameService service = Services.GetService<IGameService>();
-		IPlayerControllerRepositoryService service2 = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
+		IGameService gameService = Services.GetService<IGameService>();
+		IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
 		// Targets are only shown for units of the active player's empire. Other players' units
 		// hide theirs.
-		if (service2.ActivePlayerController != null && service2.ActivePlayerController.Empire != null && service2.ActivePlayerController.Empire.Index != this.Unit.Garrison.Empire.Index)
+		if (playerControllerRepositoryService.ActivePlayerController != null && playerControllerRepositoryService.ActivePlayerController.Empire != null && playerControllerRepositoryService.ActivePlayerController.Empire.Index != this.Unit.Garrison.Empire.Index)
 		{
 			this.CanShowItsTarget = false;
 		}
@@ -1334,24 +1334,24 @@ public class WorldBattleUnit : BaseWorldUnit<WorldBattlePawn>, IWorldBattleEvent
 		if (instructionToAdd is SimulationPropertyChangeInstruction)
 		{
 			SimulationPropertyChangeInstruction simulationPropertyChangeInstruction = instructionToAdd as SimulationPropertyChangeInstruction;
-			SimulationPropertyChangeInstruction simulationPropertyChangeInstruction2 = null;
+			SimulationPropertyChangeInstruction matchingInstruction = null;
 			for (int i = 0; i < this.pendingSimulationInstructions.Count; i++)
 			{
 				if (this.pendingSimulationInstructions[i] is SimulationPropertyChangeInstruction)
 				{
-					SimulationPropertyChangeInstruction simulationPropertyChangeInstruction3 = this.pendingSimulationInstructions[i] as SimulationPropertyChangeInstruction;
-					if (simulationPropertyChangeInstruction3.UnitGUID == simulationPropertyChangeInstruction.UnitGUID && simulationPropertyChangeInstruction3.PropertyName == simulationPropertyChangeInstruction.PropertyName)
+					SimulationPropertyChangeInstruction pendingInstruction = this.pendingSimulationInstructions[i] as SimulationPropertyChangeInstruction;
+					if (pendingInstruction.UnitGUID == simulationPropertyChangeInstruction.UnitGUID && pendingInstruction.PropertyName == simulationPropertyChangeInstruction.PropertyName)
 					{
-						simulationPropertyChangeInstruction2 = simulationPropertyChangeInstruction3;
+						matchingInstruction = pendingInstruction;
 						break;
 					}
 				}
 			}
-			if (simulationPropertyChangeInstruction2 != null)
+			if (matchingInstruction != null)
 			{
 				// The pending entry keeps its place in the list and takes the newer value, so it
 				// is applied in its original order.
-				simulationPropertyChangeInstruction2.Value = simulationPropertyChangeInstruction.Value;
+				matchingInstruction.Value = simulationPropertyChangeInstruction.Value;
 			}
 			else
 			{
@@ -1366,22 +1366,22 @@ public class WorldBattleUnit : BaseWorldUnit<WorldBattlePawn>, IWorldBattleEvent
 				return false;
 			}
 			SimulationDescriptorChangeInstruction simulationDescriptorChangeInstruction = instructionToAdd as SimulationDescriptorChangeInstruction;
-			SimulationDescriptorChangeInstruction simulationDescriptorChangeInstruction2 = null;
+			SimulationDescriptorChangeInstruction opposingInstruction = null;
 			for (int j = 0; j < this.pendingSimulationInstructions.Count; j++)
 			{
 				if (this.pendingSimulationInstructions[j] is SimulationDescriptorChangeInstruction)
 				{
-					SimulationDescriptorChangeInstruction simulationDescriptorChangeInstruction3 = this.pendingSimulationInstructions[j] as SimulationDescriptorChangeInstruction;
-					if (simulationDescriptorChangeInstruction3.UnitGUID == simulationDescriptorChangeInstruction.UnitGUID && simulationDescriptorChangeInstruction3.DescriptorReference.Name == simulationDescriptorChangeInstruction.DescriptorReference.Name && simulationDescriptorChangeInstruction3.InstructionAction != simulationDescriptorChangeInstruction.InstructionAction)
+					SimulationDescriptorChangeInstruction pendingInstruction = this.pendingSimulationInstructions[j] as SimulationDescriptorChangeInstruction;
+					if (pendingInstruction.UnitGUID == simulationDescriptorChangeInstruction.UnitGUID && pendingInstruction.DescriptorReference.Name == simulationDescriptorChangeInstruction.DescriptorReference.Name && pendingInstruction.InstructionAction != simulationDescriptorChangeInstruction.InstructionAction)
 					{
-						simulationDescriptorChangeInstruction2 = simulationDescriptorChangeInstruction3;
+						opposingInstruction = pendingInstruction;
 						break;
 					}
 				}
 			}
-			if (simulationDescriptorChangeInstruction2 != null)
+			if (opposingInstruction != null)
 			{
-				this.pendingSimulationInstructions.Remove(simulationDescriptorChangeInstruction2);
+				this.pendingSimulationInstructions.Remove(opposingInstruction);
 			}
 			else
 			{
@@ -1546,19 +1546,19 @@ public class WorldBattleUnit : BaseWorldUnit<WorldBattlePawn>, IWorldBattleEvent
 	/// </summary>
 	private List<int> GetFreeFormationIndices()
 	{
-		List<int> list = new List<int>(base.WorldPawns.Length);
+		List<int> freeIndices = new List<int>(base.WorldPawns.Length);
 		for (int i = 0; i < base.WorldPawns.Length; i++)
 		{
-			list.Add(i);
+			freeIndices.Add(i);
 		}
 		for (int j = 0; j < base.WorldPawns.Length; j++)
 		{
 			if (base.WorldPawns[j].IsAlive)
 			{
-				list.Remove(base.WorldPawns[j].FormationIndex);
+				freeIndices.Remove(base.WorldPawns[j].FormationIndex);
 			}
 		}
-		return list;
+		return freeIndices;
 	}
 
 	private void OnMainActionsFinished()
@@ -1591,23 +1591,23 @@ public class WorldBattleUnit : BaseWorldUnit<WorldBattlePawn>, IWorldBattleEvent
 	{
 		if (pawnsToKillCount > 0)
 		{
-			List<WorldBattlePawn> list = new List<WorldBattlePawn>(base.WorldPawns.Length);
+			List<WorldBattlePawn> livingPawns = new List<WorldBattlePawn>(base.WorldPawns.Length);
 			for (int i = 0; i < base.WorldPawns.Length; i++)
 			{
 				if (base.WorldPawns[i].IsAlive)
 				{
-					list.Add(base.WorldPawns[i]);
+					livingPawns.Add(base.WorldPawns[i]);
 				}
 			}
 			// Front-row pawns are sorted first (true compares above false with the operands
 			// reversed), so losses empty the front line before the rear.
-			list.Sort((WorldBattlePawn left, WorldBattlePawn right) => this.WorldFormation.WorldFormationPositions[right.FormationIndex].IsFront.CompareTo(this.WorldFormation.WorldFormationPositions[left.FormationIndex].IsFront));
+			livingPawns.Sort((WorldBattlePawn left, WorldBattlePawn right) => this.WorldFormation.WorldFormationPositions[right.FormationIndex].IsFront.CompareTo(this.WorldFormation.WorldFormationPositions[left.FormationIndex].IsFront));
 			// The count is capped at the number of living pawns, so an excess request cannot index
 			// past the list.
-			pawnsToKillCount = Mathf.Min(pawnsToKillCount, list.Count);
+			pawnsToKillCount = Mathf.Min(pawnsToKillCount, livingPawns.Count);
 			for (int j = 0; j < pawnsToKillCount; j++)
 			{
-				WorldBattlePawn worldBattlePawn = list[j];
+				WorldBattlePawn worldBattlePawn = livingPawns[j];
 				if (instantKill)
 				{
 					worldBattlePawn.AnimatorConstraint.Death = true;
@@ -1616,8 +1616,8 @@ public class WorldBattleUnit : BaseWorldUnit<WorldBattlePawn>, IWorldBattleEvent
 				else
 				{
 					float time = (float)j * UnityEngine.Random.Range(0.05f, 0.1f);
-					WorldBattleEventPawnTriggerFlags item = new WorldBattleEventPawnTriggerFlags(worldBattlePawn, WorldPawnAnimatorConstraint.PawnTriggerFlags.Dying, time);
-					worldBattlePawn.Enqueue(item);
+					WorldBattleEventPawnTriggerFlags dyingEvent = new WorldBattleEventPawnTriggerFlags(worldBattlePawn, WorldPawnAnimatorConstraint.PawnTriggerFlags.Dying, time);
+					worldBattlePawn.Enqueue(dyingEvent);
 					worldBattlePawn.AnimatorConstraint.Death = true;
 					worldBattlePawn.AlterationController.NotifyEvent(Alteration.Events.AlterationDeathStart, new object[0]);
 				}
@@ -1682,25 +1682,25 @@ public class WorldBattleUnit : BaseWorldUnit<WorldBattlePawn>, IWorldBattleEvent
 	{
 		if (pawnsToResurrectCount > 0)
 		{
-			List<WorldBattlePawn> list = new List<WorldBattlePawn>(base.WorldPawns.Length);
+			List<WorldBattlePawn> deadPawns = new List<WorldBattlePawn>(base.WorldPawns.Length);
 			for (int i = 0; i < base.WorldPawns.Length; i++)
 			{
 				if (base.WorldPawns[i].AnimatorConstraint.Death)
 				{
-					list.Add(base.WorldPawns[i]);
+					deadPawns.Add(base.WorldPawns[i]);
 				}
 			}
 			// Inactive pawns sort ahead of active ones (false before true), so hidden dead pawns
 			// are brought back first.
-			list.Sort((WorldBattlePawn left, WorldBattlePawn right) => left.gameObject.activeSelf.CompareTo(right.gameObject.activeSelf));
-			pawnsToResurrectCount = Mathf.Min(pawnsToResurrectCount, list.Count);
+			deadPawns.Sort((WorldBattlePawn left, WorldBattlePawn right) => left.gameObject.activeSelf.CompareTo(right.gameObject.activeSelf));
+			pawnsToResurrectCount = Mathf.Min(pawnsToResurrectCount, deadPawns.Count);
 			List<int> freeFormationIndices = this.GetFreeFormationIndices();
 			// Each revived pawn takes a free formation slot, so there must be at least as many
 			// free slots as pawns revived.
 			Diagnostics.Assert(freeFormationIndices.Count >= pawnsToResurrectCount);
 			for (int j = 0; j < pawnsToResurrectCount; j++)
 			{
-				WorldBattlePawn worldBattlePawn = list[j];
+				WorldBattlePawn worldBattlePawn = deadPawns[j];
 				// Slots are consumed from the front of the free list, so pawns fill the lowest
 				// free formation indices in order.
 				worldBattlePawn.PerformResurrection(freeFormationIndices[0], (Vector3)this.WorldFormation.WorldFormationPositions[freeFormationIndices[0]]);
@@ -1941,13 +1941,13 @@ public class WorldBattleUnit : BaseWorldUnit<WorldBattlePawn>, IWorldBattleEvent
 
 		public void AddHitInformation(WorldBattleUnit unit, WorldBattleUnit.HitInformation hitInformation)
 		{
-			List<WorldBattleUnit.HitInformation> list = null;
-			if (!this.hitInformationByUnits.TryGetValue(unit, out list))
+			List<WorldBattleUnit.HitInformation> hitInformations = null;
+			if (!this.hitInformationByUnits.TryGetValue(unit, out hitInformations))
 			{
-				list = new List<WorldBattleUnit.HitInformation>();
-				this.hitInformationByUnits.Add(unit, list);
+				hitInformations = new List<WorldBattleUnit.HitInformation>();
+				this.hitInformationByUnits.Add(unit, hitInformations);
 			}
-			list.Add(hitInformation);
+			hitInformations.Add(hitInformation);
 		}
 
 		/// <summary>
