@@ -15,14 +15,14 @@ public class WorldBattleUnitState_Attack : WorldBattleUnitState
 {
 	public WorldBattleUnitState_Attack(WorldBattleUnit battleUnit) : base(battleUnit)
 	{
-		IGameService service = Services.GetService<IGameService>();
-		this.worldPositionningService = service.Game.Services.GetService<IWorldPositionningService>();
+		IGameService gameService = Services.GetService<IGameService>();
+		this.worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
 		Diagnostics.Assert(this.worldPositionningService != null, "Failed to retrieve the world positionning service.");
 		this.positionService = null;
-		IViewService service2 = Services.GetService<IViewService>();
-		if (service2 != null && service2.CurrentView != null)
+		IViewService viewService = Services.GetService<IViewService>();
+		if (viewService != null && viewService.CurrentView != null)
 		{
-			WorldView worldView = service2.CurrentView as WorldView;
+			WorldView worldView = viewService.CurrentView as WorldView;
 			if (worldView != null)
 			{
 				this.positionService = worldView.CurrentWorldViewTechnique.Services.GetService<IGlobalPositionningService>();
@@ -65,29 +65,29 @@ public class WorldBattleUnitState_Attack : WorldBattleUnitState
 		{
 			this.BattleUnit.SetTarget(this.BattleUnit.TargetCurrent);
 		}
-		bool flag = this.BattleUnit.Unit.UnitDesign.CheckAgainstTag("BattleSideUnit");
+		bool isBattleSideUnit = this.BattleUnit.Unit.UnitDesign.CheckAgainstTag("BattleSideUnit");
 		WorldOrientation orientation = this.worldPositionningService.GetOrientation(this.BattleUnit.WorldPosition, this.Target.WorldPosition);
 		bool isRanged = this.AttackInstruction.IsRanged;
 		// Same empire means the attack is not hostile, and the pawns invoke instead of striking;
 		// mind control flips this.
-		bool flag2 = this.Target.Unit.Garrison.Empire == this.BattleUnit.Unit.Garrison.Empire;
-		float propertyValue = this.BattleUnit.EncounterUnit.GetPropertyValue(SimulationProperties.MindControlCounter);
-		if (propertyValue > 0f)
+		bool isFriendlyTarget = this.Target.Unit.Garrison.Empire == this.BattleUnit.Unit.Garrison.Empire;
+		float mindControlCounter = this.BattleUnit.EncounterUnit.GetPropertyValue(SimulationProperties.MindControlCounter);
+		if (mindControlCounter > 0f)
 		{
-			flag2 = !flag2;
+			isFriendlyTarget = !isFriendlyTarget;
 		}
 		// A melee attack, or any attack on an adjacent tile (distance 1 or less), counts as close
 		// range.
-		bool flag3 = !isRanged;
+		bool isCloseRange = !isRanged;
 		int distance = this.worldPositionningService.GetDistance(this.BattleUnit.WorldPosition, this.Target.WorldPosition);
 		if (distance <= 1)
 		{
-			flag3 = true;
+			isCloseRange = true;
 		}
 		WorldFormation worldFormation;
 		// Offense formation only for hostile close-range attacks by units without the side tag;
 		// the rest keep the normal formation.
-		if (flag2 || (isRanged && !flag3) || flag)
+		if (isFriendlyTarget || (isRanged && !isCloseRange) || isBattleSideUnit)
 		{
 			worldFormation = WorldFormation.GetFormation(orientation, this.BattleUnit.WorldPawns.Length, WorldFormation.WorldFormationType.Normal);
 		}
@@ -95,8 +95,8 @@ public class WorldBattleUnitState_Attack : WorldBattleUnitState
 		{
 			worldFormation = WorldFormation.GetFormation(orientation, this.BattleUnit.WorldPawns.Length, WorldFormation.WorldFormationType.Offense);
 		}
-		bool flag4 = this.BattleUnit.EncounterUnit.UnitDuplicatedSimulationObject.Tags.Contains(DownloadableContent16.UnitAbilitySubmersible);
-		bool flag5 = flag4 && this.BattleUnit.EncounterUnit.UnitDuplicatedSimulationObject.Tags.Contains(DownloadableContent16.UnitActionAbilitySubmerged);
+		bool isSubmersible = this.BattleUnit.EncounterUnit.UnitDuplicatedSimulationObject.Tags.Contains(DownloadableContent16.UnitAbilitySubmersible);
+		bool isSubmerged = isSubmersible && this.BattleUnit.EncounterUnit.UnitDuplicatedSimulationObject.Tags.Contains(DownloadableContent16.UnitActionAbilitySubmerged);
 		// A new formation is applied only when it differs and the unit's CanUpdateFormation value
 		// rounds to at least 1.
 		if (this.BattleUnit.WorldFormation != worldFormation && Mathf.RoundToInt(this.BattleUnit.EncounterUnit.GetPropertyValue(SimulationProperties.CanUpdateFormation)) > 0)
@@ -108,20 +108,20 @@ public class WorldBattleUnitState_Attack : WorldBattleUnitState
 			{
 				if (this.BattleUnit.WorldPawns[i].IsAlive)
 				{
-					float num = WorldBattleEventWarMove.DefaultDuration;
+					float moveDuration = WorldBattleEventWarMove.DefaultDuration;
 					if (this.BattleUnit.SpeedScaleFactor > 0f)
 					{
-						num /= this.BattleUnit.SpeedScaleFactor;
+						moveDuration /= this.BattleUnit.SpeedScaleFactor;
 					}
 					// Side-attacking units turn each pawn 90 degrees to whichever side of the
 					// target direction its current facing is nearer, and tell the animator which
 					// side it is.
-					if (flag)
+					if (isBattleSideUnit)
 					{
 						// Facing in orientation steps: the offset is in degrees and each step is
 						// 60, so an offset of 90 adds 1 step through integer division.
-						float num2 = (int)this.BattleUnit.WorldOrientation + this.BattleUnit.WorldPawns[i].OrientationOffset / 60;
-						if (Mathf.Abs(num2 - ((int)orientation + 1.5f)) < Mathf.Abs(num2 - ((int)orientation - 1.5f)))
+						float facingSteps = (int)this.BattleUnit.WorldOrientation + this.BattleUnit.WorldPawns[i].OrientationOffset / 60;
+						if (Mathf.Abs(facingSteps - ((int)orientation + 1.5f)) < Mathf.Abs(facingSteps - ((int)orientation - 1.5f)))
 						{
 							this.BattleUnit.WorldPawns[i].OrientationOffset = 90;
 							this.BattleUnit.WorldPawns[i].Animator.SetBool("AttackSideLeft", false);
@@ -133,30 +133,30 @@ public class WorldBattleUnitState_Attack : WorldBattleUnitState
 						}
 					}
 					// A submersible unit that is not submerged clears the animator's Sub flag.
-					if (flag4 && !flag5 && this.BattleUnit.WorldPawns[i].Animator != null)
+					if (isSubmersible && !isSubmerged && this.BattleUnit.WorldPawns[i].Animator != null)
 					{
-						this.BattleUnit.WorldPawns[i].Animator.SetBool("Sub", flag5);
+						this.BattleUnit.WorldPawns[i].Animator.SetBool("Sub", isSubmerged);
 					}
-					WorldBattleEventWarMove battleEvent = new WorldBattleEventWarMove(this.BattleUnit.WorldPawns[i], this.BattleUnit.WorldFormation.WorldFormationPositions[this.BattleUnit.WorldPawns[i].FormationIndex], orientation, num, this.BattleUnit.SpeedScaleFactor);
+					WorldBattleEventWarMove battleEvent = new WorldBattleEventWarMove(this.BattleUnit.WorldPawns[i], this.BattleUnit.WorldFormation.WorldFormationPositions[this.BattleUnit.WorldPawns[i].FormationIndex], orientation, moveDuration, this.BattleUnit.SpeedScaleFactor);
 					this.BattleUnit.WorldPawns[i].Enqueue(battleEvent);
 				}
 			}
 		}
-		else if (this.BattleUnit.FillFormationFrontPositions(this.BattleUnit.WorldFormation) || flag)
+		else if (this.BattleUnit.FillFormationFrontPositions(this.BattleUnit.WorldFormation) || isBattleSideUnit)
 		{
 			for (int j = 0; j < this.BattleUnit.WorldPawns.Length; j++)
 			{
 				if (this.BattleUnit.WorldPawns[j].IsAlive)
 				{
-					float num3 = WorldBattleEventWarMove.DefaultDuration;
+					float moveDuration = WorldBattleEventWarMove.DefaultDuration;
 					if (this.BattleUnit.SpeedScaleFactor > 0f)
 					{
-						num3 /= this.BattleUnit.SpeedScaleFactor;
+						moveDuration /= this.BattleUnit.SpeedScaleFactor;
 					}
-					if (flag)
+					if (isBattleSideUnit)
 					{
-						float num4 = (int)this.BattleUnit.WorldOrientation + this.BattleUnit.WorldPawns[j].OrientationOffset / 60;
-						if (Mathf.Abs(num4 - ((int)orientation + 1.5f)) < Mathf.Abs(num4 - ((int)orientation - 1.5f)))
+						float facingSteps = (int)this.BattleUnit.WorldOrientation + this.BattleUnit.WorldPawns[j].OrientationOffset / 60;
+						if (Mathf.Abs(facingSteps - ((int)orientation + 1.5f)) < Mathf.Abs(facingSteps - ((int)orientation - 1.5f)))
 						{
 							this.BattleUnit.WorldPawns[j].OrientationOffset = 90;
 							this.BattleUnit.WorldPawns[j].Animator.SetBool("AttackSideLeft", false);
@@ -167,19 +167,19 @@ public class WorldBattleUnitState_Attack : WorldBattleUnitState
 							this.BattleUnit.WorldPawns[j].Animator.SetBool("AttackSideLeft", true);
 						}
 					}
-					if (flag4 && !flag5 && this.BattleUnit.WorldPawns[j].Animator != null)
+					if (isSubmersible && !isSubmerged && this.BattleUnit.WorldPawns[j].Animator != null)
 					{
-						this.BattleUnit.WorldPawns[j].Animator.SetBool("Sub", flag5);
+						this.BattleUnit.WorldPawns[j].Animator.SetBool("Sub", isSubmerged);
 					}
-					WorldBattleEventWarMove battleEvent2 = new WorldBattleEventWarMove(this.BattleUnit.WorldPawns[j], this.BattleUnit.WorldFormation.WorldFormationPositions[this.BattleUnit.WorldPawns[j].FormationIndex], orientation, num3, this.BattleUnit.SpeedScaleFactor);
-					this.BattleUnit.WorldPawns[j].Enqueue(battleEvent2);
+					WorldBattleEventWarMove battleEvent = new WorldBattleEventWarMove(this.BattleUnit.WorldPawns[j], this.BattleUnit.WorldFormation.WorldFormationPositions[this.BattleUnit.WorldPawns[j].FormationIndex], orientation, moveDuration, this.BattleUnit.SpeedScaleFactor);
+					this.BattleUnit.WorldPawns[j].Enqueue(battleEvent);
 				}
 			}
 		}
 		// Set after the loops, which read the previous orientation to choose each pawn's side.
 		this.BattleUnit.WorldOrientation = orientation;
-		List<BattleActionData_Projectile> list = new List<BattleActionData_Projectile>();
-		if (isRanged || flag2)
+		List<BattleActionData_Projectile> projectiles = new List<BattleActionData_Projectile>();
+		if (isRanged || isFriendlyTarget)
 		{
 			if (this.AttackInstruction.UnitActionsInstructions != null && this.AttackInstruction.UnitActionsInstructions.Count > 0)
 			{
@@ -188,20 +188,20 @@ public class WorldBattleUnitState_Attack : WorldBattleUnitState
 					UnitActionInstruction.UnitActionInstructions unitActionInstructions = this.AttackInstruction.UnitActionsInstructions[k];
 					if (unitActionInstructions.BattleAction != null)
 					{
-						list.AddRange(this.AttackInstruction.UnitActionsInstructions[k].BattleAction.GetData<BattleActionData_Projectile>());
+						projectiles.AddRange(this.AttackInstruction.UnitActionsInstructions[k].BattleAction.GetData<BattleActionData_Projectile>());
 					}
 				}
 				// Only projectiles valid for the actual range are kept; an empty result is logged,
 				// and the attack still goes ahead.
-				if (list.Count > 0)
+				if (projectiles.Count > 0)
 				{
 					BattleActionData_Projectile.RangeRestrictionType rangeType = BattleActionData_Projectile.RangeRestrictionType.LongRange;
-					if (flag3)
+					if (isCloseRange)
 					{
 						rangeType = BattleActionData_Projectile.RangeRestrictionType.CloseRange;
 					}
-					list.RemoveAll((BattleActionData_Projectile match) => !match.IsValidForRangeType(rangeType));
-					if (list.Count == 0)
+					projectiles.RemoveAll((BattleActionData_Projectile match) => !match.IsValidForRangeType(rangeType));
+					if (projectiles.Count == 0)
 					{
 						Diagnostics.LogError(string.Concat(new string[]
 						{
@@ -220,25 +220,25 @@ public class WorldBattleUnitState_Attack : WorldBattleUnitState
 			{
 				// Ranged attacks at long range and non-hostile invokes use every living pawn;
 				// otherwise only front-row pawns attack.
-				if (isRanged && !flag3 || this.BattleUnit.WorldFormation.WorldFormationPositions[this.BattleUnit.WorldPawns[l].FormationIndex].IsFront || flag2)
+				if (isRanged && !isCloseRange || this.BattleUnit.WorldFormation.WorldFormationPositions[this.BattleUnit.WorldPawns[l].FormationIndex].IsFront || isFriendlyTarget)
 				{
 					WorldPawnAnimatorConstraint.PawnFlags pawnFlags = WorldPawnAnimatorConstraint.PawnFlags.Attack;
-					if (flag2)
+					if (isFriendlyTarget)
 					{
 						pawnFlags = WorldPawnAnimatorConstraint.PawnFlags.Invoke;
-						this.BattleUnit.WorldPawns[l].OnRangedAttackStart(list);
+						this.BattleUnit.WorldPawns[l].OnRangedAttackStart(projectiles);
 					}
 					else if (isRanged)
 					{
-						if (!flag3)
+						if (!isCloseRange)
 						{
 							pawnFlags |= WorldPawnAnimatorConstraint.PawnFlags.Distance;
 						}
-						this.BattleUnit.WorldPawns[l].OnRangedAttackStart(list);
+						this.BattleUnit.WorldPawns[l].OnRangedAttackStart(projectiles);
 					}
 					float delay = UnityEngine.Random.Range(0f, 0.2f);
-					WorldBattleEventPawnFlags battleEvent3 = new WorldBattleEventPawnFlags(this.BattleUnit.WorldPawns[l], pawnFlags, delay);
-					this.BattleUnit.WorldPawns[l].Enqueue(battleEvent3);
+					WorldBattleEventPawnFlags battleEvent = new WorldBattleEventPawnFlags(this.BattleUnit.WorldPawns[l], pawnFlags, delay);
+					this.BattleUnit.WorldPawns[l].Enqueue(battleEvent);
 					// Each attacking pawn is counted and subscribed; the state ends when the count
 					// reaches zero.
 					this.attackingPawnsCount++;
@@ -247,8 +247,8 @@ public class WorldBattleUnitState_Attack : WorldBattleUnitState
 				else
 				{
 					// Pawns not attacking take a reserve pose and are not counted.
-					WorldBattleEventPawnFlags battleEvent4 = new WorldBattleEventPawnFlags(this.BattleUnit.WorldPawns[l], WorldPawnAnimatorConstraint.PawnFlags.Reserve | WorldPawnAnimatorConstraint.PawnFlags.AirDefense, 0f);
-					this.BattleUnit.WorldPawns[l].Enqueue(battleEvent4);
+					WorldBattleEventPawnFlags battleEvent = new WorldBattleEventPawnFlags(this.BattleUnit.WorldPawns[l], WorldPawnAnimatorConstraint.PawnFlags.Reserve | WorldPawnAnimatorConstraint.PawnFlags.AirDefense, 0f);
+					this.BattleUnit.WorldPawns[l].Enqueue(battleEvent);
 				}
 			}
 		}
@@ -278,9 +278,9 @@ public class WorldBattleUnitState_Attack : WorldBattleUnitState
 	{
 		base.Run();
 		double time = Game.Time;
-		double num = time - this.startTime;
+		double elapsedTime = time - this.startTime;
 		// Timeout path: unsubscribe the living pawns that have not finished yet, then go to idle.
-		if (num >= (double)this.Duration)
+		if (elapsedTime >= (double)this.Duration)
 		{
 			for (int i = 0; i < this.BattleUnit.WorldPawns.Length; i++)
 			{
@@ -299,26 +299,26 @@ public class WorldBattleUnitState_Attack : WorldBattleUnitState
 	/// </summary>
 	private void ComputeAltitudeDifference()
 	{
-		Vector3 absoluteWorldPosition2D = this.positionService.GetAbsoluteWorldPosition2D(this.BattleUnit.WorldPosition);
-		Vector3 absoluteWorldPosition2D2 = this.positionService.GetAbsoluteWorldPosition2D(this.Target.WorldPosition);
-		float altitudeFromAbsoluteWorldPosition = this.positionService.GetAltitudeFromAbsoluteWorldPosition(absoluteWorldPosition2D);
-		float altitudeFromAbsoluteWorldPosition2 = this.positionService.GetAltitudeFromAbsoluteWorldPosition(absoluteWorldPosition2D2);
-		float num = altitudeFromAbsoluteWorldPosition - altitudeFromAbsoluteWorldPosition2;
-		if (num != 0f)
+		Vector3 unitPosition2D = this.positionService.GetAbsoluteWorldPosition2D(this.BattleUnit.WorldPosition);
+		Vector3 targetPosition2D = this.positionService.GetAbsoluteWorldPosition2D(this.Target.WorldPosition);
+		float unitAltitude = this.positionService.GetAltitudeFromAbsoluteWorldPosition(unitPosition2D);
+		float targetAltitude = this.positionService.GetAltitudeFromAbsoluteWorldPosition(targetPosition2D);
+		float altitudeDifference = unitAltitude - targetAltitude;
+		if (altitudeDifference != 0f)
 		{
-			if (num > 0f)
+			if (altitudeDifference > 0f)
 			{
 				this.highestUnit = this.BattleUnit;
 			}
 			else
 			{
-				num = -num;
+				altitudeDifference = -altitudeDifference;
 				this.highestUnit = this.Target;
 			}
 			this.highestUnit.AlterationController.NotifyEvent(Alteration_UnitStatChange.EventAltitude, new object[]
 			{
 				true,
-				num
+				altitudeDifference
 			});
 		}
 	}
