@@ -13,16 +13,16 @@ public static class WorldOrientationExtension
 		{
 			return WorldOrientation.Undefined;
 		}
-		int num = (int)other - (int)worldOrientation;
-		if (Math.Abs(num) == 3)
+		int orientationDelta = (int)other - (int)worldOrientation;
+		if (Math.Abs(orientationDelta) == 3)
 		{
 			return (WorldOrientation)(((int)worldOrientation + 3) % 6);
 		}
-		if (num > 3)
+		if (orientationDelta > 3)
 		{
 			return (WorldOrientation)(((int)worldOrientation + 5) % 6);
 		}
-		if (num < -3 || num > 0)
+		if (orientationDelta < -3 || orientationDelta > 0)
 		{
 			return (WorldOrientation)(((int)worldOrientation + 1) % 6);
 		}
@@ -39,20 +39,20 @@ public static class WorldOrientationExtension
 		{
 			return 0;
 		}
-		int num = (int)other - (int)worldOrientation;
-		if (Math.Abs(num) == 3)
+		int orientationDelta = (int)other - (int)worldOrientation;
+		if (Math.Abs(orientationDelta) == 3)
 		{
 			return 3;
 		}
-		if (num > 3)
+		if (orientationDelta > 3)
 		{
-			return num - 6;
+			return orientationDelta - 6;
 		}
-		if (num < -3 || num > 0)
+		if (orientationDelta < -3 || orientationDelta > 0)
 		{
-			return (6 + num) % 6;
+			return (6 + orientationDelta) % 6;
 		}
-		return num;
+		return orientationDelta;
 	}
 
 	public static Quaternion ToQuaternion(this WorldOrientation worldOrientation)
