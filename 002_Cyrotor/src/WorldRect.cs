@@ -192,17 +192,17 @@ public class WorldRect : IPathfindingArea, IWorldArea
 
         // Every border tile is paired with every outer ring tile at distance 1. A corner tile can
         // pair with several outer tiles, so one border tile may appear in many transitions.
-        for (int index1 = 0; index1 < borderTiles.Length; ++index1)
+        for (int borderIndex = 0; borderIndex < borderTiles.Length; ++borderIndex)
         {
-            for (int index2 = 0; index2 < borderTilesOfNeighbourTiles.Length; ++index2)
+            for (int outerIndex = 0; outerIndex < borderTilesOfNeighbourTiles.Length; ++outerIndex)
             {
                 // Distance wraps across the column edge when the world is cyclic, so transitions
                 // can cross the seam.
-                bool isNeighbour = WorldPosition.GetDistance(borderTiles[index1], borderTilesOfNeighbourTiles[index2], worldParameters.IsCyclicWorld, worldParameters.Columns) == 1;
+                bool isNeighbour = WorldPosition.GetDistance(borderTiles[borderIndex], borderTilesOfNeighbourTiles[outerIndex], worldParameters.IsCyclicWorld, worldParameters.Columns) == 1;
 
                 if (isNeighbour)
                 {
-                    var newTransition = new WorldPosition[] { borderTiles[index1], borderTilesOfNeighbourTiles[index2] };
+                    var newTransition = new WorldPosition[] { borderTiles[borderIndex], borderTilesOfNeighbourTiles[outerIndex] };
 
                     // Duplicates are removed by a linear scan, so the overall cost grows with the
                     // square of the transition count.
