@@ -120,18 +120,18 @@ public class ResourceConverterDefinition : Cyrotor.Unity.Framework.IDatatableEle
 			/// </summary>
 			public float GetValue(Cyrotor.Unity.Simulation.Advanced.InterpreterContext interpreterContext)
 			{
-				object obj = Cyrotor.Unity.Simulation.Advanced.Interpreter.Execute(this.interpreterTokens, interpreterContext);
+				object interpretedValue = Cyrotor.Unity.Simulation.Advanced.Interpreter.Execute(this.interpreterTokens, interpreterContext);
 				
-				float num;
+				float parsedValue;
 				// The interpreter may return a numeric string; it is parsed with the invariant
 				// culture so "1.5" reads as 1.5 on any locale, not 15 or a failure.
-				if (obj is string && float.TryParse((string)obj, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out num))
+				if (interpretedValue is string && float.TryParse((string)interpretedValue, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out parsedValue))
 				{
-					obj = num;
+					interpretedValue = parsedValue;
 				}
 				// An int or double result also lands here and returns 0, because only a boxed
 				// float passes this check.
-				if (obj == null || !(obj is float))
+				if (interpretedValue == null || !(interpretedValue is float))
 				{
 					Cyrotor.Diagnostics.LogWarning("The interpreter has return a null value. InitialValue={0}.", new object[]
 					{
@@ -139,7 +139,7 @@ public class ResourceConverterDefinition : Cyrotor.Unity.Framework.IDatatableEle
 					});
 					return 0f;
 				}
-				return (float)obj;
+				return (float)interpretedValue;
 			}
 
 			/// <summary>
