@@ -36,15 +36,15 @@ public class AIItemData
 
 	public void SetResearched(int empireIndex, bool isResearched)
 	{
-		int num = 1 << (empireIndex & 31);
+		int empireBit = 1 << (empireIndex & 31);
 		if (isResearched)
 		{
-			this.technologyBits |= num;
+			this.technologyBits |= empireBit;
 			return;
 		}
 		// Clearing ANDs with the complement so other empires' bits stay as they were.
-		num = ~num;
-		this.technologyBits &= num;
+		empireBit = ~empireBit;
+		this.technologyBits &= empireBit;
 	}
 
 	public override string ToString()
