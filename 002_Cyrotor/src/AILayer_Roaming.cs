@@ -58,8 +58,8 @@ public class AILayer_Roaming : AILayerCommanderController, IXmlSerializable
             {
                 for (int i = 0; i < count; i++)
                 {
-                    AIMinorEmpireDeploymentStep item = reader.ReadElementSerializable<AIMinorEmpireDeploymentStep>();
-                    this.deploymentSteps.Add(item);
+                    AIMinorEmpireDeploymentStep deploymentStep = reader.ReadElementSerializable<AIMinorEmpireDeploymentStep>();
+                    this.deploymentSteps.Add(deploymentStep);
                 }
             }
             catch
@@ -90,8 +90,8 @@ public class AILayer_Roaming : AILayerCommanderController, IXmlSerializable
         {
             for (int i = 0; i < this.deploymentSteps.Count; i++)
             {
-                IXmlSerializable item = this.deploymentSteps[i];
-                writer.WriteElementSerializable<IXmlSerializable>(ref item);
+                IXmlSerializable deploymentStep = this.deploymentSteps[i];
+                writer.WriteElementSerializable<IXmlSerializable>(ref deploymentStep);
             }
         }
 
@@ -167,8 +167,8 @@ public class AILayer_Roaming : AILayerCommanderController, IXmlSerializable
 
         // One commander per army not yet covered. With 5 armies and 3 commanders, 2 are added; a
         // negative difference adds none.
-        int num = this.defense.Armies.Count - this.aiCommanders.Count;
-        for (int i = 0; i < num; i++)
+        int missingCommanderCount = this.defense.Armies.Count - this.aiCommanders.Count;
+        for (int i = 0; i < missingCommanderCount; i++)
         {
             this.AddCommander(
                 new AICommander_Roaming
