@@ -78,7 +78,7 @@ public class AILayer_Wonder : AILayer
     protected override void CreateLocalNeeds(StaticString context, StaticString pass)
     {
         base.CreateLocalNeeds(context, pass);
-        float num = this.globalPriorityFromXml;
+        float globalPriority = this.globalPriorityFromXml;
         for (int index = 0; index < this.wonderImprovements.Count; index++)
         {
             // Skips any wonder that is already forbidden in this world, listed by name in
@@ -95,7 +95,7 @@ public class AILayer_Wonder : AILayer
             {
                 continue;
             }
-            float num2 = this.localPriorityFromXml;
+            float localPriority = this.localPriorityFromXml;
             // Reuses the existing message for the wonder so that only one exists per wonder name,
             // and each pass only ticks it.
             EvaluableMessage_Wonder evaluableMessage_Wonder = this.AIEntity.AIPlayer.Blackboard.FindFirst<EvaluableMessage_Wonder>(BlackboardLayerID.Empire, (EvaluableMessage_Wonder match) => match.ConstructibleElementName == this.wonderImprovements[index].Name);
@@ -106,7 +106,7 @@ public class AILayer_Wonder : AILayer
             }
             // Both priorities are the same for every wonder. Only the prerequisite check differs
             // from one wonder to the next.
-            evaluableMessage_Wonder.Tick(num, num2);
+            evaluableMessage_Wonder.Tick(globalPriority, localPriority);
         }
     }
 }
