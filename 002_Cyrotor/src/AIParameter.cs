@@ -35,15 +35,15 @@ public class AIParameter
 			throw new ArgumentNullException("contextSimulationObject");
 		}
 		InterpreterContext interpreterContext = new InterpreterContext(contextSimulationObject);
-		object obj = Interpreter.Execute(this.interpreterTokens, interpreterContext);
-		float num;
+		object result = Interpreter.Execute(this.interpreterTokens, interpreterContext);
+		float parsedValue;
 		// Only a float result, or a string that parses as a float, is accepted. Anything else,
 		// including other numeric types, logs a warning and returns 0.
-		if (obj is string && float.TryParse((string)obj, out num))
+		if (result is string && float.TryParse((string)result, out parsedValue))
 		{
-			obj = num;
+			result = parsedValue;
 		}
-		if (obj == null || !(obj is float))
+		if (result == null || !(result is float))
 		{
 			Diagnostics.LogWarning("The interpreter has return a null value. InitialValue={0}.", new object[]
 			{
@@ -51,7 +51,7 @@ public class AIParameter
 			});
 			return 0f;
 		}
-		return (float)obj;
+		return (float)result;
 	}
 
 	private object[] interpreterTokens;
