@@ -30,16 +30,16 @@ using UnityEngine;
         return false;
       }
       // At least one unit with the resettle ability is required. The first match ends the search.
-      bool flag = false;
+      bool hasResettleUnit = false;
       foreach (Unit unit in army.Units)
       {
         if (unit.CheckUnitAbility(UnitAbility.ReadonlyResettle, -1))
         {
-          flag = true;
+          hasResettleUnit = true;
           break;
         }
       }
-      if (flag)
+      if (hasResettleUnit)
       {
         DepartmentOfTheInterior departmentOfTheInterior = army.Empire.GetAgency<DepartmentOfTheInterior>();
         if (departmentOfTheInterior != null)
