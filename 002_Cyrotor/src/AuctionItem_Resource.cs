@@ -31,26 +31,26 @@ public class AuctionItem_Resource : IAuctionItem
 	/// </summary>
 	public int CompareTo(IAuctionItem auctionItem)
 	{
-		int num = this.Score.CompareTo(auctionItem.Score);
-		if (num == 0)
+		int comparison = this.Score.CompareTo(auctionItem.Score);
+		if (comparison == 0)
 		{
 			AuctionItem_Resource auctionItem_Resource = auctionItem as AuctionItem_Resource;
 			if (auctionItem_Resource != null)
 			{
-				num = this.SalableAmount.CompareTo(auctionItem_Resource.SalableAmount);
+				comparison = this.SalableAmount.CompareTo(auctionItem_Resource.SalableAmount);
 				if (this.ResourceDefinition.ResourceType != auctionItem_Resource.ResourceDefinition.ResourceType)
 				{
 					if (this.ResourceDefinition.ResourceType == ResourceDefinition.Type.Strategic)
 					{
-						num = 1;
+						comparison = 1;
 					}
 					else if (auctionItem_Resource.ResourceDefinition.ResourceType == ResourceDefinition.Type.Strategic)
 					{
-						num = -1;
+						comparison = -1;
 					}
 				}
 			}
 		}
-		return num;
+		return comparison;
 	}
 }
