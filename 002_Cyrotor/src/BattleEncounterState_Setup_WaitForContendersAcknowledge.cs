@@ -38,13 +38,13 @@ public class BattleEncounterState_Setup_WaitForContendersAcknowledge : BattleEnc
                 Diagnostics.Assert(battleContender.ContenderJoinAcknowledges != null);
                 // Returning without a state change retries on the next Run. AI players never need
                 // to acknowledge.
-                foreach (Player current in PlayerRepositoryService)
+                foreach (Player player in PlayerRepositoryService)
                 {
-                    if (current.Type == PlayerType.AI)
+                    if (player.Type == PlayerType.AI)
                     {
                         continue;
                     }
-                    if (!battleContender.ContenderJoinAcknowledges.Contains(current.SteamID))
+                    if (!battleContender.ContenderJoinAcknowledges.Contains(player.SteamID))
                     {
                         return;
                     }
@@ -60,9 +60,9 @@ public class BattleEncounterState_Setup_WaitForContendersAcknowledge : BattleEnc
                     unitsCountPerGroups[this.BattleEncounter.BattleContenders[index].Group] += this.BattleEncounter.BattleContenders[index].Garrison.UnitsCount;
                 }
             }
-            foreach (KeyValuePair<byte, int> current2 in unitsCountPerGroups)
+            foreach (KeyValuePair<byte, int> groupUnitCount in unitsCountPerGroups)
             {
-                if (current2.Value == 0)
+                if (groupUnitCount.Value == 0)
                 {
                     this.BattleEncounter.PostStateChange(typeof(BattleEncounterState_Terminate), new object[0]);
                     return;
