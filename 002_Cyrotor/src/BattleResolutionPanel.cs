@@ -89,9 +89,9 @@ public class BattleResolutionPanel : GuiPanel
             Unbind();
         }
         Encounter = encounter;
-        IPlayerControllerRepositoryService service = base.Game.Services.GetService<IPlayerControllerRepositoryService>();
-        Cyrotor.Diagnostics.Assert(service != null);
-        PlayerEmpire = (service.ActivePlayerController.Empire as Empire);
+        IPlayerControllerRepositoryService playerControllerRepositoryService = base.Game.Services.GetService<IPlayerControllerRepositoryService>();
+        Cyrotor.Diagnostics.Assert(playerControllerRepositoryService != null);
+        PlayerEmpire = (playerControllerRepositoryService.ActivePlayerController.Empire as Empire);
         // Index 0 of both lists is read just below, so Bind requires at least one allied and one
         // enemy contender; otherwise the indexing throws.
         alliedContenders = new List<Contender>(Encounter.GetAlliedContendersFromEmpire(PlayerEmpire));
@@ -228,12 +228,12 @@ public class BattleResolutionPanel : GuiPanel
 
     private float GetContenderUnitsMilitaryPower(List<EncounterUnit> encounterUnits)
     {
-        float num = 0f;
+        float militaryPower = 0f;
         for (int i = 0; i < encounterUnits.Count; i++)
         {
-            num += encounterUnits[i].GetPropertyValue(SimulationProperties.MilitaryPower);
+            militaryPower += encounterUnits[i].GetPropertyValue(SimulationProperties.MilitaryPower);
         }
-        return num;
+        return militaryPower;
     }
 
     private void RefreshCaption()
@@ -247,16 +247,16 @@ public class BattleResolutionPanel : GuiPanel
         {
             // The caption shows only when every contender of the player's empire is ready for the
             // next round; it stays hidden when the player has no contender.
-            bool flag = true;
+            bool allContendersReady = true;
             for (int i = 0; i < Encounter.Contenders.Count; i++)
             {
                 if (Encounter.Contenders[i].Empire.Index == PlayerEmpire.Index && Encounter.Contenders[i].ContenderState != ContenderState.ReadyForNextRound)
                 {
-                    flag = false;
+                    allContendersReady = false;
                     break;
                 }
             }
-            Caption.Visible = flag;
+            Caption.Visible = allContendersReady;
         }
     }
 
@@ -282,11 +282,11 @@ public class BattleResolutionPanel : GuiPanel
 
     private void RefreshStrengthGauges()
     {
-        float contenderUnitsMilitaryPower = GetContenderUnitsMilitaryPower(alliedPresentEncounterUnits);
-        float contenderUnitsMilitaryPower2 = GetContenderUnitsMilitaryPower(enemyPresentEncounterUnits);
+        float alliedPower = GetContenderUnitsMilitaryPower(alliedPresentEncounterUnits);
+        float enemyPower = GetContenderUnitsMilitaryPower(enemyPresentEncounterUnits);
         // When neither side has any present power, the gauge is split evenly at 180 degrees and no
         // division by zero occurs.
-        if (contenderUnitsMilitaryPower + contenderUnitsMilitaryPower2 <= 0f)
+        if (alliedPower + enemyPower <= 0f)
         {
             Gauge[0].MinAngle = 180f;
             Gauge[1].MaxAngle = 180f;
@@ -294,11 +294,11 @@ public class BattleResolutionPanel : GuiPanel
         else
         {
             // Ally share of total power: allies 30 and enemies 10 give 0.75 of the span.
-            float num = contenderUnitsMilitaryPower / (contenderUnitsMilitaryPower + contenderUnitsMilitaryPower2);
+            float alliedShare = alliedPower / (alliedPower + enemyPower);
             // The span runs from the enemy gauge's min angle to the ally gauge's max angle; for
             // 360 and 0 it is 360, so a 0.75 share puts the boundary at 90.
-            float num2 = Gauge[0].MaxAngle - Gauge[1].MinAngle;
-            Gauge[0].MinAngle = Gauge[0].MaxAngle - num2 * num;
+            float gaugeSpan = Gauge[0].MaxAngle - Gauge[1].MinAngle;
+            Gauge[0].MinAngle = Gauge[0].MaxAngle - gaugeSpan * alliedShare;
             // Both sectors share the computed boundary, so they meet with no gap and no overlap.
             Gauge[1].MaxAngle = Gauge[0].MinAngle;
         }
