@@ -310,14 +310,14 @@ public class CityInfoPanel : GuiPanel
 
 	private Cyrotor.Unity.Game.Empire GetPlayerEmpire()
 	{
-		IPlayerControllerRepositoryService service = (base.Game != null) ? base.Game.Services.GetService<IPlayerControllerRepositoryService>() : null;
-		return (service != null && service.ActivePlayerController != null) ? service.ActivePlayerController.Empire : null;
+		IPlayerControllerRepositoryService playerControllerRepositoryService = (base.Game != null) ? base.Game.Services.GetService<IPlayerControllerRepositoryService>() : null;
+		return (playerControllerRepositoryService != null && playerControllerRepositoryService.ActivePlayerController != null) ? playerControllerRepositoryService.ActivePlayerController.Empire : null;
 	}
 
 	private PlayerController GetPlayerController()
 	{
-		IPlayerControllerRepositoryService service = (base.Game != null) ? base.Game.Services.GetService<IPlayerControllerRepositoryService>() : null;
-		return (service != null) ? (service.ActivePlayerController as PlayerController) : null;
+		IPlayerControllerRepositoryService playerControllerRepositoryService = (base.Game != null) ? base.Game.Services.GetService<IPlayerControllerRepositoryService>() : null;
+		return (playerControllerRepositoryService != null) ? (playerControllerRepositoryService.ActivePlayerController as PlayerController) : null;
 	}
 
 	private void City_Refreshed(object sender)
