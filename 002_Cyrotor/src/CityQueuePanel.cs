@@ -280,15 +280,15 @@ public class CityQueuePanel : GuiCollapsingPanel
         }
         if (this.playerControllerRepository != null && this.playerControllerRepository.ActivePlayerController != null)
         {
-            bool flag = this.playerControllerRepository.ActivePlayerController.CanSendOrders();
-            if (this.interactionsAllowed != flag)
+            bool canSendOrders = this.playerControllerRepository.ActivePlayerController.CanSendOrders();
+            if (this.interactionsAllowed != canSendOrders)
             {
-                this.interactionsAllowed = flag;
+                this.interactionsAllowed = canSendOrders;
                 this.QueueTable.Enable = (!this.IsOtherEmpire && this.interactionsAllowed);
-                QueueDragPanel guiPanel = this.GuiService.GetGuiPanel<QueueDragPanel>();
+                QueueDragPanel queueDragPanel = this.GuiService.GetGuiPanel<QueueDragPanel>();
                 // When the player loses the right to send orders, a drag in progress and an open
                 // dialog are both closed, so no order can come out of them.
-                if (!this.interactionsAllowed && guiPanel.DragStatus != QueueDragStatus.NONE)
+                if (!this.interactionsAllowed && queueDragPanel.DragStatus != QueueDragStatus.NONE)
                 {
                     this.GuiService.GetGuiPanel<QueueDragPanel>().CancelDrag();
                 }
@@ -311,15 +311,15 @@ public class CityQueuePanel : GuiCollapsingPanel
 
     private void QueueItemRefresh(AgeTransform tableItem, Construction construction, int index)
     {
-        QueueGuiItem component = tableItem.GetComponent<QueueGuiItem>();
-        Diagnostics.Assert(component != null);
-        if (component != null)
+        QueueGuiItem queueGuiItem = tableItem.GetComponent<QueueGuiItem>();
+        Diagnostics.Assert(queueGuiItem != null);
+        if (queueGuiItem != null)
         {
             // alreadyPassedTurns and previousConstructionSurplus are passed by reference and
             // carried from row to row, so each row builds on the rows above it. Rows must
             // therefore be refreshed in queue order, and both values must be reset before the
             // first row.
-            component.RefreshContent(this.City, construction, this.previousConstructionSurplus, ref this.alreadyPassedTurns, index, this.GuiService, base.gameObject);
+            queueGuiItem.RefreshContent(this.City, construction, this.previousConstructionSurplus, ref this.alreadyPassedTurns, index, this.GuiService, base.gameObject);
         }
     }
     #endregion
@@ -344,18 +344,18 @@ public class CityQueuePanel : GuiCollapsingPanel
 
     private void OnCancelQueueItem(GameObject obj)
     {
-        AgeControlButton component = obj.GetComponent<AgeControlButton>();
-        Construction construction = component.OnActivateDataObject as Construction;
+        AgeControlButton button = obj.GetComponent<AgeControlButton>();
+        Construction construction = button.OnActivateDataObject as Construction;
         Diagnostics.Assert(construction != null);
         if (construction != null)
         {
             // Asks for confirmation whenever cancelling would lose something: a buyout already
             // paid, or any stock held in a cost that is not instant. Instant costs are skipped by
             // this check.
-            bool flag = false;
+            bool needsConfirmation = false;
             if (construction.IsBuyout)
             {
-                flag = true;
+                needsConfirmation = true;
             }
             else
             {
@@ -365,12 +365,12 @@ public class CityQueuePanel : GuiCollapsingPanel
                     Diagnostics.Assert(construction.ConstructibleElement.Costs.Length == construction.CurrentConstructionStock.Length);
                     if (!construction.ConstructibleElement.Costs[i].Instant && (double)construction.CurrentConstructionStock[i].Stock > 0.0)
                     {
-                        flag = true;
+                        needsConfirmation = true;
                         break;
                     }
                 }
             }
-            if (flag)
+            if (needsConfirmation)
             {
                 // Holds the item until the dialog answers. Only one confirmation can be pending at
                 // a time, and a second one would replace it.
@@ -387,14 +387,14 @@ public class CityQueuePanel : GuiCollapsingPanel
 
     private void OnBuyoutQueueItem(GameObject obj)
     {
-        AgeControlButton component = obj.GetComponent<AgeControlButton>();
-        Construction construction = component.OnActivateDataObject as Construction;
+        AgeControlButton button = obj.GetComponent<AgeControlButton>();
+        Construction construction = button.OnActivateDataObject as Construction;
         Diagnostics.Assert(construction != null);
-        DepartmentOfTheTreasury agency = this.City.Empire.GetAgency<DepartmentOfTheTreasury>();
+        DepartmentOfTheTreasury treasury = this.City.Empire.GetAgency<DepartmentOfTheTreasury>();
         // The cost is negated because this checks a withdrawal from the treasury. If the empire
         // cannot afford it, the click does nothing and no order is sent.
-        float num = -global::DepartmentOfTheTreasury.GetBuyoutCostWithBonus(this.City, construction);
-        if (!agency.IsTransferOfResourcePossible(this.City.Empire, global::DepartmentOfTheTreasury.Resources.Buyout, ref num))
+        float buyoutCost = -global::DepartmentOfTheTreasury.GetBuyoutCostWithBonus(this.City, construction);
+        if (!treasury.IsTransferOfResourcePossible(this.City.Empire, global::DepartmentOfTheTreasury.Resources.Buyout, ref buyoutCost))
         {
             return;
         }
@@ -433,11 +433,11 @@ public class CityQueuePanel : GuiCollapsingPanel
                     // queue row.
                     while (ageTransform != null)
                     {
-                        QueueGuiItem component = ageTransform.GetComponent<QueueGuiItem>();
-                        if (component != null)
+                        QueueGuiItem queueGuiItem = ageTransform.GetComponent<QueueGuiItem>();
+                        if (queueGuiItem != null)
                         {
                             this.previousMousePosition = AgeManager.Instance.Cursor;
-                            this.GuiService.GetGuiPanel<QueueDragPanel>().Arm(component);
+                            this.GuiService.GetGuiPanel<QueueDragPanel>().Arm(queueGuiItem);
                             break;
                         }
                         ageTransform = ageTransform.GetParent();
@@ -473,10 +473,10 @@ public class CityQueuePanel : GuiCollapsingPanel
                         // itself.
                         while (parent != null)
                         {
-                            QueueGuiItem component = parent.GetComponent<QueueGuiItem>();
-                            if (component != null)
+                            QueueGuiItem queueGuiItem = parent.GetComponent<QueueGuiItem>();
+                            if (queueGuiItem != null)
                             {
-                                toRank = component.Rank;
+                                toRank = queueGuiItem.Rank;
                                 break;
                             }
                             parent = parent.GetParent();
@@ -509,10 +509,10 @@ public class CityQueuePanel : GuiCollapsingPanel
                     // while dragging cancels the drag rather than dropping the item.
                     if (this.previousMousePosition.x != AgeManager.Instance.Cursor.x || this.previousMousePosition.y != AgeManager.Instance.Cursor.y)
                     {
-                        Rect rect2 = new Rect();
+                        Rect scrollViewRect = new Rect();
 
-                        this.QueueScrollView.AgeTransform.ComputeGlobalPosition(out rect2);
-                        if (!rect2.Contains(AgeManager.Instance.Cursor))
+                        this.QueueScrollView.AgeTransform.ComputeGlobalPosition(out scrollViewRect);
+                        if (!scrollViewRect.Contains(AgeManager.Instance.Cursor))
                         {
                             this.GuiService.GetGuiPanel<QueueDragPanel>().CancelDrag();
                         }
