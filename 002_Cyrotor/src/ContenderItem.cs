@@ -61,10 +61,10 @@ public class ContenderItem : MonoBehaviour
         this.Empire = empireLooking;
         this.readOnly = readOnly;
         this.client = client;
-        IGuiService service = Services.GetService<IGuiService>();
+        IGuiService guiService = Services.GetService<IGuiService>();
         // While the encounter setup panel is open, garrisons of empires other than the viewer's
         // are shown as taking part.
-        this.forceShowTakingPartInBattle = service.GetGuiPanel<NotificationPanelEncounterSetup>().IsVisible && this.GuiGarrison.GuiEmpire.Index != empireLooking.Index;
+        this.forceShowTakingPartInBattle = guiService.GetGuiPanel<NotificationPanelEncounterSetup>().IsVisible && this.GuiGarrison.GuiEmpire.Index != empireLooking.Index;
         // A garrison with no units is never shown as included.
         this.InclusionToggle.State = ((this.GuiGarrison.IsTakingPartInBattle || this.forceShowTakingPartInBattle) && this.GuiGarrison.GuiUnits.Count > 0 ? true : false);
         // Only editable when not read-only, allowed to fight and holding units. The main contender
@@ -113,9 +113,9 @@ public class ContenderItem : MonoBehaviour
 
     protected virtual void RefreshGuiUnit(AgeTransform tableItem, GuiUnit guiUnit, int index)
     {
-        UnitGuiItem component = tableItem.GetComponent<UnitGuiItem>();
-        Cyrotor.Diagnostics.Assert(component != null);
-        component.RefreshContent(guiUnit, null, this.AgeTransform);
+        UnitGuiItem unitGuiItem = tableItem.GetComponent<UnitGuiItem>();
+        Cyrotor.Diagnostics.Assert(unitGuiItem != null);
+        unitGuiItem.RefreshContent(guiUnit, null, this.AgeTransform);
     }
 
     private void RefreshGarrisonTitle()
@@ -131,31 +131,31 @@ public class ContenderItem : MonoBehaviour
         }
         if ((this.GuiGarrison.IsTakingPartInBattle || this.forceShowTakingPartInBattle) && this.GuiGarrison.GuiUnits.Count > 0)
         {
-            AgePrimitiveLabel agePrimitiveLabel = this.ContenderTitle;
-            agePrimitiveLabel.Text = string.Concat(agePrimitiveLabel.Text, AgeLocalizer.Instance.LocalizeString("%NotificationEncounterReinforcement"));
+            AgePrimitiveLabel contenderTitle = this.ContenderTitle;
+            contenderTitle.Text = string.Concat(contenderTitle.Text, AgeLocalizer.Instance.LocalizeString("%NotificationEncounterReinforcement"));
             return;
         }
         if (!this.GuiGarrison.CanTakePartInBattle)
         {
-            AgePrimitiveLabel contenderTitle1 = this.ContenderTitle;
+            AgePrimitiveLabel contenderTitle = this.ContenderTitle;
             // With action points left, the reason given for not fighting is a diplomacy
             // impediment; without them, the lack of action points.
-            contenderTitle1.Text = (this.GuiGarrison.HasActionPointsLeft ? string.Concat(contenderTitle1.Text, AgeLocalizer.Instance.LocalizeString("%NotificationEncounterDiplomacyImpediment")) : string.Concat(contenderTitle1.Text, AgeLocalizer.Instance.LocalizeString("%NotificationEncounterNoActionPointsLeft")));
+            contenderTitle.Text = (this.GuiGarrison.HasActionPointsLeft ? string.Concat(contenderTitle.Text, AgeLocalizer.Instance.LocalizeString("%NotificationEncounterDiplomacyImpediment")) : string.Concat(contenderTitle.Text, AgeLocalizer.Instance.LocalizeString("%NotificationEncounterNoActionPointsLeft")));
             return;
         }
-        AgePrimitiveLabel empty = this.ContenderTitle;
-        empty.Text = string.Concat(empty.Text, AgeLocalizer.Instance.LocalizeString("%NotificationEncounterNotParticipating"));
+        AgePrimitiveLabel titleLabel = this.ContenderTitle;
+        titleLabel.Text = string.Concat(titleLabel.Text, AgeLocalizer.Instance.LocalizeString("%NotificationEncounterNotParticipating"));
     }
 
     private void OnToggleInclusionCB(GameObject obj)
     {
-        IPlayerControllerRepositoryService service = Services.GetService<Cyrotor.Unity.Game.IGameService>().Game.Services.GetService<IPlayerControllerRepositoryService>();
+        IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<Cyrotor.Unity.Game.IGameService>().Game.Services.GetService<IPlayerControllerRepositoryService>();
         // Blocks further toggling until OnOrderResponse arrives.
         this.AgeTransform.Enable = false;
         Ticket ticket;
         // The order carries the toggle's new state for this garrison in its encounter.
         OrderIncludeContenderInEncounter orderIncludeContenderInEncounter = new OrderIncludeContenderInEncounter(this.GuiGarrison.Contender.Encounter.GUID, this.GuiGarrison.GUID, this.InclusionToggle.State);
-        service.ActivePlayerController.PostOrder(orderIncludeContenderInEncounter, out ticket, new EventHandler<TicketRaisedEventArgs>(this.OnOrderResponse));
+        playerControllerRepositoryService.ActivePlayerController.PostOrder(orderIncludeContenderInEncounter, out ticket, new EventHandler<TicketRaisedEventArgs>(this.OnOrderResponse));
         // The table and selection change at once, before the response. A refused order brings them
         // back through OnOrderResponse.
         this.UnitsTable.Enable = this.InclusionToggle.State;
