@@ -58,8 +58,8 @@ public class ConversionNeedPrestigeRatioAgent : SimulationAgent
 	public override void Reset()
 	{
 		// Empires without the conversion trait disable the agent and skip the rest of the reset.
-		bool flag = this.empire.SimulationObject.Tags.Contains(AILayer_Village.TagConversionTrait);
-		if (!flag)
+		bool hasConversionTrait = this.empire.SimulationObject.Tags.Contains(AILayer_Village.TagConversionTrait);
+		if (!hasConversionTrait)
 		{
 			base.Enable = false;
 			return;
@@ -77,13 +77,13 @@ public class ConversionNeedPrestigeRatioAgent : SimulationAgent
 			base.Enable = false;
 			return;
 		}
-		AILayer_AccountManager layer = this.aiEntityEmpire.GetLayer<AILayer_AccountManager>();
-		if (layer == null)
+		AILayer_AccountManager accountManager = this.aiEntityEmpire.GetLayer<AILayer_AccountManager>();
+		if (accountManager == null)
 		{
 			base.Enable = false;
 			return;
 		}
-		if (!layer.TryGetAccountInfos(AILayer_AccountManager.ConversionAccountName, DepartmentOfTheTreasury.Resources.EmpirePoint, out this.conversionAccountCredit, out this.conversionAccountRatio))
+		if (!accountManager.TryGetAccountInfos(AILayer_AccountManager.ConversionAccountName, DepartmentOfTheTreasury.Resources.EmpirePoint, out this.conversionAccountCredit, out this.conversionAccountRatio))
 		{
 			Cyrotor.Diagnostics.LogError("Can't get resource account credit.");
 			base.Enable = false;
@@ -98,8 +98,8 @@ public class ConversionNeedPrestigeRatioAgent : SimulationAgent
 				// Each need is weighted by its priority, floored at minimumPriorityValue; the
 				// largest weighted need wins. Example: 200 points at priority 0.3 count as 100
 				// with the 0.5 floor.
-				float f = Mathf.Max(conversionNeedPrestigeMessage.Priority, this.minimumPriorityValue);
-				this.wantedPrestige = Mathf.Max(this.wantedPrestige, conversionNeedPrestigeMessage.NeededPrestigePoints * f);
+				float priority = Mathf.Max(conversionNeedPrestigeMessage.Priority, this.minimumPriorityValue);
+				this.wantedPrestige = Mathf.Max(this.wantedPrestige, conversionNeedPrestigeMessage.NeededPrestigePoints * priority);
 			}
 		}
 		base.Reset();
@@ -108,8 +108,8 @@ public class ConversionNeedPrestigeRatioAgent : SimulationAgent
 	protected override void ComputeInitValue()
 	{
 		base.ComputeInitValue();
-		float num = this.wantedPrestige - this.conversionAccountCredit;
-		if (num <= 0f)
+		float missingPrestige = this.wantedPrestige - this.conversionAccountCredit;
+		if (missingPrestige <= 0f)
 		{
 			this.ValueInit = 0f;
 			return;
@@ -117,25 +117,25 @@ public class ConversionNeedPrestigeRatioAgent : SimulationAgent
 		// The initial value uses the empire's NetEmpirePoint property; later values use the
 		// sibling agent's unnormalized value. Income at or below the smallest positive float
 		// yields 1 instead of dividing by zero.
-		float num2 = (float)this.empire.GetPropertyValue(SimulationProperties.NetEmpirePoint) * this.conversionAccountRatio;
+		float prestigeIncome = (float)this.empire.GetPropertyValue(SimulationProperties.NetEmpirePoint) * this.conversionAccountRatio;
 		// Example: gap 300, income 20, ratio 0.5 and 10 turns give 300 / (10 * 10) = 3, then
 		// clamped to the agent's range.
-		float value = !(num2 > 1.401298E-45f) ? 1f : (num / (this.numberOfTurnToReachObjective * num2));
-		this.ValueInit = Mathf.Clamp(value, base.ValueMin, base.ValueMax);
+		float rawValue = !(prestigeIncome > 1.401298E-45f) ? 1f : (missingPrestige / (this.numberOfTurnToReachObjective * prestigeIncome));
+		this.ValueInit = Mathf.Clamp(rawValue, base.ValueMin, base.ValueMax);
 	}
 
 	protected override void ComputeValue()
 	{
 		base.ComputeValue();
-		float num = this.wantedPrestige - this.conversionAccountCredit;
-		if (num <= 0f)
+		float missingPrestige = this.wantedPrestige - this.conversionAccountCredit;
+		if (missingPrestige <= 0f)
 		{
 			this.Value = 0f;
 			return;
 		}
-		float num2 = this.netEmpirePrestigeAgent.UnnormalizedValue * this.conversionAccountRatio;
-		float value = !(num2 > 1.401298E-45f) ? 1f : (num / (this.numberOfTurnToReachObjective * num2));
-		this.Value = Mathf.Clamp(value, base.ValueMin, base.ValueMax);
+		float prestigeIncome = this.netEmpirePrestigeAgent.UnnormalizedValue * this.conversionAccountRatio;
+		float rawValue = !(prestigeIncome > 1.401298E-45f) ? 1f : (missingPrestige / (this.numberOfTurnToReachObjective * prestigeIncome));
+		this.Value = Mathf.Clamp(rawValue, base.ValueMin, base.ValueMax);
 	}
 
 	private AIEntity aiEntityEmpire;
