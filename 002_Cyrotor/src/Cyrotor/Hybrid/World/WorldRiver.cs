@@ -40,9 +40,9 @@ namespace Cyrotor.Hybrid.World
 		public void Deserialize(BinaryReader reader)
 		{
 			this.Id = (short)reader.ReadInt32();
-			int num = reader.ReadInt32();
-			this.RiverPositions = new WorldPosition[num];
-			for (int i = 0; i < num; i++)
+			int positionCount = reader.ReadInt32();
+			this.RiverPositions = new WorldPosition[positionCount];
+			for (int i = 0; i < positionCount; i++)
 			{
 				int row = reader.ReadInt32();
 				int column = reader.ReadInt32();
@@ -53,8 +53,8 @@ namespace Cyrotor.Hybrid.World
 			long position = reader.BaseStream.Position;
 			try
 			{
-				uint num2 = reader.ReadUInt32();
-				if (num2 == dlc19VersionCode)
+				uint versionCode = reader.ReadUInt32();
+				if (versionCode == dlc19VersionCode)
 				{
 					this.RiverTypeName = (StaticString)reader.ReadString();
 				}
