@@ -253,10 +253,10 @@ namespace Cyrotor.Unity.Input
 
         public override bool Equals(object obj)
         {
-            KeyConfig k2 = (KeyConfig)obj;
+            KeyConfig other = (KeyConfig)obj;
             // "Anywhere" on either side matches any context, so this is not transitive. It also
             // differs from GetHashCode, which hashes the context.
-            return this.key == k2.Key && this.modifier == k2.Modifier && (this.context == k2.context || k2.context == "Anywhere" || this.context == "Anywhere");
+            return this.key == other.Key && this.modifier == other.Modifier && (this.context == other.context || other.context == "Anywhere" || this.context == "Anywhere");
         }
 
         public override string ToString()
