@@ -88,12 +88,12 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
 		order.GameEntityGUID = GameEntityRepositoryService.GenerateGUID();
 		order.DistrictEntityGUID = GameEntityRepositoryService.GenerateGUID();
 		order.MilitiaEntityGUID = GameEntityRepositoryService.GenerateGUID();
-		byte type = WorldPositionningService.GetTerrainType(order.WorldPosition);
-		order.TerrainTypeName = WorldPositionningService.GetTerrainTypeMappingName(type);
-		byte type2 = WorldPositionningService.GetBiomeType(order.WorldPosition);
-		order.BiomeTypeName = WorldPositionningService.GetBiomeTypeMappingName(type2);
-		byte type3 = WorldPositionningService.GetAnomalyType(order.WorldPosition);
-		order.AnomalyTypeName = WorldPositionningService.GetAnomalyTypeMappingName(type3);
+		byte terrainType = WorldPositionningService.GetTerrainType(order.WorldPosition);
+		order.TerrainTypeName = WorldPositionningService.GetTerrainTypeMappingName(terrainType);
+		byte biomeType = WorldPositionningService.GetBiomeType(order.WorldPosition);
+		order.BiomeTypeName = WorldPositionningService.GetBiomeTypeMappingName(biomeType);
+		byte anomalyType = WorldPositionningService.GetAnomalyType(order.WorldPosition);
+		order.AnomalyTypeName = WorldPositionningService.GetAnomalyTypeMappingName(anomalyType);
 		short riverId = WorldPositionningService.GetRiverId(order.WorldPosition);
 		order.RiverTypeName = WorldPositionningService.GetRiverTypeMappingName(riverId);
 		// Hex grid: every tile has six neighbours, and each orientation index 0 to 5 gets one
@@ -126,12 +126,12 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
 			order.DistrictDescriptors[i].GameEntityGUID = GameEntityRepositoryService.GenerateGUID();
 			order.DistrictDescriptors[i].WorldPosition = neighbourTile;
 			order.DistrictDescriptors[i].DistrictType = DistrictType.Exploitation;
-			type = WorldPositionningService.GetTerrainType(neighbourTile);
-			order.DistrictDescriptors[i].TerrainTypeName = WorldPositionningService.GetTerrainTypeMappingName(type);
-			type3 = WorldPositionningService.GetAnomalyType(neighbourTile);
-			order.DistrictDescriptors[i].AnomalyTypeName = WorldPositionningService.GetAnomalyTypeMappingName(type3);
-			type2 = WorldPositionningService.GetBiomeType(neighbourTile);
-			order.DistrictDescriptors[i].BiomeTypeName = WorldPositionningService.GetBiomeTypeMappingName(type2);
+			terrainType = WorldPositionningService.GetTerrainType(neighbourTile);
+			order.DistrictDescriptors[i].TerrainTypeName = WorldPositionningService.GetTerrainTypeMappingName(terrainType);
+			anomalyType = WorldPositionningService.GetAnomalyType(neighbourTile);
+			order.DistrictDescriptors[i].AnomalyTypeName = WorldPositionningService.GetAnomalyTypeMappingName(anomalyType);
+			biomeType = WorldPositionningService.GetBiomeType(neighbourTile);
+			order.DistrictDescriptors[i].BiomeTypeName = WorldPositionningService.GetBiomeTypeMappingName(biomeType);
 			riverId = WorldPositionningService.GetRiverId(neighbourTile);
 			order.DistrictDescriptors[i].RiverTypeName = WorldPositionningService.GetRiverTypeMappingName(riverId);
 		}
@@ -228,8 +228,8 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
 				}
 			}
 			// Starting population comes from the empire's settler capacity property.
-			float propertyValue = ((Empire)(object)((Agency)this).Empire).GetPropertyValue(SimulationProperties.PopulationAmountContainedBySettler);
-			city.SetPropertyBaseValue(SimulationProperties.Population, propertyValue);
+			float settlerPopulation = ((Empire)(object)((Agency)this).Empire).GetPropertyValue(SimulationProperties.PopulationAmountContainedBySettler);
+			city.SetPropertyBaseValue(SimulationProperties.Population, settlerPopulation);
 			city.Refresh(true);
 			// Runs after Refresh, so growth is forced against the recalculated population.
 			ForceGrowthToCurrentPopulation(city, 0f);
