@@ -345,13 +345,13 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
   {
     if (city == null || city.Empire == null || city.IsInEncounter)
       return false;
-    float propertyValue1 = ((Cyrotor.Unity.Simulation.SimulationObjectWrapper) city.Empire).GetPropertyValue(SimulationProperties.PopulationSacrificeCooldown);
+    float sacrificeCooldown = ((Cyrotor.Unity.Simulation.SimulationObjectWrapper) city.Empire).GetPropertyValue(SimulationProperties.PopulationSacrificeCooldown);
     // Any positive empire-wide cooldown blocks sacrifice in every city of that empire.
-    if ((double) propertyValue1 > 0.0)
+    if ((double) sacrificeCooldown > 0.0)
       return false;
-    DepartmentOfScience agency = city.Empire.GetAgency<DepartmentOfScience>();
+    DepartmentOfScience science = city.Empire.GetAgency<DepartmentOfScience>();
     // Asserts and refuses when the empire has no science department, instead of throwing.
-    if (agency == null)
+    if (science == null)
     {
       Diagnostics.Assert(false, "CanSacrificePopulation: departement of science is null for empire {0}", new object[1]
       {
@@ -360,21 +360,21 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
       return false;
     }
     // Both the empire-wide science check and the city-level checks below must pass.
-    if (!agency.CanSacrificePopulation())
+    if (!science.CanSacrificePopulation())
       return false;
-    float propertyValue2 = city.GetPropertyValue(SimulationProperties.Population);
+    float population = city.GetPropertyValue(SimulationProperties.Population);
     // Fails at 1 population or less, so a sacrifice can never leave the city empty.
-    if ((double) propertyValue2 <= 1.0)
+    if ((double) population <= 1.0)
       return false;
-    DepartmentOfTheInterior agency1 = city.Empire.GetAgency<DepartmentOfTheInterior>();
+    DepartmentOfTheInterior interior = city.Empire.GetAgency<DepartmentOfTheInterior>();
     float decreaseGrowthPerPopulation;
     float increaseGrowthPerPopulation;
     // The limits are asked for population minus one, which is the level the city would fall to.
-    agency1.GetGrowthLimits(propertyValue2 - 1f, out decreaseGrowthPerPopulation, out increaseGrowthPerPopulation);
-    float propertyValue3 = city.GetPropertyValue(SimulationProperties.CityGrowthStock);
-    cost = decreaseGrowthPerPopulation - propertyValue3;
-    DepartmentOfTheTreasury agency2 = city.Empire.GetAgency<DepartmentOfTheTreasury>();
-    return agency2.IsTransferOfResourcePossible((Cyrotor.Unity.Simulation.SimulationObject) city, DepartmentOfTheTreasury.Resources.CityGrowth, ref cost);
+    interior.GetGrowthLimits(population - 1f, out decreaseGrowthPerPopulation, out increaseGrowthPerPopulation);
+    float growthStock = city.GetPropertyValue(SimulationProperties.CityGrowthStock);
+    cost = decreaseGrowthPerPopulation - growthStock;
+    DepartmentOfTheTreasury treasury = city.Empire.GetAgency<DepartmentOfTheTreasury>();
+    return treasury.IsTransferOfResourcePossible((Cyrotor.Unity.Simulation.SimulationObject) city, DepartmentOfTheTreasury.Resources.CityGrowth, ref cost);
   }
 
   // Convenience overload that discards the computed cost.
@@ -471,14 +471,14 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
     // Any empire that is not a MajorEmpire is refused before the technology lookup.
     if (!(empire is MajorEmpire))
       return false;
-    DepartmentOfScience agency = empire.GetAgency<DepartmentOfScience>();
-    if (agency == null)
+    DepartmentOfScience science = empire.GetAgency<DepartmentOfScience>();
+    if (science == null)
     {
       Diagnostics.LogError("departmentOfScience is null.");
       return false;
     }
     // Only the Researched state counts.
-    return agency.GetTechnologyState((StaticString) "TechnologyDefinitionBrokenLords6") == DepartmentOfScience.ConstructibleElement.State.Researched;
+    return science.GetTechnologyState((StaticString) "TechnologyDefinitionBrokenLords6") == DepartmentOfScience.ConstructibleElement.State.Researched;
   }
 
   public static bool CanSeeAllExchangeTransactions(Empire empire)
