@@ -38,9 +38,9 @@ public class DiplomaticRelationScoreModifier : IXmlSerializable
 		{
 			IDatabase<AnimationCurve> database = Databases.GetDatabase<AnimationCurve>(false);
 			Diagnostics.Assert(database != null);
-			AnimationCurve value;
-			if (database.TryGetValue((StaticString)curveReferenceOverride, out value))
-				this.curve = value;
+			AnimationCurve overrideCurve;
+			if (database.TryGetValue((StaticString)curveReferenceOverride, out overrideCurve))
+				this.curve = overrideCurve;
 		}
 		// Starts at the curve's value for x = 0, or x = 1 when progression is already finished,
 		// mapped onto the score axis; with no curve the value is 0.
@@ -90,9 +90,9 @@ public class DiplomaticRelationScoreModifier : IXmlSerializable
 			string curveReference = reader.ReadElementString<string>("CurveReference");
 			IDatabase<AnimationCurve> curveDatabase = Databases.GetDatabase<AnimationCurve>(false);
 			Diagnostics.Assert(curveDatabase != null);
-			AnimationCurve value;
-			if (curveDatabase.TryGetValue((StaticString)curveReference, out value))
-				this.curve = value;
+			AnimationCurve savedCurve;
+			if (curveDatabase.TryGetValue((StaticString)curveReference, out savedCurve))
+				this.curve = savedCurve;
 		}
 		// Used when the save is older than version 3 or its curve name is not found.
 		if (this.curve == null)
@@ -247,11 +247,11 @@ public class DiplomaticRelationScoreModifier : IXmlSerializable
 		}
 		Diagnostics.Assert(this.Definition != null);
 		// Guards against division by zero when the duration is zero or less.
-		float num = (this.MinimumTurnDuration <= 0) ? 0f : (1f / (float)this.MinimumTurnDuration);
-		float num2 = this.Definition.ScoreAxisMinimumValue;
+		float progressionStep = (this.MinimumTurnDuration <= 0) ? 0f : (1f / (float)this.MinimumTurnDuration);
+		float targetValue = this.Definition.ScoreAxisMinimumValue;
 		if (this.curve != null)
 		{
-			num2 = this.curve.EvaluateAndUnnormalize(this.CurveProgressionPercent + num, this.Definition.ScoreAxisMinimumValue, this.Definition.ScoreAxisMaximumValue);
+			targetValue = this.curve.EvaluateAndUnnormalize(this.CurveProgressionPercent + progressionStep, this.Definition.ScoreAxisMinimumValue, this.Definition.ScoreAxisMaximumValue);
 		}
 		else
 		{
@@ -260,7 +260,7 @@ public class DiplomaticRelationScoreModifier : IXmlSerializable
 				this.Definition.Name
 			});
 		}
-		return num2 - this.internalValue;
+		return targetValue - this.internalValue;
 	}
 
 	/// <summary>
@@ -293,26 +293,26 @@ public class DiplomaticRelationScoreModifier : IXmlSerializable
 		else
 		{
 			Diagnostics.Assert(this.Definition != null);
-			float num = (this.MinimumTurnDuration <= 0) ? 0f : (1f / (float)this.MinimumTurnDuration);
-			float num2 = 0f;
+			float progressionStep = (this.MinimumTurnDuration <= 0) ? 0f : (1f / (float)this.MinimumTurnDuration);
+			float progressionDelta = 0f;
 			// A slowed trend (ratio below 1) moves progression only as far as the curve x whose
 			// value matches the new value, searched within one step; ratios of 1 or more take a
 			// full step.
 			if (trendRatio < 1f)
 			{
-				float num3 = this.internalValue + this.Trend;
+				float nextValue = this.internalValue + this.Trend;
 				// Normalises the next value to a 0..1 range between the axis bounds so it can be
 				// searched on the curve, which is also normalised.
-				float inputValue = (num3 - this.Definition.ScoreAxisMinimumValue) / (this.Definition.ScoreAxisMaximumValue - this.Definition.ScoreAxisMinimumValue);
-				num2 = this.curve.FindNearestXValue(inputValue, this.CurveProgressionPercent, this.CurveProgressionPercent + num, 0.002f) - this.CurveProgressionPercent;
+				float inputValue = (nextValue - this.Definition.ScoreAxisMinimumValue) / (this.Definition.ScoreAxisMaximumValue - this.Definition.ScoreAxisMinimumValue);
+				progressionDelta = this.curve.FindNearestXValue(inputValue, this.CurveProgressionPercent, this.CurveProgressionPercent + progressionStep, 0.002f) - this.CurveProgressionPercent;
 			}
 			else
 			{
-				num2 = num;
+				progressionDelta = progressionStep;
 			}
 			// Clamped so that progression never goes backwards and never moves more than one step
 			// per turn.
-			this.CurveProgressionPercent += Mathf.Clamp(num2, 0f, num);
+			this.CurveProgressionPercent += Mathf.Clamp(progressionDelta, 0f, progressionStep);
 			this.internalValue += this.Trend;
 		}
 	}
@@ -324,10 +324,10 @@ public class DiplomaticRelationScoreModifier : IXmlSerializable
 			this.Trend = 0f;
 			return;
 		}
-		float num = this.ComputeTheoricalTrend();
+		float theoricalTrend = this.ComputeTheoricalTrend();
 		// A ratio of 0 freezes the value, and a ratio between 0 and 1 slows its move toward the
 		// curve.
-		this.Trend = num * trendRatio;
+		this.Trend = theoricalTrend * trendRatio;
 	}
 
 	public static class Categories
