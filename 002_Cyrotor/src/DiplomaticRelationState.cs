@@ -52,13 +52,13 @@ public class DiplomaticRelationState : DatatableElement
 		/// </summary>
 		public int GetRemainingTurns(DiplomaticRelation diplomaticRelation)
 		{
-			IGameService service = Services.GetService<IGameService>();
-			Diagnostics.Assert(service != null);
-			Game game = service.Game as Game;
-			float propertyValue = game.Empires[diplomaticRelation.OwnerEmpireIndex].GetPropertyValue(SimulationProperties.GameSpeedMultiplier);
+			IGameService gameService = Services.GetService<IGameService>();
+			Diagnostics.Assert(gameService != null);
+			Game game = gameService.Game as Game;
+			float gameSpeedMultiplier = game.Empires[diplomaticRelation.OwnerEmpireIndex].GetPropertyValue(SimulationProperties.GameSpeedMultiplier);
 			// The relation's current state is read, not this transition instance.
-			int num = Mathf.RoundToInt((float)diplomaticRelation.State.AutomaticTransition.TurnDurationPrerequisite * propertyValue);
-			return diplomaticRelation.TurnAtTheBeginningOfTheState + num - game.Turn;
+			int transitionDuration = Mathf.RoundToInt((float)diplomaticRelation.State.AutomaticTransition.TurnDurationPrerequisite * gameSpeedMultiplier);
+			return diplomaticRelation.TurnAtTheBeginningOfTheState + transitionDuration - game.Turn;
 		}
 	}
 
