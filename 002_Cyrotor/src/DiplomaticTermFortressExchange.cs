@@ -32,18 +32,18 @@ public class DiplomaticTermFortressExchange : DiplomaticTerm, IDiplomaticTermMan
 		DiplomaticTermFortressExchangeDefinition diplomaticTermFortressExchangeDefinition = this.Definition as DiplomaticTermFortressExchangeDefinition;
 		Diagnostics.Assert(diplomaticTermFortressExchangeDefinition != null);
 		Diagnostics.Assert(this.EmpireWhichProvides != null && this.EmpireWhichReceives != null);
-		DepartmentOfTheInterior agency = this.EmpireWhichProvides.GetAgency<DepartmentOfTheInterior>();
-		DepartmentOfTheInterior agency2 = this.EmpireWhichReceives.GetAgency<DepartmentOfTheInterior>();
-		Diagnostics.Assert(agency != null && agency2 != null);
+		DepartmentOfTheInterior providerInterior = this.EmpireWhichProvides.GetAgency<DepartmentOfTheInterior>();
+		DepartmentOfTheInterior receiverInterior = this.EmpireWhichReceives.GetAgency<DepartmentOfTheInterior>();
+		Diagnostics.Assert(providerInterior != null && receiverInterior != null);
 		Fortress fortress = null;
 		// Searches only the provider's occupied fortresses. A fortress the provider no longer
 		// holds is logged, not swapped.
-		for (int i = 0; i < agency.OccupiedFortresses.Count; i++)
+		for (int i = 0; i < providerInterior.OccupiedFortresses.Count; i++)
 		{
-			Fortress fortress2 = agency.OccupiedFortresses[i];
-			if (fortress2.GUID == this.FortressGUID)
+			Fortress occupiedFortress = providerInterior.OccupiedFortresses[i];
+			if (occupiedFortress.GUID == this.FortressGUID)
 			{
-				fortress = fortress2;
+				fortress = occupiedFortress;
 				break;
 			}
 		}
@@ -59,7 +59,7 @@ public class DiplomaticTermFortressExchange : DiplomaticTerm, IDiplomaticTermMan
 		{
 			// Called on the receiver's department, while the fortress object comes from the
 			// provider's list.
-			agency2.SwapFortressOccupant(fortress, this.EmpireWhichReceives, true, new object[0]);
+			receiverInterior.SwapFortressOccupant(fortress, this.EmpireWhichReceives, true, new object[0]);
 		}
 	}
 
@@ -70,12 +70,12 @@ public class DiplomaticTermFortressExchange : DiplomaticTerm, IDiplomaticTermMan
 			return false;
 		}
 		Diagnostics.Assert(this.EmpireWhichProvides != null && this.EmpireWhichReceives != null);
-		DepartmentOfTheInterior agency = this.EmpireWhichProvides.GetAgency<DepartmentOfTheInterior>();
-		DepartmentOfTheInterior agency2 = this.EmpireWhichReceives.GetAgency<DepartmentOfTheInterior>();
-		Diagnostics.Assert(agency != null && agency2 != null);
+		DepartmentOfTheInterior providerInterior = this.EmpireWhichProvides.GetAgency<DepartmentOfTheInterior>();
+		DepartmentOfTheInterior receiverInterior = this.EmpireWhichReceives.GetAgency<DepartmentOfTheInterior>();
+		Diagnostics.Assert(providerInterior != null && receiverInterior != null);
 		// The provider must still occupy the fortress, and the fortress must not be in an
 		// encounter.
-		Fortress fortress = agency.OccupiedFortresses.FirstOrDefault((Fortress match) => match.GUID == this.FortressGUID);
+		Fortress fortress = providerInterior.OccupiedFortresses.FirstOrDefault((Fortress match) => match.GUID == this.FortressGUID);
 		if (fortress == null)
 		{
 			return false;
@@ -88,11 +88,11 @@ public class DiplomaticTermFortressExchange : DiplomaticTerm, IDiplomaticTermMan
 		// receiver has explored. A provider's own offer skips this check.
 		if (diplomaticContract.EmpireWhichProposes.Index != this.EmpireWhichProvides.Index)
 		{
-			IGameService service = Services.GetService<IGameService>();
-			Diagnostics.Assert(service != null);
-			IVisibilityService service2 = service.Game.Services.GetService<IVisibilityService>();
-			Diagnostics.Assert(service2 != null);
-			if (!fortress.WorldPosition.IsValid || !service2.IsWorldPositionExploredFor(fortress.WorldPosition, this.EmpireWhichReceives))
+			IGameService gameService = Services.GetService<IGameService>();
+			Diagnostics.Assert(gameService != null);
+			IVisibilityService visibilityService = gameService.Game.Services.GetService<IVisibilityService>();
+			Diagnostics.Assert(visibilityService != null);
+			if (!fortress.WorldPosition.IsValid || !visibilityService.IsWorldPositionExploredFor(fortress.WorldPosition, this.EmpireWhichReceives))
 			{
 				return false;
 			}
@@ -139,8 +139,8 @@ public class DiplomaticTermFortressExchange : DiplomaticTerm, IDiplomaticTermMan
 	{
 		base.Unpack(reader);
 		this.FortressGUID = reader.ReadUInt64();
-		bool flag = reader.ReadBoolean();
-		if (flag)
+		bool hasOrder = reader.ReadBoolean();
+		if (hasOrder)
 		{
 			// GetUninitializedObject runs no constructor, so the order's fields are set only by
 			// Unpack.
@@ -160,9 +160,9 @@ public class DiplomaticTermFortressExchange : DiplomaticTerm, IDiplomaticTermMan
 	/// </summary>
 	public void ApplySignaturePostprocessorEffects()
 	{
-		DepartmentOfTheInterior agency = this.EmpireWhichProvides.GetAgency<DepartmentOfTheInterior>();
-		Diagnostics.Assert(agency != null);
-		Fortress fortress = agency.OccupiedFortresses.FirstOrDefault((Fortress match) => match.GUID == this.FortressGUID);
+		DepartmentOfTheInterior providerInterior = this.EmpireWhichProvides.GetAgency<DepartmentOfTheInterior>();
+		Diagnostics.Assert(providerInterior != null);
+		Fortress fortress = providerInterior.OccupiedFortresses.FirstOrDefault((Fortress match) => match.GUID == this.FortressGUID);
 		if (fortress == null)
 		{
 			Diagnostics.LogError("The fortress to be trade can't be found in the providing empire list.");
@@ -172,9 +172,9 @@ public class DiplomaticTermFortressExchange : DiplomaticTerm, IDiplomaticTermMan
 		{
 			return;
 		}
-		DepartmentOfDefense agency2 = this.EmpireWhichProvides.GetAgency<DepartmentOfDefense>();
-		Diagnostics.Assert(agency2 != null);
-		Coroutine coroutine = Coroutine.StartCoroutine(agency2.TransferGarrisonToNewArmyProcessor(this.Order, WorldOrientation.East), null);
+		DepartmentOfDefense providerDefense = this.EmpireWhichProvides.GetAgency<DepartmentOfDefense>();
+		Diagnostics.Assert(providerDefense != null);
+		Coroutine coroutine = Coroutine.StartCoroutine(providerDefense.TransferGarrisonToNewArmyProcessor(this.Order, WorldOrientation.East), null);
 		if (coroutine != null)
 		{
 			// Blocks until the move finishes, so the garrison has left before this method returns.
@@ -185,10 +185,10 @@ public class DiplomaticTermFortressExchange : DiplomaticTerm, IDiplomaticTermMan
 	public void ApplySignaturePreprocessorEffects()
 	{
 		Diagnostics.Assert(this.EmpireWhichProvides != null && this.EmpireWhichReceives != null);
-		DepartmentOfTheInterior agency = this.EmpireWhichProvides.GetAgency<DepartmentOfTheInterior>();
-		DepartmentOfTheInterior agency2 = this.EmpireWhichReceives.GetAgency<DepartmentOfTheInterior>();
-		Diagnostics.Assert(agency != null && agency2 != null);
-		Fortress fortress = agency.OccupiedFortresses.FirstOrDefault((Fortress match) => match.GUID == this.FortressGUID);
+		DepartmentOfTheInterior providerInterior = this.EmpireWhichProvides.GetAgency<DepartmentOfTheInterior>();
+		DepartmentOfTheInterior receiverInterior = this.EmpireWhichReceives.GetAgency<DepartmentOfTheInterior>();
+		Diagnostics.Assert(providerInterior != null && receiverInterior != null);
+		Fortress fortress = providerInterior.OccupiedFortresses.FirstOrDefault((Fortress match) => match.GUID == this.FortressGUID);
 		if (fortress == null)
 		{
 			Diagnostics.LogError("The fortress to be trade can't be found in the providing empire list.");
@@ -209,11 +209,11 @@ public class DiplomaticTermFortressExchange : DiplomaticTerm, IDiplomaticTermMan
 		GameEntityGUID[] armyGuids = (from unit in fortress.Units
 		select unit.GUID).ToArray<GameEntityGUID>();
 		this.Order = new OrderTransferGarrisonToNewArmy(this.EmpireWhichProvides.Index, this.FortressGUID, armyGuids, firstAvailablePositionForArmyCreation, string.Empty, false);
-		DepartmentOfDefense agency3 = this.EmpireWhichProvides.GetAgency<DepartmentOfDefense>();
-		Diagnostics.Assert(agency3 != null);
+		DepartmentOfDefense providerDefense = this.EmpireWhichProvides.GetAgency<DepartmentOfDefense>();
+		Diagnostics.Assert(providerDefense != null);
 		// If the preprocessor rejects the order, it is cleared so the postprocessor skips the
 		// move.
-		if (!agency3.TransferGarrisonToNewArmyPreprocessor(this.Order))
+		if (!providerDefense.TransferGarrisonToNewArmyPreprocessor(this.Order))
 		{
 			this.Order = null;
 		}
