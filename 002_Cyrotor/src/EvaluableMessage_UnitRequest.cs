@@ -53,20 +53,20 @@ public class EvaluableMessage_UnitRequest : EvaluableMessageWithUnitDesign
     {
         // The version and the message ID are read before base.ReadXml. That matches WriteXml,
         // which writes its own attributes first.
-        int num = reader.ReadVersionAttribute();
+        int version = reader.ReadVersionAttribute();
         this.RequestUnitListMessageID = reader.GetAttribute<ulong>("ArmyRequestMessageID");
-        if (num >= 3)
+        if (version >= 3)
         {
             this.WantedUnitPatternCategory = reader.GetAttribute<string>("WantedUnitPatternCategory");
         }
 
         base.ReadXml(reader);
 
-        if (num < 3)
+        if (version < 3)
         {
             // Version 1 saves have a WantedWorldPosition element. It is read and discarded so the
             // reader moves past it.
-            if (num < 2)
+            if (version < 2)
             {
                 reader.ReadElementSerializable<WorldPosition>("WantedWorldPosition");
             }
