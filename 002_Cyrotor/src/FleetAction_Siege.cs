@@ -34,10 +34,10 @@ public class FleetAction_Siege : ArmyAction, IArmyActionWithToggle
 			return false;
 		}
 
-		IGameService service = Services.GetService<IGameService>();
-		Cyrotor.Diagnostics.Assert(service != null);
+		IGameService gameService = Services.GetService<IGameService>();
+		Cyrotor.Diagnostics.Assert(gameService != null);
 
-		IWorldPositionningService worldPositionningService = service.Game.Services.GetService<IWorldPositionningService>();
+		IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
 		bool isFrozenWaterTile = worldPositionningService != null && worldPositionningService.IsFrozenWaterTile(army.WorldPosition);
 
 		if (!army.IsNaval)
@@ -67,8 +67,8 @@ public class FleetAction_Siege : ArmyAction, IArmyActionWithToggle
 		}
 		// At least one unit must lower city defense each turn. For example, units giving 0 and 0
 		// fail, while 0 and 2 pass.
-		float num = army.Units.Sum((Unit unit) => unit.GetPropertyValue(SimulationProperties.CityDefensePointLossPerTurn));
-		if (num <= 0f)
+		float defensePointLoss = army.Units.Sum((Unit unit) => unit.GetPropertyValue(SimulationProperties.CityDefensePointLossPerTurn));
+		if (defensePointLoss <= 0f)
 		{
 			failureFlags.Add(InsufficientCityDefensePointLossPerTurn);
 			return false;
@@ -141,19 +141,19 @@ public class FleetAction_Siege : ArmyAction, IArmyActionWithToggle
 		{
 			// The order toggles the siege: it starts one when none is active and ends an active
 			// one.
-			bool flag = IsActive(army, city.Region);
+			bool isActive = IsActive(army, city.Region);
 			DepartmentOfForeignAffairs departmentOfForeignAffairs = army.Empire.GetAgency<DepartmentOfForeignAffairs>();
 			if (departmentOfForeignAffairs.CanBesiegeCity(city) || army.IsPrivateers)
 			{
-				var orderToggleSiege = new OrderToggleNavalSiege(army.Empire.Index, city.GUID, army.GUID, !flag);
+				var orderToggleSiege = new OrderToggleNavalSiege(army.Empire.Index, city.GUID, army.GUID, !isActive);
 				playerController.PostOrder(orderToggleSiege, out ticket, ticketRaisedEventHandler);
 			}
 			else
 			{
 				// With no right to besiege, the war declaration panel is shown instead and no
 				// order is posted.
-				var service = Services.GetService<IGuiService>();
-				service.GetGuiPanel<WarDeclarationModalPanel>().Show(city.Empire, "ToggleNavalSiege");
+				var guiService = Services.GetService<IGuiService>();
+				guiService.GetGuiPanel<WarDeclarationModalPanel>().Show(city.Empire, "ToggleNavalSiege");
 			}
 		}
 	}
@@ -186,8 +186,8 @@ public class FleetAction_Siege : ArmyAction, IArmyActionWithToggle
 			};
 		}
 
-		GameEvent gameEvent2 = gameEvent as GameEvent;
-		if (gameEvent2 != null && gameEventTypesOfConcern.Contains(gameEvent2.GetType()) && gameEvent2.Empire == army.Empire)
+		GameEvent empireEvent = gameEvent as GameEvent;
+		if (empireEvent != null && gameEventTypesOfConcern.Contains(empireEvent.GetType()) && empireEvent.Empire == army.Empire)
 		{
 			return true;
 		}
@@ -226,8 +226,8 @@ public class FleetAction_Siege : ArmyAction, IArmyActionWithToggle
 
 	private Region GetRegion(Army army)
 	{
-		var service = Services.GetService<IGameService>();
-		var worldPositionningService = service.Game.Services.GetService<IWorldPositionningService>();
+		var gameService = Services.GetService<IGameService>();
+		var worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
 		return worldPositionningService.GetRegion(army.WorldPosition);
 	}
 	#endregion
