@@ -56,9 +56,9 @@ public class FleetAction_TransferToFortress : FleetAction_BaseFortress, IArmyAct
 			else if (parameters[i] is List<IGameEntity>)
 			{
 				List<IGameEntity> entityList = parameters[i] as List<IGameEntity>;
-				for (int i2 = 0; i2 < entityList.Count; i2++)
+				for (int entityIndex = 0; entityIndex < entityList.Count; entityIndex++)
 				{
-					var poi = entityList[i2] as PointOfInterest;
+					var poi = entityList[entityIndex] as PointOfInterest;
 					if (poi != null && poi.Empire.Index == army.Empire.Index)
 					{
 						PointsOfInterest.Add(poi);
@@ -154,8 +154,8 @@ public class FleetAction_TransferToFortress : FleetAction_BaseFortress, IArmyAct
 			return false;
 		}
 
-		IGameService service = Services.GetService<IGameService>();
-		IWorldPositionningService worldPositionningService = service.Game.Services.GetService<IWorldPositionningService>();
+		IGameService gameService = Services.GetService<IGameService>();
+		IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
 
 		bool atLeastOneNeighbourgFortressWithNotEnoughSlotsLeft = false;
 		// Movement is measured only for units in the all-units mode or in an enumerable; a lone
@@ -191,8 +191,8 @@ public class FleetAction_TransferToFortress : FleetAction_BaseFortress, IArmyAct
 		int transferingSlot = 0;
 		WorldPosition destinationWorldPosition = WorldPosition.Invalid;
 
-		IGameService service = Services.GetService<IGameService>();
-		IWorldPositionningService worldPositionningService = service.Game.Services.GetService<IWorldPositionningService>();
+		IGameService gameService = Services.GetService<IGameService>();
+		IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
 
 		if (parameters.Length == 1) // Transfer all
 		{
@@ -247,11 +247,11 @@ public class FleetAction_TransferToFortress : FleetAction_BaseFortress, IArmyAct
 				else if (parameters[i] is List<IGameEntity>)
 				{
 					List<IGameEntity> entityList = parameters[i] as List<IGameEntity>;
-					for (int i2 = 0; i2 < entityList.Count; i2++)
+					for (int entityIndex = 0; entityIndex < entityList.Count; entityIndex++)
 					{
-						if (CanTransferTo(army, (entityList[i2] as PointOfInterest).WorldPosition, ref atLeastOneNeighbourgFortressWithNotEnoughSlotsLeft, worldPositionningService, transferingSlot))
+						if (CanTransferTo(army, (entityList[entityIndex] as PointOfInterest).WorldPosition, ref atLeastOneNeighbourgFortressWithNotEnoughSlotsLeft, worldPositionningService, transferingSlot))
 						{
-							destinationWorldPosition = (entityList[i2] as PointOfInterest).WorldPosition;
+							destinationWorldPosition = (entityList[entityIndex] as PointOfInterest).WorldPosition;
 							break;
 						}
 					}
@@ -283,14 +283,14 @@ public class FleetAction_TransferToFortress : FleetAction_BaseFortress, IArmyAct
 	{
 		if (targets == null)
 			targets = new List<IGameEntity>();
-		IGameService service = Services.GetService<IGameService>();
+		IGameService gameService = Services.GetService<IGameService>();
 
-		if (service == null)
+		if (gameService == null)
 		{
 			return;
 		}
 
-		IWorldPositionningService worldPositionningService = service.Game.Services.GetService<IWorldPositionningService>();
+		IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
 		Cyrotor.Diagnostics.Assert(worldPositionningService != null);
 		ListNearbyFortresses(army);
 		// Keeps only fortresses this empire occupies. Because the loop runs backwards, targets are
@@ -321,10 +321,10 @@ public class FleetAction_TransferToFortress : FleetAction_BaseFortress, IArmyAct
 		Fortress toFortress;
 		if (region != null && region.NavalEmpire != null)
 		{
-			PirateCouncil agency = region.NavalEmpire.GetAgency<PirateCouncil>();
-			if (agency != null)
+			PirateCouncil pirateCouncil = region.NavalEmpire.GetAgency<PirateCouncil>();
+			if (pirateCouncil != null)
 			{
-				toFortress = agency.GetFortressAt(worldPosition);
+				toFortress = pirateCouncil.GetFortressAt(worldPosition);
 				if (toFortress != null && toFortress.Occupant == army.Empire)
 				{
 					// The fit must be exact or lower. For example, 3 used plus 2 incoming fits a
@@ -347,10 +347,10 @@ public class FleetAction_TransferToFortress : FleetAction_BaseFortress, IArmyAct
 		Region region = worldPositionningService.GetRegion(worldPosition);
 		GameEntityGUID destinationGUID = GameEntityGUID.Zero;
 		ticket = null;
-		PirateCouncil agency = region.NavalEmpire.GetAgency<PirateCouncil>();
-		if (agency != null)
+		PirateCouncil pirateCouncil = region.NavalEmpire.GetAgency<PirateCouncil>();
+		if (pirateCouncil != null)
 		{
-			Fortress fortressAt = agency.GetFortressAt(worldPosition);
+			Fortress fortressAt = pirateCouncil.GetFortressAt(worldPosition);
 			if (fortressAt != null)
 			{
 				destinationGUID = fortressAt.GUID;
