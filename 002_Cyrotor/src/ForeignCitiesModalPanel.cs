@@ -60,8 +60,8 @@ public class ForeignCitiesModalPanel : GuiPlayerControllerModalPanel
         this.CreateEmpireFilters();
         for (int empireIndex = 0; empireIndex < this.foreignMajorEmpires.Count; empireIndex++)
         {
-            DepartmentOfTheInterior agency = this.foreignMajorEmpires[empireIndex].GetAgency<DepartmentOfTheInterior>();
-            agency.CitiesCollectionChanged += new CollectionChangeEventHandler(this.ForeignCities_CitiesCollectionChanged);
+            DepartmentOfTheInterior interior = this.foreignMajorEmpires[empireIndex].GetAgency<DepartmentOfTheInterior>();
+            interior.CitiesCollectionChanged += new CollectionChangeEventHandler(this.ForeignCities_CitiesCollectionChanged);
             this.foreignMajorEmpires[empireIndex].Refreshed += new SimulationObjectWrapper.PropertiesRefreshedEventHandler(this.Simulation_Refreshed);
         }
         
@@ -260,10 +260,10 @@ public class ForeignCitiesModalPanel : GuiPlayerControllerModalPanel
         {
             for (int empireIndex = 0; empireIndex < this.foreignMajorEmpires.Count; empireIndex++)
             {
-                DepartmentOfTheInterior agency = this.foreignMajorEmpires[empireIndex].GetAgency<DepartmentOfTheInterior>();
+                DepartmentOfTheInterior interior = this.foreignMajorEmpires[empireIndex].GetAgency<DepartmentOfTheInterior>();
                 // Removing a freshly built delegate works because C# delegates compare equal by
                 // target and method.
-                agency.CitiesCollectionChanged -= new CollectionChangeEventHandler(this.ForeignCities_CitiesCollectionChanged);
+                interior.CitiesCollectionChanged -= new CollectionChangeEventHandler(this.ForeignCities_CitiesCollectionChanged);
                 this.foreignMajorEmpires[empireIndex].Refreshed -= new SimulationObjectWrapper.PropertiesRefreshedEventHandler(this.Simulation_Refreshed);
             }
             this.foreignMajorEmpires.Clear();
