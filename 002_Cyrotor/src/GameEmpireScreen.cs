@@ -217,10 +217,10 @@ public class GameEmpireScreen : GuiPlayerControllerScreen
 		{
 			base.PlayerController.GameInterface.StateChange += GameInterface_StateChange;
 		}
-		IEventService service = Services.GetService<IEventService>();
-		if (service != null)
+		IEventService eventService = Services.GetService<IEventService>();
+		if (eventService != null)
 		{
-			service.EventRaise += EventService_EventRaise;
+			eventService.EventRaise += EventService_EventRaise;
 		}
 		if (ApprovalStatusGroup.AgeTooltip != null)
 		{
@@ -228,20 +228,20 @@ public class GameEmpireScreen : GuiPlayerControllerScreen
 		}
 		if (BankAccountValue.AgeTransform.AgeTooltip != null)
 		{
-			SimulationPropertyTooltipData simulationPropertyTooltipData = BankAccountValue.AgeTransform.AgeTooltip.ClientData as SimulationPropertyTooltipData;
-			if (simulationPropertyTooltipData != null)
+			SimulationPropertyTooltipData moneyTooltipData = BankAccountValue.AgeTransform.AgeTooltip.ClientData as SimulationPropertyTooltipData;
+			if (moneyTooltipData != null)
 			{
-				simulationPropertyTooltipData.Context = empire;
-				simulationPropertyTooltipData.StockName = SimulationProperties.EmpireMoney;
+				moneyTooltipData.Context = empire;
+				moneyTooltipData.StockName = SimulationProperties.EmpireMoney;
 			}
 		}
 		if (EmpirePointsValue.AgeTransform.AgeTooltip != null)
 		{
-			SimulationPropertyTooltipData simulationPropertyTooltipData2 = EmpirePointsValue.AgeTransform.AgeTooltip.ClientData as SimulationPropertyTooltipData;
-			if (simulationPropertyTooltipData2 != null)
+			SimulationPropertyTooltipData empirePointsTooltipData = EmpirePointsValue.AgeTransform.AgeTooltip.ClientData as SimulationPropertyTooltipData;
+			if (empirePointsTooltipData != null)
 			{
-				simulationPropertyTooltipData2.Context = empire;
-				simulationPropertyTooltipData2.StockName = SimulationProperties.EmpirePoint;
+				empirePointsTooltipData.Context = empire;
+				empirePointsTooltipData.StockName = SimulationProperties.EmpirePoint;
 			}
 		}
 		TradeRoutesIncomeEnumerator.Bind(empire);
@@ -259,10 +259,10 @@ public class GameEmpireScreen : GuiPlayerControllerScreen
 
 	public override void Unbind()
 	{
-		IEventService service = Services.GetService<IEventService>();
-		if (service != null)
+		IEventService eventService = Services.GetService<IEventService>();
+		if (eventService != null)
 		{
-			service.EventRaise -= EventService_EventRaise;
+			eventService.EventRaise -= EventService_EventRaise;
 		}
 		if (base.PlayerController != null)
 		{
@@ -280,18 +280,18 @@ public class GameEmpireScreen : GuiPlayerControllerScreen
 		}
 		if (BankAccountValue.AgeTransform.AgeTooltip != null)
 		{
-			SimulationPropertyTooltipData simulationPropertyTooltipData = BankAccountValue.AgeTransform.AgeTooltip.ClientData as SimulationPropertyTooltipData;
-			if (simulationPropertyTooltipData != null)
+			SimulationPropertyTooltipData moneyTooltipData = BankAccountValue.AgeTransform.AgeTooltip.ClientData as SimulationPropertyTooltipData;
+			if (moneyTooltipData != null)
 			{
-				simulationPropertyTooltipData.Context = null;
+				moneyTooltipData.Context = null;
 			}
 		}
 		if (EmpirePointsValue.AgeTransform.AgeTooltip != null)
 		{
-			SimulationPropertyTooltipData simulationPropertyTooltipData2 = EmpirePointsValue.AgeTransform.AgeTooltip.ClientData as SimulationPropertyTooltipData;
-			if (simulationPropertyTooltipData2 != null)
+			SimulationPropertyTooltipData empirePointsTooltipData = EmpirePointsValue.AgeTransform.AgeTooltip.ClientData as SimulationPropertyTooltipData;
+			if (empirePointsTooltipData != null)
 			{
-				simulationPropertyTooltipData2.Context = null;
+				empirePointsTooltipData.Context = null;
 			}
 		}
 		// The base unbind runs last so the empire and player controller are still reachable while
@@ -308,14 +308,14 @@ public class GameEmpireScreen : GuiPlayerControllerScreen
 		FactionGuiDescription.RefreshContent();
 		RefreshBankAccount();
 		RefreshEmpirePoints();
-		float propertyValue = base.Empire.GetPropertyValue(SimulationProperties.NetEmpireApproval);
+		float netApproval = base.Empire.GetPropertyValue(SimulationProperties.NetEmpireApproval);
 		// Net approval is read as a 0..100 value: the gauge width is clamped to that range, while
 		// the label scales it by 0.01 into a fraction, so 73 shows as 73% and a value past 100
 		// still prints unclamped.
-		ApprovalGauge.PercentRight = Mathf.Clamp(propertyValue, 0f, 100f);
-		ApprovalGaugeValue.Text = GuiFormater.FormatGui(propertyValue * 0.01f, true, false, false, 1);
-		SimulationDescriptor descriptorFromType = base.Empire.GetDescriptorFromType("ApprovalStatus");
-		if (descriptorFromType != null && !StaticString.IsNullOrEmpty(descriptorFromType.Name) && base.GuiService.GuiPanelHelper.TryGetGuiElement(descriptorFromType.Name, out var guiElement))
+		ApprovalGauge.PercentRight = Mathf.Clamp(netApproval, 0f, 100f);
+		ApprovalGaugeValue.Text = GuiFormater.FormatGui(netApproval * 0.01f, true, false, false, 1);
+		SimulationDescriptor approvalStatusDescriptor = base.Empire.GetDescriptorFromType("ApprovalStatus");
+		if (approvalStatusDescriptor != null && !StaticString.IsNullOrEmpty(approvalStatusDescriptor.Name) && base.GuiService.GuiPanelHelper.TryGetGuiElement(approvalStatusDescriptor.Name, out var guiElement))
 		{
 			ApprovalStatusValue.Text = guiElement.Title;
 			if (guiElement is ExtendedGuiElement extendedGuiElement)
@@ -328,9 +328,9 @@ public class GameEmpireScreen : GuiPlayerControllerScreen
 		{
 			ApprovalStatusValue.Text = "-";
 		}
-		if (ApprovalStatusGroup.AgeTooltip != null && descriptorFromType != null)
+		if (ApprovalStatusGroup.AgeTooltip != null && approvalStatusDescriptor != null)
 		{
-			ApprovalStatusGroup.AgeTooltip.Content = descriptorFromType.Name.ToString();
+			ApprovalStatusGroup.AgeTooltip.Content = approvalStatusDescriptor.Name.ToString();
 		}
 		else if (ApprovalStatusGroup.AgeTooltip != null)
 		{
@@ -380,16 +380,16 @@ public class GameEmpireScreen : GuiPlayerControllerScreen
 		BoostersEnumerator.RefreshContent();
 		EmpirePlanPanel.RefreshContent();
 		DepartmentOfTheInterior agency = base.Empire.GetAgency<DepartmentOfTheInterior>();
-		bool flag = false;
+		bool hasTradeRoutes = false;
 		foreach (City city in agency.Cities)
 		{
 			if (city.TradeRoutes.Count > 0)
 			{
-				flag = true;
+				hasTradeRoutes = true;
 				break;
 			}
 		}
-		if (!flag)
+		if (!hasTradeRoutes)
 		{
 			TradeRoutesIncomeEnumerator.AgeTransform.Visible = false;
 			NoTradeRoutesLabel.AgeTransform.Visible = true;
@@ -400,12 +400,12 @@ public class GameEmpireScreen : GuiPlayerControllerScreen
 			NoTradeRoutesLabel.AgeTransform.Visible = false;
 			TradeRoutesIncomeEnumerator.ShowAllTradeRoutesIncome();
 		}
-		IGuiService service = Services.GetService<IGuiService>();
+		IGuiService guiService = Services.GetService<IGuiService>();
 		effectDescriptions.Clear();
 		// Effects are gathered from several sources into one shared list: the empire itself,
 		// empire-targeted boosters, the empire plan descriptors, and quest world effect children.
 		// The list is cleared first so a refresh never shows effects from an earlier pass twice.
-		service.GuiSimulationParser.ParseSimulationDescriptor(base.Empire, effectDescriptions, base.Empire, true, false);
+		guiService.GuiSimulationParser.ParseSimulationDescriptor(base.Empire, effectDescriptions, base.Empire, true, false);
 		Booster[] activeBoosters = DepartmentOfPlanificationAndDevelopment.GetActiveBoosters();
 		for (int j = 0; j < activeBoosters.Length; j++)
 		{
@@ -413,13 +413,13 @@ public class GameEmpireScreen : GuiPlayerControllerScreen
 			// left out of this panel.
 			if (activeBoosters[j].BoosterDefinition.Target == BoosterDefinition.TargetType.Empire)
 			{
-				service.GuiSimulationParser.ParseSimulationDescriptor(activeBoosters[j], effectDescriptions, activeBoosters[j], true, false);
+				guiService.GuiSimulationParser.ParseSimulationDescriptor(activeBoosters[j], effectDescriptions, activeBoosters[j], true, false);
 			}
 		}
 		for (int k = 0; k < DepartmentOfPlanificationAndDevelopment.EmpirePlanSimulationWrapper.SimulationObject.DescriptorHolders.Count; k++)
 		{
 			SimulationDescriptor descriptor = DepartmentOfPlanificationAndDevelopment.EmpirePlanSimulationWrapper.SimulationObject.DescriptorHolders[k].Descriptor;
-			service.GuiSimulationParser.ParseSimulationDescriptor(descriptor, effectDescriptions, "ClassEmpire", false, DepartmentOfPlanificationAndDevelopment.EmpirePlanSimulationWrapper.SimulationObject, true, true, false);
+			guiService.GuiSimulationParser.ParseSimulationDescriptor(descriptor, effectDescriptions, "ClassEmpire", false, DepartmentOfPlanificationAndDevelopment.EmpirePlanSimulationWrapper.SimulationObject, true, true, false);
 		}
 		for (int l = 0; l < base.Empire.SimulationObject.Children.Count; l++)
 		{
@@ -428,7 +428,7 @@ public class GameEmpireScreen : GuiPlayerControllerScreen
 			// with "QuestWorldEffect" add to the bonus list.
 			if (simulationObject.Name.ToString().StartsWith("QuestWorldEffect"))
 			{
-				service.GuiSimulationParser.ParseSimulationDescriptor(simulationObject.Name, effectDescriptions, "ClassEmpire", simulationObject, true, true, false);
+				guiService.GuiSimulationParser.ParseSimulationDescriptor(simulationObject.Name, effectDescriptions, "ClassEmpire", simulationObject, true, true, false);
 			}
 		}
 		// With no effects the mapper is unloaded rather than loaded with an empty list.
@@ -605,12 +605,12 @@ public class GameEmpireScreen : GuiPlayerControllerScreen
 	{
 		if (base.IsVisible && base.PlayerController != null)
 		{
-			bool flag = base.PlayerController.CanSendOrders();
+			bool canSendOrders = base.PlayerController.CanSendOrders();
 			// Controls are toggled only when the permission actually flips, so repeated state
 			// events with the same result do nothing.
-			if (interactionsAllowed != flag)
+			if (interactionsAllowed != canSendOrders)
 			{
-				interactionsAllowed = flag;
+				interactionsAllowed = canSendOrders;
 				StrategicResourcesEnumerator.AgeTransform.Enable = interactionsAllowed;
 				LuxuryResourcesEnumerator.AgeTransform.Enable = interactionsAllowed;
 				BoostersEnumerator.AgeTransform.Enable = interactionsAllowed;
@@ -652,31 +652,31 @@ public class GameEmpireScreen : GuiPlayerControllerScreen
 	{
 		// The slot index comes from the button's activate data set by MinorFactionSlot; a
 		// non-numeric value makes int.Parse throw.
-		int num = int.Parse(obj.GetComponent<AgeControlButton>().OnActivateData);
+		int slotIndex = int.Parse(obj.GetComponent<AgeControlButton>().OnActivateData);
 		MinorFactionChoiceModalPanel minorFactionChoiceModalPanel = base.GuiService.GetGuiPanel<MinorFactionChoiceModalPanel>();
-		minorFactionChoiceModalPanel.OriginSlot = num;
+		minorFactionChoiceModalPanel.OriginSlot = slotIndex;
 		minorFactionChoiceModalPanel.SelectedMinorFaction = null;
 		minorFactionChoiceModalPanel.CurrentlyAssimilatedInSlot = null;
 		List<MinorFactionSlot> children = MinorFactionsTable.GetChildren<MinorFactionSlot>(true);
 		// The index is checked against the table's child count before reading the slot, so an
 		// index past the shown slots opens the panel with no current faction.
-		if (num < children.Count && children[num].AssimilatedFaction != null)
+		if (slotIndex < children.Count && children[slotIndex].AssimilatedFaction != null)
 		{
-			minorFactionChoiceModalPanel.CurrentlyAssimilatedInSlot = children[num].AssimilatedFaction as MinorFaction;
+			minorFactionChoiceModalPanel.CurrentlyAssimilatedInSlot = children[slotIndex].AssimilatedFaction as MinorFaction;
 		}
 		minorFactionChoiceModalPanel.Show();
 	}
 
 	private void SetupFactionSlot(AgeTransform tableitem, Faction faction, int index)
 	{
-		MinorFactionSlot component = tableitem.GetComponent<MinorFactionSlot>();
+		MinorFactionSlot minorFactionSlot = tableitem.GetComponent<MinorFactionSlot>();
 		if (faction != null)
 		{
-			component.SetupFactionSlot(faction, index, base.gameObject, base.Empire);
+			minorFactionSlot.SetupFactionSlot(faction, index, base.gameObject, base.Empire);
 		}
 		else
 		{
-			component.SetupEmptySlot(index, base.gameObject);
+			minorFactionSlot.SetupEmptySlot(index, base.gameObject);
 		}
 	}
 
@@ -707,8 +707,8 @@ public class GameEmpireScreen : GuiPlayerControllerScreen
 			{
 				Diagnostics.LogError("Can't get resource stock value {0} on simulation object {1}.", DepartmentOfTheTreasury.Resources.EmpireMoney, base.Empire.SimulationObject);
 			}
-			DepartmentOfTheTreasury.TryGetNetResourceValue(base.Empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out var value, false);
-			BankAccountValue.Text = GuiFormater.FormatStockAndNet(resourceStockValue, value, SimulationProperties.EmpireMoney, false);
+			DepartmentOfTheTreasury.TryGetNetResourceValue(base.Empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out var netMoney, false);
+			BankAccountValue.Text = GuiFormater.FormatStockAndNet(resourceStockValue, netMoney, SimulationProperties.EmpireMoney, false);
 		}
 	}
 
@@ -720,8 +720,8 @@ public class GameEmpireScreen : GuiPlayerControllerScreen
 			{
 				Diagnostics.LogError("Can't get resource stock value {0} on simulation object {1}.", DepartmentOfTheTreasury.Resources.EmpirePoint, base.Empire.SimulationObject);
 			}
-			DepartmentOfTheTreasury.TryGetNetResourceValue(base.Empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpirePoint, out var value, false);
-			EmpirePointsValue.Text = GuiFormater.FormatStockAndNet(resourceStockValue, value, SimulationProperties.EmpirePoint, false);
+			DepartmentOfTheTreasury.TryGetNetResourceValue(base.Empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpirePoint, out var netEmpirePoints, false);
+			EmpirePointsValue.Text = GuiFormater.FormatStockAndNet(resourceStockValue, netEmpirePoints, SimulationProperties.EmpirePoint, false);
 		}
 	}
 
@@ -767,61 +767,61 @@ public class GameEmpireScreen : GuiPlayerControllerScreen
 
 	private void CalculatePanelHeight()
 	{
-		bool flag = global::DepartmentOfTheInterior.CanUseAffinityStrategicResource(base.Empire);
-		bool flag2 = global::DepartmentOfTheInterior.CanRecycleCadavers(base.Empire);
-		bool flag3 = global::DepartmentOfTheInterior.CanGetBoostsFromSiegeDamage(base.Empire);
-		bool flag4 = global::DepartmentOfTheInterior.CanPerformLavaformation(base.Empire);
-		float num = ((!AgeUtils.HighDefinition) ? 1f : AgeUtils.HighDefinitionFactor);
+		bool canUseAffinityStrategicResource = global::DepartmentOfTheInterior.CanUseAffinityStrategicResource(base.Empire);
+		bool canRecycleCadavers = global::DepartmentOfTheInterior.CanRecycleCadavers(base.Empire);
+		bool canGetBoostsFromSiegeDamage = global::DepartmentOfTheInterior.CanGetBoostsFromSiegeDamage(base.Empire);
+		bool canPerformLavaformation = global::DepartmentOfTheInterior.CanPerformLavaformation(base.Empire);
+		float scaleFactor = ((!AgeUtils.HighDefinition) ? 1f : AgeUtils.HighDefinitionFactor);
 		// The base height is the 212 pixel constant, scaled by the high definition factor; each
 		// enabled faction counter then adds its own height and bottom margin. With factor 1.5 and
 		// no counters the panel is 318 high.
-		float num2 = 212f * num;
-		if (flag)
+		float panelHeight = EmpireOverviewPanelBaseHeight * scaleFactor;
+		if (canUseAffinityStrategicResource)
 		{
-			num2 += AffinityStrategicResourceGroup.Height + AffinityStrategicResourceGroup.PixelMarginBottom;
+			panelHeight += AffinityStrategicResourceGroup.Height + AffinityStrategicResourceGroup.PixelMarginBottom;
 		}
-		if (flag2)
+		if (canRecycleCadavers)
 		{
-			num2 += AffinityCadaversCounter.AgeTransform.Height + AffinityCadaversCounter.AgeTransform.PixelMarginBottom;
+			panelHeight += AffinityCadaversCounter.AgeTransform.Height + AffinityCadaversCounter.AgeTransform.PixelMarginBottom;
 		}
-		if (flag3)
+		if (canGetBoostsFromSiegeDamage)
 		{
-			num2 += SiegeDamageCounter.AgeTransform.Height + SiegeDamageCounter.AgeTransform.PixelMarginBottom;
+			panelHeight += SiegeDamageCounter.AgeTransform.Height + SiegeDamageCounter.AgeTransform.PixelMarginBottom;
 		}
-		if (flag4)
+		if (canPerformLavaformation)
 		{
-			num2 += LavapoolStockCounter.AgeTransform.Height + LavapoolStockCounter.AgeTransform.PixelMarginBottom;
+			panelHeight += LavapoolStockCounter.AgeTransform.Height + LavapoolStockCounter.AgeTransform.PixelMarginBottom;
 		}
-		EmpireOverviewPanel.Height = num2;
+		EmpireOverviewPanel.Height = panelHeight;
 	}
 
 	private void CalculateLavapoolStockPosition()
 	{
-		float num = ((!AgeUtils.HighDefinition) ? 1f : AgeUtils.HighDefinitionFactor);
+		float scaleFactor = ((!AgeUtils.HighDefinition) ? 1f : AgeUtils.HighDefinitionFactor);
 		// The lava pool stock sits at 232 scaled pixels and moves up one 22 pixel row when none of
 		// the siege, affinity or cadaver counters sit above it. At factor 1 that gives Y 210.
-		LavapoolStockContainer.Y = 232f * num;
-		bool flag = global::DepartmentOfTheInterior.CanGetBoostsFromSiegeDamage(base.Empire);
-		bool flag2 = global::DepartmentOfTheInterior.CanUseAffinityStrategicResource(base.Empire);
-		bool flag3 = global::DepartmentOfTheInterior.CanRecycleCadavers(base.Empire);
-		if (!flag && !flag2 && !flag3)
+		LavapoolStockContainer.Y = LavapoolStockDefaultYPos * scaleFactor;
+		bool canGetBoostsFromSiegeDamage = global::DepartmentOfTheInterior.CanGetBoostsFromSiegeDamage(base.Empire);
+		bool canUseAffinityStrategicResource = global::DepartmentOfTheInterior.CanUseAffinityStrategicResource(base.Empire);
+		bool canRecycleCadavers = global::DepartmentOfTheInterior.CanRecycleCadavers(base.Empire);
+		if (!canGetBoostsFromSiegeDamage && !canUseAffinityStrategicResource && !canRecycleCadavers)
 		{
-			LavapoolStockContainer.Y -= 22f * num;
+			LavapoolStockContainer.Y -= CountersOffsetY * scaleFactor;
 		}
 	}
 
 	private void CalculateMinorFactionPanelHeight()
 	{
-		float num = ((!AgeUtils.HighDefinition) ? 1f : AgeUtils.HighDefinitionFactor);
-		MinorFactionsContainer.Height = 360f * num;
-		bool flag = global::DepartmentOfTheInterior.CanGetBoostsFromSiegeDamage(base.Empire);
-		bool flag2 = global::DepartmentOfTheInterior.CanRecycleCadavers(base.Empire);
-		bool flag3 = global::DepartmentOfTheInterior.CanPerformLavaformation(base.Empire);
+		float scaleFactor = ((!AgeUtils.HighDefinition) ? 1f : AgeUtils.HighDefinitionFactor);
+		MinorFactionsContainer.Height = MinorFactionPanelBaseHeight * scaleFactor;
+		bool canGetBoostsFromSiegeDamage = global::DepartmentOfTheInterior.CanGetBoostsFromSiegeDamage(base.Empire);
+		bool canRecycleCadavers = global::DepartmentOfTheInterior.CanRecycleCadavers(base.Empire);
+		bool canPerformLavaformation = global::DepartmentOfTheInterior.CanPerformLavaformation(base.Empire);
 		// The minor faction panel shrinks from 360 to 345 scaled pixels only when lavaformation is
 		// enabled together with siege boosts or cadaver recycling.
-		if ((flag && flag3) || (flag2 && flag3))
+		if ((canGetBoostsFromSiegeDamage && canPerformLavaformation) || (canRecycleCadavers && canPerformLavaformation))
 		{
-			MinorFactionsContainer.Height = 345f * num;
+			MinorFactionsContainer.Height = MinorFactionPanelModifiedHeight * scaleFactor;
 		}
 	}
 }
