@@ -47,89 +47,89 @@ public class GameServerState_Turn_Begin : GameServerState
     private void SendUpdatedTradablesCollection(ITradeManagementService tradeManagementService)
     {
         IPlayerControllerRepositoryControl playerControllerRepositoryControl = this.GameServer.Game.Services.GetService<IPlayerControllerRepositoryService>() as IPlayerControllerRepositoryControl;
-        bool flag = playerControllerRepositoryControl != null;
-        if (flag)
+        bool hasRepositoryControl = playerControllerRepositoryControl != null;
+        if (hasRepositoryControl)
         {
             PlayerController playerControllerById = playerControllerRepositoryControl.GetPlayerControllerById("server");
-            bool flag2 = playerControllerById != null;
-            if (flag2)
+            bool hasServerPlayerController = playerControllerById != null;
+            if (hasServerPlayerController)
             {
-                List<ITradable> list = new List<ITradable>();
+                List<ITradable> tradables = new List<ITradable>();
                 for (int i = 0; i < Marketplace.TradableUnitCategoriesToReplicate.Length; i++)
                 {
                     StaticString category = Marketplace.TradableUnitCategoriesToReplicate[i];
-                    List<ITradable> list2;
-                    bool flag3 = tradeManagementService.TryGetTradables(category, out list2);
-                    if (flag3)
+                    List<ITradable> categoryTradables;
+                    bool foundTradables = tradeManagementService.TryGetTradables(category, out categoryTradables);
+                    if (foundTradables)
                     {
-                        list.AddRange(list2);
+                        tradables.AddRange(categoryTradables);
                     }
                 }
-                bool flag4 = list.Count > 0;
-                if (flag4)
+                bool hasTradables = tradables.Count > 0;
+                if (hasTradables)
                 {
-                    List<Unit> list3 = new List<Unit>();
-                    List<UnitDesign> list4 = new List<UnitDesign>();
-                    for (int j = 0; j < list.Count; j++)
+                    List<Unit> units = new List<Unit>();
+                    List<UnitDesign> unitDesigns = new List<UnitDesign>();
+                    for (int j = 0; j < tradables.Count; j++)
                     {
-                        TradableUnit tradableUnit = list[j] as TradableUnit;
+                        TradableUnit tradableUnit = tradables[j] as TradableUnit;
                         Diagnostics.Assert(tradableUnit != null);
                         // Only units placed on the market this turn are sent; older ones were sent
                         // on an earlier turn.
-                        bool flag5 = tradableUnit.TurnWhenFirstPlacedOnMarket < this.GameServer.Game.Turn;
-                        if (!flag5)
+                        bool placedOnEarlierTurn = tradableUnit.TurnWhenFirstPlacedOnMarket < this.GameServer.Game.Turn;
+                        if (!placedOnEarlierTurn)
                         {
                             Diagnostics.Assert(tradableUnit.LastKnownOrigin == UnitOrigin.SpecialEventMarius || tradableUnit.LastKnownOrigin == UnitOrigin.SpecialTitanPirate);
                             Unit unit;
-                            bool flag6 = tradeManagementService.TryRetrieveUnit(tradableUnit.GameEntityGUID, out unit);
-                            if (flag6)
+                            bool unitRetrieved = tradeManagementService.TryRetrieveUnit(tradableUnit.GameEntityGUID, out unit);
+                            if (unitRetrieved)
                             {
-                                list3.Add(unit);
-                                bool flag7 = !list4.Contains(unit.UnitDesign);
-                                if (flag7)
+                                units.Add(unit);
+                                bool isNewDesign = !unitDesigns.Contains(unit.UnitDesign);
+                                if (isNewDesign)
                                 {
-                                    list4.Add(unit.UnitDesign);
+                                    unitDesigns.Add(unit.UnitDesign);
                                 }
                             }
                         }
                     }
-                    bool flag8 = list3.Count > 0;
-                    if (flag8)
+                    bool hasUnits = units.Count > 0;
+                    if (hasUnits)
                     {
-                        bool flag9 = list4.Count > 0;
-                        if (flag9)
+                        bool hasUnitDesigns = unitDesigns.Count > 0;
+                        if (hasUnitDesigns)
                         {
                             // Designs are posted before the units that use them, so a client has
                             // each design when the units arrive.
-                            for (int k = 0; k < list4.Count; k++)
+                            for (int k = 0; k < unitDesigns.Count; k++)
                             {
-                                bool flag10 = list4[k] is UnitProfile;
-                                if (flag10)
+                                bool isUnitProfile = unitDesigns[k] is UnitProfile;
+                                if (isUnitProfile)
                                 {
-                                    OrderReplicateMarketplaceUnitProfile order = new OrderReplicateMarketplaceUnitProfile(list4[k] as UnitProfile);
-                                    playerControllerById.PostOrder(order);
+                                    OrderReplicateMarketplaceUnitProfile profileOrder = new OrderReplicateMarketplaceUnitProfile(unitDesigns[k] as UnitProfile);
+                                    playerControllerById.PostOrder(profileOrder);
                                 }
                                 else
                                 {
-                                    OrderReplicateMarketplaceUnitDesign order2 = new OrderReplicateMarketplaceUnitDesign(list4[k]);
-                                    playerControllerById.PostOrder(order2);
+                                    OrderReplicateMarketplaceUnitDesign designOrder = new OrderReplicateMarketplaceUnitDesign(unitDesigns[k]);
+                                    playerControllerById.PostOrder(designOrder);
                                 }
                             }
                         }
-                        OrderReplicateMarketplaceUnits order3 = new OrderReplicateMarketplaceUnits(list3);
-                        playerControllerById.PostOrder(order3);
+                        OrderReplicateMarketplaceUnits unitsOrder = new OrderReplicateMarketplaceUnits(units);
+                        playerControllerById.PostOrder(unitsOrder);
                     }
                 }
-                OrderRefreshMarketplace order4 = new OrderRefreshMarketplace();
-                playerControllerById.PostOrder(order4);
+                OrderRefreshMarketplace refreshOrder = new OrderRefreshMarketplace();
+                playerControllerById.PostOrder(refreshOrder);
             }
         }
     }
 
     private IEnumerator RunAsync()
     {
-        bool flag = this.GameServer.AIScheduler != null && !this.GameServer.AIScheduler.Initialized;
-        if (flag)
+        bool mustLoadAIScheduler = this.GameServer.AIScheduler != null && !this.GameServer.AIScheduler.Initialized;
+        if (mustLoadAIScheduler)
         {
             // The scheduler is loaded first because the autosave that follows this state needs it
             // initialized.
@@ -137,8 +137,8 @@ public class GameServerState_Turn_Begin : GameServerState
             yield return this.GameServer.AIScheduler.LoadGame(this.GameServer.Game);
         }
         IGameSerializationService gameSerialisationService = Services.GetService<IGameSerializationService>();
-        bool flag2 = gameSerialisationService != null && gameSerialisationService.GameSaveDescriptor != null && gameSerialisationService.GameSaveDescriptor.GameSaveSessionDescriptor != null;
-        if (flag2)
+        bool hasSessionDescriptor = gameSerialisationService != null && gameSerialisationService.GameSaveDescriptor != null && gameSerialisationService.GameSaveDescriptor.GameSaveSessionDescriptor != null;
+        if (hasSessionDescriptor)
         {
             Diagnostics.Assert(this.GameServer.Session != null);
             gameSerialisationService.GameSaveDescriptor.GameSaveSessionDescriptor.TrackUserPresence(this.GameServer.Game, this.GameServer.Session, this.GameServer.Game.Turn);
@@ -149,8 +149,8 @@ public class GameServerState_Turn_Begin : GameServerState
         bool endlessDay = DownloadableContent8.EndlessDay.IsActive;
         if (endlessDay)
         {
-            bool flag3 = !SimulationGlobal.GlobalTagsContains(DownloadableContent8.EndlessDay.ReadOnlyTag);
-            if (flag3)
+            bool lacksEndlessDayTag = !SimulationGlobal.GlobalTagsContains(DownloadableContent8.EndlessDay.ReadOnlyTag);
+            if (lacksEndlessDayTag)
             {
                 SimulationGlobal.AddGlobalTag(DownloadableContent8.EndlessDay.ReadOnlyTag, false);
                 toggleEndlessDay = true;
@@ -158,24 +158,23 @@ public class GameServerState_Turn_Begin : GameServerState
         }
         else
         {
-            bool flag4 = SimulationGlobal.GlobalTagsContains(DownloadableContent8.EndlessDay.ReadOnlyTag);
-            if (flag4)
+            bool hasEndlessDayTag = SimulationGlobal.GlobalTagsContains(DownloadableContent8.EndlessDay.ReadOnlyTag);
+            if (hasEndlessDayTag)
             {
                 SimulationGlobal.RemoveGlobalTag(DownloadableContent8.EndlessDay.ReadOnlyTag, false);
                 toggleEndlessDay = true;
             }
         }
-        bool flag5 = toggleEndlessDay;
-        if (flag5)
+        if (toggleEndlessDay)
         {
             IPlayerControllerRepositoryService serverPlayerControllerRepository = this.GameServer.Game.Services.GetService<IPlayerControllerRepositoryService>();
             IPlayerControllerRepositoryControl serverPlayerControllerRepositoryControl = serverPlayerControllerRepository as IPlayerControllerRepositoryControl;
-            bool flag6 = serverPlayerControllerRepositoryControl != null;
-            if (flag6)
+            bool hasRepositoryControl = serverPlayerControllerRepositoryControl != null;
+            if (hasRepositoryControl)
             {
                 PlayerController serverPlayerController = serverPlayerControllerRepositoryControl.GetPlayerControllerById("server");
-                bool flag7 = serverPlayerController != null;
-                if (flag7)
+                bool hasServerPlayerController = serverPlayerController != null;
+                if (hasServerPlayerController)
                 {
                     OrderToggleEndlessDay order = new OrderToggleEndlessDay(endlessDay);
                     serverPlayerController.PostOrder(order);
@@ -183,8 +182,8 @@ public class GameServerState_Turn_Begin : GameServerState
             }
         }
         ITradeManagementService tradeManagementService = this.GameServer.Game.GetService<ITradeManagementService>();
-        bool flag8 = tradeManagementService != null;
-        if (flag8)
+        bool hasTradeManagementService = tradeManagementService != null;
+        if (hasTradeManagementService)
         {
             // Collect runs before OnBeginTurn, and the market pass runs before seasons, weather,
             // quests and diplomacy.
@@ -192,14 +191,14 @@ public class GameServerState_Turn_Begin : GameServerState
             tradeManagementService.OnBeginTurn();
         }
         SeasonManager seasonManager = this.GameServer.Game.GetService<ISeasonService>() as SeasonManager;
-        bool flag9 = seasonManager != null;
-        if (flag9)
+        bool hasSeasonManager = seasonManager != null;
+        if (hasSeasonManager)
         {
             seasonManager.GameServer_Turn_Begin();
         }
         OrbManager orbManager = this.GameServer.Game.GetService<IOrbService>() as OrbManager;
-        bool flagOrb = orbManager != null;
-        if (flagOrb)
+        bool hasOrbManager = orbManager != null;
+        if (hasOrbManager)
         {
             orbManager.OnBeginTurn();
         }
@@ -214,20 +213,20 @@ public class GameServerState_Turn_Begin : GameServerState
             terraformDeviceManager.OnBeginTurn();
         }
         WeatherManager weatherManager = this.GameServer.Game.GetService<IWeatherService>() as WeatherManager;
-        bool flag10 = weatherManager != null;
-        if (flag10)
+        bool hasWeatherManager = weatherManager != null;
+        if (hasWeatherManager)
         {
             weatherManager.GameServer_Turn_Begin();
         }
         QuestManager questManager = this.GameServer.Game.GetService<IQuestManagementService>() as QuestManager;
-        bool flag11 = questManager != null;
-        if (flag11)
+        bool hasQuestManager = questManager != null;
+        if (hasQuestManager)
         {
             questManager.OnBeginTurn();
         }
         IDiplomacyControl diplomacyControl = this.GameServer.Game.GetService<IDiplomacyService>() as IDiplomacyControl;
-        bool flag12 = diplomacyControl != null;
-        if (flag12)
+        bool hasDiplomacyControl = diplomacyControl != null;
+        if (hasDiplomacyControl)
         {
             diplomacyControl.OnServerBeginTurn();
         }
@@ -241,8 +240,8 @@ public class GameServerState_Turn_Begin : GameServerState
         case global::Cyrotor.Unity.Session.SessionMode.Protected:
         case global::Cyrotor.Unity.Session.SessionMode.Public:
         {
-            bool flag13 = tradeManagementService != null;
-            if (flag13)
+            bool canReplicateTradables = tradeManagementService != null;
+            if (canReplicateTradables)
             {
                 this.SendUpdatedTradablesCollection(tradeManagementService);
             }
