@@ -89,14 +89,14 @@ public class GameWorldScreen : GuiPlayerControllerScreen
 
 	public override bool HandleCancelRequest()
 	{
-		bool flag = false;
+		bool handled = false;
 		// A right click first goes to the notification list; if that consumes it, nothing else
 		// happens.
 		if (UnityEngine.Input.GetMouseButtonDown(1))
 		{
-			flag = base.GuiService.GetGuiPanel<NotificationListPanel>().HandleRightClick();
+			handled = base.GuiService.GetGuiPanel<NotificationListPanel>().HandleRightClick();
 		}
-		if (!flag && this.CursorService != null)
+		if (!handled && this.CursorService != null)
 		{
 			// A right click the notifications did not take is reported as unhandled and never
 			// opens the pause menu; only a non-mouse cancel reaches the cursor and then the pause
@@ -105,15 +105,15 @@ public class GameWorldScreen : GuiPlayerControllerScreen
 			{
 				return false;
 			}
-			flag = this.CursorService.HandleCancelRequest();
+			handled = this.CursorService.HandleCancelRequest();
 		}
 		// Cancel falls through to the pause screen when neither the notifications nor the cursor
 		// handled it, and the method then still returns false.
-		if (!flag)
+		if (!handled)
 		{
 			base.GuiService.GetGuiPanel<GamePauseScreen>().Show(new object[0]);
 		}
-		return flag;
+		return handled;
 	}
 
 	public void OnDefault()
@@ -347,53 +347,53 @@ public class GameWorldScreen : GuiPlayerControllerScreen
 						}
 						if (this.keyMapperService.GetKeyDown(KeyAction.ControlBindingsFIDSIDisplay))
 						{
-							EndTurnPanel guiPanel = base.GuiService.GetGuiPanel<EndTurnPanel>();
-							if (guiPanel != null && guiPanel.IsVisible)
+							EndTurnPanel endTurnPanel = base.GuiService.GetGuiPanel<EndTurnPanel>();
+							if (endTurnPanel != null && endTurnPanel.IsVisible)
 							{
-								guiPanel.ShowFids(!guiPanel.FidsToggle.State);
+								endTurnPanel.ShowFids(!endTurnPanel.FidsToggle.State);
 							}
 						}
 						else
 						{
 							if (this.keyMapperService.GetKeyDown(KeyAction.ControlBindingsWorldArmySelect))
 							{
-								EndTurnPanel guiPanel2 = base.GuiService.GetGuiPanel<EndTurnPanel>();
-								if (guiPanel2 != null)
+								EndTurnPanel endTurnPanel = base.GuiService.GetGuiPanel<EndTurnPanel>();
+								if (endTurnPanel != null)
 								{
 									// The end-turn panel's handlers are reached through
 									// SendMessage by name, so renaming those methods silently
 									// disables these shortcuts.
-									guiPanel2.SendMessage("OnNextIdleArmyCB", guiPanel2.EndTurnButton.gameObject);
+									endTurnPanel.SendMessage("OnNextIdleArmyCB", endTurnPanel.EndTurnButton.gameObject);
 								}
 							}
 							else
 							{
 								if (this.keyMapperService.GetKeyDown(KeyAction.ControlBindingsEmpireArmySelect))
 								{
-									EndTurnPanel guiPanel3 = base.GuiService.GetGuiPanel<EndTurnPanel>();
-									if (guiPanel3 != null)
+									EndTurnPanel endTurnPanel = base.GuiService.GetGuiPanel<EndTurnPanel>();
+									if (endTurnPanel != null)
 									{
-										guiPanel3.SendMessage("OnNextArmy");
+										endTurnPanel.SendMessage("OnNextArmy");
 									}
 								}
 								else
 								{
 									if (this.keyMapperService.GetKeyDown(KeyAction.ControlBindingsPreviousWorldArmySelect))
 									{
-										EndTurnPanel guiPanel4 = base.GuiService.GetGuiPanel<EndTurnPanel>();
-										if (guiPanel4 != null)
+										EndTurnPanel endTurnPanel = base.GuiService.GetGuiPanel<EndTurnPanel>();
+										if (endTurnPanel != null)
 										{
-											guiPanel4.SendMessage("OnPreviousIdleArmyCB", guiPanel4.EndTurnButton.gameObject);
+											endTurnPanel.SendMessage("OnPreviousIdleArmyCB", endTurnPanel.EndTurnButton.gameObject);
 										}
 									}
 									else
 									{
 										if (this.keyMapperService.GetKeyDown(KeyAction.ControlBindingsPreviousEmpireArmySelect))
 										{
-											EndTurnPanel guiPanel5 = base.GuiService.GetGuiPanel<EndTurnPanel>();
-											if (guiPanel5 != null)
+											EndTurnPanel endTurnPanel = base.GuiService.GetGuiPanel<EndTurnPanel>();
+											if (endTurnPanel != null)
 											{
-												guiPanel5.SendMessage("OnPreviousArmy");
+												endTurnPanel.SendMessage("OnPreviousArmy");
 											}
 										}
 									}
@@ -429,9 +429,9 @@ public class GameWorldScreen : GuiPlayerControllerScreen
 						GuiNotificationEncounter guiNotificationEncounter = this.FindEncounterNotificationForInvolvedArmy(armyWorldCursor.Army);
 						if (guiNotificationEncounter != null && (guiNotificationEncounter.Encounter.EncounterState == EncounterState.Setup || guiNotificationEncounter.Encounter.EncounterState == EncounterState.Deployment))
 						{
-							IGuiService service = Services.GetService<IGuiService>();
-							NotificationListPanel guiPanel = service.GetGuiPanel<NotificationListPanel>();
-							guiPanel.ShowGuiNotification(guiNotificationEncounter);
+							IGuiService guiService = Services.GetService<IGuiService>();
+							NotificationListPanel notificationListPanel = guiService.GetGuiPanel<NotificationListPanel>();
+							notificationListPanel.ShowGuiNotification(guiNotificationEncounter);
 						}
 					}
 					else
@@ -475,11 +475,11 @@ public class GameWorldScreen : GuiPlayerControllerScreen
 					// stays unchanged.
 					if (this.Empire != null)
 					{
-						DepartmentOfDefense agency = this.Empire.GetAgency<DepartmentOfDefense>();
+						DepartmentOfDefense departmentOfDefense = this.Empire.GetAgency<DepartmentOfDefense>();
 						for (int i = 0; i < encounter.Contenders.Count; i++)
 						{
 							Contender contender = encounter.Contenders[i];
-							if (agency.GetGarrison(contender.GUID) != null)
+							if (departmentOfDefense.GetGarrison(contender.GUID) != null)
 							{
 								this.SwitchMetaPanel(base.GuiService.GetGuiPanel<MetaPanelBattle>(), new object[]
 								{
@@ -526,8 +526,8 @@ public class GameWorldScreen : GuiPlayerControllerScreen
 		// current panel in place instead of clearing it.
 		if (TutorialManager.IsActivated)
 		{
-			ITutorialService service2 = TutorialManager.GetService();
-			if (service2 != null && !service2.GetValue<bool>(TutorialManager.EnableEmptyCursorKey, true))
+			ITutorialService tutorialService = TutorialManager.GetService();
+			if (tutorialService != null && !tutorialService.GetValue<bool>(TutorialManager.EnableEmptyCursorKey, true))
 			{
 				return;
 			}
@@ -538,18 +538,18 @@ public class GameWorldScreen : GuiPlayerControllerScreen
 	private void OnCurrentCity(GameObject obj)
 	{
 		global::Cyrotor.Diagnostics.Assert(this.Empire != null);
-		RegionPanel guiPanel = base.GuiService.GetGuiPanel<RegionPanel>();
+		RegionPanel regionPanel = base.GuiService.GetGuiPanel<RegionPanel>();
 		// Centering on the current city works only while the region panel is open, and only for a
 		// region that has a city.
-		if (guiPanel.IsVisible)
+		if (regionPanel.IsVisible)
 		{
-			City city = guiPanel.Region.City;
+			City city = regionPanel.Region.City;
 			if (city != null)
 			{
-				IViewService service = Services.GetService<IViewService>();
-				if (service != null)
+				IViewService viewService = Services.GetService<IViewService>();
+				if (viewService != null)
 				{
-					service.SelectAndCenter(city, true);
+					viewService.SelectAndCenter(city, true);
 				}
 			}
 		}
@@ -572,10 +572,10 @@ public class GameWorldScreen : GuiPlayerControllerScreen
 			// selected.
 			if (this.currentMetaPanel == base.GuiService.GetGuiPanel<MetaPanelArmy>())
 			{
-				Army army2 = base.GuiService.GetGuiPanel<MetaPanelArmy>().Army;
+				Army shownArmy = base.GuiService.GetGuiPanel<MetaPanelArmy>().Army;
 				for (int i = 0; i < armies.Count; i++)
 				{
-					if (armies[i] == army2)
+					if (armies[i] == shownArmy)
 					{
 						// Adding Count keeps the index non-negative for direction -1, since % in
 						// C# keeps the sign of the left operand. With 3 armies, index 0 and
@@ -594,10 +594,10 @@ public class GameWorldScreen : GuiPlayerControllerScreen
 			}
 			if (army != null)
 			{
-				IViewService service = Services.GetService<IViewService>();
-				if (service != null)
+				IViewService viewService = Services.GetService<IViewService>();
+				if (viewService != null)
 				{
-					service.SelectAndCenter(army, true);
+					viewService.SelectAndCenter(army, true);
 				}
 			}
 		}
@@ -636,10 +636,10 @@ public class GameWorldScreen : GuiPlayerControllerScreen
 			City city = null;
 			if (this.currentMetaPanel == base.GuiService.GetGuiPanel<MetaPanelCity>())
 			{
-				City city2 = base.GuiService.GetGuiPanel<MetaPanelCity>().City;
+				City shownCity = base.GuiService.GetGuiPanel<MetaPanelCity>().City;
 				for (int i = 0; i < cities.Count; i++)
 				{
-					if (cities[i] == city2)
+					if (cities[i] == shownCity)
 					{
 						// Same wrap-around as for armies: with 4 cities, index 3 and direction +1
 						// give (3 + 4 + 1) % 4 = 0.
@@ -674,10 +674,10 @@ public class GameWorldScreen : GuiPlayerControllerScreen
 			}
 			if (city != null)
 			{
-				IViewService service = Services.GetService<IViewService>();
-				if (service != null)
+				IViewService viewService = Services.GetService<IViewService>();
+				if (viewService != null)
 				{
-					service.SelectAndCenter(city, true);
+					viewService.SelectAndCenter(city, true);
 				}
 			}
 		}
@@ -692,10 +692,10 @@ public class GameWorldScreen : GuiPlayerControllerScreen
 			Army army = null;
 			if (this.currentMetaPanel == base.GuiService.GetGuiPanel<MetaPanelArmy>())
 			{
-				Army army2 = base.GuiService.GetGuiPanel<MetaPanelArmy>().Army;
+				Army shownArmy = base.GuiService.GetGuiPanel<MetaPanelArmy>().Army;
 				for (int i = 0; i < armies.Count; i++)
 				{
-					if (armies[i] == army2)
+					if (armies[i] == shownArmy)
 					{
 						army = armies[(i + armies.Count - 1) % armies.Count];
 						break;
@@ -704,10 +704,10 @@ public class GameWorldScreen : GuiPlayerControllerScreen
 			}
 			if (army != null)
 			{
-				IViewService service = Services.GetService<IViewService>();
-				if (service != null)
+				IViewService viewService = Services.GetService<IViewService>();
+				if (viewService != null)
 				{
-					service.SelectAndCenter(army, true);
+					viewService.SelectAndCenter(army, true);
 				}
 			}
 		}
@@ -721,10 +721,10 @@ public class GameWorldScreen : GuiPlayerControllerScreen
 			City city = null;
 			if (this.currentMetaPanel == base.GuiService.GetGuiPanel<MetaPanelCity>())
 			{
-				City city2 = base.GuiService.GetGuiPanel<MetaPanelCity>().City;
+				City shownCity = base.GuiService.GetGuiPanel<MetaPanelCity>().City;
 				for (int i = 0; i < cities.Count; i++)
 				{
-					if (cities[i] == city2)
+					if (cities[i] == shownCity)
 					{
 						city = cities[(i + cities.Count - 1) % cities.Count];
 						break;
@@ -739,10 +739,10 @@ public class GameWorldScreen : GuiPlayerControllerScreen
 			// Centering depends on CursorService having been loaded, not on the chosen city.
 			if (this.CursorService != null)
 			{
-				IViewService service = Services.GetService<IViewService>();
-				if (service != null)
+				IViewService viewService = Services.GetService<IViewService>();
+				if (viewService != null)
 				{
-					service.SelectAndCenter(city, true);
+					viewService.SelectAndCenter(city, true);
 				}
 			}
 		}
@@ -817,10 +817,10 @@ public class GameWorldScreen : GuiPlayerControllerScreen
 
 	private GuiNotificationEncounter FindEncounterNotificationForInvolvedArmy(Army armyInEncounter)
 	{
-		IGuiNotificationService service = Services.GetService<IGuiNotificationService>();
-		for (int i = 0; i < service.GuiNotifications.Count; i++)
+		IGuiNotificationService guiNotificationService = Services.GetService<IGuiNotificationService>();
+		for (int i = 0; i < guiNotificationService.GuiNotifications.Count; i++)
 		{
-			GuiNotificationEncounter guiNotificationEncounter = service.GuiNotifications[i] as GuiNotificationEncounter;
+			GuiNotificationEncounter guiNotificationEncounter = guiNotificationService.GuiNotifications[i] as GuiNotificationEncounter;
 			if (guiNotificationEncounter != null)
 			{
 				// An army matches a notification whether it is on the allied or the enemy side;
