@@ -51,7 +51,7 @@ public class GuiNotificationVictoryConditionAlert : GuiNotification
 				text += "You";
 			}
 			string content = string.Format(text, this.EventVictoryConditionAlert.VictoryCondition.Name, this.EventVictoryConditionAlert.Index);
-			string text2 = string.Format(AgeLocalizer.Instance.LocalizeString(content), this.GuiEmpire.GetColorizedLocalizedNameAndFaction(base.PlayerEmpire, true));
+			string description = string.Format(AgeLocalizer.Instance.LocalizeString(content), this.GuiEmpire.GetColorizedLocalizedNameAndFaction(base.PlayerEmpire, true));
 			// The status variables are matched to the progression variables by index, so both
 			// lists must line up; each $Name is replaced with its value formatted as a percent,
 			// ceiled, or plain.
@@ -60,10 +60,10 @@ public class GuiNotificationVictoryConditionAlert : GuiNotification
 				VictoryCondition.Progress.Variable variable = this.EventVictoryConditionAlert.VictoryCondition.Progression.Vars[i];
 				bool asPercent = variable.Format.ToLower() == "percent";
 				bool asCeiled = variable.Format.ToLower() == "ceil";
-				string text3 = GuiFormater.FormatGui(this.EventVictoryConditionAlert.VictoryConditionStatus.Variables[i], asPercent, asCeiled, false, 1);
-				text2 = text2.Replace("$" + variable.Name, text3);
+				string formattedValue = GuiFormater.FormatGui(this.EventVictoryConditionAlert.VictoryConditionStatus.Variables[i], asPercent, asCeiled, false, 1);
+				description = description.Replace("$" + variable.Name, formattedValue);
 			}
-			return text2;
+			return description;
 		}
 	}
 
@@ -81,8 +81,8 @@ public class GuiNotificationVictoryConditionAlert : GuiNotification
 			// active player's own empire.
 			if (!this.EventVictoryConditionAlert.VictoryCondition.NotifySelf)
 			{
-				IPlayerControllerRepositoryService service = this.Game.Services.GetService<IPlayerControllerRepositoryService>();
-				if (service != null && service.ActivePlayerController != null && service.ActivePlayerController.Empire.Index == this.EventVictoryConditionAlert.Empire.Index)
+				IPlayerControllerRepositoryService playerControllerRepositoryService = this.Game.Services.GetService<IPlayerControllerRepositoryService>();
+				if (playerControllerRepositoryService != null && playerControllerRepositoryService.ActivePlayerController != null && playerControllerRepositoryService.ActivePlayerController.Empire.Index == this.EventVictoryConditionAlert.Empire.Index)
 				{
 					return false;
 				}
