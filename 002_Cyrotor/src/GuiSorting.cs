@@ -35,11 +35,11 @@ public class GuiSorting : IDatatableElement, IComparer<StaticString>
 			}
 			set
 			{
-				int value2;
+				int parsedValue;
 				// Text that is not an int loads as 0 instead of failing the load.
-				if (Int32.TryParse(value, out value2))
+				if (Int32.TryParse(value, out parsedValue))
 				{
-					this.Value = value2;
+					this.Value = parsedValue;
 				}
 				else
 				{
@@ -94,21 +94,21 @@ public class GuiSorting : IDatatableElement, IComparer<StaticString>
 		{
 			return 0;
 		}
-		int num = 2147483647;
-		int num2 = 2147483647;
+		int leftValue = 2147483647;
+		int rightValue = 2147483647;
 		// SortValues must be non-null. A name listed twice takes its last value here; two unlisted
 		// names compare equal.
 		for (int i = 0; i < this.SortValues.Length; i++)
 		{
 			if ((StaticString)this.SortValues[i].Name == left)
 			{
-				num = this.SortValues[i].Value;
+				leftValue = this.SortValues[i].Value;
 			}
 			if ((StaticString)this.SortValues[i].Name == right)
 			{
-				num2 = this.SortValues[i].Value;
+				rightValue = this.SortValues[i].Value;
 			}
 		}
-		return num.CompareTo(num2);
+		return leftValue.CompareTo(rightValue);
 	}
 }
