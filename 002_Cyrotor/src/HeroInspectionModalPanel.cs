@@ -60,9 +60,9 @@ public class HeroInspectionModalPanel : UnitInspectionModalPanel
 	{
 		// The list stores the level reached, not the step. A skill at level 1 is recorded as
 		// (skill, 2).
-		int num = this.temporaryUnit.GetSkillLevel(skillName) + 1;
-		this.skillLevelUps.Add(new KeyValuePair<StaticString, int>(skillName, num));
-		this.temporaryUnit.UnlockSkill(skillName, num);
+		int skillLevel = this.temporaryUnit.GetSkillLevel(skillName) + 1;
+		this.skillLevelUps.Add(new KeyValuePair<StaticString, int>(skillName, skillLevel));
+		this.temporaryUnit.UnlockSkill(skillName, skillLevel);
 		if (this.temporaryGarrison != null)
 		{
 			this.temporaryGarrison.Refresh(true);
@@ -96,18 +96,18 @@ public class HeroInspectionModalPanel : UnitInspectionModalPanel
 		}
 		// In equipment mode, pending skill level-ups also enable Reset, but Apply depends on the
 		// retrofit checks.
-		bool flag = base.DesignAltered || this.skillLevelUps.Count > 0;
-		this.ResetButton.Enable = flag;
+		bool hasChanges = base.DesignAltered || this.skillLevelUps.Count > 0;
+		this.ResetButton.Enable = hasChanges;
 		// Apply stays disabled unless every check below passes; only the final line enables it.
 		this.ApplyButton.Enable = false;
-		if (!flag)
+		if (!hasChanges)
 		{
 			this.ApplyButton.AgeTooltip.Content = "%HeroInspectionApplyNothingChangedDescription";
 			return;
 		}
-		DepartmentOfDefense agency = this.Empire.GetAgency<DepartmentOfDefense>();
-		Diagnostics.Assert(agency != null);
-		ConstructionCost[] retrofitCosts = agency.GetRetrofitCosts(this.Hero, this.EditableUnitDesign);
+		DepartmentOfDefense departmentOfDefense = this.Empire.GetAgency<DepartmentOfDefense>();
+		Diagnostics.Assert(departmentOfDefense != null);
+		ConstructionCost[] retrofitCosts = departmentOfDefense.GetRetrofitCosts(this.Hero, this.EditableUnitDesign);
 		// With no retrofit cost, a zero money cost is used instead, so the position and siege
 		// checks below still run.
 		if (retrofitCosts.Length == 0)
@@ -117,7 +117,7 @@ public class HeroInspectionModalPanel : UnitInspectionModalPanel
 				new ConstructionCost("EmpireMoney", 0f, true, false)
 			};
 		}
-		DepartmentOfDefense.CheckRetrofitPrerequisitesResult checkRetrofitPrerequisitesResult = agency.CheckRetrofitPrerequisites(this.Hero, retrofitCosts);
+		DepartmentOfDefense.CheckRetrofitPrerequisitesResult checkRetrofitPrerequisitesResult = departmentOfDefense.CheckRetrofitPrerequisites(this.Hero, retrofitCosts);
 		if (checkRetrofitPrerequisitesResult == DepartmentOfDefense.CheckRetrofitPrerequisitesResult.GarrisonArmyIsInEncounter)
 		{
 			this.ApplyButton.AgeTooltip.Content = AgeLocalizer.Instance.LocalizeString("%ArmyLockedInBattleDescription");
@@ -133,9 +133,9 @@ public class HeroInspectionModalPanel : UnitInspectionModalPanel
 			this.ApplyButton.AgeTooltip.Content = AgeLocalizer.Instance.LocalizeString("%HeroInspectionApplyNotInOwnRegionDescription");
 			return;
 		}
-		DepartmentOfTheTreasury agency2 = this.Empire.GetAgency<DepartmentOfTheTreasury>();
-		Diagnostics.Assert(agency2 != null);
-		if (!agency2.CanAfford(retrofitCosts))
+		DepartmentOfTheTreasury departmentOfTheTreasury = this.Empire.GetAgency<DepartmentOfTheTreasury>();
+		Diagnostics.Assert(departmentOfTheTreasury != null);
+		if (!departmentOfTheTreasury.CanAfford(retrofitCosts))
 		{
 			this.ApplyButton.AgeTooltip.Content = "%HeroInspectionApplyCannotAffordDescription";
 			return;
@@ -254,21 +254,21 @@ public class HeroInspectionModalPanel : UnitInspectionModalPanel
 		{
 			for (int i = 0; i < this.skillLevelUps.Count; i++)
 			{
-				StaticString key = this.skillLevelUps[i].Key;
-				int value = this.skillLevelUps[i].Value;
-				OrderUnlockUnitSkillLevel order = new OrderUnlockUnitSkillLevel(base.PlayerController.Empire.Index, this.Hero.GUID, key, value);
+				StaticString skillName = this.skillLevelUps[i].Key;
+				int skillLevel = this.skillLevelUps[i].Value;
+				OrderUnlockUnitSkillLevel unlockSkillOrder = new OrderUnlockUnitSkillLevel(base.PlayerController.Empire.Index, this.Hero.GUID, skillName, skillLevel);
 				Ticket ticket;
 				// Every order response hides the panel, whatever its outcome.
-				base.PlayerController.PostOrder(order, out ticket, new EventHandler<TicketRaisedEventArgs>(this.OnApplyOrderResponse));
+				base.PlayerController.PostOrder(unlockSkillOrder, out ticket, new EventHandler<TicketRaisedEventArgs>(this.OnApplyOrderResponse));
 			}
 		}
 		// The design order is only sent while the equipment view is active. From the skill tree,
 		// only level-ups are posted.
 		if (this.EquipmentToggle.State)
 		{
-			OrderEditHeroUnitDesign order2 = new OrderEditHeroUnitDesign(base.PlayerController.Empire.Index, this.EditableUnitDesign);
-			Ticket ticket2;
-			base.PlayerController.PostOrder(order2, out ticket2, new EventHandler<TicketRaisedEventArgs>(this.OnApplyOrderResponse));
+			OrderEditHeroUnitDesign editDesignOrder = new OrderEditHeroUnitDesign(base.PlayerController.Empire.Index, this.EditableUnitDesign);
+			Ticket ticket;
+			base.PlayerController.PostOrder(editDesignOrder, out ticket, new EventHandler<TicketRaisedEventArgs>(this.OnApplyOrderResponse));
 		}
 		// Apply stays disabled until RefreshButtons runs again.
 		this.ApplyButton.Enable = false;
@@ -333,10 +333,10 @@ public class HeroInspectionModalPanel : UnitInspectionModalPanel
 		// Undo runs newest first, and each entry is put back to the level below the one it
 		// recorded. For example, a skill raised from 1 to 3 holds entries (skill, 2) and (skill,
 		// 3), which revert to 2 and then to 1.
-		for (int num = this.skillLevelUps.Count - 1; num >= 0; num--)
+		for (int index = this.skillLevelUps.Count - 1; index >= 0; index--)
 		{
-			this.temporaryUnit.RevertSkillAtLevel(this.skillLevelUps[num].Key, this.skillLevelUps[num].Value - 1);
-			this.skillLevelUps.RemoveAt(num);
+			this.temporaryUnit.RevertSkillAtLevel(this.skillLevelUps[index].Key, this.skillLevelUps[index].Value - 1);
+			this.skillLevelUps.RemoveAt(index);
 		}
 		if (this.temporaryGarrison != null)
 		{
