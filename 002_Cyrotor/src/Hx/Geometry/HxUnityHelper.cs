@@ -95,17 +95,17 @@ namespace Hx.Geometry
                         // subIndicesSize is the sum of the lengths of all matching sources. For
                         // example, sources with 6 and 9 indices give a 15-element array.
                         int[] subIndices = new int[subIndicesSize];
-                        int index2 = 0;
+                        int copyOffset = 0;
                         for (int index = 0; index < indexSubMeshToMaterialIndex.Length; index++)
                         {
                             if (indexSubMeshToMaterialIndex[index] == unimatSubIndex)
                             {
-                                Diagnostics.Assert((subIndices.Length >= index2 + geometryMesh.SubMeshes[index].Indices.Length));
-                                geometryMesh.SubMeshes[index].Indices.CopyTo(subIndices, index2);
-                                index2 += geometryMesh.SubMeshes[index].Indices.Length;
+                                Diagnostics.Assert((subIndices.Length >= copyOffset + geometryMesh.SubMeshes[index].Indices.Length));
+                                geometryMesh.SubMeshes[index].Indices.CopyTo(subIndices, copyOffset);
+                                copyOffset += geometryMesh.SubMeshes[index].Indices.Length;
                             }
                         }
-                        Diagnostics.Assert(index2 == subIndices.Length);
+                        Diagnostics.Assert(copyOffset == subIndices.Length);
                         unityMesh.SetTriangles(subIndices, unimatSubIndex);
                     }
                 }
