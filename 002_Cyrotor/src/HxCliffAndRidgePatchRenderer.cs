@@ -26,11 +26,11 @@ public class HxCliffAndRidgePatchRenderer : AbstractCliffAndRidgePatchRenderer
                 // CliffVectorIndex; each segment runs from vector j to vector j + 1.
                 for (int j = 0; j < cliffData.CliffCount; j++)
                 {
-                    Hx.Geometry.Vector3 vector = defaultWorldViewTechnique.WorldData.CliffVectors[cliffData.CliffVectorIndex + j + 1];
-                    Hx.Geometry.Vector3 vector2 = defaultWorldViewTechnique.WorldData.CliffVectors[cliffData.CliffVectorIndex + j];
-                    Vector3 vector3 = new Vector3(vector.X, vector.Y, vector.Z);
-                    Vector3 vector4 = new Vector3(vector2.X, vector2.Y, vector2.Z);
-                    this.SpawnCliff(defaultWorldViewTechnique, ref meshBlock, ref meshBlock2D, vector3, vector4, cliffData.Height, cliffData.TerrainTypeId);
+                    Hx.Geometry.Vector3 cliffEnd = defaultWorldViewTechnique.WorldData.CliffVectors[cliffData.CliffVectorIndex + j + 1];
+                    Hx.Geometry.Vector3 cliffStart = defaultWorldViewTechnique.WorldData.CliffVectors[cliffData.CliffVectorIndex + j];
+                    Vector3 endPosition = new Vector3(cliffEnd.X, cliffEnd.Y, cliffEnd.Z);
+                    Vector3 startPosition = new Vector3(cliffStart.X, cliffStart.Y, cliffStart.Z);
+                    this.SpawnCliff(defaultWorldViewTechnique, ref meshBlock, ref meshBlock2D, endPosition, startPosition, cliffData.Height, cliffData.TerrainTypeId);
                 }
             }
         }
@@ -39,11 +39,11 @@ public class HxCliffAndRidgePatchRenderer : AbstractCliffAndRidgePatchRenderer
             for (int k = 0; k < surfacePatchData.WaterPOIDatas.Count; k++)
             {
                 WaterPOIData waterPOIData = surfacePatchData.WaterPOIDatas[k];
-                Vector3 vector5 = new Vector3(waterPOIData.Position.X, waterPOIData.Position.Y, waterPOIData.Position.Z);
+                Vector3 position = new Vector3(waterPOIData.Position.X, waterPOIData.Position.Y, waterPOIData.Position.Z);
                 Vector3 direction = new Vector3(waterPOIData.Direction.X, waterPOIData.Direction.Y, waterPOIData.Direction.Z);
                 // The x scale is the size divided by 0.1; y and z stay at 1.
                 Vector3 size = new Vector3(waterPOIData.Size.X / 0.1f, 1f, 1f);
-                this.SpawnWaterPOI(defaultWorldViewTechnique, waterPOIData.Row, waterPOIData.Column, vector5, direction, size, (int)waterPOIData.WaterPOIType);
+                this.SpawnWaterPOI(defaultWorldViewTechnique, waterPOIData.Row, waterPOIData.Column, position, direction, size, (int)waterPOIData.WaterPOIType);
             }
         }
     }
@@ -52,40 +52,40 @@ public class HxCliffAndRidgePatchRenderer : AbstractCliffAndRidgePatchRenderer
     {
         Vector3 localPosition = default(Vector3);
         // Positions are moved by the patch's OffsetX and OffsetZ into patch-local space.
-        localPosition.x = position.x - (float)base.OffsetX;
+        localPosition.x = position.x - base.OffsetX;
         localPosition.y = position.y;
-        localPosition.z = position.z - (float)base.OffsetZ;
-        string text = string.Empty;
+        localPosition.z = position.z - base.OffsetZ;
+        string prefabName = string.Empty;
         // Types 6, 7 and 8 are lava effects compared as raw numbers. Type 5 matches no branch but,
         // unlike other unknown values, is not rejected: it keeps the empty name and reaches the
         // prefab lookup.
         if (waterPOIType == WaterPOIData.WaterPOIWaterFallTop)
         {
-            text = HxCliffAndRidgePatchRenderer.waterFallTopName;
+            prefabName = HxCliffAndRidgePatchRenderer.waterFallTopName;
         }
         else if (waterPOIType == WaterPOIData.WaterPOIWaterFallBottom)
         {
-            text = HxCliffAndRidgePatchRenderer.waterFallBottomName;
+            prefabName = HxCliffAndRidgePatchRenderer.waterFallBottomName;
         }
         else if (waterPOIType == WaterPOIData.WaterPOIWaterFallBottomInWaterTile)
         {
-            text = HxCliffAndRidgePatchRenderer.waterFallBottomInWaterTileName;
+            prefabName = HxCliffAndRidgePatchRenderer.waterFallBottomInWaterTileName;
         }
         else if (waterPOIType == WaterPOIData.WaterPOIWaterRiverEndInWaterTile)
         {
-            text = HxCliffAndRidgePatchRenderer.waterRiverEndInWaterTileName;
+            prefabName = HxCliffAndRidgePatchRenderer.waterRiverEndInWaterTileName;
         }
         else if (waterPOIType == 6)
         {
-            text = HxCliffAndRidgePatchRenderer.lavaFallBottomInWaterTileName;
+            prefabName = HxCliffAndRidgePatchRenderer.lavaFallBottomInWaterTileName;
         }
         else if (waterPOIType == 7)
         {
-            text = HxCliffAndRidgePatchRenderer.lavaFallTopName;
+            prefabName = HxCliffAndRidgePatchRenderer.lavaFallTopName;
         }
         else if (waterPOIType == 8)
         {
-            text = HxCliffAndRidgePatchRenderer.lavaRiverEndInWaterTileName;
+            prefabName = HxCliffAndRidgePatchRenderer.lavaRiverEndInWaterTileName;
         }
         else if (waterPOIType != 5)
         {
@@ -95,24 +95,24 @@ public class HxCliffAndRidgePatchRenderer : AbstractCliffAndRidgePatchRenderer
             });
             return;
         }
-        GameObject prefabCopy = defaultWorldViewTechnique.HxTechniqueGraphicData.GetOrCreatePrefabCopy(text, false);
+        GameObject prefabCopy = defaultWorldViewTechnique.HxTechniqueGraphicData.GetOrCreatePrefabCopy(prefabName, false);
         // When no prefab is found for the name, a warning is logged and nothing is spawned.
         if (prefabCopy == null)
         {
             Cyrotor.Diagnostics.LogWarning("Unable to find {0} to spwawn WaterPOI", new object[]
             {
-                text
+                prefabName
             });
             return;
         }
-        GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(prefabCopy);
-        gameObject.transform.parent = base.WorldPatch.RootedTransform;
-        gameObject.transform.position = Vector3.zero;
-        gameObject.transform.localPosition = localPosition;
-        gameObject.transform.localScale = size;
-        gameObject.transform.forward = direction;
-        gameObject.SetActive(true);
-        base.AddGameObject(row, column, gameObject, true, PrimitiveLayerMask.WaterPOIFx);
+        GameObject waterPOIObject = UnityEngine.Object.Instantiate<GameObject>(prefabCopy);
+        waterPOIObject.transform.parent = base.WorldPatch.RootedTransform;
+        waterPOIObject.transform.position = Vector3.zero;
+        waterPOIObject.transform.localPosition = localPosition;
+        waterPOIObject.transform.localScale = size;
+        waterPOIObject.transform.forward = direction;
+        waterPOIObject.SetActive(true);
+        base.AddGameObject(row, column, waterPOIObject, true, PrimitiveLayerMask.WaterPOIFx);
     }
 
     /// <summary>
@@ -128,16 +128,16 @@ public class HxCliffAndRidgePatchRenderer : AbstractCliffAndRidgePatchRenderer
                 CliffData cliffData = patchData.CliffDatas[i];
                 for (int j = 0; j < cliffData.CliffCount; j++)
                 {
-                    Hx.Geometry.Vector3 vector = defaultWorldViewTechnique.WorldData.CliffVectors[cliffData.CliffVectorIndex + j + 1];
-                    Hx.Geometry.Vector3 vector2 = defaultWorldViewTechnique.WorldData.CliffVectors[cliffData.CliffVectorIndex + j];
+                    Hx.Geometry.Vector3 segmentEnd = defaultWorldViewTechnique.WorldData.CliffVectors[cliffData.CliffVectorIndex + j + 1];
+                    Hx.Geometry.Vector3 segmentStart = defaultWorldViewTechnique.WorldData.CliffVectors[cliffData.CliffVectorIndex + j];
                     for (int k = i + 1; k < patchData.CliffDatas.Count; k++)
                     {
-                        CliffData cliffData2 = patchData.CliffDatas[k];
-                        for (int l = 0; l < cliffData2.CliffCount; l++)
+                        CliffData otherCliffData = patchData.CliffDatas[k];
+                        for (int l = 0; l < otherCliffData.CliffCount; l++)
                         {
-                            Hx.Geometry.Vector3 vector3 = defaultWorldViewTechnique.WorldData.CliffVectors[cliffData2.CliffVectorIndex + l + 1];
-                            Hx.Geometry.Vector3 vector4 = defaultWorldViewTechnique.WorldData.CliffVectors[cliffData2.CliffVectorIndex + l];
-                            Cyrotor.Diagnostics.Assert(Math.Max((vector - vector3).Magnitude(), (vector2 - vector4).Magnitude()) > 0.2f);
+                            Hx.Geometry.Vector3 otherSegmentEnd = defaultWorldViewTechnique.WorldData.CliffVectors[otherCliffData.CliffVectorIndex + l + 1];
+                            Hx.Geometry.Vector3 otherSegmentStart = defaultWorldViewTechnique.WorldData.CliffVectors[otherCliffData.CliffVectorIndex + l];
+                            Cyrotor.Diagnostics.Assert(Math.Max((segmentEnd - otherSegmentEnd).Magnitude(), (segmentStart - otherSegmentStart).Magnitude()) > 0.2f);
                         }
                     }
                 }
