@@ -55,14 +55,14 @@ public class InGameConsolePanel : ConsolePanel
 				// visible like new ones.
 				for (int i = 0; i < LinesContainer.GetChildren().Count; i++)
 				{
-					ConsoleLine component = LinesContainer.GetChildren()[i].GetComponent<ConsoleLine>();
+					ConsoleLine consoleLine = LinesContainer.GetChildren()[i].GetComponent<ConsoleLine>();
 					if (isDiscreet)
 					{
-						component.ResetDiscreet();
+						consoleLine.ResetDiscreet();
 					}
 					else
 					{
-						component.ResetNonDiscreet();
+						consoleLine.ResetNonDiscreet();
 					}
 				}
 				if (!isDiscreet)
@@ -260,20 +260,20 @@ public class InGameConsolePanel : ConsolePanel
 		{
 			Show();
 		}
-		IPlayerRepositoryService service = Game.Services.GetService<IPlayerRepositoryService>();
-		Diagnostics.Assert(service != null);
-		Player playerBySteamID = service.GetPlayerBySteamID(sessionService.Session.SteamIDUser);
-		Player playerBySteamID2 = service.GetPlayerBySteamID(message.From);
-		Player player = ((message.To == null) ? null : service.GetPlayerBySteamID(message.To));
+		IPlayerRepositoryService playerRepositoryService = Game.Services.GetService<IPlayerRepositoryService>();
+		Diagnostics.Assert(playerRepositoryService != null);
+		Player localPlayer = playerRepositoryService.GetPlayerBySteamID(sessionService.Session.SteamIDUser);
+		Player senderPlayer = playerRepositoryService.GetPlayerBySteamID(message.From);
+		Player recipientPlayer = ((message.To == null) ? null : playerRepositoryService.GetPlayerBySteamID(message.To));
 		// Only the local player is asserted; sender and recipient may be null and are then shown
 		// as "null" below.
-		Diagnostics.Assert(playerBySteamID != null, "Local player is null.");
-		Empire empire = playerBySteamID.Empire;
-		Empire empire2 = ((playerBySteamID2 == null) ? null : playerBySteamID2.Empire);
-		Empire empire3 = ((player == null) ? null : player.Empire);
+		Diagnostics.Assert(localPlayer != null, "Local player is null.");
+		Empire localEmpire = localPlayer.Empire;
+		Empire senderEmpire = ((senderPlayer == null) ? null : senderPlayer.Empire);
+		Empire recipientEmpire = ((recipientPlayer == null) ? null : recipientPlayer.Empire);
 		// The localization key is the type name, plus "Sender" or "Receiver" for private messages,
 		// e.g. "%ChatMessageFormatPlayerSender".
-		string text = $"%ChatMessageFormat{message.Type}";
+		string formatKey = $"%ChatMessageFormat{message.Type}";
 		switch (message.Type)
 		{
 		case ChatMessageType.Global:
@@ -282,29 +282,29 @@ public class InGameConsolePanel : ConsolePanel
 		case ChatMessageType.Player:
 			// When the local player sent the message, the whisper shortcut targets the recipient;
 			// otherwise it targets the sender, so it always answers the other party.
-			if (playerBySteamID.SteamID == playerBySteamID2.SteamID)
+			if (localPlayer.SteamID == senderPlayer.SteamID)
 			{
-				lastPlayer = player;
-				text += "Sender";
+				lastPlayer = recipientPlayer;
+				formatKey += "Sender";
 			}
 			else
 			{
-				lastPlayer = playerBySteamID2;
-				text += "Receiver";
+				lastPlayer = senderPlayer;
+				formatKey += "Receiver";
 			}
 			break;
 		// Empire messages compare by empire index and remember the other empire for the Ctrl+E
 		// shortcut.
 		case ChatMessageType.Empire:
-			if (empire.Index == empire2.Index)
+			if (localEmpire.Index == senderEmpire.Index)
 			{
-				lastEmpire = empire3;
-				text += "Sender";
+				lastEmpire = recipientEmpire;
+				formatKey += "Sender";
 			}
 			else
 			{
-				lastEmpire = empire2;
-				text += "Receiver";
+				lastEmpire = senderEmpire;
+				formatKey += "Receiver";
 			}
 			break;
 		case ChatMessageType.Group:
@@ -312,18 +312,18 @@ public class InGameConsolePanel : ConsolePanel
 		default:
 			throw new ArgumentOutOfRangeException();
 		}
-		string text2 = AgeLocalizer.Instance.LocalizeString(text);
-		text2 = text2.Replace(ChatMessageVariable.Time, $"{DateTime.Now.Hour:D2}:{DateTime.Now.Minute:D2}");
-		text2 = text2.Replace(ChatMessageVariable.EmpireColor, (playerBySteamID2 == null) ? "null" : playerBySteamID2.Empire.Color.GetAgeCompatibleColorCode(false));
-		text2 = text2.Replace(ChatMessageVariable.FromPlayer, (playerBySteamID2 == null) ? "null" : playerBySteamID2.LocalizedName);
-		text2 = text2.Replace(ChatMessageVariable.FromEmpire, (empire2 == null) ? "null" : empire2.LocalizedName);
-		text2 = text2.Replace(ChatMessageVariable.ToPlayer, (player == null) ? "null" : player.LocalizedName);
-		text2 = text2.Replace(ChatMessageVariable.ToEmpire, (empire3 == null) ? "null" : empire3.LocalizedName);
+		string formattedMessage = AgeLocalizer.Instance.LocalizeString(formatKey);
+		formattedMessage = formattedMessage.Replace(ChatMessageVariable.Time, $"{DateTime.Now.Hour:D2}:{DateTime.Now.Minute:D2}");
+		formattedMessage = formattedMessage.Replace(ChatMessageVariable.EmpireColor, (senderPlayer == null) ? "null" : senderPlayer.Empire.Color.GetAgeCompatibleColorCode(false));
+		formattedMessage = formattedMessage.Replace(ChatMessageVariable.FromPlayer, (senderPlayer == null) ? "null" : senderPlayer.LocalizedName);
+		formattedMessage = formattedMessage.Replace(ChatMessageVariable.FromEmpire, (senderEmpire == null) ? "null" : senderEmpire.LocalizedName);
+		formattedMessage = formattedMessage.Replace(ChatMessageVariable.ToPlayer, (recipientPlayer == null) ? "null" : recipientPlayer.LocalizedName);
+		formattedMessage = formattedMessage.Replace(ChatMessageVariable.ToEmpire, (recipientEmpire == null) ? "null" : recipientEmpire.LocalizedName);
 		// Trailing newlines are dropped so the line does not render an empty row.
-		text2 = text2.Replace(ChatMessageVariable.Text, message.Text.TrimEnd('\n'));
-		ConsoleLine consoleLine = AddLine(text2, PlayerChatColor);
-		IAudioEventService service2 = Services.GetService<IAudioEventService>();
-		service2.Play2DEvent("Gui/Interface/Lobby/MessageIncoming");
+		formattedMessage = formattedMessage.Replace(ChatMessageVariable.Text, message.Text.TrimEnd('\n'));
+		ConsoleLine consoleLine = AddLine(formattedMessage, PlayerChatColor);
+		IAudioEventService audioEventService = Services.GetService<IAudioEventService>();
+		audioEventService.Play2DEvent("Gui/Interface/Lobby/MessageIncoming");
 		if (isDiscreet)
 		{
 			consoleLine.ShowAndFade();
@@ -340,16 +340,16 @@ public class InGameConsolePanel : ConsolePanel
 		{
 			// Losing focus to the scroll bar, or to any part of it, keeps the console open so
 			// dragging the bar does not dismiss it.
-			bool flag = false;
+			bool overScrollBar = false;
 			if (AgeManager.Instance.OverrolledTransform == LinesScrollview.VerticalScrollBar.AgeTransform)
 			{
-				flag = true;
+				overScrollBar = true;
 			}
 			else if (AgeManager.Instance.OverrolledTransform != null && AgeManager.Instance.OverrolledTransform.IsChildOf(LinesScrollview.VerticalScrollBar.AgeTransform))
 			{
-				flag = true;
+				overScrollBar = true;
 			}
-			if (!flag)
+			if (!overScrollBar)
 			{
 				IsDiscreet = true;
 				Hide(true);
@@ -385,10 +385,10 @@ public class InGameConsolePanel : ConsolePanel
 		{
 			previousCommands.RemoveAt(0);
 		}
-		int num = previousCommands.FindIndex((string command) => command == InputLabel.Text);
-		if (num != -1)
+		int existingIndex = previousCommands.FindIndex((string command) => command == InputLabel.Text);
+		if (existingIndex != -1)
 		{
-			previousCommands.RemoveAt(num);
+			previousCommands.RemoveAt(existingIndex);
 		}
 		previousCommands.Add(InputLabel.Text);
 		// Setting carret one past the last entry means the first history-up step lands on the most
@@ -454,16 +454,16 @@ public class InGameConsolePanel : ConsolePanel
 		}
 		string command = InputLabel.Text.ToLower();
 		List<string> SimilarCommands = new List<string>();
-		foreach (Command command2 in CommandService.Commands)
+		foreach (Command availableCommand in CommandService.Commands)
 		{
-			if (command2.Name.ToLower() == command)
+			if (availableCommand.Name.ToLower() == command)
 			{
-				InputTextfield.ReplaceInputText(command2.Name);
+				InputTextfield.ReplaceInputText(availableCommand.Name);
 				return;
 			}
-			if (command2.Name.ToLower().StartsWith(command))
+			if (availableCommand.Name.ToLower().StartsWith(command))
 			{
-				SimilarCommands.Add(command2.Name);
+				SimilarCommands.Add(availableCommand.Name);
 			}
 		}
 		if (SimilarCommands.Count == 1)
@@ -506,7 +506,7 @@ public class InGameConsolePanel : ConsolePanel
 				// prefix keeps the last colour.
 				if (lastColorizeMessageType != item.Value)
 				{
-					InputTextfield.AgePrimitiveLabel.TintColor = (Color)(database.GetValue($"ChatInput{item.Value}") as ExtendedGuiElement).Color;
+					InputTextfield.AgePrimitiveLabel.TintColor = (database.GetValue($"ChatInput{item.Value}") as ExtendedGuiElement).Color;
 					lastColorizeMessageType = item.Value;
 				}
 				// The first matching prefix wins, so the order of ColorizePolicy decides
