@@ -39,17 +39,17 @@ public class InfiltrationActionOnEmpire_StealTechnology : InfiltrationActionOnEm
                     return false;
                 }
                 
-                DepartmentOfScience agency = infiltratedCity.Empire.GetAgency<DepartmentOfScience>();
-                DepartmentOfScience agency2 = playerController.Empire.GetAgency<DepartmentOfScience>();
-                if (agency != null && agency2 != null)
+                DepartmentOfScience targetScience = infiltratedCity.Empire.GetAgency<DepartmentOfScience>();
+                DepartmentOfScience ownScience = playerController.Empire.GetAgency<DepartmentOfScience>();
+                if (targetScience != null && ownScience != null)
                 {
                     // The thief must lack the technology and the infiltrated empire must have
                     // researched it. If either check fails, false is returned without posting.
-                    if (agency2.GetTechnologyState(technologyDefinition) == DepartmentOfScience.ConstructibleElement.State.Researched)
+                    if (ownScience.GetTechnologyState(technologyDefinition) == DepartmentOfScience.ConstructibleElement.State.Researched)
                     {
                         return false;
                     }
-                    if (agency.GetTechnologyState(technologyDefinition) != DepartmentOfScience.ConstructibleElement.State.Researched)
+                    if (targetScience.GetTechnologyState(technologyDefinition) != DepartmentOfScience.ConstructibleElement.State.Researched)
                     {
                         return false;
                     }
