@@ -53,12 +53,12 @@ public class InfiltrationActionsSummaryLine : MonoBehaviour
 	{
 		get
 		{
-			AgeTransform component = base.GetComponent<AgeTransform>();
-			if (component == null)
+			AgeTransform ageTransform = base.GetComponent<AgeTransform>();
+			if (ageTransform == null)
 			{
-				Diagnostics.Assert(component != null, "The CityLine does not contain a AgeTransform component");
+				Diagnostics.Assert(ageTransform != null, "The CityLine does not contain a AgeTransform component");
 			}
-			return component;
+			return ageTransform;
 		}
 	}
 
@@ -194,23 +194,23 @@ public class InfiltrationActionsSummaryLine : MonoBehaviour
 		this.AgeTransform.Visible = true;
 		if (this.City != null && this.City.Region != null)
 		{
-			IGuiService service = Services.GetService<IGuiService>();
-			IGuiPanelHelper guiPanelHelper = service.GuiPanelHelper;
+			IGuiService guiService = Services.GetService<IGuiService>();
+			IGuiPanelHelper guiPanelHelper = guiService.GuiPanelHelper;
 			Diagnostics.Assert(guiPanelHelper != null, "Unable to access GuiPanelHelper");
 			Region region = this.City.Region;
-			DepartmentOfTheInterior agency = this.City.Empire.GetAgency<DepartmentOfTheInterior>();
+			DepartmentOfTheInterior ownerInterior = this.City.Empire.GetAgency<DepartmentOfTheInterior>();
 			// The defence level is a fixed 0.62 here; the gauge width is that fraction times 100,
 			// so 0.62 fills 62 percent.
-			float num = 0.62f;
-			this.AntiSpyLevelLabel.Text = GuiFormater.FormatGui(num, true, true, false, 0);
-			this.AntiSpyLevelGauge.AgeTransform.PercentRight = 100f * num;
+			float antiSpyLevel = 0.62f;
+			this.AntiSpyLevelLabel.Text = GuiFormater.FormatGui(antiSpyLevel, true, true, false, 0);
+			this.AntiSpyLevelGauge.AgeTransform.PercentRight = 100f * antiSpyLevel;
 			GuiFaction guiFaction = new GuiFaction(this.City.Empire.Faction);
 			this.OwnerLabel.Text = guiFaction.Icon + " " + this.City.Empire.LocalizedName;
 			this.OwnerLabel.TintColor = this.City.Empire.Color;
 			this.OwnerBackground.TintColor = this.City.Empire.Color;
-			IGuiService service2 = Services.GetService<IGuiService>();
-			IGuiPanelHelper guiPanelHelper2 = service2.GuiPanelHelper;
-			Diagnostics.Assert(guiPanelHelper2 != null, "Unable to access GuiPanelHelper");
+			IGuiService diplomacyGuiService = Services.GetService<IGuiService>();
+			IGuiPanelHelper diplomacyPanelHelper = diplomacyGuiService.GuiPanelHelper;
+			Diagnostics.Assert(diplomacyPanelHelper != null, "Unable to access GuiPanelHelper");
 			DiplomaticRelation diplomaticRelation = this.DepartmentOfForeignAffairs.GetDiplomaticRelation(this.City.Empire);
 			// Without a relation state the method returns early, so the diplomatic label, city
 			// name and spy card keep their previous content.
@@ -219,7 +219,7 @@ public class InfiltrationActionsSummaryLine : MonoBehaviour
 				return;
 			}
 			GuiElement guiElement;
-			if (!guiPanelHelper2.TryGetGuiElement(diplomaticRelation.State.Name, out guiElement))
+			if (!diplomacyPanelHelper.TryGetGuiElement(diplomaticRelation.State.Name, out guiElement))
 			{
 				Diagnostics.LogWarning("Cannot find a GuiElement for the diplomatic relation state {0}", new object[]
 				{
@@ -232,7 +232,7 @@ public class InfiltrationActionsSummaryLine : MonoBehaviour
 			this.CityNameLabel.Text = region.LocalizedName;
 			// The owner's main city gets the localized main-city symbol put in front of the region
 			// name.
-			if (agency != null && agency.MainCityGUID == this.City.GUID)
+			if (ownerInterior != null && ownerInterior.MainCityGUID == this.City.GUID)
 			{
 				this.CityNameLabel.Text = AgeLocalizer.Instance.LocalizeString("%MainCitySymbol") + this.CityNameLabel.Text;
 			}
