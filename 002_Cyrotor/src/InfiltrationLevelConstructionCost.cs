@@ -64,25 +64,25 @@ public class InfiltrationLevelConstructionCost : IConstructionCost, IBinarySeria
 
 	public float GetValue(SimulationObject simulationObject)
 	{
-		float propertyValue = simulationObject.GetPropertyValue(SimulationProperties.Population);
-		float propertyValue2 = simulationObject.GetPropertyValue(SimulationProperties.CityGrowthStock);
-		float num = propertyValue - this.NumberOfInfiltrateLevel;
+		float population = simulationObject.GetPropertyValue(SimulationProperties.Population);
+		float growthStock = simulationObject.GetPropertyValue(SimulationProperties.CityGrowthStock);
+		float loweredLevel = population - this.NumberOfInfiltrateLevel;
 		// When the cost reaches or exceeds the current level, float.MaxValue is returned.
-		if (num <= 0f)
+		if (loweredLevel <= 0f)
 		{
 			return 3.40282347E+38f;
 		}
-		float num2 = DepartmentOfIntelligence.ComputeInfiltrateLevelInInfiltratePointStock(simulationObject, propertyValue + 1f);
-		float num3 = DepartmentOfIntelligence.ComputeInfiltrateLevelInInfiltratePointStock(simulationObject, propertyValue);
+		float nextLevelThreshold = DepartmentOfIntelligence.ComputeInfiltrateLevelInInfiltratePointStock(simulationObject, population + 1f);
+		float currentLevelThreshold = DepartmentOfIntelligence.ComputeInfiltrateLevelInInfiltratePointStock(simulationObject, population);
 		// Fraction of the way from the current level's threshold to the next one. For example,
 		// thresholds 100 and 150 with a stock of 120 give 0.4.
-		float num4 = (propertyValue2 - num3) / (num2 - num3);
-		float num5 = DepartmentOfIntelligence.ComputeInfiltrateLevelInInfiltratePointStock(simulationObject, num);
+		float progressFraction = (growthStock - currentLevelThreshold) / (nextLevelThreshold - currentLevelThreshold);
+		float loweredLevelThreshold = DepartmentOfIntelligence.ComputeInfiltrateLevelInInfiltratePointStock(simulationObject, loweredLevel);
 		// The target stock is the lowered level's threshold, moved that same fraction toward the
 		// current threshold. The 0.01 leaves the remaining stock just above the target.
-		float num6 = num5 + num4 * (num3 - num5);
-		num6 += 0.01f;
-		return propertyValue2 - num6;
+		float targetStock = loweredLevelThreshold + progressFraction * (currentLevelThreshold - loweredLevelThreshold);
+		targetStock += 0.01f;
+		return growthStock - targetStock;
 	}
 
 	public float GetValue(InterpreterContext context)
