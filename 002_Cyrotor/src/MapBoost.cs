@@ -94,9 +94,9 @@ public class MapBoost : IGameEntity, IGameEntityWithWorldPosition, IWorldPositio
 		{
 			if (this.RemainingTurns <= 0 || this.IsBuffAvailable)
 			{
-				IGameService service = Services.GetService<IGameService>();
+				IGameService gameService = Services.GetService<IGameService>();
 				// AffectedEmpireIndex must index an empire of the current game.
-				Empire empire = (service.Game as global::Game).Empires[this.AffectedEmpireIndex];
+				Empire empire = (gameService.Game as global::Game).Empires[this.AffectedEmpireIndex];
 				this.mapBoostManager.RemoveEffectFromUnits(this.MapBoostDefinition, this.AffectedUnits, empire);
 				this.ClearAffectedUnits();
 				this.RemainingTurns = this.MapBoostDefinition.EffectDuration;
@@ -118,15 +118,15 @@ public class MapBoost : IGameEntity, IGameEntityWithWorldPosition, IWorldPositio
 		{
 			this.AffectedUnitsData = null;
 		}
-		UnitData[] array = new UnitData[this.AffectedUnits.Length];
+		UnitData[] unitsData = new UnitData[this.AffectedUnits.Length];
 		for (int i = 0; i < this.AffectedUnits.Length; i++)
 		{
 			// Fields are written straight into the new array's entries, which relies on UnitData
 			// entries existing without allocation.
-			array[i].empireIndex = this.AffectedEmpireIndex;
-			array[i].guid = this.AffectedUnits[i].GUID;
+			unitsData[i].empireIndex = this.AffectedEmpireIndex;
+			unitsData[i].guid = this.AffectedUnits[i].GUID;
 		}
-		this.AffectedUnitsData = array;
+		this.AffectedUnitsData = unitsData;
 	}
 
 	public void ClearAffectedUnits()
