@@ -87,18 +87,18 @@ public class NotificationItem : MonoBehaviour {
         this.GuiNotification.OpenChange += new EventHandler(this.GuiEvent_OpenChange);
         this.Toggle.State = this.GuiNotification.Open;
         this.Toggle.OnSwitchObject = base.gameObject;
-        IGuiService service = Services.GetService<IGuiService>();
+        IGuiService guiService = Services.GetService<IGuiService>();
         this.Icon.Image = null;
         this.Icon.AgeTransform.ResetAllModifiers(true, false);
         this.Icon.AgeTransform.UniformScale = 1f;
         this.AgeTransform.AgeTooltip.Content = null;
-        this.Caption.Text = this.GuiNotification.FormatNotificationItemTitle(this.GuiNotification.Title, service);
+        this.Caption.Text = this.GuiNotification.FormatNotificationItemTitle(this.GuiNotification.Title, guiService);
         GuiElement guiElement;
-        if (service.GuiPanelHelper.TryGetGuiElement(guiNotification.GetGuiElementName(), out guiElement)) {
-            this.AgeTransform.AgeTooltip.Content = guiNotification.FormatDescription(guiElement.Description, service);
-            Texture2D texture2D;
-            if (service.GuiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Small, out texture2D)) {
-                this.Icon.Image = texture2D;
+        if (guiService.GuiPanelHelper.TryGetGuiElement(guiNotification.GetGuiElementName(), out guiElement)) {
+            this.AgeTransform.AgeTooltip.Content = guiNotification.FormatDescription(guiElement.Description, guiService);
+            Texture2D iconTexture;
+            if (guiService.GuiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Small, out iconTexture)) {
+                this.Icon.Image = iconTexture;
             } else {
                 Diagnostics.LogWarning("Cannot find icon from guiElement " + guiNotification.GetGuiElementName());
             }
@@ -134,12 +134,12 @@ public class NotificationItem : MonoBehaviour {
     }
 
     private void OnDismissItemCB(GameObject obj) {
-        IGuiNotificationService service = Services.GetService<IGuiNotificationService>();
+        IGuiNotificationService guiNotificationService = Services.GetService<IGuiNotificationService>();
         if (this.GuiNotification != null && this.GuiNotification.CanDismiss()) {
             if (this.GuiNotification.Open) {
                 this.GuiNotification.Open = false;
             }
-            service.DestroyNotification(this.GuiNotification);
+            guiNotificationService.DestroyNotification(this.GuiNotification);
             this.AgeTransform.Enable = false;
         }
     }
@@ -164,10 +164,10 @@ public class NotificationItem : MonoBehaviour {
             if (!this.GuiNotification.GuiNotificationPanelType.IsSubclassOf(typeof(NotificationPanelBase))) {
                 this.GuiNotification.Open = false;
             } else {
-                IGuiService service = Services.GetService<IGuiService>();
+                IGuiService guiService = Services.GetService<IGuiService>();
                 GuiElement elementDefinition = null;
                 ExtendedGuiElement extendedGuiElement = null;
-                if (service.GuiPanelHelper.TryGetGuiElement(this.GuiNotification.GetGuiElementName(), out elementDefinition)) {
+                if (guiService.GuiPanelHelper.TryGetGuiElement(this.GuiNotification.GetGuiElementName(), out elementDefinition)) {
                     extendedGuiElement = (elementDefinition as ExtendedGuiElement);
                     if (extendedGuiElement != null && extendedGuiElement.Sounds != null && extendedGuiElement.Sounds[GuiNotification.OnShow] != string.Empty) {
                         global::AgeAudio.AgeAudioInterface.PlaySound(extendedGuiElement.Sounds[GuiNotification.OnShow]);
