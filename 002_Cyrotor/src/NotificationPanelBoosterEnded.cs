@@ -39,7 +39,7 @@ public class NotificationPanelBoosterEnded : NotificationPanelBase
 			endedBoosters.Clear();
 			for (int i = 0; i < guiNotificationBoosterEnded.EndedBoosterList.Count; i++)
 			{
-				bool flag = true;
+				bool hasEnded = true;
 				GameEvent gameEvent = guiNotificationBoosterEnded.RaisedEvent as GameEvent;
 				if (gameEvent != null && gameEvent.Empire != null)
 				{
@@ -47,11 +47,11 @@ public class NotificationPanelBoosterEnded : NotificationPanelBase
 					{
 						if (activeBooster.BoosterDefinition == guiNotificationBoosterEnded.EndedBoosterList[i])
 						{
-							flag = false;
+							hasEnded = false;
 						}
 					}
 				}
-				if (flag)
+				if (hasEnded)
 				{
 					endedBoosters.Add(guiNotificationBoosterEnded.EndedBoosterList[i]);
 				}
@@ -101,10 +101,10 @@ public class NotificationPanelBoosterEnded : NotificationPanelBase
 	/// </summary>
 	protected override IEnumerator OnHide(bool instant)
 	{
-		IEventService service = Services.GetService<IEventService>();
-		if (service != null)
+		IEventService eventService = Services.GetService<IEventService>();
+		if (eventService != null)
 		{
-			service.EventRaise -= EventService_EventRaise;
+			eventService.EventRaise -= EventService_EventRaise;
 		}
 		playerControllerRepository.ActivePlayerController.Empire.GetAgency<DepartmentOfPlanificationAndDevelopment>().BoosterCollectionChange -= NotificationPanelBoosterEnded_BoosterCollectionChange;
 		yield return base.OnHide(instant);
@@ -116,10 +116,10 @@ public class NotificationPanelBoosterEnded : NotificationPanelBase
 		// Subscriptions are made before the first refresh, so a change that happens while the
 		// panel is open is not missed.
 		playerControllerRepository.ActivePlayerController.Empire.GetAgency<DepartmentOfPlanificationAndDevelopment>().BoosterCollectionChange += NotificationPanelBoosterEnded_BoosterCollectionChange;
-		IEventService service = Services.GetService<IEventService>();
-		if (service != null)
+		IEventService eventService = Services.GetService<IEventService>();
+		if (eventService != null)
 		{
-			service.EventRaise += EventService_EventRaise;
+			eventService.EventRaise += EventService_EventRaise;
 		}
 		RefreshContent();
 	}
@@ -133,19 +133,19 @@ public class NotificationPanelBoosterEnded : NotificationPanelBase
 
 	private void OnActivateBoosterCB(GameObject obj)
 	{
-		AgeControlButton component = obj.GetComponent<AgeControlButton>();
+		AgeControlButton button = obj.GetComponent<AgeControlButton>();
 		// The button's activation data carries the row index. Rows past the count or without a
 		// definition are ignored.
-		if (int.TryParse(component.OnActivateData, out int result))
+		if (int.TryParse(button.OnActivateData, out int rowIndex))
 		{
 			List<BoosterEndedLine> children = BoosterEndedTable.GetChildren<BoosterEndedLine>(true);
-			if (result < children.Count && children[result].BoosterDefinition != null)
+			if (rowIndex < children.Count && children[rowIndex].BoosterDefinition != null)
 			{
-				IGameService service = Services.GetService<IGameService>();
-				if (service != null && service.Game != null && playerControllerRepository != null && playerControllerRepository.ActivePlayerController != null)
+				IGameService gameService = Services.GetService<IGameService>();
+				if (gameService != null && gameService.Game != null && playerControllerRepository != null && playerControllerRepository.ActivePlayerController != null)
 				{
 					// Posts a buy-and-activate order for the active empire.
-					OrderBuyoutAndActivateBooster order = new OrderBuyoutAndActivateBooster(playerControllerRepository.ActivePlayerController.Empire.Index, children[result].BoosterDefinition.Name, 0uL, false);
+					OrderBuyoutAndActivateBooster order = new OrderBuyoutAndActivateBooster(playerControllerRepository.ActivePlayerController.Empire.Index, children[rowIndex].BoosterDefinition.Name, 0uL, false);
 					playerControllerRepository.ActivePlayerController.PostOrder(order);
 				}
 			}
@@ -170,7 +170,7 @@ public class NotificationPanelBoosterEnded : NotificationPanelBase
 	private void RefreshEndedBooster(AgeTransform tableitem, BoosterDefinition boosterDefinition, int index)
 	{
 		tableitem.Alpha = 1f;
-		BoosterEndedLine component = tableitem.GetComponent<BoosterEndedLine>();
-		component.RefreshContentEnded(playerControllerRepository.ActivePlayerController.Empire as Empire, boosterDefinition, base.gameObject, index);
+		BoosterEndedLine boosterEndedLine = tableitem.GetComponent<BoosterEndedLine>();
+		boosterEndedLine.RefreshContentEnded(playerControllerRepository.ActivePlayerController.Empire as Empire, boosterDefinition, base.gameObject, index);
 	}
 }
