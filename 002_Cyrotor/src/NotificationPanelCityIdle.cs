@@ -48,14 +48,14 @@ public class NotificationPanelCityIdle : NotificationPanelBase
 			}
 			GuiNotificationCityIdle guiNotification = this.guiNotification as GuiNotificationCityIdle;
 			this.idleCities.Clear();
-			IGameEntityRepositoryService service = base.Game.Services.GetService<IGameEntityRepositoryService>();
+			IGameEntityRepositoryService entityRepositoryService = base.Game.Services.GetService<IGameEntityRepositoryService>();
 			IGameEntity gameEntity = null;
 			// Cities that no longer resolve, that are not cities, or whose queue head is no longer
 			// empty are dropped, so the list can shrink while the panel stays open.
 			for (int i = 0; i < guiNotification.IdleCities.Count; i++)
 			{
-				GameEntityGUID item = guiNotification.IdleCities[i];
-				if (service.TryGetValue(item, out gameEntity))
+				GameEntityGUID cityGUID = guiNotification.IdleCities[i];
+				if (entityRepositoryService.TryGetValue(cityGUID, out gameEntity))
 				{
 					City city = gameEntity as City;
 					if (city != null && city.Empire.GetAgency<DepartmentOfIndustry>().GetConstructionQueue(city).Peek() == null)
@@ -101,8 +101,8 @@ public class NotificationPanelCityIdle : NotificationPanelBase
 		this.refreshIdleCityDelegate = new AgeTransform.RefreshTableItem<City>(this.RefreshIdleCityLine);
 		this.CursorService = Services.GetService<ICursorService>();
 		this.CursorTargetService = Services.GetService<ICursorTargetService>();
-		Cyrotor.Unity.View.IViewService service = Services.GetService<Cyrotor.Unity.View.IViewService>();
-		this.WorldViewCameraController = service.CurrentView.CameraController as IWorldViewCameraController;
+		Cyrotor.Unity.View.IViewService viewService = Services.GetService<Cyrotor.Unity.View.IViewService>();
+		this.WorldViewCameraController = viewService.CurrentView.CameraController as IWorldViewCameraController;
 	}
 
 	protected override System.Collections.IEnumerator OnLoadGame()
@@ -148,7 +148,7 @@ public class NotificationPanelCityIdle : NotificationPanelBase
 	/// </summary>
 	private void OnSelectCB(GameObject obj)
 	{
-		City onActivateDataObject = obj.GetComponent<AgeControlButton>().OnActivateDataObject as City;
+		City selectedCity = obj.GetComponent<AgeControlButton>().OnActivateDataObject as City;
 		if (!(GuiScreen.CurrentScreen is GameWorldScreen))
 		{
 			base.GuiService.GetGuiPanel<GameWorldScreen>().Show(new object[0]);
@@ -156,7 +156,7 @@ public class NotificationPanelCityIdle : NotificationPanelBase
 		IViewService viewService = Services.GetService<IViewService>();
 		if (viewService != null)
 		{
-			viewService.SelectAndCenter(onActivateDataObject, true);
+			viewService.SelectAndCenter(selectedCity, true);
 		}
 		if (this.guiNotification != null)
 		{
@@ -171,7 +171,7 @@ public class NotificationPanelCityIdle : NotificationPanelBase
 
 	private void RefreshIdleCityLine(AgeTransform tableItem, City city, int index)
 	{
-		CityIdleLine component = tableItem.GetComponent<CityIdleLine>();
-		component.RefreshContent(city, base.gameObject);
+		CityIdleLine cityIdleLine = tableItem.GetComponent<CityIdleLine>();
+		cityIdleLine.RefreshContent(city, base.gameObject);
 	}
 }
