@@ -41,12 +41,12 @@ public class NotificationPanelConstructionStatus : NotificationPanelBase
 			GuiNotificationConstructionStatus guiNotification = this.guiNotification as GuiNotificationConstructionStatus;
 			// First pass only counts rows so that exactly that many children are reserved before
 			// they are filled.
-			int num = 0;
-			IGameEntityRepositoryService service = base.Game.Services.GetService<IGameEntityRepositoryService>();
+			int rowCount = 0;
+			IGameEntityRepositoryService entityRepositoryService = base.Game.Services.GetService<IGameEntityRepositoryService>();
 			IGameEntity gameEntity = null;
 			foreach (KeyValuePair<GameEntityGUID, List<ConstructibleElement>> constructibleByContext in guiNotification.ConstructibleByContext)
 			{
-				if (!service.TryGetValue(constructibleByContext.Key, out gameEntity))
+				if (!entityRepositoryService.TryGetValue(constructibleByContext.Key, out gameEntity))
 				{
 					continue;
 				}
@@ -55,16 +55,16 @@ public class NotificationPanelConstructionStatus : NotificationPanelBase
 				{
 					continue;
 				}
-				num += constructibleByContext.Value.Count;
+				rowCount += constructibleByContext.Value.Count;
 			}
 			this.ConstructionStatusTable.Height = 0f;
-			this.ConstructionStatusTable.ReserveChildren(num, this.ConstructionStatusPrefab, "Item");
-			num = 0;
+			this.ConstructionStatusTable.ReserveChildren(rowCount, this.ConstructionStatusPrefab, "Item");
+			rowCount = 0;
 			// The second pass must skip exactly the same entries as the first, or the row index
 			// would run past the reserved children.
 			foreach (KeyValuePair<GameEntityGUID, List<ConstructibleElement>> constructibleByContext in guiNotification.ConstructibleByContext)
 			{
-				if (!service.TryGetValue(constructibleByContext.Key, out gameEntity))
+				if (!entityRepositoryService.TryGetValue(constructibleByContext.Key, out gameEntity))
 				{
 					continue;
 				}
@@ -73,32 +73,32 @@ public class NotificationPanelConstructionStatus : NotificationPanelBase
 				{
 					continue;
 				}
-				bool flag = false;
+				bool isOwned = false;
 				// Cities the empire no longer owns, for example lost since the notification, are
 				// shown at half alpha and disabled.
 				if (this.departmentOfTheInterior != null)
 				{
-					flag = this.departmentOfTheInterior.Cities.Any<City>((City c) => c.GUID == city.GUID);
+					isOwned = this.departmentOfTheInterior.Cities.Any<City>((City c) => c.GUID == city.GUID);
 				}
 				for (int i = 0; i < constructibleByContext.Value.Count; i++)
 				{
-					AgeTransform alpha = this.ConstructionStatusTable.GetChildren()[num];
-					if (!flag)
+					AgeTransform lineTransform = this.ConstructionStatusTable.GetChildren()[rowCount];
+					if (!isOwned)
 					{
-						alpha.Alpha = 0.5f;
-						alpha.Enable = false;
+						lineTransform.Alpha = 0.5f;
+						lineTransform.Enable = false;
 					}
 					else
 					{
-						alpha.Alpha = 1f;
-						alpha.Enable = true;
+						lineTransform.Alpha = 1f;
+						lineTransform.Enable = true;
 					}
-					this.SetLine(city, constructibleByContext.Value[i], guiNotification, i, alpha);
-					num++;
+					this.SetLine(city, constructibleByContext.Value[i], guiNotification, i, lineTransform);
+					rowCount++;
 				}
 			}
 			// Rows left over from a longer earlier list are hidden.
-			for (int j = num; j < this.ConstructionStatusTable.GetChildren().Count; j++)
+			for (int j = rowCount; j < this.ConstructionStatusTable.GetChildren().Count; j++)
 			{
 				this.ConstructionStatusTable.GetChildren()[j].Alpha = 0f;
 			}
@@ -133,8 +133,8 @@ public class NotificationPanelConstructionStatus : NotificationPanelBase
 		yield return base.OnLoad();
 		this.CursorService = Services.GetService<ICursorService>();
 		this.CursorTargetService = Services.GetService<ICursorTargetService>();
-		Cyrotor.Unity.View.IViewService service = Services.GetService<Cyrotor.Unity.View.IViewService>();
-		this.WorldViewCameraController = service.CurrentView.CameraController as IWorldViewCameraController;
+		Cyrotor.Unity.View.IViewService viewService = Services.GetService<Cyrotor.Unity.View.IViewService>();
+		this.WorldViewCameraController = viewService.CurrentView.CameraController as IWorldViewCameraController;
 	}
 
 	protected override System.Collections.IEnumerator OnLoadGame()
@@ -178,13 +178,13 @@ public class NotificationPanelConstructionStatus : NotificationPanelBase
 	/// </summary>
 	private void OnSelectCB(GameObject obj)
 	{
-		City onActivateDataObject = obj.GetComponent<AgeControlButton>().OnActivateDataObject as City;
-		if (this.departmentOfTheInterior == null || onActivateDataObject == null)
+		City selectedCity = obj.GetComponent<AgeControlButton>().OnActivateDataObject as City;
+		if (this.departmentOfTheInterior == null || selectedCity == null)
 		{
 			return;
 		}
-		bool flag = this.departmentOfTheInterior.Cities.Any<City>((City city) => city.GUID == onActivateDataObject.GUID);
-		if (!flag)
+		bool isOwned = this.departmentOfTheInterior.Cities.Any<City>((City city) => city.GUID == selectedCity.GUID);
+		if (!isOwned)
 		{
 			return;
 		}
@@ -195,7 +195,7 @@ public class NotificationPanelConstructionStatus : NotificationPanelBase
 		IViewService viewService = Services.GetService<IViewService>();
 		if (viewService != null)
 		{
-			viewService.SelectAndCenter(onActivateDataObject, true);
+			viewService.SelectAndCenter(selectedCity, true);
 		}
 		if (this.guiNotification != null)
 		{
