@@ -66,8 +66,8 @@ public class NotificationPanelMedalFailed : NotificationPanelMedal
 			questStep = null;
 		}
 		Diagnostics.Assert(failedStepRank != -1, "There wasn't any step in progress when the quest failed");
-		IGameService service = Services.GetService<IGameService>();
-		IPlayerControllerRepositoryService playerControllerRepositoryService = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
+		IGameService gameService = Services.GetService<IGameService>();
+		IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
 		Empire empire = playerControllerRepositoryService.ActivePlayerController.Empire as Empire;
 		MedalStepItem.Show(MedalQuest, questStep, failedStepRank, empire);
 	}
@@ -87,9 +87,9 @@ public class NotificationPanelMedalFailed : NotificationPanelMedal
 			// game is fetched from the game service the first time it is needed.
 			if (game == null)
 			{
-				IGameService service = Services.GetService<IGameService>();
-				Diagnostics.Assert(service != null && service.Game != null && service.Game is Game);
-				game = (service.Game as Game);
+				IGameService gameService = Services.GetService<IGameService>();
+				Diagnostics.Assert(gameService != null && gameService.Game != null && gameService.Game is Game);
+				game = (gameService.Game as Game);
 			}
 			int winnerIndex = winnerVariable.Value;
 			// winnerIndex selects from game.Empires. An empire the player has not met stays
