@@ -47,8 +47,8 @@ public class NotificationPanelPillarEnded : NotificationPanelBase
 			EventPillarEnded eventPillarEnded = guiNotificationPillarEnded.RaisedEvent as EventPillarEnded;
 			if (eventPillarEnded != null)
 			{
-				IViewService service = Services.GetService<IViewService>();
-				service.SelectAndCenter(eventPillarEnded.WorldPosition);
+				IViewService viewService = Services.GetService<IViewService>();
+				viewService.SelectAndCenter(eventPillarEnded.WorldPosition);
 			}
 		}
 	}
