@@ -98,14 +98,14 @@ public class NotificationPanelSeasonChange : NotificationPanelBase
 
 	private void OnOpenAurigaAltarCB(GameObject obj)
 	{
-		GameAltarOfAurigaScreen guiPanel = base.GuiService.GetGuiPanel<GameAltarOfAurigaScreen>();
-		guiPanel.Show();
+		GameAltarOfAurigaScreen altarOfAurigaScreen = base.GuiService.GetGuiPanel<GameAltarOfAurigaScreen>();
+		altarOfAurigaScreen.Show();
 		Hide();
 	}
 
 	private void SetupSeasonEffectCandidate(AgeTransform tableItem, SeasonEffect seasonEffect, int index)
 	{
-		GuiSeasonEffectCandidateItem component = tableItem.GetComponent<GuiSeasonEffectCandidateItem>();
+		GuiSeasonEffectCandidateItem candidateItem = tableItem.GetComponent<GuiSeasonEffectCandidateItem>();
 		ISeasonService service = base.GameService.Game.Services.GetService<ISeasonService>();
 		if (service == null)
 		{
@@ -113,50 +113,50 @@ public class NotificationPanelSeasonChange : NotificationPanelBase
 		}
 		// Scores for every winter candidate, in candidate order, so the entry at index lines up
 		// with the table row.
-		List<int> list = new List<int>();
+		List<int> candidateScores = new List<int>();
 		using (List<SeasonEffect>.Enumerator enumerator = service.GetCandidateEffectsForSeasonType(Season.ReadOnlyWinter).GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
-				SeasonEffect current = enumerator.Current;
-				list.Add(service.GetSeasonEffectDisplayedScoreForEmpire(PlayerEmpire, current));
+				SeasonEffect candidateEffect = enumerator.Current;
+				candidateScores.Add(service.GetSeasonEffectDisplayedScoreForEmpire(PlayerEmpire, candidateEffect));
 			}
 		}
 		bool selected = false;
-		int num = 0;
-		int num2 = 0;
-		if (list.Count > 0)
+		int topScore = 0;
+		int topScoreCount = 0;
+		if (candidateScores.Count > 0)
 		{
 			// Max is guarded because it throws on an empty list; with no candidates the top score
 			// stays 0.
-			num = list.Max();
+			topScore = candidateScores.Max();
 		}
-		using (List<int>.Enumerator enumerator2 = list.GetEnumerator())
+		using (List<int>.Enumerator scoreEnumerator = candidateScores.GetEnumerator())
 		{
-			while (enumerator2.MoveNext())
+			while (scoreEnumerator.MoveNext())
 			{
-				int current2 = enumerator2.Current;
-				if (current2 == num)
+				int score = scoreEnumerator.Current;
+				if (score == topScore)
 				{
-					num2++;
+					topScoreCount++;
 				}
 			}
 		}
 		// Every candidate tied for the top score is marked selected, e.g. scores 4, 7, 7 select
 		// both 7s and flag a tie because the count of top scores is 2.
-		if (service.GetSeasonEffectDisplayedScoreForEmpire(PlayerEmpire, seasonEffect) == num)
+		if (service.GetSeasonEffectDisplayedScoreForEmpire(PlayerEmpire, seasonEffect) == topScore)
 		{
 			selected = true;
 		}
 		// Rows beyond the score list get score 0 and the shorter overload, so nothing is marked
 		// selected or tied.
-		if (index < list.Count)
+		if (index < candidateScores.Count)
 		{
-			component.RefreshContent(base.gameObject, seasonEffect, list[index], 0f, index, false, false, selected, num2 > 1);
+			candidateItem.RefreshContent(base.gameObject, seasonEffect, candidateScores[index], 0f, index, false, false, selected, topScoreCount > 1);
 		}
 		else
 		{
-			component.RefreshContent(base.gameObject, seasonEffect, 0, 0f, index, false, false);
+			candidateItem.RefreshContent(base.gameObject, seasonEffect, 0, 0f, index, false, false);
 		}
 	}
 }
