@@ -24,17 +24,17 @@ public class NotificationPanelVillageDissent : NotificationPanelBase
 			GuiNotificationVillageDissent guiNotificationVillageDissent = guiNotification as GuiNotificationVillageDissent;
 			// A copy is taken so the table is refreshed from a separate list rather than the
 			// notification's own collection.
-			List<Village> list = new List<Village>();
+			List<Village> villages = new List<Village>();
 			// With no villages the table is neither reserved nor refreshed, so old rows from an
 			// earlier show can remain.
 			if (guiNotificationVillageDissent != null && guiNotificationVillageDissent.Villages != null)
 			{
 				for (int i = 0; i < guiNotificationVillageDissent.Villages.Count; i++)
 				{
-					list.Add(guiNotificationVillageDissent.Villages[i]);
+					villages.Add(guiNotificationVillageDissent.Villages[i]);
 				}
-				VillageDissentTable.ReserveChildren(list.Count, VillageDissentPrefab, "Item");
-				VillageDissentTable.RefreshChildrenIList(list, SetupVillageDissent);
+				VillageDissentTable.ReserveChildren(villages.Count, VillageDissentPrefab, "Item");
+				VillageDissentTable.RefreshChildrenIList(villages, SetupVillageDissent);
 			}
 		}
 	}
@@ -69,14 +69,14 @@ public class NotificationPanelVillageDissent : NotificationPanelBase
 
 	private void OnSelectCB(GameObject obj)
 	{
-		AgeControlButton component = obj.GetComponent<AgeControlButton>();
+		AgeControlButton button = obj.GetComponent<AgeControlButton>();
 		// The village comes from the row button's data object and is null if the row stored
 		// something else.
-		Village village = component.OnActivateDataObject as Village;
-		IViewService service = Services.GetService<IViewService>();
-		if (service != null)
+		Village village = button.OnActivateDataObject as Village;
+		IViewService viewService = Services.GetService<IViewService>();
+		if (viewService != null)
 		{
-			service.SelectAndCenter(village);
+			viewService.SelectAndCenter(village);
 		}
 		if (guiNotification != null)
 		{
@@ -88,7 +88,7 @@ public class NotificationPanelVillageDissent : NotificationPanelBase
 
 	private void SetupVillageDissent(AgeTransform tableitem, Village village, int index)
 	{
-		VillageDissentLine component = tableitem.GetComponent<VillageDissentLine>();
-		component.RefreshContent(village, base.gameObject);
+		VillageDissentLine villageDissentLine = tableitem.GetComponent<VillageDissentLine>();
+		villageDissentLine.RefreshContent(village, base.gameObject);
 	}
 }
