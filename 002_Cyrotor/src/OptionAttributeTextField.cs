@@ -10,10 +10,10 @@ public class OptionAttributeTextField : OptionAttributeItem
 	public override void Initialize(Option option, OptionsModalPanel parent)
 	{
 		base.Initialize(option, parent);
-		var attribute = Option.OptionTypeAttribute as OptionTypeTextfieldAttribute;
-		Diagnostics.Assert(attribute != null);
-		this.TextField.TextMaxLength = attribute.MaxLength;
-		this.TextField.ValidChars = attribute.ValidChars;
+		var textfieldAttribute = Option.OptionTypeAttribute as OptionTypeTextfieldAttribute;
+		Diagnostics.Assert(textfieldAttribute != null);
+		this.TextField.TextMaxLength = textfieldAttribute.MaxLength;
+		this.TextField.ValidChars = textfieldAttribute.ValidChars;
 	}
 
 	public override void RefreshContent()
