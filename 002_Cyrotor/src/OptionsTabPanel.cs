@@ -47,33 +47,33 @@ public class OptionsTabPanel : GuiPanel
 	{
 		for (int i = 0; i < this.OptionsTable.GetChildren().Count; i++)
 		{
-			OptionAttributeItem component = this.OptionsTable.GetChildren()[i].GetComponent<OptionAttributeItem>();
-			component.Option.Store();
+			OptionAttributeItem optionItem = this.OptionsTable.GetChildren()[i].GetComponent<OptionAttributeItem>();
+			optionItem.Option.Store();
 		}
 	}
 
 	public bool CommitSettings()
 	{
-		bool flag = false;
+		bool anyCommitted = false;
 		for (int i = 0; i < this.OptionsTable.GetChildren().Count; i++)
 		{
-			OptionAttributeItem component = this.OptionsTable.GetChildren()[i].GetComponent<OptionAttributeItem>();
+			OptionAttributeItem optionItem = this.OptionsTable.GetChildren()[i].GetComponent<OptionAttributeItem>();
 			// Only latent options are committed here; the result reports whether any commit
 			// returned true.
-			if (component.Option.OptionTypeAttribute.Latent)
+			if (optionItem.Option.OptionTypeAttribute.Latent)
 			{
-				flag |= component.Option.Commit();
+				anyCommitted |= optionItem.Option.Commit();
 			}
 		}
-		return flag;
+		return anyCommitted;
 	}
 
 	public void RestoreSettings()
 	{
 		for (int i = 0; i < this.OptionsTable.GetChildren().Count; i++)
 		{
-			OptionAttributeItem component = this.OptionsTable.GetChildren()[i].GetComponent<OptionAttributeItem>();
-			component.Option.Restore();
+			OptionAttributeItem optionItem = this.OptionsTable.GetChildren()[i].GetComponent<OptionAttributeItem>();
+			optionItem.Option.Restore();
 		}
 	}
 
@@ -97,18 +97,18 @@ public class OptionsTabPanel : GuiPanel
 		// distinct even when a property name repeats.
 		this.Options = Option.GetOptions(this.ServiceProvider, typeOfServiceProvider, true, true);
 		this.parent = parent;
-		int num = 0;
+		int optionIndex = 0;
 		foreach (Option option in this.Options)
 		{
-			this.AddOptionTypeAttribute(num, option);
-			num++;
+			this.AddOptionTypeAttribute(optionIndex, option);
+			optionIndex++;
 		}
 		if (this.OptionsTable.GetChildren().Count > 0)
 		{
 			// Table height assumes every row is as tall as the first. For example, a 30 row with 5
 			// margin and 5 spacing over 8 options gives (30+5+5)*8 = 320.
-			float num2 = this.OptionsTable.GetChildren()[0].Height + this.OptionsTable.VerticalMargin + this.OptionsTable.VerticalSpacing;
-			this.OptionsTable.Height = num2 * (float)this.OptionsTable.GetChildren().Count;
+			float rowHeight = this.OptionsTable.GetChildren()[0].Height + this.OptionsTable.VerticalMargin + this.OptionsTable.VerticalSpacing;
+			this.OptionsTable.Height = rowHeight * (float)this.OptionsTable.GetChildren().Count;
 		}
 		this.OptionsTable.ChildrenComparer = new OptionsTabPanel.AttributeItemsComparer();
 		this.OptionsTable.Sort();
@@ -159,27 +159,27 @@ public class OptionsTabPanel : GuiPanel
 
 	private void AddOptionTypeAttribute(int index, Option option)
 	{
-		UnityEngine.Transform transform = null;
-		string text = string.Empty;
+		UnityEngine.Transform prefab = null;
+		string itemName = string.Empty;
 		if (option.OptionTypeAttribute is OptionTypeDropListAttribute)
 		{
-			transform = this.OptionDropListPrefab;
-			text = index.ToString() + option.PropertyName + "DropList";
+			prefab = this.OptionDropListPrefab;
+			itemName = index.ToString() + option.PropertyName + "DropList";
 		}
 		else if (option.OptionTypeAttribute is OptionTypeSliderAttribute)
 		{
-			transform = this.OptionSliderPrefab;
-			text = index.ToString() + option.PropertyName + "Slider";
+			prefab = this.OptionSliderPrefab;
+			itemName = index.ToString() + option.PropertyName + "Slider";
 		}
 		else if (option.OptionTypeAttribute is OptionTypeToggleAttribute)
 		{
-			transform = this.OptionCheckboxPrefab;
-			text = index.ToString() + option.PropertyName + "Checkbox";
+			prefab = this.OptionCheckboxPrefab;
+			itemName = index.ToString() + option.PropertyName + "Checkbox";
 		}
 		else if (option.OptionTypeAttribute is OptionTypeTextfieldAttribute)
 		{
-			transform = this.OptionDoubleTextFieldsPrefab;
-			text = index.ToString() + option.PropertyName + "TextField";
+			prefab = this.OptionDoubleTextFieldsPrefab;
+			itemName = index.ToString() + option.PropertyName + "TextField";
 		}
 		else
 		{
@@ -194,21 +194,21 @@ public class OptionsTabPanel : GuiPanel
 				});
 				return;
 			}
-			transform = this.OptionDoubleTextFieldsPrefab;
-			text = index.ToString() + option.PropertyName + "KeyMapping";
+			prefab = this.OptionDoubleTextFieldsPrefab;
+			itemName = index.ToString() + option.PropertyName + "KeyMapping";
 		}
-		AgeTransform ageTransform = this.OptionsTable.InstanciateChild(transform, text);
+		AgeTransform ageTransform = this.OptionsTable.InstanciateChild(prefab, itemName);
 		global::Cyrotor.Diagnostics.Assert(ageTransform != null, "Failed to instanciate the option type attribute (name: '{0}') from prefab (name: '{1}').", new object[]
 		{
-			text,
-			transform.name
+			itemName,
+			prefab.name
 		});
-		OptionAttributeItem component = ageTransform.GetComponent<OptionAttributeItem>();
-		global::Cyrotor.Diagnostics.Assert(component != null, "Failed to retrieve the item component in the instanciated prefab (name: '{0}') from prefab (name: '{1}').", new object[]
+		OptionAttributeItem optionItem = ageTransform.GetComponent<OptionAttributeItem>();
+		global::Cyrotor.Diagnostics.Assert(optionItem != null, "Failed to retrieve the item component in the instanciated prefab (name: '{0}') from prefab (name: '{1}').", new object[]
 		{
-			transform.name
+			prefab.name
 		});
-		component.Initialize(option, parent);
+		optionItem.Initialize(option, parent);
 	}
 
 	/// <summary>
@@ -218,17 +218,17 @@ public class OptionsTabPanel : GuiPanel
 	{
 		public int Compare(AgeTransform left, AgeTransform right)
 		{
-			OptionAttributeItem component = left.GetComponent<OptionAttributeItem>();
-			OptionAttributeItem component2 = right.GetComponent<OptionAttributeItem>();
-			if (component.Option == null)
+			OptionAttributeItem leftItem = left.GetComponent<OptionAttributeItem>();
+			OptionAttributeItem rightItem = right.GetComponent<OptionAttributeItem>();
+			if (leftItem.Option == null)
 			{
 				return -1;
 			}
-			if (component2.Option == null)
+			if (rightItem.Option == null)
 			{
 				return 1;
 			}
-			return component.Option.OptionTypeAttribute.Priority.CompareTo(component2.Option.OptionTypeAttribute.Priority);
+			return leftItem.Option.OptionTypeAttribute.Priority.CompareTo(rightItem.Option.OptionTypeAttribute.Priority);
 		}
 	}
 }
