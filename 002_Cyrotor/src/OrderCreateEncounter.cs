@@ -106,9 +106,9 @@ public class OrderCreateEncounter : Cyrotor.Unity.Game.Orders.Order
         this.EncounterGUID = (GameEntityGUID)reader.ReadUInt64();
         // The array is rebuilt from the sent count, so it can hold any number of contenders, not
         // only two.
-        int num = reader.ReadInt32();
-        this.ContenderGUIDs = new GameEntityGUID[num];
-        for (int i = 0; i < num; i++)
+        int contenderCount = reader.ReadInt32();
+        this.ContenderGUIDs = new GameEntityGUID[contenderCount];
+        for (int i = 0; i < contenderCount; i++)
         {
             this.ContenderGUIDs[i] = (GameEntityGUID)reader.ReadUInt64();
         }
