@@ -30,9 +30,9 @@ public class OrderRetrofitUnit : Order
 		if (UnitGuids != null)
 		{
 			GameEntityGUID[] unitGuids = UnitGuids;
-			foreach (GameEntityGUID value in unitGuids)
+			foreach (GameEntityGUID unitGuid in unitGuids)
 			{
-				writer.Write((ulong)value);
+				writer.Write((ulong)unitGuid);
 			}
 		}
 		writer.Write((RetrofitCosts != null) ? RetrofitCosts.Length : 0);
@@ -59,14 +59,14 @@ public class OrderRetrofitUnit : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
-		int num = reader.ReadInt32();
-		UnitGuids = new GameEntityGUID[num];
+		int unitCount = reader.ReadInt32();
+		UnitGuids = new GameEntityGUID[unitCount];
 		for (int i = 0; i < UnitGuids.Length; i++)
 		{
 			UnitGuids[i] = (GameEntityGUID)reader.ReadUInt64();
 		}
-		int num2 = reader.ReadInt32();
-		RetrofitCosts = new IConstructionCost[num2];
+		int retrofitCostCount = reader.ReadInt32();
+		RetrofitCosts = new IConstructionCost[retrofitCostCount];
 		for (int j = 0; j < RetrofitCosts.Length; j++)
 		{
 			string typeName = reader.ReadString();
@@ -79,8 +79,8 @@ public class OrderRetrofitUnit : Order
 			Diagnostics.Assert(RetrofitCosts[j] != null);
 			RetrofitCosts[j].Deserialize(reader);
 		}
-		int num3 = reader.ReadInt32();
-		ResourceStocks = new ConstructionResourceStock[num3];
+		int resourceStockCount = reader.ReadInt32();
+		ResourceStocks = new ConstructionResourceStock[resourceStockCount];
 		for (int k = 0; k < ResourceStocks.Length; k++)
 		{
 			ResourceStocks[k] = new ConstructionResourceStock(StaticString.Empty, null);
