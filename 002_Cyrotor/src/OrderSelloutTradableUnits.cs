@@ -24,9 +24,9 @@ public class OrderSelloutTradableUnits : OrderSelloutTradable
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
-		int num = (GameEntityGUIDs != null) ? GameEntityGUIDs.Length : 0;
-		writer.Write(num);
-		for (int i = 0; i < num; i++)
+		int guidCount = (GameEntityGUIDs != null) ? GameEntityGUIDs.Length : 0;
+		writer.Write(guidCount);
+		for (int i = 0; i < guidCount; i++)
 		{
 			writer.Write((ulong)GameEntityGUIDs[i]);
 		}
@@ -35,8 +35,8 @@ public class OrderSelloutTradableUnits : OrderSelloutTradable
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
-		int num = reader.ReadInt32();
-		GameEntityGUIDs = new GameEntityGUID[num];
+		int guidCount = reader.ReadInt32();
+		GameEntityGUIDs = new GameEntityGUID[guidCount];
 		for (int i = 0; i < GameEntityGUIDs.Length; i++)
 		{
 			GameEntityGUIDs[i] = (GameEntityGUID)reader.ReadUInt64();
