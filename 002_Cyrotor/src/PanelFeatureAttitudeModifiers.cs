@@ -88,22 +88,22 @@ public class PanelFeatureAttitudeModifiers : GuiPanelFeature
 		tableItem.Width = this.ModifiersContainer.Width;
 		// Height 0 lets the label size itself to the text it is given.
 		tableItem.Height = 0f;
-		AgePrimitiveLabel component = tableItem.GetComponent<AgePrimitiveLabel>();
+		AgePrimitiveLabel label = tableItem.GetComponent<AgePrimitiveLabel>();
 		GuiElement guiElement;
 		if (base.GuiService.GuiPanelHelper.TryGetGuiElement(modifierName, out guiElement))
 		{
-			component.ForceText(AgeLocalizer.Instance.LocalizeString(guiElement.Title));
+			label.ForceText(AgeLocalizer.Instance.LocalizeString(guiElement.Title));
 		}
 		else
 		{
-			component.ForceText(modifierName);
+			label.ForceText(modifierName);
 		}
 		tableItem.Y = this.ModifiersContainer.Height + this.ModifiersContainer.VerticalSpacing;
 		this.ModifiersContainer.Height += tableItem.Height + this.ModifiersContainer.VerticalSpacing;
 		// An odd row height adds one extra pixel, e.g. a 15px row grows the container by 16 plus
 		// spacing.
-		float num = Mathf.Floor(tableItem.Height * 0.5f);
-		if (num * 2f != tableItem.Height)
+		float halfHeight = Mathf.Floor(tableItem.Height * 0.5f);
+		if (halfHeight * 2f != tableItem.Height)
 		{
 			this.ModifiersContainer.Height += 1f;
 		}
