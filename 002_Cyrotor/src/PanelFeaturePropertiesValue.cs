@@ -31,19 +31,19 @@ public class PanelFeaturePropertiesValue : GuiPanelFeature
 		// used as the symbol.
 		if (featureDescription.Name == "Property")
 		{
-			string attribute = featureDescription.GetAttribute("Name");
-			if (!string.IsNullOrEmpty(attribute))
+			string propertyName = featureDescription.GetAttribute("Name");
+			if (!string.IsNullOrEmpty(propertyName))
 			{
-				this.properties.Add(attribute);
+				this.properties.Add(propertyName);
 			}
-			string attribute2 = featureDescription.GetAttribute("Symbol");
-			if (!string.IsNullOrEmpty(attribute2))
+			string symbol = featureDescription.GetAttribute("Symbol");
+			if (!string.IsNullOrEmpty(symbol))
 			{
-				this.symbols.Add(attribute2);
+				this.symbols.Add(symbol);
 			}
 			else
 			{
-				this.symbols.Add(attribute);
+				this.symbols.Add(propertyName);
 			}
 		}
 	}
@@ -68,18 +68,18 @@ public class PanelFeaturePropertiesValue : GuiPanelFeature
 		}
 		if (simulationObject != null)
 		{
-			string text = null;
+			string formattedSymbol = null;
 			for (int i = 0; i < this.properties.Count; i++)
 			{
 				float propertyValue = simulationObject.GetPropertyValue(this.properties[i]);
 				// A property whose symbol cannot be formatted is left out of the text.
-				if (base.GuiService.TryFormatSymbol((string)this.symbols[i], ref text, true))
+				if (base.GuiService.TryFormatSymbol((string)this.symbols[i], ref formattedSymbol, true))
 				{
 					if (i > 0)
 					{
 						this.stringBuilder.Append("  ");
 					}
-					this.stringBuilder.AppendFormat("{0} {1}", propertyValue, text);
+					this.stringBuilder.AppendFormat("{0} {1}", propertyValue, formattedSymbol);
 				}
 			}
 			this.Title.Text = this.stringBuilder.ToString();
