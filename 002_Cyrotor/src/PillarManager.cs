@@ -48,11 +48,11 @@ public class PillarManager : GameAncillary, IPillarRepositoryService, IPillarSer
     /// </summary>
     IEnumerable<Pillar> IPillarRepositoryService.AsEnumerable(int empireIndex)
     {
-        foreach (Pillar iteratorVariable1 in this.pillars.Values)
+        foreach (Pillar pillar in this.pillars.Values)
         {
-            if (iteratorVariable1.Empire.Index == empireIndex)
+            if (pillar.Empire.Index == empireIndex)
             {
-                yield return iteratorVariable1;
+                yield return pillar;
             }
         }
     }
@@ -85,8 +85,8 @@ public class PillarManager : GameAncillary, IPillarRepositoryService, IPillarSer
         this.Register(pillar);
         // The count is read from the current property value and written back as the base value
         // plus one. OnBeginTurn undoes this with minus one when the pillar expires.
-        float propertyValue = empire.GetPropertyValue(pillarDefinition.PillarCountSimulationPropertyName);
-        empire.SetPropertyBaseValue(pillarDefinition.PillarCountSimulationPropertyName, propertyValue + 1f);
+        float pillarCount = empire.GetPropertyValue(pillarDefinition.PillarCountSimulationPropertyName);
+        empire.SetPropertyBaseValue(pillarDefinition.PillarCountSimulationPropertyName, pillarCount + 1f);
         pillar.Activate();
         empire.Refresh(false);
         // The region is flagged so that its world position evaluation is recomputed with the new
@@ -152,8 +152,8 @@ public class PillarManager : GameAncillary, IPillarRepositoryService, IPillarSer
                         // Reached only after every district has been checked. The construction
                         // queue of the city's own empire is consulted, not the queue of the empire
                         // placing the pillar.
-                        DepartmentOfIndustry agency = region.City.Empire.GetAgency<DepartmentOfIndustry>();
-                        ConstructionQueue constructionQueue = agency.GetConstructionQueue(region.City);
+                        DepartmentOfIndustry departmentOfIndustry = region.City.Empire.GetAgency<DepartmentOfIndustry>();
+                        ConstructionQueue constructionQueue = departmentOfIndustry.GetConstructionQueue(region.City);
                         if (constructionQueue != null)
                         {
                             for (int i = 0; i < constructionQueue.PendingConstructions.Count; i++)
@@ -195,29 +195,29 @@ public class PillarManager : GameAncillary, IPillarRepositoryService, IPillarSer
     /// </summary>
     int IPillarService.GetActiveRange(StaticString pillarDefinitionName, Empire empire)
     {
-        int num = 0;
+        int activeRange = 0;
         if (this.pillarsWorldEffectDefinition.ContainsKey(pillarDefinitionName))
         {
-            foreach (WorldEffectDefinition definition in this.pillarsWorldEffectDefinition[pillarDefinitionName])
+            foreach (WorldEffectDefinition worldEffectDefinition in this.pillarsWorldEffectDefinition[pillarDefinitionName])
             {
-                if (definition.CheckPrerequisites(empire) && (definition.Range > num))
+                if (worldEffectDefinition.CheckPrerequisites(empire) && (worldEffectDefinition.Range > activeRange))
                 {
-                    num = definition.Range;
+                    activeRange = worldEffectDefinition.Range;
                 }
             }
         }
-        return num;
+        return activeRange;
     }
 
     IEnumerable<WorldEffectDefinition> IPillarService.GetActiveWorldEffectDefinitions(StaticString pillarDefinitionName, Empire empire)
     {
         if (this.pillarsWorldEffectDefinition.ContainsKey(pillarDefinitionName))
         {
-            foreach (WorldEffectDefinition iteratorVariable1 in this.pillarsWorldEffectDefinition[pillarDefinitionName])
+            foreach (WorldEffectDefinition worldEffectDefinition in this.pillarsWorldEffectDefinition[pillarDefinitionName])
             {
-                if (iteratorVariable1.CheckPrerequisites(empire))
+                if (worldEffectDefinition.CheckPrerequisites(empire))
                 {
-                    yield return iteratorVariable1;
+                    yield return worldEffectDefinition;
                 }
             }
         }
@@ -307,22 +307,22 @@ public class PillarManager : GameAncillary, IPillarRepositoryService, IPillarSer
         // begun before saving.
         this.TurnWhenLastBegun = reader.GetAttribute<int>("TurnWhenLastBegun");
         reader.ReadStartElement();
-        int attribute = reader.GetAttribute<int>("Count");
+        int pillarCount = reader.GetAttribute<int>("Count");
         reader.ReadStartElement("Pillars");
-        for (int i = 0; i < attribute; i++)
+        for (int i = 0; i < pillarCount; i++)
         {
             int empireIndex = reader.GetAttribute<int>("EmpireIndex");
-            GameEntityGUID objId = (GameEntityGUID) reader.GetAttribute<ulong>("GUID");
+            GameEntityGUID pillarGUID = (GameEntityGUID) reader.GetAttribute<ulong>("GUID");
             WorldPosition position = new WorldPosition();
             position.Row = reader.GetAttribute<short>("Row");
             position.Column = reader.GetAttribute<short>("Column");
-            string str = reader.GetAttribute("PillarDefinitionName");
+            string pillarDefinitionName = reader.GetAttribute("PillarDefinitionName");
             PillarDefinition pillarDefinition = null;
-            if (database.TryGetValue(str, out pillarDefinition))
+            if (database.TryGetValue(pillarDefinitionName, out pillarDefinition))
             {
                 // Loaded pillars are registered without Activate and without changing the empire
                 // count property, unlike AddPillar.
-                Pillar pillar = new Pillar(empireIndex, objId, position, pillarDefinition, this);
+                Pillar pillar = new Pillar(empireIndex, pillarGUID, position, pillarDefinition, this);
                 pillar.RemainingTime = reader.GetAttribute<float>(("RemainingTime"));
                 this.Register(pillar);
             }
@@ -341,17 +341,17 @@ public class PillarManager : GameAncillary, IPillarRepositoryService, IPillarSer
         writer.WriteAttributeString<int>("Count", this.pillars.Values.Count);
         using (Dictionary<ulong, Pillar>.ValueCollection.Enumerator enumerator = this.pillars.Values.GetEnumerator())
         {
-            Pillar current;
+            Pillar pillar;
             while (enumerator.MoveNext())
             {
-                current = enumerator.Current;
+                pillar = enumerator.Current;
                 writer.WriteStartElement("Pillar");
-                writer.WriteAttributeString<int>("EmpireIndex", current.Empire.Index);
-                writer.WriteAttributeString<ulong>("GUID", current.GUID);
-                writer.WriteAttributeString<short>("Row", current.WorldPosition.Row);
-                writer.WriteAttributeString<short>("Column", current.WorldPosition.Column);
-                writer.WriteAttributeString<float>("RemainingTime", current.RemainingTime);
-                writer.WriteAttributeString("PillarDefinitionName", current.PillarDefinition.XmlSerializableName);
+                writer.WriteAttributeString<int>("EmpireIndex", pillar.Empire.Index);
+                writer.WriteAttributeString<ulong>("GUID", pillar.GUID);
+                writer.WriteAttributeString<short>("Row", pillar.WorldPosition.Row);
+                writer.WriteAttributeString<short>("Column", pillar.WorldPosition.Column);
+                writer.WriteAttributeString<float>("RemainingTime", pillar.RemainingTime);
+                writer.WriteAttributeString("PillarDefinitionName", pillar.PillarDefinition.XmlSerializableName);
                 writer.WriteEndElement();
             }
         }
@@ -412,43 +412,43 @@ public class PillarManager : GameAncillary, IPillarRepositoryService, IPillarSer
             this.TurnWhenLastBegun = this.Game.Turn;
             // Expired pillars are collected first and removed afterwards, because unregistering
             // while enumerating the dictionary would throw.
-            List<Pillar> list = new List<Pillar>();
+            List<Pillar> expiredPillars = new List<Pillar>();
             // Each region is flagged only once, even when several pillars expire in it.
-            List<short> list2 = new List<short>();
+            List<short> changedRegionIndices = new List<short>();
             foreach (Pillar pillar in this.pillars.Values)
             {
                 pillar.OnBeginTurn();
                 if (pillar.IsExpired())
                 {
-                    list.Add(pillar);
+                    expiredPillars.Add(pillar);
                     short regionIndex = WorldPositionningService.GetRegionIndex(pillar.WorldPosition);
-                    if (!list2.Contains(regionIndex))
+                    if (!changedRegionIndices.Contains(regionIndex))
                     {
-                        list2.Add(regionIndex);
+                        changedRegionIndices.Add(regionIndex);
                     }
                 }
             }
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < expiredPillars.Count; i++)
             {
-                Pillar pillar2 = list[i];
-                StaticString str = new StaticString("Hidden");
-                if (pillar2.IsExpired())
+                Pillar expiredPillar = expiredPillars[i];
+                StaticString hiddenTag = new StaticString("Hidden");
+                if (expiredPillar.IsExpired())
                 {
-                    float propertyValue = pillar2.Empire.GetPropertyValue(pillar2.PillarDefinition.PillarCountSimulationPropertyName);
-                    pillar2.Empire.SetPropertyBaseValue(pillar2.PillarDefinition.PillarCountSimulationPropertyName, propertyValue - 1f);
-                    pillar2.Empire.Refresh(false);
+                    float pillarCount = expiredPillar.Empire.GetPropertyValue(expiredPillar.PillarDefinition.PillarCountSimulationPropertyName);
+                    expiredPillar.Empire.SetPropertyBaseValue(expiredPillar.PillarDefinition.PillarCountSimulationPropertyName, pillarCount - 1f);
+                    expiredPillar.Empire.Refresh(false);
                     // The end notification is sent only for read-only category pillars that lack
                     // the Hidden tag.
-                    if ((pillar2.PillarDefinition.Category == PillarDefinition.ReadOnlyCategory) && !pillar2.PillarDefinition.Tags.Contains(str))
+                    if ((expiredPillar.PillarDefinition.Category == PillarDefinition.ReadOnlyCategory) && !expiredPillar.PillarDefinition.Tags.Contains(hiddenTag))
                     {
-                        this.eventService.Notify(new EventPillarEnded(pillar2.Empire, pillar2.WorldPosition, pillar2.PillarDefinition.Name));
+                        this.eventService.Notify(new EventPillarEnded(expiredPillar.Empire, expiredPillar.WorldPosition, expiredPillar.PillarDefinition.Name));
                     }
-                    this.Unregister(pillar2.GUID);
+                    this.Unregister(expiredPillar.GUID);
                 }
             }
-            for (int j = 0; j < list2.Count; j++)
+            for (int j = 0; j < changedRegionIndices.Count; j++)
             {
-                this.worldPositionSimulationEvaluatorService.SetSomethingChangedOnRegion(list2[j]);
+                this.worldPositionSimulationEvaluatorService.SetSomethingChangedOnRegion(changedRegionIndices[j]);
             }
         }
     }
@@ -476,38 +476,38 @@ public class PillarManager : GameAncillary, IPillarRepositoryService, IPillarSer
         }
         else
         {
-            WorldEffectDefinition[] definitionArray = null;
-            foreach (PillarDefinition definition2 in database.GetValues())
+            WorldEffectDefinition[] worldEffectDefinitions = null;
+            foreach (PillarDefinition pillarDefinition in database.GetValues())
             {
-                if (definition2.WorldEffectDefinitionReferences != null)
+                if (pillarDefinition.WorldEffectDefinitionReferences != null)
                 {
-                    WorldEffectDefinition definition3;
-                    definitionArray = new WorldEffectDefinition[definition2.WorldEffectDefinitionReferences.Length];
-                    IDatabase<WorldEffectDefinition> database2 = Databases.GetDatabase<WorldEffectDefinition>(false);
-                    Diagnostics.Assert(database2 != null);
+                    WorldEffectDefinition worldEffectDefinition;
+                    worldEffectDefinitions = new WorldEffectDefinition[pillarDefinition.WorldEffectDefinitionReferences.Length];
+                    IDatabase<WorldEffectDefinition> worldEffectDatabase = Databases.GetDatabase<WorldEffectDefinition>(false);
+                    Diagnostics.Assert(worldEffectDatabase != null);
                     int index = 0;
                     while (true)
                     {
-                        if (index >= definition2.WorldEffectDefinitionReferences.Length)
+                        if (index >= pillarDefinition.WorldEffectDefinitionReferences.Length)
                         {
                             break;
                         }
-                        if (!database2.TryGetValue(definition2.WorldEffectDefinitionReferences[index].Name, out definition3))
+                        if (!worldEffectDatabase.TryGetValue(pillarDefinition.WorldEffectDefinitionReferences[index].Name, out worldEffectDefinition))
                         {
-                            Diagnostics.LogError("Wasn't able to find worldEffectDefinition '{0}'", new object[] { definition2.WorldEffectDefinitionReferences[index].Name });
+                            Diagnostics.LogError("Wasn't able to find worldEffectDefinition '{0}'", new object[] { pillarDefinition.WorldEffectDefinitionReferences[index].Name });
                             return;
                         }
-                        definitionArray[index] = definition3;
+                        worldEffectDefinitions[index] = worldEffectDefinition;
                         index++;
                     }
                 }
                 else
                 {
-                    definitionArray = new WorldEffectDefinition[0];
+                    worldEffectDefinitions = new WorldEffectDefinition[0];
                 }
                 // Add throws if two definitions share a name, or if this runs twice without
                 // Releasing clearing the map.
-                this.pillarsWorldEffectDefinition.Add(definition2.Name, definitionArray);
+                this.pillarsWorldEffectDefinition.Add(pillarDefinition.Name, worldEffectDefinitions);
             }
         }
     }
