@@ -69,12 +69,12 @@ public class QuestBehaviour : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 					value = stepProgressionRangeByName.StartValue;
 				}
 				StaticString name = this.Quest.QuestDefinition.Steps[i].Name;
-				QuestVariable item = new QuestVariable(name, new QuestRegisterVariable(value));
-				this.QuestVariables.Add(item);
+				QuestVariable stepVariable = new QuestVariable(name, new QuestRegisterVariable(value));
+				this.QuestVariables.Add(stepVariable);
 				if (quest.QuestDefinition.GlobalWinner == GlobalQuestWinner.Participants)
 				{
-					QuestVariable item2 = new QuestVariable(name + Quest.PersonnalProgressStepSuffix, new QuestRegisterVariable(value));
-					this.QuestVariables.Add(item2);
+					QuestVariable personalStepVariable = new QuestVariable(name + Quest.PersonnalProgressStepSuffix, new QuestRegisterVariable(value));
+					this.QuestVariables.Add(personalStepVariable);
 				}
 			}
 		}
@@ -84,9 +84,9 @@ public class QuestBehaviour : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 		this.State = State.Idle;
 		// Subscribes to renames of every region that has localization keys. OnUnregister removes
 		// these handlers.
-		foreach (Region key in this.RegionLocalizationVariables.Keys)
+		foreach (Region region in this.RegionLocalizationVariables.Keys)
 		{
-			key.UserDefinedNameChange += this.Region_UserDefinedNameChange;
+			region.UserDefinedNameChange += this.Region_UserDefinedNameChange;
 		}
 	}
 
@@ -99,18 +99,18 @@ public class QuestBehaviour : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 	/// </summary>
 	public virtual void ReadXml(XmlReader reader)
 	{
-		int num = reader.ReadVersionAttribute();
-		IGameService service = Services.GetService<IGameService>();
-		Diagnostics.Assert(service != null);
-		Diagnostics.Assert(service.Game != null);
-		Diagnostics.Assert(service.Game.Services != null);
-		Game game = service.Game as Game;
-		IWorldPositionningService service2 = game.Services.GetService<IWorldPositionningService>();
-		Diagnostics.Assert(service2 != null);
-		string attribute = reader.GetAttribute("State");
-		this.State = (State)Enum.Parse(typeof(State), attribute);
-		int index = reader.GetAttribute<int>("InitiatorIndex");
-		this.Initiator = game.Empires[index];
+		int version = reader.ReadVersionAttribute();
+		IGameService gameService = Services.GetService<IGameService>();
+		Diagnostics.Assert(gameService != null);
+		Diagnostics.Assert(gameService.Game != null);
+		Diagnostics.Assert(gameService.Game.Services != null);
+		Game game = gameService.Game as Game;
+		IWorldPositionningService worldPositionningService = game.Services.GetService<IWorldPositionningService>();
+		Diagnostics.Assert(worldPositionningService != null);
+		string stateName = reader.GetAttribute("State");
+		this.State = (State)Enum.Parse(typeof(State), stateName);
+		int initiatorIndex = reader.GetAttribute<int>("InitiatorIndex");
+		this.Initiator = game.Empires[initiatorIndex];
 		reader.ReadStartElement();
 		if (QuestBehaviour.XmlSerializer != null)
 		{
@@ -122,55 +122,55 @@ public class QuestBehaviour : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 		{
 			reader.Skip("Root");
 		}
-		int num2 = reader.GetAttribute<int>("Count");
+		int variableCount = reader.GetAttribute<int>("Count");
 		reader.ReadStartElement("QuestVariables");
 		this.QuestVariables.Clear();
-		for (int i = 0; i < num2; i++)
+		for (int i = 0; i < variableCount; i++)
 		{
-			string attribute2 = reader.GetAttribute("Name");
+			string variableName = reader.GetAttribute("Name");
 			int value = reader.ReadElementString<int>("QuestVariable");
-			this.QuestVariables.Add(new QuestVariable(attribute2, new QuestRegisterVariable(value)));
+			this.QuestVariables.Add(new QuestVariable(variableName, new QuestRegisterVariable(value)));
 		}
 		reader.ReadEndElement("QuestVariables");
 		if (reader.IsStartElement("InterpretedQuestVariables"))
 		{
-			num2 = reader.GetAttribute<int>("Count");
+			variableCount = reader.GetAttribute<int>("Count");
 			reader.ReadStartElement("InterpretedQuestVariables");
-			for (int j = 0; j < num2; j++)
+			for (int j = 0; j < variableCount; j++)
 			{
-				string attribute3 = reader.GetAttribute("Name");
-				float item = reader.ReadElementString<float>("QuestVariable");
+				string variableName = reader.GetAttribute("Name");
+				float variableValue = reader.ReadElementString<float>("QuestVariable");
 				// Interpreted variables hold a raw float and are added after the register
 				// variables, so a name found in both resolves to the register one by lookup.
-				this.QuestVariables.Add(new QuestVariable(attribute3, item));
+				this.QuestVariables.Add(new QuestVariable(variableName, variableValue));
 			}
 			reader.ReadEndElement("InterpretedQuestVariables");
 		}
-		if (num >= 2)
+		if (version >= 2)
 		{
-			int num3 = reader.GetAttribute<int>("Count");
+			int regionCount = reader.GetAttribute<int>("Count");
 			reader.ReadStartElement("RegionLocalizationVariables");
 			// The end element is only read when the region count is above zero, matching how an
 			// empty element is read. The same applies to LocalizationKeys with no keys.
-			if (num3 > 0)
+			if (regionCount > 0)
 			{
-				for (int k = 0; k < num3; k++)
+				for (int k = 0; k < regionCount; k++)
 				{
-					int index2 = reader.GetAttribute<int>("RegionIndex");
+					int regionIndex = reader.GetAttribute<int>("RegionIndex");
 					reader.ReadStartElement("Region");
-					Region region = service2.GetRegion(index2);
+					Region region = worldPositionningService.GetRegion(regionIndex);
 					// Add throws if the same region index appears twice, or if the dictionary
 					// already has that region.
 					this.RegionLocalizationVariables.Add(region, new List<string>());
-					int num4 = reader.GetAttribute<int>("Count");
+					int keyCount = reader.GetAttribute<int>("Count");
 					reader.ReadStartElement("LocalizationKeys");
-					if (num4 > 0)
+					if (keyCount > 0)
 					{
-						for (int l = 0; l < num4; l++)
+						for (int l = 0; l < keyCount; l++)
 						{
-							string attribute4 = reader.GetAttribute("Value");
+							string localizationKey = reader.GetAttribute("Value");
 							reader.ReadStartElement("LocalizationKey");
-							this.RegionLocalizationVariables[region].Add(attribute4);
+							this.RegionLocalizationVariables[region].Add(localizationKey);
 						}
 						reader.ReadEndElement("LocalizationKeys");
 					}
@@ -178,26 +178,26 @@ public class QuestBehaviour : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 				}
 				reader.ReadEndElement("RegionLocalizationVariables");
 			}
-			foreach (Region region2 in this.RegionLocalizationVariables.Keys)
+			foreach (Region region in this.RegionLocalizationVariables.Keys)
 			{
-				region2.UserDefinedNameChange += this.Region_UserDefinedNameChange;
+				region.UserDefinedNameChange += this.Region_UserDefinedNameChange;
 			}
 			if (reader.IsStartElement("DelayedInstructions"))
 			{
 				List<QuestInstruction> list = new List<QuestInstruction>();
 				reader.ReadStartElement();
-				int num5 = reader.GetAttribute<int>("Count");
+				int instructionCount = reader.GetAttribute<int>("Count");
 				reader.ReadStartElement("UpdateSteps");
-				for (int m = 0; m < num5; m++)
+				for (int m = 0; m < instructionCount; m++)
 				{
 					QuestInstruction_UpdateStep questInstruction_UpdateStep = new QuestInstruction_UpdateStep();
 					questInstruction_UpdateStep.ReadXml(reader);
 					list.Add(questInstruction_UpdateStep);
 				}
 				reader.ReadEndElement("UpdateSteps");
-				num5 = reader.GetAttribute<int>("Count");
+				instructionCount = reader.GetAttribute<int>("Count");
 				reader.ReadStartElement("UpdateQuests");
-				for (int n = 0; n < num5; n++)
+				for (int n = 0; n < instructionCount; n++)
 				{
 					QuestInstruction_UpdateQuest questInstruction_UpdateQuest = new QuestInstruction_UpdateQuest();
 					questInstruction_UpdateQuest.ReadXml(reader);
@@ -208,11 +208,11 @@ public class QuestBehaviour : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 				// Delayed instructions are re-pushed rather than restored to the queue directly.
 				// This re-subscribes to the server, and any instruction it can now accept goes to
 				// PendingInstructions.
-				using (List<QuestInstruction>.Enumerator enumerator2 = list.GetEnumerator())
+				using (List<QuestInstruction>.Enumerator enumerator = list.GetEnumerator())
 				{
-					while (enumerator2.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						QuestInstruction questInstruction = enumerator2.Current;
+						QuestInstruction questInstruction = enumerator.Current;
 						this.Push(questInstruction);
 					}
 				}
@@ -222,8 +222,8 @@ public class QuestBehaviour : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 
 	public virtual void WriteXml(XmlWriter writer)
 	{
-		// num is the version written, so the version-2 block below is always written.
-		int num = writer.WriteVersionAttribute(2);
+		// The version written is 2, so the version-2 block below is always written.
+		int version = writer.WriteVersionAttribute(2);
 		writer.WriteAttributeString<ulong>("QuestGUID", (ulong)this.Quest.GUID);
 		writer.WriteAttributeString<State>("State", this.State);
 		writer.WriteAttributeString<int>("InitiatorIndex", this.Initiator.Index);
@@ -241,15 +241,15 @@ public class QuestBehaviour : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 		{
 			// Only register-backed variables are written here. Interpreted ones go in their own
 			// section and other object types are not saved.
-			QuestVariable[] array = (from iterator in this.QuestVariables
+			QuestVariable[] registerVariables = (from iterator in this.QuestVariables
 			where iterator.Object != null && iterator.Object is QuestRegisterVariable
 			select iterator).ToArray<QuestVariable>();
-			writer.WriteAttributeString<int>("Count", array.Length);
-			for (int i = 0; i < array.Length; i++)
+			writer.WriteAttributeString<int>("Count", registerVariables.Length);
+			for (int i = 0; i < registerVariables.Length; i++)
 			{
 				writer.WriteStartElement("QuestVariable");
-				QuestRegisterVariable questRegisterVariable = (QuestRegisterVariable)array[i].Object;
-				writer.WriteAttributeString("Name", array[i].Name);
+				QuestRegisterVariable questRegisterVariable = (QuestRegisterVariable)registerVariables[i].Object;
+				writer.WriteAttributeString("Name", registerVariables[i].Name);
 				writer.WriteString<int>(questRegisterVariable.Value);
 				writer.WriteEndElement();
 			}
@@ -301,7 +301,7 @@ public class QuestBehaviour : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 			writer.WriteAttributeString<int>("Count", 0);
 		}
 		writer.WriteEndElement();
-		if (num >= 2)
+		if (version >= 2)
 		{
 			writer.WriteStartElement("RegionLocalizationVariables");
 			writer.WriteAttributeString<int>("Count", this.RegionLocalizationVariables.Keys.Count);
@@ -326,21 +326,21 @@ public class QuestBehaviour : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 		writer.WriteStartElement("UpdateSteps");
 		// Update-step instructions are written before update-quest ones, so any interleaving
 		// between the two types is lost across a save and load.
-		QuestInstruction_UpdateStep[] array2 = (from instruction in from instruction in this.DelayedInstructions
+		QuestInstruction_UpdateStep[] updateStepInstructions = (from instruction in from instruction in this.DelayedInstructions
 			where instruction is QuestInstruction_UpdateStep
 			select instruction select instruction as QuestInstruction_UpdateStep).ToArray<QuestInstruction_UpdateStep>();
-		writer.WriteAttributeString<int>("Count", array2.Length);
-		foreach (QuestInstruction_UpdateStep questInstruction_UpdateStep in array2)
+		writer.WriteAttributeString<int>("Count", updateStepInstructions.Length);
+		foreach (QuestInstruction_UpdateStep questInstruction_UpdateStep in updateStepInstructions)
 		{
 			questInstruction_UpdateStep.WriteXml(writer);
 		}
 		writer.WriteEndElement();
 		writer.WriteStartElement("UpdateQuests");
-		QuestInstruction_UpdateQuest[] array3 = (from instruction in from instruction in this.DelayedInstructions
+		QuestInstruction_UpdateQuest[] updateQuestInstructions = (from instruction in from instruction in this.DelayedInstructions
 			where instruction is QuestInstruction_UpdateQuest
 			select instruction select instruction as QuestInstruction_UpdateQuest).ToArray<QuestInstruction_UpdateQuest>();
-		writer.WriteAttributeString<int>("Count", array3.Length);
-		foreach (QuestInstruction_UpdateQuest questInstruction_UpdateQuest in array3)
+		writer.WriteAttributeString<int>("Count", updateQuestInstructions.Length);
+		foreach (QuestInstruction_UpdateQuest questInstruction_UpdateQuest in updateQuestInstructions)
 		{
 			questInstruction_UpdateQuest.WriteXml(writer);
 		}
@@ -383,17 +383,17 @@ public class QuestBehaviour : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 		{
 			Diagnostics.Assert(base.Root != null);
 			this.State = base.Root.Execute(this, parameters);
-			int num = 0;
+			int executionCount = 0;
 			while (this.State == Cyrotor.Unity.AI.BehaviourTree.State.Idle && this.parametersReceivedWhileLocked.Count > 0)
 			{
-				object[] parameters2 = this.parametersReceivedWhileLocked.Dequeue();
-				this.State = base.Root.Execute(this, parameters2);
-				num++;
-				if (num > 5)
+				object[] queuedParameters = this.parametersReceivedWhileLocked.Dequeue();
+				this.State = base.Root.Execute(this, queuedParameters);
+				executionCount++;
+				if (executionCount > 5)
 				{
 					Diagnostics.LogWarning("Abort QuestBehaviour execution after {0} consecutive executions (quest = '{1}').", new object[]
 					{
-						num,
+						executionCount,
 						this.Quest.QuestDefinition.XmlSerializableName
 					});
 					this.parametersReceivedWhileLocked.Clear();
@@ -422,7 +422,7 @@ public class QuestBehaviour : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 		{
 			if (questVariableByName.Object is T)
 			{
-				varValue = (T)((object)questVariableByName.Object);
+				varValue = (T)questVariableByName.Object;
 				return true;
 			}
 			if (questVariableByName.Object is IEnumerable<T>)
@@ -443,13 +443,13 @@ public class QuestBehaviour : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 				IEnumerable<object> source = questVariableByName.Object as IEnumerable<object>;
 				try
 				{
-					IEnumerable<T> enumerable2 = source.Cast<T>();
-					if (enumerable2 != null)
+					IEnumerable<T> castSequence = source.Cast<T>();
+					if (castSequence != null)
 					{
-						IEnumerator<T> enumerator2 = enumerable2.GetEnumerator();
-						if (enumerator2.MoveNext())
+						IEnumerator<T> castEnumerator = castSequence.GetEnumerator();
+						if (castEnumerator.MoveNext())
 						{
-							varValue = enumerator2.Current;
+							varValue = castEnumerator.Current;
 							return true;
 						}
 					}
@@ -509,10 +509,10 @@ public class QuestBehaviour : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 			IEnumerable<object> source = questVariableByName.Object as IEnumerable<object>;
 			try
 			{
-				IEnumerable<T> enumerable2 = source.Cast<T>();
-				if (enumerable2 != null && enumerable2.Count<T>() > 0)
+				IEnumerable<T> castSequence = source.Cast<T>();
+				if (castSequence != null && castSequence.Count<T>() > 0)
 				{
-					varValue = enumerable2;
+					varValue = castSequence;
 					return true;
 				}
 			}
@@ -556,8 +556,8 @@ public class QuestBehaviour : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 		// drops the instruction after logging.
 		if (this.gameServer == null)
 		{
-			Cyrotor.Unity.Session.ISessionService service = Services.GetService<Cyrotor.Unity.Session.ISessionService>();
-			Session session = service.Session as Session;
+			Cyrotor.Unity.Session.ISessionService sessionService = Services.GetService<Cyrotor.Unity.Session.ISessionService>();
+			Session session = sessionService.Session as Session;
 			if (session == null)
 			{
 				Diagnostics.LogError("Unable to retrieve the session.");
@@ -599,10 +599,10 @@ public class QuestBehaviour : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 					{
 						// step is declared inside the loop, so each lambda captures that
 						// iteration's step.
-						QuestVariable questVariable = this.QuestVariables.FirstOrDefault((QuestVariable variable) => variable.Name == step.ProgressionRange.StartValueVarName);
-						if (questVariable != null)
+						QuestVariable startValueVariable = this.QuestVariables.FirstOrDefault((QuestVariable variable) => variable.Name == step.ProgressionRange.StartValueVarName);
+						if (startValueVariable != null)
 						{
-							step.ProgressionRange.StartValue = Mathf.FloorToInt((float)Convert.ChangeType(questVariable.Object, typeof(float)));
+							step.ProgressionRange.StartValue = Mathf.FloorToInt((float)Convert.ChangeType(startValueVariable.Object, typeof(float)));
 						}
 						else
 						{
@@ -615,10 +615,10 @@ public class QuestBehaviour : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 					}
 					if (!string.IsNullOrEmpty(step.ProgressionRange.EndValueVarName))
 					{
-						QuestVariable questVariable2 = this.QuestVariables.FirstOrDefault((QuestVariable variable) => variable.Name == step.ProgressionRange.EndValueVarName);
-						if (questVariable2 != null)
+						QuestVariable endValueVariable = this.QuestVariables.FirstOrDefault((QuestVariable variable) => variable.Name == step.ProgressionRange.EndValueVarName);
+						if (endValueVariable != null)
 						{
-							step.ProgressionRange.EndValue = Mathf.FloorToInt((float)Convert.ChangeType(questVariable2.Object, typeof(float)));
+							step.ProgressionRange.EndValue = Mathf.FloorToInt((float)Convert.ChangeType(endValueVariable.Object, typeof(float)));
 						}
 						else
 						{
@@ -640,10 +640,9 @@ public class QuestBehaviour : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 		string text = string.Empty;
 		for (int i = 0; i < this.QuestVariables.Count; i++)
 		{
-			string text2 = text;
 			text = string.Concat(new object[]
 			{
-				text2,
+				text,
 				this.QuestVariables[i].Name,
 				" = ",
 				this.QuestVariables[i].Object,
@@ -678,8 +677,8 @@ public class QuestBehaviour : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 			for (int i = 0; i < this.RegionLocalizationVariables[region].Count; i++)
 			{
 				string varName = this.RegionLocalizationVariables[region][i];
-				QuestInstruction_UpdateLocalizationVariable item = new QuestInstruction_UpdateLocalizationVariable(varName, region.UserDefinedName);
-				this.Push(item);
+				QuestInstruction_UpdateLocalizationVariable instruction = new QuestInstruction_UpdateLocalizationVariable(varName, region.UserDefinedName);
+				this.Push(instruction);
 			}
 		}
 		// The service is looked up on first use and cached for later calls.
@@ -726,20 +725,20 @@ public class QuestBehaviour : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 
 	private bool TryRetrieveQuestManagementService()
 	{
-		IGameService service = Services.GetService<IGameService>();
-		if (service == null)
+		IGameService gameService = Services.GetService<IGameService>();
+		if (gameService == null)
 		{
 			Diagnostics.LogError("Unable to retrieve the game service.");
 			return false;
 		}
-		Game game = service.Game as Game;
+		Game game = gameService.Game as Game;
 		if (game == null)
 		{
 			Diagnostics.LogError("Game is invalid.");
 			return false;
 		}
-		IGameEntityRepositoryService service2 = game.Services.GetService<IGameEntityRepositoryService>();
-		if (service2 == null)
+		IGameEntityRepositoryService entityRepositoryService = game.Services.GetService<IGameEntityRepositoryService>();
+		if (entityRepositoryService == null)
 		{
 			Diagnostics.LogError("Unable to retrieve the game entity repository service.");
 			return false;
