@@ -43,9 +43,9 @@ public class QuestBehaviourTreeNode_ConditionCheck_IsArmyAlive : QuestBehaviourT
 
 	public override bool Initialize(QuestBehaviour questBehaviour)
 	{
-		IGameService service = Services.GetService<IGameService>();
-		Diagnostics.Assert(service != null);
-		Game game = service.Game as Game;
+		IGameService gameService = Services.GetService<IGameService>();
+		Diagnostics.Assert(gameService != null);
+		Game game = gameService.Game as Game;
 		if (game == null)
 		{
 			Diagnostics.LogError("Failed to retrieve the game.");
@@ -63,16 +63,16 @@ public class QuestBehaviourTreeNode_ConditionCheck_IsArmyAlive : QuestBehaviourT
 		// every check fails.
 		if (this.ArmyGUID == 0uL && !string.IsNullOrEmpty(this.ArmyGUIDVarName))
 		{
-			ulong num;
-			if (questBehaviour.TryGetQuestVariableValueByName(this.ArmyGUIDVarName, out num))
+			ulong armyGuid;
+			if (questBehaviour.TryGetQuestVariableValueByName(this.ArmyGUIDVarName, out armyGuid))
 			{
 				// A variable holding zero is treated as an error, because zero would mean unset.
-				if (num == 0uL)
+				if (armyGuid == 0uL)
 				{
 					Diagnostics.LogError("QuestBehaviourTreeNode_ConditionCheck_IsArmyAlive : Army guid is invalid");
 					return false;
 				}
-				this.ArmyGUID = num;
+				this.ArmyGUID = armyGuid;
 			}
 			else
 			{
