@@ -84,14 +84,14 @@ public class QuestBehaviourTreeNode_Decorator_PillageSucceed : QuestBehaviourTre
     /// </summary>
     protected override bool Initialize(QuestBehaviour questBehaviour)
     {
-        IGameService service = Services.GetService<IGameService>();
-        if (service == null)
+        IGameService gameService = Services.GetService<IGameService>();
+        if (gameService == null)
         {
             Diagnostics.LogError("Failed to retrieve the game service.");
             return false;
         }
-        IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
-        if (service2 == null)
+        IGameEntityRepositoryService entityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
+        if (entityRepositoryService == null)
         {
             Diagnostics.LogError("Failed to retrieve the game entity repository service.");
             return false;
@@ -113,8 +113,8 @@ public class QuestBehaviourTreeNode_Decorator_PillageSucceed : QuestBehaviourTre
         }
         if (this.TargetEntityGUID != 0UL)
         {
-            IGameEntity gameEntity2;
-            if (!service2.TryGetValue((GameEntityGUID)this.TargetEntityGUID, out gameEntity2))
+            IGameEntity targetEntity;
+            if (!entityRepositoryService.TryGetValue((GameEntityGUID)this.TargetEntityGUID, out targetEntity))
             {
                 Diagnostics.LogWarning("QuestBehaviourTreeNode_Decorator_PillageSucceed: target entity GUID is not valid (PointOfInterest VarName :'{0}')", new object[]
                     {
@@ -122,7 +122,7 @@ public class QuestBehaviourTreeNode_Decorator_PillageSucceed : QuestBehaviourTre
                     });
                 return false;
             }
-            PointOfInterest pointOfInterest = gameEntity2 as PointOfInterest;
+            PointOfInterest pointOfInterest = targetEntity as PointOfInterest;
             if (pointOfInterest != null)
             {
                 this.UpdateTargetQuestVariable(questBehaviour, pointOfInterest);
@@ -130,8 +130,8 @@ public class QuestBehaviourTreeNode_Decorator_PillageSucceed : QuestBehaviourTre
         }
         if (this.InstigatorGUID != 0UL)
         {
-            IGameEntity gameEntity3;
-            if (!service2.TryGetValue((GameEntityGUID)this.InstigatorGUID, out gameEntity3))
+            IGameEntity instigatorEntity;
+            if (!entityRepositoryService.TryGetValue((GameEntityGUID)this.InstigatorGUID, out instigatorEntity))
             {
                 Diagnostics.LogWarning("QuestBehaviourTreeNode_Decorator_PillageSucceed: instigator entity GUID is not valid (PointOfInterest VarName :'{0}')", new object[]
                     {
@@ -141,7 +141,7 @@ public class QuestBehaviourTreeNode_Decorator_PillageSucceed : QuestBehaviourTre
             }
             // An instigator that is not an Army is ignored, and only its output variables are
             // skipped.
-            Army army = gameEntity3 as Army;
+            Army army = instigatorEntity as Army;
             if (army != null)
             {
                 this.UpdateInstigatorQuestVariable(questBehaviour, army);
