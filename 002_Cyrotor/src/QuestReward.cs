@@ -47,15 +47,15 @@ public class QuestReward : IBinarySerializable
         this.StepNumber = reader.ReadInt32();
         this.JustForShow = reader.ReadBoolean();
         this.MinimumRank = reader.ReadInt32();
-        int num = reader.ReadInt32();
+        int droppableCount = reader.ReadInt32();
         // Each entry takes at least one byte, so a count larger than the bytes left on a seekable
         // stream cannot be valid. A negative count is rejected too.
-        if (num < 0 || (reader.BaseStream.CanSeek && num > reader.BaseStream.Length - reader.BaseStream.Position))
+        if (droppableCount < 0 || (reader.BaseStream.CanSeek && droppableCount > reader.BaseStream.Length - reader.BaseStream.Position))
         {
-            throw new InvalidDataException("Invalid droppable count: " + num);
+            throw new InvalidDataException("Invalid droppable count: " + droppableCount);
         }
-        this.Droppables = new IDroppable[num];
-        for (int i = 0; i < num; i++)
+        this.Droppables = new IDroppable[droppableCount];
+        for (int i = 0; i < droppableCount; i++)
         {
             string typeAssemblyQualifiedName = reader.ReadString();
             try
