@@ -107,9 +107,8 @@ public class QuestStepItem : MonoBehaviour
 		string localizedScenarioText = AgeLocalizer.Instance.LocalizeString(text);
 		// Turns each "$(name)" into "$name" so the dictionary keys can match. For example "Take
 		// $(City)" becomes "Take $City", and an empty "$()" is dropped.
-		string inResult = CleanQuestVariables(localizedScenarioText);
-		string result = ReplaceQuestVariables(inResult, localizationVariables);
-		return result;
+		string cleanedText = CleanQuestVariables(localizedScenarioText);
+		return ReplaceQuestVariables(cleanedText, localizationVariables);
 	}
 
 	public void Bind(Quest quest, QuestStep step, int index, Empire empire, GameObject client)
@@ -222,49 +221,49 @@ public class QuestStepItem : MonoBehaviour
 		// This count sizes the reserved rows in ComputeLocalizedReward, so both methods must count
 		// the same way. A keyed reward or a hidden, unearned one takes one row; otherwise each
 		// droppable takes one. For example, two rewards with 3 and 2 droppables give 5.
-		int num = 0;
+		int rowCount = 0;
 		foreach (QuestReward questReward in questRewards)
 		{
 			if (!string.IsNullOrEmpty(questReward.LocalizationKey) || (questReward.Hidden && quest.StepStates[questReward.StepNumber] != QuestState.Completed))
 			{
-				num++;
+				rowCount++;
 			}
 			else if (questReward.Droppables != null)
 			{
-				num += questReward.Droppables.Length;
+				rowCount += questReward.Droppables.Length;
 			}
 		}
-		return num;
+		return rowCount;
 	}
 
 	protected static string CleanQuestVariables(string localizedText)
 	{
 		string text = string.Empty;
-		int num = 0;
-		// Scans from num for each "$(" with a closing ")". If either is missing, the rest is
+		int position = 0;
+		// Scans from position for each "$(" with a closing ")". If either is missing, the rest is
 		// appended unchanged.
-		while (num < localizedText.Length - 1)
+		while (position < localizedText.Length - 1)
 		{
-			int num2 = localizedText.IndexOf("$(", num);
-			if (num2 == -1)
+			int openIndex = localizedText.IndexOf("$(", position);
+			if (openIndex == -1)
 			{
 				break;
 			}
-			int num3 = localizedText.IndexOf(")", num2 + 2);
-			if (num3 == -1)
+			int closeIndex = localizedText.IndexOf(")", openIndex + 2);
+			if (closeIndex == -1)
 			{
 				break;
 			}
 			// This takes the text between the previous match and this one.
-			text += localizedText.Substring(num, num2 - num);
-			string text2 = localizedText.Substring(num2 + 2, num3 - num2 - 2);
-			if (!string.IsNullOrEmpty(text2))
+			text += localizedText.Substring(position, openIndex - position);
+			string variableName = localizedText.Substring(openIndex + 2, closeIndex - openIndex - 2);
+			if (!string.IsNullOrEmpty(variableName))
 			{
-				text = text + "$" + text2;
+				text = text + "$" + variableName;
 			}
-			num = num3 + 1;
+			position = closeIndex + 1;
 		}
-		text += localizedText.Substring(num);
+		text += localizedText.Substring(position);
 		return text;
 	}
 
@@ -272,28 +271,28 @@ public class QuestStepItem : MonoBehaviour
 	{
 		IGuiPanelHelper guiPanelHelper = Services.GetService<IGuiService>().GuiPanelHelper;
 		Diagnostics.Assert(guiPanelHelper != null, "Unable to access GuiPanelHelper");
-		foreach (var current in variableNamesAndValues)
+		foreach (var variable in variableNamesAndValues)
 		{
-			string key = current.Key;
+			string key = variable.Key;
 			if (text.Contains(key))
 			{
-				string text2 = current.Value;
+				string replacement = variable.Value;
 				GuiElement guiElement;
-				if (guiPanelHelper.TryGetGuiElement(text2, out guiElement))
+				if (guiPanelHelper.TryGetGuiElement(replacement, out guiElement))
 				{
-					text2 = AgeLocalizer.Instance.LocalizeString(guiElement.Title);
+					replacement = AgeLocalizer.Instance.LocalizeString(guiElement.Title);
 				}
 				// Values already holding "#REVERT#" bring their own colour markup, so they are not
 				// wrapped a second time.
-				if (!text2.Contains("#REVERT#"))
+				if (!replacement.Contains("#REVERT#"))
 				{
-					string text3;
-					AgeUtils.ColorToHexaKey(QuestStepItem.QuestVariableColor, out text3);
-					text2 = text3 + text2 + "#REVERT#";
+					string colorKey;
+					AgeUtils.ColorToHexaKey(QuestStepItem.QuestVariableColor, out colorKey);
+					replacement = colorKey + replacement + "#REVERT#";
 				}
 				// Replace swaps every occurrence. Keys are applied in dictionary order, so a key
 				// that is a substring of another key can clobber it.
-				text = text.Replace(key, text2);
+				text = text.Replace(key, replacement);
 			}
 		}
 		return text;
@@ -362,13 +361,13 @@ public class QuestStepItem : MonoBehaviour
 		}
 		// This is a deferred LINQ query, so it is enumerated twice: once for the count and once
 		// for filling rows.
-		IEnumerable<QuestReward> enumerable = from match in this.Quest.QuestRewards
+		IEnumerable<QuestReward> stepRewards = from match in this.Quest.QuestRewards
 											  where match.StepNumber == StepIndex
 											  select match;
 		this.RewardTable.Height = 0;
-		this.RewardTable.ReserveChildren(ComputeDroppableToShowCount(this.Quest, enumerable), RewardLinePrefab, "Reward");
-		int num = 0;
-		foreach (QuestReward questReward in enumerable)
+		this.RewardTable.ReserveChildren(ComputeDroppableToShowCount(this.Quest, stepRewards), RewardLinePrefab, "Reward");
+		int rowIndex = 0;
+		foreach (QuestReward questReward in stepRewards)
 		{
 			string text = string.Empty;
 			if (questReward != null)
@@ -383,37 +382,37 @@ public class QuestStepItem : MonoBehaviour
 				// after it on this step from being listed.
 				if (questReward.Hidden && this.Quest.StepStates[questReward.StepNumber] != QuestState.Completed)
 				{
-					string text2 = string.Empty;
-					text2 = AgeLocalizer.Instance.LocalizeString(QuestReward.HiddenRewardsLocalizationKey + "Title");
-					var reward = RewardTable.GetChildren()[num];
+					string hiddenTitle = string.Empty;
+					hiddenTitle = AgeLocalizer.Instance.LocalizeString(QuestReward.HiddenRewardsLocalizationKey + "Title");
+					var reward = RewardTable.GetChildren()[rowIndex];
 					reward.Visible = true;
-					string text3;
-					AgeUtils.TruncateString(text2, reward.GetComponent<AgePrimitiveLabel>(), out text3);
-					reward.GetComponent<AgePrimitiveLabel>().Text = text3;
+					string truncatedTitle;
+					AgeUtils.TruncateString(hiddenTitle, reward.GetComponent<AgePrimitiveLabel>(), out truncatedTitle);
+					reward.GetComponent<AgePrimitiveLabel>().Text = truncatedTitle;
 					reward.AgeTooltip.Class = string.Empty;
 					reward.AgeTooltip.Content = AgeLocalizer.Instance.LocalizeString(QuestReward.HiddenRewardsLocalizationKey + "Description");
 					reward.AgeTooltip.ClientData = null;
-					num++;
+					rowIndex++;
 					break;
 				}
 
 				if (!string.IsNullOrEmpty(questReward.LocalizationKey))
 				{
 					text = questReward.ToGuiString("\n");
-					string text4 = string.Empty;
-					Cyrotor.String.Replace(text, this.Quest.LocalizationVariables, ref text4);
-					var reward = RewardTable.GetChildren()[num];
+					string rewardText = string.Empty;
+					Cyrotor.String.Replace(text, this.Quest.LocalizationVariables, ref rewardText);
+					var reward = RewardTable.GetChildren()[rowIndex];
 					reward.Visible = true;
-					string text5;
-					AgeUtils.TruncateString(text4, reward.GetComponent<AgePrimitiveLabel>(), out text5);
-					reward.GetComponent<AgePrimitiveLabel>().Text = text5;
+					string truncatedText;
+					AgeUtils.TruncateString(rewardText, reward.GetComponent<AgePrimitiveLabel>(), out truncatedText);
+					reward.GetComponent<AgePrimitiveLabel>().Text = truncatedText;
 
 					reward.AgeTooltip.Class = string.Empty;
-					string text6 = string.Empty;
-					Cyrotor.String.Replace(AgeLocalizer.Instance.LocalizeString(questReward.LocalizationKey + "Description"), this.Quest.LocalizationVariables, ref text6);
-					reward.AgeTooltip.Content = text6;
+					string tooltipText = string.Empty;
+					Cyrotor.String.Replace(AgeLocalizer.Instance.LocalizeString(questReward.LocalizationKey + "Description"), this.Quest.LocalizationVariables, ref tooltipText);
+					reward.AgeTooltip.Content = tooltipText;
 					reward.AgeTooltip.ClientData = null;
-					num++;
+					rowIndex++;
 				}
 				else if (questReward.Droppables != null)
 				{
@@ -435,17 +434,17 @@ public class QuestStepItem : MonoBehaviour
 								}
 							}
 							text = questReward.Droppables[i].ToGuiString();
-							string text7 = string.Empty;
-							Cyrotor.String.Replace(text, this.Quest.LocalizationVariables, ref text7);
-							var reward = RewardTable.GetChildren()[num];
+							string droppableText = string.Empty;
+							Cyrotor.String.Replace(text, this.Quest.LocalizationVariables, ref droppableText);
+							var reward = RewardTable.GetChildren()[rowIndex];
 							reward.Visible = true;
-							string text8;
-							AgeUtils.TruncateString(text7, reward.GetComponent<AgePrimitiveLabel>(), out text8);
-							reward.GetComponent<AgePrimitiveLabel>().Text = text8;
+							string truncatedText;
+							AgeUtils.TruncateString(droppableText, reward.GetComponent<AgePrimitiveLabel>(), out truncatedText);
+							reward.GetComponent<AgePrimitiveLabel>().Text = truncatedText;
 							reward.Width = RewardTable.Width;
 
 							droppable.ComputeDroppableTooltipContent(reward.AgeTooltip, this.Empire);
-							num++;
+							rowIndex++;
 						}
 					}
 				}
@@ -453,13 +452,13 @@ public class QuestStepItem : MonoBehaviour
 		}
 		// Rows that were reserved but not filled are hidden, so leftovers from an earlier bind do
 		// not show.
-		for (int j = num; j < RewardTable.GetChildren().Count; j++)
+		for (int j = rowIndex; j < RewardTable.GetChildren().Count; j++)
 		{
 			RewardTable.GetChildren()[j].Visible = false;
 		}
-		if (num > 1)
+		if (rowIndex > 1)
 		{
-			for (int i = 1; i < num; i++)
+			for (int i = 1; i < rowIndex; i++)
 			{
 				RewardTable.GetChildren()[i].Width = RewardTable.GetChildren()[0].Width;
 			}
@@ -471,7 +470,7 @@ public class QuestStepItem : MonoBehaviour
 			{
 				// This assumes all rows share the first row's height. It counts every child
 				// returned with the true flag, hidden rows possibly included.
-				RewardTable.Height = (int)rewards.Count * rewards[0].Height;
+				RewardTable.Height = rewards.Count * rewards[0].Height;
 			}
 			// A table shorter than the scroll view is centred vertically. A taller one is detached
 			// from the top so it can scroll.
@@ -491,11 +490,11 @@ public class QuestStepItem : MonoBehaviour
 
 	private void ParseQuestLocations()
 	{
-		IGameService service = Services.GetService<IGameService>();
-		Diagnostics.Assert(service != null);
-		IQuestManagementService service2 = service.Game.Services.GetService<IQuestManagementService>();
-		Diagnostics.Assert(service2 != null);
-		this.questMarkers = (from match in service2.GetMarkersByQuestGUID(this.Quest.GUID)
+		IGameService gameService = Services.GetService<IGameService>();
+		Diagnostics.Assert(gameService != null);
+		IQuestManagementService questManagementService = gameService.Game.Services.GetService<IQuestManagementService>();
+		Diagnostics.Assert(questManagementService != null);
+		this.questMarkers = (from match in questManagementService.GetMarkersByQuestGUID(this.Quest.GUID)
 							 select match).ToList<QuestMarker>();
 		// Markers that this empire cannot see are removed, so the camera never jumps to hidden
 		// places.
@@ -537,15 +536,15 @@ public class QuestStepItem : MonoBehaviour
 	{
 		if (this.questMarkers != null)
 		{
-			IViewService service = Services.GetService<IViewService>();
-			Diagnostics.Assert(service != null);
+			IViewService viewService = Services.GetService<IViewService>();
+			Diagnostics.Assert(viewService != null);
 			// The index wraps, so repeated clicks cycle through the markers. It is not reset on
 			// rebind, so it can start mid-list for a new quest.
 			if (this.locatorIndex >= this.questMarkers.Count)
 			{
 				this.locatorIndex = 0;
 			}
-			service.SelectAndCenter(this.questMarkers[this.locatorIndex].WorldPosition);
+			viewService.SelectAndCenter(this.questMarkers[this.locatorIndex].WorldPosition);
 			this.locatorIndex++;
 			if (this.client != null)
 			{
