@@ -24,8 +24,8 @@ public class QuestTargetEmpire : QuestTarget
         {
             return false;
         }
-        var other2 = other as QuestTargetEmpire;
-        return this.EmpireIndex == other2.EmpireIndex;
+        var otherTarget = other as QuestTargetEmpire;
+        return this.EmpireIndex == otherTarget.EmpireIndex;
     }
 
     public override void ReadXml(XmlReader reader)
