@@ -55,10 +55,10 @@ public class QuestVariableDefinition
                     IList list = (IList)questVariable.Object;
                     if (list.Count == 1)
                     {
-                        object obj = list[0];
-                        if (obj is float)
+                        object firstElement = list[0];
+                        if (firstElement is float)
                         {
-                            session.Context.Register(questVariable.Name, (float)Convert.ChangeType(obj, typeof(float)));
+                            session.Context.Register(questVariable.Name, (float)Convert.ChangeType(firstElement, typeof(float)));
                         }
                     }
                 }
