@@ -41,8 +41,8 @@ public class RenderToTextureProxy
 		this.renderTexture.format = format;
 		this.renderTexture.useMipMap = false;
 		this.renderTexture.wrapMode = textureWrapMode;
-		bool flag = this.renderTexture.Create();
-		if (!flag)
+		bool created = this.renderTexture.Create();
+		if (!created)
 		{
 			Diagnostics.LogError("Failed to create a new render texture (size: {0}x{1}, format: {2}).", new object[]
 			{
@@ -87,20 +87,20 @@ public class RenderToTextureProxy
 	/// </summary>
 	public Texture2D GetCurrentRenderTexture(object instigator, TextureFormat format, TextureWrapMode wrapMode = TextureWrapMode.Clamp, bool useMipmaps = true, bool compress = true)
 	{
-		Texture2D texture2D = null;
+		Texture2D texture = null;
 		if (instigator == this.instigator)
 		{
 			RenderTexture.active = this.renderTexture;
-			texture2D = new Texture2D(this.Width, this.Height, format, useMipmaps);
-			texture2D.wrapMode = wrapMode;
-			texture2D.ReadPixels(new Rect(0f, 0f, (float)this.Width, (float)this.Height), 0, 0, false);
-			texture2D.Apply(false, false);
+			texture = new Texture2D(this.Width, this.Height, format, useMipmaps);
+			texture.wrapMode = wrapMode;
+			texture.ReadPixels(new Rect(0f, 0f, (float)this.Width, (float)this.Height), 0, 0, false);
+			texture.Apply(false, false);
 			if (compress)
 			{
-				texture2D.Compress(true);
+				texture.Compress(true);
 			}
 		}
-		return texture2D;
+		return texture;
 	}
 
 	public void SendRenderTextureToShader(object instigator, string textureName)
