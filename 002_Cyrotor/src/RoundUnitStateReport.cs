@@ -82,8 +82,8 @@ public class RoundUnitStateReport
 		{
 			while (enumerator.MoveNext())
 			{
-				IUnitReportInstruction current = enumerator.Current;
-				text += string.Format("{0}\n", current);
+				IUnitReportInstruction instruction = enumerator.Current;
+				text += string.Format("{0}\n", instruction);
 			}
 		}
 		finally
@@ -131,22 +131,22 @@ public class RoundUnitStateReport
 		this.StateID = reader.ReadInt32();
 		this.WaitingForDeath = reader.ReadBoolean();
 		this.IsMainState = reader.ReadBoolean();
-		bool flag = reader.ReadBoolean();
-		if (flag)
+		bool hasStateSynchronizations = reader.ReadBoolean();
+		if (hasStateSynchronizations)
 		{
-			int num = reader.ReadInt32();
+			int synchronizationCount = reader.ReadInt32();
 			// Stays null when the flag was false, matching the writer.
 			this.StateSynchronizations = new System.Collections.Generic.List<global::BattleUnitState.StateSynchronization>();
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < synchronizationCount; i++)
 			{
 				// Placeholder entry whose real values come from its own Unpack.
-				global::BattleUnitState.StateSynchronization item = new global::BattleUnitState.StateSynchronization(BattleSimulation.UnitStateInvalidID, global::BattleUnitState.StateSynchronization.StateSyncMode.NoSync);
-				item.Unpack(reader);
-				this.StateSynchronizations.Add(item);
+				global::BattleUnitState.StateSynchronization stateSynchronization = new global::BattleUnitState.StateSynchronization(BattleSimulation.UnitStateInvalidID, global::BattleUnitState.StateSynchronization.StateSyncMode.NoSync);
+				stateSynchronization.Unpack(reader);
+				this.StateSynchronizations.Add(stateSynchronization);
 			}
 		}
-		int num2 = reader.ReadInt32();
-		for (int j = 0; j < num2; j++)
+		int instructionCount = reader.ReadInt32();
+		for (int j = 0; j < instructionCount; j++)
 		{
 			string typeName = reader.ReadString();
 			IUnitReportInstruction unitReportInstruction = null;
