@@ -303,10 +303,10 @@ public class SalablePanel : GuiPlayerControllerPanel
 		{
 			// Acts only when the permission actually changes, so buttons are refreshed and an open
 			// message panel is hidden once per transition rather than on every state event.
-			bool flag = this.PlayerController.CanSendOrders();
-			if (this.interactionsAllowed != flag)
+			bool canSendOrders = this.PlayerController.CanSendOrders();
+			if (this.interactionsAllowed != canSendOrders)
 			{
-				this.interactionsAllowed = flag;
+				this.interactionsAllowed = canSendOrders;
 				this.RefreshButtons();
 				if (!this.interactionsAllowed && MessagePanel.Instance.IsVisible)
 				{
@@ -355,11 +355,11 @@ public class SalablePanel : GuiPlayerControllerPanel
 		this.ClampEnteredQuantity();
 		if (this.CheckQuantityValidity())
 		{
-			float num;
+			float enteredQuantity;
 			// The parse result is ignored because CheckQuantityValidity has just parsed the same
 			// label text successfully. Fractions are floored, so 3.7 gives 3.
-			float.TryParse(this.QuantityLabel.Text, out num);
-			this.CurrentQuantity = Mathf.FloorToInt(num);
+			float.TryParse(this.QuantityLabel.Text, out enteredQuantity);
+			this.CurrentQuantity = Mathf.FloorToInt(enteredQuantity);
 			return;
 		}
 		// On invalid input, the field is restored to the last accepted quantity.
@@ -368,41 +368,41 @@ public class SalablePanel : GuiPlayerControllerPanel
 
 	private void ClampEnteredQuantity()
 	{
-		float num;
+		float enteredQuantity;
 		// Replaces the text field with clamped input before validation: anything at or below 1
 		// becomes "1", and anything above stock becomes the stock count. The cap of ten is left to
 		// the CurrentQuantity setter.
-		bool flag = float.TryParse(this.QuantityTextField.AgePrimitiveLabel.Text, out num);
-		if (!flag)
+		bool isNumber = float.TryParse(this.QuantityTextField.AgePrimitiveLabel.Text, out enteredQuantity);
+		if (!isNumber)
 		{
 			this.QuantityTextField.ReplaceInputText(GuiFormater.FormatGui(this.CurrentQuantity));
 			return;
 		}
 		if (this.SelectedResourceStock != null)
 		{
-			if (num <= 1f)
+			if (enteredQuantity <= 1f)
 			{
 				Diagnostics.Assert(this.SelectedResourceStock.Quantity >= 1f);
 				this.QuantityTextField.ReplaceInputText("1");
 				return;
 			}
-			if (num > (float)this.SelectedResourceStock.Quantity)
+			if (enteredQuantity > (float)this.SelectedResourceStock.Quantity)
 			{
-				this.QuantityTextField.ReplaceInputText(Mathf.FloorToInt((float)this.SelectedResourceStock.Quantity).ToString());
+				this.QuantityTextField.ReplaceInputText(Mathf.FloorToInt(this.SelectedResourceStock.Quantity).ToString());
 				return;
 			}
 		}
 		else if (this.SelectedBoosterStock != null)
 		{
-			if (num <= 1f)
+			if (enteredQuantity <= 1f)
 			{
 				Diagnostics.Assert(this.SelectedBoosterStock.Quantity >= 1f);
 				this.QuantityTextField.ReplaceInputText("1");
 				return;
 			}
-			if (num > (float)this.SelectedBoosterStock.Quantity)
+			if (enteredQuantity > (float)this.SelectedBoosterStock.Quantity)
 			{
-				this.QuantityTextField.ReplaceInputText(Mathf.FloorToInt((float)this.SelectedBoosterStock.Quantity).ToString());
+				this.QuantityTextField.ReplaceInputText(Mathf.FloorToInt(this.SelectedBoosterStock.Quantity).ToString());
 			}
 		}
 	}
@@ -415,8 +415,8 @@ public class SalablePanel : GuiPlayerControllerPanel
 		{
 			return false;
 		}
-		float num;
-		bool flag = float.TryParse(this.QuantityLabel.Text, out num);
+		float enteredQuantity;
+		bool isNumber = float.TryParse(this.QuantityLabel.Text, out enteredQuantity);
 		// The label turns red first and goes back to white only when every check below passes.
 		this.QuantityLabel.TintColor = Color.red;
 		if (this.QuantityLabel.Text.Trim().Length == 0)
@@ -424,22 +424,22 @@ public class SalablePanel : GuiPlayerControllerPanel
 			this.QuantityTextField.AgeTransform.AgeTooltip.Content = "%MarketplaceQuantityCannotBeEmpty";
 			return false;
 		}
-		if (!flag)
+		if (!isNumber)
 		{
 			this.QuantityTextField.AgeTransform.AgeTooltip.Content = "%MarketplaceQuantityContainsInvalidChars";
 			return false;
 		}
-		if ((this.SelectedResourceStock != null && num < 1f) || (this.SelectedBoosterStock != null && num < 1f))
+		if ((this.SelectedResourceStock != null && enteredQuantity < 1f) || (this.SelectedBoosterStock != null && enteredQuantity < 1f))
 		{
 			this.QuantityTextField.AgeTransform.AgeTooltip.Content = "%MarketplaceQuantityCannotBeEmpty";
 			return false;
 		}
-		if ((this.SelectedResourceStock != null && num > (float)this.SelectedResourceStock.Quantity) || (this.SelectedBoosterStock != null && num > (float)this.SelectedBoosterStock.Quantity))
+		if ((this.SelectedResourceStock != null && enteredQuantity > (float)this.SelectedResourceStock.Quantity) || (this.SelectedBoosterStock != null && enteredQuantity > (float)this.SelectedBoosterStock.Quantity))
 		{
 			this.QuantityTextField.AgeTransform.AgeTooltip.Content = "%MarketplaceQuantityHigherThanStock";
 			return false;
 		}
-		if ((this.SelectedResourceStock != null && num > 10f) || (this.SelectedBoosterStock != null && num > 10f))
+		if ((this.SelectedResourceStock != null && enteredQuantity > 10f) || (this.SelectedBoosterStock != null && enteredQuantity > 10f))
 		{
 			// The hard limit of ten is inserted into the localized message so the tooltip states
 			// the same cap the setter enforces.
@@ -540,9 +540,9 @@ public class SalablePanel : GuiPlayerControllerPanel
 			AgeTooltip ageTooltip = this.SellButton.AgeTransform.AgeTooltip;
 			if (ageTooltip != null)
 			{
-				string text = AgeLocalizer.Instance.LocalizeString("%MarketplaceSellDescription").Replace("$Quantity", this.CurrentQuantity.ToString()).Replace("$TradableName", this.SelectedResourceStock.LocalizedResourceName).Replace("$Price", formattedPrice);
+				string tooltipText = AgeLocalizer.Instance.LocalizeString("%MarketplaceSellDescription").Replace("$Quantity", this.CurrentQuantity.ToString()).Replace("$TradableName", this.SelectedResourceStock.LocalizedResourceName).Replace("$Price", formattedPrice);
 				StringBuilder stringBuilder = new StringBuilder();
-				AgeUtils.CleanLine(text, ref stringBuilder);
+				AgeUtils.CleanLine(tooltipText, ref stringBuilder);
 				ageTooltip.Content = stringBuilder.ToString();
 				// Returns early on success; with no tooltip, the method simply ends after the
 				// price label is set.
@@ -569,15 +569,15 @@ public class SalablePanel : GuiPlayerControllerPanel
 				this.QuantityPlusButton.AgeTransform.AgeTooltip.Content = "%MarketplaceSellQuantityPlusDescription";
 			}
 			this.SellButton.AgeTransform.Enable = this.interactionsAllowed;
-			string formattedPrice2 = this.GetFormattedPrice(this.SelectedBoosterStock.BoosterDefinition, this.CurrentQuantity);
-			this.SellButtonPriceLabel.Text = formattedPrice2;
-			AgeTooltip ageTooltip2 = this.SellButton.AgeTransform.AgeTooltip;
-			if (ageTooltip2 != null)
+			string formattedPrice = this.GetFormattedPrice(this.SelectedBoosterStock.BoosterDefinition, this.CurrentQuantity);
+			this.SellButtonPriceLabel.Text = formattedPrice;
+			AgeTooltip ageTooltip = this.SellButton.AgeTransform.AgeTooltip;
+			if (ageTooltip != null)
 			{
-				string text2 = AgeLocalizer.Instance.LocalizeString("%MarketplaceSellDescription").Replace("$Quantity", this.CurrentQuantity.ToString()).Replace("$TradableName", this.SelectedBoosterStock.LocalizedName).Replace("$Price", formattedPrice2);
-				StringBuilder stringBuilder2 = new StringBuilder();
-				AgeUtils.CleanLine(text2, ref stringBuilder2);
-				ageTooltip2.Content = stringBuilder2.ToString();
+				string tooltipText = AgeLocalizer.Instance.LocalizeString("%MarketplaceSellDescription").Replace("$Quantity", this.CurrentQuantity.ToString()).Replace("$TradableName", this.SelectedBoosterStock.LocalizedName).Replace("$Price", formattedPrice);
+				StringBuilder stringBuilder = new StringBuilder();
+				AgeUtils.CleanLine(tooltipText, ref stringBuilder);
+				ageTooltip.Content = stringBuilder.ToString();
 				return;
 			}
 		}
@@ -588,10 +588,10 @@ public class SalablePanel : GuiPlayerControllerPanel
 			this.QuantityPlusButton.AgeTransform.Enable = false;
 			this.SellButton.AgeTransform.Enable = false;
 			this.SellButtonPriceLabel.Text = string.Empty;
-			AgeTooltip ageTooltip3 = this.SellButton.AgeTransform.AgeTooltip;
-			if (ageTooltip3 != null)
+			AgeTooltip ageTooltip = this.SellButton.AgeTransform.AgeTooltip;
+			if (ageTooltip != null)
 			{
-				ageTooltip3.Content = null;
+				ageTooltip.Content = null;
 			}
 		}
 	}
