@@ -106,11 +106,11 @@ public class Season : IDescriptorEffectProvider
 			animationCurveDatabase = Databases.GetDatabase<AnimationCurve>();
 			if (animationCurveDatabase != null)
 			{
-				IDownloadableContentService service = Services.GetService<IDownloadableContentService>();
+				IDownloadableContentService downloadableContentService = Services.GetService<IDownloadableContentService>();
 				// When that content is shared and an optional duration curve is set, the optional
 				// curve replaces the default one. The default curve is not tried if the optional
 				// one fails to load.
-				if (service != null && service.IsShared(DownloadableContent19.ReadOnlyName) && !string.IsNullOrEmpty(seasonDefinition.OptionalSeasonDurationCurveReference))
+				if (downloadableContentService != null && downloadableContentService.IsShared(DownloadableContent19.ReadOnlyName) && !string.IsNullOrEmpty(seasonDefinition.OptionalSeasonDurationCurveReference))
 				{
 					if (!animationCurveDatabase.TryGetValue(this.SeasonDefinition.OptionalSeasonDurationCurveReference, out durationCurve))
 					{
@@ -216,11 +216,11 @@ public class Season : IDescriptorEffectProvider
 		System.Random random = new System.Random(startingTurn + World.Seed);
 		// The spread is a whole-number percent in the range [-Randomness, Randomness). For
 		// example, Randomness 20 gives a factor between 0.80 and 1.19.
-		float num = (float)(random.Next(SeasonDefinition.Randomness * 2) - SeasonDefinition.Randomness) / 100f;
-		float num2 = DurationCurve.EvaluateWithScaledAxis((float)startingTurn, gameSpeedMultiplier, gameSpeedMultiplier);
+		float randomFactor = (float)(random.Next(SeasonDefinition.Randomness * 2) - SeasonDefinition.Randomness) / 100f;
+		float curveDuration = DurationCurve.EvaluateWithScaledAxis(startingTurn, gameSpeedMultiplier, gameSpeedMultiplier);
 		// The product is truncated toward zero. A curve value of 10 with a factor of 0.85 gives 8.
-		int num3 = (int)(num2 * (1f + num));
-		return Math.Max(num3, 1);
+		int duration = (int)(curveDuration * (1f + randomFactor));
+		return Math.Max(duration, 1);
 	}
 
 	/// <summary>
@@ -233,7 +233,7 @@ public class Season : IDescriptorEffectProvider
 		int result = ComputeDuration(startingTurn, gameSpeedMultiplier);
 		// A guard margin of summer turns kept before and after the heat wave. For example, a speed
 		// of 1.5 gives ceil(3) = 3.
-		int num = (int)Math.Ceiling(2f * gameSpeedMultiplier);
+		int margin = (int)Math.Ceiling(2f * gameSpeedMultiplier);
 		// Summers of 2 turns or fewer never get a heat wave. Neither does the first summer at
 		// speeds below 1.
 		if (result <= 2 || (gameSpeedMultiplier < 1f && isFirstSummer))
@@ -242,59 +242,59 @@ public class Season : IDescriptorEffectProvider
 			followingSummerDuration = 0;
 			return result;
 		}
-		Cyrotor.Unity.Framework.AnimationCurve value = null;
-		if (!animationCurveDatabase.TryGetValue(heatWaveDefinition.SeasonMinDurationCurveReference, out value))
+		Cyrotor.Unity.Framework.AnimationCurve minDurationCurve = null;
+		if (!animationCurveDatabase.TryGetValue(heatWaveDefinition.SeasonMinDurationCurveReference, out minDurationCurve))
 		{
 			Diagnostics.LogError("Can't retrieve the animation curve {0} in database.", heatWaveDefinition.SeasonMinDurationCurveReference);
 			return result;
 		}
-		int num2 = (int)Math.Ceiling(value.EvaluateWithScaledAxis((float)startingTurn, gameSpeedMultiplier, gameSpeedMultiplier));
-		Cyrotor.Unity.Framework.AnimationCurve value2 = null;
-		if (!animationCurveDatabase.TryGetValue(heatWaveDefinition.SeasonDurationCurveReference, out value2))
+		int minHeatWaveDuration = (int)Math.Ceiling(minDurationCurve.EvaluateWithScaledAxis(startingTurn, gameSpeedMultiplier, gameSpeedMultiplier));
+		Cyrotor.Unity.Framework.AnimationCurve maxDurationCurve = null;
+		if (!animationCurveDatabase.TryGetValue(heatWaveDefinition.SeasonDurationCurveReference, out maxDurationCurve))
 		{
 			Diagnostics.LogError("Can't retrieve the animation curve {0} in database.", heatWaveDefinition.SeasonDurationCurveReference);
 			return result;
 		}
-		int num3 = (int)Math.Ceiling(value2.EvaluateWithScaledAxis((float)startingTurn, gameSpeedMultiplier, gameSpeedMultiplier));
+		int maxHeatWaveDuration = (int)Math.Ceiling(maxDurationCurve.EvaluateWithScaledAxis(startingTurn, gameSpeedMultiplier, gameSpeedMultiplier));
 		System.Random random = new System.Random(startingTurn + World.Seed);
 		// The room left for the heat wave once both margins are taken out.
-		int num4 = result - num * 2;
-		if (num4 < num2)
+		int availableRoom = result - margin * 2;
+		if (availableRoom < minHeatWaveDuration)
 		{
 			// If the room is below the heat-wave minimum, the margins shrink by half the
 			// shortfall, rounded up, but never below 1. For example, result 10, margin 3 and
 			// minimum 6 give room 4, then margin 2 and room 6.
-			num = Math.Max(num - (int)Math.Ceiling((float)(num2 - num4) / 2f), 1);
-			num4 = result - num * 2;
+			margin = Math.Max(margin - (int)Math.Ceiling((float)(minHeatWaveDuration - availableRoom) / 2f), 1);
+			availableRoom = result - margin * 2;
 		}
-		// Random.Next excludes its upper bound, so the longest draw is num3 - 1. The result is
+		// Random.Next excludes its upper bound, so the longest draw is maxHeatWaveDuration - 1. The result is
 		// then capped by the room.
-		madSeasonDuration = Math.Min(random.Next(num2, num3), num4);
+		madSeasonDuration = Math.Min(random.Next(minHeatWaveDuration, maxHeatWaveDuration), availableRoom);
 		if (madSeasonDuration <= 0)
 		{
 			madSeasonDuration = 0;
 			followingSummerDuration = 0;
 			return result;
 		}
-		int num5;
+		int heatWaveStartTurn;
 		if (isFirstSummer)
 		{
 			// The first summer puts the heat wave at two thirds of the summer. For example, result
 			// 9 gives an offset of 9 - 3 = 6.
-			num5 = startTurn + result - result / 3;
+			heatWaveStartTurn = startTurn + result - result / 3;
 		}
 		else
 		{
-			num5 = startTurn + num + random.Next(num4 - madSeasonDuration);
+			heatWaveStartTurn = startTurn + margin + random.Next(availableRoom - madSeasonDuration);
 		}
-		int num6 = num5 - startTurn;
+		int heatWaveOffset = heatWaveStartTurn - startTurn;
 		if (isFirstSummer)
 		{
 			// On the first summer, the heat wave is cut so that the trailing margin still fits
 			// after it.
-			if (result - (num6 + madSeasonDuration) < num)
+			if (result - (heatWaveOffset + madSeasonDuration) < margin)
 			{
-				madSeasonDuration = result - (num6 + num);
+				madSeasonDuration = result - (heatWaveOffset + margin);
 			}
 			if (madSeasonDuration <= 0)
 			{
@@ -303,11 +303,11 @@ public class Season : IDescriptorEffectProvider
 				return result;
 			}
 		}
-		followingSummerDuration = result - (num6 + madSeasonDuration);
+		followingSummerDuration = result - (heatWaveOffset + madSeasonDuration);
 		// Both lengths lose one turn but stay at least 1.
 		madSeasonDuration = Math.Max(1, madSeasonDuration - 1);
 		followingSummerDuration = Math.Max(1, followingSummerDuration - 1);
-		return num6;
+		return heatWaveOffset;
 	}
 
 	/// <summary>
@@ -319,15 +319,15 @@ public class Season : IDescriptorEffectProvider
 	{
 		if (chanceCurveRef != null)
 		{
-			AnimationCurve value = null;
-			if (!animationCurveDatabase.TryGetValue(chanceCurveRef, out value))
+			AnimationCurve chanceCurve = null;
+			if (!animationCurveDatabase.TryGetValue(chanceCurveRef, out chanceCurve))
 			{
 				Diagnostics.LogError("Can't retrieve the animation curve {0} in database.", chanceCurveRef);
 				return 0.0;
 			}
 			UnityEngine.Debug.Log("Chance curve name: " + chanceCurveRef.Name);
 			// Only the turn axis is scaled by game speed, and the chance axis is left as is.
-			return compoundChance + (double)value.EvaluateWithScaledAxis(turn, gameSpeedMultiplier, 1f);
+			return compoundChance + (double)chanceCurve.EvaluateWithScaledAxis(turn, gameSpeedMultiplier, 1f);
 		}
 		if (OccurenceChanceCurve != null)
 		{
@@ -345,9 +345,9 @@ public class Season : IDescriptorEffectProvider
 		UnityEngine.Debug.Log("Season rng seed: " + turn + World.Seed + ", Compound chance: " + compoundChance);
 		System.Random random = new System.Random(turn + World.Seed);
 		UnityEngine.Debug.Log("Chance Threshold: " + GetCurrentChanceOfOccurence(turn, gameSpeedMultiplier, compoundChance, chanceCurveRef));
-		double num = random.NextDouble();
-		UnityEngine.Debug.Log("Chance rolled: " + num);
-		return num < GetCurrentChanceOfOccurence(turn, gameSpeedMultiplier, compoundChance, chanceCurveRef);
+		double roll = random.NextDouble();
+		UnityEngine.Debug.Log("Chance rolled: " + roll);
+		return roll < GetCurrentChanceOfOccurence(turn, gameSpeedMultiplier, compoundChance, chanceCurveRef);
 	}
 
 	public void SetTurnInfo(int startTurn, int seasonDuration)
