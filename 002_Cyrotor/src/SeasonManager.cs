@@ -664,8 +664,8 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
     {
         get
         {
-            IPlayerControllerRepositoryService service = base.Game.Services.GetService<IPlayerControllerRepositoryService>();
-            IPlayerControllerRepositoryControl repositoryControl = service as IPlayerControllerRepositoryControl;
+            IPlayerControllerRepositoryService playerControllerRepositoryService = base.Game.Services.GetService<IPlayerControllerRepositoryService>();
+            IPlayerControllerRepositoryControl repositoryControl = playerControllerRepositoryService as IPlayerControllerRepositoryControl;
             if (repositoryControl == null)
             {
                 Diagnostics.LogError("Fail getting PlayerController !");
@@ -716,8 +716,8 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
         // them from the empire properties instead.
         this.CurrentSeasonNumber = -1;
         this.NumberOfPastYears = -1;
-        string value = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue("Gameplay/Ancillaries/Orb/PrayerOrbCost");
-        this.prayerCostFormulaTokens = Interpreter.InfixTransform(value);
+        string prayerCostFormula = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue("Gameplay/Ancillaries/Orb/PrayerOrbCost");
+        this.prayerCostFormulaTokens = Interpreter.InfixTransform(prayerCostFormula);
         this.interpreterContext = new InterpreterContext(null);
         this.seasons = null;
         this.currentSeasonName = string.Empty;
@@ -987,10 +987,10 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
         // changes when its turn comes.
         if (currentSeason != null && this.Game.Turn >= (long)currentSeason.EndTurn && (this.Game.Turn < (long)this.infiniteSeasonStartingTurn || currentSeason.SeasonDefinition.SeasonType != Season.ReadOnlyWinter))
         {
-            Season nextSeason2 = this.GetNextSeason(null);
-            if (nextSeason2 != null)
+            Season nextSeason = this.GetNextSeason(null);
+            if (nextSeason != null)
             {
-                this.ChangeSeason(nextSeason2, false);
+                this.ChangeSeason(nextSeason, false);
             }
         }
     }
@@ -1234,8 +1234,8 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
             {
                 if (this.immunityBids[j] != highestBid)
                 {
-                    DepartmentOfTheTreasury agency = base.Game.Empires[j].GetAgency<DepartmentOfTheTreasury>();
-                    if (agency == null || !agency.TryTransferResources(base.Game.Empires[j], "Orb", (float)this.immunityBids[j]))
+                    DepartmentOfTheTreasury departmentOfTheTreasury = base.Game.Empires[j].GetAgency<DepartmentOfTheTreasury>();
+                    if (departmentOfTheTreasury == null || !departmentOfTheTreasury.TryTransferResources(base.Game.Empires[j], "Orb", (float)this.immunityBids[j]))
                     {
                         Diagnostics.LogError("Fail pay back for Empire " + j);
                     }
@@ -1607,10 +1607,10 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
     {
         float result = 0f;
         this.interpreterContext.SimulationObject = referenceEmpire.SimulationObject;
-        object obj = Interpreter.Execute(this.prayerCostFormulaTokens, this.interpreterContext);
-        if (obj is float)
+        object cost = Interpreter.Execute(this.prayerCostFormulaTokens, this.interpreterContext);
+        if (cost is float)
         {
-            result = (float)obj;
+            result = (float)cost;
         }
         return result;
     }
@@ -1762,17 +1762,17 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
             }
         }
         empire.SimulationObject.Tags.AddTag(SeasonEffect.WinterEffectImmunity);
-        foreach (SimulationDescriptor descriptor2 in ((IDescriptorEffectProvider)winter).GetDescriptors())
+        foreach (SimulationDescriptor winterDescriptor in ((IDescriptorEffectProvider)winter).GetDescriptors())
         {
-            if (descriptor2 != null)
+            if (winterDescriptor != null)
             {
-                empire.AddDescriptor(descriptor2, false);
+                empire.AddDescriptor(winterDescriptor, false);
             }
         }
-        DepartmentOfEducation agency = empire.GetAgency<DepartmentOfEducation>();
-        if (agency != null)
+        DepartmentOfEducation departmentOfEducation = empire.GetAgency<DepartmentOfEducation>();
+        if (departmentOfEducation != null)
         {
-            IEnumerable<IGarrison> garrisons = agency.GetGarrisons();
+            IEnumerable<IGarrison> garrisons = departmentOfEducation.GetGarrisons();
             foreach (IGarrison garrison in garrisons)
             {
                 Army army = garrison as Army;
@@ -1835,8 +1835,8 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
         }
         else
         {
-            OrderChangeSeason orderChangeSeason2 = new OrderChangeSeason(this.seasons.ToArray(), (string)newSeason.SeasonDefinition.Name, oldSeasonName, newSeason.FollowingSeason, this.currentSeasonIntensityName);
-            this.ServerPlayerController.PostOrder(orderChangeSeason2);
+            OrderChangeSeason orderChangeSeason = new OrderChangeSeason(this.seasons.ToArray(), (string)newSeason.SeasonDefinition.Name, oldSeasonName, newSeason.FollowingSeason, this.currentSeasonIntensityName);
+            this.ServerPlayerController.PostOrder(orderChangeSeason);
         }
         if (this.downloadableContentService.IsShared(DownloadableContent16.ReadOnlyName) || this.downloadableContentService.IsShared(DownloadableContent19.ReadOnlyName))
         {
@@ -2306,17 +2306,17 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
                     }
                 }
             }
-            foreach (SimulationDescriptor descriptor2 in ((IDescriptorEffectProvider)newSeason).GetDescriptors())
+            foreach (SimulationDescriptor newSeasonDescriptor in ((IDescriptorEffectProvider)newSeason).GetDescriptors())
             {
-                if (descriptor2 != null)
+                if (newSeasonDescriptor != null)
                 {
-                    empire.AddDescriptor(descriptor2, false);
+                    empire.AddDescriptor(newSeasonDescriptor, false);
                 }
             }
-            DepartmentOfEducation agency = empire.GetAgency<DepartmentOfEducation>();
-            if (agency != null)
+            DepartmentOfEducation departmentOfEducation = empire.GetAgency<DepartmentOfEducation>();
+            if (departmentOfEducation != null)
             {
-                IEnumerable<IGarrison> garrisons = agency.GetGarrisons();
+                IEnumerable<IGarrison> garrisons = departmentOfEducation.GetGarrisons();
                 foreach (IGarrison garrison in garrisons)
                 {
                     Army army = garrison as Army;
@@ -2334,12 +2334,12 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
                     }
                 }
             }
-            DepartmentOfTheInterior agency2 = empire.GetAgency<DepartmentOfTheInterior>();
-            if (agency2 != null)
+            DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+            if (departmentOfTheInterior != null)
             {
-                for (int j = 0; j < agency2.Cities.Count; j++)
+                for (int j = 0; j < departmentOfTheInterior.Cities.Count; j++)
                 {
-                    City city = agency2.Cities[j];
+                    City city = departmentOfTheInterior.Cities[j];
                     for (int k = 0; k < city.Districts.Count; k++)
                     {
                         District district = city.Districts[k];
@@ -2532,13 +2532,13 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
 
     private bool TryGetRandomSeasonIntensity(string seasonType, out SeasonIntensityDefinition definition)
     {
-        List<SeasonIntensityDefinition> list = (from seasonIntensity in this.seasonIntensityDatabase
+        List<SeasonIntensityDefinition> matchingIntensities = (from seasonIntensity in this.seasonIntensityDatabase
                                                 where seasonIntensity.SeasonType == seasonType
                                                 select seasonIntensity).ToList<SeasonIntensityDefinition>();
-        if (list.Count > 0)
+        if (matchingIntensities.Count > 0)
         {
-            int rng = UnityEngine.Random.Range(0, list.Count);
-            definition = list[rng];
+            int rng = UnityEngine.Random.Range(0, matchingIntensities.Count);
+            definition = matchingIntensities[rng];
             return true;
         }
         definition = null;
