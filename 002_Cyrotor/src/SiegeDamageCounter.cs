@@ -12,20 +12,20 @@ public class SiegeDamageCounter : MonoBehaviour
 
 	public void RefreshContent(Empire empire)
 	{
-		DepartmentOfScience agency = empire.GetAgency<DepartmentOfScience>();
-		global::Cyrotor.Diagnostics.Assert(!(agency == null));
+		DepartmentOfScience science = empire.GetAgency<DepartmentOfScience>();
+		global::Cyrotor.Diagnostics.Assert(!(science == null));
 
 		// Callers are expected to show this counter only once this technology is researched.
-		DepartmentOfScience.ConstructibleElement.State stateofFinalTechnology = agency.GetTechnologyState("TechnologyDefinitionFlames9");
+		DepartmentOfScience.ConstructibleElement.State stateofFinalTechnology = science.GetTechnologyState("TechnologyDefinitionFlames9");
 		global::Cyrotor.Diagnostics.Assert(stateofFinalTechnology == DepartmentOfScience.ConstructibleElement.State.Researched);
 
-		float propertyValue = empire.GetPropertyValue(SimulationProperties.SiegeDamageStock);
-		float propertyValue2 = empire.GetPropertyValue(SimulationProperties.SiegeDamageNeededToObtainBooster);
+		float siegeDamageStock = empire.GetPropertyValue(SimulationProperties.SiegeDamageStock);
+		float siegeDamageNeeded = empire.GetPropertyValue(SimulationProperties.SiegeDamageNeededToObtainBooster);
 		// Fill percent is clamped to 0..100. Stock 30 of 120 needed gives 25.
-		this.SiegeDamageCounterGauge.PercentRight = Mathf.Clamp(100f * propertyValue / propertyValue2, 0f, 100f);
+		this.SiegeDamageCounterGauge.PercentRight = Mathf.Clamp(100f * siegeDamageStock / siegeDamageNeeded, 0f, 100f);
 		// The shown stock is capped at the needed amount, so 150 of 120 reads "120/120".
-		this.SiegeDamageCounterGaugeValue.Text = GuiFormater.FormatGui(Math.Min(propertyValue, propertyValue2), false, false, false, 1) + "/" + GuiFormater.FormatGui(propertyValue2, false, false, false, 1);
+		this.SiegeDamageCounterGaugeValue.Text = GuiFormater.FormatGui(Math.Min(siegeDamageStock, siegeDamageNeeded), false, false, false, 1) + "/" + GuiFormater.FormatGui(siegeDamageNeeded, false, false, false, 1);
 		// The tooltip gets the raw, unclamped stock and target as its two format arguments.
-		this.SiegeDamageCounterGaugeAndValue.AgeTooltip.Content = string.Format(AgeLocalizer.Instance.LocalizeString("%EmpireSiegeDamageCounterValueDescription"), propertyValue, propertyValue2);
+		this.SiegeDamageCounterGaugeAndValue.AgeTooltip.Content = string.Format(AgeLocalizer.Instance.LocalizeString("%EmpireSiegeDamageCounterValueDescription"), siegeDamageStock, siegeDamageNeeded);
 	}
 }
