@@ -77,7 +77,7 @@ public class SkillTreePanel : GuiPlayerControllerPanel
     protected override IEnumerator OnLoad()
     {
         yield return base.OnLoad();
-        this.guiPanelHelper = ((IGuiService)Services.GetService<IGuiService>()).GuiPanelHelper;
+        this.guiPanelHelper = Services.GetService<IGuiService>().GuiPanelHelper;
         Diagnostics.Assert(this.guiPanelHelper != null, "Unable to access GuiPanelHelper");
         yield break;
     }
@@ -177,19 +177,19 @@ public class SkillTreePanel : GuiPlayerControllerPanel
     }
     private void DrawDependency(UnitSkillItem prerequisiteSkillItem, UnitSkillItem dependentSkillItem)
     {
-        AgeTransform component = prerequisiteSkillItem.GetComponent<AgeTransform>();
-        AgeTransform component2 = dependentSkillItem.GetComponent<AgeTransform>();
+        AgeTransform prerequisiteTransform = prerequisiteSkillItem.GetComponent<AgeTransform>();
+        AgeTransform dependentTransform = dependentSkillItem.GetComponent<AgeTransform>();
         // The line runs from the prerequisite's centre to the dependent's centre. Width and Height
         // hold the offset and may be negative. Example: centres at 20 and 80 give Width 60.
-        float num = component.X + component.Width / 2f;
-        float num2 = component.Y + component.Height / 2f;
-        float num3 = component2.X + component2.Width / 2f - num;
-        float num4 = component2.Y + component2.Height / 2f - num2;
+        float startX = prerequisiteTransform.X + prerequisiteTransform.Width / 2f;
+        float startY = prerequisiteTransform.Y + prerequisiteTransform.Height / 2f;
+        float deltaX = dependentTransform.X + dependentTransform.Width / 2f - startX;
+        float deltaY = dependentTransform.Y + dependentTransform.Height / 2f - startY;
         AgeTransform ageTransform = this.PrerequisitesContainer.InstanciateChild(this.UnitSkillPrerequisitePrefab, "PrerequisiteLine");
-        ageTransform.X = num;
-        ageTransform.Y = num2;
-        ageTransform.Width = num3;
-        ageTransform.Height = num4;
+        ageTransform.X = startX;
+        ageTransform.Y = startY;
+        ageTransform.Width = deltaX;
+        ageTransform.Height = deltaY;
     }
     private void PlaceSkillItem(AgeTransform skillItem, UnitSkill skill)
     {
@@ -199,12 +199,12 @@ public class SkillTreePanel : GuiPlayerControllerPanel
         // Sector plus Angle is measured in sector widths and shifted by half the arc, so 0 is the
         // left edge. Example: a 180° arc, Sector 1 and Angle 0.5 give 1.5·π/3 − π/2 = 0, straight
         // up.
-        float num = (unitSkillGuiElement.Sector + unitSkillGuiElement.Angle) * (this.hemicycleAngle / 3f) - this.hemicycleAngle / 2f;
-        float num2 = unitSkillGuiElement.Radius * this.unitRadius;
+        float angle = (unitSkillGuiElement.Sector + unitSkillGuiElement.Angle) * (this.hemicycleAngle / 3f) - this.hemicycleAngle / 2f;
+        float radius = unitSkillGuiElement.Radius * this.unitRadius;
         // Sector must be 0, 1 or 2. Any other value is not a key in polarOrigins, and the lookup
         // throws.
-        skillItem.X = Mathf.Sin(num) * num2 + this.polarOrigins[unitSkillGuiElement.Sector][0];
-        skillItem.Y = -Mathf.Cos(num) * num2 + this.polarOrigins[unitSkillGuiElement.Sector][1];
+        skillItem.X = Mathf.Sin(angle) * radius + this.polarOrigins[unitSkillGuiElement.Sector][0];
+        skillItem.Y = -Mathf.Cos(angle) * radius + this.polarOrigins[unitSkillGuiElement.Sector][1];
         // Shifts the item so that its centre, not its corner, sits on the computed point.
         skillItem.X -= skillItem.Width / 2f;
         skillItem.Y -= skillItem.Height / 2f;
@@ -215,18 +215,18 @@ public class SkillTreePanel : GuiPlayerControllerPanel
         this.hemicycleAngle = (this.RightMostLine.Angle - this.LeftMostLine.Angle) * 0.0174532924f;
         this.unitRadius = this.SkillsContainer.Height / 2f;
         this.polarOrigins = new Dictionary<float, float[]>();
-        float num = this.SkillsContainer.Width * 0.5f;
-        float num2 = this.SkillsContainer.Height * 0.5f;
+        float centerX = this.SkillsContainer.Width * 0.5f;
+        float centerY = this.SkillsContainer.Height * 0.5f;
         // Each sector's origin sits at that sector's middle angle, 1.5 unit radii from the
         // container centre. Example: height 400 gives unitRadius 200, so the origins are 300 from
         // the centre.
         for (int i = 0; i <= 2; i++)
         {
-            float num3 = ((float)i + 0.5f) * (this.hemicycleAngle / 3f) - this.hemicycleAngle / 2f;
-            float num4 = 1.5f * this.unitRadius;
-            this.polarOrigins[(float)i] = new float[2];
-            this.polarOrigins[(float)i][0] = Mathf.Sin(num3) * num4 + num;
-            this.polarOrigins[(float)i][1] = -Mathf.Cos(num3) * num4 + num2;
+            float sectorAngle = ((float)i + 0.5f) * (this.hemicycleAngle / 3f) - this.hemicycleAngle / 2f;
+            float originRadius = 1.5f * this.unitRadius;
+            this.polarOrigins[i] = new float[2];
+            this.polarOrigins[i][0] = Mathf.Sin(sectorAngle) * originRadius + centerX;
+            this.polarOrigins[i][1] = -Mathf.Cos(sectorAngle) * originRadius + centerY;
         }
     }
     private void RefreshSkill(AgeTransform skillItem, UnitSkill skill, int index)
