@@ -101,10 +101,10 @@ public class SpyCard : MonoBehaviour
     public void RefreshContent()
     {
         this.HeroCard.RefreshContent(false);
-        DepartmentOfIntelligence agency = this.Owner.GetAgency<DepartmentOfIntelligence>();
+        DepartmentOfIntelligence intelligence = this.Owner.GetAgency<DepartmentOfIntelligence>();
         IGarrison garrison = null;
         InfiltrationProcessus.InfiltrationState infiltrationState;
-        if (agency.TryGetGarrisonForSpy(this.Spy, out garrison, out infiltrationState))
+        if (intelligence.TryGetGarrisonForSpy(this.Spy, out garrison, out infiltrationState))
         {
             if (garrison != null)
             {
@@ -113,15 +113,15 @@ public class SpyCard : MonoBehaviour
                     City city = garrison as City;
                     GuiEmpire guiEmpire = new GuiEmpire(garrison.Empire);
                     this.TargetEmpireLabel.Text = string.Format(AgeLocalizer.Instance.LocalizeString("%EspionageTargetEmpireFormat"), guiEmpire.GetColorizedLocalizedNameAndFaction(this.Owner, false));
-                    float num = 0f;
-                    num = city.GetPropertyValue(SimulationProperties.CityAntiSpy);
+                    float antiSpy = 0f;
+                    antiSpy = city.GetPropertyValue(SimulationProperties.CityAntiSpy);
                     // CityAntiSpy is scaled by 0.01 for display, e.g. 35 shows as 0.35 formatted
                     // as a percentage, while the gauge takes the raw value.
-                    this.AntiSpyLabel.Text = string.Format(AgeLocalizer.Instance.LocalizeString("%EspionageAntiSpyFormat"), GuiFormater.FormatGui(num * 0.01f, true, true, false, 0));
-                    this.AntiSpyGauge.PercentRight = num;
+                    this.AntiSpyLabel.Text = string.Format(AgeLocalizer.Instance.LocalizeString("%EspionageAntiSpyFormat"), GuiFormater.FormatGui(antiSpy * 0.01f, true, true, false, 0));
+                    this.AntiSpyGauge.PercentRight = antiSpy;
                     // May be null if the city is not among the spied garrisons; the spying branch
                     // below reads its Seniority without a check.
-                    SpiedGarrison spiedGarrison = agency.SpiedGarrisons.Find((SpiedGarrison match) => match.GUID == garrison.GUID);
+                    SpiedGarrison spiedGarrison = intelligence.SpiedGarrisons.Find((SpiedGarrison match) => match.GUID == garrison.GUID);
                     if (this.InfiltrationGroup.AgeTooltip != null)
                     {
                         SimulationPropertyTooltipData simulationPropertyTooltipData = this.InfiltrationGroup.AgeTooltip.ClientData as SimulationPropertyTooltipData;
@@ -152,16 +152,16 @@ public class SpyCard : MonoBehaviour
                         }
                         else
                         {
-                            int num2 = DepartmentOfIntelligence.InfiltrationRemainingTurns(this.Spy);
+                            int remainingTurns = DepartmentOfIntelligence.InfiltrationRemainingTurns(this.Spy);
                             // Plural text is chosen only above one turn, so 0 and 1 both use the
                             // single-turn format.
-                            if (num2 > 1)
+                            if (remainingTurns > 1)
                             {
-                                this.InfiltrationStatus.Text = string.Format(AgeLocalizer.Instance.LocalizeString("%EspionageInfiltratingStatusPluralFormat"), num2);
+                                this.InfiltrationStatus.Text = string.Format(AgeLocalizer.Instance.LocalizeString("%EspionageInfiltratingStatusPluralFormat"), remainingTurns);
                             }
                             else
                             {
-                                this.InfiltrationStatus.Text = string.Format(AgeLocalizer.Instance.LocalizeString("%EspionageInfiltratingStatusSingleFormat"), num2);
+                                this.InfiltrationStatus.Text = string.Format(AgeLocalizer.Instance.LocalizeString("%EspionageInfiltratingStatusSingleFormat"), remainingTurns);
                             }
                         }
                     }
@@ -172,17 +172,17 @@ public class SpyCard : MonoBehaviour
                         this.HeroCard.HeroToggle.AgeTransform.Enable = true;
                         this.InfiltrationStatus.AgeTransform.Visible = false;
                         this.currentInfiltrationLevel = 0;
-                        int num4;
+                        int infiltrationLevelCount;
                         // The second output is the number of level slots to draw; the first is how
                         // many of them count as mastered.
-                        this.departmentOfIntelligence.GetHeroinfiltrationLevel(Spy, out this.currentInfiltrationLevel, out num4);
+                        this.departmentOfIntelligence.GetHeroinfiltrationLevel(Spy, out this.currentInfiltrationLevel, out infiltrationLevelCount);
                         this.infiltrationsList.Clear();
-                        int num3;
+                        int level;
                         // Fills the list with indices 0 to count-1, e.g. 3 gives 0, 1, 2, one per
                         // table row.
-                        for (num3 = 0; num3 < num4; num3++)
+                        for (level = 0; level < infiltrationLevelCount; level++)
                         {
-                            this.infiltrationsList.Add(num3);
+                            this.infiltrationsList.Add(level);
                         }
 
                         // Width is reset before reserving children so ArrangeChildren recomputes
@@ -192,7 +192,7 @@ public class SpyCard : MonoBehaviour
                         this.InfiltrationLevelTable.RefreshChildrenIList<int>(this.infiltrationsList, this.refreshChildrenIListDelegate, true, false);
                         this.InfiltrationLevelTable.ArrangeChildren();
                         this.InfiltrationSeniorityValue.Text = spiedGarrison.GetPropertyValue(SimulationProperties.Seniority).ToString();
-                        int heroNumberOfTurnBeforeInfiltrationLevel = agency.GetHeroNumberOfTurnBeforeInfiltrationLevel(this.Spy);
+                        int heroNumberOfTurnBeforeInfiltrationLevel = intelligence.GetHeroNumberOfTurnBeforeInfiltrationLevel(this.Spy);
                         if (heroNumberOfTurnBeforeInfiltrationLevel > 1)
                         {
                             // int.MaxValue means no next level is reachable, so the text is left
@@ -268,22 +268,22 @@ public class SpyCard : MonoBehaviour
     /// </summary>
     private void OnInspectCityCB(GameObject obj)
     {
-        DepartmentOfIntelligence agency = this.Owner.GetAgency<DepartmentOfIntelligence>();
+        DepartmentOfIntelligence intelligence = this.Owner.GetAgency<DepartmentOfIntelligence>();
         InfiltrationProcessus.InfiltrationState infiltrationState;
         IGarrison garrison = null;
-        if (agency.TryGetGarrisonForSpy(this.Spy, out garrison, out infiltrationState) && garrison != null)
+        if (intelligence.TryGetGarrisonForSpy(this.Spy, out garrison, out infiltrationState) && garrison != null)
         {
-            City item = garrison as City;
+            City city = garrison as City;
             if (!(GuiScreen.CurrentScreen is GameWorldScreen))
             {
-                IGuiService service = Services.GetService<IGuiService>();
-                (service.GetGuiPanel<GameWorldScreen>()).Show(new object[0]);
+                IGuiService guiService = Services.GetService<IGuiService>();
+                (guiService.GetGuiPanel<GameWorldScreen>()).Show(new object[0]);
             }
 
-            IViewService service2 = Services.GetService<IViewService>();
-            if (service2 != null)
+            IViewService viewService = Services.GetService<IViewService>();
+            if (viewService != null)
             {
-                service2.SelectAndCenter(item, true);
+                viewService.SelectAndCenter(city, true);
             }
         }
     }
@@ -294,33 +294,33 @@ public class SpyCard : MonoBehaviour
     /// </summary>
     private void RefreshChild(AgeTransform tableitem, int infiltrationLevel, int index)
     {
-        InfiltrationLevel component = tableitem.GetComponent<InfiltrationLevel>();
-        if (component != null)
+        InfiltrationLevel infiltrationLevelItem = tableitem.GetComponent<InfiltrationLevel>();
+        if (infiltrationLevelItem != null)
         {
             if (this.currentInfiltrationLevel > infiltrationLevel)
             {
-                component.Background.TintColor = this.MasteredLevelColor;
-                component.Rank.TintColor = Color.black;
+                infiltrationLevelItem.Background.TintColor = this.MasteredLevelColor;
+                infiltrationLevelItem.Rank.TintColor = Color.black;
             }
             else
             {
-                component.Background.TintColor = this.UnmasteredLevelColor;
-                component.Rank.TintColor = Color.white;
+                infiltrationLevelItem.Background.TintColor = this.UnmasteredLevelColor;
+                infiltrationLevelItem.Rank.TintColor = Color.white;
             }
 
-            component.Rank.Text = GuiFormater.FormatGui(infiltrationLevel + 1);
+            infiltrationLevelItem.Rank.Text = GuiFormater.FormatGui(infiltrationLevel + 1);
         }
     }
 
     private void OnDoubleClickCB(GameObject control)
     {
-        IGuiService service = Services.GetService<IGuiService>();
-        IGuiPanelHelper guiPanelHelper = service.GuiPanelHelper;
+        IGuiService guiService = Services.GetService<IGuiService>();
+        IGuiPanelHelper guiPanelHelper = guiService.GuiPanelHelper;
         Diagnostics.Assert(guiPanelHelper != null, "Unable to access GuiPanelHelper");
         // A spy in an encounter or captured opens the inspection panel read-only.
         if ((this.Spy.Garrison != null && this.Spy.Garrison.IsInEncounter) || DepartmentOfEducation.IsCaptured(this.Spy))
         {
-            (service.GetGuiPanel<HeroInspectionModalPanel>()).Show(new object[]
+            (guiService.GetGuiPanel<HeroInspectionModalPanel>()).Show(new object[]
             {
                 this.Spy,
                 "readonly"
@@ -328,7 +328,7 @@ public class SpyCard : MonoBehaviour
             return;
         }
 
-        (service.GetGuiPanel<HeroInspectionModalPanel>()).Show(new object[]
+        (guiService.GetGuiPanel<HeroInspectionModalPanel>()).Show(new object[]
         {
             this.Spy
         });
