@@ -13,8 +13,8 @@ public class StrategicInputAgent_TechnologicDelay : StrategicInputAgent
 	public override void ComputeInitialValue()
 	{
 		base.ComputeInitialValue();
-		float num = 0f;
-		float num2 = 0f;
+		float ownTechnologyCount = 0f;
+		float bestRivalTechnologyCount = 0f;
 		for (int i = 0; i < game.Empires.Length; i++)
 		{
 			// Only major empires are compared; the rival count is the highest among the others.
@@ -22,44 +22,44 @@ public class StrategicInputAgent_TechnologicDelay : StrategicInputAgent
 			{
 				continue;
 			}
-			float propertyValue = ((SimulationObjectWrapper)game.Empires[i]).GetPropertyValue("UnlockedTechnologyCount");
+			float technologyCount = ((SimulationObjectWrapper)game.Empires[i]).GetPropertyValue("UnlockedTechnologyCount");
 			if (i == empire.Index)
 			{
-				num = propertyValue;
+				ownTechnologyCount = technologyCount;
 			}
-			else if (num2 < propertyValue)
+			else if (bestRivalTechnologyCount < technologyCount)
 			{
-				num2 = propertyValue;
+				bestRivalTechnologyCount = technologyCount;
 			}
 		}
 		// Below 5 unlocked technologies the value is a flat 0.3, whoever the rivals are.
-		if (num < 5f)
+		if (ownTechnologyCount < 5f)
 		{
 			base.InitialValue = 0.3f;
 			return;
 		}
 		// Ahead maps below 0.5, e.g. 12 vs 8: ratio 1.5, 0.5 * (1 - 0.75) = 0.125. A ratio of 2,
 		// or no rival technologies, gives 0.
-		if (num > num2)
+		if (ownTechnologyCount > bestRivalTechnologyCount)
 		{
-			float num3 = 2f;
-			if (num2 > 0f)
+			float leadRatio = 2f;
+			if (bestRivalTechnologyCount > 0f)
 			{
-				num3 = num / num2;
+				leadRatio = ownTechnologyCount / bestRivalTechnologyCount;
 			}
-			base.InitialValue = num3 / 2f;
+			base.InitialValue = leadRatio / 2f;
 			base.InitialValue = 0.5f * (1f - base.InitialValue);
 		}
 		else
 		{
 			// Level or behind maps above 0.5: equal counts give 0.5 * (1 + 1 / 1.5) ≈ 0.83, and 10
 			// vs 15 gives 1.0.
-			float num4 = 1.5f;
-			if (num > 0f)
+			float lagRatio = 1.5f;
+			if (ownTechnologyCount > 0f)
 			{
-				num4 = num2 / num;
+				lagRatio = bestRivalTechnologyCount / ownTechnologyCount;
 			}
-			base.InitialValue = num4 / 1.5f;
+			base.InitialValue = lagRatio / 1.5f;
 			base.InitialValue = 0.5f * (1f + base.InitialValue);
 		}
 	}
@@ -74,8 +74,8 @@ public class StrategicInputAgent_TechnologicDelay : StrategicInputAgent
 		}
 		else
 		{
-			IGameService service = Services.GetService<IGameService>();
-			game = service.Game as Game;
+			IGameService gameService = Services.GetService<IGameService>();
+			game = gameService.Game as Game;
 		}
 	}
 }
