@@ -160,9 +160,9 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
         }
         else
         {
-          Unit[] unitArray = parameters[2] as Unit[];
+          Unit[] transferedUnits = parameters[2] as Unit[];
 
-          this.TransferedUnitGuids = new GameEntityGUID[unitArray.Length];
+          this.TransferedUnitGuids = new GameEntityGUID[transferedUnits.Length];
           this.NewUnitSlotCount = 0;
           // Seeded with MaxValue so the loop keeps the slowest unit's value: ratios 1.0 and 0.5
           // give 0.5. An empty array leaves MaxValue and zero slots.
@@ -173,31 +173,31 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
 
           PathfindingMovementCapacity movementCapacities = PathfindingMovementCapacity.All;
 
-          for (int index = 0; index < unitArray.Length; ++index)
+          for (int index = 0; index < transferedUnits.Length; ++index)
           {
-            this.TransferedUnitGuids[index] = unitArray[index].GUID;
+            this.TransferedUnitGuids[index] = transferedUnits[index].GUID;
             // Slots add up: two 1-slot units and one 2-slot unit need 4 free slots at the target.
-            this.NewUnitSlotCount += (int)unitArray[index].GetPropertyValue(SimulationProperties.UnitSlotCount);
+            this.NewUnitSlotCount += (int)transferedUnits[index].GetPropertyValue(SimulationProperties.UnitSlotCount);
 
-            float propertyValue1 = unitArray[index].GetPropertyValue(SimulationProperties.MovementRatio);
-            if ( propertyValue1 < this.movementRatio )
-              this.movementRatio = propertyValue1;
+            float unitMovementRatio = transferedUnits[index].GetPropertyValue(SimulationProperties.MovementRatio);
+            if ( unitMovementRatio < this.movementRatio )
+              this.movementRatio = unitMovementRatio;
 
-            float propertyValue2 = unitArray[index].GetPropertyValue(SimulationProperties.MaximumMovement);
-            if ( propertyValue2 < this.maximumMovement )
-              this.maximumMovement = propertyValue2;
+            float unitMaximumMovement = transferedUnits[index].GetPropertyValue(SimulationProperties.MaximumMovement);
+            if ( unitMaximumMovement < this.maximumMovement )
+              this.maximumMovement = unitMaximumMovement;
 
-            float propertyValue3 = unitArray[index].GetPropertyValue(SimulationProperties.MaximumMovementOnLand);
-            if ( propertyValue3 < this.maximumMovementOnLand )
-              this.maximumMovementOnLand = propertyValue3;
+            float unitMaximumMovementOnLand = transferedUnits[index].GetPropertyValue(SimulationProperties.MaximumMovementOnLand);
+            if ( unitMaximumMovementOnLand < this.maximumMovementOnLand )
+              this.maximumMovementOnLand = unitMaximumMovementOnLand;
 
-            float propertyValue4 = unitArray[index].GetPropertyValue(SimulationProperties.MaximumMovementOnWater);
-            if ( propertyValue4 < this.maximumMovementOnWater )
-              this.maximumMovementOnWater = propertyValue4;
+            float unitMaximumMovementOnWater = transferedUnits[index].GetPropertyValue(SimulationProperties.MaximumMovementOnWater);
+            if ( unitMaximumMovementOnWater < this.maximumMovementOnWater )
+              this.maximumMovementOnWater = unitMaximumMovementOnWater;
 
             // Starting from All, the AND keeps only capacities every unit has, so a tile counts as
             // passable only if the whole group can enter it.
-            movementCapacities &= unitArray[index].GenerateContext().MovementCapacities;
+            movementCapacities &= transferedUnits[index].GenerateContext().MovementCapacities;
           }
 
           this.pathfindingContext = new PathfindingContext(this.Source.GUID, this.Source.Empire, movementCapacities);
@@ -252,9 +252,9 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
       // Created once and reused on later activations.
       if (this.Cursor == (UnityEngine.Object)null)
       {
-        GameObject gameObject = this.WorldEntityMappingService.Instantiate((IGameEntity)null, "TransferUnitsPlacementCursor", (InterpreterContext)null);
-        if ((UnityEngine.Object) gameObject != (UnityEngine.Object) null)
-          this.Cursor = gameObject;
+        GameObject cursorObject = this.WorldEntityMappingService.Instantiate((IGameEntity)null, "TransferUnitsPlacementCursor", (InterpreterContext)null);
+        if ((UnityEngine.Object) cursorObject != (UnityEngine.Object) null)
+          this.Cursor = cursorObject;
       }
 
       if ((UnityEngine.Object) this.Cursor != (UnityEngine.Object) null)
@@ -263,8 +263,8 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
         this.Cursor.transform.parent = worldPatch.RootedTransform;
         this.Cursor.transform.localPosition = Vector3.zero;
         this.Cursor.transform.localRotation = Quaternion.identity;
-        Vector3 vector3 = this.GlobalPositionningService.Get3DPosition(this.SourcePosition);
-        this.Cursor.transform.position = vector3;
+        Vector3 cursorPosition = this.GlobalPositionningService.Get3DPosition(this.SourcePosition);
+        this.Cursor.transform.position = cursorPosition;
         // Stays hidden until OnHighlightChanged finds a highlighted target.
         this.Cursor.SetActive(false);
       }
@@ -279,8 +279,8 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
       case MouseButton.Left:
         if ((UnityEngine.Object) this.HighlightedCursorTarget != (UnityEngine.Object) null)
         {
-          IPlayerControllerRepositoryService service = GameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
-          if (service != null)
+          IPlayerControllerRepositoryService playerControllerRepositoryService = GameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+          if (playerControllerRepositoryService != null)
           {
             // A tile holding a listed garrison gets a join or hero assignment; any other
             // highlighted tile gets a new army.
@@ -291,19 +291,19 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
               if (this.isHeroTransfer)
               {
                 // In hero mode the only GUID is the hero's.
-                OrderChangeHeroAssignment hero = new OrderChangeHeroAssignment(this.Source.Empire.Index, this.TransferedUnitGuids[0], garrison.GUID);
-                service.ActivePlayerController.PostOrder((Order) hero);
+                OrderChangeHeroAssignment heroOrder = new OrderChangeHeroAssignment(this.Source.Empire.Index, this.TransferedUnitGuids[0], garrison.GUID);
+                playerControllerRepositoryService.ActivePlayerController.PostOrder((Order) heroOrder);
               }
               else
               {
-                OrderTransferUnits units = new OrderTransferUnits(this.Source.Empire.Index, this.Source.GUID, garrison.GUID, this.TransferedUnitGuids, false);
-                service.ActivePlayerController.PostOrder((Order) units);
+                OrderTransferUnits transferOrder = new OrderTransferUnits(this.Source.Empire.Index, this.Source.GUID, garrison.GUID, this.TransferedUnitGuids, false);
+                playerControllerRepositoryService.ActivePlayerController.PostOrder((Order) transferOrder);
               }
             }
             else
             {
-              OrderTransferGarrisonToNewArmy army = new OrderTransferGarrisonToNewArmy(this.Source.Empire.Index, this.Source.GUID, this.TransferedUnitGuids, worldPosition, StaticString.Empty, false);
-              service.ActivePlayerController.PostOrder((Order) army);
+              OrderTransferGarrisonToNewArmy newArmyOrder = new OrderTransferGarrisonToNewArmy(this.Source.Empire.Index, this.Source.GUID, this.TransferedUnitGuids, worldPosition, StaticString.Empty, false);
+              playerControllerRepositoryService.ActivePlayerController.PostOrder((Order) newArmyOrder);
             }
           }
           // The cursor closes after one order, and a left click on nothing closes it too; other
@@ -330,7 +330,7 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
   protected virtual void OnCursorDeactivate()
   {
     this.DestroyHighlights();
-    this.pathfindingContext = (PathfindingContext) null;
+    this.pathfindingContext = null;
     if (this.Cursor != (UnityEngine.Object)null)
       this.Cursor.SetActive(false);
     // A zero ratio makes IsTransferable reject every tile until the next activation.
@@ -339,7 +339,7 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
     if (this.Army != null)
       this.Army.EncounterChange -= new EventHandler<EventArgs>(this.Army_EncounterChange);
     // Cleared only after unsubscribing, so the handler is removed from the army it was added to.
-    this.Army = (Army) null;
+    this.Army = null;
   }
 
   protected override void OnHighlightChanged(Cyrotor.Unity.View.CursorTarget[] cursorTargets, List<Cyrotor.Unity.View.CursorTarget> highlightedCursorTarget)
@@ -349,7 +349,7 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
       this.Cursor.SetActive(false);
     // State is reset on every change; only the first highlighted target is kept.
     this.RemoveMouseCursorKeyIFN((StaticString) "ArmyActionValid");
-    this.HighlightedCursorTarget = (CursorTarget) null;
+    this.HighlightedCursorTarget = null;
     for (int index = 0; index < cursorTargets.Length; ++index)
     {
       if (cursorTargets[index].Highlighted)
@@ -359,9 +359,9 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
           this.Cursor.SetActive(true);
           this.AddMouseCursorKey((StaticString) "ArmyActionValid");
           // Points the arrow from the source tile toward the hovered destination.
-          Vector3 vector3 = cursorTargets[index].transform.position - this.Cursor.transform.position;
-          vector3.Normalize();
-          this.Cursor.transform.forward = vector3;
+          Vector3 direction = cursorTargets[index].transform.position - this.Cursor.transform.position;
+          direction.Normalize();
+          this.Cursor.transform.forward = direction;
         }
         this.HighlightedCursorTarget = cursorTargets[index];
         break;
@@ -392,7 +392,7 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
     // One unit with a zero ratio makes the whole group unable to move.
     if ((double) this.movementRatio == 0.0)
       return false;
-    bool flag = false;
+    bool canTransfer = false;
 
     if (this.WorldPositionningService.GetDistance(this.SourcePosition, worldPosition) == 1 && this.PathfindingService.IsTilePassable(worldPosition, (IPathfindingContextProvider) this.pathfindingContext, (PathfindingFlags) 0, (PathfindingWorldContext) null) && this.PathfindingService.IsTransitionPassable(this.SourcePosition, worldPosition, (IPathfindingContextProvider) this.pathfindingContext, (PathfindingFlags) 0, (PathfindingWorldContext) null))
     {
@@ -401,19 +401,19 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
         IGarrison garrison = this.garrisonByWorldPosition[worldPosition];
         // Combined slots must fit: 3 new plus 4 present with a maximum of 7 is accepted, with a
         // maximum of 6 it is not.
-        flag = this.NewUnitSlotCount + garrison.CurrentUnitSlot <= garrison.MaximumUnitSlot;
+        canTransfer = this.NewUnitSlotCount + garrison.CurrentUnitSlot <= garrison.MaximumUnitSlot;
         if (!this.allowArmy && garrison is Army)
-          flag = false;
+          canTransfer = false;
         if (!this.allowCity && garrison is City)
-          flag = false;
+          canTransfer = false;
         // A garrison that already has a hero cannot take another.
         if (this.isHeroTransfer && garrison.Hero != null)
-          flag = false;
+          canTransfer = false;
       }
       else if (this.TransferedUnitGuids.Length < this.Source.StandardUnits.Count || this.isHeroTransfer)
-        flag = this.allowTerrain && this.PathfindingService.IsTileStopable(worldPosition, (IPathfindingContextProvider) this.pathfindingContext, (PathfindingFlags) 0, (PathfindingWorldContext) null);
+        canTransfer = this.allowTerrain && this.PathfindingService.IsTileStopable(worldPosition, (IPathfindingContextProvider) this.pathfindingContext, (PathfindingFlags) 0, (PathfindingWorldContext) null);
     }
-    return flag;
+    return canTransfer;
   }
 
   /// <summary>
@@ -470,22 +470,22 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
   {
     if ((UnityEngine.Object) this.gameObjects[index] == (UnityEngine.Object) null)
     {
-      GameObject gameObject = this.WorldEntityMappingService.Instantiate((IGameEntity) null, "TransferUnitsPlacementCursor.Destination", (InterpreterContext)null);
+      GameObject targetObject = this.WorldEntityMappingService.Instantiate((IGameEntity) null, "TransferUnitsPlacementCursor.Destination", (InterpreterContext)null);
       // If instantiation fails, that tile simply gets no highlight.
-      if ((UnityEngine.Object) gameObject == (UnityEngine.Object) null)
+      if ((UnityEngine.Object) targetObject == (UnityEngine.Object) null)
         return;
-      this.gameObjects[index] = gameObject;
+      this.gameObjects[index] = targetObject;
     }
 
     WorldPatch worldPatch = this.GlobalPositionningService.GetWorldPatch(worldPosition);
-    Vector3 vector3 = this.GlobalPositionningService.Get3DPosition(worldPosition);
+    Vector3 targetPosition = this.GlobalPositionningService.Get3DPosition(worldPosition);
 
     // Parent first, then the world position, so the final placement is set in world space under
     // the patch.
     this.gameObjects[index].transform.parent = worldPatch.RootedTransform;
     this.gameObjects[index].transform.localPosition = Vector3.zero;
     this.gameObjects[index].transform.localRotation = Quaternion.identity;
-    this.gameObjects[index].transform.position = vector3;
+    this.gameObjects[index].transform.position = targetPosition;
 
     this.gameObjects[index].SetActive(true);
   }
