@@ -43,19 +43,19 @@ public class UnitActionMoveInstruction : UnitActionInstruction
 
 	public override string ToString()
 	{
-		string text = string.Empty;
+		string pathText = string.Empty;
 		if (this.Path != null)
 		{
 			for (int i = 0; i < this.Path.Length; i++)
 			{
 				WorldPosition worldPosition = this.Path[i];
-				text += worldPosition.ToString();
-				text += ((i >= this.Path.Length - 1) ? string.Empty : "->");
+				pathText += worldPosition.ToString();
+				pathText += ((i >= this.Path.Length - 1) ? string.Empty : "->");
 			}
 		}
-		string text2 = string.Format("                {0}: {1}: {2}", this.Type, text, this.FinalOrientation);
-		text2 += base.ToString();
-		return text2;
+		string result = string.Format("                {0}: {1}: {2}", this.Type, pathText, this.FinalOrientation);
+		result += base.ToString();
+		return result;
 	}
 
 	public override void Unpack(BinaryReader reader)
@@ -63,9 +63,9 @@ public class UnitActionMoveInstruction : UnitActionInstruction
 		base.Unpack(reader);
 		this.FinalOrientation = (WorldOrientation)reader.ReadByte();
 		// Each cell is two Int16 values, hence a minimum element size of 4.
-		int num = UnitActionMoveInstruction.ReadCount(reader, 4);
-		this.Path = new WorldPosition[num];
-		for (int i = 0; i < num; i++)
+		int pathLength = UnitActionMoveInstruction.ReadCount(reader, 4);
+		this.Path = new WorldPosition[pathLength];
+		for (int i = 0; i < pathLength; i++)
 		{
 			short row = reader.ReadInt16();
 			short column = reader.ReadInt16();
