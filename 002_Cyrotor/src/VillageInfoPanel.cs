@@ -115,11 +115,11 @@ public class VillageInfoPanel : GuiPanel
                 if (resourceDefinition.ResourceType == ResourceDefinition.Type.Strategic || resourceDefinition.ResourceType == ResourceDefinition.Type.Luxury)
                 {
                     // Only the first location definition of each resource is read.
-                    float propertyValue = village.PointOfInterest.GetPropertyValue(resourceDefinition.ResourceLocationDefinitions[0].NetResourcePropertyName);
-                    if (propertyValue > 0f)
+                    float netResourceValue = village.PointOfInterest.GetPropertyValue(resourceDefinition.ResourceLocationDefinitions[0].NetResourcePropertyName);
+                    if (netResourceValue > 0f)
                     {
                         resourceDefinitions.Add(resourceDefinition);
-                        values.Add(propertyValue);
+                        values.Add(netResourceValue);
                     }
                 }
             }
@@ -195,20 +195,20 @@ public class VillageInfoPanel : GuiPanel
                     {
                         // The tooltip is looked up on the row, not on the child, so it is set once
                         // per child until the symbol is found.
-                        AgeTooltip component = ageTransform.GetComponent<AgeTooltip>();
-                        if (component != null)
+                        AgeTooltip tooltip = ageTransform.GetComponent<AgeTooltip>();
+                        if (tooltip != null)
                         {
-                            component.Class = "Simple";
-                            component.Content = extendedGuiElement.Description;
+                            tooltip.Class = "Simple";
+                            tooltip.Content = extendedGuiElement.Description;
                         }
-                        AgeTransform ageTransform2 = ageTransform.GetChildren()[j];
-                        if (ageTransform2.name == "1Symbol")
+                        AgeTransform child = ageTransform.GetChildren()[j];
+                        if (child.name == "1Symbol")
                         {
                             Texture2D image;
                             if (base.GuiService.GuiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Small, out image))
                             {
-                                ageTransform2.GetComponent<AgePrimitiveImage>().Image = image;
-                                ageTransform2.GetComponent<AgePrimitiveImage>().TintColor = extendedGuiElement.Color;
+                                child.GetComponent<AgePrimitiveImage>().Image = image;
+                                child.GetComponent<AgePrimitiveImage>().TintColor = extendedGuiElement.Color;
                             }
                             break;
                         }
@@ -319,8 +319,8 @@ public class VillageInfoPanel : GuiPanel
             {
                 this.valuesFIDS[i].AgeTransform.Alpha = 1f;
                 this.valuesFIDS[i].AgeTransform.ResetAllModifiers(true, false);
-                float propertyValue = this.Village.PointOfInterest.GetPropertyValue(this.typesFIDS[i]);
-                this.valuesFIDS[i].Text = GuiFormater.FormatGui(propertyValue, false, false, false, 0);
+                float fidsValue = this.Village.PointOfInterest.GetPropertyValue(this.typesFIDS[i]);
+                this.valuesFIDS[i].Text = GuiFormater.FormatGui(fidsValue, false, false, false, 0);
             }
         }
     }
@@ -447,13 +447,13 @@ public class VillageInfoPanel : GuiPanel
 
     private void UpdateResource(AgeTransform tableitem, ResourceDefinition resourcePoint, int index)
     {
-        ResourceLeech component = tableitem.GetComponent<ResourceLeech>();
-        if (component != null)
+        ResourceLeech resourceLeech = tableitem.GetComponent<ResourceLeech>();
+        if (resourceLeech != null)
         {
             // The index must match the list order built by RefreshResources, so both lists must be
             // filled before the table rows are refreshed.
-            component.RefreshContent(this.leechedResourceDefinitions[index], this.leechedResourceValues[index], this.Village.Converter);
-            component.AgeTransform.AgeTooltip.Anchor = this.ResourcesTable;
+            resourceLeech.RefreshContent(this.leechedResourceDefinitions[index], this.leechedResourceValues[index], this.Village.Converter);
+            resourceLeech.AgeTransform.AgeTooltip.Anchor = this.ResourcesTable;
         }
     }
 
