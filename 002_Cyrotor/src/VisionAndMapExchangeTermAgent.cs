@@ -27,13 +27,13 @@ public class VisionAndMapExchangeTermAgent : DiplomaticTermAgent
 	protected override void ComputeValue()
 	{
 		base.ComputeValue();
-		float num = this.ComputeHeuristicBaseValue();
+		float heuristicValue = this.ComputeHeuristicBaseValue();
 		// Without any active map or vision exchange, vision chaos lowers the score.
 		if (!base.DiplomaticRelation.HasActiveAbility(DiplomaticAbilityDefinition.MapExchange) && !base.DiplomaticRelation.HasActiveAbility(DiplomaticAbilityDefinition.VisionExchange))
 		{
-			num -= 0.2f * base.DiplomaticRelation.VisionChaosScore;
+			heuristicValue -= 0.2f * base.DiplomaticRelation.VisionChaosScore;
 		}
-		this.Value = Mathf.Clamp01(num);
+		this.Value = Mathf.Clamp01(heuristicValue);
 	}
 
 	private float ComputeHeuristicBaseValue()
@@ -44,19 +44,19 @@ public class VisionAndMapExchangeTermAgent : DiplomaticTermAgent
 		{
 			return 0f;
 		}
-		float num = 0f;
+		float baseValue = 0f;
 		float valueFromAttitude = this.GetValueFromAttitude();
-		num += valueFromAttitude;
-		IWorldAtlasAIHelper service = AIScheduler.Services.GetService<IWorldAtlasAIHelper>();
-		float worldExplorationRatio = service.GetWorldExplorationRatio(base.Empire);
-		float worldExplorationRatio2 = service.GetWorldExplorationRatio(base.EmpireWhichReceives);
+		baseValue += valueFromAttitude;
+		IWorldAtlasAIHelper worldAtlasHelper = AIScheduler.Services.GetService<IWorldAtlasAIHelper>();
+		float ownExplorationRatio = worldAtlasHelper.GetWorldExplorationRatio(base.Empire);
+		float receiverExplorationRatio = worldAtlasHelper.GetWorldExplorationRatio(base.EmpireWhichReceives);
 		// Receiver's exploration ratio over this empire's, minus one, each floored at 0.1 so a
 		// zero ratio cannot divide by zero. Example: 0.6 against 0.3 gives 1.0, the full
 		// explorationLeadBonus of 35.
-		float num3 = Mathf.Max(0.1f, worldExplorationRatio2) / Mathf.Max(0.1f, worldExplorationRatio) - 1f;
-		num += this.explorationLeadBonus * Mathf.Clamp(num3, -1f, 1f);
-		num *= this.multiplier;
-		return num /= 100f;
+		float explorationLead = Mathf.Max(0.1f, receiverExplorationRatio) / Mathf.Max(0.1f, ownExplorationRatio) - 1f;
+		baseValue += this.explorationLeadBonus * Mathf.Clamp(explorationLead, -1f, 1f);
+		baseValue *= this.multiplier;
+		return baseValue /= 100f;
 	}
 
 	[InfluencedByPersonality]
