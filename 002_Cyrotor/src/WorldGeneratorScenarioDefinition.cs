@@ -53,14 +53,14 @@ public class WorldGeneratorScenarioDefinition : DatatableElement, IDatatableElem
 			return true;
 		}
 		database.Clear();
-		IDatabase<OptionDefinition> database2 = Databases.GetDatabase<OptionDefinition>(false);
-		if (database2 != null)
+		IDatabase<OptionDefinition> optionDatabase = Databases.GetDatabase<OptionDefinition>(false);
+		if (optionDatabase != null)
 		{
-			List<WorldGeneratorOptionDefinition> list = database2.Where((OptionDefinition option) => option is WorldGeneratorOptionDefinition).Cast<WorldGeneratorOptionDefinition>().ToList();
+			List<WorldGeneratorOptionDefinition> list = optionDatabase.Where((OptionDefinition option) => option is WorldGeneratorOptionDefinition).Cast<WorldGeneratorOptionDefinition>().ToList();
 			for (int i = 0; i < list.Count; i++)
 			{
-				WorldGeneratorOptionDefinition value = list[i];
-				database.Add(value);
+				WorldGeneratorOptionDefinition optionDefinition = list[i];
+				database.Add(optionDefinition);
 			}
 		}
 		Current = null;
@@ -72,10 +72,10 @@ public class WorldGeneratorScenarioDefinition : DatatableElement, IDatatableElem
 		if (!StaticString.IsNullOrEmpty(name))
 		{
 			IDatabase<WorldGeneratorScenarioDefinition> database = Databases.GetDatabase<WorldGeneratorScenarioDefinition>(false);
-			WorldGeneratorScenarioDefinition value;
-			if (database != null && database.TryGetValue(name, out value))
+			WorldGeneratorScenarioDefinition scenario;
+			if (database != null && database.TryGetValue(name, out scenario))
 			{
-				return Select(value);
+				return Select(scenario);
 			}
 		}
 		return false;
@@ -97,8 +97,8 @@ public class WorldGeneratorScenarioDefinition : DatatableElement, IDatatableElem
 		{
 			for (int i = 0; i < scenario.WorldGeneratorOptionDefinitions.Length; i++)
 			{
-				WorldGeneratorOptionDefinition value = scenario.WorldGeneratorOptionDefinitions[i];
-				database.Add(value);
+				WorldGeneratorOptionDefinition optionDefinition = scenario.WorldGeneratorOptionDefinitions[i];
+				database.Add(optionDefinition);
 			}
 		}
 		Current = scenario;
