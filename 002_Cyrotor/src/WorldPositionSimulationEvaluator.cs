@@ -213,8 +213,8 @@ public class WorldPositionSimulationEvaluator : GameAncillary, IWorldPositionSim
 						if (noDistrictFound)
 						{
 							this.districtProxy.RemoveAllDescriptors_ModifierForwardType_ChildrenOnly();
-							DepartmentOfTheInterior agency = this.currentActiveEmpire.GetAgency<DepartmentOfTheInterior>();
-							DepartmentOfTheInterior.ApplyDistrictProxyDescriptors(this.currentActiveEmpire, this.districtProxy, worldPositions[positionIndex], DistrictType.Exploitation, true, agency.ShowTerraformFIDSI);
+							DepartmentOfTheInterior activeEmpireInterior = this.currentActiveEmpire.GetAgency<DepartmentOfTheInterior>();
+							DepartmentOfTheInterior.ApplyDistrictProxyDescriptors(this.currentActiveEmpire, this.districtProxy, worldPositions[positionIndex], DistrictType.Exploitation, true, activeEmpireInterior.ShowTerraformFIDSI);
 							simulationObject = this.districtProxy;
 						}
 					}
@@ -318,9 +318,9 @@ public class WorldPositionSimulationEvaluator : GameAncillary, IWorldPositionSim
 					// ocean, are zeroed explicitly. Stale values from an earlier call would
 					// otherwise remain in the caller's buffer.
 					int emptyOffset = i * this.resourceNames.Length;
-					for (int i2 = 0; i2 < this.resourceNames.Length; i2++)
+					for (int resourceIndex = 0; resourceIndex < this.resourceNames.Length; resourceIndex++)
 					{
-						resourceValues[emptyOffset + i2] = 0f;
+						resourceValues[emptyOffset + resourceIndex] = 0f;
 					}
 				}
 			}
