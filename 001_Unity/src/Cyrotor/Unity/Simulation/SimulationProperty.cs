@@ -677,9 +677,9 @@ namespace Cyrotor.Unity.Simulation
                 }
                 else
                 {
-                    float i;
-                    float.TryParse(value, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out i);
-                    this.MaxValue = i;
+                    float maxValue;
+                    float.TryParse(value, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out maxValue);
+                    this.MaxValue = maxValue;
                 }
             }
         }
