@@ -18,11 +18,11 @@ public class AICommanderMission_ScoutDefault : AICommanderMissionWithRequestArmy
 		get
 		{
 			Diagnostics.Assert(AIScheduler.Services != null);
-			IWorldAtlasAIHelper service = AIScheduler.Services.GetService<IWorldAtlasAIHelper>();
-			Diagnostics.Assert(service != null);
+			IWorldAtlasAIHelper worldAtlasAIHelper = AIScheduler.Services.GetService<IWorldAtlasAIHelper>();
+			Diagnostics.Assert(worldAtlasAIHelper != null);
 			if (this.Commander != null && this.RegionTarget != null && this.Commander.Empire != null)
 			{
-				return service.GetRegionExplorationRatio(this.Commander.Empire, this.RegionTarget);
+				return worldAtlasAIHelper.GetRegionExplorationRatio(this.Commander.Empire, this.RegionTarget);
 			}
 			// Reports 0 while the commander, its empire or the region is missing.
 			return 0f;
@@ -62,25 +62,25 @@ public class AICommanderMission_ScoutDefault : AICommanderMissionWithRequestArmy
 
 	public override void ReadXml(XmlReader reader)
 	{
-		int attribute = reader.GetAttribute<int>("RegionTargetIndex");
+		int regionTargetIndex = reader.GetAttribute<int>("RegionTargetIndex");
 		this.RegionTarget = null;
-		if (attribute > -1)
+		if (regionTargetIndex > -1)
 		{
-			IGameService service = Services.GetService<IGameService>();
-			Diagnostics.Assert(service != null);
-			Game game = service.Game as Game;
+			IGameService gameService = Services.GetService<IGameService>();
+			Diagnostics.Assert(gameService != null);
+			Game game = gameService.Game as Game;
 			World world = game.World;
-			this.RegionTarget = world.Regions[attribute];
+			this.RegionTarget = world.Regions[regionTargetIndex];
 			Diagnostics.Assert(this.RegionTarget != null);
 		}
-		int attribute2 = reader.GetAttribute<int>("EnemyEmpireIndex");
+		int enemyEmpireIndex = reader.GetAttribute<int>("EnemyEmpireIndex");
 		this.Enemy = null;
-		if (attribute2 >= 0)
+		if (enemyEmpireIndex >= 0)
 		{
-			IGameService service2 = Services.GetService<IGameService>();
-			Diagnostics.Assert(service2 != null);
-			Game game2 = service2.Game as Game;
-			this.Enemy = game2.Empires[attribute2];
+			IGameService gameService = Services.GetService<IGameService>();
+			Diagnostics.Assert(gameService != null);
+			Game game = gameService.Game as Game;
+			this.Enemy = game.Empires[enemyEmpireIndex];
 			Diagnostics.Assert(this.Enemy != null);
 		}
 		// Own attributes are read before the base class reads, matching the order WriteXml writes
@@ -139,20 +139,20 @@ public class AICommanderMission_ScoutDefault : AICommanderMissionWithRequestArmy
 		// Seeing the city ends the mission only while the enemy given here still owns it.
 		if (this.RegionTarget.City != null && this.RegionTarget.City.Empire == this.Enemy)
 		{
-			IGameService service = Services.GetService<IGameService>();
-			IVisibilityService service2 = service.Game.Services.GetService<IVisibilityService>();
-			Diagnostics.Assert(service2 != null);
-			if (service2.IsWorldPositionVisibleFor(this.RegionTarget.City.WorldPosition, this.Commander.Empire))
+			IGameService gameService = Services.GetService<IGameService>();
+			IVisibilityService visibilityService = gameService.Game.Services.GetService<IVisibilityService>();
+			Diagnostics.Assert(visibilityService != null);
+			if (visibilityService.IsWorldPositionVisibleFor(this.RegionTarget.City.WorldPosition, this.Commander.Empire))
 			{
 				return true;
 			}
 		}
 		Diagnostics.Assert(AIScheduler.Services != null);
-		IWorldAtlasAIHelper service3 = AIScheduler.Services.GetService<IWorldAtlasAIHelper>();
-		Diagnostics.Assert(service3 != null);
+		IWorldAtlasAIHelper worldAtlasAIHelper = AIScheduler.Services.GetService<IWorldAtlasAIHelper>();
+		Diagnostics.Assert(worldAtlasAIHelper != null);
 		// The region counts as explored at 95% or more, so a few hidden tiles do not keep the army
 		// busy.
-		return service3.IsRegionExplored(this.Commander.Empire, this.RegionTarget, 0.95f);
+		return worldAtlasAIHelper.IsRegionExplored(this.Commander.Empire, this.RegionTarget, 0.95f);
 	}
 
 	protected override void Running()
@@ -200,12 +200,12 @@ public class AICommanderMission_ScoutDefault : AICommanderMissionWithRequestArmy
 		Diagnostics.Assert(aidata != null);
 		Diagnostics.Assert(aidata.Army != null);
 		WorldPosition worldPosition = aidata.Army.WorldPosition;
-		WorldPosition worldPosition2;
-		if (this.TryGetNextUnknowPositioninRegion(worldPosition, out worldPosition2))
+		WorldPosition targetPosition;
+		if (this.TryGetNextUnknowPositioninRegion(worldPosition, out targetPosition))
 		{
-			List<object> list = new List<object>();
-			list.Add(worldPosition2);
-			if (this.TryCreateArmyMission("ScoutRegion", list))
+			List<object> missionParameters = new List<object>();
+			missionParameters.Add(targetPosition);
+			if (this.TryCreateArmyMission("ScoutRegion", missionParameters))
 			{
 				return true;
 			}
@@ -221,20 +221,20 @@ public class AICommanderMission_ScoutDefault : AICommanderMissionWithRequestArmy
 
 	private bool TryGetNextUnknowPositioninRegion(WorldPosition initialPosition, out WorldPosition toReach)
 	{
-		IGameService service = Services.GetService<IGameService>();
-		Diagnostics.Assert(service != null);
-		IPathfindingService service2 = service.Game.Services.GetService<IPathfindingService>();
-		Diagnostics.Assert(service2 != null);
+		IGameService gameService = Services.GetService<IGameService>();
+		Diagnostics.Assert(gameService != null);
+		IPathfindingService pathfindingService = gameService.Game.Services.GetService<IPathfindingService>();
+		Diagnostics.Assert(pathfindingService != null);
 		Diagnostics.Assert(AIScheduler.Services != null);
-		IWorldPositionEvaluationAIHelper service3 = AIScheduler.Services.GetService<IWorldPositionEvaluationAIHelper>();
-		Diagnostics.Assert(service3 != null);
-		IWorldAtlasAIHelper service4 = AIScheduler.Services.GetService<IWorldAtlasAIHelper>();
-		Diagnostics.Assert(service4 != null);
-		WorldPosition worldPosition = WorldPosition.Invalid;
+		IWorldPositionEvaluationAIHelper worldPositionEvaluationAIHelper = AIScheduler.Services.GetService<IWorldPositionEvaluationAIHelper>();
+		Diagnostics.Assert(worldPositionEvaluationAIHelper != null);
+		IWorldAtlasAIHelper worldAtlasAIHelper = AIScheduler.Services.GetService<IWorldAtlasAIHelper>();
+		Diagnostics.Assert(worldAtlasAIHelper != null);
+		WorldPosition farthestPosition = WorldPosition.Invalid;
 		// The target is the region position farthest from the army's current position; an Invalid
 		// result means no target.
-		service3.ComputeFarestPositionInList(this.RegionTarget.WorldPositions, initialPosition, out worldPosition);
-		toReach = worldPosition;
+		worldPositionEvaluationAIHelper.ComputeFarestPositionInList(this.RegionTarget.WorldPositions, initialPosition, out farthestPosition);
+		toReach = farthestPosition;
 		return toReach != WorldPosition.Invalid;
 	}
 }
