@@ -188,28 +188,28 @@ public class AIData_City : AIData_GameEntity, ICommanderMissionProvider
         // Sample size is ceil(limit * game speed). For example, 8 * 1.5 gives 12.
         this.MaturityAIData = new Cyrotor.Unity.AI.AIData(Mathf.CeilToInt(this.limitOfTurnForMaturity * this.City.Empire.GetPropertyValue(SimulationProperties.GameSpeedMultiplier)));
 
-        IGameService service2 = Cyrotor.Unity.Framework.Services.GetService<IGameService>();
-        Diagnostics.Assert(service2 != null);
+        IGameService gameService = Cyrotor.Unity.Framework.Services.GetService<IGameService>();
+        Diagnostics.Assert(gameService != null);
         // RunAIThread relies on the visibility service and the neighbour list.
-        this.visibilityService = service2.Game.Services.GetService<IVisibilityService>();
+        this.visibilityService = gameService.Game.Services.GetService<IVisibilityService>();
         this.NeighbourgRegions = new List<int>();
         // Only the -1 and -2 markers fall through. A saved turn is kept.
         if (this.FundationTurn >= 0)
         {
             return;
         }
-        IEndTurnService service = Cyrotor.Unity.Framework.Services.GetService<IEndTurnService>();
+        IEndTurnService endTurnService = Cyrotor.Unity.Framework.Services.GetService<IEndTurnService>();
         if (this.FundationTurn == -2)
         {
-            this.FundationTurn = service.Turn;
-            float propertyValue = this.City.GetPropertyValue(SimulationProperties.Population);
+            this.FundationTurn = endTurnService.Turn;
+            float population = this.City.GetPropertyValue(SimulationProperties.Population);
             // Estimated founding turn: five turns per population point, clamped at 0. For example,
             // turn 20 with population 3 gives 5.
-            this.FundationTurn = Mathf.Max(0, Mathf.CeilToInt((float)service.Turn - 5f * propertyValue));
+            this.FundationTurn = Mathf.Max(0, Mathf.CeilToInt((float)endTurnService.Turn - 5f * population));
         }
         else
         {
-            this.FundationTurn = service.Turn;
+            this.FundationTurn = endTurnService.Turn;
             this.CurrentExtensionOrientation = WorldOrientation.Undefined;
             this.NeighbourgRegions = new List<int>();
         }
@@ -271,52 +271,52 @@ public class AIData_City : AIData_GameEntity, ICommanderMissionProvider
 
         int maturityCount = 0;
         // compute maturity
-        DepartmentOfTheTreasury agency = this.City.Empire.GetAgency<DepartmentOfTheTreasury>();
-        float value = 0f;
+        DepartmentOfTheTreasury departmentOfTheTreasury = this.City.Empire.GetAgency<DepartmentOfTheTreasury>();
+        float production = 0f;
         // Fallback of 100 turns when production is unreadable or at most 1. That fails the test
         // unless limit * game speed exceeds 100.
-        float num2 = 100f;
-        if (agency.TryGetNetResourceValue(this.City, DepartmentOfTheTreasury.Resources.Production, out value, true) && (value > 1f))
+        float turnsToBuild = 100f;
+        if (departmentOfTheTreasury.TryGetNetResourceValue(this.City, DepartmentOfTheTreasury.Resources.Production, out production, true) && (production > 1f))
         {
             // Turns to build the costliest building. For example, cost 120 at 20 production is 6
             // turns.
-            num2 = this.HigherOfBuildingCost / value;
+            turnsToBuild = this.HigherOfBuildingCost / production;
         }
         bool res = false;
         float gameSpeed = this.City.Empire.GetPropertyValue(SimulationProperties.GameSpeedMultiplier);
-        if (num2 < this.productionTurnLimitForIndustrialMaturity * gameSpeed)
+        if (turnsToBuild < this.productionTurnLimitForIndustrialMaturity * gameSpeed)
         {
             maturityCount++;
             res = true;
         }
-        this.MaturityDebugger.Add(string.Format("Industry: {0}, NbOfTurn({1}) < limit({2}) * gameSpeed({3}), Production = {4}, HigherBuilding = {5}\n", new object[] { res, num2, this.productionTurnLimitForIndustrialMaturity, gameSpeed, value, this.HigherOfBuildingCost }));
+        this.MaturityDebugger.Add(string.Format("Industry: {0}, NbOfTurn({1}) < limit({2}) * gameSpeed({3}), Production = {4}, HigherBuilding = {5}\n", new object[] { res, turnsToBuild, this.productionTurnLimitForIndustrialMaturity, gameSpeed, production, this.HigherOfBuildingCost }));
 
-        DepartmentOfTheInterior agency2 = this.City.Empire.GetAgency<DepartmentOfTheInterior>();
+        DepartmentOfTheInterior departmentOfTheInterior = this.City.Empire.GetAgency<DepartmentOfTheInterior>();
         // The threshold grows with empire size: with 4 cities the city needs population 7 or more.
-        float pop = (float)this.populationFlatForPopulationMaturity + (float)agency2.Cities.Count;
-        float propertyValue = this.City.GetPropertyValue(SimulationProperties.Population);
-        res = propertyValue >= pop;
+        float populationLimit = (float)this.populationFlatForPopulationMaturity + (float)departmentOfTheInterior.Cities.Count;
+        float population = this.City.GetPropertyValue(SimulationProperties.Population);
+        res = population >= populationLimit;
         if (res)
         {
             maturityCount++;
         }
-        this.MaturityDebugger.Add(string.Format("Population: {0}, cityPop({1}) < limit({2}) + cityCount({3})\n", new object[] { res, propertyValue, this.populationFlatForPopulationMaturity, agency2.Cities.Count }));
+        this.MaturityDebugger.Add(string.Format("Population: {0}, cityPop({1}) < limit({2}) + cityCount({3})\n", new object[] { res, population, this.populationFlatForPopulationMaturity, departmentOfTheInterior.Cities.Count }));
 
-        float propertyValue2 = this.City.GetPropertyValue(SimulationProperties.NetCityApproval);
-        res = propertyValue2 > approvalLimitForApprovalMaturity;
+        float approval = this.City.GetPropertyValue(SimulationProperties.NetCityApproval);
+        res = approval > approvalLimitForApprovalMaturity;
         if (res)
         {
             maturityCount++;
         }
-        this.MaturityDebugger.Add(string.Format("Approval: {0}, cityApproval({1}) > limit({2})\n", res, propertyValue2, this.approvalLimitForApprovalMaturity));
+        this.MaturityDebugger.Add(string.Format("Approval: {0}, cityApproval({1}) > limit({2})\n", res, approval, this.approvalLimitForApprovalMaturity));
 
         Region region = this.City.Region;
         res = false;
         // Without a minor empire in the region, the pacification point is never scored.
         if (region.MinorEmpire != null)
         {
-            BarbarianCouncil agency3 = region.MinorEmpire.GetAgency<BarbarianCouncil>();
-            res = agency3.HasAllVillagesBeenPacified;
+            BarbarianCouncil barbarianCouncil = region.MinorEmpire.GetAgency<BarbarianCouncil>();
+            res = barbarianCouncil.HasAllVillagesBeenPacified;
 
             if (res)
             {
@@ -324,18 +324,18 @@ public class AIData_City : AIData_GameEntity, ICommanderMissionProvider
             }
         }
         this.MaturityDebugger.Add(string.Format("Pacification: {0}, All village has been pacified({1})\n", res, res));
-        res = this.IsMatureForResource(agency2.Cities.Count, this.numberOfCitiesForDustMaturity, SimulationProperties.NetCityMoney, SimulationProperties.NetCityMoney);
+        res = this.IsMatureForResource(departmentOfTheInterior.Cities.Count, this.numberOfCitiesForDustMaturity, SimulationProperties.NetCityMoney, SimulationProperties.NetCityMoney);
         if (res)
         {
             maturityCount++;
         }
 
-        if (this.IsMatureForResource(agency2.Cities.Count, this.numberOfCitiesForScienceMaturity, SimulationProperties.NetEmpireResearch, SimulationProperties.NetCityResearch))
+        if (this.IsMatureForResource(departmentOfTheInterior.Cities.Count, this.numberOfCitiesForScienceMaturity, SimulationProperties.NetEmpireResearch, SimulationProperties.NetCityResearch))
         {
             maturityCount++;
         }
 
-        if (this.IsMatureForResource(agency2.Cities.Count, this.numberOfCitiesForPrestigeMaturity, SimulationProperties.NetEmpirePoint, SimulationProperties.NetCityEmpirePoint))
+        if (this.IsMatureForResource(departmentOfTheInterior.Cities.Count, this.numberOfCitiesForPrestigeMaturity, SimulationProperties.NetEmpirePoint, SimulationProperties.NetCityEmpirePoint))
         {
             maturityCount++;
         }
@@ -386,18 +386,18 @@ public class AIData_City : AIData_GameEntity, ICommanderMissionProvider
 
     private void ComputeExtensionOrientation()
     {
-        IWorldPositionEvaluationAIHelper service = AIScheduler.Services.GetService<IWorldPositionEvaluationAIHelper>();
-        int[] array = new int[6];
-        service.ComputeCountByOrientation(this.City.WorldPosition, ref array);
+        IWorldPositionEvaluationAIHelper worldPositionEvaluationAIHelper = AIScheduler.Services.GetService<IWorldPositionEvaluationAIHelper>();
+        int[] countByOrientation = new int[6];
+        worldPositionEvaluationAIHelper.ComputeCountByOrientation(this.City.WorldPosition, ref countByOrientation);
 
         // Strict comparison: ties keep the lowest index. If every count is 0, the orientation is
         // left unchanged.
-        int num = 0;
-        for (int i = 0; i < array.Length; i++)
+        int highestCount = 0;
+        for (int i = 0; i < countByOrientation.Length; i++)
         {
-            if (num < array[i])
+            if (highestCount < countByOrientation[i])
             {
-                num = array[i];
+                highestCount = countByOrientation[i];
                 this.CurrentExtensionOrientation = (WorldOrientation)i;
             }
         }
