@@ -143,12 +143,12 @@ public class AILayer_CityAntiSpy : AILayer
 		// Compute city anti spy desire.
 		float antiSpyDesireRatio = 0f;
 		this.interpreterContext.Register("SpyPresenceProbability", entry.SpyPresenceProbability);
-		object obj = Interpreter.Execute(this.antiSpyDesireFormulaTokens, this.interpreterContext);
+		object formulaResult = Interpreter.Execute(this.antiSpyDesireFormulaTokens, this.interpreterContext);
 		// If the formula does not return a float, the ratio stays 0 and the boost registered below
 		// is 0.
-		if (obj is float)
+		if (formulaResult is float)
 		{
-			antiSpyDesireRatio = (float)obj;
+			antiSpyDesireRatio = (float)formulaResult;
 		}
 		else
 		{
