@@ -51,8 +51,8 @@ public class AILayer_UnitProduction : AILayer, IXmlSerializable
 	/// </summary>
 	public override void ReadXml(XmlReader reader)
 	{
-		IGameService service = Services.GetService<IGameService>();
-        IServiceProvider services = service.Game.Services;
+		IGameService gameService = Services.GetService<IGameService>();
+        IServiceProvider services = gameService.Game.Services;
         IGameEntityRepositoryService gameEntityRepositoryService = services.GetService<IGameEntityRepositoryService>();
         if (gameEntityRepositoryService == null)
         {
@@ -63,20 +63,20 @@ public class AILayer_UnitProduction : AILayer, IXmlSerializable
 		base.ReadXml(reader);
 		// Count is read from the Garrisons element; when it is zero or the repository is missing,
 		// the whole element is skipped.
-		int attribute = reader.GetAttribute<int>("Count");
-		if (gameEntityRepositoryService != null && attribute > 0)
+		int garrisonCount = reader.GetAttribute<int>("Count");
+		if (gameEntityRepositoryService != null && garrisonCount > 0)
 		{
 			reader.ReadStartElement("Garrisons");
-			for (int i = 0; i < attribute; i++)
+			for (int i = 0; i < garrisonCount; i++)
 			{
-				GameEntityGUID attribute2 = (GameEntityGUID)reader.GetAttribute<ulong>("GUID");
-				int attribute3 = reader.GetAttribute<int>("Cooldown");
-				IGameEntity value;
-				if (gameEntityRepositoryService.TryGetValue(attribute2, out value) && value is Village)
+				GameEntityGUID villageGUID = (GameEntityGUID)reader.GetAttribute<ulong>("GUID");
+				int cooldown = reader.GetAttribute<int>("Cooldown");
+				IGameEntity gameEntity;
+				if (gameEntityRepositoryService.TryGetValue(villageGUID, out gameEntity) && gameEntity is Village)
 				{
 					// Overwrites the defaults seeded in Initialize, so villages absent from the
 					// save keep the full growth cooldown.
-					this.TurnUntilNextUnitInGarrison[value as Village] = attribute3;
+					this.TurnUntilNextUnitInGarrison[gameEntity as Village] = cooldown;
 				}
 				reader.Skip("Village");
 			}
@@ -98,14 +98,14 @@ public class AILayer_UnitProduction : AILayer, IXmlSerializable
 		// dictionary entry; the reader loops exactly Count times, so the two must match.
 		writer.WriteAttributeString<int>("Count", barbarianCouncil.Villages.Count);
 
-        using (var enumerator = TurnUntilNextUnitInGarrison.GetEnumerator())
+        using (var cooldownEnumerator = TurnUntilNextUnitInGarrison.GetEnumerator())
         {
-            while (enumerator.MoveNext())
+            while (cooldownEnumerator.MoveNext())
             {
-                var current = enumerator.Current;
+                var villageCooldown = cooldownEnumerator.Current;
                 writer.WriteStartElement("Village");
-                writer.WriteAttributeString("GUID", current.Key.GUID.ToString());
-                writer.WriteAttributeString<int>("Cooldown", current.Value);
+                writer.WriteAttributeString("GUID", villageCooldown.Key.GUID.ToString());
+                writer.WriteAttributeString<int>("Cooldown", villageCooldown.Value);
                 writer.WriteEndElement();
             }
         }
@@ -130,9 +130,9 @@ public class AILayer_UnitProduction : AILayer, IXmlSerializable
         this.AIEntity.RegisterPass(global::AIEntity.Passes.ExecuteNeeds.ToString(), "AILayerUnitProduction_ExecuteNeedsPass", new AIEntity.AIAction(this.ExecuteNeeds), this, new StaticString[0]);
         this.personalityAIHelper = AIScheduler.Services.GetService<IPersonalityAIHelper>();
 		Diagnostics.Assert(this.personalityAIHelper != null);
-		IGameService service = Services.GetService<IGameService>();
-		Diagnostics.Assert(service != null);
-		this.positioningService = service.Game.Services.GetService<IWorldPositionningService>();
+		IGameService gameService = Services.GetService<IGameService>();
+		Diagnostics.Assert(gameService != null);
+		this.positioningService = gameService.Game.Services.GetService<IWorldPositionningService>();
 		Diagnostics.Assert(this.positioningService != null);
 		this.TurnUntilNextUnitInGarrison = new Dictionary<Village, int>();
 		AIMinorEmpireDefConDefinition threatLevel = this.aiEntityMinorEmpire.GetThreatLevel();
@@ -184,29 +184,29 @@ public class AILayer_UnitProduction : AILayer, IXmlSerializable
 		}
 		AIMinorEmpireDefConDefinition threatLevel = this.aiEntityMinorEmpire.GetThreatLevel();
 		AIMinorEmpireDeploymentStep deploymentStep = this.aiEntityMinorEmpire.GetDeploymentStep();
-		bool value = this.personalityAIHelper.GetValue<bool>(this.MinorEmpire, "DeploymentStepDefinition/ArmySpawnAllowed", deploymentStep.ArmySpawnAllowed);
+		bool armySpawnAllowed = this.personalityAIHelper.GetValue<bool>(this.MinorEmpire, "DeploymentStepDefinition/ArmySpawnAllowed", deploymentStep.ArmySpawnAllowed);
 		// A zero-gravity threat level or a deployment step that forbids spawning freezes the army
 		// countdown, since the early return happens before the decrement.
-		if (threatLevel.Gravity == 0 || !value)
+		if (threatLevel.Gravity == 0 || !armySpawnAllowed)
 		{
 			return;
 		}
 		this.TurnUntilNextArmy--;
 		if (this.TurnUntilNextArmy == 0)
 		{
-			// Example: 5 villages, 1 destroyed, MaxArmyPerVillage 0.5, 1 existing army gives num =
-			// 2 and num2 = 1, so one more army is planned, still capped by maxArmySpawnedPerTurn.
+			// Example: 5 villages, 1 destroyed, MaxArmyPerVillage 0.5, 1 existing army gives maxArmyCount =
+			// 2 and missingArmyCount = 1, so one more army is planned, still capped by maxArmySpawnedPerTurn.
 			int count = this.barbarianCouncil.Villages.Count - this.barbarianCouncil.NumberOfDestroyedVillages();
-			int num = (int)((float)count * deploymentStep.MaxArmyPerVillage);
-			int count2 = this.departmentOfDefense.Armies.Count;
-			int num2 = num - count2;
-			// num2 goes negative when armies already exceed the cap; it is floored at zero so the
+			int maxArmyCount = (int)((float)count * deploymentStep.MaxArmyPerVillage);
+			int armyCount = this.departmentOfDefense.Armies.Count;
+			int missingArmyCount = maxArmyCount - armyCount;
+			// missingArmyCount goes negative when armies already exceed the cap; it is floored at zero so the
 			// planned count never drops below zero.
-			this.numberArmiesToCreateThisTurn += Math.Min(count, Math.Max(0, num2));
+			this.numberArmiesToCreateThisTurn += Math.Min(count, Math.Max(0, missingArmyCount));
 			this.numberArmiesToCreateThisTurn = Math.Min(this.numberArmiesToCreateThisTurn, this.maxArmySpawnedPerTurn);
 			this.TurnUntilNextArmy = this.personalityAIHelper.GetValue<int>(this.MinorEmpire, "AIMinorEmpireDefConDefinition/ArmyProductionCooldown", threatLevel.ArmyProductionCooldown);
 		}
-		int num3 = this.personalityAIHelper.GetValue<int>(this.MinorEmpire, "AIMinorEmpireDefConDefinition/GarrisonGrowthCooldown", threatLevel.GarrisonGrowthCooldown);
+		int garrisonGrowthCooldown = this.personalityAIHelper.GetValue<int>(this.MinorEmpire, "AIMinorEmpireDefConDefinition/GarrisonGrowthCooldown", threatLevel.GarrisonGrowthCooldown);
 		foreach (Village village in this.barbarianCouncil.Villages)
 		{
 			if (!village.HasBeenPacified)
@@ -220,16 +220,16 @@ public class AILayer_UnitProduction : AILayer, IXmlSerializable
 					if (village.StandardUnits.Count < village.MaximumNumberOfUnitsInGarrison)
 					{
 						this.garrisonCreatingVillages.Add(village);
-						this.TurnUntilNextUnitInGarrison[village] = num3;
+						this.TurnUntilNextUnitInGarrison[village] = garrisonGrowthCooldown;
 					}
 				}
 				else
 				{
 					// Clamps a cooldown left over from a slower threat level so a rise in threat
 					// takes effect at once.
-					if (this.TurnUntilNextUnitInGarrison[village] > num3)
+					if (this.TurnUntilNextUnitInGarrison[village] > garrisonGrowthCooldown)
 					{
-						this.TurnUntilNextUnitInGarrison[village] = num3;
+						this.TurnUntilNextUnitInGarrison[village] = garrisonGrowthCooldown;
 					}
                     this.TurnUntilNextUnitInGarrison[village]--;
 				}
@@ -240,7 +240,7 @@ public class AILayer_UnitProduction : AILayer, IXmlSerializable
 	protected override void ExecuteNeeds(StaticString context, StaticString pass)
 	{
 		base.ExecuteNeeds(context, pass);
-		ISynchronousJobRepositoryAIHelper service = AIScheduler.Services.GetService<ISynchronousJobRepositoryAIHelper>();
+		ISynchronousJobRepositoryAIHelper synchronousJobRepository = AIScheduler.Services.GetService<ISynchronousJobRepositoryAIHelper>();
 		if (!this.barbarianCouncil.IsAnyVillageActive)
 		{
 			return;
@@ -258,19 +258,19 @@ public class AILayer_UnitProduction : AILayer, IXmlSerializable
 				}
 				this.armyCreatingVillages.Add(village);
 			}
-			IRandomNumberGeneratorAIHelper service2 = AIScheduler.Services.GetService<IRandomNumberGeneratorAIHelper>();
-			Diagnostics.Assert(service2 != null);
+			IRandomNumberGeneratorAIHelper randomNumberGenerator = AIScheduler.Services.GetService<IRandomNumberGeneratorAIHelper>();
+			Diagnostics.Assert(randomNumberGenerator != null);
 			// Drops random villages until one remains per planned army; if fewer eligible villages
 			// exist, all of them spawn.
 			while (this.armyCreatingVillages.Count > this.numberArmiesToCreateThisTurn)
 			{
-				this.armyCreatingVillages.RemoveAt(service2.Range(0, this.armyCreatingVillages.Count));
+				this.armyCreatingVillages.RemoveAt(randomNumberGenerator.Range(0, this.armyCreatingVillages.Count));
 			}
-			service.RegisterSynchronousJob(new SynchronousJob(this.SynchronousJob_CreateRoamingArmies));
+			synchronousJobRepository.RegisterSynchronousJob(new SynchronousJob(this.SynchronousJob_CreateRoamingArmies));
 		}
 		if (this.garrisonCreatingVillages.Count > 0)
 		{
-			service.RegisterSynchronousJob(new SynchronousJob(this.SynchronousJob_QueueElementToGarrison));
+			synchronousJobRepository.RegisterSynchronousJob(new SynchronousJob(this.SynchronousJob_QueueElementToGarrison));
 		}
 	}
 
@@ -294,12 +294,12 @@ public class AILayer_UnitProduction : AILayer, IXmlSerializable
 		}
 		// Each army has the smaller of the threat level's size and the deployment step's cap, all
 		// using the current design.
-		int num = Math.Min(this.aiEntityMinorEmpire.GetThreatLevel().RoamingArmySize, this.aiEntityMinorEmpire.GetDeploymentStep().MaxRoamingArmySize);
-		StaticString staticString = this.barbarianCouncil.GetUpToDateDesignName();
-		StaticString[] array = new StaticString[num];
-		for (int i = 0; i < num; i++)
+		int armySize = Math.Min(this.aiEntityMinorEmpire.GetThreatLevel().RoamingArmySize, this.aiEntityMinorEmpire.GetDeploymentStep().MaxRoamingArmySize);
+		StaticString designName = this.barbarianCouncil.GetUpToDateDesignName();
+		StaticString[] unitDesignNames = new StaticString[armySize];
+		for (int i = 0; i < armySize; i++)
 		{
-			array[i] = staticString;
+			unitDesignNames[i] = designName;
 		}
 		int currentUnitLevel = this.barbarianCouncil.GetCurrentUnitLevel();
 		for (int j = 0; j < this.armyCreatingVillages.Count; j++)
@@ -307,7 +307,7 @@ public class AILayer_UnitProduction : AILayer, IXmlSerializable
 			WorldPosition randomValidArmyPosition = this.barbarianCouncil.GetRandomValidArmyPosition(this.armyCreatingVillages[j]);
 			if (randomValidArmyPosition.IsValid)
 			{
-				OrderSpawnArmy order = new OrderSpawnArmy(this.MinorEmpire.Index, randomValidArmyPosition, currentUnitLevel, false, true, true, false, array);
+				OrderSpawnArmy order = new OrderSpawnArmy(this.MinorEmpire.Index, randomValidArmyPosition, currentUnitLevel, false, true, true, false, unitDesignNames);
 				this.MinorEmpire.PlayerControllers.AI.PostOrder(order);
 				this.numberArmiesToCreateThisTurn--;
 			}
@@ -323,13 +323,13 @@ public class AILayer_UnitProduction : AILayer, IXmlSerializable
 			AILayer.LogError("No design.");
 			return SynchronousJobState.Failure;
 		}
-		StaticString staticString = this.barbarianCouncil.GetUpToDateDesignName();
+		StaticString designName = this.barbarianCouncil.GetUpToDateDesignName();
 		int currentUnitLevel = this.barbarianCouncil.GetCurrentUnitLevel();
 		foreach (Village garrison in this.garrisonCreatingVillages)
 		{
 			// Each queued village gets one unit per pass; garrisonCreatingVillages is cleared
 			// afterwards so none is queued twice.
-			Cyrotor.Unity.Game.Orders.Order order = new OrderSpawnUnit(this.MinorEmpire.Index, currentUnitLevel, false, staticString, garrison.GUID, false);
+			Cyrotor.Unity.Game.Orders.Order order = new OrderSpawnUnit(this.MinorEmpire.Index, currentUnitLevel, false, designName, garrison.GUID, false);
 			this.AIEntity.Empire.PlayerControllers.AI.PostOrder(order);
 		}
 		this.garrisonCreatingVillages.Clear();
@@ -346,17 +346,17 @@ public class AILayer_UnitProduction : AILayer, IXmlSerializable
 		{
 			return;
 		}
-		int num = Math.Min(this.aiEntityMinorEmpire.GetThreatLevel().RoamingArmySize, this.aiEntityMinorEmpire.GetDeploymentStep().MaxRoamingArmySize);
+		int armySize = Math.Min(this.aiEntityMinorEmpire.GetThreatLevel().RoamingArmySize, this.aiEntityMinorEmpire.GetDeploymentStep().MaxRoamingArmySize);
 		StaticString upToDateDesignName = this.barbarianCouncil.GetUpToDateDesignName();
 		// Without a current design no army can be built, so the revolt spawns nothing.
 		if (StaticString.IsNullOrEmpty(upToDateDesignName))
 		{
 			return;
 		}
-		StaticString[] array = new StaticString[num];
-		for (int i = 0; i < num; i++)
+		StaticString[] unitDesignNames = new StaticString[armySize];
+		for (int i = 0; i < armySize; i++)
 		{
-			array[i] = upToDateDesignName;
+			unitDesignNames[i] = upToDateDesignName;
 		}
 		int currentUnitLevel = this.barbarianCouncil.GetCurrentUnitLevel();
 		WorldPosition randomValidArmyPosition = this.barbarianCouncil.GetRandomValidArmyPosition(villageDissentEventArgs.Village);
@@ -364,7 +364,7 @@ public class AILayer_UnitProduction : AILayer, IXmlSerializable
 		{
 			return;
 		}
-		OrderSpawnArmy order = new OrderSpawnArmy(this.MinorEmpire.Index, randomValidArmyPosition, currentUnitLevel, false, true, true, false, array);
+		OrderSpawnArmy order = new OrderSpawnArmy(this.MinorEmpire.Index, randomValidArmyPosition, currentUnitLevel, false, true, true, false, unitDesignNames);
 		this.MinorEmpire.PlayerControllers.AI.PostOrder(order);
 	}
 }
