@@ -209,9 +209,9 @@ public class AILayer_WeatherControl : AILayer
 			// Weather control is skipped when fewer turns remain in the season than the control
 			// lasts. For example, with the season ending on turn 40, turn 37 and a duration of 5,
 			// 3 < 5, so it stops.
-			int num = exactSeasonEndTurn - this.game.Turn;
+			int remainingSeasonTurns = exactSeasonEndTurn - this.game.Turn;
 			int weatherControlTurnDurationFor = this.weatherService.GetWeatherControlTurnDurationFor(this.AIEntity.Empire);
-			if (num < weatherControlTurnDurationFor)
+			if (remainingSeasonTurns < weatherControlTurnDurationFor)
 			{
 				return;
 			}
@@ -225,23 +225,23 @@ public class AILayer_WeatherControl : AILayer
 		}
 		// Seeding with the turn number makes the random deductions repeat for the same turn.
 		this.random = new System.Random(this.game.Turn);
-		for (int index = 0; index < this.presetScores.Count; index = index + 1)
+		for (int presetIndex = 0; presetIndex < this.presetScores.Count; presetIndex = presetIndex + 1)
 		{
-			this.presetScores[index].CurrentScore.Reset();
-			for (int index2 = 0; index2 < this.presetScores[index].WeatherImportance.Length; index2 = index2 + 1)
+			this.presetScores[presetIndex].CurrentScore.Reset();
+			for (int weatherIndex = 0; weatherIndex < this.presetScores[presetIndex].WeatherImportance.Length; weatherIndex = weatherIndex + 1)
 			{
-				HeuristicValue other;
-				if (this.currentEmpireUtilityByWeather.TryGetValue(this.presetScores[index].WeatherImportance[index2].Name, out other))
+				HeuristicValue weatherUtility;
+				if (this.currentEmpireUtilityByWeather.TryGetValue(this.presetScores[presetIndex].WeatherImportance[weatherIndex].Name, out weatherUtility))
 				{
 					HeuristicValue heuristicValue = new HeuristicValue(0f);
-					heuristicValue.Add(other, "Utility for {0}", new object[]
+					heuristicValue.Add(weatherUtility, "Utility for {0}", new object[]
 					{
-						this.presetScores[index].WeatherImportance[index2].Name
+						this.presetScores[presetIndex].WeatherImportance[weatherIndex].Name
 					});
 					// Each weather utility is scaled by the preset's weight. For example, a fog
 					// utility of 0.7 with weight 2 adds 1.4 to that preset.
-					heuristicValue.Multiply(this.presetScores[index].WeatherImportance[index2].Value, "AI parameter", new object[0]);
-					this.presetScores[index].CurrentScore.Add(heuristicValue, this.presetScores[index].WeatherImportance[index2].Name, new object[0]);
+					heuristicValue.Multiply(this.presetScores[presetIndex].WeatherImportance[weatherIndex].Value, "AI parameter", new object[0]);
+					this.presetScores[presetIndex].CurrentScore.Add(heuristicValue, this.presetScores[presetIndex].WeatherImportance[weatherIndex].Name, new object[0]);
 				}
 			}
 		}
@@ -250,10 +250,10 @@ public class AILayer_WeatherControl : AILayer
 		// Only a best score above 0.5 triggers a change. Otherwise the weather is left as it is.
 		if (this.presetScores[0].CurrentScore > 0.5f)
 		{
-			ISynchronousJobRepositoryAIHelper service = AIScheduler.Services.GetService<ISynchronousJobRepositoryAIHelper>();
+			ISynchronousJobRepositoryAIHelper synchronousJobRepository = AIScheduler.Services.GetService<ISynchronousJobRepositoryAIHelper>();
 			// The order is posted from a synchronous job, not during the pass itself, and it reads
 			// presetScores[0] at that later time.
-			service.RegisterSynchronousJob(new SynchronousJob(this.SynchronousJob_ChangeWeather));
+			synchronousJobRepository.RegisterSynchronousJob(new SynchronousJob(this.SynchronousJob_ChangeWeather));
 		}
 	}
 
@@ -274,8 +274,8 @@ public class AILayer_WeatherControl : AILayer
 	/// </summary>
 	private float ComputeOceanDominance()
 	{
-		float num = 0f;
-		float num2 = 0f;
+		float friendlyNavalPower = 0f;
+		float enemyNavalPower = 0f;
 		for (int index = 0; index < this.game.Empires.Length; index = index + 1)
 		{
 			AIEmpireData aiempireData;
@@ -285,22 +285,22 @@ public class AILayer_WeatherControl : AILayer
 				float navalMilitaryPower = aiempireData.NavalMilitaryPower;
 				if (this.game.Empires[index] == this.AIEntity.Empire)
 				{
-					num += navalMilitaryPower;
+					friendlyNavalPower += navalMilitaryPower;
 				}
 				else if (this.departmentOfForeignAffairs.IsFriend(this.game.Empires[index]))
 				{
-					num += navalMilitaryPower;
+					friendlyNavalPower += navalMilitaryPower;
 				}
 				else
 				{
-					num2 += navalMilitaryPower;
+					enemyNavalPower += navalMilitaryPower;
 				}
 			}
 		}
 		float result = 2f;
-		if (num2 != 0f)
+		if (enemyNavalPower != 0f)
 		{
-			result = num / num2;
+			result = friendlyNavalPower / enemyNavalPower;
 		}
 		return result;
 	}
