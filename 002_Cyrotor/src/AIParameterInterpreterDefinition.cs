@@ -28,9 +28,9 @@ public class AIParameterInterpreterDefinition : IAIParameter<InterpreterContext>
 
     public float GetValue(InterpreterContext interpreterContext)
     {
-        object obj = Interpreter.Execute(this.interpreterTokens, interpreterContext);
+        object result = Interpreter.Execute(this.interpreterTokens, interpreterContext);
         // A non-float result is logged and read as 0, so callers always get a number.
-        if (!(obj is float))
+        if (!(result is float))
         {
             Diagnostics.LogError("The result of the interpreter expression {0} is not a float value.", new object[]
             {
@@ -38,7 +38,7 @@ public class AIParameterInterpreterDefinition : IAIParameter<InterpreterContext>
             });
             return 0f;
         }
-        return (float)obj;
+        return (float)result;
     }
 
     public override string ToString()
