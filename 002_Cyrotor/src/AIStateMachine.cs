@@ -89,11 +89,11 @@ public abstract class AIStateMachine<TStateDefinition> : IXmlSerializable where 
     {
         // The attribute is read before ReadStartElement because attributes are only available
         // while the reader is on the start element.
-        string attribute = reader.GetAttribute("CurrentStateName");
+        string currentStateName = reader.GetAttribute("CurrentStateName");
         reader.ReadStartElement();
         for (int i = 0; i < this.states.Count; i++)
         {
-            if (this.states[i].Name == attribute)
+            if (this.states[i].Name == currentStateName)
             {
                 // The state is matched by name among the registered states and read into that
                 // instance, so states must be registered before loading. Assigning the field
@@ -116,8 +116,8 @@ public abstract class AIStateMachine<TStateDefinition> : IXmlSerializable where 
         if (this.currentState != null)
         {
             writer.WriteAttributeString<StaticString>("CurrentStateName", this.currentState.Name);
-            IAIStateMachine_State<TStateDefinition> obj = this.currentState;
-            writer.WriteElementSerializable<IAIStateMachine_State<TStateDefinition>>("CurrentState", ref obj);
+            IAIStateMachine_State<TStateDefinition> state = this.currentState;
+            writer.WriteElementSerializable<IAIStateMachine_State<TStateDefinition>>("CurrentState", ref state);
         }
     }
 
