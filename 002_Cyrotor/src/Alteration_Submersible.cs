@@ -25,46 +25,46 @@ public class Alteration_Submersible : Alteration
         {
             // Submerged unless a valid position with terrain height of -1 or more is found. A pawn
             // with no unit stays submerged.
-            bool flag = true;
-            WorldPawn component = base.GetComponent<WorldPawn>();
-            if (component != null && component.Unit != null)
+            bool isSubmerged = true;
+            WorldPawn worldPawn = base.GetComponent<WorldPawn>();
+            if (worldPawn != null && worldPawn.Unit != null)
             {
                 // Units tagged temporary keep their current pose, and the animator is not touched.
-                if (component.Unit.SimulationObject.Tags.Contains(DepartmentOfDefense.TagTemporary))
+                if (worldPawn.Unit.SimulationObject.Tags.Contains(DepartmentOfDefense.TagTemporary))
                 {
                     return base.HandleEvent(eventName, parameters);
                 }
-                flag = true;
-                WorldPosition invalid = WorldPosition.Invalid;
+                isSubmerged = true;
+                WorldPosition worldPosition = WorldPosition.Invalid;
                 // A WorldPosition passed as the first parameter wins over the garrison's own
                 // position.
                 if (parameters != null && parameters.Length != 0 && parameters[0] is WorldPosition)
                 {
-                    invalid = (WorldPosition)parameters[0];
+                    worldPosition = (WorldPosition)parameters[0];
                 }
                 else
                 {
-                    IGarrisonWithPosition garrisonWithPosition = component.Unit.Garrison as IGarrisonWithPosition;
+                    IGarrisonWithPosition garrisonWithPosition = worldPawn.Unit.Garrison as IGarrisonWithPosition;
                     if (garrisonWithPosition != null)
                     {
-                        invalid = garrisonWithPosition.WorldPosition;
+                        worldPosition = garrisonWithPosition.WorldPosition;
                     }
                 }
-                if (invalid.IsValid)
+                if (worldPosition.IsValid)
                 {
-                    sbyte terrainHeight = this.worldPositionningService.GetTerrainHeight(invalid);
+                    sbyte terrainHeight = this.worldPositionningService.GetTerrainHeight(worldPosition);
                     // Heights of -1 and above count as shallow enough to surface. Only lower
                     // heights submerge.
                     if (terrainHeight >= -1)
                     {
-                        flag = false;
+                        isSubmerged = false;
                     }
                 }
             }
-            WorldPawnAnimatorConstraint component2 = base.GetComponent<WorldPawnAnimatorConstraint>();
-            if (component2 != null && component2.Animator != null)
+            WorldPawnAnimatorConstraint animatorConstraint = base.GetComponent<WorldPawnAnimatorConstraint>();
+            if (animatorConstraint != null && animatorConstraint.Animator != null)
             {
-                component2.Animator.SetBool("Sub", flag);
+                animatorConstraint.Animator.SetBool("Sub", isSubmerged);
             }
         }
         return base.HandleEvent(eventName, parameters);
