@@ -92,9 +92,9 @@ public class ArmyAction : ConstructibleElement
 			{
 				foreach (Unit unit in garrison.Units)
 				{
-					float propertyValue = unit.GetPropertyValue(SimulationProperties.ActionPointsSpent);
-					propertyValue += numberOfActionPointsToSpend;
-					unit.SetPropertyBaseValue(SimulationProperties.ActionPointsSpent, propertyValue);
+					float actionPointsSpent = unit.GetPropertyValue(SimulationProperties.ActionPointsSpent);
+					actionPointsSpent += numberOfActionPointsToSpend;
+					unit.SetPropertyBaseValue(SimulationProperties.ActionPointsSpent, actionPointsSpent);
 				}
 				garrison.Refresh(false);
 			}
@@ -105,9 +105,9 @@ public class ArmyAction : ConstructibleElement
 				// otherwise nothing changes and nothing is reported.
 				if (property != null && property.PropertyDescriptor != null && property.PropertyDescriptor.Composition == SimulationPropertyComposition.Literal)
 				{
-					float num = property.Value;
-					num += numberOfActionPointsToSpend;
-					simulationObjectWrapper.SetPropertyBaseValue(SimulationProperties.ActionPointsSpent, num);
+					float actionPointsSpent = property.Value;
+					actionPointsSpent += numberOfActionPointsToSpend;
+					simulationObjectWrapper.SetPropertyBaseValue(SimulationProperties.ActionPointsSpent, actionPointsSpent);
 				}
 			}
 		}
@@ -139,12 +139,12 @@ public class ArmyAction : ConstructibleElement
 		// unlocked; only a stored false locks it.
 		if (TutorialManager.IsActivated)
 		{
-			IGameService service = Services.GetService<IGameService>();
-			if (service != null && service.Game != null && service.Game is Game)
+			IGameService gameService = Services.GetService<IGameService>();
+			if (gameService != null && gameService.Game != null && gameService.Game is Game)
 			{
-				ITutorialService service2 = ((Cyrotor.Unity.Framework.IServiceProvider)service.Game.Services).GetService<ITutorialService>();
-				bool flag = false;
-				if (service2 != null && service2.TryGetValue<bool>(GetType().ToString(), out flag) && !flag)
+				ITutorialService tutorialService = ((Cyrotor.Unity.Framework.IServiceProvider)gameService.Game.Services).GetService<ITutorialService>();
+				bool isUnlocked = false;
+				if (tutorialService != null && tutorialService.TryGetValue<bool>(GetType().ToString(), out isUnlocked) && !isUnlocked)
 				{
 					failureFlags.Add(NoCanDoWhileTutorial);
 				}
@@ -170,12 +170,12 @@ public class ArmyAction : ConstructibleElement
 		}
 		if (TutorialManager.IsActivated)
 		{
-			IGameService service = Services.GetService<IGameService>();
-			if (service != null && service.Game != null && service.Game is Game)
+			IGameService gameService = Services.GetService<IGameService>();
+			if (gameService != null && gameService.Game != null && gameService.Game is Game)
 			{
-				ITutorialService service2 = ((Cyrotor.Unity.Framework.IServiceProvider)service.Game.Services).GetService<ITutorialService>();
-				bool flag = false;
-				if (service2 != null && service2.TryGetValue<bool>(GetType().ToString(), out flag) && !flag)
+				ITutorialService tutorialService = ((Cyrotor.Unity.Framework.IServiceProvider)gameService.Game.Services).GetService<ITutorialService>();
+				bool isUnlocked = false;
+				if (tutorialService != null && tutorialService.TryGetValue<bool>(GetType().ToString(), out isUnlocked) && !isUnlocked)
 				{
 					return false;
 				}
@@ -219,17 +219,17 @@ public class ArmyAction : ConstructibleElement
 	{
 		if (this.Costs != null)
 		{
-			float num = 0f;
+			float totalCost = 0f;
 			for (int i = 0; i < this.Costs.Length; i++)
 			{
 				IConstructionCost constructionCost = this.Costs[i];
 				if (constructionCost.ResourceName == resource)
 				{
-					float value = constructionCost.GetValue();
-					num += value;
+					float cost = constructionCost.GetValue();
+					totalCost += cost;
 				}
 			}
-			return num;
+			return totalCost;
 		}
 		return 0f;
 	}
@@ -254,11 +254,11 @@ public class ArmyAction : ConstructibleElement
 		// A zero or negative cost always passes, even with no points left.
 		if (costInActionPoints > 0f)
 		{
-			float propertyValue = context.GetPropertyValue(SimulationProperties.MaximumNumberOfActionPoints);
-			float propertyValue2 = context.GetPropertyValue(SimulationProperties.ActionPointsSpent);
+			float maximumActionPoints = context.GetPropertyValue(SimulationProperties.MaximumNumberOfActionPoints);
+			float actionPointsSpent = context.GetPropertyValue(SimulationProperties.ActionPointsSpent);
 			// Requires cost <= maximum - spent. With 4 maximum and 3 spent, a cost of 1 passes and
 			// 1.5 fails.
-			if (costInActionPoints > propertyValue - propertyValue2)
+			if (costInActionPoints > maximumActionPoints - actionPointsSpent)
 			{
 				return false;
 			}
@@ -299,32 +299,32 @@ public class ArmyAction : ConstructibleElement
 		for (int i = 0; i < this.Costs.Length; i++)
 		{
 			IConstructionCost constructionCost = this.Costs[i];
-			string text = constructionCost.ResourceName;
+			string resourceName = constructionCost.ResourceName;
 			// Action points are checked by CheckActionPointsPrerequisites instead, so they are
 			// skipped here.
-			if (string.IsNullOrEmpty(text) || text.Equals((string)DepartmentOfTheTreasury.Resources.ActionPoint))
+			if (string.IsNullOrEmpty(resourceName) || resourceName.Equals((string)DepartmentOfTheTreasury.Resources.ActionPoint))
 			{
 				continue;
 			}
 			// Uses the summed cost, so a resource listed twice is checked against its total, once
 			// per entry.
-			float costForResource = this.GetCostForResource(text);
+			float costForResource = this.GetCostForResource(resourceName);
 			if (costForResource == 0f)
 			{
 				continue;
 			}
-			DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
-			float item = 0f;
+			DepartmentOfTheTreasury departmentOfTheTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
+			float stockValue = 0f;
 			// A resource whose stock the treasury cannot report counts as unaffordable.
-			if (!agency.TryGetResourceStockValue(empire.SimulationObject, text, out item, false))
+			if (!departmentOfTheTreasury.TryGetResourceStockValue(empire.SimulationObject, resourceName, out stockValue, false))
 			{
 				Diagnostics.LogWarning("Could not get the resource '{0}' stock value.", new object[]
 				{
-					text
+					resourceName
 				});
 				return false;
 			}
-			if (!agency.CanAfford(costForResource, text))
+			if (!departmentOfTheTreasury.CanAfford(costForResource, resourceName))
 			{
 				return false;
 			}
