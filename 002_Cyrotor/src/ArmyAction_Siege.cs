@@ -66,7 +66,7 @@ public class ArmyAction_Siege : ArmyAction, IArmyActionWithToggle
 			failureFlags.Add(ArmyAction.NoCanDoWhileHidden);
 			return false;
 		}
-		DepartmentOfDefense agency;
+		DepartmentOfDefense departmentOfDefense;
 		// The first District in the parameters is the target. With parameters but no foreign
 		// district, the result is always NoCanDoWhileHidden.
 		if (parameters != null && parameters.Length > 0)
@@ -102,10 +102,10 @@ public class ArmyAction_Siege : ArmyAction, IArmyActionWithToggle
 				// CanBesiegeCity is not consulted.
 				if (!IsActive(army, district.City.Region))
 				{
-					agency = army.Empire.GetAgency<DepartmentOfDefense>();
-					if (agency != null)
+					departmentOfDefense = army.Empire.GetAgency<DepartmentOfDefense>();
+					if (departmentOfDefense != null)
 					{
-						if (!agency.CanBesiegeCity(army, district.City, ignoreInfluenceCost: false, deferredTest: true))
+						if (!departmentOfDefense.CanBesiegeCity(army, district.City, ignoreInfluenceCost: false, deferredTest: true))
 						{
 							failureFlags.Add(SiegeCannotStart);
 							return false;
@@ -145,18 +145,18 @@ public class ArmyAction_Siege : ArmyAction, IArmyActionWithToggle
 		// check.
 		if (!IsActive(army, region))
 		{
-			DepartmentOfDefense agency2 = army.Empire.GetAgency<DepartmentOfDefense>();
-			if (agency2 != null)
+			DepartmentOfDefense defenseAgency = army.Empire.GetAgency<DepartmentOfDefense>();
+			if (defenseAgency != null)
 			{
-				if (agency2.CanBesiegeCity(army, region.City, ignoreInfluenceCost: false, deferredTest: true))
+				if (defenseAgency.CanBesiegeCity(army, region.City, ignoreInfluenceCost: false, deferredTest: true))
 				{
-					DepartmentOfForeignAffairs agency3 = army.Empire.GetAgency<DepartmentOfForeignAffairs>();
-					Cyrotor.Diagnostics.Assert(agency3 != null);
+					DepartmentOfForeignAffairs departmentOfForeignAffairs = army.Empire.GetAgency<DepartmentOfForeignAffairs>();
+					Cyrotor.Diagnostics.Assert(departmentOfForeignAffairs != null);
 					// Privateers skip the attack check. Otherwise the siege is refused here only
 					// when the empire can never declare war; when war is merely not declared yet,
 					// this returns true and Execute opens the war declaration panel.
-					bool flag = agency3.CanAttack(region.City) || army.IsPrivateers;
-					if (!flag && DepartmentOfTheInterior.CanNeverDeclareWar(army.Empire))
+					bool canAttack = departmentOfForeignAffairs.CanAttack(region.City) || army.IsPrivateers;
+					if (!canAttack && DepartmentOfTheInterior.CanNeverDeclareWar(army.Empire))
 					{
 						failureFlags.Add(CanNeverDeclareWar);
 						return false;
@@ -206,17 +206,17 @@ public class ArmyAction_Siege : ArmyAction, IArmyActionWithToggle
 		{
 			// The order carries the opposite of the current state: it starts a siege that is not
 			// running and lifts one that is.
-			bool flag = IsActive(army, city.Region);
-			DepartmentOfForeignAffairs agency = army.Empire.GetAgency<DepartmentOfForeignAffairs>();
-			if (agency.CanBesiegeCity(city) || army.IsPrivateers)
+			bool isSiegeActive = IsActive(army, city.Region);
+			DepartmentOfForeignAffairs departmentOfForeignAffairs = army.Empire.GetAgency<DepartmentOfForeignAffairs>();
+			if (departmentOfForeignAffairs.CanBesiegeCity(city) || army.IsPrivateers)
 			{
-				OrderToggleSiege order = new OrderToggleSiege(army.Empire.Index, city.GUID, army.GUID, !flag);
+				OrderToggleSiege order = new OrderToggleSiege(army.Empire.Index, city.GUID, army.GUID, !isSiegeActive);
 				playerController.PostOrder(order, out ticket, ticketRaisedEventHandler);
 			}
 			else
 			{
-				IGuiService service = Services.GetService<IGuiService>();
-				service.GetGuiPanel<WarDeclarationModalPanel>().Show(city.Empire, "ToggleSiege");
+				IGuiService guiService = Services.GetService<IGuiService>();
+				guiService.GetGuiPanel<WarDeclarationModalPanel>().Show(city.Empire, "ToggleSiege");
 			}
 		}
 	}
@@ -255,9 +255,9 @@ public class ArmyAction_Siege : ArmyAction, IArmyActionWithToggle
 
 	private Region GetRegion(Army army)
 	{
-		IGameService service = Services.GetService<IGameService>();
-		IWorldPositionningService service2 = service.Game.Services.GetService<IWorldPositionningService>();
-		return service2.GetRegion(army.WorldPosition);
+		IGameService gameService = Services.GetService<IGameService>();
+		IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
+		return worldPositionningService.GetRegion(army.WorldPosition);
 	}
 
 	/// <summary>
