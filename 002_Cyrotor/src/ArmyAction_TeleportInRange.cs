@@ -28,13 +28,13 @@ public class ArmyAction_TeleportInRange : ArmyActionWithCooldown, IArmyActionWit
 			failureFlags.Add(ArmyAction.NoCanDoWhileHidden);
 			return false;
 		}
-		IGameService service = Services.GetService<IGameService>();
-		if (service == null)
+		IGameService gameService = Services.GetService<IGameService>();
+		if (gameService == null)
 		{
 			failureFlags.Add(ArmyAction.NoCanDoWhileSystemError);
 			return false;
 		}
-		Game game = service.Game as Game;
+		Game game = gameService.Game as Game;
 		if (game == null)
 		{
 			failureFlags.Add(ArmyAction.NoCanDoWhileSystemError);
@@ -86,14 +86,14 @@ public class ArmyAction_TeleportInRange : ArmyActionWithCooldown, IArmyActionWit
 		{
 			return false;
 		}
-		IGameService service = Services.GetService<IGameService>();
-		if (service != null && service.Game != null)
+		IGameService gameService = Services.GetService<IGameService>();
+		if (gameService != null && gameService.Game != null)
 		{
-			IPathfindingService service2 = service.Game.Services.GetService<IPathfindingService>();
-			IVisibilityService service3 = service.Game.Services.GetService<IVisibilityService>();
-			IWorldPositionningService service4 = service.Game.Services.GetService<IWorldPositionningService>();
+			IPathfindingService pathfindingService = gameService.Game.Services.GetService<IPathfindingService>();
+			IVisibilityService visibilityService = gameService.Game.Services.GetService<IVisibilityService>();
+			IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
 			PathfindingContext pathfindingContext = army.GenerateContext();
-			return CanTeleportTo(army, worldPosition, service2, pathfindingContext, service3, service4);
+			return CanTeleportTo(army, worldPosition, pathfindingService, pathfindingContext, visibilityService, worldPositionningService);
 		}
 		return false;
 	}
@@ -112,14 +112,14 @@ public class ArmyAction_TeleportInRange : ArmyActionWithCooldown, IArmyActionWit
 		{
 			return false;
 		}
-		bool flag = false;
+		bool isVisible = false;
 		// A missing visibility service rejects every target. Missing positioning or pathfinding
 		// services only skip their own checks.
 		if (visibilityService != null)
 		{
-			flag = visibilityService.IsWorldPositionVisibleFor(worldPosition, army.Empire);
+			isVisible = visibilityService.IsWorldPositionVisibleFor(worldPosition, army.Empire);
 		}
-		if (!flag)
+		if (!isVisible)
 		{
 			return false;
 		}
@@ -140,20 +140,20 @@ public class ArmyAction_TeleportInRange : ArmyActionWithCooldown, IArmyActionWit
 		}
 		if (pathfindingContext != null)
 		{
-			bool flag2 = DepartmentOfDefense.CheckWhetherTargetPositionIsValidForUseAsArmySpawnLocation(worldPosition, pathfindingContext.MovementCapacities);
-			if (!flag2)
+			bool isValidSpawnLocation = DepartmentOfDefense.CheckWhetherTargetPositionIsValidForUseAsArmySpawnLocation(worldPosition, pathfindingContext.MovementCapacities);
+			if (!isValidSpawnLocation)
 			{
 				return false;
 			}
 			if (pathfindingService != null)
 			{
-				bool flag3 = pathfindingService.IsTilePassable(worldPosition, army);
-				if (!flag3)
+				bool isPassable = pathfindingService.IsTilePassable(worldPosition, army);
+				if (!isPassable)
 				{
 					return false;
 				}
-				bool flag4 = pathfindingService.IsTileStopable(worldPosition, army);
-				if (!flag4)
+				bool isStopable = pathfindingService.IsTileStopable(worldPosition, army);
+				if (!isStopable)
 				{
 					return false;
 				}
@@ -192,7 +192,7 @@ public class ArmyAction_TeleportInRange : ArmyActionWithCooldown, IArmyActionWit
 	/// </summary>
 	public float GetTeleportationRange(Army army)
 	{
-		float num = 66f;
+		float teleportationRange = 66f;
 		SimulationProperty property = army.SimulationObject.GetProperty(SimulationProperties.TeleportationRange);
 		if (property == null)
 		{
@@ -203,11 +203,11 @@ public class ArmyAction_TeleportInRange : ArmyActionWithCooldown, IArmyActionWit
 				{
 					return -1f;
 				}
-				num = Math.Min(num, property.Value);
+				teleportationRange = Math.Min(teleportationRange, property.Value);
 			}
-			return num;
+			return teleportationRange;
 		}
-		num = Math.Min(num, property.Value);
-		return num;
+		teleportationRange = Math.Min(teleportationRange, property.Value);
+		return teleportationRange;
 	}
 }
