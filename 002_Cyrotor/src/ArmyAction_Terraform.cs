@@ -84,8 +84,8 @@ public class ArmyAction_Terraform : ArmyAction
 			return false;
 		}
 		// Only empires carrying this faction trait tag may terraform.
-		bool flag = army.Empire.SimulationObject.Tags.Contains("FactionTraitFlames1");
-		if (!flag)
+		bool hasTerraformTrait = army.Empire.SimulationObject.Tags.Contains("FactionTraitFlames1");
+		if (!hasTerraformTrait)
 		{
 			if (failureFlags != null)
 			{
