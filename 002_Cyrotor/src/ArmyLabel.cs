@@ -49,11 +49,11 @@ public class ArmyLabel : MonoBehaviour
 	{
 		get
 		{
-			IGameService service = Services.GetService<IGameService>();
-			Diagnostics.Assert(service != null);
-			IPlayerControllerRepositoryService service2 = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
-			Diagnostics.Assert(service2 != null);
-			return service2.ActivePlayerController.Empire as Empire;
+			IGameService gameService = Services.GetService<IGameService>();
+			Diagnostics.Assert(gameService != null);
+			IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+			Diagnostics.Assert(playerControllerRepositoryService != null);
+			return playerControllerRepositoryService.ActivePlayerController.Empire as Empire;
 		}
 	}
 
@@ -88,9 +88,9 @@ public class ArmyLabel : MonoBehaviour
 			this.Unbind();
 			this.GuiGarrison = new GuiGarrison(army);
 			this.GuiEmpire = this.GuiGarrison.GuiEmpire;
-			IGameService service = Services.GetService<IGameService>();
-			Diagnostics.Assert(service != null);
-			this.playerControllerRepository = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
+			IGameService gameService = Services.GetService<IGameService>();
+			Diagnostics.Assert(gameService != null);
+			this.playerControllerRepository = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
 			this.ShieldTooltip.Class = "Army";
 			GameWorldScreen guiPanel = guiService.GetGuiPanel<GameWorldScreen>();
 			if (guiPanel != null)
@@ -182,17 +182,17 @@ public class ArmyLabel : MonoBehaviour
 
 	private void Army_StandardUnitCollectionChange(object sender, CollectionChangeEventArgs e)
 	{
-		AgeModifierScale component = this.AgeTransform.GetComponent<AgeModifierScale>();
+		AgeModifierScale scaleModifier = this.AgeTransform.GetComponent<AgeModifierScale>();
 		// Adding a unit pulses the label up to 1.4 scale and removing one pulses it down to 0.7;
 		// each change also moves the terrain-damage subscription with the unit.
 		if (e.Action == CollectionChangeAction.Add)
 		{
-			component.EndScale = 1.4f;
+			scaleModifier.EndScale = 1.4f;
 			(e.Element as Unit).WorldTerrainDamageReceived += this.Unit_WorldTerrainDamageReceived;
 		}
 		else
 		{
-			component.EndScale = 0.7f;
+			scaleModifier.EndScale = 0.7f;
 			(e.Element as Unit).WorldTerrainDamageReceived -= this.Unit_WorldTerrainDamageReceived;
 		}
 		this.AgeTransform.StartAllModifiers(true, false);
@@ -224,25 +224,25 @@ public class ArmyLabel : MonoBehaviour
 
 	private void OnMouseEnterCB()
 	{
-		IMouseCursorService service = Services.GetService<IMouseCursorService>();
-		Diagnostics.Assert(service != null);
+		IMouseCursorService mouseCursorService = Services.GetService<IMouseCursorService>();
+		Diagnostics.Assert(mouseCursorService != null);
 		// The key is the runtime type name, so every army label shares one cursor key.
-		service.AddKey(base.GetType().ToString());
+		mouseCursorService.AddKey(base.GetType().ToString());
 	}
 
 	private void OnMouseLeaveCB()
 	{
-		IMouseCursorService service = Services.GetService<IMouseCursorService>();
-		Diagnostics.Assert(service != null);
-		service.RemoveKey(base.GetType().ToString());
+		IMouseCursorService mouseCursorService = Services.GetService<IMouseCursorService>();
+		Diagnostics.Assert(mouseCursorService != null);
+		mouseCursorService.RemoveKey(base.GetType().ToString());
 	}
 
 	private void OnSelectArmyCB()
 	{
-		IViewService service = Services.GetService<IViewService>();
-		if (service != null)
+		IViewService viewService = Services.GetService<IViewService>();
+		if (viewService != null)
 		{
-			service.SelectAndCenter(this.GuiGarrison.Army, true);
+			viewService.SelectAndCenter(this.GuiGarrison.Army, true);
 		}
 	}
 
