@@ -236,14 +236,14 @@ public class BattleUnitsQueuePanel : GuiPanel
 
 	private void RefreshBattleUnit(AgeTransform tableitem, WorldBattleUnit battleUnit, int index)
 	{
-		BattleUnitItem component = tableitem.GetComponent<BattleUnitItem>();
-		if (component == null)
+		BattleUnitItem battleUnitItem = tableitem.GetComponent<BattleUnitItem>();
+		if (battleUnitItem == null)
 		{
 			Diagnostics.LogError("In the BattleUnitsQueuePanel, trying to refresh a table item that is not a BattleUnitItem");
 			return;
 		}
-		component.Bind(battleUnit, this.parent.gameObject);
-		component.RefreshContent();
+		battleUnitItem.Bind(battleUnit, this.parent.gameObject);
+		battleUnitItem.RefreshContent();
 	}
 
 	private void RefreshSelections()
@@ -302,9 +302,9 @@ public class BattleUnitsQueuePanel : GuiPanel
 	{
 		public int Compare(AgeTransform left, AgeTransform right)
 		{
-			BattleUnitItem component = left.GetComponent<BattleUnitItem>();
-			BattleUnitItem component2 = right.GetComponent<BattleUnitItem>();
-			return component.CompareTo(component2);
+			BattleUnitItem leftItem = left.GetComponent<BattleUnitItem>();
+			BattleUnitItem rightItem = right.GetComponent<BattleUnitItem>();
+			return leftItem.CompareTo(rightItem);
 		}
 	}
 }
