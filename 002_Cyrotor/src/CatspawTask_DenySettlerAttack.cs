@@ -38,9 +38,9 @@ public class CatspawTask_DenySettlerAttack : CatspawTask
         // are in different regions.
         if (this.AssignedArmy != null)
         {
-            int regionIndex = this.worldPositionningService.GetRegionIndex(this.settlerArmy.WorldPosition);
-            int regionIndex2 = this.worldPositionningService.GetRegionIndex(this.AssignedArmy.Garrison.WorldPosition);
-            if (regionIndex != regionIndex2)
+            int settlerRegionIndex = this.worldPositionningService.GetRegionIndex(this.settlerArmy.WorldPosition);
+            int garrisonRegionIndex = this.worldPositionningService.GetRegionIndex(this.AssignedArmy.Garrison.WorldPosition);
+            if (settlerRegionIndex != garrisonRegionIndex)
             {
                 return false;
             }
@@ -59,9 +59,9 @@ public class CatspawTask_DenySettlerAttack : CatspawTask
         {
             return false;
         }
-        int regionIndex = this.worldPositionningService.GetRegionIndex(this.settlerArmy.WorldPosition);
-        int regionIndex2 = this.worldPositionningService.GetRegionIndex(minorArmy.WorldPosition);
-        if (regionIndex != regionIndex2)
+        int settlerRegionIndex = this.worldPositionningService.GetRegionIndex(this.settlerArmy.WorldPosition);
+        int minorArmyRegionIndex = this.worldPositionningService.GetRegionIndex(minorArmy.WorldPosition);
+        if (settlerRegionIndex != minorArmyRegionIndex)
         {
             return false;
         }
