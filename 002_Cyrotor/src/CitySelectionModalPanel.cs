@@ -95,10 +95,10 @@ public class CitySelectionModalPanel : GuiPlayerControllerModalPanel
     {
         if (this.IsVisible && this.PlayerController != null)
         {
-            bool flag = this.PlayerController.CanSendOrders();
-            if (this.interactionsAllowed != flag)
+            bool canSendOrders = this.PlayerController.CanSendOrders();
+            if (this.interactionsAllowed != canSendOrders)
             {
-                this.interactionsAllowed = flag;
+                this.interactionsAllowed = canSendOrders;
                 this.cityListPanel.AgeTransform.Enable = this.interactionsAllowed;
                 this.SelectButton.Enable = this.interactionsAllowed;
                 if (!this.interactionsAllowed && MessagePanel.Instance.IsVisible)
@@ -188,33 +188,33 @@ public class CitySelectionModalPanel : GuiPlayerControllerModalPanel
         this.cityListPanel.FilteredCities = null;
         if (parameters.Length > 1)
         {
-            string text = parameters[1] as string;
-            this.cityListPanel.DisableCitiesWithoutSlotLeft = (text == "UnitTransfer");
-            this.cityListPanel.DisableCitiesWithHeroAssignmentImpossible = (text == "HeroAssignement");
-            this.cityListPanel.DisableCitiesInEncounter = (text == "UnitTransfer" || text == "HeroAssignement" || text == "HeroArmyCreation");
-            this.cityListPanel.DisableCitiesWithNoArmySpawnLocation = (text == "HeroArmyCreation");
-            if (text == "BoosterTarget" && parameters.Length > 2)
+            string selectionMode = parameters[1] as string;
+            this.cityListPanel.DisableCitiesWithoutSlotLeft = (selectionMode == "UnitTransfer");
+            this.cityListPanel.DisableCitiesWithHeroAssignmentImpossible = (selectionMode == "HeroAssignement");
+            this.cityListPanel.DisableCitiesInEncounter = (selectionMode == "UnitTransfer" || selectionMode == "HeroAssignement" || selectionMode == "HeroArmyCreation");
+            this.cityListPanel.DisableCitiesWithNoArmySpawnLocation = (selectionMode == "HeroArmyCreation");
+            if (selectionMode == "BoosterTarget" && parameters.Length > 2)
             {
                 this.cityListPanel.FilteredCities = (parameters[2] as ReadOnlyCollection<City>);
             }
-            if (text == "UnitTransfer" && parameters.Length > 2)
+            if (selectionMode == "UnitTransfer" && parameters.Length > 2)
             {
                 TradableUnit tradableUnit = parameters[2] as TradableUnit;
-                ITradeManagementService service = this.Game.Services.GetService<ITradeManagementService>();
+                ITradeManagementService tradeManagementService = this.Game.Services.GetService<ITradeManagementService>();
                 UnitDesign unitDesign;
-                if (service != null && tradableUnit != null && service.TryRetrieveUnitDesign(tradableUnit.Barcode, out unitDesign))
+                if (tradeManagementService != null && tradableUnit != null && tradeManagementService.TryRetrieveUnitDesign(tradableUnit.Barcode, out unitDesign))
                 {
                     // Uses |= so either tag turns on the spawn location filter.
                     this.cityListPanel.DisableCitiesWithNoArmySpawnLocation |= unitDesign.Tags.Contains(DownloadableContent9.TagColossus);
                     this.cityListPanel.DisableCitiesWithNoArmySpawnLocation |= unitDesign.Tags.Contains(DownloadableContent9.TagSolitary);
                 }
             }
-            if (text == "UnitTransfer" && parameters.Length > 2)
+            if (selectionMode == "UnitTransfer" && parameters.Length > 2)
             {
                 TradableUnit tradableUnit = parameters[2] as TradableUnit;
-                ITradeManagementService service = this.Game.Services.GetService<ITradeManagementService>();
+                ITradeManagementService tradeManagementService = this.Game.Services.GetService<ITradeManagementService>();
                 UnitDesign unitDesign;
-                if (service != null && tradableUnit != null && service.TryRetrieveUnitDesign(tradableUnit.Barcode, out unitDesign))
+                if (tradeManagementService != null && tradableUnit != null && tradeManagementService.TryRetrieveUnitDesign(tradableUnit.Barcode, out unitDesign))
                 {
                     if (unitDesign.UnitBodyDefinition.Tags.Contains(DownloadableContent16.TagSeafaring))
                     {
