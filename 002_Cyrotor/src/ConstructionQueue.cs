@@ -161,8 +161,8 @@ public class ConstructionQueue : IXmlSerializable
 		{
 			throw new ArgumentOutOfRangeException("destinationIndex", "to index must be a valid index.");
 		}
-		int num = this.pendingConstructions.FindIndex((Construction pendingConstruction) => pendingConstruction.GUID == construction.GUID);
-		if (num == destinationIndex)
+		int currentIndex = this.pendingConstructions.FindIndex((Construction pendingConstruction) => pendingConstruction.GUID == construction.GUID);
+		if (currentIndex == destinationIndex)
 		{
 			Diagnostics.Log("The construction {0} is already at the index {1}.", new object[]
 			{
@@ -174,7 +174,7 @@ public class ConstructionQueue : IXmlSerializable
 		// Removal happens before insertion, so destinationIndex counts positions after the
 		// removal: moving index 0 to 2 in [A,B,C] gives [B,C,A]. The bounds check still holds
 		// because the count is the same once the item is reinserted.
-		this.pendingConstructions.RemoveAt(num);
+		this.pendingConstructions.RemoveAt(currentIndex);
 		this.pendingConstructions.Insert(destinationIndex, construction);
 		this.OnCollectionChanged(CollectionChangeAction.Refresh, construction);
 	}
@@ -207,9 +207,9 @@ public class ConstructionQueue : IXmlSerializable
 	/// </summary>
 	public virtual void ReadXml(XmlReader reader)
 	{
-		int attribute = reader.GetAttribute<int>("Count");
+		int constructionCount = reader.GetAttribute<int>("Count");
 		reader.ReadStartElement();
-		for (int i = 0; i < attribute; i++)
+		for (int i = 0; i < constructionCount; i++)
 		{
 			Construction construction = reader.ReadElementSerializable<Construction>();
 			if (construction != null)
