@@ -61,8 +61,8 @@ namespace Cyrotor.Unity.Game.Orders
 			this.ArmyGuid = reader.ReadUInt64();
 			this.PointOfInterestGuid = reader.ReadUInt64();
 			this.ArmyActionName = reader.ReadString();
-			int num = reader.ReadInt32();
-			this.Droppables = new IDroppable[num];
+			int droppableCount = reader.ReadInt32();
+			this.Droppables = new IDroppable[droppableCount];
 			for (int i = 0; i < this.Droppables.Length; i++)
 			{
 				string typeName = reader.ReadString();
