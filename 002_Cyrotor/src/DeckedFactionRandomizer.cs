@@ -28,9 +28,9 @@ public class DeckedFactionRandomizer : FactionRandomizer
 		}
 		// Taking from the end makes RemoveAt cheap; the deck is already shuffled, so order stays
 		// random.
-		int num = deck.Count - 1;
-		Faction result = deck[num];
-		deck.RemoveAt(num);
+		int lastIndex = deck.Count - 1;
+		Faction result = deck[lastIndex];
+		deck.RemoveAt(lastIndex);
 		return result;
 	}
 
