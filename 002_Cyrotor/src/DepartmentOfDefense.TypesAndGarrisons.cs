@@ -129,34 +129,34 @@ public partial class DepartmentOfDefense : Agency, IXmlSerializable, IUnitDesign
 		}
 		if (action == CollectionChangeAction.Add)
 		{
-			DepartmentOfIndustry agency = base.Empire.GetAgency<DepartmentOfIndustry>();
+			DepartmentOfIndustry departmentOfIndustry = base.Empire.GetAgency<DepartmentOfIndustry>();
 			// The flag is cleared for every empire below, so only the first colossus army that is
 			// added sets off the announcement and the unlock.
-			if (agency != null && agency.NotifyFirstColossus && element.StandardUnits.Count == 1 && element.StandardUnits[0].UnitDesign.Tags.Contains(DownloadableContent9.TagColossus))
+			if (departmentOfIndustry != null && departmentOfIndustry.NotifyFirstColossus && element.StandardUnits.Count == 1 && element.StandardUnits[0].UnitDesign.Tags.Contains(DownloadableContent9.TagColossus))
 			{
-				IGameService service = Services.GetService<IGameService>();
-				if (service != null && service.Game != null)
+				IGameService gameService = Services.GetService<IGameService>();
+				if (gameService != null && gameService.Game != null)
 				{
-					using (IEnumerator<Empire> enumerator = ((service.Game as Game).Empires as IEnumerable<Empire>).GetEnumerator())
+					using (IEnumerator<Empire> empireEnumerator = ((gameService.Game as Game).Empires as IEnumerable<Empire>).GetEnumerator())
 					{
-						while (enumerator.MoveNext())
+						while (empireEnumerator.MoveNext())
 						{
-							Empire current = enumerator.Current;
-							DepartmentOfIndustry agency2 = current.GetAgency<DepartmentOfIndustry>();
-							if (agency2 != null)
+							Empire empire = empireEnumerator.Current;
+							DepartmentOfIndustry empireDepartmentOfIndustry = empire.GetAgency<DepartmentOfIndustry>();
+							if (empireDepartmentOfIndustry != null)
 							{
-								agency2.NotifyFirstColossus = false;
+								empireDepartmentOfIndustry.NotifyFirstColossus = false;
 							}
 							// Only major empires get the prerequisite technology and the notice.
 							// Minor empires still have their flag cleared.
-							if (current is MajorEmpire)
+							if (empire is MajorEmpire)
 							{
-								DepartmentOfScience agency3 = current.GetAgency<DepartmentOfScience>();
-								if (agency3 != null)
+								DepartmentOfScience departmentOfScience = empire.GetAgency<DepartmentOfScience>();
+								if (departmentOfScience != null)
 								{
-									agency3.UnlockTechnology("TechnologyDefinitionGuardianKillerPrerequisite", true);
+									departmentOfScience.UnlockTechnology("TechnologyDefinitionGuardianKillerPrerequisite", true);
 								}
-								this.EventService.Notify(new EventFirstColossusCreated(current, element.StandardUnits[0].UnitDesign.Name));
+								this.EventService.Notify(new EventFirstColossusCreated(empire, element.StandardUnits[0].UnitDesign.Name));
 							}
 						}
 					}
@@ -227,36 +227,36 @@ public partial class DepartmentOfDefense : Agency, IXmlSerializable, IUnitDesign
 	{
 		// Materialising the list runs the full enumeration, including the hero cooldown side
 		// effect, even when a match comes early.
-		IGarrison[] array = this.GetGarrisons().ToArray<IGarrison>();
-		for (int index = 0; index < array.Length; index++)
+		IGarrison[] garrisons = this.GetGarrisons().ToArray<IGarrison>();
+		for (int index = 0; index < garrisons.Length; index++)
 		{
 			// Empty garrisons are skipped whole, so their hero is not checked here either.
-			if (!array[index].IsEmpty)
+			if (!garrisons[index].IsEmpty)
 			{
-				if (array[index].Hero != null && array[index].Hero.GUID == guid)
+				if (garrisons[index].Hero != null && garrisons[index].Hero.GUID == guid)
 				{
-					return array[index].Hero;
+					return garrisons[index].Hero;
 				}
-				ReadOnlyCollection<Unit> standardUnits = array[index].StandardUnits;
-				for (int index2 = 0; index2 < standardUnits.Count; index2++)
+				ReadOnlyCollection<Unit> standardUnits = garrisons[index].StandardUnits;
+				for (int unitIndex = 0; unitIndex < standardUnits.Count; unitIndex++)
 				{
-					if (standardUnits[index2].GUID == guid)
+					if (standardUnits[unitIndex].GUID == guid)
 					{
-						return standardUnits[index2];
+						return standardUnits[unitIndex];
 					}
 				}
 			}
 		}
-		DepartmentOfEducation agency = base.Empire.GetAgency<DepartmentOfEducation>();
-		if (agency == null || agency.Heroes == null)
+		DepartmentOfEducation departmentOfEducation = base.Empire.GetAgency<DepartmentOfEducation>();
+		if (departmentOfEducation == null || departmentOfEducation.Heroes == null)
 		{
 			return null;
 		}
-		for (int index = 0; index < agency.Heroes.Count; index++)
+		for (int index = 0; index < departmentOfEducation.Heroes.Count; index++)
 		{
-			if (agency.Heroes[index].GUID == guid)
+			if (departmentOfEducation.Heroes[index].GUID == guid)
 			{
-				return agency.Heroes[index];
+				return departmentOfEducation.Heroes[index];
 			}
 		}
 		return null;
