@@ -84,28 +84,28 @@ public class DiplomaticCost : IBinarySerializable, IDiplomaticCost
             throw new ArgumentNullException("diplomaticTerm");
         }
         Diagnostics.Assert(diplomaticTerm.EmpireWhichProposes != null && diplomaticTerm.EmpireWhichProvides != null && diplomaticTerm.EmpireWhichReceives != null);
-        DepartmentOfForeignAffairs agency = referenceEmpire.GetAgency<DepartmentOfForeignAffairs>();
-        Diagnostics.Assert(agency != null);
+        DepartmentOfForeignAffairs departmentOfForeignAffairs = referenceEmpire.GetAgency<DepartmentOfForeignAffairs>();
+        Diagnostics.Assert(departmentOfForeignAffairs != null);
         // The counterpart is the receiver when the reference empire provides, otherwise the
         // provider, even when the reference empire only proposes.
-        Empire empire = (referenceEmpire.Index == diplomaticTerm.EmpireWhichProvides.Index) ? diplomaticTerm.EmpireWhichReceives : diplomaticTerm.EmpireWhichProvides;
-        DiplomaticRelation diplomaticRelation = agency.GetDiplomaticRelation(empire);
-        float num = 0f;
+        Empire counterpart = (referenceEmpire.Index == diplomaticTerm.EmpireWhichProvides.Index) ? diplomaticTerm.EmpireWhichReceives : diplomaticTerm.EmpireWhichProvides;
+        DiplomaticRelation diplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation(counterpart);
+        float cost = 0f;
         // Any side other than the one named by Responsible pays nothing.
         if ((this.Responsible == DiplomaticCostResponsible.EmpireWhichProposes && referenceEmpire.Index == diplomaticTerm.EmpireWhichProposes.Index) || (this.Responsible == DiplomaticCostResponsible.EmpireWhichProvides && referenceEmpire.Index == diplomaticTerm.EmpireWhichProvides.Index) || (this.Responsible == DiplomaticCostResponsible.EmpireWhichReceives && referenceEmpire.Index == diplomaticTerm.EmpireWhichReceives.Index))
         {
-            num = this.GetValue(diplomaticRelation);
+            cost = this.GetValue(diplomaticRelation);
         }
         // The reduction property is chosen by the counterpart's index and scales the cost as a
         // fraction. For example, 10 with -0.2 gives 8, and 10 with -1.5 gives -5, which the clamp
         // below turns into 0.
-        if (num > 0f)
+        if (cost > 0f)
         {
-            StaticString f = DepartmentOfForeignAffairs.DiplomaticCostReductionFromEmpirePropertyNames[empire.Index];
-            float d = num * referenceEmpire.GetPropertyValue(f);
-            num += d;
+            StaticString reductionPropertyName = DepartmentOfForeignAffairs.DiplomaticCostReductionFromEmpirePropertyNames[counterpart.Index];
+            float reduction = cost * referenceEmpire.GetPropertyValue(reductionPropertyName);
+            cost += reduction;
         }
-        return Math.Max(0f, num);
+        return Math.Max(0f, cost);
     }
 
     public void Serialize(BinaryWriter writer)
