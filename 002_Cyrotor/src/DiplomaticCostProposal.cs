@@ -62,14 +62,14 @@ public class DiplomaticCostProposal : IBinarySerializable, IDiplomaticCost
         }
         // The wrapped cost is priced as if the provider held the proposed term. The proposer's own
         // reduction, keyed by the receiver's index, is then applied on top.
-        float num = this.thirdEmpireCost.GetValueFor(diplomaticTerm.EmpireWhichProvides, diplomaticTermProposal.ProposedTerm);
-        if (num > 0f)
+        float cost = this.thirdEmpireCost.GetValueFor(diplomaticTerm.EmpireWhichProvides, diplomaticTermProposal.ProposedTerm);
+        if (cost > 0f)
         {
-            StaticString f = DepartmentOfForeignAffairs.DiplomaticCostReductionFromEmpirePropertyNames[diplomaticTermProposal.EmpireWhichReceives.Index];
-            float d = num * referenceEmpire.GetPropertyValue(f);
-            num += d;
+            StaticString reductionPropertyName = DepartmentOfForeignAffairs.DiplomaticCostReductionFromEmpirePropertyNames[diplomaticTermProposal.EmpireWhichReceives.Index];
+            float reduction = cost * referenceEmpire.GetPropertyValue(reductionPropertyName);
+            cost += reduction;
         }
-        return num;
+        return cost;
     }
 
     public void Deserialize(BinaryReader reader)
