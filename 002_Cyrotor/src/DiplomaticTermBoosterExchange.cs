@@ -27,8 +27,8 @@ public class DiplomaticTermBoosterExchange : DiplomaticTerm, IDiplomaticTermMana
 			this.BoosterGUID = new GameEntityGUID[0];
 			return;
 		}
-		this.BoosterGUID = new GameEntityGUID[(int)boosterGUIDs.Length];
-		for (int i = 0; i < (int)this.BoosterGUID.Length; i++)
+		this.BoosterGUID = new GameEntityGUID[boosterGUIDs.Length];
+		for (int i = 0; i < this.BoosterGUID.Length; i++)
 		{
 			this.BoosterGUID[i] = boosterGUIDs[i];
 		}
@@ -41,12 +41,12 @@ public class DiplomaticTermBoosterExchange : DiplomaticTerm, IDiplomaticTermMana
 			return false;
 		}
 		Diagnostics.Assert(this.EmpireWhichProvides != null && this.EmpireWhichReceives != null);
-		DepartmentOfEducation agency = this.EmpireWhichProvides.GetAgency<DepartmentOfEducation>();
-		Diagnostics.Assert(agency != null);
+		DepartmentOfEducation departmentOfEducation = this.EmpireWhichProvides.GetAgency<DepartmentOfEducation>();
+		Diagnostics.Assert(departmentOfEducation != null);
 		Diagnostics.Assert(this.BoosterGUID != null);
-		for (int i = 0; i < (int)this.BoosterGUID.Length; i++)
+		for (int i = 0; i < this.BoosterGUID.Length; i++)
 		{
-			if (agency.FirstOrDefault(this.BoosterGUID[i]) == null)
+			if (departmentOfEducation.FirstOrDefault(this.BoosterGUID[i]) == null)
 			{
 				return false;
 			}
@@ -69,11 +69,11 @@ public class DiplomaticTermBoosterExchange : DiplomaticTerm, IDiplomaticTermMana
 		DiplomaticTermBoosterExchangeDefinition definition = this.Definition as DiplomaticTermBoosterExchangeDefinition;
 		Diagnostics.Assert(definition != null);
 		Diagnostics.Assert(this.EmpireWhichProvides != null && this.EmpireWhichReceives != null);
-		DepartmentOfEducation agency = this.EmpireWhichProvides.GetAgency<DepartmentOfEducation>();
-		Diagnostics.Assert(agency != null);
-		for (int i = 0; i < (int)this.BoosterGUID.Length; i++)
+		DepartmentOfEducation departmentOfEducation = this.EmpireWhichProvides.GetAgency<DepartmentOfEducation>();
+		Diagnostics.Assert(departmentOfEducation != null);
+		for (int i = 0; i < this.BoosterGUID.Length; i++)
 		{
-			agency.SwapVaultItemOwner(this.BoosterGUID[i], this.EmpireWhichReceives);
+			departmentOfEducation.SwapVaultItemOwner(this.BoosterGUID[i], this.EmpireWhichReceives);
 		}
 	}
 
@@ -81,9 +81,9 @@ public class DiplomaticTermBoosterExchange : DiplomaticTerm, IDiplomaticTermMana
 	{
 		base.Pack(writer);
 		writer.Write((string)this.BoosterDefinitionName);
-		int num = (this.BoosterGUID == null ? 0 : (int)this.BoosterGUID.Length);
-		writer.Write(num);
-		for (int i = 0; i < num; i++)
+		int boosterCount = (this.BoosterGUID == null ? 0 : this.BoosterGUID.Length);
+		writer.Write(boosterCount);
+		for (int i = 0; i < boosterCount; i++)
 		{
 			Diagnostics.Assert(this.BoosterGUID != null);
 			writer.Write((ulong)this.BoosterGUID[i]);
@@ -94,10 +94,10 @@ public class DiplomaticTermBoosterExchange : DiplomaticTerm, IDiplomaticTermMana
 	{
 		base.ReadXml(reader);
 		this.BoosterDefinitionName = (StaticString)reader.ReadElementString<string>("BoosterDefinitionName");
-		int attribute = reader.GetAttribute<int>("Count");
+		int boosterCount = reader.GetAttribute<int>("Count");
 		reader.ReadStartElement("BoosterGUIDs");
-		this.BoosterGUID = new GameEntityGUID[attribute];
-		for (int i = 0; i < attribute; i++)
+		this.BoosterGUID = new GameEntityGUID[boosterCount];
+		for (int i = 0; i < boosterCount; i++)
 		{
 			this.BoosterGUID[i] = (GameEntityGUID)reader.ReadElementString<ulong>("BoosterGUID");
 		}
@@ -113,9 +113,9 @@ public class DiplomaticTermBoosterExchange : DiplomaticTerm, IDiplomaticTermMana
 	{
 		base.Unpack(reader);
 		this.BoosterDefinitionName = (StaticString)reader.ReadString();
-		uint num = reader.ReadUInt32();
+		uint boosterCount = reader.ReadUInt32();
 		List<GameEntityGUID> boosterGUIDs = new List<GameEntityGUID>();
-		for (long i = 0; i < (long)num; i++)
+		for (long i = 0; i < (long)boosterCount; i++)
 		{
 			boosterGUIDs.Add((GameEntityGUID)reader.ReadUInt64());
 		}
@@ -127,9 +127,9 @@ public class DiplomaticTermBoosterExchange : DiplomaticTerm, IDiplomaticTermMana
 		base.WriteXml(writer);
 		writer.WriteElementString<string>("BoosterDefinitionName", (string)this.BoosterDefinitionName);
 		writer.WriteStartElement("BoosterGUIDs");
-		int num = (this.BoosterGUID == null ? 0 : (int)this.BoosterGUID.Length);
-		writer.WriteAttributeString<int>("Count", num);
-		for (int i = 0; i < num; i++)
+		int boosterCount = (this.BoosterGUID == null ? 0 : this.BoosterGUID.Length);
+		writer.WriteAttributeString<int>("Count", boosterCount);
+		for (int i = 0; i < boosterCount; i++)
 		{
 			writer.WriteElementString<ulong>("BoosterGUID", (ulong)this.BoosterGUID[i]);
 		}
