@@ -80,8 +80,8 @@ public class DiplomaticTermProposal : DiplomaticTerm, IDiplomaticTermManagement
 		if (this.ProposedTerm is IDiplomaticTermManagement)
 		{
 			((IDiplomaticTermManagement)this.ProposedTerm).ApplyEffects();
-			IEventService service = Services.GetService<IEventService>();
-			service.Notify(new EventDiplomaticTermProposalSigned(this.ChosenEmpire, this));
+			IEventService eventService = Services.GetService<IEventService>();
+			eventService.Notify(new EventDiplomaticTermProposalSigned(this.ChosenEmpire, this));
 		}
 	}
 
@@ -169,17 +169,17 @@ public class DiplomaticTermProposal : DiplomaticTerm, IDiplomaticTermManagement
 	/// </summary>
 	public bool TryGetValidEmpires(IDiplomaticContract diplomaticContract, ref List<Empire> empires)
 	{
-		DepartmentOfForeignAffairs agency = this.EmpireWhichProvides.GetAgency<DepartmentOfForeignAffairs>();
-		DepartmentOfForeignAffairs agency2 = this.EmpireWhichReceives.GetAgency<DepartmentOfForeignAffairs>();
+		DepartmentOfForeignAffairs providerForeignAffairs = this.EmpireWhichProvides.GetAgency<DepartmentOfForeignAffairs>();
+		DepartmentOfForeignAffairs receiverForeignAffairs = this.EmpireWhichReceives.GetAgency<DepartmentOfForeignAffairs>();
 		bool result = false;
-		for (int i = 0; i < agency.DiplomaticRelations.Count; i++)
+		for (int i = 0; i < providerForeignAffairs.DiplomaticRelations.Count; i++)
 		{
-			if (agency.DiplomaticRelations[i] != null && agency.DiplomaticRelations[i].State != null && agency.DiplomaticRelations[i].State.Name != DiplomaticRelationState.Names.Unknown && agency.DiplomaticRelations[i].State.Name != DiplomaticRelationState.Names.Dead)
+			if (providerForeignAffairs.DiplomaticRelations[i] != null && providerForeignAffairs.DiplomaticRelations[i].State != null && providerForeignAffairs.DiplomaticRelations[i].State.Name != DiplomaticRelationState.Names.Unknown && providerForeignAffairs.DiplomaticRelations[i].State.Name != DiplomaticRelationState.Names.Dead)
 			{
-				Empire empire = this.game.Empires[agency.DiplomaticRelations[i].OtherEmpireIndex];
+				Empire empire = this.game.Empires[providerForeignAffairs.DiplomaticRelations[i].OtherEmpireIndex];
 				if (!(EmpireWhichProvides.Index == empire.Index) && !(EmpireWhichReceives.Index == empire.Index))
 				{
-					DiplomaticRelation diplomaticRelation = agency2.GetDiplomaticRelation(empire);
+					DiplomaticRelation diplomaticRelation = receiverForeignAffairs.GetDiplomaticRelation(empire);
 					if (diplomaticRelation != null && diplomaticRelation.State != null && diplomaticRelation.State.Name != DiplomaticRelationState.Names.Unknown && diplomaticRelation.State.Name != DiplomaticRelationState.Names.Dead)
 					{
 						for (int j = 0; j < this.availableDiplomaticTermDefinition.Length; j++)
@@ -264,22 +264,22 @@ public class DiplomaticTermProposal : DiplomaticTerm, IDiplomaticTermManagement
 			{
 				// Entries not found, or negotiation-type entries, stay null, so every loop over
 				// this array skips nulls.
-				if (!database.TryGetValue(diplomaticTermProposalDefinition.AllowedTreaties[i].Name, out DepartmentOfForeignAffairs.ConstructibleElement value))
+				if (!database.TryGetValue(diplomaticTermProposalDefinition.AllowedTreaties[i].Name, out DepartmentOfForeignAffairs.ConstructibleElement constructibleElement))
 				{
 					Diagnostics.LogWarning("Couldn't find diplomatic term definition.");
 				}
-				else if ((value as DiplomaticTermDefinition).PropositionMethod == PropositionMethod.Negotiation)
+				else if ((constructibleElement as DiplomaticTermDefinition).PropositionMethod == PropositionMethod.Negotiation)
 				{
 					Diagnostics.LogWarning("You tried to build a proposal with a negotiation diplomatic term definition.");
 				}
 				else
 				{
-					this.availableDiplomaticTermDefinition[i] = (value as DiplomaticTermDefinition);
+					this.availableDiplomaticTermDefinition[i] = (constructibleElement as DiplomaticTermDefinition);
 				}
 			}
 		}
-		IGameService service = Services.GetService<IGameService>();
-		this.game = (service.Game as Game);
+		IGameService gameService = Services.GetService<IGameService>();
+		this.game = (gameService.Game as Game);
 		if (ChosenEmpireIndex >= 0)
 		{
 			ChangeEmpire(null, this.game.Empires[ChosenEmpireIndex]);
