@@ -57,13 +57,13 @@ public class DistrictWorldCursorTarget : EntityWorldCursorTarget<WorldDistrict>
 	/// </summary>
 	public static void AddMouseCursorKeyForDistrictHighlightIFN(CursorTarget cursorTarget, WorldPosition worldPosition)
 	{
-		IGameService service = Services.GetService<IGameService>();
-		if (service != null && service.Game != null)
+		IGameService gameService = Services.GetService<IGameService>();
+		if (gameService != null && gameService.Game != null)
 		{
-			IWorldPositionningService service2 = service.Game.Services.GetService<IWorldPositionningService>();
-			if (service2 != null)
+			IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
+			if (worldPositionningService != null)
 			{
-				District district = service2.GetDistrict(worldPosition);
+				District district = worldPositionningService.GetDistrict(worldPosition);
 				if (district != null)
 				{
 					DistrictWorldCursorTarget.AddMouseCursorKeyForDistrictHighlight(cursorTarget, district);
@@ -78,34 +78,34 @@ public class DistrictWorldCursorTarget : EntityWorldCursorTarget<WorldDistrict>
 	/// </summary>
 	public static void AddMouseCursorKeyForDistrictHighlight(CursorTarget cursorTarget, District district)
 	{
-		bool flag = false;
-		IGameService service = Services.GetService<IGameService>();
-		if (service != null)
+		bool isPlayerDistrict = false;
+		IGameService gameService = Services.GetService<IGameService>();
+		if (gameService != null)
 		{
-			Diagnostics.Assert(service.Game != null);
-			IPlayerControllerRepositoryService service2 = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
-			Diagnostics.Assert(service2 != null);
-			Diagnostics.Assert(service2.ActivePlayerController != null);
-			Diagnostics.Assert(service2.ActivePlayerController.Empire != null);
-			Cyrotor.Unity.Game.Empire empire = service2.ActivePlayerController.Empire;
+			Diagnostics.Assert(gameService.Game != null);
+			IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+			Diagnostics.Assert(playerControllerRepositoryService != null);
+			Diagnostics.Assert(playerControllerRepositoryService.ActivePlayerController != null);
+			Diagnostics.Assert(playerControllerRepositoryService.ActivePlayerController.Empire != null);
+			Cyrotor.Unity.Game.Empire empire = playerControllerRepositoryService.ActivePlayerController.Empire;
 			if (empire.Index == district.Empire.Index)
 			{
-				flag = true;
+				isPlayerDistrict = true;
 			}
 			// The enum name of the district type is used as a key, so renaming an enum member
 			// changes the key.
 			cursorTarget.AddMouseKey(string.Format("{0}", district.Type));
-			if (flag)
+			if (isPlayerDistrict)
 			{
 				cursorTarget.AddMouseKey(DistrictWorldCursorTarget.PlayerWorldDistrictMouseKey);
 			}
 			else
 			{
 				cursorTarget.AddMouseKey(DistrictWorldCursorTarget.OtherPlayerWorldDistrictMouseKey);
-				DepartmentOfForeignAffairs agency = empire.GetAgency<DepartmentOfForeignAffairs>();
-				if (agency != null)
+				DepartmentOfForeignAffairs departmentOfForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
+				if (departmentOfForeignAffairs != null)
 				{
-					DiplomaticRelation diplomaticRelation = agency.GetDiplomaticRelation(district.Empire);
+					DiplomaticRelation diplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation(district.Empire);
 					if (diplomaticRelation != null)
 					{
 						cursorTarget.AddMouseKey(diplomaticRelation.State.Name);
@@ -125,20 +125,20 @@ public class DistrictWorldCursorTarget : EntityWorldCursorTarget<WorldDistrict>
 		Diagnostics.Assert(this.WorldDistrict != null);
 		Diagnostics.Assert(this.WorldDistrict.District != null);
 		Diagnostics.Assert(this.WorldDistrict.District.Empire != null);
-		IGameService service = Services.GetService<IGameService>();
-		if (service != null)
+		IGameService gameService = Services.GetService<IGameService>();
+		if (gameService != null)
 		{
-			Diagnostics.Assert(service.Game != null);
-			IPlayerControllerRepositoryService service2 = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
-			Diagnostics.Assert(service2 != null);
-			Diagnostics.Assert(service2.ActivePlayerController != null);
-			Diagnostics.Assert(service2.ActivePlayerController.Empire != null);
-			if (service2.ActivePlayerController.Empire.Index != this.WorldDistrict.District.Empire.Index)
+			Diagnostics.Assert(gameService.Game != null);
+			IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+			Diagnostics.Assert(playerControllerRepositoryService != null);
+			Diagnostics.Assert(playerControllerRepositoryService.ActivePlayerController != null);
+			Diagnostics.Assert(playerControllerRepositoryService.ActivePlayerController.Empire != null);
+			if (playerControllerRepositoryService.ActivePlayerController.Empire.Index != this.WorldDistrict.District.Empire.Index)
 			{
-				DepartmentOfIntelligence agency = service2.ActivePlayerController.Empire.GetAgency<DepartmentOfIntelligence>();
-				Unit unit;
+				DepartmentOfIntelligence departmentOfIntelligence = playerControllerRepositoryService.ActivePlayerController.Empire.GetAgency<DepartmentOfIntelligence>();
+				Unit spy;
 				InfiltrationProcessus.InfiltrationState infiltrationState;
-				if (agency != null && agency.TryGetSpyOnGarrison(this.WorldDistrict.District.City, out unit, out infiltrationState) && infiltrationState == InfiltrationProcessus.InfiltrationState.Infiltrated)
+				if (departmentOfIntelligence != null && departmentOfIntelligence.TryGetSpyOnGarrison(this.WorldDistrict.District.City, out spy, out infiltrationState) && infiltrationState == InfiltrationProcessus.InfiltrationState.Infiltrated)
 				{
 					return true;
 				}
@@ -170,10 +170,10 @@ public class DistrictWorldCursorTarget : EntityWorldCursorTarget<WorldDistrict>
 		base.OnSelectionChanged(previouslySelected, selected);
 		if (selected)
 		{
-			ICursorService service = Services.GetService<ICursorService>();
-			if (service != null)
+			ICursorService cursorService = Services.GetService<ICursorService>();
+			if (cursorService != null)
 			{
-				service.ChangeCursor(typeof(DistrictWorldCursor), new object[]
+				cursorService.ChangeCursor(typeof(DistrictWorldCursor), new object[]
 				{
 					this,
 					this.WorldDistrict,
