@@ -54,12 +54,12 @@ public class EmpirePlanPanel : GuiPanel
         }
         this.planAreaPanel.RefreshContent();
         // Assumes Bind has been called; Empire is not null-checked here.
-        DepartmentOfPlanificationAndDevelopment agency = this.Empire.GetAgency<DepartmentOfPlanificationAndDevelopment>();
-        Diagnostics.Assert(agency != null);
-        int num = global::Cyrotor.Unity.Framework.Services.GetService<IEndTurnService>().Turn;
+        DepartmentOfPlanificationAndDevelopment departmentOfPlanificationAndDevelopment = this.Empire.GetAgency<DepartmentOfPlanificationAndDevelopment>();
+        Diagnostics.Assert(departmentOfPlanificationAndDevelopment != null);
+        int currentTurn = global::Cyrotor.Unity.Framework.Services.GetService<IEndTurnService>().Turn;
         // Before the turn just ahead of the first plan period no plan can be viewed or chosen, so
         // both buttons stay hidden. With a period of 10, they appear from turn 9 on.
-        if (num < initialPlanTurn - 1)
+        if (currentTurn < initialPlanTurn - 1)
         {
             SimulateButton.AgeTransform.Visible = false;
             EditButton.AgeTransform.Visible = false;
@@ -67,10 +67,10 @@ public class EmpirePlanPanel : GuiPanel
         else
         {
             // Exactly one of the two buttons shows: edit on a choice turn, simulate otherwise.
-            SimulateButton.AgeTransform.Visible = !agency.IsEmpirePlanChoiceTurn;
-            EditButton.AgeTransform.Visible = agency.IsEmpirePlanChoiceTurn;
+            SimulateButton.AgeTransform.Visible = !departmentOfPlanificationAndDevelopment.IsEmpirePlanChoiceTurn;
+            EditButton.AgeTransform.Visible = departmentOfPlanificationAndDevelopment.IsEmpirePlanChoiceTurn;
         }
-        if (agency.IsEmpirePlanChoiceTurn)
+        if (departmentOfPlanificationAndDevelopment.IsEmpirePlanChoiceTurn)
         {
             EmpirePlanChoiceTitle.Text = "%PlanAvailableTitle";
             EmpirePlanChoiceTitle.AgeTransform.AgeTooltip.Content = "%PlanAvailableDescription";
@@ -83,7 +83,7 @@ public class EmpirePlanPanel : GuiPanel
             EmpirePlanChoiceTitle.AgeTransform.AgeTooltip.Content = "%NextPlanDescription";
             EmpirePlanChoiceRemainingTurnValue.AgeTransform.Visible = true;
             EmpirePlanChoiceTurnSymbol.AgeTransform.Visible = true;
-            EmpirePlanChoiceRemainingTurnValue.Text = agency.EmpirePlanChoiceRemainingTurn.ToString();
+            EmpirePlanChoiceRemainingTurnValue.Text = departmentOfPlanificationAndDevelopment.EmpirePlanChoiceRemainingTurn.ToString();
         }
     }
 
@@ -120,10 +120,10 @@ public class EmpirePlanPanel : GuiPanel
         initialPlanTurn = 0;
         string empirePlanPeriodString = Runtime.Registry.GetValue(
             "Gameplay/Agencies/DepartmentOfPlanificationAndDevelopment/EmpirePlanPeriod");
-        int value;
-        if (int.TryParse(empirePlanPeriodString, out value))
+        int planPeriod;
+        if (int.TryParse(empirePlanPeriodString, out planPeriod))
         {
-            initialPlanTurn = value;
+            initialPlanTurn = planPeriod;
         }
         yield break;
     }
