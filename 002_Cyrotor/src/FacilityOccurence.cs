@@ -26,7 +26,7 @@ public class FacilityOccurence : MonoBehaviour, IComparable<FacilityOccurence>
     // With no facility the slot stays in place but is fully transparent.
     if (facilityPoint == null)
     {
-      this.facility = (PointOfInterest) null;
+      this.facility = null;
       this.empire = empire;
       this.AgeTransform.Alpha = 0.0f;
     }
@@ -61,32 +61,32 @@ public class FacilityOccurence : MonoBehaviour, IComparable<FacilityOccurence>
   /// </summary>
   public int CompareTo(FacilityOccurence other)
   {
-    bool flag1 = this.HasBeenExplored();
-    bool flag2 = other.HasBeenExplored();
-    if (flag1 && !flag2)
+    bool isExplored = this.HasBeenExplored();
+    bool isOtherExplored = other.HasBeenExplored();
+    if (isExplored && !isOtherExplored)
       return -1;
-    if (!flag1 && flag2)
+    if (!isExplored && isOtherExplored)
       return 1;
     return this.resourceDefinition.ResourceType != other.resourceDefinition.ResourceType ? this.resourceDefinition.ResourceType.CompareTo(other.resourceDefinition.ResourceType) : this.resourceName.CompareTo(other.resourceName);
   }
 
   private void OnDestroy()
   {
-    this.facility = (PointOfInterest) null;
-    this.resourceDefinition = (ResourceDefinition) null;
-    this.empire = (Empire) null;
+    this.facility = null;
+    this.resourceDefinition = null;
+    this.empire = null;
     AgeTooltip ageTooltip = this.AgeTransform.AgeTooltip;
     if (!((UnityEngine.Object) ageTooltip != (UnityEngine.Object) null))
       return;
-    ageTooltip.ClientData = (object) null;
+    ageTooltip.ClientData = null;
   }
 
   private bool HasBeenExplored()
   {
-    IWorldPositionningService service = Services.GetService<IGameService>().Game.Services.GetService<IWorldPositionningService>();
+    IWorldPositionningService worldPositionningService = Services.GetService<IGameService>().Game.Services.GetService<IWorldPositionningService>();
     // A facility counts as explored only when it carries the revealed tag and its tile's
     // exploration bits overlap the empire's bits.
-    return this.facility.SimulationObject.Tags.Contains((StaticString) Fortress.RevealedFacility) && ((int) service.GetExplorationBits(this.facility.WorldPosition) & (int) this.empire.Bits) > 0;
+    return this.facility.SimulationObject.Tags.Contains(Fortress.RevealedFacility) && ((int) worldPositionningService.GetExplorationBits(this.facility.WorldPosition) & (int) this.empire.Bits) > 0;
   }
 
   private void ShowFacility()
@@ -107,7 +107,7 @@ public class FacilityOccurence : MonoBehaviour, IComparable<FacilityOccurence>
       }
       this.AgeTransform.AgeTooltip.Class = (string) resourceTooltipData.TooltipClass;
       this.AgeTransform.AgeTooltip.Content = this.resourceName;
-      this.AgeTransform.AgeTooltip.ClientData = (object) resourceTooltipData;
+      this.AgeTransform.AgeTooltip.ClientData = resourceTooltipData;
     }
     else
     {
@@ -119,7 +119,7 @@ public class FacilityOccurence : MonoBehaviour, IComparable<FacilityOccurence>
         {
           this.AgeTransform.AgeTooltip.Class = Fortress.Facility;
           this.AgeTransform.AgeTooltip.Content = (string) guiElement.Name;
-          this.AgeTransform.AgeTooltip.ClientData = (object) constructibleTooltipData;
+          this.AgeTransform.AgeTooltip.ClientData = constructibleTooltipData;
         }
       }
       else
@@ -157,9 +157,9 @@ public class FacilityOccurence : MonoBehaviour, IComparable<FacilityOccurence>
       if (this.guiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Small, out texture))
         this.Image.Image = texture;
       this.AgeTransform.AgeTooltip.Class = string.Empty;
-      this.AgeTransform.AgeTooltip.ClientData = (object) null;
+      this.AgeTransform.AgeTooltip.ClientData = null;
       // The tag tells "revealed but not explored" apart from "not revealed at all".
-      if (this.facility.SimulationObject.Tags.Contains((StaticString) Fortress.RevealedFacility))
+      if (this.facility.SimulationObject.Tags.Contains(Fortress.RevealedFacility))
         this.AgeTransform.AgeTooltip.Content = "%FacilityNotDiscoveredTooltip";
       else
         this.AgeTransform.AgeTooltip.Content = "%FacilityNotRevealedTooltip";
