@@ -78,8 +78,8 @@ public class FullScreenPostProcessEffectWithFadeOff : MonoBehaviour
             // Fade step per frame. With HideDuration 0.5 and deltaTime 0.016 intensity drops 0.032
             // a frame, so it goes from 1 to 0 in about 31 frames. The 0.001 floor keeps a zero
             // duration from dividing by zero.
-            float num = deltaTime / Math.Max(0.001f, HideDuration);
-            intensity = Math.Max(intensity - num, 0f);
+            float fadeStep = deltaTime / Math.Max(0.001f, HideDuration);
+            intensity = Math.Max(intensity - fadeStep, 0f);
         }
         if (materialToUse != null)
         {
