@@ -24,21 +24,21 @@ public class GameClientState_Turn_End : GameClientState
 	{
 		base.Begin(parameters);
 		EventService = Services.GetService<IEventService>();
-		IMouseCursorService service = Services.GetService<IMouseCursorService>();
-		if (service != null)
+		IMouseCursorService mouseCursorService = Services.GetService<IMouseCursorService>();
+		if (mouseCursorService != null)
 		{
 			// The cursor key added here is removed in End, whether or not the state is aborted.
-			service.AddKey("Turn_End");
+			mouseCursorService.AddKey("Turn_End");
 		}
 		coroutine = Coroutine.StartCoroutine(RunAsync());
 	}
 
 	public override void End(bool abort)
 	{
-		IMouseCursorService service = Services.GetService<IMouseCursorService>();
-		if (service != null)
+		IMouseCursorService mouseCursorService = Services.GetService<IMouseCursorService>();
+		if (mouseCursorService != null)
 		{
-			service.RemoveKey("Turn_End");
+			mouseCursorService.RemoveKey("Turn_End");
 		}
 		base.End(abort);
 		EventService = null;
@@ -62,26 +62,26 @@ public class GameClientState_Turn_End : GameClientState
 		{
 			EventService.Notify(new EventEndTurn(GameClient.Game.Turn));
 		}
-		ILeechService service = GameClient.Game.GetService<ILeechService>();
-		LeechManager leechManager = service as LeechManager;
+		ILeechService leechService = GameClient.Game.GetService<ILeechService>();
+		LeechManager leechManager = leechService as LeechManager;
 		if (leechManager != null)
 		{
 			leechManager.OnEndTurn();
 		}
-		IWorldPositionningService service2 = GameClient.Game.GetService<IWorldPositionningService>();
-		WorldPositionning worldPositionning = service2 as WorldPositionning;
+		IWorldPositionningService worldPositionningService = GameClient.Game.GetService<IWorldPositionningService>();
+		WorldPositionning worldPositionning = worldPositionningService as WorldPositionning;
 		if (worldPositionning != null)
 		{
 			worldPositionning.OnClientEndTurn();
 		}
-		ISeasonService service3 = GameClient.Game.GetService<ISeasonService>();
-		SeasonManager seasonManager = service3 as SeasonManager;
+		ISeasonService seasonService = GameClient.Game.GetService<ISeasonService>();
+		SeasonManager seasonManager = seasonService as SeasonManager;
 		if (seasonManager != null)
 		{
 			seasonManager.GameClient_Turn_End();
 		}
-		IWeatherService service4 = GameClient.Game.GetService<IWeatherService>();
-		WeatherManager weatherManager = service4 as WeatherManager;
+		IWeatherService weatherService = GameClient.Game.GetService<IWeatherService>();
+		WeatherManager weatherManager = weatherService as WeatherManager;
 		if (weatherManager != null)
 		{
 			weatherManager.GameClient_Turn_End();
