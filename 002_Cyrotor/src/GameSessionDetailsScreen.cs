@@ -186,23 +186,23 @@ public class GameSessionDetailsScreen : GuiScreen
 		{
 			object lobbyData = Session.GetLobbyData(filteredBasicOptionDefinition.Name);
 			// A missing lobby value is stored as an empty string.
-			string text = ((lobbyData == null) ? string.Empty : lobbyData.ToString());
-			optionValuesByName.Add(filteredBasicOptionDefinition.Name, text);
+			string basicOptionValue = ((lobbyData == null) ? string.Empty : lobbyData.ToString());
+			optionValuesByName.Add(filteredBasicOptionDefinition.Name, basicOptionValue);
 		}
 		foreach (OptionDefinition filteredOptionDefinition in filteredOptionDefinitions)
 		{
-			object lobbyData2 = Session.GetLobbyData(filteredOptionDefinition.Name);
-			string text2 = ((lobbyData2 == null) ? string.Empty : lobbyData2.ToString());
-			optionValuesByName.Add(filteredOptionDefinition.Name, text2);
+			object optionLobbyData = Session.GetLobbyData(filteredOptionDefinition.Name);
+			string optionValue = ((optionLobbyData == null) ? string.Empty : optionLobbyData.ToString());
+			optionValuesByName.Add(filteredOptionDefinition.Name, optionValue);
 			// The subcategory's own option and the targets of Conditional constraints are added
 			// only once, and only when they are known option definitions.
 			if (!optionValuesByName.ContainsKey(filteredOptionDefinition.SubCategory) && OptionDefinitions.ContainsKey(filteredOptionDefinition.SubCategory))
 			{
-				text2 = Session.GetLobbyData(filteredOptionDefinition.SubCategory).ToString();
-				optionValuesByName.Add(filteredOptionDefinition.SubCategory, text2);
-				if (OptionDefinitions.TryGetValue(filteredOptionDefinition.SubCategory, out var value) && value.ItemDefinitions != null)
+				optionValue = Session.GetLobbyData(filteredOptionDefinition.SubCategory).ToString();
+				optionValuesByName.Add(filteredOptionDefinition.SubCategory, optionValue);
+				if (OptionDefinitions.TryGetValue(filteredOptionDefinition.SubCategory, out var subCategoryDefinition) && subCategoryDefinition.ItemDefinitions != null)
 				{
-					OptionDefinition.ItemDefinition[] itemDefinitions = value.ItemDefinitions;
+					OptionDefinition.ItemDefinition[] itemDefinitions = subCategoryDefinition.ItemDefinitions;
 					foreach (OptionDefinition.ItemDefinition itemDefinition in itemDefinitions)
 					{
 						if (itemDefinition.OptionDefinitionConstraints == null)
@@ -210,16 +210,16 @@ public class GameSessionDetailsScreen : GuiScreen
 							continue;
 						}
 						OptionDefinitionConstraint[] optionDefinitionConstraints = itemDefinition.OptionDefinitionConstraints;
-						foreach (OptionDefinitionConstraint item in optionDefinitionConstraints.Where(delegate(OptionDefinitionConstraint iterator)
+						foreach (OptionDefinitionConstraint subCategoryConstraint in optionDefinitionConstraints.Where(delegate(OptionDefinitionConstraint constraint)
 						{
-							OptionDefinitionConstraintType type = iterator.Type;
+							OptionDefinitionConstraintType type = constraint.Type;
 							return type == OptionDefinitionConstraintType.Conditional;
 						}))
 						{
-							if (!optionValuesByName.ContainsKey(item.OptionName) && OptionDefinitions.ContainsKey(item.OptionName))
+							if (!optionValuesByName.ContainsKey(subCategoryConstraint.OptionName) && OptionDefinitions.ContainsKey(subCategoryConstraint.OptionName))
 							{
-								text2 = Session.GetLobbyData(item.OptionName).ToString();
-								optionValuesByName.Add(item.OptionName, text2);
+								optionValue = Session.GetLobbyData(subCategoryConstraint.OptionName).ToString();
+								optionValuesByName.Add(subCategoryConstraint.OptionName, optionValue);
 							}
 						}
 					}
@@ -229,24 +229,24 @@ public class GameSessionDetailsScreen : GuiScreen
 			{
 				continue;
 			}
-			OptionDefinition.ItemDefinition[] itemDefinitions2 = filteredOptionDefinition.ItemDefinitions;
-			foreach (OptionDefinition.ItemDefinition itemDefinition2 in itemDefinitions2)
+			OptionDefinition.ItemDefinition[] optionItemDefinitions = filteredOptionDefinition.ItemDefinitions;
+			foreach (OptionDefinition.ItemDefinition optionItemDefinition in optionItemDefinitions)
 			{
-				if (itemDefinition2.OptionDefinitionConstraints == null)
+				if (optionItemDefinition.OptionDefinitionConstraints == null)
 				{
 					continue;
 				}
-				OptionDefinitionConstraint[] optionDefinitionConstraints = itemDefinition2.OptionDefinitionConstraints;
-				foreach (OptionDefinitionConstraint item2 in optionDefinitionConstraints.Where(delegate(OptionDefinitionConstraint iterator)
+				OptionDefinitionConstraint[] optionDefinitionConstraints = optionItemDefinition.OptionDefinitionConstraints;
+				foreach (OptionDefinitionConstraint conditionalConstraint in optionDefinitionConstraints.Where(delegate(OptionDefinitionConstraint constraint)
 				{
-					OptionDefinitionConstraintType type = iterator.Type;
+					OptionDefinitionConstraintType type = constraint.Type;
 					return type == OptionDefinitionConstraintType.Conditional;
 				}))
 				{
-					if (!optionValuesByName.ContainsKey(item2.OptionName) && OptionDefinitions.ContainsKey(item2.OptionName))
+					if (!optionValuesByName.ContainsKey(conditionalConstraint.OptionName) && OptionDefinitions.ContainsKey(conditionalConstraint.OptionName))
 					{
-						text2 = Session.GetLobbyData(item2.OptionName).ToString();
-						optionValuesByName.Add(item2.OptionName, text2);
+						optionValue = Session.GetLobbyData(conditionalConstraint.OptionName).ToString();
+						optionValuesByName.Add(conditionalConstraint.OptionName, optionValue);
 					}
 				}
 			}
@@ -294,32 +294,32 @@ public class GameSessionDetailsScreen : GuiScreen
 		if (itemDefinition.OptionDefinitionConstraints != null)
 		{
 			OptionDefinitionConstraint[] optionDefinitionConstraints = itemDefinition.OptionDefinitionConstraints;
-			foreach (OptionDefinitionConstraint item in optionDefinitionConstraints.Where(delegate(OptionDefinitionConstraint element)
+			foreach (OptionDefinitionConstraint controlConstraint in optionDefinitionConstraints.Where(delegate(OptionDefinitionConstraint constraint)
 			{
-				OptionDefinitionConstraintType type = element.Type;
+				OptionDefinitionConstraintType type = constraint.Type;
 				return type == OptionDefinitionConstraintType.Control;
 			}))
 			{
 				// Control constraints with no keys are ignored. A dependent option is reset to the
 				// first key only when it is already tracked and its value is not among the keys.
-				if (item.Keys == null || item.Keys.Length == 0)
+				if (controlConstraint.Keys == null || controlConstraint.Keys.Length == 0)
 				{
 					continue;
 				}
-				if (optionValuesByName.TryGetValue(item.OptionName, out var value))
+				if (optionValuesByName.TryGetValue(controlConstraint.OptionName, out var currentValue))
 				{
-					if (item.Keys.Select((OptionDefinitionConstraint.Key key) => key.Name).Contains((StaticString)value))
+					if (controlConstraint.Keys.Select((OptionDefinitionConstraint.Key key) => key.Name).Contains((StaticString)currentValue))
 					{
 						continue;
 					}
-					optionValuesByName[item.OptionName] = item.Keys[0].Name;
+					optionValuesByName[controlConstraint.OptionName] = controlConstraint.Keys[0].Name;
 				}
 			}
 		}
 		Diagnostics.Assert(OptionDefinitions != null);
 		// If the subcategory is itself an option that offers "Custom", and a different option in
 		// the group was edited, the group selector is switched to "Custom".
-		if (OptionDefinitions.TryGetValue(optionDefinition.SubCategory, out var value2) && value2.Name != optionDefinition.Name && value2.ItemDefinitions != null && value2.ItemDefinitions.Select((OptionDefinition.ItemDefinition item) => item.Name).Contains((StaticString)"Custom") && optionValuesByName.ContainsKey(optionDefinition.SubCategory))
+		if (OptionDefinitions.TryGetValue(optionDefinition.SubCategory, out var subCategoryDefinition) && subCategoryDefinition.Name != optionDefinition.Name && subCategoryDefinition.ItemDefinitions != null && subCategoryDefinition.ItemDefinitions.Select((OptionDefinition.ItemDefinition item) => item.Name).Contains((StaticString)"Custom") && optionValuesByName.ContainsKey(optionDefinition.SubCategory))
 		{
 			optionValuesByName[optionDefinition.SubCategory] = "Custom";
 		}
@@ -385,9 +385,9 @@ public class GameSessionDetailsScreen : GuiScreen
 			// Reads children[0], so the container must have at least one child. The animation runs
 			// from the current X to -index × step. A negative index is stored but nothing is
 			// animated.
-			float num = children[0].Width + SettingsGroupsContainer.HorizontalMargin + SettingsGroupsContainer.HorizontalSpacing;
+			float groupStep = children[0].Width + SettingsGroupsContainer.HorizontalMargin + SettingsGroupsContainer.HorizontalSpacing;
 			((Component)SettingsGroupsContainer).GetComponent<AgeModifierPosition>().StartX = SettingsGroupsContainer.X;
-			((Component)SettingsGroupsContainer).GetComponent<AgeModifierPosition>().EndX = (float)selectedSettingsGroupIndex * num * -1f;
+			((Component)SettingsGroupsContainer).GetComponent<AgeModifierPosition>().EndX = (float)selectedSettingsGroupIndex * groupStep * -1f;
 			((AgeModifier)((Component)SettingsGroupsContainer).GetComponent<AgeModifierPosition>()).StartAnimation();
 		}
 		RefreshButtons();
@@ -517,11 +517,11 @@ public class GameSessionDetailsScreen : GuiScreen
 		// The step between groups is the first child's width plus margin and spacing. With width
 		// 300, margin 10 and spacing 10 the step is 320, and X = -700 gives round(-2.1875) = -2,
 		// so index 2.
-		float num = SettingsGroupsContainer.GetChildren<AgeTransform>(recursive: true)[0].Width + SettingsGroupsContainer.HorizontalMargin + SettingsGroupsContainer.HorizontalSpacing;
-		int num2 = Mathf.Abs(Mathf.RoundToInt(SettingsGroupsContainer.X / num));
-		if (num2 != selectedSettingsGroupIndex)
+		float groupStep = SettingsGroupsContainer.GetChildren<AgeTransform>(recursive: true)[0].Width + SettingsGroupsContainer.HorizontalMargin + SettingsGroupsContainer.HorizontalSpacing;
+		int groupIndex = Mathf.Abs(Mathf.RoundToInt(SettingsGroupsContainer.X / groupStep));
+		if (groupIndex != selectedSettingsGroupIndex)
 		{
-			selectedSettingsGroupIndex = num2;
+			selectedSettingsGroupIndex = groupIndex;
 			RefreshButtons();
 		}
 	}
