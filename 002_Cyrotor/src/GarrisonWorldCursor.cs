@@ -268,8 +268,8 @@ public abstract class GarrisonWorldCursor : WorldCursor
 					}
 					else if (this.NewUnitSlotCount > freeSlotCount && garrison is Army)
 					{
-						string text = string.Format(AgeLocalizer.Instance.LocalizeString("%UnitsTransferNotEnoughSlotsInTargetArmy"), freeSlotCount);
-						QuickWarningPanel.Show(text);
+						string warningText = string.Format(AgeLocalizer.Instance.LocalizeString("%UnitsTransferNotEnoughSlotsInTargetArmy"), freeSlotCount);
+						QuickWarningPanel.Show(warningText);
 					}
 				}
 			}
@@ -297,16 +297,16 @@ public abstract class GarrisonWorldCursor : WorldCursor
 						}
 						else
 						{
-							DepartmentOfForeignAffairs agency = this.Garrison.Empire.GetAgency<DepartmentOfForeignAffairs>();
-							IWorldPositionningService service = GameService.Game.Services.GetService<IWorldPositionningService>();
+							DepartmentOfForeignAffairs departmentOfForeignAffairs = this.Garrison.Empire.GetAgency<DepartmentOfForeignAffairs>();
+							IWorldPositionningService worldPositionningService = GameService.Game.Services.GetService<IWorldPositionningService>();
 							// Distance 1 was already handled as a direct transfer; only farther
 							// targets spawn a new army next to the garrison and send it onward.
-							if (agency != null && service != null && service.GetDistance(this.GarrisonPosition, highlightedWorldPosition) > 1)
+							if (departmentOfForeignAffairs != null && worldPositionningService != null && worldPositionningService.GetDistance(this.GarrisonPosition, highlightedWorldPosition) > 1)
 							{
 								WorldPosition[] availablePositionsForArmyCreation = DepartmentOfDefense.GetAvailablePositionsForArmyCreation(this.GarrisonPosition).ToArray();
 								availablePositionsForArmyCreation = (from pos in availablePositionsForArmyCreation
-								where agency.CanMoveOn(pos, false, false)
-								select pos).OrderBy((WorldPosition position) => service.GetDistance(position, highlightedWorldPosition)).ToArray<WorldPosition>();
+								where departmentOfForeignAffairs.CanMoveOn(pos, false, false)
+								select pos).OrderBy((WorldPosition position) => worldPositionningService.GetDistance(position, highlightedWorldPosition)).ToArray<WorldPosition>();
 								if (availablePositionsForArmyCreation.Length > 0)
 								{
 									OrderTransferGarrisonToNewArmy splitArmyOrder = new OrderTransferGarrisonToNewArmy(this.Garrison.Empire.Index, this.Garrison.GUID, this.TransferedUnitGuids, availablePositionsForArmyCreation[0], highlightedWorldPosition, StaticString.Empty, false);
@@ -348,10 +348,10 @@ public abstract class GarrisonWorldCursor : WorldCursor
 	{
 		if (this.Cursor == null)
 		{
-			GameObject gameObject = this.WorldEntityMappingService.Instantiate(null, "TransferUnitsPlacementCursor", null);
-			if (gameObject != null)
+			GameObject cursorGameObject = this.WorldEntityMappingService.Instantiate(null, "TransferUnitsPlacementCursor", null);
+			if (cursorGameObject != null)
 			{
-				this.Cursor = gameObject;
+				this.Cursor = cursorGameObject;
 			}
 		}
 		if (this.Cursor != null)
@@ -455,12 +455,12 @@ public abstract class GarrisonWorldCursor : WorldCursor
 	{
 		if (this.transferTarget == null)
 		{
-			GameObject gameObject = this.WorldEntityMappingService.Instantiate(null, "TransferUnitsPlacementCursor.Destination", null);
-			if (gameObject == null)
+			GameObject transferTargetGameObject = this.WorldEntityMappingService.Instantiate(null, "TransferUnitsPlacementCursor.Destination", null);
+			if (transferTargetGameObject == null)
 			{
 				return;
 			}
-			this.transferTarget = gameObject;
+			this.transferTarget = transferTargetGameObject;
 		}
 		WorldPatch worldPatch = GlobalPositionningService.GetWorldPatch(worldPosition);
 		Vector3 position = GlobalPositionningService.Get3DPosition(worldPosition);
@@ -481,10 +481,10 @@ public abstract class GarrisonWorldCursor : WorldCursor
 		{
 			return false;
 		}
-		IWorldPositionningService service = GameService.Game.Services.GetService<IWorldPositionningService>();
-		if (service != null)
+		IWorldPositionningService worldPositionningService = GameService.Game.Services.GetService<IWorldPositionningService>();
+		if (worldPositionningService != null)
 		{
-			Army army = service.GetArmyAtPosition(targetPosition);
+			Army army = worldPositionningService.GetArmyAtPosition(targetPosition);
 			if (army != null && army.Empire.Index == this.Garrison.Empire.Index)
 			{
 				return false;
@@ -514,10 +514,10 @@ public abstract class GarrisonWorldCursor : WorldCursor
 		if (e.Result == PostOrderResponse.Processed)
 		{
 			OrderTransferUnits orderTransferUnits = e.Order as OrderTransferUnits;
-			GameObject gameObject;
-			if (this.WorldEntityFactoryService.TryGetValue(orderTransferUnits.DestinationGuid, out gameObject))
+			GameObject destinationGameObject;
+			if (this.WorldEntityFactoryService.TryGetValue(orderTransferUnits.DestinationGuid, out destinationGameObject))
 			{
-				CursorTarget cursorTarget = gameObject.GetComponent<CursorTarget>();
+				CursorTarget cursorTarget = destinationGameObject.GetComponent<CursorTarget>();
 				if (cursorTarget != null)
 				{
 					CursorTargetService.Select(cursorTarget);
@@ -535,10 +535,10 @@ public abstract class GarrisonWorldCursor : WorldCursor
 		if (e.Result == PostOrderResponse.Processed)
 		{
 			OrderTransferGarrisonToNewArmy orderTransferGarrisonToNewArmy = e.Order as OrderTransferGarrisonToNewArmy;
-			GameObject gameObject;
-			if (this.WorldEntityFactoryService.TryGetValue(orderTransferGarrisonToNewArmy.ArmyGuid, out gameObject))
+			GameObject armyGameObject;
+			if (this.WorldEntityFactoryService.TryGetValue(orderTransferGarrisonToNewArmy.ArmyGuid, out armyGameObject))
 			{
-				CursorTarget cursorTarget = gameObject.GetComponent<CursorTarget>();
+				CursorTarget cursorTarget = armyGameObject.GetComponent<CursorTarget>();
 				if (cursorTarget != null)
 				{
 					CursorTargetService.Highlight(cursorTarget);
