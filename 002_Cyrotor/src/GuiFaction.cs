@@ -293,9 +293,9 @@ public class GuiFaction : IImageFeatureProvider, ITitleFeatureProvider
 			return false;
 		}
 		// The affinity mapping is looked up in the trait database, not the affinity one.
-		Cyrotor.Unity.Framework.IDatabase<FactionTrait> database2 = Cyrotor.Unity.Framework.Databases.GetDatabase<FactionTrait>(true);
+		Cyrotor.Unity.Framework.IDatabase<FactionTrait> factionTraitDatabase = Cyrotor.Unity.Framework.Databases.GetDatabase<FactionTrait>(true);
 		FactionTrait factionTrait = null;
-		if (!database2.TryGetValue(customFaction.AffinityMapping, out factionTrait))
+		if (!factionTraitDatabase.TryGetValue(customFaction.AffinityMapping, out factionTrait))
 		{
 			GuiError.Add(guiErrors, FactionAffinityMappingUnknown, customFaction.AffinityMapping);
 
