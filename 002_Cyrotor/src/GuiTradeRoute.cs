@@ -16,27 +16,27 @@ public class GuiTradeRoute
 		this.TradeRoute = tradeRoute;
 		this.OutboundCity = outboundCity;
 		Diagnostics.Assert(this.OutboundCity != null);
-		IGameService service = Services.GetService<IGameService>();
-		IWorldPositionningService service2 = service.Game.Services.GetService<IWorldPositionningService>();
-		Region region = service2.GetRegion((int)this.TradeRoute.ToRegionIndex);
+		IGameService gameService = Services.GetService<IGameService>();
+		IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
+		Region region = worldPositionningService.GetRegion(this.TradeRoute.ToRegionIndex);
 		this.TraversingEmpires = new List<Empire>();
-		bool flag = false;
+		bool isBroken = false;
 		// A route tagged as broken skips both the traversed-empire scan and the inbound city, so
 		// InboundCity stays null and TraversingEmpires stays empty.
 		if (tradeRoute.SimulationObject != null && tradeRoute.SimulationObject.Tags.Contains(global::TradeRoute.TradeRouteStatusBroken))
 		{
-			flag = true;
+			isBroken = true;
 		}
-		if (!flag)
+		if (!isBroken)
 		{
 			for (int i = 0; i < this.TradeRoute.IntermediateRegions.Count; i++)
 			{
-				Region region2 = service2.GetRegion((int)this.TradeRoute.IntermediateRegions[i]);
+				Region intermediateRegion = worldPositionningService.GetRegion(this.TradeRoute.IntermediateRegions[i]);
 				// Each empire is listed once, in the order its first city appears along the
 				// intermediate regions; regions without a city add nothing.
-				if (region2.City != null && !this.TraversingEmpires.Contains(region2.City.Empire))
+				if (intermediateRegion.City != null && !this.TraversingEmpires.Contains(intermediateRegion.City.Empire))
 				{
-					this.TraversingEmpires.Add(region2.City.Empire);
+					this.TraversingEmpires.Add(intermediateRegion.City.Empire);
 				}
 			}
 			this.InboundCity = region.City;
