@@ -16,21 +16,21 @@ public class LavapoolStockCounter : MonoBehaviour
 
     public void RefreshContent(Empire empire)
     {
-        DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
-        Diagnostics.Assert(agency != null);
+        DepartmentOfTheTreasury departmentOfTheTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
+        Diagnostics.Assert(departmentOfTheTreasury != null);
         if (DepartmentOfTheInterior.CanPerformLavaformation(empire))
         {
-            float num;
+            float lavapoolStock;
             // If the stock or its GUI element is not found, the label keeps whatever text it had
             // before.
-            if (agency.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.Lavapool, out num, false))
+            if (departmentOfTheTreasury.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.Lavapool, out lavapoolStock, false))
             {
-                IGuiService service = Services.GetService<IGuiService>();
-                IGuiPanelHelper guiPanelHelper = service.GuiPanelHelper;
+                IGuiService guiService = Services.GetService<IGuiService>();
+                IGuiPanelHelper guiPanelHelper = guiService.GuiPanelHelper;
                 GuiElement guiElement = null;
                 if (guiPanelHelper.TryGetGuiElement(DepartmentOfTheTreasury.Resources.Lavapool, out guiElement))
                 {
-                    this.LavapoolStockCounterValue.Text = string.Format("{0}{1}", num, ((ExtendedGuiElement)guiElement).SymbolString);
+                    this.LavapoolStockCounterValue.Text = string.Format("{0}{1}", lavapoolStock, ((ExtendedGuiElement)guiElement).SymbolString);
                 }
             }
             if (this.LavapoolStockCounterValue.AgeTransform.AgeTooltip != null)
