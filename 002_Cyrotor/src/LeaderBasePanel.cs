@@ -152,10 +152,10 @@ public abstract class LeaderBasePanel : GuiPanel
         this.DepartmentOfTheTreasury = this.Garrison.Empire.GetAgency<DepartmentOfTheTreasury>();
         this.departmentOfEducation = this.Garrison.Empire.GetAgency<DepartmentOfEducation>();
 
-        IPlayerControllerRepositoryService service = Game.Services.GetService<IPlayerControllerRepositoryService>();
+        IPlayerControllerRepositoryService playerControllerRepositoryService = Game.Services.GetService<IPlayerControllerRepositoryService>();
         // Whether the garrison belongs to another empire decides the visibility of every action
         // button and the inspection button.
-        IsOtherEmpire = service.ActivePlayerController.Empire != this.Garrison.Empire;
+        IsOtherEmpire = playerControllerRepositoryService.ActivePlayerController.Empire != this.Garrison.Empire;
 
         if (HeroCard.HeroInspectionButton != null)
         {
@@ -309,7 +309,7 @@ public abstract class LeaderBasePanel : GuiPanel
 
             // Enabled as soon as any hero in the academy can be assigned to this garrison; the
             // loop stops at the first match.
-            bool flag = false;
+            bool canAssignAnyHero = false;
             if (this.departmentOfEducation != null)
             {
                 for (int i = 0; i < this.departmentOfEducation.Heroes.Count; i++)
@@ -319,13 +319,13 @@ public abstract class LeaderBasePanel : GuiPanel
                         continue;
                     }
 
-                    flag = true;
+                    canAssignAnyHero = true;
                     break;
                 }
             }
 
-            AssignmentButton.AgeTransform.Enable = flag;
-            if (!flag)
+            AssignmentButton.AgeTransform.Enable = canAssignAnyHero;
+            if (!canAssignAnyHero)
             {
                 // Reasons are tried in order: siege, then an empty or missing academy, then heroes
                 // that all exist but none eligible.
@@ -360,10 +360,10 @@ public abstract class LeaderBasePanel : GuiPanel
     {
         yield return base.OnShow(parameters);
 
-        IPlayerControllerRepositoryService service = Game.Services.GetService<IPlayerControllerRepositoryService>();
+        IPlayerControllerRepositoryService playerControllerRepositoryService = Game.Services.GetService<IPlayerControllerRepositoryService>();
         // Recorded when the panel is shown, because the buttons read this flag and the end-turn
         // handler only reacts when it changes.
-        this.interactionsAllowed = service.ActivePlayerController.CanSendOrders();
+        this.interactionsAllowed = playerControllerRepositoryService.ActivePlayerController.CanSendOrders();
     }
 
     protected override IEnumerator OnLoadGame()
@@ -423,8 +423,8 @@ public abstract class LeaderBasePanel : GuiPanel
             return;
         }
 
-        IPlayerControllerRepositoryService service = Game.Services.GetService<IPlayerControllerRepositoryService>();
-        bool newState = service.ActivePlayerController.CanSendOrders();
+        IPlayerControllerRepositoryService playerControllerRepositoryService = Game.Services.GetService<IPlayerControllerRepositoryService>();
+        bool newState = playerControllerRepositoryService.ActivePlayerController.CanSendOrders();
         if (this.interactionsAllowed != newState)
         {
             this.interactionsAllowed = newState;
@@ -492,8 +492,8 @@ public abstract class LeaderBasePanel : GuiPanel
             OrderChangeHeroAssignment order = new OrderChangeHeroAssignment(Hero.Garrison.Empire.Index, Hero.GUID, GameEntityGUID.Zero);
 
             Ticket ticket;
-            IPlayerControllerRepositoryService service = Game.Services.GetService<IPlayerControllerRepositoryService>();
-            service.ActivePlayerController.PostOrder(order, out ticket, OnOrderResponse);
+            IPlayerControllerRepositoryService playerControllerRepositoryService = Game.Services.GetService<IPlayerControllerRepositoryService>();
+            playerControllerRepositoryService.ActivePlayerController.PostOrder(order, out ticket, OnOrderResponse);
         }
 
         // Refreshes on Cancel as well as Ok.
@@ -510,8 +510,8 @@ public abstract class LeaderBasePanel : GuiPanel
             OrderHealUnits order = new OrderHealUnits(this.Garrison.Empire.Index, units);
 
             Ticket ticket;
-            IPlayerControllerRepositoryService service = Game.Services.GetService<IPlayerControllerRepositoryService>();
-            service.ActivePlayerController.PostOrder(order, out ticket, OnOrderResponse);
+            IPlayerControllerRepositoryService playerControllerRepositoryService = Game.Services.GetService<IPlayerControllerRepositoryService>();
+            playerControllerRepositoryService.ActivePlayerController.PostOrder(order, out ticket, OnOrderResponse);
         }
     }
 
@@ -531,8 +531,8 @@ public abstract class LeaderBasePanel : GuiPanel
             OrderForceShiftUnits order = new OrderForceShiftUnits(Garrison.Empire.Index, unitGUID);
             
             Ticket ticket;
-            IPlayerControllerRepositoryService service = Game.Services.GetService<IPlayerControllerRepositoryService>();
-            service.ActivePlayerController.PostOrder(order, out ticket, OnOrderResponse);
+            IPlayerControllerRepositoryService playerControllerRepositoryService = Game.Services.GetService<IPlayerControllerRepositoryService>();
+            playerControllerRepositoryService.ActivePlayerController.PostOrder(order, out ticket, OnOrderResponse);
 
             // The event is raised right after posting, without waiting for the order's response.
             EventForceShift @event = new EventForceShift(Garrison.Empire, 1, true);
@@ -552,8 +552,8 @@ public abstract class LeaderBasePanel : GuiPanel
             OrderImmolateUnits order = new OrderImmolateUnits(Garrison.Empire.Index, unitGUID);
 
             Ticket ticket;
-            IPlayerControllerRepositoryService service = Game.Services.GetService<IPlayerControllerRepositoryService>();
-            service.ActivePlayerController.PostOrder(order, out ticket, OnOrderResponse);
+            IPlayerControllerRepositoryService playerControllerRepositoryService = Game.Services.GetService<IPlayerControllerRepositoryService>();
+            playerControllerRepositoryService.ActivePlayerController.PostOrder(order, out ticket, OnOrderResponse);
         }
     }
 
