@@ -36,13 +36,13 @@ public class MapExchangeTermAgent : DiplomaticTermAgent
 	protected override void ComputeValue()
 	{
 		base.ComputeValue();
-		float num = this.ComputeHeuristicBaseValue();
+		float heuristicValue = this.ComputeHeuristicBaseValue();
 		// Until maps are exchanged, past vision disruptions lower the score by 0.2 per chaos point.
 		if (!base.DiplomaticRelation.HasActiveAbility(DiplomaticAbilityDefinition.MapExchange))
 		{
-			num -= 0.2f * base.DiplomaticRelation.VisionChaosScore;
+			heuristicValue -= 0.2f * base.DiplomaticRelation.VisionChaosScore;
 		}
-		this.Value = Mathf.Clamp01(num);
+		this.Value = Mathf.Clamp01(heuristicValue);
 	}
 
 	/// <summary>
@@ -59,13 +59,13 @@ public class MapExchangeTermAgent : DiplomaticTermAgent
 		{
 			return 0f;
 		}
-		float num = this.GetValueFromAttitude();
-		IWorldAtlasAIHelper service = AIScheduler.Services.GetService<IWorldAtlasAIHelper>();
-		float ourRatio = service.GetWorldExplorationRatio(base.Empire);
-		float theirRatio = service.GetWorldExplorationRatio(base.EmpireWhichReceives);
+		float score = this.GetValueFromAttitude();
+		IWorldAtlasAIHelper worldAtlasAIHelper = AIScheduler.Services.GetService<IWorldAtlasAIHelper>();
+		float ourRatio = worldAtlasAIHelper.GetWorldExplorationRatio(base.Empire);
+		float theirRatio = worldAtlasAIHelper.GetWorldExplorationRatio(base.EmpireWhichReceives);
 		float lead = Mathf.Max(0.1f, theirRatio) / Mathf.Max(0.1f, ourRatio) - 1f;
-		num += this.explorationLeadBonus * Mathf.Clamp(lead, -1f, 1f);
-		num *= this.multiplier;
-		return num / 100f;
+		score += this.explorationLeadBonus * Mathf.Clamp(lead, -1f, 1f);
+		score *= this.multiplier;
+		return score / 100f;
 	}
 }
