@@ -509,9 +509,9 @@ public class MenuModuleSetupScreen : GuiMenuScreen, System.Collections.Generic.I
                 this.SelectedGuiModulePlaylist = this.VanillaGuiModulePlaylist;
             }
             this.guiModulePlaylists.Remove(guiModulePlaylist);
-            string text = System.IO.Path.Combine(ModulePlaylist.ModulePlaylistUserDirectory, string.Format("{0}.xml", guiModulePlaylist.ModulePlaylist.FileName));
-            if (System.IO.File.Exists(text)) {
-                System.IO.File.Delete(text);
+            string playlistFilePath = System.IO.Path.Combine(ModulePlaylist.ModulePlaylistUserDirectory, string.Format("{0}.xml", guiModulePlaylist.ModulePlaylist.FileName));
+            if (System.IO.File.Exists(playlistFilePath)) {
+                System.IO.File.Delete(playlistFilePath);
             }
             this.RefreshContent();
         }
@@ -535,9 +535,9 @@ public class MenuModuleSetupScreen : GuiMenuScreen, System.Collections.Generic.I
         if (e.Result == MessagePanelResult.Ok) {
             // This activates the edited module set as an anonymous playlist and leaves the named
             // playlist's file unchanged.
-            GuiModulePlaylist value = new GuiModulePlaylist(ModulePlaylist.GetAnonymousModulePlaylist(this.CurrentModuleConfiguration));
-            this.SelectedGuiModulePlaylist = value;
-            this.SelectedGuiModulePlaylist = value;
+            GuiModulePlaylist anonymousPlaylist = new GuiModulePlaylist(ModulePlaylist.GetAnonymousModulePlaylist(this.CurrentModuleConfiguration));
+            this.SelectedGuiModulePlaylist = anonymousPlaylist;
+            this.SelectedGuiModulePlaylist = anonymousPlaylist;
             this.ActivateModulePlaylist();
         }
     }
@@ -556,8 +556,8 @@ public class MenuModuleSetupScreen : GuiMenuScreen, System.Collections.Generic.I
             }
         }
         if (e.Result == MessagePanelResult.Cancel) {
-            AgeControlToggle ageControlToggle2 = this.selection.GetComponent<AgeControlToggle>();
-            ageControlToggle2.State = false;
+            AgeControlToggle ageControlToggle = this.selection.GetComponent<AgeControlToggle>();
+            ageControlToggle.State = false;
             this.RefreshContent();
         }
         this.selection = null;
@@ -667,11 +667,11 @@ public class MenuModuleSetupScreen : GuiMenuScreen, System.Collections.Generic.I
             if (this.moduleTypeModuleTags.Contains(tag)) {
                 if (this.SelectedModuleTypeTag != null) {
                     this.enabledModuleTags.Remove(this.SelectedModuleTypeTag);
-                    ModuleTagFilter[] componentsInChildren = this.ModuleTypeFiltersTable.GetComponentsInChildren<ModuleTagFilter>();
-                    for (int i = 0; i < componentsInChildren.Length; i++) {
-                        ModuleTagFilter moduleTagFilter2 = componentsInChildren[i];
-                        if (moduleTagFilter2.Tag == this.SelectedModuleTypeTag) {
-                            moduleTagFilter2.Toggle.State = (moduleTagFilter2.CheckBox.Visible = false);
+                    ModuleTagFilter[] moduleTypeFilters = this.ModuleTypeFiltersTable.GetComponentsInChildren<ModuleTagFilter>();
+                    for (int i = 0; i < moduleTypeFilters.Length; i++) {
+                        ModuleTagFilter moduleTypeFilter = moduleTypeFilters[i];
+                        if (moduleTypeFilter.Tag == this.SelectedModuleTypeTag) {
+                            moduleTypeFilter.Toggle.State = (moduleTypeFilter.CheckBox.Visible = false);
                         }
                     }
                 }
@@ -680,11 +680,11 @@ public class MenuModuleSetupScreen : GuiMenuScreen, System.Collections.Generic.I
             if (this.folderModuleTags.Contains(tag)) {
                 if (this.SelectedFolderTag != null) {
                     this.enabledModuleTags.Remove(this.SelectedFolderTag);
-                    ModuleTagFilter[] componentsInChildren2 = this.FolderFiltersTable.GetComponentsInChildren<ModuleTagFilter>();
-                    for (int j = 0; j < componentsInChildren2.Length; j++) {
-                        ModuleTagFilter moduleTagFilter3 = componentsInChildren2[j];
-                        if (moduleTagFilter3.Tag == this.SelectedFolderTag) {
-                            moduleTagFilter3.Toggle.State = (moduleTagFilter3.CheckBox.Visible = false);
+                    ModuleTagFilter[] folderFilters = this.FolderFiltersTable.GetComponentsInChildren<ModuleTagFilter>();
+                    for (int j = 0; j < folderFilters.Length; j++) {
+                        ModuleTagFilter folderFilter = folderFilters[j];
+                        if (folderFilter.Tag == this.SelectedFolderTag) {
+                            folderFilter.Toggle.State = (folderFilter.CheckBox.Visible = false);
                         }
                     }
                 }
@@ -832,11 +832,11 @@ public class MenuModuleSetupScreen : GuiMenuScreen, System.Collections.Generic.I
     }
 
     private void RefreshNoModuleDisplay() {
-        bool flag = 0 < this.availableGuiModules.Count;
-        this.OpenWorkshopButton.Visible = flag;
-        this.OpenWorkshopButtonNoModules.Visible = (this.NoAvailableModulesLabel.Visible = !flag);
+        bool hasAvailableModules = 0 < this.availableGuiModules.Count;
+        this.OpenWorkshopButton.Visible = hasAvailableModules;
+        this.OpenWorkshopButtonNoModules.Visible = (this.NoAvailableModulesLabel.Visible = !hasAvailableModules);
         for (int i = 0; i < this.HideIfNoModules.Length; i++) {
-            this.HideIfNoModules[i].Visible = flag;
+            this.HideIfNoModules[i].Visible = hasAvailableModules;
         }
     }
 
@@ -1045,24 +1045,24 @@ public class MenuModuleSetupScreen : GuiMenuScreen, System.Collections.Generic.I
             if ((guiModule.Module.Type == Cyrotor.Unity.Runtime.RuntimeModuleType.Conversion && this.ConversionModuleEnabled != null) || (guiModule.Module.Type == Cyrotor.Unity.Runtime.RuntimeModuleType.Standalone && this.CustomStandaloneModuleEnabled != null)) {
                 guiModule.IsEnabled = false;
             }
-            using (System.Collections.Generic.List<IRuntimeModulePublicationTask>.Enumerator enumerator = this.publicationTasks.GetEnumerator()) {
-                while (enumerator.MoveNext()) {
-                    IRuntimeModulePublicationTask current = enumerator.Current;
-                    if (guiModule.Module.Name == current.RuntimeModule.Name) {
+            using (System.Collections.Generic.List<IRuntimeModulePublicationTask>.Enumerator publicationTaskEnumerator = this.publicationTasks.GetEnumerator()) {
+                while (publicationTaskEnumerator.MoveNext()) {
+                    IRuntimeModulePublicationTask publicationTask = publicationTaskEnumerator.Current;
+                    if (guiModule.Module.Name == publicationTask.RuntimeModule.Name) {
                         guiModule.IsUploading = true;
                     }
                 }
             }
             // The line is shown as matching only if the module carries every enabled tag, which
-            // makes the filter an AND. With no tags enabled, num and the count are both 0, so
+            // makes the filter an AND. With no tags enabled, matchingTagCount and the count are both 0, so
             // every module matches.
-            int num = 0;
+            int matchingTagCount = 0;
             for (int j = 0; j < this.enabledModuleTags.Count; j++) {
                 if (guiModule.Module.Tags.Contains(this.enabledModuleTags[j])) {
-                    num++;
+                    matchingTagCount++;
                 }
             }
-            extendedModuleLine.RefreshContent(guiModule, base.gameObject, index, num == this.enabledModuleTags.Count);
+            extendedModuleLine.RefreshContent(guiModule, base.gameObject, index, matchingTagCount == this.enabledModuleTags.Count);
         }
         guiModule.ModuleLine = extendedModuleLine;
     }
@@ -1109,29 +1109,29 @@ public class MenuModuleSetupScreen : GuiMenuScreen, System.Collections.Generic.I
     /// modules of any other type, are dropped from the list.
     /// </summary>
     private void SortEnabledModules() {
-        System.Collections.Generic.List<GuiModule> list = new System.Collections.Generic.List<GuiModule>();
+        System.Collections.Generic.List<GuiModule> sortedModules = new System.Collections.Generic.List<GuiModule>();
         for (int i = 0; i < this.enabledGuiModules.Count; i++) {
             // The break keeps only the first Standalone found. CustomStandaloneModuleEnabled must
             // be null before this runs, which RefreshContent ensures by resetting it.
             if (this.enabledGuiModules[i].Module.Type == Cyrotor.Unity.Runtime.RuntimeModuleType.Standalone) {
                 this.CustomStandaloneModuleEnabled = this.enabledGuiModules[i];
-                list.Add(this.CustomStandaloneModuleEnabled);
+                sortedModules.Add(this.CustomStandaloneModuleEnabled);
                 break;
             }
         }
         for (int j = 0; j < this.enabledGuiModules.Count; j++) {
             if (this.enabledGuiModules[j].Module.Type == Cyrotor.Unity.Runtime.RuntimeModuleType.Conversion) {
                 this.ConversionModuleEnabled = this.enabledGuiModules[j];
-                list.Add(this.ConversionModuleEnabled);
+                sortedModules.Add(this.ConversionModuleEnabled);
                 break;
             }
         }
         for (int k = 0; k < this.enabledGuiModules.Count; k++) {
             if (this.enabledGuiModules[k].Module.Type == Cyrotor.Unity.Runtime.RuntimeModuleType.Extension) {
-                list.Add(this.enabledGuiModules[k]);
+                sortedModules.Add(this.enabledGuiModules[k]);
             }
         }
-        this.enabledGuiModules = list;
+        this.enabledGuiModules = sortedModules;
     }
 
     /// <summary>
@@ -1158,15 +1158,15 @@ public class MenuModuleSetupScreen : GuiMenuScreen, System.Collections.Generic.I
         if ((int)e.Message.m_nAppID == Application.SteamAppID) {
             // Workshop modules are named by the workshop affix followed by the published file id,
             // so the unsubscribed item is located by building that name.
-            string text = RuntimeManager.Folders.Workshop.Affix + e.Message.m_nPublishedFileId.ToString();
-            int num = -1;
+            string moduleName = RuntimeManager.Folders.Workshop.Affix + e.Message.m_nPublishedFileId.ToString();
+            int moduleIndex = -1;
             for (int i = 0; i < this.enabledGuiModules.Count; i++) {
-                if (this.enabledGuiModules[i].Name == text) {
-                    num = i;
+                if (this.enabledGuiModules[i].Name == moduleName) {
+                    moduleIndex = i;
                 }
             }
-            if (num >= 0) {
-                this.enabledGuiModules.RemoveAt(num);
+            if (moduleIndex >= 0) {
+                this.enabledGuiModules.RemoveAt(moduleIndex);
                 this.RefreshContent();
             }
             if (this.SelectedGuiModulePlaylist != null) {
@@ -1201,9 +1201,9 @@ public class MenuModuleSetupScreen : GuiMenuScreen, System.Collections.Generic.I
             // The loop variable is copied into config so each predicate captures its own entry.
             System.Func<Cyrotor.Unity.Runtime.RuntimeModule, bool> predicate = (Cyrotor.Unity.Runtime.RuntimeModule module) => module.Name == config.ModuleName;
             Cyrotor.Unity.Runtime.RuntimeModuleEx runtimeModule = System.Linq.Enumerable.FirstOrDefault<Cyrotor.Unity.Runtime.RuntimeModule>(this.RuntimeModuleDatabase, predicate) as Cyrotor.Unity.Runtime.RuntimeModuleEx;
-            GuiModule item;
-            if (this.CheckIfModuleIsAvailable(runtimeModule, out item)) {
-                this.enabledGuiModules.Add(item);
+            GuiModule guiModule;
+            if (this.CheckIfModuleIsAvailable(runtimeModule, out guiModule)) {
+                this.enabledGuiModules.Add(guiModule);
             }
         }
         this.modified = false;
