@@ -39,25 +39,25 @@ public class MenuSettingsGroup : MonoBehaviour
 		{
 			return;
 		}
-		List<OptionDefinition> list = (from optionDefinition in optionDefinitions
+		List<OptionDefinition> visibleOptionDefinitions = (from optionDefinition in optionDefinitions
 		where !optionDefinition.IsHidden
 		select optionDefinition).ToList();
-		if (list.Count == 0)
+		if (visibleOptionDefinitions.Count == 0)
 		{
 			return;
 		}
 		this.client = client;
 		this.SubCategory = subCategory;
-		IGuiPanelHelper guiPanelHelper = ((IGuiService)Cyrotor.Unity.Framework.Services.GetService<IGuiService>()).GuiPanelHelper;
+		IGuiPanelHelper guiPanelHelper = Cyrotor.Unity.Framework.Services.GetService<IGuiService>().GuiPanelHelper;
 		Diagnostics.Assert(guiPanelHelper != null, "Unable to access GuiPanelHelper");
-		OptionDefinition optionDefinition2 = null;
+		OptionDefinition masterOptionDefinition = null;
 		if (database != null)
 		{
-			database.TryGetValue((StaticString)subCategory, out optionDefinition2);
+			database.TryGetValue((StaticString)subCategory, out masterOptionDefinition);
 		}
-		if (optionDefinition2 != null)
+		if (masterOptionDefinition != null)
 		{
-			this.MasterSetting.InitializeContent(optionDefinition2, client);
+			this.MasterSetting.InitializeContent(masterOptionDefinition, client);
 		}
 		else
 		{
@@ -65,13 +65,13 @@ public class MenuSettingsGroup : MonoBehaviour
 		}
 		// The lookup key is the runtime type name of the first visible definition followed by
 		// subCategory. It assumes every definition in the group shares that type.
-		string nameOnly = list[0].GetType().Name + subCategory;
+		string nameOnly = visibleOptionDefinitions[0].GetType().Name + subCategory;
 		Cyrotor.Unity.Gui.GuiElement guiElement;
 		if (guiPanelHelper.TryGetGuiElement((StaticString)nameOnly, out guiElement))
 		{
 			// Take the title and tooltip from the GUI element only when no master definition was
 			// found. Otherwise InitializeContent has already filled them.
-			if (optionDefinition2 == null)
+			if (masterOptionDefinition == null)
 			{
 				AgeUtils.TruncateString(AgeLocalizer.Instance.LocalizeString(guiElement.Title), this.MasterSetting.Title, out this.temp, '.');
 				this.MasterSetting.Title.Text = this.temp;
@@ -87,8 +87,8 @@ public class MenuSettingsGroup : MonoBehaviour
 		// Reset the height first so ArrangeChildren measures only the reserved rows and not an
 		// earlier layout.
 		this.SettingsTable.Height = 0f;
-		this.SettingsTable.ReserveChildren(list.Count, this.SettingPrefab, "MenuSetting");
-		this.SettingsTable.RefreshChildrenIList<OptionDefinition>(list, this.setupAdvancedOptionDelegate, true, false);
+		this.SettingsTable.ReserveChildren(visibleOptionDefinitions.Count, this.SettingPrefab, "MenuSetting");
+		this.SettingsTable.RefreshChildrenIList<OptionDefinition>(visibleOptionDefinitions, this.setupAdvancedOptionDelegate, true, false);
 		this.SettingsTable.ArrangeChildren();
 		// The group is as tall as the master row plus the arranged table.
 		this.AgeTransform.Height = this.MasterSetting.AgeTransform.Height + this.SettingsTable.Height;
