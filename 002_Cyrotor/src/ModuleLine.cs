@@ -83,8 +83,8 @@ public class ModuleLine : MonoBehaviour
 			this.RankLabel.Text = this.Rank.ToString();
 		}
 		int i = 0;
-		int num = this.ButtonsToLink.Length;
-		while (i < num)
+		int buttonCount = this.ButtonsToLink.Length;
+		while (i < buttonCount)
 		{
 			this.ButtonsToLink[i].OnActivateObject = client;
 			this.ButtonsToLink[i].OnActivateDataObject = this;
@@ -94,12 +94,12 @@ public class ModuleLine : MonoBehaviour
 		this.WarningIcon.Visible = false;
 		if (guiModule.Module.FolderName == RuntimeManager.Folders.Workshop.Name)
 		{
-			IRuntimeModuleSubscriptionService service = Services.GetService<IRuntimeModuleSubscriptionService>();
-			if (service != null)
+			IRuntimeModuleSubscriptionService runtimeModuleSubscriptionService = Services.GetService<IRuntimeModuleSubscriptionService>();
+			if (runtimeModuleSubscriptionService != null)
 			{
 				// Workshop modules the user is no longer subscribed to are flagged with the
 				// warning icon.
-				this.WarningIcon.Visible = !service.IsSubscribed(this.GuiModule.Module.PublishedFileId);
+				this.WarningIcon.Visible = !runtimeModuleSubscriptionService.IsSubscribed(this.GuiModule.Module.PublishedFileId);
 			}
 		}
 	}
@@ -110,13 +110,13 @@ public class ModuleLine : MonoBehaviour
 	/// </summary>
 	public void RefreshDownloadProgress(ulong bytesDownloaded, ulong bytesTotal)
 	{
-		float num = 0f;
+		float downloadPercent = 0f;
 		if (bytesTotal > 0uL)
 		{
-			num = Mathf.Clamp01((float)bytesDownloaded / (float)bytesTotal) * 100f;
+			downloadPercent = Mathf.Clamp01((float)bytesDownloaded / (float)bytesTotal) * 100f;
 		}
-		this.DownloadProgressBar.PercentRight = num;
-		this.DownloadingLabel.Text = (AgeLocalizer.Instance.LocalizeString("%ModLineDownloadingTitle").Replace("$Progress", Mathf.Round(num).ToString() + "%").Replace("$BytesDownloaded", this.FileSizeSuffix((long)bytesDownloaded)).Replace("$BytesTotal", this.FileSizeSuffix((long)bytesTotal)));
+		this.DownloadProgressBar.PercentRight = downloadPercent;
+		this.DownloadingLabel.Text = (AgeLocalizer.Instance.LocalizeString("%ModLineDownloadingTitle").Replace("$Progress", Mathf.Round(downloadPercent).ToString() + "%").Replace("$BytesDownloaded", this.FileSizeSuffix((long)bytesDownloaded)).Replace("$BytesTotal", this.FileSizeSuffix((long)bytesTotal)));
 	}
 
 	public virtual void SetDownloadingMode(GuiModule guiModule)
@@ -131,9 +131,9 @@ public class ModuleLine : MonoBehaviour
 	/// Picks the unit by powers of 1024, e.g. 1,572,864 gives log1024 = 2, so 1,572,864 / 2^20 =
 	/// 1.5 with the MB key.
 	/// </summary>
-	private string FileSizeSuffix(long value)
+	private string FileSizeSuffix(long byteCount)
 	{
-		string[] array = new string[]
+		string[] sizeUnitKeys = new string[]
 		{
 			"%FileSizeBytes",
 			"%FileSizeKB",
@@ -145,18 +145,18 @@ public class ModuleLine : MonoBehaviour
 			"%FileSizeZB",
 			"%FileSizeYB"
 		};
-		if (value < 0L)
+		if (byteCount < 0L)
 		{
 			// Negative sizes are formatted by their magnitude with a leading minus.
-			return "-" + this.FileSizeSuffix(-value);
+			return "-" + this.FileSizeSuffix(-byteCount);
 		}
-		if (value == 0L)
+		if (byteCount == 0L)
 		{
 			// Zero is handled separately because the logarithm of zero is undefined.
 			return "0.0 " + AgeLocalizer.Instance.LocalizeString("%FileSizeBytes");
 		}
-		int num = (int)Math.Log((double)value, 1024.0);
-		decimal num2 = (decimal)value / (decimal)(1L << num * 10);
-		return string.Format("{0:n1} {1}", num2, AgeLocalizer.Instance.LocalizeString(array[num]));
+		int unitIndex = (int)Math.Log(byteCount, 1024.0);
+		decimal scaledSize = (decimal)byteCount / (decimal)(1L << unitIndex * 10);
+		return string.Format("{0:n1} {1}", scaledSize, AgeLocalizer.Instance.LocalizeString(sizeUnitKeys[unitIndex]));
 	}
 }
