@@ -24,26 +24,26 @@ public class MouseCursorRuleCondition {
     public bool Valid(List<StaticString> keys) {
         // A node with no children is a leaf and tests only its own Key.
         if (this.Conditions == null || this.Conditions.Length == 0) {
-            bool flag = keys.Contains(this.keyStaticString);
-            return (!this.Not) ? flag : (!flag);
+            bool hasKey = keys.Contains(this.keyStaticString);
+            return (!this.Not) ? hasKey : (!hasKey);
         }
         if (this.And) {
-            bool flag2 = true;
-            int num = 0;
+            bool allValid = true;
+            int andConditionIndex = 0;
             // Stops at the first child that fails; with no failure every child is evaluated and
             // the result is true.
-            while (num < this.Conditions.Length && (flag2 = (flag2 && this.Conditions[num].Valid(keys)))) {
-                num++;
+            while (andConditionIndex < this.Conditions.Length && (allValid = (allValid && this.Conditions[andConditionIndex].Valid(keys)))) {
+                andConditionIndex++;
             }
-            return (!this.Not) ? flag2 : (!flag2);
+            return (!this.Not) ? allValid : (!allValid);
         }
-        bool flag3 = false;
-        int num2 = 0;
+        bool anyValid = false;
+        int orConditionIndex = 0;
         // Stops at the first child that passes.
-        while (num2 < this.Conditions.Length && !(flag3 = (flag3 || this.Conditions[num2].Valid(keys)))) {
-            num2++;
+        while (orConditionIndex < this.Conditions.Length && !(anyValid = (anyValid || this.Conditions[orConditionIndex].Valid(keys)))) {
+            orConditionIndex++;
         }
-        return (!this.Not) ? flag3 : (!flag3);
+        return (!this.Not) ? anyValid : (!anyValid);
     }
 
     /// <summary>
