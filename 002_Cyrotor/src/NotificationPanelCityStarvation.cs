@@ -40,13 +40,13 @@ public class NotificationPanelCityStarvation : NotificationPanelBase
 			this.SetHeader();
 			GuiNotificationCityStarvation guiNotification = this.guiNotification as GuiNotificationCityStarvation;
 			this.validCities.Clear();
-			IGameEntityRepositoryService service = base.Game.Services.GetService<IGameEntityRepositoryService>();
+			IGameEntityRepositoryService gameEntityRepositoryService = base.Game.Services.GetService<IGameEntityRepositoryService>();
 			IGameEntity gameEntity = null;
 			// Unresolved or non-city entries are skipped; unlike the idle panel, no further state
 			// is checked.
 			foreach (GameEntityGUID starvingCity in guiNotification.StarvingCities)
 			{
-				if (!service.TryGetValue(starvingCity, out gameEntity))
+				if (!gameEntityRepositoryService.TryGetValue(starvingCity, out gameEntity))
 				{
 					continue;
 				}
@@ -63,8 +63,8 @@ public class NotificationPanelCityStarvation : NotificationPanelBase
 			for (int i = 0; i < this.validCities.Count; i++)
 			{
 				this.CityStarvationTable.GetChildren()[i].Alpha = 1f;
-				CityStarvationLine component = this.CityStarvationTable.GetChildren()[i].GetComponent<CityStarvationLine>();
-				component.RefreshContent(this.validCities[i], base.gameObject);
+				CityStarvationLine cityStarvationLine = this.CityStarvationTable.GetChildren()[i].GetComponent<CityStarvationLine>();
+				cityStarvationLine.RefreshContent(this.validCities[i], base.gameObject);
 			}
 			// Surplus rows from earlier, longer lists are kept but hidden by zero alpha.
 			for (int j = this.validCities.Count; j < this.CityStarvationTable.GetChildren().Count; j++)
@@ -93,8 +93,8 @@ public class NotificationPanelCityStarvation : NotificationPanelBase
 		yield return base.OnLoad();
 		this.CursorService = Services.GetService<ICursorService>();
 		this.CursorTargetService = Services.GetService<ICursorTargetService>();
-		Cyrotor.Unity.View.IViewService service = Services.GetService<Cyrotor.Unity.View.IViewService>();
-		this.WorldViewCameraController = service.CurrentView.CameraController as IWorldViewCameraController;
+		Cyrotor.Unity.View.IViewService viewService = Services.GetService<Cyrotor.Unity.View.IViewService>();
+		this.WorldViewCameraController = viewService.CurrentView.CameraController as IWorldViewCameraController;
 	}
 
 	/// <summary>
