@@ -28,7 +28,7 @@ public class NotificationPanelConstructionEnded : NotificationPanelConstructionS
 	/// </summary>
 	protected override void SetLine(City city, ConstructibleElement constructibleElement, GuiNotificationConstructionStatus constructionNofitication, int rank, AgeTransform lineTransform)
 	{
-		ConstructionCompleteLine component = lineTransform.GetComponent<ConstructionCompleteLine>();
-		component.RefreshContent(city, constructibleElement, base.gameObject);
+		ConstructionCompleteLine constructionCompleteLine = lineTransform.GetComponent<ConstructionCompleteLine>();
+		constructionCompleteLine.RefreshContent(city, constructibleElement, base.gameObject);
 	}
 }
