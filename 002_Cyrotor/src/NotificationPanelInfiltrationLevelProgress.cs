@@ -101,7 +101,7 @@ public class NotificationPanelInfiltrationLevelProgress : NotificationPanelBase
             // The limit is compared after upscaling, but the clamp value is unscaled.
             if (this.MainPanel.Height > (float)(MaxMainPanelHeight) * AgeUtils.CurrentUpscaleFactor())
             {
-                this.MainPanel.Height = (float)(MaxMainPanelHeight);
+                this.MainPanel.Height = MaxMainPanelHeight;
             }        
 
             // Negative half the height keeps the panel vertically centred on its anchor.
@@ -170,8 +170,8 @@ public class NotificationPanelInfiltrationLevelProgress : NotificationPanelBase
 
     private void OnSelectCB(GameObject obj)
     {
-        AgeControlButton component = obj.GetComponent<AgeControlButton>();
-        Unit hero = component.OnActivateDataObject as Unit;
+        AgeControlButton button = obj.GetComponent<AgeControlButton>();
+        Unit hero = button.OnActivateDataObject as Unit;
         this.GuiService.Show(typeof(GameEspionageScreen), new object[]
         {
             hero
@@ -199,12 +199,12 @@ public class NotificationPanelInfiltrationLevelProgress : NotificationPanelBase
 
     private void RefreshInfiltrationProgressLine(AgeTransform tableitem, Unit hero, int index)
     {
-        InfiltrationProgressLine component = tableitem.GetComponent<InfiltrationProgressLine>();
+        InfiltrationProgressLine infiltrationProgressLine = tableitem.GetComponent<InfiltrationProgressLine>();
         int infiltrationLevel = 0;
         int infiltrationIncrement = 0;
         this.departmentOfIntelligence.GetHeroinfiltrationLevel(hero, out infiltrationLevel, out infiltrationIncrement);
         // The row index is also the index into stations, which relies on the two lists being
         // filled together.
-        component.RefreshContent(hero, this.stations[index], infiltrationLevel, base.gameObject);
+        infiltrationProgressLine.RefreshContent(hero, this.stations[index], infiltrationLevel, base.gameObject);
     }
 }
