@@ -59,10 +59,10 @@ public class NotificationPanelNewEra : NotificationPanelBase
 			{
 				EraEffects.Text = EraEffects.Text + "\n \n" + AgeLocalizer.Instance.LocalizeString("%AvailabilityEmpirePlanLevel" + empirePlanLevel);
 			}
-			IDownloadableContentService service = Services.GetService<IDownloadableContentService>();
+			IDownloadableContentService downloadableContentService = Services.GetService<IDownloadableContentService>();
 			// The medal line is added only when that content is shared and the era number is below
 			// 6.
-			if (service != null && service.IsShared(DownloadableContent9.ReadOnlyName) && guiNotificationNewEra.TechnologyEraDefinition.TechnologyEraNumber < 6)
+			if (downloadableContentService != null && downloadableContentService.IsShared(DownloadableContent9.ReadOnlyName) && guiNotificationNewEra.TechnologyEraDefinition.TechnologyEraNumber < 6)
 			{
 				EraEffects.Text = EraEffects.Text + "\n \n" + AgeLocalizer.Instance.LocalizeString("%MedalUnlockedByEra");
 			}
