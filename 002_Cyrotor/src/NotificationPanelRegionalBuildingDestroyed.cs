@@ -51,8 +51,8 @@ public class NotificationPanelRegionalBuildingDestroyed : NotificationPanelBase
 			// Only this event type carries the world position used to centre the map.
 			if (eventRegionalBuildingDestroyed != null)
 			{
-				IViewService service = Services.GetService<IViewService>();
-				service.SelectAndCenter(eventRegionalBuildingDestroyed.WorldPosition);
+				IViewService viewService = Services.GetService<IViewService>();
+				viewService.SelectAndCenter(eventRegionalBuildingDestroyed.WorldPosition);
 			}
 		}
 	}
