@@ -61,10 +61,10 @@ public class NotificationPanelUnitLevelUp : NotificationPanelBase
 			unitList.Clear();
 			for (int i = 0; i < guiNotificationUnitLevelUp.UnitLevelUp.Count; i++)
 			{
-				IGameEntity value;
-				if (GameEntityRepositoryService.TryGetValue(guiNotificationUnitLevelUp.UnitLevelUp[i], out value) && value is Unit)
+				IGameEntity gameEntity;
+				if (GameEntityRepositoryService.TryGetValue(guiNotificationUnitLevelUp.UnitLevelUp[i], out gameEntity) && gameEntity is Unit)
 				{
-					unitList.Add(value as Unit);
+					unitList.Add(gameEntity as Unit);
 				}
 			}
 			// Height is reset so ArrangeChildren re-sizes the table from the current rows.
@@ -93,10 +93,10 @@ public class NotificationPanelUnitLevelUp : NotificationPanelBase
 		yield return base.OnLoad();
 		CursorService = Services.GetService<ICursorService>();
 		CursorTargetService = Services.GetService<ICursorTargetService>();
-		Cyrotor.Unity.View.IViewService service = Services.GetService<Cyrotor.Unity.View.IViewService>();
+		Cyrotor.Unity.View.IViewService viewService = Services.GetService<Cyrotor.Unity.View.IViewService>();
 		// Holds only when the current view's camera controller implements
 		// IWorldViewCameraController; otherwise the property is null.
-		this.WorldViewCameraController = (service.CurrentView.CameraController as IWorldViewCameraController);
+		this.WorldViewCameraController = (viewService.CurrentView.CameraController as IWorldViewCameraController);
 	}
 
 	protected override IEnumerator OnLoadGame()
@@ -146,36 +146,36 @@ public class NotificationPanelUnitLevelUp : NotificationPanelBase
 
 	private void OnUnitLevelUpClickCB(GameObject obj)
 	{
-		int result = 0;
+		int guidValue = 0;
 		// The button data is parsed as a 32-bit int; a failed parse leaves 0 and the GUID lookup
 		// then usually misses.
-		int.TryParse(obj.GetComponent<AgeControlButton>().OnActivateData, out result);
-		GameEntityGUID key = new GameEntityGUID((ulong)result);
-		IGameEntity value;
-		if (GameEntityRepositoryService.TryGetValue(key, out value))
+		int.TryParse(obj.GetComponent<AgeControlButton>().OnActivateData, out guidValue);
+		GameEntityGUID gameEntityGUID = new GameEntityGUID((ulong)guidValue);
+		IGameEntity gameEntity;
+		if (GameEntityRepositoryService.TryGetValue(gameEntityGUID, out gameEntity))
 		{
-			if (value is Unit)
+			if (gameEntity is Unit)
 			{
-				Unit unit = value as Unit;
+				Unit unit = gameEntity as Unit;
 				// A unit that is not garrisoned in an Army, for example one inside a city, is not
 				// centred on.
 				if (unit.Garrison is Army)
 				{
 					Army army = unit.Garrison as Army;
-					IViewService service = Services.GetService<IViewService>();
-					if (service != null)
+					IViewService viewService = Services.GetService<IViewService>();
+					if (viewService != null)
 					{
-						service.SelectAndCenter(army);
+						viewService.SelectAndCenter(army);
 					}
 				}
 			}
-			else if (value is City)
+			else if (gameEntity is City)
 			{
-				City city = value as City;
-				IViewService service2 = Services.GetService<IViewService>();
-				if (service2 != null)
+				City city = gameEntity as City;
+				IViewService viewService = Services.GetService<IViewService>();
+				if (viewService != null)
 				{
-					service2.SelectAndCenter(city);
+					viewService.SelectAndCenter(city);
 				}
 			}
 		}
