@@ -56,10 +56,10 @@ public class OptionAttributeSlider : OptionAttributeItem
 	private void OnMouseDown(GameObject obj)
 	{
 		Rect renderedPosition = this.SliderContainer.AgeTransform.GetRenderedPosition();
-		float num = (AgeManager.Instance.Cursor.x - renderedPosition.x) / renderedPosition.width;
+		float clickFraction = (AgeManager.Instance.Cursor.x - renderedPosition.x) / renderedPosition.width;
 		// Maps the click's x fraction across the range, offset by MinValue; for example, a click at
 		// 0.25 on 0..200 gives 50.
-		this.Slider.CurrentValue = this.Slider.MinValue + num * (this.Slider.MaxValue - this.Slider.MinValue);
+		this.Slider.CurrentValue = this.Slider.MinValue + clickFraction * (this.Slider.MaxValue - this.Slider.MinValue);
 		AgeMouseEventData ageMouseEventData = default(AgeMouseEventData);
 		// The click is passed on as a left-button press so the slider starts dragging from the new
 		// value.
