@@ -47,7 +47,7 @@ public class OrderChangeEmpirePlan : Order
 
     public override string ToString()
     {
-        return string.Format("{0}, Class: {1} Level: {2}", (object)base.ToString(), (object)this.EmpirePlanClass, (object)this.EmpirePlanLevel);
+        return string.Format("{0}, Class: {1} Level: {2}", base.ToString(), this.EmpirePlanClass, this.EmpirePlanLevel);
     }
 
     public override void Pack(BinaryWriter writer)
@@ -81,8 +81,8 @@ public class OrderChangeEmpirePlan : Order
         this.ConstructionGameEntityGUID = (GameEntityGUID)reader.ReadUInt64();
         this.EmpirePlanClass = (StaticString)reader.ReadString();
         this.EmpirePlanLevel = reader.ReadInt32();
-        int num = OrderChangeEmpirePlan.ReadCount(reader, 5);
-        this.ResourceStocks = new ConstructionResourceStock[num];
+        int resourceStockCount = OrderChangeEmpirePlan.ReadCount(reader, 5);
+        this.ResourceStocks = new ConstructionResourceStock[resourceStockCount];
         for (int index = 0; index < this.ResourceStocks.Length; ++index)
             this.ResourceStocks[index] = new ConstructionResourceStock((StaticString)reader.ReadString(), null)
             {
