@@ -54,11 +54,11 @@ public class OrderForceShiftUnits : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
-		int num = IPAddress.NetworkToHostOrder(reader.ReadInt32());
+		int unitCount = IPAddress.NetworkToHostOrder(reader.ReadInt32());
 		// Each GUID is 8 bytes, so a seekable stream with 40 bytes left allows at most 5. A larger
 		// count throws before the array is allocated.
-		OrderForceShiftUnits.CheckCount(reader, num, 8);
-		this.ShiftingUnitGuids = new GameEntityGUID[num];
+		OrderForceShiftUnits.CheckCount(reader, unitCount, 8);
+		this.ShiftingUnitGuids = new GameEntityGUID[unitCount];
 		for (int i = 0; i < this.ShiftingUnitGuids.Length; i++)
 		{
 			this.ShiftingUnitGuids[i] = reader.ReadUInt64();
