@@ -72,15 +72,15 @@ public class OrderHealUnitsThroughArmy : Order
 	/// </summary>
 	public OrderHealUnitsThroughArmy(int empireIndex, IEnumerable<Unit> units, float amount) : base(empireIndex)
 	{
-		int num = units.Count<Unit>();
-		this.UnitGUIDs = new GameEntityGUID[num];
-		int num2 = 0;
-		foreach (Unit current in units)
+		int unitCount = units.Count<Unit>();
+		this.UnitGUIDs = new GameEntityGUID[unitCount];
+		int guidIndex = 0;
+		foreach (Unit unit in units)
 		{
-			if (current.GUID.IsValid)
+			if (unit.GUID.IsValid)
 			{
-				this.UnitGUIDs[num2] = current.GUID;
-				num2++;
+				this.UnitGUIDs[guidIndex] = unit.GUID;
+				guidIndex++;
 			}
 		}
 		// The action name starts empty. Army, action points, cooldown and costs are left for the
@@ -135,10 +135,10 @@ public class OrderHealUnitsThroughArmy : Order
 	{
 		base.Unpack(reader);
 		this.Amount = reader.ReadSingle();
-		int num = reader.ReadInt32();
-		OrderHealUnitsThroughArmy.CheckCount(reader, num, 8);
-		this.UnitGUIDs = new GameEntityGUID[num];
-		for (int i = 0; i < num; i++)
+		int unitCount = reader.ReadInt32();
+		OrderHealUnitsThroughArmy.CheckCount(reader, unitCount, 8);
+		this.UnitGUIDs = new GameEntityGUID[unitCount];
+		for (int i = 0; i < unitCount; i++)
 		{
 			this.UnitGUIDs[i] = reader.ReadUInt64();
 		}
@@ -146,20 +146,20 @@ public class OrderHealUnitsThroughArmy : Order
 		this.ArmyActionName = reader.ReadString();
 		this.NumberOfActionPointsToSpend = reader.ReadSingle();
 		this.ArmyActionCooldownDuration = reader.ReadSingle();
-		int num2 = reader.ReadInt32();
-		if (num2 > 0)
+		int costCount = reader.ReadInt32();
+		if (costCount > 0)
 		{
 			// The minimum entry size is 5 bytes: a 4-byte float plus at least one length-prefix
 			// byte. So 50 bytes left allow at most 10 costs.
-			OrderHealUnitsThroughArmy.CheckCount(reader, num2, 5);
-			this.Costs = new ConstructionCost[num2];
+			OrderHealUnitsThroughArmy.CheckCount(reader, costCount, 5);
+			this.Costs = new ConstructionCost[costCount];
 			for (int j = 0; j < this.Costs.Length; j++)
 			{
-				float value = reader.ReadSingle();
+				float costValue = reader.ReadSingle();
 				string resourceName = reader.ReadString();
 				// Rebuilt costs always pass true and false as the last two constructor arguments.
 				// Those flags are not sent.
-				this.Costs[j] = new ConstructionCost(resourceName, value, true, false);
+				this.Costs[j] = new ConstructionCost(resourceName, costValue, true, false);
 			}
 			return;
 		}
