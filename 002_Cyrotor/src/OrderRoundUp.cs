@@ -46,18 +46,18 @@ public class OrderRoundUp : Order
 	{
 		base.Unpack(reader);
 		InfiltratedCityGUID = (GameEntityGUID)reader.ReadUInt64();
-		int num = reader.ReadInt32();
-		if (num <= 0)
+		int heroCount = reader.ReadInt32();
+		if (heroCount <= 0)
 		{
 			HeroesGUIDs = new GameEntityGUID[0];
 			AntiSpyResults = new DepartmentOfIntelligence.AntiSpyResult[0];
 			AntiSpyParameters = new float[0];
 			return;
 		}
-		HeroesGUIDs = new GameEntityGUID[num];
-		AntiSpyResults = new DepartmentOfIntelligence.AntiSpyResult[num];
-		AntiSpyParameters = new float[num];
-		for (int i = 0; i < num; i++)
+		HeroesGUIDs = new GameEntityGUID[heroCount];
+		AntiSpyResults = new DepartmentOfIntelligence.AntiSpyResult[heroCount];
+		AntiSpyParameters = new float[heroCount];
+		for (int i = 0; i < heroCount; i++)
 		{
 			HeroesGUIDs[i] = (GameEntityGUID)reader.ReadUInt64();
 			AntiSpyResults[i] = (DepartmentOfIntelligence.AntiSpyResult)reader.ReadInt32();
