@@ -42,8 +42,8 @@ public class PanelFeatureAttributes : GuiPanelFeature
 			IDatabase<GuiAttributesDefinition> database = Databases.GetDatabase<GuiAttributesDefinition>(false);
 			if (database != null && database.ContainsKey(this.defaultClass))
 			{
-				GuiAttributesDefinition value = database.GetValue(this.defaultClass);
-				this.attributeNames.AddRange(value.Attributes);
+				GuiAttributesDefinition attributesDefinition = database.GetValue(this.defaultClass);
+				this.attributeNames.AddRange(attributesDefinition.Attributes);
 				this.AttributesTable.ReserveChildren(this.attributeNames.Count, this.AttributePrefab, "Item");
 			}
 		}
@@ -54,8 +54,8 @@ public class PanelFeatureAttributes : GuiPanelFeature
 		this.AttributesTable.RefreshChildrenIList(this.attributeNames, this.refreshAttributeDelegate, true, false);
 		this.AttributesTable.Height = 0f;
 		this.AttributesTable.ArrangeChildren();
-		int num = this.AttributesTable.ComputeVisibleChildren();
-		if (num > 0)
+		int visibleChildCount = this.AttributesTable.ComputeVisibleChildren();
+		if (visibleChildCount > 0)
 		{
 			// With no visible rows only the top margin is kept, collapsing the section.
 			base.AgeTransform.Height = this.AttributesTable.PixelMarginTop + this.AttributesTable.Height + this.AttributesTable.PixelMarginBottom;
@@ -73,10 +73,10 @@ public class PanelFeatureAttributes : GuiPanelFeature
 		// OnLoad reads.
 		if (featureDescription.Name == "Class")
 		{
-			string attribute = featureDescription.GetAttribute("Name");
-			if (!string.IsNullOrEmpty(attribute))
+			string className = featureDescription.GetAttribute("Name");
+			if (!string.IsNullOrEmpty(className))
 			{
-				this.defaultClass = attribute;
+				this.defaultClass = className;
 			}
 		}
 	}
@@ -116,15 +116,15 @@ public class PanelFeatureAttributes : GuiPanelFeature
 		if (this.context is IAttributeFeatureProvider)
 		{
 			this.attributeFeatureProvider = (this.context as IAttributeFeatureProvider);
-			GuiUnit component = this.context as GuiUnit;
-			if (component != null)
+			GuiUnit guiUnit = this.context as GuiUnit;
+			if (guiUnit != null)
 			{
-				if (component.Unit != null || component.UnitSnapshot != null)
+				if (guiUnit.Unit != null || guiUnit.UnitSnapshot != null)
 				{
 					if (this.AttributesTitle != null)
 					{
 						// Either the live unit or its snapshot being embarked is enough.
-						if ((component.Unit != null && component.Unit.Embarked) || (component.UnitSnapshot != null && component.UnitSnapshot.Embarked))
+						if ((guiUnit.Unit != null && guiUnit.Unit.Embarked) || (guiUnit.UnitSnapshot != null && guiUnit.UnitSnapshot.Embarked))
 						{
 							this.AttributesTitle.Text = "%FeatureAttributesEmbarkedTitle";
 							this.AttributesBackground.TintColor = this.EmbarkedBackgroundColor;
@@ -153,8 +153,8 @@ public class PanelFeatureAttributes : GuiPanelFeature
 
 	private void RefreshAttribute(AgeTransform tableitem, GuiAttributesDefinition.PanelFeatureAttributeDescription attribute, int index)
 	{
-		FeatureItemAttribute component = tableitem.GetComponent<FeatureItemAttribute>();
-		component.SetContent(attribute.Value, attribute.MaximumValue, base.GuiService.GuiPanelHelper, this.attributeFeatureProvider);
+		FeatureItemAttribute featureItemAttribute = tableitem.GetComponent<FeatureItemAttribute>();
+		featureItemAttribute.SetContent(attribute.Value, attribute.MaximumValue, base.GuiService.GuiPanelHelper, this.attributeFeatureProvider);
 	}
 
 	public AgeTransform AttributesTable;
