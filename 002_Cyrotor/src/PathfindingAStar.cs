@@ -133,66 +133,66 @@ public class PathfindingAStar
 		}
 		Diagnostics.Assert(openSet != null);
 		openSet.Clear();
-		Node node2 = astar[start.Row, start.Column];
+		Node startNode = astar[start.Row, start.Column];
 		// A ratio of 0 or less from the caller is treated as starting with full movement.
-		node2.CurrentMovementRatio = ((!(pathfindingContext.CurrentMovementRatio > 0f)) ? 1f : pathfindingContext.CurrentMovementRatio);
-		node2.DistanceFromStart = 0f;
-		node2.Previous = null;
-		node2.PathfindingRequestId = pathfindingRequestId;
-		node2.Score = node2.DistanceFromStart;
-		node2.State = Node.NodeEvaluationState.Open;
-		openSet.Add(node2);
+		startNode.CurrentMovementRatio = ((!(pathfindingContext.CurrentMovementRatio > 0f)) ? 1f : pathfindingContext.CurrentMovementRatio);
+		startNode.DistanceFromStart = 0f;
+		startNode.Previous = null;
+		startNode.PathfindingRequestId = pathfindingRequestId;
+		startNode.Score = startNode.DistanceFromStart;
+		startNode.State = Node.NodeEvaluationState.Open;
+		openSet.Add(startNode);
 		PathfindingResult result = null;
 		while (openSet.Count > 0)
 		{
-			Node node3 = openSet.Remove();
+			Node currentNode = openSet.Remove();
 			// The heap may hold the same node several times after its cost improves, so copies
 			// that were already closed are skipped.
-			if (node3.State == Node.NodeEvaluationState.Close)
+			if (currentNode.State == Node.NodeEvaluationState.Close)
 			{
 				continue;
 			}
-			node3.State = Node.NodeEvaluationState.Close;
+			currentNode.State = Node.NodeEvaluationState.Close;
 			// The goal is passed as Invalid because this search has no single target.
-			if (stopPredicate(start, WorldPosition.Invalid, pathfindingContext, pathfindingWorldContext, node3.Position, flags))
+			if (stopPredicate(start, WorldPosition.Invalid, pathfindingContext, pathfindingWorldContext, currentNode.Position, flags))
 			{
-				result = BuildWorldPath(node2, node3, pathfindingContext, flags);
+				result = BuildWorldPath(startNode, currentNode, pathfindingContext, flags);
 				break;
 			}
-			pathfindingContext.CurrentMovementRatio = node3.CurrentMovementRatio;
+			pathfindingContext.CurrentMovementRatio = currentNode.CurrentMovementRatio;
 			// If the current tile is not stoppable, the loop below walks back to the last
 			// stoppable tile and adds up the fractions of movement spent on the way. Once that sum
 			// reaches 1 the unit cannot get any further without stopping, so expansion from here
 			// is cut off at the check inside the neighbour loop.
-			bool num = pathfindingService.IsTileStopable(node3.Position, pathfindingContext, flags);
-			float num2 = 0f;
-			if (!num && node3.Previous != null)
+			bool isCurrentTileStopable = pathfindingService.IsTileStopable(currentNode.Position, pathfindingContext, flags);
+			float movementSinceLastStop = 0f;
+			if (!isCurrentTileStopable && currentNode.Previous != null)
 			{
-				Node node4 = node3;
-				Node node5 = node3.Previous;
+				Node stepNode = currentNode;
+				Node previousStepNode = currentNode.Previous;
 				do
 				{
-					float transitionCost = pathfindingService.GetTransitionCost(node5.Position, node4.Position, pathfindingContext, flags);
-					float maximumMovementPoints = pathfindingService.GetMaximumMovementPoints(node4.Position, pathfindingContext, flags);
+					float transitionCost = pathfindingService.GetTransitionCost(previousStepNode.Position, stepNode.Position, pathfindingContext, flags);
+					float maximumMovementPoints = pathfindingService.GetMaximumMovementPoints(stepNode.Position, pathfindingContext, flags);
 					Diagnostics.Assert(maximumMovementPoints > 0f);
-					num2 += transitionCost / maximumMovementPoints;
-					node4 = node5;
-					node5 = node4.Previous;
+					movementSinceLastStop += transitionCost / maximumMovementPoints;
+					stepNode = previousStepNode;
+					previousStepNode = stepNode.Previous;
 				}
-				while (node4 != null && node5 != null && !pathfindingService.IsTileStopable(node4.Position, pathfindingContext, flags));
+				while (stepNode != null && previousStepNode != null && !pathfindingService.IsTileStopable(stepNode.Position, pathfindingContext, flags));
 			}
-			float num3 = node3.CurrentMovementRatio;
-			int num4 = node3.Position.Row % 2;
+			float movementRatio = currentNode.CurrentMovementRatio;
+			int rowParity = currentNode.Position.Row % 2;
 			for (int k = 0; k < 6; k++)
 			{
-				int[] array = WorldPosition.NeighborOffsets[num4][k];
-				WorldPosition validPosition = WorldPosition.GetValidPosition(new WorldPosition(node3.Position.Row + array[0], node3.Position.Column + array[1]), world.WorldParameters);
+				int[] neighborOffset = WorldPosition.NeighborOffsets[rowParity][k];
+				WorldPosition validPosition = WorldPosition.GetValidPosition(new WorldPosition(currentNode.Position.Row + neighborOffset[0], currentNode.Position.Column + neighborOffset[1]), world.WorldParameters);
 				if (!validPosition.IsValid)
 				{
 					continue;
 				}
-				Node node6 = astar[validPosition.Row, validPosition.Column];
-				if (node6.PathfindingRequestId == pathfindingRequestId && node6.State == Node.NodeEvaluationState.Close)
+				Node neighbourNode = astar[validPosition.Row, validPosition.Column];
+				if (neighbourNode.PathfindingRequestId == pathfindingRequestId && neighbourNode.State == Node.NodeEvaluationState.Close)
 				{
 					continue;
 				}
@@ -200,71 +200,71 @@ public class PathfindingAStar
 				{
 					continue;
 				}
-				float transitionCost2 = pathfindingService.GetTransitionCost(node3.Position, validPosition, pathfindingContext, flags);
-				if (float.IsPositiveInfinity(transitionCost2))
+				float neighbourTransitionCost = pathfindingService.GetTransitionCost(currentNode.Position, validPosition, pathfindingContext, flags);
+				if (float.IsPositiveInfinity(neighbourTransitionCost))
 				{
 					continue;
 				}
-				float maximumMovementPoints2 = pathfindingService.GetMaximumMovementPoints(validPosition, pathfindingContext, flags);
-				if (maximumMovementPoints2 <= 0f)
+				float neighbourMaximumMovementPoints = pathfindingService.GetMaximumMovementPoints(validPosition, pathfindingContext, flags);
+				if (neighbourMaximumMovementPoints <= 0f)
 				{
 					continue;
 				}
 				// Costs are fractions of one turn's movement. For example, a transition cost of 2
 				// against a maximum of 4 movement points costs 0.5.
-				float num5 = transitionCost2 / maximumMovementPoints2;
-				float num6 = num5;
-				bool flag = pathfindingService.IsTileStopable(node6.Position, pathfindingContext, flags);
-				num3 = node3.CurrentMovementRatio;
+				float stepCost = neighbourTransitionCost / neighbourMaximumMovementPoints;
+				float totalStepCost = stepCost;
+				bool isNeighbourStopable = pathfindingService.IsTileStopable(neighbourNode.Position, pathfindingContext, flags);
+				movementRatio = currentNode.CurrentMovementRatio;
 				// Entering a non-stoppable tile with no more than the remaining ratio also adds
 				// that remaining ratio to the cost, charging the rest of the turn, and the next
 				// ratio starts from a full 1. For example, with 0.3 left and a step costing 0.5,
 				// the step costs 0.8 and the neighbour ends up with 1 - 0.5 = 0.5 left.
-				if (!flag && pathfindingContext.CurrentMovementRatio <= num6)
+				if (!isNeighbourStopable && pathfindingContext.CurrentMovementRatio <= totalStepCost)
 				{
-					num6 += pathfindingContext.CurrentMovementRatio;
-					// This overwrites num3 for this neighbour only; it is reset for each neighbour.
-					num3 = 1f;
+					totalStepCost += pathfindingContext.CurrentMovementRatio;
+					// This overwrites movementRatio for this neighbour only; it is reset for each neighbour.
+					movementRatio = 1f;
 				}
-				if (!num && num2 >= 1f)
+				if (!isCurrentTileStopable && movementSinceLastStop >= 1f)
 				{
 					continue;
 				}
 				// A node stamped with an older request id still holds data from a previous search,
 				// so it is reset before being compared. Without this, stale distances would block
 				// valid relaxations.
-				if (node6.PathfindingRequestId < pathfindingRequestId)
+				if (neighbourNode.PathfindingRequestId < pathfindingRequestId)
 				{
-					node6.CurrentMovementRatio = 0f;
-					node6.Previous = null;
-					node6.DistanceFromStart = float.PositiveInfinity;
-					node6.Score = float.PositiveInfinity;
-					node6.PathfindingRequestId = byte.MaxValue;
-					node6.State = Node.NodeEvaluationState.None;
+					neighbourNode.CurrentMovementRatio = 0f;
+					neighbourNode.Previous = null;
+					neighbourNode.DistanceFromStart = float.PositiveInfinity;
+					neighbourNode.Score = float.PositiveInfinity;
+					neighbourNode.PathfindingRequestId = byte.MaxValue;
+					neighbourNode.State = Node.NodeEvaluationState.None;
 				}
-				float num7 = node3.DistanceFromStart + num6;
-				if (node6.State == Node.NodeEvaluationState.Open && !(num7 < node6.DistanceFromStart))
+				float newDistance = currentNode.DistanceFromStart + totalStepCost;
+				if (neighbourNode.State == Node.NodeEvaluationState.Open && !(newDistance < neighbourNode.DistanceFromStart))
 				{
 					continue;
 				}
-				node6.State = Node.NodeEvaluationState.Open;
-				node6.Previous = node3;
-				node6.DistanceFromStart = num7;
-				node6.CurrentMovementRatio = num3 - num5;
-				bool flag2 = pathfindingService.IsTileStopable(validPosition, pathfindingContext, flags);
+				neighbourNode.State = Node.NodeEvaluationState.Open;
+				neighbourNode.Previous = currentNode;
+				neighbourNode.DistanceFromStart = newDistance;
+				neighbourNode.CurrentMovementRatio = movementRatio - stepCost;
+				bool canStopAtNeighbour = pathfindingService.IsTileStopable(validPosition, pathfindingContext, flags);
 				// Running out of movement on a stoppable tile means the unit waits there, so the
 				// next turn starts with full movement. On a non-stoppable tile the ratio stays at
 				// or below 0.
-				if (node6.CurrentMovementRatio <= 0f)
+				if (neighbourNode.CurrentMovementRatio <= 0f)
 				{
-					if (flag2)
+					if (canStopAtNeighbour)
 					{
-						node6.CurrentMovementRatio = 1f;
+						neighbourNode.CurrentMovementRatio = 1f;
 					}
 				}
-				node6.Score = node6.DistanceFromStart;
-				node6.PathfindingRequestId = pathfindingRequestId;
-				openSet.Add(node6);
+				neighbourNode.Score = neighbourNode.DistanceFromStart;
+				neighbourNode.PathfindingRequestId = pathfindingRequestId;
+				openSet.Add(neighbourNode);
 			}
 		}
 		return result;
@@ -304,64 +304,64 @@ public class PathfindingAStar
 		}
 		Diagnostics.Assert(openSet != null);
 		openSet.Clear();
-		Node node2 = astar[start.Row, start.Column];
-		node2.CurrentMovementRatio = ((!(pathfindingContext.CurrentMovementRatio > 0f)) ? 1f : pathfindingContext.CurrentMovementRatio);
-		node2.DistanceFromStart = 0f;
-		node2.Previous = null;
-		node2.PathfindingRequestId = pathfindingRequestId;
-		node2.Score = node2.DistanceFromStart;
-		node2.State = Node.NodeEvaluationState.Open;
-		openSet.Add(node2);
+		Node startNode = astar[start.Row, start.Column];
+		startNode.CurrentMovementRatio = ((!(pathfindingContext.CurrentMovementRatio > 0f)) ? 1f : pathfindingContext.CurrentMovementRatio);
+		startNode.DistanceFromStart = 0f;
+		startNode.Previous = null;
+		startNode.PathfindingRequestId = pathfindingRequestId;
+		startNode.Score = startNode.DistanceFromStart;
+		startNode.State = Node.NodeEvaluationState.Open;
+		openSet.Add(startNode);
 		while (openSet.Count > 0)
 		{
-			Node node3 = openSet.Remove();
-			if (node3.State != Node.NodeEvaluationState.Close)
+			Node currentNode = openSet.Remove();
+			if (currentNode.State != Node.NodeEvaluationState.Close)
 			{
-				node3.State = Node.NodeEvaluationState.Close;
-				if (validPredicate(start, WorldPosition.Invalid, pathfindingContext, pathfindingWorldContext, node3.Position, flags))
+				currentNode.State = Node.NodeEvaluationState.Close;
+				if (validPredicate(start, WorldPosition.Invalid, pathfindingContext, pathfindingWorldContext, currentNode.Position, flags))
 				{
-					validPositions.Add(node3.Position);
+					validPositions.Add(currentNode.Position);
 				}
 				// A tile reached with no movement left is still tested by the predicate but is not
 				// expanded.
-				if (node3.CurrentMovementRatio <= 0f)
+				if (currentNode.CurrentMovementRatio <= 0f)
 				{
 					continue;
 				}
-				pathfindingContext.CurrentMovementRatio = node3.CurrentMovementRatio;
-				bool num = pathfindingService.IsTileStopable(node3.Position, pathfindingContext, flags);
-				float num2 = 0f;
-				if (!num && node3.Previous != null)
+				pathfindingContext.CurrentMovementRatio = currentNode.CurrentMovementRatio;
+				bool isCurrentTileStopable = pathfindingService.IsTileStopable(currentNode.Position, pathfindingContext, flags);
+				float movementSinceLastStop = 0f;
+				if (!isCurrentTileStopable && currentNode.Previous != null)
 				{
-					Node node4 = node3;
-					Node node5 = node3.Previous;
+					Node stepNode = currentNode;
+					Node previousStepNode = currentNode.Previous;
 					do
 					{
-						float transitionCost = pathfindingService.GetTransitionCost(node5.Position, node4.Position, pathfindingContext, flags);
-						float maximumMovementPoints = pathfindingService.GetMaximumMovementPoints(node4.Position, pathfindingContext, flags);
+						float transitionCost = pathfindingService.GetTransitionCost(previousStepNode.Position, stepNode.Position, pathfindingContext, flags);
+						float maximumMovementPoints = pathfindingService.GetMaximumMovementPoints(stepNode.Position, pathfindingContext, flags);
 						Diagnostics.Assert(maximumMovementPoints > 0f);
-						num2 += transitionCost / maximumMovementPoints;
-						node4 = node5;
-						node5 = node4.Previous;
+						movementSinceLastStop += transitionCost / maximumMovementPoints;
+						stepNode = previousStepNode;
+						previousStepNode = stepNode.Previous;
 					}
-					while (node4 != null && node5 != null && !pathfindingService.IsTileStopable(node4.Position, pathfindingContext, flags));
+					while (stepNode != null && previousStepNode != null && !pathfindingService.IsTileStopable(stepNode.Position, pathfindingContext, flags));
 				}
-				if (!num && num2 >= 1f)
+				if (!isCurrentTileStopable && movementSinceLastStop >= 1f)
 				{
 					continue;
 				}
-				float num3 = node3.CurrentMovementRatio;
-				int num4 = node3.Position.Row % 2;
+				float movementRatio = currentNode.CurrentMovementRatio;
+				int rowParity = currentNode.Position.Row % 2;
 				for (int k = 0; k < 6; k++)
 				{
-					int[] array = WorldPosition.NeighborOffsets[num4][k];
-					WorldPosition validPosition = WorldPosition.GetValidPosition(new WorldPosition(node3.Position.Row + array[0], node3.Position.Column + array[1]), world.WorldParameters);
+					int[] neighborOffset = WorldPosition.NeighborOffsets[rowParity][k];
+					WorldPosition validPosition = WorldPosition.GetValidPosition(new WorldPosition(currentNode.Position.Row + neighborOffset[0], currentNode.Position.Column + neighborOffset[1]), world.WorldParameters);
 					if (!validPosition.IsValid)
 					{
 						continue;
 					}
-					Node node6 = astar[validPosition.Row, validPosition.Column];
-					if (node6.PathfindingRequestId == pathfindingRequestId && node6.State == Node.NodeEvaluationState.Close)
+					Node neighbourNode = astar[validPosition.Row, validPosition.Column];
+					if (neighbourNode.PathfindingRequestId == pathfindingRequestId && neighbourNode.State == Node.NodeEvaluationState.Close)
 					{
 						continue;
 					}
@@ -369,38 +369,38 @@ public class PathfindingAStar
 					{
 						continue;
 					}
-					float transitionCost2 = pathfindingService.GetTransitionCost(node3.Position, validPosition, pathfindingContext, flags);
-					if (!float.IsPositiveInfinity(transitionCost2))
+					float neighbourTransitionCost = pathfindingService.GetTransitionCost(currentNode.Position, validPosition, pathfindingContext, flags);
+					if (!float.IsPositiveInfinity(neighbourTransitionCost))
 					{
-						float maximumMovementPoints2 = pathfindingService.GetMaximumMovementPoints(validPosition, pathfindingContext, flags);
-						if (maximumMovementPoints2 > 0f)
+						float neighbourMaximumMovementPoints = pathfindingService.GetMaximumMovementPoints(validPosition, pathfindingContext, flags);
+						if (neighbourMaximumMovementPoints > 0f)
 						{
-							float num5 = transitionCost2 / maximumMovementPoints2;
-							float num6 = num5;
-							if (node6.PathfindingRequestId < pathfindingRequestId)
+							float stepCost = neighbourTransitionCost / neighbourMaximumMovementPoints;
+							float totalStepCost = stepCost;
+							if (neighbourNode.PathfindingRequestId < pathfindingRequestId)
 							{
-								node6.Previous = null;
-								node6.DistanceFromStart = float.PositiveInfinity;
-								node6.Score = float.PositiveInfinity;
-								node6.PathfindingRequestId = 255;
-								node6.State = Node.NodeEvaluationState.None;
+								neighbourNode.Previous = null;
+								neighbourNode.DistanceFromStart = float.PositiveInfinity;
+								neighbourNode.Score = float.PositiveInfinity;
+								neighbourNode.PathfindingRequestId = 255;
+								neighbourNode.State = Node.NodeEvaluationState.None;
 							}
-							float num7 = node3.DistanceFromStart + num6;
-							if (node6.State != Node.NodeEvaluationState.Open || !(num7 >= node6.DistanceFromStart))
+							float newDistance = currentNode.DistanceFromStart + totalStepCost;
+							if (neighbourNode.State != Node.NodeEvaluationState.Open || !(newDistance >= neighbourNode.DistanceFromStart))
 							{
-								node6.State = Node.NodeEvaluationState.Open;
-								node6.Previous = node3;
-								node6.DistanceFromStart = num7;
-								node6.CurrentMovementRatio = num3 - num5;
-								bool flag = pathfindingService.IsTileStopable(validPosition, pathfindingContext, flags);
+								neighbourNode.State = Node.NodeEvaluationState.Open;
+								neighbourNode.Previous = currentNode;
+								neighbourNode.DistanceFromStart = newDistance;
+								neighbourNode.CurrentMovementRatio = movementRatio - stepCost;
+								bool canStopAtNeighbour = pathfindingService.IsTileStopable(validPosition, pathfindingContext, flags);
 								// A neighbour with no movement left is only queued when the unit
 								// can stop there, yet its State and Previous have already been set
 								// to Open.
-								if (!(node6.CurrentMovementRatio <= 0f) || flag)
+								if (!(neighbourNode.CurrentMovementRatio <= 0f) || canStopAtNeighbour)
 								{
-									node6.Score = node6.DistanceFromStart;
-									node6.PathfindingRequestId = pathfindingRequestId;
-									openSet.Add(node6);
+									neighbourNode.Score = neighbourNode.DistanceFromStart;
+									neighbourNode.PathfindingRequestId = pathfindingRequestId;
+									openSet.Add(neighbourNode);
 								}
 							}
 						}
@@ -417,12 +417,12 @@ public class PathfindingAStar
 	/// </summary>
 	public bool DefaultStopPredicate(WorldPosition start, WorldPosition goal, PathfindingContext pathfindingContext, PathfindingWorldContext pathfindingWorldContext, WorldPosition evaluatedPosition, PathfindingFlags flags)
 	{
-		bool flag = pathfindingService.IsTileStopable(goal, pathfindingContext, flags, pathfindingWorldContext);
-		if (flag && evaluatedPosition.Row == goal.Row && evaluatedPosition.Column == goal.Column)
+		bool isGoalStopable = pathfindingService.IsTileStopable(goal, pathfindingContext, flags, pathfindingWorldContext);
+		if (isGoalStopable && evaluatedPosition.Row == goal.Row && evaluatedPosition.Column == goal.Column)
 		{
 			return true;
 		}
-		if (!flag && !float.IsPositiveInfinity(pathfindingService.GetTransitionCost(evaluatedPosition, goal, pathfindingContext, flags | PathfindingFlags.IgnoreArmies | PathfindingFlags.IgnoreOtherEmpireDistrict | PathfindingFlags.IgnorePOI | PathfindingFlags.IgnoreSieges | PathfindingFlags.IgnoreDiplomacy, pathfindingWorldContext)) && pathfindingService.IsTileStopable(evaluatedPosition, pathfindingContext, flags, pathfindingWorldContext))
+		if (!isGoalStopable && !float.IsPositiveInfinity(pathfindingService.GetTransitionCost(evaluatedPosition, goal, pathfindingContext, flags | PathfindingFlags.IgnoreArmies | PathfindingFlags.IgnoreOtherEmpireDistrict | PathfindingFlags.IgnorePOI | PathfindingFlags.IgnoreSieges | PathfindingFlags.IgnoreDiplomacy, pathfindingWorldContext)) && pathfindingService.IsTileStopable(evaluatedPosition, pathfindingContext, flags, pathfindingWorldContext))
 		{
 			return true;
 		}
@@ -464,58 +464,58 @@ public class PathfindingAStar
 		}
 		Diagnostics.Assert(openSet != null);
 		openSet.Clear();
-		Node node2 = astar[start.Row, start.Column];
-		node2.CurrentMovementRatio = ((!(pathfindingContext.CurrentMovementRatio > 0f)) ? 1f : pathfindingContext.CurrentMovementRatio);
-		node2.DistanceFromStart = 0f;
-		node2.Previous = null;
-		node2.PathfindingRequestId = pathfindingRequestId;
-		node2.Score = node2.DistanceFromStart + Heuristic(start, goal, pathfindingContext);
-		node2.State = Node.NodeEvaluationState.Open;
-		openSet.Add(node2);
+		Node startNode = astar[start.Row, start.Column];
+		startNode.CurrentMovementRatio = ((!(pathfindingContext.CurrentMovementRatio > 0f)) ? 1f : pathfindingContext.CurrentMovementRatio);
+		startNode.DistanceFromStart = 0f;
+		startNode.Previous = null;
+		startNode.PathfindingRequestId = pathfindingRequestId;
+		startNode.Score = startNode.DistanceFromStart + Heuristic(start, goal, pathfindingContext);
+		startNode.State = Node.NodeEvaluationState.Open;
+		openSet.Add(startNode);
 		PathfindingResult result = null;
 		while (openSet.Count > 0)
 		{
-			Node node3 = openSet.Remove();
-			if (node3.State == Node.NodeEvaluationState.Close)
+			Node currentNode = openSet.Remove();
+			if (currentNode.State == Node.NodeEvaluationState.Close)
 			{
 				continue;
 			}
-			node3.State = Node.NodeEvaluationState.Close;
-			if (stopPredicate(start, goal, pathfindingContext, worldContext, node3.Position, flags))
+			currentNode.State = Node.NodeEvaluationState.Close;
+			if (stopPredicate(start, goal, pathfindingContext, worldContext, currentNode.Position, flags))
 			{
-				result = BuildWorldPath(node2, node3, pathfindingContext, flags);
+				result = BuildWorldPath(startNode, currentNode, pathfindingContext, flags);
 				break;
 			}
-			pathfindingContext.CurrentMovementRatio = node3.CurrentMovementRatio;
-			bool num = pathfindingService.IsTileStopable(node3.Position, pathfindingContext, flags, worldContext);
-			float num2 = 0f;
-			if (!num && node3.Previous != null)
+			pathfindingContext.CurrentMovementRatio = currentNode.CurrentMovementRatio;
+			bool isCurrentTileStopable = pathfindingService.IsTileStopable(currentNode.Position, pathfindingContext, flags, worldContext);
+			float movementSinceLastStop = 0f;
+			if (!isCurrentTileStopable && currentNode.Previous != null)
 			{
-				Node node4 = node3;
-				Node node5 = node3.Previous;
+				Node stepNode = currentNode;
+				Node previousStepNode = currentNode.Previous;
 				do
 				{
-					float transitionCost = pathfindingService.GetTransitionCost(node5.Position, node4.Position, pathfindingContext, flags, worldContext);
-					float maximumMovementPoints = pathfindingService.GetMaximumMovementPoints(node4.Position, pathfindingContext, flags);
+					float transitionCost = pathfindingService.GetTransitionCost(previousStepNode.Position, stepNode.Position, pathfindingContext, flags, worldContext);
+					float maximumMovementPoints = pathfindingService.GetMaximumMovementPoints(stepNode.Position, pathfindingContext, flags);
 					Diagnostics.Assert(maximumMovementPoints > 0f);
-					num2 += transitionCost / maximumMovementPoints;
-					node4 = node5;
-					node5 = node4.Previous;
+					movementSinceLastStop += transitionCost / maximumMovementPoints;
+					stepNode = previousStepNode;
+					previousStepNode = stepNode.Previous;
 				}
-				while (node4 != null && node5 != null && !pathfindingService.IsTileStopable(node4.Position, pathfindingContext, flags, worldContext));
+				while (stepNode != null && previousStepNode != null && !pathfindingService.IsTileStopable(stepNode.Position, pathfindingContext, flags, worldContext));
 			}
-			float num3 = node3.CurrentMovementRatio;
-			int num4 = node3.Position.Row % 2;
+			float movementRatio = currentNode.CurrentMovementRatio;
+			int rowParity = currentNode.Position.Row % 2;
 			for (int k = 0; k < 6; k++)
 			{
-				int[] array = WorldPosition.NeighborOffsets[num4][k];
-				WorldPosition validPosition = WorldPosition.GetValidPosition(new WorldPosition(node3.Position.Row + array[0], node3.Position.Column + array[1]), world.WorldParameters);
+				int[] neighborOffset = WorldPosition.NeighborOffsets[rowParity][k];
+				WorldPosition validPosition = WorldPosition.GetValidPosition(new WorldPosition(currentNode.Position.Row + neighborOffset[0], currentNode.Position.Column + neighborOffset[1]), world.WorldParameters);
 				if (!validPosition.IsValid)
 				{
 					continue;
 				}
-				Node node6 = astar[validPosition.Row, validPosition.Column];
-				if (node6.PathfindingRequestId == pathfindingRequestId && node6.State == Node.NodeEvaluationState.Close)
+				Node neighbourNode = astar[validPosition.Row, validPosition.Column];
+				if (neighbourNode.PathfindingRequestId == pathfindingRequestId && neighbourNode.State == Node.NodeEvaluationState.Close)
 				{
 					continue;
 				}
@@ -524,57 +524,57 @@ public class PathfindingAStar
 				{
 					continue;
 				}
-				float transitionCost2 = pathfindingService.GetTransitionCost(node3.Position, validPosition, pathfindingContext, flags, worldContext);
-				if (float.IsPositiveInfinity(transitionCost2))
+				float neighbourTransitionCost = pathfindingService.GetTransitionCost(currentNode.Position, validPosition, pathfindingContext, flags, worldContext);
+				if (float.IsPositiveInfinity(neighbourTransitionCost))
 				{
 					continue;
 				}
-				float maximumMovementPoints2 = pathfindingService.GetMaximumMovementPoints(validPosition, pathfindingContext, flags);
-				if (maximumMovementPoints2 <= 0f)
+				float neighbourMaximumMovementPoints = pathfindingService.GetMaximumMovementPoints(validPosition, pathfindingContext, flags);
+				if (neighbourMaximumMovementPoints <= 0f)
 				{
 					continue;
 				}
-				float num5 = transitionCost2 / maximumMovementPoints2;
-				float num6 = num5;
-				bool flag = pathfindingService.IsTileStopable(node6.Position, pathfindingContext, flags, worldContext);
-				num3 = node3.CurrentMovementRatio;
-				if (!flag && pathfindingContext.CurrentMovementRatio <= num6)
+				float stepCost = neighbourTransitionCost / neighbourMaximumMovementPoints;
+				float totalStepCost = stepCost;
+				bool isNeighbourStopable = pathfindingService.IsTileStopable(neighbourNode.Position, pathfindingContext, flags, worldContext);
+				movementRatio = currentNode.CurrentMovementRatio;
+				if (!isNeighbourStopable && pathfindingContext.CurrentMovementRatio <= totalStepCost)
 				{
-					num6 += pathfindingContext.CurrentMovementRatio;
-					num3 = 1f;
+					totalStepCost += pathfindingContext.CurrentMovementRatio;
+					movementRatio = 1f;
 				}
-				if (!num && num2 >= 1f)
+				if (!isCurrentTileStopable && movementSinceLastStop >= 1f)
 				{
 					continue;
 				}
-				if (node6.PathfindingRequestId < pathfindingRequestId)
+				if (neighbourNode.PathfindingRequestId < pathfindingRequestId)
 				{
-					node6.CurrentMovementRatio = 0f;
-					node6.Previous = null;
-					node6.DistanceFromStart = float.PositiveInfinity;
-					node6.Score = float.PositiveInfinity;
-					node6.PathfindingRequestId = byte.MaxValue;
-					node6.State = Node.NodeEvaluationState.None;
+					neighbourNode.CurrentMovementRatio = 0f;
+					neighbourNode.Previous = null;
+					neighbourNode.DistanceFromStart = float.PositiveInfinity;
+					neighbourNode.Score = float.PositiveInfinity;
+					neighbourNode.PathfindingRequestId = byte.MaxValue;
+					neighbourNode.State = Node.NodeEvaluationState.None;
 				}
-				float num7 = node3.DistanceFromStart + num6;
-				if (node6.State == Node.NodeEvaluationState.Open && !(num7 < node6.DistanceFromStart))
+				float newDistance = currentNode.DistanceFromStart + totalStepCost;
+				if (neighbourNode.State == Node.NodeEvaluationState.Open && !(newDistance < neighbourNode.DistanceFromStart))
 				{
 					continue;
 				}
-				node6.State = Node.NodeEvaluationState.Open;
-				node6.Previous = node3;
-				node6.DistanceFromStart = num7;
-				node6.CurrentMovementRatio = num3 - num5;
-				bool flag2 = pathfindingService.IsTileStopable(validPosition, pathfindingContext, flags, worldContext);
-				if (node6.CurrentMovementRatio <= 0f && flag2)
+				neighbourNode.State = Node.NodeEvaluationState.Open;
+				neighbourNode.Previous = currentNode;
+				neighbourNode.DistanceFromStart = newDistance;
+				neighbourNode.CurrentMovementRatio = movementRatio - stepCost;
+				bool canStopAtNeighbour = pathfindingService.IsTileStopable(validPosition, pathfindingContext, flags, worldContext);
+				if (neighbourNode.CurrentMovementRatio <= 0f && canStopAtNeighbour)
 				{
-					node6.CurrentMovementRatio = 1f;
+					neighbourNode.CurrentMovementRatio = 1f;
 				}
 				// The score adds the heuristic estimate, so tiles nearer the goal come out of the
 				// heap first.
-				node6.Score = node6.DistanceFromStart + Heuristic(node6.Position, goal, pathfindingContext);
-				node6.PathfindingRequestId = pathfindingRequestId;
-				openSet.Add(node6);
+				neighbourNode.Score = neighbourNode.DistanceFromStart + Heuristic(neighbourNode.Position, goal, pathfindingContext);
+				neighbourNode.PathfindingRequestId = pathfindingRequestId;
+				openSet.Add(neighbourNode);
 			}
 		}
 		return result;
@@ -598,16 +598,16 @@ public class PathfindingAStar
 	{
 		Diagnostics.Assert(world != null);
 		astar = new Node[world.WorldParameters.Rows, world.WorldParameters.Columns];
-		short num = 0;
-		while (num < world.WorldParameters.Rows)
+		short row = 0;
+		while (row < world.WorldParameters.Rows)
 		{
-			short num2 = 0;
-			while (num2 < world.WorldParameters.Columns)
+			short column = 0;
+			while (column < world.WorldParameters.Columns)
 			{
-				astar[num, num2] = new Node(new WorldPosition(num, num2));
-				num2 = (short)(num2 + 1);
+				astar[row, column] = new Node(new WorldPosition(row, column));
+				column = (short)(column + 1);
 			}
-			num = (short)(num + 1);
+			row = (short)(row + 1);
 		}
 		UpdateGraphConnectivity();
 	}
@@ -648,23 +648,23 @@ public class PathfindingAStar
 	{
 		if (pathfindingContext.Greedy)
 		{
-			float num = pathfindingContext.MaximumMovementPointsOnLand;
-			// If both maxima are 0, num stays 0 and the division gives infinity.
+			float smallestMaximumMovementPoints = pathfindingContext.MaximumMovementPointsOnLand;
+			// If both maxima are 0, smallestMaximumMovementPoints stays 0 and the division gives infinity.
 			if (pathfindingContext.MaximumMovementPointsOnLand == 0f)
 			{
-				num = pathfindingContext.MaximumMovementPointsOnWater;
+				smallestMaximumMovementPoints = pathfindingContext.MaximumMovementPointsOnWater;
 			}
 			else if (pathfindingContext.MaximumMovementPointsOnWater != 0f)
 			{
-				num = Math.Min(pathfindingContext.MaximumMovementPointsOnLand, pathfindingContext.MaximumMovementPointsOnWater);
+				smallestMaximumMovementPoints = Math.Min(pathfindingContext.MaximumMovementPointsOnLand, pathfindingContext.MaximumMovementPointsOnWater);
 			}
 			float distance = WorldPosition.GetDistance(startPosition, goalPosition, world.WorldParameters.IsCyclicWorld, world.WorldParameters.Columns);
 			distance *= 0.75f;
-			return distance / num;
+			return distance / smallestMaximumMovementPoints;
 		}
-		float num2 = Math.Max(pathfindingContext.MaximumMovementPointsOnLand, pathfindingContext.MaximumMovementPointsOnWater);
-		float num3 = WorldPosition.GetDistance(startPosition, goalPosition, world.WorldParameters.IsCyclicWorld, world.WorldParameters.Columns) * minimumTransitionCost;
-		return num3 / num2;
+		float largestMaximumMovementPoints = Math.Max(pathfindingContext.MaximumMovementPointsOnLand, pathfindingContext.MaximumMovementPointsOnWater);
+		float estimatedCost = WorldPosition.GetDistance(startPosition, goalPosition, world.WorldParameters.IsCyclicWorld, world.WorldParameters.Columns) * minimumTransitionCost;
+		return estimatedCost / largestMaximumMovementPoints;
 	}
 
 	/// <summary>
@@ -675,58 +675,58 @@ public class PathfindingAStar
 	private void UpdateGraphConnectivity()
 	{
 		Diagnostics.Assert(world != null);
-		byte b = 1;
+		byte regionNumber = 1;
 		WorldParameters worldParameters = world.WorldParameters;
 		short rows = worldParameters.Rows;
 		short columns = world.WorldParameters.Columns;
-		int num = rows * columns;
-		bool[] array = new bool[num];
-		Queue<WorldPosition> queue = new Queue<WorldPosition>(num);
+		int tileCount = rows * columns;
+		bool[] visited = new bool[tileCount];
+		Queue<WorldPosition> queue = new Queue<WorldPosition>(tileCount);
 		groundCapacityConnectivityGraph = new byte[rows, columns];
-		for (short num2 = 0; num2 < rows; num2 = (short)(num2 + 1))
+		for (short row = 0; row < rows; row = (short)(row + 1))
 		{
-			for (short num3 = 0; num3 < columns; num3 = (short)(num3 + 1))
+			for (short column = 0; column < columns; column = (short)(column + 1))
 			{
-				groundCapacityConnectivityGraph[num2, num3] = byte.MaxValue;
-				array[num2 * columns + num3] = false;
+				groundCapacityConnectivityGraph[row, column] = byte.MaxValue;
+				visited[row * columns + column] = false;
 			}
 		}
-		int num4 = 0;
-		while (num4 < num)
+		int tileIndex = 0;
+		while (tileIndex < tileCount)
 		{
-			int num5 = num4 / columns;
-			int num6 = num4 % columns;
-			WorldPosition item = new WorldPosition(num5, num6);
-			num4++;
-			queue.Enqueue(item);
-			bool flag = false;
+			int seedRow = tileIndex / columns;
+			int seedColumn = tileIndex % columns;
+			WorldPosition position = new WorldPosition(seedRow, seedColumn);
+			tileIndex++;
+			queue.Enqueue(position);
+			bool labelledAnyTile = false;
 			while (queue.Count > 0)
 			{
-				item = queue.Dequeue();
-				array[item.Row * columns + item.Column] = true;
-				if (pathfindingService.IsTilePassable(item, PathfindingMovementCapacity.Ground, PathfindingFlags.None))
+				position = queue.Dequeue();
+				visited[position.Row * columns + position.Column] = true;
+				if (pathfindingService.IsTilePassable(position, PathfindingMovementCapacity.Ground, PathfindingFlags.None))
 				{
-					flag = true;
-					groundCapacityConnectivityGraph[item.Row, item.Column] = b;
+					labelledAnyTile = true;
+					groundCapacityConnectivityGraph[position.Row, position.Column] = regionNumber;
 				}
 				else
 				{
-					groundCapacityConnectivityGraph[item.Row, item.Column] = 0;
+					groundCapacityConnectivityGraph[position.Row, position.Column] = 0;
 					// A blocked tile ends the fill at once. This happens only when it is the seed,
 					// because blocked neighbours are never queued, their ground transition cost
 					// being infinite.
 					break;
 				}
-				int num7 = item.Row % 2;
+				int rowParity = position.Row % 2;
 				for (int i = 0; i < 6; i++)
 				{
-					int[] array2 = WorldPosition.NeighborOffsets[num7][i];
-					WorldPosition validPosition = WorldPosition.GetValidPosition(new WorldPosition(item.Row + array2[0], item.Column + array2[1]), world.WorldParameters);
+					int[] neighborOffset = WorldPosition.NeighborOffsets[rowParity][i];
+					WorldPosition validPosition = WorldPosition.GetValidPosition(new WorldPosition(position.Row + neighborOffset[0], position.Column + neighborOffset[1]), world.WorldParameters);
 					if (!validPosition.IsValid)
 					{
 						continue;
 					}
-					float transitionCost = pathfindingService.GetTransitionCost(item, validPosition, PathfindingMovementCapacity.Ground, PathfindingFlags.None);
+					float transitionCost = pathfindingService.GetTransitionCost(position, validPosition, PathfindingMovementCapacity.Ground, PathfindingFlags.None);
 					if (float.IsPositiveInfinity(transitionCost))
 					{
 						continue;
@@ -737,31 +737,31 @@ public class PathfindingAStar
 					{
 						continue;
 					}
-					bool flag2 = false;
-					foreach (WorldPosition item2 in queue)
+					bool alreadyQueued = false;
+					foreach (WorldPosition queuedPosition in queue)
 					{
-						if (item2 == validPosition)
+						if (queuedPosition == validPosition)
 						{
-							flag2 = true;
+							alreadyQueued = true;
 							break;
 						}
 					}
-					if (!flag2)
+					if (!alreadyQueued)
 					{
 						queue.Enqueue(validPosition);
 					}
 				}
 			}
 			// The region number advances only if this fill labelled at least one passable tile.
-			if (flag)
+			if (labelledAnyTile)
 			{
-				b = (byte)(b + 1);
-				Diagnostics.Assert(b < 255);
+				regionNumber = (byte)(regionNumber + 1);
+				Diagnostics.Assert(regionNumber < 255);
 			}
 			// Skips tiles that earlier fills already visited so they are not used as seeds again.
-			while (num4 < array.Length && array[num4])
+			while (tileIndex < visited.Length && visited[tileIndex])
 			{
-				num4++;
+				tileIndex++;
 			}
 		}
 	}
