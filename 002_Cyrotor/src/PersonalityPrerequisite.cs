@@ -32,11 +32,11 @@ public class PersonalityPrerequisite
 		{
 			throw new ArgumentNullException("personality");
 		}
-		bool flag = personality.HasPersonality(this.PersonalityReference);
+		bool hasPersonality = personality.HasPersonality(this.PersonalityReference);
 		if (this.Inverted)
 		{
-			return !flag;
+			return !hasPersonality;
 		}
-		return flag;
+		return hasPersonality;
 	}
 }
