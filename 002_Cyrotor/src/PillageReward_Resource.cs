@@ -61,21 +61,21 @@ public class PillageReward_Resource : PillageReward
 		{
 			throw new ArgumentNullException("context");
 		}
-		object obj = Interpreter.Execute(this.interpreterTokens, context);
-		float num;
-		if (obj is string && float.TryParse((string)obj, NumberStyles.Any, CultureInfo.InvariantCulture, out num))
+		object result = Interpreter.Execute(this.interpreterTokens, context);
+		float parsedValue;
+		if (result is string && float.TryParse((string)result, NumberStyles.Any, CultureInfo.InvariantCulture, out parsedValue))
 		{
-			obj = num;
+			result = parsedValue;
 		}
-		if (obj == null || !(obj is float))
+		if (result == null || !(result is float))
 		{
 			Diagnostics.LogWarning("The interpreter has returned an invalid value ({1}), initial value was ({0}).", new object[]
 			{
 				this.initialValue,
-				(obj != null) ? obj.ToString() : "null"
+				(result != null) ? result.ToString() : "null"
 			});
 			return 0f;
 		}
-		return (float)obj;
+		return (float)result;
 	}
 }
