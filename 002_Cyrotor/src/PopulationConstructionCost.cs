@@ -57,23 +57,23 @@ public class PopulationConstructionCost : IConstructionCost, IBinarySerializable
 	/// </summary>
 	public static float TransformPopulationCostToGrowth(SimulationObject simulationObject, float populationCost)
 	{
-		float propertyValue = simulationObject.GetPropertyValue(SimulationProperties.Population);
-		float propertyValue2 = simulationObject.GetPropertyValue(SimulationProperties.CityGrowthStock);
-		float num = propertyValue - populationCost;
+		float population = simulationObject.GetPropertyValue(SimulationProperties.Population);
+		float growthStock = simulationObject.GetPropertyValue(SimulationProperties.CityGrowthStock);
+		float remainingPopulation = population - populationCost;
 		// A cost equal to or above the current population returns float.MaxValue.
-		if (num <= 0f)
+		if (remainingPopulation <= 0f)
 		{
-			return 3.40282347E+38f;
+			return float.MaxValue;
 		}
-		float num2 = DepartmentOfTheInterior.ComputeGrowthLimit(simulationObject, propertyValue + 1f);
-		float num3 = DepartmentOfTheInterior.ComputeGrowthLimit(simulationObject, propertyValue);
-		float num4 = (propertyValue2 - num3) / (num2 - num3);
-		float num5 = DepartmentOfTheInterior.ComputeGrowthLimit(simulationObject, num);
-		float num6 = DepartmentOfTheInterior.ComputeGrowthLimit(simulationObject, num + 1f);
-		float num7 = num5 + num4 * (num6 - num5);
+		float nextGrowthLimit = DepartmentOfTheInterior.ComputeGrowthLimit(simulationObject, population + 1f);
+		float currentGrowthLimit = DepartmentOfTheInterior.ComputeGrowthLimit(simulationObject, population);
+		float growthProgress = (growthStock - currentGrowthLimit) / (nextGrowthLimit - currentGrowthLimit);
+		float remainingGrowthLimit = DepartmentOfTheInterior.ComputeGrowthLimit(simulationObject, remainingPopulation);
+		float remainingNextGrowthLimit = DepartmentOfTheInterior.ComputeGrowthLimit(simulationObject, remainingPopulation + 1f);
+		float targetGrowthStock = remainingGrowthLimit + growthProgress * (remainingNextGrowthLimit - remainingGrowthLimit);
 		// The 0.01 keeps the remaining stock just above the target limit.
-		num7 += 0.01f;
-		return propertyValue2 - num7;
+		targetGrowthStock += 0.01f;
+		return growthStock - targetGrowthStock;
 	}
 
 	public IConstructionCost Clone()
