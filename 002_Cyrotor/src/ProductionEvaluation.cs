@@ -32,9 +32,9 @@ public class ProductionEvaluation : IXmlSerializable
 
     public virtual void ReadXml(XmlReader reader)
     {
-        int num = reader.ReadVersionAttribute();
+        int version = reader.ReadVersionAttribute();
         // Data older than version 1 is ignored, and the properties keep their defaults.
-        if (num >= 1)
+        if (version >= 1)
         {
             this.LayerTag = reader.GetAttribute<string>("LayerTag");
             this.ProductionDurationInTurn = reader.GetAttribute<int>("ProductionDurationInTurn");
