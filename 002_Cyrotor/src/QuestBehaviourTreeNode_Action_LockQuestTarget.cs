@@ -84,21 +84,21 @@ public class QuestBehaviourTreeNode_Action_LockQuestTarget : QuestBehaviourTreeN
 	{
 		// When no target source resolves, the list is null and nothing is locked, but the node
 		// still succeeds.
-		List<QuestTarget> list = this.RetrieveQuestTargets(questBehaviour);
-		if (list != null)
+		List<QuestTarget> questTargets = this.RetrieveQuestTargets(questBehaviour);
+		if (questTargets != null)
 		{
 			if (this.Option == QuestBehaviourTreeNode_Action_LockQuestTarget.QuestTargetLockOption.Lock)
 			{
-				for (int i = 0; i < list.Count; i++)
+				for (int i = 0; i < questTargets.Count; i++)
 				{
-					this.questManagementService.LockQuestTarget(list[i], questBehaviour.Initiator);
+					this.questManagementService.LockQuestTarget(questTargets[i], questBehaviour.Initiator);
 				}
 			}
 			else
 			{
-				for (int j = 0; j < list.Count; j++)
+				for (int j = 0; j < questTargets.Count; j++)
 				{
-					this.questManagementService.UnlockQuestTarget(list[j], questBehaviour.Initiator);
+					this.questManagementService.UnlockQuestTarget(questTargets[j], questBehaviour.Initiator);
 				}
 			}
 		}
@@ -112,39 +112,39 @@ public class QuestBehaviourTreeNode_Action_LockQuestTarget : QuestBehaviourTreeN
 	/// </summary>
 	protected List<QuestTarget> RetrieveQuestTargets(QuestBehaviour questBehaviour)
 	{
-		IGameService service = Services.GetService<IGameService>();
-		if (service == null)
+		IGameService gameService = Services.GetService<IGameService>();
+		if (gameService == null)
 		{
 			return null;
 		}
-		Game refEmpires = service.Game as Game;
-		if (refEmpires == null)
+		Game game = gameService.Game as Game;
+		if (game == null)
 		{
 			return null;
 		}
-		IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
-		if (service2 == null)
+		IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
+		if (gameEntityRepositoryService == null)
 		{
 			Diagnostics.LogError("Unable to retrieve the game entity repository service.");
 			return null;
 		}
-		List<QuestTarget> list = new List<QuestTarget>();
+		List<QuestTarget> questTargets = new List<QuestTarget>();
 		// Execute uses this field, so this method must run first. Initialize ensures that.
-		this.questManagementService = service.Game.Services.GetService<IQuestManagementService>();
-		IEnumerable<IGameEntity> first;
+		this.questManagementService = gameService.Game.Services.GetService<IQuestManagementService>();
+		IEnumerable<IGameEntity> entities;
 		// The array is sized to every entity, but invalid GUIDs are skipped. For example, 3
 		// entities with one invalid GUID give two stored GUIDs and a trailing 0.
-		if (this.TargetsGUID == null && questBehaviour.TryGetQuestVariableValueByName<IGameEntity>(this.TargetVarName, out first))
+		if (this.TargetsGUID == null && questBehaviour.TryGetQuestVariableValueByName<IGameEntity>(this.TargetVarName, out entities))
 		{
-			int num = first.Count<IGameEntity>();
-			this.TargetsGUID = new ulong[num];
-			int num2 = 0;
-			foreach (IGameEntity current in first)
+			int entityCount = entities.Count<IGameEntity>();
+			this.TargetsGUID = new ulong[entityCount];
+			int guidIndex = 0;
+			foreach (IGameEntity gameEntity in entities)
 			{
-				if (current.GUID.IsValid)
+				if (gameEntity.GUID.IsValid)
 				{
-					this.TargetsGUID[num2] = (ulong)current.GUID;
-					num2++;
+					this.TargetsGUID[guidIndex] = (ulong)gameEntity.GUID;
+					guidIndex++;
 				}
 			}
 		}
@@ -153,64 +153,64 @@ public class QuestBehaviourTreeNode_Action_LockQuestTarget : QuestBehaviourTreeN
 		// call.
 		if (this.TargetsEmpireIndex == null)
 		{
-			List<Empire> list2 = new List<Empire>();
-			IEnumerable<Empire> collection;
-			if (questBehaviour.TryGetQuestVariableValueByName<Empire>(this.TargetVarName, out collection))
+			List<Empire> empires = new List<Empire>();
+			IEnumerable<Empire> empireTargets;
+			if (questBehaviour.TryGetQuestVariableValueByName<Empire>(this.TargetVarName, out empireTargets))
 			{
-				list2.AddRange(collection);
+				empires.AddRange(empireTargets);
 			}
-			IEnumerable<MajorEmpire> collection2;
-			if (questBehaviour.TryGetQuestVariableValueByName<MajorEmpire>(this.TargetVarName, out collection2))
+			IEnumerable<MajorEmpire> majorEmpires;
+			if (questBehaviour.TryGetQuestVariableValueByName<MajorEmpire>(this.TargetVarName, out majorEmpires))
 			{
-				list2.AddRange(collection2.Cast<Empire>());
+				empires.AddRange(majorEmpires.Cast<Empire>());
 			}
-			IEnumerable<MinorEmpire> collection3;
-			if (questBehaviour.TryGetQuestVariableValueByName<MinorEmpire>(this.TargetVarName, out collection3))
+			IEnumerable<MinorEmpire> minorEmpires;
+			if (questBehaviour.TryGetQuestVariableValueByName<MinorEmpire>(this.TargetVarName, out minorEmpires))
 			{
-				list2.AddRange(collection3.Cast<Empire>());
+				empires.AddRange(minorEmpires.Cast<Empire>());
 			}
-			IEnumerable<NavalEmpire> collection4;
-			if (questBehaviour.TryGetQuestVariableValueByName<NavalEmpire>(this.TargetVarName, out collection4))
+			IEnumerable<NavalEmpire> navalEmpires;
+			if (questBehaviour.TryGetQuestVariableValueByName<NavalEmpire>(this.TargetVarName, out navalEmpires))
 			{
-				list2.AddRange(collection4.Cast<Empire>());
+				empires.AddRange(navalEmpires.Cast<Empire>());
 			}
-			int count = list2.Count;
+			int count = empires.Count;
 			if (count > 0)
 			{
 				this.TargetsEmpireIndex = new int[count];
 				for (int i = 0; i < count; i++)
 				{
-					this.TargetsEmpireIndex[i] = list2[i].Index;
+					this.TargetsEmpireIndex[i] = empires[i].Index;
 				}
 			}
 		}
 		if (this.TargetsRegionIndex == null)
 		{
-			IEnumerable<Region> first2;
-			if (questBehaviour.TryGetQuestVariableValueByName<Region>(this.TargetVarName, out first2))
+			IEnumerable<Region> regions;
+			if (questBehaviour.TryGetQuestVariableValueByName<Region>(this.TargetVarName, out regions))
 			{
-				int num3 = first2.Count<Region>();
-				this.TargetsRegionIndex = new int[num3];
-				int num4 = 0;
-				foreach (Region current2 in first2)
+				int regionCount = regions.Count<Region>();
+				this.TargetsRegionIndex = new int[regionCount];
+				int regionIndex = 0;
+				foreach (Region region in regions)
 				{
-					this.TargetsRegionIndex[num4] = current2.Index;
-					num4++;
+					this.TargetsRegionIndex[regionIndex] = region.Index;
+					regionIndex++;
 				}
 			}
 		}
 		if (this.TargetsWorldPosition == null)
 		{
-			IEnumerable<WorldPosition> first3;
-			if (questBehaviour.TryGetQuestVariableValueByName<WorldPosition>(this.TargetVarName, out first3))
+			IEnumerable<WorldPosition> positions;
+			if (questBehaviour.TryGetQuestVariableValueByName<WorldPosition>(this.TargetVarName, out positions))
 			{
-				int num5 = first3.Count<WorldPosition>();
-				this.TargetsWorldPosition = new WorldPosition[num5];
-				int num6 = 0;
-				foreach (WorldPosition current3 in first3)
+				int positionCount = positions.Count<WorldPosition>();
+				this.TargetsWorldPosition = new WorldPosition[positionCount];
+				int positionIndex = 0;
+				foreach (WorldPosition position in positions)
 				{
-					this.TargetsWorldPosition[num6] = current3;
-					num6++;
+					this.TargetsWorldPosition[positionIndex] = position;
+					positionIndex++;
 				}
 			}
 		}
@@ -221,40 +221,40 @@ public class QuestBehaviourTreeNode_Action_LockQuestTarget : QuestBehaviourTreeN
 			{
 				IGameEntity entity = null;
 				// GUIDs that are no longer in the repository are dropped without logging.
-				if (service2.TryGetValue((GameEntityGUID)this.TargetsGUID[j], out entity))
+				if (gameEntityRepositoryService.TryGetValue((GameEntityGUID)this.TargetsGUID[j], out entity))
 				{
-					list.Add(new QuestTargetGameEntity(entity));
+					questTargets.Add(new QuestTargetGameEntity(entity));
 				}
 			}
-			return list;
+			return questTargets;
 		}
 		if (this.TargetsEmpireIndex != null)
 		{
 			for (int k = 0; k < this.TargetsEmpireIndex.Length; k++)
 			{
-				int num7 = this.TargetsEmpireIndex[k];
+				int empireIndex = this.TargetsEmpireIndex[k];
 				// Stored indexes go straight into Empires, so they must be valid for the current
 				// game.
-				list.Add(new QuestTargetEmpire(refEmpires.Empires[num7]));
+				questTargets.Add(new QuestTargetEmpire(game.Empires[empireIndex]));
 			}
-			return list;
+			return questTargets;
 		}
 		if (this.TargetsRegionIndex != null)
 		{
 			for (int l = 0; l < this.TargetsRegionIndex.Length; l++)
 			{
 				int index = this.TargetsRegionIndex[l];
-				list.Add(new QuestTargetRegion(refEmpires.World.Regions[index]));
+				questTargets.Add(new QuestTargetRegion(game.World.Regions[index]));
 			}
-			return list;
+			return questTargets;
 		}
 		if (this.TargetsWorldPosition != null)
 		{
 			for (int m = 0; m < this.TargetsWorldPosition.Length; m++)
 			{
-				list.Add(new QuestTargetWorldPosition(this.TargetsWorldPosition[m]));
+				questTargets.Add(new QuestTargetWorldPosition(this.TargetsWorldPosition[m]));
 			}
-			return list;
+			return questTargets;
 		}
 		return null;
 	}
