@@ -135,16 +135,16 @@ public class QuestItem : UnityEngine.MonoBehaviour
         }
         DisplayQuestType(guiPanelHelper, quest, empire, true, this.TypeTitle, this.TypeIcon);
 
-        int num = 0;
+        int completedStepCount = 0;
         for (int i = 0; i < this.Quest.StepStates.Length; i++)
         {
             if (this.Quest.StepStates[i] == QuestState.Completed)
             {
-                num++;
+                completedStepCount++;
             }
         }
         // Shows completed steps over total steps, e.g. 2 of 5 done gives "2/5".
-        this.StepsStatus.Text = num.ToString() + "/" + this.Quest.StepStates.Length.ToString();
+        this.StepsStatus.Text = completedStepCount.ToString() + "/" + this.Quest.StepStates.Length.ToString();
 
         this.ShowGiverLocationButton.AgeTransform.Visible = quest.GetQuestGiverPosition() != WorldPosition.Invalid;
 
@@ -196,9 +196,9 @@ public class QuestItem : UnityEngine.MonoBehaviour
         WorldPosition worldPosition = this.Quest.GetQuestGiverPosition();
         if (worldPosition != WorldPosition.Invalid)
         {
-            IViewService service = Services.GetService<IViewService>();
-            Diagnostics.Assert(service != null);
-            IWorldViewCameraController worldViewCameraController = service.CurrentView.CameraController as IWorldViewCameraController;
+            IViewService viewService = Services.GetService<IViewService>();
+            Diagnostics.Assert(viewService != null);
+            IWorldViewCameraController worldViewCameraController = viewService.CurrentView.CameraController as IWorldViewCameraController;
             Diagnostics.Assert(worldViewCameraController != null);
             // The asserts only log; a null camera controller still fails at this call.
             worldViewCameraController.FocusCameraAt(worldPosition, false, true);
