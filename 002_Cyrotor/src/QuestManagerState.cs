@@ -36,8 +36,8 @@ public class QuestManagerState
 	{
 		get
 		{
-			bool flag = !this.GlobalQuestVariables.ContainsKey(this.Empire.Index);
-			if (flag)
+			bool isMissing = !this.GlobalQuestVariables.ContainsKey(this.Empire.Index);
+			if (isMissing)
 			{
 				this.GlobalQuestVariables.Add(this.Empire.Index, new List<QuestVariable>());
 			}
@@ -74,21 +74,21 @@ public class QuestManagerState
 			questVariable.Object,
 			empireIndex
 		});
-		bool flag = !this.GlobalQuestVariables.ContainsKey(empireIndex);
-		if (flag)
+		bool isMissing = !this.GlobalQuestVariables.ContainsKey(empireIndex);
+		if (isMissing)
 		{
 			this.GlobalQuestVariables.Add(empireIndex, new List<QuestVariable>());
 			this.GlobalQuestVariables[empireIndex].Add(new QuestVariable(questVariable.Name, questVariable.Object));
 		}
 		else
 		{
-			QuestVariable questVariable2 = (from @var in this.GlobalQuestVariables[empireIndex]
-			where @var.Name == questVariable.Name
-			select @var).FirstOrDefault<QuestVariable>();
-			bool flag2 = questVariable2 != null;
-			if (flag2)
+			QuestVariable existingVariable = (from variable in this.GlobalQuestVariables[empireIndex]
+			where variable.Name == questVariable.Name
+			select variable).FirstOrDefault<QuestVariable>();
+			bool exists = existingVariable != null;
+			if (exists)
 			{
-				questVariable2.Object = questVariable.Object;
+				existingVariable.Object = questVariable.Object;
 			}
 			else
 			{
