@@ -30,8 +30,8 @@ public class QuestTargetGameEntity : QuestTarget
         {
             return false;
         }
-        var other2 = other as QuestTargetGameEntity;
-        return this.GUID == other2.GUID;
+        var otherTarget = other as QuestTargetGameEntity;
+        return this.GUID == otherTarget.GUID;
     }
 
     public override void ReadXml(XmlReader reader)
