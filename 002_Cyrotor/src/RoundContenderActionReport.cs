@@ -37,16 +37,16 @@ public class RoundContenderActionReport
 
 	public override string ToString()
 	{
-		string text = $"        RoundContenderActionReport: ID #{this.ActionID}\n";
-		using (List<IReportInstruction>.Enumerator enumerator = this.instructions.GetEnumerator())
+		string description = $"        RoundContenderActionReport: ID #{this.ActionID}\n";
+		using (List<IReportInstruction>.Enumerator instructionEnumerator = this.instructions.GetEnumerator())
 		{
-			while (enumerator.MoveNext())
+			while (instructionEnumerator.MoveNext())
 			{
-				IReportInstruction current = enumerator.Current;
-				text += $"            {current}\n";
+				IReportInstruction instruction = instructionEnumerator.Current;
+				description += $"            {instruction}\n";
 			}
 		}
-		return text;
+		return description;
 	}
 
 	public void Pack(BinaryWriter writer)
@@ -75,22 +75,22 @@ public class RoundContenderActionReport
 		this.ActionID = reader.ReadInt32();
 		// There is no negative-count check here. A negative value just leaves the loop without
 		// running, so nothing is read.
-		int num = reader.ReadInt32();
-		for (int i = 0; i < num; i++)
+		int instructionCount = reader.ReadInt32();
+		for (int i = 0; i < instructionCount; i++)
 		{
-			string text = reader.ReadString();
+			string typeName = reader.ReadString();
 			IReportInstruction reportInstruction = null;
 			try
 			{
-				Type type = Type.GetType(text);
+				Type type = Type.GetType(typeName);
 				if (type == null)
 				{
-					throw new Exception("Can't get instruction type " + text);
+					throw new Exception("Can't get instruction type " + typeName);
 				}
 				reportInstruction = (FormatterServices.GetUninitializedObject(type) as IReportInstruction);
 				if (reportInstruction == null)
 				{
-					throw new Exception("Can't create instance of type " + text);
+					throw new Exception("Can't create instance of type " + typeName);
 				}
 				reportInstruction.Unpack(reader);
 				// Adds to the existing list without clearing it, so unpacking into a used report
