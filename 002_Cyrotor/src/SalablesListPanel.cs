@@ -193,9 +193,9 @@ public class SalablesListPanel : CategorySubPanel
 		}
 		else
 		{
-			IDatabase<ResourceDefinition> database2 = Databases.GetDatabase<ResourceDefinition>(false);
-			Diagnostics.Assert(database2 != null, "Could not find the ResourceDefinition database.");
-			ResourceDefinition[] values = database2.GetValues();
+			IDatabase<ResourceDefinition> resourceDefinitionDatabase = Databases.GetDatabase<ResourceDefinition>(false);
+			Diagnostics.Assert(resourceDefinitionDatabase != null, "Could not find the ResourceDefinition database.");
+			ResourceDefinition[] values = resourceDefinitionDatabase.GetValues();
 			// The lists are created in OnLoad and nulled in OnUnload, so RefreshContent is only
 			// valid between the two.
 			Diagnostics.Assert(this.filteredResources != null);
@@ -333,20 +333,20 @@ public class SalablesListPanel : CategorySubPanel
 		{
 			for (int i = 0; i < this.SalableStocksTable.GetChildren().Count; i++)
 			{
-				SalableBoosterStock component = this.SalableStocksTable.GetChildren()[i].GetComponent<SalableBoosterStock>();
+				SalableBoosterStock boosterStock = this.SalableStocksTable.GetChildren()[i].GetComponent<SalableBoosterStock>();
 				// The cast to object compares references, bypassing any overloaded ==. Only the
 				// very same definition instance counts as selected.
-				component.SelectionToggle.State = ((object)component.BoosterDefinition == (object)this.SelectedBoosterDefinition);
+				boosterStock.SelectionToggle.State = ((object)boosterStock.BoosterDefinition == (object)this.SelectedBoosterDefinition);
 			}
 		}
 		else
 		{
 			for (int j = 0; j < this.SalableStocksTable.GetChildren().Count; j++)
 			{
-				SalableResourceStock component2 = this.SalableStocksTable.GetChildren()[j].GetComponent<SalableResourceStock>();
+				SalableResourceStock resourceStock = this.SalableStocksTable.GetChildren()[j].GetComponent<SalableResourceStock>();
 				// This is the same reference comparison as for boosters, so a different
 				// ResourceDefinition instance with equal content stays unselected.
-				component2.SelectionToggle.State = ((object)component2.ResourceDefinition == (object)this.SelectedResourceDefinition);
+				resourceStock.SelectionToggle.State = ((object)resourceStock.ResourceDefinition == (object)this.SelectedResourceDefinition);
 			}
 		}
 	}
@@ -380,8 +380,8 @@ public class SalablesListPanel : CategorySubPanel
 			return;
 		}
 		// If the stock lookup fails, the error is logged and the row shows 0.
-		float x = 0f;
-		if (!this.DepartmentOfTheTreasury.TryGetResourceStockValue(this.Empire.SimulationObject, definition.Name, out x, false))
+		float stockValue = 0f;
+		if (!this.DepartmentOfTheTreasury.TryGetResourceStockValue(this.Empire.SimulationObject, definition.Name, out stockValue, false))
 		{
 			Diagnostics.LogError("Can't get resource stock value (resource name: '{0}') on simulation object '{1}'.", new object[]
 			{
@@ -392,7 +392,7 @@ public class SalablesListPanel : CategorySubPanel
 		SalableResourceStock component = tableitem.GetComponent<SalableResourceStock>();
 		Diagnostics.Assert(component != null, "The SalablesListPanel table item does not contain a SalableResourceStock component");
 		component.Bind(this);
-		component.RefreshContent(definition, x, this.Empire);
+		component.RefreshContent(definition, stockValue, this.Empire);
 	}
 	private void RefreshSalableBoosterStock(AgeTransform tableitem, GuiStackedBooster guiStackedBooster, int index)
 	{
