@@ -88,36 +88,36 @@ public class SeasonEffectDefinition : DatatableElement, IDescriptorEffectProvide
     /// </summary>
     public IEnumerable<SimulationDescriptor> GetDescriptors()
     {
-        List<SimulationDescriptor> list = new List<SimulationDescriptor>();
+        List<SimulationDescriptor> descriptors = new List<SimulationDescriptor>();
         IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
         if (database == null)
         {
             Diagnostics.LogError("Failed to retrieve the simulation descriptor database.");
-            return list;
+            return descriptors;
         }
-        IGameService service = Services.GetService<IGameService>();
+        IGameService gameService = Services.GetService<IGameService>();
         // Assumes the game service and its Game exist; only the repository and controller are
         // null-checked.
-        IPlayerControllerRepositoryService service2 = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
-        if (service2 == null || service2.ActivePlayerController == null || service2.ActivePlayerController.Empire == null)
+        IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+        if (playerControllerRepositoryService == null || playerControllerRepositoryService.ActivePlayerController == null || playerControllerRepositoryService.ActivePlayerController.Empire == null)
         {
             Diagnostics.LogError("Failed to retrieve the simulation descriptor database.");
-            return list;
+            return descriptors;
         }
-        List<SimulationDescriptorReference> simulationDescriptorReferences = this.GetSimulationDescriptorReferences(service2.ActivePlayerController.Empire);
+        List<SimulationDescriptorReference> simulationDescriptorReferences = this.GetSimulationDescriptorReferences(playerControllerRepositoryService.ActivePlayerController.Empire);
         if (simulationDescriptorReferences != null)
         {
             for (int i = 0; i < simulationDescriptorReferences.Count; i++)
             {
-                SimulationDescriptor item;
+                SimulationDescriptor descriptor;
                 // References missing from the database are skipped silently.
-                if (database.TryGetValue(simulationDescriptorReferences[i], out item))
+                if (database.TryGetValue(simulationDescriptorReferences[i], out descriptor))
                 {
-                    list.Add(item);
+                    descriptors.Add(descriptor);
                 }
             }
         }
-        return list;
+        return descriptors;
     }
 
     /// <summary>
@@ -127,20 +127,20 @@ public class SeasonEffectDefinition : DatatableElement, IDescriptorEffectProvide
     /// </summary>
     public List<SimulationDescriptorReference> GetSimulationDescriptorReferences(SimulationObjectWrapper context = null)
     {
-        List<SimulationDescriptorReference> list = new List<SimulationDescriptorReference>();
-        bool flag;
+        List<SimulationDescriptorReference> descriptorReferences = new List<SimulationDescriptorReference>();
+        bool prerequisitesMet;
         if (this.SimulationDatas == null || this.SimulationDatas.Length == 0)
         {
-            return list;
+            return descriptorReferences;
         }
-        bool flag2 = context != null && context.SimulationObject != null;
+        bool hasContext = context != null && context.SimulationObject != null;
         for (int i = 0; i < this.SimulationDatas.Length; i++)
         {
             SeasonDefinition.SimulationData simulationData = this.SimulationDatas[i];
             if (simulationData.SimulationDescriptorReferences != null)
             {
-                flag = true;
-                if (simulationData.Prerequisites != null && flag2)
+                prerequisitesMet = true;
+                if (simulationData.Prerequisites != null && hasContext)
                 {
                         // Stops at the first failing prerequisite; the entry's references are then
                         // skipped whole.
@@ -148,19 +148,19 @@ public class SeasonEffectDefinition : DatatableElement, IDescriptorEffectProvide
                         {
                             if (!simulationData.Prerequisites[j].Check(context.SimulationObject))
                             {
-                                flag = false;
+                                prerequisitesMet = false;
                                 break;
                             }
                         }
                 }
 
-                if (flag)
+                if (prerequisitesMet)
                 {
-                    list.AddRange(simulationData.SimulationDescriptorReferences);
+                    descriptorReferences.AddRange(simulationData.SimulationDescriptorReferences);
                 }
             }
         }
-        return list;
+        return descriptorReferences;
     }
 
     /// <summary>
