@@ -38,12 +38,12 @@ public abstract class SortedLine : MonoBehaviour
 			}
 			else
 			{
-				IComparable comparable = (IComparable)property.GetValue(this, null);
-				IComparable obj = (IComparable)property.GetValue(other, null);
-				int num = comparable.CompareTo(obj);
-				if (num != 0)
+				IComparable thisValue = (IComparable)property.GetValue(this, null);
+				IComparable otherValue = (IComparable)property.GetValue(other, null);
+				int comparison = thisValue.CompareTo(otherValue);
+				if (comparison != 0)
 				{
-					return num * orders[i];
+					return comparison * orders[i];
 				}
 			}
 		}
