@@ -24,63 +24,63 @@ public class TradableHero : TradableUnit
 			throw new NullReferenceException("empire");
 		}
 
-		DepartmentOfEducation agency = empire.GetAgency<DepartmentOfEducation>();
-		if (agency != null)
+		DepartmentOfEducation departmentOfEducation = empire.GetAgency<DepartmentOfEducation>();
+		if (departmentOfEducation != null)
 		{
-			IGameService service = Services.GetService<IGameService>();
-			if (service != null && service.Game != null)
+			IGameService gameService = Services.GetService<IGameService>();
+			if (gameService != null && gameService.Game != null)
 			{
-				ITradeManagementService service2 = service.Game.Services.GetService<ITradeManagementService>();
-				if (service2 == null)
+				ITradeManagementService tradeManagementService = gameService.Game.Services.GetService<ITradeManagementService>();
+				if (tradeManagementService == null)
 				{
 					return false;
 				}
 				UnitDesign unitDesign = null;
-				DepartmentOfDefense agency2 = empire.GetAgency<DepartmentOfDefense>();
-				if (agency2 != null)
+				DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+				if (departmentOfDefense != null)
 				{
 					// Prefers a design the empire already has with the same barcode.
-					unitDesign = (from iterator in agency2.UnitDesignDatabase.GetAvailableUnitDesignsAsEnumerable()
-					where iterator.Barcode == this.Barcode
-					select iterator).FirstOrDefault<UnitDesign>();
+					unitDesign = (from design in departmentOfDefense.UnitDesignDatabase.GetAvailableUnitDesignsAsEnumerable()
+					where design.Barcode == this.Barcode
+					select design).FirstOrDefault<UnitDesign>();
 				}
 				if (unitDesign == null)
 				{
 					// Otherwise the design held by trade management is registered with the empire.
-					service2.TryRetrieveUnitDesign(this.Barcode, out unitDesign);
+					tradeManagementService.TryRetrieveUnitDesign(this.Barcode, out unitDesign);
 					if (unitDesign != null)
 					{
-						unitDesign = agency2.RegisterHeroUnitDesign(unitDesign);
+						unitDesign = departmentOfDefense.RegisterHeroUnitDesign(unitDesign);
 						// The registered design gets the traded barcode so later lookups by
 						// barcode find it.
 						unitDesign.Barcode = this.Barcode;
 					}
 				}
 				Unit unit;
-				if (unitDesign != null && service2.TryRetrieveUnit(this.GameEntityGUID, out unit))
+				if (unitDesign != null && tradeManagementService.TryRetrieveUnit(this.GameEntityGUID, out unit))
 				{
 					// The unit then points to the empire's design object; barcodes must already
 					// match.
 					Diagnostics.Assert(unit.UnitDesign.Barcode == unitDesign.Barcode);
 					unit.UnitDesign = unitDesign;
-					agency.CreateHero(unit);
-					IGameEntityRepositoryService service3 = service.Game.Services.GetService<IGameEntityRepositoryService>();
-					if (service3 != null)
+					departmentOfEducation.CreateHero(unit);
+					IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
+					if (gameEntityRepositoryService != null)
 					{
-						service3.Register(unit);
+						gameEntityRepositoryService.Register(unit);
 						unit.Refresh(true);
 						unit.UpdateExperienceReward(empire);
 						unit.UpdateShiftingForm();
-						IEventService service4 = Services.GetService<IEventService>();
-						if (service4 != null)
+						IEventService eventService = Services.GetService<IEventService>();
+						if (eventService != null)
 						{
-							service4.Notify(new EventHeroAvailable(empire, unit));
+							eventService.Notify(new EventHeroAvailable(empire, unit));
 						}
 						return true;
 					}
 					// Without a repository the hero is removed again so the empire keeps no
 					// unregistered hero.
-					agency.InternalRemoveHero(unit);
+					departmentOfEducation.InternalRemoveHero(unit);
 				}
 			}
 		}
