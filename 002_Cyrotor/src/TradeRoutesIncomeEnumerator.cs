@@ -36,15 +36,15 @@ public class TradeRoutesIncomeEnumerator : MonoBehaviour, IComparable, IComparab
 	{
 		get
 		{
-			float num = 0f;
+			float total = 0f;
 			if (this.tradeRouteIncomePropertyValues != null)
 			{
 				for (int i = 0; i < this.tradeRouteIncomePropertyValues.Length; i++)
 				{
-					num += this.tradeRouteIncomePropertyValues[i];
+					total += this.tradeRouteIncomePropertyValues[i];
 				}
 			}
-			return num;
+			return total;
 		}
 	}
 
@@ -147,12 +147,12 @@ public class TradeRoutesIncomeEnumerator : MonoBehaviour, IComparable, IComparab
 	{
 		this.tradeRouteIncomesDefinitionDatatable = Databases.GetDatabase<GuiTradeRouteIncomesDefinition>(false);
 		Diagnostics.Assert(this.tradeRouteIncomesDefinitionDatatable != null);
-		GuiTradeRouteIncomesDefinition value = this.tradeRouteIncomesDefinitionDatatable.GetValue(incomeType);
+		GuiTradeRouteIncomesDefinition incomesDefinition = this.tradeRouteIncomesDefinitionDatatable.GetValue(incomeType);
 		// If the definition is missing, the names from the last call are kept. On a first call
 		// they are still null, and Count would throw.
-		if (value != null)
+		if (incomesDefinition != null)
 		{
-			this.tradeRouteIncomePropertyNames = ((from tradeRouteIncome in value.TradeRouteIncomes
+			this.tradeRouteIncomePropertyNames = ((from tradeRouteIncome in incomesDefinition.TradeRouteIncomes
 			select tradeRouteIncome.Value).ToList<StaticString>());
 		}
 		this.tradeRouteIncomePropertyValues = new float[this.tradeRouteIncomePropertyNames.Count];
@@ -165,41 +165,41 @@ public class TradeRoutesIncomeEnumerator : MonoBehaviour, IComparable, IComparab
 
 	private float GetAllCityTradeRoutesIncome(StaticString propertyName)
 	{
-		float num = 0f;
-		DepartmentOfTheInterior agency = this.Empire.GetAgency<DepartmentOfTheInterior>();
-		foreach (City city in agency.Cities)
+		float income = 0f;
+		DepartmentOfTheInterior departmentOfTheInterior = this.Empire.GetAgency<DepartmentOfTheInterior>();
+		foreach (City city in departmentOfTheInterior.Cities)
 		{
 			// Cities without the property are skipped, so they add 0 instead of being read.
 			if (city.HasProperty(propertyName))
 			{
-				num += city.GetPropertyValue(propertyName);
+				income += city.GetPropertyValue(propertyName);
 			}
 		}
-		return num;
+		return income;
 	}
 
 	private float GetListedTradeRoutesIncome(List<GuiTradeRoute> guiTradeRoutes, StaticString propertyName)
 	{
-		float num = 0f;
+		float totalIncome = 0f;
 		for (int i = 0; i < guiTradeRoutes.Count; i++)
 		{
-			float num2 = guiTradeRoutes[i].GetPropertyValue(propertyName);
-			float propertyValue = guiTradeRoutes[i].OutboundCity.SimulationObject.GetPropertyValue("PercentOfLeechedTradeRouteCityDust");
-			float propertyValue2 = guiTradeRoutes[i].OutboundCity.SimulationObject.GetPropertyValue("PercentOfLeechedTradeRouteCityScience");
+			float routeIncome = guiTradeRoutes[i].GetPropertyValue(propertyName);
+			float leechedDustPercent = guiTradeRoutes[i].OutboundCity.SimulationObject.GetPropertyValue("PercentOfLeechedTradeRouteCityDust");
+			float leechedSciencePercent = guiTradeRoutes[i].OutboundCity.SimulationObject.GetPropertyValue("PercentOfLeechedTradeRouteCityScience");
 			// Only dust and science incomes are cut by the outbound city's leech percentage, taken
 			// as a fraction. For example, 20 dust at 0.25 gives 15. Other properties pass through
 			// unchanged.
 			if (propertyName == "TradeRouteCityDustIncome")
 			{
-				num2 -= num2 * propertyValue;
+				routeIncome -= routeIncome * leechedDustPercent;
 			}
 			if (propertyName == "TradeRouteCityScienceIncome")
 			{
-				num2 -= num2 * propertyValue2;
+				routeIncome -= routeIncome * leechedSciencePercent;
 			}
-			num += num2;
+			totalIncome += routeIncome;
 		}
-		return num;
+		return totalIncome;
 	}
 
 	private float GetOneCityTradeRoutesIncome(City city, StaticString propertyName)
@@ -218,18 +218,18 @@ public class TradeRoutesIncomeEnumerator : MonoBehaviour, IComparable, IComparab
 		{
 			return 0f;
 		}
-		float num = guiTradeRoute.GetPropertyValue(propertyName);
-		float propertyValue = guiTradeRoute.OutboundCity.SimulationObject.GetPropertyValue("PercentOfLeechedTradeRouteCityDust");
-		float propertyValue2 = guiTradeRoute.OutboundCity.SimulationObject.GetPropertyValue("PercentOfLeechedTradeRouteCityScience");
+		float income = guiTradeRoute.GetPropertyValue(propertyName);
+		float leechedDustPercent = guiTradeRoute.OutboundCity.SimulationObject.GetPropertyValue("PercentOfLeechedTradeRouteCityDust");
+		float leechedSciencePercent = guiTradeRoute.OutboundCity.SimulationObject.GetPropertyValue("PercentOfLeechedTradeRouteCityScience");
 		if (propertyName == "TradeRouteCityDustIncome")
 		{
-			num -= num * propertyValue;
+			income -= income * leechedDustPercent;
 		}
 		if (propertyName == "TradeRouteCityScienceIncome")
 		{
-			num -= num * propertyValue2;
+			income -= income * leechedSciencePercent;
 		}
-		return num;
+		return income;
 	}
 
 	private void SetupTradeRoutesIncome(AgeTransform tableItem, StaticString tradeRouteIncomePropertyName, int index)
