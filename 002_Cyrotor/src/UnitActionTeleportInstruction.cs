@@ -35,28 +35,28 @@ public class UnitActionTeleportInstruction : UnitActionInstruction
 
 	public override string ToString()
 	{
-		string text = string.Empty;
+		string pathText = string.Empty;
 		if (this.Path != null)
 		{
 			for (int i = 0; i < this.Path.Length; i++)
 			{
 				WorldPosition worldPosition = this.Path[i];
-				text += worldPosition.ToString();
-				text += ((i >= this.Path.Length - 1) ? string.Empty : "->");
+				pathText += worldPosition.ToString();
+				pathText += ((i >= this.Path.Length - 1) ? string.Empty : "->");
 			}
 		}
-		string text2 = string.Format("                Teleport: {0}", text);
-		text2 += base.ToString();
-		return text2;
+		string description = string.Format("                Teleport: {0}", pathText);
+		description += base.ToString();
+		return description;
 	}
 
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
 		// Each path cell is two Int16 values, hence a minimum element size of 4.
-		int num = UnitActionTeleportInstruction.ReadCount(reader, 4);
-		this.Path = new WorldPosition[num];
-		for (int i = 0; i < num; i++)
+		int pathLength = UnitActionTeleportInstruction.ReadCount(reader, 4);
+		this.Path = new WorldPosition[pathLength];
+		for (int i = 0; i < pathLength; i++)
 		{
 			short row = reader.ReadInt16();
 			short column = reader.ReadInt16();
