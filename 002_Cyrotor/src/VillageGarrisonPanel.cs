@@ -53,15 +53,15 @@ public class VillageGarrisonPanel : UnitListPanel
         // for example, 0 of 4 uses the single format.
         if (currentUnitSlot > 1)
         {
-            string s = AgeLocalizer.Instance.LocalizeString("%GarrisonUnitsFormatPlural");
-            s = s.Replace("$Number", currentUnitSlot.ToString());
-            this.Title.Text = s.Replace("$Max", maximumUnitSlot.ToString());
+            string title = AgeLocalizer.Instance.LocalizeString("%GarrisonUnitsFormatPlural");
+            title = title.Replace("$Number", currentUnitSlot.ToString());
+            this.Title.Text = title.Replace("$Max", maximumUnitSlot.ToString());
         }
         else
         {
-            string s2 = AgeLocalizer.Instance.LocalizeString("%GarrisonUnitsFormatSingle");
-            s2 = s2.Replace("$Number", currentUnitSlot.ToString());
-            this.Title.Text = s2.Replace("$Max", maximumUnitSlot.ToString());
+            string title = AgeLocalizer.Instance.LocalizeString("%GarrisonUnitsFormatSingle");
+            title = title.Replace("$Number", currentUnitSlot.ToString());
+            this.Title.Text = title.Replace("$Max", maximumUnitSlot.ToString());
         }
     }
 
@@ -119,9 +119,9 @@ public class VillageGarrisonPanel : UnitListPanel
             OrderTransferGarrisonToNewArmy orderTransferGarrisonToNewArmy = args.Order as OrderTransferGarrisonToNewArmy;
             if (orderTransferGarrisonToNewArmy != null && orderTransferGarrisonToNewArmy.ArmyGuid.IsValid)
             {
-                IGameEntityRepositoryService service = this.Game.Services.GetService<IGameEntityRepositoryService>();
+                IGameEntityRepositoryService gameEntityRepositoryService = this.Game.Services.GetService<IGameEntityRepositoryService>();
                 IGameEntity gameEntity;
-                if (service != null && service.TryGetValue(orderTransferGarrisonToNewArmy.ArmyGuid, out gameEntity))
+                if (gameEntityRepositoryService != null && gameEntityRepositoryService.TryGetValue(orderTransferGarrisonToNewArmy.ArmyGuid, out gameEntity))
                 {
                     Army army = gameEntity as Army;
                     if (army != null)
@@ -184,26 +184,26 @@ public class VillageGarrisonPanel : UnitListPanel
         List<WorldPosition> availablePositionsForArmyCreation = DepartmentOfDefense.GetAvailablePositionsForArmyCreation(this.Village);
         if (base.Game != null)
         {
-            IPathfindingService service = base.Game.Services.GetService<IPathfindingService>();
-            if (service != null)
+            IPathfindingService pathfindingService = base.Game.Services.GetService<IPathfindingService>();
+            if (pathfindingService != null)
             {
                 for (int i = 0; i < availablePositionsForArmyCreation.Count; i++)
                 {
                     WorldPosition worldPosition = availablePositionsForArmyCreation[i];
-                    bool flag = true;
+                    bool allUnitsCanReach = true;
                     for (int j = 0; j < this.selectedUnits.Count; j++)
                     {
                         Unit unit = this.selectedUnits[j];
-                        float transitionCost = service.GetTransitionCost(this.Village.WorldPosition, worldPosition, unit, PathfindingFlags.IgnoreFogOfWar, null);
-                        float propertyValue = unit.GetPropertyValue(SimulationProperties.Movement);
+                        float transitionCost = pathfindingService.GetTransitionCost(this.Village.WorldPosition, worldPosition, unit, PathfindingFlags.IgnoreFogOfWar, null);
+                        float movement = unit.GetPropertyValue(SimulationProperties.Movement);
                         // A unit with exactly the transition cost left still qualifies.
-                        if (propertyValue < transitionCost)
+                        if (movement < transitionCost)
                         {
-                            flag = false;
+                            allUnitsCanReach = false;
                             break;
                         }
                     }
-                    if (flag)
+                    if (allUnitsCanReach)
                     {
                         base.AgeTransform.Enable = false;
                         // Only one order is posted; the loop stops at the first suitable position,
@@ -224,10 +224,10 @@ public class VillageGarrisonPanel : UnitListPanel
         yield return null;
         if (army != null)
         {
-            IViewService service = Services.GetService<IViewService>();
-            if (service != null)
+            IViewService viewService = Services.GetService<IViewService>();
+            if (viewService != null)
             {
-                service.SelectAndCenter(army, true);
+                viewService.SelectAndCenter(army, true);
             }
         }
         yield break;
