@@ -310,16 +310,16 @@ public class WorldArmy : WorldEntity, IWorldEntityWithCulling, IWorldEntityWithI
 				{
 					// The effect goes under the patch of the army's own tile but is placed at the
 					// target's tile.
-					UnityEngine.Object @object = Resources.Load(e.ArmyAction.WorldFX);
-					if (@object != null)
+					UnityEngine.Object worldFxPrefab = Resources.Load(e.ArmyAction.WorldFX);
+					if (worldFxPrefab != null)
 					{
-						GameObject gameObject = UnityEngine.Object.Instantiate(@object) as GameObject;
-						if (gameObject != null)
+						GameObject worldFx = UnityEngine.Object.Instantiate(worldFxPrefab) as GameObject;
+						if (worldFx != null)
 						{
 							WorldPatch worldPatch = this.GlobalPositionningService.GetWorldPatch(this.WorldPosition);
-							gameObject.transform.parent = worldPatch.transform;
+							worldFx.transform.parent = worldPatch.transform;
 							Vector3 localPosition = this.GlobalPositionningService.Get3DPosition(e.Target.WorldPosition);
-							gameObject.transform.position = localPosition;
+							worldFx.transform.position = localPosition;
 						}
 					}
 				}
@@ -468,7 +468,7 @@ public class WorldArmy : WorldEntity, IWorldEntityWithCulling, IWorldEntityWithI
 		{
 			return;
 		}
-		WorldPosition[] array;
+		WorldPosition[] trackedPath;
 		// When the full path is longer than its shortest part, only the first ShortestLength tiles
 		// are tracked. If the army already stands at or beyond that point, the event is ignored so
 		// the pawn does not walk backwards.
@@ -476,37 +476,37 @@ public class WorldArmy : WorldEntity, IWorldEntityWithCulling, IWorldEntityWithI
 		{
 			if (eventArgs.WorldPath.WorldPositions != null)
 			{
-				int num = Array.IndexOf<WorldPosition>(eventArgs.WorldPath.WorldPositions, this.WorldPosition);
-				if (num != -1 && num >= eventArgs.WorldPath.ShortestLength)
+				int armyPositionIndex = Array.IndexOf<WorldPosition>(eventArgs.WorldPath.WorldPositions, this.WorldPosition);
+				if (armyPositionIndex != -1 && armyPositionIndex >= eventArgs.WorldPath.ShortestLength)
 				{
 					return;
 				}
 			}
-			array = new WorldPosition[eventArgs.WorldPath.ShortestLength];
-			Array.Copy(eventArgs.WorldPath.WorldPositions, array, eventArgs.WorldPath.ShortestLength);
+			trackedPath = new WorldPosition[eventArgs.WorldPath.ShortestLength];
+			Array.Copy(eventArgs.WorldPath.WorldPositions, trackedPath, eventArgs.WorldPath.ShortestLength);
 		}
 		else
 		{
-			array = eventArgs.WorldPath.WorldPositions;
+			trackedPath = eventArgs.WorldPath.WorldPositions;
 		}
 		// The path is cut so it starts one tile before the army's current tile, which keeps the
 		// step just taken in the animation. Example: path A,B,C,D,E with the army on C (i = 2)
 		// gives a new array of 5 - 2 + 1 = 4 tiles, B,C,D,E. With i of 0 or 1 the path is kept as
 		// it is, because there is no earlier tile to drop.
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < trackedPath.Length; i++)
 		{
-			if (this.Army.WorldPosition == array[i])
+			if (this.Army.WorldPosition == trackedPath[i])
 			{
 				if (i > 1)
 				{
-					WorldPosition[] array2 = new WorldPosition[array.Length - i + 1];
-					Array.Copy(array, i - 1, array2, 0, array.Length - i + 1);
-					array = array2;
+					WorldPosition[] trimmedPath = new WorldPosition[trackedPath.Length - i + 1];
+					Array.Copy(trackedPath, i - 1, trimmedPath, 0, trackedPath.Length - i + 1);
+					trackedPath = trimmedPath;
 				}
 				break;
 			}
 		}
-		this.WorldUnit.StartPawnTracking(array, eventArgs.Army.EstimatedTimeOfArrival, true, global::WorldOrientation.Undefined, PathfindingFlags.None, true, 1f);
+		this.WorldUnit.StartPawnTracking(trackedPath, eventArgs.Army.EstimatedTimeOfArrival, true, global::WorldOrientation.Undefined, PathfindingFlags.None, true, 1f);
 	}
 
 	private void Army_WorldPositionChange(object sender, ArmyWorldPositionChangeEventArgs e)
@@ -524,12 +524,12 @@ public class WorldArmy : WorldEntity, IWorldEntityWithCulling, IWorldEntityWithI
 	{
 		WorldPatch worldPatch = this.GlobalPositionningService.GetWorldPatch(this.WorldPosition);
 		base.transform.parent = worldPatch.transform;
-		Vector3 position = base.transform.position;
-		Vector3 vector = this.GlobalPositionningService.Get3DPosition(this.Army.WorldPosition);
-		base.transform.position = vector;
+		Vector3 oldPosition = base.transform.position;
+		Vector3 newPosition = this.GlobalPositionningService.Get3DPosition(this.Army.WorldPosition);
+		base.transform.position = newPosition;
 		if (this.WorldUnit != null)
 		{
-			this.WorldUnit.OnWorldPositionChange(this.WorldPosition, (!shouldTeleport) ? (vector - position) : Vector3.zero, estimatedTimeOfArrival);
+			this.WorldUnit.OnWorldPositionChange(this.WorldPosition, (!shouldTeleport) ? (newPosition - oldPosition) : Vector3.zero, estimatedTimeOfArrival);
 		}
 		// Culling is null on the first call from Ignite, because that service is fetched only
 		// afterwards.
@@ -708,29 +708,29 @@ public class WorldArmy : WorldEntity, IWorldEntityWithCulling, IWorldEntityWithI
 		{
 		case MapBoostChangeAction.Add:
 		{
-			GameObject gameObject;
-			if (this.mapBoosts.TryGetValue(eventArgs.MapBoostInfo.BoostName, out gameObject))
+			GameObject boostFx;
+			if (this.mapBoosts.TryGetValue(eventArgs.MapBoostInfo.BoostName, out boostFx))
 			{
-				if (this.WorldUnit != null && gameObject != null && this.WorldUnit.WorldPawns[0] != null)
+				if (this.WorldUnit != null && boostFx != null && this.WorldUnit.WorldPawns[0] != null)
 				{
-					gameObject.transform.parent = this.WorldUnit.WorldPawns[0].transform;
-					gameObject.transform.position = this.WorldUnit.PawnBarycenterDummy.transform.position;
-					gameObject.SetActive(true);
+					boostFx.transform.parent = this.WorldUnit.WorldPawns[0].transform;
+					boostFx.transform.position = this.WorldUnit.PawnBarycenterDummy.transform.position;
+					boostFx.SetActive(true);
 					this.WorldUnit.WorldPawns[0].UpdateExtractedMaterials();
 				}
 			}
 			else
 			{
-				UnityEngine.Object @object = Resources.Load(path);
-				if (@object != null && this.WorldUnit != null && this.WorldUnit.WorldPawns[0] != null)
+				UnityEngine.Object boostFxPrefab = Resources.Load(path);
+				if (boostFxPrefab != null && this.WorldUnit != null && this.WorldUnit.WorldPawns[0] != null)
 				{
-					GameObject gameObject2 = UnityEngine.Object.Instantiate(@object) as GameObject;
-					if (gameObject2 != null)
+					GameObject boostFxInstance = UnityEngine.Object.Instantiate(boostFxPrefab) as GameObject;
+					if (boostFxInstance != null)
 					{
-						gameObject2.transform.parent = this.WorldUnit.WorldPawns[0].transform;
-						gameObject2.transform.position = this.WorldUnit.PawnBarycenterDummy.transform.position;
+						boostFxInstance.transform.parent = this.WorldUnit.WorldPawns[0].transform;
+						boostFxInstance.transform.position = this.WorldUnit.PawnBarycenterDummy.transform.position;
 						this.WorldUnit.WorldPawns[0].UpdateExtractedMaterials();
-						this.mapBoosts.Add(eventArgs.MapBoostInfo.BoostName, gameObject2);
+						this.mapBoosts.Add(eventArgs.MapBoostInfo.BoostName, boostFxInstance);
 					}
 				}
 			}
@@ -738,12 +738,12 @@ public class WorldArmy : WorldEntity, IWorldEntityWithCulling, IWorldEntityWithI
 		}
 		default:
 		{
-			GameObject gameObject3;
-			if (this.mapBoosts.TryGetValue(eventArgs.MapBoostInfo.BoostName, out gameObject3))
+			GameObject boostFx;
+			if (this.mapBoosts.TryGetValue(eventArgs.MapBoostInfo.BoostName, out boostFx))
 			{
-				if (gameObject3 != null)
+				if (boostFx != null)
 				{
-					gameObject3.SetActive(false);
+					boostFx.SetActive(false);
 				}
 				else
 				{
@@ -763,35 +763,35 @@ public class WorldArmy : WorldEntity, IWorldEntityWithCulling, IWorldEntityWithI
 	{
 		for (int i = 0; i < this.Army.MapBoostsOnArmy.Count; i++)
 		{
-			GameObject gameObject;
-			if (this.mapBoosts.TryGetValue(this.Army.MapBoostsOnArmy[i], out gameObject))
+			GameObject boostFx;
+			if (this.mapBoosts.TryGetValue(this.Army.MapBoostsOnArmy[i], out boostFx))
 			{
-				if (this.WorldUnit != null && gameObject != null && this.WorldUnit.WorldPawns[0] != null)
+				if (this.WorldUnit != null && boostFx != null && this.WorldUnit.WorldPawns[0] != null)
 				{
-					gameObject.transform.parent = this.WorldUnit.WorldPawns[0].transform;
-					gameObject.transform.position = this.WorldUnit.PawnBarycenterDummy.transform.position;
-					gameObject.SetActive(true);
+					boostFx.transform.parent = this.WorldUnit.WorldPawns[0].transform;
+					boostFx.transform.position = this.WorldUnit.PawnBarycenterDummy.transform.position;
+					boostFx.SetActive(true);
 					this.WorldUnit.WorldPawns[0].UpdateExtractedMaterials();
 				}
 				else
 				{
 					Diagnostics.LogWarning("AddMapBoostFxs: WorldUnit is null? " + (this.WorldUnit == null));
-					Diagnostics.LogWarning("AddMapBoostFxs: BoostFx is null? " + (gameObject == null));
+					Diagnostics.LogWarning("AddMapBoostFxs: BoostFx is null? " + (boostFx == null));
 				}
 			}
 			else
 			{
 				string path = "Prefabs/MapBoost/" + this.Army.MapBoostsOnArmy[i] + "_Ch";
-				UnityEngine.Object @object = Resources.Load(path);
-				if (@object != null && this.WorldUnit != null && this.WorldUnit.WorldPawns[0] != null)
+				UnityEngine.Object boostFxPrefab = Resources.Load(path);
+				if (boostFxPrefab != null && this.WorldUnit != null && this.WorldUnit.WorldPawns[0] != null)
 				{
-					GameObject gameObject2 = UnityEngine.Object.Instantiate(@object) as GameObject;
-					if (gameObject2 != null)
+					GameObject boostFxInstance = UnityEngine.Object.Instantiate(boostFxPrefab) as GameObject;
+					if (boostFxInstance != null)
 					{
-						gameObject2.transform.parent = this.WorldUnit.WorldPawns[0].transform;
-						gameObject2.transform.position = this.WorldUnit.PawnBarycenterDummy.transform.position;
+						boostFxInstance.transform.parent = this.WorldUnit.WorldPawns[0].transform;
+						boostFxInstance.transform.position = this.WorldUnit.PawnBarycenterDummy.transform.position;
 						this.WorldUnit.WorldPawns[0].UpdateExtractedMaterials();
-						this.mapBoosts.Add(this.Army.MapBoostsOnArmy[i], gameObject2);
+						this.mapBoosts.Add(this.Army.MapBoostsOnArmy[i], boostFxInstance);
 					}
 				}
 			}
@@ -802,12 +802,12 @@ public class WorldArmy : WorldEntity, IWorldEntityWithCulling, IWorldEntityWithI
 	{
 		if (this.mapBoosts != null)
 		{
-			foreach (GameObject gameObject in this.mapBoosts.Values)
+			foreach (GameObject boostFx in this.mapBoosts.Values)
 			{
-				if (gameObject != null)
+				if (boostFx != null)
 				{
-					gameObject.transform.parent = null;
-					UnityEngine.Object.DestroyImmediate(gameObject);
+					boostFx.transform.parent = null;
+					UnityEngine.Object.DestroyImmediate(boostFx);
 				}
 				else
 				{
@@ -822,15 +822,15 @@ public class WorldArmy : WorldEntity, IWorldEntityWithCulling, IWorldEntityWithI
 	{
 		if (this.mapBoosts != null)
 		{
-			foreach (GameObject gameObject in this.mapBoosts.Values)
+			foreach (GameObject boostFx in this.mapBoosts.Values)
 			{
-				if (gameObject == null)
+				if (boostFx == null)
 				{
 					Diagnostics.LogError("DisableMapBoostEffects: MapBoostFx is null");
 				}
 				else
 				{
-					gameObject.SetActive(false);
+					boostFx.SetActive(false);
 				}
 			}
 		}
@@ -844,11 +844,11 @@ public class WorldArmy : WorldEntity, IWorldEntityWithCulling, IWorldEntityWithI
 	{
 		if (this.WorldUnit != null && this.WorldUnit.PawnBarycenterDummy != null)
 		{
-			foreach (GameObject gameObject in this.mapBoosts.Values)
+			foreach (GameObject boostFx in this.mapBoosts.Values)
 			{
-				if (gameObject != null && gameObject.transform != null)
+				if (boostFx != null && boostFx.transform != null)
 				{
-					gameObject.transform.position = this.WorldUnit.PawnBarycenterDummy.transform.position;
+					boostFx.transform.position = this.WorldUnit.PawnBarycenterDummy.transform.position;
 				}
 			}
 		}
