@@ -248,18 +248,18 @@ public partial class WorldEncounter : WorldEntity
 		}
 		if (this.WorldContenders != null)
 		{
-			using (List<WorldContender>.Enumerator enumerator = this.WorldContenders.GetEnumerator())
+			using (List<WorldContender>.Enumerator contenderEnumerator = this.WorldContenders.GetEnumerator())
 			{
-				while (enumerator.MoveNext())
+				while (contenderEnumerator.MoveNext())
 				{
-					WorldContender worldContender = enumerator.Current;
+					WorldContender worldContender = contenderEnumerator.Current;
 					if (worldContender.WorldBattleUnits != null)
 					{
-						using (List<WorldBattleUnit>.Enumerator enumerator2 = worldContender.WorldBattleUnits.GetEnumerator())
+						using (List<WorldBattleUnit>.Enumerator battleUnitEnumerator = worldContender.WorldBattleUnits.GetEnumerator())
 						{
-							while (enumerator2.MoveNext())
+							while (battleUnitEnumerator.MoveNext())
 							{
-								WorldBattleUnit worldBattleUnit = enumerator2.Current;
+								WorldBattleUnit worldBattleUnit = battleUnitEnumerator.Current;
 								worldBattleUnit.WorldEncounter = null;
 								// The back reference is cleared before the object is destroyed, so
 								// teardown code on the unit does not reach back into this
@@ -318,11 +318,11 @@ public partial class WorldEncounter : WorldEntity
 
 	protected override void Awake()
 	{
-		ISessionService service = Services.GetService<ISessionService>();
-		Diagnostics.Assert(service != null);
+		ISessionService sessionService = Services.GetService<ISessionService>();
+		Diagnostics.Assert(sessionService != null);
 		// The lobby value defaults to 1, which means normal speed, when the session does not set
 		// it.
-		this.EncounterSpeedScaleFactor = service.Session.GetLobbyData<float>("EncounterSpeedScaleFactor", 1f);
+		this.EncounterSpeedScaleFactor = sessionService.Session.GetLobbyData<float>("EncounterSpeedScaleFactor", 1f);
 		base.Awake();
 	}
 
@@ -364,10 +364,10 @@ public partial class WorldEncounter : WorldEntity
 				{
 					(this.WorldContenders[i].Contender.Garrison as Army).LineOfSightActive = true;
 				}
-				GameObject gameObject = this.worldEntityFactoryService[this.WorldContenders[i].Contender.Garrison.GUID];
-				if (gameObject != null)
+				GameObject garrisonGameObject = this.worldEntityFactoryService[this.WorldContenders[i].Contender.Garrison.GUID];
+				if (garrisonGameObject != null)
 				{
-					gameObject.SetActive(true);
+					garrisonGameObject.SetActive(true);
 				}
 			}
 		}
@@ -381,7 +381,7 @@ public partial class WorldEncounter : WorldEntity
 		for (int i = 0; i < this.WorldContenders.Count; i++)
 		{
 			Contender contender = this.WorldContenders[i].Contender;
-			bool flag = true;
+			bool allUnitsDead = true;
 			for (int j = 0; j < this.WorldContenders[i].WorldBattleUnits.Count; j++)
 			{
 				WorldBattleUnit worldBattleUnit = this.WorldContenders[i].WorldBattleUnits[j];
@@ -395,7 +395,7 @@ public partial class WorldEncounter : WorldEntity
 					if (pathfindingResult != null)
 					{
 						WorldPosition[] reversePath = null;
-						pathfindingResult.ComputeControlPoints(3.40282347E+38f, out reversePath, null);
+						pathfindingResult.ComputeControlPoints(float.MaxValue, out reversePath, null);
 						// Units that cannot update formation cannot walk back. Instead they fade
 						// out over 3 seconds, and a 3-second wait event keeps their queue busy for
 						// the same time before they are deactivated.
@@ -428,11 +428,11 @@ public partial class WorldEncounter : WorldEntity
 					{
 						this.WorldContenders[i].WorldBattleUnits[j].gameObject.SetActive(false);
 					}
-					// flag stays true only if every unit that was on the map is dead. Only a
+					// allUnitsDead stays true only if every unit that was on the map is dead. Only a
 					// contender with a survivor gets its army object shown again below.
 					if (!worldBattleUnit.Dead)
 					{
-						flag = false;
+						allUnitsDead = false;
 					}
 				}
 				else
@@ -452,19 +452,19 @@ public partial class WorldEncounter : WorldEntity
 			}
 			// Only a surviving army with a valid GUID that the factory knows is brought back. Its
 			// pawns are notified of BattleEnd so their battle visuals stop.
-			if (!flag && this.WorldContenders[i].Contender.Garrison is Army && this.WorldContenders[i].Contender.Garrison.GUID.IsValid && this.worldEntityFactoryService.Contains(this.WorldContenders[i].Contender.Garrison.GUID))
+			if (!allUnitsDead && this.WorldContenders[i].Contender.Garrison is Army && this.WorldContenders[i].Contender.Garrison.GUID.IsValid && this.worldEntityFactoryService.Contains(this.WorldContenders[i].Contender.Garrison.GUID))
 			{
-				GameObject gameObject = this.worldEntityFactoryService[this.WorldContenders[i].Contender.Garrison.GUID];
+				GameObject armyGameObject = this.worldEntityFactoryService[this.WorldContenders[i].Contender.Garrison.GUID];
 				(this.WorldContenders[i].Contender.Garrison as Army).LineOfSightActive = true;
-				if (gameObject != null)
+				if (armyGameObject != null)
 				{
-					gameObject.SetActive(true);
-					WorldArmy component = gameObject.GetComponent<WorldArmy>();
-					if (component != null && component.WorldUnit != null && component.WorldUnit.WorldPawns != null)
+					armyGameObject.SetActive(true);
+					WorldArmy worldArmy = armyGameObject.GetComponent<WorldArmy>();
+					if (worldArmy != null && worldArmy.WorldUnit != null && worldArmy.WorldUnit.WorldPawns != null)
 					{
-						for (int m = 0; m < component.WorldUnit.WorldPawns.Length; m++)
+						for (int m = 0; m < worldArmy.WorldUnit.WorldPawns.Length; m++)
 						{
-							component.WorldUnit.WorldPawns[m].AlterationController.NotifyEvent(Alteration.Events.BattleEnd, new object[0]);
+							worldArmy.WorldUnit.WorldPawns[m].AlterationController.NotifyEvent(Alteration.Events.BattleEnd, new object[0]);
 						}
 					}
 				}
@@ -488,12 +488,12 @@ public partial class WorldEncounter : WorldEntity
 		for (int i = 0; i < contender.EncounterUnits.Count; i++)
 		{
 			EncounterUnit encounterUnit = contender.EncounterUnits[i];
-			GameObject gameObject = UnityEngine.Object.Instantiate(this.WorldBattleUnitPrefab) as GameObject;
-			gameObject.transform.parent = base.transform;
-			WorldBattleUnit worldBattleUnit = gameObject.GetComponent<WorldBattleUnit>();
+			GameObject battleUnitGameObject = UnityEngine.Object.Instantiate(this.WorldBattleUnitPrefab) as GameObject;
+			battleUnitGameObject.transform.parent = base.transform;
+			WorldBattleUnit worldBattleUnit = battleUnitGameObject.GetComponent<WorldBattleUnit>();
 			if (worldBattleUnit == null)
 			{
-				worldBattleUnit = gameObject.AddComponent<WorldBattleUnit>();
+				worldBattleUnit = battleUnitGameObject.AddComponent<WorldBattleUnit>();
 			}
 			worldBattleUnit.WorldEncounter = this;
 			worldBattleUnit.WorldOrientation = contender.WorldOrientation;
@@ -523,8 +523,8 @@ public partial class WorldEncounter : WorldEntity
 		{
 			for (int i = 0; i < this.castedSpellGhostGameObjects.Count; i++)
 			{
-				GameObject gameObject = this.castedSpellGhostGameObjects[i];
-				UnityEngine.Object.DestroyImmediate(gameObject);
+				GameObject castedSpellGhost = this.castedSpellGhostGameObjects[i];
+				UnityEngine.Object.DestroyImmediate(castedSpellGhost);
 			}
 			this.castedSpellGhostGameObjects.Clear();
 		}
@@ -542,18 +542,18 @@ public partial class WorldEncounter : WorldEntity
 		Cyrotor.Unity.UnityCoroutine.StartCoroutine(this, this.ContenderAdded(e.Encounter, e.Contender), null);
 		if (this.playerControllerRepositoryService != null && e.Contender.Empire == this.playerControllerRepositoryService.ActivePlayerController.Empire)
 		{
-			Cyrotor.Unity.View.ICursorTargetService service = Services.GetService<Cyrotor.Unity.View.ICursorTargetService>();
-			if (service != null)
+			Cyrotor.Unity.View.ICursorTargetService cursorTargetService = Services.GetService<Cyrotor.Unity.View.ICursorTargetService>();
+			if (cursorTargetService != null)
 			{
 				// The cursor switches to the encounter cursor only when the army now entering the
 				// battle is one of the player's selected cursor targets.
-				Cyrotor.Unity.View.CursorTarget cursorTarget = service.SelectedCursorTargets.FirstOrDefault((Cyrotor.Unity.View.CursorTarget iterator) => iterator is ArmyWorldCursorTarget && (iterator as ArmyWorldCursorTarget).WorldArmy.Army.GUID == e.Contender.Garrison.GUID);
+				Cyrotor.Unity.View.CursorTarget cursorTarget = cursorTargetService.SelectedCursorTargets.FirstOrDefault((Cyrotor.Unity.View.CursorTarget target) => target is ArmyWorldCursorTarget && (target as ArmyWorldCursorTarget).WorldArmy.Army.GUID == e.Contender.Garrison.GUID);
 				if (cursorTarget != null)
 				{
-					ICursorService service2 = Services.GetService<ICursorService>();
-					if (service2 != null)
+					ICursorService cursorService = Services.GetService<ICursorService>();
+					if (cursorService != null)
 					{
-						service2.ChangeCursor(typeof(EncounterWorldCursor), new object[]
+						cursorService.ChangeCursor(typeof(EncounterWorldCursor), new object[]
 						{
 							null,
 							this
@@ -573,8 +573,8 @@ public partial class WorldEncounter : WorldEntity
 			Diagnostics.LogError("Invalid null actor.");
 			return;
 		}
-		bool flag = contender.Empire == this.playerControllerRepositoryService.ActivePlayerController.Empire;
-		bool flag2 = false;
+		bool isActivePlayerContender = contender.Empire == this.playerControllerRepositoryService.ActivePlayerController.Empire;
+		bool moveEveryContender = false;
 		UnitDeployment[] unitDeployment = contender.Deployment.UnitDeployment;
 		for (int i = 0; i < unitDeployment.Length; i++)
 		{
@@ -589,10 +589,10 @@ public partial class WorldEncounter : WorldEntity
 				// Any units after it keep their previous positions.
 				return;
 			}
-			// flag2 is always false here, so paths are only computed for the active player's own
+			// moveEveryContender is always false here, so paths are only computed for the active player's own
 			// contender. Every other contender's units just turn to face the contender's
 			// orientation.
-			if (flag || flag2)
+			if (isActivePlayerContender || moveEveryContender)
 			{
 				// An invalid current position means the unit has no place on the map to walk from.
 				// The null result then sends it to the orientation-only branch.
@@ -602,7 +602,7 @@ public partial class WorldEncounter : WorldEntity
 					WorldPosition[] reversePath = null;
 					// float.MaxValue as the limit means the whole path is turned into control
 					// points and none is cut off by distance.
-					pathfindingResult.ComputeControlPoints(3.40282347E+38f, out reversePath, null);
+					pathfindingResult.ComputeControlPoints(float.MaxValue, out reversePath, null);
 					// A unit already in motion gets its current move state replaced with the new
 					// path. Queuing a second move event instead would only start after the first
 					// path ends. The third argument is the path length as a float, for example 7f
@@ -657,16 +657,16 @@ public partial class WorldEncounter : WorldEntity
 		}
 		if (this.playerControllerRepositoryService != null && e.Contender.Empire == this.playerControllerRepositoryService.ActivePlayerController.Empire)
 		{
-			ICursorService service = Services.GetService<ICursorService>();
-			if (service != null)
+			ICursorService cursorService = Services.GetService<ICursorService>();
+			if (cursorService != null)
 			{
-				EncounterWorldCursor encounterWorldCursor = service.CurrentCursor as EncounterWorldCursor;
+				EncounterWorldCursor encounterWorldCursor = cursorService.CurrentCursor as EncounterWorldCursor;
 				// The cursor is only changed when the current cursor is an encounter cursor bound
 				// to this encounter, and only when the target type actually differs. States with
 				// no mapped cursor type leave it as it is.
-				if (encounterWorldCursor != null && encounterWorldCursor.WorldEncounter == this && type != null && type != service.CurrentCursor.GetType())
+				if (encounterWorldCursor != null && encounterWorldCursor.WorldEncounter == this && type != null && type != cursorService.CurrentCursor.GetType())
 				{
-					service.ChangeCursor(type, new object[]
+					cursorService.ChangeCursor(type, new object[]
 					{
 						null,
 						this
@@ -788,7 +788,7 @@ public partial class WorldEncounter : WorldEntity
 					if (pathfindingResult != null)
 					{
 						WorldPosition[] reversePath = null;
-						pathfindingResult.ComputeControlPoints(3.40282347E+38f, out reversePath, null);
+						pathfindingResult.ComputeControlPoints(float.MaxValue, out reversePath, null);
 						if (worldBattleUnit.IsMoving)
 						{
 							worldBattleUnit.PostStateChange(typeof(WorldBattleUnitState_Move), new object[]
@@ -820,8 +820,8 @@ public partial class WorldEncounter : WorldEntity
 			Diagnostics.LogError("Invalid null actor.");
 			return;
 		}
-		bool flag = contender.Empire == this.playerControllerRepositoryService.ActivePlayerController.Empire;
-		bool flag2 = true;
+		bool isActivePlayerContender = contender.Empire == this.playerControllerRepositoryService.ActivePlayerController.Empire;
+		bool keepActive = true;
 		for (int i = 0; i < contender.Deployment.UnitDeployment.Length; i++)
 		{
 			int index = i;
@@ -831,9 +831,9 @@ public partial class WorldEncounter : WorldEntity
 				Diagnostics.LogError("Invalid null world battle unit.");
 				return;
 			}
-			// flag2 is always true, so this leaves each unit's active state unchanged. A unit that
+			// keepActive is always true, so this leaves each unit's active state unchanged. A unit that
 			// is already inactive stays inactive.
-			worldBattleUnit.gameObject.SetActive(worldBattleUnit.gameObject.activeSelf && (flag || flag2));
+			worldBattleUnit.gameObject.SetActive(worldBattleUnit.gameObject.activeSelf && (isActivePlayerContender || keepActive));
 		}
 		// The battle zone ghost is rebuilt on every ReadyForBattle change, once per contender.
 		// GenerateBattleZoneGhost clears the previous banners and visibility hexes first, so
@@ -858,10 +858,10 @@ public partial class WorldEncounter : WorldEntity
 	{
 		for (int i = 0; i < this.Encounter.ExternalArmies.Count; i++)
 		{
-			GameObject gameObject = this.worldEntityFactoryService[this.Encounter.ExternalArmies[i]];
-			if (gameObject != null)
+			GameObject armyGameObject = this.worldEntityFactoryService[this.Encounter.ExternalArmies[i]];
+			if (armyGameObject != null)
 			{
-				gameObject.SetActive(visible);
+				armyGameObject.SetActive(visible);
 			}
 		}
 	}
@@ -918,25 +918,25 @@ public partial class WorldEncounter : WorldEntity
 			}
 		}
 		IWorldEntityMappingService worldEntityMappingService = null;
-		IViewService service = Services.GetService<IViewService>();
-		if (service != null && service.CurrentView != null)
+		IViewService viewService = Services.GetService<IViewService>();
+		if (viewService != null && viewService.CurrentView != null)
 		{
-			WorldView worldView = service.CurrentView as WorldView;
+			WorldView worldView = viewService.CurrentView as WorldView;
 			if (worldView != null)
 			{
 				worldEntityMappingService = worldView.CurrentWorldViewTechnique.GetService<IWorldEntityMappingService>();
 			}
 		}
 		Diagnostics.Assert(worldEntityMappingService != null);
-		bool flag = false;
+		bool useNavalVariation = false;
 		// The naval banner variation is chosen from the first contender alone: a fortress garrison
 		// or a naval army.
 		if (this.Encounter.Contenders.Count > 0 && (this.Encounter.Contenders[0].Garrison is Fortress || (this.Encounter.Contenders[0].Garrison is Army && (this.Encounter.Contenders[0].Garrison as Army).IsNaval)))
 		{
-			flag = true;
+			useNavalVariation = true;
 		}
-		GameObject gameObject = Resources.Load("Prefabs/Encounters/BattleReinforcementPoint") as GameObject;
-		if (gameObject != null)
+		GameObject reinforcementPointPrefab = Resources.Load("Prefabs/Encounters/BattleReinforcementPoint") as GameObject;
+		if (reinforcementPointPrefab != null)
 		{
 			for (int i = 0; i < this.WorldContenders.Count; i++)
 			{
@@ -956,28 +956,28 @@ public partial class WorldEncounter : WorldEntity
 					// mapping.
 					interpreterContext.Register("BesiegingAffinityMapping", worldContender.Contender.Empire.Faction.AffinityMapping.Name.ToString().Replace("AffinityMapping", string.Empty));
 				}
-				if (flag)
+				if (useNavalVariation)
 				{
 					interpreterContext.Register("Variation", "naval");
 				}
 				for (int j = 0; j < worldContender.Contender.Deployment.ReinforcementPoints.Length; j++)
 				{
-					WorldPosition worldPosition2 = worldContender.Contender.Deployment.ReinforcementPoints[j];
-					Vector3 position = this.globalPositionningService.Get3DPosition(worldPosition2);
-					GameObject gameObject2 = worldEntityMappingService.Instantiate(worldContender.Contender.GameEntity, "Banner", interpreterContext);
+					WorldPosition reinforcementPoint = worldContender.Contender.Deployment.ReinforcementPoints[j];
+					Vector3 position = this.globalPositionningService.Get3DPosition(reinforcementPoint);
+					GameObject banner = worldEntityMappingService.Instantiate(worldContender.Contender.GameEntity, "Banner", interpreterContext);
 					Diagnostics.Assert(base.gameObject != null);
-					gameObject2.transform.parent = this.battleZoneGameObject.transform;
-					gameObject2.transform.position = position;
+					banner.transform.parent = this.battleZoneGameObject.transform;
+					banner.transform.position = position;
 					// The banners are doubled in size and parented under the battle zone object,
 					// so ClearBattleZoneGhostIFN destroys them along with it.
-					gameObject2.transform.localScale = new Vector3(2f, 2f, 2f);
+					banner.transform.localScale = new Vector3(2f, 2f, 2f);
 					// Privateers use the game's privateer colour instead of an empire colour.
 					Color color = Game.PrivateersColor;
 					if (!isPrivateers)
 					{
 						color = worldContender.Contender.Empire.Color;
 					}
-					this.RefreshBannerColor(gameObject2, color);
+					this.RefreshBannerColor(banner, color);
 				}
 			}
 		}
@@ -1025,37 +1025,37 @@ public partial class WorldEncounter : WorldEntity
 		{
 			WorldContender worldContender = this.WorldContenders[i];
 			Diagnostics.Assert(worldContender != null && worldContender.Contender != null);
-			GameObject gameObject = null;
+			GameObject deploymentAreaGameObject = null;
 			// One deployment area object is kept per contender index, and new ones are created
 			// only when there are more contenders than before.
 			if (i >= this.battleDeploymentSubGameObject.Count)
 			{
-				gameObject = this.InstantiateGameObjectFromPrefabNameAndInitMeshFilter("Prefabs/Encounters/WorldEncounterDeploymentArea", this.battleDeploymentGameObject.transform, false);
-				this.battleDeploymentSubGameObject.Add(gameObject);
-				gameObject.transform.parent = this.battleDeploymentGameObject.transform;
-				gameObject.transform.localPosition = new Vector3(0f, 0.005f, 0f);
+				deploymentAreaGameObject = this.InstantiateGameObjectFromPrefabNameAndInitMeshFilter("Prefabs/Encounters/WorldEncounterDeploymentArea", this.battleDeploymentGameObject.transform, false);
+				this.battleDeploymentSubGameObject.Add(deploymentAreaGameObject);
+				deploymentAreaGameObject.transform.parent = this.battleDeploymentGameObject.transform;
+				deploymentAreaGameObject.transform.localPosition = new Vector3(0f, 0.005f, 0f);
 			}
 			else
 			{
-				gameObject = this.battleDeploymentSubGameObject[i];
+				deploymentAreaGameObject = this.battleDeploymentSubGameObject[i];
 			}
-			WorldPosition[] array = (from position in worldContender.Contender.Deployment.DeploymentArea.GetWorldPositions(this.worldPositionningService.World.WorldParameters)
+			WorldPosition[] deploymentPositions = (from position in worldContender.Contender.Deployment.DeploymentArea.GetWorldPositions(this.worldPositionningService.World.WorldParameters)
 			where !positionsAlreadyMarkedAsDeploymentPosition.Contains(position)
 			select position).ToArray<WorldPosition>();
-			WorldAreaHexagonRenderer component = gameObject.GetComponent<WorldAreaHexagonRenderer>();
+			WorldAreaHexagonRenderer component = deploymentAreaGameObject.GetComponent<WorldAreaHexagonRenderer>();
 			if (component == null)
 			{
 				Diagnostics.LogError("Unable to find component of type {0} in {1}", new object[]
 				{
 					"WorldAreaHexagonRenderer",
-					gameObject.name
+					deploymentAreaGameObject.name
 				});
 			}
 			else
 			{
-				component.SetWorldArea(array, anyPositionWithinDistrict, this.globalPositionningService);
+				component.SetWorldArea(deploymentPositions, anyPositionWithinDistrict, this.globalPositionningService);
 			}
-			positionsAlreadyMarkedAsDeploymentPosition.AddRange(array);
+			positionsAlreadyMarkedAsDeploymentPosition.AddRange(deploymentPositions);
 			Color color = worldContender.Contender.Empire.Color;
 			// The contender's colour is drawn at 0.8 alpha so the terrain still shows through.
 			color.a = 0.8f;
@@ -1070,8 +1070,8 @@ public partial class WorldEncounter : WorldEntity
 	/// </summary>
 	private GameObject InstantiateGameObjectFromPrefabNameAndInitMeshFilter(string prefabName, Transform parentTransform, bool allowNull)
 	{
-		UnityEngine.Object @object = Resources.Load(prefabName);
-		if (@object == null)
+		UnityEngine.Object prefab = Resources.Load(prefabName);
+		if (prefab == null)
 		{
 			if (!allowNull)
 			{
@@ -1082,9 +1082,9 @@ public partial class WorldEncounter : WorldEntity
 			}
 			return null;
 		}
-		GameObject gameObject = UnityEngine.Object.Instantiate(@object) as GameObject;
-		gameObject.transform.parent = parentTransform;
-		return gameObject;
+		GameObject instance = UnityEngine.Object.Instantiate(prefab) as GameObject;
+		instance.transform.parent = parentTransform;
+		return instance;
 	}
 
 	/// <summary>
