@@ -58,19 +58,16 @@ public class WorldGeneratorConfiguration : IXmlSerializable
 
 	public virtual void WriteOuterXml(XmlWriter writer, string elementName = null)
 	{
-		XmlWriter xmlWriter = writer;
 		string localName;
 		if (!string.IsNullOrEmpty(elementName))
 		{
-			string text = elementName;
-			localName = text;
+			localName = elementName;
 		}
 		else
 		{
-			string text = "WorldGeneratorConfiguration";
-			localName = text;
+			localName = "WorldGeneratorConfiguration";
 		}
-		xmlWriter.WriteStartElement(localName);
+		writer.WriteStartElement(localName);
 		WriteXml(writer);
 		writer.WriteEndElement();
 	}
@@ -81,25 +78,25 @@ public class WorldGeneratorConfiguration : IXmlSerializable
 		writer.WriteElementString("OutputPath", OutputPath);
 		writer.WriteElementString("SettingsPath", SettingsPath);
 		writer.WriteStartElement("Properties");
-		using (Dictionary<StaticString, string>.Enumerator enumerator = Properties.GetEnumerator())
+		using (Dictionary<StaticString, string>.Enumerator propertyEnumerator = Properties.GetEnumerator())
 		{
-			while (enumerator.MoveNext())
+			while (propertyEnumerator.MoveNext())
 			{
-				KeyValuePair<StaticString, string> current = enumerator.Current;
-				writer.WriteElementString((string)current.Key, current.Value);
+				KeyValuePair<StaticString, string> property = propertyEnumerator.Current;
+				writer.WriteElementString((string)property.Key, property.Value);
 			}
 		}
 		writer.WriteEndElement();
-		List<string> list = new List<string>();
-		ISessionService service = Services.GetService<ISessionService>();
-		if (service != null && service.Session != null)
+		List<string> affinityNames = new List<string>();
+		ISessionService sessionService = Services.GetService<ISessionService>();
+		if (sessionService != null && sessionService.Session != null)
 		{
-			int num = 0;
+			int empireIndex = 0;
 			string name;
 			while (true)
 			{
-				name = string.Format("Faction{0}", num);
-				string lobbyData = service.Session.GetLobbyData<string>(name);
+				name = string.Format("Faction{0}", empireIndex);
+				string lobbyData = sessionService.Session.GetLobbyData<string>(name);
 				if (string.IsNullOrEmpty(lobbyData))
 				{
 					break;
@@ -107,54 +104,54 @@ public class WorldGeneratorConfiguration : IXmlSerializable
 				Faction faction = Faction.Decode(lobbyData);
 				if (faction != null)
 				{
-					list.Add((string)faction.Affinity.Name);
+					affinityNames.Add((string)faction.Affinity.Name);
 				}
 				else
 				{
-					Diagnostics.LogError("Unable to decode the faction from the given descriptor (empire: {0}, faction descriptor: '{1}').", num, lobbyData);
-					list.Add("Undefined");
+					Diagnostics.LogError("Unable to decode the faction from the given descriptor (empire: {0}, faction descriptor: '{1}').", empireIndex, lobbyData);
+					affinityNames.Add("Undefined");
 				}
-				num++;
+				empireIndex++;
 			}
 		}
 		writer.WriteStartElement("Empires");
-		using (List<string>.Enumerator enumerator2 = list.GetEnumerator())
+		using (List<string>.Enumerator affinityNameEnumerator = affinityNames.GetEnumerator())
 		{
-			while (enumerator2.MoveNext())
+			while (affinityNameEnumerator.MoveNext())
 			{
-				string current2 = enumerator2.Current;
+				string affinityName = affinityNameEnumerator.Current;
 				writer.WriteStartElement("Empire");
-				writer.WriteAttributeString("Name", current2);
+				writer.WriteAttributeString("Name", affinityName);
 				writer.WriteEndElement();
 			}
 		}
 		writer.WriteEndElement();
-		StaticString item = new StaticString("Affinity");
+		StaticString affinityKey = new StaticString("Affinity");
 		writer.WriteStartElement("PointOfInterestTemplates");
 		IDatabase<PointOfInterestTemplate> database = Databases.GetDatabase<PointOfInterestTemplate>(false);
 		if (database != null)
 		{
-			ISerializationService service2 = Services.GetService<ISerializationService>();
-			if (service2 != null)
+			ISerializationService serializationService = Services.GetService<ISerializationService>();
+			if (serializationService != null)
 			{
-				XmlSerializer xmlSerializer = service2.GetXmlSerializer<PointOfInterestTemplate>();
+				XmlSerializer xmlSerializer = serializationService.GetXmlSerializer<PointOfInterestTemplate>();
 				if (xmlSerializer != null)
 				{
 					XmlSerializerNamespaces namespaces = new XmlSerializerNamespaces();
 					namespaces.Add(string.Empty, string.Empty);
-					IDownloadableContentService service3 = Services.GetService<IDownloadableContentService>();
-					foreach (PointOfInterestTemplate item2 in database)
+					IDownloadableContentService downloadableContentService = Services.GetService<IDownloadableContentService>();
+					foreach (PointOfInterestTemplate pointOfInterestTemplate in database)
 					{
-						if (item2.Properties != null)
+						if (pointOfInterestTemplate.Properties != null)
 						{
-							string value;
-							bool flag;
-							if (item2.Properties.TryGetValue(item, out value) && service3 != null && service3.TryCheckAgainstRestrictions(DownloadableContentRestrictionCategory.FactionAffinity, value, out flag) && !flag)
+							string affinity;
+							bool meetsRestrictions;
+							if (pointOfInterestTemplate.Properties.TryGetValue(affinityKey, out affinity) && downloadableContentService != null && downloadableContentService.TryCheckAgainstRestrictions(DownloadableContentRestrictionCategory.FactionAffinity, affinity, out meetsRestrictions) && !meetsRestrictions)
 							{
 								continue;
 							}
 						}
-						xmlSerializer.Serialize(writer, item2, namespaces);
+						xmlSerializer.Serialize(writer, pointOfInterestTemplate, namespaces);
 					}
 				}
 			}
