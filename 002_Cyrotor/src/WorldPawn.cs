@@ -227,21 +227,21 @@ public class WorldPawn : AlterableBehavior
 
     public void AppearUponCreation(float duration)
     {
-        float num = this.ComputePawn3DVisibility();
-        this.TransitionVisibilityTo(num, duration, true);
+        float pawnVisibility = this.ComputePawn3DVisibility();
+        this.TransitionVisibilityTo(pawnVisibility, duration, true);
         this.AlterationController.NotifyEvent(Alteration.Events.AppearUponCreation, new object[0]);
     }
 
     public float CurrentVisibility()
     {
         Diagnostics.Assert(date0 <= date1);
-        float num = UnityEngine.Time.time;
+        float currentTime = UnityEngine.Time.time;
 
-        if (num >= date1)
+        if (currentTime >= date1)
         {
             return visibilityAtDate1;
         }
-        else if (num < date0)
+        else if (currentTime < date0)
         {
             return visibilityAtDate0;
         }
@@ -251,7 +251,7 @@ public class WorldPawn : AlterableBehavior
             // equals date1, never divides by zero. The earlier checks already return the end value
             // at that moment.
             float den = Math.Max(0.001f, date1 - date0);
-            float t = (num - date0) / den;
+            float t = (currentTime - date0) / den;
             return visibilityAtDate0 * (1f - t) + visibilityAtDate1 * t;
         }
     }
@@ -291,8 +291,8 @@ public class WorldPawn : AlterableBehavior
                     {
                         // A Boolean action toggles the animator parameter rather than setting it,
                         // so two identical actions in a row cancel each other out.
-                        bool flag = this.Animator.GetBool(armyAction.AnimationParameterName);
-                        this.Animator.SetBool(armyAction.AnimationParameterName, !flag);
+                        bool parameterValue = this.Animator.GetBool(armyAction.AnimationParameterName);
+                        this.Animator.SetBool(armyAction.AnimationParameterName, !parameterValue);
                         break;
                     }
             }
@@ -1008,9 +1008,9 @@ public class WorldPawn : AlterableBehavior
             for (int jndex = 0; uniteBodyDefinition.UnitBodyStances[index].Attachments != null && jndex < uniteBodyDefinition.UnitBodyStances[index].Attachments.Length; jndex++)
             {
                 SimulationObject source = null;
-                bool Func_Predicate(SimulationObject iterator)
+                bool Func_Predicate(SimulationObject simulationObject)
                 {
-                    return iterator.Tags.Contains(uniteBodyDefinition.UnitBodyStances[index].Attachments[jndex].Slot);
+                    return simulationObject.Tags.Contains(uniteBodyDefinition.UnitBodyStances[index].Attachments[jndex].Slot);
                 }
                 source = Unit.SimulationObject.Children.FirstOrDefault(Func_Predicate);
                 
@@ -1100,9 +1100,9 @@ public class WorldPawn : AlterableBehavior
 
                             StaticString tag = new StaticString(slotName);
 
-                            bool Predicate(SimulationObject iterator)
+                            bool Predicate(SimulationObject simulationObject)
                             {
-                                return iterator.Tags.Contains(tag);
+                                return simulationObject.Tags.Contains(tag);
                             }
 
                             source = Unit.SimulationObject.Children.FirstOrDefault(Predicate);
@@ -1566,7 +1566,7 @@ public class WorldPawn : AlterableBehavior
                     newTargetLean = -1.0f;
                 }
 
-                this.targetLean = newTargetLean * ((float)arcData.RelativeAngle / 60.0f);
+                this.targetLean = newTargetLean * (arcData.RelativeAngle / 60.0f);
             }
 
             // Lean moves toward its target at 0.5 per second, so a full lean of 1 takes two
