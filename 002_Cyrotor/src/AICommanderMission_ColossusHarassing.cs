@@ -83,11 +83,11 @@ public class AICommanderMission_ColossusHarassing : AICommanderMission {
     }
 
     private Region GetBestRegionToHarass() {
-        AIData_City aIData_City;
+        AIData_City targetCityData;
 
         // There is no fallback here: a target that is not a city with AI data yields no region.
-        if (this.aiDataRepository.TryGetAIData<AIData_City>(this.colossusCommander.CurrentColossusMission.TargetGuid, out aIData_City)) {
-            return aIData_City.City.Region;
+        if (this.aiDataRepository.TryGetAIData<AIData_City>(this.colossusCommander.CurrentColossusMission.TargetGuid, out targetCityData)) {
+            return targetCityData.City.Region;
         }
         return null;
     }
