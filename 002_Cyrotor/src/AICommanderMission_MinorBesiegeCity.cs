@@ -75,30 +75,30 @@ public class AICommanderMission_MinorBesiegeCity : AICommanderMission_MinorEmpir
 	
 	protected override void Running()
 	{
-		AIData_Army aidata_Army = this.aiDataRepository.GetAIData<AIData_Army>(this.AIDataArmyGUID);
-		if (aidata_Army == null || aidata_Army.ArmyMission == null)
+		AIData_Army armyData = this.aiDataRepository.GetAIData<AIData_Army>(this.AIDataArmyGUID);
+		if (armyData == null || armyData.ArmyMission == null)
 		{
 			this.Completion = AICommanderMission.AICommanderMissionCompletion.Interrupted;
 			return;
 		}
 		// Without AI data for the target city, the siege mission fails.
-		AIData_City aidata_City = this.aiDataRepository.GetAIData<AIData_City>(this.TargetCity.GUID);
-		if (aidata_City == null)
+		AIData_City cityData = this.aiDataRepository.GetAIData<AIData_City>(this.TargetCity.GUID);
+		if (cityData == null)
 		{
 			this.Completion = AICommanderMission.AICommanderMissionCompletion.Fail;
 			return;
 		}
-		switch (aidata_Army.ArmyMission.Completion)
+		switch (armyData.ArmyMission.Completion)
 		{
 		case AIArmyMission.AIArmyMissionCompletion.Success:
-			aidata_Army.ArmyMission.Reset();
+			armyData.ArmyMission.Reset();
 			this.Completion = AICommanderMission.AICommanderMissionCompletion.Initializing;
 			// After a finished army mission, the mission returns to Initializing and also stops
 			// ticking for now.
 			base.State = TickableState.NoTick;
 			break;
 		case AIArmyMission.AIArmyMissionCompletion.Fail:
-			switch (aidata_Army.ArmyMission.ErrorCode)
+			switch (armyData.ArmyMission.ErrorCode)
 			{
 			// A target that is already being besieged is treated as a passing failure here and
 			// retried on a later tick. It does not fail the mission.
@@ -109,7 +109,7 @@ public class AICommanderMission_MinorBesiegeCity : AICommanderMission_MinorEmpir
 			case AIArmyMission.AIArmyMissionErrorCode.NoSavingPosition:
 			case AIArmyMission.AIArmyMissionErrorCode.TargetLocked:
 				this.State = TickableState.NoTick;
-				aidata_Army.ArmyMission.Reset();
+				armyData.ArmyMission.Reset();
 				break;
 			default:
 				this.Completion = AICommanderMission.AICommanderMissionCompletion.Fail;
@@ -117,7 +117,7 @@ public class AICommanderMission_MinorBesiegeCity : AICommanderMission_MinorEmpir
 			}
 			break;
 		case AIArmyMission.AIArmyMissionCompletion.Running:
-			aidata_Army.ArmyMission.Tick();
+			armyData.ArmyMission.Tick();
 			break;
 		}
 	}
@@ -125,12 +125,12 @@ public class AICommanderMission_MinorBesiegeCity : AICommanderMission_MinorEmpir
 	protected override bool TryComputeArmyMissionParameter()
 	{
 		this.ArmyMissionParameters.Clear();
-		AIData_Army aidata_Army = this.aiDataRepository.GetAIData<AIData_Army>(this.AIDataArmyGUID);
-		if (aidata_Army == null)
+		AIData_Army armyData = this.aiDataRepository.GetAIData<AIData_Army>(this.AIDataArmyGUID);
+		if (armyData == null)
 		{
 			return false;
 		}
-		if (aidata_Army.Army == null)
+		if (armyData.Army == null)
 		{
 			return false;
 		}
