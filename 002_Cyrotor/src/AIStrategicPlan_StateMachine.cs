@@ -149,27 +149,27 @@ public abstract class AIStrategicPlan_StateMachine : IXmlSerializable
     {
         this.alreadyTriedPlan.Clear();
         this.alreadyTriedPlan.Add(this.CurrentState.Name);
-        StaticString b;
-        if (this.CurrentState.NeedToChangeTheCurrentState(out b))
+        StaticString nextStateName;
+        if (this.CurrentState.NeedToChangeTheCurrentState(out nextStateName))
         {
-            IAIStrategicPlan_State aIStrategicPlan_State = null;
+            IAIStrategicPlan_State nextState = null;
             do
             {
-                aIStrategicPlan_State = this.FindStateByName(b);
-                if (aIStrategicPlan_State == null)
+                nextState = this.FindStateByName(nextStateName);
+                if (nextState == null)
                 {
                     break;
                 }
-                if (this.alreadyTriedPlan.Contains(b))
+                if (this.alreadyTriedPlan.Contains(nextStateName))
                 {
                     break;
                 }
-                this.alreadyTriedPlan.Add(b);
+                this.alreadyTriedPlan.Add(nextStateName);
             }
-            while (aIStrategicPlan_State.NeedToChangeTheCurrentState(out b));
-            if (aIStrategicPlan_State != null && this.CurrentState.Name != aIStrategicPlan_State.Name)
+            while (nextState.NeedToChangeTheCurrentState(out nextStateName));
+            if (nextState != null && this.CurrentState.Name != nextState.Name)
             {
-                this.CurrentState = aIStrategicPlan_State;
+                this.CurrentState = nextState;
             }
         }
     }
