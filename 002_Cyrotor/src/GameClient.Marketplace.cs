@@ -69,7 +69,7 @@ public partial class GameClient
 				continue;
 			}
 			unit = DepartmentOfDefense.CreateUnitByDesign((GameEntityGUID)order.GameEntityGUIDs[index], unitDesign);
-			unit.SetPropertyBaseValue(SimulationProperties.Level, (float)order.Levels[index]);
+			unit.SetPropertyBaseValue(SimulationProperties.Level, order.Levels[index]);
 			foreach (System.Collections.Generic.KeyValuePair<StaticString, int> skill in order.UnlockedSkills[index])
 			{
 				unit.UnlockSkill(skill.Key, skill.Value);
