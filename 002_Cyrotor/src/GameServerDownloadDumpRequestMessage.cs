@@ -33,7 +33,7 @@ using Cyrotor.Unity.Messaging;
       protected override void Unpack(BinaryReader reader)
       {
          base.Unpack(reader);
-         this.Turn = (int)reader.ReadInt16();
+         this.Turn = reader.ReadInt16();
          this.Tag = reader.ReadString();
       }
    }
