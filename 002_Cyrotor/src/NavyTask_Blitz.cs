@@ -84,7 +84,7 @@ public class NavyTask_Blitz : NavyTask
 			return evaluation;
 		}
 		evaluation.Fitness.Add(1f, "Constant");
-		float distance = (float)this.worldPositionService.GetDistance(navyGarrison.Garrison.WorldPosition, this.GetTargetPosition());
+		float distance = this.worldPositionService.GetDistance(navyGarrison.Garrison.WorldPosition, this.GetTargetPosition());
 		evaluation.Fitness.Multiply(this.ComputeDistanceFitness(distance / navyGarrison.GetMaximumMovement(), navyGarrison.Role), "Distance");
 		return evaluation;
 	}
