@@ -205,7 +205,7 @@ public class OrbManager : GameAncillary, Cyrotor.Xml.Serialization.IXmlSerializa
         // millisecond, 0 to 999.
         if (this.orbSpawns == null || this.orbSpawns.Count <= 0)
         {
-            OrderSetOrbSpawn order = new OrderSetOrbSpawn((int)DateTime.Now.Millisecond);
+            OrderSetOrbSpawn order = new OrderSetOrbSpawn(DateTime.Now.Millisecond);
             this.PlayerController.PostOrder(order);
         }
         // Calling again within the same turn leaves the stored turn unchanged. The value is saved,
@@ -336,7 +336,7 @@ public class OrbManager : GameAncillary, Cyrotor.Xml.Serialization.IXmlSerializa
     {
         for (int i = 0; i < worldPositions.Length; i++)
         {
-            int quantity = (int)this.orbMap.GetValue(worldPositions[i]);
+            int quantity = this.orbMap.GetValue(worldPositions[i]);
             quantity += orbsQuantity[i];
             // Keeps the sum within byte range: 250 + 10 stores 255.
             if (quantity >= 255)
@@ -358,7 +358,7 @@ public class OrbManager : GameAncillary, Cyrotor.Xml.Serialization.IXmlSerializa
     /// </summary>
     public void CollectOrbsAtPosition(WorldPosition worldPosition, Army army, Empire empire)
     {
-        int orbs = (int)this.orbMap.GetValue(worldPosition);
+        int orbs = this.orbMap.GetValue(worldPosition);
         // An empty tile grants nothing and raises no events.
         if (orbs <= 0)
         {
@@ -400,7 +400,7 @@ public class OrbManager : GameAncillary, Cyrotor.Xml.Serialization.IXmlSerializa
 
     public int GetOrbValueAtPosition(WorldPosition worldPosition)
     {
-        return (int)this.orbMap.GetValue(worldPosition);
+        return this.orbMap.GetValue(worldPosition);
     }
 
     /// <summary>
@@ -418,7 +418,7 @@ public class OrbManager : GameAncillary, Cyrotor.Xml.Serialization.IXmlSerializa
             if (this.orbSpawns[i] == worldPosition)
             {
                 this.orbSpawns.RemoveAt(i);
-                int orbs = (int)this.orbMap.GetValue(worldPosition);
+                int orbs = this.orbMap.GetValue(worldPosition);
                 if (orbs <= 0)
                 {
                     return;
