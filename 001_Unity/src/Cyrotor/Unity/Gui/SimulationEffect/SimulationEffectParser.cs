@@ -111,10 +111,10 @@ namespace Cyrotor.Unity.Gui.SimulationEffect
 
 			bool percent = false;
 			string format = string.Empty;
-			string text = string.Empty;
-			float operation = this.ComputeOperationTypeToken(modifierDescriptor.Operation, ref text, ref format, ref percent);
+			string operatorSymbol = string.Empty;
+			float operation = this.ComputeOperationTypeToken(modifierDescriptor.Operation, ref operatorSymbol, ref format, ref percent);
 			EffectDescription effectDescription = new EffectDescription();
-			effectDescription.Operator = text;
+			effectDescription.Operator = operatorSymbol;
 
 			object valueOperand = null;
 			object perOperand = null;
