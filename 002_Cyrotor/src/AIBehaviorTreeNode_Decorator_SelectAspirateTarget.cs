@@ -46,8 +46,8 @@ public class AIBehaviorTreeNode_Decorator_SelectAspirateTarget : AIBehaviorTreeN
 
 	public override bool Initialize(BehaviourTree behaviourTree)
 	{
-		IGameService service = Services.GetService<IGameService>();
-		this.worldPositionningService = service.Game.Services.GetService<IWorldPositionningService>();
+		IGameService gameService = Services.GetService<IGameService>();
+		this.worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
 		this.downloadableContentService = Services.GetService<IDownloadableContentService>();
 		return base.Initialize(behaviourTree);
 	}
