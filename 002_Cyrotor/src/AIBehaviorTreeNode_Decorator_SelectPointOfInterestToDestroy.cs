@@ -95,7 +95,7 @@ public class AIBehaviorTreeNode_Decorator_SelectPointOfInterestToDestroy : AIBeh
 
         DepartmentOfForeignAffairs foreignAffairsDepartment = army.Empire.GetAgency<DepartmentOfForeignAffairs>();
 
-        IWorldPositionningService service = Services.GetService<IGameService>().Game.Services.GetService<IWorldPositionningService>();
+        IWorldPositionningService worldPositionningService = Services.GetService<IGameService>().Game.Services.GetService<IWorldPositionningService>();
 
         for (int index = 0; index < targetsList.Count; index++)
         {
@@ -121,7 +121,7 @@ public class AIBehaviorTreeNode_Decorator_SelectPointOfInterestToDestroy : AIBeh
                     continue;
                 }
 
-                float distance = service.GetDistance(army.WorldPosition, pointOfInterest.WorldPosition);
+                float distance = worldPositionningService.GetDistance(army.WorldPosition, pointOfInterest.WorldPosition);
                 // Using >= means that when two targets are equally far, the later one in the list
                 // wins.
                 if (closestDistance >= distance)
