@@ -71,10 +71,10 @@ public class AICommanderMission_ColossusDefensive : AICommanderMission {
     }
 
     private City ChooseTheBetterCityToDefend() {
-        AIData_City aIData_City;
+        AIData_City cityData;
         // A targeted city with AI data wins outright, whether or not it is one of ours.
-        if (this.aiDataRepository.TryGetAIData<AIData_City>(this.colossusCommander.CurrentColossusMission.TargetGuid, out aIData_City)) {
-            return aIData_City.City;
+        if (this.aiDataRepository.TryGetAIData<AIData_City>(this.colossusCommander.CurrentColossusMission.TargetGuid, out cityData)) {
+            return cityData.City;
         }
 
         // Starting at zero means a city scoring zero or less is never chosen, and with no such
@@ -83,10 +83,10 @@ public class AICommanderMission_ColossusDefensive : AICommanderMission {
         float best = 0f;
         City result = null ;
         for (int i = 0; i < departmentOfTheInterior.Cities.Count; ++i) {
-            aIData_City = aiDataRepositoryHelper.GetAIData<AIData_City>(departmentOfTheInterior.Cities[i].GUID);
-            if (aIData_City != null) {
-                if (best < aIData_City.DefenseScore) {
-                    best = aIData_City.DefenseScore;
+            cityData = aiDataRepositoryHelper.GetAIData<AIData_City>(departmentOfTheInterior.Cities[i].GUID);
+            if (cityData != null) {
+                if (best < cityData.DefenseScore) {
+                    best = cityData.DefenseScore;
                     result = departmentOfTheInterior.Cities[i];
                 }
             }
