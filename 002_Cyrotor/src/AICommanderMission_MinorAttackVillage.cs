@@ -92,8 +92,8 @@ public class AICommanderMission_MinorAttackVillage : AICommanderMission_MinorEmp
 	
 	protected override void Running()
 	{
-		AIData_Army aidata_Army = this.aiDataRepository.GetAIData<AIData_Army>(this.AIDataArmyGUID);
-		if (aidata_Army == null || aidata_Army.ArmyMission == null)
+		AIData_Army armyData = this.aiDataRepository.GetAIData<AIData_Army>(this.AIDataArmyGUID);
+		if (armyData == null || armyData.ArmyMission == null)
 		{
 			this.Completion = AICommanderMission.AICommanderMissionCompletion.Interrupted;
 			return;
@@ -122,14 +122,14 @@ public class AICommanderMission_MinorAttackVillage : AICommanderMission_MinorEmp
 			this.Completion = AICommanderMission.AICommanderMissionCompletion.Success;
 			return;
 		}
-		switch (aidata_Army.ArmyMission.Completion)
+		switch (armyData.ArmyMission.Completion)
 		{
 		case AIArmyMission.AIArmyMissionCompletion.Success:
-			aidata_Army.ArmyMission.Reset();
+			armyData.ArmyMission.Reset();
 			this.Completion = AICommanderMission.AICommanderMissionCompletion.Initializing;
 			break;
 		case AIArmyMission.AIArmyMissionCompletion.Fail:
-			switch (aidata_Army.ArmyMission.ErrorCode)
+			switch (armyData.ArmyMission.ErrorCode)
 			{
 			case AIArmyMission.AIArmyMissionErrorCode.NoMovementPoint:
 			case AIArmyMission.AIArmyMissionErrorCode.DestinationNotReached:
@@ -137,7 +137,7 @@ public class AICommanderMission_MinorAttackVillage : AICommanderMission_MinorEmp
 			case AIArmyMission.AIArmyMissionErrorCode.NoSavingPosition:
 			case AIArmyMission.AIArmyMissionErrorCode.TargetLocked:
 				this.State = TickableState.NoTick;
-				aidata_Army.ArmyMission.Reset();
+				armyData.ArmyMission.Reset();
 				break;
 			default:
 				this.Completion = AICommanderMission.AICommanderMissionCompletion.Fail;
@@ -145,7 +145,7 @@ public class AICommanderMission_MinorAttackVillage : AICommanderMission_MinorEmp
 			}
 			break;
 		case AIArmyMission.AIArmyMissionCompletion.Running:
-			aidata_Army.ArmyMission.Tick();
+			armyData.ArmyMission.Tick();
 			break;
 		}
 	}
@@ -153,12 +153,12 @@ public class AICommanderMission_MinorAttackVillage : AICommanderMission_MinorEmp
 	protected override bool TryComputeArmyMissionParameter()
 	{
 		this.ArmyMissionParameters.Clear();
-		AIData_Army aidata_Army = this.aiDataRepository.GetAIData<AIData_Army>(this.AIDataArmyGUID);
-		if (aidata_Army == null)
+		AIData_Army armyData = this.aiDataRepository.GetAIData<AIData_Army>(this.AIDataArmyGUID);
+		if (armyData == null)
 		{
 			return false;
 		}
-		if (aidata_Army.Army == null)
+		if (armyData.Army == null)
 		{
 			return false;
 		}
