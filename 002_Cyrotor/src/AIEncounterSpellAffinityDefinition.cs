@@ -10,7 +10,7 @@ public class AIEncounterSpellAffinityDefinition : AIUnitAffinityDefinition
     public StaticString Target { get; set; }
 
     [XmlAttribute("Range")]
-    public int XmlSerializableRange { get { return this.Range; } set { this.Range = (int)value; } }
+    public int XmlSerializableRange { get { return this.Range; } set { this.Range = value; } }
 
     /// <summary>
     /// XmlSerializer cannot handle StaticString, so the Target attribute passes through this string
