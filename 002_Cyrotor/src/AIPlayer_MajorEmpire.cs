@@ -105,28 +105,28 @@ public class AIPlayer_MajorEmpire : AIPlayer, ITickable
 		this.tickableRepository = AIScheduler.Services.GetService<ITickableRepositoryAIHelper>();
 		this.tickableRepository.Register(this);
 		Diagnostics.Assert(this.AIEntities != null);
-		AIEntity_Amas aiEntity_Amas = new AIEntity_Amas(this.MajorEmpire);
-		aiEntity_Amas.AIPlayer = this;
-		aiEntity_Amas.Empire = this.MajorEmpire;
-		AIEntity_Amas aiEntity_Amas2 = aiEntity_Amas;
-		this.AIEntities.Add(aiEntity_Amas2);
-		AIEntity_Empire aiEntity_Empire = new AIEntity_Empire(this.MajorEmpire);
-		aiEntity_Empire.AIPlayer = this;
-		aiEntity_Empire.Empire = this.MajorEmpire;
-		AIEntity_Empire aiEntity_Empire2 = aiEntity_Empire;
-		this.AIEntities.Add(aiEntity_Empire2);
+		AIEntity_Amas amasEntity = new AIEntity_Amas(this.MajorEmpire);
+		amasEntity.AIPlayer = this;
+		amasEntity.Empire = this.MajorEmpire;
+		AIEntity_Amas addedAmasEntity = amasEntity;
+		this.AIEntities.Add(addedAmasEntity);
+		AIEntity_Empire empireEntity = new AIEntity_Empire(this.MajorEmpire);
+		empireEntity.AIPlayer = this;
+		empireEntity.Empire = this.MajorEmpire;
+		AIEntity_Empire addedEmpireEntity = empireEntity;
+		this.AIEntities.Add(addedEmpireEntity);
 		this.AIData_Faction = new AIData_Faction();
 		this.AIData_Faction.Initialize(this.MajorEmpire);
-		yield return aiEntity_Amas2.Initialize();
-		yield return aiEntity_Empire2.Initialize();
+		yield return addedAmasEntity.Initialize();
+		yield return addedEmpireEntity.Initialize();
 		this.departmentOfTheInterior = this.MajorEmpire.GetAgency<DepartmentOfTheInterior>();
 		for (int i = 0; i < this.departmentOfTheInterior.Cities.Count; i++)
 		{
-			AIEntity_City aiEntity_City = new AIEntity_City(this.MajorEmpire);
-			aiEntity_City.AIPlayer = this;
-			aiEntity_City.City = this.departmentOfTheInterior.Cities[i];
-			yield return aiEntity_City.Initialize();
-			this.AIEntities.Add(aiEntity_City);
+			AIEntity_City cityEntity = new AIEntity_City(this.MajorEmpire);
+			cityEntity.AIPlayer = this;
+			cityEntity.City = this.departmentOfTheInterior.Cities[i];
+			yield return cityEntity.Initialize();
+			this.AIEntities.Add(cityEntity);
 		}
 		// Cities founded from now on are picked up by this handler. OnRelease removes the
 		// subscription.
@@ -199,14 +199,14 @@ public class AIPlayer_MajorEmpire : AIPlayer, ITickable
 		{
 		case CollectionChangeAction.Add:
 		{
-			AIEntity_City aiEntity_City = new AIEntity_City(this.MajorEmpire);
-			aiEntity_City.AIPlayer = this;
-			aiEntity_City.City = (e.Element as City);
+			AIEntity_City cityEntity = new AIEntity_City(this.MajorEmpire);
+			cityEntity.AIPlayer = this;
+			cityEntity.City = (e.Element as City);
 			// The entity goes into AIEntities right away, while its initialization is still
 			// running over later ticks.
-			this.cityCoroutineList.Add(Coroutine.StartCoroutine(this.InitializeCity(aiEntity_City), null));
+			this.cityCoroutineList.Add(Coroutine.StartCoroutine(this.InitializeCity(cityEntity), null));
 			this.State = TickableState.NeedTick;
-			this.AIEntities.Add(aiEntity_City);
+			this.AIEntities.Add(cityEntity);
 			break;
 		}
 		case CollectionChangeAction.Remove:
@@ -216,10 +216,10 @@ public class AIPlayer_MajorEmpire : AIPlayer, ITickable
 			{
 				if (this.AIEntities[i] is AIEntity_City)
 				{
-					AIEntity_City aiEntity_City2 = this.AIEntities[i] as AIEntity_City;
-					if (aiEntity_City2.City == e.Element)
+					AIEntity_City removedCityEntity = this.AIEntities[i] as AIEntity_City;
+					if (removedCityEntity.City == e.Element)
 					{
-						aiEntity_City2.Release();
+						removedCityEntity.Release();
 						this.AIEntities.RemoveAt(i);
 						break;
 					}
