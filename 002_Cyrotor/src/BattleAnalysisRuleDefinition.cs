@@ -90,14 +90,14 @@ public class BattleAnalysisRuleDefinition : IDatatableElement
         {
             // Spaces are not trimmed, so "Terrain, AvoidEnemy" fails to parse. Separators must be
             // bare commas.
-            string[] array = value.Split(new char[]
+            string[] modeNames = value.Split(new char[]
             {
                 ','
             });
-            this.PropagationModes = new BattleAnalysisRuleDefinition.PropagationModeEnum[array.Length];
-            for (int i = 0; i < array.Length; i++)
+            this.PropagationModes = new BattleAnalysisRuleDefinition.PropagationModeEnum[modeNames.Length];
+            for (int i = 0; i < modeNames.Length; i++)
             {
-                this.PropagationModes[i] = (BattleAnalysisRuleDefinition.PropagationModeEnum)Enum.Parse(typeof(BattleAnalysisRuleDefinition.PropagationModeEnum), array[i]);
+                this.PropagationModes[i] = (BattleAnalysisRuleDefinition.PropagationModeEnum)Enum.Parse(typeof(BattleAnalysisRuleDefinition.PropagationModeEnum), modeNames[i]);
             }
         }
     }
