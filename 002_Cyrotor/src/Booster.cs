@@ -25,7 +25,7 @@ public class Booster : SimulationObjectWrapper, IGameEntity, IDescriptorEffectPr
 		this.InstigatorEmpireIndex = instigatorEmpireIndex;
 		this.Duration = duration;
 		this.TurnWhenStarted = -1;
-		base.SetPropertyBaseValue(SimulationProperties.RemainingTime, (float)duration);
+		base.SetPropertyBaseValue(SimulationProperties.RemainingTime, duration);
 	}
 
 	public GameEntityGUID GUID
