@@ -172,11 +172,11 @@ public class ConstructibleElementEvaluation : AIHelper, IConstructibleElementEva
         {
             return;
         }
-        List<IAIParameter<InterpreterContext>> list = new List<IAIParameter<InterpreterContext>>();
-        AIInfo aiinfo = constructibleElement.AIInfo;
-        if (aiinfo != null && aiinfo.AIParameters != null)
+        List<IAIParameter<InterpreterContext>> elementParameters = new List<IAIParameter<InterpreterContext>>();
+        AIInfo aiInfo = constructibleElement.AIInfo;
+        if (aiInfo != null && aiInfo.AIParameters != null)
         {
-            list.AddRange(aiinfo.AIParameters.Cast<IAIParameter<InterpreterContext>>());
+            elementParameters.AddRange(aiInfo.AIParameters.Cast<IAIParameter<InterpreterContext>>());
         }
         else if (this.aiParameterDatabase != null && this.aiParameterDatabase.ContainsKey(constructibleElement.Name))
         {
@@ -201,15 +201,15 @@ public class ConstructibleElementEvaluation : AIHelper, IConstructibleElementEva
             }
             for (int i = 0; i < aiParameterDatatableElement.AIParameters.Length; i++)
             {
-                AIParameterDatatableElement.AIParameter aiparameter = aiParameterDatatableElement.AIParameters[i];
-                Cyrotor.Diagnostics.Assert(aiparameter != null);
+                AIParameterDatatableElement.AIParameter datatableParameter = aiParameterDatatableElement.AIParameters[i];
+                Cyrotor.Diagnostics.Assert(datatableParameter != null);
                 // Each datatable parameter is instantiated once here and the same instances are
                 // then shared by every caller.
-                list.Add(aiparameter.Instantiate());
+                elementParameters.Add(datatableParameter.Instantiate());
             }
         }
         // An element with neither AIInfo parameters nor a datatable entry still gets an empty
         // array, which marks it as processed.
-        this.aiParametersByElement.Add(constructibleElement.Name, list.ToArray());
+        this.aiParametersByElement.Add(constructibleElement.Name, elementParameters.ToArray());
     }
 }
