@@ -23,9 +23,9 @@ public class CooldownManager : GameAncillary, IXmlSerializable, IService, ICoold
 		// A zero or negative duration adds nothing and leaves any existing cooldown in place.
 		if (duration > 0f)
 		{
-			IGameService service = Services.GetService<IGameService>();
-			Diagnostics.Assert(service != null);
-			Diagnostics.Assert(service.Game != null);
+			IGameService gameService = Services.GetService<IGameService>();
+			Diagnostics.Assert(gameService != null);
+			Diagnostics.Assert(gameService.Game != null);
 			// Drop the entity's earlier cooldown so it restarts from the current turn.
 			for (int i = 0; i < cooldowns.Count; i++)
 			{
@@ -38,7 +38,7 @@ public class CooldownManager : GameAncillary, IXmlSerializable, IService, ICoold
 			Cooldown item = new Cooldown
 			{
 				GameEntityGUID = gameEntityGUID,
-				TurnWhenStarted = ((Game)service.Game).Turn,
+				TurnWhenStarted = ((Game)gameService.Game).Turn,
 				Duration = duration
 			};
 			cooldowns.Add(item);
