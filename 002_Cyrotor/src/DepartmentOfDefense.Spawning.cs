@@ -385,7 +385,7 @@ public partial class DepartmentOfDefense
 			DepartmentOfDefense.RaiseUnitToLevel(unit, level);
 			if (experience > 0)
 			{
-				unit.GainXp((float)experience, true, false);
+				unit.GainXp(experience, true, false);
 			}
 			if (!canMoveOnSpawn)
 			{
