@@ -467,12 +467,12 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, Cyrotor.Xm
                 // region must belong to the empire, unless the unit has rapid mutation.
                 if ((object)fortress == null || fortress.Occupant.Index != base.Empire.Index) {
                     region = WorldPositionningService.GetRegion(worldPositionable.WorldPosition);
-                    if (region == null || !region.BelongToEmpire((object)base.Empire as Empire) && !unit.CheckUnitAbility((Cyrotor.StaticString)UnitAbility.ReadonlyRapidMutation, -1)) {
+                    if (region == null || !region.BelongToEmpire((object)base.Empire as Empire) && !unit.CheckUnitAbility(UnitAbility.ReadonlyRapidMutation, -1)) {
                         army = (object)unit.Garrison as Army;
                         if ((object)army != null && (object)army.Hero != null) {
                             // Outside owned ground, only an army whose hero has the portable forge
                             // ability and has it active may refit.
-                            if (!army.Hero.CheckUnitAbility((Cyrotor.StaticString)UnitAbility.ReadonlyPortableForge, -1) || !army.PortableForgeActive) {
+                            if (!army.Hero.CheckUnitAbility(UnitAbility.ReadonlyPortableForge, -1) || !army.PortableForgeActive) {
                                 return DepartmentOfDefense.CheckRetrofitPrerequisitesResult.RegionDoesntBelongToUs;
                             }
                         } else {
