@@ -631,7 +631,7 @@ public partial class DepartmentOfTheInterior
                 continue;
             }
 
-            this.cities[i].SetPropertyBaseValue(SimulationProperties.RoundUpProgress, (float)(roundUpProgress + 1));
+            this.cities[i].SetPropertyBaseValue(SimulationProperties.RoundUpProgress, roundUpProgress + 1);
         }
 
         yield break;
