@@ -88,7 +88,7 @@ public class District : SimulationObjectWrapper, IGameEntity, IWorldPositionable
 	public void SetLevel(int level, bool silent)
 	{
 		int lastLevel = (int)this.GetPropertyBaseValue(SimulationProperties.Level);
-		base.SetPropertyBaseValue(SimulationProperties.Level, (float)level);
+		base.SetPropertyBaseValue(SimulationProperties.Level, level);
 		if (lastLevel != level && !silent && this.LevelChange != null)
 		{
 			this.LevelChange(this, EventArgs.Empty);
