@@ -60,8 +60,8 @@ public class ExtendedModuleLine : ModuleLine
   /// </summary>
   public void OnPublicationFailed(EResult result)
   {
-    string str = AgeLocalizer.Instance.LocalizeString("%UpdateStatusFail" + result.ToString().Replace("k_EResult", string.Empty));
-    MessagePanel.Instance.Show(str, string.Empty, MessagePanelButtons.Ok, new MessagePanel.EventHandler(this.OnPublicationComplete), MessagePanelType.WARNING);
+    string message = AgeLocalizer.Instance.LocalizeString("%UpdateStatusFail" + result.ToString().Replace("k_EResult", string.Empty));
+    MessagePanel.Instance.Show(message, string.Empty, MessagePanelButtons.Ok, new MessagePanel.EventHandler(this.OnPublicationComplete), MessagePanelType.WARNING);
   }
 
   /// <summary>
@@ -96,8 +96,8 @@ public class ExtendedModuleLine : ModuleLine
         // A subscribed Workshop module gets the Workshop group with Unsubscribe and stays enabled.
         // Without a subscription service, or without a subscription, it falls back to the
         // community group.
-        IRuntimeModuleSubscriptionService service = Services.GetService<IRuntimeModuleSubscriptionService>();
-        if (service != null && service.IsSubscribed(this.GuiModule.Module.PublishedFileId))
+        IRuntimeModuleSubscriptionService subscriptionService = Services.GetService<IRuntimeModuleSubscriptionService>();
+        if (subscriptionService != null && subscriptionService.IsSubscribed(this.GuiModule.Module.PublishedFileId))
         {
           this.CommunityUtilityGroup.Visible = false;
           this.WorkshopUtilityGroup.Visible = true;
@@ -125,10 +125,10 @@ public class ExtendedModuleLine : ModuleLine
   {
     if (!((UnityEngine.Object) this.ProgressBar != (UnityEngine.Object) null) || !((UnityEngine.Object) this.ProgressStatusLabel != (UnityEngine.Object) null))
       return;
-    float val1 = 0.0f;
+    float progress = 0.0f;
     if (publicationTask.BytesTotal > 0UL)
-      val1 = Mathf.Clamp01((float) publicationTask.BytesProcessed / (float) publicationTask.BytesTotal);
-    this.ProgressBar.PercentRight = val1 * 100f;
+      progress = Mathf.Clamp01((float) publicationTask.BytesProcessed / (float) publicationTask.BytesTotal);
+    this.ProgressBar.PercentRight = progress * 100f;
     // The status key is the item update status name with its "k_EItem" prefix stripped and "%" put
     // in front.
     this.ProgressStatusLabel.Text = AgeLocalizer.Instance.LocalizeString("%" + publicationTask.ItemUpdateStatus.ToString().Replace("k_EItem", string.Empty));
