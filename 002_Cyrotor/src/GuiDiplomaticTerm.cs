@@ -110,7 +110,7 @@ public class GuiDiplomaticTerm
 			DiplomaticTermBoosterExchange boosterExchange = this.Term as DiplomaticTermBoosterExchange;
 			if (boosterExchange != null && boosterExchange.BoosterGUID != null)
 			{
-				return (float)boosterExchange.BoosterGUID.Length;
+				return boosterExchange.BoosterGUID.Length;
 			}
 
 			return 0f;
@@ -185,7 +185,7 @@ public class GuiDiplomaticTerm
 			costs[diplomaticCost.ResourceName] += value;
 		}
 
-		StringBuilder text = new StringBuilder();
+		StringBuilder costText = new StringBuilder();
 		for (int index = 0; index < resourceNames.Count; index++)
 		{
 			float value = costs[resourceNames[index]];
@@ -194,15 +194,15 @@ public class GuiDiplomaticTerm
 				continue;
 			}
 
-			if (text.Length > 0)
+			if (costText.Length > 0)
 			{
-				text.Append(" ");
+				costText.Append(" ");
 			}
 
-			text.Append(GuiFormater.FormatInstantCost(empire, value, resourceNames[index], false, 1));
+			costText.Append(GuiFormater.FormatInstantCost(empire, value, resourceNames[index], false, 1));
 		}
 
-		label.Text = (text.Length > 0) ? text.ToString() : "-";
+		label.Text = (costText.Length > 0) ? costText.ToString() : "-";
 	}
 
 	/// <summary>
@@ -309,7 +309,7 @@ public class GuiDiplomaticTerm
 			DepartmentOfEducation departmentOfEducation = provider.GetAgency<DepartmentOfEducation>();
 			if (departmentOfEducation != null)
 			{
-				this.StockValue = (float)departmentOfEducation.GetVaultItems<BoosterDefinition>().Count((VaultItem vaultItem) => vaultItem.Constructible.Name == boosterExchange.BoosterDefinitionName);
+				this.StockValue = departmentOfEducation.GetVaultItems<BoosterDefinition>().Count((VaultItem vaultItem) => vaultItem.Constructible.Name == boosterExchange.BoosterDefinitionName);
 			}
 		}
 	}
