@@ -58,16 +58,16 @@ public static class GuiFormater
 		{
 			shown = 0.0;
 		}
-		string text = shown.ToString((decimals > 0) ? ("0." + new string('#', decimals)) : "0", CultureInfo.InvariantCulture);
+		string formatted = shown.ToString((decimals > 0) ? ("0." + new string('#', decimals)) : "0", CultureInfo.InvariantCulture);
 		if (withSign && shown >= 0.0)
 		{
-			text = "+" + text;
+			formatted = "+" + formatted;
 		}
 		if (asPercent)
 		{
-			text += "%";
+			formatted += "%";
 		}
-		return text;
+		return formatted;
 	}
 
 	public static string FormatGui(float value, bool asPercent, bool asCeiled, bool withSign, DecimalPrecision precision)
@@ -117,12 +117,12 @@ public static class GuiFormater
 	/// </summary>
 	public static string FormatInstantCost(Cyrotor.Unity.Game.Empire empire, float cost, StaticString resourceName, bool ignoreAffordability = false, int decimals = 1)
 	{
-		string text = GuiFormater.FormatGui(cost, false, true, false, decimals) + GuiFormater.FormatSymbol(resourceName);
+		string formattedCost = GuiFormater.FormatGui(cost, false, true, false, decimals) + GuiFormater.FormatSymbol(resourceName);
 		if (!ignoreAffordability && !GuiFormater.CanAfford(empire, cost, resourceName))
 		{
-			text = GuiFormater.ColorFormatUnaffordable + text + AgeUtils.ColorFormatRevert;
+			formattedCost = GuiFormater.ColorFormatUnaffordable + formattedCost + AgeUtils.ColorFormatRevert;
 		}
-		return text;
+		return formattedCost;
 	}
 
 	/// <summary>
@@ -139,7 +139,7 @@ public static class GuiFormater
 		{
 			context = empire.SimulationObject;
 		}
-		StringBuilder text = new StringBuilder();
+		StringBuilder costText = new StringBuilder();
 		for (int index = 0; index < costs.Length; index++)
 		{
 			IConstructionCost cost = costs[index];
@@ -147,14 +147,14 @@ public static class GuiFormater
 			{
 				continue;
 			}
-			if (text.Length > 0)
+			if (costText.Length > 0)
 			{
-				text.Append(" ");
+				costText.Append(" ");
 			}
 			float value = (context != null) ? cost.GetValue(context) : cost.GetValue();
-			text.Append(GuiFormater.FormatInstantCost(empire, value, cost.ResourceName, ignoreAffordability, decimals));
+			costText.Append(GuiFormater.FormatInstantCost(empire, value, cost.ResourceName, ignoreAffordability, decimals));
 		}
-		return (text.Length > 0) ? text.ToString() : "-";
+		return (costText.Length > 0) ? costText.ToString() : "-";
 	}
 
 	/// <summary>
@@ -180,10 +180,10 @@ public static class GuiFormater
 
 	private static string FormatSymbol(StaticString resourceName)
 	{
-		Cyrotor.Unity.Gui.IGuiService service = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
-		if (service != null)
+		Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+		if (guiService != null)
 		{
-			return service.FormatSymbol(resourceName);
+			return guiService.FormatSymbol(resourceName);
 		}
 		return (resourceName != null) ? resourceName.ToString() : string.Empty;
 	}
