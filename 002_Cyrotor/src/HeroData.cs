@@ -73,7 +73,7 @@ public class HeroData
 				{
 					continue;
 				}
-				float points = (float)(unlockedSkill.Value + 1);
+				float points = unlockedSkill.Value + 1;
 				this.CurrentSpecialtyFitness[typeIndex] += points;
 				total += points;
 			}
