@@ -45,9 +45,9 @@ public class NavyState_EarlyWait : NavyState
 		// Waiting ends after a turn limit scaled by game speed: 25 turns at multiplier 1, 50 at
 		// multiplier 2. Passing it goes to BuildUp whatever the armies are.
 		float baseTurnLimit = 25f;
-		IEndTurnService service = Services.GetService<IEndTurnService>();
+		IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
 		float turnLimit = baseTurnLimit * base.NavyLayer.AIEntity.Empire.GetPropertyValue(SimulationProperties.GameSpeedMultiplier);
-		if ((float)service.Turn > turnLimit)
+		if ((float)endTurnService.Turn > turnLimit)
 		{
 			nextStateName = NavyState_BuildUp.ReadonlyName;
 			return true;
