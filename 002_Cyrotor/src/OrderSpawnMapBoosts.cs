@@ -116,7 +116,7 @@ public class OrderSpawnMapBoosts : Order
 		this.MapBoostDefinitionNames = new string[length];
 		for (int i = 0; i < this.MapBoostDefinitionNames.Length; i++)
 		{
-			this.MapBoostDefinitionNames[i] = (string)reader.ReadString();
+			this.MapBoostDefinitionNames[i] = reader.ReadString();
 		}
 	}
 }
