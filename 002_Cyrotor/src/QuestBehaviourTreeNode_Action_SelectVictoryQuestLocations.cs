@@ -50,12 +50,12 @@ public class QuestBehaviourTreeNode_Action_SelectVictoryQuestLocations : QuestBe
 	{
 		this.gameService = Services.GetService<IGameService>();
 		Diagnostics.Assert(this.gameService != null && this.gameService.Game != null && this.gameService.Game is Game);
-		IQuestManagementService service = this.gameService.Game.Services.GetService<IQuestManagementService>();
-		Diagnostics.Assert(service != null);
+		IQuestManagementService questManagementService = this.gameService.Game.Services.GetService<IQuestManagementService>();
+		Diagnostics.Assert(questManagementService != null);
 		// The first output name ends in "1", so finding it means locations were already chosen;
 		// success is returned so they are not reselected.
 		StaticString variableName = this.Output_PointOfInterestsGlobalVarName + "1";
-		if (service.GetQuestVariableByName(variableName) != null)
+		if (questManagementService.GetQuestVariableByName(variableName) != null)
 		{
 			return State.Success;
 		}
@@ -108,7 +108,7 @@ public class QuestBehaviourTreeNode_Action_SelectVictoryQuestLocations : QuestBe
 			foreach (Empire empire in empires)
 			{
 				// Every major empire gets the same site under the same name.
-				service.State.AddGlobalVariable(empire.Index, globalVarName, poi);
+				questManagementService.State.AddGlobalVariable(empire.Index, globalVarName, poi);
 			}
 		}
 		Diagnostics.Log("[Quest] Set victory quest point of interests: " + string.Join(", ", YourPointsOfInterest.Select(poi => poi.Name + " (" + poi.WorldPosition + ", " + poi.Region.LocalizedName + ")").ToArray()));
