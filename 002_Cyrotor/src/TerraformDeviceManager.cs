@@ -464,8 +464,8 @@ public class TerraformDeviceManager : GameAncillary, ITerraformDeviceService, IT
 		}
 		device.SetPropertyBaseValue(SimulationProperties.DeviceChargesPerTurn, definition.ChargesPerTurn);
 		device.SetPropertyBaseValue(SimulationProperties.DeviceChargesToActivate, definition.ChargesToActivate);
-		device.SetPropertyBaseValue(SimulationProperties.DeviceDismantleDefense, (float)definition.DismantleDefense);
-		device.SetPropertyBaseValue(SimulationProperties.DeviceRange, (float)definition.TerraformRange);
+		device.SetPropertyBaseValue(SimulationProperties.DeviceDismantleDefense, definition.DismantleDefense);
+		device.SetPropertyBaseValue(SimulationProperties.DeviceRange, definition.TerraformRange);
 		device.Refresh(true);
 		return device;
 	}
