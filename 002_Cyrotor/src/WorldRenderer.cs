@@ -242,8 +242,8 @@ public class WorldRenderer : Cyrotor.Unity.Framework.Behaviour
 			UnityEngine.Vector4 worldSize = new UnityEngine.Vector4(0f, 0f, 0f, 0f);
 			worldSize.x = this.worldController.WorldRectangle.width;
 			worldSize.y = this.worldController.WorldRectangle.height;
-			worldSize.z = (float)this.worldController.WorldMapWidth;
-			worldSize.w = (float)this.worldController.WorldMapHeight;
+			worldSize.z = this.worldController.WorldMapWidth;
+			worldSize.w = this.worldController.WorldMapHeight;
 			// Reciprocals are precomputed for shaders; a zero world size would give infinity.
 			UnityEngine.Vector4 invWorldSize = new UnityEngine.Vector4(1f / worldSize.x, 1f / worldSize.y, 1f / worldSize.z, 1f / worldSize.w);
 			UnityEngine.Shader.SetGlobalVector(WorldRenderer.worldSizeShaderId, worldSize);
