@@ -48,8 +48,8 @@ public class AIBehaviorTreeNode_Decorator_GetTargetInRange : AIBehaviorTreeNode_
     protected override State Execute(AIBehaviorTree aiBehaviorTree, params object[] parameters)
     {
         Army selfArmy;
-        AIArmyMission.AIArmyMissionErrorCode ecode = this.GetArmyUnlessLocked(aiBehaviorTree, "$Army", out selfArmy);
-        if (ecode != AIArmyMission.AIArmyMissionErrorCode.None)
+        AIArmyMission.AIArmyMissionErrorCode errorCode = this.GetArmyUnlessLocked(aiBehaviorTree, "$Army", out selfArmy);
+        if (errorCode != AIArmyMission.AIArmyMissionErrorCode.None)
         {
             return State.Failure;
         }
