@@ -31,16 +31,16 @@ public class AIBehaviorTreeNode_Decorator_IsPrivateersArmy : AIBehaviorTreeNode_
             aiBehaviorTree.ErrorCode = (int)AIArmyMission.AIArmyMissionErrorCode.SelfMissing;
             return State.Failure;
         }
-        var val = selfArmy.IsPrivateers;
+        var isPrivateers = selfArmy.IsPrivateers;
         if (Inverted)
         {
-            if (!val)
+            if (!isPrivateers)
             {
                 return State.Running;
             }
             return State.Failure;
         }
-        if (val)
+        if (isPrivateers)
         {
             return State.Running;
         }
