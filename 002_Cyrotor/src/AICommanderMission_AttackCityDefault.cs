@@ -118,8 +118,8 @@ public class AICommanderMission_AttackCityDefault : AICommanderMissionWithReques
         protected override bool TryComputeArmyMissionParameter()
         {
             this.ArmyMissionParameters.Clear();
-            AIData_Army aiData_Army = this.aiDataRepository.GetAIData<AIData_Army>(this.AIDataArmyGUID);
-            if (aiData_Army == null || aiData_Army.Army == null)
+            AIData_Army armyData = this.aiDataRepository.GetAIData<AIData_Army>(this.AIDataArmyGUID);
+            if (armyData == null || armyData.Army == null)
             {
                 return false;
             }
