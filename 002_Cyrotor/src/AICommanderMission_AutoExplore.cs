@@ -20,17 +20,17 @@ public class AICommanderMission_AutoExplore : AICommanderMission
     {
         // A RegionTargetIndex of -1 stands for no target, which matches what WriteXml writes when
         // RegionTarget is null.
-        int attribute = reader.GetAttribute<int>("RegionTargetIndex");
+        int regionTargetIndex = reader.GetAttribute<int>("RegionTargetIndex");
         this.RegionTarget = null;
-        if (attribute > -1)
+        if (regionTargetIndex > -1)
         {
-            IGameService service = Services.GetService<IGameService>();
-            Diagnostics.Assert(service != null);
-            Game game = service.Game as Game;
+            IGameService gameService = Services.GetService<IGameService>();
+            Diagnostics.Assert(gameService != null);
+            Game game = gameService.Game as Game;
             World world = game.World;
             // The index is used directly into world.Regions, so a save must be loaded against the
             // same world it was written from.
-            this.RegionTarget = world.Regions[attribute];
+            this.RegionTarget = world.Regions[regionTargetIndex];
             Diagnostics.Assert(this.RegionTarget != null);
         }
         this.TargetExplorationRatio = reader.GetAttribute<float>("TargetExplorationRatio");
@@ -52,11 +52,11 @@ public class AICommanderMission_AutoExplore : AICommanderMission
         get
         {
             Diagnostics.Assert(AIScheduler.Services != null);
-            IWorldAtlasAIHelper service = AIScheduler.Services.GetService<IWorldAtlasAIHelper>();
-            Diagnostics.Assert(service != null);
+            IWorldAtlasAIHelper worldAtlasHelper = AIScheduler.Services.GetService<IWorldAtlasAIHelper>();
+            Diagnostics.Assert(worldAtlasHelper != null);
             if (this.Commander != null && this.RegionTarget != null)
             {
-                return service.GetRegionExplorationRatio(this.Commander.Empire, this.RegionTarget);
+                return worldAtlasHelper.GetRegionExplorationRatio(this.Commander.Empire, this.RegionTarget);
             }
             return 0f;
         }
@@ -88,9 +88,9 @@ public class AICommanderMission_AutoExplore : AICommanderMission
     protected bool IsMissionCompleted()
     {
         Diagnostics.Assert(AIScheduler.Services != null);
-        IWorldAtlasAIHelper service = AIScheduler.Services.GetService<IWorldAtlasAIHelper>();
-        Diagnostics.Assert(service != null);
-        return service.IsRegionExplored(base.Commander.Empire, this.RegionTarget, TargetExplorationRatio);
+        IWorldAtlasAIHelper worldAtlasHelper = AIScheduler.Services.GetService<IWorldAtlasAIHelper>();
+        Diagnostics.Assert(worldAtlasHelper != null);
+        return worldAtlasHelper.IsRegionExplored(base.Commander.Empire, this.RegionTarget, TargetExplorationRatio);
     }
 
     protected override void Running()
@@ -129,19 +129,19 @@ public class AICommanderMission_AutoExplore : AICommanderMission
             return false;
         }
         
-        AIData_Army aidata_Army = this.aiDataRepository.GetAIData<AIData_Army>(this.AIDataArmyGUID);
-        if (aidata_Army == null)
+        AIData_Army armyData = this.aiDataRepository.GetAIData<AIData_Army>(this.AIDataArmyGUID);
+        if (armyData == null)
         {
             return false;
         }
-        Diagnostics.Assert(aidata_Army != null);
-        Diagnostics.Assert(aidata_Army.Army != null);
+        Diagnostics.Assert(armyData != null);
+        Diagnostics.Assert(armyData.Army != null);
 
-        List<object> list = new List<object>();
+        List<object> missionParameters = new List<object>();
         // ExploreAt takes the region index, not the Region object.
-        list.Add(this.RegionTarget.Index);
+        missionParameters.Add(this.RegionTarget.Index);
 
-        if (base.TryCreateArmyMission("ExploreAt", list))
+        if (base.TryCreateArmyMission("ExploreAt", missionParameters))
         {
             return true;
         }
