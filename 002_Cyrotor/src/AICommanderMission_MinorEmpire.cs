@@ -35,8 +35,8 @@ public abstract class AICommanderMission_MinorEmpire : AICommanderMission
 		AIData_Army bestArmyData = null;
 		for (Int32 i = 0; i < departmentOfDefense.Armies.Count; i++)
 		{
-			AIData_Army aidata_Army;
-			if (this.aiDataRepository.TryGetAIData<AIData_Army>(departmentOfDefense.Armies[i].GUID, out aidata_Army) && aidata_Army.CommanderMission == null)
+			AIData_Army armyData;
+			if (this.aiDataRepository.TryGetAIData<AIData_Army>(departmentOfDefense.Armies[i].GUID, out armyData) && armyData.CommanderMission == null)
 			{
 				// With a valid target, the nearest free army wins. With no target, as in roaming,
 				// the first free army is taken.
@@ -47,13 +47,13 @@ public abstract class AICommanderMission_MinorEmpire : AICommanderMission
 					{
 						bestDistance = distance;
 						bestArmyGUID = departmentOfDefense.Armies[i].GUID;
-						bestArmyData = aidata_Army;
+						bestArmyData = armyData;
 					}
 				}
 				else
 				{
 					bestArmyGUID = departmentOfDefense.Armies[i].GUID;
-					bestArmyData = aidata_Army;
+					bestArmyData = armyData;
 					break;
 				}
 			}
