@@ -108,40 +108,40 @@ public class AICommanderMission_RoamingDefault : AICommanderMission_MinorEmpire,
 	
 	protected override void Running()
 	{
-		AIData_Army aidata_Army = this.aiDataRepository.GetAIData<AIData_Army>(this.AIDataArmyGUID);
-		if (aidata_Army == null || aidata_Army.ArmyMission == null)
+		AIData_Army armyData = this.aiDataRepository.GetAIData<AIData_Army>(this.AIDataArmyGUID);
+		if (armyData == null || armyData.ArmyMission == null)
 		{
 			this.Completion = AICommanderMission.AICommanderMissionCompletion.Interrupted;
 			return;
 		}
-		AICommander_Roaming aicommander_Roaming = this.Commander as AICommander_Roaming;
-		AIData_GameEntity aidata_GameEntity = null;
+		AICommander_Roaming roamingCommander = this.Commander as AICommander_Roaming;
+		AIData_GameEntity currentTargetData = null;
 		// The commander is assumed to be an AICommander_Roaming. Any other commander type makes
 		// this a null dereference.
-		this.aiDataRepository.TryGetAIData(aicommander_Roaming.CurrentTargetGUID, out aidata_GameEntity);
-		GameEntityGUID nearestTarget = this.GetNearestTarget(aidata_Army.Army);
+		this.aiDataRepository.TryGetAIData(roamingCommander.CurrentTargetGUID, out currentTargetData);
+		GameEntityGUID nearestTarget = this.GetNearestTarget(armyData.Army);
 		// Updates the commander's current target only when it has no known target or the nearest
 		// target has changed. The result can be GameEntityGUID.Zero when nothing suitable is in
 		// range.
-		if (aidata_GameEntity == null || nearestTarget != aidata_GameEntity.GameEntity.GUID)
+		if (currentTargetData == null || nearestTarget != currentTargetData.GameEntity.GUID)
 		{
-			aicommander_Roaming.CurrentTargetGUID = nearestTarget;
+			roamingCommander.CurrentTargetGUID = nearestTarget;
 		}
-		switch (aidata_Army.ArmyMission.Completion)
+		switch (armyData.ArmyMission.Completion)
 		{
 		case AIArmyMission.AIArmyMissionCompletion.Success:
-			aidata_Army.ArmyMission.Reset();
+			armyData.ArmyMission.Reset();
 			this.Completion = AICommanderMission.AICommanderMissionCompletion.Initializing;
 			break;
 		case AIArmyMission.AIArmyMissionCompletion.Fail:
-			switch (aidata_Army.ArmyMission.ErrorCode)
+			switch (armyData.ArmyMission.ErrorCode)
 			{
 			case AIArmyMission.AIArmyMissionErrorCode.NoMovementPoint:
 			case AIArmyMission.AIArmyMissionErrorCode.DestinationNotReached:
 			case AIArmyMission.AIArmyMissionErrorCode.NoSavingPosition:
 			case AIArmyMission.AIArmyMissionErrorCode.TargetLocked:
 				this.State = TickableState.NoTick;
-				aidata_Army.ArmyMission.Reset();
+				armyData.ArmyMission.Reset();
 				break;
 			// Unlike the other failures, a missing path sends the mission back to Initializing, so
 			// a new patrol position is computed rather than the same move retried.
@@ -155,7 +155,7 @@ public class AICommanderMission_RoamingDefault : AICommanderMission_MinorEmpire,
 			}
 			break;
 		case AIArmyMission.AIArmyMissionCompletion.Running:
-			aidata_Army.ArmyMission.Tick();
+			armyData.ArmyMission.Tick();
 			break;
 		}
 	}
@@ -163,21 +163,21 @@ public class AICommanderMission_RoamingDefault : AICommanderMission_MinorEmpire,
 	protected override bool TryComputeArmyMissionParameter()
 	{
 		this.ArmyMissionParameters.Clear();
-		AIData_Army aidata_Army = this.aiDataRepository.GetAIData<AIData_Army>(this.AIDataArmyGUID);
-		if (aidata_Army == null)
+		AIData_Army armyData = this.aiDataRepository.GetAIData<AIData_Army>(this.AIDataArmyGUID);
+		if (armyData == null)
 		{
 			// Drops the army GUID when its AI data or army is gone, so TryGetArmyData searches for
 			// a new free army instead of retrying the dead one.
 			this.AIDataArmyGUID = GameEntityGUID.Zero;
 			return false;
 		}
-		if (aidata_Army.Army == null)
+		if (armyData.Army == null)
 		{
 			this.AIDataArmyGUID = GameEntityGUID.Zero;
 			return false;
 		}
-		WorldPosition worldPosition = aidata_Army.Army.WorldPosition;
-		Int32 lineOfSightVisionRange = aidata_Army.Army.LineOfSightVisionRange;
+		WorldPosition worldPosition = armyData.Army.WorldPosition;
+		Int32 lineOfSightVisionRange = armyData.Army.LineOfSightVisionRange;
 		WorldPosition patrolPosition;
 		// Outside a region it roams within line-of-sight range of the army. Inside a region it
 		// heads for the region's farthest tile.
