@@ -181,7 +181,7 @@ public class AbstractGlobalPositionning : WorldViewTechniqueAncillary
 
     public UnityEngine.Vector3 GetAbsoluteWorldPosition2D(WorldPosition worldPosition)
     {
-        return AbstractGlobalPositionning.GetAbsoluteWorldPosition2D((int)worldPosition.Row, (int)worldPosition.Column);
+        return AbstractGlobalPositionning.GetAbsoluteWorldPosition2D(worldPosition.Row, worldPosition.Column);
     }
 
     public WorldPosition FromRelativeToConstrainedWorldPosition(WorldPosition worldPosition)
