@@ -93,8 +93,8 @@ public class AlterationController : Cyrotor.Unity.Framework.Behaviour
             {
                 // An unknown type name or a failed AddComponent leaves alteration null, and the
                 // name is then silently ignored.
-                Type object_Type = Type.GetType(className.ToString());
-                alteration = this.gameObject.AddComponent(object_Type) as Alteration;
+                Type alterationType = Type.GetType(className.ToString());
+                alteration = this.gameObject.AddComponent(alterationType) as Alteration;
             }
             catch
             {
