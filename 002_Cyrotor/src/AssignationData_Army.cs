@@ -97,18 +97,18 @@ public class AssignationData_Army : AssignationData
             }
 
             // now get values for this army
-            int counti = this.armyData.Army.StandardUnits.Count;
-            float poweri = this.armyData.Army.GetPropertyValue(SimulationProperties.MilitaryPower);
+            int armyUnitCount = this.armyData.Army.StandardUnits.Count;
+            float armyPower = this.armyData.Army.GetPropertyValue(SimulationProperties.MilitaryPower);
 
             // Power 50 out of a maximum of 200 boosts by 0.125. Then 3 units out of a maximum of 6
             // boosts by 0.25.
-            if (counti > 0)// avoid division per 0 if army is empty ( just spawned of to create it )
+            if (armyUnitCount > 0)// avoid division per 0 if army is empty ( just spawned of to create it )
             {
                 // Take into account the power several time, mission score loss prio when more power in the army
-                missionScore = AILayer.Boost(missionScore, (float)poweri / maxPower * 0.5f);
+                missionScore = AILayer.Boost(missionScore, (float)armyPower / maxPower * 0.5f);
 
                 // Take into account the army count, mission score loss prio when more unit in the army
-                missionScore = AILayer.Boost(missionScore, (float)counti / maxCount * 0.5f);
+                missionScore = AILayer.Boost(missionScore, (float)armyUnitCount / maxCount * 0.5f);
             }
             this.GarrisonSpecialtyNeed[(int)AIHeroAssignationType.General] = missionScore;
             this.GarrisonSpecialtyNeed[(int)AIHeroAssignationType.Commander] = missionScore;
