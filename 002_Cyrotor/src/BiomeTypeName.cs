@@ -22,7 +22,7 @@ public class BiomeTypeName : IBinarySerializable
         }
         // The type is kept in one byte, so only values 0 to 255 survive a save; the default -1 is
         // written as 255 and read back as 255.
-        this.TypeValue = (int)reader.ReadByte();
+        this.TypeValue = reader.ReadByte();
         this.Value = reader.ReadString();
     }
 
