@@ -294,7 +294,7 @@ public partial class DepartmentOfEducation : Agency, IXmlSerializable
 	/// </summary>
 	public float GetNumberOfTurnBeforeRelease(GameEntityGUID heroGuid)
 	{
-		return (float)DepartmentOfEducation.LockedRemainingTurns(DepartmentOfEducation.FindHero(heroGuid));
+		return DepartmentOfEducation.LockedRemainingTurns(DepartmentOfEducation.FindHero(heroGuid));
 	}
 
 	/// <summary>
