@@ -208,7 +208,7 @@ public partial class DepartmentOfIntelligence : Agency, IXmlSerializable
 		}
 		float baseCost = DepartmentOfIntelligence.GetRegistryValue(DepartmentOfIntelligence.Registers.InfiltrateLevelBaseCost, 20f);
 		float exponent = DepartmentOfIntelligence.GetRegistryValue(DepartmentOfIntelligence.Registers.InfiltrateLevelExponent, 1.5f);
-		return baseCost * (float)Math.Pow((double)infiltrateLevel, (double)exponent);
+		return baseCost * (float)Math.Pow(infiltrateLevel, exponent);
 	}
 
 	/// <summary>
@@ -217,7 +217,7 @@ public partial class DepartmentOfIntelligence : Agency, IXmlSerializable
 	public static int ComputeInfiltrateLevel(SimulationObject context, float infiltrationPointStock)
 	{
 		int level = 0;
-		while (level < 1000 && DepartmentOfIntelligence.ComputeInfiltrateLevelInInfiltratePointStock(context, (float)(level + 1)) <= infiltrationPointStock)
+		while (level < 1000 && DepartmentOfIntelligence.ComputeInfiltrateLevelInInfiltratePointStock(context, level + 1) <= infiltrationPointStock)
 		{
 			level++;
 		}
@@ -284,7 +284,7 @@ public partial class DepartmentOfIntelligence : Agency, IXmlSerializable
 		{
 			throw new ArgumentNullException("action");
 		}
-		float seniority = (float)action.Senority;
+		float seniority = action.Senority;
 		if (empire != null && hero != null)
 		{
 			DepartmentOfIntelligence agency = empire.GetAgency<DepartmentOfIntelligence>();
@@ -423,7 +423,7 @@ public partial class DepartmentOfIntelligence : Agency, IXmlSerializable
 		float stock;
 		this.TryGetInfiltrationStockValue(spiedGarrison.GUID, out stock);
 		int level = DepartmentOfIntelligence.ComputeInfiltrateLevel(spiedGarrison.SimulationObject, stock);
-		float needed = DepartmentOfIntelligence.ComputeInfiltrateLevelInInfiltratePointStock(spiedGarrison.SimulationObject, (float)(level + 1)) - stock;
+		float needed = DepartmentOfIntelligence.ComputeInfiltrateLevelInInfiltratePointStock(spiedGarrison.SimulationObject, level + 1) - stock;
 		return Math.Max(1, (int)Math.Ceiling((double)(needed / perTurn)));
 	}
 
@@ -810,7 +810,7 @@ public partial class DepartmentOfIntelligence : Agency, IXmlSerializable
 		{
 			return;
 		}
-		spiedGarrison.SetPropertyBaseValue(SimulationProperties.InfiltrateLevel, (float)level);
+		spiedGarrison.SetPropertyBaseValue(SimulationProperties.InfiltrateLevel, level);
 		spiedGarrison.Refresh(false);
 		InfiltrationProcessus process = this.infiltrationProcesses.Find((InfiltrationProcessus match) => match.GarrisonGuid == spiedGarrison.GUID);
 		if (this.InfiltrationLevelChange != null)
