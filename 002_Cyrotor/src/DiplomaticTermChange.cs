@@ -86,18 +86,18 @@ public class DiplomaticTermChange
 		this.Action = (CollectionChangeAction)reader.ReadByte();
 		this.Index = IPAddress.NetworkToHostOrder(reader.ReadInt32());
 		this.Term = null;
-		string str = reader.ReadString();
-		if (!string.IsNullOrEmpty(str))
+		string termTypeName = reader.ReadString();
+		if (!string.IsNullOrEmpty(termTypeName))
 		{
-			Type type = Type.GetType(str);
+			Type type = Type.GetType(termTypeName);
 			if (type == null)
 			{
-				throw new Exception(string.Concat("Can't get diplomatic term type ", str));
+				throw new Exception(string.Concat("Can't get diplomatic term type ", termTypeName));
 			}
 			this.Term = FormatterServices.GetUninitializedObject(type) as DiplomaticTerm;
 			if (this.Term == null)
 			{
-				throw new Exception(string.Concat("Can't create instance of type ", str));
+				throw new Exception(string.Concat("Can't create instance of type ", termTypeName));
 			}
 			this.Term.Unpack(reader);
 		}
