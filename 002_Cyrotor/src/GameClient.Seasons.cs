@@ -62,7 +62,7 @@ public partial class GameClient
 			yield break;
 		}
 		global::Empire empire = this.Game.Empires[order.EmpireIndex];
-		float added = (float)(order.Value - seasonService.GetImmunityBid(order.EmpireIndex));
+		float added = order.Value - seasonService.GetImmunityBid(order.EmpireIndex);
 		if (!empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(empire.SimulationObject, DepartmentOfTheTreasury.Resources.Orb, -added))
 		{
 			Diagnostics.LogError("[Net] The bid of empire #{0} could not be paid.", order.EmpireIndex);
