@@ -66,7 +66,7 @@ public partial class GameServer
 			}
 		}
 		DepartmentOfTheTreasury departmentOfTheTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
-		if (departmentOfTheTreasury == null || !departmentOfTheTreasury.CanAfford((float)(order.Value - seasonService.GetImmunityBid(order.EmpireIndex)), DepartmentOfTheTreasury.Resources.Orb))
+		if (departmentOfTheTreasury == null || !departmentOfTheTreasury.CanAfford(order.Value - seasonService.GetImmunityBid(order.EmpireIndex), DepartmentOfTheTreasury.Resources.Orb))
 		{
 			Diagnostics.LogError("[Net] Order preprocessing failed because the empire cannot pay its bid of {0} orbs.", order.Value);
 			return false;
