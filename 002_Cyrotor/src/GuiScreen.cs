@@ -274,7 +274,7 @@ public class GuiScreen : Cyrotor.Unity.Gui.GuiScreen
 		RenderTexture.active = renderTexture;
 		// ReadPixels copies from the active render target, so the blurred result has to be made
 		// active first.
-		captureBackgroundTexture.ReadPixels(new Rect(0f, 0f, (float)RenderTexture.active.width, (float)RenderTexture.active.height), 0, 0);
+		captureBackgroundTexture.ReadPixels(new Rect(0f, 0f, RenderTexture.active.width, RenderTexture.active.height), 0, 0);
 		captureBackgroundTexture.Apply();
 		RenderTexture.ReleaseTemporary(renderTexture);
 	}
