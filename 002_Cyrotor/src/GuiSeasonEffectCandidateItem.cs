@@ -75,7 +75,7 @@ public class GuiSeasonEffectCandidateItem : MonoBehaviour
 			}
 			// The list height is clamped to the mapper's own height, then shifted up by half of
 			// it, rounded up, so the list stays vertically centred.
-			EffectMapper.EffectsList.Height = Mathf.Clamp((float)(ageTransform.Y + ageTransform.Height), 0f, ((Component)EffectMapper).GetComponent<AgeTransform>().Height);
+			EffectMapper.EffectsList.Height = Mathf.Clamp(ageTransform.Y + ageTransform.Height, 0f, ((Component)EffectMapper).GetComponent<AgeTransform>().Height);
 			EffectMapper.EffectsList.PixelOffsetTop = (float)Mathf.Ceil(EffectMapper.EffectsList.Height / 2f) * -1f;
 		}
 		if ((Object)SelectionToggle != (Object)null)
