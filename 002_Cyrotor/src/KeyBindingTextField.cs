@@ -12,7 +12,7 @@ public class KeyBindingTextField : AgeControlTextField
 
 	public GameObject OnKeyUpObject;
 
-	public float KeyMapStartTime = (float)int.MaxValue;
+	public float KeyMapStartTime = int.MaxValue;
 
 	public override void KeyInput()
 	{
@@ -24,7 +24,7 @@ public class KeyBindingTextField : AgeControlTextField
 		{
 			return;
 		}
-		this.KeyMapStartTime = (float)int.MaxValue;
+		this.KeyMapStartTime = int.MaxValue;
 		if (this.OnKeyUpObject != null && !string.IsNullOrEmpty(this.OnKeyUpMethod))
 		{
 			this.OnKeyUpObject.SendMessage(this.OnKeyUpMethod, base.gameObject, SendMessageOptions.RequireReceiver);
