@@ -124,8 +124,8 @@ public class MirageDefinition : IDatatableElement
 		set
 		{
 			// Entries are not trimmed, so "A, B" yields a design name with a leading space.
-			string[] array = value.Split(',');
-			UnitDesigns = Array.ConvertAll(array, (string unitDesign) => (StaticString)unitDesign);
+			string[] unitDesignNames = value.Split(',');
+			UnitDesigns = Array.ConvertAll(unitDesignNames, (string unitDesign) => (StaticString)unitDesign);
 		}
 	}
 
