@@ -94,7 +94,7 @@ public class NavyTask_Interception : NavyTask
 			return evaluation;
 		}
 		evaluation.Fitness.Add(1f, "Constant");
-		float distance = (float)this.worldPositionService.GetDistance(navyGarrison.Garrison.WorldPosition, target.WorldPosition);
+		float distance = this.worldPositionService.GetDistance(navyGarrison.Garrison.WorldPosition, target.WorldPosition);
 		evaluation.Fitness.Multiply(this.ComputeDistanceFitness(distance / navyGarrison.GetMaximumMovement(), navyGarrison.Role), "Distance");
 		return evaluation;
 	}
