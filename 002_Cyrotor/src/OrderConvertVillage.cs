@@ -44,13 +44,13 @@ public class OrderConvertVillage : Order
         writer.Write((ulong)this.InstigatorGUID);
         writer.Write(this.VillageWorldPosition.Column);
         writer.Write(this.VillageWorldPosition.Row);
-        writer.Write((float)this.NumberOfActionPointsToSpend);
+        writer.Write(this.NumberOfActionPointsToSpend);
 
         if (this.ConvertionCost == null)
-            writer.Write((int)0);
+            writer.Write(0);
         else
         {
-            writer.Write((int)this.ConvertionCost.Length);
+            writer.Write(this.ConvertionCost.Length);
             for (int i = 0; i < this.ConvertionCost.Length; i++)
             {
                 var constructionCost = this.ConvertionCost[i];
@@ -65,11 +65,11 @@ public class OrderConvertVillage : Order
         base.Unpack(reader);
 
         this.InstigatorGUID = (GameEntityGUID)reader.ReadUInt64();
-        int column = (int)reader.ReadInt16();
-        int row = (int)reader.ReadInt16();
+        int column = reader.ReadInt16();
+        int row = reader.ReadInt16();
         this.VillageWorldPosition = new WorldPosition((short)row, (short)column);
 
-        this.NumberOfActionPointsToSpend = (float)reader.ReadSingle();
+        this.NumberOfActionPointsToSpend = reader.ReadSingle();
 
         int convertionCostCount = OrderConvertVillage.ReadCount(reader, 1);
         this.ConvertionCost = new IConstructionCost[convertionCostCount];
