@@ -58,11 +58,11 @@ public class OrderCreateMilitiaUnits : Order
     {
         base.Unpack(reader);
         this.CityGameEntityGUID = (GameEntityGUID)reader.ReadUInt64();
-        byte b = reader.ReadByte();
+        byte guidCount = reader.ReadByte();
         // On a count of 0 the array is not assigned, so it keeps whatever value it had before.
-        if (b > 0)
+        if (guidCount > 0)
         {
-            this.GameEntityGUIDs = new GameEntityGUID[(int)b];
+            this.GameEntityGUIDs = new GameEntityGUID[(int)guidCount];
             for (int i = 0; i < this.GameEntityGUIDs.Length; i++)
             {
                 this.GameEntityGUIDs[i] = (GameEntityGUID)reader.ReadUInt64();
