@@ -267,9 +267,9 @@ public class OrderSpawnArmies : Order
         {
             this.UnitsTags[i] = (StaticString)reader.ReadString();
         }
-        this.MaxArmiesPerFrame = (int)reader.ReadInt16();
-        this.UnitsLevel = (int)reader.ReadInt16();
+        this.MaxArmiesPerFrame = reader.ReadInt16();
+        this.UnitsLevel = reader.ReadInt16();
         // Enum.Parse throws if the name is not a member of QuestBehaviourType.
-        this.ArmiesBehaviour = (QuestArmyObjective.QuestBehaviourType)Enum.Parse(typeof(QuestArmyObjective.QuestBehaviourType), ((string)reader.ReadString()));
+        this.ArmiesBehaviour = (QuestArmyObjective.QuestBehaviourType)Enum.Parse(typeof(QuestArmyObjective.QuestBehaviourType), reader.ReadString());
     }
 }
