@@ -84,14 +84,14 @@ public class QuestBehaviourTreeNode_Action_ApplyWorldEffect : QuestBehaviourTree
                 {
                     // The drawn name is stored so that later nodes can refer to the same effect.
                     // The variable is created if the quest does not declare it.
-                    QuestVariable output_WorldEffectVar = questBehaviour.GetQuestVariableByName(this.Output_WorldEffectVarName);
-                    if (output_WorldEffectVar == null)
+                    QuestVariable worldEffectVariable = questBehaviour.GetQuestVariableByName(this.Output_WorldEffectVarName);
+                    if (worldEffectVariable == null)
                     {
-                        output_WorldEffectVar = new QuestVariable(Output_WorldEffectVarName);
-                        questBehaviour.QuestVariables.Add(output_WorldEffectVar);
+                        worldEffectVariable = new QuestVariable(Output_WorldEffectVarName);
+                        questBehaviour.QuestVariables.Add(worldEffectVariable);
                     }
 
-                    output_WorldEffectVar.Object = worldEffectName;
+                    worldEffectVariable.Object = worldEffectName;
                 }
             }
             else
@@ -101,14 +101,14 @@ public class QuestBehaviourTreeNode_Action_ApplyWorldEffect : QuestBehaviourTree
             }
 
             // ajust duration
-            int quest_duration = this.Duration;
-            if (quest_duration >= 0)
+            int questDuration = this.Duration;
+            if (questDuration >= 0)
             {
                 // For example, Duration 10 with a game speed multiplier of 1.5 gives 15 turns.
-                quest_duration = Mathf.RoundToInt(this.Duration * questBehaviour.Initiator.GetPropertyValue(SimulationProperties.GameSpeedMultiplier));
+                questDuration = Mathf.RoundToInt(this.Duration * questBehaviour.Initiator.GetPropertyValue(SimulationProperties.GameSpeedMultiplier));
             }
 
-            OrderQuestWorldEffect order = new OrderQuestWorldEffect(worldEffectName, add:true, silent:false, empireIndex:this.TargetEmpireIndex, duration:quest_duration);
+            OrderQuestWorldEffect order = new OrderQuestWorldEffect(worldEffectName, add:true, silent:false, empireIndex:this.TargetEmpireIndex, duration:questDuration);
             questBehaviour.Initiator.PlayerControllers.Server.PostOrder(order);
         }
 
