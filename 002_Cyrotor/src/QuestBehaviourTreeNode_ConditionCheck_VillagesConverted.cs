@@ -100,19 +100,19 @@ public class QuestBehaviourTreeNode_ConditionCheck_VillagesConverted : QuestBeha
 			Cyrotor.Diagnostics.LogError("Failed to retrieve the game entity repository service.");
 		}
 
-		IEnumerable<Village> enu;
+		IEnumerable<Village> questVillages;
 		// GUIDs already present, for example loaded from XML, take precedence over the quest
 		// variable.
-		if (this.VillagesGUIDs == null && questBehaviour.TryGetQuestVariableValueByName(this.VillagesVarName, out enu))
+		if (this.VillagesGUIDs == null && questBehaviour.TryGetQuestVariableValueByName(this.VillagesVarName, out questVillages))
 		{
-			int villagesCount = enu.Count();
+			int villagesCount = questVillages.Count();
 			VillagesGUIDs = new ulong[villagesCount];
 
-			int j = 0;
-			foreach (var region in enu)
+			int villageIndex = 0;
+			foreach (var village in questVillages)
 			{
-				VillagesGUIDs[j] = (ulong)region.GUID;
-				++j;
+				VillagesGUIDs[villageIndex] = (ulong)village.GUID;
+				++villageIndex;
 			}
 		}
 
@@ -121,12 +121,12 @@ public class QuestBehaviourTreeNode_ConditionCheck_VillagesConverted : QuestBeha
 			villages = new List<Village>();
 			for (int i = 0; i < this.VillagesGUIDs.Length; ++i)
 			{
-				IGameEntity item;
+				IGameEntity gameEntity;
 				// A GUID that is not found, or that does not name a Village, is skipped, so the
 				// list can be shorter than VillagesGUIDs.
-				if (gameEntityRepositoryService.TryGetValue((GameEntityGUID)this.VillagesGUIDs[i], out item))
+				if (gameEntityRepositoryService.TryGetValue((GameEntityGUID)this.VillagesGUIDs[i], out gameEntity))
 				{
-					Village village = item as Village;
+					Village village = gameEntity as Village;
 					if (village != null)
 					{
 						this.villages.Add(village);
