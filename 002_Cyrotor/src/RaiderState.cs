@@ -69,16 +69,16 @@ public abstract class RaiderState : State
                 currentEra = (int)eraValue;
             }
         }
-        string defEra = "Era" + currentEra;
+        string eraSuffix = "Era" + currentEra;
         // Definitions are named state plus era, e.g. "Curious_Era2"; a missing one falls back to
         // the default definition.
-        string defName = string.Format("{0}_{1}", Name, defEra);
-        IDatabase<RaiderProductionDefinition> db = Databases.GetDatabase<RaiderProductionDefinition>(false);
+        string definitionName = string.Format("{0}_{1}", Name, eraSuffix);
+        IDatabase<RaiderProductionDefinition> productionDatabase = Databases.GetDatabase<RaiderProductionDefinition>(false);
         RaiderProductionDefinition productionDefinition;
-        if (db.TryGetValue(defName, out productionDefinition) == false)
+        if (productionDatabase.TryGetValue(definitionName, out productionDefinition) == false)
         {
-            Diagnostics.LogWarning("Invalid definition name. {0}", new object[]{defName});
-            productionDefinition = db.GetValue("RaiderProductionDefault");
+            Diagnostics.LogWarning("Invalid definition name. {0}", new object[]{definitionName});
+            productionDefinition = productionDatabase.GetValue("RaiderProductionDefault");
         }
         this.CurrentDefinition = productionDefinition;
     }
