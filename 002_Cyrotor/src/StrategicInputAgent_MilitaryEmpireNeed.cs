@@ -103,7 +103,7 @@ public class StrategicInputAgent_MilitaryEmpireNeed : StrategicInputAgent
         }
         else
         {
-            float turn = (float)this.endTurnService.Turn;
+            float turn = this.endTurnService.Turn;
             // Turns are scaled by game speed so the schedules use a normal-speed turn count.
             turn /= this.empire.GetPropertyValue(SimulationProperties.GameSpeedMultiplier);
             float totalWantedNumberOfUnit = 0f;
@@ -131,7 +131,7 @@ public class StrategicInputAgent_MilitaryEmpireNeed : StrategicInputAgent
                 wantedNumberOfWarUnit = Mathf.Clamp(this.warUnitNeedOffset + (turn - this.warUnitNeedStartTurn) / this.warUnitNeedTurnRatio, this.minimumNumberOfWarUnit, this.maximumNumberOfWarUnit);
                 totalWantedNumberOfUnit += wantedNumberOfWarUnit;
             }
-            float shoudBeTheNumberOfMilitaryUnits = (float)this.empireData.MilitaryStandardUnitCount;
+            float shoudBeTheNumberOfMilitaryUnits = this.empireData.MilitaryStandardUnitCount;
             // The multiplier is applied after summing, so it also scales the war and roaming
             // parts.
             totalWantedNumberOfUnit *= this.globalUnitCountMultiplier;
