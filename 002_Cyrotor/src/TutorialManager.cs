@@ -34,8 +34,8 @@ public class TutorialManager : GameAncillary, IService, ITutorialService
 	{
 		get
 		{
-			ITutorialService service = TutorialManager.GetService();
-			return service != null && service.IsActive;
+			ITutorialService tutorialService = TutorialManager.GetService();
+			return tutorialService != null && tutorialService.IsActive;
 		}
 	}
 
