@@ -105,7 +105,7 @@ public class Village : MinorEmpireGarrison, IGarrison, IGarrisonWithPosition, IG
 	public float GetRemainingTurnBeforeUnitSpawn(int turn)
 	{
 		int period = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<int>("Gameplay/MinorEmpire/UnitSpawnPeriod", Village.DefaultUnitSpawnPeriod);
-		return (float)Math.Max(0, this.LastUnitSpawnTurn + period - turn);
+		return Math.Max(0, this.LastUnitSpawnTurn + period - turn);
 	}
 
 	public override void ReadXml(XmlReader reader)
