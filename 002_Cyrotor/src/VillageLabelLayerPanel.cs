@@ -215,8 +215,8 @@ public class VillageLabelLayerPanel : LabelLayerPanel<VillageLabelLayer>
 	/// </summary>
 	private Village FindVillageWithPOI(GameEntityGUID pointOfInterestGUID)
 	{
-		IGameEntityRepositoryService service = this.Game.Services.GetService<IGameEntityRepositoryService>();
-		Diagnostics.Assert(service != null);
+		IGameEntityRepositoryService gameEntityRepositoryService = this.Game.Services.GetService<IGameEntityRepositoryService>();
+		Diagnostics.Assert(gameEntityRepositoryService != null);
 		Game game = this.Game as Game;
 		Diagnostics.Assert(game != null);
 		for (int i = 0; i < game.World.Regions.Length; i++)
