@@ -220,7 +220,7 @@ public class WeatherManager : GameAncillary, Cyrotor.Xml.Serialization.IXmlSeria
 			noises.Add(noise);
 			thresholds.Add(preference.Threshold * multiplier);
 		}
-		Vector2 mapSize = new Vector2((float)this.weatherMap.Width, (float)this.weatherMap.Height);
+		Vector2 mapSize = new Vector2(this.weatherMap.Width, this.weatherMap.Height);
 		for (int row = 0; row < this.weatherMap.Height; row++)
 		{
 			for (int column = 0; column < this.weatherMap.Width; column++)
@@ -347,7 +347,7 @@ public class WeatherManager : GameAncillary, Cyrotor.Xml.Serialization.IXmlSeria
 		{
 			return;
 		}
-		float ruleCost = rule.GetCost(movementCapacity, (int)this.worldPositionningService.GetTerrainHeight(worldPosition));
+		float ruleCost = rule.GetCost(movementCapacity, this.worldPositionningService.GetTerrainHeight(worldPosition));
 		if (rule.IsTerrainCostOverrided(movementCapacity))
 		{
 			cost = ruleCost;
