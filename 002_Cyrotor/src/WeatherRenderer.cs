@@ -101,7 +101,7 @@ public class WeatherRenderer : WorldViewTechniqueAncillary, IService, IWeatherRe
 			// When no transition is running, only the buffer channel just written gets weight 1
 			// (index 0 gives (1,0), i.e. red). During a transition both channels are weighted 1 so
 			// they can blend.
-			return (!this.inTransition) ? new Vector2((float)(1 - this.weatherTypeComposanteIndex), (float)this.weatherTypeComposanteIndex) : new Vector2(1f, 1f);
+			return (!this.inTransition) ? new Vector2(1 - this.weatherTypeComposanteIndex, this.weatherTypeComposanteIndex) : new Vector2(1f, 1f);
 		}
 	}
 
@@ -278,7 +278,7 @@ public class WeatherRenderer : WorldViewTechniqueAncillary, IService, IWeatherRe
         // Each refill starts a new transition of length TransitionTime; the shader receives the
         // active channel together with its start and end times.
         this.endOfTransitionTime = time + TransitionTime;
-        Vector4 value = new Vector4((float)this.weatherTypeComposanteIndex, time, this.endOfTransitionTime, 0f);
+        Vector4 value = new Vector4(this.weatherTypeComposanteIndex, time, this.endOfTransitionTime, 0f);
 		Shader.SetGlobalVector(WeatherRenderer.WeatherTransitionDataShaderName, value);
 		this.inTransition = true;
 	}
