@@ -201,8 +201,8 @@ public class WorldPillar : WorldEntity, IWorldEntityWithCulling, IWorldEntityWit
 
             // Area is a circle of the largest active effect range; when no effect applies the
             // range is 0.
-            WorldCircle c = new WorldCircle(this.WorldPosition, GetMaximumActiveEffectRange()); ;
-            WorldPosition[] areaPositions = c.GetWorldPositions(worldPositionningService.World.WorldParameters);
+            WorldCircle effectArea = new WorldCircle(this.WorldPosition, GetMaximumActiveEffectRange()); ;
+            WorldPosition[] areaPositions = effectArea.GetWorldPositions(worldPositionningService.World.WorldParameters);
 
             for (int i = 0; i < renderers.Length; i++)
             {
