@@ -213,8 +213,8 @@ public class AICommanderMission_AttackArmyDefault : AICommanderMissionWithReques
         protected override bool TryComputeArmyMissionParameter()
         {
             this.ArmyMissionParameters.Clear();
-            AIData_Army aiData_Army = this.aiDataRepository.GetAIData<AIData_Army>(this.AIDataArmyGUID);
-            if (aiData_Army == null || aiData_Army.Army == null)
+            AIData_Army armyData = this.aiDataRepository.GetAIData<AIData_Army>(this.AIDataArmyGUID);
+            if (armyData == null || armyData.Army == null)
             {
                 this.Completion = AICommanderMissionCompletion.Fail;
                 return false;
