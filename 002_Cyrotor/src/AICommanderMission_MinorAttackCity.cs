@@ -81,8 +81,8 @@ public class AICommanderMission_MinorAttackCity : AICommanderMission_MinorEmpire
 	
 	protected override void Running()
 	{
-		AIData_Army aidata_Army = this.aiDataRepository.GetAIData<AIData_Army>(this.AIDataArmyGUID);
-		if (aidata_Army == null || aidata_Army.ArmyMission == null)
+		AIData_Army armyData = this.aiDataRepository.GetAIData<AIData_Army>(this.AIDataArmyGUID);
+		if (armyData == null || armyData.ArmyMission == null)
 		{
 			this.Completion = AICommanderMission.AICommanderMissionCompletion.Interrupted;
 			return;
@@ -99,14 +99,14 @@ public class AICommanderMission_MinorAttackCity : AICommanderMission_MinorEmpire
 			this.Completion = AICommanderMission.AICommanderMissionCompletion.Success;
 			return;
 		}
-		switch (aidata_Army.ArmyMission.Completion)
+		switch (armyData.ArmyMission.Completion)
 		{
 		case AIArmyMission.AIArmyMissionCompletion.Success:
-			aidata_Army.ArmyMission.Reset();
+			armyData.ArmyMission.Reset();
 			this.Completion = AICommanderMission.AICommanderMissionCompletion.Initializing;
 			break;
 		case AIArmyMission.AIArmyMissionCompletion.Fail:
-			switch (aidata_Army.ArmyMission.ErrorCode)
+			switch (armyData.ArmyMission.ErrorCode)
 			{
 			case AIArmyMission.AIArmyMissionErrorCode.NoMovementPoint:
 			case AIArmyMission.AIArmyMissionErrorCode.DestinationNotReached:
@@ -116,7 +116,7 @@ public class AICommanderMission_MinorAttackCity : AICommanderMission_MinorEmpire
 				// These failures are treated as temporary. The army mission is reset and this
 				// mission pauses, so it is tried again later instead of failing.
 				this.State = TickableState.NoTick;
-				aidata_Army.ArmyMission.Reset();
+				armyData.ArmyMission.Reset();
 				break;
 			default:
 				// A failure that matches none of the listed codes is still retried while any
@@ -125,7 +125,7 @@ public class AICommanderMission_MinorAttackCity : AICommanderMission_MinorEmpire
 				if (condition)
 				{
 					this.State = TickableState.NoTick;
-					aidata_Army.ArmyMission.Reset();
+					armyData.ArmyMission.Reset();
 				}
 				else
 				{
@@ -135,7 +135,7 @@ public class AICommanderMission_MinorAttackCity : AICommanderMission_MinorEmpire
 			}
 			break;
 		case AIArmyMission.AIArmyMissionCompletion.Running:
-			aidata_Army.ArmyMission.Tick();
+			armyData.ArmyMission.Tick();
 			break;
 		}
 	}
@@ -143,12 +143,12 @@ public class AICommanderMission_MinorAttackCity : AICommanderMission_MinorEmpire
 	protected override bool TryComputeArmyMissionParameter()
 	{
 		this.ArmyMissionParameters.Clear();
-		AIData_Army aidata_Army = this.aiDataRepository.GetAIData<AIData_Army>(this.AIDataArmyGUID);
-		if (aidata_Army == null)
+		AIData_Army armyData = this.aiDataRepository.GetAIData<AIData_Army>(this.AIDataArmyGUID);
+		if (armyData == null)
 		{
 			return false;
 		}
-		if (aidata_Army.Army == null)
+		if (armyData.Army == null)
 		{
 			return false;
 		}
