@@ -54,11 +54,11 @@ public class AIPlayer_LesserEmpire : AIPlayer
         ApplyPersonalities(gameService.Game as Game, new Empire[] { this.LesserEmpire });
 
         // AIEntity creation
-        AIEntity_LesserEmpire aiEntity_Empire = new AIEntity_LesserEmpire(this.LesserEmpire) { AIPlayer = this, Empire = this.LesserEmpire };
-        Diagnostics.Log("[Lesser Empire] Creating Empire Entity {0}", aiEntity_Empire.Empire.Name);
+        AIEntity_LesserEmpire lesserEmpireEntity = new AIEntity_LesserEmpire(this.LesserEmpire) { AIPlayer = this, Empire = this.LesserEmpire };
+        Diagnostics.Log("[Lesser Empire] Creating Empire Entity {0}", lesserEmpireEntity.Empire.Name);
         // The entity is added to the list only after its initialization has finished.
-        yield return aiEntity_Empire.Initialize();
-        this.AIEntities.Add(aiEntity_Empire);
+        yield return lesserEmpireEntity.Initialize();
+        this.AIEntities.Add(lesserEmpireEntity);
     }
 
     protected override void OnRelease()
