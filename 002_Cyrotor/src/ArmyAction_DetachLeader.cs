@@ -20,7 +20,7 @@ public class ArmyAction_DetachLeader : ArmyAction
 		{
 			return false;
 		}
-		if ((int)parameters.Length != 0)
+		if (parameters.Length != 0)
 		{
 			failureFlags.Add(ArmyAction.NoCanDoWhileHidden);
 			return false;
