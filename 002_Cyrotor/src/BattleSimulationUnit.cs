@@ -1310,7 +1310,7 @@ public class BattleSimulationUnit : SimulationObjectWrapper, IPathfindingContext
 
     private SimulationDescriptor[] GetBattleDescriptorsForTerrain(WorldPosition worldPosition)
     {
-        var list = new List<SimulationDescriptor>();
+        var battleDescriptors = new List<SimulationDescriptor>();
 
         byte terrainType = worldPositionningService.GetTerrainType(worldPosition);
         StaticString terrainTypeMappingName = worldPositionningService.GetTerrainTypeMappingName(terrainType);
@@ -1332,14 +1332,14 @@ public class BattleSimulationUnit : SimulationObjectWrapper, IPathfindingContext
                     {
                         if (this.simulationDescriptorDatabase.TryGetValue(simulationLayer.Samples[j].Value, out simulationDescriptor))
                         {
-                            list.Add(simulationDescriptor);
+                            battleDescriptors.Add(simulationDescriptor);
                         }
                     }
                 }
             }
         }
 
-        return list.ToArray();
+        return battleDescriptors.ToArray();
     }
 
     /// <summary>
