@@ -135,16 +135,16 @@ public class DefaultWorldEntityFactory : WorldViewTechniqueAncillary, IService, 
 				KeyValuePair<ulong, GameObject> current = enumerator.Current;
 				// Entries whose object was already destroyed compare equal to null in Unity and
 				// are skipped.
-				GameObject gameObject = worldEntities[current.Key];
-				if (gameObject != null)
+				GameObject worldEntityGameObject = worldEntities[current.Key];
+				if (worldEntityGameObject != null)
 				{
-					WorldEntity component = gameObject.GetComponent<WorldEntity>();
-					if (component != null)
+					WorldEntity worldEntity = worldEntityGameObject.GetComponent<WorldEntity>();
+					if (worldEntity != null)
 					{
 						// Destroyed at once, as DestroyWorldEntity destroys one, so that none of its parts (its world
 						// unit) updates released.
-						component.Release();
-						UnityEngine.Object.DestroyImmediate(component.gameObject);
+						worldEntity.Release();
+						UnityEngine.Object.DestroyImmediate(worldEntity.gameObject);
 					}
 				}
 			}
@@ -230,21 +230,21 @@ public class DefaultWorldEntityFactory : WorldViewTechniqueAncillary, IService, 
 	{
 		if (worldEntities.ContainsKey(gameEntityGuid))
 		{
-			GameObject gameObject = worldEntities[gameEntityGuid];
-			WorldEntity component = gameObject.GetComponent<WorldEntity>();
-			if (component != null)
+			GameObject worldEntityGameObject = worldEntities[gameEntityGuid];
+			WorldEntity worldEntity = worldEntityGameObject.GetComponent<WorldEntity>();
+			if (worldEntity != null)
 			{
 				// Released and unregistered before the immediate destroy so culling never holds a
 				// destroyed transform.
-				component.Release();
-				if (worldEntityCulling != null && component is IWorldEntityWithCulling)
+				worldEntity.Release();
+				if (worldEntityCulling != null && worldEntity is IWorldEntityWithCulling)
 				{
-					IWorldEntityWithCulling worldEntity = component as IWorldEntityWithCulling;
-					worldEntityCulling.Unregister(worldEntity);
+					IWorldEntityWithCulling worldEntityWithCulling = worldEntity as IWorldEntityWithCulling;
+					worldEntityCulling.Unregister(worldEntityWithCulling);
 				}
 			}
 			worldEntities.Remove(gameEntityGuid);
-			UnityEngine.Object.DestroyImmediate(gameObject.gameObject);
+			UnityEngine.Object.DestroyImmediate(worldEntityGameObject.gameObject);
 		}
 	}
 
