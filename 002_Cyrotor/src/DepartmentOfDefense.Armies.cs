@@ -125,7 +125,7 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, IXmlSerial
             {
                 // Last Stand keeps a dead unit at 1 health, but only when at least one other unit
                 // of the garrison is still alive.
-                if (hasSurvivor && unit.CheckUnitAbility((StaticString)UnitAbility.ReadonlyLastStand, -1))
+                if (hasSurvivor && unit.CheckUnitAbility(UnitAbility.ReadonlyLastStand, -1))
                     unit.SetPropertyBaseValue(SimulationProperties.Health, 1f);
             }
             else
@@ -137,7 +137,7 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, IXmlSerial
         if (garrison.Hero != null)
         {
             float heroHealth = garrison.Hero.GetPropertyValue(SimulationProperties.Health);
-            if (heroHealth <= 0f && hasSurvivor && garrison.Hero.CheckUnitAbility((StaticString)UnitAbility.ReadonlyLastStand, -1))
+            if (heroHealth <= 0f && hasSurvivor && garrison.Hero.CheckUnitAbility(UnitAbility.ReadonlyLastStand, -1))
                 garrison.Hero.SetPropertyBaseValue(SimulationProperties.Health, 1f);
         }
     }
