@@ -144,14 +144,14 @@ public partial class DepartmentOfPlanificationAndDevelopment
 			Diagnostics.LogError("Order preprocessing failed because a booster sold is not one of the vault's '{0}'.", order.BoosterDefinitionName);
 			return false;
 		}
-		order.Price = TradableBooster.GetPriceWithSalesTaxes(order.BoosterDefinitionName, TradableTransactionType.Sellout, (global::Empire)base.Empire, (float)order.GameEntityGUIDs.Length);
+		order.Price = TradableBooster.GetPriceWithSalesTaxes(order.BoosterDefinitionName, TradableTransactionType.Sellout, (global::Empire)base.Empire, order.GameEntityGUIDs.Length);
 		order.Tradables = new ITradable[]
 		{
 			new TradableBooster
 			{
 				BoosterDefinitionName = order.BoosterDefinitionName,
 				GameEntityGUIDs = order.GameEntityGUIDs,
-				Quantity = (float)order.GameEntityGUIDs.Length,
+				Quantity = order.GameEntityGUIDs.Length,
 				TradableCategoryDefinition = tradableCategoryDefinition
 			}
 		};
