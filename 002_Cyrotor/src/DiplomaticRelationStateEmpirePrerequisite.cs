@@ -68,11 +68,11 @@ public class DiplomaticRelationStateEmpirePrerequisite : DiplomaticPrerequisite
 			Diagnostics.LogError("DiplomaticRelationStateEmpirePrerequisite: context empire is null.");
 			return false;
 		}
-		if (this.Prerequisites == null || (int)this.Prerequisites.Length == 0)
+		if (this.Prerequisites == null || this.Prerequisites.Length == 0)
 		{
 			return true;
 		}
-		for (int i = 0; i < (int)this.Prerequisites.Length; i++)
+		for (int i = 0; i < this.Prerequisites.Length; i++)
 		{
 			if (!this.Prerequisites[i].Check((SimulationObject)context))
 			{
