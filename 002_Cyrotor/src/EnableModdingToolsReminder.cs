@@ -25,7 +25,7 @@ public class EnableModdingToolsReminder : MonoBehaviour
 
 		// The white texture tinted by this colour gives a 40% opaque black strip.
 		GUI.backgroundColor = this.backgroundColor;
-		Rect position = new Rect(0f, 4f, (float)Screen.width, 22f);
+		Rect position = new Rect(0f, 4f, Screen.width, 22f);
 		GUI.Label(position, "--enablemoddingtools", this.style);
 	}
 }
