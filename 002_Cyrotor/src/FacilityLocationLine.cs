@@ -23,12 +23,12 @@ public class FacilityLocationLine : MonoBehaviour
     Diagnostics.Assert(guiPanelHelper != null, "Unable to access GuiPanelHelper");
     this.SelectButton.OnActivateObject = client;
     this.SelectButton.OnActivateDataObject = (object) pointOfInterest;
-    string str1;
+    string isUniqueFacilityValue;
     // A unique facility has no resource, so resourceDefinition stays unset and the resource
     // tooltip below is skipped. Only "true" exactly counts as unique.
-    if (pointOfInterest.PointOfInterestDefinition.TryGetValue((StaticString) "IsUniqueFacility", out str1))
+    if (pointOfInterest.PointOfInterestDefinition.TryGetValue((StaticString) "IsUniqueFacility", out isUniqueFacilityValue))
     {
-      this.isUnique = str1 == "true";
+      this.isUnique = isUniqueFacilityValue == "true";
     }
     else if (pointOfInterest.PointOfInterestDefinition.TryGetValue((StaticString) "ResourceName", out this.resourceName))
     {
@@ -38,7 +38,7 @@ public class FacilityLocationLine : MonoBehaviour
     }
     Empire empire = Services.GetService<IGameService>().Game.Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.Empire as Empire;
     GuiElement guiElement;
-    if (guiPanelHelper.TryGetGuiElement((StaticString) pointOfInterest.PointOfInterestImprovement.Name, out guiElement))
+    if (guiPanelHelper.TryGetGuiElement(pointOfInterest.PointOfInterestImprovement.Name, out guiElement))
     {
       Texture2D texture;
       if (guiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Large, out texture))
@@ -66,6 +66,6 @@ public class FacilityLocationLine : MonoBehaviour
 
   public void Clear()
   {
-    this.SelectButton.OnActivateDataObject = (object) null;
+    this.SelectButton.OnActivateDataObject = null;
   }
 }
