@@ -31,7 +31,7 @@ public class GuiCursor : DatatableElement
 		/// </summary>
 		public static implicit operator Vector2(GuiCursor.GuiCursorHotSpot hotSpot)
 		{
-			return new Vector2((float)hotSpot.X, (float)hotSpot.Y);
+			return new Vector2(hotSpot.X, hotSpot.Y);
 		}
 	}
 }
