@@ -240,7 +240,7 @@ public class HierarchicalPathfindingAStar
             {    
                 this.worldAbstractions[i] = new WorldAbstraction(this.worldAbstractions[i - 1], clusterSize);
                 // Needs the graph that level 0 created just above.
-                graph.AddLevelToGraph(this.worldAbstractions[i] as WorldAbstraction, (byte)i, movementCapacities);
+                graph.AddLevelToGraph(this.worldAbstractions[i] as WorldAbstraction, i, movementCapacities);
             }
 
             this.initialized = true;
