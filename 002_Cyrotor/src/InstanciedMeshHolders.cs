@@ -339,8 +339,8 @@ public class InstanciedMeshHolders
 		material.SetMatrix(prefix + "_Matrix0", this.matrices[0]);
 		material.SetMatrix(prefix + "_Matrix1", this.matrices[1]);
 		material.SetVector(prefix + "_Offset", new Vector4(this.offset.x, this.offset.y, this.offset.z, 0f));
-		material.SetFloat(prefix + "_BigLineWidthInPixels", (float)this.BigLineWidthInPixels);
-		material.SetFloat(prefix + "_ObjectCount", (float)this.objectInfos.Count);
+		material.SetFloat(prefix + "_BigLineWidthInPixels", this.BigLineWidthInPixels);
+		material.SetFloat(prefix + "_ObjectCount", this.objectInfos.Count);
 	}
 
 	private static string MakeKey(string name, int pixelsPerInstance, Material material)
