@@ -118,25 +118,25 @@ public class ModulePlaylist : IXmlSerializable
 	/// </summary>
 	public static string GetConfigurationUrl(RuntimeModuleConfiguration[] configuration)
 	{
-		List<string> list = new List<string>();
+		List<string> moduleNames = new List<string>();
 		foreach (RuntimeModuleConfiguration runtimeModuleConfiguration in configuration)
 		{
-			list.Add(runtimeModuleConfiguration.ModuleName);
+			moduleNames.Add(runtimeModuleConfiguration.ModuleName);
 		}
-		return string.Join(",", list.ToArray());
+		return string.Join(",", moduleNames.ToArray());
 	}
 
 	public static RuntimeModuleConfiguration[] ParseConfigurationUrl(string url)
 	{
 		// Empty entries are dropped: "A,,B," yields two modules and an empty string yields none.
 		// Spaces are not trimmed, so " B" keeps its space.
-		string[] array = url.Split(ModulePlaylist.Separators, StringSplitOptions.RemoveEmptyEntries);
-		List<RuntimeModuleConfiguration> list = new List<RuntimeModuleConfiguration>();
-		foreach (string item in array)
+		string[] moduleNames = url.Split(ModulePlaylist.Separators, StringSplitOptions.RemoveEmptyEntries);
+		List<RuntimeModuleConfiguration> configurations = new List<RuntimeModuleConfiguration>();
+		foreach (string moduleName in moduleNames)
 		{
-			list.Add(new RuntimeModuleConfiguration(item));
+			configurations.Add(new RuntimeModuleConfiguration(moduleName));
 		}
-		return list.ToArray();
+		return configurations.ToArray();
 	}
 
 	public XmlSchema GetSchema()
@@ -191,19 +191,19 @@ public class ModulePlaylist : IXmlSerializable
 	{
 		IDatabase<RuntimeModule> database = Databases.GetDatabase<RuntimeModule>(true);
 		this.MissingModules.Clear();
-		List<RuntimeModuleConfiguration> list = new List<RuntimeModuleConfiguration>();
+		List<RuntimeModuleConfiguration> validConfigurations = new List<RuntimeModuleConfiguration>();
 		for (int i = 0; i < this.Configuration.Length; i++)
 		{
 			if (database.ContainsKey(this.Configuration[i].ModuleName))
 			{
-				list.Add(this.Configuration[i]);
+				validConfigurations.Add(this.Configuration[i]);
 			}
 			else
 			{
 				this.MissingModules.Add(this.Configuration[i].ModuleName);
 			}
 		}
-		this.Configuration = list.ToArray();
+		this.Configuration = validConfigurations.ToArray();
 	}
 
 	public void WriteXml(XmlWriter writer)
