@@ -113,7 +113,7 @@ public class RaidersTask_Interception : RaidersTask
             // 12 with maximum movement 4 gives 3.
             evaluation.Fitness.Add(1f, "Constant", new object[0]);
             WorldPosition position = this.GetTargetPosition();
-            float squareDistance = (float)(this.worldPositionService.GetDistance(navyGarrison.Garrison.WorldPosition, position));
+            float squareDistance = this.worldPositionService.GetDistance(navyGarrison.Garrison.WorldPosition, position);
             float DistanceInTurn = squareDistance / navyGarrison.Garrison.GetPropertyValue(SimulationProperties.MaximumMovement); 
 
             evaluation.Fitness.Multiply(this.ComputeDistanceFitness(DistanceInTurn, navyGarrison.Role), "Distance", new object[0]);
