@@ -362,7 +362,7 @@ namespace Cyrotor.Unity.AI.Evaluation.Diagnostics
 
 				// Nested group so output rows draw from y = 0. The mouse position is shifted by
 				// the same rowY so hit tests stay in the same space.
-				float evaluationHeight = (float)evaluationData.OutputResults.Count(IsOutputDisplayable) * ElementEvaluationGUILayoutDebugger<TElement, TContext>.RowHeight;
+				float evaluationHeight = evaluationData.OutputResults.Count(IsOutputDisplayable) * ElementEvaluationGUILayoutDebugger<TElement, TContext>.RowHeight;
 				GUI.BeginGroup(new Rect(0f, rowY, ElementEvaluationGUILayoutDebugger<TElement, TContext>.TableWidth, evaluationHeight));
 				var inGroupRelativeMousePosition = relativeMousePosition - new Vector2(0, rowY);
 				OutputResultsOnGUI(evaluationData.OutputResults, i, selectionInProgress, inGroupRelativeMousePosition);
