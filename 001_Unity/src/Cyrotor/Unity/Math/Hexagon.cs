@@ -54,7 +54,7 @@ namespace Cyrotor.Unity.Math
 		public static Vector2 GetGeometryPosition(int row, int column)
 		{
 			Hexagon hexagon = Hexagon.One;
-			Vector2 position = new Vector2((float)column * hexagon.Width + hexagon.Apothem, (float)row * hexagon.Side + hexagon.Radius);
+			Vector2 position = new Vector2(column * hexagon.Width + hexagon.Apothem, row * hexagon.Side + hexagon.Radius);
 			if (row % 2 != 0)
 			{
 				position.x += hexagon.Apothem;
