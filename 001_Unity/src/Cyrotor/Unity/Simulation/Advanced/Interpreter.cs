@@ -279,7 +279,7 @@ namespace Cyrotor.Unity.Simulation.Advanced
 					if (op == "!" || op == "neg")
 					{
 						object operand = stack.Pop();
-						stack.Push(op == "!" ? (object)!Interpreter.ToBool(operand) : (object)(-Interpreter.ToFloat(operand)));
+						stack.Push(op == "!" ? !Interpreter.ToBool(operand) : -Interpreter.ToFloat(operand));
 						continue;
 					}
 
@@ -477,7 +477,7 @@ namespace Cyrotor.Unity.Simulation.Advanced
 					case "Property":
 						return this.EvaluateProperty(simulationObject);
 					case "Count":
-						return simulationObject == null ? 0f : (float)new SimulationPath(this.Argument).CountValidatedObjects(simulationObject);
+						return simulationObject == null ? 0f : new SimulationPath(this.Argument).CountValidatedObjects(simulationObject);
 					case "Path":
 						return simulationObject != null && new SimulationPath(this.Argument).IsSimulationObjectValid(simulationObject);
 					default:
@@ -504,7 +504,7 @@ namespace Cyrotor.Unity.Simulation.Advanced
 				if (separator < 0)
 				{
 					SimulationProperty property = simulationObject.GetProperty(new StaticString(this.Argument));
-					return property == null ? (object)null : property.Value;
+					return property == null ? null : property.Value;
 				}
 
 				StaticString propertyName = new StaticString(this.Argument.Substring(separator + 1).Trim());
@@ -515,7 +515,7 @@ namespace Cyrotor.Unity.Simulation.Advanced
 				}
 
 				SimulationProperty targetProperty = target.GetProperty(propertyName);
-				return targetProperty == null ? (object)null : targetProperty.Value;
+				return targetProperty == null ? null : targetProperty.Value;
 			}
 		}
 	}
