@@ -72,7 +72,7 @@ namespace Cyrotor.Unity.View
 				return;
 			}
 
-			float aspect = (Screen.height > 0) ? ((float)Screen.width / (float)Screen.height) : this.Camera.aspect;
+			float aspect = (Screen.height > 0) ? (Screen.width / (float)Screen.height) : this.Camera.aspect;
 			if (aspect != this.aspectRatio)
 			{
 				this.aspectRatio = aspect;
