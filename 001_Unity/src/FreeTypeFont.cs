@@ -278,7 +278,7 @@ public class FreeTypeFont
     /// </summary>
     public float ConvertToPixel(float fontUnit, uint fontSize)
     {
-        float scale = (float)fontSize / (float)this.EMSize;
+        float scale = fontSize / (float)this.EMSize;
         return fontUnit * scale;
     }
 
