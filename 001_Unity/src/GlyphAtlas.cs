@@ -260,7 +260,7 @@ public class GlyphAtlas
 			float[] inverseAreas = new float[slotCount];
 			for (int i = 0; i < slotCount; i++)
 			{
-				inverseAreas[i] = 1f / (float)(slots[i].Width * slots[i].Height);
+				inverseAreas[i] = 1f / (slots[i].Width * slots[i].Height);
 			}
 			Array.Sort(inverseAreas, slots);
 			binPacker.AddRange(slots);
@@ -282,9 +282,9 @@ public class GlyphAtlas
 		float usedArea = 0f;
 		foreach (GlyphSlot value in glyphSlots.Values)
 		{
-			usedArea += (float)(value.Width * value.Height);
+			usedArea += value.Width * value.Height;
 		}
-		statistics.FillRatio = usedArea / (float)(width * height);
+		statistics.FillRatio = usedArea / (width * height);
 		statistics.GlyphCount = (uint)glyphSlots.Count;
 		return statistics;
 	}
@@ -294,7 +294,7 @@ public class GlyphAtlas
 		float usedArea = 0f;
 		foreach (GlyphSlot value in glyphSlots.Values)
 		{
-			usedArea += (float)(value.Width * value.Height);
+			usedArea += value.Width * value.Height;
 		}
 		float targetFillRatio = 0.95f;
 		float side = Mathf.Sqrt(usedArea / targetFillRatio);
@@ -305,7 +305,7 @@ public class GlyphAtlas
 	{
 		Diagnostics.Assert(slot != null);
 		Rect rect = GlyphPixelCoords(slot);
-		return new Rect(rect.x / (float)width, rect.y / (float)height, rect.width / (float)width, rect.height / (float)height);
+		return new Rect(rect.x / width, rect.y / height, rect.width / width, rect.height / height);
 	}
 
 	private Rect GlyphPixelCoords(GlyphSlot slot)
@@ -319,6 +319,6 @@ public class GlyphAtlas
 	private Rect SlotTexCoords(GlyphSlot slot)
 	{
 		Diagnostics.Assert(slot != null);
-		return new Rect((float)slot.InternalLeft / (float)width, (float)slot.InternalTop / (float)height, (float)slot.InternalWidth / (float)width, (float)slot.InternalHeight / (float)height);
+		return new Rect(slot.InternalLeft / (float)width, slot.InternalTop / (float)height, slot.InternalWidth / (float)width, slot.InternalHeight / (float)height);
 	}
 }
