@@ -50,7 +50,7 @@ public class AIBehaviorTreeNode_Decorator_IsRegionMine : AIBehaviorTreeNode_Deco
 		Diagnostics.Assert(worldAtlasHelper != null);
 		if (this.Inverted)
 		{
-			if (!worldAtlasHelper.IsRegionColonized(aiBehaviorTree.AICommander.Empire, game.World.Regions[(int)regionIndex]))
+			if (!worldAtlasHelper.IsRegionColonized(aiBehaviorTree.AICommander.Empire, game.World.Regions[regionIndex]))
 			{
 				return State.Completed;
 			}
@@ -60,7 +60,7 @@ public class AIBehaviorTreeNode_Decorator_IsRegionMine : AIBehaviorTreeNode_Deco
 		}
 		else
 		{
-			if (worldAtlasHelper.IsRegionColonized(aiBehaviorTree.AICommander.Empire, game.World.Regions[(int)regionIndex]))
+			if (worldAtlasHelper.IsRegionColonized(aiBehaviorTree.AICommander.Empire, game.World.Regions[regionIndex]))
 			{
 				return State.Completed;
 			}
