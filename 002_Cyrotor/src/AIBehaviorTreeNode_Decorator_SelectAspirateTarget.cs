@@ -173,7 +173,7 @@ public class AIBehaviorTreeNode_Decorator_SelectAspirateTarget : AIBehaviorTreeN
 				}
 				// The extra turns must not exceed OpportunityMaximumTurn. For example, 6 and 4
 				// give 2, which fails a limit of 1.5 and passes a limit of 2.
-				if ((float)(detourTurns - mainTargetTurns) > this.OpportunityMaximumTurn * turnFactor)
+				if (detourTurns - mainTargetTurns > this.OpportunityMaximumTurn * turnFactor)
 				{
 					return State.Failed;
 				}
