@@ -148,7 +148,7 @@ public class AIBoosterManager_Luxuries : AIBoosterManager, ISimulationAIEvaluati
 								this.DepartmentOfTheTreasury.TryGetNetResourceValue(this.Empire.SimulationObject, constructionResourceStock.PropertyName, out netValue, false);
 								// Projects stock to the end of the active booster. For example,
 								// stock 10, net 3 and 4 turns left give 10 + 3 * 3 = 19.
-								stockValue += netValue * (float)(remainingTime - 1);
+								stockValue += netValue * (remainingTime - 1);
 								if (stockValue < constructionResourceStock.Stock)
 								{
 									if (missingResources == null)
