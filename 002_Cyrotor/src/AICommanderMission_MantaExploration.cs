@@ -89,7 +89,7 @@ public class AICommanderMission_MantaExploration : AICommanderMission
         List<object> missionParameters = new List<object>();
         //fill parameters
         //Parameter 1  start
-        missionParameters.Add((mantaZone as MantaZone));
+        missionParameters.Add(mantaZone);
 
         if (this.TryCreateArmyMission("MantaExploration", missionParameters))
         {
