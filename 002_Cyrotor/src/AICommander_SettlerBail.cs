@@ -23,7 +23,7 @@ public class AICommander_SettlerBail : AICommander
 	{
 		base.Initialize();
 		this.aiDataRepository = AIScheduler.Services.GetService<IAIDataRepositoryAIHelper>();
-		this.worldPositionningService = ((IGameService)Services.GetService<IGameService> ()).Game.Services.GetService<IWorldPositionningService> ();
+		this.worldPositionningService = Services.GetService<IGameService>().Game.Services.GetService<IWorldPositionningService> ();
 	}
 	
 	public override bool IsMissionFinished(bool forceStop)
