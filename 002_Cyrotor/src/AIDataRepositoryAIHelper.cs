@@ -243,7 +243,7 @@ public class AIDataRepositoryAIHelper : AIHelper, IAIDataRepositoryAIHelper
     {
         // Throws InvalidCastException if the service does not also implement
         // IRepositoryService<IGameEntity>.
-        IRepositoryService<IGameEntity> gameEntityRepository = (IRepositoryService<IGameEntity>)this.gameEntityRepositoryService;
+        IRepositoryService<IGameEntity> gameEntityRepository = this.gameEntityRepositoryService;
         foreach (IGameEntity gameEntity in gameEntityRepository)
         {
             // Skipping existing entries keeps their state when this runs again after a new
