@@ -195,7 +195,7 @@ public class AIData_Camp : AIData_GameEntity, ICommanderMissionProvider
             float population = this.Camp.City.GetPropertyValue(SimulationProperties.Population);
             // No saved founding turn, so it is estimated at five turns per population point and
             // clamped at 0. For example, turn 20 with population 3 gives ceil(20 - 15) = 5.
-            this.FundationTurn = Mathf.Max(0, Mathf.CeilToInt((float)endTurnService.Turn - 5f * population));
+            this.FundationTurn = Mathf.Max(0, Mathf.CeilToInt(endTurnService.Turn - 5f * population));
         }
         else
         {
@@ -280,7 +280,7 @@ public class AIData_Camp : AIData_GameEntity, ICommanderMissionProvider
         DepartmentOfTheInterior departmentOfTheInterior = this.Camp.City.Empire.GetAgency<DepartmentOfTheInterior>();
         // The required population grows with empire size. With 4 cities the camp needs population
         // 7 or more.
-        float populationLimit = (float)this.populationFlatForPopulationMaturity + (float)departmentOfTheInterior.Cities.Count;
+        float populationLimit = this.populationFlatForPopulationMaturity + (float)departmentOfTheInterior.Cities.Count;
         float population = this.Camp.City.GetPropertyValue(SimulationProperties.Population);
         res = population >= populationLimit;
         if (res)
@@ -370,7 +370,7 @@ public class AIData_Camp : AIData_GameEntity, ICommanderMissionProvider
 
         // The earlier checks guarantee cityCount is at least cityCountLimit, so this divides by
         // zero only if that limit is 0 or less.
-        bool result = cityResource > empireNetCityDust / (float)cityCount;
+        bool result = cityResource > empireNetCityDust / cityCount;
         this.MaturityDebugger.Add(string.Format("{0}: {1}, cityResourceNet({2}) > empireResourceNet({3}) / cityCount({4})\n", new object[] { empireResourceProperty, result, cityResource, empireNetCityDust, cityCount }));
         
         return result;
