@@ -205,7 +205,7 @@ public class AIData_City : AIData_GameEntity, ICommanderMissionProvider
             float population = this.City.GetPropertyValue(SimulationProperties.Population);
             // Estimated founding turn: five turns per population point, clamped at 0. For example,
             // turn 20 with population 3 gives 5.
-            this.FundationTurn = Mathf.Max(0, Mathf.CeilToInt((float)endTurnService.Turn - 5f * population));
+            this.FundationTurn = Mathf.Max(0, Mathf.CeilToInt(endTurnService.Turn - 5f * population));
         }
         else
         {
@@ -293,7 +293,7 @@ public class AIData_City : AIData_GameEntity, ICommanderMissionProvider
 
         DepartmentOfTheInterior departmentOfTheInterior = this.City.Empire.GetAgency<DepartmentOfTheInterior>();
         // The threshold grows with empire size: with 4 cities the city needs population 7 or more.
-        float populationLimit = (float)this.populationFlatForPopulationMaturity + (float)departmentOfTheInterior.Cities.Count;
+        float populationLimit = this.populationFlatForPopulationMaturity + (float)departmentOfTheInterior.Cities.Count;
         float population = this.City.GetPropertyValue(SimulationProperties.Population);
         res = population >= populationLimit;
         if (res)
@@ -378,7 +378,7 @@ public class AIData_City : AIData_GameEntity, ICommanderMissionProvider
             return false;
         }
 
-        bool result = cityResource > empireNetCityDust / (float)cityCount;
+        bool result = cityResource > empireNetCityDust / cityCount;
         this.MaturityDebugger.Add(string.Format("{0}: {1}, cityResourceNet({2}) > empireResourceNet({3}) / cityCount({4})\n", new object[] { empireResourceProperty, result, cityResource, empireNetCityDust, cityCount }));
         
         return result;
