@@ -40,10 +40,10 @@ public class AIData_TradableUnit : AIData_Tradable
 			{
 				// Created lazily on the first tick, then refreshed every tick.
 				this.HeroData = new HeroData();
-				this.HeroData.Initialize(this.unit as Unit);
+				this.HeroData.Initialize(this.unit);
 			}
 
-			this.HeroData.Update(this.unit as Unit);
+			this.HeroData.Update(this.unit);
 		}
 	}
 }
