@@ -56,7 +56,7 @@ public class AIEmpireData
 			return 0f;
 		}
 
-		return stock / (float)(this.MilitaryStandardUnitCount + 1);
+		return stock / (this.MilitaryStandardUnitCount + 1);
 	}
 
 	public void Initialize()
