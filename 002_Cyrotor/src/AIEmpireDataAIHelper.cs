@@ -106,13 +106,13 @@ public class AIEmpireDataAIHelper : AIHelper, IAIEmpireDataAIHelper, IService
 		GUILayout.BeginHorizontal(new GUILayoutOption[0]);
 		GUILayout.Label("Stat name", new GUILayoutOption[]
 		{
-			GUILayout.Width((float)this.statNameWidth)
+			GUILayout.Width(this.statNameWidth)
 		});
 		for (int i = 0; i < this.empireInfos.Length; i++)
 		{
 			GUILayout.Label("Emp." + i, new GUILayoutOption[]
 			{
-				GUILayout.Width((float)this.statValueWidth)
+				GUILayout.Width(this.statValueWidth)
 			});
 		}
 		GUILayout.EndHorizontal();
@@ -128,13 +128,13 @@ public class AIEmpireDataAIHelper : AIHelper, IAIEmpireDataAIHelper, IService
 		GUILayout.BeginHorizontal(new GUILayoutOption[0]);
 		GUILayout.Label(statName, new GUILayoutOption[]
 		{
-			GUILayout.Width((float)this.statNameWidth)
+			GUILayout.Width(this.statNameWidth)
 		});
 		for (int i = 0; i < values.Length; i++)
 		{
 			GUILayout.Label(values[i].ToString("F"), new GUILayoutOption[]
 			{
-				GUILayout.Width((float)this.statValueWidth)
+				GUILayout.Width(this.statValueWidth)
 			});
 		}
 		GUILayout.EndHorizontal();
@@ -166,7 +166,7 @@ public class AIEmpireDataAIHelper : AIHelper, IAIEmpireDataAIHelper, IService
 			// Only unit auction instructions count as units lost to the bailiff.
 			if (baliffReport.AuctionInstructions[i].Priority == AuctionInstruction.AuctionType.Unit)
 			{
-				this.RegisterStat(baliffReport.Empire.Index, "UnitDestroyedByBailiff", (float)baliffReport.AuctionInstructions[i].Quantity);
+				this.RegisterStat(baliffReport.Empire.Index, "UnitDestroyedByBailiff", baliffReport.AuctionInstructions[i].Quantity);
 			}
 		}
 	}
