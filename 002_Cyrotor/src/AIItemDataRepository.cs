@@ -22,12 +22,12 @@ public class AIItemDataRepository : AIHelper, IAIItemDataRepository, IService, I
 
 	System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
 	{
-		return (System.Collections.IEnumerator)itemDataRepository.Values.GetEnumerator();
+		return itemDataRepository.Values.GetEnumerator();
 	}
 
 	public IEnumerator<AIItemData> GetEnumerator()
 	{
-		return (System.Collections.Generic.IEnumerator<AIItemData>)itemDataRepository.Values.GetEnumerator();
+		return itemDataRepository.Values.GetEnumerator();
 	}
 
 	public override System.Collections.IEnumerator Initialize(Cyrotor.Unity.Framework.IServiceContainer serviceContainer, Game game)
