@@ -250,7 +250,7 @@ public class AILayer_AmasCity : AILayer, IXmlSerializable
 
 				// Example: intensity 0.4 and a share of 3.5/7 = 0.5 give 0.9. The result is
 				// clamped to 0..1.
-				float populationBoost = totalPopulation > 0 ? (float)this.idealPopulationRepartition[i] / (float)totalPopulation : 0;
+				float populationBoost = totalPopulation > 0 ? this.idealPopulationRepartition[i] / (float)totalPopulation : 0;
 				this.productionWeight[i] = Mathf.Clamp01(agent.CriticityMax.Intensity + populationBoost);
 			}
 		}
