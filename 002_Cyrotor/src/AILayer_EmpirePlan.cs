@@ -74,7 +74,7 @@ public class AILayer_EmpirePlan : AILayer
 
 		float net;
 		base.AIEntity.Empire.GetAgency<DepartmentOfTheTreasury>().TryGetNetResourceValue(base.AIEntity.Empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpirePoint, out net, false);
-		return credit + (float)this.departmentOfPlanificationAndDevelopment.EmpirePlanChoiceRemainingTurn * Math.Max(0f, net) * ratio;
+		return credit + this.departmentOfPlanificationAndDevelopment.EmpirePlanChoiceRemainingTurn * Math.Max(0f, net) * ratio;
 	}
 
 	/// <summary>
