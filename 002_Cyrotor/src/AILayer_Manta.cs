@@ -313,7 +313,7 @@ public class AILayer_Manta : AILayerCommanderController
 		this.GatherMantaArmies();
 		float wantedMantaCount = this.ComputeWantedMantaNumber();
 		// Messages are refreshed or posted only while there are fewer manta armies than wanted.
-		if ((float)this.mantaArmies.Count < wantedMantaCount)
+		if (this.mantaArmies.Count < wantedMantaCount)
 		{
 			UnitDesign bestMantaUnitDesign = this.GetBestMantaUnitDesign();
 			if (bestMantaUnitDesign != null)
