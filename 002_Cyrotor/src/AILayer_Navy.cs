@@ -267,9 +267,9 @@ public class AILayer_Navy : AILayer_BaseNavy
 			}
 			this.CountNavalPowers(regionData);
 			regionData.RegionScore = new HeuristicValue(0f);
-			regionData.RegionScore.Add((float)regionData.RegionFortress.Count, "Fortresses");
-			regionData.RegionScore.Add((float)regionData.NumberOfMyCityOnTheBorder, "My cities on the shores");
-			regionData.RegionScore.Add((float)regionData.NumberOfEnemyCityOnTheBorder * 0.5f, "Other cities on the shores");
+			regionData.RegionScore.Add(regionData.RegionFortress.Count, "Fortresses");
+			regionData.RegionScore.Add(regionData.NumberOfMyCityOnTheBorder, "My cities on the shores");
+			regionData.RegionScore.Add(regionData.NumberOfEnemyCityOnTheBorder * 0.5f, "Other cities on the shores");
 			if (regionData.EnemyNavalPower > regionData.MyNavalPower)
 			{
 				regionData.RegionScore.Subtract(1f, "The others are stronger at sea here");
