@@ -197,7 +197,7 @@ public class AILayer_NavyQuestManager : AILayer
             {
                 continue;
             }
-            this.CreateQuestArmy(this.departmentOfDefense.Armies[i], (QuestArmyObjective)null);
+            this.CreateQuestArmy(this.departmentOfDefense.Armies[i], null);
         }
     }
 
