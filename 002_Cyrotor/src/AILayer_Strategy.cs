@@ -155,7 +155,7 @@ public class AILayer_Strategy : AILayer, IXmlSerializable
         {
             return false;
         }
-        float besiegedCityRatio = this.strategicInfo.BesiegedCityCount / (float)departmentOfTheInterior.Cities.Count;
+        float besiegedCityRatio = this.strategicInfo.BesiegedCityCount / departmentOfTheInterior.Cities.Count;
         if (besiegedCityRatio > limitToThreat)
         {
             return true;
@@ -193,8 +193,8 @@ public class AILayer_Strategy : AILayer, IXmlSerializable
             return true;
         }
         float population = this.AIEntity.Empire.GetPropertyValue(SimulationProperties.Population);
-        float populationPerCityMinusCityCount = population / (float)departmentOfTheInterior.Cities.Count - (float)departmentOfTheInterior.Cities.Count;
-        if ((float)this.strategicInfo.MatureCityCount / (float)departmentOfTheInterior.Cities.Count >= limitOfMatureCity || populationPerCityMinusCityCount > limitPopulationToExpand)
+        float populationPerCityMinusCityCount = population / departmentOfTheInterior.Cities.Count - departmentOfTheInterior.Cities.Count;
+        if (this.strategicInfo.MatureCityCount / (float)departmentOfTheInterior.Cities.Count >= limitOfMatureCity || populationPerCityMinusCityCount > limitPopulationToExpand)
         {
             return true;
         }
@@ -379,7 +379,7 @@ public class AILayer_Strategy : AILayer, IXmlSerializable
         {
             return;
         }
-        int remainingForgeSlots = Mathf.CeilToInt(currentStrategicPlan.CitySpecializations.MaximalSpecializationPercentage * (float)departmentOfTheInterior.Cities.Count);
+        int remainingForgeSlots = Mathf.CeilToInt(currentStrategicPlan.CitySpecializations.MaximalSpecializationPercentage * departmentOfTheInterior.Cities.Count);
         if (remainingForgeSlots == 0)
         {
             return;
@@ -430,7 +430,7 @@ public class AILayer_Strategy : AILayer, IXmlSerializable
         {
             return;
         }
-        int specializationBudget = Mathf.CeilToInt(currentPlanDefinition.CitySpecializations.MaximalSpecializationPercentage * (float)departmentOfTheInterior.Cities.Count);
+        int specializationBudget = Mathf.CeilToInt(currentPlanDefinition.CitySpecializations.MaximalSpecializationPercentage * departmentOfTheInterior.Cities.Count);
         if (specializationBudget == 0)
         {
             return;
@@ -453,7 +453,7 @@ public class AILayer_Strategy : AILayer, IXmlSerializable
         specializationBudget = Mathf.Min(specializationBudget, list.Count);
         for (int j = 0; j < currentPlanDefinition.CitySpecializations.CitySpecializations.Length; j++)
         {
-            int specializationCount = Mathf.CeilToInt((float)specializationBudget * currentPlanDefinition.CitySpecializations.CitySpecializations[j].MaximalSpecializationPercentage);
+            int specializationCount = Mathf.CeilToInt(specializationBudget * currentPlanDefinition.CitySpecializations.CitySpecializations[j].MaximalSpecializationPercentage);
             specializationCount = Mathf.Clamp(specializationCount, 0, specializationBudget);
             specializationBudget -= specializationCount;
             // Re-sorted for each specialization by its own property, highest first. Assigned
