@@ -197,7 +197,7 @@ public class AILayer_UnitProduction : AILayer, IXmlSerializable
 			// Example: 5 villages, 1 destroyed, MaxArmyPerVillage 0.5, 1 existing army gives maxArmyCount =
 			// 2 and missingArmyCount = 1, so one more army is planned, still capped by maxArmySpawnedPerTurn.
 			int count = this.barbarianCouncil.Villages.Count - this.barbarianCouncil.NumberOfDestroyedVillages();
-			int maxArmyCount = (int)((float)count * deploymentStep.MaxArmyPerVillage);
+			int maxArmyCount = (int)(count * deploymentStep.MaxArmyPerVillage);
 			int armyCount = this.departmentOfDefense.Armies.Count;
 			int missingArmyCount = maxArmyCount - armyCount;
 			// missingArmyCount goes negative when armies already exceed the cap; it is floored at zero so the
