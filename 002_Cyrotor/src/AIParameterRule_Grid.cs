@@ -122,7 +122,7 @@ public class AIParameterGridRule_Altitude : AIParameterGridRule
                     continue;
                 }
 
-                float value = (float)((int)map.GetValue(position)) / localAltitudeMax * this.InitialValue;
+                float value = (int)map.GetValue(position) / localAltitudeMax * this.InitialValue;
 
                 this.ValuesByContenders[group].SetValue(row, column, value);
             }
