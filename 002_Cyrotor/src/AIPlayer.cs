@@ -453,7 +453,7 @@ public class AIPlayer : IXmlSerializable
                 {
                     // The &= evaluates every prerequisite even after one fails. The effect applies
                     // only when all of them pass. Null or empty prerequisites always pass.
-                    checkPrerequisites &= effect.Prerequisites[j].Check(((SimulationObjectWrapper)empire).SimulationObject);
+                    checkPrerequisites &= effect.Prerequisites[j].Check(empire.SimulationObject);
                 }
             }
 
