@@ -126,7 +126,7 @@ public class AIUnitDesignRepository : AIHelper, IAIUnitDesignDataRepository, ISe
                         UnitDesign unitDesign;
                         if (departmentOfDefense.UnitDesignDatabase.TryGetValue(aiunitDesignData.UnitDesignModel, out unitDesign, true))
                         {
-                            aiunitDesignData.EmpireCostRatio = DepartmentOfTheTreasury.GetProductionCostWithBonus((SimulationObject)empire, (ConstructibleElement)unitDesign, DepartmentOfTheTreasury.Resources.Production);
+                            aiunitDesignData.EmpireCostRatio = DepartmentOfTheTreasury.GetProductionCostWithBonus((SimulationObject)empire, unitDesign, DepartmentOfTheTreasury.Resources.Production);
                             if (aiunitDesignData.EmpireCostRatio > maxProductionCost)
                             {
                                 maxProductionCost = aiunitDesignData.EmpireCostRatio;
@@ -142,11 +142,11 @@ public class AIUnitDesignRepository : AIHelper, IAIUnitDesignDataRepository, ISe
                         if (overallUnitCount > 0)
                         {
                             // Turns raw counts into shares, e.g. 3 of 12 units gives 0.25.
-                            aiunitDesignData.EmpireWideRatio /= (float)overallUnitCount;
+                            aiunitDesignData.EmpireWideRatio /= overallUnitCount;
                             // EmpireBodyRatio is divided here but never reset or incremented in
                             // this class, so it carries whatever value it held before.
                             aiunitDesignData.EmpireBodyCount = aiunitDesignData.EmpireBodyCount;
-                            aiunitDesignData.EmpireBodyRatio /= (float)overallUnitCount;
+                            aiunitDesignData.EmpireBodyRatio /= overallUnitCount;
                         }
                         else
                         {
@@ -165,7 +165,7 @@ public class AIUnitDesignRepository : AIHelper, IAIUnitDesignDataRepository, ISe
                         }
                         // Replicant-affinity empires get a flat -0.7 on minor-faction bodies.
                         float minorFactionBodyModifier = 0f;
-                        if (((SimulationObjectWrapper)empire).SimulationObject.Tags.Contains("AffinityReplicants") && Array.Exists<SimulationDescriptor>(unitDesign.UnitBodyDefinition.Descriptors, (SimulationDescriptor match) => match.Name == "UnitFactionTypeMinorFaction"))
+                        if (empire.SimulationObject.Tags.Contains("AffinityReplicants") && Array.Exists<SimulationDescriptor>(unitDesign.UnitBodyDefinition.Descriptors, (SimulationDescriptor match) => match.Name == "UnitFactionTypeMinorFaction"))
                         {
                             minorFactionBodyModifier = -0.7f;
                         }
