@@ -47,7 +47,7 @@ public class AbstractCliffAndRidgePatchRenderer : DefaultBatchedPrimitivePatchRe
 
         // The seed depends only on the patch's row and column, so the same cliff variants are
         // chosen every time the patch regenerates.
-        seed = 23 * parent.ColumnIndex + 17 * (int)parent.RowIndex;
+        seed = 23 * parent.ColumnIndex + 17 * parent.RowIndex;
         // Only cliff primitives are set for combined meshes. Ridges and 2D cliffs are not.
         combinedMeshPrimitiveLayerMask = PrimitiveLayerMask.Cliff;
     }
@@ -315,7 +315,7 @@ public class AbstractCliffAndRidgePatchRenderer : DefaultBatchedPrimitivePatchRe
             Vector3 localforward = Vector3.zero;
             localforward.x = 1.0f;
 
-            GameObject cliffInstance = (GameObject)UnityEngine.Object.Instantiate(cliffPrefab);
+            GameObject cliffInstance = UnityEngine.Object.Instantiate(cliffPrefab);
             cliffInstance.transform.parent = WorldPatch.RootedTransform;
             cliffInstance.transform.position = Vector3.zero;
             cliffInstance.transform.localPosition = offsetPositionCliff;
@@ -414,7 +414,7 @@ public class AbstractCliffAndRidgePatchRenderer : DefaultBatchedPrimitivePatchRe
                 return;
             }
 
-            GameObject ridgeInstance = (GameObject)UnityEngine.Object.Instantiate(ridgePrefab);
+            GameObject ridgeInstance = UnityEngine.Object.Instantiate(ridgePrefab);
             ridgeInstance.transform.parent = WorldPatch.RootedTransform;
             ridgeInstance.transform.position = Vector3.zero;
             ridgeInstance.transform.localPosition = ridgePosition;
