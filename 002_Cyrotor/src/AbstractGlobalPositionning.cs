@@ -47,11 +47,11 @@ public class AbstractGlobalPositionning : WorldViewTechniqueAncillary
         Vector3 position = new Vector3();
         // Columns are a full hex width apart, plus half a width so column 0 is centred inside the
         // map edge. With Radius 1, column 2 gives x ≈ 2·1.732 + 0.866 = 4.33.
-        position.x = (float)col * (hexRadius * 2.0f) + hexRadius;
+        position.x = col * (hexRadius * 2.0f) + hexRadius;
         position.y = 0.0f;
         // Rows are 1.5 radii apart, the vertical pitch of interlocking pointy-top hexes. Row 0 is
         // placed one radius in.
-        position.z = (float)row * (1.5f * Cyrotor.Unity.Math.Hexagon.One.Radius) + Cyrotor.Unity.Math.Hexagon.One.Radius;
+        position.z = row * (1.5f * Cyrotor.Unity.Math.Hexagon.One.Radius) + Cyrotor.Unity.Math.Hexagon.One.Radius;
 
         // Odd rows shift right by half a hex, the offset layout that makes rows interlock. C# %
         // keeps the sign, so -1 % 2 is -1, and a negative odd row is shifted too.
@@ -113,13 +113,13 @@ public class AbstractGlobalPositionning : WorldViewTechniqueAncillary
         Vector2 normalizedPosition = Vector2.Lerp(new Vector2(product), sideOffset, sum);
         Vector2 tilePosition = cellPosition + normalizedPosition;
 
-        int y = (int)System.Math.Floor((double)tilePosition.Y);
+        int y = (int)System.Math.Floor(tilePosition.Y);
         // Undoes the skew: each two rows moved the skewed x back by one, so y/2 is added back
         // before wrapping by the map width.
         int rowShift = y / 2;
         // % can still give a negative column here. FromRelativeToConstrainedWorldPosition then
         // maps the result to a valid position.
-        int x = ((int)System.Math.Floor((double)tilePosition.X) + rowShift) % this.worldController.WorldMapWidth;
+        int x = ((int)System.Math.Floor(tilePosition.X) + rowShift) % this.worldController.WorldMapWidth;
         return FromRelativeToConstrainedWorldPosition(new WorldPosition(y, x));
     }
     #endregion
@@ -223,6 +223,6 @@ public class AbstractGlobalPositionning : WorldViewTechniqueAncillary
         Vector2 normalized = planarPosition / size;
         normalized -= Vector2.Floor(normalized);
         // Wraps x and z into the world rectangle and keeps y unchanged.
-        return new UnityEngine.Vector3((float)normalized.X * size.X, position.y, (float)normalized.Y * size.Y);
+        return new UnityEngine.Vector3(normalized.X * size.X, position.y, normalized.Y * size.Y);
     }
 }
