@@ -159,7 +159,7 @@ public class AlterationController : Cyrotor.Unity.Framework.Behaviour
 	{
 		if (alterationAlredyLoaded == false)
 		{
-			Alteration[] AList = this.GetComponents<Alteration>() as Alteration[];
+			Alteration[] AList = this.GetComponents<Alteration>();
 
 			if (AList.Length > 0)
 			{
