@@ -114,8 +114,8 @@ public class Alteration_FootStep : Alteration
 
                 for (int i = 0; i < this.EmiterCount; i++)
                 {
-                    this.instantiatedFxPrefabs[i] = GameObject.Instantiate(this.FxPrefab) as GameObject;
-                    this.particuleSystems[i] = this.instantiatedFxPrefabs[i].GetComponentInChildren<ParticleSystem>() as ParticleSystem;
+                    this.instantiatedFxPrefabs[i] = GameObject.Instantiate(this.FxPrefab);
+                    this.particuleSystems[i] = this.instantiatedFxPrefabs[i].GetComponentInChildren<ParticleSystem>();
                     if (this.fxManagerParent != null)
                     {
                         this.instantiatedFxPrefabs[i].transform.parent = fxManagerParent.transform;
