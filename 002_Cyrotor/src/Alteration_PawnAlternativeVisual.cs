@@ -208,7 +208,7 @@ public class Alteration_PawnAlternativeVisual : Alteration
         // Animation events from the emitter fire only while the default look is shown.
         if (this.BattlePawn.GetComponent<MecanimEventEmitter>() != null)
         {
-            (this.BattlePawn.GetComponent<MecanimEventEmitter>() as MonoBehaviour).enabled = this.BattlePawn.IsDisplayed;
+            this.BattlePawn.GetComponent<MecanimEventEmitter>().enabled = this.BattlePawn.IsDisplayed;
         }
     }
 
