@@ -224,7 +224,7 @@ public class Alteration_WeaponTrail : Alteration
 						colors[i << 1] = color;
 						colors[(i << 1) + 1] = color;
 
-						float texCoordV = (float)i / (float)this.samples.Count;
+						float texCoordV = i / (float)this.samples.Count;
 						uvs[i << 1] = new Vector2(texCoordV, 0);
 						uvs[(i << 1) + 1] = new Vector2(texCoordV, 1);
 
