@@ -142,7 +142,7 @@ public class ArmyAction : ConstructibleElement
 			IGameService gameService = Services.GetService<IGameService>();
 			if (gameService != null && gameService.Game != null && gameService.Game is Game)
 			{
-				ITutorialService tutorialService = ((Cyrotor.Unity.Framework.IServiceProvider)gameService.Game.Services).GetService<ITutorialService>();
+				ITutorialService tutorialService = gameService.Game.Services.GetService<ITutorialService>();
 				bool isUnlocked = false;
 				if (tutorialService != null && tutorialService.TryGetValue<bool>(GetType().ToString(), out isUnlocked) && !isUnlocked)
 				{
@@ -173,7 +173,7 @@ public class ArmyAction : ConstructibleElement
 			IGameService gameService = Services.GetService<IGameService>();
 			if (gameService != null && gameService.Game != null && gameService.Game is Game)
 			{
-				ITutorialService tutorialService = ((Cyrotor.Unity.Framework.IServiceProvider)gameService.Game.Services).GetService<ITutorialService>();
+				ITutorialService tutorialService = gameService.Game.Services.GetService<ITutorialService>();
 				bool isUnlocked = false;
 				if (tutorialService != null && tutorialService.TryGetValue<bool>(GetType().ToString(), out isUnlocked) && !isUnlocked)
 				{
