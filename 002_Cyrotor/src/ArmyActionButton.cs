@@ -155,7 +155,7 @@ public class ArmyActionButton : MonoBehaviour
 			}
 			return;
 		}
-		PlayerController playerController = (this.playerControllerRepositoryService != null) ? (this.playerControllerRepositoryService.ActivePlayerController as PlayerController) : null;
+		PlayerController playerController = (this.playerControllerRepositoryService != null) ? this.playerControllerRepositoryService.ActivePlayerController : null;
 		if (playerController == null)
 		{
 			return;
@@ -169,7 +169,7 @@ public class ArmyActionButton : MonoBehaviour
 
 	private IEnumerable<Unit> GetSelectedUnits()
 	{
-		return (this.unitListPanel != null) ? (IEnumerable<Unit>)this.unitListPanel.SelectUnits : new Unit[0];
+		return (this.unitListPanel != null) ? this.unitListPanel.SelectUnits : new Unit[0];
 	}
 
 	/// <summary>
