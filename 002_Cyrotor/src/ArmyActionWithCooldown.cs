@@ -50,7 +50,7 @@ public class ArmyActionWithCooldown : ArmyAction
 		{
 			return 0f;
 		}
-		return Math.Max(0f, (float)cooldown.TurnWhenStarted + cooldown.Duration - (float)game.Turn);
+		return Math.Max(0f, cooldown.TurnWhenStarted + cooldown.Duration - game.Turn);
 	}
 
 	protected bool CheckCooldownPrerequisites(Army army)
