@@ -31,7 +31,7 @@ public class ArmyAction_Colonization : ArmyAction
 			return false;
 		}
 		// Any parameter at all makes the action unavailable, because colonizing takes none.
-		if (parameters != null && (int)parameters.Length > 0)
+		if (parameters != null && parameters.Length > 0)
 		{
 			failureFlags.Add(ArmyAction.NoCanDoWhileHidden);
 			return false;
@@ -41,7 +41,7 @@ public class ArmyAction_Colonization : ArmyAction
 		if (army.Empire.SimulationObject.Tags.Contains("AffinityCultists"))
 		{
 			DepartmentOfTheInterior agency = army.Empire.GetAgency<DepartmentOfTheInterior>();
-			if (agency != null && (int)agency.Cities.Count > 0)
+			if (agency != null && agency.Cities.Count > 0)
 			{
 				failureFlags.Add(ArmyAction_Colonization.NoCanDoWhileCultist);
 				return false;
