@@ -88,7 +88,7 @@ public class ArmyContentPanel : UnitListPanel
                 else
                 {
                     this.Title.Text = string.Format(AgeLocalizer.Instance.LocalizeStringPluralizable("%ArmyUnitsFormat", currentUnitSlot), currentUnitSlot, maximumUnitSlot);
-                    AgeTooltip ageTooltip = ((AgePrimitive)this.Title).AgeTransform.AgeTooltip;
+                    AgeTooltip ageTooltip = this.Title.AgeTransform.AgeTooltip;
                     if (ageTooltip != null)
                     {
                         // Over capacity turns the title red and sets the capacity tooltip, for
@@ -97,12 +97,12 @@ public class ArmyContentPanel : UnitListPanel
                         if (currentUnitSlot > maximumUnitSlot)
                         {
                             ageTooltip.Content = "%ArmyCapacityExceededDescription";
-                            ((AgePrimitive)this.Title).TintColor = Color.red;
+                            this.Title.TintColor = Color.red;
                         }
                         else
                         {
                             ageTooltip.Content = string.Empty;
-                            ((AgePrimitive)this.Title).TintColor = Color.white;
+                            this.Title.TintColor = Color.white;
                         }
                     }
                 }
@@ -110,7 +110,7 @@ public class ArmyContentPanel : UnitListPanel
                 this.ArmyName.Text = this.Army.GetLocalizedName(playerControllerRepositoryService.ActivePlayerController.Empire as Empire);
                 this.ArmyHealth.Text = GuiFormater.FormatGui(this.Army.GetPropertyValue(SimulationProperties.Health), false, true, false, 1);
                 IDownloadableContentService service2 = Services.GetService<IDownloadableContentService>();
-                AgeTransform parent = ((AgePrimitive)this.ArmyVision).AgeTransform.GetParent();
+                AgeTransform parent = this.ArmyVision.AgeTransform.GetParent();
                 string content = string.Empty;
                 // The vision text must be set before the tooltip is built, because it is
                 // substituted into $VisionRangeValue further down.
@@ -130,7 +130,7 @@ public class ArmyContentPanel : UnitListPanel
                 {
                     parent.AgeTooltip.Content = content;
                 }
-                parent = ((AgePrimitive)this.ArmyDamage).AgeTransform.GetParent();
+                parent = this.ArmyDamage.AgeTransform.GetParent();
                 // The siege stat is hidden while the tutorial is active.
                 if (!TutorialManager.IsActivated)
                 {
@@ -168,7 +168,7 @@ public class ArmyContentPanel : UnitListPanel
                     movementText = "\\7902\\";
                 }
                 this.ArmyMove.Text = movementText + "/" + maximumMovementText;
-                parent = ((AgePrimitive)this.ArmyMove).AgeTransform.GetParent();
+                parent = this.ArmyMove.AgeTransform.GetParent();
                 if (this.Army.IsNaval)
                 {
                     content = "%FleetMoveStatDescription";
