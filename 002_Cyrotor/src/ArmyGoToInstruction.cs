@@ -131,9 +131,9 @@ public class ArmyGoToInstruction : IXmlSerializable
 		{
 			for (int index = 0; index < this.WorldPath.ControlPoints.Length; index++)
 			{
-				if ((int)this.WorldPath.ControlPoints[index] > this.pathIndex)
+				if (this.WorldPath.ControlPoints[index] > this.pathIndex)
 				{
-					end = Math.Min(end, (int)this.WorldPath.ControlPoints[index]);
+					end = Math.Min(end, this.WorldPath.ControlPoints[index]);
 					break;
 				}
 			}
@@ -148,7 +148,7 @@ public class ArmyGoToInstruction : IXmlSerializable
 			From = positions[this.pathIndex],
 			To = positions[end],
 			IntermediatesPositions = intermediates.ToArray(),
-			EstimatedTimeOfArrival = time + (double)(end - this.pathIndex) * ArmyGoToInstruction.SecondsPerTile
+			EstimatedTimeOfArrival = time + (end - this.pathIndex) * ArmyGoToInstruction.SecondsPerTile
 		};
 		this.OnStartMoving();
 		return true;
