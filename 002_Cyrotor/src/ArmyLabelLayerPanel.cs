@@ -92,7 +92,7 @@ public class ArmyLabelLayerPanel : LabelLayerPanel<ArmyLabelLayer>
 		Vector3 anchorScreenPosition = this.cameraController.Camera.WorldToScreenPoint(anchorPosition);
 		// Screen Y is flipped from Unity's bottom-up coordinates, and the label is centred
 		// horizontally above the anchor.
-		Vector2 labelPosition = new Vector3(anchorScreenPosition.x - armyLabel.Width * 0.5f, (float)Screen.height - anchorScreenPosition.y - armyLabel.Height);
+		Vector2 labelPosition = new Vector3(anchorScreenPosition.x - armyLabel.Width * 0.5f, Screen.height - anchorScreenPosition.y - armyLabel.Height);
 		if (this.WorldPositionningService != null)
 		{
 			Region region = this.WorldPositionningService.GetRegion(worldArmy.WorldPosition);
