@@ -24,7 +24,7 @@ public class AttackResultPanel : GuiPanel
 
 	private WorldBattleUnit defender;
 
-	private InterpreterContext interpreterContext = new InterpreterContext((Cyrotor.Unity.Simulation.SimulationObject)null);
+	private InterpreterContext interpreterContext = new InterpreterContext(null);
 
 	private IPlayerControllerRepositoryService playerControllerRepositoryService;
 
