@@ -99,7 +99,7 @@ public abstract class BaseNavyArmy : ArmyWithTask, INavyGarrison, IXmlSerializab
 			this.ArmySize = BaseNavyArmy.ArmyState.Empty;
 			return;
 		}
-		float ratio = (float)this.Garrison.CurrentUnitSlot / (float)this.Garrison.MaximumUnitSlot;
+		float ratio = this.Garrison.CurrentUnitSlot / (float)this.Garrison.MaximumUnitSlot;
 		if (ratio >= this.UnitRatioLimit.UnitRatioForFull)
 		{
 			this.ArmySize = BaseNavyArmy.ArmyState.Full;
