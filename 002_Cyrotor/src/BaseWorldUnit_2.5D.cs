@@ -690,7 +690,7 @@ public class BaseWorldUnit<T> : AlterableBehavior where T : WorldPawn
         // With no living pawn the dummy stays where it was.
         if (aliveCount > 0)
         {
-            barycenter /= (float)aliveCount;
+            barycenter /= aliveCount;
 
             // The facing turns 10 percent of the way toward the direction of travel each call,
             // which smooths out jitter.
@@ -858,7 +858,7 @@ public class BaseWorldUnit<T> : AlterableBehavior where T : WorldPawn
             }
             else
             {
-                pawnGameObject = UnityEngine.Object.Instantiate(pawnGameObjectModel) as GameObject;
+                pawnGameObject = UnityEngine.Object.Instantiate(pawnGameObjectModel);
             }
 
             pawnGameObject.transform.parent = this.transform;
