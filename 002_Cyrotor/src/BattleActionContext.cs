@@ -269,12 +269,12 @@ public class BattleActionContext
         {
             interpreterContext.Register("InitiatorTarget", initiatorTartet.Unit.SimulationObject);
         }
-        interpreterContext.Register("RandomNumber", (object)this.RandomNumber);
+        interpreterContext.Register("RandomNumber", this.RandomNumber);
 
         IGameService gameService = Services.GetService<IGameService>();
         Diagnostics.Assert(gameService != null && gameService.Game != null && gameService.Game.Services != null);
         IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
-        interpreterContext.Register("DistanceInitiatorToTarget", (object)worldPositionningService.GetDistance(this.initiator.Position, target.DynamicPosition));
+        interpreterContext.Register("DistanceInitiatorToTarget", worldPositionningService.GetDistance(this.initiator.Position, target.DynamicPosition));
 
         for (int i = 0; i < this.battleEffects.Prerequisites.Length; i++)
         {
