@@ -318,8 +318,8 @@ public class BattleArrowRenderer : Cyrotor.Unity.Framework.Behaviour
 		// U follows the texture's three parts: 0 up to firstPartVertexIndex, then textureFirstPart
 		// / textureWidth up to secondPartVertexIndex, then 1 at the last column. With 512, 100 and
 		// 200, the breaks fall at about 0.195 and 0.391.
-		float firstPartU = (float)this.textureFirstPart / (float)this.textureWidth;
-		float secondPartU = (float)this.textureSecondPart / (float)this.textureWidth;
+		float firstPartU = this.textureFirstPart / (float)this.textureWidth;
+		float secondPartU = this.textureSecondPart / (float)this.textureWidth;
 		for (int j = 0; j < this.vertexCount; j++)
 		{
 			float u = 0f;
@@ -327,12 +327,12 @@ public class BattleArrowRenderer : Cyrotor.Unity.Framework.Behaviour
 			{
 				if (j <= this.secondPartVertexIndex)
 				{
-					float ratio = (float)(j - this.firstPartVertexIndex) / (float)(this.secondPartVertexIndex - this.firstPartVertexIndex);
+					float ratio = (j - this.firstPartVertexIndex) / (float)(this.secondPartVertexIndex - this.firstPartVertexIndex);
 					u = firstPartU * (1f - ratio) + secondPartU * ratio;
 				}
 				else
 				{
-					float ratio = (float)(j - this.secondPartVertexIndex) / (float)(this.vertexCount - 1 - this.secondPartVertexIndex);
+					float ratio = (j - this.secondPartVertexIndex) / (float)(this.vertexCount - 1 - this.secondPartVertexIndex);
 					u = secondPartU * (1f - ratio) + ratio;
 				}
 			}
@@ -340,7 +340,7 @@ public class BattleArrowRenderer : Cyrotor.Unity.Framework.Behaviour
 			{
 				// A firstPartVertexIndex of 0 makes this 0/0 at j = 0; Awake logs that value as an
 				// error.
-				float ratio = (float)j / (float)this.firstPartVertexIndex;
+				float ratio = j / (float)this.firstPartVertexIndex;
 				u = ratio * firstPartU;
 			}
 			uvs[j * 3] = new Vector2(u, 0f);
@@ -544,8 +544,8 @@ public class BattleArrowRenderer : Cyrotor.Unity.Framework.Behaviour
 		// The head and tail are sized in world units so the texture's end parts keep their aspect
 		// ratio. With width 1 and height 256, a first part of 100 gives about 0.39 units, and the
 		// last part, 512 - 200 = 312, gives about 1.22 units.
-		float firstPartLength = widthToUse * (float)this.textureFirstPart / (float)this.textureHeight;
-		float lastPartLength = widthToUse * (float)(this.textureWidth - this.textureSecondPart) / (float)this.textureHeight;
+		float firstPartLength = widthToUse * this.textureFirstPart / this.textureHeight;
+		float lastPartLength = widthToUse * (this.textureWidth - this.textureSecondPart) / this.textureHeight;
 		// Horizontal perpendicular, built by swapping x and z. It is only fully perpendicular when
 		// the direction has no vertical part.
 		Vector3 side = new Vector3(-direction.z, direction.y, direction.x);
@@ -556,14 +556,14 @@ public class BattleArrowRenderer : Cyrotor.Unity.Framework.Behaviour
 			{
 				if (i <= this.secondPartVertexIndex)
 				{
-					float ratio = (float)(i - this.firstPartVertexIndex) / (float)(this.secondPartVertexIndex - this.firstPartVertexIndex);
+					float ratio = (i - this.firstPartVertexIndex) / (float)(this.secondPartVertexIndex - this.firstPartVertexIndex);
 					Diagnostics.Assert(ratio >= 0f);
 					Diagnostics.Assert(ratio <= 1f);
 					progress = (firstPartLength * (1f - ratio) + ratio * (length - lastPartLength)) / length;
 				}
 				else
 				{
-					float ratio = (float)(i - this.secondPartVertexIndex) / (float)(this.vertexCount - this.secondPartVertexIndex - 1);
+					float ratio = (i - this.secondPartVertexIndex) / (float)(this.vertexCount - this.secondPartVertexIndex - 1);
 					Diagnostics.Assert(ratio >= 0f);
 					Diagnostics.Assert(ratio <= 1f);
 					progress = ((length - lastPartLength) * (1f - ratio) + ratio * length) / length;
@@ -571,7 +571,7 @@ public class BattleArrowRenderer : Cyrotor.Unity.Framework.Behaviour
 			}
 			else
 			{
-				float ratio = (float)i / (float)this.firstPartVertexIndex;
+				float ratio = i / (float)this.firstPartVertexIndex;
 				Diagnostics.Assert(ratio >= 0f);
 				Diagnostics.Assert(ratio <= 1f);
 				progress = ratio * firstPartLength / length;
