@@ -97,7 +97,7 @@ public class BattleEffectUpdateInstruction : IInstructionContainer, IReportInstr
 			this.BattleEffectState,
 			(!this.IsBeginning) ? "update" : "is beginning",
 			this.RemainingRound,
-			(!this.TargetGUID.IsValid) ? ((object)this.TargetWorldPosition) : ((object)this.TargetGUID),
+			(!this.TargetGUID.IsValid) ? this.TargetWorldPosition : this.TargetGUID,
 			this.Critical
 		});
 		if (this.RealizationForcedDuration > 0f)
