@@ -105,14 +105,14 @@ public abstract class BattleZone : IPathfindingArea, IBattleZone, IWorldArea
             for (int i = 0; i < this.availableWorldPositions.Count; i++)
             {
                 WorldPosition relative = this.ConvertFromWorldToRelativePosition(this.availableWorldPositions[i]);
-                this.availableTiles.SetValue(this.ConvertFromRelativeToGridPosition(relative), (byte)1);
+                this.availableTiles.SetValue(this.ConvertFromRelativeToGridPosition(relative), 1);
             }
             // Recomputed after the rebuild, though the relative value does not depend on the
             // bounds; only the grid conversion below uses them.
             relativePosition = this.ConvertFromWorldToRelativePosition(worldPosition);
         }
 
-        this.availableTiles.SetValue(this.ConvertFromRelativeToGridPosition(relativePosition), (byte)1);
+        this.availableTiles.SetValue(this.ConvertFromRelativeToGridPosition(relativePosition), 1);
         // Duplicates are not filtered here; callers that need uniqueness check Contains first.
         this.availableWorldPositions.Add(worldPosition);
     }
@@ -153,14 +153,14 @@ public abstract class BattleZone : IPathfindingArea, IBattleZone, IWorldArea
         {
             orientation = orientation.Rotate(3);
         }
-        origin = WorldPosition.GetNeighbourTile(origin, orientation, Mathf.Abs((int)relativePosition.Column));
+        origin = WorldPosition.GetNeighbourTile(origin, orientation, Mathf.Abs(relativePosition.Column));
 
         int rotationSign = 1;
         if (relativePosition.Row < 0)
         {
             rotationSign = -1;
         }
-        for (int i = 0; i < Mathf.Abs((int)relativePosition.Row); i++)
+        for (int i = 0; i < Mathf.Abs(relativePosition.Row); i++)
         {
             // Row steps alternate direction: with Row 3 the walk turns by 2, then 1, then 2 from
             // Forward.
@@ -214,15 +214,15 @@ public abstract class BattleZone : IPathfindingArea, IBattleZone, IWorldArea
 
         // Hex row parity can leave the transform one column off, so the columns on each side are
         // tried too.
-        roundTripPosition = this.ConvertFromRelativeToWorldPosition(new WorldPosition((int)relativePosition.Row, relativePosition.Column - 1));
+        roundTripPosition = this.ConvertFromRelativeToWorldPosition(new WorldPosition(relativePosition.Row, relativePosition.Column - 1));
         if (roundTripPosition == worldPosition)
         {
-            return new WorldPosition((int)relativePosition.Row, relativePosition.Column - 1);
+            return new WorldPosition(relativePosition.Row, relativePosition.Column - 1);
         }
-        roundTripPosition = this.ConvertFromRelativeToWorldPosition(new WorldPosition((int)relativePosition.Row, relativePosition.Column + 1));
+        roundTripPosition = this.ConvertFromRelativeToWorldPosition(new WorldPosition(relativePosition.Row, relativePosition.Column + 1));
         if (roundTripPosition == worldPosition)
         {
-            return new WorldPosition((int)relativePosition.Row, relativePosition.Column + 1);
+            return new WorldPosition(relativePosition.Row, relativePosition.Column + 1);
         }
         return WorldPosition.Invalid;
     }
@@ -274,7 +274,7 @@ public abstract class BattleZone : IPathfindingArea, IBattleZone, IWorldArea
         if (this.availableWorldPositions.Remove(worldPosition))
         {
             WorldPosition relativePosition = this.ConvertFromWorldToRelativePosition(worldPosition);
-            this.availableTiles.SetValue(this.ConvertFromRelativeToGridPosition(relativePosition), (byte)0);
+            this.availableTiles.SetValue(this.ConvertFromRelativeToGridPosition(relativePosition), 0);
         }
     }
     /// <summary>
