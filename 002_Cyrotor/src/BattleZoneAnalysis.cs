@@ -356,7 +356,7 @@ public class BattleZoneAnalysis : IDecisionMakerContext, IAIEvaluationHelper<Wor
             rule.Reset(group);
 
             // Heat maps are indexed by group, so the group byte must be a valid contender index.
-            GridMap<float> gridMap = rule.ValuesByContenders[(int)group];
+            GridMap<float> gridMap = rule.ValuesByContenders[group];
             GridMap<float> newMap = new GridMap<float>(gridMap.ID, this.BattleZone.Width, this.BattleZone.Height, null);
 
             // Propagates
@@ -417,7 +417,7 @@ public class BattleZoneAnalysis : IDecisionMakerContext, IAIEvaluationHelper<Wor
 
             // The stored map is the last pass; with a range of 0 it is the empty map made before
             // the loop.
-            rule.ValuesByContenders[(int)group] = newMap;
+            rule.ValuesByContenders[group] = newMap;
         }
     }
 
