@@ -59,14 +59,14 @@ public class BoosterEndedLine : MonoBehaviour
 			ConstructionFlags.Prerequisite
 		}) && empire.GetAgency<DepartmentOfTheTreasury>().CheckConstructibleInstantCosts(empire, this.BoosterDefinition) && BoosterEndedLine.StrategicBoosterConditionAreValid(empire, this.BoosterDefinition, true))
 		{
-			((AgeControl)this.ReactivateButton).AgeTransform.Enable = true;
+			this.ReactivateButton.AgeTransform.Enable = true;
 			this.ReactivateText.Text = "%NotificationBoosterEndedReactivate";
 			this.ReactivateButton.OnActivateObject = client;
 			// The client receives the index as a string and must parse it back.
 			this.ReactivateButton.OnActivateData = index.ToString();
 			return;
 		}
-		((AgeControl)this.ReactivateButton).AgeTransform.Enable = false;
+		this.ReactivateButton.AgeTransform.Enable = false;
 		this.ReactivateText.Text = "%NotificationBoosterEndedCannotReactivate";
 	}
 	/// <summary>
@@ -75,7 +75,7 @@ public class BoosterEndedLine : MonoBehaviour
 	public void RefreshContentUnused(Empire empire, BoosterDefinition boosterDefinition, GameObject client, int index)
 	{
 		this.RefreshContent(empire, boosterDefinition, client, index, false);
-		((AgeControl)this.ReactivateButton).AgeTransform.Enable = true;
+		this.ReactivateButton.AgeTransform.Enable = true;
 		this.ReactivateText.Text = "%NotificationBoosterUnusedActivate";
 		this.ReactivateButton.OnActivateObject = client;
 		this.ReactivateButton.OnActivateData = index.ToString();
@@ -133,13 +133,13 @@ public class BoosterEndedLine : MonoBehaviour
 			ConstructionFlags.Prerequisite
 		}) && empire.GetAgency<DepartmentOfTheTreasury>().CheckConstructibleInstantCosts(empire, this.BoosterDefinition) && BoosterEndedLine.StrategicBoosterConditionAreValid(empire, this.BoosterDefinition, true))
 		{
-			((AgeControl)this.ReactivateButton).AgeTransform.Enable = true;
+			this.ReactivateButton.AgeTransform.Enable = true;
 			this.ReactivateText.Text = "%NotificationBoosterEndedReactivate";
 			this.ReactivateButton.OnActivateObject = client;
 			this.ReactivateButton.OnActivateData = index.ToString();
 			return;
 		}
-		((AgeControl)this.ReactivateButton).AgeTransform.Enable = false;
+		this.ReactivateButton.AgeTransform.Enable = false;
 		this.ReactivateText.Text = "%NotificationBoosterEndedCannotReactivate";
 	}
 }
