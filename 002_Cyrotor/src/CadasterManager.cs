@@ -135,7 +135,7 @@ public class CadasterManager : GameAncillary, ICadasterService, IXmlSerializable
 
 	public Road GetRoadByIndex(ushort index)
 	{
-		return ((int)index < this.roads.Count) ? this.roads[(int)index] : null;
+		return (index < this.roads.Count) ? this.roads[index] : null;
 	}
 
 	public void Register(ushort index, Road road)
@@ -144,12 +144,12 @@ public class CadasterManager : GameAncillary, ICadasterService, IXmlSerializable
 		{
 			throw new ArgumentNullException("road");
 		}
-		while (this.roads.Count <= (int)index)
+		while (this.roads.Count <= index)
 		{
 			this.roads.Add(null);
 		}
-		Road previous = this.roads[(int)index];
-		this.roads[(int)index] = road;
+		Road previous = this.roads[index];
+		this.roads[index] = road;
 		EventHandler<RoadEventArgs> eventHandler = (previous == null) ? this.RoadRegistered : this.RoadModified;
 		if (eventHandler != null)
 		{
@@ -178,7 +178,7 @@ public class CadasterManager : GameAncillary, ICadasterService, IXmlSerializable
 		{
 			return;
 		}
-		this.roads[(int)index] = null;
+		this.roads[index] = null;
 		if (this.RoadUnregistered != null)
 		{
 			this.RoadUnregistered(this, new RoadEventArgs(index, road));
