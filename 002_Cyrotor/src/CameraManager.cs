@@ -48,7 +48,7 @@ public class CameraManager : Cyrotor.Unity.View.CameraManager
 			float oldAspect = this.Camera.aspect;
 			// Keeps the camera's projection undistorted at the new screen size. For example,
 			// 1920x1080 gives an aspect of about 1.78.
-			this.Camera.aspect = (float)e.Resolution.width / (float)e.Resolution.height;
+			this.Camera.aspect = e.Resolution.width / (float)e.Resolution.height;
 			Diagnostics.Log("Resetting Camera Aspect has been changed {0} -> {1}.", oldAspect, this.Camera.aspect);
 		}
 	}
