@@ -94,7 +94,7 @@ public class CampBoundaryController : Cyrotor.Unity.Framework.Behaviour
 	private void CreateCampBoundaryIFN(Camp camp)
 	{
         // Create camp boundary prefab under the base prefab gameobject
-        this.campboundaryGameObject = Instantiate(campboundaryPrefab) as GameObject;
+        this.campboundaryGameObject = Instantiate(campboundaryPrefab);
         Diagnostics.Assert(this.campboundaryGameObject != null);
         // Parenting under this object ties the boundary to the camp object's lifetime and
         // transform.
