@@ -39,7 +39,7 @@ public class CampLabel : MonoBehaviour
 	{
 		get
 		{
-			return this.WantedPosition.x + this.Width >= 0f && this.WantedPosition.x <= (float)Screen.width && this.WantedPosition.y + this.AgeTransform.Height >= 0f && this.WantedPosition.y <= (float)Screen.height;
+			return this.WantedPosition.x + this.Width >= 0f && this.WantedPosition.x <= Screen.width && this.WantedPosition.y + this.AgeTransform.Height >= 0f && this.WantedPosition.y <= Screen.height;
 		}
 	}
 
