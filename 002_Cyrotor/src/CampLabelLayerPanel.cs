@@ -83,7 +83,7 @@ public class CampLabelLayerPanel : LabelLayerPanel<CampLabelLayer>
 		Vector3 anchorScreenPosition = this.cameraController.Camera.WorldToScreenPoint(anchorPosition);
 		Vector3 districtScreenPosition = this.cameraController.Camera.WorldToScreenPoint(worldDistrict.Transform.position);
 		// LeftOffset aligns the pin line, not the label centre, with the anchor.
-		Vector2 labelPosition = new Vector3(anchorScreenPosition.x - campLabel.LeftOffset, (float)Screen.height - anchorScreenPosition.y - campLabel.Height);
+		Vector2 labelPosition = new Vector3(anchorScreenPosition.x - campLabel.LeftOffset, Screen.height - anchorScreenPosition.y - campLabel.Height);
 		campLabel.AgeTransform.X = labelPosition.x;
 		campLabel.AgeTransform.Y = labelPosition.y;
 		// Pin height is the screen-space distance from the anchor down to the district's
