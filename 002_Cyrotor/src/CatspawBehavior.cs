@@ -227,7 +227,7 @@ public abstract class CatspawBehavior : ArmyBehavior
 			return false;
 		}
 		float reach = army.Garrison.GetPropertyValue(SimulationProperties.MaximumMovement);
-		if ((float)this.worldPositionService.GetDistance(army.Garrison.WorldPosition, target.WorldPosition) > reach)
+		if (this.worldPositionService.GetDistance(army.Garrison.WorldPosition, target.WorldPosition) > reach)
 		{
 			return false;
 		}
