@@ -57,7 +57,7 @@ public class CatspawTask_DenyCitySiege : CatspawTask
         // The city must be within reach: MaximumMovement 4 over a lifetime of 2.5 allows distance
         // 10, and 11 fails.
         int distance = this.worldPositionningService.GetDistance(minorArmy.WorldPosition, this.MyCity.WorldPosition);
-        if ((float)distance > (float)minorArmy.GetPropertyValue(SimulationProperties.MaximumMovement) * armyLifeTime)
+        if (distance > (float)minorArmy.GetPropertyValue(SimulationProperties.MaximumMovement) * armyLifeTime)
         {
             return false;
         }
