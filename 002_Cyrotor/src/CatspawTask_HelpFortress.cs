@@ -48,7 +48,7 @@ public class CatspawTask_HelpFortress : CatspawTask
         }
         // Reach is MaximumMovement times armyLifeTime, e.g. 6 × 3 allows distance 18.
         int distance = this.worldPositionningService.GetDistance(minorArmy.WorldPosition, this.Fortress.WorldPosition);
-        if ((float)distance > (float)minorArmy.GetPropertyValue(SimulationProperties.MaximumMovement) * armyLifeTime)
+        if (distance > (float)minorArmy.GetPropertyValue(SimulationProperties.MaximumMovement) * armyLifeTime)
         {
             return false;
         }
