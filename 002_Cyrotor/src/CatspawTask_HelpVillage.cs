@@ -47,7 +47,7 @@ public class CatspawTask_HelpVillage : CatspawTask
         }
         // Reach is MaximumMovement times armyLifeTime, e.g. 5 × 2 allows distance 10.
         int distance = this.worldPositionningService.GetDistance(minorArmy.WorldPosition, this.Village.WorldPosition);
-        if ((float)distance > (float)minorArmy.GetPropertyValue(SimulationProperties.MaximumMovement) * armyLifeTime)
+        if (distance > (float)minorArmy.GetPropertyValue(SimulationProperties.MaximumMovement) * armyLifeTime)
         {
             return false;
         }
