@@ -317,7 +317,7 @@ public class CityInfoPanel : GuiPanel
 	private PlayerController GetPlayerController()
 	{
 		IPlayerControllerRepositoryService playerControllerRepositoryService = (base.Game != null) ? base.Game.Services.GetService<IPlayerControllerRepositoryService>() : null;
-		return (playerControllerRepositoryService != null) ? (playerControllerRepositoryService.ActivePlayerController as PlayerController) : null;
+		return (playerControllerRepositoryService != null) ? playerControllerRepositoryService.ActivePlayerController : null;
 	}
 
 	private void City_Refreshed(object sender)
