@@ -146,7 +146,7 @@ public class CityLabelLayerPanel : LabelLayerPanel<CityLabelLayer>
 		Vector3 districtScreenPosition = this.cameraController.Camera.WorldToScreenPoint(worldDistrict.Transform.position);
 		// Screen y runs bottom-up, so it is flipped and the label is raised by its height: screen
 		// 1080, anchor y 700 and label height 40 give Y 340.
-		Vector2 labelPosition = new Vector3(anchorScreenPosition.x - labelBehaviour.LeftOffset, (float)Screen.height - anchorScreenPosition.y - labelBehaviour.Height);
+		Vector2 labelPosition = new Vector3(anchorScreenPosition.x - labelBehaviour.LeftOffset, Screen.height - anchorScreenPosition.y - labelBehaviour.Height);
 		labelBehaviour.AgeTransform.X = labelPosition.x;
 		labelBehaviour.AgeTransform.Y = labelPosition.y;
 		// The pin line spans from the anchor down to the district's own screen point.
