@@ -883,7 +883,7 @@ public class CityLine : SortedLine
 		// by half its height to stay vertically centred.
 		this.ResourcesTable.Height = 0f;
 		this.ResourcesTable.ReserveChildren(visibleResources.Count, ResourceOccurencePrefab, "Resource");
-		this.ResourcesTable.RefreshChildrenIList(visibleResources, (AgeTransform.RefreshTableItem<PointOfInterest>) this.UpdateResource, false, false);
+		this.ResourcesTable.RefreshChildrenIList(visibleResources, this.UpdateResource, false, false);
 		this.ResourcesTable.ArrangeChildren();
 		this.ResourcesTable.PixelOffsetTop = -0.5f * this.ResourcesTable.Height;
 	}
