@@ -149,7 +149,7 @@ public class CityListPanel : GuiPanel
 		{
 			return;
 		}
-		IEnumerable<City> source = (this.FilteredCities != null) ? (IEnumerable<City>)this.FilteredCities : this.departmentOfTheInterior.Cities;
+		IEnumerable<City> source = (this.FilteredCities != null) ? this.FilteredCities : this.departmentOfTheInterior.Cities;
 		this.cities.AddRange(source.Where((City city) => city != null));
 		if (this.CitiesTable == null || this.CityLinePrefab == null)
 		{
