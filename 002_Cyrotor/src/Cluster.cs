@@ -27,17 +27,17 @@ public class Cluster
         this.pathfindingService = Services.GetService<IGameService>().Game.Services.GetService<IPathfindingService>();
         this.Row = row;
         this.Column = col;
-        this.WorldPosition = new WorldPosition((short)((int)row * (int)size), (short)((int)col * (int)size));
+        this.WorldPosition = new WorldPosition((short)(row * size), (short)(col * size));
         this.Size = size;
         this.ClusterContactAreas = new List<ClusterContactArea>();
         this.clusterGates = new List<ClusterGate>();
         this.Nodes = new List<PathFindingNode>();
         this.Level = level;
-        short minRow = (short)Math.Min((int)this.WorldPosition.Row, world.WorldParameters.Rows - 1);
+        short minRow = (short)Math.Min(this.WorldPosition.Row, world.WorldParameters.Rows - 1);
         // Clamped to the last world row and column, so edge clusters can be smaller than size.
-        short maxRow = (short)Math.Min((int)(this.WorldPosition.Row + this.Size - 1), world.WorldParameters.Rows - 1);
-        short minColumn = (short)Math.Min((int)this.WorldPosition.Column, world.WorldParameters.Columns - 1);
-        short maxColumn = (short)Math.Min((int)(this.WorldPosition.Column + this.Size - 1), world.WorldParameters.Columns - 1);
+        short maxRow = (short)Math.Min(this.WorldPosition.Row + this.Size - 1, world.WorldParameters.Rows - 1);
+        short minColumn = (short)Math.Min(this.WorldPosition.Column, world.WorldParameters.Columns - 1);
+        short maxColumn = (short)Math.Min(this.WorldPosition.Column + this.Size - 1, world.WorldParameters.Columns - 1);
         WorldPosition upperCorner = new WorldPosition(minRow, maxColumn);
         WorldPosition lowerCorner = new WorldPosition(maxRow, minColumn);
         this.ClusterWorldRect = new WorldRect(lowerCorner, upperCorner, world.WorldParameters);
