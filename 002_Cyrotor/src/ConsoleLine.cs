@@ -44,7 +44,7 @@ public class ConsoleLine : MonoBehaviour
             {
                 // Typing takes length / 150 seconds (the same value as CharDisplaySpeed), so 75
                 // characters take 0.5 s and 100 characters take about 0.67 s.
-                this.ContentModifier.Duration = (float)content.Length / 150f;
+                this.ContentModifier.Duration = content.Length / 150f;
             }
             else
             {
