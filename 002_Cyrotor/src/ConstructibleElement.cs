@@ -850,7 +850,7 @@ public class Construction : Cyrotor.Unity.Simulation.SimulationObjectWrapper, Cy
             string name = (!(this.ConstructibleElement is UnitDesign)) ? this.ConstructibleElement.Name : (this.ConstructibleElement as UnitDesign).FullName;
             writer.WriteElementString("ConstructibleElementName", name);
 
-            Cyrotor.Xml.Serialization.IXmlSerializable writable = this.WorldPosition as Cyrotor.Xml.Serialization.IXmlSerializable;
+            Cyrotor.Xml.Serialization.IXmlSerializable writable = this.WorldPosition;
             writer.WriteElementSerializable<Cyrotor.Xml.Serialization.IXmlSerializable>(ref writable);
 
             writer.WriteStartElement("Resources");
