@@ -215,7 +215,7 @@ public abstract class ConstructionOptionsPanel : GuiCollapsingPanel
 		{
 			tableitem.AgeTooltip.Class = constructibleElement.TooltipClass;
 			tableitem.AgeTooltip.Content = constructibleElement.Name;
-			tableitem.AgeTooltip.ClientData = new ConstructibleTooltipData(this.Context.Empire as global::Empire, this.Context, constructibleElement);
+			tableitem.AgeTooltip.ClientData = new ConstructibleTooltipData(this.Context.Empire, this.Context, constructibleElement);
 		}
 	}
 
