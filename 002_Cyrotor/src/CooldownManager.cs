@@ -127,7 +127,7 @@ public class CooldownManager : GameAncillary, IXmlSerializable, IService, ICoold
 			Cooldown cooldown = cooldowns[index];
 			// Expiry is inclusive. A cooldown started on turn 3 with duration 2 is removed when
 			// turn 5 begins. Duration is a float, so 1.5 also ends on turn 5, since 4.5 <= 5.
-			if (cooldown.TurnWhenStarted + cooldowns[index].Duration <= (float)this.Game.Turn)
+			if (cooldown.TurnWhenStarted + cooldowns[index].Duration <= this.Game.Turn)
 			{
 				cooldowns.RemoveAt(index);
 			}
