@@ -139,7 +139,7 @@ public class DefaultAnomalyPatchRenderer : DefaultBatchedPrimitivePatchRenderer
                     {
                         // Non-instanced path: the whole prefab is instantiated per tile on the
                         // Anomaly layer.
-                        GameObject gameObject = GameObject.Instantiate(prefabData.GameObject) as GameObject;
+                        GameObject gameObject = GameObject.Instantiate(prefabData.GameObject);
 
                         AttachGameObjectAt(globalRow, globalCol, gameObject, offsetFromPatch3D, PrimitiveLayerMask.Anomaly, false);
                     }
