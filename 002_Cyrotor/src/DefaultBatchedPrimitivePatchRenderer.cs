@@ -107,7 +107,7 @@ public abstract class DefaultBatchedPrimitivePatchRenderer : PatchRenderer
         // Does nothing when the prefab has no mesh-less part.
         if (prefabData.GameObjectWithoutMesh)
         {
-            GameObject gameObject = Object.Instantiate(prefabData.GameObjectWithoutMesh) as GameObject;
+            GameObject gameObject = Object.Instantiate(prefabData.GameObjectWithoutMesh);
 
             AttachGameObjectAt(
                 globalRow, globalCol, gameObject, offsetFromPatch, layerMask, false/*not one single mesh*/);
@@ -122,7 +122,7 @@ public abstract class DefaultBatchedPrimitivePatchRenderer : PatchRenderer
     {
         if (prefabData.GameObjectWithoutMesh)
         {
-            GameObject gameObject = Object.Instantiate(prefabData.GameObjectWithoutMesh) as GameObject;
+            GameObject gameObject = Object.Instantiate(prefabData.GameObjectWithoutMesh);
             // The rotation is set before parenting, so it stays relative to the new parent's
             // frame.
             gameObject.transform.localRotation = Quaternion.Euler(eulerAngles);
