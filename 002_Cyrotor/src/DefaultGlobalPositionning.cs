@@ -59,7 +59,7 @@ public class DefaultGlobalPositionning : AbstractGlobalPositionning, IService, I
 
         // The pick uses the unwrapped absolute 2D position, not the patch-relative one, because
         // the mesh data is laid out in absolute coordinates.
-        bool success = defaultWorldViewTechnique.WorldData.VerticalPick((WorldMeshes)defaultWorldViewTechnique.WorldMeshes, new Hx.Geometry.Vector2(worldPosition2D.x, worldPosition2D.z), ref yValue);
+        bool success = defaultWorldViewTechnique.WorldData.VerticalPick(defaultWorldViewTechnique.WorldMeshes, new Hx.Geometry.Vector2(worldPosition2D.x, worldPosition2D.z), ref yValue);
 
         if (!success)
         {
@@ -80,7 +80,7 @@ public class DefaultGlobalPositionning : AbstractGlobalPositionning, IService, I
 
         // On a failed pick the altitude stays at its initial 0 and is still returned; only a
         // warning marks the failure.
-        bool success = defaultWorldViewTechnique.WorldData.VerticalPick((WorldMeshes)defaultWorldViewTechnique.WorldMeshes, position, ref altitude);
+        bool success = defaultWorldViewTechnique.WorldData.VerticalPick(defaultWorldViewTechnique.WorldMeshes, position, ref altitude);
         if (!success)
         {
             Debug.LogWarning(string.Format("Pick failed at pos {0} {1}.", absoluteWorldPosition.x, absoluteWorldPosition.z));
@@ -92,7 +92,7 @@ public class DefaultGlobalPositionning : AbstractGlobalPositionning, IService, I
     public bool GetAltitudeWithRadiusFromAbsoluteWorldPosition(Vector3 absoluteWorldPosition, int pickMask, float radius, ref float altitude)
     {
         var position = new Hx.Geometry.Vector2(absoluteWorldPosition.x, absoluteWorldPosition.z);
-        return defaultWorldViewTechnique.WorldData.VerticalPickWithRadius((WorldMeshes)defaultWorldViewTechnique.WorldMeshes, position, pickMask, radius, ref altitude);
+        return defaultWorldViewTechnique.WorldData.VerticalPickWithRadius(defaultWorldViewTechnique.WorldMeshes, position, pickMask, radius, ref altitude);
     }
 
     public Vector3 GetAbsoluteWorldPosition3D(WorldPosition worldPosition)
@@ -109,7 +109,7 @@ public class DefaultGlobalPositionning : AbstractGlobalPositionning, IService, I
         var position = new Hx.Geometry.Vector2(absoluteWorldPosition.x, absoluteWorldPosition.z);
         // The picked height is overwritten below by the height map value, so only the success flag
         // and outPickMask come from the pick.
-        bool success = defaultWorldViewTechnique.WorldData.VerticalPick((WorldMeshes)defaultWorldViewTechnique.WorldMeshes, position, pickMask, firstHit, ref height, ref outPickMask);
+        bool success = defaultWorldViewTechnique.WorldData.VerticalPick(defaultWorldViewTechnique.WorldMeshes, position, pickMask, firstHit, ref height, ref outPickMask);
 
         height = heightMap.GetValue(worldPosition) * heightPerLevel;
         return success;
