@@ -143,7 +143,7 @@ public class DefaultOrbPatchRenderer : DefaultBatchedPrimitivePatchRenderer
                 }
                 else
                 {
-                    gameObjectNoInstancingMode = GameObject.Instantiate(prefabData.GameObject) as GameObject;
+                    gameObjectNoInstancingMode = GameObject.Instantiate(prefabData.GameObject);
                     gameObjectNoInstancingMode.transform.parent = patchRenderer.WorldPatch.RootedTransform;
                     gameObjectNoInstancingMode.transform.localPosition = offsetFromPatch3D;
 
@@ -255,7 +255,7 @@ public class DefaultOrbPatchRenderer : DefaultBatchedPrimitivePatchRenderer
         {
             if (prefabData.GameObjectWithoutMesh)
             {
-                GameObject gameObjectWithoutMesh = GameObject.Instantiate(prefabData.GameObjectWithoutMesh) as GameObject;
+                GameObject gameObjectWithoutMesh = GameObject.Instantiate(prefabData.GameObjectWithoutMesh);
 
                 gameObjectWithoutMesh.transform.parent = patchRenderer.WorldPatch.RootedTransform;
 
@@ -280,7 +280,7 @@ public class DefaultOrbPatchRenderer : DefaultBatchedPrimitivePatchRenderer
 
             if (fxPrefab != null)
             {
-                fxGameObject = GameObject.Instantiate(fxPrefab) as GameObject;
+                fxGameObject = GameObject.Instantiate(fxPrefab);
                 fxGameObject.transform.parent = patchRenderer.WorldPatch.RootedTransform;
                 fxGameObject.transform.localPosition = offsetFromPatch3D;
                 
