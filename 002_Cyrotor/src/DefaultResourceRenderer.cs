@@ -216,7 +216,7 @@ public class DefaultResourceRenderer : global::WorldViewTechniqueAncillary, ISer
 					short intermediateRegionIndex = tradeRoute.IntermediateRegions[j];
 					// The short index is read through ushort, so values above 32767 stored as
 					// negatives still address the region array.
-					global::Region region = this.WorldViewTechnique.WorldController.World.Regions[(int)((ushort)intermediateRegionIndex)];
+					global::Region region = this.WorldViewTechnique.WorldController.World.Regions[(ushort)intermediateRegionIndex];
 					if (region == null || region.City == null)
 					{
 						isBroken = true;
@@ -233,7 +233,7 @@ public class DefaultResourceRenderer : global::WorldViewTechniqueAncillary, ISer
 				for (int k = 0; k < tradeRoute.IntermediateRegions.Count; k++)
 				{
 					short nextRegionIndex = tradeRoute.IntermediateRegions[k];
-					global::Region nextRegion = this.WorldViewTechnique.WorldController.World.Regions[(int)((ushort)nextRegionIndex)];
+					global::Region nextRegion = this.WorldViewTechnique.WorldController.World.Regions[(ushort)nextRegionIndex];
 					if (nextRegion == null || nextRegion.City == null)
 					{
 						isBroken = true;
@@ -242,7 +242,7 @@ public class DefaultResourceRenderer : global::WorldViewTechniqueAncillary, ISer
 					this.AddTradeRouteRoad(previousRegionIndex, nextRegionIndex);
 					previousRegionIndex = nextRegionIndex;
 				}
-				global::Region destinationRegion = this.WorldViewTechnique.WorldController.World.Regions[(int)tradeRoute.ToRegionIndex];
+				global::Region destinationRegion = this.WorldViewTechnique.WorldController.World.Regions[tradeRoute.ToRegionIndex];
 				global::Cyrotor.Diagnostics.Assert(destinationRegion != null);
 				global::Cyrotor.Diagnostics.Assert(destinationRegion.City != null);
 				// The assert is backed by a real check, so a missing destination city skips the
