@@ -321,7 +321,7 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, IXmlSerial
         unit.SetPropertyBaseValue(SimulationProperties.Health, health);
 
         // Refresh the owning garrison so its aggregated values include the new health.
-        SimulationObjectWrapper garrison = unit.Garrison as SimulationObjectWrapper;
+        SimulationObjectWrapper garrison = unit.Garrison;
         if (garrison != null)
             garrison.Refresh(false);
     }
