@@ -184,7 +184,7 @@ public partial class DepartmentOfDefense
 			return;
 		}
 		float perVillage = (Cyrotor.Unity.Runtime.Runtime.Registry == null) ? 0f : Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<float>(DepartmentOfDefense.RegenPerPacifiedVillageRegistryPath, 0f);
-		float gain = maximumHealth * (regenModifier + (float)Math.Max(0, pacifiedVillageCount) * perVillage);
+		float gain = maximumHealth * (regenModifier + Math.Max(0, pacifiedVillageCount) * perVillage);
 		unit.SetPropertyBaseValue(SimulationProperties.Health, Math.Min(maximumHealth, health + Math.Max(0f, gain)));
 		unit.Refresh(false);
 	}
