@@ -180,7 +180,7 @@ public partial class DepartmentOfDefense
 		global::Game game = this.GameService.Game as global::Game;
 		ICooldownManagementService cooldownManagementService = game.Services.GetService<ICooldownManagementService>();
 		Cooldown cooldown;
-		if (cooldownManagementService != null && cooldownManagementService.TryGetCooldown(army.GUID, out cooldown) && (float)cooldown.TurnWhenStarted + cooldown.Duration - (float)game.Turn > 0f)
+		if (cooldownManagementService != null && cooldownManagementService.TryGetCooldown(army.GUID, out cooldown) && cooldown.TurnWhenStarted + cooldown.Duration - game.Turn > 0f)
 		{
 			Diagnostics.LogError("Order preprocessing failed because the army's cooldown is in progress.");
 			return false;
