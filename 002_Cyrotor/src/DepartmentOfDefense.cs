@@ -5,12 +5,12 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, Cyrotor.Xm
             Cyrotor.Diagnostics.LogError("Skipping garrison unit transfer process because the target garrison entity guid is not valid.");
             yield break;
         }
-        if (!((object)gameEntity is IGarrison)) {
+        if (!(gameEntity is IGarrison)) {
             Cyrotor.Diagnostics.LogError("Skipping garrison unit transfer process because the target game entity is not a garrison.");
             yield break;
         }
         IGarrison source = (object)gameEntity as IGarrison;
-        if ((object)source.Empire != (object)base.Empire) {
+        if (source.Empire != Empire) {
             Cyrotor.Diagnostics.LogError("Skipping garrison unit transfer process because the target source is not part of the department's empire.");
             yield break;
         }
@@ -18,7 +18,7 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, Cyrotor.Xm
             Cyrotor.Diagnostics.LogError("Skipping garrison unit transfer process because the target destination entity guid is not valid.");
             yield break;
         }
-        if (!((object)gameEntity is IGarrison)) {
+        if (!(gameEntity is IGarrison)) {
             Cyrotor.Diagnostics.LogError("Skipping garrison unit transfer process because the target game entity is not a garrison.");
             yield break;
         }
@@ -26,7 +26,7 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, Cyrotor.Xm
         WorldPosition sourcePosition = ((object)source as IWorldPositionable).WorldPosition;
         WorldPosition destinationPosition = ((object)destination as IWorldPositionable).WorldPosition;
         IDownloadableContentService downloadableContentService = Cyrotor.Unity.Framework.Services.GetService<IDownloadableContentService>();
-        bool isCityOrVillage = (object)destination is City || (object)destination is Village || (object)destination is Camp;
+        bool isCityOrVillage = destination is City || destination is Village || destination is Camp;
         int index = 0;
         while (index < order.TransferedUnitGuids.Length) {
             // Guids that no longer resolve are skipped without logging, and the rest of the
@@ -35,7 +35,7 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, Cyrotor.Xm
                 Unit unit = (object)gameEntity as Unit;
                 // The hero occupies its own slot and is not a standard unit, so it must be moved
                 // with SetHero instead of RemoveUnit/AddUnit.
-                if ((object)unit != (object)source.Hero) {
+                if (unit != source.Hero) {
                     source.RemoveUnit(unit);
                     destination.AddUnit(unit);
                 } else {
@@ -50,7 +50,7 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, Cyrotor.Xm
                 if (isCityOrVillage) {
                     unit.SetPropertyBaseValue(SimulationProperties.MovementRatio, 0f);
                 } else if (sourcePosition != destinationPosition) {
-                    float cost = PathfindingService.GetTransitionCost(sourcePosition, destinationPosition, (IPathfindingContextProvider)unit, PathfindingFlags.IgnoreArmies | PathfindingFlags.IgnoreFogOfWar, (PathfindingWorldContext)null);
+                    float cost = PathfindingService.GetTransitionCost(sourcePosition, destinationPosition, unit, PathfindingFlags.IgnoreArmies | PathfindingFlags.IgnoreFogOfWar, null);
                     float maximumMovement = PathfindingService.GetMaximumMovementPoints(destinationPosition, unit, PathfindingFlags.IgnoreArmies | PathfindingFlags.IgnoreFogOfWar);
                     // The cost is a fraction of the unit's maximum movement at the destination.
                     // For example, a cost of 2 against a maximum of 4 removes 0.5 from the
@@ -72,7 +72,7 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, Cyrotor.Xm
         }
         // A hero left alone in a source army follows its units into a hero-less destination army,
         // so the hero is not stranded in an army with no troops.
-        if (source.StandardUnits.Count == 0 && (object)source is Army && (object)source.Hero != null && (object)destination is Army && (object)destination.Hero == null) {
+        if (source.StandardUnits.Count == 0 && source is Army && source.Hero != null && destination is Army && destination.Hero == null) {
             Unit hero = source.Hero;
             source.SetHero(null);
             destination.SetHero(hero);
@@ -82,23 +82,23 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, Cyrotor.Xm
         // simulation, detection and sails recomputed after losing units.
         if (source.IsEmpty) {
             RemoveArmy((object)source as Army);
-        } else if ((object)source is Cyrotor.Unity.Simulation.SimulationObjectWrapper) {
+        } else if (source is Cyrotor.Unity.Simulation.SimulationObjectWrapper) {
             Cyrotor.Unity.Simulation.SimulationObjectWrapper wrapper = (object)source as Cyrotor.Unity.Simulation.SimulationObjectWrapper;
             wrapper.Refresh(false);
-            if (EnableDetection && (object)source is Army) {
+            if (EnableDetection && source is Army) {
                 UpdateDetection((Army)(object)source);
             }
-            if ((object)source is Army) {
+            if (source is Army) {
                 Army sourceArmy = (Army)(object)source;
                 sourceArmy.SetSails();
             }
         }
-        if ((object)destination is Army) {
+        if (destination is Army) {
             Army destinationArmy = (Army)(object)destination;
             // A privateer army stays privateer only if it has no hero and every standard unit
             // carries the mercenary tag. Any other unit arriving turns privateering off.
             if (destinationArmy.IsPrivateers) {
-                if ((object)destinationArmy.Hero != null) {
+                if (destinationArmy.Hero != null) {
                     TogglePrivateers(destinationArmy, false);
                 } else {
                     foreach (Unit standardUnit in destinationArmy.StandardUnits) {
@@ -114,10 +114,10 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, Cyrotor.Xm
             // army's state.
             destinationArmy.SetSails();
         }
-        if ((object)destination is Cyrotor.Unity.Simulation.SimulationObjectWrapper) {
+        if (destination is Cyrotor.Unity.Simulation.SimulationObjectWrapper) {
             Cyrotor.Unity.Simulation.SimulationObjectWrapper wrapper = (object)destination as Cyrotor.Unity.Simulation.SimulationObjectWrapper;
             wrapper.Refresh(false);
-            if (EnableDetection && (object)destination is Army) {
+            if (EnableDetection && destination is Army) {
                 UpdateDetection((Army)(object)destination);
             }
         }
@@ -159,13 +159,13 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, Cyrotor.Xm
         ArmyObjectiveUpdatedEventArgs eventArgs = new ArmyObjectiveUpdatedEventArgs(orderUpdate.ArmyGUID, orderUpdate.Objective);
         // The processor only raises the event. Consumers of this event apply the objective.
         if ((object)objectiveUpdateChange != null) {
-            objectiveUpdateChange.Invoke((object)this, eventArgs);
+            objectiveUpdateChange.Invoke(this, eventArgs);
         }
         yield break;
     }
     private bool UpdateMilitiaPreprocessor(OrderUpdateMilitia order) {
         IGameEntity gameEntity;
-        if (!GameEntityRepositoryService.TryGetValue(order.CityGuid, out gameEntity) || !((object)gameEntity is City)) {
+        if (!GameEntityRepositoryService.TryGetValue(order.CityGuid, out gameEntity) || !(gameEntity is City)) {
             Cyrotor.Diagnostics.LogError("Preprocessor failed because city guid is invalid. Empire={0}, CityGuid={1}", new object[]{base.Empire.Index, order.CityGuid});
             return false;
         }
@@ -200,7 +200,7 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, Cyrotor.Xm
     }
     private System.Collections.IEnumerator UpdateMilitiaProcessor(OrderUpdateMilitia order) {
         IGameEntity gameEntity;
-        if (!GameEntityRepositoryService.TryGetValue(order.CityGuid, out gameEntity) || !((object)gameEntity is City)) {
+        if (!GameEntityRepositoryService.TryGetValue(order.CityGuid, out gameEntity) || !(gameEntity is City)) {
             yield break;
         }
         City city = (object)gameEntity as City;
@@ -222,12 +222,12 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, Cyrotor.Xm
             // that order, so the repository never holds a disposed unit.
             while (index < order.MilitiaUnitGuid.Length) {
                 Cyrotor.Diagnostics.Assert(order.MilitiaUnitGuid[index].IsValid);
-                Unit unit = System.Linq.Enumerable.FirstOrDefault<Unit>((System.Collections.Generic.IEnumerable<Unit>)((City)(object)gameEntity).Militia.StandardUnits, new System.Func<Unit, bool>((Unit u) => {
+                Unit unit = System.Linq.Enumerable.FirstOrDefault<Unit>(((City)(object)gameEntity).Militia.StandardUnits, new System.Func<Unit, bool>((Unit u) => {
                     return u.GUID == order.MilitiaUnitGuid[index];
                 } ));
-                Cyrotor.Diagnostics.Assert(!((object)unit == null));
+                Cyrotor.Diagnostics.Assert(!(unit == null));
                 ((City)(object)gameEntity).Militia.RemoveUnit(unit);
-                ((IRepositoryService<IGameEntity>)GameEntityRepositoryService).Unregister(unit);
+                GameEntityRepositoryService.Unregister(unit);
                 unit.Dispose();
                 index++;
             }
@@ -239,7 +239,7 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, Cyrotor.Xm
             Cyrotor.Diagnostics.LogError("Order preprocessing failed because the target unit game entity is not valid.");
             return false;
         }
-        if (!((object)gameEntity is Unit)) {
+        if (!(gameEntity is Unit)) {
             Cyrotor.Diagnostics.LogError("Order preprocessing failed because the target game entity is not a unit.");
             return false;
         }
@@ -251,7 +251,7 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, Cyrotor.Xm
             Cyrotor.Diagnostics.LogError("Order processing failed because the target unit game entity is not valid.");
             yield break;
         }
-        if (!((object)gameEntity is Unit)) {
+        if (!(gameEntity is Unit)) {
             Cyrotor.Diagnostics.LogError("Order processing failed because the target game entity is not a unit.");
             yield break;
         }
@@ -263,7 +263,7 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, Cyrotor.Xm
     /// in IsPointOfInterestSuitableForPillage and must be kept in step.
     /// </summary>
     public static bool CanStartPillage(Army army, PointOfInterest pointOfInterest, bool checkDistance = true) {
-        if ((object)army == null || (object)pointOfInterest == null) {
+        if (army == null || pointOfInterest == null) {
             return false;
         }
         if (army.IsNaval) {
@@ -272,13 +272,13 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, Cyrotor.Xm
         if (pointOfInterest.PointOfInterestImprovement == null) {
             return false;
         }
-        if ((object)pointOfInterest.Region.City == null) {
+        if (pointOfInterest.Region.City == null) {
             return false;
         }
         if (pointOfInterest.Type == (Cyrotor.StaticString)"QuestLocation" || pointOfInterest.Type == (Cyrotor.StaticString)"NavalQuestLocation") {
             return false;
         }
-        if ((object)pointOfInterest.Region.City.Empire == (object)army.Empire) {
+        if (pointOfInterest.Region.City.Empire == army.Empire) {
             return false;
         }
         DepartmentOfForeignAffairs departmentOfForeignAffairs;
@@ -287,7 +287,7 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, Cyrotor.Xm
         // skipped entirely.
         if (!army.IsPrivateers) {
             departmentOfForeignAffairs = army.Empire.GetAgency<DepartmentOfForeignAffairs>();
-            if ((object)departmentOfForeignAffairs != null && !departmentOfForeignAffairs.IsEnnemy(pointOfInterest.Region.City.Empire) && !((Cyrotor.Unity.Simulation.SimulationObjectWrapper)pointOfInterest.Region.City.Empire).SimulationObject.Tags.Contains(DiplomaticAbilityDefinition.BlackSpotVictim)) {
+            if (departmentOfForeignAffairs != null && !departmentOfForeignAffairs.IsEnnemy(pointOfInterest.Region.City.Empire) && !pointOfInterest.Region.City.Empire.SimulationObject.Tags.Contains(DiplomaticAbilityDefinition.BlackSpotVictim)) {
                 return false;
             }
         }
@@ -329,13 +329,13 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, Cyrotor.Xm
         return true;
     }
     public static bool IsPointOfInterestSuitableForPillage(PointOfInterest pointOfInterest) {
-        if ((object)pointOfInterest == null) {
+        if (pointOfInterest == null) {
             return false;
         }
         if (pointOfInterest.PointOfInterestImprovement == null) {
             return false;
         }
-        if ((object)pointOfInterest.Region.City == null) {
+        if (pointOfInterest.Region.City == null) {
             return false;
         }
         if (pointOfInterest.Type == (Cyrotor.StaticString)"QuestLocation" || pointOfInterest.Type == (Cyrotor.StaticString)"NavalQuestLocation") {
@@ -370,11 +370,11 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, Cyrotor.Xm
         StopPillage(army, pointOfInterest);
     }
     public static void StopPillage(Army army, PointOfInterest pointOfInterest) {
-        if ((object)army != null) {
+        if (army != null) {
             army.SetPillageTarget(GameEntityGUID.Zero);
             army.Refresh(false);
         }
-        if ((object)pointOfInterest != null) {
+        if (pointOfInterest != null) {
             pointOfInterest.SetArmyPillaging(GameEntityGUID.Zero);
             pointOfInterest.Refresh(false);
         }
@@ -394,7 +394,7 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, Cyrotor.Xm
         IGameEntity gameEntity = null;
         if (GameEntityRepositoryService.TryGetValue(army.PillageTarget, out gameEntity)) {
             PointOfInterest pointOfInterest = (object)gameEntity as PointOfInterest;
-            if ((object)pointOfInterest != null) {
+            if (pointOfInterest != null) {
                 return GetRemainingTurnToPillage(army, pointOfInterest);
             }
         }
@@ -404,7 +404,7 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, Cyrotor.Xm
         IGameEntity gameEntity = null;
         if (GameEntityRepositoryService.TryGetValue(pointOfInterest.ArmyPillaging, out gameEntity)) {
             Army army = (object)gameEntity as Army;
-            if ((object)army != null) {
+            if (army != null) {
                 return GetRemainingTurnToPillage(army, pointOfInterest);
             }
         }
@@ -418,9 +418,9 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, Cyrotor.Xm
         if (CanStartPillage(army, pointOfInterest, true)) {
             pointOfInterest.SetArmyPillaging(army.GUID);
             army.SetPillageTarget(pointOfInterest.GUID);
-            if ((object)EventService != null && (object)pointOfInterest.Region.City != null) {
+            if (EventService != null && pointOfInterest.Region.City != null) {
                 Empire empire = pointOfInterest.Region.City.Empire;
-                EventService.Notify((Cyrotor.Unity.Event.Event)new EventPillageStarted(empire, army, pointOfInterest));
+                EventService.Notify(new EventPillageStarted(empire, army, pointOfInterest));
             }
         }
     }
@@ -445,7 +445,7 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, Cyrotor.Xm
         // no garrison passes.
         if (unitProfile != null && unitProfile.IsHero) {
             departmentOfIntelligence = base.Empire.GetAgency<DepartmentOfIntelligence>();
-            if ((object)departmentOfIntelligence != null && departmentOfIntelligence.TryGetGarrisonForSpy(unit.GUID, out spyGarrison, out infiltrationState)) {
+            if (departmentOfIntelligence != null && departmentOfIntelligence.TryGetGarrisonForSpy(unit.GUID, out spyGarrison, out infiltrationState)) {
                 switch (infiltrationState) {
                 case InfiltrationProcessus.InfiltrationState.OnGoing:
                 case InfiltrationProcessus.InfiltrationState.Infiltrated:
@@ -465,11 +465,11 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, Cyrotor.Xm
                 fortress = (object)unit.Garrison as Fortress;
                 // A fortress occupied by this empire counts as friendly ground. Otherwise the
                 // region must belong to the empire, unless the unit has rapid mutation.
-                if ((object)fortress == null || fortress.Occupant.Index != base.Empire.Index) {
+                if (fortress == null || fortress.Occupant.Index != base.Empire.Index) {
                     region = WorldPositionningService.GetRegion(worldPositionable.WorldPosition);
                     if (region == null || !region.BelongToEmpire((object)base.Empire as Empire) && !unit.CheckUnitAbility(UnitAbility.ReadonlyRapidMutation, -1)) {
                         army = (object)unit.Garrison as Army;
-                        if ((object)army != null && (object)army.Hero != null) {
+                        if (army != null && army.Hero != null) {
                             // Outside owned ground, only an army whose hero has the portable forge
                             // ability and has it active may refit.
                             if (!army.Hero.CheckUnitAbility(UnitAbility.ReadonlyPortableForge, -1) || !army.PortableForgeActive) {
@@ -484,7 +484,7 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, Cyrotor.Xm
         }
         if (unit.Garrison != null) {
             city = (object)unit.Garrison as City;
-            if ((object)city != null) {
+            if (city != null) {
                 // While the garrison city is besieged, only costs paid entirely in empire money
                 // are allowed.
                 if (city.BesiegingEmpireIndex >= 0) {
@@ -498,7 +498,7 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, Cyrotor.Xm
                 }
             } else {
                 garrisonArmy = (object)unit.Garrison as Army;
-                if ((object)garrisonArmy != null) {
+                if (garrisonArmy != null) {
                     if (garrisonArmy.IsLocked) {
                         return DepartmentOfDefense.CheckRetrofitPrerequisitesResult.GarrisonArmyIsLocked;
                     }
@@ -557,7 +557,7 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, Cyrotor.Xm
             if (!Cyrotor.StaticString.IsNullOrEmpty(itemName)) {
                 continue;
             }
-            defaultSlot = System.Linq.Enumerable.FirstOrDefault<UnitEquipmentSet.Slot>((System.Collections.Generic.IEnumerable<UnitEquipmentSet.Slot>)defaultEquipmentSet.Slots, new System.Func<UnitEquipmentSet.Slot, bool>((UnitEquipmentSet.Slot match) => {
+            defaultSlot = System.Linq.Enumerable.FirstOrDefault<UnitEquipmentSet.Slot>(defaultEquipmentSet.Slots, new System.Func<UnitEquipmentSet.Slot, bool>((UnitEquipmentSet.Slot match) => {
                 return match.Name == newEquipmentSet.Slots[index].Name;
             } ));
             if (!Cyrotor.StaticString.IsNullOrEmpty(defaultSlot.ItemName)) {
