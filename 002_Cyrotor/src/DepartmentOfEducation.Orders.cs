@@ -112,7 +112,7 @@ public partial class DepartmentOfEducation
 			return false;
 		}
 		float skillPointsLeft = unit.GetPropertyValue(SimulationProperties.MaximumSkillPoints) - unit.GetPropertyValue(SimulationProperties.SkillPointsSpent);
-		if (skillPointsLeft < (float)(order.UnitSkillLevel - currentLevel))
+		if (skillPointsLeft < order.UnitSkillLevel - currentLevel)
 		{
 			Diagnostics.LogError("Order preprocessing failed because the unit has not enough skill points left.");
 			return false;
