@@ -201,7 +201,7 @@ public partial class DepartmentOfIntelligence
 	{
 		IDatabase<BoosterDefinition> database = Databases.GetDatabase<BoosterDefinition>(false);
 		Cyrotor.Unity.Game.Empire owner = order.ActivateOnInstigator ? base.Empire : city.Empire;
-		SimulationObjectWrapper context = order.ActivateOnInstigator ? (SimulationObjectWrapper)base.Empire : city;
+		SimulationObjectWrapper context = order.ActivateOnInstigator ? base.Empire : city;
 		DepartmentOfPlanificationAndDevelopment departmentOfPlanificationAndDevelopment = owner.GetAgency<DepartmentOfPlanificationAndDevelopment>();
 		IGameService gameService = Services.GetService<IGameService>();
 		global::Game game = (gameService != null) ? (gameService.Game as global::Game) : null;
@@ -229,7 +229,7 @@ public partial class DepartmentOfIntelligence
 		InfiltrationAction.TryTransferResources(empire, order);
 		InfiltrationAction.ApplyExperienceReward(empire, order);
 		InfiltrationAction.TryNotifyInfiltrationActionResult(empire, empire, order);
-		InfiltrationAction.TryNotifyInfiltrationActionResult((global::Empire)city.Empire, empire, order);
+		InfiltrationAction.TryNotifyInfiltrationActionResult(city.Empire, empire, order);
 		Unit spy;
 		InfiltrationProcessus.InfiltrationState infiltrationState;
 		if (order.AntiSpyResult == DepartmentOfIntelligence.AntiSpyResult.Nothing || order.AntiSpyResult == DepartmentOfIntelligence.AntiSpyResult.Success || !this.TryGetSpyOnGarrison(city.GUID, out spy, out infiltrationState))
