@@ -292,7 +292,7 @@ public partial class DepartmentOfIntelligence : Agency, IXmlSerializable
 			int increment;
 			if (agency != null && agency.GetHeroinfiltrationLevel(hero, out level, out increment) && action.Level > level)
 			{
-				seniority += (float)(action.Level - level);
+				seniority += action.Level - level;
 			}
 		}
 		return seniority;
