@@ -109,7 +109,7 @@ public partial class DepartmentOfPlanificationAndDevelopment
 		global::Game game = (gameService != null) ? (gameService.Game as global::Game) : null;
 		ICooldownManagementService cooldownManagementService = (game != null) ? game.Services.GetService<ICooldownManagementService>() : null;
 		Cooldown cooldown;
-		if (cooldownManagementService != null && cooldownManagementService.TryGetCooldown(army.GUID, out cooldown) && (float)cooldown.TurnWhenStarted + cooldown.Duration - (float)game.Turn > 0f)
+		if (cooldownManagementService != null && cooldownManagementService.TryGetCooldown(army.GUID, out cooldown) && cooldown.TurnWhenStarted + cooldown.Duration - game.Turn > 0f)
 		{
 			Diagnostics.LogError("Order preprocessing failed because the army's cooldown is in progress.");
 			return false;
