@@ -302,7 +302,7 @@ public partial class DepartmentOfPlanificationAndDevelopment
 				gameEntityRepositoryService.Unregister(unit);
 			}
 			tradeManagementService.CollectTradableUnit(tradableUnit, unit, base.Empire.Index);
-			tradeManagementService.NotifyTradableTransactionComplete(TradableTransactionType.Sellout, (global::Empire)base.Empire, tradableUnit, 1f, order.Price / (float)order.Tradables.Length);
+			tradeManagementService.NotifyTradableTransactionComplete(TradableTransactionType.Sellout, (global::Empire)base.Empire, tradableUnit, 1f, order.Price / order.Tradables.Length);
 		}
 	}
 
