@@ -30,7 +30,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
 		}
 		if (districtToRemove != null)
 		{
-			((IRepositoryService<IGameEntity>)GameEntityRepositoryService).Unregister(districtToRemove);
+			GameEntityRepositoryService.Unregister(districtToRemove);
 			city.RemoveDistrict(districtToRemove);
 			districtToRemove.Dispose();
 		}
@@ -59,10 +59,10 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
 		camp.Refresh(false);
 		city.Camp = camp;
 		UpdatePointOfInterestImprovement(city.Camp);
-		((IRepositoryService<IGameEntity>)GameEntityRepositoryService).Register((IGameEntity)(object)camp);
+		GameEntityRepositoryService.Register((IGameEntity)(object)camp);
 		for (int k = 0; k < camp.Districts.Count; k++)
 		{
-			((IRepositoryService<IGameEntity>)GameEntityRepositoryService).Register((IGameEntity)(object)camp.Districts[k]);
+			GameEntityRepositoryService.Register((IGameEntity)(object)camp.Districts[k]);
 		}
 		yield break;
 	}
@@ -136,7 +136,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
 			order.DistrictDescriptors[i].RiverTypeName = WorldPositionningService.GetRiverTypeMappingName(riverId);
 		}
 		List<OrderCreateCity.FreeCityImprovement> freeCityImprovements = new List<OrderCreateCity.FreeCityImprovement>();
-		DepartmentOfIndustry empireDepartmentOfIndustry = ((Agency)this).Empire.GetAgency<DepartmentOfIndustry>();
+		DepartmentOfIndustry empireDepartmentOfIndustry = this.Empire.GetAgency<DepartmentOfIndustry>();
 		IEnumerable<DepartmentOfIndustry.ConstructibleElement> availableConstructibleElementsAsEnumerable = empireDepartmentOfIndustry.ConstructibleElementDatabase.GetAvailableConstructibleElementsAsEnumerable();
 		List<StaticString> failureFlags = new List<StaticString>();
 		foreach (DepartmentOfIndustry.ConstructibleElement constructibleElement in availableConstructibleElementsAsEnumerable)
@@ -148,7 +148,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
 				// The same list is reused for every element, so it is cleared before each
 				// prerequisite check.
 				failureFlags.Clear();
-				DepartmentOfTheTreasury.CheckConstructiblePrerequisites(((Agency)this).Empire, constructibleElement, ref failureFlags, ConstructionFlags.Prerequisite);
+				DepartmentOfTheTreasury.CheckConstructiblePrerequisites(this.Empire, constructibleElement, ref failureFlags, ConstructionFlags.Prerequisite);
 				if (!failureFlags.Contains(ConstructionFlags.Discard))
 				{
 					OrderCreateCity.FreeCityImprovement freeCityImprovement = new OrderCreateCity.FreeCityImprovement
@@ -168,7 +168,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
 		orderUpdateCadastralMap.Operation = CadastralMapOperation.Proxy;
 		orderUpdateCadastralMap.PathfindingMovementCapacity = PathfindingMovementCapacity.Ground;
 		orderUpdateCadastralMap.WorldPosition = order.WorldPosition;
-		((Empire)(object)((Agency)this).Empire).PlayerControllers.Server.PostOrder((Order)orderUpdateCadastralMap);
+		((Empire)(object)this.Empire).PlayerControllers.Server.PostOrder(orderUpdateCadastralMap);
 		return true;
 	}
 
@@ -192,7 +192,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
 					city.AddDistrict(tile);
 				}
 			}
-			DepartmentOfIndustry departmentOfIndustry = ((Agency)this).Empire.GetAgency<DepartmentOfIndustry>();
+			DepartmentOfIndustry departmentOfIndustry = this.Empire.GetAgency<DepartmentOfIndustry>();
 			if (departmentOfIndustry != null)
 			{
 				departmentOfIndustry.AddQueueTo(city);
@@ -200,14 +200,14 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
 			// The city is added and registered before minor faction binding and free improvements,
 			// which come next.
 			AddCity(city, true);
-			((IRepositoryService<IGameEntity>)GameEntityRepositoryService).Register((IGameEntity)(object)city);
+			GameEntityRepositoryService.Register((IGameEntity)(object)city);
 			for (int tileIndex = 0; tileIndex < city.Districts.Count; tileIndex++)
 			{
-				((IRepositoryService<IGameEntity>)GameEntityRepositoryService).Register((IGameEntity)(object)city.Districts[tileIndex]);
+				GameEntityRepositoryService.Register((IGameEntity)(object)city.Districts[tileIndex]);
 			}
 			if (city.Militia != null)
 			{
-				((IRepositoryService<IGameEntity>)GameEntityRepositoryService).Register((IGameEntity)(object)city.Militia);
+				GameEntityRepositoryService.Register((IGameEntity)(object)city.Militia);
 			}
 			BindMinorFactionToCity(city, city.Region.MinorEmpire);
 			if (order.FreeCityImprovements != null)
@@ -228,13 +228,13 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
 				}
 			}
 			// Starting population comes from the empire's settler capacity property.
-			float settlerPopulation = ((Empire)(object)((Agency)this).Empire).GetPropertyValue(SimulationProperties.PopulationAmountContainedBySettler);
+			float settlerPopulation = ((Empire)(object)this.Empire).GetPropertyValue(SimulationProperties.PopulationAmountContainedBySettler);
 			city.SetPropertyBaseValue(SimulationProperties.Population, settlerPopulation);
 			city.Refresh(true);
 			// Runs after Refresh, so growth is forced against the recalculated population.
 			ForceGrowthToCurrentPopulation(city, 0f);
 			UpdatePointOfInterestImprovement(city);
-			DepartmentOfHealth departmentOfHealth = ((Agency)this).Empire.GetAgency<DepartmentOfHealth>();
+			DepartmentOfHealth departmentOfHealth = this.Empire.GetAgency<DepartmentOfHealth>();
 			if (departmentOfHealth != null)
 			{
 				// Approval depends on the set of cities, so it is refreshed after the new city is
@@ -285,7 +285,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
 			{
 				unitGUIDs[i] = camp.StandardUnits[i].GUID;
 			}
-			int maximumUnitsPerArmy = (int)((Empire)(object)((Agency)this).Empire).GetPropertyValue(SimulationProperties.ArmyUnitSlot);
+			int maximumUnitsPerArmy = (int)((Empire)(object)this.Empire).GetPropertyValue(SimulationProperties.ArmyUnitSlot);
 			// With zero or negative slots, the batch size would be zero or less and the transfer
 			// loop could never advance, so the order is refused.
 			if (maximumUnitsPerArmy <= 0)
@@ -310,7 +310,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
 				WorldPosition candidatePosition = WorldPosition.Invalid;
 				WorldPosition fallbackPosition = WorldPosition.Invalid;
 				bool isValidPosition = false;
-				IPathfindingService service = ((Cyrotor.Unity.Framework.IServiceProvider)Game.Services).GetService<IPathfindingService>();
+				IPathfindingService service = Game.Services.GetService<IPathfindingService>();
 				GridMap<Army> armiesMap = ((!(Game != null)) ? null : (Game.World.Atlas.GetMap((string)WorldAtlas.Maps.Armies) as GridMap<Army>));
 				// The search starts on the camp tile itself, then grows the area by one ring a
 				// single time. When both are used up, the remaining units stay untransferred and
@@ -430,9 +430,9 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
 					// update is posted as a separate server order.
 					if (order.ConstructibleElementName == (StaticString)"DistrictImprovementDocks")
 					{
-						OrderUpdateCadastralMap orderUpdateCadastralMap = new OrderUpdateCadastralMap(((Agency)this).Empire.Index, city, PathfindingMovementCapacity.Water, CadastralMapOperation.Connect);
+						OrderUpdateCadastralMap orderUpdateCadastralMap = new OrderUpdateCadastralMap(this.Empire.Index, city, PathfindingMovementCapacity.Water, CadastralMapOperation.Connect);
 						orderUpdateCadastralMap.WorldPosition = order.WorldPosition;
-						((Empire)(object)((Agency)this).Empire).PlayerControllers.Server.PostOrder((Order)orderUpdateCadastralMap);
+						((Empire)(object)this.Empire).PlayerControllers.Server.PostOrder(orderUpdateCadastralMap);
 					}
 					break;
 				}
