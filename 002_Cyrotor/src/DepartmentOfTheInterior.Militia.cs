@@ -60,7 +60,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
 	                    int unitsCount = this.cities[i].Militia.UnitsCount;
 	                    int maximumUnitSlotCount = (int)this.cities[i].Militia.GetPropertyValue(SimulationProperties.MaximumUnitSlotCount);
 	                    // Truncates toward zero, e.g. 7 slots at 0.5 gives a target of 3 units.
-	                    int targetUnitsCount = (int)((float)maximumUnitSlotCount * militiaRatio);
+	                    int targetUnitsCount = (int)(maximumUnitSlotCount * militiaRatio);
 	                    if (unitsCount < targetUnitsCount)
 	                    {
 	                        // At most 10 units are requested per city per turn, so a large gap is
