@@ -98,9 +98,9 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
 
   // A new department starts with no main city and a zero GUID until one is set.
   public DepartmentOfTheInterior(Empire empire)
-    : base((Cyrotor.Unity.Game.Empire) empire)
+    : base(empire)
   {
-    this.mainCity = (City) null;
+    this.mainCity = null;
     this.mainCityGUID = GameEntityGUID.Zero;
     // The terraform preview starts switched off.
     this.ShowTerraformFIDSI = false;
@@ -142,7 +142,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
     {
       Diagnostics.LogWarning("The anomaly type mapping '{0}' has no layer.", new object[1]
       {
-        (object) anomalyTypeName
+        anomalyTypeName
       });
     }
     else
@@ -172,7 +172,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
     {
       Diagnostics.LogWarning("The terrain type mapping '{0}' has no layer.", new object[1]
       {
-        (object) biomeTypeName
+        biomeTypeName
       });
     }
     else
@@ -190,7 +190,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
   // and it never assigns district.Type.
   public static void ApplyDistrictDescriptors(Cyrotor.Unity.Game.Empire empire, District district, DistrictType districtType, StaticString terrainTypeName, StaticString biomeTypeName, StaticString anomalyTypeName, StaticString riverTypeName)
   {
-    SimulationDescriptor districtSimulationDescriptor = (SimulationDescriptor) null;
+    SimulationDescriptor districtSimulationDescriptor = null;
     if (DepartmentOfTheInterior.SimulationDescriptorDatabaseStatic.TryGetValue((StaticString) "ClassDistrict", out districtSimulationDescriptor))
       district.AddDescriptor(districtSimulationDescriptor, false);
     else
@@ -198,7 +198,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
     DepartmentOfTheInterior.ApplyTerrainTypeDescriptor((SimulationObject) district, terrainTypeName);
     DepartmentOfTheInterior.ApplyBiomeTypeDescriptor((SimulationObject) district, biomeTypeName);
     DepartmentOfTheInterior.ApplyAnomalyDescriptor((SimulationObject) district, anomalyTypeName);
-    DepartmentOfTheInterior.ApplyDistrictType(district, districtType, (StaticString) null);
+    DepartmentOfTheInterior.ApplyDistrictType(district, districtType, null);
     DepartmentOfTheInterior.ApplyRiverTypeDescriptor((SimulationObject) district, riverTypeName);
     DepartmentOfTheInterior.ApplyPointOfInterestDescriptors(empire, (SimulationObject) district, district.WorldPosition, district.Type);
     DepartmentOfTheInterior.ApplyWorldEffectTypeDescriptor((SimulationObject) district, district.WorldPosition, false);
@@ -234,7 +234,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
   {
     if (needDistrictDescriptor)
     {
-      SimulationDescriptor districtSimulationDescriptor = (SimulationDescriptor) null;
+      SimulationDescriptor districtSimulationDescriptor = null;
       if (DepartmentOfTheInterior.SimulationDescriptorDatabaseStatic.TryGetValue((StaticString) "ClassDistrict", out districtSimulationDescriptor))
         district.AddDescriptor(districtSimulationDescriptor);
       else
@@ -288,7 +288,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
     {
       Diagnostics.LogWarning("The terrain type mapping '{0}' has no layer.", new object[1]
       {
-        (object) riverTypeName
+        riverTypeName
       });
     }
     else
@@ -314,7 +314,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
     {
       Diagnostics.LogWarning("The terrain type mapping '{0}' has no layer.", new object[1]
       {
-        (object) terrainTypeName
+        terrainTypeName
       });
     }
     else
@@ -333,7 +333,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
   {
     if (city == null)
       return false;
-    return ((Cyrotor.Unity.Simulation.SimulationObjectWrapper) city.Empire).SimulationObject.Tags.Contains((StaticString) "FactionTraitBuyOutPopulation");
+    return city.Empire.SimulationObject.Tags.Contains((StaticString) "FactionTraitBuyOutPopulation");
   }
 
   // Cost to sacrifice one population: the growth threshold of the population one below the current
@@ -345,7 +345,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
   {
     if (city == null || city.Empire == null || city.IsInEncounter)
       return false;
-    float sacrificeCooldown = ((Cyrotor.Unity.Simulation.SimulationObjectWrapper) city.Empire).GetPropertyValue(SimulationProperties.PopulationSacrificeCooldown);
+    float sacrificeCooldown = city.Empire.GetPropertyValue(SimulationProperties.PopulationSacrificeCooldown);
     // Any positive empire-wide cooldown blocks sacrifice in every city of that empire.
     if ((double) sacrificeCooldown > 0.0)
       return false;
@@ -355,7 +355,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
     {
       Diagnostics.Assert(false, "CanSacrificePopulation: departement of science is null for empire {0}", new object[1]
       {
-        (object) city.Empire.Index
+        city.Empire.Index
       });
       return false;
     }
@@ -387,19 +387,19 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
   // Has no null guard, unlike most checks below, so a null empire throws here.
   public static bool CanInvokePillarsAndSpells(Empire empire)
   {
-    return ((Cyrotor.Unity.Simulation.SimulationObjectWrapper) empire).SimulationObject.Tags.Contains((StaticString) "FactionTraitPillarActivated");
+    return empire.SimulationObject.Tags.Contains((StaticString) "FactionTraitPillarActivated");
   }
 
   // Reads the same tag as CanPerformLavaformation, so both abilities always turn on together.
   public static bool CanInvokeTerraformationDevices(Empire empire)
   {
-    return ((Cyrotor.Unity.Simulation.SimulationObjectWrapper) empire).SimulationObject.Tags.Contains((StaticString) "FactionTraitFlames1");
+    return empire.SimulationObject.Tags.Contains((StaticString) "FactionTraitFlames1");
   }
 
   // Has no null guard either.
   public static bool CanPlaceGolemCamps(Empire empire)
   {
-    return ((Cyrotor.Unity.Simulation.SimulationObjectWrapper) empire).SimulationObject.Tags.Contains((StaticString) "FactionTraitFlames10");
+    return empire.SimulationObject.Tags.Contains((StaticString) "FactionTraitFlames10");
   }
 
   public static bool CanUseAffinityStrategicResource(Empire empire)
@@ -409,7 +409,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
       Diagnostics.LogError("Empire is null.");
       return false;
     }
-    return ((Cyrotor.Unity.Simulation.SimulationObjectWrapper) empire).SimulationObject.Tags.Contains((StaticString) "FactionTraitAffinityStrategic");
+    return empire.SimulationObject.Tags.Contains((StaticString) "FactionTraitAffinityStrategic");
   }
 
   // True only when a simulation descriptor named "Affinity" followed by the resource name exists.
@@ -426,7 +426,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
       Diagnostics.LogError("Empire is null.");
       return false;
     }
-    return ((Cyrotor.Unity.Simulation.SimulationObjectWrapper) empire).SimulationObject.Tags.Contains((StaticString) "FactionTraitNecrophagesRecycling");
+    return empire.SimulationObject.Tags.Contains((StaticString) "FactionTraitNecrophagesRecycling");
   }
 
   // Decided by a technology being researched, not by a faction tag.
@@ -448,7 +448,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
       Diagnostics.LogError("Empire is null.");
       return false;
     }
-    return ((Cyrotor.Unity.Simulation.SimulationObjectWrapper) empire).SimulationObject.Tags.Contains((StaticString) "FactionTraitFlames1");
+    return empire.SimulationObject.Tags.Contains((StaticString) "FactionTraitFlames1");
   }
 
   public static bool CanImmolateUnits(Empire empire)
@@ -458,7 +458,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
       Diagnostics.LogError("Empire is null.");
       return false;
     }
-    return ((Cyrotor.Unity.Simulation.SimulationObjectWrapper) empire).SimulationObject.Tags.Contains((StaticString) "FactionTraitBrokenLordsHeatWave");
+    return empire.SimulationObject.Tags.Contains((StaticString) "FactionTraitBrokenLordsHeatWave");
   }
 
   public static bool CanExtractDustFromExperience(Empire empire)
@@ -488,7 +488,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
       Diagnostics.LogError("Empire is null.");
       return false;
     }
-    return ((Cyrotor.Unity.Simulation.SimulationObjectWrapper) empire).SimulationObject.Tags.Contains((StaticString) "FactionTraitRovingClans9");
+    return empire.SimulationObject.Tags.Contains((StaticString) "FactionTraitRovingClans9");
   }
 
   public static bool CanCollectTollFeeOnTransactions(Empire empire)
@@ -498,7 +498,7 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
       Diagnostics.LogError("Empire is null.");
       return false;
     }
-    return ((Cyrotor.Unity.Simulation.SimulationObjectWrapper) empire).SimulationObject.Tags.Contains((StaticString) "FactionTraitRovingClans10");
+    return empire.SimulationObject.Tags.Contains((StaticString) "FactionTraitRovingClans10");
   }
 
   public static bool CanNeverDeclareWar(Empire empire)
@@ -508,13 +508,13 @@ public partial class DepartmentOfTheInterior : Agency, IXmlSerializable
       Diagnostics.LogError("Empire is null.");
       return false;
     }
-    return ((Cyrotor.Unity.Simulation.SimulationObjectWrapper) empire).SimulationObject.Tags.Contains((StaticString) "FactionTraitRovingClans8");
+    return empire.SimulationObject.Tags.Contains((StaticString) "FactionTraitRovingClans8");
   }
 
   // Has no null guard either.
   public static bool CanLootVillages(Empire empire)
   {
-    return ((Cyrotor.Unity.Simulation.SimulationObjectWrapper) empire).SimulationObject.Tags.Contains((StaticString) "FactionTraitReplicants2");
+    return empire.SimulationObject.Tags.Contains((StaticString) "FactionTraitReplicants2");
   }
 
   // Walks the children from last to first because each one is removed from the same collection
