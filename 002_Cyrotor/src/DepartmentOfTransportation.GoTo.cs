@@ -61,7 +61,7 @@ public partial class DepartmentOfTransportation
 			yield break;
 		}
 		this.AddGoToInstruction(newInstruction(army), order.WorldPath);
-		army.SetWorldPathWithEstimatedTimeOfArrival(order.WorldPath, global::Game.Time + (double)(order.WorldPath.ShortestLength - 1) * ArmyGoToInstruction.SecondsPerTile);
+		army.SetWorldPathWithEstimatedTimeOfArrival(order.WorldPath, global::Game.Time + (order.WorldPath.ShortestLength - 1) * ArmyGoToInstruction.SecondsPerTile);
 		this.UpdateGoToInstructions(global::Game.Time);
 	}
 
@@ -158,7 +158,7 @@ public partial class DepartmentOfTransportation
 			return false;
 		}
 		order.WorldPath = worldPath;
-		order.EstimatedTimeOfArrival = global::Game.Time + (double)(worldPath.ShortestLength - 1) * ArmyGoToInstruction.SecondsPerTile;
+		order.EstimatedTimeOfArrival = global::Game.Time + (worldPath.ShortestLength - 1) * ArmyGoToInstruction.SecondsPerTile;
 		return true;
 	}
 
@@ -180,7 +180,7 @@ public partial class DepartmentOfTransportation
 
 	private IEnumerator ResetGoToInstructionProcessor(OrderResetGoToInstruction order)
 	{
-		this.ResetPendingGoToInstruction(order.GameEntityGUID, order.WorldPath, global::Game.Time + (double)(order.WorldPath.ShortestLength - 1) * ArmyGoToInstruction.SecondsPerTile);
+		this.ResetPendingGoToInstruction(order.GameEntityGUID, order.WorldPath, global::Game.Time + (order.WorldPath.ShortestLength - 1) * ArmyGoToInstruction.SecondsPerTile);
 		yield break;
 	}
 
