@@ -34,7 +34,7 @@ public partial class DepartmentOfTransportation
 		ICooldownManagementService cooldownManagementService = (gameService != null && gameService.Game != null) ? gameService.Game.Services.GetService<ICooldownManagementService>() : null;
 		Cooldown cooldown;
 		global::Game game = (gameService != null) ? (gameService.Game as global::Game) : null;
-		if (cooldownManagementService != null && game != null && cooldownManagementService.TryGetCooldown(army.GUID, out cooldown) && (float)cooldown.TurnWhenStarted + cooldown.Duration - (float)game.Turn > 0f)
+		if (cooldownManagementService != null && game != null && cooldownManagementService.TryGetCooldown(army.GUID, out cooldown) && cooldown.TurnWhenStarted + cooldown.Duration - game.Turn > 0f)
 		{
 			Diagnostics.LogError("Order preprocessing failed because the army's cooldown is in progress.");
 			return false;
