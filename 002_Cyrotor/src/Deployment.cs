@@ -22,9 +22,9 @@ public class Deployment
 		IGameService gameService = Services.GetService<IGameService>();
 		Diagnostics.Assert(gameService != null);
 		Diagnostics.Assert(gameService.Game != null);
-		this.pathFindingService = ((Cyrotor.Unity.Framework.IServiceProvider)gameService.Game.Services).GetService<IPathfindingService>();
+		this.pathFindingService = gameService.Game.Services.GetService<IPathfindingService>();
 		Diagnostics.Assert(this.pathFindingService != null);
-		this.gameEntityRepositoryService = ((Cyrotor.Unity.Framework.IServiceProvider)gameService.Game.Services).GetService<IGameEntityRepositoryService>();
+		this.gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
 		Diagnostics.Assert(this.gameEntityRepositoryService != null);
 	}
 
@@ -175,7 +175,7 @@ public class Deployment
 			WorldPosition worldPosition = new WorldPosition(row, column);
 			WorldOrientation orientation = (WorldOrientation)reader.ReadInt32();
 			IGameService gameService = Services.GetService<IGameService>();
-			IWorldPositionningService worldPositionningService = ((Cyrotor.Unity.Framework.IServiceProvider)gameService.Game.Services).GetService<IWorldPositionningService>();
+			IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
 			WorldParameters worldParameters = worldPositionningService.World.WorldParameters;
 			// Area is rebuilt from center and orientation before its own data is read.
 			this.DeploymentArea = new DeploymentArea(worldPosition, orientation, worldParameters);
