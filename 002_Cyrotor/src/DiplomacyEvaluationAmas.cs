@@ -17,7 +17,7 @@ public class DiplomacyEvaluationAmas
 		}
 		this.AIPlayer = player;
 		IDatabase<AgentGroupDefinition> database = Databases.GetDatabase<AgentGroupDefinition>(false);
-		Cyrotor.Diagnostics.Assert(database != (IDatabase<AgentGroupDefinition>)null);
+		Cyrotor.Diagnostics.Assert(database != null);
 		AgentGroupDefinition agentGroupDefinition;
 		if (!database.TryGetValue((Cyrotor.StaticString)"DiplomacyEvaluationAmas", out agentGroupDefinition))
 		{
