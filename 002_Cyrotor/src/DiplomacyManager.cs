@@ -126,7 +126,7 @@ public class DiplomacyManager : GameAncillary, IDiplomacyService, IDiplomacyCont
 		{
 			for (int index = 0; index < diplomaticContract.Terms.Count; index++)
 			{
-				IDiplomaticTermManagement term = diplomaticContract.Terms[index] as IDiplomaticTermManagement;
+				IDiplomaticTermManagement term = diplomaticContract.Terms[index];
 				if (term != null)
 				{
 					term.ApplyEffects();
