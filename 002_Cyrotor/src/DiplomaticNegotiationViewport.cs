@@ -204,7 +204,7 @@ public class DiplomaticNegotiationViewport : MonoBehaviour
 			// example, at 0.3 with a step of 0.1 and destination 0, Min(0.4, 0) is 0 and Max(0.2,
 			// 0) is 0.2.
 			float alphaStatus = Math.Max(this.currentAlphaStatus - dif, Math.Min(this.currentAlphaStatus + dif, this.alphaStatusDestination));
-			this.currentAlphaStatus = (float)Math.Min(1.0f, Math.Max(0.0f, alphaStatus));
+			this.currentAlphaStatus = Math.Min(1.0f, Math.Max(0.0f, alphaStatus));
 			// A finished fade-out deactivates the viewport and clears the shown diplomat. It
 			// returns early so the hidden diplomat does not run its Update.
 			if (this.alphaStatusDestination == 0f && this.currentAlphaStatus == 0f)
