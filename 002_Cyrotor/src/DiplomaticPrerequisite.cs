@@ -24,19 +24,19 @@ public abstract class DiplomaticPrerequisite
 	{
 		get
 		{
-			if (this.Flags == null || (int)this.Flags.Length == 0)
+			if (this.Flags == null || this.Flags.Length == 0)
 			{
 				return string.Empty;
 			}
-			if ((int)this.Flags.Length == 1)
+			if (this.Flags.Length == 1)
 			{
 				return this.Flags[0];
 			}
 			StringBuilder stringBuilder = new StringBuilder();
-			for (int i = 0; i < (int)this.Flags.Length; i++)
+			for (int i = 0; i < this.Flags.Length; i++)
 			{
 				stringBuilder.Append(this.Flags[i]);
-				if (i < (int)this.Flags.Length - 1)
+				if (i < this.Flags.Length - 1)
 				{
 					stringBuilder.Append(Cyrotor.String.Separators[0]);
 				}
