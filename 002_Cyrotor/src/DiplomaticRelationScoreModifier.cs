@@ -30,7 +30,7 @@ public class DiplomaticRelationScoreModifier : IXmlSerializable
 		this.PersonalityMultiplier = personalityMultiplier;
 		// With a minimum duration of zero or less the modifier starts at the end of its curve, so
 		// it takes the final value at once and never trends.
-		this.CurveProgressionPercent = (float)((this.MinimumTurnDuration <= 0) ? 1 : 0);
+		this.CurveProgressionPercent = (this.MinimumTurnDuration <= 0) ? 1 : 0;
 		this.curve = this.Definition.Curve;
 		// A named curve that is found in the database replaces the definition's curve; an unknown
 		// name is ignored and the definition's curve is kept.
@@ -210,7 +210,7 @@ public class DiplomaticRelationScoreModifier : IXmlSerializable
 			Diagnostics.Assert(this.Definition != null);
 			// Scales the definition's duration and rounds it; for example 10 turns with a factor
 			// of 1.5 gives 15.
-			return Mathf.RoundToInt((float)this.Definition.MinimumTurnDuration * this.TurnDurationFactor);
+			return Mathf.RoundToInt(this.Definition.MinimumTurnDuration * this.TurnDurationFactor);
 		}
 	}
 
@@ -247,7 +247,7 @@ public class DiplomaticRelationScoreModifier : IXmlSerializable
 		}
 		Diagnostics.Assert(this.Definition != null);
 		// Guards against division by zero when the duration is zero or less.
-		float progressionStep = (this.MinimumTurnDuration <= 0) ? 0f : (1f / (float)this.MinimumTurnDuration);
+		float progressionStep = (this.MinimumTurnDuration <= 0) ? 0f : (1f / this.MinimumTurnDuration);
 		float targetValue = this.Definition.ScoreAxisMinimumValue;
 		if (this.curve != null)
 		{
@@ -293,7 +293,7 @@ public class DiplomaticRelationScoreModifier : IXmlSerializable
 		else
 		{
 			Diagnostics.Assert(this.Definition != null);
-			float progressionStep = (this.MinimumTurnDuration <= 0) ? 0f : (1f / (float)this.MinimumTurnDuration);
+			float progressionStep = (this.MinimumTurnDuration <= 0) ? 0f : (1f / this.MinimumTurnDuration);
 			float progressionDelta = 0f;
 			// A slowed trend (ratio below 1) moves progression only as far as the curve x whose
 			// value matches the new value, searched within one step; ratios of 1 or more take a
