@@ -57,7 +57,7 @@ public class DiplomaticRelationState : DatatableElement
 			Game game = gameService.Game as Game;
 			float gameSpeedMultiplier = game.Empires[diplomaticRelation.OwnerEmpireIndex].GetPropertyValue(SimulationProperties.GameSpeedMultiplier);
 			// The relation's current state is read, not this transition instance.
-			int transitionDuration = Mathf.RoundToInt((float)diplomaticRelation.State.AutomaticTransition.TurnDurationPrerequisite * gameSpeedMultiplier);
+			int transitionDuration = Mathf.RoundToInt(diplomaticRelation.State.AutomaticTransition.TurnDurationPrerequisite * gameSpeedMultiplier);
 			return diplomaticRelation.TurnAtTheBeginningOfTheState + transitionDuration - game.Turn;
 		}
 	}
