@@ -115,7 +115,7 @@ public class DiplomaticTermBoosterExchange : DiplomaticTerm, IDiplomaticTermMana
 		this.BoosterDefinitionName = (StaticString)reader.ReadString();
 		uint boosterCount = reader.ReadUInt32();
 		List<GameEntityGUID> boosterGUIDs = new List<GameEntityGUID>();
-		for (long i = 0; i < (long)boosterCount; i++)
+		for (long i = 0; i < boosterCount; i++)
 		{
 			boosterGUIDs.Add((GameEntityGUID)reader.ReadUInt64());
 		}
