@@ -81,8 +81,8 @@ public class EditorCliffAndRidgePatchRenderer : AbstractCliffAndRidgePatchRender
                             Hx.Geometry.Int2 endOffsetExtendedPosition = extendedPosOffset[(direction + 1) % 6];
                             Hx.Geometry.Int2 startCorner = extendedPosition + startOffsetExtendedPosition;
                             Hx.Geometry.Int2 endCorner = extendedPosition + endOffsetExtendedPosition;
-                            Hx.Geometry.Vector2 startCornerPos = ((float)startCorner.X * axeX + (float)startCorner.Y * axeY) + offset;
-                            Hx.Geometry.Vector2 endCornerPos = ((float)endCorner.X * axeX + (float)endCorner.Y * axeY) + offset;
+                            Hx.Geometry.Vector2 startCornerPos = (startCorner.X * axeX + startCorner.Y * axeY) + offset;
+                            Hx.Geometry.Vector2 endCornerPos = (endCorner.X * axeX + endCorner.Y * axeY) + offset;
                             // Both corners sit at this tile's lower altitude, and the height
                             // passed on is the rise up to the neighbour.
                             var startCornerPosVector3 = new Vector3(startCornerPos.X, tileAltitude, startCornerPos.Y);
