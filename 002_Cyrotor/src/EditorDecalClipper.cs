@@ -58,7 +58,7 @@ public class EditorDecalClipper : IDecalClipper
         WorldPosition worldPosition = this.globalPositionningService.GetWorldPosition(projectionPoint);
         sbyte heightLevel = heightMap.GetValue(worldPosition);
         // For example, level 3 with 0.5 per level gives 1.5.
-        float terrainHeight = (float)heightLevel * this.heightPerLevel;
+        float terrainHeight = heightLevel * this.heightPerLevel;
         Vector3 position = worldPatch.RootedTransform.position;
         // This translation subtracts the patch root, so projected points end up patch-local. The
         // projection is applied first.
@@ -73,11 +73,11 @@ public class EditorDecalClipper : IDecalClipper
                 int cornerIndex = i * 2 + j;
                 // Corners of a unit square in X/Z, indexed i*2+j: 0=(-0.5,-0.5), 1=(0.5,-0.5),
                 // 2=(-0.5,0.5), 3=(0.5,0.5).
-                vertices[cornerIndex] = localMatrix.MultiplyPoint(new Vector3((float)j - 0.5f, 0f, (float)i - 0.5f));
+                vertices[cornerIndex] = localMatrix.MultiplyPoint(new Vector3(j - 0.5f, 0f, i - 0.5f));
                 // The projected Y is discarded. For example, height 1.5, root Y 1.0 and push 0.01
                 // give a local Y of 0.51.
                 vertices[cornerIndex].y = terrainHeight - position.y + pushDistance;
-                uvs[cornerIndex] = new Vector3((float)j * uvTiling.x + uvOffset.x, (float)i * uvTiling.y + uvOffset.y);
+                uvs[cornerIndex] = new Vector3(j * uvTiling.x + uvOffset.x, i * uvTiling.y + uvOffset.y);
                 normals[cornerIndex] = new Vector3(0f, 1f, 0f);
                 Vector3 tangent = localMatrix.MultiplyVector(new Vector3(1f, 0f, 0f)).normalized;
                 // A W of -1 sets the bitangent handedness.
@@ -104,7 +104,7 @@ public class EditorDecalClipper : IDecalClipper
                 GridMap<byte> terrainMap = this.defaultWorldViewTechnique.WorldController.WorldAtlas.GetMap(WorldAtlas.Maps.Terrain) as GridMap<byte>;
                 GridMap<short> regionMap = this.defaultWorldViewTechnique.WorldController.WorldAtlas.GetMap(WorldAtlas.Maps.Regions) as GridMap<short>;
                 byte terrainType = terrainMap.GetValue(worldPosition);
-                byte terrainMappingId = this.defaultWorldViewTechnique.HxTechniqueGraphicData.TerrainIdInGeometryToTerrainMappingId[(int)terrainType];
+                byte terrainMappingId = this.defaultWorldViewTechnique.HxTechniqueGraphicData.TerrainIdInGeometryToTerrainMappingId[terrainType];
                 short regionIndex = regionMap.GetValue(worldPosition);
                 // Region ids are clamped to fit the alpha byte: -1 becomes 0, and 300 becomes 255.
                 byte regionAlpha = (byte)Math.Max(0, Math.Min(255, (int)regionIndex));
