@@ -98,19 +98,19 @@ public class EditorRegionPatchRenderer : AbstractRegionPatchRenderer
                                 Hx.Geometry.Int2 endOffsetExtendedPosition = extendedPosOffset[(direction + 1) % 6];
                                 Hx.Geometry.Int2 startCorner = extendedPosition + startOffsetExtendedPosition;
                                 Hx.Geometry.Int2 endCorner = extendedPosition + endOffsetExtendedPosition;
-                                Hx.Geometry.Vector2 startCornerPos = (float)startCorner.X * axeX + (float)startCorner.Y * axeY + offset - worldPatchCHG;
-                                Hx.Geometry.Vector2 endCornerPos = (float)endCorner.X * axeX + (float)endCorner.Y * axeY + offset - worldPatchCHG;
+                                Hx.Geometry.Vector2 startCornerPos = startCorner.X * axeX + startCorner.Y * axeY + offset - worldPatchCHG;
+                                Hx.Geometry.Vector2 endCornerPos = endCorner.X * axeX + endCorner.Y * axeY + offset - worldPatchCHG;
                                 
                                 // This is the direction of the next edge around the hex, used to
                                 // extend the line end along the border when the border continues.
                                 Hx.Geometry.Int2 nextExtendedDirection = extendedPosOffset[(direction + 2) % 6] - extendedPosOffset[(direction + 1) % 6];
                                 Hx.Geometry.Int2 previousExtendedDirection = extendedPosOffset[(direction + 5) % 6] - extendedPosOffset[direction];
 
-                                var nextDirection = ((float)nextExtendedDirection.X * axeX + (float)nextExtendedDirection.Y * axeY).Normalized();
-                                var previousDirection = ((float)previousExtendedDirection.X * axeX + (float)previousExtendedDirection.Y * axeY).Normalized();
+                                var nextDirection = (nextExtendedDirection.X * axeX + nextExtendedDirection.Y * axeY).Normalized();
+                                var previousDirection = (previousExtendedDirection.X * axeX + previousExtendedDirection.Y * axeY).Normalized();
 
-                                var centerToStartDirection = ((float)startOffsetExtendedPosition.X * axeX + (float)startOffsetExtendedPosition.Y * axeY).Normalized();
-                                var centerToEndDirection = ((float)endOffsetExtendedPosition.X * axeX + (float)endOffsetExtendedPosition.Y * axeY).Normalized();
+                                var centerToStartDirection = (startOffsetExtendedPosition.X * axeX + startOffsetExtendedPosition.Y * axeY).Normalized();
+                                var centerToEndDirection = (endOffsetExtendedPosition.X * axeX + endOffsetExtendedPosition.Y * axeY).Normalized();
 
                                 Vector3 unityStartCornerPos = new Vector3(startCornerPos.X, lineAltitude, startCornerPos.Y);
                                 Vector3 unityEndCornerPos = new Vector3(endCornerPos.X, lineAltitude, endCornerPos.Y);
@@ -132,16 +132,16 @@ public class EditorRegionPatchRenderer : AbstractRegionPatchRenderer
                                 uvs.Add(startOrthoDirection);
                                 // Red is fixed at 127, blue holds this tile's region and alpha
                                 // holds the neighbour's region.
-                                color32s.Add(new Color32((byte)127, (byte)0, regionIndexByte, neighbourRegionIndexByte));
+                                color32s.Add(new Color32(127, 0, regionIndexByte, neighbourRegionIndexByte));
                                 vertices.Add(unityStartCornerPos);
                                 uvs.Add(startOrthoDirection);
-                                color32s.Add(new Color32((byte)127, (byte)255, regionIndexByte, neighbourRegionIndexByte));
+                                color32s.Add(new Color32(127, 255, regionIndexByte, neighbourRegionIndexByte));
                                 vertices.Add(unityEndCornerPos);
                                 uvs.Add(endOrthoDirection);
-                                color32s.Add(new Color32((byte)127, (byte)0, regionIndexByte, neighbourRegionIndexByte));
+                                color32s.Add(new Color32(127, 0, regionIndexByte, neighbourRegionIndexByte));
                                 vertices.Add(unityEndCornerPos);
                                 uvs.Add(endOrthoDirection);
-                                color32s.Add(new Color32((byte)127, (byte)255, regionIndexByte, neighbourRegionIndexByte));
+                                color32s.Add(new Color32(127, 255, regionIndexByte, neighbourRegionIndexByte));
 
                                 // Two triangles (0,2,3) and (0,3,1) form the quad spanning both
                                 // corners.
