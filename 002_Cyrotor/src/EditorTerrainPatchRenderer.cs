@@ -619,7 +619,7 @@ public class EditorTerrainPatchRenderer : AbstractTerrainPatchRenderer
         sbyte currentHeight = WorldPositionExtension.GetValue(this.heightMap, worldPosition);
         // The result is at least one level above this tile. The recursion carries the same
         // minHeight, so the lake takes the maximum over all of its reachable tiles.
-        int currentMinHeight =  Math.Max((int)currentHeight+1, minHeight);
+        int currentMinHeight =  Math.Max(currentHeight+1, minHeight);
 
         Int2[] hexOffset = worldPosition.Row%2 != 0 ? hexOffsetOdd : hexOffsetEven;
         for (int i = 0; i < 6; i++)
