@@ -34,7 +34,7 @@ public class EmpirePlanNeedPrestigeRatioAgent : SimulationAgent
         else
         {
             // Remaining turns are kept within 0..EmpirePlanPeriod.
-            float remainingTurns = Mathf.Clamp((float)this.departmentOfPlanification.EmpirePlanChoiceRemainingTurn, 0f, this.empirePlanPeriod);
+            float remainingTurns = Mathf.Clamp(this.departmentOfPlanification.EmpirePlanChoiceRemainingTurn, 0f, this.empirePlanPeriod);
             // Only remaining - 1 turns of income are counted, so a remaining count of 0 subtracts
             // one turn's income. Example: credit 50, 4 turns left, income 10 at ratio 0.5 gives 50
             // + 3 * 5 = 65.
@@ -56,7 +56,7 @@ public class EmpirePlanNeedPrestigeRatioAgent : SimulationAgent
         }
         else
         {
-            float remainingTurns = Mathf.Clamp((float)this.departmentOfPlanification.EmpirePlanChoiceRemainingTurn, 0f, this.empirePlanPeriod);
+            float remainingTurns = Mathf.Clamp(this.departmentOfPlanification.EmpirePlanChoiceRemainingTurn, 0f, this.empirePlanPeriod);
             float projectedPrestige = this.empirePlanAccountCredit + (remainingTurns - 1f) * (this.netEmpirePrestigeAgent.UnnormalizedValue * this.empirePlanAccountRatio);
             float prestigeNeedRatio = (this.wantedPrestige - projectedPrestige) / this.wantedPrestige;
             base.Value = Mathf.Clamp(prestigeNeedRatio, base.ValueMin, base.ValueMax);
