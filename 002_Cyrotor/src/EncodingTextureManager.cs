@@ -145,7 +145,7 @@ public class EncodingTextureManager : WorldViewTechniqueAncillary, IService
 		{
 			int index = offsetStride.X + i * offsetStride.Y;
 			for (int j = 0; j < BlockWidth; j++)
-				EncodingTextureContent[index++] = new Color32((byte)128, (byte)128, (byte)128, (byte)0);
+				EncodingTextureContent[index++] = new Color32(128, 128, 128, 0);
 		}
 	}
 
