@@ -24,7 +24,7 @@ public class EncounterBattleWorldCursor : EncounterWorldCursor
         // A fresh marker instance is made on each activation and destroyed on deactivation. It
         // stays hidden until a unit with a target is selected.
         var unitSelection3DObject = UnityEngine.Resources.Load(@"Prefabs/Encounters/EncounterBattleWorldCursor_UnitTarget") as GameObject;
-        this.unitSelectionGameObject = (GameObject.Instantiate(unitSelection3DObject) as GameObject);
+        this.unitSelectionGameObject = GameObject.Instantiate(unitSelection3DObject);
         if (this.unitSelectionGameObject == null)
         {
             Diagnostics.LogError("Can't load the unit selection prefab resources.");
