@@ -47,7 +47,7 @@ public class EncounterTargetingPhaseWorldCursor : EncounterWorldCursor
 				// unit owned by anyone else.
 				for (int i = 0; i < base.Contenders.Length; i++)
 				{
-					if (global::System.Linq.Enumerable.Contains<global::Unit>((global::System.Collections.Generic.IEnumerable<global::Unit>)base.Contenders[i].Garrison.Units, this.Selection.WorldBattleUnit.Unit))
+					if (global::System.Linq.Enumerable.Contains<global::Unit>(Contenders[i].Garrison.Units, this.Selection.WorldBattleUnit.Unit))
 					{
 						this.Contender = base.Contenders[i];
 						break;
