@@ -106,11 +106,11 @@ public class EncounterWorldCursor : global::WorldCursor
 		{
 			// Exact type matches are used, so subclasses of WorldEncounter or
 			// EncounterWorldCursorTarget in the parameters are skipped.
-			this.WorldEncounter = (global::System.Linq.Enumerable.FirstOrDefault<object>((global::System.Collections.Generic.IEnumerable<object>)parameters, delegate(object iterator)
+			this.WorldEncounter = (global::System.Linq.Enumerable.FirstOrDefault<object>(parameters, delegate(object iterator)
 			{
 				return iterator != null && iterator.GetType() == typeof(global::WorldEncounter);
 			}) as global::WorldEncounter);
-			this.CursorTarget = (global::System.Linq.Enumerable.FirstOrDefault<object>((global::System.Collections.Generic.IEnumerable<object>)parameters, delegate(object iterator)
+			this.CursorTarget = (global::System.Linq.Enumerable.FirstOrDefault<object>(parameters, delegate(object iterator)
 			{
 				return iterator != null && iterator.GetType() == typeof(EncounterWorldCursorTarget);
 			}) as global::CursorTarget);
@@ -253,7 +253,7 @@ public class EncounterWorldCursor : global::WorldCursor
 				// selected.
 				foreach (global::Contender contender in this.Encounter.Contenders)
 				{
-					if (global::System.Linq.Enumerable.Contains<global::Unit>((global::System.Collections.Generic.IEnumerable<global::Unit>)contender.Garrison.Units, battleUnitTarget.WorldBattleUnit.Unit))
+					if (global::System.Linq.Enumerable.Contains<global::Unit>(contender.Garrison.Units, battleUnitTarget.WorldBattleUnit.Unit))
 					{
 						if (contender.Empire == this.PlayerControllerRepositoryService.ActivePlayerController.Empire)
 						{
