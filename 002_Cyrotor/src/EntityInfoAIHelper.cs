@@ -580,13 +580,13 @@ public class EntityInfoAIHelper : AIHelper, IEntityInfoAIHelper
                     {
                         // With no eligible improvements the ratios default to 1. With 3 of 12
                         // built the count ratio is 0.25.
-                        aiData.CountRatioOfBuiltCityImprovement = ((countOfCity <= 0) ? 1f : ((float)numberOfBuild[j] / (float)countOfCity));
+                        aiData.CountRatioOfBuiltCityImprovement = ((countOfCity <= 0) ? 1f : (numberOfBuild[j] / (float)countOfCity));
                         // With built costs of 150 out of 600 in total the cost ratio is 0.25.
                         aiData.CostRatioOfBuiltCityImprovement = ((economicCostBuildingPerTurn > 0f) ? (economicCostBuildingForACity[j] / economicCostBuildingPerTurn) : 1f);
                         aiData.AverageOfBuildingCost = 0f;
                         if (numberOfBuild[j] > 0)
                         {
-                            aiData.AverageOfBuildingCost = economicCostBuildingForACity[j] / (float)numberOfBuild[j];
+                            aiData.AverageOfBuildingCost = economicCostBuildingForACity[j] / numberOfBuild[j];
                         }
                         aiData.HigherOfBuildingCost = econonicHigherCostBuildingForACity[j];
                     }
