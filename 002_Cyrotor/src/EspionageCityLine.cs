@@ -166,7 +166,7 @@ public class EspionageCityLine : SortedLine
             if (City != null)
             {
                 // Regular slots plus militia slots, matching the numerator shown in GarrisonSize.
-                return (float)this.City.CurrentUnitSlot + (float)this.City.Militia.CurrentUnitSlot;
+                return this.City.CurrentUnitSlot + (float)this.City.Militia.CurrentUnitSlot;
             }
             return 0f;
         }
