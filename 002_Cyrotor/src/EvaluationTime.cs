@@ -12,12 +12,12 @@ public struct EvaluationTime : IEquatable<EvaluationTime>
     
     public void Increase()
     {
-        this.lastTime += (ushort) 1;
+        this.lastTime += 1;
 
         // Wraps from 65534 back to 1, so Increase never yields 0 or 65535.
-        if (this.lastTime == (ushort) 65535)
+        if (this.lastTime == 65535)
         {
-            this.lastTime = (ushort) 1;
+            this.lastTime = 1;
         }
     }
 
