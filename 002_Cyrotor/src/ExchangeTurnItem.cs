@@ -99,7 +99,7 @@ public class ExchangeTurnItem : MonoBehaviour
         Empire empire = null;
         // The player's own transactions are labeled with the literal "You", not a localized
         // string.
-        if (transaction.EmpireIndex == (long)this.PlayerEmpire.Index)
+        if (transaction.EmpireIndex == this.PlayerEmpire.Index)
         {
             empire = this.PlayerEmpire;
             empireLabel = "You";
