@@ -29,7 +29,7 @@ public class ExtendedModuleLine : ModuleLine
   /// </summary>
   public void OnPublicationStarted()
   {
-    if ((UnityEngine.Object) this.ProgressBarGroup != (UnityEngine.Object) null && (UnityEngine.Object) this.DescriptionGroup != (UnityEngine.Object) null)
+    if (this.ProgressBarGroup != null && this.DescriptionGroup != null)
     {
       this.GuiModule.IsUploading = true;
       this.DescriptionGroup.Visible = false;
@@ -44,7 +44,7 @@ public class ExtendedModuleLine : ModuleLine
   /// </summary>
   public void OnPublicationComplete(object sender = null, MessagePanelResultEventArgs e = null)
   {
-    if ((UnityEngine.Object) this.ProgressBarGroup != (UnityEngine.Object) null && (UnityEngine.Object) this.DescriptionGroup != (UnityEngine.Object) null)
+    if (this.ProgressBarGroup != null && this.DescriptionGroup != null)
     {
       this.GuiModule.IsUploading = false;
       this.ProgressBarGroup.Visible = false;
@@ -123,11 +123,11 @@ public class ExtendedModuleLine : ModuleLine
   /// </summary>
   public void RefreshPublicationProgress(IRuntimeModulePublicationTask publicationTask)
   {
-    if (!((UnityEngine.Object) this.ProgressBar != (UnityEngine.Object) null) || !((UnityEngine.Object) this.ProgressStatusLabel != (UnityEngine.Object) null))
+    if (!(this.ProgressBar != null) || !(this.ProgressStatusLabel != null))
       return;
     float progress = 0.0f;
     if (publicationTask.BytesTotal > 0UL)
-      progress = Mathf.Clamp01((float) publicationTask.BytesProcessed / (float) publicationTask.BytesTotal);
+      progress = Mathf.Clamp01(publicationTask.BytesProcessed / (float) publicationTask.BytesTotal);
     this.ProgressBar.PercentRight = progress * 100f;
     // The status key is the item update status name with its "k_EItem" prefix stripped and "%" put
     // in front.
