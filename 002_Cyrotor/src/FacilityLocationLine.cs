@@ -22,7 +22,7 @@ public class FacilityLocationLine : MonoBehaviour
     IGuiPanelHelper guiPanelHelper = Services.GetService<IGuiService>().GuiPanelHelper;
     Diagnostics.Assert(guiPanelHelper != null, "Unable to access GuiPanelHelper");
     this.SelectButton.OnActivateObject = client;
-    this.SelectButton.OnActivateDataObject = (object) pointOfInterest;
+    this.SelectButton.OnActivateDataObject = pointOfInterest;
     string isUniqueFacilityValue;
     // A unique facility has no resource, so resourceDefinition stays unset and the resource
     // tooltip below is skipped. Only "true" exactly counts as unique.
@@ -52,10 +52,10 @@ public class FacilityLocationLine : MonoBehaviour
           ResourceTooltipData resourceTooltipData = new ResourceTooltipData(this.resourceDefinition, empire);
           ageTooltip.Class = (string) resourceTooltipData.TooltipClass;
           ageTooltip.Content = this.resourceName;
-          ageTooltip.ClientData = (object) resourceTooltipData;
+          ageTooltip.ClientData = resourceTooltipData;
         }
       }
-      this.DiscoveredLabel.Text = string.Format(AgeLocalizer.Instance.LocalizeString("%NotificationFacilityRevealedFormat"), (object) AgeLocalizer.Instance.LocalizeString(guiElement.Title), (object) pointOfInterest.Region.LocalizedName);
+      this.DiscoveredLabel.Text = string.Format(AgeLocalizer.Instance.LocalizeString("%NotificationFacilityRevealedFormat"), AgeLocalizer.Instance.LocalizeString(guiElement.Title), pointOfInterest.Region.LocalizedName);
     }
     // The click sends the point of interest GUID as a string to OnFacilityLocationClickCB on the
     // client.
