@@ -76,7 +76,7 @@ public class FacilityOccurence : MonoBehaviour, IComparable<FacilityOccurence>
     this.resourceDefinition = null;
     this.empire = null;
     AgeTooltip ageTooltip = this.AgeTransform.AgeTooltip;
-    if (!((UnityEngine.Object) ageTooltip != (UnityEngine.Object) null))
+    if (!(ageTooltip != null))
       return;
     ageTooltip.ClientData = null;
   }
@@ -86,7 +86,7 @@ public class FacilityOccurence : MonoBehaviour, IComparable<FacilityOccurence>
     IWorldPositionningService worldPositionningService = Services.GetService<IGameService>().Game.Services.GetService<IWorldPositionningService>();
     // A facility counts as explored only when it carries the revealed tag and its tile's
     // exploration bits overlap the empire's bits.
-    return this.facility.SimulationObject.Tags.Contains(Fortress.RevealedFacility) && ((int) worldPositionningService.GetExplorationBits(this.facility.WorldPosition) & (int) this.empire.Bits) > 0;
+    return this.facility.SimulationObject.Tags.Contains(Fortress.RevealedFacility) && (worldPositionningService.GetExplorationBits(this.facility.WorldPosition) & this.empire.Bits) > 0;
   }
 
   private void ShowFacility()
@@ -111,7 +111,7 @@ public class FacilityOccurence : MonoBehaviour, IComparable<FacilityOccurence>
     }
     else
     {
-      ConstructibleTooltipData constructibleTooltipData = new ConstructibleTooltipData(this.empire, (SimulationObjectWrapper) this.empire, this.facility.PointOfInterestImprovement);
+      ConstructibleTooltipData constructibleTooltipData = new ConstructibleTooltipData(this.empire, this.empire, this.facility.PointOfInterestImprovement);
       string facilityImprovementName;
       if (this.facility.PointOfInterestDefinition.PointOfInterestTemplate.Properties.TryGetValue((StaticString) "FacilityImprovement", out facilityImprovementName))
       {
@@ -125,7 +125,7 @@ public class FacilityOccurence : MonoBehaviour, IComparable<FacilityOccurence>
       else
       {
         // Returns before the icon is set, so the image keeps whatever it showed before.
-        Diagnostics.LogWarning("Could not find the FacilityImprovement property for the POI Template {0}", (object) facilityImprovementName);
+        Diagnostics.LogWarning("Could not find the FacilityImprovement property for the POI Template {0}", facilityImprovementName);
         return;
       }
     }
@@ -138,7 +138,7 @@ public class FacilityOccurence : MonoBehaviour, IComparable<FacilityOccurence>
     if (extendedGuiElement == null)
       return;
     // Only an ExtendedGuiElement carries a tint. Other elements keep the previous TintColor.
-    this.Image.TintColor = (Color) extendedGuiElement.Color;
+    this.Image.TintColor = extendedGuiElement.Color;
   }
 
   private void ShowUnknownFacility()
@@ -149,7 +149,7 @@ public class FacilityOccurence : MonoBehaviour, IComparable<FacilityOccurence>
     GuiElement guiElement;
     if (!this.guiPanelHelper.TryGetGuiElement(FacilityOccurence.facilityUnknownName, out guiElement))
     {
-      Diagnostics.LogWarning("Could not find the GuiElement for {0}", (object) FacilityOccurence.facilityUnknownName);
+      Diagnostics.LogWarning("Could not find the GuiElement for {0}", facilityUnknownName);
     }
     else
     {
