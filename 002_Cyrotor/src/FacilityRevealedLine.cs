@@ -27,10 +27,10 @@ public class FacilityRevealedLine : MonoBehaviour
     }
     AgeTooltip ageTooltip = this.AgeTransform.AgeTooltip;
     // Checks for a null improvement only here, after Name has already been read above.
-    if (!((UnityEngine.Object) ageTooltip != (UnityEngine.Object) null) || pointOfInterestImprovement == null)
+    if (!(ageTooltip != null) || pointOfInterestImprovement == null)
       return;
     ageTooltip.Class = Fortress.Facility;
     ageTooltip.Content = (string) pointOfInterestImprovement.Name;
-    ageTooltip.ClientData = (object) pointOfInterestImprovement;
+    ageTooltip.ClientData = pointOfInterestImprovement;
   }
 }
