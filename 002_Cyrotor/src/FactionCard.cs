@@ -26,8 +26,8 @@ public class FactionCard : MonoBehaviour
   public void UnsetContent()
   {
     this.FactionTitle.Text = string.Empty;
-    this.FactionPortrait.Image = (Texture2D) null;
-    this.GuiFaction = (GuiFaction) null;
+    this.FactionPortrait.Image = null;
+    this.GuiFaction = null;
   }
 
   /// <summary>
@@ -36,11 +36,11 @@ public class FactionCard : MonoBehaviour
   /// </summary>
   private void OnToggleFactionCB(GameObject obj)
   {
-    this.client.SendMessage("OnToggleGuiFaction", (object) this.GuiFaction);
+    this.client.SendMessage("OnToggleGuiFaction", this.GuiFaction);
   }
 
   private void OnDoubleClickFactionCB(GameObject obj)
   {
-    this.client.SendMessage("OnDoubleClickGuiFaction", (object) this.GuiFaction);
+    this.client.SendMessage("OnDoubleClickGuiFaction", this.GuiFaction);
   }
 }
