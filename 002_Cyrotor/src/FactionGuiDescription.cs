@@ -56,7 +56,7 @@ public class FactionGuiDescription : MonoBehaviour
       this.guiFactionTraits = new List<GuiFactionTrait>();
     // Hidden and affinity-related traits are left out. The list is rebuilt on every bind, so the
     // null check above has no lasting effect.
-    this.guiFactionTraits = Faction.EnumerableTraits(this.Faction).Where<FactionTrait>((System.Func<FactionTrait, bool>) (trait => !trait.IsHidden && !trait.IsAffinityRelated)).Select<FactionTrait, GuiFactionTrait>((System.Func<FactionTrait, GuiFactionTrait>) (trait => new GuiFactionTrait(trait))).ToList<GuiFactionTrait>();
+    this.guiFactionTraits = Faction.EnumerableTraits(this.Faction).Where<FactionTrait>(trait => !trait.IsHidden && !trait.IsAffinityRelated).Select<FactionTrait, GuiFactionTrait>(trait => new GuiFactionTrait(trait)).ToList<GuiFactionTrait>();
     this.guiFactionTraits.Sort();
     this.setupGuiFactionTraitDelegate = new AgeTransform.RefreshTableItem<GuiFactionTrait>(this.SetupGuiFactionTrait);
   }
@@ -65,22 +65,22 @@ public class FactionGuiDescription : MonoBehaviour
   {
     if (this.Faction != null)
     {
-      this.GuiFaction = (GuiFaction) null;
-      this.Faction = (Faction) null;
+      this.GuiFaction = null;
+      this.Faction = null;
     }
     // RefreshContent needs a Bind first, since it uses the faction, the trait list and this
     // delegate.
-    this.setupGuiFactionTraitDelegate = (AgeTransform.RefreshTableItem<GuiFactionTrait>) null;
+    this.setupGuiFactionTraitDelegate = null;
   }
 
   public void RefreshContent()
   {
     this.FactionTitle.Text = this.GuiFaction.Title;
-    if ((Object) this.FactionTitle.AgeTransform.AgeTooltip != (Object) null)
+    if (this.FactionTitle.AgeTransform.AgeTooltip != null)
       this.FactionTitle.AgeTransform.AgeTooltip.Content = this.GuiFaction.Description;
-    if ((Object) this.FactionSmallPortrait != (Object) null)
+    if (this.FactionSmallPortrait != null)
       this.FactionSmallPortrait.Image = this.GuiFaction.GetImageTexture(GuiPanel.IconSize.Leader, false);
-    if ((Object) this.FactionLargePortrait != (Object) null)
+    if (this.FactionLargePortrait != null)
       this.FactionLargePortrait.Image = this.GuiFaction.GetImageTexture(GuiPanel.IconSize.Mood, false);
     // A random faction's traits are hidden in setup unless revealIfRandom is set. The height is
     // zeroed so the scroll view does not keep the old size.
@@ -97,11 +97,11 @@ public class FactionGuiDescription : MonoBehaviour
       // their content.
       this.FactionTraitsTable.Height = 0.0f;
       this.FactionTraitsTable.ReserveChildren(this.guiFactionTraits.Count, this.FactionTraitPrefab, "Item");
-      this.FactionTraitsTable.RefreshChildrenIList<GuiFactionTrait>((IList<GuiFactionTrait>) this.guiFactionTraits, this.setupGuiFactionTraitDelegate);
+      this.FactionTraitsTable.RefreshChildrenIList<GuiFactionTrait>(this.guiFactionTraits, this.setupGuiFactionTraitDelegate);
       this.FactionTraitsTable.ArrangeChildren();
       this.FactionTraitsScrollview.OnPositionRecomputed();
     }
-    if (!((Object) this.DescriptionScrollview != (Object) null) || !((Object) this.DescriptionLabel != (Object) null))
+    if (!(this.DescriptionScrollview != null) || !(this.DescriptionLabel != null))
       return;
     // The label height is zeroed before the text is forced, so it resizes to the new description
     // before the scroll view is reset to the top.
@@ -113,9 +113,9 @@ public class FactionGuiDescription : MonoBehaviour
   private void SetupGuiFactionTrait(AgeTransform tableItem, GuiFactionTrait guiFactionTrait, int index)
   {
     AgePrimitiveLabel component = tableItem.GetComponent<AgePrimitiveLabel>();
-    if ((Object) component != (Object) null)
+    if (component != null)
       component.Text = guiFactionTrait.IconAndTitle;
-    if (!((Object) tableItem.AgeTooltip != (Object) null))
+    if (!(tableItem.AgeTooltip != null))
       return;
     guiFactionTrait.GenerateTooltip(tableItem.AgeTooltip, (StaticString) this.Faction.Affinity);
   }
