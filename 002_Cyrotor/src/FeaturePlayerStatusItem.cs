@@ -26,7 +26,7 @@ public class FeaturePlayerStatusItem : MonoBehaviour
 		{
 			return;
 		}
-		global::Empire empire = player.Empire as global::Empire;
+		global::Empire empire = player.Empire;
 		if (this.PlayerName != null)
 		{
 			this.PlayerName.Text = (empire != null) ? GuiEmpire.Colorize(empire, player.LocalizedName) : player.LocalizedName;
