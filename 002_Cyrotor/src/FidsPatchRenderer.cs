@@ -166,7 +166,7 @@ public class FidsPatchRenderer : DefaultBatchedPrimitivePatchRenderer
         Map<Region> map = base.WorldViewTechnique.WorldController.WorldAtlas.GetMap(WorldAtlas.Tables.Regions) as Map<Region>;
         for (int i = 0; i < this.coveredRegionIndex.Length; i++)
         {
-            int index = (int)this.coveredRegionIndex[i];
+            int index = this.coveredRegionIndex[i];
             Region region = map.Data[index];
             // Only districts inside this patch's row and column range are marked; other districts
             // of the same city belong to neighbouring patches.
@@ -177,7 +177,7 @@ public class FidsPatchRenderer : DefaultBatchedPrimitivePatchRenderer
                     WorldPosition worldPosition = region.City.Districts[j].WorldPosition;
                     if (worldPosition.Row >= upperHexaRow && worldPosition.Row < upperHexaRow + rowHexaCount && worldPosition.Column >= upperHexaColumn && worldPosition.Column < upperHexaColumn + columnHexaCount)
                     {
-                        Vector3 offsetFromPatch2D = AbstractGlobalPositionning.GetAbsoluteWorldPosition2D((int)worldPosition.Row, (int)worldPosition.Column) - absoluteWorldPosition2D;
+                        Vector3 offsetFromPatch2D = AbstractGlobalPositionning.GetAbsoluteWorldPosition2D(worldPosition.Row, worldPosition.Column) - absoluteWorldPosition2D;
                         this.SpawnOnePrefab(worldViewTechnique.HxTechniqueGraphicData.AllResourceFidsGraphicDatas.CityExploitationHexaData, offsetFromPatch2D, worldPosition.Row, worldPosition.Column, meshBlock, iconMeshBlock, worldViewTechnique, 0, 0);
                     }
                 }
@@ -331,7 +331,7 @@ public class FidsPatchRenderer : DefaultBatchedPrimitivePatchRenderer
                 point.y += altitudeFromAbsoluteWorldPosition;
                 Vector3 direction = globalTransform.MultiplyVector(instancingMeshInfo.Direction2D);
                 Vector3 scale = globalTransform.MultiplyVector(new Vector3(1f, instancingMeshInfo.Scale, 1f));
-                InstanciedMeshHelpers.AddInstance(defaultWorldViewTechnique.HxTechniqueGraphicData.InstanciedMeshHolders, meshBlock, point, new Vector2(direction.x, direction.z), scale.y, (int)instancingMeshInfo.MeshIndex);
+                InstanciedMeshHelpers.AddInstance(defaultWorldViewTechnique.HxTechniqueGraphicData.InstanciedMeshHolders, meshBlock, point, new Vector2(direction.x, direction.z), scale.y, instancingMeshInfo.MeshIndex);
             }
         }
     }
@@ -350,7 +350,7 @@ public class FidsPatchRenderer : DefaultBatchedPrimitivePatchRenderer
                 Vector3 point = globalTransform.MultiplyPoint(instancingIconInfo.Position);
                 float altitudeFromAbsoluteWorldPosition = GlobalPositionningService.GetAltitudeFromAbsoluteWorldPosition(new Vector3(point.x, 0f, point.z));
                 point.y += altitudeFromAbsoluteWorldPosition;
-                InstanciedMeshHelpers.AddIconInstance(defaultWorldViewTechnique.HxTechniqueGraphicData.InstanciedMeshHolders, iconMeshBlock, point, direction2D, instancingIconInfo.TexCoord, instancingIconInfo.WorldScale, instancingIconInfo.TextureScale, (int)instancingIconInfo.MeshIndex, customData0, customData1);
+                InstanciedMeshHelpers.AddIconInstance(defaultWorldViewTechnique.HxTechniqueGraphicData.InstanciedMeshHolders, iconMeshBlock, point, direction2D, instancingIconInfo.TexCoord, instancingIconInfo.WorldScale, instancingIconInfo.TextureScale, instancingIconInfo.MeshIndex, customData0, customData1);
             }
         }
     }
