@@ -21,8 +21,8 @@ public class FilterToggle : MonoBehaviour
     get
     {
       AgeTransform componentInParent = this.GetComponent<AgeTransform>();
-      if ((Object) componentInParent == (Object) null)
-        Diagnostics.Assert((Object) componentInParent != (Object) null, "The FilterTogglesContainer does not contain a AgeTransform component");
+      if (componentInParent == null)
+        Diagnostics.Assert(componentInParent != null, "The FilterTogglesContainer does not contain a AgeTransform component");
       return componentInParent;
     }
   }
@@ -32,7 +32,7 @@ public class FilterToggle : MonoBehaviour
     get
     {
       AgeControlToggle componentInParent = this.GetComponent<AgeControlToggle>();
-      Diagnostics.Assert((Object) componentInParent != (Object) null, "The {0} does not contain a AgeControlToggle component", (object) this.name);
+      Diagnostics.Assert(componentInParent != null, "The {0} does not contain a AgeControlToggle component", this.name);
       return componentInParent;
     }
   }
@@ -48,7 +48,7 @@ public class FilterToggle : MonoBehaviour
     string guiElementName = guiElementPrefix + "Filter" + (string) this.Category;
     if (!guiPanelHelper.TryGetGuiElement((StaticString) guiElementName, out this.filterGuiElement))
     {
-      Diagnostics.LogError("Please add a GuiElement {0} to show the new category tab!", (object) guiElementName);
+      Diagnostics.LogError("Please add a GuiElement {0} to show the new category tab!", guiElementName);
     }
     else
     {
@@ -77,9 +77,9 @@ public class FilterToggle : MonoBehaviour
 
   public void UnsetContent()
   {
-    this.filterGuiElement = (GuiElement) null;
-    this.parent = (FilterTogglesContainer) null;
-    this.Category = (StaticString) null;
+    this.filterGuiElement = null;
+    this.parent = null;
+    this.Category = null;
   }
 
   /// <summary>
@@ -92,13 +92,13 @@ public class FilterToggle : MonoBehaviour
       return;
     AgePrimitiveLabel agePrimitiveLabel = this.FilterLabel;
     string text = agePrimitiveLabel.Text;
-    agePrimitiveLabel.Text = text + " (" + (object) itemsCount + ")";
+    agePrimitiveLabel.Text = text + " (" + itemsCount + ")";
   }
 
   public void RefreshTooltip(string tooltipOverride = "")
   {
     AgeTooltip ageTooltip = this.AgeTransform.AgeTooltip;
-    if (!(bool) ((Object) ageTooltip))
+    if (!(bool)ageTooltip)
       return;
     // Needs filterGuiElement, so it must not run after UnsetContent or after a failed lookup in
     // SetContent.
