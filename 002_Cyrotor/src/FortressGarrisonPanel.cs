@@ -145,7 +145,7 @@ public class FortressGarrisonPanel : UnitListPanel
 			this.CreateButton.AgeTooltip.Content = "%ArmyEmptySelectionDescription";
 			return false;
 		}
-		if ((float)this.selectedUnits.Count > this.Garrison.GetPropertyValue(SimulationProperties.MaximumUnitSlotCount))
+		if (this.selectedUnits.Count > this.Garrison.GetPropertyValue(SimulationProperties.MaximumUnitSlotCount))
 		{
 			this.CreateButton.AgeTooltip.Content = "%NotEnoughSlotDescription";
 			return false;
