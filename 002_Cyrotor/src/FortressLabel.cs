@@ -156,7 +156,7 @@ public class FortressLabel : MonoBehaviour
         if (this.QuestGiven != null)
         {
             IGuiService guiService = Services.GetService<IGuiService>();
-            GameQuestScreen gameQuestScreen = (GameQuestScreen)guiService.GetGuiPanel<GameQuestScreen>();
+            GameQuestScreen gameQuestScreen = guiService.GetGuiPanel<GameQuestScreen>();
             gameQuestScreen.Show(this.QuestGiven);
         }
     }
