@@ -152,7 +152,7 @@ public class FortressLabelLayerPanel : LabelLayerPanel<FortressLabelLayer>
 		Vector3 siteScreenPosition = this.cameraController.Camera.WorldToScreenPoint(worldPointOfInterest.Transform.position);
 		// GUI Y counts from the top and screen Y from the bottom, so the label's bottom edge sits
 		// on the anchor. Example: screen height 1080, anchor y 700, label height 40 gives Y = 340.
-		Vector2 labelPosition = new Vector3(anchorScreenPosition.x - fortressLabel.LeftOffset, (float)Screen.height - anchorScreenPosition.y - fortressLabel.Height);
+		Vector2 labelPosition = new Vector3(anchorScreenPosition.x - fortressLabel.LeftOffset, Screen.height - anchorScreenPosition.y - fortressLabel.Height);
 		fortressLabel.AgeTransform.X = labelPosition.x;
 		fortressLabel.AgeTransform.Y = labelPosition.y;
 		// The pin line spans from the anchor down to the site's own on-screen position.
