@@ -51,7 +51,7 @@ using UnityEngine;
                             // The order targets the tile under the highlighted marker, found from
                             // its transform position.
                             WorldPosition worldPosition = GlobalPositionningService.GetWorldPosition(HighlightedCursorTarget.transform.position);
-                            OrderQueueConstruction order = new OrderQueueConstruction(this.City.Empire.Index, this.City.GUID, (DepartmentOfIndustry.ConstructibleElement)this.ConstructibleElement, worldPosition, StaticString.Empty);
+                            OrderQueueConstruction order = new OrderQueueConstruction(this.City.Empire.Index, this.City.GUID, this.ConstructibleElement, worldPosition, StaticString.Empty);
                             playerControllerRepositoryService.ActivePlayerController.PostOrder(order);
                             IAudioEventService audioEventService = Cyrotor.Unity.Framework.Services.GetService<IAudioEventService>();
                             Diagnostics.Assert(audioEventService != null);
@@ -61,7 +61,7 @@ using UnityEngine;
                         float queuedFreeBoroughCount;
                         if (departmentOfTheTreasury != null && this.ConstructibleElement != null && departmentOfTheTreasury.TryGetResourceStockValue(this.City, DepartmentOfTheTreasury.Resources.QueuedFreeBorough, out queuedFreeBoroughCount, false))
                         {
-                            DepartmentOfIndustry.ConstructibleElement constructibleElement = this.ConstructibleElement as DepartmentOfIndustry.ConstructibleElement;
+                            DepartmentOfIndustry.ConstructibleElement constructibleElement = this.ConstructibleElement;
                             // Closes when the queued free count read here is exactly 1 or when the
                             // element is unique, since no further placement of it is possible.
                             if (queuedFreeBoroughCount == 1f || (constructibleElement != null && constructibleElement.IsUnique))
