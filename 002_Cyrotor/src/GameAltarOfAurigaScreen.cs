@@ -589,7 +589,7 @@ public class GameAltarOfAurigaScreen : GuiPlayerControllerScreen
 			{
 				this.SelectedSeasonEffectCandidate = null;
 			}
-			this.VoteSeasonEffectCandidateButton.Enable = (this.SelectedSeasonEffectCandidate != null && this.OrbAccount >= (float)this.PrayerCost && isNotWinter && this.interactionsAllowed);
+			this.VoteSeasonEffectCandidateButton.Enable = (this.SelectedSeasonEffectCandidate != null && this.OrbAccount >= this.PrayerCost && isNotWinter && this.interactionsAllowed);
 			this.VoteSeasonEffectCandidateButtonLabel.Text = AgeLocalizer.Instance.LocalizeString("%VoteSeasonEffectButtonFormat").Replace("$Value", this.PrayerCost.ToString());
 			string content = string.Empty;
 			GuiElement guiElement;
