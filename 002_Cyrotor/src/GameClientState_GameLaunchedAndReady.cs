@@ -35,8 +35,8 @@ public class GameClientState_GameLaunchedAndReady : GameClientState
 		string richPresence = AgeLocalizer.Instance.LocalizeString("%RichPresenceInGame" + this.GameClient.Session.SessionMode);
 		// If the lobby value is null, string.Replace removes the placeholder instead of filling
 		// it.
-		richPresence = richPresence.Replace("$Name", this.GameClient.Session.GetLobbyData<string>("name", (string)null));
-		richPresence = richPresence.Replace("$Turn", this.GameClient.Session.GetLobbyData<string>("_Turn", (string)null));
+		richPresence = richPresence.Replace("$Name", this.GameClient.Session.GetLobbyData<string>("name", null));
+		richPresence = richPresence.Replace("$Turn", this.GameClient.Session.GetLobbyData<string>("_Turn", null));
 		Cyrotor.Interop.Steamworks.SteamAPI.SteamFriends.SetRichPresence("status", richPresence);
 
 		Cyrotor.Unity.Audio.IAudioLayeredMusicService musicService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Audio.IAudioLayeredMusicService>();
