@@ -448,7 +448,7 @@ public abstract class GameInterface : IDisposable, IPlayerControllerRepositoryCo
             case GameChangeAction.Load:
             case GameChangeAction.Destroy:
 
-                Diagnostics.Assert(this.Game == null || this.Game == (UnityEngine.Object)e.Game);
+                Diagnostics.Assert(this.Game == null || this.Game == e.Game);
                 this.Game = null;
 
                 break;
