@@ -216,7 +216,7 @@ public partial class GameServer
 			return false;
 		}
 
-		global::Empire empire = (global::Empire)battleContender.Garrison.Empire;
+		global::Empire empire = battleContender.Garrison.Empire;
 		List<BattleAction> battleActions = spellDefinition.GetAvailableBattleActionUser(empire).ConvertAll((BattleActionUser battleActionUser) => (BattleAction)battleActionUser);
 		ConstructionResourceStock[] constructionResourceStocks;
 		if (battleActions.Count == 0 || !empire.GetAgency<DepartmentOfTheTreasury>().GetInstantConstructionResourceCostForBuyout(empire, spellDefinition, out constructionResourceStocks))
