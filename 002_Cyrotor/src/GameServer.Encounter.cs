@@ -85,7 +85,7 @@ public partial class GameServer
 		}
 
 		battleEncounter.OrderCreateEncounter = order;
-		battleEncounter.PlayerController = ((global::Empire)attacker.Empire).PlayerControllers.Server;
+		battleEncounter.PlayerController = attacker.Empire.PlayerControllers.Server;
 		for (int index = 0; index < order.ContenderGUIDs.Length; index++)
 		{
 			battleEncounter.BattleContenders.Add(this.CreateBattleContender(battleEncounter, contenderInfos[index], true));
