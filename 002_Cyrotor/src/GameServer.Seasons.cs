@@ -36,7 +36,7 @@ public partial class GameServer
 			Diagnostics.LogError("[Net] Order preprocessing failed because '{0}' is not a candidate effect of the next winter.", order.SeasonEffectName);
 			return false;
 		}
-		order.VoteCost = (float)Math.Ceiling(seasonService.ComputePrayerOrbCost(empire)) * (float)order.VoteCount;
+		order.VoteCost = (float)Math.Ceiling(seasonService.ComputePrayerOrbCost(empire)) * order.VoteCount;
 		DepartmentOfTheTreasury departmentOfTheTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
 		if (departmentOfTheTreasury == null || !departmentOfTheTreasury.CanAfford(order.VoteCost, DepartmentOfTheTreasury.Resources.Orb))
 		{
