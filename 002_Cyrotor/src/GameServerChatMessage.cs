@@ -24,7 +24,7 @@ using Cyrotor.Unity.Messaging;
          // The field order here must match Unpack exactly: type byte, time, sender, recipient,
          // text.
          base.Pack(writer);
-         ((System.IO.BinaryWriter)writer).Write((byte)this.Message.Type);
+         writer.Write((byte)this.Message.Type);
          writer.Write(this.Message.Time);
          writer.Write((ulong)this.Message.From);
          // A null recipient is sent as 0, and Unpack turns it into a SteamID of 0, never back into
@@ -39,7 +39,7 @@ using Cyrotor.Unity.Messaging;
          this.Message = new ChatMessageDescriptor();
          // Type travels as one byte, so ChatMessageType values above 255 would not come back
          // unchanged.
-         this.Message.Type = (ChatMessageType)((System.IO.BinaryReader)reader).ReadByte();
+         this.Message.Type = (ChatMessageType)reader.ReadByte();
          this.Message.Time = reader.ReadDouble();
          this.Message.From = new SteamID(reader.ReadUInt64());
          this.Message.To = new SteamID(reader.ReadUInt64());
