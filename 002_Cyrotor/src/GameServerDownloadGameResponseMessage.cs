@@ -48,14 +48,14 @@ using Cyrotor.Unity.Messaging;
       protected override void Pack(BinaryWriter writer)
       {
          base.Pack(writer);
-         ((System.IO.BinaryWriter)writer).Write((byte)this.RequestedSaveType);
+         writer.Write((byte)this.RequestedSaveType);
          writer.Write(this.Title);
          // A null binary is sent as length 0 and reads back as null, so an empty array also
          // arrives as null.
          if (this.Binary != null)
          {
             writer.Write(this.Binary.Length);
-            ((System.IO.BinaryWriter)writer).Write(this.Binary);
+            writer.Write(this.Binary);
          }
          else
          {
@@ -66,20 +66,20 @@ using Cyrotor.Unity.Messaging;
       protected override void Unpack(BinaryReader reader)
       {
          base.Unpack(reader);
-         this.RequestedSaveType = (SaveType)((System.IO.BinaryReader)reader).ReadByte();
+         this.RequestedSaveType = (SaveType)reader.ReadByte();
          this.Title = reader.ReadString();
          int count = reader.ReadInt32();
          if (count > 0)
          {
-            var stream = ((System.IO.BinaryReader)reader).BaseStream;
+            var stream = reader.BaseStream;
             if (stream != null && stream.CanSeek)
             {
                // On a seekable stream the length is clamped to the bytes that are left. For
                // example, a claimed 1000 with 400 remaining reads 400.
-               count = (int)Math.Min((long)count, Math.Max(0L, stream.Length - stream.Position));
+               count = (int)Math.Min(count, Math.Max(0L, stream.Length - stream.Position));
             }
 
-            this.Binary = ((System.IO.BinaryReader)reader).ReadBytes(count);
+            this.Binary = reader.ReadBytes(count);
          }
          else
          {
