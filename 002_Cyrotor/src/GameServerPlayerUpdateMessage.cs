@@ -52,7 +52,7 @@ using Cyrotor.Unity.Messaging;
          // the same order.
          base.Pack(writer);
          writer.Write((ulong)this.SteamIDUser);
-         ((System.IO.BinaryWriter)writer).Write((byte)this.Action);
+         writer.Write((byte)this.Action);
          writer.Write(this.AssemblyQualifiedName);
          writer.Write(this.EmpireIndex);
          writer.Write(this.Name);
@@ -62,7 +62,7 @@ using Cyrotor.Unity.Messaging;
       {
          base.Unpack(reader);
          this.SteamIDUser = new SteamID(reader.ReadUInt64());
-         this.Action = (PlayerAction)((System.IO.BinaryReader)reader).ReadByte();
+         this.Action = (PlayerAction)reader.ReadByte();
          this.AssemblyQualifiedName = reader.ReadString();
          this.EmpireIndex = reader.ReadInt32();
          this.Name = reader.ReadString();
