@@ -40,7 +40,7 @@ public class GameServerState_LaunchGame : GameServerState
         // normally, meaning game creation went ahead.
         if (!abort)
         {
-            this.GameServer.Game.Services.AddService<IBattleEncounterRepositoryService>((IBattleEncounterRepositoryService)this.GameServer);
+            this.GameServer.Game.Services.AddService<IBattleEncounterRepositoryService>(this.GameServer);
         }
     }
 
