@@ -68,7 +68,7 @@ public class GameServerState_Turn_Main : GameServerState<GameServerState_Turn_Ma
 			this.checkLastPlayer = (this.lastPlayerTimerDuration > 0f);
 			// For example, 60 + 10 × 5 cities = 110 s. If the result is 0 or less, no timer starts
 			// and endTurnTimerEnd stays 0.
-			float timerDuration = this.endTurnTimerDuration + this.additionalTimePerCity * (float)maxCityCount;
+			float timerDuration = this.endTurnTimerDuration + this.additionalTimePerCity * maxCityCount;
 			if (timerDuration > 0f)
 			{
 				this.endTurnTimerCoroutine = Coroutine.StartCoroutine(this.RunEndTurnTimerAsync(timerDuration), null);
