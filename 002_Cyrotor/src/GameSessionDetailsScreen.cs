@@ -386,16 +386,16 @@ public class GameSessionDetailsScreen : GuiScreen
 			// from the current X to -index × step. A negative index is stored but nothing is
 			// animated.
 			float groupStep = children[0].Width + SettingsGroupsContainer.HorizontalMargin + SettingsGroupsContainer.HorizontalSpacing;
-			((Component)SettingsGroupsContainer).GetComponent<AgeModifierPosition>().StartX = SettingsGroupsContainer.X;
-			((Component)SettingsGroupsContainer).GetComponent<AgeModifierPosition>().EndX = (float)selectedSettingsGroupIndex * groupStep * -1f;
-			((AgeModifier)((Component)SettingsGroupsContainer).GetComponent<AgeModifierPosition>()).StartAnimation();
+			SettingsGroupsContainer.GetComponent<AgeModifierPosition>().StartX = SettingsGroupsContainer.X;
+			SettingsGroupsContainer.GetComponent<AgeModifierPosition>().EndX = selectedSettingsGroupIndex * groupStep * -1f;
+			SettingsGroupsContainer.GetComponent<AgeModifierPosition>().StartAnimation();
 		}
 		RefreshButtons();
 	}
 
 	private void SetupAdvancedOptions(AgeTransform tableItem, KeyValuePair<string, List<OptionDefinition>> kvp, int tableIndex)
 	{
-		MenuSettingsGroup component = ((Component)tableItem).GetComponent<MenuSettingsGroup>();
+		MenuSettingsGroup component = tableItem.GetComponent<MenuSettingsGroup>();
 		component.SetContent(kvp.Key, kvp.Value, base.gameObject, OptionDefinitions);
 		// With a non-zero world seed, the seed field shows that seed and its first child is dimmed
 		// to 0.7 alpha.
@@ -407,8 +407,8 @@ public class GameSessionDetailsScreen : GuiScreen
 			{
 				if (children[i].OptionDefinition.Name == "SeedNumber" && children[i].TextField != null)
 				{
-					((AgeControlTextArea)children[i].TextField).AgePrimitiveLabel.Text = World.Seed.ToString();
-					((IEnumerable<AgeTransform>)((AgeControl)children[i].TextField).AgeTransform.GetChildren<AgeTransform>(recursive: true)).First().Alpha = 0.7f;
+					children[i].TextField.AgePrimitiveLabel.Text = World.Seed.ToString();
+					children[i].TextField.AgeTransform.GetChildren<AgeTransform>(recursive: true).First().Alpha = 0.7f;
 				}
 			}
 		}
