@@ -136,7 +136,7 @@ public class GeoConstructibleLabelLayerPanel : LabelLayerPanel<GeoConstructibleL
 			{
 				Vector3 screenPoint = this.cameraController.Camera.WorldToScreenPoint(globalPositionningService.Get3DPosition(worldPointOfInterest.PointOfInterest.WorldPosition));
 				label.AgeTransform.X = Mathf.Clamp(screenPoint.x - 0.5f * label.Width, 0f, Mathf.Max(0f, this.LabelsTable.Width - label.Width));
-				label.AgeTransform.Y = Mathf.Clamp((float)Screen.height - screenPoint.y - this.LabelsTable.Y - label.Height, 0f, Mathf.Max(0f, this.LabelsTable.Height - label.Height));
+				label.AgeTransform.Y = Mathf.Clamp(Screen.height - screenPoint.y - this.LabelsTable.Y - label.Height, 0f, Mathf.Max(0f, this.LabelsTable.Height - label.Height));
 			}
 		}
 		label.RefreshContent();
