@@ -406,7 +406,7 @@ public class GuiGarrison
 	public bool IsSeenAsPrivateers(Empire empireLooking)
 	{
 		// The owner, and a viewer tagged with the Catspaw trait, see the real empire.
-		return this.IsPrivateers && this.GuiEmpire.Index != empireLooking.Index && !((SimulationObjectWrapper)empireLooking).SimulationObject.Tags.Contains(DownloadableContent16.FactionTraitCatspaw);
+		return this.IsPrivateers && this.GuiEmpire.Index != empireLooking.Index && !empireLooking.SimulationObject.Tags.Contains(DownloadableContent16.FactionTraitCatspaw);
 	}
 
 	private void SetUseGlobalLogo()
