@@ -363,16 +363,16 @@ return Mathf.RoundToInt(currentInjuredValue / injuredRecoveryPerTurn);
 public bool IsCaptured(Empire owner)
 {
 IGameService gameService = Services.GetService<IGameService>();
-IPlayerControllerRepositoryService playerControllerRepositoryService = ((Cyrotor.Unity.Framework.IServiceProvider)gameService.Game.Services).GetService<IPlayerControllerRepositoryService>();
+IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
 // The casts to object make this a reference comparison between empires.
-return DepartmentOfEducation.IsCaptured(this.Unit) && (object)playerControllerRepositoryService.ActivePlayerController.Empire == (object)owner;
+return DepartmentOfEducation.IsCaptured(this.Unit) && playerControllerRepositoryService.ActivePlayerController.Empire == owner;
 }
 
 public bool IsPrisoner(Empire owner)
 {
 IGameService gameService = Services.GetService<IGameService>();
-IPlayerControllerRepositoryService playerControllerRepositoryService = ((Cyrotor.Unity.Framework.IServiceProvider)gameService.Game.Services).GetService<IPlayerControllerRepositoryService>();
-return DepartmentOfEducation.IsCaptured(this.Unit) && (object)playerControllerRepositoryService.ActivePlayerController.Empire != (object)owner;
+IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+return DepartmentOfEducation.IsCaptured(this.Unit) && playerControllerRepositoryService.ActivePlayerController.Empire != owner;
 }
 
 /// <summary>
