@@ -25,7 +25,7 @@ public class GuiModalPanel : Cyrotor.Unity.Gui.GuiModalPanel
 
     public IGuiService GuiServiceSpec
     {
-        get { return (IGuiService)GuiService; }
+        get { return GuiService; }
     }
 
     public void ModalPush()
