@@ -26,7 +26,7 @@ public class GuiNotificationSeasonChange : GuiNotification
 		// it gets the vanilla title.
 		if (Application.Registry.GetValue<bool>(SeasonManager.Registers.AdvancedSeasons, false))
 		{
-			text = text.Replace("$WinterDifficulty", AgeLocalizer.Instance.LocalizeString("%GameOptionSeasonDifficulty" + Application.Registry.GetValue((StaticString)SeasonManager.Registers.SeasonDifficulty) + "Title"));
+			text = text.Replace("$WinterDifficulty", AgeLocalizer.Instance.LocalizeString("%GameOptionSeasonDifficulty" + Application.Registry.GetValue(SeasonManager.Registers.SeasonDifficulty) + "Title"));
 		}
 		else
 		{
