@@ -105,7 +105,7 @@ public class GuiPlayerControllerPanel : GuiPanel
 	protected override IEnumerator OnLoadGame()
 	{
 		yield return base.OnLoadGame();
-		PlayerControllerRepository = ((Cyrotor.Unity.Framework.IServiceProvider)base.GameService.Game.Services).GetService<IPlayerControllerRepositoryService>();
+		PlayerControllerRepository = GameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
 		Diagnostics.Assert(PlayerControllerRepository != null);
 		PlayerController = PlayerControllerRepository.ActivePlayerController;
 		while (PlayerController == null)
