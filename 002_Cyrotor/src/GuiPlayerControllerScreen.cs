@@ -121,7 +121,7 @@ public class GuiPlayerControllerScreen : GuiScreen
 		}
 		if (!result)
 		{
-			((Cyrotor.Unity.Gui.GuiPanel)base.GuiService.GetGuiPanel<GameWorldScreen>()).Show();
+			base.GuiService.GetGuiPanel<GameWorldScreen>().Show();
 			result = true;
 		}
 		return result;
@@ -149,7 +149,7 @@ public class GuiPlayerControllerScreen : GuiScreen
 	protected override IEnumerator OnLoadGame()
 	{
 		yield return base.OnLoadGame();
-		PlayerControllerRepository = ((Cyrotor.Unity.Framework.IServiceProvider)base.GameService.Game.Services).GetService<IPlayerControllerRepositoryService>();
+		PlayerControllerRepository = GameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
 		Diagnostics.Assert(PlayerControllerRepository != null);
 		PlayerController = PlayerControllerRepository.ActivePlayerController;
 		while (PlayerController == null)
