@@ -158,7 +158,7 @@ public class GuiScreen : Cyrotor.Unity.Gui.GuiScreen
 				WorldView worldView = viewService.CurrentView as WorldView;
 				if (worldView != null)
 				{
-					((Behaviour)worldView.WorldController).enabled = true;
+					worldView.WorldController.enabled = true;
 				}
 			}
 		}
@@ -180,7 +180,7 @@ public class GuiScreen : Cyrotor.Unity.Gui.GuiScreen
 			// The blur spread and iteration count are set only for screens that have a backdrop.
 			captureBackgroundBlurSpread = 0.33f;
 			captureBackgroundBlurIterations = 8;
-			((AgePrimitive)Backdrop).TintColor = new Color(1f, 1f, 1f, 1f);
+			Backdrop.TintColor = new Color(1f, 1f, 1f, 1f);
 		}
 	}
 
@@ -193,7 +193,7 @@ public class GuiScreen : Cyrotor.Unity.Gui.GuiScreen
 	{
 		if (Backdrop != null)
 		{
-			((AgePrimitive)Backdrop).AgeTransform.Visible = false;
+			Backdrop.AgeTransform.Visible = false;
 		}
 	}
 
@@ -205,8 +205,8 @@ public class GuiScreen : Cyrotor.Unity.Gui.GuiScreen
 		if (backgroundTexture != null)
 		{
 			Backdrop.Image = backgroundTexture;
-			((Texture)Backdrop.Image).filterMode = FilterMode.Bilinear;
-			((AgePrimitive)Backdrop).AgeTransform.Visible = true;
+			Backdrop.Image.filterMode = FilterMode.Bilinear;
+			Backdrop.AgeTransform.Visible = true;
 		}
 	}
 
@@ -244,7 +244,7 @@ public class GuiScreen : Cyrotor.Unity.Gui.GuiScreen
 		}
 		RenderTextureFormat format = RenderTextureFormat.ARGB32;
 		// With downsample 0 this modifier is 1, so the blur offsets start at +4 and -4.
-		float widthModifier = 1f / (1f * (float)(1 << downsample));
+		float widthModifier = 1f / (1f * (1 << downsample));
 		captureBackgroundBlurMaterial.SetVector("_Parameter", new Vector4(blurSize * widthModifier, (0f - blurSize) * widthModifier, 0f, 0f));
 		source.filterMode = FilterMode.Bilinear;
 		int width = source.width >> downsample;
@@ -258,7 +258,7 @@ public class GuiScreen : Cyrotor.Unity.Gui.GuiScreen
 		// Every intermediate texture is released as it is replaced.
 		for (int i = 0; i < blurIterations; i++)
 		{
-			float iterationOffset = (float)i * 1f;
+			float iterationOffset = i * 1f;
 			captureBackgroundBlurMaterial.SetVector("_Parameter", new Vector4(blurSize * widthModifier + iterationOffset, (0f - blurSize) * widthModifier - iterationOffset, 0f, 0f));
 			RenderTexture blurredTexture = RenderTexture.GetTemporary(width, height, 0, format);
 			blurredTexture.filterMode = FilterMode.Bilinear;
@@ -310,7 +310,7 @@ public class GuiScreen : Cyrotor.Unity.Gui.GuiScreen
 				WorldView worldView = viewService.CurrentView as WorldView;
 				if (worldView != null)
 				{
-					((Behaviour)worldView.WorldController).enabled = false;
+					worldView.WorldController.enabled = false;
 				}
 			}
 			yield return new WaitForEndOfFrame();
