@@ -42,7 +42,7 @@ public class GuiSeasonEffectCandidateItem : MonoBehaviour
 	{
 		IGuiService guiService = Cyrotor.Unity.Framework.Services.GetService<IGuiService>();
 		Cyrotor.Unity.Game.IGameService gameService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
-		IPlayerControllerRepositoryService playerControllerRepository = ((Cyrotor.Unity.Framework.IServiceProvider)gameService.Game.Services).GetService<IPlayerControllerRepositoryService>();
+		IPlayerControllerRepositoryService playerControllerRepository = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
 		ItemIndex = itemIndex;
 		SeasonEffect = seasonEffect;
 		List<EffectDescription> list = new List<EffectDescription>();
@@ -71,27 +71,27 @@ public class GuiSeasonEffectCandidateItem : MonoBehaviour
 			AgeTransform ageTransform = children[children.Count - 1];
 			if (isTruncated)
 			{
-				((Component)ageTransform).GetComponent<GuiEffectItem>().Value.Text = "...";
+				ageTransform.GetComponent<GuiEffectItem>().Value.Text = "...";
 			}
 			// The list height is clamped to the mapper's own height, then shifted up by half of
 			// it, rounded up, so the list stays vertically centred.
-			EffectMapper.EffectsList.Height = Mathf.Clamp(ageTransform.Y + ageTransform.Height, 0f, ((Component)EffectMapper).GetComponent<AgeTransform>().Height);
+			EffectMapper.EffectsList.Height = Mathf.Clamp(ageTransform.Y + ageTransform.Height, 0f, EffectMapper.GetComponent<AgeTransform>().Height);
 			EffectMapper.EffectsList.PixelOffsetTop = (float)Mathf.Ceil(EffectMapper.EffectsList.Height / 2f) * -1f;
 		}
-		if ((Object)SelectionToggle != (Object)null)
+		if (SelectionToggle != null)
 		{
 			SelectionToggle.OnSwitchObject = client;
 			SelectionToggle.OnSwitchDataObject = this;
-			((AgeControl)SelectionToggle).AgeTransform.Enable = interactionsAllowed && votingEnabled;
+			SelectionToggle.AgeTransform.Enable = interactionsAllowed && votingEnabled;
 			// When voting is closed, only the highlighted row stays enabled.
 			if (!votingEnabled)
 			{
-				((Component)this).GetComponent<AgeTransform>().Enable = highlight;
+				this.GetComponent<AgeTransform>().Enable = highlight;
 			}
 			float prayerOrbCost = 0f;
 			if (gameService != null)
 			{
-				ISeasonService seasonService = ((Cyrotor.Unity.Framework.IServiceProvider)gameService.Game.Services).GetService<ISeasonService>();
+				ISeasonService seasonService = gameService.Game.Services.GetService<ISeasonService>();
 				if (seasonService != null)
 				{
 					prayerOrbCost = seasonService.ComputePrayerOrbCost(playerControllerRepository.ActivePlayerController.Empire as Empire);
@@ -101,10 +101,10 @@ public class GuiSeasonEffectCandidateItem : MonoBehaviour
 			// season service the cost counts as 0.
 			if (orbAccount < prayerOrbCost)
 			{
-				((AgeControl)SelectionToggle).AgeTransform.Enable = false;
+				SelectionToggle.AgeTransform.Enable = false;
 			}
 		}
-		((AgePrimitiveWithTextField)VoteCountLabel).Text = voteCount.ToString();
+		VoteCountLabel.Text = voteCount.ToString();
 		WinnerIcon.Visible = (highlight && !isTied);
 		TiedIcon.Visible = (highlight && isTied);
 		EffectTransform.PixelMarginRight = 0f;
