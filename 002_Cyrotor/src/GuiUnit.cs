@@ -780,7 +780,7 @@ public class GuiUnit : IComparable, IUnitAbilityController, IUnitRankController,
 	{
 		if (this.Unit != null)
 		{
-			return this.Unit.Garrison as Garrison;
+			return this.Unit.Garrison;
 		}
 		IGameService gameService = Services.GetService<IGameService>();
 		IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
