@@ -444,7 +444,7 @@ public class HexagonGraphicsHelpers {
     /// a scale of 1.155.
     /// </summary>
     private static void ComputePositionAndBisectrixFromFirstPassPosition(int meshSubdivision) {
-        float ms = 1.0f / (float)meshSubdivision;
+        float ms = 1.0f / meshSubdivision;
 
         for (int i = 0; i < firstPassPositions.Count; i++) {
             int prev = (i + firstPassPositions.Count - 1) % firstPassPositions.Count;
