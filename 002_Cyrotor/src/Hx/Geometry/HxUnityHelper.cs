@@ -127,10 +127,10 @@ namespace Hx.Geometry
         private static UnityEngine.Color ConvertHxGeometryByte4ToUnityEngineColor(Hx.Geometry.Byte4 value)
         {
             UnityEngine.Color rvalue;
-            rvalue.r = ((float)value.X) / 255.0f;
-            rvalue.g = ((float)value.Y) / 255.0f;
-            rvalue.b = ((float)value.Z) / 255.0f;
-            rvalue.a = ((float)value.W) / 255.0f;
+            rvalue.r = value.X / 255.0f;
+            rvalue.g = value.Y / 255.0f;
+            rvalue.b = value.Z / 255.0f;
+            rvalue.a = value.W / 255.0f;
             return rvalue;
         }
 
@@ -139,10 +139,10 @@ namespace Hx.Geometry
             UnityEngine.Color rvalue;
             // Only red and green are remapped. A byte value indexes the map, and the mapped byte
             // is normalised to 0..1. Blue and alpha are kept as they are.
-            rvalue.r = ((float)idToIdMap[value.X]) / 255.0f;
-            rvalue.g = ((float)idToIdMap[value.Y]) / 255.0f;
-            rvalue.b = ((float)value.Z) / 255.0f;
-            rvalue.a = ((float)value.W) / 255.0f;
+            rvalue.r = idToIdMap[value.X] / 255.0f;
+            rvalue.g = idToIdMap[value.Y] / 255.0f;
+            rvalue.b = value.Z / 255.0f;
+            rvalue.a = value.W / 255.0f;
             return rvalue;
         }
 
