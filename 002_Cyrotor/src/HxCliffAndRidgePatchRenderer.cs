@@ -43,7 +43,7 @@ public class HxCliffAndRidgePatchRenderer : AbstractCliffAndRidgePatchRenderer
                 Vector3 direction = new Vector3(waterPOIData.Direction.X, waterPOIData.Direction.Y, waterPOIData.Direction.Z);
                 // The x scale is the size divided by 0.1; y and z stay at 1.
                 Vector3 size = new Vector3(waterPOIData.Size.X / 0.1f, 1f, 1f);
-                this.SpawnWaterPOI(defaultWorldViewTechnique, waterPOIData.Row, waterPOIData.Column, position, direction, size, (int)waterPOIData.WaterPOIType);
+                this.SpawnWaterPOI(defaultWorldViewTechnique, waterPOIData.Row, waterPOIData.Column, position, direction, size, waterPOIData.WaterPOIType);
             }
         }
     }
