@@ -161,11 +161,11 @@ public class HxDecalClipper : IDecalClipper
 								if (!alreadyClipped)
 								{
 									this.alreadyClippedSubPartData.Add(subPartData);
-									for (int n = (int)subMesh.SubPartTriangleIndices[(int)subPartData.SubMeshPartIndex]; n < (int)subMesh.SubPartTriangleIndices[(int)(subPartData.SubMeshPartIndex + 1L)]; n++)
+									for (int n = subMesh.SubPartTriangleIndices[(int)subPartData.SubMeshPartIndex]; n < subMesh.SubPartTriangleIndices[(int)(subPartData.SubMeshPartIndex + 1L)]; n++)
 									{
-										int vertexIndexA = (int)subMesh.Indices[n * 3];
-										int vertexIndexB = (int)subMesh.Indices[n * 3 + 1];
-										int vertexIndexC = (int)subMesh.Indices[n * 3 + 2];
+										int vertexIndexA = subMesh.Indices[n * 3];
+										int vertexIndexB = subMesh.Indices[n * 3 + 1];
+										int vertexIndexC = subMesh.Indices[n * 3 + 2];
 										Hx.Geometry.Vector3 vertexA = vertices[vertexIndexA] + hxWorldPosition2D;
 										Hx.Geometry.Vector3 vertexB = vertices[vertexIndexB] + hxWorldPosition2D;
 										Hx.Geometry.Vector3 vertexC = vertices[vertexIndexC] + hxWorldPosition2D;
