@@ -255,7 +255,7 @@ public class HxTerrainPatchRenderer : AbstractTerrainPatchRenderer
                 continue;
 
             Material[] primitiveMaterials = new Material[mesh.SubMeshes.Length];
-            var layerMask = (PrimitiveLayerMask)((mesh.MeshType == EncodingValues.MeshTypeTerrain) ? PrimitiveLayerMask.Terrain : PrimitiveLayerMask.Water);
+            var layerMask = (mesh.MeshType == EncodingValues.MeshTypeTerrain) ? PrimitiveLayerMask.Terrain : PrimitiveLayerMask.Water;
             Diagnostics.Assert(primitiveMaterials != null);
             for (var i = 0; i < mesh.SubMeshes.Length; ++i)
             {
@@ -458,7 +458,7 @@ public class HxTerrainPatchRenderer : AbstractTerrainPatchRenderer
         }
         else
         {
-            GameObject edgeObject = UnityEngine.Object.Instantiate(prefabData.GameObject) as GameObject;
+            GameObject edgeObject = UnityEngine.Object.Instantiate(prefabData.GameObject);
             edgeObject.transform.parent = WorldPatch.RootedTransform;
             edgeObject.transform.localPosition = offsetFromPatch2D;
             edgeObject.transform.localRotation = orientation;
