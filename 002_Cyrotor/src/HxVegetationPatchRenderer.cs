@@ -240,8 +240,8 @@ public class HxVegetationPatchRenderer : DefaultBatchedPrimitivePatchRenderer {
             // The altitude window is the hexa height plus or minus the terrain type tolerance, in
             // world units. For example, height 2, tolerance 0.5 and 1.0 per level give a window
             // from 1.5 to 2.5.
-            instanceHelper.MinAltitude = ((float)height - oneTerrainTypeGraphicData.PickHeightTolerance) * terrainHeightPerLevel;
-            instanceHelper.MaxAltitude = ((float)height + oneTerrainTypeGraphicData.PickHeightTolerance) * terrainHeightPerLevel;
+            instanceHelper.MinAltitude = (height - oneTerrainTypeGraphicData.PickHeightTolerance) * terrainHeightPerLevel;
+            instanceHelper.MaxAltitude = (height + oneTerrainTypeGraphicData.PickHeightTolerance) * terrainHeightPerLevel;
 
             // Roads are spawned before decoration because the returned neighbour mask keeps
             // vegetation off the road segments.
@@ -375,7 +375,7 @@ public class HxVegetationPatchRenderer : DefaultBatchedPrimitivePatchRenderer {
          short hexaRegionIndex = regionMap.GetValue(worldRow, worldColumn);
          if (hexaRegionIndex != lastHexaRegionIndex) {
             // The region index is used directly as an index into world.Regions.
-            Region hexaRegion = world.Regions[(int)hexaRegionIndex];
+            Region hexaRegion = world.Regions[hexaRegionIndex];
             // Road level is 1 only in regions whose city has the road improvement; it picks a
             // better-looking road variant.
             roadLevel = 0;
@@ -610,7 +610,7 @@ public class HxVegetationPatchRenderer : DefaultBatchedPrimitivePatchRenderer {
             float worldAltitude = this.GlobalPositionningService.GetAltitudeFromAbsoluteWorldPosition(worldPosition);
             Vector3 worldPositionInPatch = new Vector3(posInPatch.x, worldAltitude, posInPatch.z);
 
-            GameObject gameObject = GameObject.Instantiate(prefabData.GameObject) as GameObject;
+            GameObject gameObject = GameObject.Instantiate(prefabData.GameObject);
             gameObject.transform.localRotation = Quaternion.Euler(new Vector3(0, rotation, 0));
 
             this.AttachGameObjectAt(worldRow, worldColumn, gameObject, worldPositionInPatch, meshLayerMask, false);
