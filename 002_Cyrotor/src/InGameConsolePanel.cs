@@ -418,7 +418,7 @@ public class InGameConsolePanel : ConsolePanel
 				InputTextfield.ReplaceInputText($"/w {lastPlayer.LocalizedName} ");
 			}
 		}
-		else if (Input.GetKey(KeyCode.LeftControl) && Input.GetKeyDown(KeyCode.E) && (object)lastEmpire != null)
+		else if (Input.GetKey(KeyCode.LeftControl) && Input.GetKeyDown(KeyCode.E) && lastEmpire != null)
 		{
 			// The empire shortcut addresses the first player of that empire.
 			InputTextfield.ReplaceInputText($"/e {(lastEmpire as MajorEmpire).Players[0].LocalizedName} ");
