@@ -69,7 +69,7 @@ public abstract class InfiltrationAction : ConstructibleElement
 		if ((service != null) && (service.Game != null))
 		{
 			IGameEntity entity;
-			IGameEntityRepositoryService gameEntityRepositoryService = ((Cyrotor.Unity.Framework.IServiceProvider)service.Game.Services).GetService<IGameEntityRepositoryService>();
+			IGameEntityRepositoryService gameEntityRepositoryService = service.Game.Services.GetService<IGameEntityRepositoryService>();
 			if ((gameEntityRepositoryService != null) && gameEntityRepositoryService.TryGetValue(infiltratedCityGUID, out entity))
 			{
 				Unit spyHero;
