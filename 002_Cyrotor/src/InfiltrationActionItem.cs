@@ -38,7 +38,7 @@ public class InfiltrationActionItem : Behaviour
 		this.InfiltrationActionDescription.AgeTransform.Height = 0f;
 		this.InfiltrationActionTitle.Text = AgeLocalizer.Instance.LocalizeString("%EffectPerLevelTitle").Replace("$LevelNumber", infiltrationAction.Level.ToString());
 		this.InfiltrationActionDescription.Text = GuiInfiltrationActionGroup.GenerateInfiltrationElementDescription(activeEmpire, infiltrationAction, guiElement);
-		this.InfiltrationActionDescription.AgeTransform.Height = this.InfiltrationActionDescription.Font.LineHeight * (float)this.InfiltrationActionDescription.TextLines.Count;
+		this.InfiltrationActionDescription.AgeTransform.Height = this.InfiltrationActionDescription.Font.LineHeight * this.InfiltrationActionDescription.TextLines.Count;
 		// The cost group sits directly under title and description; the item ends there unless a
 		// cost is shown.
 		this.CostGroup.Y = this.InfiltrationActionTitle.AgeTransform.Height + this.InfiltrationActionDescription.AgeTransform.Height;
