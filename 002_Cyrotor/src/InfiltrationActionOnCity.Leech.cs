@@ -21,7 +21,7 @@ public class InfiltrationActionOnCity_Leech : InfiltrationActionOnCity {
     }
 
     IGameService gameService = Services.GetService<IGameService>();
-    ILeechService leechService = ((Cyrotor.Unity.Framework.IServiceProvider)gameService.Game.Services).GetService<ILeechService>();
+    ILeechService leechService = gameService.Game.Services.GetService<ILeechService>();
     IDatabase<LeechDefinition> leechDefinitionDatabase = Databases.GetDatabase<LeechDefinition>(false);
 
     City infiltratedCity = context.Get("InfiltratedCity") as City;
