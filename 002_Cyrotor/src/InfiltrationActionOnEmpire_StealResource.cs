@@ -28,7 +28,7 @@ public class InfiltrationActionOnEmpire_StealResource : InfiltrationActionOnEmpi
 			return false;
 		}
 		float amount = this.Amount;
-		Empire robbedEmpire = infiltratedCity.Empire as Empire;
+		Empire robbedEmpire = infiltratedCity.Empire;
 		if (robbedEmpire != null)
 		{
 			DepartmentOfTheTreasury agency = robbedEmpire.GetAgency<DepartmentOfTheTreasury>();
