@@ -86,7 +86,7 @@ public class InstanciedMeshBlockAnimatorGOT : InstanciedMeshBlockAnimator
             // so variation is 0..0.25, and an instance arrives at 1/(1+variation) of the duration:
             // 0.25 arrives at 80%. With p=100 and q=50, 15*4%41 gives 19 and variation 0.11875.
             int preMutator = (p % 17) * (q % 23) % 41;
-            float mutator = (float)preMutator / 40f;
+            float mutator = preMutator / 40f;
             float maxBoundFactor = 0.25f;
             float variation = maxBoundFactor * mutator;
             float interpolatorCapped = Math.Min(1f, (1f + variation) * interpolatorValue);
@@ -175,8 +175,8 @@ public class InstanciedMeshBlockAnimatorGOT : InstanciedMeshBlockAnimator
 
             Color32 c0 = instanciedMeshBlock.MeshColors[instanceIndex * instanciedMeshBlock.PixelsPerInstance];
 
-            int encodedY = (int)c0.b;
-            int zeroIsLowBitsOneIsHighBits = (int)c0.a;
+            int encodedY = c0.b;
+            int zeroIsLowBitsOneIsHighBits = c0.a;
             int start = (zeroIsLowBitsOneIsHighBits << 8) + encodedY;
 
             int dieAnimationAsInt = this.dieAnimation ? 1 : 0;
