@@ -424,7 +424,7 @@ public class IntelligenceAIHelper : AIHelper, IIntelligenceAIHelper, IService
 			}
 		}
 
-		return (unexplored == 0) ? 0f : (float)unreachable / (float)unexplored;
+		return (unexplored == 0) ? 0f : unreachable / (float)unexplored;
 	}
 
 	/// <summary>
@@ -498,7 +498,7 @@ public class IntelligenceAIHelper : AIHelper, IIntelligenceAIHelper, IService
 			throw new ArgumentNullException("empire");
 		}
 
-		IUnitDesignDatabase unitDesignDatabase = empire.GetAgency<DepartmentOfDefense>() as IUnitDesignDatabase;
+		IUnitDesignDatabase unitDesignDatabase = empire.GetAgency<DepartmentOfDefense>();
 		this.availableUnitDesigns[empire.Index] = (unitDesignDatabase != null) ? unitDesignDatabase.GetAvailableUnitDesignsAsEnumerable().ToList() : new List<UnitDesign>();
 	}
 
