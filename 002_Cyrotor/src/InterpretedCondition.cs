@@ -54,7 +54,7 @@ using System.Xml.Serialization;
         {
             // Evaluates against a context with no simulation object, so the expression can only
             // use what that context provides.
-            InterpreterContext interpreterContext = new InterpreterContext((SimulationObject)null);
+            InterpreterContext interpreterContext = new InterpreterContext(null);
             return this.Check(context, interpreterContext);
         }
 
