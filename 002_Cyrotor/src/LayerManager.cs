@@ -220,6 +220,6 @@ public class LayerManager : WorldViewTechniqueAncillary, IService, ILayerService
 	private float ToNormalizedDeZoom(string horizontalTilePerScreen)
 	{
 		float tiles = float.Parse(horizontalTilePerScreen, CultureInfo.InvariantCulture);
-		return Mathf.Clamp01((tiles - this.minimalHorizontalTilePerScreen) / (float)(this.maximalHorizontalTilePerScreen - this.minimalHorizontalTilePerScreen));
+		return Mathf.Clamp01((tiles - this.minimalHorizontalTilePerScreen) / (this.maximalHorizontalTilePerScreen - this.minimalHorizontalTilePerScreen));
 	}
 }
