@@ -221,7 +221,7 @@ public class LeechManager : GameAncillary, ILeechService, IXmlSerializable, ISer
                 IGameEntity leechedContext;
                 if (this.leechDefinitionDatabase.TryGetValue(this.serializedLeeches[index].LeechDefinitionName, out leechDefinition) && this.gameEntityRepositoryService.TryGetValue(this.serializedLeeches[index].LeechedContext, out leechedContext))
                 {
-                    this.InternalCreateLeech(this.serializedLeeches[index].LeechGuid, leechDefinition, base.Game.Empires[(int)this.serializedLeeches[index].LeecherEmpireIndex], leechedContext, this.serializedLeeches[index].Duration);
+                    this.InternalCreateLeech(this.serializedLeeches[index].LeechGuid, leechDefinition, base.Game.Empires[this.serializedLeeches[index].LeecherEmpireIndex], leechedContext, this.serializedLeeches[index].Duration);
                 }
                 index++;
             }
