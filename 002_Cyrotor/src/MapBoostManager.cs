@@ -265,7 +265,7 @@ public class MapBoostManager : GameAncillary, IService, IMapBoostService, IMapBo
 				attractiveness[index] = this.GetAttractiveness(region.WorldPositions[index]);
 				regionAttractiveness += attractiveness[index];
 			}
-			int spawnCount = (int)((float)region.WorldPositions.Length * percentage);
+			int spawnCount = (int)(region.WorldPositions.Length * percentage);
 			for (int draw = 0; draw < spawnCount && regionAttractiveness > 0; draw++)
 			{
 				int pick = this.random.Next(regionAttractiveness);
