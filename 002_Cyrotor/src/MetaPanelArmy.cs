@@ -461,7 +461,7 @@ public class MetaPanelArmy : MetaPanel
 
 		IViewService viewService = Services.GetService<IViewService>();
 		if (viewService != null) {
-			viewService.SelectAndCenter(army as Army, true);
+			viewService.SelectAndCenter(army, true);
 		}
 	}
 
