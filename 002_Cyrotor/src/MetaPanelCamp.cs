@@ -72,7 +72,7 @@ public class MetaPanelCamp : MetaPanel {
             if (this.binding == null) {
                 this.bindingCamp = camp;
 
-                this.binding = Cyrotor.Unity.UnityCoroutine.StartCoroutine((MonoBehaviour) this,
+                this.binding = Cyrotor.Unity.UnityCoroutine.StartCoroutine(this,
                     this.BindAsync(),
                     null);
 
