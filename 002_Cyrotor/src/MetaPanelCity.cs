@@ -156,7 +156,7 @@ public class MetaPanelCity : MetaPanel {
             if (this.binding == null) {
                 this.bindingCity = city;
 
-                this.binding = Cyrotor.Unity.UnityCoroutine.StartCoroutine((MonoBehaviour) this,
+                this.binding = Cyrotor.Unity.UnityCoroutine.StartCoroutine(this,
                     this.BindAsync(),
                     null);
 
