@@ -486,11 +486,11 @@ public class MinorFactionChoiceModalPanel : GuiPlayerControllerModalPanel
 
             // Bonuses!
             effectDescriptions.Clear();
-            var faction = minorFaction as MinorFaction;
+            var faction = minorFaction;
 
             if (faction is IDescriptorEffectProvider)
             {
-                service.GuiSimulationParser.ParseSimulationDescriptor((IDescriptorEffectProvider)faction, this.effectDescriptions, null, false, false);
+                service.GuiSimulationParser.ParseSimulationDescriptor(faction, this.effectDescriptions, null, false, false);
                 this.GuiEffectMapper.LoadEffects(this.effectDescriptions, true);
                 // Size the scroll content to the effect list plus its top margin, then scroll back
                 // to the top for the new faction.
