@@ -170,7 +170,7 @@ public class MinorFactionSlot : MonoBehaviour
 		this.effectDescriptions.Clear();
 		if (faction is IDescriptorEffectProvider)
 		{
-			service.GuiSimulationParser.ParseSimulationDescriptor((IDescriptorEffectProvider)faction, this.effectDescriptions, null, false, false);
+			service.GuiSimulationParser.ParseSimulationDescriptor(faction, this.effectDescriptions, null, false, false);
 			this.GuiEffectMapper.LoadEffects(this.effectDescriptions, true);
 			// Content height includes the list's top margin so the scroll view can reach the last
 			// effect.
