@@ -324,13 +324,13 @@ public class MiragesManager : GameAncillary, IXmlSerializable, IService, IMirage
 			float[,] noiseMap = new float[(int)mapSize.x, (int)mapSize.y];
 			float minNoise = float.MaxValue;
 			float maxNoise = float.MinValue;
-			for (int i = 0; (float)i < mapSize.y; i++)
+			for (int i = 0; i < mapSize.y; i++)
 			{
-				for (int j = 0; (float)j < mapSize.x; j++)
+				for (int j = 0; j < mapSize.x; j++)
 				{
 					// Coordinates are normalised to 0..1 per axis; e.g. column 10 of 40 gives x
 					// 0.25.
-					Vector2 input = new Vector2((float)j / mapSize.x, (float)i / mapSize.y);
+					Vector2 input = new Vector2(j / mapSize.x, i / mapSize.y);
 					float noiseCyclicMap = NoiseHelper.GetNoiseCyclicMap(input, bufferGenerationData, mapSize);
 					if (noiseCyclicMap < minNoise)
 					{
