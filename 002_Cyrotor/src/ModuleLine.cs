@@ -113,7 +113,7 @@ public class ModuleLine : MonoBehaviour
 		float downloadPercent = 0f;
 		if (bytesTotal > 0uL)
 		{
-			downloadPercent = Mathf.Clamp01((float)bytesDownloaded / (float)bytesTotal) * 100f;
+			downloadPercent = Mathf.Clamp01(bytesDownloaded / (float)bytesTotal) * 100f;
 		}
 		this.DownloadProgressBar.PercentRight = downloadPercent;
 		this.DownloadingLabel.Text = (AgeLocalizer.Instance.LocalizeString("%ModLineDownloadingTitle").Replace("$Progress", Mathf.Round(downloadPercent).ToString() + "%").Replace("$BytesDownloaded", this.FileSizeSuffix((long)bytesDownloaded)).Replace("$BytesTotal", this.FileSizeSuffix((long)bytesTotal)));
@@ -156,7 +156,7 @@ public class ModuleLine : MonoBehaviour
 			return "0.0 " + AgeLocalizer.Instance.LocalizeString("%FileSizeBytes");
 		}
 		int unitIndex = (int)Math.Log(byteCount, 1024.0);
-		decimal scaledSize = (decimal)byteCount / (decimal)(1L << unitIndex * 10);
+		decimal scaledSize = byteCount / (decimal)(1L << unitIndex * 10);
 		return string.Format("{0:n1} {1}", scaledSize, AgeLocalizer.Instance.LocalizeString(sizeUnitKeys[unitIndex]));
 	}
 }
