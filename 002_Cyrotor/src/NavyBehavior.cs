@@ -128,7 +128,7 @@ public abstract class NavyBehavior : BaseNavyBehavior
 		{
 			return true;
 		}
-		return (int)path.ControlPoints[0] >= path.Length - 2;
+		return path.ControlPoints[0] >= path.Length - 2;
 	}
 
 	/// <summary>
@@ -268,7 +268,7 @@ public abstract class NavyBehavior : BaseNavyBehavior
 		{
 			IGarrisonWithPosition candidate = navyArmy.Opportunities[index];
 			float power = Math.Max(1f, candidate.GetPropertyValue(SimulationProperties.MilitaryPower));
-			float turns = (float)this.worldPositionService.GetDistance(navyArmy.Garrison.WorldPosition, candidate.WorldPosition) / movement;
+			float turns = this.worldPositionService.GetDistance(navyArmy.Garrison.WorldPosition, candidate.WorldPosition) / movement;
 			float score = myPower / power / (1f + turns);
 			if (score > bestScore)
 			{
@@ -491,7 +491,7 @@ public abstract class NavyBehavior : BaseNavyBehavior
 					continue;
 				}
 				int distance = this.worldPositionService.GetDistance(navyArmy.Garrison.WorldPosition, pointOfInterest.WorldPosition);
-				if ((float)distance <= reach && distance < bestDistance)
+				if (distance <= reach && distance < bestDistance)
 				{
 					bestDistance = distance;
 					navyArmy.RuinToSearch = pointOfInterest;
@@ -753,7 +753,7 @@ public abstract class NavyBehavior : BaseNavyBehavior
 			return false;
 		}
 		int distance = this.worldPositionService.GetDistance(army.Garrison.WorldPosition, target.WorldPosition);
-		if ((float)distance > army.GetMaximumMovement())
+		if (distance > army.GetMaximumMovement())
 		{
 			return false;
 		}
@@ -770,7 +770,7 @@ public abstract class NavyBehavior : BaseNavyBehavior
 	/// </summary>
 	protected bool IsHostile(BaseNavyArmy army, IGarrisonWithPosition target)
 	{
-		global::Empire empire = army.Garrison.Empire as global::Empire;
+		global::Empire empire = army.Garrison.Empire;
 		DepartmentOfForeignAffairs departmentOfForeignAffairs = (empire != null) ? empire.GetAgency<DepartmentOfForeignAffairs>() : null;
 		if (departmentOfForeignAffairs == null)
 		{
@@ -789,7 +789,7 @@ public abstract class NavyBehavior : BaseNavyBehavior
 		{
 			return true;
 		}
-		global::Empire empire = army.Garrison.Empire as global::Empire;
+		global::Empire empire = army.Garrison.Empire;
 		if (!this.visibilityService.IsWorldPositionVisibleFor(target.WorldPosition, empire))
 		{
 			return false;
@@ -829,7 +829,7 @@ public abstract class NavyBehavior : BaseNavyBehavior
 					continue;
 				}
 				float reach = enemy.GetPropertyValue(SimulationProperties.MaximumMovement);
-				if ((float)this.worldPositionService.GetDistance(enemy.WorldPosition, position) <= reach + 1f && this.IsHostile(army, enemy))
+				if (this.worldPositionService.GetDistance(enemy.WorldPosition, position) <= reach + 1f && this.IsHostile(army, enemy))
 				{
 					return false;
 				}
