@@ -100,7 +100,7 @@ public class NavyCommander : BaseNavyCommander
 		{
 			return 0f;
 		}
-		return (float)missing / (float)wanted;
+		return missing / (float)wanted;
 	}
 
 	/// <summary>
