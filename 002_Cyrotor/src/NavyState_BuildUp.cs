@@ -95,7 +95,7 @@ public class NavyState_BuildUp : NavyState
 				if (navyRegionData.NumberOfMyCityOnTheBorder > 0)
 				{
 					score += 100f;
-					score += (float)(navyRegionData.NumberOfMyCityOnTheBorder * 10);
+					score += navyRegionData.NumberOfMyCityOnTheBorder * 10;
 				}
 				else if (navyRegionData.NumberOfMyLandRegionAround > 0)
 				{
