@@ -67,7 +67,7 @@ public class NavyState_Defense : NavyState
 				availableArmies += navyCommander.NumberOfMediumSizedArmies;
 				if (navyCommander.CommanderState == NavyCommander.NavyCommanderState.Defense)
 				{
-					wantedArmies += (float)navyCommander.WantedNumberOfArmies();
+					wantedArmies += navyCommander.WantedNumberOfArmies();
 				}
 			}
 		}
@@ -99,13 +99,13 @@ public class NavyState_Defense : NavyState
 			// least equal to the wanted total.
 			if (hasRegionToTakeOver)
 			{
-				if ((float)availableArmies > wantedArmies)
+				if (availableArmies > wantedArmies)
 				{
 					nextStateName = NavyState_TakeOver.ReadonlyName;
 					return true;
 				}
 			}
-			else if ((float)availableArmies >= wantedArmies)
+			else if (availableArmies >= wantedArmies)
 			{
 				nextStateName = NavyState_Glory.ReadonlyName;
 				return true;
