@@ -47,7 +47,7 @@ public class NavyState_EarlyWait : NavyState
 		float baseTurnLimit = 25f;
 		IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
 		float turnLimit = baseTurnLimit * base.NavyLayer.AIEntity.Empire.GetPropertyValue(SimulationProperties.GameSpeedMultiplier);
-		if ((float)endTurnService.Turn > turnLimit)
+		if (endTurnService.Turn > turnLimit)
 		{
 			nextStateName = NavyState_BuildUp.ReadonlyName;
 			return true;
