@@ -40,13 +40,13 @@ public class NavyState_TakeOver : NavyState
 				numberOfMediumArmyAvailable += navyCommander.NumberOfMediumSizedArmies;
 				if (navyCommander.CommanderState == NavyCommander.NavyCommanderState.Defense)
 				{
-					MediumArmyWanted += (float)navyCommander.WantedNumberOfArmies();
+					MediumArmyWanted += navyCommander.WantedNumberOfArmies();
 				}
 			}
 		}
 		// Defense needs come first. No new targets are picked while the wanted total exceeds the
 		// available armies.
-		if ((float)numberOfMediumArmyAvailable < MediumArmyWanted)
+		if (numberOfMediumArmyAvailable < MediumArmyWanted)
 		{
 			return;
 		}
@@ -98,7 +98,7 @@ public class NavyState_TakeOver : NavyState
 				ArmyAvailable += navyCommander.NumberOfMediumSizedArmies;
 				if (navyCommander.CommanderState == NavyCommander.NavyCommanderState.Defense)
 				{
-					ArmyWanted += (float)navyCommander.WantedNumberOfArmies();
+					ArmyWanted += navyCommander.WantedNumberOfArmies();
 				}
 			}
 		}
@@ -116,7 +116,7 @@ public class NavyState_TakeOver : NavyState
 			return true;
 		}
 		// A wanted total at or above the available armies ends the takeover.
-		if ((float)ArmyAvailable <= ArmyWanted)
+		if (ArmyAvailable <= ArmyWanted)
 		{
 			nextStateName = NavyState_Defense.ReadonlyName;
 			return true;
