@@ -95,7 +95,7 @@ public class NavyTask_Reinforcement : NavyTask
 				// Size penalty. Example: 3 slots needed, candidate of 5 subtracts |3 - 5| / 5 =
 				// 0.4.
 				float armySize = navyGarrison.Garrison.CurrentUnitSlot;
-				float slotGap = Math.Abs((float)ReinforcementSlots - armySize);
+				float slotGap = Math.Abs(ReinforcementSlots - armySize);
 				HeuristicValue sizeRatio = new HeuristicValue(0f);
 				sizeRatio.Add(slotGap, "ABS(TaskSlotNeeded - armySize)");
 				sizeRatio.Divide(armySize, "Army size");
