@@ -232,8 +232,8 @@ public class NoiseHelper
 		{
 			// Samples the point past the opposite edge: uv.x = 0.95 samples at -0.05, just left of
 			// the left edge.
-			int wrapDirection = ((!((double)uv.x > 0.5)) ? (-1) : 1);
-			Vector2 wrappedUv = new Vector2(uv.x - (float)wrapDirection, uv.y);
+			int wrapDirection = ((!(uv.x > 0.5)) ? (-1) : 1);
+			Vector2 wrappedUv = new Vector2(uv.x - wrapDirection, uv.y);
 			float wrappedNoise = NoiseHelper.GetNoise(wrappedUv, bufferGenerationData, mapSize);
 			// Blending is capped at 50/50, so at uv.x = 0 and uv.x = 1 both sides give the same
 			// mix.
