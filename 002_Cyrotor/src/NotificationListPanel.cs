@@ -120,7 +120,7 @@ public class NotificationListPanel : GuiPanel
                                     if (notificationPanel != null)
                                     {
                                         AgeControlButton defaultAcceptationButton = notificationPanel.DefaultAcceptationButton;
-                                        if (((defaultAcceptationButton != null) && (((AgeControl)defaultAcceptationButton).AgeTransform != null)) && ((((AgeControl)defaultAcceptationButton).AgeTransform.Enable && ((AgeControl)defaultAcceptationButton).AgeTransform.Visible) && (!string.IsNullOrEmpty(defaultAcceptationButton.OnActivateMethod) && (defaultAcceptationButton.OnActivateObject != null))))
+                                        if (((defaultAcceptationButton != null) && (defaultAcceptationButton.AgeTransform != null)) && ((defaultAcceptationButton.AgeTransform.Enable && defaultAcceptationButton.AgeTransform.Visible) && (!string.IsNullOrEmpty(defaultAcceptationButton.OnActivateMethod) && (defaultAcceptationButton.OnActivateObject != null))))
                                         {
                                             defaultAcceptationButton.OnActivateObject.SendMessage(defaultAcceptationButton.OnActivateMethod, defaultAcceptationButton.gameObject);
                                         }
