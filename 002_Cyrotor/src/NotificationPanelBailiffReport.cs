@@ -56,7 +56,7 @@ public class NotificationPanelBailiffReport : NotificationPanelBase
 					Description.Text = descriptionText;
 					// The label is at least the viewport height and grows to fit its text; ResetUp
 					// then scrolls the view back to the top for the new content.
-					Description.AgeTransform.Height = Mathf.Max(DescriptionSW.Viewport.Height, Description.Font.LineHeight * (float)Description.TextLines.Count);
+					Description.AgeTransform.Height = Mathf.Max(DescriptionSW.Viewport.Height, Description.Font.LineHeight * Description.TextLines.Count);
 					DescriptionSW.ResetUp();
 				}
 			}
