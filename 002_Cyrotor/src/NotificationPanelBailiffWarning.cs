@@ -42,7 +42,7 @@ public class NotificationPanelBailiffWarning : NotificationPanelBase
 					// The key is assigned unlocalized and relies on the label to resolve the '%'
 					// key.
 					Description.Text = "%NotificationBailiffWarningLongDescription";
-					Description.AgeTransform.Height = Mathf.Max(DescriptionSW.Viewport.Height, Description.Font.LineHeight * (float)Description.TextLines.Count);
+					Description.AgeTransform.Height = Mathf.Max(DescriptionSW.Viewport.Height, Description.Font.LineHeight * Description.TextLines.Count);
 					DescriptionSW.ResetUp();
 				}
 			}
