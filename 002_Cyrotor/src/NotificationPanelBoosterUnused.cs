@@ -220,7 +220,7 @@ public class NotificationPanelBoosterUnused : NotificationPanelBase
 			return;
 		}
 		// Posts a single order that buys the booster out and activates it for the active empire.
-		OrderBuyoutAndActivateBooster orderBuyoutAndActivateBooster = new OrderBuyoutAndActivateBooster(this.playerControllerRepository.ActivePlayerController.Empire.Index, children[rowIndex].BoosterDefinition.Name, (ulong)0, false);
+		OrderBuyoutAndActivateBooster orderBuyoutAndActivateBooster = new OrderBuyoutAndActivateBooster(this.playerControllerRepository.ActivePlayerController.Empire.Index, children[rowIndex].BoosterDefinition.Name, 0, false);
 		this.playerControllerRepository.ActivePlayerController.PostOrder(orderBuyoutAndActivateBooster);
 	}
 }
