@@ -54,7 +54,7 @@ public class NotificationPanelDiplomaticRelationStateChange : NotificationPanelB
 				{
 					Description.Text = guiNotificationDiplomaticRelationStateChange.FormatDescription(element.Description, GuiService);
 					// The label is at least the scroll view's viewport height, and grows to fit its text.
-					Description.AgeTransform.Height = Mathf.Max(DescriptionSW.Viewport.Height, Description.Font.LineHeight * (float)Description.TextLines.Count);
+					Description.AgeTransform.Height = Mathf.Max(DescriptionSW.Viewport.Height, Description.Font.LineHeight * Description.TextLines.Count);
 				}
 				EventDiplomaticRelationStateChange eventDiplomaticRelationStateChange = guiNotificationDiplomaticRelationStateChange.RaisedEvent as EventDiplomaticRelationStateChange;
 				if (eventDiplomaticRelationStateChange != null && eventDiplomaticRelationStateChange.EmpireWithWhichTheStatusChange != null)
