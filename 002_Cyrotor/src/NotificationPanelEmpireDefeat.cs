@@ -37,7 +37,7 @@ public class NotificationPanelEmpireDefeat : NotificationPanelBase
 				if (GuiService.GuiPanelHelper.TryGetGuiElement(guiNotificationEmpireDefeat.RaisedEvent.EventName, out element))
 				{
 					Description.Text = guiNotificationEmpireDefeat.FormatDescription(element.Description, GuiService);
-					Description.AgeTransform.Height = Mathf.Max(DescriptionSW.Viewport.Height, Description.Font.LineHeight * (float)Description.TextLines.Count);
+					Description.AgeTransform.Height = Mathf.Max(DescriptionSW.Viewport.Height, Description.Font.LineHeight * Description.TextLines.Count);
 				}
 				if (guiNotificationEmpireDefeat.RaisedEvent is EventEmpireEliminated eventEmpireEliminated && eventEmpireEliminated.EliminatedEmpire != null)
 				{
