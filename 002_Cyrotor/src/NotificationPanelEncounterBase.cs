@@ -240,7 +240,7 @@ public class NotificationPanelEncounterBase : NotificationPanelBase
 			// for example three living units of 10, 20 and 30 give 20 instead of 60.
 			if (oneSideContender.ContenderSnapShots.Count > 0 && oneSideContender.ContenderSnapShots[0].UnitSnapShots != null && oneSideContender.ContenderSnapShots[0].UnitSnapShots.Count > 0 && oneSideContender.ContenderSnapShots[0].UnitSnapShots[0].IsReinforcement)
 			{
-				contenderMilitaryPower /= (float)livingUnitSnapShots.Count;
+				contenderMilitaryPower /= livingUnitSnapShots.Count;
 			}
 			totalMilitaryPower += contenderMilitaryPower;
 		}
