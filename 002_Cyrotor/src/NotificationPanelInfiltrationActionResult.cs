@@ -236,7 +236,7 @@ public class NotificationPanelInfiltrationActionResult : NotificationPanelBase
             }
             this.ShowLocationButton.AgeTransform.Visible = false;
         }
-        this.Description.AgeTransform.Height = Mathf.Max(this.DescriptionSW.Viewport.Height, this.Description.Font.LineHeight * (float)this.Description.TextLines.Count);
+        this.Description.AgeTransform.Height = Mathf.Max(this.DescriptionSW.Viewport.Height, this.Description.Font.LineHeight * this.Description.TextLines.Count);
 
         // Set outcome description and portrait overlay
         string immersiveImagePath = string.Empty;
