@@ -99,7 +99,7 @@ public class NotificationPanelInfiltrationLevelProgress : NotificationPanelBase
             this.MainPanel.Height += InfiltrationProgressTable.Height;
 
             // The limit is compared after upscaling, but the clamp value is unscaled.
-            if (this.MainPanel.Height > (float)(MaxMainPanelHeight) * AgeUtils.CurrentUpscaleFactor())
+            if (this.MainPanel.Height > MaxMainPanelHeight * AgeUtils.CurrentUpscaleFactor())
             {
                 this.MainPanel.Height = MaxMainPanelHeight;
             }        
