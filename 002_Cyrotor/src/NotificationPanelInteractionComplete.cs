@@ -56,7 +56,7 @@ public class NotificationPanelInteractionComplete : NotificationPanelBase
         if (this.GuiService.GuiPanelHelper.TryGetGuiElement(guiNotificationInteractionComplete.RaisedEvent.EventName, out eventElement))
         {
             this.Description.Text = eventElement.Description;
-            this.Description.AgeTransform.Height = Mathf.Max(this.DescriptionSW.Viewport.Height, this.Description.Font.LineHeight * (float)this.Description.TextLines.Count);
+            this.Description.AgeTransform.Height = Mathf.Max(this.DescriptionSW.Viewport.Height, this.Description.Font.LineHeight * this.Description.TextLines.Count);
         }
 
         if (guiNotificationInteractionComplete.RaisedEvent is EventInteractionFailed)
