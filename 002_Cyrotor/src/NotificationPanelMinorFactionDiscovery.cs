@@ -73,7 +73,7 @@ public class NotificationPanelMinorFactionDiscovery : NotificationPanelBase
 		{
 			Description.Text = guiElement.Description;
 			// The label is at least the scroll view's viewport height, and grows to fit its text.
-			Description.AgeTransform.Height = Mathf.Max(DescriptionSW.Viewport.Height, Description.Font.LineHeight * (float)Description.TextLines.Count);
+			Description.AgeTransform.Height = Mathf.Max(DescriptionSW.Viewport.Height, Description.Font.LineHeight * Description.TextLines.Count);
 		}
 		IPlayerControllerRepositoryService playerControllerRepositoryService = base.Game.Services.GetService<IPlayerControllerRepositoryService>();
 		// Without a player-controller service the faction slot is not set up.
