@@ -42,7 +42,7 @@ public class NotificationPanelQuest : NotificationPanelBase
 		GuiElement guiElement;
 		if (base.GuiService.GuiPanelHelper.TryGetGuiElement(notification.GetGuiElementName(), out guiElement))
 		{
-			this.DescriptionText = notification.FormatDescription(guiElement.Description, base.GuiService as global::IGuiService);
+			this.DescriptionText = notification.FormatDescription(guiElement.Description, GuiService);
 		}
 		if (this.Description != null)
 		{
