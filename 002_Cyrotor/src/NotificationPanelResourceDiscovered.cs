@@ -56,7 +56,7 @@ public class NotificationPanelResourceDiscovered : NotificationPanelBase
 			// missing from ResourcesByContext add none. E.g. cities with 2 and 3 resources give 5
 			// rows.
 			int i = 0;
-			ReadOnlyCollection<City> cities = (((GuiNotification)guiNotificationResourceDiscovered).RaisedEvent as EventResourceDiscovered).Empire.GetAgency<DepartmentOfTheInterior>().Cities;
+			ReadOnlyCollection<City> cities = (guiNotificationResourceDiscovered.RaisedEvent as EventResourceDiscovered).Empire.GetAgency<DepartmentOfTheInterior>().Cities;
 			for (int j = 0; j < cities.Count; j++)
 			{
 				if (guiNotificationResourceDiscovered.ResourcesByContext.ContainsKey(cities[j].GUID))
@@ -110,7 +110,7 @@ public class NotificationPanelResourceDiscovered : NotificationPanelBase
 		yield return base.OnLoadGame();
 		// OnShow and OnHide both go through this repository, so they rely on OnLoadGame having
 		// run.
-		this.playerControllerRepository = (base.Game.Services.GetService<global::IPlayerControllerRepositoryService>() as global::IPlayerControllerRepositoryService);
+		this.playerControllerRepository = base.Game.Services.GetService<global::IPlayerControllerRepositoryService>();
 		this.resourceDefinitionDatabase = Databases.GetDatabase<ResourceDefinition>(false);
 	}
 
