@@ -49,7 +49,7 @@ public class NotificationPanelRoundUpEndBase : NotificationPanelBase
 						else
 						{
 							GuiElement guiElement;
-							if (base.GuiService.GuiPanelHelper.TryGetGuiElement(((Cyrotor.Unity.Event.Event)eventRoundUpEndBase).EventName, out guiElement))
+							if (base.GuiService.GuiPanelHelper.TryGetGuiElement(eventRoundUpEndBase.EventName, out guiElement))
 							{
 								this.Description.Text = this.guiNotification.FormatDescription(guiElement.Description, base.GuiService);
 							}
