@@ -41,7 +41,7 @@ public class NotificationPanelVictoryConditionAlert : NotificationPanelBase
 				Title.Text = guiNotificationVictoryConditionAlert.Title;
 				Description.Text = guiNotificationVictoryConditionAlert.Description;
 				// The label is at least the scroll view's viewport height, and grows to fit its text.
-				Description.AgeTransform.Height = Mathf.Max(DescriptionSW.Viewport.Height, Description.Font.LineHeight * (float)Description.TextLines.Count);
+				Description.AgeTransform.Height = Mathf.Max(DescriptionSW.Viewport.Height, Description.Font.LineHeight * Description.TextLines.Count);
 				// Index selects which alert of the condition raised this event; it must be within
 				// the Alerts range.
 				VictoryCondition.Alert alert = guiNotificationVictoryConditionAlert.EventVictoryConditionAlert.VictoryCondition.Alerts[guiNotificationVictoryConditionAlert.EventVictoryConditionAlert.Index];
