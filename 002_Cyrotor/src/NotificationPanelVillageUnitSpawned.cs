@@ -51,7 +51,7 @@ public class NotificationPanelVillageUnitSpawned : NotificationPanelBase
       // current rows only.
       this.VillageUnitSpawnedTable.Height = 0.0f;
       this.VillageUnitSpawnedTable.ReserveChildren(this.unitList.Count, this.VillageUnitSpawnedLinePrefab, "Item");
-      this.VillageUnitSpawnedTable.RefreshChildrenIList<Unit>((System.Collections.Generic.IList<Unit>) this.unitList, this.refreshVillageUnitSpawnedDelegate);
+      this.VillageUnitSpawnedTable.RefreshChildrenIList<Unit>(this.unitList, this.refreshVillageUnitSpawnedDelegate);
       this.VillageUnitSpawnedTable.ArrangeChildren();
       // Scrolls back to the top so a new notification never opens mid-list.
       this.ContentScrollView.ResetUp();
@@ -113,17 +113,17 @@ public class NotificationPanelVillageUnitSpawned : NotificationPanelBase
 
   protected override void OnUnloadGame(IGame game)
   {
-    this.GameEntityRepositoryService = (IGameEntityRepositoryService) null;
-    this.unitList = (System.Collections.Generic.List<Unit>) null;
-    this.refreshVillageUnitSpawnedDelegate = (AgeTransform.RefreshTableItem<Unit>) null;
+    this.GameEntityRepositoryService = null;
+    this.unitList = null;
+    this.refreshVillageUnitSpawnedDelegate = null;
     base.OnUnloadGame(game);
   }
 
   protected override void OnUnload()
   {
-    this.WorldViewCameraController = (IWorldViewCameraController) null;
-    this.CursorTargetService = (ICursorTargetService) null;
-    this.CursorService = (ICursorService) null;
+    this.WorldViewCameraController = null;
+    this.CursorTargetService = null;
+    this.CursorService = null;
     base.OnUnload();
   }
 
