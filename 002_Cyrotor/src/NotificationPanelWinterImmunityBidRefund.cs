@@ -44,7 +44,7 @@ public class NotificationPanelWinterImmunityBidRefund : NotificationPanelBase
   private void OnOpenAurigaAltarCB(GameObject obj)
   {
     GameAltarOfAurigaScreen guiPanel = base.GuiService.GetGuiPanel<GameAltarOfAurigaScreen>();
-    ((Cyrotor.Unity.Gui.GuiPanel)guiPanel).Show(new object[0]);
+    guiPanel.Show(new object[0]);
     // The notification closes once the altar screen is shown.
     this.Hide(false);
   }
