@@ -79,7 +79,7 @@ public class OptionDefinition : DatatableElement
 		{
 			// Created lazily so callers never see a null tag set, even when the XML has no Tags
 			// element.
-			if ((object)this.tags == null)
+			if (this.tags == null)
 			{
 				this.tags = new Tags();
 			}
