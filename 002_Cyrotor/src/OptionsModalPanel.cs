@@ -221,8 +221,8 @@ public class OptionsModalPanel : GuiModalPanel
     {
         // Splits the table width evenly after the spacing gaps. For example, width 600, spacing 10
         // and 6 tabs gives floor((600 - 50) / 6) = 91.
-        float toggleWidth = Mathf.Floor((this.TabTogglesTable.Width - this.TabTogglesTable.HorizontalSpacing * (float)(numberOfCategories - 1)) /
-            (float)numberOfCategories);
+        float toggleWidth = Mathf.Floor((this.TabTogglesTable.Width - this.TabTogglesTable.HorizontalSpacing * (numberOfCategories - 1)) /
+            numberOfCategories);
         // The index prefix keeps child object names unique per category.
         string toggleName = index + "TabToggle";
         AgeTransform toggleTransform = this.TabTogglesTable.InstanciateChild(this.OptionsTabTogglePrefab, toggleName);
