@@ -108,7 +108,7 @@ public class OptionsTabPanel : GuiPanel
 			// Table height assumes every row is as tall as the first. For example, a 30 row with 5
 			// margin and 5 spacing over 8 options gives (30+5+5)*8 = 320.
 			float rowHeight = this.OptionsTable.GetChildren()[0].Height + this.OptionsTable.VerticalMargin + this.OptionsTable.VerticalSpacing;
-			this.OptionsTable.Height = rowHeight * (float)this.OptionsTable.GetChildren().Count;
+			this.OptionsTable.Height = rowHeight * this.OptionsTable.GetChildren().Count;
 		}
 		this.OptionsTable.ChildrenComparer = new OptionsTabPanel.AttributeItemsComparer();
 		this.OptionsTable.Sort();
