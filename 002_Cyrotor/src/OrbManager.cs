@@ -103,7 +103,7 @@ public class OrbManager : GameAncillary, Cyrotor.Xml.Serialization.IXmlSerializa
             writer.WriteAttributeString<short>("Column", worldPosition.Column);
             // Spawns whose tile holds zero orbs are written too, so the spawn list survives a save
             // even when it is empty of orbs.
-            writer.WriteString<int>((int)this.orbMap.GetValue((int)worldPosition.Row, (int)worldPosition.Column));
+            writer.WriteString<int>(this.orbMap.GetValue(worldPosition.Row, worldPosition.Column));
             writer.WriteEndElement();
         }
         writer.WriteEndElement();
@@ -235,11 +235,11 @@ public class OrbManager : GameAncillary, Cyrotor.Xml.Serialization.IXmlSerializa
             {
                 // Truncated: 40 land tiles at 0.2 give 8 draws, while 12 ocean tiles at 0.05 give
                 // 0.6, so no draws.
-                spawnCount = (int)((float)this.Game.World.Regions[i].WorldPositions.Length * continentalPercentage);
+                spawnCount = (int)(this.Game.World.Regions[i].WorldPositions.Length * continentalPercentage);
             }
             else
             {
-                spawnCount = (int)((float)this.Game.World.Regions[i].WorldPositions.Length * oceanicPercentage);
+                spawnCount = (int)(this.Game.World.Regions[i].WorldPositions.Length * oceanicPercentage);
             }
             regionAttractiveness = this.GetRegionAttractiveness(this.Game.World.Regions[i]);
             for (int j = 0; j < spawnCount; j++)
@@ -257,7 +257,7 @@ public class OrbManager : GameAncillary, Cyrotor.Xml.Serialization.IXmlSerializa
                     if (pick < 0 && !this.orbSpawns.Contains(this.Game.World.Regions[i].WorldPositions[k]))
                     {
                         this.orbSpawns.Add(this.Game.World.Regions[i].WorldPositions[k]);
-                        this.OverallAttractiveness += (int)this.attractivenessMap.GetValue(this.Game.World.Regions[i].WorldPositions[k]);
+                        this.OverallAttractiveness += this.attractivenessMap.GetValue(this.Game.World.Regions[i].WorldPositions[k]);
                         break;
                     }
                 }
@@ -281,7 +281,7 @@ public class OrbManager : GameAncillary, Cyrotor.Xml.Serialization.IXmlSerializa
         List<int> quantities = new List<int>();
         float orbsPerTileValue = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<float>(this.orbsPerTile, 0.3f);
         // Example: 40 x 60 = 2400 tiles at 0.3 gives 720 orbs.
-        int totalOrbs = (int)((float)(this.Game.World.WorldParameters.Rows * this.Game.World.WorldParameters.Columns) * orbsPerTileValue);
+        int totalOrbs = (int)(this.Game.World.WorldParameters.Rows * this.Game.World.WorldParameters.Columns * orbsPerTileValue);
         int pick = 0;
         int regionAttractiveness = 0;
         int regionOrbs = 0;
@@ -343,7 +343,7 @@ public class OrbManager : GameAncillary, Cyrotor.Xml.Serialization.IXmlSerializa
             {
                 quantity = 255;
             }
-            this.orbMap.SetValue((int)worldPositions[i].Row, (int)worldPositions[i].Column, (byte)quantity);
+            this.orbMap.SetValue(worldPositions[i].Row, worldPositions[i].Column, (byte)quantity);
         }
         if (this.OrbChange != null)
         {
@@ -389,7 +389,7 @@ public class OrbManager : GameAncillary, Cyrotor.Xml.Serialization.IXmlSerializa
             }
         }
         // The tile is cleared whether or not the transfers succeed.
-        this.orbMap.SetValue((int)worldPosition.Row, (int)worldPosition.Column, (byte)0);
+        this.orbMap.SetValue(worldPosition.Row, worldPosition.Column, 0);
         if (this.OrbsCollected != null)
         {
             this.OrbsCollected(this, new OrbsCollectedEventArgs(worldPosition, orbs, army.GUID));
@@ -456,7 +456,7 @@ public class OrbManager : GameAncillary, Cyrotor.Xml.Serialization.IXmlSerializa
         int attractiveness = 0;
         for (int i = 0; i < region.WorldPositions.Length; i++)
         {
-            attractiveness += (int)this.attractivenessMap.GetValue(region.WorldPositions[i]);
+            attractiveness += this.attractivenessMap.GetValue(region.WorldPositions[i]);
         }
         return attractiveness;
     }
@@ -466,7 +466,7 @@ public class OrbManager : GameAncillary, Cyrotor.Xml.Serialization.IXmlSerializa
         int attractiveness = 0;
         for (int i = 0; i < regionSpawns.Count; i++)
         {
-            attractiveness += (int)this.attractivenessMap.GetValue(regionSpawns[i]);
+            attractiveness += this.attractivenessMap.GetValue(regionSpawns[i]);
         }
         return attractiveness;
     }
