@@ -9,7 +9,7 @@ public class OrderChangeEmpirePlan : Order
     public OrderChangeEmpirePlan(int empireIndex, StaticString empirePlanClass, int empirePlanLevel)
       : base(empireIndex)
     {
-        if (empirePlanClass == (StaticString)null)
+        if (empirePlanClass == null)
             throw new ArgumentNullException("empirePlanClass");
         if (empirePlanLevel < 0)
             throw new ArgumentOutOfRangeException("empirePlanLevel");
@@ -55,10 +55,10 @@ public class OrderChangeEmpirePlan : Order
         if (writer == null)
             throw new ArgumentNullException("writer");
         base.Pack(writer);
-        Cyrotor.Diagnostics.Assert(this.ConstructibleElementName != (StaticString)null);
+        Cyrotor.Diagnostics.Assert(this.ConstructibleElementName != null);
         writer.Write((string)this.ConstructibleElementName);
         writer.Write((ulong)this.ConstructionGameEntityGUID);
-        Cyrotor.Diagnostics.Assert(this.EmpirePlanClass != (StaticString)null);
+        Cyrotor.Diagnostics.Assert(this.EmpirePlanClass != null);
         writer.Write(this.EmpirePlanClass.ToString());
         writer.Write(this.EmpirePlanLevel);
         Cyrotor.Diagnostics.Assert(!(this.ResourceStocks == null));
