@@ -41,7 +41,7 @@ public class OrderChangeReinforcementPriority : Order
         base.Pack(writer);
         if (writer == null)
             throw new ArgumentNullException("writer");
-        Cyrotor.Diagnostics.Assert(this.PriorityBodyName != (StaticString)null);
+        Cyrotor.Diagnostics.Assert(this.PriorityBodyName != null);
         writer.Write((ulong)this.EncounterGUID);
         writer.Write((ulong)this.ContenderGUID);
         writer.Write(this.PriorityBodyName.ToString());
@@ -49,7 +49,7 @@ public class OrderChangeReinforcementPriority : Order
 
     public override string ToString()
     {
-        return base.ToString() + string.Format(", encounter guid: {0:X8} Set unit body {1} as priority body.", (object)this.EncounterGUID, (object)this.PriorityBodyName);
+        return base.ToString() + string.Format(", encounter guid: {0:X8} Set unit body {1} as priority body.", this.EncounterGUID, this.PriorityBodyName);
     }
 
     public override void Unpack(BinaryReader reader)
