@@ -55,7 +55,7 @@ public class OrderChangeStrategy : Cyrotor.Unity.Game.Orders.Order
 			throw new ArgumentNullException("writer");
 		}
 		// The strategy is sent as its text and turned back into a StaticString on read.
-		Diagnostics.Assert(this.Strategy != (StaticString)null);
+		Diagnostics.Assert(this.Strategy != null);
 		writer.Write((ulong)this.EncounterGUID);
 		writer.Write((ulong)this.ContenderGUID);
 		writer.Write(this.Strategy.ToString());
