@@ -115,7 +115,7 @@ public class OrderChangeUnitsTargetingAndStrategy : Order
 		// The count is read as unsigned and widened to long, so values above int.MaxValue are
 		// rejected instead of wrapping negative. The minimum of 9 bytes is an 8-byte GUID plus at
 		// least one byte of string length prefix.
-		this.UnitStrategies = new OrderChangeUnitsTargetingAndStrategy.UnitTargetingData[OrderChangeUnitsTargetingAndStrategy.CheckElementCount(reader, (long)reader.ReadUInt32(), 9L)];
+		this.UnitStrategies = new OrderChangeUnitsTargetingAndStrategy.UnitTargetingData[OrderChangeUnitsTargetingAndStrategy.CheckElementCount(reader, reader.ReadUInt32(), 9L)];
 		for (int i = 0; i < this.UnitStrategies.Length; i++)
 		{
 			OrderChangeUnitsTargetingAndStrategy.UnitTargetingData[] unitStrategies = this.UnitStrategies;
