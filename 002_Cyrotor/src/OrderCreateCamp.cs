@@ -58,7 +58,7 @@ public class OrderCreateCamp : OrderCreateConstructibleDistrict
     {
         base.Unpack(reader);
         short districtCount = reader.ReadInt16();
-        this.DistrictsData = new OrderCreateCamp.DistrictData[(int)districtCount];
+        this.DistrictsData = new OrderCreateCamp.DistrictData[districtCount];
         for (int index = 0; index < this.DistrictsData.Length; ++index)
         {
             this.DistrictsData[index].GameEntityGUID = (GameEntityGUID)reader.ReadUInt64();
