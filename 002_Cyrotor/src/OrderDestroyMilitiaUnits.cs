@@ -63,7 +63,7 @@ public class OrderDestroyMilitiaUnits : Order
         // On a count of 0 the array is not assigned, so it keeps whatever value it had before.
         if (guidCount > 0)
         {
-            this.GameEntityGUIDs = new GameEntityGUID[(int)guidCount];
+            this.GameEntityGUIDs = new GameEntityGUID[guidCount];
             for (int i = 0; i < this.GameEntityGUIDs.Length; i++)
             {
                 this.GameEntityGUIDs[i] = (GameEntityGUID)reader.ReadUInt64();
