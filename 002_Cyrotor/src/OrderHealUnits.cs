@@ -78,7 +78,7 @@ public class OrderHealUnits : Order
 			throw new InvalidDataException("Negative element count.");
 		}
 		Stream stream = reader.BaseStream;
-		if (stream != null && stream.CanSeek && (long)count > (stream.Length - stream.Position) / elementSize)
+		if (stream != null && stream.CanSeek && count > (stream.Length - stream.Position) / elementSize)
 		{
 			throw new EndOfStreamException();
 		}
