@@ -177,7 +177,7 @@ public class OrderHealUnitsThroughArmy : Order
 			throw new InvalidDataException("Negative element count.");
 		}
 		Stream stream = reader.BaseStream;
-		if (stream != null && stream.CanSeek && (long)count > (stream.Length - stream.Position) / elementSize)
+		if (stream != null && stream.CanSeek && count > (stream.Length - stream.Position) / elementSize)
 		{
 			throw new EndOfStreamException();
 		}
