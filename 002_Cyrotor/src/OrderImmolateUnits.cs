@@ -73,7 +73,7 @@ public class OrderImmolateUnits : Order
 			throw new System.IO.InvalidDataException("Negative element count.");
 		}
 		System.IO.Stream stream = reader.BaseStream;
-		if (stream != null && stream.CanSeek && (long)count > (stream.Length - stream.Position) / elementSize)
+		if (stream != null && stream.CanSeek && count > (stream.Length - stream.Position) / elementSize)
 		{
 			throw new System.IO.EndOfStreamException();
 		}
