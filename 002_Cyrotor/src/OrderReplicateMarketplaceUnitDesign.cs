@@ -20,7 +20,7 @@ public class OrderReplicateMarketplaceUnitDesign : Order
 			throw new ArgumentNullException("unitDesign");
 		}
 
-		this.UnitBodyDefinitionReference = (StaticString)(unitDesign.UnitBodyDefinitionReference ?? StaticString.Empty);
+		this.UnitBodyDefinitionReference = unitDesign.UnitBodyDefinitionReference ?? StaticString.Empty;
 		if (unitDesign.UnitEquipmentSet != null)
 		{
 			this.UnitEquipmentSet = unitDesign.UnitEquipmentSet.Clone() as UnitEquipmentSet;
