@@ -20,7 +20,7 @@ public class OrderReplicateMarketplaceUnitProfile : Order
 			throw new ArgumentNullException("unitProfile");
 		}
 
-		this.UnitBodyDefinitionReference = (StaticString)(unitProfile.UnitBodyDefinitionReference ?? StaticString.Empty);
+		this.UnitBodyDefinitionReference = unitProfile.UnitBodyDefinitionReference ?? StaticString.Empty;
 		if (unitProfile.UnitEquipmentSet != null)
 		{
 			this.UnitEquipmentSet = unitProfile.UnitEquipmentSet.Clone() as UnitEquipmentSet;
