@@ -59,6 +59,6 @@ public class OrderResetGoToInstruction : Order
 
 	public override string ToString()
 	{
-		return base.ToString() + string.Format(", empire: {0}, guid: {1:X8}, destination: {2}", EmpireIndex, GameEntityGUID, (WorldPath != null) ? (object)WorldPath.Destination : null);
+		return base.ToString() + string.Format(", empire: {0}, guid: {1:X8}, destination: {2}", EmpireIndex, GameEntityGUID, (WorldPath != null) ? WorldPath.Destination : null);
 	}
 }
