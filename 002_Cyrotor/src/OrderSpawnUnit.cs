@@ -57,7 +57,7 @@ public class OrderSpawnUnit : Order
         base.Pack(writer);
         writer.Write((UInt64)UnitGUID);
         writer.Write((UInt64)DestinationGarrisonGUID);
-        writer.Write((Int32)Level);
+        writer.Write(Level);
         writer.Write(ExperienceRewardAtCreation);
         // ToString on a null UnitDesignName throws. Both constructors set it, but an assigned null
         // would fail here.
@@ -70,7 +70,7 @@ public class OrderSpawnUnit : Order
         base.Unpack(reader);
         UnitGUID = (GameEntityGUID)reader.ReadUInt64();
         DestinationGarrisonGUID = (GameEntityGUID)reader.ReadUInt64();
-        Level = (Int32)reader.ReadInt32();
+        Level = reader.ReadInt32();
         ExperienceRewardAtCreation = reader.ReadBoolean();
         UnitDesignName = (StaticString)reader.ReadString();
         AllowGarrisonOverflow = reader.ReadBoolean();
