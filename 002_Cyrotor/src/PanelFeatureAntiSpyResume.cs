@@ -105,7 +105,7 @@ public class PanelFeatureAntiSpyResume : PanelFeatureEffects
 		AntiSpyGroup.Y = base.EffectMapper.GetComponent<AgeTransform>().Height + base.EffectMapper.GetComponent<AgeTransform>().PixelMarginTop + AntiSpyGroup.PixelMarginTop;
 		this.AntiSpyDescription.Text = AgeLocalizer.Instance.LocalizeString("%EspionageAntiSpyDescription");
 		// Height is lines times line height plus margins, e.g. 2 × 18 + 4 + 4 = 44.
-		this.AntiSpyGroup.Height = this.AntiSpyDescription.Font.LineHeight * (float)this.AntiSpyDescription.TextLines.Count + this.AntiSpyDescription.AgeTransform.PixelMarginTop + this.AntiSpyDescription.AgeTransform.PixelMarginBottom;
+		this.AntiSpyGroup.Height = this.AntiSpyDescription.Font.LineHeight * this.AntiSpyDescription.TextLines.Count + this.AntiSpyDescription.AgeTransform.PixelMarginTop + this.AntiSpyDescription.AgeTransform.PixelMarginBottom;
 		this.Background.AgeTransform.Height = base.EffectMapper.GetComponent<AgeTransform>().Height + this.Title.GetComponent<AgeTransform>().Height;
 		this.AgeTransform.Height = AntiSpyGroup.Y + AntiSpyGroup.Height;
 		yield break;
