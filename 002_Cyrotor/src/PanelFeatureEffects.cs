@@ -52,7 +52,7 @@ public class PanelFeatureEffects : GuiPanelFeature
 		this.simulationEffectParser = new SimulationEffectParser();
 		if (base.GuiService is IGuiService)
 		{
-			this.simulationEffectParser = (base.GuiService as IGuiService).GuiSimulationParser;
+			this.simulationEffectParser = GuiService.GuiSimulationParser;
 		}
 		else
 		{
