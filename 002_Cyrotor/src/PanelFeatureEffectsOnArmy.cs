@@ -78,7 +78,7 @@ public class PanelFeatureEffectsOnArmy : GuiPanelFeature
 		// the service reference.
 		if (this.GuiService is IGuiService)
 		{
-			this.simulationEffectParser = (this.GuiService as IGuiService).GuiSimulationParser;
+			this.simulationEffectParser = this.GuiService.GuiSimulationParser;
 		}
 		else
 		{
