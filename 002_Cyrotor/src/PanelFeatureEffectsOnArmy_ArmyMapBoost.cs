@@ -38,7 +38,7 @@ public class PanelFeatureEffectsOnArmy_ArmyMapBoost : PanelFeatureEffectsOnArmy
 		this.simulationEffectParser = new SimulationEffectParser();
 		if (this.GuiService is IGuiService)
 		{
-			this.simulationEffectParser = (this.GuiService as IGuiService).GuiSimulationParser;
+			this.simulationEffectParser = this.GuiService.GuiSimulationParser;
 		}
 		else
 		{
