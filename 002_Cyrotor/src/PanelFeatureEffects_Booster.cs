@@ -85,7 +85,7 @@ public class PanelFeatureEffects_Booster : PanelFeatureEffects
         if (boosterDefinition != null)
         {
             this.Title.Text = boosterDefinition.Name;
-            IDescriptorEffectProvider provider = boosterDefinition as IDescriptorEffectProvider;
+            IDescriptorEffectProvider provider = boosterDefinition;
 
             List<SimulationEffect.EffectDescription> effectDescriptions = new List<SimulationEffect.EffectDescription>();
             IEnumerable<SimulationDescriptor> descriptors = provider.GetDescriptors();
