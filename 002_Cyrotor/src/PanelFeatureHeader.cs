@@ -95,9 +95,9 @@ public class PanelFeatureHeader : GuiPanelFeature
 				GuiUnit guiUnit = context as GuiUnit;
 				// The embarked overlay reads the live unit first, then the snapshot when no unit
 				// is attached.
-				if (guiUnit != null && ((object)guiUnit.Unit != null || guiUnit.UnitSnapshot != null) && ImageOverlayGroup != null)
+				if (guiUnit != null && (guiUnit.Unit != null || guiUnit.UnitSnapshot != null) && ImageOverlayGroup != null)
 				{
-					ImageOverlayGroup.Visible = ((object)guiUnit.Unit != null && guiUnit.Unit.Embarked) || (guiUnit.UnitSnapshot != null && guiUnit.UnitSnapshot.Embarked);
+					ImageOverlayGroup.Visible = (guiUnit.Unit != null && guiUnit.Unit.Embarked) || (guiUnit.UnitSnapshot != null && guiUnit.UnitSnapshot.Embarked);
 				}
 			}
 		}
