@@ -53,7 +53,7 @@ public class PanelFeatureInfiltrationActionGroup : GuiPanelFeature
 	{
 		// Reset because item refreshes add to this height on each show.
 		InfiltrationActionTable.Height = 0f;
-		IPlayerControllerRepositoryService service = ((IServiceProvider)base.GameService.Game.Services).GetService<IPlayerControllerRepositoryService>();
+		IPlayerControllerRepositoryService service = GameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
 		activePlayerEmpire = (service.ActivePlayerController.Empire as Empire);
 		// The context must be a GuiInfiltrationActionGroup; any other type fails on the next line.
 		infiltrationActionGroup = context as GuiInfiltrationActionGroup;
@@ -75,7 +75,7 @@ public class PanelFeatureInfiltrationActionGroup : GuiPanelFeature
 			FailureGroup.Visible = true;
 			// Only the first failure flag is described, through a key built from its name.
 			FailureDescription.Text = AgeLocalizer.Instance.LocalizeString("%EspionageDisabledAction" + infiltrationActionGroup.FailuresFlags[0] + "Description");
-			FailureGroup.Height = FailureDescription.Font.LineHeight * (float)FailureDescription.TextLines.Count;
+			FailureGroup.Height = FailureDescription.Font.LineHeight * FailureDescription.TextLines.Count;
 			// Next block goes below the failure text, margins added and one vertical spacing
 			// removed.
 			CategoryGroup.Y = FailureGroup.Y + FailureGroup.Height + FailureGroup.PixelMarginTop + FailureGroup.PixelMarginBottom - FailureGroup.VerticalSpacing;
@@ -88,7 +88,7 @@ public class PanelFeatureInfiltrationActionGroup : GuiPanelFeature
 		{
 			CategoryGroup.Visible = true;
 			CategoryDescription.Text = AgeLocalizer.Instance.LocalizeString("%DontNotifyWhenSpyUnnoticed");
-			CategoryGroup.Height = CategoryDescription.Font.LineHeight * (float)CategoryDescription.TextLines.Count;
+			CategoryGroup.Height = CategoryDescription.Font.LineHeight * CategoryDescription.TextLines.Count;
 			InfiltrationActionTable.Y = CategoryGroup.Y + CategoryGroup.Height + CategoryGroup.PixelMarginTop + CategoryGroup.PixelMarginBottom - CategoryGroup.VerticalSpacing;
 		}
 		yield return base.OnShow(parameters);
