@@ -35,9 +35,9 @@ public class PanelFeatureMapBoost : GuiPanelFeature
 	protected override IEnumerator OnLoadGame()
 	{
 		yield return base.OnLoadGame();
-		mapBoostService = ((IServiceProvider)base.Game.Services).GetService<IMapBoostService>();
-		playerControllerRepository = ((IServiceProvider)base.Game.Services).GetService<IPlayerControllerRepositoryService>();
-		visibilityService = ((IServiceProvider)base.Game.Services).GetService<IVisibilityService>();
+		mapBoostService = Game.Services.GetService<IMapBoostService>();
+		playerControllerRepository = Game.Services.GetService<IPlayerControllerRepositoryService>();
+		visibilityService = Game.Services.GetService<IVisibilityService>();
 	}
 
 	protected override IEnumerator OnShow(params object[] parameters)
