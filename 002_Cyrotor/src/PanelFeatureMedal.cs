@@ -171,7 +171,7 @@ public class PanelFeatureMedal : GuiPanelFeature
                     continue;
                 }
 
-                GameObject prefabInstance = GameObject.Instantiate(prefab) as GameObject;
+                GameObject prefabInstance = GameObject.Instantiate(prefab);
                 if (prefabInstance == null)
                 {
                     Diagnostics.Log("Cannot load the tooltip ('{0}') feature with prefab: {1}.\nTry to verify the path.", tooltipClass, tooltipDescription.PanelFeaturesDescriptions[i].Prefab);
