@@ -42,7 +42,7 @@ public class PanelFeatureMultipleConstructibles : PanelFeatureEffects
         // bound to this service.
         if (this.GuiService is IGuiService)
         {
-            this.simulationEffectParser = (this.GuiService as IGuiService).GuiSimulationParser;
+            this.simulationEffectParser = this.GuiService.GuiSimulationParser;
         }
         else
         {
