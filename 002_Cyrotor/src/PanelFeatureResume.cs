@@ -52,7 +52,7 @@ public class PanelFeatureResume : GuiPanelFeature
         // this GUI service.
         if (this.GuiService is IGuiService)
         {
-            this.simulationEffectParser = ((IGuiService)this.GuiService).GuiSimulationParser;
+            this.simulationEffectParser = this.GuiService.GuiSimulationParser;
         }
         else
         {
