@@ -91,7 +91,7 @@ public class PanelFeatureTerrainStatus : GuiPanelFeature
 			// is line height times line count plus the vertical margins, e.g. 18 × 3 + 6 + 6 = 66.
 			this.StatusDescription.AgeTransform.Width = this.DefaultWidth - this.StatusDescription.AgeTransform.PixelMarginLeft - this.StatusDescription.AgeTransform.PixelMarginRight;
 			this.StatusDescription.ComputeText();
-			base.AgeTransform.Height = (float)this.StatusDescription.Font.LineHeight * (float)this.StatusDescription.TextLines.Count + this.StatusDescription.AgeTransform.PixelMarginTop + this.StatusDescription.AgeTransform.PixelMarginBottom;
+			base.AgeTransform.Height = (float)this.StatusDescription.Font.LineHeight * this.StatusDescription.TextLines.Count + this.StatusDescription.AgeTransform.PixelMarginTop + this.StatusDescription.AgeTransform.PixelMarginBottom;
 			// A single line shrinks the panel to the text width. Several lines restore the default
 			// width.
 			if (this.StatusDescription.TextLines.Count == 1)
