@@ -87,8 +87,8 @@ public class PanelFeatureWeatherHeader : GuiPanelFeature
 					this.Description.ComputeText();
 					// Panel height is line height times line count plus the description margins;
 					// for example 3 lines of 16 px with margins 8 and 6 gives 62.
-					base.AgeTransform.Height = this.Description.Font.LineHeight * (float)this.Description.TextLines.Count + this.Description.AgeTransform.PixelMarginTop + this.Description.AgeTransform.PixelMarginBottom;
-					this.DescriptionBackground.Height = (float)this.Description.Font.LineHeight * (float)this.Description.TextLines.Count + (this.Description.AgeTransform.PixelMarginTop - this.DescriptionBackground.PixelMarginTop);
+					base.AgeTransform.Height = this.Description.Font.LineHeight * this.Description.TextLines.Count + this.Description.AgeTransform.PixelMarginTop + this.Description.AgeTransform.PixelMarginBottom;
+					this.DescriptionBackground.Height = (float)this.Description.Font.LineHeight * this.Description.TextLines.Count + (this.Description.AgeTransform.PixelMarginTop - this.DescriptionBackground.PixelMarginTop);
 				}
 				UnityEngine.Texture2D texture;
 				if (base.GuiService.GuiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Large, out texture))
