@@ -184,7 +184,7 @@ public class PathfindingResult : IDisposable
         float cost = 0f;
         for (int i = 0; i < this.refinedPath.Count - 1; i++)
         {
-            cost += this.pathfindingService.GetTransitionCost(this.refinedPath[i], this.refinedPath[i + 1], (IPathfindingContextProvider)this.PathfindingContext);
+            cost += this.pathfindingService.GetTransitionCost(this.refinedPath[i], this.refinedPath[i + 1], this.PathfindingContext);
         }
         for (int i = 0; i < this.path.Count; i++)
         {
