@@ -335,7 +335,7 @@ public class PersonalityAIHelper : AIHelper, IPersonalityAIHelper, IXmlSerializa
 			Diagnostics.Assert(personality.Multipliers[path] is float);
 			// Rounds to the nearest integer, with halves going to the even number: 7 with 1.5
 			// gives 10.5, which becomes 10.
-			value = UnityEngine.Mathf.RoundToInt((float)value * (float)personality.Multipliers[path]);
+			value = UnityEngine.Mathf.RoundToInt(value * (float)personality.Multipliers[path]);
 		}
 		return value;
 	}
