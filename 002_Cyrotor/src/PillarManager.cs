@@ -397,7 +397,7 @@ public class PillarManager : GameAncillary, IPillarRepositoryService, IPillarSer
     public override IEnumerator LoadGame(Game game)
     {
         yield return base.LoadGame(game);
-        this.terraformDeviceService = ((Cyrotor.Unity.Framework.IServiceProvider) this.Game.Services).GetService<ITerraformDeviceService>();
+        this.terraformDeviceService = this.Game.Services.GetService<ITerraformDeviceService>();
         Diagnostics.Assert(this.terraformDeviceService != null);
     }
 
