@@ -206,10 +206,10 @@ public class PlanAreaPanel : GuiPanel
 		// Ring spacing divides the span from FirstRadius to 1 by planDepth - 1, so with
 		// FirstRadius 0.3 and a deepest plan of level 3 (planDepth 4) the rings sit at 0.3, 0.533,
 		// 0.767 and 1.0. A depth of one gives a zero divisor and no usable spacing.
-		this.radiusIncrement = (this.maxRadius - this.minRadius) / (float)(this.planDepth - 1);
+		this.radiusIncrement = (this.maxRadius - this.minRadius) / (this.planDepth - 1);
 		// Each class gets an equal wedge of the circle, for example 90 degrees apart with four
 		// classes. With zero classes this divides by zero.
-		this.angleIncrement = 360f / (float)this.numberOfEmpirePlanClasses;
+		this.angleIncrement = 360f / this.numberOfEmpirePlanClasses;
 
 		this.PlanHistogram.StartAngle = this.startAngle;
 		this.EmpirePointsSymbol.Text = base.GuiService.FormatSymbol(SimulationProperties.EmpirePoint);
@@ -217,14 +217,14 @@ public class PlanAreaPanel : GuiPanel
 		this.radiusList.Clear();
 		for (int planIndex = 0; planIndex < this.planDepth; planIndex++)
 		{
-			this.radiusList.Add(this.minRadius + this.radiusIncrement * (float)planIndex);
+			this.radiusList.Add(this.minRadius + this.radiusIncrement * planIndex);
 		}
 		this.CirclesContainer.ReserveChildren(this.planDepth, this.PlanCirclePrefab, "Item");
 		this.CirclesContainer.RefreshChildrenIList(this.radiusList, new AgeTransform.RefreshTableItem<float>(this.SetupPlanCircle), true, false);
 		this.angleList.Clear();
 		for (int classIndex = 0; classIndex < this.numberOfEmpirePlanClasses; classIndex++)
 		{
-			this.angleList.Add(this.startAngle + this.angleIncrement * (float)classIndex);
+			this.angleList.Add(this.startAngle + this.angleIncrement * classIndex);
 		}
 		this.LinesContainer.ReserveChildren(this.numberOfEmpirePlanClasses, this.PlanLinePrefab, "Item");
 		this.LinesContainer.RefreshChildrenIList(this.angleList, new AgeTransform.RefreshTableItem<float>(this.SetupPlanLine), true, false);
@@ -491,7 +491,7 @@ public class PlanAreaPanel : GuiPanel
 		int empirePlanAvailableLevel = this.departmentOfPlanificationAndDevelopment.GetEmpirePlanAvailableLevel(empirePlanClass);
 		// The slider cannot move past the highest level unlocked for this class, even though its
 		// range goes up to planDepth - 1.
-		if (slider.CurrentValue > (float)empirePlanAvailableLevel)
+		if (slider.CurrentValue > empirePlanAvailableLevel)
 		{
 			slider.CurrentValue = empirePlanAvailableLevel;
 		}
@@ -534,7 +534,7 @@ public class PlanAreaPanel : GuiPanel
 		// The same clamp is applied again on release, so a click path that never dragged still
 		// cannot submit a level that is not unlocked.
 		int empirePlanAvailableLevel = this.departmentOfPlanificationAndDevelopment.GetEmpirePlanAvailableLevel(empirePlanClass);
-		if (slider.CurrentValue > (float)empirePlanAvailableLevel)
+		if (slider.CurrentValue > empirePlanAvailableLevel)
 		{
 			slider.CurrentValue = empirePlanAvailableLevel;
 		}
@@ -611,7 +611,7 @@ public class PlanAreaPanel : GuiPanel
 				tableitem.GetChildren()[0].GetComponent<AgePrimitiveImage>().Image = image;
 			}
 		}
-		float angle = this.startAngle + this.angleIncrement * (float)index;
+		float angle = this.startAngle + this.angleIncrement * index;
 		float halfWidth = 0.5f * base.AgeTransform.Width;
 		float labelOffset = tableitem.Width * 0.5f + 2f * AgeUtils.HighDefinitionFactor;
 		// The label centre is placed just outside the ring: half the panel width plus half the
