@@ -88,9 +88,9 @@ public class PlanEffectBreakdownMapper : GuiEffectMapper
             // Cleared per definition so each pass only wraps that definition's own effects.
             effectDescriptions.Clear();
             
-            if (empirePlanDefinitions[i] as IDescriptorEffectProvider != null)
+            if (empirePlanDefinitions[i] != null)
             {
-                service.GuiSimulationParser.ParseSimulationDescriptor(empirePlanDefinitions[i] as IDescriptorEffectProvider, effectDescriptions, null, false, false);
+                service.GuiSimulationParser.ParseSimulationDescriptor(empirePlanDefinitions[i], effectDescriptions, null, false, false);
             }
 
             for (int j = 0; j < effectDescriptions.Count; j++)
