@@ -31,7 +31,7 @@ public class PleaseWaitPanel : GuiModalPanel
                 // Text height plus one spare line. When it exceeds half the panel, the panel grows
                 // to twice that height; for example, 5 lines at 20 px give 120 > 75, so the height
                 // becomes 240.
-                float messageHeight = (float)(this.MessageLabel.TextLines.Count + 1) * this.MessageLabel.Font.LineHeight;
+                float messageHeight = (this.MessageLabel.TextLines.Count + 1) * this.MessageLabel.Font.LineHeight;
                 if (messageHeight > this.mainPanelTransform.Height * 0.5f)
                 {
                     this.mainPanelTransform.Height = 2f * messageHeight;
