@@ -144,7 +144,7 @@ public class PointOfInterestCursorTarget : EntityWorldCursorTarget<WorldPointOfI
                             DepartmentOfForeignAffairs departmentOfForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
                             if (departmentOfForeignAffairs != null)
                             {
-                                DiplomaticRelation diplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation((Empire)villageAt.HasBeenConvertedBy);
+                                DiplomaticRelation diplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation(villageAt.HasBeenConvertedBy);
                                 if (diplomaticRelation != null)
                                 {
                                     this.AddMouseKey(diplomaticRelation.State.Name);
@@ -186,7 +186,7 @@ public class PointOfInterestCursorTarget : EntityWorldCursorTarget<WorldPointOfI
                             DepartmentOfForeignAffairs departmentOfForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
                             if (departmentOfForeignAffairs != null)
                             {
-                                DiplomaticRelation diplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation((Empire)fortressAt.Occupant);
+                                DiplomaticRelation diplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation(fortressAt.Occupant);
                                 if (diplomaticRelation != null)
                                 {
                                     this.AddMouseKey(diplomaticRelation.State.Name);
