@@ -194,7 +194,7 @@ public class PointOfInterestImprovementWorldPlacementCursor : WorldPlacementCurs
                                 Cyrotor.Diagnostics.LogWarning("Invalid world position: it hasn't been explored yet.");
                                 break;
                             }
-                            OrderQueueConstruction order = new OrderQueueConstruction(this.City.Empire.Index, this.City.GUID, (DepartmentOfIndustry.ConstructibleElement)this.ConstructibleElement, worldPosition, string.Empty);
+                            OrderQueueConstruction order = new OrderQueueConstruction(this.City.Empire.Index, this.City.GUID, this.ConstructibleElement, worldPosition, string.Empty);
                             playerControllerRepositoryService.ActivePlayerController.PostOrder(order);
                             IAudioEventService audioEventService = Cyrotor.Unity.Framework.Services.GetService<IAudioEventService>();
                             Cyrotor.Diagnostics.Assert(audioEventService != null);
