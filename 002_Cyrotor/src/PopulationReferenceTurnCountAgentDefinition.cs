@@ -29,7 +29,7 @@ public class PopulationReferenceTurnCountAgentDefinition : SimulationAgentDefini
 			this.initialValue = value;
 			// The text is tokenised once at load; an empty value leaves the tokens null, which the
 			// agents read as 0.
-			this.InterpreterTokensValue = ((!string.IsNullOrEmpty(value)) ? ((object[])Cyrotor.Unity.Simulation.Advanced.Interpreter.InfixTransform(value)) : null);
+			this.InterpreterTokensValue = ((!string.IsNullOrEmpty(value)) ? Cyrotor.Unity.Simulation.Advanced.Interpreter.InfixTransform(value) : null);
 		}
 	}
  
