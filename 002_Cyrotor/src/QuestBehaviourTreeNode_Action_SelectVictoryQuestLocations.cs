@@ -75,7 +75,7 @@ public class QuestBehaviourTreeNode_Action_SelectVictoryQuestLocations : QuestBe
 			select region).ToList<Region>();
 		// The height half is passed first and the width half second. A 40x80 map (height x width)
 		// gives (20, 40).
-		WorldPosition centerWorldPosition = new WorldPosition((int)((float)component.WorldMapHeight * 0.5f), (int)((float)component.WorldMapWidth * 0.5f));
+		WorldPosition centerWorldPosition = new WorldPosition((int)(component.WorldMapHeight * 0.5f), (int)(component.WorldMapWidth * 0.5f));
 		Region startRegion = this.worldPositionningService.GetRegion(centerWorldPosition);
 		// The centre region may be ocean or hold no quest site. In that case the relevant region
 		// whose barycenter is nearest the centre is used.
