@@ -31,7 +31,7 @@ public class QuestBehaviourTreeNode_ConditionCheck_RegionIsColonized : QuestBeha
 			}
 
 			IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
-			Region region = worldPositionningService.GetRegion((int)RegionIndex);
+			Region region = worldPositionningService.GetRegion(RegionIndex);
 			if (region != null && region.City != null)
 			{
 				return Cyrotor.Unity.AI.BehaviourTree.State.Success;
