@@ -40,7 +40,7 @@ public class QuestBehaviourTreeNode_ConditionCheck_RegionIsOwnedByEmpire : Quest
 			}
 
 			IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
-			Region region = worldPositionningService.GetRegion((int)RegionIndex);
+			Region region = worldPositionningService.GetRegion(RegionIndex);
 			// Ownership is decided by Region.BelongToEmpire with the stored empire index.
 			bool belongs = region.BelongToEmpire(EmpireIndex);
 			if (belongs)
