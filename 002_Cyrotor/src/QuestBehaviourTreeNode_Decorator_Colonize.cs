@@ -105,7 +105,7 @@ public class QuestBehaviourTreeNode_Decorator_Colonize : QuestBehaviourTreeNode_
             return false;
         }
 
-        var repo = ((IServiceProvider)service.Game.Services).GetService<IGameEntityRepositoryService>();
+        var repo = service.Game.Services.GetService<IGameEntityRepositoryService>();
         if (repo == null)
         {
             Diagnostics.LogError("Unable to retrieve the game entity repository service.");
