@@ -118,14 +118,14 @@ public class QuestBehaviourTreeNode_Decorator_InteractWith : QuestBehaviourTreeN
             return false;
         }
 
-        this.GameEntityRepositoryService = ((Cyrotor.Unity.Framework.IServiceProvider)gameService.Game.Services).GetService<IGameEntityRepositoryService>();
+        this.GameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
         if (GameEntityRepositoryService == null)
         {
             Diagnostics.LogError("Failed to retrieve the game entity repository service.");
             return false;
         }
 
-        questManagementService = ((Cyrotor.Unity.Framework.IServiceProvider)gameService.Game.Services).GetService<IQuestManagementService>();
+        questManagementService = gameService.Game.Services.GetService<IQuestManagementService>();
         if (questManagementService == null)
         {
             Diagnostics.LogError("Failed to retrieve the quest management service.");
@@ -173,7 +173,7 @@ public class QuestBehaviourTreeNode_Decorator_InteractWith : QuestBehaviourTreeN
             }
             else
             {
-                UpdateQuestVariable(questBehaviour, Output_InstigatorGUIDVarName, (object)this.InstigatorGUID);
+                UpdateQuestVariable(questBehaviour, Output_InstigatorGUIDVarName, this.InstigatorGUID);
             }
         }
 
@@ -188,7 +188,7 @@ public class QuestBehaviourTreeNode_Decorator_InteractWith : QuestBehaviourTreeN
     {
         if (Output_InteractionTargetIsGlobal)
         {
-            var variable = new QuestVariable(Output_InteractionTargetVarName, (object)targetEntity);
+            var variable = new QuestVariable(Output_InteractionTargetVarName, targetEntity);
             questManagementService.State.AddGlobalVariable(questBehaviour.Initiator.Index, variable);
         }
 
@@ -207,10 +207,10 @@ public class QuestBehaviourTreeNode_Decorator_InteractWith : QuestBehaviourTreeN
         // SimulationObjectWrapper instances.
         if (instigatorEntity is IGarrison)
         {
-            UpdateQuestVariable(questBehaviour, Output_InstigatorEmpireIndexVarName, (object)(instigatorEntity as IGarrison).Empire.Index);
+            UpdateQuestVariable(questBehaviour, Output_InstigatorEmpireIndexVarName, (instigatorEntity as IGarrison).Empire.Index);
         }
 
-        UpdateQuestVariable(questBehaviour, Output_InstigatorGUIDVarName, (object)(ulong)instigatorEntity.GUID);
+        UpdateQuestVariable(questBehaviour, Output_InstigatorGUIDVarName, (ulong)instigatorEntity.GUID);
 
         if (instigatorEntity is SimulationObjectWrapper)
         {
