@@ -57,7 +57,7 @@ public class QuestBehaviourTreeNode_Decorator_OccupyFortress : QuestBehaviourTre
         }
         // A region target is checked before the initiator filter. Events in other regions keep the
         // node waiting.
-        if (this.TargetRegionIndex != -1 && (short)this.TargetRegionIndex != e.Fortress.Region.Index)
+        if (this.TargetRegionIndex != -1 && this.TargetRegionIndex != e.Fortress.Region.Index)
         {
             return Cyrotor.Unity.AI.BehaviourTree.State.Running;
         }
@@ -125,7 +125,7 @@ public class QuestBehaviourTreeNode_Decorator_OccupyFortress : QuestBehaviourTre
     {
         // Runs only when no variable with the output name exists yet, so an existing one is never
         // replaced.
-        if ((ulong)this.TargetFortressGUID != (ulong)GameEntityGUID.Zero && !questBehaviour.QuestVariables.Exists((QuestVariable match) => match.Name == this.Output_OccupiedFortressVarName))
+        if (this.TargetFortressGUID != (ulong)GameEntityGUID.Zero && !questBehaviour.QuestVariables.Exists((QuestVariable match) => match.Name == this.Output_OccupiedFortressVarName))
         {
             IGameService gameService = Services.GetService<IGameService>();
             if (gameService == null)
