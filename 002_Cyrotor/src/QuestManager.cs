@@ -975,7 +975,7 @@ public class QuestManager : GameAncillary, IService, IQuestManagementService, IQ
 	/// </summary>
 	private float[] GetRankScore(Quest quest, string questStepName)
 	{
-		float completed = (quest.QuestState == QuestState.Completed) ? (float)(int.MaxValue / 2 - quest.TurnWhenCompleted) : 0f;
+		float completed = (quest.QuestState == QuestState.Completed) ? int.MaxValue / 2 - quest.TurnWhenCompleted : 0f;
 		float completedSteps = quest.StepStates.Count((QuestState match) => match == QuestState.Completed);
 		float progression = 0f;
 		if (!string.IsNullOrEmpty(questStepName))
