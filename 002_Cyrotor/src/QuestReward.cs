@@ -68,7 +68,7 @@ public class QuestReward : IBinarySerializable
                     var droppable = Activator.CreateInstance(type, true) as IDroppable;
                     if (droppable != null)
                     {
-                        ((IBinarySerializable)droppable).Deserialize(reader);
+                        droppable.Deserialize(reader);
                         this.Droppables[i] = droppable;
                     }
                 }
@@ -110,7 +110,7 @@ public class QuestReward : IBinarySerializable
                 continue;
             }
             writer.Write(this.Droppables[i].GetType().FullName);
-            ((IBinarySerializable)this.Droppables[i]).Serialize(writer);
+            this.Droppables[i].Serialize(writer);
         }
     }
 
