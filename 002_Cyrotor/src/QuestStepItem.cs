@@ -28,7 +28,7 @@ public class QuestStepItem : MonoBehaviour
 	/// Colour wrapped around substituted quest variables in ReplaceQuestVariables. The byte alpha
 	/// of 1 out of 255 is kept as written.
 	/// </summary>
-	public static Color QuestVariableColor = (Color)new Color32((byte)80, (byte)140, (byte)0, (byte)1);
+	public static Color QuestVariableColor = (Color)new Color32(80, 140, 0, 1);
 
 	private QuestGuiElement questGuiElement;
 
