@@ -158,7 +158,7 @@ public class QueueGuiItem : MonoBehaviour
 						numberOfTurns = Mathf.CeilToInt(remainingCost / netValue);
 						if (constructionResourceStock != null)
 						{
-							float producedAmount = (float)numberOfTurns * netValue;
+							float producedAmount = numberOfTurns * netValue;
 							int surplus = (int)Math.Floor(producedAmount - remainingCost);
 							constructionResourceStock.Stock = Mathf.Max(0, surplus);
 						}
