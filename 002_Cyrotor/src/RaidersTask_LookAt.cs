@@ -133,8 +133,8 @@ public class RaidersTask_LookAt : RaidersTask
                 // example, 5 turns gives -0.25 and 30 turns gives 0.5, so the range is -0.5 to
                 // 0.5.
                 HeuristicValue timeBoost = new HeuristicValue(0f);
-                timeBoost.Add((float)this.endturnService.Turn, "Current turn");
-                timeBoost.Subtract((float)this.StartingTurn, "Starting turn");
+                timeBoost.Add(this.endturnService.Turn, "Current turn");
+                timeBoost.Subtract(this.StartingTurn, "Starting turn");
                 timeBoost.Subtract(10f, "constant for reduce when less than 10 and increase when more than 10");
                 timeBoost.Divide(10f, "Normalize");
                 timeBoost.Clamp(-1f, 1f);
