@@ -715,7 +715,7 @@ public class RegionPanel : GuiPanel
 
                 // Close any modal panel
                 IGuiService guiService = Services.GetService<IGuiService>();
-                CityNameModalPanel cityNameModalPanel = guiService.GetGuiPanel<CityNameModalPanel>() as CityNameModalPanel;
+                CityNameModalPanel cityNameModalPanel = guiService.GetGuiPanel<CityNameModalPanel>();
                 if (!this.interactionsAllowed && cityNameModalPanel.IsVisible)
                 {
                     cityNameModalPanel.Hide(false);
