@@ -286,7 +286,7 @@ public class RegionRenderer : WorldViewTechniqueAncillary, IService
 			highLightColor.a = ((!highLight) ? 0f : 1f);
 			highLightColor.r = ((!ocean) ? 0f : 1f);
 			highLightColor.g = 1f;
-			highLightColor.b = (float)((this.fidsHighlightRegionIndex != region.Index) ? 0 : 1);
+			highLightColor.b = (this.fidsHighlightRegionIndex != region.Index) ? 0 : 1;
 			this.regionColorAndNeutralLookupTexture.SetPixel(colIndex, rowIndex, black);
 			this.regionHighLightLookupTexture.SetPixel(colIndex, rowIndex, highLightColor);
 		}
