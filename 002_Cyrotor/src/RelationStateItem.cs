@@ -17,7 +17,7 @@ public class RelationStateItem : MonoBehaviour
 		AgeTransform.X = rect.xMin;
 		// Bounds use a bottom-up y axis; the GUI measures y from the top, so the box is flipped
 		// against the screen height.
-		AgeTransform.Y = (float)Screen.height - rect.yMin - rect.height;
+		AgeTransform.Y = Screen.height - rect.yMin - rect.height;
 		AgeTransform.Width = rect.width;
 		AgeTransform.Height = rect.height;
 		IGuiPanelHelper guiPanelHelper = Cyrotor.Unity.Framework.Services.GetService<IGuiService>().GuiPanelHelper;
