@@ -26,11 +26,11 @@ public class RenderToTextureProxy
 	/// </summary>
 	public RenderToTextureProxy(int width, int height, RenderTextureFormat format = RenderTextureFormat.ARGB32, TextureWrapMode textureWrapMode = TextureWrapMode.Clamp)
 	{
-		if ((float)width <= 0f)
+		if (width <= 0f)
 		{
 			throw new ArgumentException("width");
 		}
-		if ((float)height <= 0f)
+		if (height <= 0f)
 		{
 			throw new ArgumentException("height");
 		}
@@ -93,7 +93,7 @@ public class RenderToTextureProxy
 			RenderTexture.active = this.renderTexture;
 			texture = new Texture2D(this.Width, this.Height, format, useMipmaps);
 			texture.wrapMode = wrapMode;
-			texture.ReadPixels(new Rect(0f, 0f, (float)this.Width, (float)this.Height), 0, 0, false);
+			texture.ReadPixels(new Rect(0f, 0f, this.Width, this.Height), 0, 0, false);
 			texture.Apply(false, false);
 			if (compress)
 			{
