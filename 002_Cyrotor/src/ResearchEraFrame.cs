@@ -406,11 +406,11 @@ public class ResearchEraFrame : MonoBehaviour
             // 2π/5. Any more use the fixed per-layer spread.
             if (this.Technologies.Count < this.TechnologiesPerLayer)
             {
-                this.spreadAngle = 6.2831855f / (float)this.Technologies.Count;
+                this.spreadAngle = 6.2831855f / this.Technologies.Count;
             }
             else
             {
-                this.spreadAngle = 6.2831855f / (float)this.TechnologiesPerLayer;
+                this.spreadAngle = 6.2831855f / this.TechnologiesPerLayer;
             }
         }
 
