@@ -386,7 +386,7 @@ public class SalablePanel : GuiPlayerControllerPanel
 				this.QuantityTextField.ReplaceInputText("1");
 				return;
 			}
-			if (enteredQuantity > (float)this.SelectedResourceStock.Quantity)
+			if (enteredQuantity > this.SelectedResourceStock.Quantity)
 			{
 				this.QuantityTextField.ReplaceInputText(Mathf.FloorToInt(this.SelectedResourceStock.Quantity).ToString());
 				return;
@@ -400,7 +400,7 @@ public class SalablePanel : GuiPlayerControllerPanel
 				this.QuantityTextField.ReplaceInputText("1");
 				return;
 			}
-			if (enteredQuantity > (float)this.SelectedBoosterStock.Quantity)
+			if (enteredQuantity > this.SelectedBoosterStock.Quantity)
 			{
 				this.QuantityTextField.ReplaceInputText(Mathf.FloorToInt(this.SelectedBoosterStock.Quantity).ToString());
 			}
@@ -434,7 +434,7 @@ public class SalablePanel : GuiPlayerControllerPanel
 			this.QuantityTextField.AgeTransform.AgeTooltip.Content = "%MarketplaceQuantityCannotBeEmpty";
 			return false;
 		}
-		if ((this.SelectedResourceStock != null && enteredQuantity > (float)this.SelectedResourceStock.Quantity) || (this.SelectedBoosterStock != null && enteredQuantity > (float)this.SelectedBoosterStock.Quantity))
+		if ((this.SelectedResourceStock != null && enteredQuantity > this.SelectedResourceStock.Quantity) || (this.SelectedBoosterStock != null && enteredQuantity > this.SelectedBoosterStock.Quantity))
 		{
 			this.QuantityTextField.AgeTransform.AgeTooltip.Content = "%MarketplaceQuantityHigherThanStock";
 			return false;
@@ -455,7 +455,7 @@ public class SalablePanel : GuiPlayerControllerPanel
 	{
 		// The minus button never goes below 1. Going over stock or ten is left to the setter's
 		// clamping.
-		this.CurrentQuantity = (int)Mathf.Clamp((float)(this.CurrentQuantity - 1), 1f, float.PositiveInfinity);
+		this.CurrentQuantity = (int)Mathf.Clamp(this.CurrentQuantity - 1, 1f, float.PositiveInfinity);
 	}
 
 	private void OnQuantityPlusCB(GameObject obj)
