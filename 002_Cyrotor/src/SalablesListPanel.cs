@@ -336,7 +336,7 @@ public class SalablesListPanel : CategorySubPanel
 				SalableBoosterStock boosterStock = this.SalableStocksTable.GetChildren()[i].GetComponent<SalableBoosterStock>();
 				// The cast to object compares references, bypassing any overloaded ==. Only the
 				// very same definition instance counts as selected.
-				boosterStock.SelectionToggle.State = ((object)boosterStock.BoosterDefinition == (object)this.SelectedBoosterDefinition);
+				boosterStock.SelectionToggle.State = (boosterStock.BoosterDefinition == this.SelectedBoosterDefinition);
 			}
 		}
 		else
@@ -346,7 +346,7 @@ public class SalablesListPanel : CategorySubPanel
 				SalableResourceStock resourceStock = this.SalableStocksTable.GetChildren()[j].GetComponent<SalableResourceStock>();
 				// This is the same reference comparison as for boosters, so a different
 				// ResourceDefinition instance with equal content stays unselected.
-				resourceStock.SelectionToggle.State = ((object)resourceStock.ResourceDefinition == (object)this.SelectedResourceDefinition);
+				resourceStock.SelectionToggle.State = (resourceStock.ResourceDefinition == this.SelectedResourceDefinition);
 			}
 		}
 	}
@@ -415,7 +415,7 @@ public class SalablesListPanel : CategorySubPanel
 		{
 			// A row is reselected only if it still holds the same definition instance and its
 			// quantity is above zero. A stock that drops to 0 loses its selection.
-			if ((object)children[i].ResourceDefinition == (object)this.SelectedResourceDefinition && children[i].Quantity > 0)
+			if (children[i].ResourceDefinition == this.SelectedResourceDefinition && children[i].Quantity > 0)
 			{
 				// The toggle is set on first because OnToggleSalableResourceStock reads
 				// SelectionToggle.State. With it off, the call would clear the selection.
@@ -431,7 +431,7 @@ public class SalablesListPanel : CategorySubPanel
 		List<SalableBoosterStock> children = this.SalableStocksTable.GetChildren<SalableBoosterStock>(true);
 		for (int i = 0; i < children.Count; i++)
 		{
-			if ((object)children[i].BoosterDefinition == (object)this.SelectedBoosterDefinition && children[i].Quantity > 0)
+			if (children[i].BoosterDefinition == this.SelectedBoosterDefinition && children[i].Quantity > 0)
 			{
 				// The toggle must be on before the call, or OnToggleSalableBoosterStock would
 				// clear the selection.
