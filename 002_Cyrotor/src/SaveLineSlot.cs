@@ -131,7 +131,7 @@ public class SaveLineSlot : SortedLine
 					}
 					else
 					{
-						RuntimeModule runtimeModule = runtimeModuleDatabase.FirstOrDefault(module => (StaticString)module.Name == (StaticString)runtimeModuleNames[i]);
+						RuntimeModule runtimeModule = runtimeModuleDatabase.FirstOrDefault(module => module.Name == (StaticString)runtimeModuleNames[i]);
 						if (runtimeModule != null)
 						{
 							runtimeModuleContentList.Add(AgeLocalizer.Instance.LocalizeString(runtimeModule.Title));
