@@ -163,11 +163,11 @@ public class ScoreGraphsPanel : GuiPanel
 			List<ScoreGridLabel> gridLabels = this.GridTable.GetChildren<ScoreGridLabel>(true);
 			for (int step = 0; step < gridLabels.Count; step++)
 			{
-				float value = maximum * (float)step / (float)ScoreGraphsPanel.GridSteps;
+				float value = maximum * step / GridSteps;
 				AgeTransform ageTransform = gridLabels[step].GetComponent<AgeTransform>();
 				if (ageTransform != null)
 				{
-					ageTransform.Y = height - height * (float)step / (float)ScoreGraphsPanel.GridSteps;
+					ageTransform.Y = height - height * step / GridSteps;
 				}
 				if (gridLabels[step].GridLabel != null)
 				{
@@ -186,7 +186,7 @@ public class ScoreGraphsPanel : GuiPanel
 			for (int turn = 0; turn < pair.Value.Length; turn++)
 			{
 				points.Add(new KeyValuePair<int, float>(pair.Key, pair.Value[turn]));
-				float x = (this.NumberOfTurns > 1) ? (width * (float)turn / (float)(this.NumberOfTurns - 1)) : 0f;
+				float x = (this.NumberOfTurns > 1) ? (width * turn / (this.NumberOfTurns - 1)) : 0f;
 				positions.Add(new Vector2(x, height - height * pair.Value[turn] / maximum));
 			}
 		}
