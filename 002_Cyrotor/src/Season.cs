@@ -216,7 +216,7 @@ public class Season : IDescriptorEffectProvider
 		System.Random random = new System.Random(startingTurn + World.Seed);
 		// The spread is a whole-number percent in the range [-Randomness, Randomness). For
 		// example, Randomness 20 gives a factor between 0.80 and 1.19.
-		float randomFactor = (float)(random.Next(SeasonDefinition.Randomness * 2) - SeasonDefinition.Randomness) / 100f;
+		float randomFactor = (random.Next(SeasonDefinition.Randomness * 2) - SeasonDefinition.Randomness) / 100f;
 		float curveDuration = DurationCurve.EvaluateWithScaledAxis(startingTurn, gameSpeedMultiplier, gameSpeedMultiplier);
 		// The product is truncated toward zero. A curve value of 10 with a factor of 0.85 gives 8.
 		int duration = (int)(curveDuration * (1f + randomFactor));
@@ -264,7 +264,7 @@ public class Season : IDescriptorEffectProvider
 			// If the room is below the heat-wave minimum, the margins shrink by half the
 			// shortfall, rounded up, but never below 1. For example, result 10, margin 3 and
 			// minimum 6 give room 4, then margin 2 and room 6.
-			margin = Math.Max(margin - (int)Math.Ceiling((float)(minHeatWaveDuration - availableRoom) / 2f), 1);
+			margin = Math.Max(margin - (int)Math.Ceiling((minHeatWaveDuration - availableRoom) / 2f), 1);
 			availableRoom = result - margin * 2;
 		}
 		// Random.Next excludes its upper bound, so the longest draw is maxHeatWaveDuration - 1. The result is
