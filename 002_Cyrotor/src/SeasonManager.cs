@@ -900,7 +900,7 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
         this.infiniteSeasonDefinitionName = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<string>("Gameplay/Ancillaries/Season/InfiniteSeasonDefinitionName", string.Empty);
         // The turn where infinite seasons begin scales with game speed. For example, 275 at a
         // multiplier of 1.5 gives turn 413.
-        this.infiniteSeasonStartingTurn = Mathf.RoundToInt((float)Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<int>("Gameplay/Ancillaries/Season/InfiniteSeasonStartingTurn", 275) * this.gameSpeedMultiplier);
+        this.infiniteSeasonStartingTurn = Mathf.RoundToInt(Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<int>("Gameplay/Ancillaries/Season/InfiniteSeasonStartingTurn", 275) * this.gameSpeedMultiplier);
         // A heat wave loaded from a save has to restore the ruin dust deposit tag that it added
         // when it began.
         if (!string.IsNullOrEmpty(this.currentSeasonName) && this.GetCurrentSeason().SeasonDefinition.SeasonType == Season.ReadOnlyHeatWave && !SimulationGlobal.GlobalTagsContains(SeasonManager.RuinDustDepositsTag))
@@ -952,14 +952,14 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
                 else
                 {
                     Season optionalSeason = this.GetSeasonByName(startingSeason.SeasonDefinition.OptionalFollowingSeason);
-                    Debug.Log("Current chance of mad season: " + optionalSeason.GetCurrentChanceOfOccurence((int)this.game.Turn, this.gameSpeedMultiplier, this.compoundChance, this.heatWaveDurationDefinition.SeasonOccurenceChance));
-                    this.compoundChance = optionalSeason.GetCurrentChanceOfOccurence((int)this.game.Turn, this.gameSpeedMultiplier, this.compoundChance, this.heatWaveDurationDefinition.SeasonOccurenceChance) / 2.0;
+                    Debug.Log("Current chance of mad season: " + optionalSeason.GetCurrentChanceOfOccurence(this.game.Turn, this.gameSpeedMultiplier, this.compoundChance, this.heatWaveDurationDefinition.SeasonOccurenceChance));
+                    this.compoundChance = optionalSeason.GetCurrentChanceOfOccurence(this.game.Turn, this.gameSpeedMultiplier, this.compoundChance, this.heatWaveDurationDefinition.SeasonOccurenceChance) / 2.0;
                     Debug.Log("New compound chance: " + this.compoundChance);
                 }
             }
             this.currentSeasonName = (string)startingSeason.SeasonDefinition.Name;
-            int startingSeasonDuration = this.GetSeasonDuration(startingSeason, (int)this.game.Turn, this.gameSpeedMultiplier, true);
-            startingSeason.SetTurnInfo((int)this.game.Turn, startingSeasonDuration);
+            int startingSeasonDuration = this.GetSeasonDuration(startingSeason, this.game.Turn, this.gameSpeedMultiplier, true);
+            startingSeason.SetTurnInfo(this.game.Turn, startingSeasonDuration);
             this.ComputeSeasonEstimatedStartTurn(startingSeason);
             this.UpdateFollowingSeasonsInfo(startingSeason, false);
             this.BroadcastSeasonChange(startingSeason, null);
@@ -1235,7 +1235,7 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
                 if (this.immunityBids[j] != highestBid)
                 {
                     DepartmentOfTheTreasury departmentOfTheTreasury = base.Game.Empires[j].GetAgency<DepartmentOfTheTreasury>();
-                    if (departmentOfTheTreasury == null || !departmentOfTheTreasury.TryTransferResources(base.Game.Empires[j], "Orb", (float)this.immunityBids[j]))
+                    if (departmentOfTheTreasury == null || !departmentOfTheTreasury.TryTransferResources(base.Game.Empires[j], "Orb", this.immunityBids[j]))
                     {
                         Diagnostics.LogError("Fail pay back for Empire " + j);
                     }
@@ -1338,9 +1338,9 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
         int diffFormRealAndEstimateMax = season.StartTurn - estimatedTurnPlusError;
         if (diffFormRealAndEstimateMax > 0)
         {
-            return Math.Max(estimatedTurnMinusError + diffFormRealAndEstimateMax, (int)this.Game.Turn);
+            return Math.Max(estimatedTurnMinusError + diffFormRealAndEstimateMax, this.Game.Turn);
         }
-        return Math.Max(estimatedTurnMinusError, (int)this.Game.Turn);
+        return Math.Max(estimatedTurnMinusError, this.Game.Turn);
     }
 
     /// <summary>
@@ -1443,7 +1443,7 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
             if (rollChances)
             {
                 Season optionalSeason = this.GetSeasonByName(seasonDefinition.OptionalFollowingSeason);
-                if (optionalSeason.RollOccurenceChance((int)season.StartTurn, this.gameSpeedMultiplier, this.compoundChance, this.heatWaveDurationDefinition.SeasonOccurenceChance))
+                if (optionalSeason.RollOccurenceChance(season.StartTurn, this.gameSpeedMultiplier, this.compoundChance, this.heatWaveDurationDefinition.SeasonOccurenceChance))
                 {
                     return seasonDefinition.OptionalFollowingSeason;
                 }
@@ -1681,7 +1681,7 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
         {
             if (seasonType == Season.ReadOnlyHeatWave)
             {
-                currentSeason.ComputeDurationWithHeatWave((int)this.Game.Turn, this.gameSpeedMultiplier, this.heatWaveDurationDefinition, ref this.nextHeatWaveDuration, ref this.followingSummerDuration, false);
+                currentSeason.ComputeDurationWithHeatWave(this.Game.Turn, this.gameSpeedMultiplier, this.heatWaveDurationDefinition, ref this.nextHeatWaveDuration, ref this.followingSummerDuration, false);
                 if (this.nextHeatWaveDuration <= 0)
                 {
                     this.nextHeatWaveDuration = 1;
@@ -1884,13 +1884,13 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
                 else
                 {
                     Season optionalSeason = this.GetSeasonByName(newSeason.SeasonDefinition.OptionalFollowingSeason);
-                    Debug.Log("Current chance of mad season: " + optionalSeason.GetCurrentChanceOfOccurence((int)this.game.Turn, this.gameSpeedMultiplier, this.compoundChance, this.heatWaveDurationDefinition.SeasonOccurenceChance));
-                    this.compoundChance = optionalSeason.GetCurrentChanceOfOccurence((int)this.game.Turn, this.gameSpeedMultiplier, this.compoundChance, this.heatWaveDurationDefinition.SeasonOccurenceChance) / 2.0;
+                    Debug.Log("Current chance of mad season: " + optionalSeason.GetCurrentChanceOfOccurence(this.game.Turn, this.gameSpeedMultiplier, this.compoundChance, this.heatWaveDurationDefinition.SeasonOccurenceChance));
+                    this.compoundChance = optionalSeason.GetCurrentChanceOfOccurence(this.game.Turn, this.gameSpeedMultiplier, this.compoundChance, this.heatWaveDurationDefinition.SeasonOccurenceChance) / 2.0;
                     Debug.Log("New compound chance: " + this.compoundChance);
                 }
             }
-            int seasonDuration = this.GetSeasonDuration(newSeason, (int)this.game.Turn, this.gameSpeedMultiplier, false);
-            newSeason.SetTurnInfo((int)this.game.Turn, seasonDuration);
+            int seasonDuration = this.GetSeasonDuration(newSeason, this.game.Turn, this.gameSpeedMultiplier, false);
+            newSeason.SetTurnInfo(this.game.Turn, seasonDuration);
             // Only these cases change what follows, so only they recompute the following seasons'
             // turns.
             if (forcedSeason || newSeason.SeasonDefinition.SeasonType == Season.ReadOnlyWinter || (newSeason.SeasonDefinition.SeasonType == Season.ReadOnlySummer && this.GetFollowingSeason(newSeason, true).SeasonDefinition.SeasonType == Season.ReadOnlyHeatWave))
@@ -1902,10 +1902,10 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
                 this.AffectTemples();
             }
         }
-        else if (newSeason.StartTurn != (int)this.game.Turn)
+        else if (newSeason.StartTurn != this.game.Turn)
         {
-            int seasonDuration = this.GetSeasonDuration(newSeason, (int)this.game.Turn, this.gameSpeedMultiplier, false);
-            newSeason.SetTurnInfo((int)this.game.Turn, seasonDuration);
+            int seasonDuration = this.GetSeasonDuration(newSeason, this.game.Turn, this.gameSpeedMultiplier, false);
+            newSeason.SetTurnInfo(this.game.Turn, seasonDuration);
             this.UpdateFollowingSeasonsInfo(newSeason, false);
         }
         else
@@ -2366,7 +2366,7 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
     {
         ISeasonService seasonService = this;
         Season currentSeason = seasonService.GetCurrentSeason();
-        return Mathf.FloorToInt((float)(baseVotes + voteCount + drawCount * currentSeason.SeasonDefinition.DrawsMultiplier));
+        return Mathf.FloorToInt(baseVotes + voteCount + drawCount * currentSeason.SeasonDefinition.DrawsMultiplier);
     }
 
     /// <summary>
