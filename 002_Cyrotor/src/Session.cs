@@ -68,7 +68,7 @@ public class Session : Cyrotor.Unity.Session.Session, IGameServerLauncher, IGame
 			ISessionService sessionService = Services.GetService<ISessionService>();
 			if (sessionService != null && sessionService.Session != null)
 			{
-				return ((Cyrotor.Unity.Session.Session)sessionService.Session).Time;
+				return sessionService.Session.Time;
 			}
 
 			return 0.0;
