@@ -30,7 +30,7 @@ public class SessionState_OpenAndWait : SessionState
         base.End(abort);
         Diagnostics.Log("[OpenAndWait] End()");
         this.LockLobbyGUI(false);
-        ((Cyrotor.Unity.Gui.GuiPanel)PleaseWaitPanel.Instance).Hide(false);
+        PleaseWaitPanel.Instance.Hide(false);
         // The handlers are removed only while Session is still set.
         if (this.Session != null)
         {
