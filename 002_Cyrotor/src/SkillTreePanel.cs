@@ -222,7 +222,7 @@ public class SkillTreePanel : GuiPlayerControllerPanel
         // the centre.
         for (int i = 0; i <= 2; i++)
         {
-            float sectorAngle = ((float)i + 0.5f) * (this.hemicycleAngle / 3f) - this.hemicycleAngle / 2f;
+            float sectorAngle = (i + 0.5f) * (this.hemicycleAngle / 3f) - this.hemicycleAngle / 2f;
             float originRadius = 1.5f * this.unitRadius;
             this.polarOrigins[i] = new float[2];
             this.polarOrigins[i][0] = Mathf.Sin(sectorAngle) * originRadius + centerX;
