@@ -184,7 +184,7 @@ public class SolitaryUnitWorldPlacementCursor : WorldPlacementCursor, IWorldPlac
                             // The tile comes from the highlighted target's transform, the district
                             // ghost the player clicked.
                             WorldPosition worldPosition = this.GlobalPositionningService.GetWorldPosition(this.HighlightedCursorTarget.transform.position);
-                            OrderQueueConstruction order = new OrderQueueConstruction(this.City.Empire.Index, this.City.GUID, (DepartmentOfIndustry.ConstructibleElement)this.ConstructibleElement, worldPosition, string.Empty);
+                            OrderQueueConstruction order = new OrderQueueConstruction(this.City.Empire.Index, this.City.GUID, this.ConstructibleElement, worldPosition, string.Empty);
                             playerControllerRepositoryService.ActivePlayerController.PostOrder(order);
                             IAudioEventService service = Cyrotor.Unity.Framework.Services.GetService<IAudioEventService>();
                             Cyrotor.Diagnostics.Assert(service != null);
