@@ -67,7 +67,7 @@ public class SortButton : MonoBehaviour
 
 				// Width keeps the texture aspect at the current height, and the half-width left
 				// offset centres it. A 64x32 texture at height 20 gives width 40 and offset -20.
-				float imageRatio = (float)texture2D.width / (float)texture2D.height;
+				float imageRatio = texture2D.width / (float)texture2D.height;
 				float newWidth = this.SortIcon.AgeTransform.Height * imageRatio;
 				this.SortIcon.AgeTransform.Width = newWidth;
 				this.SortIcon.AgeTransform.PixelOffsetLeft = -0.5f * newWidth;
