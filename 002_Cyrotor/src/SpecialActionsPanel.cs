@@ -54,7 +54,7 @@ public class SpecialActionsPanel : GuiPanel
         this.SpecialActionTransform.Visible = false;
         // Stored so that Unbind unsubscribes from the same empire's treasury that Bind subscribed
         // to.
-        this.ActivePlayerController = (base.Game.Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController as PlayerController);
+        this.ActivePlayerController = Game.Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
         Diagnostics.Assert(this.ActivePlayerController != null);
         Diagnostics.Assert(this.ActivePlayerController.Empire != null);
         if (this.Context is Village)
