@@ -52,7 +52,7 @@ public class SpellBattleAction
         {
             // Prerequisites are checked against the empire's simulation object, not a unit or
             // army; the first failure stops the loop.
-            if (!((Prerequisite)this.Prerequisites[index]).Check(ownerEmpire.SimulationObject))
+            if (!this.Prerequisites[index].Check(ownerEmpire.SimulationObject))
                 return false;
         }
 
