@@ -33,7 +33,7 @@ public class StartWithRotationTowardCityCenter : StartWithTransformation
         // Gets the region in which the current object will be placed.
         int regionIndex = regionAtlas.GetValue(worldPosition);
         /// get region instance
-        Region region = (game as Game).World.Regions[regionIndex];
+        Region region = game.World.Regions[regionIndex];
         // Leaves the rotation untouched when the region has no city.
         if (region.City == null)
         {
