@@ -36,7 +36,7 @@ public class StrategicInputAgent_CityDevelopmentStress : StrategicInputAgent
             }
             // Divides by all cities, including ones without data; ratios 0.5 and 1.0 average 0.75,
             // giving 0.25.
-            float averageBuiltRatio = totalBuiltRatio / (float)this.departmentOfTheInterior.Cities.Count;
+            float averageBuiltRatio = totalBuiltRatio / this.departmentOfTheInterior.Cities.Count;
             this.InitialValue = 1f - averageBuiltRatio;
         }
     }
