@@ -22,7 +22,7 @@ public class StrategicInputAgent_TechnologicDelay : StrategicInputAgent
 			{
 				continue;
 			}
-			float technologyCount = ((SimulationObjectWrapper)game.Empires[i]).GetPropertyValue("UnlockedTechnologyCount");
+			float technologyCount = game.Empires[i].GetPropertyValue("UnlockedTechnologyCount");
 			if (i == empire.Index)
 			{
 				ownTechnologyCount = technologyCount;
