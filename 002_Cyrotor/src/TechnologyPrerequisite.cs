@@ -24,7 +24,7 @@ public class TechnologyPrerequisite : Prerequisite
     {
         get
         {
-            if (this.SimulationDescriptorReference == (StaticString)null)
+            if (this.SimulationDescriptorReference == null)
             {
                 return string.Empty;
             }
