@@ -75,7 +75,7 @@ public class TermOptionsListPanel : CategorySubPanel
 	{
 		// Keeps a filtered copy, so a later Category change does not refilter until this is called
 		// again.
-		this.guiDiplomaticTerms = (List<GuiDiplomaticTerm>)(from guiTerm in guiDiplomaticTermOptions where guiTerm.Term.Definition.Category == Category select guiTerm).ToList<GuiDiplomaticTerm>();
+		this.guiDiplomaticTerms = (from guiTerm in guiDiplomaticTermOptions where guiTerm.Term.Definition.Category == Category select guiTerm).ToList<GuiDiplomaticTerm>();
 	}
 	public override void RefreshContent()
 	{
