@@ -123,7 +123,7 @@ public class TradableUnit : Tradable, IXmlSerializable, ITradableWithOrigin
         {
             unitValue += unitPrice;
         }
-        unitValue *= 1f + (float)unit.Level * Tradable.UnitLevelMultiplier;
+        unitValue *= 1f + unit.Level * Tradable.UnitLevelMultiplier;
         return unitValue;
     }
 
