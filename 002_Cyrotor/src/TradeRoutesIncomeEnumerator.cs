@@ -160,7 +160,7 @@ public class TradeRoutesIncomeEnumerator : MonoBehaviour, IComparable, IComparab
 		// Each column gets an equal, floored share of the width after margins and gaps. For
 		// example, 300 width, 10 margin and 5 spacing over 4 columns gives floor((300-20-15)/4) =
 		// 66. Zero names would divide by zero.
-		this.tradeRouteIncomeWidth = Mathf.Floor((this.TradeRouteIncomesTable.Width - this.TradeRouteIncomesTable.HorizontalMargin * 2f - this.TradeRouteIncomesTable.HorizontalSpacing * (float)(count - 1)) / (float)count);
+		this.tradeRouteIncomeWidth = Mathf.Floor((this.TradeRouteIncomesTable.Width - this.TradeRouteIncomesTable.HorizontalMargin * 2f - this.TradeRouteIncomesTable.HorizontalSpacing * (count - 1)) / count);
 	}
 
 	private float GetAllCityTradeRoutesIncome(StaticString propertyName)
