@@ -93,8 +93,8 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
     {
       // WorldEntityMappingService is assigned in WorldViewTechniqueChange; it is cleared here as
       // well when the game goes away.
-      this.WorldEntityMappingService = (IWorldEntityMappingService) null;
-      this.GameEntityRepositoryService = (IGameEntityRepositoryService) null;
+      this.WorldEntityMappingService = null;
+      this.GameEntityRepositoryService = null;
     }
   }
 
@@ -250,14 +250,14 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
       this.GenerateTargets();
 
       // Created once and reused on later activations.
-      if (this.Cursor == (UnityEngine.Object)null)
+      if (this.Cursor == null)
       {
-        GameObject cursorObject = this.WorldEntityMappingService.Instantiate((IGameEntity)null, "TransferUnitsPlacementCursor", (InterpreterContext)null);
-        if ((UnityEngine.Object) cursorObject != (UnityEngine.Object) null)
+        GameObject cursorObject = this.WorldEntityMappingService.Instantiate(null, "TransferUnitsPlacementCursor", null);
+        if (cursorObject != null)
           this.Cursor = cursorObject;
       }
 
-      if ((UnityEngine.Object) this.Cursor != (UnityEngine.Object) null)
+      if (this.Cursor != null)
       {
         WorldPatch worldPatch = this.GlobalPositionningService.GetWorldPatch(this.SourcePosition);
         this.Cursor.transform.parent = worldPatch.RootedTransform;
@@ -277,7 +277,7 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
     switch (mouseButton)
     {
       case MouseButton.Left:
-        if ((UnityEngine.Object) this.HighlightedCursorTarget != (UnityEngine.Object) null)
+        if (this.HighlightedCursorTarget != null)
         {
           IPlayerControllerRepositoryService playerControllerRepositoryService = GameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
           if (playerControllerRepositoryService != null)
@@ -292,18 +292,18 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
               {
                 // In hero mode the only GUID is the hero's.
                 OrderChangeHeroAssignment heroOrder = new OrderChangeHeroAssignment(this.Source.Empire.Index, this.TransferedUnitGuids[0], garrison.GUID);
-                playerControllerRepositoryService.ActivePlayerController.PostOrder((Order) heroOrder);
+                playerControllerRepositoryService.ActivePlayerController.PostOrder(heroOrder);
               }
               else
               {
                 OrderTransferUnits transferOrder = new OrderTransferUnits(this.Source.Empire.Index, this.Source.GUID, garrison.GUID, this.TransferedUnitGuids, false);
-                playerControllerRepositoryService.ActivePlayerController.PostOrder((Order) transferOrder);
+                playerControllerRepositoryService.ActivePlayerController.PostOrder(transferOrder);
               }
             }
             else
             {
               OrderTransferGarrisonToNewArmy newArmyOrder = new OrderTransferGarrisonToNewArmy(this.Source.Empire.Index, this.Source.GUID, this.TransferedUnitGuids, worldPosition, StaticString.Empty, false);
-              playerControllerRepositoryService.ActivePlayerController.PostOrder((Order) newArmyOrder);
+              playerControllerRepositoryService.ActivePlayerController.PostOrder(newArmyOrder);
             }
           }
           // The cursor closes after one order, and a left click on nothing closes it too; other
@@ -321,7 +321,7 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
   protected virtual void DestroyHighlights()
   {
     for (int index = 0; index < this.gameObjects.Length; ++index)
-      UnityEngine.Object.Destroy((UnityEngine.Object) this.gameObjects[index]);
+      UnityEngine.Object.Destroy(this.gameObjects[index]);
     // With the map empty, IsTransferable treats every neighbour as bare terrain until
     // UpdateGarrisonByWorldPosition runs again.
     this.garrisonByWorldPosition.Clear();
@@ -331,7 +331,7 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
   {
     this.DestroyHighlights();
     this.pathfindingContext = null;
-    if (this.Cursor != (UnityEngine.Object)null)
+    if (this.Cursor != null)
       this.Cursor.SetActive(false);
     // A zero ratio makes IsTransferable reject every tile until the next activation.
     this.movementRatio = 0.0f;
@@ -345,7 +345,7 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
   protected override void OnHighlightChanged(Cyrotor.Unity.View.CursorTarget[] cursorTargets, List<Cyrotor.Unity.View.CursorTarget> highlightedCursorTarget)
   {
     base.OnHighlightChanged(cursorTargets, highlightedCursorTarget);
-    if (this.Cursor != (UnityEngine.Object)null)
+    if (this.Cursor != null)
       this.Cursor.SetActive(false);
     // State is reset on every change; only the first highlighted target is kept.
     this.RemoveMouseCursorKeyIFN((StaticString) "ArmyActionValid");
@@ -354,7 +354,7 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
     {
       if (cursorTargets[index].Highlighted)
       {
-        if (this.Cursor != (UnityEngine.Object)null)
+        if (this.Cursor != null)
         {
           this.Cursor.SetActive(true);
           this.AddMouseCursorKey((StaticString) "ArmyActionValid");
@@ -372,10 +372,10 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
   protected override void WorldViewTechniqueChange(WorldViewTechnique technique)
   {
     base.WorldViewTechniqueChange(technique);
-    if ((UnityEngine.Object) technique != (UnityEngine.Object) null)
+    if (technique != null)
       this.WorldEntityMappingService = technique.GetService<IWorldEntityMappingService>();
     else
-      this.WorldEntityMappingService = (IWorldEntityMappingService) null;
+      this.WorldEntityMappingService = null;
   }
 
   protected virtual void ResetHightlights()
@@ -390,11 +390,11 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
   protected bool IsTransferable(WorldPosition worldPosition)
   {
     // One unit with a zero ratio makes the whole group unable to move.
-    if ((double) this.movementRatio == 0.0)
+    if (this.movementRatio == 0.0)
       return false;
     bool canTransfer = false;
 
-    if (this.WorldPositionningService.GetDistance(this.SourcePosition, worldPosition) == 1 && this.PathfindingService.IsTilePassable(worldPosition, (IPathfindingContextProvider) this.pathfindingContext, (PathfindingFlags) 0, (PathfindingWorldContext) null) && this.PathfindingService.IsTransitionPassable(this.SourcePosition, worldPosition, (IPathfindingContextProvider) this.pathfindingContext, (PathfindingFlags) 0, (PathfindingWorldContext) null))
+    if (this.WorldPositionningService.GetDistance(this.SourcePosition, worldPosition) == 1 && this.PathfindingService.IsTilePassable(worldPosition, this.pathfindingContext, 0, null) && this.PathfindingService.IsTransitionPassable(this.SourcePosition, worldPosition, this.pathfindingContext, 0, null))
     {
       if (this.garrisonByWorldPosition.ContainsKey(worldPosition))
       {
@@ -411,7 +411,7 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
           canTransfer = false;
       }
       else if (this.TransferedUnitGuids.Length < this.Source.StandardUnits.Count || this.isHeroTransfer)
-        canTransfer = this.allowTerrain && this.PathfindingService.IsTileStopable(worldPosition, (IPathfindingContextProvider) this.pathfindingContext, (PathfindingFlags) 0, (PathfindingWorldContext) null);
+        canTransfer = this.allowTerrain && this.PathfindingService.IsTileStopable(worldPosition, this.pathfindingContext, 0, null);
     }
     return canTransfer;
   }
@@ -431,8 +431,8 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
       {
         District district = this.WorldPositionningService.GetDistrict(neighbourTile);
         // Keyed by the district's own position, which must itself be one step away and reachable.
-        if (district != null && district.Type == DistrictType.Center && (this.WorldPositionningService.GetDistance(this.SourcePosition, district.WorldPosition) == 1 && this.PathfindingService.IsTilePassable(district.WorldPosition, (IPathfindingContextProvider) this.pathfindingContext, (PathfindingFlags) 0, (PathfindingWorldContext) null)) && this.PathfindingService.IsTransitionPassable(this.SourcePosition, district.WorldPosition, (IPathfindingContextProvider) this.pathfindingContext, (PathfindingFlags) 0, (PathfindingWorldContext) null))
-          this.garrisonByWorldPosition.Add(district.WorldPosition, (IGarrison) district.City);
+        if (district != null && district.Type == DistrictType.Center && (this.WorldPositionningService.GetDistance(this.SourcePosition, district.WorldPosition) == 1 && this.PathfindingService.IsTilePassable(district.WorldPosition, this.pathfindingContext, 0, null)) && this.PathfindingService.IsTransitionPassable(this.SourcePosition, district.WorldPosition, this.pathfindingContext, 0, null))
+          this.garrisonByWorldPosition.Add(district.WorldPosition, district.City);
       }
 
       Army army = this.WorldPositionningService.GetArmyAtPosition(neighbourTile);
@@ -443,10 +443,10 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
         {
           // If a city and an army share a tile, the city stays while cities are allowed.
           if (!this.allowCity)
-            this.garrisonByWorldPosition[neighbourTile] = (IGarrison) army;
+            this.garrisonByWorldPosition[neighbourTile] = army;
         }
         else
-          this.garrisonByWorldPosition.Add(neighbourTile, (IGarrison) army);
+          this.garrisonByWorldPosition.Add(neighbourTile, army);
       }
     }
   }
@@ -461,18 +461,18 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
       WorldPosition neighbourTile = this.WorldPositionningService.GetNeighbourTile(this.SourcePosition, (WorldOrientation) index, 1);
       if (this.IsTransferable(neighbourTile))
         this.GenerateTransferTarget(index, neighbourTile);
-      else if ((UnityEngine.Object) this.gameObjects[index] != (UnityEngine.Object) null)
+      else if (this.gameObjects[index] != null)
         this.gameObjects[index].SetActive(false);
     }
   }
 
   private void GenerateTransferTarget(int index, WorldPosition worldPosition)
   {
-    if ((UnityEngine.Object) this.gameObjects[index] == (UnityEngine.Object) null)
+    if (this.gameObjects[index] == null)
     {
-      GameObject targetObject = this.WorldEntityMappingService.Instantiate((IGameEntity) null, "TransferUnitsPlacementCursor.Destination", (InterpreterContext)null);
+      GameObject targetObject = this.WorldEntityMappingService.Instantiate(null, "TransferUnitsPlacementCursor.Destination", null);
       // If instantiation fails, that tile simply gets no highlight.
-      if ((UnityEngine.Object) targetObject == (UnityEngine.Object) null)
+      if (targetObject == null)
         return;
       this.gameObjects[index] = targetObject;
     }
