@@ -237,25 +237,25 @@ public class TutorialInstructionPanel : GuiPanel
         if (this.Placement == TutorialInstructionPlacement.TOP)
         {
             // Centred horizontally, and 40 px from the top (5 × the 8 px margin).
-            this.PanelFrame.X = (float)Screen.width * 0.5f - 0.5f * this.PanelFrame.Width;
+            this.PanelFrame.X = Screen.width * 0.5f - 0.5f * this.PanelFrame.Width;
             this.PanelFrame.Y = this.placemantMargin * 5;
         }
         else if (this.Placement == TutorialInstructionPlacement.BOTTOM)
         {
-            this.PanelFrame.X = (float)Screen.width * 0.5f - 0.5f * this.PanelFrame.Width;
-            this.PanelFrame.Y = (float)Screen.height - this.PanelFrame.Height - this.placemantMargin;
+            this.PanelFrame.X = Screen.width * 0.5f - 0.5f * this.PanelFrame.Width;
+            this.PanelFrame.Y = Screen.height - this.PanelFrame.Height - this.placemantMargin;
         }
         else if (this.Placement == TutorialInstructionPlacement.LEFT)
         {
             this.PanelFrame.X = this.placemantMargin;
-            this.PanelFrame.Y = (float)Screen.height * 0.5f - 0.5f * this.PanelFrame.Height;
+            this.PanelFrame.Y = Screen.height * 0.5f - 0.5f * this.PanelFrame.Height;
         }
         else if (this.Placement == TutorialInstructionPlacement.RIGHT)
         {
             // Pulled in from the right edge by 56 px (7 × margin). This is wider than the 8 px
             // used for the left side.
-            this.PanelFrame.X = (float)Screen.width - this.PanelFrame.Width - this.placemantMargin * 7;
-            this.PanelFrame.Y = (float)Screen.height * 0.5f - 0.5f * this.PanelFrame.Height;
+            this.PanelFrame.X = Screen.width - this.PanelFrame.Width - this.placemantMargin * 7;
+            this.PanelFrame.Y = Screen.height * 0.5f - 0.5f * this.PanelFrame.Height;
         }
         else if (this.Placement == TutorialInstructionPlacement.SAME)
         {
@@ -264,8 +264,8 @@ public class TutorialInstructionPanel : GuiPanel
         else
         {
             // Any placement not listed above centres the panel on the screen.
-            this.PanelFrame.X = (float)Screen.width * 0.5f - 0.5f * this.PanelFrame.Width;
-            this.PanelFrame.Y = (float)Screen.height * 0.5f - 0.5f * this.PanelFrame.Height;
+            this.PanelFrame.X = Screen.width * 0.5f - 0.5f * this.PanelFrame.Width;
+            this.PanelFrame.Y = Screen.height * 0.5f - 0.5f * this.PanelFrame.Height;
         }
     }
 
@@ -585,8 +585,8 @@ public class TutorialInstructionPanel : GuiPanel
     {
         // Keeps the frame fully on screen after a drag. If the frame is wider than the screen, the
         // upper bound falls below 0.
-        this.PanelFrame.X = Mathf.Clamp(this.PanelFrame.X, 0f, (float)Screen.width - this.PanelFrame.Width);
-        this.PanelFrame.Y = Mathf.Clamp(this.PanelFrame.Y, 0f, (float)Screen.height - this.PanelFrame.Height);
+        this.PanelFrame.X = Mathf.Clamp(this.PanelFrame.X, 0f, Screen.width - this.PanelFrame.Width);
+        this.PanelFrame.Y = Mathf.Clamp(this.PanelFrame.Y, 0f, Screen.height - this.PanelFrame.Height);
     }
 
     private void OnNextCB(GameObject obj)
