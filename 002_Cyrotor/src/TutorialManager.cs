@@ -86,7 +86,7 @@ public class TutorialManager : GameAncillary, IService, ITutorialService
 	{
 		if (value == null)
 		{
-			this.SetValue(key, (string)null);
+			this.SetValue(key, null);
 			return;
 		}
 		TypeConverter converter = TypeDescriptor.GetConverter(typeof(T));
