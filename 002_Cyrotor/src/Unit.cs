@@ -384,7 +384,7 @@ public class Unit : SimulationObjectWrapper, IGameEntity, IUnitAbilityController
 	{
 		float maximum = this.GetPropertyValue(SimulationProperties.MaximumNumberOfActionPoints);
 		float spent = this.GetPropertyValue(SimulationProperties.ActionPointsSpent);
-		return maximum - spent >= (float)cost;
+		return maximum - spent >= cost;
 	}
 
 	public bool IsHero()
@@ -533,7 +533,7 @@ public class Unit : SimulationObjectWrapper, IGameEntity, IUnitAbilityController
 				}
 			}
 		}
-		base.SetPropertyBaseValue(SimulationProperties.SkillPointsSpent, this.GetPropertyBaseValue(SimulationProperties.SkillPointsSpent) + (float)(level - currentLevel));
+		base.SetPropertyBaseValue(SimulationProperties.SkillPointsSpent, this.GetPropertyBaseValue(SimulationProperties.SkillPointsSpent) + (level - currentLevel));
 		this.Refresh(false);
 		this.OnUnitSkillChange(skillName, level);
 	}
@@ -569,7 +569,7 @@ public class Unit : SimulationObjectWrapper, IGameEntity, IUnitAbilityController
 		{
 			this.unlockedSkillLevelBySkillName[skillName] = level;
 		}
-		base.SetPropertyBaseValue(SimulationProperties.SkillPointsSpent, Math.Max(0f, this.GetPropertyBaseValue(SimulationProperties.SkillPointsSpent) - (float)(currentLevel - Math.Max(level, -1))));
+		base.SetPropertyBaseValue(SimulationProperties.SkillPointsSpent, Math.Max(0f, this.GetPropertyBaseValue(SimulationProperties.SkillPointsSpent) - (currentLevel - Math.Max(level, -1))));
 		this.Refresh(false);
 		this.OnUnitSkillChange(skillName, level);
 	}
