@@ -124,7 +124,7 @@ public class UnitEquipmentPanel : GuiPanel
 				// Empty accessory slots are shown only up to the unit's AccessoriesSlotCount
 				// property; filled accessory slots are always listed, so a table can exceed that
 				// count when items are already equipped.
-				if (unitEquipmentSet.Slots[slotIndex].SlotType == UnitEquipmentSet.AccessoryType && StaticString.IsNullOrEmpty(unitEquipmentSet.Slots[slotIndex].ItemName) && (float)slotLists[tableIndex].Count >= accessoriesSlotCount)
+				if (unitEquipmentSet.Slots[slotIndex].SlotType == UnitEquipmentSet.AccessoryType && StaticString.IsNullOrEmpty(unitEquipmentSet.Slots[slotIndex].ItemName) && slotLists[tableIndex].Count >= accessoriesSlotCount)
 				{
 					continue;
 				}
