@@ -39,7 +39,7 @@ public class UnitLevelUpLine : MonoBehaviour
     public void RefreshContent(Unit unit, GameObject client)
     {
         IGuiPanelHelper helper = Services.GetService<global::IGuiService>().GuiPanelHelper;
-        AgeUtils.TruncateString((unit.UnitDesign as UnitDesign).LocalizedName, this.UnitName, out this.temp, '.');
+        AgeUtils.TruncateString(unit.UnitDesign.LocalizedName, this.UnitName, out this.temp, '.');
         this.UnitName.Text = temp;
         Texture2D image;
         if (helper.TryGetTextureFromIcon(((IGuiEntity)unit).Gui, global::GuiPanel.IconSize.Small, out image))
