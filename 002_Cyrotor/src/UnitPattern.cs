@@ -34,7 +34,7 @@ public class UnitPattern : IXmlSerializable
 		int version = reader.ReadVersionAttribute();
 		if (version >= 3)
 		{
-			WantedUnitPatternCategory = (string)reader.GetAttribute("UnitPatternDefinition");
+			WantedUnitPatternCategory = reader.GetAttribute("UnitPatternDefinition");
 		}
 		GameEntityGUID unitGUID = (GameEntityGUID)reader.GetAttribute<ulong>("UnitGuid");
 		// The unit is looked up when reading. If the lookup fails, UnitData stays null.
