@@ -199,7 +199,7 @@ public class VictoryConditionRaisedEventArgs : EventArgs {
         }
         // The cast to object forces a reference comparison, bypassing any == operator Empire might
         // define.
-        if ((object)empire == null) {
+        if (empire == null) {
             throw new ArgumentNullException("empire");
         }
         this.Empire = empire;
