@@ -66,7 +66,7 @@ public class VillageLabel : MonoBehaviour
 	{
 		get
 		{
-			return this.WantedPosition.x + this.Width >= 0f && this.WantedPosition.x <= (float)Screen.width && this.WantedPosition.y + this.AgeTransform.Height >= 0f && this.WantedPosition.y <= (float)Screen.height;
+			return this.WantedPosition.x + this.Width >= 0f && this.WantedPosition.x <= Screen.width && this.WantedPosition.y + this.AgeTransform.Height >= 0f && this.WantedPosition.y <= Screen.height;
 		}
 	}
 
@@ -232,7 +232,7 @@ public class VillageLabel : MonoBehaviour
 		if (this.QuestGiven != null)
 		{
 			IGuiService guiService = Services.GetService<IGuiService>();
-			((GameQuestScreen)guiService.GetGuiPanel<GameQuestScreen>()).Show(new object[]
+			guiService.GetGuiPanel<GameQuestScreen>().Show(new object[]
 			{
 				this.QuestGiven
 			});
