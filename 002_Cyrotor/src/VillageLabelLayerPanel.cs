@@ -135,7 +135,7 @@ public class VillageLabelLayerPanel : LabelLayerPanel<VillageLabelLayer>
 		Vector3 anchorPosition = worldPOI.AnchorPosition;
 		Vector3 anchorScreenPosition = this.cameraController.Camera.WorldToScreenPoint(anchorPosition);
 		Vector3 baseScreenPosition = this.cameraController.Camera.WorldToScreenPoint(worldPOI.Transform.position);
-		Vector2 labelPosition = new Vector3(anchorScreenPosition.x - villageLabel.LeftOffset, (float)Screen.height - anchorScreenPosition.y - villageLabel.Height);
+		Vector2 labelPosition = new Vector3(anchorScreenPosition.x - villageLabel.LeftOffset, Screen.height - anchorScreenPosition.y - villageLabel.Height);
 		villageLabel.AgeTransform.X = labelPosition.x;
 		villageLabel.AgeTransform.Y = labelPosition.y;
 		// The pin line stretches from the anchor down to the site's base on screen.
