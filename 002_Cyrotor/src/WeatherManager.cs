@@ -230,7 +230,7 @@ public class WeatherManager : GameAncillary, Cyrotor.Xml.Serialization.IXmlSeria
 				float priority = float.MinValue;
 				if (this.GetMayAffectedByWeather(position))
 				{
-					Vector2 uv = new Vector2((float)column / mapSize.x, (float)row / mapSize.y);
+					Vector2 uv = new Vector2(column / mapSize.x, row / mapSize.y);
 					for (int index = 0; index < definitions.Count; index++)
 					{
 						if (preferences[index].Priority > priority && this.CanBeAt(definitions[index], position) && NoiseHelper.GetNoise(uv, noises[index], mapSize) > thresholds[index])
@@ -285,7 +285,7 @@ public class WeatherManager : GameAncillary, Cyrotor.Xml.Serialization.IXmlSeria
 		{
 			return null;
 		}
-		return this.weatherDefinitions.Find((WeatherDefinition match) => match.Value == (int)value);
+		return this.weatherDefinitions.Find((WeatherDefinition match) => match.Value == value);
 	}
 
 	public WeatherDefinition GetWeatherDefinition(int index)
@@ -549,7 +549,7 @@ public class WeatherManager : GameAncillary, Cyrotor.Xml.Serialization.IXmlSeria
 			for (int column = 0; column < this.weatherMap.Width; column++)
 			{
 				byte value = this.weatherMap.GetValue(row, column);
-				WeatherDefinition weatherDefinition = (value == 0) ? null : this.weatherDefinitions.Find((WeatherDefinition match) => match.Value == (int)value);
+				WeatherDefinition weatherDefinition = (value == 0) ? null : this.weatherDefinitions.Find((WeatherDefinition match) => match.Value == value);
 				if (weatherDefinition != null && weatherDefinition.AffectedByWind)
 				{
 					carried.Add(new KeyValuePair<WorldPosition, byte>(new WorldPosition((short)row, (short)column), value));
@@ -563,7 +563,7 @@ public class WeatherManager : GameAncillary, Cyrotor.Xml.Serialization.IXmlSeria
 		foreach (KeyValuePair<WorldPosition, byte> pair in carried)
 		{
 			WorldPosition destination = this.worldPositionningService.GetNeighbourTile(pair.Key, (WorldOrientation)wind.Direction, wind.Strength);
-			WeatherDefinition weatherDefinition = this.weatherDefinitions.Find((WeatherDefinition match) => match.Value == (int)pair.Value);
+			WeatherDefinition weatherDefinition = this.weatherDefinitions.Find((WeatherDefinition match) => match.Value == pair.Value);
 			if (destination.IsValid && this.weatherMap.Contains(destination.Row, destination.Column) && this.CanBeAt(weatherDefinition, destination))
 			{
 				moved[destination.Row * this.weatherMap.Width + destination.Column] = pair.Value;
