@@ -142,11 +142,11 @@ public class WeatherPatchRenderer : DefaultBatchedPrimitivePatchRenderer
                 // These shared caches hold 7 entries, which fits the centre plus six neighbours.
                 weatherTypeCache0[iNCiw] = weatherType0;
                 weatherTypeCache1[iNCiw] = weatherType1;
-                if (weatherType0 != (byte)0)
+                if (weatherType0 != 0)
                 {
                     this.SpawnContent(weatherType0, worldPosition.Row, worldPosition.Column, allWeatherGraphicData, primitiveLayerMask, ref instanciedMeshBlock, patchRenderer, instanciedMeshHolders, globalPositionningService);
                 }
-                if (weatherType1 != (byte)0)
+                if (weatherType1 != 0)
                 {
                     this.SpawnContent(weatherType1, worldPosition.Row, worldPosition.Column, allWeatherGraphicData, primitiveLayerMask, ref instanciedMeshBlock, patchRenderer, instanciedMeshHolders, globalPositionningService);
                 }
@@ -283,7 +283,7 @@ public class WeatherPatchRenderer : DefaultBatchedPrimitivePatchRenderer
                 {
                     float ralativeAlti = 0f;
                     Vector3 globalPosition = new Vector3(localnWorldPosition.x, ralativeAlti, localnWorldPosition.z);
-                    GameObject go = (GameObject)UnityEngine.Object.Instantiate(decorationPrefabData.GameObject);
+                    GameObject go = UnityEngine.Object.Instantiate(decorationPrefabData.GameObject);
                     go.transform.localRotation = Quaternion.identity;
                     patchRenderer.AttachGameObjectAt(worldRow, worldColumn, go, globalPosition, primitiveLayerMask, false);
                 }
