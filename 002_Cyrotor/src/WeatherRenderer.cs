@@ -263,7 +263,7 @@ public class WeatherRenderer : WorldViewTechniqueAncillary, IService, IWeatherRe
 		Cyrotor.Unity.Game.IGameService gameService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
 		if (gameService != null && gameService.Game != null)
 		{
-			this.weatherService = (gameService.Game.Services.GetService<IWeatherService>() as IWeatherService);
+			this.weatherService = gameService.Game.Services.GetService<IWeatherService>();
 			if (this.weatherService != null)
 			{
 				return true;
