@@ -87,7 +87,7 @@ public class WorldAtlasAIHelper : AIHelper, IWorldAtlasAIHelper, IService
 			}
 		}
 
-		this.AverageRegionSize = (landRegions > 0) ? (float)landPositions / (float)landRegions : 0f;
+		this.AverageRegionSize = (landRegions > 0) ? landPositions / (float)landRegions : 0f;
 		serviceContainer.AddService<IWorldAtlasAIHelper>(this);
 	}
 
@@ -268,7 +268,7 @@ public class WorldAtlasAIHelper : AIHelper, IWorldAtlasAIHelper, IService
 			}
 		}
 
-		return (float)commonBorder / (float)borderSize;
+		return commonBorder / (float)borderSize;
 	}
 
 	public int GetEmpireBorderSize(int empireIndex)
@@ -355,7 +355,7 @@ public class WorldAtlasAIHelper : AIHelper, IWorldAtlasAIHelper, IService
 			}
 		}
 
-		return (landRegions > 0) ? (float)colonized / (float)landRegions : 0f;
+		return (landRegions > 0) ? colonized / (float)landRegions : 0f;
 	}
 
 	/// <summary>
@@ -369,12 +369,12 @@ public class WorldAtlasAIHelper : AIHelper, IWorldAtlasAIHelper, IService
 		{
 			if (regionData.Region.IsLand)
 			{
-				explored += regionData.ExplorationRatio * (float)regionData.Region.WorldPositions.Length;
+				explored += regionData.ExplorationRatio * regionData.Region.WorldPositions.Length;
 				landPositions += regionData.Region.WorldPositions.Length;
 			}
 		}
 
-		return (landPositions > 0) ? explored / (float)landPositions : 0f;
+		return (landPositions > 0) ? explored / landPositions : 0f;
 	}
 
 	public bool IsContinentColonizedByEmpire(Empire empire, int continentID)
@@ -579,7 +579,7 @@ public class WorldAtlasAIHelper : AIHelper, IWorldAtlasAIHelper, IService
 					explored += (this.visibilityService != null && this.visibilityService.IsWorldPositionExploredFor(worldPosition, empire)) ? 1 : 0;
 				}
 
-				regionData.ExplorationRatio = (region.WorldPositions.Length > 0) ? (float)explored / (float)region.WorldPositions.Length : 0f;
+				regionData.ExplorationRatio = (region.WorldPositions.Length > 0) ? explored / (float)region.WorldPositions.Length : 0f;
 				bool wasColonizedByMe = regionData.IsColonizedByMe;
 				regionData.IsColonizedByMe = this.IsRegionColonized(empire, region);
 				if (wasColonizedByMe && !regionData.IsColonizedByMe)
@@ -592,7 +592,7 @@ public class WorldAtlasAIHelper : AIHelper, IWorldAtlasAIHelper, IService
 				{
 					foreach (City city in departmentOfTheInterior.Cities)
 					{
-						regionData.MinimalDistanceToMyCities = Math.Min(regionData.MinimalDistanceToMyCities, (float)this.worldPositionningService.GetDistance(city.WorldPosition, region.Barycenter));
+						regionData.MinimalDistanceToMyCities = Math.Min(regionData.MinimalDistanceToMyCities, this.worldPositionningService.GetDistance(city.WorldPosition, region.Barycenter));
 					}
 				}
 
