@@ -54,7 +54,7 @@ public class WorldBattleEventSwitchSides : WorldBattleEvent<WorldBattleUnit>
         // put unit from gamecontender to another gamecontender
 
         this.Context.Unit.Garrison.RemoveUnit(this.Context.Unit);
-        (this.Context.Unit.Garrison as SimulationObjectWrapper).Refresh(true);
+        this.Context.Unit.Garrison.Refresh(true);
 
         // Both garrisons are refreshed after the move so their simulation values reflect the
         // change.
