@@ -516,8 +516,8 @@ public class WorldBattleUnit : BaseWorldUnit<WorldBattlePawn>, IWorldBattleEvent
 			GUI.contentColor = this.damageTaken[i].AttackerColor;
 			int fontSize = GUI.skin.label.fontSize;
 			// The label font is enlarged by 1.2 and then restored, since GUI.skin is shared state.
-			GUI.skin.label.fontSize = (int)((float)fontSize * 1.2f);
-			GUI.Label(new Rect(screenPosition.x, (float)Screen.height - screenPosition.y, 50f, 20f), this.damageTaken[i].Damage.ToString());
+			GUI.skin.label.fontSize = (int)(fontSize * 1.2f);
+			GUI.Label(new Rect(screenPosition.x, Screen.height - screenPosition.y, 50f, 20f), this.damageTaken[i].Damage.ToString());
 			GUI.depth = 0;
 			GUI.skin.label.fontSize = fontSize;
 		}
@@ -747,7 +747,7 @@ public class WorldBattleUnit : BaseWorldUnit<WorldBattlePawn>, IWorldBattleEvent
 		// Example: health 35 of 100 with 4 pawns gives ceil(1.4) = 2 alive, so 2 dead. Any health
 		// above zero keeps at least one pawn standing. Health is clamped to zero first so an
 		// overkill never yields a negative count.
-		int alivePawnsCount = Mathf.CeilToInt(health / maximumHealth * (float)base.WorldPawns.Length);
+		int alivePawnsCount = Mathf.CeilToInt(health / maximumHealth * WorldPawns.Length);
 		int deadPawnsCount = base.WorldPawns.Length - alivePawnsCount;
 		// Only the difference from the pawns already counted dead is killed or revived, so calling
 		// this again with unchanged health changes nothing.
@@ -782,7 +782,7 @@ public class WorldBattleUnit : BaseWorldUnit<WorldBattlePawn>, IWorldBattleEvent
 		{
 			if (base.WorldPawns[i].IsAlive)
 			{
-				float time = (float)i * UnityEngine.Random.Range(0.05f, 0.1f);
+				float time = i * UnityEngine.Random.Range(0.05f, 0.1f);
 				WorldBattleEventPawnTriggerFlags dyingEvent = new WorldBattleEventPawnTriggerFlags(base.WorldPawns[i], WorldPawnAnimatorConstraint.PawnTriggerFlags.Dying, time);
 				base.WorldPawns[i].Enqueue(dyingEvent);
 				base.WorldPawns[i].AnimatorConstraint.Death = true;
@@ -1615,7 +1615,7 @@ public class WorldBattleUnit : BaseWorldUnit<WorldBattlePawn>, IWorldBattleEvent
 				}
 				else
 				{
-					float time = (float)j * UnityEngine.Random.Range(0.05f, 0.1f);
+					float time = j * UnityEngine.Random.Range(0.05f, 0.1f);
 					WorldBattleEventPawnTriggerFlags dyingEvent = new WorldBattleEventPawnTriggerFlags(worldBattlePawn, WorldPawnAnimatorConstraint.PawnTriggerFlags.Dying, time);
 					worldBattlePawn.Enqueue(dyingEvent);
 					worldBattlePawn.AnimatorConstraint.Death = true;
