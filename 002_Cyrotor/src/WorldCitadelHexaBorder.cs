@@ -98,7 +98,7 @@ public class WorldCitadelHexaBorder : MonoBehaviour
 	{
 		if (!this.fortressBoundaryObject && this.fortress.Occupant != null)
 		{
-			this.fortressBoundaryObject = Instantiate(this.fortressBoundaryPrefab) as GameObject;
+			this.fortressBoundaryObject = Instantiate(this.fortressBoundaryPrefab);
 			this.fortressBoundaryObject.transform.parent = transform;
 			// Slight vertical lift so the border sits above the tile surface rather than on it.
 			this.fortressBoundaryObject.transform.localPosition = new Vector3(0, 0.03f, 0);
