@@ -295,7 +295,7 @@ public class WorldController : Cyrotor.Unity.Framework.Behaviour
             // added.
             rootGameObject.SetActive(false);
 
-            var worldPatch = (WorldPatch)patchGameObject.AddComponent<WorldPatch>();
+            var worldPatch = patchGameObject.AddComponent<WorldPatch>();
             worldPatch.Initialize(rowIndex, columnIndex, thisRowRowCount, thisRowColumnCount, rowIndex * this.HexaRowPerPatch, columnIndex * this.HexaColumnPerPatch, relativeWorldPosition3D, thisRowSize, rootGameObject.transform);
             column.WorldPatches[rowIndex] = worldPatch;
         }
