@@ -488,7 +488,7 @@ public partial class WorldEncounter : WorldEntity
 		for (int i = 0; i < contender.EncounterUnits.Count; i++)
 		{
 			EncounterUnit encounterUnit = contender.EncounterUnits[i];
-			GameObject battleUnitGameObject = UnityEngine.Object.Instantiate(this.WorldBattleUnitPrefab) as GameObject;
+			GameObject battleUnitGameObject = UnityEngine.Object.Instantiate(this.WorldBattleUnitPrefab);
 			battleUnitGameObject.transform.parent = base.transform;
 			WorldBattleUnit worldBattleUnit = battleUnitGameObject.GetComponent<WorldBattleUnit>();
 			if (worldBattleUnit == null)
