@@ -15,7 +15,7 @@ public static class WorldEntityMappingServiceExtensions
 	{
 		if (contexts == null || contexts.Length == 0)
 		{
-			return service.Instantiate(gameEntity, mappingName, (InterpreterContext)null);
+			return service.Instantiate(gameEntity, mappingName, null);
 		}
 
 		if (contexts.Length == 1)
