@@ -87,7 +87,7 @@ public class WorldGeneratorScenarioDefinition : DatatableElement, IDatatableElem
 		{
 			return false;
 		}
-		if ((object)scenario == (object)Current)
+		if (scenario == Current)
 		{
 			return true;
 		}
