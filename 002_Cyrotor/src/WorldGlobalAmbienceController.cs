@@ -583,7 +583,7 @@ public class WorldGlobalAmbienceController : WorldViewTechniqueAncillary
 				{
 					// The fade length is at least 0.01 seconds, so the divisor in the lerp factor
 					// is never zero, even when InterpolationTime is 0 or negative.
-					toTime = currentTime + Math.Max((double)InterpolationTime, 0.01);
+					toTime = currentTime + Math.Max(InterpolationTime, 0.01);
 					fromTime = currentTime;
 					// The fade starts from the blend shown last frame, not from the old target. A
 					// change of index partway through a fade therefore continues from the current
@@ -826,7 +826,7 @@ public class WorldGlobalAmbienceController : WorldViewTechniqueAncillary
 		}
 		if (MaterialIndex >= 0 && materialIndex < prefabArray.Length && prefabArray[materialIndex] != null)
 		{
-			currentPrefab = (UnityEngine.Object.Instantiate(prefabArray[MaterialIndex]) as GameObject);
+			currentPrefab = UnityEngine.Object.Instantiate(prefabArray[MaterialIndex]);
 		}
 	}
 
