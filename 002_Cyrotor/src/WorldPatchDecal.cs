@@ -113,7 +113,7 @@ public class WorldPatchDecal : WorldPatchDependantBehaviour
 		{
 			// Row and column parity select the factor: odd row and odd column gives 0.33 + 0.66 =
 			// 0.99.
-			float factor = (float)(worldPosition.Row % 2) * 0.33f + (float)(worldPosition.Column % 2) * 0.66f;
+			float factor = worldPosition.Row % 2 * 0.33f + worldPosition.Column % 2 * 0.66f;
 			return factor * this.RandomPushDistance;
 		}
 		return 0f;
@@ -150,7 +150,7 @@ public class WorldPatchDecal : WorldPatchDependantBehaviour
 			short regionIndex = regionMap.GetValue(worldPosition);
 			// The region lookup assumes a fortress sits on a region whose naval empire has a
 			// PirateCouncil.
-			Region region = worldViewTechnique.WorldController.World.Regions[(int)regionIndex];
+			Region region = worldViewTechnique.WorldController.World.Regions[regionIndex];
 			PirateCouncil pirateCouncil = region.NavalEmpire.GetAgency<PirateCouncil>();
 			Fortress fortress = pirateCouncil.GetFortressAt(worldPosition);
 			int fortressPixelIndex = regionRenderer.GetFortressPixelIndex(fortress);
@@ -171,8 +171,8 @@ public class WorldPatchDecal : WorldPatchDependantBehaviour
 			{
 				// Red and green carry terrain ids from the geometry and are remapped in place to
 				// road indices through the technique's table.
-				colors[i].r = terrainIdInGeometryToRoadIndex[(int)colors[i].r];
-				colors[i].g = terrainIdInGeometryToRoadIndex[(int)colors[i].g];
+				colors[i].r = terrainIdInGeometryToRoadIndex[colors[i].r];
+				colors[i].g = terrainIdInGeometryToRoadIndex[colors[i].g];
 			}
 			mesh.colors32 = colors;
 		}
@@ -204,8 +204,8 @@ public class WorldPatchDecal : WorldPatchDependantBehaviour
 					// Vertex index = row * 2 + column, so 0,1 is the near edge and 2,3 is the far
 					// edge.
 					int index = i * 2 + j;
-					vertices[index] = new Vector3((float)j - 0.5f, this.PushDistance, (float)i - 0.5f);
-					uv[index] = new Vector3((float)j * this.Tiling.x + this.Offset.x, (float)i * this.Tiling.y + this.Offset.y);
+					vertices[index] = new Vector3(j - 0.5f, this.PushDistance, i - 0.5f);
+					uv[index] = new Vector3(j * this.Tiling.x + this.Offset.x, i * this.Tiling.y + this.Offset.y);
 					normals[index] = new Vector3(0f, 1f, 0f);
 					tangents[index] = new Vector4(1f, 0f, 0f, -1f);
 				}
