@@ -356,7 +356,7 @@ public class WorldPawnAnimatorConstraint : MonoBehaviour
         PropertyInfo[] properties = base.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
         for (int i = 0; i < properties.Length; i++)
         {
-            WorldPawnAnimatorConstraint.AnimatorStateNameAttribute[] attributes = (WorldPawnAnimatorConstraint.AnimatorStateNameAttribute[])(properties[i].GetCustomAttributes(typeof(WorldPawnAnimatorConstraint.AnimatorStateNameAttribute), false) as WorldPawnAnimatorConstraint.AnimatorStateNameAttribute[]);
+            WorldPawnAnimatorConstraint.AnimatorStateNameAttribute[] attributes = properties[i].GetCustomAttributes(typeof(WorldPawnAnimatorConstraint.AnimatorStateNameAttribute), false) as WorldPawnAnimatorConstraint.AnimatorStateNameAttribute[];
             if (attributes != null && attributes.Length > 0)
             {
                 List<StaticString> stateNames = new List<StaticString>();
