@@ -87,7 +87,7 @@ public class WorldPawnAttachmentEx : WorldPawnAttachment
                 continue;
             }
 
-            GameObject clone = (GameObject)Instantiate(this.gameObject);
+            GameObject clone = Instantiate(this.gameObject);
 
             if (clone != null)
             {
