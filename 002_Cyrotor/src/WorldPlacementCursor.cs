@@ -47,7 +47,7 @@ public abstract class WorldPlacementCursor : WorldCursor
 		this.IsStatic = true;
 		this.InterpreterContext = new InterpreterContext(null);
 		// The layer index becomes a single-bit mask. For example, layer 9 gives 1 << 9 = 512.
-		this.LayerMask = (WorldLayerMask)1 << UnityEngine.LayerMask.NameToLayer(WorldPlacementCursor.LayerName);
+		this.LayerMask = 1 << UnityEngine.LayerMask.NameToLayer(WorldPlacementCursor.LayerName);
 	}
 
 	#endregion
