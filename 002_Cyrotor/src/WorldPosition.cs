@@ -302,8 +302,8 @@
 			Vector2 fromCenter = Vector2.zero;
 			// Tile centre. Odd rows are shifted by one apothem, half a tile width, to match the
 			// offset layout.
-			fromCenter.x = fromCenter.x + (float)worldPosition.Column * Hexagon.One.Apothem * 2f + Hexagon.One.Apothem;
-			fromCenter.y = fromCenter.y + (float)worldPosition.Row * Hexagon.One.Side + Hexagon.One.Radius;
+			fromCenter.x = fromCenter.x + worldPosition.Column * Hexagon.One.Apothem * 2f + Hexagon.One.Apothem;
+			fromCenter.y = fromCenter.y + worldPosition.Row * Hexagon.One.Side + Hexagon.One.Radius;
 
 			if (worldPosition.Row % 2 != 0)
 			{
@@ -311,8 +311,8 @@
 			}
 
 			Vector2 toCenter = Vector2.zero;
-			toCenter.x = toCenter.x + (float)lookAtWorldPosition.Column * Hexagon.One.Apothem * 2f + Hexagon.One.Apothem;
-			toCenter.y = toCenter.y + (float)lookAtWorldPosition.Row * Hexagon.One.Side + Hexagon.One.Radius;
+			toCenter.x = toCenter.x + lookAtWorldPosition.Column * Hexagon.One.Apothem * 2f + Hexagon.One.Apothem;
+			toCenter.y = toCenter.y + lookAtWorldPosition.Row * Hexagon.One.Side + Hexagon.One.Radius;
 
 			if (lookAtWorldPosition.Row % 2 != 0)
 			{
