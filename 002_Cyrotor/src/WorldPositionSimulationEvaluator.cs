@@ -158,7 +158,7 @@ public class WorldPositionSimulationEvaluator : GameAncillary, IWorldPositionSim
 				if (regionChanged)
 				{
 					lastRegionIndex = regionIndex;
-					region = this.world.Regions[(int)regionIndex];
+					region = this.world.Regions[regionIndex];
 					isOwnCity = (region != null && region.City != null && region.City.Empire == this.currentActiveEmpire);
 					isPirateOcean = (region.IsOcean && this.pirateCouncil != null);
 					isLandRegion = (!region.IsOcean && !region.IsWasteland);
@@ -355,7 +355,7 @@ public class WorldPositionSimulationEvaluator : GameAncillary, IWorldPositionSim
 			Diagnostics.Assert(regionIndexes.Length == lastUpdateTimes.Length);
 			for (int i = 0; i < regionIndexes.Length; i++)
 			{
-				lastUpdateTimes[i] = this.regionLastTimeUpdate[(int)regionIndexes[i]];
+				lastUpdateTimes[i] = this.regionLastTimeUpdate[regionIndexes[i]];
 			}
 		}
 
@@ -371,7 +371,7 @@ public class WorldPositionSimulationEvaluator : GameAncillary, IWorldPositionSim
 			Diagnostics.Assert(regionIndexes.Length == lastUpdateTimes.Length);
 			for (int i = 0; i < regionIndexes.Length; i++)
 			{
-				bool changed = !lastUpdateTimes[i].Equals(this.regionLastTimeUpdate[(int)regionIndexes[i]]);
+				bool changed = !lastUpdateTimes[i].Equals(this.regionLastTimeUpdate[regionIndexes[i]]);
 				if (changed)
 				{
 					return true;
@@ -411,7 +411,7 @@ public class WorldPositionSimulationEvaluator : GameAncillary, IWorldPositionSim
 			bool isValidIndex = regionIndex >= 0 && regionIndex < this.regionLastTimeUpdate.Length;
 			if (isValidIndex)
 			{
-				this.regionLastTimeUpdate[(int)regionIndex].Increase();
+				this.regionLastTimeUpdate[regionIndex].Increase();
 				this.overallLastTimeUpdate.Increase();
 			}
 		}
