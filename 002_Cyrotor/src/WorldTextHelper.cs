@@ -54,8 +54,8 @@ public static class WorldTextHelper
 		}
 		int meshIndex = WorldTextHelper.GetOrCreateGlyphMeshIndex(instanciedMeshHolders);
 		float advance = WorldTextHelper.GlyphAdvance * scale;
-		float startX = position.x - 0.5f * advance * (float)(text.Length - 1);
-		float cellSize = 1f / (float)WorldTextHelper.GlyphCellCount;
+		float startX = position.x - 0.5f * advance * (text.Length - 1);
+		float cellSize = 1f / GlyphCellCount;
 		for (int index = 0; index < text.Length; index++)
 		{
 			char character = text[index];
@@ -63,11 +63,11 @@ public static class WorldTextHelper
 			{
 				continue;
 			}
-			int code = (character < WorldTextHelper.GlyphCellCount * WorldTextHelper.GlyphCellCount) ? (int)character : (int)'?';
+			int code = (character < WorldTextHelper.GlyphCellCount * WorldTextHelper.GlyphCellCount) ? character : '?';
 			int cellColumn = code % WorldTextHelper.GlyphCellCount;
 			int cellRow = code / WorldTextHelper.GlyphCellCount;
-			Vector2 texCoord = new Vector2((float)cellColumn * cellSize, 1f - (float)(cellRow + 1) * cellSize);
-			Vector3 characterPosition = new Vector3(startX + (float)index * advance, position.y, position.z);
+			Vector2 texCoord = new Vector2(cellColumn * cellSize, 1f - (cellRow + 1) * cellSize);
+			Vector3 characterPosition = new Vector3(startX + index * advance, position.y, position.z);
 			InstanciedMeshHelpers.AddIconInstance(instanciedMeshHolders, instanciedMeshBlock, characterPosition, Vector2.right, texCoord, scale, cellSize, meshIndex, 0, 0);
 		}
 	}
