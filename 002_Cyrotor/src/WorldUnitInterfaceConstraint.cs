@@ -24,19 +24,19 @@ public class WorldUnitInterfaceConstraint : Cyrotor.Unity.Framework.Behaviour
     {
         base.Awake();
 
-        this.unitSelector = GameObject.Instantiate(this.UnitSelectorPrefab) as GameObject;
+        this.unitSelector = GameObject.Instantiate(this.UnitSelectorPrefab);
         // If a marker cannot be created, the component removes itself and no later step runs.
         if (this.unitSelector == null)
         {
             // Destroy on the component removes only this script, not its game object.
-            GameObject.Destroy((Object)this);
+            GameObject.Destroy(this);
             return;
         }
 
-        this.unitOver = GameObject.Instantiate(this.UnitOverPrefab) as GameObject;
+        this.unitOver = GameObject.Instantiate(this.UnitOverPrefab);
         if (this.unitOver == null)
         {
-            GameObject.Destroy((Object)this);
+            GameObject.Destroy(this);
             return;
         }
 
