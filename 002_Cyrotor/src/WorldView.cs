@@ -299,7 +299,7 @@ public class WorldView : View
         // technique's patch size.
         this.ReleaseCurrentWorldViewTechnique();
 
-        GameObject currentWorldViewTechniqueObject = (GameObject)UnityEngine.Object.Instantiate(worldViewTechniquePrefab);
+        GameObject currentWorldViewTechniqueObject = UnityEngine.Object.Instantiate(worldViewTechniquePrefab);
         currentWorldViewTechniqueObject.transform.parent = gameObject.transform;
 
         WorldViewTechnique technique = currentWorldViewTechniqueObject.GetComponent<WorldViewTechnique>();
