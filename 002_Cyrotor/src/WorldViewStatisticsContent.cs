@@ -49,7 +49,7 @@ public struct WorldViewStatisticsContent
         }
         // Returns the share of the given tile count, clamped to 0..1, and 0 when the count is zero
         // or negative.
-        return Mathf.Clamp((float)this.NumberOfTiles / (float)tilesCount, 0f, 1f);
+        return Mathf.Clamp(this.NumberOfTiles / (float)tilesCount, 0f, 1f);
     }
 
     public int NumberOfTiles;
