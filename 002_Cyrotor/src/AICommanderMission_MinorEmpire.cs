@@ -1,10 +1,7 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Xml;
 using System;
-using System.Collections.Generic;
-using Cyrotor.Xml.Serialization;
 
 public abstract class AICommanderMission_MinorEmpire : AICommanderMission
 {

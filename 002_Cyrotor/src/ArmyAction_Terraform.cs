@@ -1,13 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Orders;
-using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Simulation;
 
 [ArmyActionTerraformWorldPlacementCursor]
 public class ArmyAction_Terraform : ArmyAction

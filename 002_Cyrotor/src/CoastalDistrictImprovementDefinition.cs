@@ -1,7 +1,3 @@
-using UnityEngine;
-using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Simulation;
-
 [CoastalDistrictImprovementWorldPlacementCursor]
 public class CoastalDistrictImprovementDefinition : DistrictImprovementDefinition, IDistrictImprovementWithOrientation
 {

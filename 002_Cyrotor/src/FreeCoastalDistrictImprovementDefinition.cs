@@ -1,7 +1,3 @@
-using UnityEngine;
-using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Simulation;
-
 [FreeCoastalDistrictImprovementWorldPlacementCursor]
 public class FreeCoastalDistrictImprovementDefinition : CoastalDistrictImprovementDefinition
 {

@@ -1,9 +1,5 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using Cyrotor;
-using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Orders;
 
 /// <summary>
 /// Order that buys out a pillar and places it at a target position. The Write-flagged members are

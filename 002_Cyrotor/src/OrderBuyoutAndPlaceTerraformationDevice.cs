@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Cyrotor;
-using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Orders;
 
 /// <summary>
 /// Order that buys out a terraforming device and places it through an army action.

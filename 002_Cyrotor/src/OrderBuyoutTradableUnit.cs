@@ -1,9 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
-using Cyrotor;
-using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Orders;
 
 /// <summary>
 /// Buys a tradable unit. Its fields are appended after the base tradable fields.

@@ -1,9 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using Cyrotor;
-using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Orders;
 
 /// <summary>
 /// Removes a queued construction from its context.

@@ -1,24 +1,8 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
 using System.Xml.Serialization;
 using Cyrotor;
-using Cyrotor.Extensions;
 using Cyrotor.Path;
-using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Networking;
-using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Steam;
-using Cyrotor.Unity.View;
-using UnityEngine;
-using Coroutine = Cyrotor.Coroutine;
-using Random = UnityEngine.Random;
 
 public class ParentSimulationDescriptorReference
 {

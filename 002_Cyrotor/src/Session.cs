@@ -1,4 +1,3 @@
-using System;
 using System.Globalization;
 using Cyrotor;
 using Cyrotor.Interop.Steamworks;
