@@ -27,7 +27,7 @@ public abstract class AICommanderMission_MinorEmpire : AICommanderMission
 		IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
 		DepartmentOfDefense departmentOfDefense = this.Commander.Empire.GetAgency<DepartmentOfDefense>();
 		// Starts at float.MaxValue so the first free army measured always becomes the best so far.
-		Single bestDistance = 3.40282347E+38f;
+		Single bestDistance = float.MaxValue;
 		GameEntityGUID bestArmyGUID = GameEntityGUID.Zero;
 		AIData_Army bestArmyData = null;
 		for (Int32 i = 0; i < departmentOfDefense.Armies.Count; i++)
