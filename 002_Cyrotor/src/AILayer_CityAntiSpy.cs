@@ -109,7 +109,7 @@ public class AILayer_CityAntiSpy : AILayer
 			if (entry == null)
 			{
 				entry = new CityAntiSpyMessage(city.GUID);
-				entry.TimeOut = 2147483647;
+				entry.TimeOut = int.MaxValue;
 				entry.HasCityBeenSeenByAnotherEmpire = false;
 				this.AntiSpyBlackboardMessageID = this.AIEntity.AIPlayer.Blackboard.AddMessage(entry);
 			}
