@@ -423,7 +423,7 @@ public class ArmyActionTerraformWorldPlacementCursor : ArmyActionWorldCursor, IW
 		this.WorldPath = this.Army.WorldPath;
 		// The army's own path is rebuilt from its current position with no turn limit before being
 		// drawn, replacing the previous rendering.
-		this.WorldPath.Rebuild(this.Army.WorldPosition, this.Army, this.Army.GetPropertyValue(SimulationProperties.MovementRatio), 2147483647, (PathfindingFlags)0, false);
+		this.WorldPath.Rebuild(this.Army.WorldPosition, this.Army, this.Army.GetPropertyValue(SimulationProperties.MovementRatio), int.MaxValue, (PathfindingFlags)0, false);
 		this.PathRendererService.RenderPath(this.WorldPath, this.Army.WorldPosition);
 	}
 
@@ -477,7 +477,7 @@ public class ArmyActionTerraformWorldPlacementCursor : ArmyActionWorldCursor, IW
 		}
 		// Movement ratio scales the per-turn cost; int.MaxValue leaves the number of turns
 		// unbounded.
-		this.TemporaryWorldPath.Build(pathfindingResult, this.Army.GetPropertyValue(SimulationProperties.MovementRatio), 2147483647, false);
+		this.TemporaryWorldPath.Build(pathfindingResult, this.Army.GetPropertyValue(SimulationProperties.MovementRatio), int.MaxValue, false);
 		this.PathRendererService.RenderPath(this.TemporaryWorldPath, this.Army.WorldPosition);
 	}
 
