@@ -38,7 +38,7 @@ public class BattleActionUnit : BattleAction
 	{
 		this.Defensible = true;
 		// An action with no Range attribute gets the largest int.
-		this.Range = 2147483647;
+		this.Range = int.MaxValue;
 		this.TerrainConsideration = BattleActionUnit.TerrainConsiderationMethod.None;
 		// The value is -1 when the XML gives no ShiftingForm.
 		this.ShiftingForm = -1;
