@@ -120,7 +120,7 @@ public class ConversionNeedPrestigeRatioAgent : SimulationAgent
 		float prestigeIncome = (float)this.empire.GetPropertyValue(SimulationProperties.NetEmpirePoint) * this.conversionAccountRatio;
 		// Example: gap 300, income 20, ratio 0.5 and 10 turns give 300 / (10 * 10) = 3, then
 		// clamped to the agent's range.
-		float rawValue = !(prestigeIncome > 1.401298E-45f) ? 1f : (missingPrestige / (this.numberOfTurnToReachObjective * prestigeIncome));
+		float rawValue = !(prestigeIncome > float.Epsilon) ? 1f : (missingPrestige / (this.numberOfTurnToReachObjective * prestigeIncome));
 		this.ValueInit = Mathf.Clamp(rawValue, base.ValueMin, base.ValueMax);
 	}
 
@@ -134,7 +134,7 @@ public class ConversionNeedPrestigeRatioAgent : SimulationAgent
 			return;
 		}
 		float prestigeIncome = this.netEmpirePrestigeAgent.UnnormalizedValue * this.conversionAccountRatio;
-		float rawValue = !(prestigeIncome > 1.401298E-45f) ? 1f : (missingPrestige / (this.numberOfTurnToReachObjective * prestigeIncome));
+		float rawValue = !(prestigeIncome > float.Epsilon) ? 1f : (missingPrestige / (this.numberOfTurnToReachObjective * prestigeIncome));
 		this.Value = Mathf.Clamp(rawValue, base.ValueMin, base.ValueMax);
 	}
 
