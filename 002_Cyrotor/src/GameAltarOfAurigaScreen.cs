@@ -736,7 +736,7 @@ public class GameAltarOfAurigaScreen : GuiPlayerControllerScreen
 		}
 		if (this.AltarIsBuilt)
 		{
-			if (productionCostWithBonus != 3.40282347E+38f)
+			if (productionCostWithBonus != float.MaxValue)
 			{
 				this.BuyoutCostLabel.Text = formattedCost;
 				if (this.DepartmentOfTheTreasury.IsTransferOfResourcePossible(this.Empire, DepartmentOfTheTreasury.Resources.Orb, ref transferAmount))
@@ -793,7 +793,7 @@ public class GameAltarOfAurigaScreen : GuiPlayerControllerScreen
 			{
 				tooltipContent = AgeLocalizer.Instance.LocalizeString("%OrbUnlockBuyoutNoAltarNoFirstWinterDescription");
 			}
-			if (productionCostWithBonus != 3.40282347E+38f)
+			if (productionCostWithBonus != float.MaxValue)
 			{
 				this.BuyoutCostLabel.Text = formattedCost;
 			}
