@@ -85,7 +85,7 @@ public class GuiSorting : IDatatableElement, IComparer<StaticString>
 				return this.SortValues[i].Value;
 			}
 		}
-		return 2147483647;
+		return int.MaxValue;
 	}
 
 	public int Compare(StaticString left, StaticString right)
@@ -94,8 +94,8 @@ public class GuiSorting : IDatatableElement, IComparer<StaticString>
 		{
 			return 0;
 		}
-		int leftValue = 2147483647;
-		int rightValue = 2147483647;
+		int leftValue = int.MaxValue;
+		int rightValue = int.MaxValue;
 		// SortValues must be non-null. A name listed twice takes its last value here; two unlisted
 		// names compare equal.
 		for (int i = 0; i < this.SortValues.Length; i++)
