@@ -110,7 +110,7 @@ public class HxDecalClipper : IDecalClipper
 		Cyrotor.Diagnostics.Assert(polygons.Count == 0);
 		// Converts degrees to radians. A triangle is kept only if its normal's cosine to the decal
 		// binormal exceeds this value; for example, 60 degrees gives 0.5.
-		float minimumCosine = Mathf.Cos(maximumAngle * 0.0174532924f);
+		float minimumCosine = Mathf.Cos(maximumAngle * Mathf.Deg2Rad);
 		HxDecalClipper.Polygon polygon;
 		Hx.Geometry.Vector2 minCellPosition = (relativeBBoxMin - worldData.PosToSubPartBBoxMin) / worldData.PosToSubPartCellSize;
 		Hx.Geometry.Vector2 maxCellPosition = (relativeBBoxMax - worldData.PosToSubPartBBoxMin) / worldData.PosToSubPartCellSize;
