@@ -70,7 +70,7 @@ public class InfiltrationLevelConstructionCost : IConstructionCost, IBinarySeria
 		// When the cost reaches or exceeds the current level, float.MaxValue is returned.
 		if (loweredLevel <= 0f)
 		{
-			return 3.40282347E+38f;
+			return float.MaxValue;
 		}
 		float nextLevelThreshold = DepartmentOfIntelligence.ComputeInfiltrateLevelInInfiltratePointStock(simulationObject, population + 1f);
 		float currentLevelThreshold = DepartmentOfIntelligence.ComputeInfiltrateLevelInInfiltratePointStock(simulationObject, population);
