@@ -237,8 +237,8 @@ public class MedalGuiItem : MonoBehaviour
 		float angle = this.startAngle + iconAngle;
 		// Cos(90-a) is sin(a), so 0 degrees lands at the top; Y is subtracted because screen Y
 		// grows downward.
-		float iconCenterX = centerX + radiusX * Mathf.Cos(0.0174532924f * (90f - angle));
-		float iconCenterY = centerY - radiusY * Mathf.Sin(0.0174532924f * (90f - angle));
+		float iconCenterX = centerX + radiusX * Mathf.Cos(Mathf.Deg2Rad * (90f - angle));
+		float iconCenterY = centerY - radiusY * Mathf.Sin(Mathf.Deg2Rad * (90f - angle));
 		iconTransform.X = iconCenterX - 0.5f * iconTransform.Width;
 		iconTransform.Y = iconCenterY - 0.5f * iconTransform.Height;
 	}
