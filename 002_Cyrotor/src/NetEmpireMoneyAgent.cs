@@ -86,7 +86,7 @@ public class NetEmpireMoneyAgent : SimulationNormalizedAgent
 		float valueRange = base.MaximumValue - base.MinimumValue;
 		// With a zero range the init value is left untouched, and ComputeValue would divide by
 		// zero, which its assert flags.
-		if (Math.Abs(valueRange) <= 1.401298E-45f)
+		if (Math.Abs(valueRange) <= float.Epsilon)
 		{
 			Diagnostics.LogWarning("The agent property range value need to be positive for agent {0} (simulation object {1}).", new object[]
 			{
@@ -128,7 +128,7 @@ public class NetEmpireMoneyAgent : SimulationNormalizedAgent
 		float netEmpireMoney = this.empire.GetPropertyValue(SimulationProperties.NetEmpireMoney);
 		float projectedNetEmpireMoney = netEmpireMoney + proposedMoneyDelta;
 		float valueRange = base.MaximumValue - base.MinimumValue;
-		Diagnostics.Assert(Math.Abs(valueRange) > 1.401298E-45f);
+		Diagnostics.Assert(Math.Abs(valueRange) > float.Epsilon);
 		base.Value = Mathf.Clamp((projectedNetEmpireMoney - base.MinimumValue) / valueRange, base.ValueMin, base.ValueMax);
 	}
 }
