@@ -617,8 +617,8 @@ public class PlanAreaPanel : GuiPanel
 		// The label centre is placed just outside the ring: half the panel width plus half the
 		// item width plus a two-unit margin. Screen Y grows downward, so the sine is subtracted.
 		// The angle is measured clockwise from the top.
-		tableitem.X = halfWidth + (halfWidth + labelOffset) * Mathf.Cos(0.0174532924f * (90f - angle)) - tableitem.Width * 0.5f;
-		tableitem.Y = halfWidth - (halfWidth + labelOffset) * Mathf.Sin(0.0174532924f * (90f - angle)) - tableitem.Height * 0.5f;
+		tableitem.X = halfWidth + (halfWidth + labelOffset) * Mathf.Cos(Mathf.Deg2Rad * (90f - angle)) - tableitem.Width * 0.5f;
+		tableitem.Y = halfWidth - (halfWidth + labelOffset) * Mathf.Sin(Mathf.Deg2Rad * (90f - angle)) - tableitem.Height * 0.5f;
 	}
 
 	private void SetupPlanCircle(AgeTransform tableitem, float radius, int index)
@@ -631,10 +631,10 @@ public class PlanAreaPanel : GuiPanel
 		float halfWidth = 0.5f * this.PlanEffectBreakdownContainer.Width;
 		// The vertical offset grows with the cosine term, so breakdowns near the left and right
 		// sides are pushed further out than those at the top and bottom.
-		float horizontalOffset = tableitem.Height * 0.8f + Mathf.Abs(tableitem.Height * 0.8f * Mathf.Cos(0.0174532924f * (90f - angle)));
-		float verticalOffset = tableitem.Height * 0.65f + Mathf.Abs(tableitem.Height * 0.6f * Mathf.Cos(0.0174532924f * (90f - angle)));
-		tableitem.X = halfWidth + (halfWidth + horizontalOffset) * Mathf.Cos(0.0174532924f * (90f - angle)) - tableitem.Width * 0.5f;
-		tableitem.Y = halfWidth - (halfWidth + verticalOffset) * Mathf.Sin(0.0174532924f * (90f - angle)) - tableitem.Height * 0.5f;
+		float horizontalOffset = tableitem.Height * 0.8f + Mathf.Abs(tableitem.Height * 0.8f * Mathf.Cos(Mathf.Deg2Rad * (90f - angle)));
+		float verticalOffset = tableitem.Height * 0.65f + Mathf.Abs(tableitem.Height * 0.6f * Mathf.Cos(Mathf.Deg2Rad * (90f - angle)));
+		tableitem.X = halfWidth + (halfWidth + horizontalOffset) * Mathf.Cos(Mathf.Deg2Rad * (90f - angle)) - tableitem.Width * 0.5f;
+		tableitem.Y = halfWidth - (halfWidth + verticalOffset) * Mathf.Sin(Mathf.Deg2Rad * (90f - angle)) - tableitem.Height * 0.5f;
 		PlanEffectBreakdownMapper component = tableitem.GetComponent<PlanEffectBreakdownMapper>();
 		// Mappers are added in child order, so planEffectMappers[i] belongs to class i, the same
 		// index that OnDragSliderCB uses.
