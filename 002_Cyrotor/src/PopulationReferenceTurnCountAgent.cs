@@ -124,7 +124,7 @@ public class PopulationReferenceTurnCountAgent : SimulationAgent
 		float foodWorkerDelta = unnormalizedValue - this.currentFoodpopulation;
 		// Each extra food worker adds its base food, e.g. growth 5 plus 2 workers at 3 gives 11.
 		float projectedGrowth = this.netCityGrowth + foodWorkerDelta * this.baseFoodPerPop;
-		float turnsToReachNextPopulation = (projectedGrowth <= 0f) ? 3.40282347E+38f : (this.growthAmountToReachNextPopulation / projectedGrowth);
+		float turnsToReachNextPopulation = (projectedGrowth <= 0f) ? float.MaxValue : (this.growthAmountToReachNextPopulation / projectedGrowth);
 		float valueRange = this.rangeRatio * this.idealNumberOfTurnToReachNextPopulation;
 		float normalizedValue = (turnsToReachNextPopulation - this.idealNumberOfTurnToReachNextPopulation) / valueRange;
 		base.Value = Mathf.Clamp(normalizedValue, base.ValueMin, base.ValueMax);
