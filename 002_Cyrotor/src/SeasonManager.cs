@@ -2044,7 +2044,7 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
         this.pickedSeasonEffect = null;
         ISeasonService seasonService = this;
         int winningWeigth = -1;
-        int score = -2147483648;
+        int score = int.MinValue;
         for (int i = 0; i < candidates.Count; i++)
         {
             int newScore = seasonService.GetSeasonEffectScore(candidates[i]);
