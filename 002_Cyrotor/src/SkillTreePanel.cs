@@ -212,7 +212,7 @@ public class SkillTreePanel : GuiPlayerControllerPanel
     private void InitializePolarConstants()
     {
         // Degrees to radians (π/180).
-        this.hemicycleAngle = (this.RightMostLine.Angle - this.LeftMostLine.Angle) * 0.0174532924f;
+        this.hemicycleAngle = (this.RightMostLine.Angle - this.LeftMostLine.Angle) * Mathf.Deg2Rad;
         this.unitRadius = this.SkillsContainer.Height / 2f;
         this.polarOrigins = new Dictionary<float, float[]>();
         float centerX = this.SkillsContainer.Width * 0.5f;
