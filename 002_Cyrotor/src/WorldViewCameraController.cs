@@ -177,7 +177,7 @@ public class WorldViewCameraController : Cyrotor.Unity.Framework.Behaviour, ICam
             ComputeCameraZoom();
         }
 
-        float angleWithVertical = 0.0174532924f * (90 - cameraEulerAngles.x);
+        float angleWithVertical = Mathf.Deg2Rad * (90 - cameraEulerAngles.x);
 
         // The camera sits behind the target along z so that its tilted view lands on it. With a
         // pitch of 60° (30° from vertical) and y = 100, deltaZ = tan(30°) * 100 ≈ 57.7.
@@ -551,7 +551,7 @@ public class WorldViewCameraController : Cyrotor.Unity.Framework.Behaviour, ICam
         float trapezeHeightBottom = worldController.WorldPatchSize.x; //The camera frustum reach the world border at the middle of the bottom trapeze
         float trapezeHeightHalfBottom = trapezeHeightBottom * 0.5f;
         float trapezeHeightTopHalf = worldController.WorldPatchSize.y * 0.5f;                   //The gap top of the world we can't see (related to 90 deg angle of the camera)
-        float fovAngle = 0.0174532924f * worldCamera.fieldOfView;
+        float fovAngle = Mathf.Deg2Rad * worldCamera.fieldOfView;
         float fovSinusHalf = Mathf.Tan(fovAngle * 0.5f);
         // This is tan(vertical fov / 2) * aspect, the horizontal half-extent per unit of distance,
         // not a sine.
@@ -585,10 +585,10 @@ public class WorldViewCameraController : Cyrotor.Unity.Framework.Behaviour, ICam
             wantedPosition += worldPositionOnZoom - movement;
         }
 
-        float fovVerticalInRadian = 0.0174532924f * this.worldCamera.fieldOfView;
+        float fovVerticalInRadian = Mathf.Deg2Rad * this.worldCamera.fieldOfView;
         float fovVerticalSinusHalf = Mathf.Tan(fovVerticalInRadian * 0.5f);
         float fovHorizontalSinusHalf = fovVerticalSinusHalf * this.worldCamera.aspect;
-        float currentRotationX = 0.0174532924f * (90 - cameraEulerAngles.x);
+        float currentRotationX = Mathf.Deg2Rad * (90 - cameraEulerAngles.x);
         float nearPlaneHeight = 2.0f; // Near clip plane gap to the terrain to test for max elevation
 
         float clipPlaneHeight = 10;
