@@ -423,7 +423,7 @@ public class ArmyActionTerraformWorldPlacementCursor : ArmyActionWorldCursor, IW
 		this.WorldPath = this.Army.WorldPath;
 		// The army's own path is rebuilt from its current position with no turn limit before being
 		// drawn, replacing the previous rendering.
-		this.WorldPath.Rebuild(this.Army.WorldPosition, this.Army, this.Army.GetPropertyValue(SimulationProperties.MovementRatio), int.MaxValue, (PathfindingFlags)0, false);
+		this.WorldPath.Rebuild(this.Army.WorldPosition, this.Army, this.Army.GetPropertyValue(SimulationProperties.MovementRatio), int.MaxValue, PathfindingFlags.None, false);
 		this.PathRendererService.RenderPath(this.WorldPath, this.Army.WorldPosition);
 	}
 
@@ -453,7 +453,7 @@ public class ArmyActionTerraformWorldPlacementCursor : ArmyActionWorldCursor, IW
 		}
 		Diagnostics.Assert(this.PathfindingService != null);
 		Diagnostics.Assert(this.Army != null);
-		PathfindingResult pathfindingResult = this.PathfindingService.FindPath(this.Army, this.Army.WorldPosition, this.LastHighlightedWorldPosition, PathfindingManager.RequestMode.Default, null, (PathfindingFlags)0, null);
+		PathfindingResult pathfindingResult = this.PathfindingService.FindPath(this.Army, this.Army.WorldPosition, this.LastHighlightedWorldPosition, PathfindingManager.RequestMode.Default, null, PathfindingFlags.None, null);
 		// With no path found, the stale preview is erased so the old route is not mistaken for a
 		// reachable one.
 		if (pathfindingResult == null)

@@ -313,7 +313,7 @@ public partial class DepartmentOfDefense
 		for (int index = 0; index < this.Armies.Count; index++)
 		{
 			Army army = this.Armies[index];
-			bool onWater = this.PathfindingService.GetTileMovementCapacity(army.WorldPosition, (PathfindingFlags)0) == PathfindingMovementCapacity.Water;
+			bool onWater = this.PathfindingService.GetTileMovementCapacity(army.WorldPosition, PathfindingFlags.None) == PathfindingMovementCapacity.Water;
 			foreach (Unit unit in army.Units)
 			{
 				if (!unit.SimulationObject.Tags.Contains(DownloadableContent16.SeafaringUnit))

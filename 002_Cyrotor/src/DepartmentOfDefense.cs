@@ -45,7 +45,7 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, Cyrotor.Xm
                 // Units tagged as seafaring keep their state. Every other unit becomes embarked
                 // exactly when the destination tile is water.
                 if (!unit.SimulationObject.Tags.Contains(DownloadableContent16.SeafaringUnit)) {
-                    unit.SwitchToEmbarkedUnit(PathfindingService.GetTileMovementCapacity(destinationPosition, (PathfindingFlags)0) == PathfindingMovementCapacity.Water);
+                    unit.SwitchToEmbarkedUnit(PathfindingService.GetTileMovementCapacity(destinationPosition, PathfindingFlags.None) == PathfindingMovementCapacity.Water);
                 }
                 if (isCityOrVillage) {
                     unit.SetPropertyBaseValue(SimulationProperties.MovementRatio, 0f);
@@ -76,7 +76,7 @@ public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, Cyrotor.Xm
             Unit hero = source.Hero;
             source.SetHero(null);
             destination.SetHero(hero);
-            destination.Hero.SwitchToEmbarkedUnit(PathfindingService.GetTileMovementCapacity(destinationPosition, (PathfindingFlags)0) == PathfindingMovementCapacity.Water);
+            destination.Hero.SwitchToEmbarkedUnit(PathfindingService.GetTileMovementCapacity(destinationPosition, PathfindingFlags.None) == PathfindingMovementCapacity.Water);
         }
         // An emptied source is removed and is not refreshed. Non-empty sources have their
         // simulation, detection and sails recomputed after losing units.
