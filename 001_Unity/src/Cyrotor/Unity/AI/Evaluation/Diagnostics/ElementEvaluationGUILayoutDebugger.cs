@@ -403,8 +403,8 @@ namespace Cyrotor.Unity.AI.Evaluation.Diagnostics
 			float tableHeight = ElementEvaluationGUILayoutDebugger<TElement, TContext>.RowHeight;
 			for (int i = 0; i < outputResults.Count; i++)
 			{
-				var evaluationData = outputResults[i];
-				if (!IsOutputDisplayable(evaluationData))
+				var outputResult = outputResults[i];
+				if (!IsOutputDisplayable(outputResult))
 				{
 					continue;
 				}
@@ -419,27 +419,27 @@ namespace Cyrotor.Unity.AI.Evaluation.Diagnostics
 				columnX += columnWidth;
 
 				columnWidth = ElementEvaluationGUILayoutDebugger<TElement, TContext>.ElementColumnWidth - columnWidth;
-				GUI.Label(new Rect(columnX, rowY, columnWidth, tableHeight), (string)evaluationData.Name, guiStyle);
+				GUI.Label(new Rect(columnX, rowY, columnWidth, tableHeight), (string)outputResult.Name, guiStyle);
 				TestSelection(new Rect(columnX, rowY, columnWidth, tableHeight), elementIndex, i, RowId.OutputRow, ColumnId.OutputName, selectionInProgress, relativeMousePosition);
 				columnX += columnWidth;
 
 				columnWidth = ElementEvaluationGUILayoutDebugger<TElement, TContext>.ScoreColumnWidth;
-				GUI.Label(new Rect(columnX, rowY, columnWidth, tableHeight), evaluationData.RawValue.ToString("0.00"), guiStyle);
+				GUI.Label(new Rect(columnX, rowY, columnWidth, tableHeight), outputResult.RawValue.ToString("0.00"), guiStyle);
 				TestSelection(new Rect(columnX, rowY, columnWidth, tableHeight), elementIndex, i, RowId.OutputRow, ColumnId.RawValue, selectionInProgress, relativeMousePosition);
 				columnX += columnWidth;
 
 				columnWidth = ElementEvaluationGUILayoutDebugger<TElement, TContext>.ScoreColumnWidth;
-				GUI.Label(new Rect(columnX, rowY, columnWidth, tableHeight), evaluationData.UtilityValue.ToString("0.00"), guiStyle);
+				GUI.Label(new Rect(columnX, rowY, columnWidth, tableHeight), outputResult.UtilityValue.ToString("0.00"), guiStyle);
 				TestSelection(new Rect(columnX, rowY, columnWidth, tableHeight), elementIndex, i, RowId.OutputRow, ColumnId.UtilityValue, selectionInProgress, relativeMousePosition);
 				columnX += columnWidth;
 
 				columnWidth = ElementEvaluationGUILayoutDebugger<TElement, TContext>.ScoreColumnWidth;
-				GUI.Label(new Rect(columnX, rowY, columnWidth, tableHeight), evaluationData.ContextWeight.ToString("0.00"), guiStyle);
+				GUI.Label(new Rect(columnX, rowY, columnWidth, tableHeight), outputResult.ContextWeight.ToString("0.00"), guiStyle);
 				TestSelection(new Rect(columnX, rowY, columnWidth, tableHeight), elementIndex, i, RowId.OutputRow, ColumnId.ContextValue, selectionInProgress, relativeMousePosition);
 				columnX += columnWidth;
 
 				columnWidth = ElementEvaluationGUILayoutDebugger<TElement, TContext>.ScoreColumnWidth;
-				GUI.Label(new Rect(columnX, rowY, columnWidth, tableHeight), evaluationData.InterestValue.ToString("0.00"), guiStyle);
+				GUI.Label(new Rect(columnX, rowY, columnWidth, tableHeight), outputResult.InterestValue.ToString("0.00"), guiStyle);
 				TestSelection(new Rect(columnX, rowY, columnWidth, tableHeight), elementIndex, i, RowId.OutputRow, ColumnId.InterestValue, selectionInProgress, relativeMousePosition);
 				columnX += columnWidth;
 
