@@ -113,8 +113,8 @@ public class RaidersTask_Interception : RaidersTask
             // 12 with maximum movement 4 gives 3.
             evaluation.Fitness.Add(1f, "Constant", new object[0]);
             WorldPosition position = this.GetTargetPosition();
-            float squareDistance = this.worldPositionService.GetDistance(navyGarrison.Garrison.WorldPosition, position);
-            float DistanceInTurn = squareDistance / navyGarrison.Garrison.GetPropertyValue(SimulationProperties.MaximumMovement); 
+            float distance = this.worldPositionService.GetDistance(navyGarrison.Garrison.WorldPosition, position);
+            float DistanceInTurn = distance / navyGarrison.Garrison.GetPropertyValue(SimulationProperties.MaximumMovement); 
 
             evaluation.Fitness.Multiply(this.ComputeDistanceFitness(DistanceInTurn, navyGarrison.Role), "Distance", new object[0]);
         }
