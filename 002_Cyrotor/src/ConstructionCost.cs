@@ -71,12 +71,12 @@ public class ConstructionCost : IConstructionCost, IBinarySerializable
 	}
 
 	/// <summary>
-	/// Read order must match Serialize: Instant, resource name, then Value. InstantOnCompletion is
-	/// not part of this format.
+	/// Read order must match Serialize: Instant, InstantOnCompletion, resource name, then Value.
 	/// </summary>
 	public void Deserialize(BinaryReader reader)
 	{
 		this.Instant = reader.ReadBoolean();
+		this.InstantOnCompletion = reader.ReadBoolean();
 		this.XmlSerializableResourceName = reader.ReadString();
 		this.Value = reader.ReadSingle();
 	}
@@ -84,6 +84,7 @@ public class ConstructionCost : IConstructionCost, IBinarySerializable
 	public void Serialize(BinaryWriter writer)
 	{
 		writer.Write(this.Instant);
+		writer.Write(this.InstantOnCompletion);
 		writer.Write(this.XmlSerializableResourceName);
 		writer.Write(this.Value);
 	}

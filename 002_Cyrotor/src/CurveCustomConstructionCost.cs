@@ -191,8 +191,7 @@ public class CurveCustomConstructionCost : IConstructionCost, IBinarySerializabl
 	}
 
 	/// <summary>
-	/// Read order must match Serialize. Ceil is not in this format, so it keeps its constructor
-	/// value.
+	/// Read order must match Serialize.
 	/// </summary>
 	public void Deserialize(BinaryReader reader)
 	{
@@ -201,6 +200,7 @@ public class CurveCustomConstructionCost : IConstructionCost, IBinarySerializabl
 		this.CurveReference = reader.ReadString();
 		this.ScaleX = reader.ReadSingle();
 		this.ScaleY = reader.ReadSingle();
+		this.Ceil = reader.ReadBoolean();
 		this.Instant = reader.ReadBoolean();
 		this.InstantOnCompletion = reader.ReadBoolean();
 	}
@@ -212,6 +212,7 @@ public class CurveCustomConstructionCost : IConstructionCost, IBinarySerializabl
 		writer.Write(this.CurveReference);
 		writer.Write(this.ScaleX);
 		writer.Write(this.ScaleY);
+		writer.Write(this.Ceil);
 		writer.Write(this.Instant);
 		writer.Write(this.InstantOnCompletion);
 	}

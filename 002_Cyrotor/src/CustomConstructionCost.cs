@@ -153,12 +153,13 @@ public class CustomConstructionCost : IConstructionCost, IBinarySerializable
 	}
 
 	/// <summary>
-	/// Read order must match Serialize: Instant, resource name, then formula. The formula setter
-	/// rebuilds the tokens.
+	/// Read order must match Serialize: Instant, InstantOnCompletion, resource name, then formula.
+	/// The formula setter rebuilds the tokens.
 	/// </summary>
 	public void Deserialize(BinaryReader reader)
 	{
 		this.Instant = reader.ReadBoolean();
+		this.InstantOnCompletion = reader.ReadBoolean();
 		this.XmlSerializableResourceName = reader.ReadString();
 		this.XmlSerializableInterperterValue = reader.ReadString();
 	}
@@ -166,6 +167,7 @@ public class CustomConstructionCost : IConstructionCost, IBinarySerializable
 	public void Serialize(BinaryWriter writer)
 	{
 		writer.Write(this.Instant);
+		writer.Write(this.InstantOnCompletion);
 		writer.Write(this.XmlSerializableResourceName);
 		writer.Write(this.XmlSerializableInterperterValue);
 	}

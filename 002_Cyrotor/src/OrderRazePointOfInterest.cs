@@ -39,6 +39,7 @@ public class OrderRazePointOfInterest : Cyrotor.Unity.Game.Orders.Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write((ulong)this.InstigatorGUID);
 		writer.Write((ulong)this.PointOfInterestGUID);
 	}
@@ -46,6 +47,7 @@ public class OrderRazePointOfInterest : Cyrotor.Unity.Game.Orders.Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		this.InstigatorGUID = (GameEntityGUID)reader.ReadUInt64();
 		this.PointOfInterestGUID = (GameEntityGUID)reader.ReadUInt64();
 	}

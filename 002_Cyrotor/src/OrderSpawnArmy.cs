@@ -125,10 +125,6 @@ public class OrderSpawnArmy : Order
     public bool OnlyDefaultUnitDesign { get; set; }
     [Order.Flow(Order.Control.Mandatory)]
     public bool CanMoveOnSpawn { get; set; }
-    /// <summary>
-    /// HaveActionPointOnSpawn is not packed, so it does not survive a Pack and Unpack round trip
-    /// and reads back as false.
-    /// </summary>
     [Order.Flow(Order.Control.Mandatory)]
     public bool HaveActionPointOnSpawn { get; set; }
     [Order.Flow(Order.Control.Mandatory)]
@@ -161,7 +157,7 @@ public class OrderSpawnArmy : Order
     private StaticString[] unitTags;
 
     /// <summary>
-    /// Wire order: id, wanted positions, descriptors, level, xp, three flags, army tags, unit tags,
+    /// Wire order: id, wanted positions, descriptors, level, xp, four flags, army tags, unit tags,
     /// then validated position last. Unpack has to read in exactly this order.
     /// </summary>
     public override void Pack(BinaryWriter writer)
@@ -187,6 +183,7 @@ public class OrderSpawnArmy : Order
         writer.Write(this.XP);
         writer.Write(this.OnlyDefaultUnitDesign);
         writer.Write(this.CanMoveOnSpawn);
+        writer.Write(this.HaveActionPointOnSpawn);
         writer.Write(this.IsFromGlobalQuest);
 
         writer.Write((Int16)this.ArmyTags.Length);
@@ -235,6 +232,7 @@ public class OrderSpawnArmy : Order
         this.XP = reader.ReadInt32();
         this.OnlyDefaultUnitDesign = reader.ReadBoolean();
         this.CanMoveOnSpawn = reader.ReadBoolean();
+        this.HaveActionPointOnSpawn = reader.ReadBoolean();
         this.IsFromGlobalQuest = reader.ReadBoolean();
 
         length = reader.ReadInt16();

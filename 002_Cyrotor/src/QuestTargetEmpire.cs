@@ -31,6 +31,8 @@ public class QuestTargetEmpire : QuestTarget
     public override void ReadXml(XmlReader reader)
     {
         base.ReadXml(reader);
+        // The index is on the child "Empire" element, which this call moves the reader to.
+        reader.ReadStartElement();
         this.EmpireIndex = reader.GetAttribute<int>("EmpireIndex");
     }
 

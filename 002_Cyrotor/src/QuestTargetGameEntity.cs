@@ -37,9 +37,10 @@ public class QuestTargetGameEntity : QuestTarget
     public override void ReadXml(XmlReader reader)
     {
         base.ReadXml(reader);
-        this.GUID = reader.GetAttribute<ulong>("GUID");
-        // The GUID attribute must be read before this call moves the reader past the start tag.
+        // The GUID attribute is on the child "GameEntity" element, which this call moves the
+        // reader to.
         reader.ReadStartElement();
+        this.GUID = reader.GetAttribute<ulong>("GUID");
     }
 
     public override void WriteXml(XmlWriter writer)

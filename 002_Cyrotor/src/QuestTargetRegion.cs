@@ -31,9 +31,9 @@ public class QuestTargetRegion : QuestTarget
     public override void ReadXml(XmlReader reader)
     {
         base.ReadXml(reader);
-        this.RegionIndex = reader.GetAttribute<int>("RegionIndex");
-        // The attribute is read first, because this call moves the reader past the start tag.
+        // The attribute is on the child "Region" element, which this call moves the reader to.
         reader.ReadStartElement();
+        this.RegionIndex = reader.GetAttribute<int>("RegionIndex");
     }
 
     public override void WriteXml(XmlWriter writer)

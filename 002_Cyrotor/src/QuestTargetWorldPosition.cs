@@ -35,10 +35,11 @@ public class QuestTargetWorldPosition : QuestTarget
     public override void ReadXml(XmlReader reader)
     {
         base.ReadXml(reader);
+        // Row and Column are on the child "WorldPosition" element, which this call moves the
+        // reader to.
+        reader.ReadStartElement();
         this.Row = reader.GetAttribute<short>("Row");
         this.Column = reader.GetAttribute<short>("Column");
-        // Row and Column are read before this call moves the reader past the start tag.
-        reader.ReadStartElement();
     }
 
     public override void WriteXml(XmlWriter writer)

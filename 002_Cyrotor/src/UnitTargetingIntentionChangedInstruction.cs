@@ -2,8 +2,8 @@ using System;
 using System.IO;
 
 /// <summary>
-/// Records a unit's targeting intention; a leading flag says whether an intention follows, so null
-/// round-trips.
+/// Records a unit's targeting intention: the unit GUID, then a flag that says whether an intention
+/// follows, so null round-trips.
 /// </summary>
 public class UnitTargetingIntentionChangedInstruction : IReportInstruction, IUnitReportInstruction
 {
@@ -26,7 +26,7 @@ public class UnitTargetingIntentionChangedInstruction : IReportInstruction, IUni
 		{
 			throw new ArgumentNullException("writer");
 		}
-		// The unit GUID is not packed, so it cannot be recovered from these bytes.
+		writer.Write(this.UnitGUID);
 		writer.Write(this.targetingIntentionEnabled);
 		if (this.targetingIntentionEnabled)
 		{
@@ -50,6 +50,7 @@ public class UnitTargetingIntentionChangedInstruction : IReportInstruction, IUni
 		{
 			throw new ArgumentNullException("reader");
 		}
+		this.UnitGUID = reader.ReadUInt64();
 		this.targetingIntentionEnabled = reader.ReadBoolean();
 		if (this.targetingIntentionEnabled)
 		{

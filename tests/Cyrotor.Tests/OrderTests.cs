@@ -41,5 +41,32 @@ namespace Cyrotor.Tests
 			Assert.Equal("BoosterFood", received.BoosterDeclarations[1].BoosterDefinitionName.ToString());
 			Assert.Equal(4, received.BoosterDeclarations[1].Duration);
 		}
+
+		[Fact]
+		public void CostsAndFlagsOfOrdersComeBackThroughPackAndUnpack()
+		{
+			CustomConstructionCost custom = new CustomConstructionCost { XmlSerializableResourceName = "EmpireMoney", XmlSerializableInterperterValue = "2", InstantOnCompletion = true };
+			CurveCustomConstructionCost curve = new CurveCustomConstructionCost { XmlSerializableResourceName = "EmpireMoney", XmlSerializableInterperterValue = "2", CurveReference = "Curve", Ceil = false };
+			OrderConvertVillage convert = new OrderConvertVillage(1, (GameEntityGUID)5UL, WorldPosition.Invalid);
+			convert.ConvertionCost = new IConstructionCost[] { custom, curve, new ConstructionCost("EmpireMoney", 3f, false, true) };
+			OrderConvertVillage convertReceived = OrderTests.PackAndUnpack(convert);
+			Assert.True(convertReceived.ConvertionCost[0].InstantOnCompletion);
+			Assert.False(((CurveCustomConstructionCost)convertReceived.ConvertionCost[1]).Ceil);
+			Assert.True(convertReceived.ConvertionCost[2].InstantOnCompletion);
+
+			Assert.True(OrderTests.PackAndUnpack(new OrderSpawnArmy(1, new WorldPosition(2, 3), 0, false, true, true, false, "UnitDesign")).HaveActionPointOnSpawn);
+			Assert.Equal(2, OrderTests.PackAndUnpack(new OrderRazePointOfInterest(2, (GameEntityGUID)5UL, (GameEntityGUID)6UL)).EmpireIndex);
+		}
+
+		private static T PackAndUnpack<T>(T sent) where T : Cyrotor.Unity.Game.Orders.Order
+		{
+			MemoryStream stream = new MemoryStream();
+			sent.Pack(new BinaryWriter(stream));
+			stream.Position = 0;
+			T received = (T)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(T));
+			received.Unpack(new BinaryReader(stream));
+			Assert.Equal(stream.Length, stream.Position);
+			return received;
+		}
 	}
 }

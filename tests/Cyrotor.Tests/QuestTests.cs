@@ -139,6 +139,30 @@ namespace Cyrotor.Tests
 		}
 
 		[Fact]
+		public void QuestTargetsReadBackWhatTheyWrite()
+		{
+			foreach (QuestTarget target in new QuestTarget[] { new QuestTargetEmpire { EmpireIndex = 2 }, new QuestTargetRegion { RegionIndex = 3 }, new QuestTargetGameEntity((GameEntityGUID)4UL), new QuestTargetWorldPosition(new WorldPosition(5, 6)) })
+			{
+				System.IO.StringWriter text = new System.IO.StringWriter();
+				using (Cyrotor.Xml.XmlWriter writer = Cyrotor.Xml.XmlWriter.Create(text))
+				{
+					writer.WriteStartElement("QuestTarget");
+					target.WriteXml(writer);
+					writer.WriteEndElement();
+				}
+
+				using (Cyrotor.Xml.XmlReader reader = Cyrotor.Xml.XmlReader.Create(new System.IO.StringReader(text.ToString())))
+				{
+					QuestTarget read = (QuestTarget)Activator.CreateInstance(Type.GetType(reader.GetAttribute("AssemblyQualifiedName")));
+					read.ReadXml(reader);
+					reader.ReadEndElement("QuestTarget");
+					Assert.True(target.Equals(read));
+					Assert.True(reader.EOF);
+				}
+			}
+		}
+
+		[Fact]
 		public void BehaviourGivesEachStepAProgressionVariableAndFailsWhenTheStepCheckFails()
 		{
 			QuestManager questManager;
