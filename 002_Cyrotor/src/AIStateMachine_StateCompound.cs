@@ -32,9 +32,8 @@ public abstract class AIStateMachine_StateCompound<TStateDefinition> : AIStateMa
     {
         if (this.CurrentState != null)
         {
-            this.CurrentState.End();
-            // Clearing the inner state means the next Update restarts from the first registered
-            // inner state.
+            // The setter ends the inner state and clears it, so the next Update restarts from the
+            // first registered inner state.
             this.CurrentState = null;
         }
     }

@@ -121,12 +121,13 @@ public class BattleSimulationTarget : IEquatable<BattleSimulationTarget>
     {
         int result = 0;
 
-        // Only counts this target's own list. Targeters forwarded to a unit are not counted here.
-        if (this.Targeters != null)
+        // A target bound to a unit counts the targeters AddTargeter forwarded to that unit.
+        List<BattleSimulationUnit> targeters = (this.Unit != null) ? this.Unit.Targeters : this.Targeters;
+        if (targeters != null)
         {
-            for (int i = 0; i < this.Targeters.Count; i++)
+            for (int i = 0; i < targeters.Count; i++)
             {
-                if (this.Targeters[i].Contender.Group == group)
+                if (targeters[i].Contender.Group == group)
                 {
                     ++result;
                 }
@@ -138,7 +139,12 @@ public class BattleSimulationTarget : IEquatable<BattleSimulationTarget>
 
     public void RemoveTargeter(BattleSimulationUnit targeter)
     {
-        if (this.Targeters != null)
+        // A target bound to a unit takes the targeter back from the unit AddTargeter gave it to.
+        if (this.Unit != null)
+        {
+            this.Unit.Targeters.Remove(targeter);
+        }
+        else if (this.Targeters != null)
         {
             this.Targeters.Remove(targeter);
         }

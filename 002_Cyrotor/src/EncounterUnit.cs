@@ -358,7 +358,7 @@ public class EncounterUnit : IDisposable, ILineOfSightEntity, IWorldPositionable
 		unitSnapShot.ContenderSnapShot = contenderSnapShot;
 		SimulationObject simulationObject = UnitDuplicatedSimulationObject ?? Unit.SimulationObject;
 		unitSnapShot.UnitGUID = Unit.GUID;
-		unitSnapShot.GarrisonGUID = Unit.Garrison.GUID;
+		unitSnapShot.GarrisonGUID = (Unit.Garrison != null) ? Unit.Garrison.GUID : GameEntityGUID.Zero;
 		unitSnapShot.UnitDesignDefinitionName = Unit.UnitDesign.Name;
 		unitSnapShot.UnitDesignModel = Unit.UnitDesign.Model;
 		unitSnapShot.UnitDesignModelRevision = Unit.UnitDesign.ModelRevision;

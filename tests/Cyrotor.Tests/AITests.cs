@@ -236,6 +236,52 @@ namespace Cyrotor.Tests
 			Assert.Same(other, blackboard.FindFirst<TestMessage>(2, message => true));
 		}
 
+		// ---- State machines ----
+
+		private class EndCountingState : Cyrotor.Unity.AI.SimpleStateMachine.State
+		{
+			public int Ends;
+			public override StaticString Name { get { return (StaticString)"Inner"; } }
+			public override void End() { this.Ends++; }
+		}
+
+		private class CompoundState : Cyrotor.Unity.AI.SimpleStateMachine.StateCompound
+		{
+			public readonly EndCountingState Inner = new EndCountingState();
+			public override StaticString Name { get { return (StaticString)"Compound"; } }
+			protected override void FillStateList() { this.RegisterState(this.Inner); }
+		}
+
+		private class EndCountingPlan : AIStateMachine_State<AIStrategicPlanDefinition>
+		{
+			public int Ends;
+			public override StaticString Name { get { return (StaticString)"Inner"; } }
+			public override void End() { this.Ends++; }
+		}
+
+		private class CompoundPlan : AIStateMachine_StateCompound<AIStrategicPlanDefinition>
+		{
+			public readonly EndCountingPlan Inner = new EndCountingPlan();
+			public override StaticString Name { get { return (StaticString)"Compound"; } }
+			protected override void FillStateList() { this.RegisterState(this.Inner); }
+		}
+
+		[Fact]
+		public void LeavingACompoundStateEndsItsInnerStateOnce()
+		{
+			CompoundState compound = new CompoundState();
+			compound.Initialize();
+			compound.Update();
+			compound.End();
+			Assert.Equal(1, compound.Inner.Ends);
+
+			CompoundPlan plan = new CompoundPlan();
+			plan.Initialize(null);
+			plan.Update();
+			plan.End();
+			Assert.Equal(1, plan.Inner.Ends);
+		}
+
 		[Fact]
 		public void AIDataAveragesItsLastValues()
 		{

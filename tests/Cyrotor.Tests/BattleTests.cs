@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
@@ -35,6 +37,23 @@ namespace Cyrotor.Tests
 			Assert.NotSame(normal, offense);
 			Assert.Equal(3, normal.WorldFormationPositions.Count((WorldFormationPosition slot) => slot.IsFront));
 			Assert.Equal(4, offense.WorldFormationPositions.Count((WorldFormationPosition slot) => slot.IsFront));
+		}
+
+		[Fact]
+		public void ATargetBoundToAUnitCountsAndTakesBackTheTargetersItGaveTheUnit()
+		{
+			BattleSimulationUnit unit = (BattleSimulationUnit)RuntimeHelpers.GetUninitializedObject(typeof(BattleSimulationUnit));
+			unit.Targeters = new List<BattleSimulationUnit>();
+			BattleSimulationUnit targeter = (BattleSimulationUnit)RuntimeHelpers.GetUninitializedObject(typeof(BattleSimulationUnit));
+			BattleContender contender = (BattleContender)RuntimeHelpers.GetUninitializedObject(typeof(BattleContender));
+			typeof(BattleContender).GetProperty("Group").SetValue(contender, (byte)1);
+			typeof(BattleSimulationUnit).GetProperty("Contender").SetValue(targeter, contender);
+			BattleSimulationTarget target = new BattleSimulationTarget(WorldPosition.Invalid, unit);
+
+			target.AddTargeter(targeter);
+			Assert.Equal(1, target.GetTargetersCountByGroup(1));
+			target.RemoveTargeter(targeter);
+			Assert.Empty(unit.Targeters);
 		}
 	}
 }

@@ -293,6 +293,46 @@ namespace Cyrotor.Tests
 			}
 		}
 
+		/// <summary>
+		/// A snapshot of a unit its garrison has let go (as Garrison.RemoveUnit leaves it) names no
+		/// garrison and no empire.
+		/// </summary>
+		[Fact]
+		public void ASnapshotOfAUnitWithoutAGarrisonNamesNoEmpire()
+		{
+			global::Game game = EncounterTests.LaunchGame();
+			Army attacker = EncounterTests.Army(game, 0);
+			Army defender = EncounterTests.Army(game, 1);
+			EncounterTests.MoveNextTo(game, attacker, defender);
+			using (Players players = new Players(game))
+			{
+				Ticket ticket;
+				new ArmyAction_Attack().Execute(attacker, game.Empires[0].PlayerControllers.Client, out ticket, null, defender);
+				EncounterTests.RunFramesUntil(() => players.Encounter != null && players.Encounter.Contenders.Count == 2, 10.0);
+				EncounterUnit encounterUnit = players.Encounter.Contenders[0].EncounterUnits[0];
+				Garrison garrison = encounterUnit.Unit.Garrison;
+				encounterUnit.Unit.Garrison = null;
+				UnitSnapShot snapShot = encounterUnit.CreateUnitSnapShot(null);
+				encounterUnit.Unit.Garrison = garrison;
+
+				Assert.Equal(-1, snapShot.EmpireIndex);
+				Assert.Equal(GameEntityGUID.Zero, snapShot.GarrisonGUID);
+			}
+		}
+
+		[Fact]
+		public void ATargetingIntentionInAUnitReportComesBackForItsUnitThroughPackAndUnpack()
+		{
+			RoundUnitReport sent = new RoundUnitReport((GameEntityGUID)5UL, 0);
+			sent.ReportInstruction(new UnitTargetingIntentionChangedInstruction((GameEntityGUID)5UL, null));
+			System.IO.MemoryStream stream = new System.IO.MemoryStream();
+			sent.Pack(new System.IO.BinaryWriter(stream));
+			stream.Position = 0;
+			RoundUnitReport received = new RoundUnitReport(GameEntityGUID.Zero, 0);
+			received.Unpack(new System.IO.BinaryReader(stream));
+			Assert.Equal((GameEntityGUID)5UL, Assert.IsType<UnitTargetingIntentionChangedInstruction>(Assert.Single(received.Instructions)).UnitGUID);
+		}
+
 		private static bool Spawns(RoundReport report, GameEntityGUID unit)
 		{
 			return report.RoundContenderReports.SelectMany((RoundContenderReport roundContenderReport) => roundContenderReport.RoundUnitReports).Any((RoundUnitReport roundUnitReport) => roundUnitReport.UnitGUID == unit && roundUnitReport.Instructions.OfType<UnitSpawnInstruction>().Any());

@@ -152,6 +152,28 @@ namespace Cyrotor.Tests
 			Assert.Equal(10f, empire.GetPropertyValue("Gold"));
 		}
 
+		[Fact]
+		public void DisposingAnUnlinkedProxyLeavesTheParentsDescriptorToIt()
+		{
+			SimulationDescriptor bonus = Read("<SimulationDescriptor Name='CityDistrictFood' Type='Bonus'><SimulationModifierDescriptors><SimulationModifierDescriptor TargetProperty='Food' Operation='Addition' Value='2' Path='ClassCity/ClassDistrict'/></SimulationModifierDescriptors></SimulationDescriptor>");
+			SimulationObject city = new SimulationObject("City");
+			city.AddDescriptor(Read("<SimulationDescriptor Name='ClassCity' Type='Class'/>"));
+			city.AddDescriptor(bonus);
+			SimulationObject district = new SimulationObject("DistrictProxy") { ModifierForward = Cyrotor.Path.ModifierForwardType.ChildrenOnly };
+			district.AddDescriptor(Read("<SimulationDescriptor Name='DistrictFood' Type='Bonus'><SimulationPropertyDescriptors><SimulationPropertyDescriptor Name='Food' BaseValue='1'/></SimulationPropertyDescriptors></SimulationDescriptor>"));
+			city.AddChild_ModifierForwardType_ChildrenOnly(district);
+
+			// The proxy is used as the world position evaluator uses it: its descriptors replaced (its Food kept),
+			// then unlinked and disposed. The city's bonus stays the city's.
+			district.RemoveAllDescriptors_ModifierForwardType_ChildrenOnly();
+			district.AddDescriptor(Read("<SimulationDescriptor Name='ClassDistrict' Type='Class'/>"));
+			district.Refresh();
+			Assert.Equal(2f, district.GetPropertyValue("Food"));
+			city.RemoveChild_ModifierForwardType_ChildrenOnly(district);
+			district.Dispose();
+			Assert.True(city.RemoveDescriptor(bonus));
+		}
+
 		/// <summary>
 		/// Reads a descriptor as the databases read their files.
 		/// </summary>

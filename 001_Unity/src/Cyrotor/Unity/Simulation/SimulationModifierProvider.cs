@@ -28,16 +28,11 @@ namespace Cyrotor.Unity.Simulation
         }
 
         /// <summary>
-        /// Disposing the provider also disposes the holder, so a holder shared between providers is
-        /// disposed by the first of them.
+        /// The holder is shared by every provider built from it and stays with the object that
+        /// holds the descriptor, so disposing a provider only drops its references.
         /// </summary>
         public void Dispose()
         {
-            if (this.InternalDescriptorHolder != null)
-            {
-                this.InternalDescriptorHolder.Dispose();
-            }
-
             // Both references are cleared so that a second Dispose call does nothing and the
             // getters return null afterwards.
             this.InternalDescriptorHolder = null;

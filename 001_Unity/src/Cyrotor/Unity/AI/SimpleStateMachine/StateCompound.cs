@@ -42,8 +42,8 @@ namespace Cyrotor.Unity.AI.SimpleStateMachine
         {
             if (this.CurrentState != null)
             {
-                this.CurrentState.End();
-                // Cleared after End so a later Begin does nothing until a new inner state is set.
+                // The setter ends the inner state and clears it, so a later Begin does nothing
+                // until a new inner state is set.
                 this.CurrentState = null;
             }
         }
