@@ -311,8 +311,7 @@ public class AIData_Camp : AIData_GameEntity, ICommanderMissionProvider
             }
         }
         this.MaturityDebugger.Add(string.Format("Pacification: {0}, All village has been pacified({1})\n", res, res));
-        // Dust compares the same NetCityMoney property at empire and city level.
-        res = this.IsMatureForResource(departmentOfTheInterior.Cities.Count, this.numberOfCitiesForDustMaturity, SimulationProperties.NetCityMoney, SimulationProperties.NetCityMoney);
+        res = this.IsMatureForResource(departmentOfTheInterior.Cities.Count, this.numberOfCitiesForDustMaturity, SimulationProperties.NetEmpireMoney, SimulationProperties.NetCityMoney);
         if (res)
         {
             maturityCount++;

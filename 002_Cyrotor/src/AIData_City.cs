@@ -324,7 +324,7 @@ public class AIData_City : AIData_GameEntity, ICommanderMissionProvider
             }
         }
         this.MaturityDebugger.Add(string.Format("Pacification: {0}, All village has been pacified({1})\n", res, res));
-        res = this.IsMatureForResource(departmentOfTheInterior.Cities.Count, this.numberOfCitiesForDustMaturity, SimulationProperties.NetCityMoney, SimulationProperties.NetCityMoney);
+        res = this.IsMatureForResource(departmentOfTheInterior.Cities.Count, this.numberOfCitiesForDustMaturity, SimulationProperties.NetEmpireMoney, SimulationProperties.NetCityMoney);
         if (res)
         {
             maturityCount++;

@@ -166,7 +166,7 @@ public partial class DepartmentOfDefense : Agency, IXmlSerializable, IUnitDesign
 	}
 
 	/// <summary>
-	/// Lazy: nothing runs, and no cooldown is set, until the result is enumerated. The order is
+	/// Lazy: nothing runs until the result is enumerated. The order is
 	/// armies, then cities, then spied garrisons for a major empire, or villages for a minor one.
 	/// </summary>
 	public IEnumerable<IGarrison> GetGarrisons()
@@ -174,12 +174,6 @@ public partial class DepartmentOfDefense : Agency, IXmlSerializable, IUnitDesign
 		int index;
 		for (index = 0; index < this.Armies.Count; index++)
 		{
-			if (this.Armies[index].Hero != null)
-			{
-				// Every hero met while enumerating gets its infiltration cooldown set to
-				// float.MaxValue as a side effect.
-				this.Armies[index].Hero.SetPropertyBaseValue(SimulationProperties.InfiltrationCooldown, float.MaxValue);
-			}
 			yield return this.Armies[index];
 		}
 		Empire v = base.Empire as Empire;
@@ -190,10 +184,6 @@ public partial class DepartmentOfDefense : Agency, IXmlSerializable, IUnitDesign
 			{
 				for (index = 0; index < interior.Cities.Count; index++)
 				{
-					if (interior.Cities[index].Hero != null)
-					{
-						interior.Cities[index].Hero.SetPropertyBaseValue(SimulationProperties.InfiltrationCooldown, float.MaxValue);
-					}
 					yield return interior.Cities[index];
 				}
 			}
@@ -225,8 +215,7 @@ public partial class DepartmentOfDefense : Agency, IXmlSerializable, IUnitDesign
 	/// </summary>
 	public Unit GetUnitByGUID(GameEntityGUID guid)
 	{
-		// Materialising the list runs the full enumeration, including the hero cooldown side
-		// effect, even when a match comes early.
+		// Materialising the list runs the full enumeration, even when a match comes early.
 		IGarrison[] garrisons = this.GetGarrisons().ToArray<IGarrison>();
 		for (int index = 0; index < garrisons.Length; index++)
 		{

@@ -84,24 +84,10 @@ public class DiplomaticAbilityDefinition : DatatableElement
 					Cyrotor.Diagnostics.LogWarning("DiplomaticAbility excluding it's ownself should not exist");
 					continue;
 				}
-				Empire provider, other;
-				// ProviderToReceiver keeps the relation's direction; every other value swaps owner
-				// and other, so the check runs on the reverse relation.
-				if (prerequisite.TargetRelation == DiplomaticAbilityPrerequisite.PrerequisiteTargetRelation.ProviderToReceiver)
-				{
-					//外交リレーション上でそのまま
-					provider = relationOwnerEmpire;
-					other = relationOtherEmpire;
-				}
-				else
-				{
-					//外交リレーション上で入れ替え
-					provider = relationOtherEmpire;
-					other = relationOwnerEmpire;
-				}
-
+				// The owner provides and the other receives; the prerequisite's TargetRelation picks
+				// which of their relations it reads.
 				// All prerequisites must pass; the first failure ends the check.
-				if (!prerequisite.Check(provider, other))
+				if (!prerequisite.Check(relationOwnerEmpire, relationOtherEmpire))
 				{
 					return false;
 				}

@@ -487,8 +487,6 @@ public class EntityInfoAIHelper : AIHelper, IEntityInfoAIHelper
         int[] numberOfBuild = new int[1];
         float economicCostBuildingPerTurn = 0f;
         float[] economicCostBuildingForACity = new float[1];
-        // Never reset between empires, so a city slot keeps the highest cost seen for any earlier
-        // empire at that index.
         float[] econonicHigherCostBuildingForACity = new float[1];
         for (int i = 0; i < this.game.Empires.Length; ++i)
         {
@@ -506,13 +504,14 @@ public class EntityInfoAIHelper : AIHelper, IEntityInfoAIHelper
                 {
                     numberOfBuild[j] = 0;
                     economicCostBuildingForACity[j] = 0f;
+                    econonicHigherCostBuildingForACity[j] = 0f;
                     
                     AIData_City aiData;
                     if (aiDataRepositoryHelper.TryGetAIData(interior.Cities[j].GUID, out aiData))
                     {
                         aiData.IsAtWarBorder = false;
-                        // Only the first bordering region with a foreign city is checked because
-                        // of the break; later neighbours are ignored even if at war.
+                        // The search stops at the first bordering region whose foreign city's
+                        // empire is at war with this one.
                         for (int k = 0; k < interior.Cities[j].Region.Borders.Length; k++)
                         {
                             Region region = worldPositionningService.GetRegion(interior.Cities[j].Region.Borders[k].NeighbourRegionIndex);
@@ -522,8 +521,8 @@ public class EntityInfoAIHelper : AIHelper, IEntityInfoAIHelper
                                 if (relation.State.Name == DiplomaticRelationState.Names.War)
                                 {
                                     aiData.IsAtWarBorder = true;
+                                    break;
                                 }
-                                break;
                             }
                         }
                     }

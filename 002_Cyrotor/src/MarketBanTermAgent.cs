@@ -47,7 +47,7 @@ public class MarketBanTermAgent : DiplomaticTermAgent
     protected override void ComputeInitValue()
     {
         base.ComputeInitValue();
-        base.Value = Mathf.Clamp01(this.ComputeHeuristicBaseValue());
+        base.ValueInit = Mathf.Clamp01(this.ComputeHeuristicBaseValue());
     }
 
     protected override void ComputeValue()

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Cyrotor.Unity.AI.Amas;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using UnityEngine;
@@ -186,6 +187,76 @@ namespace Cyrotor.Tests
 			AIPlayTests.PlayUntil(game, () => village.PointOfInterest.SimulationObject.Tags.Contains(Village.DissentedVillage));
 			Assert.Equal(EvaluableMessage.EvaluableMessageState.Obtained, task.AssociateRequest.EvaluationState);
 			Assert.Empty(layer.GetVillagesToDissent());
+		}
+
+		/// <summary>
+		/// The market ban term starts from its heuristic (nothing toward an empire still unknown), not from its
+		/// definition's initial value.
+		/// </summary>
+		[Fact]
+		public void TheMarketBanTermStartsFromItsHeuristic()
+		{
+			GameManagerTests.Start();
+			GameServer gameServer = GameManagerTests.Launch(null);
+			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
+			AIPlayTests.PlayUntil(game, () => gameServer.AIScheduler.Initialized);
+			AIPlayer_MajorEmpire aiPlayer;
+			Assert.True(gameServer.AIScheduler.TryGetMajorEmpireAIPlayer((MajorEmpire)game.Empires[1], out aiPlayer));
+			MarketBanTermAgent agent = new MarketBanTermAgent();
+			agent.Initialize(new AgentDefinition { Name = "MarketBanTermAgent", InitialValue = 0.5f }, aiPlayer.GetEntity<AIEntity_Amas>().GetLayer<AILayer_DiplomacyAmas>().GetAgentGroupForEmpire(game.Empires[0]));
+
+			agent.Reset();
+			Assert.True(agent.Enable);
+			Assert.Equal(0f, agent.Value);
+		}
+
+		/// <summary>
+		/// A city is mature in dust when it makes more than the empire's net money shared among its cities.
+		/// </summary>
+		[Fact]
+		public void ACityIsMatureInDustAboveTheEmpiresNetMoneyPerCity()
+		{
+			GameManagerTests.Start();
+			GameServer gameServer = GameManagerTests.Launch(null);
+			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
+			MajorEmpire aiEmpire = (MajorEmpire)game.Empires[1];
+			AIPlayTests.PlayUntil(game, () => gameServer.AIScheduler.Initialized && aiEmpire.GetAgency<DepartmentOfTheInterior>().Cities.Count > 0);
+			City city = aiEmpire.GetAgency<DepartmentOfTheInterior>().Cities[0];
+			city.SetPropertyBaseValue(SimulationProperties.NetCityMoney, 10f);
+			aiEmpire.SetPropertyBaseValue(SimulationProperties.NetEmpireMoney, -5f);
+			aiEmpire.Refresh(false);
+			AIData_City data = new AIData_City();
+			data.Initialize(city);
+			typeof(AIData_City).GetField("numberOfCitiesForDustMaturity", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(data, 1);
+
+			data.Load();
+			Assert.Contains(data.MaturityDebugger, line => line.Contains(": True, cityResourceNet("));
+		}
+
+		/// <summary>
+		/// The costliest improvement an AI city is rated against is priced for its own empire, not for the user's,
+		/// whose production costs three times as much.
+		/// </summary>
+		[Fact]
+		public void TheCostliestImprovementOfAnAICityIsPricedForItsOwnEmpire()
+		{
+			GameManagerTests.Start();
+			GameServer gameServer = GameManagerTests.Launch(null);
+			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
+			MajorEmpire aiEmpire = (MajorEmpire)game.Empires[1];
+			AIPlayTests.PlayUntil(game, () => gameServer.AIScheduler.Initialized && aiEmpire.GetAgency<DepartmentOfTheInterior>().Cities.Count > 0);
+			IWorldPositionningService worldPositionningService = game.Services.GetService<IWorldPositionningService>();
+			WorldPosition site = game.World.Regions.Where(region => region.IsLand && region.City == null).SelectMany(region => region.WorldPositions).First(position => worldPositionningService.IsConstructible(position, WorldPositionning.PreventsDistrictTypeCenterConstruction, 0));
+			game.Services.GetService<IVisibilityService>().SetWorldPositionAsExplored(site, game.Empires[0], 0);
+			game.Empires[0].PlayerControllers.Server.PostOrder(new OrderCreateCity(0, site));
+			AIPlayTests.PlayUntil(game, () => game.Empires[0].GetAgency<DepartmentOfTheInterior>().Cities.Count > 0);
+			game.Empires[0].AddDescriptor((Cyrotor.Unity.Simulation.SimulationDescriptor)new System.Xml.Serialization.XmlSerializer(typeof(Cyrotor.Unity.Simulation.SimulationDescriptor)).Deserialize(new System.IO.StringReader("<SimulationDescriptor Name='AIPlayTestsCostlier' Type='Class'><SimulationPropertyDescriptors><SimulationPropertyDescriptor Name='ProductionCostMultiplier' BaseValue='3'/></SimulationPropertyDescriptors></SimulationDescriptor>")), true);
+			game.Empires[0].Refresh(false);
+
+			((EntityInfoAIHelper)AIScheduler.Services.GetService<IEntityInfoAIHelper>()).RunAIThread();
+			AIData_City data;
+			Assert.True(AIScheduler.Services.GetService<IAIDataRepositoryAIHelper>().TryGetAIData(aiEmpire.GetAgency<DepartmentOfTheInterior>().Cities[0].GUID, out data));
+			Assert.Equal(30f, data.HigherOfBuildingCost);
 		}
 
 		/// <summary>

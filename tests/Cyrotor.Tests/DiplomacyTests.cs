@@ -71,6 +71,23 @@ namespace Cyrotor.Tests
 		}
 
 		/// <summary>
+		/// A prerequisite on the receiver's relation toward the provider reads that relation, not the provider's.
+		/// </summary>
+		[Fact]
+		public void AnAbilityPrerequisiteFromTheReceiverReadsTheReceiversRelation()
+		{
+			global::PlayerController playerController = ResearchTests.LaunchGame();
+			global::Empire empire = (global::Empire)playerController.Empire;
+			MajorEmpire other = ResearchTests.OtherEmpire(empire);
+			empire.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(other).AddDiplomaticAbility(new DiplomaticAbilityDefinition { XmlSerializableName = "DiplomacyTestsGiven" });
+			DiplomaticAbilityPrerequisite prerequisite = new DiplomaticAbilityPrerequisite { XmlSerializableDiplomaticAbilityName = "DiplomacyTestsGiven", TargetRelation = DiplomaticAbilityPrerequisite.PrerequisiteTargetRelation.ReceiverToProvider };
+			DiplomaticAbilityDefinition definition = new DiplomaticAbilityDefinition { XmlSerializableName = "DiplomacyTestsNeeding", DiplomaticPrerequisites = new DiplomaticPrerequisite[] { prerequisite } };
+
+			Assert.False(definition.CheckDiplomaticAbilityPrerequisites(empire, other));
+			Assert.True(definition.CheckDiplomaticAbilityPrerequisites(other, empire));
+		}
+
+		/// <summary>
 		/// The treasury takes money in and gives it out of the empire's stock; it refuses to give
 		/// what the stock has not.
 		/// </summary>

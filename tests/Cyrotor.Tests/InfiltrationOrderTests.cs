@@ -65,6 +65,24 @@ namespace Cyrotor.Tests
 		}
 
 		/// <summary>
+		/// Looking a unit up in the governor's empire leaves the governor's infiltration cooldown as it was.
+		/// </summary>
+		[Fact]
+		public void LookingUpAUnitLeavesTheInfiltrationCooldownOfTheGovernor()
+		{
+			global::Game game;
+			Unit governor;
+			Unit spy;
+			global::PlayerController playerController;
+			InfiltrationOrderTests.Setup(new InfiltrationActionOnCity_CaptureGovernor { XmlSerializableName = "InfiltrationOrderTestsCapture" }, out game, out governor, out spy, out playerController);
+			governor.AddDescriptor(InfiltrationOrderTests.Read("<SimulationDescriptor Name='InfiltrationOrderTestsCooldown' Type='Hero'><SimulationPropertyDescriptors><SimulationPropertyDescriptor Name='InfiltrationCooldown'/></SimulationPropertyDescriptors></SimulationDescriptor>"), true);
+
+			game.Empires[1].GetAgency<DepartmentOfDefense>().GetUnitByGUID(governor.GUID);
+			governor.Refresh(false);
+			Assert.Equal(0, DepartmentOfIntelligence.InfiltrationRemainingTurns(governor));
+		}
+
+		/// <summary>
 		/// Empire 1 owns a city with a governor; empire 0's spy is infiltrated in it; the action is known.
 		/// </summary>
 		private static City Setup(InfiltrationAction action, out global::Game game, out Unit governor, out Unit spy, out global::PlayerController playerController)
