@@ -17,7 +17,24 @@ public class InfiltrationActionsSummaryModalPanel : GuiPlayerControllerModalPane
 	// Token: 0x06004B4B RID: 19275 RVA: 0x0037CA00 File Offset: 0x0037AC00
 	public override void Bind(Empire observerEmpire)
 	{
+		// The panel is bound at load and again on show; the handlers are attached only once.
+		if (base.Empire == observerEmpire)
+		{
+			return;
+		}
 		base.Bind(observerEmpire);
+		// Every major empire but the observer is listed, and all of them are shown.
+		this.foreignMajorEmpires.Clear();
+		this.empireIndexesToShow.Clear();
+		Game game = base.Game as Game;
+		for (int j = 0; j < game.Empires.Length; j++)
+		{
+			if (game.Empires[j] is MajorEmpire && game.Empires[j] != observerEmpire)
+			{
+				this.foreignMajorEmpires.Add(game.Empires[j]);
+				this.empireIndexesToShow.Add(game.Empires[j].Index);
+			}
+		}
 		for (int i = 0; i < this.foreignMajorEmpires.Count; i++)
 		{
 			DepartmentOfTheInterior agency = this.foreignMajorEmpires[i].GetAgency<DepartmentOfTheInterior>();
@@ -105,8 +122,8 @@ public class InfiltrationActionsSummaryModalPanel : GuiPlayerControllerModalPane
 			}
 			for (int i = 0; i < this.foreignMajorEmpires.Count; i++)
 			{
-				// An empty empireIndexesToShow lists no cities. Only OnToggleEmpireFilter fills
-				// it.
+				// Bind fills empireIndexesToShow with every foreign major empire, and
+				// OnToggleEmpireFilter narrows it.
 				if (this.empireIndexesToShow.Contains(this.foreignMajorEmpires[i].Index))
 				{
 					DepartmentOfTheInterior agency = this.foreignMajorEmpires[i].GetAgency<DepartmentOfTheInterior>();
@@ -187,8 +204,6 @@ public class InfiltrationActionsSummaryModalPanel : GuiPlayerControllerModalPane
 	protected override IEnumerator OnLoad()
 	{
 		yield return base.OnLoad();
-		this.visibilityService = Services.GetService<IGameService>().Game.Services.GetService<IVisibilityService>();
-		this.visibilityService.VisibilityRefreshed += this.VisibilityService_VisibilityRefreshed;
 		// Headers call ChangeSortMethod by name through this gameObject, so renaming that method
 		// breaks column sorting.
 		this.SpyHeader.OnActivateMethod = "ChangeSortMethod";
@@ -214,6 +229,9 @@ public class InfiltrationActionsSummaryModalPanel : GuiPlayerControllerModalPane
 	protected override IEnumerator OnLoadGame()
 	{
 		yield return base.OnLoadGame();
+		// The panel outlives the game, so each game's visibility service is taken here.
+		this.visibilityService = Services.GetService<IGameService>().Game.Services.GetService<IVisibilityService>();
+		this.visibilityService.VisibilityRefreshed += this.VisibilityService_VisibilityRefreshed;
 		// The default order is by city name with descendingSorting true, which gives alphabetical
 		// order.
 		this.lastSortingHeader = this.CityHeader.gameObject;
@@ -246,6 +264,8 @@ public class InfiltrationActionsSummaryModalPanel : GuiPlayerControllerModalPane
 		this.Hide(true);
 		this.InfiltratedCitiesTable.DestroyAllChildren();
 		this.refreshCityLineDelegate = null;
+		this.visibilityService.VisibilityRefreshed -= this.VisibilityService_VisibilityRefreshed;
+		this.visibilityService = null;
 		base.OnUnloadGame(game);
 	}
 

@@ -99,11 +99,11 @@ public class Season : IDescriptorEffectProvider
 		AnimationCurve occurenceChanceCurve = null;
 		AnimationCurve minDurationCurve = null;
 		AnimationCurve durationCurve = null;
+		animationCurveDatabase = Databases.GetDatabase<AnimationCurve>();
 		// Curves load only when the season has a following season and a duration curve reference.
 		// Otherwise all three curves stay null, and ComputeDuration then returns int.MaxValue.
 		if (!string.IsNullOrEmpty(this.SeasonDefinition.FollowingSeason) && !StaticString.IsNullOrEmpty(this.SeasonDefinition.SeasonDurationCurveReference))
 		{
-			animationCurveDatabase = Databases.GetDatabase<AnimationCurve>();
 			if (animationCurveDatabase != null)
 			{
 				IDownloadableContentService downloadableContentService = Services.GetService<IDownloadableContentService>();

@@ -79,17 +79,12 @@ public class WorldPositionSimulationEvaluator : GameAncillary, IWorldPositionSim
 			{
 				ModifierForward = ModifierForwardType.ChildrenOnly
 			};
-			// The active empire can only be hooked after both services are bound, because
-			// OnActiveEmpireChange needs cityProxy already built.
+			// The active empire can only be hooked after both services are bound and the fortress
+			// proxy is built, because OnActiveEmpireChange needs cityProxy and fortressProxy.
 			yield return base.BindService<IPlayerControllerRepositoryService>(serviceContainer, (IPlayerControllerRepositoryService service) => this.playerControllerRepositoryService = service);
 			yield return base.BindService<IWorldPositionningService>(serviceContainer, (IWorldPositionningService service) => this.worldPositionningService = service);
 			serviceContainer.AddService<IWorldPositionSimulationEvaluatorService>(this);
 			this.playerControllerRepositoryService.ActivePlayerControllerChange += new EventHandler<ActivePlayerControllerChangeEventArgs>(this.PlayerControllerRepositoryService_ActivePlayerControllerChange);
-			if (this.playerControllerRepositoryService.ActivePlayerController != null)
-			{
-				this.OnActiveEmpireChange(this.playerControllerRepositoryService.ActivePlayerController.Empire);
-			}
-
 			fortressProxy = new SimulationObject("WorldPositionSimulationEvaluator.FortressProxy")
 			{ ModifierForward = ModifierForwardType.ChildrenOnly };
 			SimulationDescriptor classFortressDescriptor = simulationDescriptorDatabase.GetValue("ClassFortress");
@@ -100,6 +95,10 @@ public class WorldPositionSimulationEvaluator : GameAncillary, IWorldPositionSim
 			// facilityProxy is a child of fortressProxy, so facility clones pick up fortress-class
 			// modifiers as well as the empire's.
 			fortressProxy.AddChild(facilityProxy);
+			if (this.playerControllerRepositoryService.ActivePlayerController != null)
+			{
+				this.OnActiveEmpireChange(this.playerControllerRepositoryService.ActivePlayerController.Empire);
+			}
 			yield break;
 		}
 

@@ -2,6 +2,7 @@ using System;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Simulation;
 using Xunit;
 
 namespace Cyrotor.Tests
@@ -49,6 +50,35 @@ namespace Cyrotor.Tests
 
 			Assert.Equal(0, queue.Length);
 			Assert.Equal(roads, Assert.Single(city.CityImprovements).CityImprovementDefinition);
+		}
+
+		/// <summary>
+		/// A tile evaluator bound while the user is already the active player hangs its fortress proxy, as
+		/// its city proxy, under the user's empire (the game's own evaluator, bound before, taken off).
+		/// </summary>
+		[Fact]
+		public void AnEvaluatorBoundWithAnActivePlayerHangsItsFortressProxyUnderTheEmpire()
+		{
+			global::PlayerController playerController = GameWorldOrderTests.LaunchGameToTheFirstTurn();
+			global::Game game = (global::Game)Services.GetService<IGameService>().Game;
+			SimulationObject empire = ((global::Empire)playerController.Empire).SimulationObject;
+			empire.Children.FindAll(child => child.Name.ToString().StartsWith("WorldPositionSimulationEvaluator.")).ForEach(empire.RemoveChild);
+			ServiceContainer services = new ServiceContainer();
+			services.AddService<IPlayerControllerRepositoryService>(game.Services.GetService<IPlayerControllerRepositoryService>());
+			services.AddService<IWorldPositionningService>(game.Services.GetService<IWorldPositionningService>());
+			void Run(System.Collections.IEnumerator routine)
+			{
+				while (routine.MoveNext())
+				{
+					if (routine.Current is System.Collections.IEnumerator inner)
+					{
+						Run(inner);
+					}
+				}
+			}
+
+			Run(new UnityEngine.GameObject("Evaluator").AddComponent<WorldPositionSimulationEvaluator>().BindServices(services));
+			Assert.Contains(empire.Children, child => child.Name == "WorldPositionSimulationEvaluator.FortressProxy");
 		}
 	}
 }

@@ -99,6 +99,40 @@ namespace Cyrotor.Tests
 		}
 
 		/// <summary>
+		/// In a game after one where it was shown (the panel outlives its game), once the AI has founded its
+		/// city and the user's army stands next to it, the infiltration summary, shown, lists that city.
+		/// </summary>
+		[Fact]
+		public void TheInfiltrationSummaryListsTheAIsCityInSight()
+		{
+			Func<InfiltrationActionsSummaryModalPanel> show = delegate
+			{
+				global::IGuiService guiService = Services.GetService<global::IGuiService>();
+				guiService.Show(typeof(InfiltrationActionsSummaryModalPanel));
+				InfiltrationActionsSummaryModalPanel shown = guiService.GetGuiPanel<InfiltrationActionsSummaryModalPanel>();
+				GameWorldOrderTests.RunFramesUntil(() => shown.IsVisible && !shown.IsShowing);
+				return shown;
+			};
+			GameWorldOrderTests.LaunchGameToTheFirstTurn();
+			show().Hide(true);
+			GameWorldOrderTests.QuitToTheMainMenu();
+
+			global::PlayerController playerController = GameWorldOrderTests.LaunchGameToTheFirstTurn();
+			global::Empire empire = (global::Empire)playerController.Empire;
+			DepartmentOfTheInterior departmentOfTheInterior = ResearchTests.OtherEmpire(empire).GetAgency<DepartmentOfTheInterior>();
+			ResearchTests.EndTurn();
+			GameWorldOrderTests.RunFramesUntil(() => departmentOfTheInterior.Cities.Count > 0);
+			City city = departmentOfTheInterior.Cities[0];
+			empire.GetAgency<DepartmentOfDefense>().Armies[0].SetWorldPositionAndTeleport(new WorldPosition((short)(city.WorldPosition.Row + 1), city.WorldPosition.Column));
+			IVisibilityService visibilityService = ((global::Game)Services.GetService<IGameService>().Game).Services.GetService<IVisibilityService>();
+			GameWorldOrderTests.RunFramesUntil(() => visibilityService.IsWorldPositionVisibleFor(city.WorldPosition, empire));
+
+			InfiltrationActionsSummaryModalPanel panel = show();
+			Assert.Equal(new[] { city }, panel.FilteredCities);
+			panel.Hide(true);
+		}
+
+		/// <summary>
 		/// The program starts without an error to its main menu; in a game launched from there, each screen (the
 		/// score screen with the empires' infos that a game's end gives it) is shown and hidden without an error.
 		/// </summary>

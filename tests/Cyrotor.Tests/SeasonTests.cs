@@ -72,5 +72,17 @@ namespace Cyrotor.Tests
 				GameWorldOrderTests.QuitToTheMainMenu();
 			}
 		}
+
+		/// <summary>
+		/// A season with no following season (a heat wave's) gives the chance of the curve it is asked for.
+		/// </summary>
+		[Fact]
+		public void ASeasonWithNoFollowingSeasonGivesTheChanceOfTheCurveAskedFor()
+		{
+			GameManagerTests.Start();
+			AnimationCurve curve = Databases.GetDatabase<AnimationCurve>(false).GetValue("SeasonDurationSummer");
+			Season season = new Season(new SeasonDefinition());
+			Assert.Equal(0.5 + curve.EvaluateWithScaledAxis(3, 1f, 1f), season.GetCurrentChanceOfOccurence(3, 1f, 0.5, new Cyrotor.Unity.Xml.XmlNamedReference("SeasonDurationSummer")));
+		}
 	}
 }
