@@ -204,6 +204,14 @@ public class DefaultWorldEntityFactory : WorldViewTechniqueAncillary, IService, 
 				{
 					IEnumerator coroutine = worldEntity.Ignite(gameEntity, base.WorldViewTechnique);
 					yield return coroutine;
+					// An entity removed from the repository while it ignited found nothing to
+					// destroy then, so its object is destroyed here instead of being added.
+					if (gameEntityRepository == null || !gameEntityRepository.Contains(gameEntity.GUID))
+					{
+						worldEntity.Release();
+						UnityEngine.Object.DestroyImmediate(worldEntityGameObject);
+						yield break;
+					}
 				}
 				// Added after Ignite finishes, so Contains and TryGetValue stay false while an
 				// entity is still starting; Dictionary.Add throws on a duplicate GUID.

@@ -45,7 +45,8 @@ public class DroppableReferenceHero : DroppableReference<UnitProfile>, IDroppabl
     #endregion
 
     /// <summary>
-    /// The finalizer detaches and disposes the temporary unit if it was never destroyed explicitly.
+    /// The finalizer disposes the temporary unit if it was never destroyed explicitly; the unit is
+    /// no longer a child of the empire by then, so the remove finds nothing to detach.
     /// </summary>
     ~DroppableReferenceHero()
     {
@@ -119,12 +120,15 @@ public class DroppableReferenceHero : DroppableReference<UnitProfile>, IDroppabl
         }
 
         // The design's context is pointed at the temporary unit, and the unit is added to the
-        // empire before Refresh so the tooltip shows values from the empire's modifiers.
+        // empire before Refresh so the tooltip shows values from the empire's modifiers. It is
+        // taken off again once refreshed (its values stay until its next refresh), so the empire
+        // does not carry it for as long as the droppable lives.
         this.UnitDesign.Context = temporaryUnit;
         temporaryUnit.SimulationObject.ModifierForward = Cyrotor.Path.ModifierForwardType.ReverseForward;
         Empire.AddChild(temporaryUnit);
 
         temporaryUnit.Refresh(true);
+        Empire.RemoveChild(temporaryUnit);
     }
 
     private void DestroyTemporaryHero()

@@ -100,6 +100,24 @@ namespace Cyrotor.Tests
 		}
 
 		/// <summary>
+		/// A hero reward's tooltip shows a hero of the profile, built under the empire and not left among its children.
+		/// </summary>
+		[Fact]
+		public void AHeroRewardsTooltipHeroIsNotLeftAmongTheEmpiresChildren()
+		{
+			global::PlayerController playerController = ResearchTests.LaunchGame();
+			global::Empire empire = (global::Empire)playerController.Empire;
+			string tooltipClass;
+			string tooltipContent;
+			object clientData;
+
+			new DroppableReferenceHero { XmlSerializableName = "UnitProfileHero" }.ComputeDroppableTooltipContent(empire, out tooltipClass, out tooltipContent, out clientData);
+			Unit hero = Assert.IsType<Unit>(clientData);
+			Assert.Equal(10f, hero.GetPropertyValue(SimulationProperties.MaximumHealth));
+			Assert.DoesNotContain(hero.SimulationObject, empire.SimulationObject.Children);
+		}
+
+		/// <summary>
 		/// A hero of the game's hero profile joins the empire's heroes, as one a quest drops does.
 		/// </summary>
 		private static Unit GenerateHero(global::PlayerController playerController)

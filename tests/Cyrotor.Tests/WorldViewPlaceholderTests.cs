@@ -1,7 +1,9 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Cyrotor.Unity;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.View;
 using UnityEngine;
@@ -139,6 +141,25 @@ namespace Cyrotor.Tests
 			WorldViewPlaceholderTests.RunFrames();
 			Assert.Contains(Services.GetService<ICursorTargetService>().SelectedCursorTargets, target => target is EncounterWorldCursorTarget && target.GetComponent<WorldEncounter>().Encounter == encounter);
 			Assert.Empty(errors);
+		}
+
+		/// <summary>
+		/// The technique's factory igniting a world entity of the user's settlers, the repository removing them before
+		/// the ignite ends: the world entity is not kept for them.
+		/// </summary>
+		[Fact]
+		public void AnEntityRemovedWhileItsWorldEntityIgnitesKeepsNoWorldEntity()
+		{
+			global::PlayerController playerController = GameWorldOrderTests.LaunchGameToTheFirstTurn();
+			Army settlers = ((global::Empire)playerController.Empire).GetAgency<DepartmentOfDefense>().Armies[0];
+			DefaultWorldEntityFactory factory = (DefaultWorldEntityFactory)((WorldView)Services.GetService<global::IViewService>().FindByType(typeof(WorldView))).CurrentWorldViewTechnique.GetService<global::IWorldEntityFactoryService>();
+			IEnumerator instanciate = (IEnumerator)typeof(DefaultWorldEntityFactory).GetMethod("InstanciateWorldEntity", BindingFlags.Instance | BindingFlags.NonPublic, null, new Type[] { typeof(IGameEntity) }, null).Invoke(factory, new object[] { settlers });
+
+			Assert.True(instanciate.MoveNext());
+			((global::Game)Services.GetService<Cyrotor.Unity.Game.IGameService>().Game).Services.GetService<IGameEntityRepositoryService>().Unregister(settlers);
+			new UnityCoroutine((IEnumerator)instanciate.Current).RunUntilIsFinished();
+			instanciate.MoveNext();
+			Assert.False(factory.Contains(settlers.GUID));
 		}
 
 		public void Dispose()
