@@ -60,7 +60,7 @@ using Path = System.IO.Path;
             var options = GameSaveOptions.AutoSave | GameSaveOptions.Incremental;
             yield return gameSerializationService.SaveGameAsync(title, outputFileName, options);
             this.GameServer.LastAutoGameSaveDescriptor = gameSerializationService.GameSaveDescriptor;
-            if (this.GameServer.Session.SessionMode != SessionMode.SinglePlayer)
+            if (this.GameServer.Session.SessionMode != SessionMode.Single)
             {
                // Sent to every client, tagged as LastAutoSave.
                Message downloadGameResponseMessage = new GameServerDownloadGameResponseMessage(gameSerializationService.GameSaveDescriptor, SaveType.LastAutoSave, string.Empty);

@@ -82,6 +82,9 @@ namespace Cyrotor.Tests
 			Assert.Equal("Autosave (turn 2)", autosave.TitleWithTurn);
 			Assert.Equal(Path.Combine(Cyrotor.Unity.Framework.Application.GameSaveDirectory, autosave.Title + ".sav"), autosave.SourceFileName);
 			Assert.True(File.Exists(autosave.SourceFileName));
+
+			// A game on one computer sends the autosave to no client, so the current save stays the autosave.
+			Assert.Same(autosave, Services.GetService<IGameSerializationService>().GameSaveDescriptor);
 		}
 
 		private static object[] GetVillages()
